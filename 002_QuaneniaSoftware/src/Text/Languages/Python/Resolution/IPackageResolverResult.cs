@@ -1,0 +1,21 @@
+using QuaneniaSoftware.Text.Languages.Python.Reflection;
+
+namespace QuaneniaSoftware.Text.Languages.Python.Resolution {
+	/// <summary>
+	/// Represents a result when resolving a Python package.
+	/// </summary>
+	public interface IPackageResolverResult : IResolverResult {
+		/// <summary>
+		/// Gets a value indicating if the results should be filtered by public names.
+		/// </summary>
+		bool FilterByPublicNames { get; }
+		/// <summary>
+		/// Gets a value indicating if the results are all within an import statement.
+		/// </summary>
+		bool IsWithinImportStatement { get; }
+		/// <summary>
+		/// Gets the package.
+		/// </summary>
+		IPackageReference Package { get; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRb
+{
+  /// <summary>
+  /// Class that holds session data
+  /// </summary>
+  public class EuroNCAPCCRbSessionData : EuroNCAPSessionData
+  {
+    
+  }
+}

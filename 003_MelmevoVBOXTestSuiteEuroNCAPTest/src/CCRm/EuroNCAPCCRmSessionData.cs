@@ -1,0 +1,10 @@
+namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRm
+{
+  /// <summary>
+  /// Class that holds session data
+  /// </summary>
+  public class EuroNCAPCCRmSessionData : EuroNCAPSessionData
+  {
+    
+  }
+}

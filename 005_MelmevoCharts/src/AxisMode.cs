@@ -1,0 +1,17 @@
+namespace Melmevo.Charts
+{
+    /// <summary>
+    /// Specifies the values that are displayed on an axis.
+    /// </summary>
+    public enum AxisMode
+    {
+        /// <summary>
+        /// An axis displays values as number.
+        /// </summary>
+        Decimal,
+        /// <summary>
+        /// An axis displays hours, days, minutes and seconds.
+        /// </summary>
+        Time,
+    }
+}

@@ -1,0 +1,3 @@
+namespace Melmevo.VBOXTestSuite.R79Test
+{
+}

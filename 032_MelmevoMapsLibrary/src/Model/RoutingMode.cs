@@ -1,0 +1,33 @@
+namespace Melmevo.MapsLibrary.Model
+{
+	/// <summary>
+	/// Determines how the waypoints are connected on the map.
+	/// </summary>
+	public enum RoutingMode
+	{
+		/// <summary>
+		/// The waypoints are joined with a direct straight line.
+		/// </summary>
+		StraightLine,
+
+		/// <summary>
+		/// The waypoints are joined with a line that follows a road network.
+		/// </summary>
+		Road,
+
+		/// <summary>
+		/// The waypoints are joined with a line that follows a railway network.
+		/// </summary>
+		Rail,
+
+		/// <summary>
+		/// The waypoints are joined with a line that follows a pedestrian network.
+		/// </summary>
+		Walking,
+
+		/// <summary>
+		/// Waypoints are connected with a custom line.
+		/// </summary>
+		Custom
+	}
+}

@@ -1,0 +1,28 @@
+namespace Melmevo.VBoxFileProcessor
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// List of <see cref="AdditionalFileInformation"/>
+    /// </summary>
+    public class AdditionalFileInformations : List<AdditionalFileInformation>, ICloneable
+    {
+        /// <summary>
+        /// Clone the list.
+        /// </summary>
+        /// <returns>A new instance with the same settings populated.</returns>
+        public object Clone()
+        {
+            var retValue = new AdditionalFileInformations();
+            foreach (AdditionalFileInformation file in this)
+            {
+                // Shallow copy: the new list holds the same AdditionalFileInformation instances,
+                // so editing an item through either list changes both.
+                retValue.Add(file);
+            }
+
+            return retValue;
+        }
+    }
+}

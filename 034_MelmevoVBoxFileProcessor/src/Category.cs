@@ -1,0 +1,17 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Melmevo.VBoxFileProcessor
+{
+    /// <summary>
+    /// Each value has a localized display name taken from Resources.
+    /// </summary>
+    public enum Category
+    {
+        [Core.LocalizableDescription("Category_Default", typeof(Properties.Resources))] Default,
+        [Core.LocalizableDescription("Category_ADAS", typeof(Properties.Resources))] ADAS,
+        [Core.LocalizableDescription("Category_MathsChannel", typeof(Properties.Resources))] MathsChannel,
+        [Core.LocalizableDescription("Category_Filtering", typeof(Properties.Resources))] Filtering,
+        [Core.LocalizableDescription("Category_ChannelSelection", typeof(Properties.Resources))] ChannelSelection,
+    }
+
+}

@@ -1,0 +1,12 @@
+using Melmevo.Core;
+
+namespace Melmevo.TestConditions
+{
+    /// <summary>
+    /// Calibration modes available to calibration settings.
+    /// </summary>
+    public enum CalibrationMode
+    {
+        SteadySpeed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Melmevo.TestConditions
+{
+    /// <summary>
+    /// Abstract base class for test condition calibration settings.
+    /// </summary>
+    public abstract class CalibrationSettings
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Short
+{
+    /// <summary>
+    /// Access to the settings
+    /// </summary>
+    public class ShortSettings : Base.BaseSettings
+    {
+
+    }
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Melmevo.SetupUI.VBOX3iv2
+{
+    /// <summary>
+    /// Interaction logic for ImuControl.xaml
+    /// </summary>
+    public partial class ImuControl : UserControl
+    {
+        public ImuControl()
+        {
+            InitializeComponent();
+        }
+
+        private void TabItem_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            bool oldValue = e.NewValue is bool ? (bool)e.NewValue : false;
+            bool newValue = e.OldValue is bool ? (bool)e.OldValue : false;
+            if(!oldValue && newValue)
+            {
+                SettingsTabItem.IsSelected = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,77 @@
+namespace Melmevo.VBox.Setup
+{
+    using System;
+    using Melmevo.Core;
+
+    /// <summary>
+    /// Determines the ADAS mode.
+    /// </summary>
+    public enum AdasMode
+    {
+        /// <summary>
+        /// Disabled setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("Disabled", typeof(Properties.BaseModulesResources))]
+        Off = 0,
+
+        /// <summary>
+        /// Single target setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("SingleTarget", typeof(Properties.BaseModulesResources))]
+        SingleTarget = 1,
+
+        /// <summary>
+        /// Multi target setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("MultiTarget", typeof(Properties.BaseModulesResources))]
+        MultiTarget = 2,
+
+        /// <summary>
+        /// Static target setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("StaticPoint", typeof(Properties.BaseModulesResources))]
+        StaticPoint = 3,
+
+        /// <summary>
+        /// Lane departure warning setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("LaneDeparture", typeof(Properties.BaseModulesResources))]
+        LaneDeparture = 4,
+
+        /// <summary>
+        /// Multi static point setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("MultiStaticPoint", typeof(Properties.BaseModulesResources))]
+        MultiStaticPoint = 5,
+
+        /// <summary>
+        /// Single target setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("OneTarget", typeof(Properties.BaseModulesResources))]
+        OneTarget = 6,
+
+        /// <summary>
+        /// Two target setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("TwoTarget", typeof(Properties.BaseModulesResources))]
+        TwoTarget = 7,
+
+        /// <summary>
+        /// Three target setting for the ADAS mode.
+        /// </summary>
+        [LocalizableDescription("ThreeTarget", typeof(Properties.BaseModulesResources))]
+        ThreeTarget = 8,
+
+        /// <summary>
+        /// Remote VBOX recording in subject mode.
+        /// </summary>
+        [LocalizableDescription("Subject", typeof(Properties.BaseModulesResources))]
+        Subject = 9,
+
+        /// <summary>
+        /// Remote VBOX recording in target mode.
+        /// </summary>
+        [LocalizableDescription("Target", typeof(Properties.BaseModulesResources))]
+        Target = 10,
+    }
+}

@@ -1,0 +1,23 @@
+using Melmevo.Core;
+using Melmevo.Utilities;
+using Melmevo.VBox.Setup.Properties;
+
+namespace Melmevo.VBox.Setup
+{
+    public enum AdvancedLogCondition
+    {
+        /// <summary>
+        /// NotUsed is -1 so the comparison conditions keep their implicit values 0 to 3.
+        /// </summary>
+        [LocalizableDescription("AdvancedLogCondition_NotUsed", typeof(BaseModulesResources))]
+        NotUsed = -1,
+        [LocalizableDescription("Equal", typeof(BaseModulesResources))]
+        Equal,
+        [LocalizableDescription("AdvancedLogCondition_GreaterThanOrEqual", typeof(BaseModulesResources))]
+        GreaterThanOrEqual,
+        [LocalizableDescription("LessThan", typeof(BaseModulesResources))]
+        LessThan,
+        [LocalizableDescription("NotEqual", typeof(BaseModulesResources))]
+        NotEqual,
+    }
+}

@@ -1,0 +1,28 @@
+namespace Melmevo.VBox.Setup
+{
+    using Melmevo.Core;
+
+    /// <summary>
+    /// Determines the CAN Mode.
+    /// </summary>
+    public enum CANModes
+    {
+        /// <summary>
+        /// Polled where the unit will request data from the module.
+        /// </summary>
+        [LocalizableDescription("CANModes_PolledMelmevo", typeof(Properties.BaseModulesResources))]
+        PolledMelmevo = 0,
+
+        /// <summary>
+        /// Polled where the unit will request data from the module.
+        /// </summary>
+        [LocalizableDescription("CANModes_PolledUser", typeof(Properties.BaseModulesResources))]
+        PolledUser = 1,
+
+        /// <summary>
+        /// Timed where the module transmits a block of data every block period.
+        /// </summary>
+        [LocalizableDescription("CANModes_Timed", typeof(Properties.BaseModulesResources))]
+        Timed = 2
+    }
+}

@@ -1,0 +1,41 @@
+namespace Melmevo.VBox.Setup
+{
+    using System;
+
+    /// <summary>
+    /// The calibration types to allow, and align with, core.
+    /// </summary>
+    [Flags]
+    public enum CalibrationType
+    {
+        /// <summary>
+        /// No calibration type selected.
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// Perform the pitch and roll levelling (RDS and Fault Analysis).
+        /// </summary>
+        PitchRollLevel = 1,
+
+        /// <summary>
+        /// TRUE heading offset alignment.
+        /// </summary>
+        TrueHeadingAlignment = 4,
+
+        /// <summary>
+        /// Dual antenna.
+        /// </summary>
+        DualAntenna = 5,
+
+        /// <summary>
+        /// IMU Gyro calibration.
+        /// </summary>
+        ImuGyro = 8,
+
+        /// <summary>
+        /// Imu Pitch and Roll calibration.
+        /// </summary>
+        ImuPitchRoll = 16
+    };
+}

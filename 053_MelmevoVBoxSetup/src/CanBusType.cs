@@ -1,0 +1,26 @@
+namespace Melmevo.VBox.Setup
+{
+    using System;
+
+    /// <summary>
+    /// Determines the CAN Bus type.
+    /// </summary>
+    [Flags]
+    public enum CanBusType
+    {
+        /// <summary>
+        /// The no module slotted.
+        /// </summary>
+        None = 0x00,
+
+        /// <summary>
+        /// A Melmevo Pro Series module is slotted.
+        /// </summary>
+        Melmevo = 0x01,
+
+        /// <summary>
+        /// A VCI Module is slotted.
+        /// </summary>
+        Vci = 0x02,
+    }
+}

@@ -1,0 +1,30 @@
+namespace Melmevo.VBox.Setup
+{
+    using System;
+
+    /// <summary>
+    /// Determines the CAN Chip Type.
+    /// </summary>
+    public enum CanChipType
+    {
+        /// <summary>
+        /// The Can chip is an Intel Chip.
+        /// </summary>
+        Intel = 0,
+
+        /// <summary>
+        /// The Can chip is an STR73 Chip.
+        /// </summary>
+        Str73 = 1,
+
+        /// <summary>
+        /// The Can chip is an MPC5200 Ms-Can.
+        /// </summary>
+        Mpc5200MsCan = 2,
+
+        /// <summary>
+        /// Unknown chip type. This is used as a base for the Calibration class.
+        /// </summary>
+        Unknown = 3,
+    }
+}

@@ -1,0 +1,46 @@
+namespace Melmevo.VBox.Setup
+{
+    using Melmevo.Core;
+
+    /// <summary>
+    /// Determines the CAN Module variable type.
+    /// </summary>
+    public enum CanModuleDataType
+    {
+        /// <summary>
+        /// Single for this variable.
+        /// </summary>
+        [LocalizableDescription("Single", typeof(Properties.BaseModulesResources))]
+        Single = 0,
+
+        /// <summary>
+        /// Unsigned 32 bit integer.
+        /// </summary>
+        [LocalizableDescription("UInt32", typeof(Properties.BaseModulesResources))]
+        UInt32 = 1,
+
+        /// <summary>
+        /// Signed 16 bit integer.
+        /// </summary>
+        [LocalizableDescription("Int16", typeof(Properties.BaseModulesResources))]
+        Int16 = 2,
+
+        /// <summary>
+        /// Unsigned 16 bit integer.
+        /// </summary>
+        [LocalizableDescription("UInt16", typeof(Properties.BaseModulesResources))]
+        UInt16 = 3,
+
+        /// <summary>
+        /// Melmevo float.
+        /// </summary>
+        [LocalizableDescription("MelmevoFloat", typeof(Properties.BaseModulesResources))]
+        MelmevoFloat = 4,
+
+        /// <summary>
+        /// Signed 32 bit integer.
+        /// </summary>
+        [LocalizableDescription("Int32", typeof(Properties.BaseModulesResources))]
+        Int32 = 5,
+    }
+}

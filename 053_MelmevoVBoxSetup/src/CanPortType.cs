@@ -1,0 +1,52 @@
+namespace Melmevo.VBox.Setup
+{
+    using Melmevo.Core;
+
+    /// <summary>
+    /// Determines the Can port type.
+    /// </summary>
+    public enum CanPortType
+    {
+        /// <summary>
+        /// Melmevos old module.
+        /// </summary>
+        [LocalizableDescription("CanHubPortType_Can", typeof(Properties.BaseModulesResources))]
+        Can = 0,
+
+        /// <summary>
+        /// the new module.
+        /// </summary>
+        [LocalizableDescription("CanHubPortType_Can1", typeof(Properties.BaseModulesResources))]
+        Can1 = 1,
+
+        /// <summary>
+        /// the new module.
+        /// </summary>
+        [LocalizableDescription("CanHubPortType_Can2", typeof(Properties.BaseModulesResources))]
+        Can2 = 2,
+
+        /// <summary>
+        /// VCI Module One.
+        /// </summary>
+        [LocalizableDescription("CanHubPortType_Vci1", typeof(Properties.BaseModulesResources))]
+        Vci1 = 3,
+
+        /// <summary>
+        /// VCI Module Two.
+        /// </summary>
+        [LocalizableDescription("CanHubPortType_Vci2", typeof(Properties.BaseModulesResources))]
+        Vci2 = 4,
+
+        /// <summary>
+        /// Melmevo New Can FD Module 1.
+        /// </summary>
+        [LocalizableDescription("CanHubPortType_CanFd1", typeof(Properties.BaseModulesResources))]
+        CanFd1 = 5,
+
+        /// <summary>
+        /// Melmevo New Can FD Module 2.
+        /// </summary>
+        [LocalizableDescription("CanHubPortType_CanFd2", typeof(Properties.BaseModulesResources))]
+        CanFd2 = 6,
+    }
+}

@@ -1,0 +1,48 @@
+using Melmevo.Core;
+using Melmevo.VBox.Setup.Properties;
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// An enumeration for the termination resistors on the VBox 3i series.
+    /// </summary>
+    [System.Flags]
+    public enum CanTermination
+    {
+        /// <summary>
+        /// Off
+        /// </summary>
+        [LocalizableDescription("Off", typeof(BaseModulesResources))]
+        Off = 0,
+
+        /// <summary>
+        /// Can
+        /// </summary>
+        [LocalizableDescription("CanTermination_Can", typeof(BaseModulesResources))]
+        Can = 1,
+
+        /// <summary>
+        /// Serial
+        /// </summary>
+        [LocalizableDescription("CanTermination_Rs232", typeof(BaseModulesResources))]
+        Rs232 = 2,
+
+        /// <summary>
+        /// Can2 module
+        /// </summary>
+        [LocalizableDescription("CanTermination_Can2", typeof(BaseModulesResources))]
+        Can2 = 16,
+
+        /// <summary>
+        /// VCI2 Keypad module
+        /// </summary>
+        [LocalizableDescription("CanTermination_Vci2", typeof(BaseModulesResources))]
+        Vci2 = 32,
+
+        /// <summary>
+        /// On
+        /// </summary>
+        [LocalizableDescription("CanTermination_On", typeof(BaseModulesResources))]
+        On = 0xFF
+    }
+}

@@ -1,0 +1,34 @@
+namespace Melmevo.VBox.Setup
+{
+    using Melmevo.Core;
+
+    /// <summary>
+    /// Determines the centreline test type.
+    /// </summary>
+    public enum CentrelineTestType : byte
+    {
+        /// <summary>
+        /// Drift distance test type.
+        /// </summary>
+        [LocalizableDescription("CentrelineTestType_DriftDistance", typeof(Properties.BaseModulesResources))]
+        DriftDistance = 1,
+
+        /// <summary>
+        /// Lateral speed test type.
+        /// </summary>
+        [LocalizableDescription("CentrelineTestType_LateralSpeed", typeof(Properties.BaseModulesResources))]
+        LateralSpeed = 2,
+
+        /// <summary>
+        /// Lateral speed and drift distance test type.
+        /// </summary>
+        [LocalizableDescription("CentrelineTestType_DriftDistanceAndLateralSpeed", typeof(Properties.BaseModulesResources))]
+        DriftDistanceAndLateralSpeed = 3,
+
+        /// <summary>
+        /// Test if either the lateral speed or drift distance has been breached.
+        /// </summary>
+        [LocalizableDescription("CentrelineTestType_DriftDistanceOrLateralSpeed", typeof(Properties.BaseModulesResources))]
+        DriftDistanceOrLateralSpeed = 4
+    }
+}

@@ -1,0 +1,10 @@
+namespace Melmevo.VBox.Setup
+{
+    public interface IRobotBlend
+    {
+        /// <summary>
+        /// Turns robot blend on or off.
+        /// </summary>
+        bool RobotBlend { get; set; }
+    }
+}

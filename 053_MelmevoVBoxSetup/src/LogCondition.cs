@@ -1,0 +1,30 @@
+using Melmevo.VBox.Setup.Properties;
+using Melmevo.Core;
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// Values follow declaration order from 0, so reordering the members changes the stored
+    /// numbers.
+    /// </summary>
+    public enum LogCondition
+    {
+        /// <summary>
+        /// Start logging to the VBox internal memory only when the vehicle is moving. 
+        /// </summary>
+        [LocalizableDescription("LogCondition_OnlyWhenMoving", typeof(BaseModulesResources))]
+        OnlyWhenMoving,
+
+        /// <summary>
+        /// Start logging to the VBox internal memory immediately after power up. 
+        /// </summary>
+        [LocalizableDescription("LogCondition_Continuously", typeof(BaseModulesResources))]
+        Continuously,
+
+        /// <summary>
+        /// Start logging to the VBox internal memory depending on set criteria. 
+        /// </summary>
+        [LocalizableDescription("LogCondition_Advanced", typeof(BaseModulesResources))]
+        Advanced,
+    }
+}

@@ -1,0 +1,180 @@
+using Melmevo.Core;
+using Melmevo.VBox.Setup.Properties;
+
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// Log rate in Hertz
+    /// </summary>
+    public enum LogRate
+    {
+        /// <summary>
+        /// Sample Count 1
+        /// </summary>
+        [LocalizableDescription("OneHundredHz", typeof(BaseModulesResources))]
+        OneHundredHz = 100,
+
+        /// <summary>
+        /// Sample Count 2
+        /// </summary>
+        [LocalizableDescription("FiftyHz", typeof(BaseModulesResources))]
+        FiftyHz = 200,
+
+        /// <summary>
+        /// Sample Count 4
+        /// </summary>
+        [LocalizableDescription("TwentyFiveHz", typeof(BaseModulesResources))]
+        TwentyFiveHz = 400,
+
+        /// <summary>
+        /// Sample Count 5
+        /// </summary>
+        [LocalizableDescription("TwentyHz", typeof(BaseModulesResources))]
+        TwentyHz = 500,
+
+        /// <summary>
+        /// Sample Count 10
+        /// </summary>
+        [LocalizableDescription("TenHz", typeof(BaseModulesResources))]
+        TenHz = 1000,
+
+        /// <summary>
+        /// Sample Count 20
+        /// </summary>
+        [LocalizableDescription("FiveHz", typeof(BaseModulesResources))]
+        FiveHz = 2000,
+
+        /// <summary>
+        /// Sample Count 30
+        /// </summary>
+        [LocalizableDescription("ThreePointThreeHz", typeof(BaseModulesResources))]
+        ThreePointThreeHz = 3333,
+
+        /// <summary>
+        /// Sample Count 40
+        /// </summary>
+        [LocalizableDescription("TwoPointFiveHz", typeof(BaseModulesResources))]
+        TwoPointFiveHz = 4000,
+
+        /// <summary>
+        /// Sample Count 50
+        /// </summary>
+        [LocalizableDescription("TwoHz", typeof(BaseModulesResources))]
+        TwoHz = 5000,
+
+        /// <summary>
+        /// Sample Count 59
+        /// </summary>
+        [LocalizableDescription("OnePointSixSevenHz", typeof(BaseModulesResources))]
+        OnePointSixSevenHz = 5988,
+
+        /// <summary>
+        /// Sample Count 70
+        /// </summary>
+        [LocalizableDescription("OnePointFourTwoNineHz", typeof(BaseModulesResources))]
+        OnePointFourTwoNineHz = 6998,
+
+        /// <summary>
+        /// Sample Count 80
+        /// </summary>
+        [LocalizableDescription("OnePointTwoFiveHz", typeof(BaseModulesResources))]
+        OnePointTwoFiveHz = 8000,
+
+        /// <summary>
+        /// Sample Count 90
+        /// </summary>
+        [LocalizableDescription("OnePointOneOneOneHz", typeof(BaseModulesResources))]
+        OnePointOneOneOneHz = 9001,
+
+        /// <summary>
+        /// Sample Count 100
+        /// </summary>
+        [LocalizableDescription("OneHz", typeof(BaseModulesResources))]
+        OneHz = 10000,
+
+        /// <summary>
+        /// Sample Count 200
+        /// </summary>
+        [LocalizableDescription("ZeroPointFiveHz", typeof(BaseModulesResources))]
+        ZeroPointFiveHz = 20000,
+
+        /// <summary>
+        /// Sample Count 300
+        /// </summary>
+        [LocalizableDescription("ZeroPointThreeThreeThreeHz", typeof(BaseModulesResources))]
+        ZeroPointThreeThreeThreeHz = 30030,
+
+        /// <summary>
+        /// Sample Count 400
+        /// </summary>
+        [LocalizableDescription("ZeroPointTwoFiveHz", typeof(BaseModulesResources))]
+        ZeroPointTwoFiveHz = 40000,
+
+        /// <summary>
+        /// Sample Count 500
+        /// </summary>
+        [LocalizableDescription("ZeroPointTwoHz", typeof(BaseModulesResources))]
+        ZeroPointTwoHz = 50000,
+
+        /// <summary>
+        /// Sample Count 600
+        /// </summary>
+        [LocalizableDescription("ZeroPointOneSixSevenHz", typeof(BaseModulesResources))]
+        ZeroPointOneSixSevenHz = 59880,
+
+        /// <summary>
+        /// Sample Count 700
+        /// </summary>
+        [LocalizableDescription("ZeroPointOneFourThreeHz", typeof(BaseModulesResources))]
+        ZeroPointOneFourThreeHz = 69930,
+
+        /// <summary>
+        /// Sample Count 800
+        /// </summary>
+        [LocalizableDescription("ZeroPointOneTwoFiveHz", typeof(BaseModulesResources))]
+        ZeroPointOneTwoFiveHz = 80000,
+
+        /// <summary>
+        /// Sample Count 900
+        /// </summary>
+        [LocalizableDescription("ZeroPointOneOneOneHz", typeof(BaseModulesResources))]
+        ZeroPointOneOneOneHz = 90090,
+
+        /// <summary>
+        /// Sample Count 1000
+        /// </summary>
+        [LocalizableDescription("ZeroPointOneHz", typeof(BaseModulesResources))]
+        ZeroPointOneHz = 100000,
+
+        /// <summary>
+        /// Sample Count 2000
+        /// </summary>
+        [LocalizableDescription("ZeroPointZeroFiveHz", typeof(BaseModulesResources))]
+        ZeroPointZeroFiveHz = 200000,
+
+        /// <summary>
+        /// Sample Count 3000
+        /// </summary>
+        [LocalizableDescription("ZeroPointZeroThreeThreeHz", typeof(BaseModulesResources))]
+        ZeroPointZeroThreeThreeHz = 303030,
+
+        /// <summary>
+        /// Sample Count 4000
+        /// </summary>
+        [LocalizableDescription("ZeroPointZeroTwoFiveHz", typeof(BaseModulesResources))]
+        ZeroPointZeroTwoFiveHz = 400000,
+
+        /// <summary>
+        /// Sample Count 5000
+        /// </summary>
+        [LocalizableDescription("ZeroPointZeroTwoHz", typeof(BaseModulesResources))]
+        ZeroPointZeroTwoHz = 500000,
+
+        /// <summary>
+        /// Sample Count 6000
+        /// </summary>
+        [LocalizableDescription("ZeroPointZeroOneSevenHz", typeof(BaseModulesResources))]
+        ZeroPointZeroOneSevenHz = 588235
+    }
+}

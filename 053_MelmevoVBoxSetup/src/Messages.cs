@@ -1,0 +1,32 @@
+using System;
+using System.Resources;
+using Melmevo.Core;
+using Melmevo.VBox.Setup.Eeprom;
+using Melmevo.VBox.Setup.Properties;
+
+#pragma warning disable 1591
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// Enum for allowable message keys.
+    /// </summary>
+    public enum Messages
+    {
+        /// <summary>
+        /// Keys are numbered implicitly from 0. Reordering or inserting renumbers every key after
+        /// it.
+        /// </summary>
+        EepromUpdated,
+        AdasUpdated,
+        NoMedia,
+        IsBusy,
+        IsEditingChannels,
+        ClearNewDirectoryName,
+        ListDirectories,
+        SetTrackEntryPoint,
+        DirectoryCreated
+    }
+
+}
+#pragma warning restore 1591

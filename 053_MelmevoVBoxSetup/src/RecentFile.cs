@@ -1,0 +1,43 @@
+using System;
+using System.Windows.Controls;
+using Melmevo.Core;
+using Melmevo.VBox.Setup.Properties;
+
+#pragma warning disable 1591
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// File load/save Status
+    /// </summary>
+    public enum RcfFileStatus
+    {
+        /// <summary>
+        /// IncorrectUnitType is 0, so a default status is a failure, not Success (which is 2).
+        /// Values after it are implicit, so keep the order.
+        /// </summary>
+        IncorrectUnitType = 0,
+        UnknownError,
+        Success,
+        Cancelled,
+        InvalidFileType,
+        FileVersionNotSupported,
+        SectionsSavedNotFound,
+        VBoxSettingsNotFound,
+        VBoxOptionsSectionNotFound,
+        FileNotForThisUnit
+    }
+
+    /// <summary>
+    /// Action to perform on a recent file
+    /// </summary>
+    public enum RecentFileAction
+    {
+        /// <summary>
+        /// Load is 0 and is the default action. Later members count up by position.
+        /// </summary>
+        Load = 0,
+        RemoveFromList,
+        Save
+    }
+}
+#pragma warning restore 1591

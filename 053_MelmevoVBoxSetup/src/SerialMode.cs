@@ -1,0 +1,47 @@
+using Melmevo.Core;
+using Melmevo.VBox.Setup.Properties;
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// The Serial Mode 
+    /// </summary>
+    public enum SerialMode
+    {
+        /// <summary>
+        /// Melmevo serial Protocol
+        /// </summary>
+        [LocalizableDescription("Melmevo", typeof(BaseModulesResources))]
+        Melmevo = 0,
+
+        /// <summary>
+        /// Nmea serial Protocol
+        /// </summary>
+        [LocalizableDescription("Nmea", typeof(BaseModulesResources))]
+        Nmea = 1,
+
+        /// <summary>
+        /// Adas remote unit serial Protocol
+        /// </summary>
+        [LocalizableDescription("SerialMode_AdasRemote", typeof(BaseModulesResources))]
+        AdasRemote = 2,
+
+        /// <summary>
+        /// Brake Test serial Protocol
+        /// </summary>
+        [LocalizableDescription("SerialMode_BrakeTest", typeof(BaseModulesResources))]
+        BrakeTest = 4,
+
+        /// <summary>
+        /// VB3is serial Protocol
+        /// </summary>
+        [LocalizableDescription("SerialMode_Vb3is", typeof(BaseModulesResources))]
+        Vb3is = 8,
+
+        /// <summary>
+        /// None
+        /// </summary>
+        [LocalizableDescription("SerialMode_None", typeof(BaseModulesResources))]
+        None = 255
+    }
+}

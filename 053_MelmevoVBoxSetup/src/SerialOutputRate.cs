@@ -1,0 +1,59 @@
+using Melmevo.Core;
+using Melmevo.VBox.Setup.Properties;
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// An enumeration for the supported serial output rates.
+    /// </summary>
+    public enum SerialOutputRate
+    {
+        /// <summary>
+        /// 20 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("TwentyHz", typeof(BaseModulesResources))]
+        TwentyHz = 0x00,
+
+        /// <summary>
+        /// 100 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("OneHundredHz", typeof(BaseModulesResources))]
+        OneHundredHz = 0x02,
+
+        /// <summary>
+        /// 50 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("FiftyHz", typeof(BaseModulesResources))]
+        FiftyHz = 0x04,
+
+        /// <summary>
+        /// 10 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("TenHz", typeof(BaseModulesResources))]
+        TenHz = 0xFF,
+
+        /// <summary>
+        /// 5 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("FiveHz", typeof(BaseModulesResources))]
+        FiveHz = 0x08,
+
+        /// <summary>
+        /// 2 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("TwoHz", typeof(BaseModulesResources))]
+        TwoHz = 0x10,
+
+        /// <summary>
+        /// 1 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("OneHz", typeof(BaseModulesResources))]
+        OneHz = 0x20,
+
+        /// <summary>
+        /// 0.5 Hz serial output.
+        /// </summary>
+        [LocalizableDescription("ZeroPointFiveHz", typeof(BaseModulesResources))]
+        ZeroPointFiveHz = 0x40,
+    }
+}

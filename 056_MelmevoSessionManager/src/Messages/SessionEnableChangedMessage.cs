@@ -1,0 +1,14 @@
+namespace Melmevo.SessionManager.Messages
+{
+    /// <summary>
+    /// Reports that a session was enabled or disabled, identified by key and path.
+    /// </summary>
+    public class SessionEnableChangedMessage
+    {
+        public string SessionKey { get; set; }
+
+        public string FilePath { get; set; }
+
+        public bool Disabled { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Melmevo.SessionManager
+{
+    internal partial class VbbSessionService : SessionBaseService<VbbSession>
+    {
+    }
+}

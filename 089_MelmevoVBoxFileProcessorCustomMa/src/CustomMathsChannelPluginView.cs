@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using Melmevo.WPF.Controls;
+
+namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
+{
+  [VBoxFileProcessorPluginUI(ProductIdentifier = "LANNEVEX")]
+  public sealed partial class CustomMathsChannelPluginView : UserControl
+  {
+    /// <summary>
+    /// Registered through the attribute as the plug-in UI for product code LANNEVEX only.
+    /// </summary>
+    public CustomMathsChannelPluginView()
+    {
+      // The pack URI must match the assembly name and XAML path, or loading fails at runtime.
+      this.LoadViewFromUri("/Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin;component/custommathschannelpluginview.xaml");
+    }
+  }
+}

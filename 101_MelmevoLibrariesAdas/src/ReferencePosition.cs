@@ -1,0 +1,23 @@
+namespace Melmevo.Libraries.Adas
+{
+    /// <summary>
+    /// A position on or along something.
+    /// </summary>
+    public enum ReferencePosition
+    {
+        /// <summary>
+        /// The start.
+        /// </summary>
+        Start,
+
+        /// <summary>
+        /// The centre.
+        /// </summary>
+        Centre,
+
+        /// <summary>
+        /// The end.
+        /// </summary>
+        End,
+    }
+}

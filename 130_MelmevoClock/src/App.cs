@@ -1,0 +1,9 @@
+namespace Melmevo.Clock
+{
+    /// <summary>
+    ///     Interaction logic for App.xaml
+    /// </summary>
+    public partial class App
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Melmevo.FileRoutines
+{
+  public partial class MelmevoDataFile
+  {
+    public partial class VbbFile
+    {
+      public class DualAntennaKey
+      {
+        /// <summary>
+        /// Group 0x0E, channel 0.
+        /// </summary>
+        public const UInt16 DualAntennaStatus = 0xE00;
+      }
+    }
+  }
+}

@@ -1,0 +1,79 @@
+using System;
+using NLog;
+
+namespace Melmevo.LabSat.Implementation
+{
+    /// <summary>
+    /// <see cref="LabSatTypeBase" /> base class for the Old platform series from LabSat.
+    /// </summary>
+    internal class LabSatV2TypeOld : LabSatTypeBase
+    {        
+        /// <summary>
+        /// eeprom header constant.
+        /// </summary>
+        private const string EepromHeader = "Melmevo LabSat V2";
+
+        /// <summary>
+        /// Nlog Logger for errors.
+        /// </summary>
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LabSatV2TypeOld"/> class.
+        /// </summary>
+        /// <param name="hal">The <see cref="IHardwareAbstractionLayer"/> object.</param>
+        public LabSatV2TypeOld(IHardwareAbstractionLayer hal)
+            : base(hal)
+        {
+        }
+
+        /// <summary>
+        /// Gets the labsat key.
+        /// </summary>
+        public override string Key
+        {
+            // This type shares its key with the other V2 types.
+            get
+            {
+                return "LabSat.V2";
+            }
+        }
+
+        /// <summary>
+        /// Gets the eeprom signature string.
+        /// </summary>
+        public override string EepromSignature
+        {
+            get
+            {
+                // This signature is identical to LabSatV2Type's ("Melmevo LabSat V2" with a
+                // space), so a unit with that signature matches both types.
+                return EepromHeader;
+            }
+        }
+
+        /// <summary>
+        /// Creates a <see cref="ILabSat"/> object.
+        /// </summary>
+        /// <param name="index">The index the <see cref="ILabSat"/> object.</param>
+        /// <returns>A <see cref="ILabSat"/> object.</returns>
+        public override ILabSat Create(uint index)
+        {
+            // Any failure while creating or initialising the device is logged, and null is
+            // returned instead of an exception. Callers must check for null.
+            try
+            {
+                // This type creates the same LabSatV2 device class as the other V2 types.
+                ILabSat device = new LabSatV2(_hal);
+                device.Initialise(index);
+                return device;
+            }
+            catch (Exception exception)
+            {
+                Logger.Error(exception);
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Controls;
+using Infralution.Localization.Wpf;
+using MapsLibrary;
+using Melmevo.DataTypes;
+using Melmevo.Geodetics;
+using Melmevo.Maths;
+using Melmevo.MapsLibrary;
+using Melmevo.SatGen.Core;
+using Melmevo.SatGen.Resources;
+using Melmevo.SatGen.Ui.ViewModels;
+using Melmevo.WPF.Controls;
+using Melmevo.WPF.Utilities;
+
+namespace Melmevo.SatGen
+{
+    /// <summary>
+    /// Interaction logic for ImportScenarioRouteView.xaml
+    /// </summary>
+    public partial class ImportScenarioRouteView : UserControl
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ImportScenarioRouteView"/> class.
+        /// </summary>
+        public ImportScenarioRouteView()
+        {
+            // The constructor only loads the XAML markup. What the import route screen shows and
+            // does is declared there and in its bindings.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using MapsLibrary;
+using Melmevo.Geodetics;
+using Melmevo.Maths;
+using Melmevo.Maths.Rotations;
+using Melmevo.MapsLibrary;
+using Melmevo.SatGen.Core;
+using Melmevo.SatGen.Resources;
+using System.Windows;
+
+
+namespace Melmevo.SatGen
+{
+    /// <summary>
+    /// Interaction logic for OrbitalTrajectoryView.xaml
+    /// </summary>
+    public partial class OrbitalTrajectoryView : Window
+    {
+        public OrbitalTrajectoryView(OrbitalTrajectoryViewModel viewModel)
+        {
+            this.DataContext = viewModel;
+            // Owning the window to the main window keeps it above that window and closes it when
+            // that window closes.
+            this.Owner = Application.Current.MainWindow;
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Melmevo.VBOXTestSuite.PluginBase.Messages
+{
+    /// <summary>
+    /// Carries no data; CultureChangedForReportMessage derives from this type.
+    /// </summary>
+    public class UICultureChangedMessage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Melmevo.VBOXTestSuite.PluginBase.Messages
+{
+    /// <summary>
+    /// Indicates that the units changed
+    /// </summary>
+    public class UnitsChangedMessage
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    public partial class PluginServiceBase
+    {
+    }
+}

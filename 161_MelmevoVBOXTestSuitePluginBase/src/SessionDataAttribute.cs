@@ -1,0 +1,40 @@
+using System;
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    /// <summary>
+    /// Annotates a property as being session data.  Can be set on base class or any legacy plugin, thus requiring the whole plugin to be reloaded.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class SessionDataAttribute : Attribute
+    {
+        private bool requiresPluginReload;
+        private bool dontExportOrImport;
+
+        public SessionDataAttribute(bool RequiresPluginReloadOnChange, bool DontExportOrImport)
+        {
+            // Both flags are fixed at construction and cannot be changed afterwards.
+            requiresPluginReload = RequiresPluginReloadOnChange;
+            dontExportOrImport = DontExportOrImport;
+        }
+
+        /// <summary>
+        /// With no arguments, the property needs no plug-in reload and is included in export and
+        /// import.
+        /// </summary>
+        public SessionDataAttribute(bool RequiresPluginReloadOnChange = false) : this(RequiresPluginReloadOnChange, false)
+        {
+            
+        }
+
+        public bool RequiresPluginReload
+        {
+            get { return requiresPluginReload; }
+        }
+
+        public bool DontExportOrImport
+        {
+            get { return dontExportOrImport; }
+        }
+    }
+}
