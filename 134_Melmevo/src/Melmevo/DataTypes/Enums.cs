@@ -60,7 +60,9 @@ namespace Melmevo.DataTypes
     public enum FormatOptions
     {
         VBO,
-        Display
+        Display,
+        CSV = VBO,
+        Export = VBO
     }
 
     /// <summary>
