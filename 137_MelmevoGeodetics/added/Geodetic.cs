@@ -1,0 +1,131 @@
+using System;
+using System.Globalization;
+
+namespace Melmevo.Geodetics
+{
+    /// <summary>
+    /// A WGS84 geodetic position: latitude and longitude in radians, altitude in metres above the ellipsoid.
+    /// </summary>
+    public readonly struct Geodetic : IEquatable<Geodetic>
+    {
+        /// <summary>WGS84 semi-major axis [m].</summary>
+        public const double SemiMajorAxis = 6378137.0;
+
+        /// <summary>WGS84 flattening.</summary>
+        public const double Flattening = 1 / 298.257223563;
+
+        /// <summary>WGS84 first eccentricity squared.</summary>
+        public const double EccentricitySquared = Flattening * (2 - Flattening);
+
+        /// <summary>Mean earth radius [m] used for surface (great circle) distances.</summary>
+        public const double MeanEarthRadius = 6371008.8;
+
+        public Geodetic(double latitude, double longitude, double altitude = 0)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+            Altitude = altitude;
+        }
+
+        /// <summary>Latitude [rad].</summary>
+        public double Latitude { get; }
+
+        /// <summary>Longitude [rad].</summary>
+        public double Longitude { get; }
+
+        /// <summary>Altitude above the ellipsoid [m].</summary>
+        public double Altitude { get; }
+
+        public static Geodetic FromDegrees(double latitude, double longitude, double altitude = 0)
+            => new Geodetic(latitude * Math.PI / 180, longitude * Math.PI / 180, altitude);
+
+        /// <summary>Reads "latitude,longitude[,altitude]" in degrees (invariant culture).</summary>
+        public static Geodetic Parse(string text)
+        {
+            string[] parts = text.Split(',');
+            if (parts.Length < 2)
+            {
+                throw new FormatException($"'{text}' is not a latitude,longitude pair.");
+            }
+
+            double Read(string s) => double.Parse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
+            return FromDegrees(Read(parts[0]), Read(parts[1]), parts.Length > 2 ? Read(parts[2]) : 0);
+        }
+
+        /// <summary>
+        /// The number of decimal places an NMEA time stamp needs at the sample rate [Hz], and the time between samples.
+        /// </summary>
+        public static int GetNmeaTimestampDecimalPlaces(int sampleRate, out TimeSpan stepDuration)
+        {
+            if (sampleRate <= 0)
+            {
+                throw new ArgumentOutOfRangeException(nameof(sampleRate));
+            }
+
+            stepDuration = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / sampleRate);
+            int places = 0;
+            for (long scale = 1; places < 3 && scale % sampleRate != 0; scale *= 10)
+            {
+                places++;
+            }
+
+            return places;
+        }
+
+        public Geodetic SetAltitude(double altitude) => new Geodetic(Latitude, Longitude, altitude);
+
+        /// <summary>The earth-centred, earth-fixed position on the WGS84 ellipsoid.</summary>
+        public Ecef ToEcef()
+        {
+            double sinLat = Math.Sin(Latitude);
+            double cosLat = Math.Cos(Latitude);
+            double n = SemiMajorAxis / Math.Sqrt(1 - (EccentricitySquared * sinLat * sinLat));
+            return new Ecef(
+                (n + Altitude) * cosLat * Math.Cos(Longitude),
+                (n + Altitude) * cosLat * Math.Sin(Longitude),
+                ((n * (1 - EccentricitySquared)) + Altitude) * sinLat);
+        }
+
+        /// <summary>This position north, east and down of the reference.</summary>
+        public LocalTangentPlane ToNed(Geodetic reference) => ToEcef().ToNed(reference);
+
+        public LocalTangentPlane ToNed(ref Geodetic reference) => ToEcef().ToNed(reference);
+
+        public LocalTangentPlane ToNed(Geodetic reference, Ecef referenceEcef) => ToEcef().ToNed(reference, referenceEcef);
+
+        public LocalTangentPlane ToNed(ref Geodetic reference, ref Ecef referenceEcef) => ToEcef().ToNed(reference, referenceEcef);
+
+        /// <summary>Great circle distance [m] to the other position on a sphere of mean earth radius.</summary>
+        public double SurfaceDistance(Geodetic other) => SurfaceDistance(other, out _, out _);
+
+        public double SurfaceDistance(ref Geodetic other) => SurfaceDistance(other, out _, out _);
+
+        /// <summary>Great circle distance [m], with the initial and final bearings [rad, 0..2pi from north].</summary>
+        public double SurfaceDistance(Geodetic other, out double bearing, out double finalBearing)
+        {
+            double dLat = other.Latitude - Latitude;
+            double dLon = other.Longitude - Longitude;
+            double a = Math.Pow(Math.Sin(dLat / 2), 2) + (Math.Cos(Latitude) * Math.Cos(other.Latitude) * Math.Pow(Math.Sin(dLon / 2), 2));
+            bearing = Bearing(this, other);
+            finalBearing = (Bearing(other, this) + Math.PI) % (2 * Math.PI);
+            return 2 * MeanEarthRadius * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
+        }
+
+        private static double Bearing(Geodetic from, Geodetic to)
+        {
+            double dLon = to.Longitude - from.Longitude;
+            double y = Math.Sin(dLon) * Math.Cos(to.Latitude);
+            double x = (Math.Cos(from.Latitude) * Math.Sin(to.Latitude)) - (Math.Sin(from.Latitude) * Math.Cos(to.Latitude) * Math.Cos(dLon));
+            return (Math.Atan2(y, x) + (2 * Math.PI)) % (2 * Math.PI);
+        }
+
+        public static bool operator ==(Geodetic a, Geodetic b) => a.Equals(b);
+        public static bool operator !=(Geodetic a, Geodetic b) => !a.Equals(b);
+
+        public bool Equals(Geodetic other) => Latitude == other.Latitude && Longitude == other.Longitude && Altitude == other.Altitude;
+        public override bool Equals(object obj) => obj is Geodetic other && Equals(other);
+        public override int GetHashCode() => (Latitude, Longitude, Altitude).GetHashCode();
+
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0:0.#########},{1:0.#########},{2:0.###}", Latitude * 180 / Math.PI, Longitude * 180 / Math.PI, Altitude);
+    }
+}
