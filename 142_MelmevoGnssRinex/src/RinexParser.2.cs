@@ -10,7 +10,7 @@ namespace Melmevo.Gnss.Rinex
     using System.IO;
 
     // ReSharper disable once ClassCanBeSealed.Global
-    public class RinexParser : IRinexParser
+    public partial class RinexParser : IRinexParser
     {
         public void FileTypeAndVersionFromHeader(StreamReader reader, out double version, out FileType fileType)
         {
@@ -68,6 +68,7 @@ namespace Melmevo.Gnss.Rinex
             return output;
         }
 
+#if RINEX_V2_OWN_LOAD // Load is built from RinexParser.cs (it reads version 2 and 4 files)
         public object Load(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
@@ -80,6 +81,8 @@ namespace Melmevo.Gnss.Rinex
                 return this.Parse(stream, FileTypeFromFileName(path));
             }
         }
+
+#endif
 
         public object Parse(Stream stream, FileType fileType = FileType.Unknown, string rinexVersionTypeHeaderString = null)
         {

@@ -3,7 +3,7 @@ namespace Melmevo.Gnss.Rinex;
 /// <summary>
 /// Routes a stream to the version 2 or version 4 reader, based on the major version in the header.
 /// </summary>
-public class RinexParser
+public partial class RinexParser
 {
     private IRinexParser V2Parser { get; set; }
     private IRinexParser V4Parser { get; set; }
