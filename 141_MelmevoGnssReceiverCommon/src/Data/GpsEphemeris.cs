@@ -1,7 +1,6 @@
 using System;
 using System.Text.Json.Serialization;
 using Melmevo.Geodetics;
-using Melmevo.Gnss.Observation;
 using Melmevo.Gnss.Receiver.Common;
 
 namespace Melmevo.Gnss.Receiver.Common.Data
