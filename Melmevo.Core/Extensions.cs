@@ -1,0 +1,31 @@
+using System;
+using System.ComponentModel;
+
+namespace Melmevo.Core
+{
+    /// <summary>
+    /// Extension methods shared by the suite.
+    /// </summary>
+    public static class Extensions
+    {
+        /// <summary>
+        /// Gives the text shown to the user for an enumeration value: the text of its
+        /// <see cref="DescriptionAttribute"/> (or a derived, localised one), else the value's name.
+        /// </summary>
+        public static string LocalisedString(this Enum value, bool shortName = true)
+        {
+            if (value == null)
+            {
+                return string.Empty;
+            }
+
+            var field = value.GetType().GetField(value.ToString());
+            if (field != null && Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute)) is DescriptionAttribute description)
+            {
+                return description.Description;
+            }
+
+            return value.ToString();
+        }
+    }
+}
