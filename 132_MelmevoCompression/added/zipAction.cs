@@ -1,0 +1,12 @@
+namespace Melmevo.Compression
+{
+    /// <summary>
+    /// Zip or UnZip action.
+    /// </summary>
+    public enum zipAction
+    {
+        CompressAll,
+        CompressFilesAndSubDirectories,
+        Decopmress
+    }
+}
