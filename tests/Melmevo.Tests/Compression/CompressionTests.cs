@@ -10,7 +10,7 @@ namespace Melmevo.Tests.Compression
 {
     public class CompressionTests
     {
-        private static readonly byte[] Data = Encoding.ASCII.GetBytes(string.Concat(System.Linq.Enumerable.Repeat("$VBOX 123.45,-0.5,speed\r\n", 40)) + "\u00e9");
+        private static readonly byte[] Data = Encoding.GetEncoding("iso-8859-1").GetBytes(string.Concat(System.Linq.Enumerable.Repeat("$VBOX 123.45,-0.5,speed\r\n", 40)) + "\u00e9");
         private static readonly string Text = new string(Array.ConvertAll(Data, b => (char)b));
 
         [Fact]
