@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+
+namespace Melmevo.Utilities
+{
+    /// <summary>
+    /// The application log: one shared logger that appends time-stamped lines to a log file.
+    /// </summary>
+    public class RLLogger
+    {
+        private static readonly RLLogger Instance = new RLLogger();
+        private readonly object fileLock = new object();
+
+        private RLLogger()
+        {
+            LogFileName = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log");
+        }
+
+        /// <summary>The file the log is appended to.</summary>
+        public string LogFileName { get; set; }
+
+        public static RLLogger GetLogger() => Instance;
+
+        public void LogMessage(string message)
+        {
+            lock (this.fileLock)
+            {
+                try
+                {
+                    File.AppendAllText(LogFileName, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {message}{Environment.NewLine}");
+                }
+                catch (IOException)
+                {
+                    // The log must never stop the program: a line that cannot be written is lost.
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+            }
+        }
+
+        /// <summary>Logs the exception with its stack trace; with showMessage it is also written to the console.</summary>
+        public void LogException(Exception exception, bool showMessage = false)
+        {
+            LogMessage($"EXCEPTION: {exception}");
+            if (showMessage)
+            {
+                Console.Error.WriteLine(exception.Message);
+            }
+        }
+    }
+}
