@@ -55,7 +55,7 @@ namespace Melmevo.Almanac
         {
             // UserTemp uses the system temp folder; both other options use
             // MyDocuments\SatGen\Almanacs.
-            get => _localstorageoptions == AlmanacLocalStorageOptions.UserTemp ? Path.Combine(Path.GetTempPath(), "Almanacs") : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), @"SatGen", "Almanacs");
+            get => _localstorageoptions == AlmanacLocalStorageOptions.UserTemp ? Path.Combine(Path.GetTempPath(), "Almanacs") : Path.Combine(Environment.GetFolderPath(_localstorageoptions == AlmanacLocalStorageOptions.LocalAppDataFolder ? Environment.SpecialFolder.LocalApplicationData : Environment.SpecialFolder.MyDocuments), @"SatGen", "Almanacs");
         }
 
         private string GetYearSubFolderName(DateTime almanacDate)

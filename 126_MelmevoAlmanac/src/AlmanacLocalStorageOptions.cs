@@ -14,6 +14,10 @@ namespace Melmevo.Almanac
         /// Stores almanacs for all constellations in the same local directory.
         /// App may be using this functionality, but defaulting this behaviour so existing apps don't break.
         /// </summary>
-        LegacyDefault = 2
+        LegacyDefault = 2,
+        /// <summary>
+        /// Stores under the local application data folder, split by constellation and year.
+        /// </summary>
+        LocalAppDataFolder = 3
     }
 }

@@ -9,6 +9,10 @@ namespace Melmevo.Almanac
         /// RLAlmanacServer uses AlmanacServerDownloader; any other value uses third-party sources.
         /// </summary>
         RLAlmanacServer,
-        ThirdParty
+        ThirdParty,
+        /// <summary>
+        /// The name the console utility uses for the own almanac server.
+        /// </summary>
+        MelmevoServer = RLAlmanacServer
     }
 }

@@ -11,7 +11,7 @@ namespace Melmevo.Almanac
         {
         }
 
-        private string BaseUrl => @"https://almanac-server.example/api/almanacs";
+        private string BaseUrl => AlmanacSettings.Get("AlmanacServerUrl", @"https://almanac-server.example/api/almanacs");
 
         public override string GPSDownloadUrl(System.DateTime almanacDate)
         {

@@ -15,7 +15,7 @@ namespace Melmevo.Almanac
         {
             // US Coast Guard YUMA almanac, chosen by day of year, e.g. day 36 of 2017 gives
             // almanac=036&year=2017.
-            return String.Format(@"http://www.navcen.uscg.gov/?Do=getAlmanac&almanac={0:000}&year={1:0000}&format=yuma",
+            return String.Format(AlmanacSettings.Get("GpsAlmanacUrl", @"http://www.navcen.uscg.gov/?Do=getAlmanac&almanac={0:000}&year={1:0000}&format=yuma"),
                 almanacDate.DayOfYear, almanacDate.Year);
         }
 
@@ -29,20 +29,20 @@ namespace Melmevo.Almanac
             // E.g. ftp://ftp.glonass-iac.ru/MCC/ALMANAC/2017/gg-24_170101.agl - up to 2008
             // E.g. ftp://ftp.glonass-iac.ru/MCC/ALMANAC/2015/Legacy_150106.agl - 2008 up to and including 2013
             // E.g. ftp://ftp.glonass-iac.ru/MCC/ALMANAC/2015/MCCJ_150106.agl - Sep 2013 onwards
-            return string.Format(@"ftp://ftp.glonass-iac.ru/MCC/ALMANAC/{0:0000}/{1}", almanacDate.Year, 
+            return string.Format(AlmanacSettings.Get("GlonassAlmanacUrl", @"ftp://ftp.glonass-iac.ru/MCC/ALMANAC/{0:0000}/{1}"), almanacDate.Year, 
                 GetGlonassFileName(almanacDate));
         }
 
         public override string GalileoDownloadUrl(DateTime almanacDate)
         {
             // E.g. http://www.gsc-europa.eu/sites/default/files/sites/all/files/2016-01-31.xml
-            return @"https://www.gsc-europa.eu/sites/default/files/sites/all/files/" + GalileoFileName(almanacDate);
+            return AlmanacSettings.Get("GalileoAlmanacUrl", @"https://www.gsc-europa.eu/sites/default/files/sites/all/files/") + GalileoFileName(almanacDate);
         }
 
         public override string BeiDouDownloadUrl(System.DateTime almanacDate)
         {
             // E.g. ftp://59.252.100.32/almanac/2017/tarc0370.17alc
-            return string.Format(@"ftp://59.252.100.32/almanac/{0:0000}/tarc{1:000}0.{2:yy}alc",
+            return string.Format(AlmanacSettings.Get("BeiDouAlmanacUrl", @"ftp://59.252.100.32/almanac/{0:0000}/tarc{1:000}0.{2:yy}alc"),
                                 almanacDate.Year, almanacDate.DayOfYear, almanacDate);
         }
 
