@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace Melmevo.Core
+{
+    /// <summary>
+    /// Triple DES encryption of settings and data files. The device key is not part of this source:
+    /// until <see cref="Key"/> is set, every call fails with a <see cref="CryptographicException"/>.
+    /// </summary>
+    public class TripleDESEncryption
+    {
+        /// <summary>The 16 or 24 byte key.</summary>
+        public byte[] Key { get; set; }
+
+        /// <summary>The 8 byte initialisation vector (all zero when not set).</summary>
+        public byte[] IV { get; set; } = new byte[8];
+
+        /// <summary>
+        /// Decrypts the whole of a file into the given stream.
+        /// </summary>
+        public void Decrypt(string inFile, Stream output)
+        {
+            using (TripleDES tdes = Create())
+            using (FileStream input = File.OpenRead(inFile))
+            using (CryptoStream crypto = new CryptoStream(input, tdes.CreateDecryptor(), CryptoStreamMode.Read))
+            {
+                crypto.CopyTo(output);
+            }
+        }
+
+        /// <summary>
+        /// Encrypts the rest of a stream into a file, replacing it.
+        /// </summary>
+        public void Encrypt(Stream input, string outFile)
+        {
+            using (TripleDES tdes = Create())
+            using (FileStream output = File.Create(outFile))
+            using (CryptoStream crypto = new CryptoStream(output, tdes.CreateEncryptor(), CryptoStreamMode.Write))
+            {
+                input.CopyTo(crypto);
+            }
+        }
+
+        private TripleDES Create()
+        {
+            if (Key == null)
+            {
+                throw new CryptographicException("No Triple DES key has been set.");
+            }
+            TripleDES tdes = TripleDES.Create();
+            tdes.Key = Key;
+            tdes.IV = IV;
+            return tdes;
+        }
+    }
+}
