@@ -1,0 +1,18 @@
+namespace Melmevo.Maths
+{
+    /// <summary>
+    /// A point of data to fit a curve to, or of a fitted curve.
+    /// </summary>
+    public struct Point
+    {
+        public Point(double x, double y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double X { get; set; }
+
+        public double Y { get; set; }
+    }
+}
