@@ -56,9 +56,22 @@ namespace Microsoft.SolverFoundation.Services
                 return sign * model.Goal.Evaluate();
             };
             Vector<double> start = Vector<double>.Build.Dense(decisions.Length, i => ToFree(decisions[i].Domain, decisions[i].InitialValue ?? 0));
-            Vector<double> step = start.Map(x => Math.Max(Math.Abs(x) * 0.1, 0.1));
-            MinimizationResult result = new NelderMeadSimplex(1e-12, 100000).FindMinimum(ObjectiveFunction.Value(goal), start, step);
-            goal(result.MinimizingPoint);
+            // The simplex is started again from each result until that no longer improves the goal. Its
+            // relative stopping test is made to work on the change from the start by an offset.
+            for (int restart = 0; restart < 20; restart++)
+            {
+                double initial = goal(start);
+                double offset = 2 * Math.Max(Math.Abs(initial), 1) - initial;
+                Vector<double> step = start.Map(x => Math.Max(Math.Abs(x) * 0.1, 0.1));
+                MinimizationResult result = new NelderMeadSimplex(1e-9, 100000).FindMinimum(ObjectiveFunction.Value(u => goal(u) + offset), start, step);
+                bool improved = goal(result.MinimizingPoint) < initial - 1e-12 * Math.Max(Math.Abs(initial), 1);
+                start = result.MinimizingPoint;
+                if (!improved)
+                {
+                    break;
+                }
+            }
+            goal(start);
         }
 
         public void PropagateDecisions()
@@ -90,7 +103,8 @@ namespace Microsoft.SolverFoundation.Services
             if (low && high)
             {
                 double s = 2 * (value - domain.Min) / (domain.Max - domain.Min) - 1;
-                return Math.Asin(Math.Max(-1, Math.Min(1, s)));
+                // A start on or past a bound is moved inside the range, where the mapping still has a slope.
+                return Math.Asin(Math.Max(-0.9, Math.Min(0.9, s)));
             }
             if (low)
             {
