@@ -1,0 +1,17 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// Order of the bytes of a CAN signal in its frame.
+    /// </summary>
+    public enum ByteOrder
+    {
+        /// <summary>Least significant byte first (little endian).</summary>
+        Intel,
+
+        /// <summary>Most significant byte first (big endian).</summary>
+        Motorola,
+
+        IntelMotorola = Intel,
+        MotorolaIntel = Motorola
+    }
+}

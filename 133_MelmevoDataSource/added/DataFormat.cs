@@ -1,0 +1,37 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// How the raw bits of a CAN signal are read as a number.
+    /// </summary>
+    public enum DataFormat
+    {
+        Unsigned,
+
+        /// <summary>Two's complement signed integer.</summary>
+        Signed,
+
+        /// <summary>The whole loaded 32-bit word, read without shift or mask.</summary>
+        Unsigned2sComp,
+
+        /// <summary>IEEE 754 single precision.</summary>
+        IEEE_Float,
+
+        /// <summary>IEEE 754 double precision.</summary>
+        IEEE_Double,
+
+        /// <summary>IEEE 754 single precision with the byte order swapped.</summary>
+        FloatSwap,
+
+        BigEndian,
+
+        UnsignedInteger = Unsigned,
+        SignedInteger = Signed,
+        Signed2sComp = Signed,
+        Float = IEEE_Float,
+        IEEEFloat = IEEE_Float,
+        FloatingLittleEndian = IEEE_Float,
+        Double = IEEE_Double,
+        IEEEDouble = IEEE_Double,
+        DoubleLittleEndian = IEEE_Double
+    }
+}

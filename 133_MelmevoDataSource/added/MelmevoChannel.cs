@@ -1,0 +1,64 @@
+using System;
+
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// One named value of a sample with its units; standard VBOX channels also carry which one they are.
+    /// Two channels are the same channel when name, units and standard channel match, whatever their values.
+    /// </summary>
+    public struct MelmevoChannel : IEquatable<MelmevoChannel>
+    {
+        public MelmevoChannel(string name, double value, string units)
+        {
+            this.Name = name;
+            this.Value = value;
+            this.Units = units ?? string.Empty;
+            this.StandardChannel = VBoxChannel.None;
+            this.StandardChannel2 = VBoxChannel2.None;
+            this.GroupId = 0;
+        }
+
+        public MelmevoChannel(string name, double value, VBoxChannel standardChannel)
+            : this(name, value, string.Empty)
+        {
+            this.StandardChannel = standardChannel;
+        }
+
+        public MelmevoChannel(string name, double value, VBoxChannel2 standardChannel)
+            : this(name, value, string.Empty)
+        {
+            this.StandardChannel2 = standardChannel;
+        }
+
+        public string Name { get; set; }
+
+        public double Value { get; set; }
+
+        public string Units { get; set; }
+
+        public VBoxChannel StandardChannel { get; set; }
+
+        public VBoxChannel2 StandardChannel2 { get; set; }
+
+        /// <summary>
+        /// Gets or sets the group (e.g. the module or file block) the channel comes from.
+        /// </summary>
+        public int GroupId { get; set; }
+
+        public bool IsStandardChannel => this.StandardChannel != VBoxChannel.None || this.StandardChannel2 != VBoxChannel2.None;
+
+        public bool Equals(MelmevoChannel other) =>
+            string.Equals(this.Name, other.Name) && string.Equals(this.Units, other.Units)
+            && this.StandardChannel == other.StandardChannel && this.StandardChannel2 == other.StandardChannel2;
+
+        public override bool Equals(object obj) => obj is MelmevoChannel other && this.Equals(other);
+
+        public override int GetHashCode() => (this.Name ?? string.Empty).GetHashCode() ^ this.StandardChannel.GetHashCode() ^ this.StandardChannel2.GetHashCode();
+
+        public static bool operator ==(MelmevoChannel left, MelmevoChannel right) => left.Equals(right);
+
+        public static bool operator !=(MelmevoChannel left, MelmevoChannel right) => !left.Equals(right);
+
+        public override string ToString() => string.IsNullOrEmpty(this.Units) ? $"{this.Name}: {this.Value}" : $"{this.Name}: {this.Value} {this.Units}";
+    }
+}

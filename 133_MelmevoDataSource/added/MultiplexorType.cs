@@ -1,0 +1,18 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// Role of a signal in a multiplexed CAN frame.
+    /// </summary>
+    public enum MultiplexorType
+    {
+        None,
+
+        /// <summary>The signal whose value selects which multiplexed signals the frame holds.</summary>
+        Multiplexer,
+
+        /// <summary>A signal present only when the multiplexer has the signal's value.</summary>
+        Multiplexed,
+
+        Multiplexor = Multiplexer
+    }
+}

@@ -1,0 +1,22 @@
+using System.ComponentModel;
+
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// Units of on-board diagnostics (OBD) values.
+    /// </summary>
+    public enum ObdUnitTypes
+    {
+        [Description("bar")] Bar,
+        [Description("mbar")] mBar,
+        [Description("kPa")] kPa,
+        [Description("psi")] Psi,
+        [Description("\u00B0C")] DegreesC,
+        [Description("\u00B0F")] DegreesF,
+        [Description("g/s")] GramsPerSec,
+        [Description("km/h")] Kmh,
+        [Description("mph")] Mph,
+        [Description("%")] Percent,
+        [Description("rpm")] Rpm
+    }
+}

@@ -1,0 +1,30 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// The kind of quantity a value is, which decides its unit and number of decimal places.
+    /// </summary>
+    public enum ParameterUnitType
+    {
+        None,
+        Speed,
+        Distance,
+        Acceleration,
+        Time,
+        TimeInterval,
+        TimeAlwaysInSeconds,
+        TimeAlwaysInMinutes,
+        LapTime,
+        Temperature,
+        Mass,
+        Pressure,
+        Sound,
+        Angle,
+        Latitude,
+        Longitude,
+        Integer,
+        IntegerDataWithoutUnit,
+        Regular,
+        Unknown = None,
+        TimeSeconds = TimeAlwaysInSeconds
+    }
+}

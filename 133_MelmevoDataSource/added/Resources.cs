@@ -1,0 +1,37 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// Texts of this assembly: names and units of calculated channels, compass and GNSS solution texts.
+    /// </summary>
+    public static class Resources
+    {
+        public static string West => "W";
+        public static string East => "E";
+        public static string NoData => "No data";
+        public static string NoSolution => "No solution";
+        public static string StandAlone => "Standalone";
+        public static string CodeDiff => "Code differential";
+        public static string RTKFloat => "RTK float";
+        public static string RTKFixed => "RTK fixed";
+        public static string FixedPos => "Fixed position";
+        public static string Unknown => "Unknown";
+
+        public static string Distance => "Distance";
+        public static string ElapsedTime => "Elapsed time";
+        public static string CombinedAcceleration => "Combined acceleration";
+        public static string LateralAcceleration => "Lateral acceleration";
+        public static string LongitudinalAcceleration => "Longitudinal acceleration";
+        public static string VerticalAcceleration => "Vertical acceleration";
+        public static string DistanceUnit_Metres => "m";
+        public static string SecondsText => "s";
+        public static string AccelerationUnit_G => "g";
+        public static string MassUnit_Newton => "N";
+        public static string SplitType_None => "None";
+        public static string VBoxChannel_Heading => "Heading";
+        public static string VBoxChannel_Height => "Height";
+        public static string VBoxChannel_Latitude => "Latitude";
+        public static string VBoxChannel_Longitude => "Longitude";
+        public static string VBoxChannel_Speed => "Speed";
+        public static string VBoxChannel_UtcTime => "UTC time";
+    }
+}

@@ -1,0 +1,78 @@
+using System.ComponentModel;
+
+namespace Melmevo.DataSource
+{
+    public enum TimeUnit
+    {
+        [Description("hh:mm:ss.sss")] HoursMinutesSeconds,
+        [Description("hh:mm:ss")] HoursMinutesWholeSeconds,
+        [Description("hhmmss.sss")] HoursMinutesSecondsNoSeparator,
+        [Description("hh:mm")] HoursMinutes,
+        [Description("s")] SecondsSinceMidnight,
+        [Description("ms")] Milliseconds
+    }
+
+    public enum LatLongUnit
+    {
+        [Description("min")] Minutes,
+        [Description("\u00B0 min")] DegreesDecimalMinutes
+    }
+
+    public enum AccelerationUnit
+    {
+        [Description("g")] G,
+        [Description("m/s\u00B2")] MetresPerSecondSquared,
+        [Description("ft/s\u00B2")] FeetPerSecondSquared
+    }
+
+    public enum SpeedUnit
+    {
+        [Description("km/h")] KilometresPerHour,
+        [Description("mph")] MilesPerHour,
+        [Description("knots")] Knots,
+        [Description("m/s")] MetresPerSecond,
+        [Description("ft/s")] FeetPerSecond
+    }
+
+    public enum DistanceUnit
+    {
+        [Description("m")] Metres,
+        [Description("km")] Kilometres,
+        [Description("ft")] Feet,
+        [Description("miles")] Miles,
+        [Description("nmi")] NauticalMiles
+    }
+
+    public enum PressureUnit
+    {
+        [Description("kPa")] Kpa,
+        [Description("bar")] Bar,
+        [Description("psi")] Psi
+    }
+
+    public enum TemperatureUnit
+    {
+        [Description("\u00B0C")] Celsius,
+        [Description("\u00B0F")] Fahrenheit,
+        [Description("K")] Kelvin
+    }
+
+    public enum MassUnit
+    {
+        [Description("kg")] Kilogram,
+        [Description("lb")] Pounds,
+        [Description("t")] Tonne
+    }
+
+    public enum SoundUnit
+    {
+        [Description("dB")] Decibels,
+        [Description("dBA")] DecibelsA
+    }
+
+    public enum AngleUnit
+    {
+        [Description("\u00B0")] Degrees,
+        [Description("rad")] Radian
+    }
+}
