@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Melmevo.DataSource.CanFd.Interfaces;
+
+namespace Melmevo.DataSource.CanFd
+{
+    public class CanEnvironmentVariable : ICanEnvironmentVariable
+    {
+        public string Name { get; set; }
+
+        public string Comment { get; set; }
+
+        public IList<ICanAttribute> Attributes { get; set; }
+    }
+}

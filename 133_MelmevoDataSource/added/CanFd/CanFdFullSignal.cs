@@ -1,0 +1,74 @@
+using Melmevo.DataSource.Can;
+
+namespace Melmevo.DataSource.CanFd
+{
+    /// <summary>
+    /// A full CAN signal of a CAN FD database: frames up to 64 bytes, so bit positions and
+    /// identifiers are unsigned.
+    /// </summary>
+    public class CanFdFullSignal : CanFullSignal
+    {
+        public CanFdFullSignal()
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance from a frame and one of its signals as edited.
+        /// </summary>
+        public CanFdFullSignal(IDataFrame frame, IDataSignal signal)
+        {
+            this.Identifier = frame.Identifier;
+            this.IsExtended = frame.IsExtended;
+            this.DataLengthCode = (uint)frame.DataLengthCode;
+            this.Group = frame.Name;
+            this.Name = signal.Name;
+            this.Units = signal.Units;
+            this.StartBit = (uint)signal.StartBit;
+            this.OriginalStartBit = (uint)signal.StartBit;
+            this.Length = (uint)signal.Length;
+            this.ByteOrder = signal.ByteOrder;
+            this.DataFormat = signal.DataFormat;
+            this.Scale = signal.Scale;
+            this.Offset = signal.Offset;
+            this.Minimum = signal.Minimum;
+            this.Maximum = signal.Maximum;
+            this.MultiplexorType = signal.MultiplexorType;
+            this.Multiplexor = signal.Multiplexor;
+        }
+
+        public new uint Identifier
+        {
+            get => (uint)base.Identifier;
+            set => base.Identifier = (int)value;
+        }
+
+        public new uint StartBit
+        {
+            get => (uint)base.StartBit;
+            set => base.StartBit = (int)value;
+        }
+
+        public new uint Length
+        {
+            get => (uint)base.Length;
+            set => base.Length = (int)value;
+        }
+
+        public new uint DataLengthCode
+        {
+            get => (uint)base.DataLengthCode;
+            set => base.DataLengthCode = (int)value;
+        }
+
+        public new uint Multiplexor
+        {
+            get => (uint)base.Multiplexor;
+            set => base.Multiplexor = (int)value;
+        }
+
+        /// <summary>Gets or sets the start bit as the DBC file gives it (the MSB for Motorola signals).</summary>
+        public uint OriginalStartBit { get; set; }
+
+        public IdFormatType IdFormat { get; set; }
+    }
+}
