@@ -12,7 +12,7 @@ namespace Melmevo.DataTypes
         private readonly string name;
         private readonly int timeout;
 
-        public SyncLock(string name, int timeout)
+        public SyncLock(string name, int timeout = Timeout.Infinite)
         {
             this.name = name;
             this.timeout = timeout;
@@ -22,33 +22,14 @@ namespace Melmevo.DataTypes
         /// Waits up to the timeout (milliseconds, -1 for ever) for the lock.
         /// </summary>
         /// <exception cref="TimeoutException">The lock was not free within the timeout.</exception>
-        public IDisposable Lock()
+        public LockToken Lock()
         {
             if (!Monitor.TryEnter(gate, timeout))
             {
                 throw new TimeoutException($"Could not take the lock '{name}' within {timeout} ms");
             }
 
-            return new Token(gate);
-        }
-
-        private sealed class Token : IDisposable
-        {
-            private object heldGate;
-
-            public Token(object gate)
-            {
-                heldGate = gate;
-            }
-
-            public void Dispose()
-            {
-                var gate = Interlocked.Exchange(ref heldGate, null);
-                if (gate != null)
-                {
-                    Monitor.Exit(gate);
-                }
-            }
+            return new LockToken(gate);
         }
     }
 }
