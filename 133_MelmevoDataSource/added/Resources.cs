@@ -7,6 +7,8 @@ namespace Melmevo.DataSource
     {
         public static string West => "W";
         public static string East => "E";
+        public static string North => "N";
+        public static string South => "S";
         public static string NoData => "No data";
         public static string NoSolution => "No solution";
         public static string StandAlone => "Standalone";

@@ -1,0 +1,20 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// A channel that comes from a CAN bus: its name and units.
+    /// </summary>
+    public class CanChannel
+    {
+        public CanChannel(string name, string units)
+        {
+            this.Name = name;
+            this.Units = units;
+        }
+
+        public string Name { get; set; }
+
+        public string Units { get; set; }
+
+        public override string ToString() => this.Name;
+    }
+}

@@ -1,0 +1,16 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// The role of a gate (split line) on a track.
+    /// </summary>
+    public enum SplitType
+    {
+        None,
+        StartFinish,
+        Start,
+        Finish,
+        Split,
+        Gate,
+        Intermediate
+    }
+}
