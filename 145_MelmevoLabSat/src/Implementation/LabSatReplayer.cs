@@ -191,10 +191,10 @@ namespace Melmevo.LabSat.Implementation
                         // The watchdog is reset before each attempt so that a slow ReInit is not
                         // seen as a stall. The loop ends only on success or when the action is
                         // stopped.
-                        this.ResetWatchdog(ActionBase.ReconnectTimeout);
+                        this.ResetWatchdog(this.ReconnectTimeout);
                         while (this.ContinueAction && !this.LabSat.ReInit())
                         {
-                            this.ResetWatchdog(ActionBase.ReconnectTimeout);
+                            this.ResetWatchdog(this.ReconnectTimeout);
                             Thread.Sleep(ActionBase.ReconnectSleepTimeout);
                         }
 
