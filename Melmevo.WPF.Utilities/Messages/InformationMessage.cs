@@ -1,0 +1,23 @@
+namespace Melmevo.WPF.Utilities
+{
+    /// <summary>
+    /// Asks a view (through the messenger) to show a passing information panel. Null Text or
+    /// Title leave the view's defaults.
+    /// </summary>
+    public class InformationMessage
+    {
+        public InformationMessage()
+        {
+        }
+
+        public InformationMessage(string text, string title)
+        {
+            Text = text;
+            Title = title;
+        }
+
+        public string Text { get; set; }
+
+        public string Title { get; set; }
+    }
+}

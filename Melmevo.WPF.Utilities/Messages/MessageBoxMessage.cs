@@ -1,0 +1,35 @@
+using System;
+using System.Windows;
+
+namespace Melmevo.WPF.Utilities
+{
+    /// <summary>
+    /// Asks a view (through the messenger) to show a message box; Callback receives the button
+    /// the user chose. Null properties leave the view's defaults.
+    /// </summary>
+    public class MessageBoxMessage
+    {
+        public MessageBoxMessage(Action<MessageBoxResult> callback)
+        {
+            Callback = callback;
+        }
+
+        public Action<MessageBoxResult> Callback { get; }
+
+        public string Text { get; set; }
+
+        public string Title { get; set; }
+
+        public MessageBoxButton? Buttons { get; set; }
+
+        public MessageBoxImage? Image { get; set; }
+
+        public object OKButtonContent { get; set; }
+
+        public object CancelButtonContent { get; set; }
+
+        public object YesButtonContent { get; set; }
+
+        public object NoButtonContent { get; set; }
+    }
+}
