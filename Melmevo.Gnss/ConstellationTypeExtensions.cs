@@ -5,20 +5,20 @@ namespace Melmevo.Gnss
     /// </summary>
     public static class ConstellationTypeExtensions
     {
-        /// <summary>Three-letter name, e.g. GLO; used in folder names and almanac files.</summary>
+        /// <summary>Short lower-case name, e.g. glo; used in almanac folder names and almanac files.</summary>
         public static string ToShortName(this ConstellationType constellationType)
         {
             switch (constellationType)
             {
-                case ConstellationType.GPS: return "GPS";
-                case ConstellationType.Glonass: return "GLO";
-                case ConstellationType.BeiDou: return "BDS";
-                case ConstellationType.Galileo: return "GAL";
-                case ConstellationType.NavIC: return "NAV";
-                case ConstellationType.SBAS: return "SBS";
-                case ConstellationType.QZSS: return "QZS";
-                case ConstellationType.GpsBds: return "GPB";
-                default: return "UNK";
+                case ConstellationType.GPS: return "gps";
+                case ConstellationType.Glonass: return "glo";
+                case ConstellationType.BeiDou: return "bds";
+                case ConstellationType.Galileo: return "gal";
+                case ConstellationType.NavIC: return "nav";
+                case ConstellationType.SBAS: return "sbas";
+                case ConstellationType.QZSS: return "qzss";
+                case ConstellationType.GpsBds: return "gpsbds";
+                default: return "unknown";
             }
         }
 

@@ -11,7 +11,7 @@ public class AlmanacServerDownloader : AlmanacDownloader
     /// <summary>
     /// Base address of the almanac server.
     /// </summary>
-    protected virtual string BaseUrl => "https://almanac-server.example/api/almanacs";
+    protected virtual string BaseUrl => AlmanacSettings.Get("AlmanacServerUrl", "https://almanac-server.example/api/almanacs");
 
     #region Constructor
 

@@ -21,22 +21,22 @@ namespace Melmevo.Almanacs
         {
             // Year folder and three-digit day of year, e.g. 5 Feb 2024 gives
             // ".../2024/Yuma/036.alm".
-            return $"https://www.navcen.uscg.gov/sites/default/files/gps/almanac/{almanacDate.Year:0000}/Yuma/{almanacDate.DayOfYear:000}.alm";
+            return $"{AlmanacSettings.Get("GpsAlmanacUrl", "https://www.navcen.uscg.gov/sites/default/files/gps/almanac")}/{almanacDate.Year:0000}/Yuma/{almanacDate.DayOfYear:000}.alm";
         }
         public override string GlonassDownloadUrl(DateTime almanacDate)
         {
-            return $"ftp://ftp.glonass-iac.ru/MCC/ALMANAC/{almanacDate.Year:0000}/{GetGlonassFileName(almanacDate)}";
+            return $"{AlmanacSettings.Get("GlonassAlmanacUrl", "ftp://ftp.glonass-iac.ru/MCC/ALMANAC")}/{almanacDate.Year:0000}/{GetGlonassFileName(almanacDate)}";
         }
         public override string GalileoDownloadUrl(DateTime almanacDate)
         {
-            return $"https://www.gsc-europa.eu/sites/default/files/sites/all/files/{GalileoFileName(almanacDate)}";
+            return $"{AlmanacSettings.Get("GalileoAlmanacUrl", "https://www.gsc-europa.eu/sites/default/files/sites/all/files")}/{GalileoFileName(almanacDate)}";
         }
         public override List<string> BeiDouDownloadUrls(DateTime almanacDate)
         {
             List<string> urls = new List<string>()
             {
-               $"ftp://ftp2.csno-tarc.cn/almanac/{almanacDate.Year:0000}/tarc{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc",
-               $"ftp://ftp2.csno-tarc.cn/almanac/{almanacDate.Year:0000}/conv{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc"
+               $"{AlmanacSettings.Get("BeiDouAlmanacUrl", "ftp://ftp2.csno-tarc.cn/almanac")}/{almanacDate.Year:0000}/tarc{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc",
+               $"{AlmanacSettings.Get("BeiDouAlmanacUrl", "ftp://ftp2.csno-tarc.cn/almanac")}/{almanacDate.Year:0000}/conv{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc"
             };
             return urls;
         }

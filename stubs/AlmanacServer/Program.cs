@@ -94,7 +94,7 @@ namespace AlmanacServer
         }
 
         /// <summary>
-        /// The almanac date: date=yyyy-MM-dd, or year and day of year (almanac=DDD&amp;year=YYYY), or from the file name:
+        /// The almanac date: date=yyyy-MM-dd, or year and day of year (almanac=DDD&amp;year=YYYY or .../YYYY/Yuma/DDD.alm), or from the file name:
         /// yyyy-MM-dd.xml, xxx_YYMMDD.agl or tarcDDD0.YYalc.
         /// </summary>
         private static DateTime? DateOf(Uri url)
@@ -104,6 +104,8 @@ namespace AlmanacServer
             if (m.Success) return DateTime.ParseExact(m.Groups[1].Value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
             m = Regex.Match(query, @"almanac=(\d{1,3}).*year=(\d{4})");
             if (m.Success) return new DateTime(int.Parse(m.Groups[2].Value), 1, 1).AddDays(int.Parse(m.Groups[1].Value) - 1);
+            m = Regex.Match(url.AbsolutePath, @"/(\d{4})/Yuma/(\d{3})\.alm$", RegexOptions.IgnoreCase);
+            if (m.Success) return new DateTime(int.Parse(m.Groups[1].Value), 1, 1).AddDays(int.Parse(m.Groups[2].Value) - 1);
             string file = Path.GetFileName(url.AbsolutePath);
             m = Regex.Match(file, @"^(\d{4}-\d{2}-\d{2})\.xml$");
             if (m.Success) return DateTime.ParseExact(m.Groups[1].Value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
