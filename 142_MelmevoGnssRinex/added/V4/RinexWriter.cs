@@ -47,7 +47,7 @@ public static class RinexWriter
         return true;
     }
 
-    private static void Header(StreamWriter writer, string content, string label) => writer.WriteLine($"{content,-60}{label}");
+    private static void Header(StreamWriter writer, string content, string label) => writer.WriteLine($"{content,-60}{label,-20}");
 
     private static string Fit(string text, int width) => (text ?? string.Empty).Length > width ? text.Substring(0, width) : (text ?? string.Empty).PadRight(width);
 
