@@ -30,6 +30,12 @@ namespace Melmevo.Gnss.Receiver.Common.ServerMessages
         ///<summary>
         ///Sent if cache has all available data, also used to check connection is open.
         ///</summary>
-        ServerCacheInfo
+        ServerCacheInfo,
+
+        // The names the message clients use for the same values.
+        SubFrame = GpsSubframe,
+        Ion = GpsIonosphericData,
+        Ephemeris = GpsEphemeris,
+        Utc = UtcData
 	}
 }
