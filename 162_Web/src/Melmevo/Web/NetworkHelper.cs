@@ -33,7 +33,7 @@ namespace Melmevo.Web
 
             try
             {
-                using (httpClient = new HttpClient())
+                using (httpClient = proxy == null ? new HttpClient() : new HttpClient(new HttpClientHandler { Proxy = proxy }))
                 {
                     httpResponseMessage = await httpClient.GetAsync(uriString);
                     result = httpResponseMessage.IsSuccessStatusCode;
