@@ -1,11 +1,51 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
 using Microsoft.Win32;
 
 namespace Melmevo.Core.Win
 {
     public static class Helper
     {
+        /// <summary>
+        /// The application's UI dispatcher, or the current thread's one outside an application.
+        /// </summary>
+        public static Dispatcher ApplicationCurrentDispatcher
+        {
+            get { return Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher; }
+        }
+
+        /// <summary>Whether a touch screen is attached.</summary>
+        public static bool IsTouchDevice
+        {
+            get { return Tablet.TabletDevices.Cast<TabletDevice>().Any(device => device.Type == TabletDeviceType.Touch); }
+        }
+
+        /// <summary>
+        /// Runs <paramref name="action"/> on the thread that owns <paramref name="owner"/>, waiting
+        /// for it; directly when already on that thread. Nothing runs once that dispatcher is
+        /// shutting down.
+        /// </summary>
+        public static void TryInvokeOnOwningDispatcher(DispatcherObject owner, Action action)
+        {
+            Dispatcher dispatcher = owner?.Dispatcher;
+            if (dispatcher == null || dispatcher.HasShutdownStarted)
+            {
+                return;
+            }
+            if (dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                dispatcher.Invoke(action);
+            }
+        }
+
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 
         /// <summary>

@@ -1,10 +1,98 @@
 // Stand-in for GMap.NET.WindowsPresentation (not served): the map control. It downloads and draws
-// no tiles.
+// no tiles, but keeps the view (centre, zoom, size) and converts between control pixels and
+// latitude/longitude with the provider's Mercator projection, so overlays drawn on it line up.
+using System;
+using System.Windows;
 using System.Windows.Controls;
+using GMap.NET.MapProviders;
+using GMap.NET.Projections;
 
 namespace GMap.NET.WindowsPresentation
 {
+    public enum ScaleModes
+    {
+        Integer,
+        ScaleUp,
+        ScaleDown,
+        Dynamic,
+    }
+
     public class GMapControl : ItemsControl
     {
+        private double zoom;
+
+        public GMapProvider MapProvider { get; set; } = GoogleMapProvider.Instance;
+
+        /// <summary>The latitude/longitude at the centre of the control.</summary>
+        public PointLatLng Position { get; set; }
+
+        public PointLatLng CenterPosition => Position;
+
+        public int MinZoom { get; set; }
+
+        public int MaxZoom { get; set; } = 24;
+
+        public double Zoom
+        {
+            get => zoom;
+            set => zoom = Math.Max(MinZoom, Math.Min(MaxZoom, value));
+        }
+
+        public ScaleModes ScaleMode { get; set; }
+
+        public bool ShowCenter { get; set; } = true;
+
+        private MercatorProjection Projection => (MapProvider ?? GoogleMapProvider.Instance).Projection;
+
+        private void CentrePixel(out double x, out double y)
+        {
+            Projection.FromLatLngToPixel(Position.Lat, Position.Lng, Zoom, out x, out y);
+        }
+
+        /// <summary>The control pixel of a latitude/longitude.</summary>
+        public GPoint FromLatLngToLocal(PointLatLng point)
+        {
+            CentrePixel(out double cx, out double cy);
+            Projection.FromLatLngToPixel(point.Lat, point.Lng, Zoom, out double x, out double y);
+            return new GPoint((long)Math.Round(x - cx + ActualWidth / 2), (long)Math.Round(y - cy + ActualHeight / 2));
+        }
+
+        /// <summary>The latitude/longitude under a control pixel.</summary>
+        public PointLatLng FromLocalToLatLng(int x, int y)
+        {
+            CentrePixel(out double cx, out double cy);
+            return Projection.FromPixelToLatLng(cx + x - ActualWidth / 2, cy + y - ActualHeight / 2, Zoom);
+        }
+
+        /// <summary>Moves the map content by a number of pixels (the centre moves the other way).</summary>
+        public void Offset(int x, int y)
+        {
+            CentrePixel(out double cx, out double cy);
+            Position = Projection.FromPixelToLatLng(cx - x, cy - y, Zoom);
+        }
+
+        /// <summary>
+        /// Sets the largest whole zoom level at which the area fits in the control; false when the
+        /// control has no size yet.
+        /// </summary>
+        public bool SetZoomToFitRect(RectLatLng rect)
+        {
+            if (ActualWidth <= 0 || ActualHeight <= 0)
+            {
+                return false;
+            }
+            for (int level = MaxZoom; level >= MinZoom; level--)
+            {
+                Projection.FromLatLngToPixel(rect.Top, rect.Left, level, out double left, out double top);
+                Projection.FromLatLngToPixel(rect.Bottom, rect.Right, level, out double right, out double bottom);
+                if (right - left <= ActualWidth && bottom - top <= ActualHeight)
+                {
+                    Zoom = level;
+                    return true;
+                }
+            }
+            Zoom = MinZoom;
+            return true;
+        }
     }
 }
