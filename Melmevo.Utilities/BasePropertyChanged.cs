@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 namespace Melmevo.Utilities
@@ -24,6 +26,14 @@ namespace Melmevo.Utilities
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             this.RaisePropertyChanged(propertyName);
+        }
+
+        /// <summary>
+        /// Raises <see cref="PropertyChanged"/> for the property the expression reads (() => Name).
+        /// </summary>
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        {
+            this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name);
         }
     }
 }

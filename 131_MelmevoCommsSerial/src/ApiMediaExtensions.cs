@@ -1,5 +1,5 @@
-using ComPort.ApiProtocol;
-using ComPort.ApiProtocol.MediaApi;
+using Melmevo.Comms.Serial.ComPort.ApiProtocol;
+using Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi;
 using System;
 using System.Collections.Generic;
 using System.Linq;

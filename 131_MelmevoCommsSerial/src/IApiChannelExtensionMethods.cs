@@ -1,4 +1,4 @@
-using ComPort.ApiProtocol;
+using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 
 namespace Melmevo.Comms.Serial
 {

@@ -1,0 +1,21 @@
+using System;
+
+namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
+{
+    /// <summary>
+    /// Status byte of a channel in the API protocol: where the channel goes (log, CAN, serial ports
+    /// 2-4), whether it comes from external CAN, and whether it is not in use.
+    /// </summary>
+    [Flags]
+    public enum ChannelStatusBits : byte
+    {
+        None = 0,
+        LogRequired = 1,
+        SendCanRequired = 2,
+        SendComPort2Required = 4,
+        SendComPort3Required = 8,
+        SendComPort4Required = 16,
+        ValueIsSentOverCAN2 = 64,
+        NotInUse = 128,
+    }
+}
