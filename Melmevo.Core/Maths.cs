@@ -1,3 +1,5 @@
+using System;
+
 namespace Melmevo.Core
 {
     /// <summary>
@@ -5,6 +7,18 @@ namespace Melmevo.Core
     /// </summary>
     public static class Maths
     {
+        /// <summary>
+        /// Compares two values, taking them as equal when they differ by no more than the tolerance.
+        /// </summary>
+        public static ValueIs Compare(double value, double compareTo, double tolerance = 1e-11)
+        {
+            if (Math.Abs(value - compareTo) <= tolerance)
+            {
+                return ValueIs.Equal;
+            }
+            return value < compareTo ? ValueIs.Less : ValueIs.Greater;
+        }
+
         /// <summary>
         /// The value with its bytes in reverse order (0x1234 gives 0x3412).
         /// </summary>

@@ -1,0 +1,20 @@
+namespace Melmevo.Core
+{
+    /// <summary>
+    /// Result of <see cref="Maths.Compare"/>: the first value against the second. Callers name the
+    /// same three results in several ways.
+    /// </summary>
+    public enum ValueIs
+    {
+        Less = -1,
+        Equal = 0,
+        Greater = 1,
+        LessThan = Less,
+        GreaterThan = Greater,
+        EqualTo = Equal,
+        Equals = Equal,
+        EQUAL = Equal,
+        Same = Equal,
+        Nominal = Equal
+    }
+}
