@@ -1,0 +1,32 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// A position on the WGS84 ellipsoid (latitude and longitude in radians, altitude in metres), the
+    /// older form of <see cref="Melmevo.Geodetics.Geodetic"/>, to which it converts.
+    /// </summary>
+    public class Geodetic
+    {
+        public Geodetic(double latitude, double longitude, double altitude)
+        {
+            this.Latitude = latitude;
+            this.Longitude = longitude;
+            this.Altitude = altitude;
+        }
+
+        public double Latitude { get; }
+
+        public double Longitude { get; }
+
+        public double Altitude { get; }
+
+        public static Geodetic FromDegrees(double latitude, double longitude, double altitude) => (Geodetic)Geodetics.Geodetic.FromDegrees(latitude, longitude, altitude);
+
+        public Geodetics.Ecef ToEcef() => ((Geodetics.Geodetic)this).ToEcef();
+
+        public static explicit operator Geodetics.Geodetic(Geodetic value) => new Geodetics.Geodetic(value.Latitude, value.Longitude, value.Altitude);
+
+        public static explicit operator Geodetic(Geodetics.Geodetic value) => new Geodetic(value.Latitude, value.Longitude, value.Altitude);
+
+        public override string ToString() => ((Geodetics.Geodetic)this).ToString();
+    }
+}

@@ -1,0 +1,26 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// A point north, east and down in metres from a reference position, the older form of
+    /// <see cref="Melmevo.Geodetics.LocalTangentPlane"/>, to which it converts.
+    /// </summary>
+    public struct LocalTangentPlane
+    {
+        public LocalTangentPlane(double north, double east, double down)
+        {
+            this.North = north;
+            this.East = east;
+            this.Down = down;
+        }
+
+        public double North { get; }
+
+        public double East { get; }
+
+        public double Down { get; }
+
+        public static explicit operator Geodetics.LocalTangentPlane(LocalTangentPlane value) => new Geodetics.LocalTangentPlane(value.North, value.East, value.Down);
+
+        public static explicit operator LocalTangentPlane(Geodetics.LocalTangentPlane value) => new LocalTangentPlane(value.North, value.East, value.Down);
+    }
+}
