@@ -71,6 +71,13 @@ namespace Melmevo.DataSource
         AviSyncTimeSeconds = VideoSyncTime,
         AviFileIndex = VideoFileName,
         WavFile = WavFileIndex,
-        WAVFile = WavFileIndex
+        WAVFile = WavFileIndex,
+        Velocity = Speed,
+        GPSSpeed = Speed,
+        SpeedOverGround = Speed,
+        GpsAltitude = Height,
+        LongitudinalAcceleration = LongAccelerationG,
+        LateralAcceleration = LatAccelerationG,
+        TriggerEventTime = TriggerTimeSec
     }
 }

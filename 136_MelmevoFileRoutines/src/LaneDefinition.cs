@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using VBoxConfigurationFiles;
+using static Melmevo.FileRoutines.VBoxConfigurationFiles;
 using DSG = Melmevo.DataSource.Geodetic;
 using DSLTP = Melmevo.DataSource.LocalTangentPlane;
 

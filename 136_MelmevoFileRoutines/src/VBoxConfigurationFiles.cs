@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using Melmevo.Geodetics;
-using Melmevo.FileRoutines.Events;
+using static Melmevo.FileRoutines.Events;
 
 namespace Melmevo.FileRoutines
 {

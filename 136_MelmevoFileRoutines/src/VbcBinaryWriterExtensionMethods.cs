@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using VBoxConfigurationFiles;
+using static Melmevo.FileRoutines.VBoxConfigurationFiles;
 using static Melmevo.FileRoutines.LaneDefinition;
 
 namespace Melmevo.FileRoutines
