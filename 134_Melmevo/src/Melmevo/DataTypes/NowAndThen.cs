@@ -1,4 +1,4 @@
-namespace Melmevo.DataTypes
+namespace Melmevo.Core
 {
   /// <summary>
   /// Holds a current value and the one before it, so a caller can work out a change, for example
