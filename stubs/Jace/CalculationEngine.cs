@@ -47,11 +47,6 @@ namespace Jace
             return new Parser(this, formula).Parse();
         }
 
-        public double Calculate(string formula, IDictionary<string, double> variables = null)
-        {
-            return Build(formula)(variables == null ? null : new Dictionary<string, double>(variables));
-        }
-
         private void AddBuiltIn(string name, int parameters, Func<double[], double> function)
         {
             functions[name] = new FunctionInfo(name, parameters, false, function);
