@@ -27,6 +27,11 @@ namespace Melmevo.Geodetics
             Altitude = altitude;
         }
 
+        public Geodetic(Geodetic other)
+            : this(other.Latitude, other.Longitude, other.Altitude)
+        {
+        }
+
         /// <summary>Latitude [rad].</summary>
         public double Latitude { get; }
 
@@ -39,17 +44,37 @@ namespace Melmevo.Geodetics
         public static Geodetic FromDegrees(double latitude, double longitude, double altitude = 0)
             => new Geodetic(latitude * Math.PI / 180, longitude * Math.PI / 180, altitude);
 
-        /// <summary>Reads "latitude,longitude[,altitude]" in degrees (invariant culture).</summary>
-        public static Geodetic Parse(string text)
+        /// <summary>Reads "latitude,longitude[,altitude]" in degrees (invariant culture); null when the text is not that.</summary>
+        public static Geodetic? Parse(string text)
         {
-            string[] parts = text.Split(',');
-            if (parts.Length < 2)
+            string[] parts = text?.Split(',') ?? new string[0];
+            double[] values = new double[3];
+            if (parts.Length < 2 || parts.Length > 3)
             {
-                throw new FormatException($"'{text}' is not a latitude,longitude pair.");
+                return null;
             }
 
-            double Read(string s) => double.Parse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
-            return FromDegrees(Read(parts[0]), Read(parts[1]), parts.Length > 2 ? Read(parts[2]) : 0);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (!double.TryParse(parts[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]))
+                {
+                    return null;
+                }
+            }
+
+            if (Math.Abs(values[0]) > 90 || Math.Abs(values[1]) > 180)
+            {
+                return null;
+            }
+
+            return FromDegrees(values[0], values[1], values[2]);
+        }
+
+        /// <summary>"latitude, longitude" in degrees with the given number of decimals (invariant culture), as Parse reads it.</summary>
+        public string ToCoordinateString(int decimals)
+        {
+            string format = "F" + decimals;
+            return Latitude.ToDegrees().ToString(format, CultureInfo.InvariantCulture) + ", " + Longitude.ToDegrees().ToString(format, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
