@@ -33,6 +33,11 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// Azure route information.
 		/// </summary>
-		Azure
+		Azure,
+
+		/// <summary>
+		/// No route provider: routes come from the map itself.
+		/// </summary>
+		None
 	}
 }

@@ -22,12 +22,12 @@ namespace Melmevo.MapsLibrary.Model
 		/// Constructor used to create a route update.
 		/// </summary>
 		/// <param name="oldRoutes">The routes that are going to be removed.</param>
-		/// <param name="newRoutes">The routes that are going to be added.</param>
-		public RouteUpdatedEventArgs(IEnumerable<Route> oldRoutes = null, IEnumerable<Route> newRoutes = null)
+		/// <param name="routesAdded">The routes that are going to be added.</param>
+		public RouteUpdatedEventArgs(IEnumerable<Route> oldRoutes = null, IEnumerable<Route> routesAdded = null)
 		{
 			// Null inputs become empty lists so handlers can enumerate without null checks.
 			OldRoutes = oldRoutes ?? new List<Route>();
-			NewRoutes = newRoutes ?? new List<Route>();
+			NewRoutes = routesAdded ?? new List<Route>();
 		}
 	}
 }

@@ -33,6 +33,11 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// Azure search
 		/// </summary>
-		Azure
+		Azure,
+
+		/// <summary>
+		/// No search provider chosen.
+		/// </summary>
+		None
 	}
 }

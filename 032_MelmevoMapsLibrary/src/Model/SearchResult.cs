@@ -28,7 +28,7 @@ namespace Melmevo.MapsLibrary.Model
 		/// <param name="id">The ID for the search result.</param>
 		/// <param name="name">The name of the search result.</param>
 		/// <param name="location">The location of the search results.</param>
-		internal SearchResult(string id, string name, Geodetic? location)
+		internal SearchResult(string id, string name, Geodetic? location = null)
 		{
 			Id = id;
 			Name = name;

@@ -13,6 +13,26 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// Positioning and routing selected information.
 		/// </summary>
-		Routing
+		Routing,
+
+		/// <summary>
+		/// Markers only, each with the marker ID 0.
+		/// </summary>
+		Marker,
+
+		/// <summary>
+		/// A defined lap: a single marker.
+		/// </summary>
+		DefinedLap,
+
+		/// <summary>
+		/// Real time trail drawn as steps.
+		/// </summary>
+		Stepped,
+
+		/// <summary>
+		/// Real time trail drawn as segments.
+		/// </summary>
+		Segments
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Melmevo.Web.ProxyHelper;
+using static Melmevo.Web.ProxyHelper;
 
 namespace Melmevo.MapsLibrary.Service
 {

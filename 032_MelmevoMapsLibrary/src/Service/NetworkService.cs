@@ -26,7 +26,7 @@ namespace Melmevo.MapsLibrary.Service
 
         public event EventHandler<bool> NetworkChanged;
 
-        public HttpClient GetHttpClient(params (string name, string value)[] headers)
+        public HttpClient GetHttpClient(params (string header, string header_value)[] headers)
         {
             // Each call builds a new client and handler using the cached proxy, so the caller owns
             // the client and must dispose it.
