@@ -40,35 +40,43 @@ namespace Melmevo.Geodetics
         public double DistanceFrom(ref Ecef other) => (Position - other.Position).Magnitude();
 
         /// <summary>The WGS84 geodetic position (iterated to sub-millimetre).</summary>
-        public Geodetic ToGeodetic()
+        public Geodetic ToGeodetic() => ToGeodetic(Datum.WGS84, null);
+
+        /// <summary>The WGS84 geodetic position, the altitude referring to the gravitational model.</summary>
+        public Geodetic ToGeodetic(GravitationalModel gravitationalModel) => ToGeodetic(Datum.WGS84, Geoid.FromGravitationalModel(gravitationalModel));
+
+        /// <summary>The geodetic position on the datum's ellipsoid (WGS84 when null), the altitude above the geoid (or the ellipsoid when null).</summary>
+        public Geodetic ToGeodetic(Datum? datum, Geoid geoid = null)
         {
-            const double a = Geodetic.SemiMajorAxis;
-            const double e2 = Geodetic.EccentricitySquared;
+            var (a, f) = (datum ?? Datum.WGS84).Ellipsoid();
+            double e2 = f * (2 - f);
             double p = Math.Sqrt((X * X) + (Y * Y));
             double longitude = Math.Atan2(Y, X);
+            double latitude, altitude = 0;
             if (p < 1e-9)
             {
-                double b = a * (1 - Geodetic.Flattening);
-                return new Geodetic(Z >= 0 ? Math.PI / 2 : -Math.PI / 2, longitude, Math.Abs(Z) - b);
+                latitude = Z >= 0 ? Math.PI / 2 : -Math.PI / 2;
+                altitude = Math.Abs(Z) - (a * (1 - f));
             }
-
-            double latitude = Math.Atan2(Z, p * (1 - e2));
-            double altitude = 0;
-            for (int i = 0; i < 10; i++)
+            else
             {
-                double sinLat = Math.Sin(latitude);
-                double n = a / Math.Sqrt(1 - (e2 * sinLat * sinLat));
-                altitude = (p / Math.Cos(latitude)) - n;
-                double next = Math.Atan2(Z, p * (1 - (e2 * n / (n + altitude))));
-                bool done = Math.Abs(next - latitude) < 1e-13;
-                latitude = next;
-                if (done)
+                latitude = Math.Atan2(Z, p * (1 - e2));
+                for (int i = 0; i < 10; i++)
                 {
-                    break;
+                    double sinLat = Math.Sin(latitude);
+                    double n = a / Math.Sqrt(1 - (e2 * sinLat * sinLat));
+                    altitude = (p / Math.Cos(latitude)) - n;
+                    double next = Math.Atan2(Z, p * (1 - (e2 * n / (n + altitude))));
+                    bool done = Math.Abs(next - latitude) < 1e-13;
+                    latitude = next;
+                    if (done)
+                    {
+                        break;
+                    }
                 }
             }
 
-            return new Geodetic(latitude, longitude, altitude);
+            return new Geodetic(latitude, longitude, altitude - (geoid?.Undulation(latitude, longitude) ?? 0));
         }
 
         /// <summary>This position north, east and down of the reference.</summary>

@@ -75,16 +75,29 @@ namespace Melmevo.Geodetics
         public Geodetic SetAltitude(double altitude) => new Geodetic(Latitude, Longitude, altitude);
 
         /// <summary>The earth-centred, earth-fixed position on the WGS84 ellipsoid.</summary>
-        public Ecef ToEcef()
+        public Ecef ToEcef() => ToEcef(Datum.WGS84, null);
+
+        /// <summary>The ECEF position on the datum's ellipsoid (WGS84 when null), the altitude being above the geoid (or the ellipsoid when null).</summary>
+        public Ecef ToEcef(Datum? datum, Geoid geoid = null)
         {
+            var (a, f) = (datum ?? Datum.WGS84).Ellipsoid();
+            double e2 = f * (2 - f);
+            double height = Altitude + (geoid?.Undulation(Latitude, Longitude) ?? 0);
             double sinLat = Math.Sin(Latitude);
             double cosLat = Math.Cos(Latitude);
-            double n = SemiMajorAxis / Math.Sqrt(1 - (EccentricitySquared * sinLat * sinLat));
+            double n = a / Math.Sqrt(1 - (e2 * sinLat * sinLat));
             return new Ecef(
-                (n + Altitude) * cosLat * Math.Cos(Longitude),
-                (n + Altitude) * cosLat * Math.Sin(Longitude),
-                ((n * (1 - EccentricitySquared)) + Altitude) * sinLat);
+                (n + height) * cosLat * Math.Cos(Longitude),
+                (n + height) * cosLat * Math.Sin(Longitude),
+                ((n * (1 - e2)) + height) * sinLat);
         }
+
+        /// <summary>The WGS84 ECEF position, the altitude referring to the gravitational model.</summary>
+        public Ecef ToEcef(GravitationalModel gravitationalModel) => ToEcef(Datum.WGS84, Geoid.FromGravitationalModel(gravitationalModel));
+
+        /// <summary>North, east and down of the reference, altitudes above the geoid; the reference's ECEF position is worked out when not given.</summary>
+        public LocalTangentPlane ToNed(ref Geodetic reference, Ecef? referenceEcef, Geoid geoid)
+            => ToEcef(Datum.WGS84, geoid).ToNed(reference, referenceEcef ?? reference.ToEcef(Datum.WGS84, geoid));
 
         /// <summary>This position north, east and down of the reference.</summary>
         public LocalTangentPlane ToNed(Geodetic reference) => ToEcef().ToNed(reference);

@@ -7,6 +7,7 @@ namespace Melmevo.Geodetics
     {
         None,
         WGS84,
+        EGM96,
         Egm2008,
     }
 }

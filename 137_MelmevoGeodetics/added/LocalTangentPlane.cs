@@ -41,6 +41,15 @@ namespace Melmevo.Geodetics
             return new Ecef(referenceEcef.Position + offset);
         }
 
+        /// <summary>The ECEF position of this point, the reference's altitude being above the geoid (or the ellipsoid when null).</summary>
+        public Ecef ToEcef(ref Geodetic reference, Datum datum, Geoid geoid)
+        {
+            Ecef referenceEcef = reference.ToEcef(datum, geoid);
+            return ToEcef(ref reference, ref referenceEcef);
+        }
+
+        public Ecef ToEcef(Geodetic reference, Datum datum, Geoid geoid) => ToEcef(ref reference, datum, geoid);
+
         public Ecef ToEcef(Geodetic reference)
         {
             Ecef referenceEcef = reference.ToEcef();
