@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Melmevo.Gnss.Rinex;
+using Melmevo.Gnss.Rinex.V2;
 using Melmevo.Gnss.Rinex.V2.GPS;
 using Melmevo.Gnss.Rinex.V4.GPS;
 using Xunit;
@@ -76,6 +77,42 @@ namespace Melmevo.Tests.Gnss
             Assert.Equal(5153.7, record.SquareRootA, 9);
             Assert.Equal(223200, record.TimeOfEphemeris);
             Assert.Equal(2304, record.GpsWeekNumberContinuous);
+        }
+
+        [Fact]
+        public void Version2ObservationFileWrittenIsReadBack()
+        {
+            var gps5 = Tuple.Create(SatelliteSystem.GPS, 5);
+            var gps12 = Tuple.Create(SatelliteSystem.GPS, 12);
+            var data = new ObservationData
+            {
+                GeneratingProgram = "test", RunBy = "lab", Timestamp = new DateTime(2024, 3, 5, 12, 0, 0), Observer = "obs", Agency = "agency", MarkerName = "mark",
+                RecorderId = "1", RecorderType = "rx", RecorderVersion = "1.0", AntennaId = "2", AntennaType = "ant",
+                ApproximatePosition = Tuple.Create(3978606.1853, -8652.2099, 4968446.1564), AntennaDelta = Tuple.Create(0.1, 0.0, 0.0),
+                WavelengthFactorL1 = 1, WavelengthFactorL2 = 1, Interval = 1,
+                ObservationTypes = new[] { Tuple.Create(ObservationType.Pseudorange, 1), Tuple.Create(ObservationType.Phase, 1) },
+                FirstObservationTime = new DateTime(2024, 3, 5, 12, 0, 0),
+                Satellites = new[] { Tuple.Create(SatelliteSystem.GPS, 5, new[] { 1, 1 }), Tuple.Create(SatelliteSystem.GPS, 12, new[] { 1, 1 }) },
+            };
+            var record = new ObservationDataRecord { Epoch = new DateTime(2024, 3, 5, 12, 0, 1), Satellites = new[] { gps5, gps12 }, ClockOffset = 0.000123 };
+            record.Observables.Add(gps5, new[] { 21000123.456, 110355321.789 });
+            record.Observables.Add(gps12, new[] { 23500456.125, 123493111.5 });
+
+            var stream = new MemoryStream();
+            using (var writer = new ObservationDataV2Writer(stream))
+            {
+                writer.WriteHeader(data);
+                writer.WriteRecord(record);
+            }
+
+            var read = (ObservationData)new RinexParser().Parse(new MemoryStream(stream.ToArray()));
+
+            Assert.Equal(new DateTime(2024, 3, 5, 12, 0, 0), read.FirstObservationTime);
+            Assert.Equal(ObservationType.Phase, read.ObservationTypes.Last().Item1);
+            ObservationDataRecord readRecord = Assert.Single(read.Records);
+            Assert.Equal(record.Epoch, readRecord.Epoch);
+            Assert.Equal(0.000123, readRecord.ClockOffset, 9);
+            Assert.Equal(new[] { 23500456.125, 123493111.5 }, readRecord.Observables[gps12]);
         }
 
         [Fact]
