@@ -23,6 +23,9 @@ namespace Melmevo.DataSource
 
         public Geodetics.Ecef ToEcef() => ((Geodetics.Geodetic)this).ToEcef();
 
+        /// <summary>The position in the older <see cref="Ecef"/> form.</summary>
+        public Ecef ToEcef2() => (Ecef)this.ToEcef();
+
         public static explicit operator Geodetics.Geodetic(Geodetic value) => new Geodetics.Geodetic(value.Latitude, value.Longitude, value.Altitude);
 
         public static explicit operator Geodetic(Geodetics.Geodetic value) => new Geodetic(value.Latitude, value.Longitude, value.Altitude);

@@ -11,6 +11,11 @@ namespace Melmevo.DataSource
         Finish,
         Split,
         Gate,
-        Intermediate
+        Intermediate,
+        SplitStart,
+        SplitFinish,
+        SplitEnd,
+        SplitNormal,
+        Invalid
     }
 }
