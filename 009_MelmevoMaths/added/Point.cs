@@ -14,5 +14,8 @@ namespace Melmevo.Maths
         public double X { get; set; }
 
         public double Y { get; set; }
+
+        /// <summary>Height, zero for a point in the plane.</summary>
+        public double Z { get; set; }
     }
 }

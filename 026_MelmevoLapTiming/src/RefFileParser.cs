@@ -372,7 +372,7 @@ namespace Melmevo.LapTiming
         private static void WriteBasePointSection(StreamWriter streamWriter, RefFile refFile)
         {
             streamWriter.WriteLine($"[BasePoint]");
-            streamWriter.WriteLine(FormattableString.Invariant($"{refFile.BasePoint.latitude} {refFile.BasePoint.longitude} {refFile.BasePoint.height}"));
+            streamWriter.WriteLine(FormattableString.Invariant($"{refFile.BasePoint.Latitude} {refFile.BasePoint.Longitude} {refFile.BasePoint.Altitude}"));
             streamWriter.WriteLine();
         }
 
