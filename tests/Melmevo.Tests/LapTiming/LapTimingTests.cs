@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Melmevo.Core;
+using Melmevo.DataSource;
+using Melmevo.LapTiming;
+using Xunit;
+
+namespace Melmevo.Tests.LapTiming
+{
+    public class LapTimingTests
+    {
+        // About 5.6 m of latitude, in minutes of arc.
+        private const double Step = 0.003;
+        private const double SplitLatitude = 3120.0;
+        private const double SplitLongitude = -60.0;
+
+        private static List<SplitPoint> NorthboundSplit() => new List<SplitPoint>
+        {
+            SplitPoint.GetEcefSplitPoint(SplitLatitude, SplitLongitude, SplitLatitude - Step, SplitLongitude, 20, SplitType.SplitFinish, "Finish")
+        };
+
+        [Fact]
+        public void DrivingThroughTheGateGivesTheCrossingTime()
+        {
+            SplitResult[] results = new Melmevo.LapTiming.LapTiming().VirtualGate(
+                10.0,
+                new DataNowAndThen(SplitLatitude + Step, SplitLatitude - Step),
+                new DataNowAndThen(SplitLongitude, SplitLongitude),
+                NorthboundSplit(),
+                20,
+                new[] { new DataNowAndThen(10.0, 9.0) });
+
+            SplitResult result = Assert.Single(results);
+            Assert.Equal("Finish", result.Split.Name);
+            Assert.Equal(9.5, result.InterpolatedValues[0], 3);
+        }
+
+        [Fact]
+        public void PassingBesideTheGateIsNotACrossing()
+        {
+            // 0.06 minutes of longitude at 52 degrees is about 68 m east of the split.
+            SplitResult[] results = new Melmevo.LapTiming.LapTiming().VirtualGate(
+                10.0,
+                new DataNowAndThen(SplitLatitude + Step, SplitLatitude - Step),
+                new DataNowAndThen(SplitLongitude + 0.06, SplitLongitude + 0.06),
+                NorthboundSplit(),
+                20,
+                null);
+
+            Assert.Empty(results);
+        }
+
+        [Fact]
+        public void RefFileKeepsItsSplitsAndBasePoint()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                var refFile = new RefFile { BasePoint = (312000000, -6000000, 85.5), DataPoints = new RefFileDataPoint[0] };
+                refFile.Splits.Add(new SplitPoint(SplitType.SplitFinish, "Line", -60.0, 3120.0, -60.0, 3119.99));
+                Assert.True(refFile.Save(path));
+
+                RefFile loaded = path.LoadRefFile();
+                Assert.Equal((312000000L, -6000000L, 85.5), loaded.BasePoint);
+                Assert.Equal(3119.99, (double)loaded.Splits.Single(s => s.Type == SplitType.SplitFinish).LatitudeMinutesMinus10, 5);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void RefFileWithoutAFinishIsNotSaved()
+        {
+            var refFile = new RefFile();
+            refFile.Splits.Add(new SplitPoint(SplitType.SplitNormal, "Split 1", -60.0, 3120.0, -60.0, 3119.99));
+            Assert.False(refFile.Save(Path.Combine(Path.GetTempPath(), "never-written.ref")));
+        }
+    }
+}
