@@ -31,7 +31,9 @@ namespace Melmevo.DataSource
         [Description("mph")] MilesPerHour,
         [Description("knots")] Knots,
         [Description("m/s")] MetresPerSecond,
-        [Description("ft/s")] FeetPerSecond
+        [Description("ft/s")] FeetPerSecond,
+
+        Kmh = KilometresPerHour
     }
 
     public enum DistanceUnit
