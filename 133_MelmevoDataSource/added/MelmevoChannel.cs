@@ -6,26 +6,28 @@ namespace Melmevo.DataSource
     /// One named value of a sample with its units; standard VBOX channels also carry which one they are.
     /// Two channels are the same channel when name, units and standard channel match, whatever their values.
     /// </summary>
-    public struct MelmevoChannel : IEquatable<MelmevoChannel>
+    public class MelmevoChannel : IEquatable<MelmevoChannel>
     {
         public MelmevoChannel(string name, double value, string units)
+            : this(name, value, VBoxChannel.None, units)
         {
-            this.Name = name;
-            this.Value = value;
-            this.Units = units ?? string.Empty;
-            this.StandardChannel = VBoxChannel.None;
-            this.StandardChannel2 = VBoxChannel2.None;
-            this.GroupId = 0;
         }
 
         public MelmevoChannel(string name, double value, VBoxChannel standardChannel)
-            : this(name, value, string.Empty)
+            : this(name, value, standardChannel, string.Empty)
         {
+        }
+
+        public MelmevoChannel(string name, double value, VBoxChannel standardChannel, string units)
+        {
+            this.Name = name;
+            this.Value = value;
             this.StandardChannel = standardChannel;
+            this.Units = units ?? string.Empty;
         }
 
         public MelmevoChannel(string name, double value, VBoxChannel2 standardChannel)
-            : this(name, value, string.Empty)
+            : this(name, value, VBoxChannel.None, string.Empty)
         {
             this.StandardChannel2 = standardChannel;
         }
@@ -47,17 +49,19 @@ namespace Melmevo.DataSource
 
         public bool IsStandardChannel => this.StandardChannel != VBoxChannel.None || this.StandardChannel2 != VBoxChannel2.None;
 
+        public static implicit operator double(MelmevoChannel channel) => channel.Value;
+
         public bool Equals(MelmevoChannel other) =>
-            string.Equals(this.Name, other.Name) && string.Equals(this.Units, other.Units)
+            !(other is null) && string.Equals(this.Name, other.Name) && string.Equals(this.Units, other.Units)
             && this.StandardChannel == other.StandardChannel && this.StandardChannel2 == other.StandardChannel2;
 
         public override bool Equals(object obj) => obj is MelmevoChannel other && this.Equals(other);
 
         public override int GetHashCode() => (this.Name ?? string.Empty).GetHashCode() ^ this.StandardChannel.GetHashCode() ^ this.StandardChannel2.GetHashCode();
 
-        public static bool operator ==(MelmevoChannel left, MelmevoChannel right) => left.Equals(right);
+        public static bool operator ==(MelmevoChannel left, MelmevoChannel right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(MelmevoChannel left, MelmevoChannel right) => !left.Equals(right);
+        public static bool operator !=(MelmevoChannel left, MelmevoChannel right) => !(left == right);
 
         public override string ToString() => string.IsNullOrEmpty(this.Units) ? $"{this.Name}: {this.Value}" : $"{this.Name}: {this.Value} {this.Units}";
     }

@@ -22,7 +22,9 @@ namespace Melmevo.DataSource
     {
         [Description("g")] G,
         [Description("m/s\u00B2")] MetresPerSecondSquared,
-        [Description("ft/s\u00B2")] FeetPerSecondSquared
+        [Description("ft/s\u00B2")] FeetPerSecondSquared,
+
+        Gravities = G
     }
 
     public enum SpeedUnit
