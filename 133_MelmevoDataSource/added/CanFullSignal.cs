@@ -1,3 +1,5 @@
+using Melmevo.DataTypes.CAN;
+
 namespace Melmevo.DataSource
 {
     /// <summary>
@@ -40,6 +42,21 @@ namespace Melmevo.DataSource
         public string EncryptedData { get; set; }
 
         public int UnitSerialNumber { get; set; }
+
+        /// <summary>Gets or sets the start bit as the database file gives it, before any byte order conversion.</summary>
+        public int OriginalStartBit { get; set; }
+
+        /// <summary>Gets or sets the vehicle model the signal belongs to.</summary>
+        public string Model { get; set; }
+
+        // Settings of a CAN transmit (CANTran) output of the signal.
+        public CANTranChannels CanTranChannel { get; set; }
+
+        public CANTranPriorities CanTranPriority { get; set; }
+
+        public CANTranOutputTypes CanTranOutputType { get; set; }
+
+        public byte CanTranOutputLevel { get; set; }
 
         /// <summary>
         /// Turns a raw value of the signal into its physical value.

@@ -24,7 +24,8 @@ namespace Melmevo.DataSource
         [Description("m/s\u00B2")] MetresPerSecondSquared,
         [Description("ft/s\u00B2")] FeetPerSecondSquared,
 
-        Gravities = G
+        Gravities = G,
+        MetersPerSecondSquared = MetresPerSecondSquared
     }
 
     public enum SpeedUnit
@@ -35,7 +36,8 @@ namespace Melmevo.DataSource
         [Description("m/s")] MetresPerSecond,
         [Description("ft/s")] FeetPerSecond,
 
-        Kmh = KilometresPerHour
+        Kmh = KilometresPerHour,
+        MetersPerSecond = MetresPerSecond
     }
 
     public enum DistanceUnit

@@ -67,7 +67,11 @@ namespace Melmevo.DataSource.CanFd
         }
 
         /// <summary>Gets or sets the start bit as the DBC file gives it (the MSB for Motorola signals).</summary>
-        public uint OriginalStartBit { get; set; }
+        public new uint OriginalStartBit
+        {
+            get => (uint)base.OriginalStartBit;
+            set => base.OriginalStartBit = (int)value;
+        }
 
         public IdFormatType IdFormat { get; set; }
     }
