@@ -29,6 +29,10 @@ namespace Melmevo.DataSource
 
         public override string ToString() => this.ToString(CultureInfo.CurrentCulture, FormatOptions.Instance.LatLong.Units, FormatOptions.Instance.LatLong.Options, FormatOptions.Instance.LatLong.Format);
 
+        public string ToString(LatLongUnit units) => this.ToString(CultureInfo.CurrentCulture, units, FormatOptions.Instance.LatLong.Options, FormatOptions.Instance.LatLong.Format);
+
+        public string ToString(LatLongUnit units, ToStringOptions options) => this.ToString(CultureInfo.CurrentCulture, units, options, FormatOptions.Instance.LatLong.Format);
+
         public string ToString(IFormatProvider provider, LatLongUnit units, ToStringOptions options, string format)
         {
             var value = (options & ToStringOptions.ReturnAbsolute) == ToStringOptions.ReturnAbsolute ? Math.Abs(this.data) : this.data;
