@@ -1,0 +1,20 @@
+using System;
+
+namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
+{
+    /// <summary>
+    /// Fields asked of a channel; the reply holds one data section per field, lowest bit first.
+    /// </summary>
+    [Flags]
+    public enum ChannelRequests : byte
+    {
+        None = 0,
+        Name = 1,
+        Units = 2,
+        Scale = 4,
+        Offset = 8,
+        Status = 16,
+        ExtraConfigInfo = 32,
+        All = Name | Units | Scale | Offset | Status | ExtraConfigInfo,
+    }
+}
