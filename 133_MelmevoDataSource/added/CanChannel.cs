@@ -5,6 +5,10 @@ namespace Melmevo.DataSource
     /// </summary>
     public class CanChannel
     {
+        public CanChannel()
+        {
+        }
+
         public CanChannel(string name, string units)
         {
             this.Name = name;
@@ -14,6 +18,12 @@ namespace Melmevo.DataSource
         public string Name { get; set; }
 
         public string Units { get; set; }
+
+        /// <summary>The latest value received.</summary>
+        public double Value { get; set; }
+
+        /// <summary>True when the unit sends this channel in its serial messages.</summary>
+        public bool IsBeingSentOverSerial { get; set; }
 
         public override string ToString() => this.Name;
     }

@@ -10,6 +10,8 @@ namespace Melmevo.DataSource
         public static string North => "N";
         public static string South => "S";
         public static string NoData => "No data";
+        public static string KalmanFilterStatus_NoData => "No data";
+        public static string KalmanFilterStatusExtraInformation_SendOverSerialNotSelected => "Kalman filter status is not selected to be sent over serial";
         public static string NoSolution => "No solution";
         public static string StandAlone => "Standalone";
         public static string CodeDiff => "Code differential";

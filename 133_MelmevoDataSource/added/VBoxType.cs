@@ -17,6 +17,8 @@ namespace Melmevo.DataSource
         V1302L,
         ActSmart,
         Shortrange,
-        Remote
+        Remote,
+        Race550,
+        Race450
     }
 }
