@@ -1,0 +1,48 @@
+using System;
+using System.Reflection;
+using System.Resources;
+
+namespace Melmevo.Core
+{
+    /// <summary>
+    /// A caption: either a key of a resource table, read in the current UI culture each time the text is
+    /// asked for, or a fixed text that is never translated.
+    /// </summary>
+    public class ResourceMapper
+    {
+        private readonly Type resourceType;
+        private readonly string key;
+
+        public ResourceMapper(Type resourceType, string key)
+        {
+            this.resourceType = resourceType;
+            this.key = key;
+        }
+
+        public ResourceMapper(string fixedText)
+        {
+            key = fixedText;
+            FixedText = true;
+        }
+
+        /// <summary>True when the text is not taken from a resource table.</summary>
+        public bool FixedText { get; }
+
+        /// <summary>The text; a key without an entry gives the key itself.</summary>
+        public string Text
+        {
+            get
+            {
+                if (FixedText)
+                {
+                    return key;
+                }
+                PropertyInfo property = resourceType?.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                ResourceManager manager = property?.GetValue(null, null) as ResourceManager;
+                return manager?.GetString(key) ?? key;
+            }
+        }
+
+        public override string ToString() => Text;
+    }
+}
