@@ -29,7 +29,7 @@ namespace Melmevo.Tests.Gnss
             return port;
         }
 
-        private static string DataFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+        private static string DataFolder => Path.Combine(Path.GetDirectoryName(typeof(AlmanacTests).Assembly.Location), "data");
 
         [Fact]
         public void GpsAlmanacIsDownloadedAndStored()
