@@ -22,7 +22,10 @@ namespace Melmevo.DataSource
     {
         [Description("g")] G,
         [Description("m/s\u00B2")] MetresPerSecondSquared,
-        [Description("ft/s\u00B2")] FeetPerSecondSquared
+        [Description("ft/s\u00B2")] FeetPerSecondSquared,
+
+        Gravities = G,
+        MetersPerSecondSquared = MetresPerSecondSquared
     }
 
     public enum SpeedUnit
@@ -31,7 +34,10 @@ namespace Melmevo.DataSource
         [Description("mph")] MilesPerHour,
         [Description("knots")] Knots,
         [Description("m/s")] MetresPerSecond,
-        [Description("ft/s")] FeetPerSecond
+        [Description("ft/s")] FeetPerSecond,
+
+        Kmh = KilometresPerHour,
+        MetersPerSecond = MetresPerSecond
     }
 
     public enum DistanceUnit
