@@ -1,0 +1,9 @@
+namespace Melmevo.WPF.Controls
+{
+    /// <summary>
+    /// Interface for implementing a digital display Dashboard control.
+    /// </summary>
+    public interface IDigitalDisplay
+    {
+    }
+}
