@@ -117,6 +117,24 @@ namespace Melmevo.WPF.Controls.Properties
 
         public static byte[] ZoomOutCursor => ReadCursor("ZoomOutCursor");
 
+        public static string None => ResourceManager.GetString("None", Culture);
+
+        public static string EqualTo => ResourceManager.GetString("EqualTo", Culture);
+
+        public static string NotEqualTo => ResourceManager.GetString("NotEqualTo", Culture);
+
+        public static string LessThan => ResourceManager.GetString("LessThan", Culture);
+
+        public static string LessOrEqualTo => ResourceManager.GetString("LessOrEqualTo", Culture);
+
+        public static string GreaterThan => ResourceManager.GetString("GreaterThan", Culture);
+
+        public static string GreaterOrEqualTo => ResourceManager.GetString("GreaterOrEqualTo", Culture);
+
+        public static string Between => ResourceManager.GetString("Between", Culture);
+
+        public static string NotBetween => ResourceManager.GetString("NotBetween", Culture);
+
         private static byte[] ReadCursor(string name)
         {
             using (Stream stream = typeof(Resources).Assembly.GetManifestResourceStream("Melmevo.WPF.Controls.Resources." + name + ".cur"))
