@@ -52,7 +52,7 @@ namespace Melmevo.WPF.Controls
         /// Method in which a value can be set from a DashboardControl.
         /// </summary>
         /// <param name="args">DashBoardDataEventArgs object containing the data to be used.</param>
-        void SetValue(DashBoardDataEventArgs args, (TimeSeconds Time, SpeedKilometresPerHour Speed, IMelmevoData Data, double Value, DashBoardDataEventArgs.ValueCategory Category)[] values);
+        void SetValue(DashBoardDataEventArgs args, (TimeSeconds Time, SpeedKilometresPerHour GpsSpeed, IMelmevoData MelmevoData, double Value, DashBoardDataEventArgs.ValueCategory ValueCategory)[] values);
 
         /// <summary>
         /// Method called whenever the selected Units dataContext property has changed.
@@ -94,7 +94,7 @@ namespace Melmevo.WPF.Controls
         /// Tuple element names exist only at compile time; at runtime the parts are Item1, Item2
         /// and Item3, in that order.
         /// </summary>
-        IEnumerable<(string Header, string Guid, Action Action)> ContextMenuOptions { get; }
+        IEnumerable<(string OptionText, string OptionValue, Action selectAction)> ContextMenuOptions { get; }
     }
 
     /// <summary>
