@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using System.Windows.Documents;
 using System.Windows.Media;
 
 namespace Melmevo.WPF.Utilities
@@ -59,6 +61,13 @@ namespace Melmevo.WPF.Utilities
                     yield return descendant;
                 }
             }
+        }
+
+        /// <summary>Whether an adorner of type <typeparamref name="T"/> is on <paramref name="element"/> in this layer.</summary>
+        public static bool ContainsAdorner<T>(this AdornerLayer layer, UIElement element)
+            where T : Adorner
+        {
+            return layer?.GetAdorners(element)?.OfType<T>().Any() == true;
         }
     }
 }
