@@ -6,10 +6,13 @@ namespace Melmevo.Utilities
     /// <summary>
     /// The application log: one shared logger that appends time-stamped lines to a log file.
     /// </summary>
-    public class RLLogger
+    public class RLLogger : IRLLogger
     {
         private static readonly RLLogger Instance = new RLLogger();
         private readonly object fileLock = new object();
+        private bool logToFile = true;
+        private bool showExceptions = true;
+        private bool unhandledHooked;
 
         private RLLogger()
         {
@@ -21,8 +24,47 @@ namespace Melmevo.Utilities
 
         public static RLLogger GetLogger() => Instance;
 
+        public void Initialize(string logName, bool logToFile, int maxSizeMB = 100, bool showExceptions = true)
+        {
+            if (!logName.EndsWith(".log", StringComparison.OrdinalIgnoreCase))
+            {
+                logName += ".log";
+            }
+
+            LogFileName = Path.Combine(Path.GetTempPath(), logName);
+            this.logToFile = logToFile;
+            this.showExceptions = showExceptions;
+            var file = new FileInfo(LogFileName);
+            if (maxSizeMB > 0 && file.Exists && file.Length > maxSizeMB * 1024L * 1024L)
+            {
+                file.Delete();
+            }
+        }
+
+        public void LogUnhandledExceptions()
+        {
+            if (this.unhandledHooked)
+            {
+                return;
+            }
+
+            this.unhandledHooked = true;
+            AppDomain.CurrentDomain.UnhandledException += (s, e) =>
+            {
+                if (e.ExceptionObject is Exception exception)
+                {
+                    LogException(exception, this.showExceptions);
+                }
+            };
+        }
+
         public void LogMessage(string message)
         {
+            if (!this.logToFile)
+            {
+                return;
+            }
+
             lock (this.fileLock)
             {
                 try
