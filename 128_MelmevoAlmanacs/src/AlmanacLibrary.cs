@@ -32,7 +32,12 @@ namespace Melmevo.Almanacs
         /// <summary>
         /// Uses <c> C:\Users\&lt;user&gt;\Documents\SatGen\Almanacs</c> path
         /// </summary>
-        LegacyDefault
+        LegacyDefault,
+        /// <summary>
+        /// Downloads go under the user's application data folder (SatGen\Almanacs); the SBAS file, which is never
+        /// downloaded, is read from the program's own folder
+        /// </summary>
+        AppDataAndProgramFiles
     }
 
     /// <summary>
@@ -68,6 +73,8 @@ namespace Melmevo.Almanacs
                 // per-constellation subfolders and file names.
                 if (_localstorageoptions == AlmanacLocalStorageOptions.UserTemp)
                     return Path.Combine(Path.GetTempPath(), "Almanacs");
+                else if (_localstorageoptions == AlmanacLocalStorageOptions.AppDataAndProgramFiles)
+                    return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SatGen", "Almanacs");
                 else
                     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SatGen", "Almanacs");
                       
@@ -147,6 +154,10 @@ namespace Melmevo.Almanacs
             if (_localstorageoptions == AlmanacLocalStorageOptions.LegacyDefault)
             {
                 return LocalRootFolder;
+            }
+            else if (_localstorageoptions == AlmanacLocalStorageOptions.AppDataAndProgramFiles)
+            {
+                return AppDomain.CurrentDomain.BaseDirectory;
             }
             else
             {
