@@ -96,15 +96,15 @@ namespace Melmevo.SatGen.API
                     SatGenAPI api = new SatGenAPI();
                     // Signals must be a non-negative integer that fits in 64 bits, or the
                     // conversion throws and the reply is null. The result is returned as text.
-                    return api.VerifyWideBandSignalCombination(Convert.ToUInt64(message.APIMessage.Signals)).ToString();
+                    return api.VerifyWideBandSignalCombination(Convert.ToUInt64(message.Message.value)).ToString();
                 }
                 else if(message.MessageType == 2)
                 {
                     SatGenAPI api = new SatGenAPI();
                     // Enum.ToObject does not check the value, so an undefined integer still
                     // becomes a ConstellationType.
-                    ConstellationType constellation = (ConstellationType)Enum.ToObject(typeof(ConstellationType),(int)message.APIMessage.ConstellationType);
-                    DateTime almanacDate = (DateTime)message.APIMessage.AlmanacDate;
+                    ConstellationType constellation = (ConstellationType)Enum.ToObject(typeof(ConstellationType),(int)message.Message.value);
+                    DateTime almanacDate = (DateTime)message.Message.value2;
 
                     return api.DownloadAlmanac(constellation,almanacDate);
                 }
