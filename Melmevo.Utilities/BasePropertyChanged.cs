@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace Melmevo.Utilities
 {
@@ -8,6 +9,9 @@ namespace Melmevo.Utilities
     /// </summary>
     public class BasePropertyChanged : INotifyPropertyChanged
     {
+        /// <summary>The synchronisation context (the UI thread's) that was current when the object was made.</summary>
+        private readonly SynchronizationContext createdOn = SynchronizationContext.Current;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
@@ -24,6 +28,22 @@ namespace Melmevo.Utilities
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             this.RaisePropertyChanged(propertyName);
+        }
+    
+        /// <summary>
+        /// Raises <see cref="PropertyChanged"/> on the thread the object was made on (the UI thread), waiting
+        /// for it; directly when that thread had no synchronisation context or is the current one.
+        /// </summary>
+        protected void OnPropertyChangedUI([CallerMemberName] string propertyName = null)
+        {
+            if (this.createdOn == null || this.createdOn == SynchronizationContext.Current)
+            {
+                this.RaisePropertyChanged(propertyName);
+            }
+            else
+            {
+                this.createdOn.Send(_ => this.RaisePropertyChanged(propertyName), null);
+            }
         }
     }
 }
