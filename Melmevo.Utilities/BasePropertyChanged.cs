@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
@@ -29,7 +31,15 @@ namespace Melmevo.Utilities
         {
             this.RaisePropertyChanged(propertyName);
         }
-    
+
+        /// <summary>
+        /// Raises <see cref="PropertyChanged"/> for the property the expression reads (() => Name).
+        /// </summary>
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        {
+            this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+
         /// <summary>
         /// Raises <see cref="PropertyChanged"/> on the thread the object was made on (the UI thread), waiting
         /// for it; directly when that thread had no synchronisation context or is the current one.
