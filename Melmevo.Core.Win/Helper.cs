@@ -18,6 +18,12 @@ namespace Melmevo.Core.Win
             get { return Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher; }
         }
 
+        /// <summary>Whether the code runs outside a WPF application (no Application object).</summary>
+        public static bool IsNotWpfApplication
+        {
+            get { return Application.Current == null; }
+        }
+
         /// <summary>Whether a touch screen is attached.</summary>
         public static bool IsTouchDevice
         {

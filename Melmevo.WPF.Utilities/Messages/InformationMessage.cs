@@ -10,6 +10,11 @@ namespace Melmevo.WPF.Utilities
         {
         }
 
+        public InformationMessage(string text)
+        {
+            Text = text;
+        }
+
         public InformationMessage(string text, string title)
         {
             Text = text;

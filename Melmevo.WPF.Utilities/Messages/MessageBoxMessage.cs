@@ -24,6 +24,9 @@ namespace Melmevo.WPF.Utilities
 
         public MessageBoxImage? Image { get; set; }
 
+        /// <summary>The button chosen when the user just confirms (Enter).</summary>
+        public MessageBoxResult? DefaultResult { get; set; }
+
         public object OKButtonContent { get; set; }
 
         public object CancelButtonContent { get; set; }
