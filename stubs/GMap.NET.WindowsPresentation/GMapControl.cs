@@ -4,6 +4,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using GMap.NET.MapProviders;
 using GMap.NET.Projections;
 
@@ -17,9 +18,22 @@ namespace GMap.NET.WindowsPresentation
         Dynamic,
     }
 
+    public delegate void MapDrag();
+
+    /// <summary>Where a mouse-wheel zoom keeps its focus.</summary>
+    public enum MouseWheelZoomType
+    {
+        MousePositionAndCenter,
+        MousePositionWithoutCenter,
+        ViewCenter,
+    }
+
     public class GMapControl : ItemsControl
     {
         private double zoom;
+
+        /// <summary>Raised while the user drags the map.</summary>
+        public event MapDrag OnMapDrag;
 
         public GMapProvider MapProvider { get; set; } = GoogleMapProvider.Instance;
 
@@ -41,6 +55,35 @@ namespace GMap.NET.WindowsPresentation
         public ScaleModes ScaleMode { get; set; }
 
         public bool ShowCenter { get; set; } = true;
+
+        public bool CanDragMap { get; set; } = true;
+
+        /// <summary>The mouse button that drags the map.</summary>
+        public MouseButton DragButton { get; set; } = MouseButton.Right;
+
+        public bool MouseWheelZoomEnabled { get; set; } = true;
+
+        public MouseWheelZoomType MouseWheelZoomType { get; set; } = MouseWheelZoomType.MousePositionAndCenter;
+
+        public bool IgnoreMarkerOnMouseWheel { get; set; }
+
+        public bool AllowAreaSelectionWithNonDragMouseButton { get; set; }
+
+        public bool EnableAutomaticAreaSelection { get; set; } = true;
+
+        public bool EnableAutomaticAreaZoom { get; set; } = true;
+
+        /// <summary>Modifier keys that, held with the drag button, select an area.</summary>
+        public ModifierKeys[] AreaSelectionModifierKeys { get; set; } = { ModifierKeys.Alt };
+
+        /// <summary>Modifier keys that, held with the drag button, zoom to an area.</summary>
+        public ModifierKeys[] AreaZoomModifierKeys { get; set; } = { ModifierKeys.Alt };
+
+        /// <summary>The folder the tile cache is kept in.</summary>
+        public string CacheLocation { get; set; }
+
+        /// <summary>The shared map settings (where tiles come from).</summary>
+        public GMaps Manager => GMaps.Instance;
 
         private MercatorProjection Projection => (MapProvider ?? GoogleMapProvider.Instance).Projection;
 

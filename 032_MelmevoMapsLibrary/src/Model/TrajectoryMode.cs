@@ -28,11 +28,6 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// Real time trail drawn as steps.
 		/// </summary>
-		Stepped,
-
-		/// <summary>
-		/// Real time trail drawn as segments.
-		/// </summary>
-		Segments
+		Stepped
 	}
 }
