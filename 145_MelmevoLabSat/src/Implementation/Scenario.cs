@@ -254,9 +254,8 @@ namespace Melmevo.LabSat.Implementation
         {
             try
             {
-                // Waits for the queue to drain before disposing. Only queued packets are counted,
-                // so a write still in flight may not have finished.
-                while (_stream != null && _stream.CanWrite && _writeBuffer.Count > 0)
+                // Waits for the queue to drain and the write in flight to finish before disposing.
+                while (_stream != null && _stream.CanWrite && (_writeBuffer.Count > 0 || _alreadyWriting))
                 {
                     Thread.Sleep(10);
                 }

@@ -36,8 +36,6 @@ namespace Melmevo.Tests.LabSat
             var factory = new ScenarioFactory();
             var recording = factory.GetFile(null, path);
             recording.WriteShorts(new short[] { 1, -2, 300, short.MinValue });
-            // Close waits for queued packets only, not for the one being written.
-            Assert.True(SpinWait.SpinUntil(() => recording.CurrentBytes == 8, 5000));
             factory.Release(recording);
 
             var replay = factory.GetFile(null, path);
