@@ -1,7 +1,7 @@
 namespace Melmevo.Core
 {
     /// <summary>
-    /// Channel data decoded from a message (standard channels or CAN channels).
+    /// Data of one message received from a unit: standard channels or CAN channels.
     /// </summary>
     public interface IChannelData
     {
