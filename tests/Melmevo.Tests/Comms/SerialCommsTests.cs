@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Melmevo.Comms.Serial;
+using Melmevo.Comms.Serial.ComPort;
 using Xunit;
 
 namespace Melmevo.Tests.Comms
@@ -35,6 +36,14 @@ namespace Melmevo.Tests.Comms
         {
             Assert.Equal(0f, new List<byte> { 0xC0, 0x20, 0x00 }.AsFloat());
             Assert.Equal(new System.Version(), new List<byte> { 1, 2 }.AsVersion());
+        }
+
+        [Fact]
+        public void SendingOnAClosedPort_Throws()
+        {
+            var port = new ComPort("COM250");
+
+            Assert.Throws<MelmevoSerialPortException>(() => port.TxData(new byte[] { 0x31, 0xCE }));
         }
     }
 }
