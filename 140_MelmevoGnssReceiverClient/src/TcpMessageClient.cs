@@ -25,7 +25,7 @@ namespace Melmevo.Gnss.Receiver.Client
             this.ipAddress = ipAddress;
             // Not awaited: the method runs synchronously until its first await, then the
             // constructor returns while the connection continues in the background.
-            QueueTcpMessages();
+            Task.Run(QueueTcpMessages);
             Task.Run(ProcessMessagesInQueue);
         }
 
