@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace Melmevo.Utilities
 {
@@ -10,6 +11,9 @@ namespace Melmevo.Utilities
     /// </summary>
     public class BasePropertyChanged : INotifyPropertyChanged
     {
+        /// <summary>The synchronisation context (the UI thread's) that was current when the object was made.</summary>
+        private readonly SynchronizationContext createdOn = SynchronizationContext.Current;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
@@ -34,6 +38,22 @@ namespace Melmevo.Utilities
         protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
             this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+
+        /// <summary>
+        /// Raises <see cref="PropertyChanged"/> on the thread the object was made on (the UI thread), waiting
+        /// for it; directly when that thread had no synchronisation context or is the current one.
+        /// </summary>
+        protected void OnPropertyChangedUI([CallerMemberName] string propertyName = null)
+        {
+            if (this.createdOn == null || this.createdOn == SynchronizationContext.Current)
+            {
+                this.RaisePropertyChanged(propertyName);
+            }
+            else
+            {
+                this.createdOn.Send(_ => this.RaisePropertyChanged(propertyName), null);
+            }
         }
     }
 }
