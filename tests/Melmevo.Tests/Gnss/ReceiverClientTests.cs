@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Melmevo.Tests.Gnss
 {
+    [Collection("Receiver server port")]
     public class ReceiverClientTests
     {
         [Fact]
