@@ -106,8 +106,9 @@ namespace Melmevo.Tests.Compression
         [Fact]
         public void Zip_Extract_WrongPassword_Throws()
         {
-            // The counting pass already reads the entry, so a wrong password throws before extraction starts.
-            Assert.Throws<ZipException>(() => ExtractZip("wrong", out _));
+            // The counting pass already reads the entry, so a wrong password throws before extraction starts
+            // (ZipCrypto's one check byte lets 1 wrong password in 256 through to a failing inflate instead).
+            Assert.ThrowsAny<ICSharpCode.SharpZipLib.SharpZipBaseException>(() => ExtractZip("wrong", out _));
         }
     }
 }
