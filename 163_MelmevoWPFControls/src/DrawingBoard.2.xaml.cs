@@ -1,3 +1,4 @@
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 #region Using Directives
 
 using Melmevo.Core;

@@ -1,3 +1,4 @@
+using Geodetic = Melmevo.Geodetics.Geodetic; using Ecef = Melmevo.Geodetics.Ecef; using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

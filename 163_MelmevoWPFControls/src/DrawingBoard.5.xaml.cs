@@ -1,3 +1,4 @@
+using Point = System.Windows.Point;
 using GMap.NET;
 using GMap.NET.WindowsPresentation;
 using Melmevo.DataSource;

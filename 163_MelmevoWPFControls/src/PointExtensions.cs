@@ -1,5 +1,6 @@
 namespace Melmevo.WPF.Controls
 {
+    using Maths = Melmevo.Maths;
     using System;
     using System.Windows;
 

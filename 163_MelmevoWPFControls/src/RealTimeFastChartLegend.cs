@@ -1,3 +1,4 @@
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 using System.ComponentModel;
 using System.Windows.Media;
 using Melmevo.Core;

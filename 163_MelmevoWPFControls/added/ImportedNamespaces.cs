@@ -1,0 +1,17 @@
+// Namespaces that files of this library import but from which they use no type; declaring them lets
+// those using directives resolve.
+namespace Melmevo.WPF.Controls.ProgressIndicator { }
+namespace Melmevo.WPF.Controls.RulerControl { }
+namespace Melmevo.WPF.Controls.CustomComponents { }
+namespace Melmevo.WPF.Controls.ViewModel { }
+namespace Melmevo.Core.Win.Model { }
+namespace Melmevo.WPF.Utilities.Controls { }
+namespace Melmevo.DataSource.Win { }
+namespace Melmevo.DataSource.Win.Model.BespokeFile.Class { }
+namespace Melmevo.DataSource.Win.View.Helpers { }
+namespace Melmevo.UnitConverter { }
+namespace Melmevo.LapRecord { }
+namespace Melmevo.WPF.ManipulateBitmap { }
+namespace Melmevo.Core.Reactive { }
+namespace Melmevo.Core.ExtensionMethods { }
+namespace Melmevo.Maths.KML { }
