@@ -61,5 +61,64 @@ namespace Melmevo.Maths
             // Inside the circle the whole way (t1 < 0 and t2 > 1) also counts.
             return t1 <= 1 && t2 >= 0;
         }
+    
+
+        /// <summary>
+        /// Turns the point about the centre by the angle in degrees, anticlockwise (x towards y).
+        /// </summary>
+        public static void RotatePoint(ref Point point, Point centre, double angleInDegrees)
+        {
+            double radians = angleInDegrees * Math.PI / 180.0;
+            double cos = Math.Cos(radians), sin = Math.Sin(radians);
+            double dx = point.X - centre.X, dy = point.Y - centre.Y;
+            point = new Point(centre.X + dx * cos - dy * sin, centre.Y + dx * sin + dy * cos) { Z = point.Z };
+        }
+
+        /// <summary>The y of the line through a and b at the given x.</summary>
+        public static double GetInterPolatedY(Point a, Point b, double x) => a.Y + (b.Y - a.Y) * (x - a.X) / (b.X - a.X);
+
+        /// <summary>The x of the line through a and b at the given y.</summary>
+        public static double GetInterPolatedX(Point a, Point b, double y) => a.X + (b.X - a.X) * (y - a.Y) / (b.Y - a.Y);
+
+        /// <summary>
+        /// The square of the distance from the point to the segment a-b (to the whole line through them
+        /// when <paramref name="infiniteLine"/> is set); gives the nearest point on it.
+        /// </summary>
+        public static double GetDistanceSquareBetweenPointAndLineSegment(Point point, Point a, Point b, bool infiniteLine, out Point nearest)
+            => GetDistanceSquareBetweenPointAndLineSegment(point, a, b, infiniteLine, out nearest, out _);
+
+        /// <summary>
+        /// As above; <paramref name="withinSegment"/> tells whether the foot of the perpendicular falls
+        /// between a and b.
+        /// </summary>
+        public static double GetDistanceSquareBetweenPointAndLineSegment(Point point, Point a, Point b, bool infiniteLine, out Point nearest, out bool withinSegment)
+        {
+            double dx = b.X - a.X, dy = b.Y - a.Y;
+            double lengthSquared = dx * dx + dy * dy;
+            double t = lengthSquared == 0 ? 0 : ((point.X - a.X) * dx + (point.Y - a.Y) * dy) / lengthSquared;
+            withinSegment = t >= 0 && t <= 1;
+            if (!infiniteLine)
+            {
+                t = Math.Max(0, Math.Min(1, t));
+            }
+            nearest = new Point(a.X + t * dx, a.Y + t * dy);
+            double ex = point.X - nearest.X, ey = point.Y - nearest.Y;
+            return ex * ex + ey * ey;
+        }
+
+        /// <summary>The angle a minus b in degrees, brought into (-180, 180].</summary>
+        public static double GetAngleDifference(double a, double b)
+        {
+            double difference = (a - b) % 360.0;
+            if (difference > 180)
+            {
+                difference -= 360;
+            }
+            else if (difference <= -180)
+            {
+                difference += 360;
+            }
+            return difference;
+        }
     }
 }

@@ -1,5 +1,6 @@
 namespace Melmevo.WPF.Controls
 {
+    using Geodetic = Melmevo.Geodetics.Geodetic; using Ecef = Melmevo.Geodetics.Ecef; using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,3 +1,4 @@
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 using Geodetic = Melmevo.Geodetics.Geodetic; using Ecef = Melmevo.Geodetics.Ecef; using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 using System;
 using System.Collections.Concurrent;

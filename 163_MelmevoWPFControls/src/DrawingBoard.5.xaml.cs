@@ -1,3 +1,4 @@
+using Geodetic = Melmevo.Geodetics.Geodetic; using Ecef = Melmevo.Geodetics.Ecef; using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 using Point = System.Windows.Point;
 using GMap.NET;
 using GMap.NET.WindowsPresentation;

@@ -1,5 +1,6 @@
 namespace Melmevo.WPF.Controls
 {
+    using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
     using Core;
     using Core.ExtensionMethods;
     using Core.Win;

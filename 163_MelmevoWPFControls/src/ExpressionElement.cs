@@ -1,3 +1,4 @@
+using Resources = Melmevo.WPF.Controls.Properties.Resources;
 using Melmevo.Compression;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines.MelmevoDataFile;

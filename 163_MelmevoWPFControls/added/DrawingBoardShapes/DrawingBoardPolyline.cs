@@ -38,6 +38,9 @@ namespace Melmevo.WPF.Controls
 
         public bool CantBeSelectedByCursor { get; set; }
 
+        /// <summary>Left out of drawing and of cursor moves.</summary>
+        public bool Hidden { get; set; }
+
         /// <summary>Draws an arrow head at the end of the line.</summary>
         public bool ShowArrow { get; set; }
 

@@ -14,6 +14,7 @@ namespace Melmevo.WPF.Controls
             Location = point.XYPoint;
             LatLongLocation = point.LatLong;
             OccuredAt = occuredAt;
+            HeadingInDegree = point.Heading;
         }
 
         public LocalTangentPlane? Location { get; set; }
@@ -21,6 +22,8 @@ namespace Melmevo.WPF.Controls
         public Geodetic? LatLongLocation { get; set; }
 
         public InterpolatableTime OccuredAt { get; set; }
+
+        public double? HeadingInDegree { get; set; }
 
         /// <summary>
         /// The lat/long worked out from the local location and the given reference (used when the

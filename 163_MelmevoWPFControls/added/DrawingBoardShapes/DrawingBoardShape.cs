@@ -10,7 +10,7 @@ namespace Melmevo.WPF.Controls
     /// What polylines and polygons on the drawing board share: their points (local positions read
     /// against Reference), the caption label and selection state.
     /// </summary>
-    public abstract class DrawingBoardShape : IMapObject
+    public abstract class DrawingBoardShape : IMapObject, IMultiPointShape
     {
         private bool selected;
         private bool editingDescription;
@@ -34,7 +34,7 @@ namespace Melmevo.WPF.Controls
 
         public string Description { get; set; }
 
-        public List<DrawingBoardPolylinePoint> Points { get; private set; }
+        public List<DrawingBoardPolylinePoint> Points { get; set; }
 
         /// <summary>The position the points' locations are measured from.</summary>
         public Geodetic Reference { get; private set; }
