@@ -33,14 +33,14 @@ namespace Melmevo.Core.Win
         /// <summary>
         /// Runs <paramref name="action"/> on the thread that owns <paramref name="owner"/>, waiting
         /// for it; directly when already on that thread. Nothing runs once that dispatcher is
-        /// shutting down.
+        /// shutting down; false then, true when the action ran.
         /// </summary>
-        public static void TryInvokeOnOwningDispatcher(DispatcherObject owner, Action action)
+        public static bool TryInvokeOnOwningDispatcher(this DispatcherObject owner, Action action)
         {
             Dispatcher dispatcher = owner?.Dispatcher;
             if (dispatcher == null || dispatcher.HasShutdownStarted)
             {
-                return;
+                return false;
             }
             if (dispatcher.CheckAccess())
             {
@@ -50,6 +50,7 @@ namespace Melmevo.Core.Win
             {
                 dispatcher.Invoke(action);
             }
+            return true;
         }
 
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
