@@ -25,6 +25,9 @@ namespace Melmevo.WPF.Controls
         /// <summary>No channel chosen.</summary>
         public static ChannelSelection None { get; } = new ChannelSelection(string.Empty, string.Empty);
 
+        /// <summary>Whether this is the "no channel" entry.</summary>
+        public bool IsNone => ReferenceEquals(this, None);
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         [DataMember]

@@ -426,7 +426,7 @@ namespace Melmevo.WPF.Controls
             {
                 // Operators insert their display text, so for them display must be the literal
                 // symbol used in expressions.
-                if (this.type == ExpressionElementType.Operator)
+                if (this.type == ExpressionElementType.Operators)
                 {
                     return display;
                 }
@@ -473,7 +473,7 @@ namespace Melmevo.WPF.Controls
         {
             get
             {
-                if (this.type == ExpressionElementType.Operator)
+                if (this.type == ExpressionElementType.Operators)
                 {
                     return display;
                 }
@@ -643,15 +643,15 @@ namespace Melmevo.WPF.Controls
             // Throws on a non-ExpressionElement argument and on null; operators sort before all
             // other elements and among themselves by Value.
             var element = (ExpressionElement)obj;
-            if ((type == ExpressionElementType.Operator) && (element.type != ExpressionElementType.Operator))
+            if ((type == ExpressionElementType.Operators) && (element.type != ExpressionElementType.Operators))
             {
                 return -1;
             }
-            if ((type != ExpressionElementType.Operator) && (element.type == ExpressionElementType.Operator))
+            if ((type != ExpressionElementType.Operators) && (element.type == ExpressionElementType.Operators))
             {
                 return 1;
             }
-            if ((type == ExpressionElementType.Operator) && (element.type == ExpressionElementType.Operator))
+            if ((type == ExpressionElementType.Operators) && (element.type == ExpressionElementType.Operators))
             {
                 return Value.CompareTo(element.Value);
             }
