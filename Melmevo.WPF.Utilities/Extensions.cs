@@ -33,6 +33,23 @@ namespace Melmevo.WPF.Utilities
         }
 
         /// <summary>
+        /// The nearest logical-tree ancestor of type <typeparamref name="T"/> (the element itself not
+        /// included); null when there is none.
+        /// </summary>
+        public static T FindLogicalParent<T>(this DependencyObject child)
+            where T : DependencyObject
+        {
+            for (DependencyObject current = LogicalTreeHelper.GetParent(child); current != null; current = LogicalTreeHelper.GetParent(current))
+            {
+                if (current is T match)
+                {
+                    return match;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
         /// The descendants of type <typeparamref name="T"/> down to <paramref name="maxDepth"/>
         /// levels, in tree order. With <paramref name="searchInsideMatches"/> false the search
         /// does not go on into a match's own children.

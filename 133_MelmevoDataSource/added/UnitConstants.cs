@@ -153,6 +153,9 @@ namespace Melmevo.DataSource
     {
         public const double DegreeToRadians = Math.PI / 180.0;
 
+        /// <summary>Degrees (the default angle unit) to radians.</summary>
+        public const double DefaultDegreeToRadians = DegreeToRadians;
+
         public static double ConvertFromDefaultAngleUnit(double value, AngleUnit unit)
         {
             return unit == AngleUnit.Radian ? value * DegreeToRadians : value;
