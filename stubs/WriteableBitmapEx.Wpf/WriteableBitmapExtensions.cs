@@ -1,8 +1,8 @@
 // Stand-in for WriteableBitmapEx (not served): lines, polylines and ellipse outlines drawn into a
 // 32-bit WriteableBitmap; pixels outside the bitmap are left out.
-using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
-namespace System.Windows.Media.Imaging
+namespace System.Windows.Media
 {
     public static class WriteableBitmapExtensions
     {
