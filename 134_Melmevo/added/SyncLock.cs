@@ -12,7 +12,7 @@ namespace Melmevo.DataTypes
         private readonly string name;
         private readonly int timeout;
 
-        public SyncLock(string name, int timeout = Timeout.Infinite)
+        public SyncLock(string name = null, int timeout = Timeout.Infinite)
         {
             this.name = name;
             this.timeout = timeout;

@@ -259,7 +259,7 @@ namespace Melmevo.WPF.Controls
                         // resolution. Other unit types are already canvas offsets.
                         double pixelResolution = dimension.UnitType == MovableThumbComponent.VariableType.Distance
                             ? parent.GroundResolutionInMetres() : 0;
-                        foreach (var dimensionShape in dimension.PointsShape)
+                        foreach ((string vertexlabel, Point point) dimensionShape in dimension.PointsShape)
                         {
                             Point pointInCanvas;
                             if (dimension.UnitType == MovableThumbComponent.VariableType.Distance)
@@ -281,7 +281,7 @@ namespace Melmevo.WPF.Controls
                     }
                     else
                     {
-                        foreach (var dimensionShape in dimension.PointsShape)
+                        foreach ((string vertexlabel, Point point) dimensionShape in dimension.PointsShape)
                         {
                             Point? pointInCanvas;
                             if (dimension.UnitType == MovableThumbComponent.VariableType.Distance)
