@@ -1405,9 +1405,9 @@ namespace Melmevo.WPF.Controls
             {
                 switch (f)
                 {
-                    case MathFunction.LogXY:
+                    case MathFunction.Log:
                         return AllowLogX_Y;
-                    case MathFunction.IfThenElse:
+                    case MathFunction.If:
                         return AllowIf;
                     default:
                         return true;

@@ -1653,7 +1653,7 @@ namespace Melmevo.WPF.Controls
             foreach (MathFunction func in Enum.GetValues(typeof(MathFunction)))
             {
                 //Exclude LogX_Y if not required
-                if (func == MathFunction.LogX_Y && !AllowLogX_Y)
+                if (func == MathFunction.Log && !AllowLogX_Y)
                 {
                     continue;
                 }
