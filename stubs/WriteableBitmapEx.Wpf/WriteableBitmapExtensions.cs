@@ -6,6 +6,12 @@ namespace System.Windows.Media
 {
     public static class WriteableBitmapExtensions
     {
+        /// <summary>Makes every pixel transparent.</summary>
+        public static void Clear(this WriteableBitmap bitmap)
+        {
+            Draw(bitmap, pixels => Array.Clear(pixels, 0, pixels.Length));
+        }
+
         public static void DrawLine(this WriteableBitmap bitmap, double x1, double y1, double x2, double y2, Color color, LineDrawingMode mode, double thickness)
         {
             Draw(bitmap, pixels => Line(pixels, bitmap.PixelWidth, bitmap.PixelHeight, (int)x1, (int)y1, (int)x2, (int)y2, ToPixel(color), thickness));
