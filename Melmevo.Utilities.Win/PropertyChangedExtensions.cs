@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -12,10 +13,10 @@ namespace Melmevo.Utilities
     public static class PropertyChangedExtensions
     {
         /// <summary>
-        /// Raises the event for <paramref name="propertyName"/>; with <paramref name="beginInvoke"/>
+        /// Raises the event for <paramref name="propertyName"/> (the calling member when left out); with <paramref name="beginInvoke"/>
         /// it is queued on the UI thread instead.
         /// </summary>
-        public static void Raise(this PropertyChangedEventHandler handler, object sender, string propertyName, bool beginInvoke = false)
+        public static void Raise(this PropertyChangedEventHandler handler, object sender, [CallerMemberName] string propertyName = null, bool beginInvoke = false)
         {
             if (handler == null)
             {
