@@ -16,7 +16,7 @@ namespace ObraLix
         /// Attempts to update the module using the CAN Bootloader protocol.
         /// Returns an empty string on success or an error message on failure.
         /// </summary>
-        internal static string Update(UpgradeOptions upgradeOptions, UpgradeUnitInformation upgradeFileInfo, Melmevo.Comms.Serial.ComPort port)
+        internal static string Update(UpgradeOptions upgradeOptions, UpgradeUnitInformation upgradeFileInfo, Melmevo.Comms.Serial.ComPort.ComPort port)
         {
             string result = string.Empty;
             Melmevo.DataSource.UnitInformation unitInfo = new Melmevo.DataSource.UnitInformation();
@@ -71,7 +71,7 @@ namespace ObraLix
         }
 
 
-        private static bool ProgramFlash(UpgradeUnitInformation upgradeFileInfo, Melmevo.Comms.Serial.ComPort port)
+        private static bool ProgramFlash(UpgradeUnitInformation upgradeFileInfo, Melmevo.Comms.Serial.ComPort.ComPort port)
         {
             bool success = true;
 
@@ -94,7 +94,7 @@ namespace ObraLix
         }
 
 
-        private static bool ProgramFlashS(UpgradeUnitInformation upgradeFileInfo, Melmevo.Comms.Serial.ComPort port)
+        private static bool ProgramFlashS(UpgradeUnitInformation upgradeFileInfo, Melmevo.Comms.Serial.ComPort.ComPort port)
         {
             bool success = true;
             double progress = 0;
@@ -149,7 +149,7 @@ namespace ObraLix
         /// Attempts to initialize the CAN Interface.
         /// Returns true if every programming initialization request succeeded, otherwise false.
         /// </summary>
-        static bool InitializeCanInterface(Melmevo.Comms.Serial.ComPort port)
+        static bool InitializeCanInterface(Melmevo.Comms.Serial.ComPort.ComPort port)
         {
             bool success = false;
 

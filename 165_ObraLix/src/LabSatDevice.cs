@@ -7,7 +7,7 @@ namespace ObraLix
 
     internal class LabSatDevice
     {
-        public static bool GetDevices(Melmevo.Comms.Serial.ComPort port)
+        public static bool GetDevices(Melmevo.Comms.Serial.ComPort.ComPort port)
         {
             port.Close();
             bool success = false;

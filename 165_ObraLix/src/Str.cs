@@ -18,7 +18,7 @@ using Melmevo.Core.Win;
 using Melmevo.DataSource;
 using FTD2XX_NET;
 using ObraLix.Update;
-using ObraLix.FileRoutines;
+using static ObraLix.FileRoutines;
 
 namespace ObraLix
 {

@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace ObraLix.Views
+{
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+            DataContext = Str.MainVM;
+        }
+    }
+}
