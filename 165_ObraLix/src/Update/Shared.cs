@@ -4,6 +4,7 @@ using Melmevo.Comms.Serial;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Utilities.Win;
+using Resources = ObraLix.Properties.Resources;
 
 namespace ObraLix.Update
 {
