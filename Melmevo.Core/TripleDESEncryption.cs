@@ -30,6 +30,21 @@ namespace Melmevo.Core
         }
 
         /// <summary>
+        /// Decrypts the rest of a stream with the given initialisation vector and returns the bytes.
+        /// </summary>
+        public byte[] Decrypt(Stream input, byte[] iv)
+        {
+            IV = iv;
+            using (TripleDES tdes = Create())
+            using (CryptoStream crypto = new CryptoStream(input, tdes.CreateDecryptor(), CryptoStreamMode.Read))
+            using (MemoryStream output = new MemoryStream())
+            {
+                crypto.CopyTo(output);
+                return output.ToArray();
+            }
+        }
+
+        /// <summary>
         /// Encrypts the rest of a stream into a file, replacing it.
         /// </summary>
         public void Encrypt(Stream input, string outFile)
