@@ -4,7 +4,7 @@ using System.IO.MemoryMappedFiles;
 
 namespace Melmevo.FileRoutines
 {
-  public partial class MelmevoDataFile
+  namespace MelmevoDataFile
   {
     public partial class VbbFile
     {

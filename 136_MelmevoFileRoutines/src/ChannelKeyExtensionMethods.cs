@@ -1,4 +1,4 @@
-using static MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.FileRoutines
 {

@@ -1,5 +1,5 @@
 using Melmevo.DataSource;
-using MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 using System;
 using System.Linq;
 using CanChannel = MelmevoDataFile.File.CanChannel;

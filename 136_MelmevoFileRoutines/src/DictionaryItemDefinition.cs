@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Melmevo.FileRoutines
 {
-  public partial class MelmevoDataFile
+  namespace MelmevoDataFile
   {
     public partial class VbbFile
     {

@@ -2,7 +2,7 @@ using System;
 
 namespace Melmevo.FileRoutines
 {
-  public partial class MelmevoDataFile
+  namespace MelmevoDataFile
   {
     public partial class VbbFile
     {

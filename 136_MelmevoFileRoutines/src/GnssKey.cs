@@ -5,7 +5,7 @@ using System;
 /// </summary>
 namespace Melmevo.FileRoutines
 {
-  public partial class MelmevoDataFile
+  namespace MelmevoDataFile
   {
     public partial class VbbFile
     {

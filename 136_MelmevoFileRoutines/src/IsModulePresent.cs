@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
-using MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

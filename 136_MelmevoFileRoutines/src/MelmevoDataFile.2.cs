@@ -8,7 +8,7 @@ namespace Melmevo.FileRoutines {
     /// <summary>
     /// Class for storing a data file
     /// </summary>
-    public partial class MelmevoDataFile {
+    namespace MelmevoDataFile {
         /// <summary>
         /// Parses a Melmevo VBB data file, giving access to all of the individual channel groups and provides a way to extract channel data from them.
         /// </summary>

@@ -14,7 +14,7 @@ namespace Melmevo.FileRoutines
     /// <summary>
     /// Class to encapsulate routines to load and save data from .dvbbin files.
     /// </summary>
-    public partial class MelmevoDataFile
+    namespace MelmevoDataFile
     {
         /// <summary>
         /// Class to encapsulate a .vbb file.

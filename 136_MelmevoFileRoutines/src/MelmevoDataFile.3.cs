@@ -22,7 +22,7 @@ using Melmevo.DataSource.CanData.DbcData.Database.Definition;
 
 namespace Melmevo.FileRoutines
 {
-    public partial class MelmevoDataFile
+    namespace MelmevoDataFile
     {
         public partial class VbbFile : IDisposable
         {

@@ -7,7 +7,7 @@ using Melmevo.Core;
 
 namespace Melmevo.FileRoutines
 {
-    public partial class MelmevoDataFile
+    namespace MelmevoDataFile
     {
         public partial class VbbFile : IDisposable
         {

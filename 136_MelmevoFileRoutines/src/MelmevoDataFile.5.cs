@@ -10,7 +10,7 @@ using Melmevo.Utilities;
 
 namespace Melmevo.FileRoutines
 {
-  public partial class MelmevoDataFile
+  namespace MelmevoDataFile
   {    
     public partial class VbbFile : IDisposable
     {

@@ -7,7 +7,7 @@ using System.Threading;
 using Melmevo.Core;
 using Melmevo.DataSource;
 
-namespace Melmevo.FileRoutines;
+namespace Melmevo.FileRoutines.MelmevoDataFile;
 
 /// <summary>
 /// MELMEVO DataFile class - dealing with reading and writing Melmevo data files.

@@ -10,7 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 
-namespace Melmevo.FileRoutines
+namespace Melmevo.FileRoutines.MelmevoDataFile
 {
     public partial class MelmevoDataFile
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Melmevo.Core;
 using Melmevo.VBox.Setup.Eeprom.VBox4;
-using static MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.FileRoutines
 {

@@ -1,7 +1,7 @@
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Utilities;
-using MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 using System;
 using System.Collections.Generic;
 using System.Linq;

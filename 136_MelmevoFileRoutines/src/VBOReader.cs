@@ -1,5 +1,5 @@
 using Melmevo.DataSource;
-using MelmevoDataFile;
+using Melmevo.FileRoutines.MelmevoDataFile;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,6 +1,6 @@
 using Melmevo.Core;
 using Melmevo.Utilities;
-using MelmevoDataFile;
+using Melmevo.FileRoutines.MelmevoDataFile;
 using System;
 using System.Collections.Generic;
 using System.IO;

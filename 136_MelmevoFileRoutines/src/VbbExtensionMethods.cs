@@ -1,5 +1,5 @@
 using System.IO.MemoryMappedFiles;
-using MelmevoDataFile;
+using Melmevo.FileRoutines.MelmevoDataFile;
 
 namespace Melmevo.FileRoutines
 {
