@@ -2,7 +2,7 @@ using Melmevo.DataSource;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
 using System;
 using System.Linq;
-using CanChannel = MelmevoDataFile.File.CanChannel;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
 namespace Melmevo.FileRoutines
 {

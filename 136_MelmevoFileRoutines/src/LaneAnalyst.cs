@@ -14,26 +14,26 @@ namespace Melmevo.FileRoutines
         /// <summary>
         /// Data is not averaged.
         /// </summary>
-        [LocalizableDescription(nameof(Resources.AveragingType_None), typeof(Resources))]
+        [LocalizableDescription(nameof(Properties.Resources.AveragingType_None), typeof(Properties.Resources))]
         None = 0,
 
         /// <summary>
         /// Weighted averaging mode. Not used.
         /// </summary>
         [HideFromUsers]
-        [LocalizableDescription(nameof(Resources.AveragingType_Weighted), typeof(Resources))]
+        [LocalizableDescription(nameof(Properties.Resources.AveragingType_Weighted), typeof(Properties.Resources))]
         Weighted = 1,
 
         /// <summary>
         /// Median averaging mode.
         /// </summary>
-        [LocalizableDescription(nameof(Resources.AveragingType_Median), typeof(Resources))]
+        [LocalizableDescription(nameof(Properties.Resources.AveragingType_Median), typeof(Properties.Resources))]
         Median = 2,
 
         /// <summary>
         /// Normal averaging mode.
         /// </summary>
-        [LocalizableDescription(nameof(Resources.AveragingType_Normal), typeof(Resources))]
+        [LocalizableDescription(nameof(Properties.Resources.AveragingType_Normal), typeof(Properties.Resources))]
         Normal = 3
     }
 

@@ -7,7 +7,7 @@ using System.Linq;
 using Melmevo.Compression;
 using Melmevo.FileRoutines.VbbFileEnums;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile.HelperMethods;
-using static Melmevo.FileRoutines.MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 
 namespace Melmevo.FileRoutines
 {

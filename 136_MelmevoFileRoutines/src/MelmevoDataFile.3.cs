@@ -15,10 +15,7 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Text;
-using Melmevo.DataSource.CanData.DbcData.Can;
-using Melmevo.DataSource.CanData.DbcData.Database;
 using System.CodeDom.Compiler;
-using Melmevo.DataSource.CanData.DbcData.Database.Definition;
 
 namespace Melmevo.FileRoutines
 {

@@ -1,5 +1,5 @@
 using Melmevo.DataSource;
-using static Melmevo.FileRoutines.MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 using System;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 

@@ -36,7 +36,7 @@ namespace Melmevo.FileRoutines
         private bool cancelled;
         private bool cancelling;
         private ParsedData filedata;
-        private File.Details filedetails = null;
+        private MelmevoDataFile.File.Details filedetails = null;
         private LoadDataFile loadDataFile;
         private Action saveCallBack;
 
@@ -69,13 +69,13 @@ namespace Melmevo.FileRoutines
         /// Cloned once on first read after a load and cached; later changes to FileData.Details are
         /// not seen here.
         /// </summary>
-        public File.Details FileDetails
+        public MelmevoDataFile.File.Details FileDetails
         {
             get
             {
                 if (filedetails == null && filedata != null)
                 {
-                    filedetails = filedata.Details.Clone() as File.Details;
+                    filedetails = filedata.Details.Clone() as MelmevoDataFile.File.Details;
                 }
 
                 return filedetails;
@@ -185,11 +185,11 @@ namespace Melmevo.FileRoutines
         /// extension line is left out for ".avi" in any case, and a leading dot is removed, so
         /// ".mp4" is stored as "mp4".
         /// </summary>
-        public static void AddAviFileBase(File.Details details, string aviFileBase, string aviFileExt)
+        public static void AddAviFileBase(MelmevoDataFile.File.Details details, string aviFileBase, string aviFileExt)
         {
             if (details.ExtraSections == null)
             {
-                details.ExtraSections = new List<File.Section>();
+                details.ExtraSections = new List<MelmevoDataFile.File.Section>();
             }
 
             if (details.ExtraSections.All(c => c.Name != AVISectionName))
@@ -208,7 +208,7 @@ namespace Melmevo.FileRoutines
                     }
                 }
 
-                var aviSection = new File.Section(AVISectionName, lines);
+                var aviSection = new MelmevoDataFile.File.Section(AVISectionName, lines);
                 details.ExtraSections.Add(aviSection);
             }
         }
@@ -216,7 +216,7 @@ namespace Melmevo.FileRoutines
         /// <summary>
         /// Line breaks become &lt;CRLF&gt; so a multi-line value stays on one "Key:Value" line.
         /// </summary>
-        public static void AddOrAmendSessionData(File.Details details, string Key, string Value)
+        public static void AddOrAmendSessionData(MelmevoDataFile.File.Details details, string Key, string Value)
         {
             if (!string.IsNullOrEmpty(Value))
             {
@@ -225,13 +225,13 @@ namespace Melmevo.FileRoutines
 
             if (details.ExtraSections == null)
             {
-                details.ExtraSections = new List<File.Section>();
+                details.ExtraSections = new List<MelmevoDataFile.File.Section>();
             }
 
             var sessionDataSection = details.ExtraSections.FirstOrDefault(c => c.Name == VBOReader.SessionDataSection);
             if (sessionDataSection == null)
             {
-                sessionDataSection = new File.Section(SessionDataSection);
+                sessionDataSection = new MelmevoDataFile.File.Section(SessionDataSection);
                 details.ExtraSections.Add(sessionDataSection);
             }
 
@@ -262,17 +262,17 @@ namespace Melmevo.FileRoutines
         /// Replaces the session data lines wholesale; null stores an empty list, creating the
         /// section if it is missing.
         /// </summary>
-        public static void SetSessionData(File.Details details, List<string> SessionDataLines)
+        public static void SetSessionData(MelmevoDataFile.File.Details details, List<string> SessionDataLines)
         {
             if (details.ExtraSections == null)
             {
-                details.ExtraSections = new List<File.Section>();
+                details.ExtraSections = new List<MelmevoDataFile.File.Section>();
             }
 
             var sessionDataSection = details.ExtraSections.FirstOrDefault(c => c.Name == VBOReader.SessionDataSection);
             if (sessionDataSection == null)
             {
-                sessionDataSection = new File.Section(SessionDataSection);
+                sessionDataSection = new MelmevoDataFile.File.Section(SessionDataSection);
                 details.ExtraSections.Add(sessionDataSection);
             }
 
