@@ -1,8 +1,8 @@
 using Melmevo.DataSource;
-using MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 using System;
 using System.Linq;
-using CanChannel = MelmevoDataFile.File.CanChannel;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
 namespace Melmevo.FileRoutines
 {
