@@ -1,0 +1,28 @@
+using System.IO;
+
+namespace Melmevo.FileRoutines.MelmevoDataFile
+{
+    /// <summary>
+    /// One loaded data file: the standard and CAN channels read from it (Data), the channels worked
+    /// out from them (CalculatedData) and the header information (Details).
+    /// </summary>
+    public partial class ParsedData
+    {
+        public ParsedData()
+        {
+            Data = new StandardData();
+            Details = new File.Details();
+        }
+
+        public StandardData Data { get; set; }
+
+        public CalculatedDataSet CalculatedData { get; set; }
+
+        public File.Details Details { get; set; }
+
+        /// <summary>
+        /// Reader left open on the data section of a lazily loaded file; closed on dispose.
+        /// </summary>
+        internal StreamReader lazyLoadDataReader;
+    }
+}
