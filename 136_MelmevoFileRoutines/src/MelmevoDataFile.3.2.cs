@@ -7,14 +7,14 @@ using System.Linq;
 using Melmevo.Compression;
 using Melmevo.FileRoutines.VbbFileEnums;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile.HelperMethods;
-using static Melmevo.FileRoutines.MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 
 namespace Melmevo.FileRoutines
 {
     /// <summary>
     /// Class to encapsulate routines to load and save data from .dvbbin files.
     /// </summary>
-    public partial class MelmevoDataFile
+    namespace MelmevoDataFile
     {
         /// <summary>
         /// Class to encapsulate a .vbb file.
