@@ -1,0 +1,84 @@
+namespace Melmevo.FileRoutines.MelmevoDataFile
+{
+    public partial class VbbFile
+    {
+        /// <summary>
+        /// The ids of the records in a .vbb file: channel group ids (numbered as VbbRecordId_t,
+        /// the module id of a ChannelKey sits in its second byte) and the record type bytes that
+        /// start each record in the file.
+        /// </summary>
+        public enum RecordId : byte
+        {
+            [RecordId(ModifibleSettings.None, new[] { UIChannelGroup.Preview }, "GNSS")]
+            Gnss = 1,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log | ModifibleSettings.SendOverCan, new[] { UIChannelGroup.Preview }, "Analogue inputs")]
+            Analogues = 2,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "CAN")]
+            Can02_1 = 10,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "CAN FD 1")]
+            CanFD_1 = 11,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "CAN FD 2")]
+            CanFD_2 = 12,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "Dual antenna")]
+            DualAntennaValues = 14,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "GNSS extra")]
+            GnssExtra = 20,
+            [RecordId(ModifibleSettings.None, null, "GNSS event")]
+            GnssEvent = 21,
+            [RecordId(ModifibleSettings.None, null, "Pre KF")]
+            PreKalmanFilterValues = 22,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS subject")]
+            AdasSubject = 30,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS target 1")]
+            AdasTarget1 = 31,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS target 2")]
+            AdasTarget2 = 32,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS target 3")]
+            AdasTarget3 = 33,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS static target 1")]
+            AdasStaticTarget1 = 34,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS static target 2")]
+            AdasStaticTarget2 = 35,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS static target 3")]
+            AdasStaticTarget3 = 36,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS subject lane P1")]
+            AdasLineSubjectP1 = 37,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS subject lane P2")]
+            AdasLineSubjectP2 = 38,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS subject lane P3")]
+            AdasLineSubjectP3 = 39,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS target 1 lane P1")]
+            AdasLineTarget1P1 = 40,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS target 2 lane P1")]
+            AdasLineTarget2P1 = 41,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS target 3 lane P1")]
+            AdasLineTarget3P1 = 42,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.ADAS }, "ADAS sign posts")]
+            AdasSignPosts = 43,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "IMU")]
+            SerialImu = 60,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "IMU05")]
+            SerialImu05 = 61,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Weather station")]
+            WeatherStation = 62,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Steering wheel sensor")]
+            SteeringWheelSensor = 63,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Wheel speed")]
+            WheelSpeed = 64,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Sound meter 1")]
+            SoundMeter_Module1 = 65,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Sound meter 2")]
+            SoundMeter_Module2 = 66,
+            // ids 80 to 95 are external modules (RecordIdExtensionMethods.IsExternalModule)
+            Debug = 100,
+            End = 101,
+            // record type bytes that start each record of the file
+            ChannelInformation = 0xF0,
+            ChannelGroup = 0xF1,
+            GroupInformation = 0xF2,
+            Dictionary = 0xF3,
+            BinaryDataBlock = 0xF4,
+            Sample = 0xFF,
+        }
+    }
+}
