@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
 namespace Melmevo.FileRoutines.MelmevoDataFile
 {
