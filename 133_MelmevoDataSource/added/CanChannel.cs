@@ -25,6 +25,15 @@ namespace Melmevo.DataSource
         /// <summary>True when the unit sends this channel in its serial messages.</summary>
         public bool IsBeingSentOverSerial { get; set; }
 
+        /// <summary>
+        /// Unit text for an export header: empty for none, and the degree sign written as "deg"
+        /// (e.g. "°/s" becomes "deg/s") so the header stays plain text.
+        /// </summary>
+        public static string ConvertCanChannelUnit(string units)
+        {
+            return string.IsNullOrEmpty(units) ? string.Empty : units.Replace("°", "deg");
+        }
+
         public override string ToString() => this.Name;
     }
 }

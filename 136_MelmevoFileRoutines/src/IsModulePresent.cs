@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanData = Melmevo.FileRoutines.MelmevoDataFile.File.CanData;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

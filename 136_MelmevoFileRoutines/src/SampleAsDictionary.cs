@@ -2,6 +2,7 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Utilities;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanData = Melmevo.FileRoutines.MelmevoDataFile.File.CanData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -31,7 +31,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             public List<AccelerationG> GpsLongitudinalAcceleration { get; set; }
             public List<AccelerationG> GpsLateralAcceleration { get; set; }
             public AviFileData AviFiles { get; set; }
-            public List<File.CanChannel> Can { get; set; }
+            public List<File.CanData> Can { get; set; }
         }
     }
 }

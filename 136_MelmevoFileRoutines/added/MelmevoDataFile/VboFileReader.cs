@@ -222,10 +222,10 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                         break;
                     default:
                         if (!Wants(RequiredChannel.Can)) break;
-                        if (data.Can == null) data.Can = new List<CanChannel>();
-                        var channel = new CanChannel(headerName, unit);
+                        if (data.Can == null) data.Can = new List<File.CanData>();
+                        var channel = new File.CanData(headerName, unit);
                         data.Can.Add(channel);
-                        details.AvailableCanChannels.Add(channel);
+                        details.AvailableCanChannels.Add(new CanChannel(headerName, unit));
                         readers.Add(ColumnReader.For(idx, channel.Data, s => ParseValue(s)));
                         break;
                 }

@@ -1,0 +1,23 @@
+namespace Melmevo.DataSource
+{
+    /// <summary>
+    /// Converts GPS-derived values between the stored units (km/h, metres, g, kg) and the units a
+    /// user chose.
+    /// </summary>
+    public static class GpsUnitsConverter
+    {
+        public static double SpeedKmhToUserUnits(double kmh, SpeedUnit unit) => SpeedConstants.ConvertFromDefaultSpeedUnit(kmh, unit);
+
+        public static double SpeedUserUnitsToKmh(double value, SpeedUnit unit) => SpeedConstants.ConvertToDefaultSpeedUnit(value, unit);
+
+        public static double DistanceMetresToUserUnits(double metres, DistanceUnit unit) => DistanceConstants.ConvertFromDefaultDistanceUnit(metres, unit);
+
+        public static double DistanceUserUnitsToMetres(double value, DistanceUnit unit) => DistanceConstants.ConvertToDefaultDistanceUnit(value, unit);
+
+        public static double AccelerationGToUserUnits(double g, AccelerationUnit unit) => AccelerationConstants.ConvertFromDefaultAccelerationUnit(g, unit);
+
+        public static double AccelerationUserUnitsToG(double value, AccelerationUnit unit) => AccelerationConstants.ConvertToDefaultAccelerationUnit(value, unit);
+
+        public static double MassUserUnitsToKilogram(double value, MassUnit unit) => MassConstants.ConvertToDefaultMassUnit(value, unit);
+    }
+}
