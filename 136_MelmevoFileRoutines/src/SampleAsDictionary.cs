@@ -246,8 +246,8 @@ namespace Melmevo.FileRoutines
             {
                 if (data.CalculatedData.DistanceMetres != null && data.CalculatedData.DistanceMetres.Count > index)
                 {
-                    CalculatedChannels.Add(Resources.Distance, data.CalculatedData.DistanceMetres[index]);
-                    if (populateUnits) CalculatedChannelUnits.Add(Resources.Distance, Resources.DistanceUnit_Metres);
+                    CalculatedChannels.Add(DataSource.Resources.Distance, data.CalculatedData.DistanceMetres[index]);
+                    if (populateUnits) CalculatedChannelUnits.Add(DataSource.Resources.Distance, DataSource.Resources.DistanceUnit_Metres);
                     if (removeDataAfterReading)
                     {
                         data.CalculatedData.DistanceMetres.RemoveAt(index);
@@ -256,8 +256,8 @@ namespace Melmevo.FileRoutines
 
                 if (data.CalculatedData.ElapsedTimeSeconds != null && data.CalculatedData.ElapsedTimeSeconds.Count > index)
                 {
-                    CalculatedChannels.Add(Resources.ElapsedTime, data.CalculatedData.ElapsedTimeSeconds[index]);
-                    if (populateUnits) CalculatedChannelUnits.Add(Resources.ElapsedTime, Resources.SecondsText);
+                    CalculatedChannels.Add(DataSource.Resources.ElapsedTime, data.CalculatedData.ElapsedTimeSeconds[index]);
+                    if (populateUnits) CalculatedChannelUnits.Add(DataSource.Resources.ElapsedTime, DataSource.Resources.SecondsText);
                     if (removeDataAfterReading)
                     {
                         data.CalculatedData.ElapsedTimeSeconds.RemoveAt(index);
@@ -266,8 +266,8 @@ namespace Melmevo.FileRoutines
 
                 if (data.CalculatedData.CombinedAcceleration != null && data.CalculatedData.CombinedAcceleration.Count > index)
                 {
-                    CalculatedChannels.Add(Resources.CombinedAcceleration, data.CalculatedData.CombinedAcceleration[index]);
-                    if (populateUnits) CalculatedChannelUnits.Add(Resources.CombinedAcceleration, Resources.AccelerationUnit_G);
+                    CalculatedChannels.Add(DataSource.Resources.CombinedAcceleration, data.CalculatedData.CombinedAcceleration[index]);
+                    if (populateUnits) CalculatedChannelUnits.Add(DataSource.Resources.CombinedAcceleration, DataSource.Resources.AccelerationUnit_G);
                     if (removeDataAfterReading)
                     {
                         data.CalculatedData.CombinedAcceleration.RemoveAt(index);
@@ -276,8 +276,8 @@ namespace Melmevo.FileRoutines
 
                 if (data.CalculatedData.LateralAcceleration != null && data.CalculatedData.LateralAcceleration.Count > index)
                 {
-                    CalculatedChannels.Add(Resources.LateralAcceleration, data.CalculatedData.LateralAcceleration[index]);
-                    if (populateUnits) CalculatedChannelUnits.Add(Resources.LateralAcceleration, Resources.AccelerationUnit_G);
+                    CalculatedChannels.Add(DataSource.Resources.LateralAcceleration, data.CalculatedData.LateralAcceleration[index]);
+                    if (populateUnits) CalculatedChannelUnits.Add(DataSource.Resources.LateralAcceleration, DataSource.Resources.AccelerationUnit_G);
                     if (removeDataAfterReading)
                     {
                         data.CalculatedData.LateralAcceleration.RemoveAt(index);
@@ -286,8 +286,8 @@ namespace Melmevo.FileRoutines
 
                 if (data.CalculatedData.LongitudinalAcceleration != null && data.CalculatedData.LongitudinalAcceleration.Count > index)
                 {
-                    CalculatedChannels.Add(Resources.LongitudinalAcceleration, data.CalculatedData.LongitudinalAcceleration[index]);
-                    if (populateUnits) CalculatedChannelUnits.Add(Resources.LongitudinalAcceleration, Resources.AccelerationUnit_G);
+                    CalculatedChannels.Add(DataSource.Resources.LongitudinalAcceleration, data.CalculatedData.LongitudinalAcceleration[index]);
+                    if (populateUnits) CalculatedChannelUnits.Add(DataSource.Resources.LongitudinalAcceleration, DataSource.Resources.AccelerationUnit_G);
                     if (removeDataAfterReading)
                     {
                         data.CalculatedData.LongitudinalAcceleration.RemoveAt(index);
