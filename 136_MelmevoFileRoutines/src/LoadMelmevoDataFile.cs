@@ -4,7 +4,6 @@ using System.IO;
 using System.ComponentModel;
 using System.Text;
 using Melmevo.DataTypes;
-using Melmevo.Maths;
 using Melmevo.Global;
 
 namespace Melmevo.FileRoutines

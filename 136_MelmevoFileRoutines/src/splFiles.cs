@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using Melmevo.DataTypes;
-using Melmevo.Maths;
 using System.ComponentModel;
 
 namespace Melmevo.FileRoutines

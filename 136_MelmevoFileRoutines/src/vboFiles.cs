@@ -4,7 +4,6 @@ using System.Text;
 using Melmevo.DataTypes;
 using System.IO;
 using System.ComponentModel;
-using Melmevo.Maths;
 using Melmevo.Global;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
