@@ -74,13 +74,26 @@ namespace Melmevo.Core
         /// <summary>
         /// The value with its bytes in reverse order (0x1234 gives 0x3412).
         /// </summary>
-        public static short ByteSwap(short value) => (short)ByteSwap((ushort)value);
+        public static short ByteSwap(this short value) => (short)ByteSwap((ushort)value);
 
-        public static ushort ByteSwap(ushort value) => (ushort)((value << 8) | (value >> 8));
+        public static ushort ByteSwap(this ushort value) => (ushort)((value << 8) | (value >> 8));
 
-        public static int ByteSwap(int value) => (int)ByteSwap((uint)value);
+        public static int ByteSwap(this int value) => (int)ByteSwap((uint)value);
 
-        public static uint ByteSwap(uint value) =>
+        public static uint ByteSwap(this uint value) =>
             (value << 24) | ((value & 0xFF00) << 8) | ((value >> 8) & 0xFF00) | (value >> 24);
+
+        public static long ByteSwap(this long value) => (long)ByteSwap((ulong)value);
+
+        public static ulong ByteSwap(this ulong value) => ((ulong)ByteSwap((uint)value) << 32) | ByteSwap((uint)(value >> 32));
+
+        public static float ByteSwap(this float value)
+        {
+            var bytes = BitConverter.GetBytes(value);
+            Array.Reverse(bytes);
+            return BitConverter.ToSingle(bytes, 0);
+        }
+
+        public static double ByteSwap(this double value) => BitConverter.Int64BitsToDouble(ByteSwap(BitConverter.DoubleToInt64Bits(value)));
     }
 }
