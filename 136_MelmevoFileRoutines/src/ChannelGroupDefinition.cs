@@ -15,7 +15,7 @@ namespace Melmevo.FileRoutines
         /// Before the first MoveNext, or after moving past the end, position is out of range and
         /// this throws InvalidOperationException, following the IEnumerator rule.
         /// </summary>
-        public (long, uint) Current
+        public (long, uint secondKey) Current
         {
           get
           {
@@ -55,7 +55,7 @@ namespace Melmevo.FileRoutines
           }
         }
 
-        public bool CanMove(int offset)
+        public bool CanMove(int offset = 1)
         {
           // With RecordIndices null the lifted comparison is false, so no move is allowed.
           return position + offset >= 0 && position + offset < RecordIndices?.Count;

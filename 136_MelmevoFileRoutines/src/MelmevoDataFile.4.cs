@@ -223,7 +223,7 @@ namespace Melmevo.FileRoutines
                         string.IsNullOrWhiteSpace(key) ? name : key,
                         (ushort)(AdditionalChannels.Count + 0x8000),
                         metadata,
-                        DataType.U32),
+                        DataType.UInt32),
                         -1));
 
                     // The value array is sized to the record count at the time of the add, one
@@ -366,7 +366,7 @@ namespace Melmevo.FileRoutines
                         string.IsNullOrWhiteSpace(key) ? name : key,
                         (ushort)(AdditionalChannels.Count + 0x8000),
                         metadata,
-                        DataType.U32),
+                        DataType.UInt32),
                         -1));
 
                     AdditionalChannelData.Add(new double[RecordIndices.Count]);
