@@ -1,5 +1,6 @@
 using Melmevo.DataSource;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 using System;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 

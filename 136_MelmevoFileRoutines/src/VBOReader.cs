@@ -123,7 +123,7 @@ namespace Melmevo.FileRoutines
         /// </summary>
         public bool Load()
         {
-            MelmevoDataFile.silent = true;
+            MelmevoDataFile.MelmevoDataFile.silent = true;
             ParsedData parsedData = null;
             cancelling = false;
             cancelled = false;
@@ -162,8 +162,8 @@ namespace Melmevo.FileRoutines
         public void Save(Action CallBack)
         {
             saveCallBack = CallBack;
-            MelmevoDataFile.silent = true;
-            MelmevoDataFile.SaveToVboAsync(this.filedata, vboFilename, this.SaveComplete, null, null);
+            MelmevoDataFile.MelmevoDataFile.silent = true;
+            MelmevoDataFile.MelmevoDataFile.SaveToVboAsync(this.filedata, vboFilename, this.SaveComplete, null, null);
         }
 
         void SaveComplete(string obj)
