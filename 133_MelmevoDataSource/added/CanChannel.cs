@@ -25,6 +25,12 @@ namespace Melmevo.DataSource
         /// <summary>True when the unit sends this channel in its serial messages.</summary>
         public bool IsBeingSentOverSerial { get; set; }
 
+        /// <summary>Type code of the unit or module sending the channel.</summary>
+        public byte UnitType { get; set; }
+
+        /// <summary>Position of the channel within its unit, from 0.</summary>
+        public int ChannelNumber { get; set; }
+
         /// <summary>
         /// Unit text for an export header: empty for none, and the degree sign written as "deg"
         /// (e.g. "°/s" becomes "deg/s") so the header stays plain text.

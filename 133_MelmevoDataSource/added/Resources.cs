@@ -28,6 +28,7 @@ namespace Melmevo.DataSource
         public static string VerticalAcceleration => "Vertical acceleration";
         public static string DistanceUnit_Metres => "m";
         public static string SecondsText => "s";
+        public static string InternalADChannel => "AD{0}";
         public static string AccelerationUnit_G => "g";
         public static string MassUnit_Newton => "N";
         public static string SplitType_None => "None";

@@ -63,7 +63,32 @@ namespace Melmevo.DataSource
         public double TriggerEventTimeSeconds { get; set; }
 
         /// <summary>The unit's four analogue inputs.</summary>
-        public CanChannel[] InternalA2D { get; set; } = { new CanChannel(), new CanChannel(), new CanChannel(), new CanChannel() };
+        public System.Collections.Generic.List<CanChannel> InternalA2D { get; set; } = new System.Collections.Generic.List<CanChannel> { new CanChannel(), new CanChannel(), new CanChannel(), new CanChannel() };
+
+        public byte BeidouSatellites { get; set; }
+
+        /// <summary>Position quality reported with the fix.</summary>
+        public double PositionQuality { get; set; }
+
+        /// <summary>IMU rates (deg/s), accelerations (g), temperature and second heading.</summary>
+        public double YawRateImu { get; set; }
+        public double PitchRateImu { get; set; }
+        public double RollRateImu { get; set; }
+        public double XAccelImu { get; set; }
+        public double YAccelImu { get; set; }
+        public double ZAccelImu { get; set; }
+        public double T1 { get; set; }
+        public double HeadingImu2 { get; set; }
+
+        /// <summary>Kalman filter outputs (degrees).</summary>
+        public double HeadingKf { get; set; }
+        public double PitchAngleKf { get; set; }
+        public double RollAngleKf { get; set; }
+        public double SlipAngleKf { get; set; }
+
+        /// <summary>Wheel speed sensor inputs (km/h).</summary>
+        public double WheelSpeed1 { get; set; }
+        public double WheelSpeed2 { get; set; }
 
         /// <summary>
         /// Texts for a Kalman filter code: -1 (or any negative code) means no code was received.

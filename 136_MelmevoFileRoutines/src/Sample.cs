@@ -544,7 +544,7 @@ namespace Melmevo.FileRoutines
 
                     // An unnamed A/D input gets a numbered default name, counting from 1: index 0
                     // becomes channel 1.
-                    var chName = string.IsNullOrEmpty(vboxData.InternalA2D[i].Name) ? string.Format(Resources.InternalADChannel, i + 1) : vboxData.InternalA2D[i].Name;
+                    var chName = string.IsNullOrEmpty(vboxData.InternalA2D[i].Name) ? string.Format(DataSource.Resources.InternalADChannel, i + 1) : vboxData.InternalA2D[i].Name;
                     // If a channel with this name already exists, for example one already added
                     // from the CAN list, its value is overwritten instead of adding a duplicate
                     // name.
