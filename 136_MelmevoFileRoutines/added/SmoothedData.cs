@@ -3,31 +3,32 @@ using System.Collections.Generic;
 namespace Melmevo.FileRoutines
 {
     /// <summary>
-    /// Smooths a stream of values with a moving average over the last smoothBy values.
+    /// Moving-average filter of one channel: each value returned is the mean of the last smoothBy
+    /// values given (fewer at the start). A smoothBy of 0 or 1 returns each value unchanged.
     /// </summary>
     public class SmoothedData
     {
-        private readonly int smoothBy;
+        private readonly int window;
         private readonly Queue<double> values = new Queue<double>();
         private double sum;
 
-        public SmoothedData(int smoothBy)
+        public SmoothedData(ushort smoothBy)
         {
-            this.smoothBy = smoothBy < 1 ? 1 : smoothBy;
+            window = smoothBy < 1 ? 1 : smoothBy;
         }
 
-        /// <summary>
-        /// Adds the value and returns the average of the values in the window.
-        /// </summary>
         public double GetSmoothedValue(double value)
         {
             values.Enqueue(value);
             sum += value;
-            if (values.Count > smoothBy)
-            {
-                sum -= values.Dequeue();
-            }
+            if (values.Count > window) sum -= values.Dequeue();
             return sum / values.Count;
+        }
+
+        public void Reset()
+        {
+            values.Clear();
+            sum = 0;
         }
     }
 }
