@@ -46,6 +46,8 @@ namespace Melmevo.DataSource
                 case LatLongUnit.Minutes:
                     var sign = (options & ToStringOptions.AlwaysSigned) == ToStringOptions.AlwaysSigned && value >= 0 ? "+" : string.Empty;
                     return sign + value.ToString(format, provider);
+                case LatLongUnit.DegreesDp5:
+                    return (value / 60.0).ToString("0.00000", provider);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(units), units, "Latitude units not recognised");
             }

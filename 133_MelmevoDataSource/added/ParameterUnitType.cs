@@ -24,7 +24,7 @@ namespace Melmevo.DataSource
         Integer,
         IntegerDataWithoutUnit,
         Regular,
-        Unknown = None,
-        TimeSeconds = TimeAlwaysInSeconds
+        TimeSeconds,
+        Unknown = None
     }
 }

@@ -9,13 +9,17 @@ namespace Melmevo.DataSource
         [Description("hhmmss.sss")] HoursMinutesSecondsNoSeparator,
         [Description("hh:mm")] HoursMinutes,
         [Description("s")] SecondsSinceMidnight,
-        [Description("ms")] Milliseconds
+        [Description("ms")] Milliseconds,
+
+        DecimalSeconds = SecondsSinceMidnight,
+        Msarc = HoursMinutesSecondsNoSeparator
     }
 
     public enum LatLongUnit
     {
         [Description("min")] Minutes,
-        [Description("\u00B0 min")] DegreesDecimalMinutes
+        [Description("\u00B0 min")] DegreesDecimalMinutes,
+        [Description("\u00B0")] DegreesDp5
     }
 
     public enum AccelerationUnit
