@@ -20,6 +20,9 @@ namespace Melmevo.DataSource
 
         public static string ToString(this SpeedKilometresPerHour value, IFormatProvider provider) => ((double)value).ToString(provider);
 
+        /// <summary>The speed converted to the given unit, e.g. 100 km/h as MilesPerHour is "62.1371192".</summary>
+        public static string ToString(this SpeedKilometresPerHour value, SpeedUnit unit) => SpeedConstants.ConvertFromDefaultSpeedUnit(value, unit).ToString(System.Globalization.CultureInfo.CurrentCulture);
+
         public static string ToString(this SoundDb value, IFormatProvider provider) => ((double)value).ToString(provider);
 
         public static string ToString(this TimeAlwaysInSeconds value, IFormatProvider provider) => ((double)value).ToString(provider);
