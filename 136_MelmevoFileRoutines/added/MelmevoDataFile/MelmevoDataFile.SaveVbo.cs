@@ -50,6 +50,24 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                 columns.Add(("height", "height", "m", i => ((double)data.HeightMetres[i]).ToString("+00000.00;-00000.00", inv)));
             if (data.VerticalVelocityKilometresPerHour != null)
                 columns.Add(("vertical velocity kmh", "vert-vel", "km/h", i => ((double)data.VerticalVelocityKilometresPerHour[i]).ToString("+000.000;-000.000", inv)));
+            if (data.SpeedQualityKilometresPerHour != null)
+                columns.Add(("velocity quality", "vel-qual", "km/h", i => ((double)data.SpeedQualityKilometresPerHour[i]).ToString("000.000", inv)));
+            if (data.TriggerEventTimeSeconds != null)
+                columns.Add(("event 1 time", "event-1", "s", i => ((double)data.TriggerEventTimeSeconds[i]).ToString("0.000000", inv)));
+            if (data.GpsSatellites != null)
+                columns.Add(("gps_sats", "gps_sats", "num", i => data.GpsSatellites[i].ToString("000", inv)));
+            if (data.GlonassSatellites != null)
+                columns.Add(("glonass_sats", "glonass_sats", "num", i => data.GlonassSatellites[i].ToString("000", inv)));
+            if (data.GpsLongitudinalAcceleration != null)
+                columns.Add(("long accel g", "longacc", "g", i => ((double)data.GpsLongitudinalAcceleration[i]).ToString("+00.00;-00.00", inv)));
+            if (data.GpsLateralAcceleration != null)
+                columns.Add(("lat accel g", "latacc", "g", i => ((double)data.GpsLateralAcceleration[i]).ToString("+00.00;-00.00", inv)));
+            if (data.SolutionType != null)
+                columns.Add(("solution type", "Solution_Type", "-", i => ((int)data.SolutionType[i]).ToString(inv)));
+            if (data.AviFiles?.FileIndex != null)
+                columns.Add(("avifileindex", "avifileindex", "-", i => data.AviFiles.FileIndex[i].ToString("0000", inv)));
+            if (data.AviFiles?.SyncTime != null)
+                columns.Add(("avisynctime", "avisynctime", "ms", i => data.AviFiles.SyncTime[i].ToString("000000000", inv)));
             foreach (var can in data.Can ?? new List<File.CanData>())
             {
                 var c = can;

@@ -44,6 +44,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                     line = line.Replace('\t', ' ').TrimEnd();
                     if (line.StartsWith("["))
                     {
+                        TrimTrailingBlankLines(current);
                         if (line.ToLowerInvariant() == "[data]")
                             break;
                         current = new Section(line);
@@ -51,7 +52,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                     }
                     else if (current != null)
                     {
-                        if (line.Length > 0) current.Lines.Add(line);
+                        // Blank lines are kept (a channel without units has a blank units line)
+                        // and only those before the next section are dropped.
+                        current.Lines.Add(line);
                     }
                     else if (line.ToLowerInvariant().Contains("file created on"))
                     {
@@ -130,6 +133,12 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             return result;
         }
 
+        private static void TrimTrailingBlankLines(Section section)
+        {
+            while (section != null && section.Lines.Count > 0 && section.Lines[section.Lines.Count - 1].Length == 0)
+                section.Lines.RemoveAt(section.Lines.Count - 1);
+        }
+
         /// <summary>"hhmmss.ss" to seconds since midnight, e.g. "101530.50" is 36930.5.</summary>
         internal static double ParseTime(string text)
         {
@@ -154,8 +163,10 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             {
                 string headerName = header != null && header.Lines.Count == columns.Length ? header.Lines[i].Trim() : columns[i];
                 string unit = units != null && units.Lines.Count == columns.Length ? units.Lines[i].Trim() : string.Empty;
+                if (unit == "-") unit = string.Empty;
                 int idx = i;
-                switch (columns[i].ToLowerInvariant())
+                // Matched on the [header] name as the older reader did, or the column token without one.
+                switch (headerName.ToLowerInvariant())
                 {
                     case "sats":
                     case "satellites":
@@ -214,11 +225,64 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                         readers.Add(ColumnReader.For(idx, data.HeightMetres, s => ParseValue(s)));
                         break;
                     case "vert-vel":
-                    case "vertical_velocity":
+                    case "vertical velocity kmh":
                         if (!Wants(RequiredChannel.VerticalVelocity)) break;
                         data.VerticalVelocityKilometresPerHour = new List<SpeedKilometresPerHour>();
                         details.AvailableChannels |= VBoxChannel.VerticalVelocity;
                         readers.Add(ColumnReader.For(idx, data.VerticalVelocityKilometresPerHour, s => ParseValue(s)));
+                        break;
+                    case "velocity quality":
+                        if (!Wants(RequiredChannel.SpeedQuality)) break;
+                        data.SpeedQualityKilometresPerHour = new List<SpeedKilometresPerHour>();
+                        details.AvailableChannels |= VBoxChannel.SpeedQualityKmPerHour;
+                        readers.Add(ColumnReader.For(idx, data.SpeedQualityKilometresPerHour, s => ParseValue(s)));
+                        break;
+                    case "event 1 time":
+                        if (!Wants(RequiredChannel.TriggerEventTime)) break;
+                        data.TriggerEventTimeSeconds = new List<TimeSeconds>();
+                        details.AvailableChannels |= VBoxChannel.TriggerEventTimeSeconds;
+                        readers.Add(ColumnReader.For(idx, data.TriggerEventTimeSeconds, s => ParseValue(s)));
+                        break;
+                    case "gps_sats":
+                        if (!Wants(RequiredChannel.GpsSatellites)) break;
+                        data.GpsSatellites = new List<byte>();
+                        details.AvailableChannels |= VBoxChannel.GpsSatellites;
+                        readers.Add(ColumnReader.For(idx, data.GpsSatellites, s => (byte)ParseValue(s)));
+                        break;
+                    case "glonass_sats":
+                        if (!Wants(RequiredChannel.GlonassSatellites)) break;
+                        data.GlonassSatellites = new List<byte>();
+                        details.AvailableChannels |= VBoxChannel.GlonassSatellites;
+                        readers.Add(ColumnReader.For(idx, data.GlonassSatellites, s => (byte)ParseValue(s)));
+                        break;
+                    case "long accel g":
+                    case "gps_longacc":
+                        if (!Wants(RequiredChannel.GpsLongitudinalAcceleration)) break;
+                        data.GpsLongitudinalAcceleration = new List<AccelerationG>();
+                        details.AvailableChannels |= VBoxChannel.GpsLongitudinalAcceleration;
+                        readers.Add(ColumnReader.For(idx, data.GpsLongitudinalAcceleration, s => ParseValue(s)));
+                        break;
+                    case "lat accel g":
+                    case "gps_latacc":
+                        if (!Wants(RequiredChannel.GpsLateralAcceleration)) break;
+                        data.GpsLateralAcceleration = new List<AccelerationG>();
+                        details.AvailableChannels |= VBoxChannel.GpsLateralAcceleration;
+                        readers.Add(ColumnReader.For(idx, data.GpsLateralAcceleration, s => ParseValue(s)));
+                        break;
+                    case "solution type":
+                        if (!Wants(RequiredChannel.SolutionType)) break;
+                        data.SolutionType = new List<SolutionType>();
+                        details.AvailableChannels |= VBoxChannel.SolutionType;
+                        readers.Add(ColumnReader.For(idx, data.SolutionType, s => (SolutionType)(int)ParseValue(s)));
+                        break;
+                    case "avifileindex":
+                    case "avisynctime":
+                        if (!Wants(RequiredChannel.AviFiles)) break;
+                        if (data.AviFiles == null) data.AviFiles = new ParsedData.AviFileData { BaseName = details.AVIFileBase, FileExtension = details.AVIFileExtension ?? "avi" };
+                        var list = new List<int>();
+                        if (headerName.ToLowerInvariant() == "avifileindex") { data.AviFiles.FileIndex = list; details.AvailableChannels |= VBoxChannel.AviFileIndex; }
+                        else { data.AviFiles.SyncTime = list; details.AvailableChannels |= VBoxChannel.AviSyncTimeSeconds; }
+                        readers.Add(ColumnReader.For(idx, list, s => (int)ParseValue(s)));
                         break;
                     default:
                         if (!Wants(RequiredChannel.Can)) break;
