@@ -742,7 +742,7 @@ namespace Melmevo.FileRoutines
 
             lane = (!result) 
                 ? null 
-                : new LaneDefinition(structureId, description, new Geodetic(lat, lng, alt), points, (structureId == VbcStructureType.SingleTrack) ? LaneDefinition.LaneTypeIndicator.Circuit : LaneDefinition.LaneTypeIndicator.Normal, userLane, offsets);
+                : new LaneDefinition(structureId, description, new Geodetic(lat, lng, alt), points, (structureId == VbcStructureType.SingleTrack) ? LaneDefinition.LaneTypeIndicator.Circuit : LaneDefinition.LaneTypeIndicator.Lane, userLane, offsets);
 
             return result;
         }
@@ -1050,7 +1050,7 @@ namespace Melmevo.FileRoutines
             // truncated.
             if (data.Count > 4096) 
             { 
-                throw new ArgumentException(FileRoutines.Properties.Resources.DataContainsTooManyPoints); 
+                throw new ArgumentException(Properties.Resources.DataContainsTooManyPoints); 
             }
 
             return Disposable.Using(
@@ -1071,7 +1071,7 @@ namespace Melmevo.FileRoutines
                         .Append(reference.Longitude)                        // Geodetic
                         .Append(reference.Altitude)                         // Geodetic
                         .AppendWhen(() => lineType == VbcStructureType.SingleTrack, expectedTrackStartPoint)     // The track start point.
-                        .Append(data, lineType == VbcStructureType.SingleTrack ? LaneDefinition.LaneTypeIndicator.Circuit : LaneDefinition.LaneTypeIndicator.Normal, true, true);// Thelane definition
+                        .Append(data, lineType == VbcStructureType.SingleTrack ? LaneDefinition.LaneTypeIndicator.Circuit : LaneDefinition.LaneTypeIndicator.Lane, true, true);// Thelane definition
                     return new FileInfo(fileName);                          // Return the the file info so we can do something with it!
                 });
         }      
@@ -1080,7 +1080,7 @@ namespace Melmevo.FileRoutines
         {
             if (data.Count > 4096)
             {
-                throw new ArgumentException(FileRoutines.Properties.Resources.DataContainsTooManyPoints);
+                throw new ArgumentException(Properties.Resources.DataContainsTooManyPoints);
             }
 
             return Disposable.Using(

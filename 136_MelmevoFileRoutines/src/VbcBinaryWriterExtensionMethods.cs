@@ -302,14 +302,14 @@ namespace Melmevo.FileRoutines
                 // Version 0 writes the size as 2 bytes. Later versions write it as 4 bytes.
                 if (versionToSaveAs == 0)
                 {
-                    @this.Append((uint)VbcStructureType.LineReferencePoints)
+                    @this.Append((uint)VbcStructureType.CornerInfo)
                     .AppendStringWithLength("Line reference points")
                     .Append((ushort)48)
                     .Append(lineReferencePoints, LaneTypeIndicator.Lane, false);
                 }
                 else
                 {
-                    @this.Append((uint)VbcStructureType.LineReferencePoints)
+                    @this.Append((uint)VbcStructureType.CornerInfo)
                     .AppendStringWithLength("Line reference points")
                     .Append(48u)
                     .Append(lineReferencePoints, LaneTypeIndicator.Lane, false);
