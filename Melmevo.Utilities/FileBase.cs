@@ -13,13 +13,16 @@ namespace Melmevo.Utilities
         protected BackgroundWorker bw;
 
         /// <summary>The file being loaded or saved.</summary>
-        protected FileInfo TheFile { get; private set; }
+        public FileInfo TheFile { get; private set; }
 
         /// <summary>An already opened stream to use instead of the file, or null.</summary>
         protected Stream FileStream { get; set; }
 
         /// <summary>The text describing what the worker is doing.</summary>
         public string Status { get; private set; }
+
+        /// <summary>How much of the work is done, 0 to 100, as the worker reports it.</summary>
+        public int PercentComplete { get; private set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -32,7 +35,12 @@ namespace Melmevo.Utilities
         {
             TheFile = new FileInfo(fileName);
             Status = status;
-            bw = new BackgroundWorker { WorkerSupportsCancellation = true };
+            bw = new BackgroundWorker { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
+            bw.ProgressChanged += (s, e) =>
+            {
+                PercentComplete = e.ProgressPercentage;
+                OnPropertyChanged(nameof(PercentComplete));
+            };
             bw.DoWork += doWork;
             bw.RunWorkerCompleted += workCompleted;
             bw.RunWorkerAsync();

@@ -9,6 +9,8 @@ namespace Melmevo.DataSource
     public struct doubleUnion
     {
         [FieldOffset(0)] public double data;
+        [FieldOffset(0)] public long temp;
+        [FieldOffset(0)] public ulong utemp;
         [FieldOffset(0)] public byte b0_LSB;
         [FieldOffset(1)] public byte b1;
         [FieldOffset(2)] public byte b2;
