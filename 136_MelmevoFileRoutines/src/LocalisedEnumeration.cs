@@ -14,7 +14,7 @@ namespace Melmevo.FileRoutines
         /// </summary>
         /// <param name="type">The type of the object that is to be converted.</param>
         public LocalisedEnumeration(Type type)
-            : base(type, FileRoutines.Properties.Resources.ResourceManager)
+            : base(type, Properties.Resources.ResourceManager)
         {
         }
     }
