@@ -4,6 +4,7 @@ using System.Text;
 using System.IO;
 using Melmevo.DataTypes;
 using Melmevo.Global;
+using Union = Melmevo.DataSource.Union;
 using System.ComponentModel;
 
 namespace Melmevo.FileRoutines
