@@ -76,7 +76,10 @@ namespace Melmevo.DataTypes
         split,
         sectorStart, 
         sectorEnd,
-        NA
+        NA,
+
+        // Names the split-file code uses for the same types.
+        StartFinish = startFinish, Finish = finish, Split = split
     }
 
     /// <summary>
@@ -158,8 +161,10 @@ namespace Melmevo.DataTypes
         /// <summary>
         /// Brake Test Speed Sensor
         /// </summary>
-        BrakeTestSpeedSensor = 0x0E
+        BrakeTestSpeedSensor = 0x0E,
 
+        // Names the text-file loaders use for the same models.
+        VBOX_Unknown = Unknown, VBOX_3i = VBOX3i, VBOX_Mini = VBOXMini, VBOX_II_SX = VB2SX, VBOX_Sport = VB2SL, VBOX_II_SX_10 = VBSX10
     }
 
     /// <summary>
