@@ -1,0 +1,44 @@
+using System;
+using System.Linq;
+
+namespace Melmevo.FileRoutines.MelmevoDataFile
+{
+    public partial class MelmevoDataFile
+    {
+        /// <summary>Every standard channel, CAN channels included.</summary>
+        public static RequiredChannel GetAllChannels()
+        {
+            return Enum.GetValues(typeof(RequiredChannel)).Cast<RequiredChannel>().Aggregate(RequiredChannel.None, (a, b) => a | b);
+        }
+
+        /// <summary>Every channel that can be calculated after loading.</summary>
+        public static RequiredCalculatedChannel GetAllCalculatedChannels()
+        {
+            return Enum.GetValues(typeof(RequiredCalculatedChannel)).Cast<RequiredCalculatedChannel>().Aggregate(RequiredCalculatedChannel.None, (a, b) => a | b);
+        }
+
+        /// <summary>
+        /// Loads the file in the background; loadComplete gets the result (ParsedData null when
+        /// the load failed).
+        /// </summary>
+        public static void Load(RequiredChannel requiredChannels, RequiredCalculatedChannel requiredCalculatedChannels, string fileName, Action<LoadCompleteEventArgs> loadComplete)
+        {
+            ParsedData unused = null;
+            new LoadDataFile(fileName, requiredChannels, requiredCalculatedChannels, true, ref unused, (requiredChannels & RequiredChannel.Can) != 0, false, !silent,
+                data => loadComplete?.Invoke(new LoadCompleteEventArgs(data)));
+        }
+
+        /// <summary>Loads every channel of the file now; null when it cannot be read.</summary>
+        public static ParsedData LoadSynchronously(string fileName)
+        {
+            return LoadSynchronously(GetAllChannels(), GetAllCalculatedChannels(), fileName);
+        }
+
+        public static ParsedData LoadSynchronously(RequiredChannel requiredChannels, RequiredCalculatedChannel requiredCalculatedChannels, string fileName)
+        {
+            ParsedData data = null;
+            new LoadDataFile(fileName, requiredChannels, requiredCalculatedChannels, false, ref data, (requiredChannels & RequiredChannel.Can) != 0, false, !silent, null);
+            return data;
+        }
+    }
+}
