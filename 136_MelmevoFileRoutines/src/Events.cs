@@ -39,7 +39,7 @@ namespace Melmevo.FileRoutines
         /// </summary>
         static Events()
         {
-            MelmevoDataFile.ProgressChanged += FileRoutines_ProgressChanged;
+            MelmevoDataFile.MelmevoDataFile.ProgressChanged += FileRoutines_ProgressChanged;
             CanDataBase.ProgressChanged += FileRoutines_ProgressChanged;
             SplitFile.ProgressChanged += FileRoutines_ProgressChanged;
         }

@@ -1,10 +1,14 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 
 namespace Melmevo.FileRoutines.MelmevoDataFile
 {
     public partial class MelmevoDataFile
     {
+        /// <summary>Progress of the loads started through Load, as a percentage with the file and status.</summary>
+        public static event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
         /// <summary>Every standard channel, CAN channels included.</summary>
         public static RequiredChannel GetAllChannels()
         {
@@ -24,8 +28,13 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         public static void Load(RequiredChannel requiredChannels, RequiredCalculatedChannel requiredCalculatedChannels, string fileName, Action<LoadCompleteEventArgs> loadComplete)
         {
             ParsedData unused = null;
-            new LoadDataFile(fileName, requiredChannels, requiredCalculatedChannels, true, ref unused, (requiredChannels & RequiredChannel.Can) != 0, false, !silent,
+            var loader = new LoadDataFile(fileName, requiredChannels, requiredCalculatedChannels, true, ref unused, (requiredChannels & RequiredChannel.Can) != 0, false, !silent,
                 data => loadComplete?.Invoke(new LoadCompleteEventArgs(data)));
+            loader.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(LoadDataFile.PercentComplete))
+                    ProgressChanged?.Invoke(loader, new ProgressChangedEventArgs(loader.PercentComplete, new Events.FileRoutinesUserState(loader.TheFile, loader.Status)));
+            };
         }
 
         /// <summary>Loads every channel of the file now; null when it cannot be read.</summary>
