@@ -9,6 +9,7 @@ namespace Melmevo.FileRoutines
     using System.Windows.Forms;
     using System.IO;
     using Melmevo.DataTypes.CAN;
+    using DataFormats = Melmevo.DataTypes.CAN.DataFormats;
 
     /// <summary>
     /// Reads the flash signal description table from a CAN TRAN C source. Each row between the

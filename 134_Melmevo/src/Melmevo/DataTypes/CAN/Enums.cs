@@ -50,20 +50,29 @@ namespace Melmevo.DataTypes.CAN
         Unsigned,
         PseudoSigned,
         Double,
-        Single
+        Single,
+
+        // Names the CAN database loaders use for the same formats.
+        SIGNED = Signed, UNSIGNED = Unsigned, FLOAT = Single, DOUBLE = Double
     }
 
     [TypeConverter(typeof(Globalized_Enum.GlobalizedCANSignalTypeEnumConverter))]
     public enum Endians
     {
         Intel,
-        Motorola
+        Motorola,
+
+        // Names the CAN database loaders use for the same byte orders.
+        LITTLE = Intel, LSB = Intel, BIG = Motorola, MSB = Motorola
     }
 
     [TypeConverter(typeof(Globalized_Enum.GlobalizedCANSignalTypeEnumConverter))]
     public enum IdFormats
     {
         Extended,
-        Standard
+        Standard,
+
+        // Names the CAN database loaders use for the same formats.
+        EXTENDED = Extended, STANDARD = Standard
     }
 }
