@@ -15,14 +15,11 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Text;
-using Melmevo.DataSource.CanData.DbcData.Can;
-using Melmevo.DataSource.CanData.DbcData.Database;
 using System.CodeDom.Compiler;
-using Melmevo.DataSource.CanData.DbcData.Database.Definition;
 
 namespace Melmevo.FileRoutines
 {
-    public partial class MelmevoDataFile
+    namespace MelmevoDataFile
     {
         public partial class VbbFile : IDisposable
         {

@@ -1,0 +1,20 @@
+namespace Melmevo.FileRoutines.MelmevoDataFile.File
+{
+    /// <summary>
+    /// A non-standard channel a data file offers (CAN, module or calculated): its name and units.
+    /// </summary>
+    public class CanChannel
+    {
+        public CanChannel(string name, string units)
+        {
+            Name = name;
+            Units = units;
+        }
+
+        public string Name { get; set; }
+
+        public string Units { get; set; }
+
+        public override string ToString() => Name;
+    }
+}
