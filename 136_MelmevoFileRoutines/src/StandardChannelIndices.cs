@@ -1,5 +1,6 @@
 using Melmevo.DataSource;
-using static Melmevo.FileRoutines.MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 using System;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
@@ -8,7 +9,7 @@ namespace Melmevo.FileRoutines
     /// <summary>
     /// Class to encapsulate routines to load and save data from .dvbbin files.
     /// </summary>
-    public partial class MelmevoDataFile
+    namespace MelmevoDataFile
     {
         /// <summary>
         /// Class to encapsulate a .vbb file.

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using Melmevo.DataTypes;
-using Melmevo.Maths;
 using Melmevo.Global;
+using Union = Melmevo.DataSource.Union;
 using System.ComponentModel;
 
 namespace Melmevo.FileRoutines
