@@ -4,7 +4,7 @@ namespace Melmevo.TestConditions
     /// Defaults: a 2 second full period, a 0.2 warning threshold and a 0.5 maximum at the end of
     /// the full period.
     /// </summary>
-    public class CentrelineDeviationSettings : ICentrelineDeviationSettings
+    public partial class CentrelineDeviationSettings : ICentrelineDeviationSettings
     {
         #region Fields
 
@@ -96,7 +96,7 @@ namespace Melmevo.TestConditions
     /// <summary>
     /// Corrected distance settings
     /// </summary>
-    public class CorrectedDistanceSettings : ICorrectedDistanceSettings
+    public partial class CorrectedDistanceSettings : ICorrectedDistanceSettings
     {
         #region Constructors
 

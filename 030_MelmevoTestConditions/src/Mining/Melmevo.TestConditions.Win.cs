@@ -718,7 +718,7 @@ namespace Melmevo.TestConditions.Mining
     /// <summary>
     /// A named polygon site area used to test whether a position lies inside it.
     /// </summary>
-    public class Site : IRegion
+    public partial class Site : IRegion
     {
         public Site(Point[] points, string identifier)
         {
@@ -778,7 +778,7 @@ namespace Melmevo.TestConditions.Mining
     /// <summary>
     /// A list of site areas, checked in order.
     /// </summary>
-    public class SiteList : IRegionList
+    public partial class SiteList : IRegionList
     {
         private IRegion[] sites
         {
