@@ -13,7 +13,7 @@ using System.Threading;
 
 namespace Melmevo.TestConditions
 {
-    public class CoastdownSaeJ2263WindSpeedCalibration : Calibration
+    public partial class CoastdownSaeJ2263WindSpeedCalibration : Calibration
     {
         private static Calibration instance = new CoastdownSaeJ2263WindSpeedCalibration();
         private double YOffset;
@@ -394,7 +394,7 @@ namespace Melmevo.TestConditions
             }
         }
 
-        internal class CoastDownCalibration : ConstantSpeedCalibrationBase
+        internal partial class CoastDownCalibration : ConstantSpeedCalibrationBase
         {
             private CalibrationSettings settings;
 

@@ -21,7 +21,7 @@ namespace Melmevo.TestConditions
     /// </summary>
     /// <param name="data">Calibration data must be a collection of 
     /// <see cref="Melmevo.DataSource.MelmevoChannel"/> objects contining vehicle speed, wind speed and wind direction.</param>
-    public class CoastdownWLTPWindSpeedAndDirectionCalibration : Calibration
+    public partial class CoastdownWLTPWindSpeedAndDirectionCalibration : Calibration
     {
         #region Properties (public)
 
@@ -714,7 +714,7 @@ namespace Melmevo.TestConditions
 
         #endregion
 
-        internal class CoastDownCalibration : ConstantSpeedCalibrationBase
+        internal partial class CoastDownCalibration : ConstantSpeedCalibrationBase
         {
             CalibrationSettings settings;
             internal CoastDownCalibration(Func<double> getSampleRateHz, CalibrationSettings settings)

@@ -9,7 +9,7 @@ using Melmevo.Utilities;
 
 namespace Melmevo.TestConditions.Mining
 {
-    public class MovingAverageTxPH : BasePropertyChanged, ITestSetup
+    public partial class MovingAverageTxPH : BasePropertyChanged, ITestSetup
     {
         #region Public Constructors
 

@@ -12,7 +12,7 @@ namespace Melmevo.TestConditions.Mining
     /// Follows one haul truck through logged samples and collects a cycle result each time the
     /// cycle identification logic reports a completed load-to-dump cycle.
     /// </summary>
-    public class TxPHGetCycles : BasePropertyChanged, ITestSetup, IGetTxPHCycles, ITestSetupResult
+    public partial class TxPHGetCycles : BasePropertyChanged, ITestSetup, IGetTxPHCycles, ITestSetupResult
     {
         #region Fields
 
