@@ -8,6 +8,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Melmevo.Utilities;
+using Ecef = Melmevo.Geodetics.Ecef;
+using Geodetic = Melmevo.Geodetics.Geodetic;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
 namespace Melmevo.Libraries.Adas
 {
