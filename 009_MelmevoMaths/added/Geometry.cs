@@ -101,7 +101,7 @@ namespace Melmevo.Maths
             {
                 t = Math.Max(0, Math.Min(1, t));
             }
-            nearest = new Point(a.X + t * dx, a.Y + t * dy);
+            nearest = new Point(a.X + t * dx, a.Y + t * dy, a.Z + t * (b.Z - a.Z));
             double ex = point.X - nearest.X, ey = point.Y - nearest.Y;
             return ex * ex + ey * ey;
         }

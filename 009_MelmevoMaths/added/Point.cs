@@ -11,6 +11,12 @@ namespace Melmevo.Maths
             Y = y;
         }
 
+        public Point(double x, double y, double z)
+            : this(x, y)
+        {
+            Z = z;
+        }
+
         public double X { get; set; }
 
         public double Y { get; set; }
