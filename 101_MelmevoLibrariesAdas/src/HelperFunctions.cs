@@ -2,7 +2,7 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile;
-using Melmevo.FileRoutines.VBoxConfigurationFiles;
+using static Melmevo.FileRoutines.VBoxConfigurationFiles;
 using Melmevo.Geodetics;
 using Melmevo.Utilities;
 using System;

@@ -1,4 +1,5 @@
 using Melmevo.FileRoutines.MelmevoDataFile;
+using File = Melmevo.FileRoutines.MelmevoDataFile.File;
 using Melmevo.Geodetics;
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         /// The satellite count with its status bits as one VBO satellites value: 0x20 dual
         /// antenna, 0x40 brake trigger, 0x80 DGPS.
         /// </summary>
-        private static byte GetSatellites(ParsedData.StandardData data, int index)
+        private static byte GetSatellites(File.Data data, int index)
         {
             return (byte)(data.Satellites[index] | Flag(data.DualAntenna, index, 0x20) | Flag(data.BrakeTrigger, index, 0x40) | Flag(data.Dgps, index, 0x80));
         }

@@ -28,7 +28,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         /// </summary>
         public static void SaveToVbo(ParsedData file, string saveFileName, Action<double> progressCallBack = null, Func<bool> cancelRequested = null)
         {
-            var data = file.Data ?? new ParsedData.StandardData();
+            var data = file.Data ?? new File.Data();
             var details = file.Details ?? new File.Details();
             var columns = new List<(string Name, string Column, string Unit, Func<int, string> Value)>();
             var inv = CultureInfo.InvariantCulture;

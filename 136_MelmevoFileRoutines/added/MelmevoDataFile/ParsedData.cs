@@ -10,11 +10,11 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
     {
         public ParsedData()
         {
-            Data = new StandardData();
+            Data = new File.Data();
             Details = new File.Details();
         }
 
-        public StandardData Data { get; set; }
+        public File.Data Data { get; set; }
 
         public CalculatedDataSet CalculatedData { get; set; }
 
