@@ -1243,7 +1243,7 @@ namespace Melmevo.Libraries.Adas
                 // side facing the line are measured.
                 if (sourcePointsAreFourCornersOfVehicle && sourcePoints.Count == 4)
                 {
-                    if (calculationMode == LineToPointDistanceCalculationMode.LeadingPerpendicularToLine || calculationMode == LineToPointDistanceCalculationMode.PerpendicularToPoint)
+                    if (calculationMode == LineToPointDistanceCalculationMode.PerpendicularToLine || calculationMode == LineToPointDistanceCalculationMode.PerpendicularToPoint)
                     {
                         if (lineSide == LaneSide.Left && (i == 1 || i == 2))
                         {
@@ -1299,7 +1299,7 @@ namespace Melmevo.Libraries.Adas
 
             if (!sourcePointIsInsideLine)
             {
-                if (calculationMode == LineToPointDistanceCalculationMode.LeadingPerpendicularToLine ||
+                if (calculationMode == LineToPointDistanceCalculationMode.PerpendicularToLine ||
                     calculationMode == LineToPointDistanceCalculationMode.ShortestDistance)
                 {
                     var dx = lineEndPoint.East - lineStartPoint.East;
@@ -1711,7 +1711,7 @@ namespace Melmevo.Libraries.Adas
         private static void CalculateNearestPointsForTargetPolyline(LocalTangentPlane sourcePoint,
             List<LocalTangentPlane> targetPoints, LineToPointDistanceCalculationMode calculationMode, double sourceHeadingInDegree, out int point1Index, out int point2Index)
         {
-            if (calculationMode == LineToPointDistanceCalculationMode.LeadingPerpendicularToLine ||
+            if (calculationMode == LineToPointDistanceCalculationMode.PerpendicularToLine ||
                 calculationMode == LineToPointDistanceCalculationMode.ShortestDistance)
             {
                 double shortestDistance = double.MaxValue;

@@ -21,10 +21,11 @@ namespace Melmevo.DataSource
 
         public static Geodetic FromDegrees(double latitude, double longitude, double altitude) => (Geodetic)Geodetics.Geodetic.FromDegrees(latitude, longitude, altitude);
 
-        public Geodetics.Ecef ToEcef() => ((Geodetics.Geodetic)this).ToEcef();
+        /// <summary>The position in the older <see cref="Ecef"/> form (its ToNed gives the older LocalTangentPlane).</summary>
+        public Ecef ToEcef() => (Ecef)((Geodetics.Geodetic)this).ToEcef();
 
         /// <summary>The position in the older <see cref="Ecef"/> form.</summary>
-        public Ecef ToEcef2() => (Ecef)this.ToEcef();
+        public Ecef ToEcef2() => this.ToEcef();
 
         public static explicit operator Geodetics.Geodetic(Geodetic value) => new Geodetics.Geodetic(value.Latitude, value.Longitude, value.Altitude);
 

@@ -100,6 +100,14 @@ namespace Melmevo.DataSource
         GpsAltitude = Height,
         LongitudinalAcceleration = LongAccelerationG,
         LateralAcceleration = LatAccelerationG,
-        TriggerEventTime = TriggerTimeSec
+        TriggerEventTime = TriggerTimeSec,
+        GpsLatitudeMinutes = Latitude,
+        GpsLongitudeMinutes = Longitude,
+        GPSAltitude = Height,
+        HeightAboveMsl = Height,
+        NumberOfSvs = Satellites,
+        SpeedMilesPerHour = Speed,
+        Ptime = Time,
+        AbsoluteTime = Time
     }
 }
