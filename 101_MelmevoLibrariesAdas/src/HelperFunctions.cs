@@ -128,7 +128,7 @@ namespace Melmevo.Libraries.Adas
             GetLaneData(data, out referencePoint, out laneData, dontCheckForMinimumSpeed, dontDownsample, null, false, applySmoothing);
 
             LaneDefinition laneDefinition = new LaneDefinition(VbcStructureType.File2, "",
-                referencePoint.ToOldGeodetic(),
+                referencePoint,
                 laneData);
 
             return laneDefinition;

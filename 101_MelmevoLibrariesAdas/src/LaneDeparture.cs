@@ -45,7 +45,7 @@ namespace Melmevo.Libraries.Adas
         /// <param name="type">The type of lane.</param>
         /// <param name="smoothingDistanceInMetre">The smoothing distance in metres.</param>
         /// <param name="minimumSpeedThresholdInKmh">The minimum speed threshold in km/h.</param>
-        public LaneDeparture(Geodetic reference, ReadOnlyCollection<LocalTangentPlane> laneData, LaneType type, double smoothingDistanceInMetre, double minimumSpeedThresholdInKmh)
+        public LaneDeparture(Geodetic reference, ReadOnlyCollection<LocalTangentPlane> laneData, LaneType type, double smoothingDistanceInMetre = 1, double minimumSpeedThresholdInKmh = 0)
         {
             // The settings are stored before the lane is validated, but a failed check still
             // throws out of the constructor.
@@ -122,7 +122,7 @@ namespace Melmevo.Libraries.Adas
             return this.GetData(vehiclePosition, measurementOffsetMeters, speedKilometresPerHour, 0, trueHeading, 0, calculationMode, extendLaneIfNecessaryForPerpendicularDistance);
         }
 
-        public ILaneDepartureResult GetData(LocalTangentPlane vehiclePosition, List<Point> measurementOffsetMeters, double speedKilometresPerHour, double distanceInMetres, double? trueHeading, double normalHeadingValue, LaneSeperationCalculationMode calculationMode, bool extendLaneIfNecessaryForPerpendicularDistance)
+        public ILaneDepartureResult GetData(LocalTangentPlane vehiclePosition, List<Point> measurementOffsetMeters, double speedKilometresPerHour, double distanceInMetres, double? trueHeading, double normalHeadingValue, LaneSeperationCalculationMode calculationMode, bool extendLaneIfNecessaryForPerpendicularDistance = false)
         {
             LaneDepartureResult result = new LaneDepartureResult();
 

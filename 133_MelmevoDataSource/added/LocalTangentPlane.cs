@@ -19,6 +19,9 @@ namespace Melmevo.DataSource
 
         public double Down { get; }
 
+        /// <summary>The horizontal (north-east) distance to the other point.</summary>
+        public double Distance2DFrom(LocalTangentPlane other) => System.Math.Sqrt(((North - other.North) * (North - other.North)) + ((East - other.East) * (East - other.East)));
+
         public static explicit operator Geodetics.LocalTangentPlane(LocalTangentPlane value) => new Geodetics.LocalTangentPlane(value.North, value.East, value.Down);
 
         public static explicit operator LocalTangentPlane(Geodetics.LocalTangentPlane value) => new LocalTangentPlane(value.North, value.East, value.Down);

@@ -40,6 +40,10 @@ namespace Melmevo.FileRoutines
             ContactPointsTarget3,
             ReferenceHeading,
             SingleTrack,
+
+            // A lane read from a configuration file, and one made from a data file's samples.
+            Lane,
+            File2,
         }
 
         public static async Task<VbcStructureType[]> GetAvailableStructuresAsync(string fileName)

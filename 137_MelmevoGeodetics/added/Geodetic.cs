@@ -133,6 +133,9 @@ namespace Melmevo.Geodetics
 
         public LocalTangentPlane ToNed(ref Geodetic reference, ref Ecef referenceEcef) => ToEcef().ToNed(reference, referenceEcef);
 
+        /// <summary>North, east and down of the reference, both positions taken on the datum's ellipsoid.</summary>
+        public LocalTangentPlane ToNed(ref Geodetic reference, Datum datum) => ToEcef(datum).ToNed(reference, reference.ToEcef(datum));
+
         /// <summary>Great circle distance [m] to the other position on a sphere of mean earth radius.</summary>
         public double SurfaceDistance(Geodetic other) => SurfaceDistance(other, out _, out _);
 
