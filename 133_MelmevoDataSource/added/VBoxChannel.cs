@@ -104,6 +104,7 @@ namespace Melmevo.DataSource
         GpsLatitudeMinutes = Latitude,
         GpsLongitudeMinutes = Longitude,
         GPSAltitude = Height,
+        GPSHeight = Height,
         HeightAboveMsl = Height,
         NumberOfSvs = Satellites,
         SpeedMilesPerHour = Speed,
