@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using Melmevo.DataSource;
+using Melmevo.FileRoutines;
+using Melmevo.Libraries.Adas;
+using Xunit;
+using Geodetic = Melmevo.Geodetics.Geodetic;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
+using StaticPoint = Melmevo.Libraries.Adas.StaticPoint;
+
+namespace Melmevo.Tests.Adas
+{
+    public class AdasTests
+    {
+        private static readonly Geodetic Reference = Geodetic.FromDegrees(52.0, -1.0, 100.0);
+
+        // A straight lane line running 100 m due north from the reference.
+        private static ReadOnlyCollection<LocalTangentPlane> NorthLane()
+            => new ReadOnlyCollection<LocalTangentPlane>(Enumerable.Range(0, 11).Select(i => new LocalTangentPlane(i * 10.0, 0, 0)).ToList());
+
+        [Fact]
+        public void LaneDepartureMeasuresTheVehicleToTheLaneLine()
+        {
+            var departure = new LaneDeparture(Reference, NorthLane(), LaneType.Lane);
+
+            // Vehicle 2.5 m east of the line, heading north; its measuring point 0.5 m to its left.
+            var result = departure.GetData(new LocalTangentPlane(50, 2.5, 0), new List<Point> { new Point(0, -0.5) }, 50, 0, LaneSeperationCalculationMode.ShortestDistance);
+
+            Assert.Equal(2.0, Math.Abs(result.Distance), 3);
+            Assert.Equal(0.0, result.LateralSpeed, 3);
+        }
+
+        [Fact]
+        public void StaticTargetRangeFollowsTheApproachingVehicle()
+        {
+            var separation = new VehicleSeparation(null, null, false, false, null, 1, 0);
+            var target = new StaticPoint("post");
+            var targetPosition = new LocalTangentPlane(60, 0, 0).ToGeodetic(Reference);
+            target.Latitude = targetPosition.Latitude * 180 / Math.PI;
+            target.Longitude = targetPosition.Longitude * 180 / Math.PI;
+            target.Height = targetPosition.Altitude;
+
+            IVehicleSeparationResult result = null;
+            for (int i = 0; i <= 30; i++)
+            {
+                // 36 km/h due north at 10 Hz: 1 m a sample.
+                result = separation.GetData(SampleAt(i, i * 1.0), new List<Point> { new Point(0, 0) }, target);
+            }
+
+            Assert.Equal(30.0, result.Range.Range, 1);
+        }
+
+        [Fact]
+        public void AverageLaneLiesBetweenTwoParallelLanes()
+        {
+            var east = NorthLane().Select(p => new LocalTangentPlane(p.North, 4, 2)).ToList();
+
+            var average = HelperFunctions.GetAverageLane(Reference, NorthLane().ToList(), Reference, east);
+
+            Assert.All(average, p => Assert.Equal(2.0, p.East, 6));
+            Assert.All(average, p => Assert.Equal(1.0, p.Down, 6));
+        }
+
+        [Fact]
+        public void LaneDepartureRefusesALaneOfOnePoint()
+        {
+            var onePoint = new ReadOnlyCollection<LocalTangentPlane>(new List<LocalTangentPlane> { new LocalTangentPlane(0, 0, 0) });
+
+            Assert.Throws<ArgumentException>(() => new LaneDeparture(Reference, onePoint, LaneType.Lane));
+        }
+
+        [Fact]
+        public void AverageLaneKeepsTheFirstLaneWhenTheSecondHasTooFewPoints()
+        {
+            var first = NorthLane().ToList();
+
+            Assert.Same(first, HelperFunctions.GetAverageLane(Reference, first, Reference, new List<LocalTangentPlane> { new LocalTangentPlane(0, 4, 0) }));
+        }
+
+        private static Sample SampleAt(int index, double northMetres)
+        {
+            var position = new LocalTangentPlane(northMetres, 0, 0).ToGeodetic(Reference);
+            var standard = new StandardChannels();
+            standard.Channels.Add(new MelmevoChannel("time", 36000 + (index * 0.1), VBoxChannel.Time));
+            standard.Channels.Add(new MelmevoChannel("sats", 10, VBoxChannel.Satellites));
+            standard.Channels.Add(new MelmevoChannel("latitude", position.Latitude * 180 / Math.PI * 60, VBoxChannel.Latitude));
+            standard.Channels.Add(new MelmevoChannel("longitude", position.Longitude * 180 / Math.PI * 60, VBoxChannel.Longitude));
+            standard.Channels.Add(new MelmevoChannel("height", position.Altitude, VBoxChannel.Height));
+            standard.Channels.Add(new MelmevoChannel("velocity kmh", 36, VBoxChannel.Speed));
+            standard.Channels.Add(new MelmevoChannel("heading", 0, VBoxChannel.Heading));
+            var calculated = new CalculatedChannels();
+            calculated.Channels.Add(new MelmevoChannel(VehicleSeparation.DistanceChannelName, northMetres, "m"));
+            return new Sample(standard, calculated, new CanChannels());
+        }
+    }
+}
