@@ -80,6 +80,18 @@ namespace Melmevo.Tests.Adas
             Assert.Same(first, HelperFunctions.GetAverageLane(Reference, first, Reference, new List<LocalTangentPlane> { new LocalTangentPlane(0, 4, 0) }));
         }
 
+        [Fact]
+        public void LaneIsBuiltFromAVehicleTrack()
+        {
+            var track = Enumerable.Range(0, 30).Select(i => SampleAt(i, i * 2.0)).ToList();
+
+            var lane = HelperFunctions.CreateLaneData(track, true, true, false);
+
+            Assert.True(lane.NewData.Count > 10);
+            Assert.All(lane.NewData, p => Assert.Equal(0.0, p.East, 2));
+            Assert.Equal(58.0, lane.NewData.Last().North - lane.NewData.First().North, 1);
+        }
+
         private static Sample SampleAt(int index, double northMetres)
         {
             var position = new LocalTangentPlane(northMetres, 0, 0).ToGeodetic(Reference);
