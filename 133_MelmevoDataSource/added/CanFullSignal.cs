@@ -14,9 +14,9 @@ namespace Melmevo.DataSource
 
         public bool IsExtended { get; set; }
 
-        public int StartBit { get; set; }
+        public byte StartBit { get; set; }
 
-        public int Length { get; set; }
+        public byte Length { get; set; }
 
         public int DataLengthCode { get; set; } = 8;
 
@@ -35,7 +35,7 @@ namespace Melmevo.DataSource
         public MultiplexorType MultiplexorType { get; set; }
 
         /// <summary>Gets or sets the multiplexer value for which this signal is present.</summary>
-        public int Multiplexor { get; set; }
+        public float Multiplexor { get; set; }
 
         public bool IsEncrypted { get; set; }
 
@@ -44,7 +44,7 @@ namespace Melmevo.DataSource
         public int UnitSerialNumber { get; set; }
 
         /// <summary>Gets or sets the start bit as the database file gives it, before any byte order conversion.</summary>
-        public int OriginalStartBit { get; set; }
+        public byte OriginalStartBit { get; set; }
 
         /// <summary>Gets or sets the vehicle model the signal belongs to.</summary>
         public string Model { get; set; }

@@ -7,7 +7,3 @@ namespace Melmevo.Setup.Eeprom
 namespace Melmevo.Core.File
 {
 }
-
-namespace Melmevo.VBox.Setup.Eeprom.VBox3iv3
-{
-}

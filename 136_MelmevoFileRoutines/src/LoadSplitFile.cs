@@ -10,7 +10,7 @@ namespace Melmevo.FileRoutines
     /// Picks a split file, either by name or through a dialog, and parses it on a BackgroundWorker.
     /// The result is reported through NewSplitFileLoaded.
     /// </summary>
-    public class LoadSplitFile
+    public partial class LoadSplitFile
     {
         private EventHandler<SplitFileStatusCompleteEventArgs> newSplitFileLoaded;
         internal event EventHandler<SplitFileStatusCompleteEventArgs> NewSplitFileLoaded

@@ -13,7 +13,7 @@ using System.Windows.Forms;
     /// Writes the start/finish, finish and split markers from a Splits collection to a
     /// split-definition file. The file layout depends on its extension.
     /// </summary>
-    public class SaveSplitFile
+    public partial class SaveSplitFile
     {
         /// <summary>
         /// This variable is the declaration of BackgroundWorker - used to talk between threads for loading progress bar.

@@ -45,13 +45,13 @@ namespace Melmevo.DataSource.CanFd
         public new uint StartBit
         {
             get => (uint)base.StartBit;
-            set => base.StartBit = (int)value;
+            set => base.StartBit = (byte)value;
         }
 
         public new uint Length
         {
             get => (uint)base.Length;
-            set => base.Length = (int)value;
+            set => base.Length = (byte)value;
         }
 
         public new uint DataLengthCode
@@ -63,14 +63,14 @@ namespace Melmevo.DataSource.CanFd
         public new uint Multiplexor
         {
             get => (uint)base.Multiplexor;
-            set => base.Multiplexor = (int)value;
+            set => base.Multiplexor = value;
         }
 
         /// <summary>Gets or sets the start bit as the DBC file gives it (the MSB for Motorola signals).</summary>
         public new uint OriginalStartBit
         {
             get => (uint)base.OriginalStartBit;
-            set => base.OriginalStartBit = (int)value;
+            set => base.OriginalStartBit = (byte)value;
         }
 
         public IdFormatType IdFormat { get; set; }

@@ -37,7 +37,8 @@ namespace Melmevo.DataTypes
     public enum LatLongFormat
     {
         dddmm,
-        mmmm
+        mmmm,
+        Decimal = mmmm
     }
 
     [TypeConverter(typeof(Globalized_Enum.GlobalizedEnumConverter))]
@@ -62,7 +63,10 @@ namespace Melmevo.DataTypes
         VBO,
         Display,
         CSV = VBO,
-        Export = VBO
+        Export = VBO,
+        // The split-file writer's options: both keep the decimal places asked for.
+        Normal = Display,
+        Minutes = Display
     }
 
     /// <summary>

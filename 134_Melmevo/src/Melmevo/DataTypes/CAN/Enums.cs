@@ -21,7 +21,10 @@ namespace Melmevo.DataTypes.CAN
     public enum CANTranOutputTypes
     {
         Frequency,
-        Level
+        Level,
+
+        // Output types the CAN TRAN table and CAN database loaders set.
+        Stop, Continuous, Standard, Extended
     }
 
     [TypeConverter(typeof(Globalized_Enum.GlobalizedCANSignalTypeEnumConverter))]
@@ -53,7 +56,10 @@ namespace Melmevo.DataTypes.CAN
         Single,
 
         // Names the CAN database loaders use for the same formats.
-        SIGNED = Signed, UNSIGNED = Unsigned, FLOAT = Single, DOUBLE = Double
+        SIGNED = Signed, UNSIGNED = Unsigned, FLOAT = Single, DOUBLE = Double,
+
+        // Formats the CAN TRAN table reader sets.
+        ASCII = Single + 1, Real, Always
     }
 
     [TypeConverter(typeof(Globalized_Enum.GlobalizedCANSignalTypeEnumConverter))]
