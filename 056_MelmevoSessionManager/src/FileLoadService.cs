@@ -8,7 +8,7 @@ using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities;
 
 namespace Melmevo.SessionManager

@@ -3,7 +3,7 @@ using Polly.Timeout;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Geodetics;
 using Melmevo.SessionManageInterface;
 using Melmevo.SessionManager;

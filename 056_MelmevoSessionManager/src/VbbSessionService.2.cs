@@ -6,7 +6,7 @@ namespace Melmevo.SessionManager
     using System.Collections.Generic;
     using System.Linq;
     using Melmevo.Core;
-    using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
     using Polly;
     using System.Threading.Tasks;
     using System.Threading;

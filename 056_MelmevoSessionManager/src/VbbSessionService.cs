@@ -6,7 +6,7 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile.AscFile;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Geodetics;
 using Melmevo.Utilities;
 using System;

@@ -1,0 +1,324 @@
+using Melmevo.Core;
+using Melmevo.DataSource;
+using Melmevo.FileRoutines;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+
+namespace Melmevo.SessionManager
+{
+    /// <summary>
+    /// A session of logged or live data: its unit, its channels and the maps from channel values to
+    /// UTC time that the services fill while scanning it. Work that depends on where the data is
+    /// kept is passed to the session's own extensions (in-memory or VBB file).
+    /// </summary>
+    public abstract class SessionBase : IDisposable
+    {
+        List<SessionChannelInfo> availableSessionLevelChannelsCache;
+
+        protected SessionBase(string hostid, string sessionKey, string sessionDisplayName, VBoxType type, byte? unitType, GpsEngineType engineType,
+            byte firmWareVersion, double logRate, int gpsGroupRecordCount, List<SessionChannelInfo> availableChannels,
+            string creationDateTime, TimeSeconds? startTime, TimeSeconds? endTime, UnitInformation unitInfo)
+        {
+            this.HostId = hostid;
+            this.SessionKey = sessionKey;
+            this.SessionDisplayName = sessionDisplayName;
+            this.Type = type;
+            this.UnitType = unitType;
+            this.EngineType = engineType;
+            this.FirmWareVersion = firmWareVersion;
+            this.LogRate = logRate;
+            this.GPSGroupRecordCount = gpsGroupRecordCount;
+            this.AllAvailableChannels = availableChannels ?? new List<SessionChannelInfo>();
+            this.CreationDateTime = creationDateTime;
+            this.StartTime = startTime;
+            this.EndTime = endTime;
+            this.UnitInfo = unitInfo;
+            this.LatitudeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.Latitude);
+            this.LongitudeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.Longitude);
+            // Channel names that appear more than once are told apart when the data is stored.
+            this.DuplicateChannelNames = this.AllAvailableChannels.Where(c => !string.IsNullOrEmpty(c.ChannelName))
+                .GroupBy(c => c.ChannelName).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
+        }
+
+        public string HostId { get; }
+
+        public string SessionKey { get; internal set; }
+
+        public string SessionDisplayName { get; set; }
+
+        /// <summary>
+        /// The file the session was read from (its key for file sessions).
+        /// </summary>
+        public string CurrentFileName => this.SessionKey;
+
+        public List<(string tagLabel, double tagTime)> AudioTags { get; } = new List<(string tagLabel, double tagTime)>();
+
+        public VBoxType Type { get; }
+
+        public byte? UnitType { get; }
+
+        public GpsEngineType EngineType { get; }
+
+        public byte FirmWareVersion { get; }
+
+        public double LogRate { get; internal set; }
+
+        public int GPSGroupRecordCount { get; internal set; }
+
+        public string CreationDateTime { get; }
+
+        public TimeSeconds? StartTime { get; internal set; }
+
+        public TimeSeconds? EndTime { get; internal set; }
+
+        public UnitInformation UnitInfo { get; }
+
+        public string UnitCaption => this.UnitInfo?.GetUnitCaption(this.Type) ?? this.Type.ToString();
+
+        public virtual string SerialNumber => this.UnitInfo?.SerialNumber?.ToString() ?? string.Empty;
+
+        public virtual string FirmwareString => this.FirmWareVersion.ToString();
+
+        public abstract bool HasVideo { get; }
+
+        public virtual bool IsDisabled => false;
+
+        public virtual bool HasUnevenUTCTimeJumps => false;
+
+        Color colour;
+        public Color Colour
+        {
+            get => this.colour;
+            set
+            {
+                if (this.colour != value)
+                {
+                    this.colour = value;
+                    CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new Messages.SessionColourChangedMessage { Sender = this });
+                }
+            }
+        }
+
+        /// <summary>
+        /// Set when the user changed the session, so it is saved before it is closed.
+        /// </summary>
+        public bool IsModified { get; set; }
+
+        internal bool SessionSavingAttemptWaitingInQueue { get; set; }
+
+        /// <summary>
+        /// Every channel, including the context-based and replaced channels the tests add.
+        /// </summary>
+        public List<SessionChannelInfo> AllAvailableChannels { get; }
+
+        internal List<SessionChannelInfo> AvailableSessionLevelChannelsCache => this.AvailableSessionLevelChannels;
+
+        /// <summary>
+        /// The channels of the session itself: all channels but the context-based and replaced ones.
+        /// Kept until ClearChannelsCache.
+        /// </summary>
+        public List<SessionChannelInfo> AvailableSessionLevelChannels
+        {
+            get
+            {
+                if (this.availableSessionLevelChannelsCache == null)
+                {
+                    this.availableSessionLevelChannelsCache = this.AllAvailableChannels.Where(c => !c.IsContextBasedChannel && !c.IsReplacedChannel).ToList();
+                }
+
+                return this.availableSessionLevelChannelsCache;
+            }
+        }
+
+        internal void ClearChannelsCache()
+        {
+            this.availableSessionLevelChannelsCache = null;
+        }
+
+        internal List<string> DuplicateChannelNames { get; }
+
+        public MelmevoChannel LatitudeChannel { get; internal set; }
+
+        public MelmevoChannel LongitudeChannel { get; internal set; }
+
+        public bool InvertLongitude { get; internal set; }
+
+        public bool IsTargetVehicle { get; internal set; }
+
+        public bool IsSubjectVehicle { get; internal set; }
+
+        public string TargetVehicleName { get; internal set; }
+
+        /// <summary>
+        /// Names of the other vehicles whose position differences the session carries.
+        /// </summary>
+        public List<string> OtherVehiclesAvailable { get; internal set; }
+
+        public bool HasImu { get; internal set; }
+
+        public (MelmevoChannel accelX, MelmevoChannel accelY, MelmevoChannel accelZ, MelmevoChannel heading, MelmevoChannel rollRate, MelmevoChannel pitchRate, MelmevoChannel yawRate) ImuChannels { get; internal set; }
+
+        public double? GpsLatency { get; internal set; }
+
+        public bool HasVariableGPSLogRate { get; internal set; }
+
+        public double MinimumTimeInterval { get; internal set; }
+
+        public double TotalDistanceTravelledInMetres { get; internal set; }
+
+        /// <summary>
+        /// UTC time (including day) and day of the first record fit to start a test.
+        /// </summary>
+        internal (double utcTimeIncludingDay, double day)? ValidRecordStartPoint { get; set; }
+
+        internal ISessionStartValidator SessionStartValidator { get; set; }
+
+        internal (SessionChannelInfo eta, SessionChannelInfo distance, SessionChannelInfo longAccel, SessionChannelInfo latAccel, SessionChannelInfo RelativeHeight, SessionChannelInfo ROT) CalculatedChannels { get; set; }
+
+        internal Ecef? ReferenceEcefForPositions { get; set; }
+
+        internal Geodetic? ReferenceLatLongForPositions { get; set; }
+
+        internal Dictionary<TimeSeconds, Position> PositionsByUtcTime { get; set; }
+
+        public Dictionary<TimeSeconds, TimeSeconds> UTCTimeByElapsedTime { get; } = new Dictionary<TimeSeconds, TimeSeconds>();
+
+        public Dictionary<DistanceMetres, TimeSeconds> UTCTimeByDistance { get; } = new Dictionary<DistanceMetres, TimeSeconds>();
+
+        public Dictionary<string, Dictionary<float, TimeSeconds>> UTCTimeByVideoTime { get; } = new Dictionary<string, Dictionary<float, TimeSeconds>>();
+
+        public Dictionary<string, Dictionary<double, TimeSeconds>> UTCTimeByPluginDefinedLinearChannelValue { get; } = new Dictionary<string, Dictionary<double, TimeSeconds>>();
+
+        /// <summary>
+        /// The channels added for a test context (context id at the end of their key).
+        /// </summary>
+        public List<SessionChannelInfo> GetContextBasedChannels(string contextId)
+        {
+            return this.AllAvailableChannels.Where(c => c.IsContextBasedChannel && !c.IsReplacedChannel && c.ChannelKey.EndsWith(SessionChannelInfo.ContextSpecificChannelKeyPart + contextId)).ToList();
+        }
+
+        public SessionChannelInfo GetContextBasedChannel(string contextId, MelmevoChannel channel)
+        {
+            return this.GetContextBasedChannels(contextId).Find(c => c.ChannelKey.StartsWith(channel.GetKey() + "_|_"));
+        }
+
+        /// <summary>
+        /// The channels that replace a session channel for a test context.
+        /// </summary>
+        public List<SessionChannelInfo> GetReplacedChannels(string contextId)
+        {
+            return this.AllAvailableChannels.Where(c => c.IsReplacedChannel && c.ChannelKey.EndsWith(contextId)).ToList();
+        }
+
+        /// <summary>
+        /// Adds a session channel for the given key unless the session already has one.
+        /// </summary>
+        public void AddChannelDefinition(string channelKey, MelmevoChannel channel)
+        {
+            if (!this.AllAvailableChannels.Any(c => c.ChannelKey == channelKey))
+            {
+                this.AllAvailableChannels.Add(new SessionChannelInfo(channelKey, channel, true, false, null, null));
+                this.ClearChannelsCache();
+            }
+        }
+
+        /// <summary>
+        /// Heading channels in order of preference: dual antenna, then IMU, then GNSS heading.
+        /// </summary>
+        internal IEnumerable<SessionChannelInfo> GetAllHeadingChannels()
+        {
+            foreach (var name in new[] { ChannelNames.TrueHeading, ChannelNames.TrueHeading2, ChannelNames.HeadingImu, ChannelNames.HeadingImu2 })
+            {
+                var channel = this.AvailableSessionLevelChannels.Find(c => string.Compare(c.ChannelKey, name, true) == 0);
+                if (channel != null)
+                {
+                    yield return channel;
+                }
+            }
+
+            var gnssHeading = this.AvailableSessionLevelChannels.Find(c => c.StandardChannel == VBoxChannel.Heading);
+            if (gnssHeading != null)
+            {
+                yield return gnssHeading;
+            }
+        }
+
+        /// <summary>
+        /// The value of the first heading channel that has a reading in the record. A channel that
+        /// once gave a non-zero value is trusted from then on, so its later zero readings count.
+        /// </summary>
+        internal double? GetBestHeadingChannelValue(ChannelsRecord record)
+        {
+            foreach (var channel in this.GetAllHeadingChannels())
+            {
+                var value = record.GetChannelValue(channel);
+                if (!value.HasValue || (value.Value == 0 && !channel.ChannelHasNonZerovalue))
+                {
+                    continue;
+                }
+
+                channel.ChannelHasNonZerovalue = true;
+                return value;
+            }
+
+            return null;
+        }
+
+        public SessionChannelInfo GetSessionChannelInfo(MelmevoChannel channel, string contextId)
+        {
+            switch (this)
+            {
+                case VbbSession vbb:
+                    return VbbSessionExtension.GetSessionChannelInfo(vbb, channel, contextId);
+                case OnlineSession online:
+                    return OnlineSessionExtension.GetSessionChannelInfo(online, channel, contextId);
+                default:
+                    return InMemorySessionBaseExtension.GetSessionChannelInfo((InMemorySessionBase)this, channel, contextId);
+            }
+        }
+
+        public IEnumerable<ChannelsRecord> GetAllRecords(List<MelmevoChannel> channelsRequired = null)
+        {
+            return this is VbbSession vbb
+                ? VbbSessionExtension.GetAllRecords(vbb, channelsRequired)
+                : InMemorySessionBaseExtension.GetAllRecords((InMemorySessionBase)this, channelsRequired);
+        }
+
+        public Dictionary<TimeSeconds, Position> GetPositions(out Dictionary<string, Dictionary<TimeSeconds, Position>> positionsForOtherVehicles)
+        {
+            return this is VbbSession vbb
+                ? VbbSessionExtension.GetPositions(vbb, out positionsForOtherVehicles)
+                : InMemorySessionBaseExtension.GetPositions((InMemorySessionBase)this, out positionsForOtherVehicles);
+        }
+
+        public bool IsVB3iS()
+        {
+            return this is VbbSession vbb ? VbbSessionExtension.IsVB3iS(vbb) : InMemorySessionBaseExtension.IsVB3iS((InMemorySessionBase)this);
+        }
+
+        public SessionBase RemoveChannel(string channelKey)
+        {
+            if (this is VbbSession vbb)
+            {
+                VbbSessionExtension.RemoveChannel(vbb, channelKey);
+            }
+            else
+            {
+                InMemorySessionBaseExtension.RemoveChannel((InMemorySessionBase)this, channelKey);
+            }
+
+            return this;
+        }
+
+        protected virtual void OnBeforeDispose()
+        {
+        }
+
+        public virtual void Dispose()
+        {
+            this.OnBeforeDispose();
+        }
+    }
+}
