@@ -12,7 +12,7 @@ namespace Melmevo.Core
         /// <summary>
         /// Builds a structure of the given type from the start of the bytes.
         /// </summary>
-        public static object Create(byte[] data, Type type)
+        public static object Create(this byte[] data, Type type)
         {
             int size = Marshal.SizeOf(type);
             IntPtr buffer = Marshal.AllocHGlobal(size);

@@ -8,6 +8,7 @@ using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities;
 

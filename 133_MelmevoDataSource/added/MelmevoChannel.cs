@@ -51,7 +51,7 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(MelmevoChannel channel) => channel.Value;
 
-        public bool Equals(MelmevoChannel other) =>
+        public virtual bool Equals(MelmevoChannel other) =>
             !(other is null) && string.Equals(this.Name, other.Name) && string.Equals(this.Units, other.Units)
             && this.StandardChannel == other.StandardChannel && this.StandardChannel2 == other.StandardChannel2;
 
@@ -62,6 +62,12 @@ namespace Melmevo.DataSource
         public static bool operator ==(MelmevoChannel left, MelmevoChannel right) => left is null ? right is null : left.Equals(right);
 
         public static bool operator !=(MelmevoChannel left, MelmevoChannel right) => !(left == right);
+
+        /// <summary>
+        /// A copy of the channel with its value.
+        /// </summary>
+        public virtual MelmevoChannel Clone() =>
+            new MelmevoChannel(this.Name, this.Value, this.StandardChannel, this.Units) { StandardChannel2 = this.StandardChannel2, GroupId = this.GroupId };
 
         public override string ToString() => string.IsNullOrEmpty(this.Units) ? $"{this.Name}: {this.Value}" : $"{this.Name}: {this.Value} {this.Units}";
     }
