@@ -13,7 +13,7 @@ namespace Melmevo.SessionManager
     /// <summary>
     /// Main Service class to populate a session and perform common actions on a session
     /// </summary>
-    internal abstract class SessionBaseService<SessionClass> where SessionClass : SessionBase
+    internal abstract partial class SessionBaseService<SessionClass> where SessionClass : SessionBase
     {
         protected FileSessionService fileSessionService = new FileSessionService();
 

@@ -1,0 +1,68 @@
+using Melmevo.SessionManager.Messages;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Melmevo.SessionManager
+{
+    /// <summary>
+    /// Keeps the open sessions of each host and passes on the records that live sessions receive.
+    /// </summary>
+    public class SessionsMaster
+    {
+        private readonly Dictionary<string, List<SessionBase>> sessionsByHost = new Dictionary<string, List<SessionBase>>();
+
+        public static SessionsMaster Instance { get; } = new SessionsMaster();
+
+        /// <summary>
+        /// The user's choice whether VBB sessions start at their first record fit for a test; null
+        /// when the user has not chosen.
+        /// </summary>
+        public bool? IsStartRecordValidationEnabledByUserForVbb { get; set; }
+
+        public void AddSession(SessionBase session)
+        {
+            lock (this.sessionsByHost)
+            {
+                if (!this.sessionsByHost.TryGetValue(session.HostId, out var sessions))
+                {
+                    sessions = new List<SessionBase>();
+                    this.sessionsByHost.Add(session.HostId, sessions);
+                }
+
+                sessions.Add(session);
+            }
+        }
+
+        public void RemoveSession(SessionBase session)
+        {
+            lock (this.sessionsByHost)
+            {
+                if (this.sessionsByHost.TryGetValue(session.HostId, out var sessions))
+                {
+                    sessions.Remove(session);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The host's sessions in the order they were opened (empty when it has none).
+        /// </summary>
+        public List<SessionBase> GetSessions(string hostid)
+        {
+            lock (this.sessionsByHost)
+            {
+                return this.sessionsByHost.TryGetValue(hostid, out var sessions) ? sessions.ToList() : new List<SessionBase>();
+            }
+        }
+
+        public int OnlineSessionCount(string hostid)
+        {
+            return this.GetSessions(hostid).Count(c => c is OnlineSession && !(c is OnlineEmptySession));
+        }
+
+        internal static void RaiseDataReceivedEvent(DataReceivedMessage message)
+        {
+            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(message);
+        }
+    }
+}
