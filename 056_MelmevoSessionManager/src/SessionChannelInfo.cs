@@ -19,7 +19,7 @@ namespace Melmevo.SessionManager
     /// group. Built from vbb, VBO, ASC, CAN and live sources.
     /// </summary>
     [DebuggerDisplay("{!string.IsNullOrEmpty(ChannelName) ? ChannelName : StandardChannel.ToString()} {Units == null ? string.Empty : Units}")]
-    public class SessionChannelInfo
+    public partial class SessionChannelInfo
     {
         public const string CanHubVCI1GroupName = "CAN Input - VCI 1";
         public const string CanHubVCI2GroupName = "CAN Input - VCI 2";

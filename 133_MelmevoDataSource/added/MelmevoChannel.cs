@@ -8,6 +8,11 @@ namespace Melmevo.DataSource
     /// </summary>
     public class MelmevoChannel : IEquatable<MelmevoChannel>
     {
+        public MelmevoChannel(string name, double value)
+            : this(name, value, VBoxChannel.None, string.Empty)
+        {
+        }
+
         public MelmevoChannel(string name, double value, string units)
             : this(name, value, VBoxChannel.None, units)
         {
