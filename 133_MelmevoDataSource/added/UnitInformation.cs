@@ -11,5 +11,14 @@ namespace Melmevo.DataSource
         public char? SubType { get; set; }
 
         public int? SerialNumber { get; set; }
+
+        public byte? FirmwareVersion { get; set; }
+
+        public Melmevo.Core.GpsEngineType GpsEngine { get; set; }
+
+        /// <summary>
+        /// The name of the VB3i S variant the unit reports, empty for other units.
+        /// </summary>
+        public string Vb3isVariant { get; set; }
     }
 }

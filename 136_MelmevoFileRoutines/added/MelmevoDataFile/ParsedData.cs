@@ -20,6 +20,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
 
         public File.Details Details { get; set; }
 
+        /// <summary>The file itself when it is a VBB file (null for VBO files).</summary>
+        public VbbFile VbbFile { get; set; }
+
         /// <summary>
         /// Reader left open on the data section of a lazily loaded file; closed on dispose.
         /// </summary>

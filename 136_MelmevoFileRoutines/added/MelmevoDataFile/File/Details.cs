@@ -47,6 +47,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile.File
 
         public int UnitModelNumber { get; set; }
 
+        /// <summary>The unit that logged the file, when the file says.</summary>
+        public UnitInformation UnitInformation { get; set; }
+
         /// <summary>Base name and extension of the video files of the [avi] section.</summary>
         public string AVIFileBase { get; set; }
 
