@@ -40,7 +40,7 @@ namespace Melmevo.SessionManager
                             var utcTime = sample.GetUtcTime();
                             if (utcTime.HasValue)
                             {
-                                this.datastorageservice.Add(session.Storage, session, utcTime.Value, sample, videoSyncOffset, out _, out _);
+                                this.datastorageservice.Add(session.Storage, session, (double)utcTime.Value, sample, videoSyncOffset, out _, out _);
                             }
                         }
 

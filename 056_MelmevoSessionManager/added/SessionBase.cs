@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
@@ -96,7 +97,7 @@ namespace Melmevo.SessionManager
                 if (this.colour != value)
                 {
                     this.colour = value;
-                    CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new Messages.SessionColourChangedMessage { Sender = this });
+                    WeakReferenceMessenger.Default.Send(new Messages.SessionColourChangedMessage { Sender = this });
                 }
             }
         }
@@ -169,6 +170,11 @@ namespace Melmevo.SessionManager
         public double TotalDistanceTravelledInMetres { get; internal set; }
 
         /// <summary>
+        /// Seconds from the first to the last record, 0 while either is unknown.
+        /// </summary>
+        public double TotalElapsedTimeInSeconds => this.StartTime.HasValue && this.EndTime.HasValue ? (double)this.EndTime.Value - (double)this.StartTime.Value : 0;
+
+        /// <summary>
         /// UTC time (including day) and day of the first record fit to start a test.
         /// </summary>
         internal (double utcTimeIncludingDay, double day)? ValidRecordStartPoint { get; set; }
@@ -220,6 +226,19 @@ namespace Melmevo.SessionManager
             if (!this.AllAvailableChannels.Any(c => c.ChannelKey == channelKey))
             {
                 this.AllAvailableChannels.Add(new SessionChannelInfo(channelKey, channel, true, false, null, null));
+                this.ClearChannelsCache();
+            }
+        }
+
+        /// <summary>
+        /// Adds a channel of the GNSS group, for a test context when one is given.
+        /// </summary>
+        public void AddChannelInGpsGroup(MelmevoChannel channel, string contextId)
+        {
+            var key = channel.GetKey() + (!string.IsNullOrEmpty(contextId) ? SessionChannelInfo.ContextSpecificChannelKeyPart + contextId : string.Empty);
+            if (!this.AllAvailableChannels.Any(c => c.ChannelKey == key))
+            {
+                this.AllAvailableChannels.Add(new SessionChannelInfo(key, channel, false, false, contextId, null));
                 this.ClearChannelsCache();
             }
         }
@@ -284,6 +303,13 @@ namespace Melmevo.SessionManager
             return this is VbbSession vbb
                 ? VbbSessionExtension.GetAllRecords(vbb, channelsRequired)
                 : InMemorySessionBaseExtension.GetAllRecords((InMemorySessionBase)this, channelsRequired);
+        }
+
+        internal IEnumerable<ChannelsRecord> GetAllRecordsOneTime()
+        {
+            return this is VbbSession vbb
+                ? VbbSessionExtension.GetAllRecordsOneTime(vbb)
+                : InMemorySessionBaseExtension.GetAllRecordsOneTime((InMemorySessionBase)this);
         }
 
         public Dictionary<TimeSeconds, Position> GetPositions(out Dictionary<string, Dictionary<TimeSeconds, Position>> positionsForOtherVehicles)

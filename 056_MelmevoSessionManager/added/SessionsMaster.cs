@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.SessionManager.Messages;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,7 +63,7 @@ namespace Melmevo.SessionManager
 
         internal static void RaiseDataReceivedEvent(DataReceivedMessage message)
         {
-            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(message);
+            WeakReferenceMessenger.Default.Send(message);
         }
     }
 }

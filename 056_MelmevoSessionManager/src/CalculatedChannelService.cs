@@ -385,7 +385,7 @@ namespace Melmevo.SessionManager
                         // current value is smoothed; the previous value is used raw.
                         if (verticalVelocity.HasValue && prevVerticalVelocity.HasValue)
                         {
-                            var smoothedVerticalVelocity = relativeHeightSmoother.GetNextValue(verticalVelocity.Value) ?? verticalVelocity.Value;
+                            var smoothedVerticalVelocity = relativeHeightSmoother.GetNextValue(verticalVelocity.Value);
                             relativeHeight = RelativeHeight((DistanceMetres)ChannelsRecordExtension.GetChannelValue(previousRecord, Melmevo.FileRoutines.ChannelNames.RelativeHeightChannelName).GetValueOrDefault(), new DataNowAndThen(smoothedVerticalVelocity, prevVerticalVelocity.Value), new DataNowAndThen(utcTime.Value, prevUtcTime.Value));
                         }
                     }

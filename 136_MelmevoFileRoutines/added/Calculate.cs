@@ -66,6 +66,34 @@ namespace Melmevo.FileRoutines
             return (double)speed * KmhToMs * (turn * Math.PI / 180.0 / timeStep) / G;
         }
 
+        public static AccelerationG LateralAcceleration(DataNowAndThen headingDegrees, DataNowAndThen time, SpeedKilometresPerHour speed)
+        {
+            return LateralAcceleration(headingDegrees, time.Now - time.Old, speed);
+        }
+
+        public static DistanceMetres Distance(DistanceMetres previous, DataNowAndThen speedKmh, DataNowAndThen time)
+        {
+            return Distance(previous, speedKmh, time.Now - time.Old);
+        }
+
+        /// <summary>Previous height plus the mean vertical velocity (km/h) over the step times the step.</summary>
+        public static DistanceMetres RelativeHeight(DistanceMetres previous, DataNowAndThen verticalVelocityKmh, DataNowAndThen time)
+        {
+            return Distance(previous, verticalVelocityKmh, time.Now - time.Old);
+        }
+
+        /// <summary>
+        /// Heading change per second, in degrees per second, taken the short way round (359 to 1
+        /// degree is +2 degrees); 0 for a step of 0 or less.
+        /// </summary>
+        public static double GetYawRateFromHeading(double headingDegrees, double previousHeadingDegrees, double timeStep)
+        {
+            if (timeStep <= 0) return 0.0;
+            double turn = headingDegrees - previousHeadingDegrees;
+            turn = ((turn % 360) + 540) % 360 - 180;
+            return turn / timeStep;
+        }
+
         /// <summary>Previous distance plus the mean speed over the step times the step.</summary>
         public static DistanceMetres Distance(DistanceMetres previous, DataNowAndThen speedKmh, double timeStep)
         {
