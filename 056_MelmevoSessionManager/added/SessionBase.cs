@@ -18,6 +18,19 @@ namespace Melmevo.SessionManager
     {
         List<SessionChannelInfo> availableSessionLevelChannelsCache;
 
+        /// <summary>
+        /// Starts of the lines of a VBO file's comments that carry the unit's details, as
+        /// "caption : value".
+        /// </summary>
+        protected const string SerialNumberSectionVbo = "Serial Number";
+        protected const string FirmwareVersionSectionVbo = "Software Version";
+        protected const string AdasModeSectionVbo = "ADAS Mode";
+
+        /// <summary>
+        /// The ADAS mode value of a target vehicle contains this.
+        /// </summary>
+        protected const string AdasTargetModeVboCheck = "Target";
+
         protected SessionBase(string hostid, string sessionKey, string sessionDisplayName, VBoxType type, byte? unitType, GpsEngineType engineType,
             byte firmWareVersion, double logRate, int gpsGroupRecordCount, List<SessionChannelInfo> availableChannels,
             string creationDateTime, TimeSeconds? startTime, TimeSeconds? endTime, UnitInformation unitInfo)

@@ -189,7 +189,7 @@ namespace Melmevo.SessionManager
         /// Channel taken from a vbb file definition. GPS and dual antenna standard channels get
         /// their key replaced by the standard key.
         /// </summary>
-        internal SessionChannelInfo(MelmevoDataFile.VbbFile vbbFile, MelmevoDataFile.VbbFile.ChannelDefinition vbbChannelDefinition, bool isautocalculatedChannel, bool iscustomchannel, string channelKey, string contextid, string customcaption = null)
+        internal SessionChannelInfo(MelmevoDataFile.VbbFile vbbFile, MelmevoDataFile.VbbFile.ChannelDefinition vbbChannelDefinition, bool isautocalculatedChannel, bool iscustomchannel, string channelKey, string contextid = null, string customcaption = null)
         {
             VbbChannelDefinition = vbbChannelDefinition;
 
@@ -251,7 +251,7 @@ namespace Melmevo.SessionManager
         }
 
         // for VBO Channels
-        internal SessionChannelInfo(string channelKey, MelmevoChannel channel, bool isautocalculatedChannel, bool iscustomchannel, string contextid, string customcaption = null)
+        internal SessionChannelInfo(string channelKey, MelmevoChannel channel, bool isautocalculatedChannel, bool iscustomchannel, string contextid = null, string customcaption = null)
         {
             ChannelKey = channelKey;
 
