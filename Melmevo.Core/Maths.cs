@@ -9,11 +9,11 @@ namespace Melmevo.Core
     public static class Maths
     {
         /// <summary>
-        /// Compares two values, taking them as equal when they differ by no more than the tolerance.
+        /// Compares two values, taking them as equal when they differ by no more than epsilon.
         /// </summary>
-        public static ValueIs Compare(double value, double compareTo, double tolerance = 1e-11)
+        public static ValueIs Compare(double value, double compareTo, double epsilon = 1e-11)
         {
-            if (Math.Abs(value - compareTo) <= tolerance)
+            if (Math.Abs(value - compareTo) <= epsilon)
             {
                 return ValueIs.Equal;
             }

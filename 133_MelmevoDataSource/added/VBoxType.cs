@@ -19,6 +19,8 @@ namespace Melmevo.DataSource
         Shortrange,
         Remote,
         Race550,
-        Race450
+        Race450,
+        VBox,
+        NotAvailable
     }
 }

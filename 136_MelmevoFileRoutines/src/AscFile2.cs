@@ -1263,7 +1263,7 @@ namespace Melmevo.FileRoutines
             /// Cancelled is sent when a load stops on request. Complete is sent otherwise,
             /// including after an IOException.
             /// </summary>
-            public enum LoadStatus { Loading, Complete, Cancelled };
+            public enum LoadStatus { Loading, Complete, Cancelled, CancellationComplete = Cancelled };
         }
 
         public sealed class AvailableCanSignalsUpdatedMessage
