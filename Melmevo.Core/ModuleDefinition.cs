@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Melmevo.Core
 {
@@ -12,7 +13,7 @@ namespace Melmevo.Core
             UnitType = unitType;
             MelmevoName = melmevoName;
             UserFriendlyName = userFriendlyName;
-            SubTypes = subTypes;
+            SubTypes = subTypes?.Select(c => new ModuleSubType(c.Key, c.Value)).ToList();
         }
 
         public byte UnitType { get; }
@@ -21,10 +22,10 @@ namespace Melmevo.Core
 
         public string UserFriendlyName { get; }
 
-        /// <summary>The names of the module's sub-types, by sub-type number; null when it has none.</summary>
-        public Dictionary<byte, string> SubTypes { get; }
+        /// <summary>The module's sub-types with their names; null when it has none.</summary>
+        public List<ModuleSubType> SubTypes { get; }
 
         /// <summary>The name of the sub-type, or null when it is not known.</summary>
-        public string GetDescription(byte subType) => SubTypes != null && SubTypes.TryGetValue(subType, out var name) ? name : null;
+        public string GetDescription(byte subType) => SubTypes?.Find(c => c.Value == subType)?.Description;
     }
 }

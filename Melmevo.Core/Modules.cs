@@ -14,5 +14,15 @@ namespace Melmevo.Core
         public static ReadOnlyCollection<ModuleDefinition> List { get; } = modules.AsReadOnly();
 
         public static void Add(ModuleDefinition module) => modules.Add(module);
+
+        /// <summary>
+        /// The name of the unit type: its sub-type's name when that is known, else the module's;
+        /// null for a unit type not in the list.
+        /// </summary>
+        public static string GetDescription(byte unitType, byte? subType)
+        {
+            var module = modules.Find(c => c.UnitType == unitType);
+            return (subType.HasValue ? module?.GetDescription(subType.Value) : null) ?? module?.UserFriendlyName;
+        }
     }
 }

@@ -537,7 +537,7 @@ namespace Melmevo.SessionManager
             session.EndTime = endTime == null ? null : (TimeSeconds?)endTime.GetValueOrDefault();
         }
 
-        internal void PopulateUtcTimeMaps(SessionBase session, ChannelsRecord record, double utcTimeWithDay, List<SessionChannelInfo> aviIndexChannels, List<SessionChannelInfo> aviSyncChannels)
+        internal void PopulateUtcTimeMaps(SessionBase session, ChannelsRecord record, double utcTimeWithDay, List<SessionChannelInfo> aviIndexChannels = null, List<SessionChannelInfo> aviSyncChannels = null)
         {
             // The elapsed-time map doubles as the lock for all four maps. If it cannot be taken
             // within 2 s, this record adds nothing to any map.

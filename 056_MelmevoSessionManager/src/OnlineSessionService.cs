@@ -79,7 +79,7 @@ namespace Melmevo.SessionManager {
             OnlineSession onlineSession = session as OnlineSession;
             if (!onlineSession.HasMultipleChannelGroups) return base.GetSessionChannelInfo(session, channel, contextId);
             VbbMelmevoChannel vbbchannel = channel as VbbMelmevoChannel;
-            byte? groupId = vbbchannel?.GroupId;
+            byte? groupId = (byte?)vbbchannel?.GroupId;
             if (!groupId.HasValue) return base.GetSessionChannelInfo(session, channel, contextId);
             SessionChannelInfo ret = null;
             if (!string.IsNullOrEmpty(contextId)) {

@@ -12,7 +12,7 @@ namespace Melmevo.SessionManager
     public class VbbOnlineSample : Sample
     {
         public VbbOnlineSample(VBoxData vboxData, VBoxChannel availableStandardChannels, List<VbbMelmevoChannel> canData) :
-            base(vboxData, canChannels: null, standardChannels: availableStandardChannels)
+            base(vboxData, canData: null, availableStandardChannels: availableStandardChannels)
         {
             // canData must not be null, and the base must have created CanChannels.Channels.
             canData.ForEach(c => CanChannels.Channels.Add(c));
