@@ -15,5 +15,18 @@ namespace Melmevo.VBox.Setup.Eeprom.VBox4
         public GnssSettings_t GnssSettings;
         public ADAS_EEprom_t AdasSettings;
         public ushort EepromLayout;
+        public CanFdSettings_t CanFdSettings;
+    }
+
+    /// <summary>
+    /// CAN FD settings. Where the unit keeps its bus names is not known to the stand-in, so they
+    /// are empty.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct CanFdSettings_t
+    {
+        public string CanFd1BusName => string.Empty;
+
+        public string CanFd2BusName => string.Empty;
     }
 }
