@@ -31,6 +31,11 @@ namespace Melmevo.FileRoutines
                 Result = e.Splits?.Select(SplitFiles.ToSplitPoint).ToList();
             };
             LoadNewSplitFile(fileName, string.Empty);
+            fileLoader.RunWorkerCompleted += (s, e) =>
+            {
+                if (e.Error != null)
+                    Result = null;
+            };
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
