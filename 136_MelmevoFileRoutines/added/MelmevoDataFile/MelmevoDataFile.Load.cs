@@ -21,6 +21,12 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             return Enum.GetValues(typeof(RequiredCalculatedChannel)).Cast<RequiredCalculatedChannel>().Aggregate(RequiredCalculatedChannel.None, (a, b) => a | b);
         }
 
+        /// <summary>Loads every channel of the file in the background.</summary>
+        public static void Load(string fileName, Action<LoadCompleteEventArgs> loadComplete)
+        {
+            Load(GetAllChannels(), GetAllCalculatedChannels(), fileName, loadComplete);
+        }
+
         /// <summary>
         /// Loads the file in the background; loadComplete gets the result (ParsedData null when
         /// the load failed).
