@@ -19,6 +19,8 @@ namespace Melmevo.DataSource
         Shortrange,
         Remote,
         Race550,
-        Race450
+        Race450,
+        /// <summary>A unit that reports IMU data with its GNSS data.</summary>
+        IMUDataAvailable
     }
 }
