@@ -179,7 +179,7 @@ namespace Melmevo.FileRoutines
                     // For split headers of the form used by this file type, the name is taken from
                     // between the separator character and the closing bracket. Otherwise a
                     // numbered default name is used.
-                    string[] split1 = lines[0].Split('�');
+                    string[] split1 = lines[0].Split('¬');
                     if (split1.Length == 2)
                     {
                         lines[0] = split1[1].Remove(split1[1].Length - 1);

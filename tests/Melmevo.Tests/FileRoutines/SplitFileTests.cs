@@ -35,7 +35,7 @@ namespace Melmevo.Tests.FileRoutines
         public void SplFileLoadsStartFinishAndSplitsWithLongitudeSignTurned()
         {
             var loaded = Load("track.spl", "Start finish line and splits data file\r\n\r\n[Start finish]\r\n-58.5 3119.1 -58.4 3119.0\r\n\r\n" +
-                "[Finish]\r\n0 0 0 0\r\n\r\n[Split 1]\r\n60.25 3120.5 60.2 3120.4\r\n\r\n[Split 2]\r\n0 0 0 0\r\n");
+                "[Finish]\r\n0 0 0 0\r\n\r\n[Split 1 ¬ Turn one]\r\n60.25 3120.5 60.2 3120.4\r\n\r\n[Split 2]\r\n0 0 0 0\r\n");
 
             Assert.Equal(2, loaded.Count);
             Assert.Equal(SplitType.StartFinish, loaded[0].Type);
@@ -43,6 +43,7 @@ namespace Melmevo.Tests.FileRoutines
             Assert.Equal(3119.0, (double)loaded[0].LatitudeMinutesMinus10, 6);
             Assert.Equal(SplitType.Split, loaded[1].Type);
             Assert.Equal(-60.25, (double)loaded[1].LongitudeMinutes, 6);
+            Assert.Equal("Turn one", loaded[1].Name.Trim());
         }
 
         [Fact]
