@@ -20,6 +20,8 @@ namespace Melmevo.DataSource
         Remote,
         Race550,
         Race450,
+        /// <summary>A unit that reports IMU data with its GNSS data.</summary>
+        IMUDataAvailable,
         VBox,
         NotAvailable
     }
