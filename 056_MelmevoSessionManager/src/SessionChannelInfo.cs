@@ -358,16 +358,21 @@ namespace Melmevo.SessionManager
                 {
                     return (int)MelmevoDataFile.VbbFile.RecordId.CAN02Type;
                 }
+#if VBO_MODULE_GROUP_NUMBERS
+                // left out: the group numbers of the slip angle, torque gradient and spring damper
+                // modules are not in the tree
                 else if (moduleCaption.IndexOf("slip", StringComparison.OrdinalIgnoreCase) != -1)
                 {
                     return (int)MelmevoDataFile.VbbFile.RecordId.VboxSlipAngleType;
                 }
+#endif
                 else if (string.Compare(moduleCaption, "adc", true) == 0)
                 {
                     return (int)MelmevoDataFile.VbbFile.RecordId.AnalogueDigitalInputtType;
                 }
             }
 
+#if VBO_MODULE_GROUP_NUMBERS
             if (channelName.EndsWith("-tg1", StringComparison.OrdinalIgnoreCase))
             {
                 return (int)MelmevoDataFile.VbbFile.RecordId.InternalTorqueGradient1Type;
@@ -388,7 +393,9 @@ namespace Melmevo.SessionManager
             {
                 return (int)MelmevoDataFile.VbbFile.RecordId.InternalSpringDamperMotion2Type;
             }
-            else if (IsModulePresent.IsImuChannel(channelName))
+            else
+#endif
+            if (IsModulePresent.IsImuChannel(channelName))
             {
                 return (byte)MelmevoDataFile.VbbFile.RecordId.InertialSensorTypeV2;
             }

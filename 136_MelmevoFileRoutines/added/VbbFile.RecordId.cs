@@ -70,9 +70,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Sound meter 2")]
             SoundMeter_Module2 = 66,
             // ids 80 to 95 are external modules (RecordIdExtensionMethods.IsExternalModule)
-            // The session manager names the module groups of VBO files by their module type. The
-            // ones that are groups above share their number (and description); the group numbers of the others are
-            // not in these sources, so they take free numbers that keep the groups apart.
+            // The session manager names the module groups of VBO files by their module type; the
+            // ones that are groups above share their number (and description). The group numbers of
+            // the slip angle, torque gradient and spring damper modules are not in the tree.
             [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "CAN")]
             CAN02Type = Can02_1,
             [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "IMU")]
@@ -81,18 +81,6 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             AdvancedDualAntennaPosition = DualAntennaValues,
             [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log | ModifibleSettings.SendOverCan, new[] { UIChannelGroup.Preview }, "Analogue inputs")]
             AnalogueDigitalInputtType = Analogues,
-            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Slip angle")]
-            VboxSlipAngleType = 70,
-            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Torque gradient 1")]
-            InternalTorqueGradient1Type = 71,
-            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Torque gradient 2")]
-            InternalTorqueGradient2Type = 72,
-            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Torque gradient 3")]
-            InternalTorqueGradient3Type = 73,
-            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Spring damper motion 1")]
-            InternalSpringDamperMotionType = 74,
-            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Spring damper motion 2")]
-            InternalSpringDamperMotion2Type = 75,
             Debug = 100,
             End = 101,
             // record type bytes that start each record of the file

@@ -24,28 +24,4 @@ namespace Melmevo.VBox.Setup.Eeprom
         /// </summary>
         public string ToString(ushort eepromLayout) => string.Empty;
     }
-
-    /// <summary>
-    /// The ADAS mode the unit was set to; only "off" is known to the stand-in, other values show as
-    /// their number.
-    /// </summary>
-    public enum AdasMode_t : uint
-    {
-        AdasMode_Off = 0
-    }
-
-    /// <summary>
-    /// ADAS settings: mode and reference point. Where the unit keeps its sign posts and static
-    /// targets is not known to the stand-in, so it has none.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct ADAS_EEprom_t
-    {
-        public AdasMode_t Mode;
-        public Melmevo.VBox.Setup.GEODETICpoint_t Reference;
-
-        public Melmevo.VBox.Setup.ENUpoint_t[] Signposts => null;
-
-        public Melmevo.VBox.Setup.ENUpoint_t[] StaticTarget => null;
-    }
 }
