@@ -28,12 +28,16 @@ namespace Melmevo.SessionManager {
         internal void AddRecord(OnlineSession session, GNSSGroupChannelsRecord record) {
             if (session == null) return;
             if (session.Mute) return;
+#if GPS_LATENCY_TABLE
+            // left out: the latency table of the devices (VBoxData.GetGpsLatency) is not in the
+            // tree, so an online session has no GPS latency
             if (!session.GpsLatency.HasValue) {
                 // The predictive latency is used only when the session has the flag channel and
                 // this first record's flag equals 1.
                 bool usePredictiveGPSForGPSLatency = session.AllAvailableChannels.Any(c => c.StandardChannel == VBoxChannel.UsePredictiveFlag) && record.GetChannelValue(VBoxChannel.UsePredictiveFlag) == 1;
                 session.GpsLatency = VBoxData.GetGpsLatency(session.Type, session.EngineType, session.FirmWareVersion, usePredictiveGPSForGPSLatency);
             }
+#endif
             //If this is the first record and our session isn't an empty session - set the previous record as null 
             //so that the two locations at the start aren't used to calculate smoothing factors
             if (session.LastRecordReceived == null && !(session is OnlineEmptySession)) {

@@ -83,7 +83,8 @@ namespace Melmevo.SessionManager
                         int key = (int)group;
                         var masterName = group.LocalisedString();
                         string groupName = identifier.Description;
-                        GroupIdsAndNames.Add((int)groupid, (groupName, key, masterName));
+                        // a record id named twice (an alias) gives its entry once
+                        GroupIdsAndNames[(int)groupid] = (groupName, key, masterName);
                     }
                 }
             }

@@ -279,7 +279,7 @@ namespace Melmevo.SessionManager
                         // index takes as its start time the sample just before that index. Every
                         // entry except NewDateOnly takes as its end time the time sample at its
                         // own index.
-                        this.dates.Add((dateItem.Date.ToString("dd/MM/yyyy"), dateItem.Type, dateItem.Type == DateTimeType.NewDateWithTime && dateItem.Index != 0 ? timeChannelDetails[0].Time[(int)dateItem.Index - 1].Value : default(double?), dateItem.Type != DateTimeType.NewDateOnly ? timeChannelDetails[0].Time[(int)dateItem.Index].Value : default(double?)));
+                        this.dates.Add((dateItem.Date.ToString("dd/MM/yyyy"), dateItem.Type, dateItem.Type == DateTimeType.NewDateWithTime && dateItem.Index != 0 ? timeChannelDetails[0].ChannelValues[(int)dateItem.Index - 1].Item2[0] : default(double?), dateItem.Type != DateTimeType.NewDateOnly ? timeChannelDetails[0].ChannelValues[(int)dateItem.Index].Item2[0] : default(double?)));
 
                     }
                 }

@@ -151,7 +151,11 @@ namespace Melmevo.FileRoutines
                 /// <summary>
                 /// Append time
                 /// </summary>
-                Append
+                Append,
+                // the names the session manager gives them: a date item alone, and an appended
+                // recording (a new date with its time)
+                NewDateOnly = Date,
+                NewDateWithTime = Append
             }
 
 #pragma warning restore 1591

@@ -93,7 +93,7 @@ namespace Melmevo.FileRoutines
             /// <summary>
             /// A list of the dates/times that have been noted for simulation of the dates, for when the logger was on when the file was created.
             /// </summary>
-            public ReadOnlyCollection<(DateTime DateTime, DateTimeType Type, long GNSSRecord, (int DayCount, long RecordIndex) DataRecord)> Dates { get; private set; }
+            public ReadOnlyCollection<(DateTime Date, DateTimeType Type, long Index, (int DayCount, long RecordIndex) DataRecord)> Dates { get; private set; }
 
             /// <summary>
             /// A list of the WAV files that were simulated as part of the df4 format.
@@ -547,6 +547,10 @@ namespace Melmevo.FileRoutines
                     Eeprom,
                     EepromExtra,
                     Lane,
+                    // the names the session manager gives them
+                    EepromData = Eeprom,
+                    DataBlockForCustomData = EepromExtra,
+                    DataBlockForCalibData = Lane,
                 }
 
                 public static readonly Dictionary<string, BinaryDataBlockType> KnownBlocks = new Dictionary<string, BinaryDataBlockType>(5);

@@ -11,7 +11,7 @@ namespace Melmevo.FileRoutines
     /// Loads one session file in the background through LoadDataFile, raising ProgressChanged and
     /// LoadComplete, and saves it back to the same path.
     /// </summary>
-    public class VBOReader : IDisposable
+    public partial class VBOReader : IDisposable
     {
         internal const string AVISectionName = "[avi]";
         public const string SessionDataSection = "[SessionData]";

@@ -9,7 +9,7 @@ namespace Melmevo.FileRoutines
         /// Reads a binary block from the mapped file and pairs it with its type; a name not found
         /// in KnownBlocks yields type 0.
         /// </summary>
-        public static (VbbFile.BinaryDataBlock.BinaryDataBlockType, byte[]) GetBinaryBlockData(this VbbFile @this, VbbFile.BinaryDataBlock binaryDataBlock)
+        public static (VbbFile.BinaryDataBlock.BinaryDataBlockType blocktype, byte[] blockdata) GetBinaryBlockData(this VbbFile @this, VbbFile.BinaryDataBlock binaryDataBlock)
         {
             byte[] data = new byte[binaryDataBlock.DataLength];
             using(MemoryMappedViewAccessor accessor = @this.GetAccessorFromStartOfFiletoStartOfData())
