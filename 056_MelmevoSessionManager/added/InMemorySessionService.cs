@@ -49,7 +49,7 @@ namespace Melmevo.SessionManager
                     }
 
                     int count = 0;
-                    foreach (var record in this.calculatedChannelService.PopulateForModifiedSessions(session, this.GetAllRecordsOneTime(session)))
+                    foreach (var record in this.calculatedChannelService.PopulateForModifiedSessions(session, this.GetAllRecordsOneTime(session).ToList()))
                     {
                         cancellationToken?.ThrowIfCancellationRequested();
                         count++;

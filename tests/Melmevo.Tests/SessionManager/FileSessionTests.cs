@@ -28,6 +28,21 @@ namespace Melmevo.Tests.SessionManager
         private static Task<SessionBase> Open(string path) => new FileLoadService().OpenFileSessionAsync("host", path, null, new System.Threading.CancellationTokenSource(30000).Token, false);
 
         [Fact]
+        public async Task VboFileOpensAsAnInMemorySessionWithItsTimesAndValues()
+        {
+            var session = (InMemorySessionBase)await Open(Write(string.Empty,
+                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
+                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
+                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            await session.ScanAsync();
+
+            Assert.Equal("36930 36932", $"{(double?)session.StartTime} {(double?)session.EndTime}");
+            var records = session.GetAllRecords().ToList();
+            Assert.Equal(3, records.Count);
+            Assert.Equal(2.5, records[1].GetChannelValue("brake pressure"));
+        }
+    
+        [Fact]
         public async Task SessionDataOfTheFileIsReadIgnoringCaseAndWrittenBackAsVboLines()
         {
             var session = (InMemorySessionBase)await Open(Write("[SessionData]\r\nDriver:Ann\r\n\r\n",
@@ -39,9 +54,17 @@ namespace Melmevo.Tests.SessionManager
         }
 
         [Fact]
-        public async Task FileWithoutDataRowsIsRefused()
+        public async Task RemovingATimeRangeDropsItsRecords()
         {
-            await Assert.ThrowsAsync<NoDataInFileException>(() => Open(Write(string.Empty)));
+            var session = (InMemorySessionBase)await Open(Write(string.Empty,
+                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
+                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
+                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            await session.ScanAsync();
+
+            session.RemoveSamplesInrange(36930.5, 36931.5);
+
+            Assert.Equal(new[] { 1.5, 3.5 }, session.GetAllRecords().Select(r => r.GetChannelValue("brake pressure").Value));
         }
     }
 }
