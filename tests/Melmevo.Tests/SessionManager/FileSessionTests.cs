@@ -66,5 +66,18 @@ namespace Melmevo.Tests.SessionManager
 
             Assert.Equal(new[] { 1.5, 3.5 }, session.GetAllRecords().Select(r => r.GetChannelValue("brake pressure").Value));
         }
+
+        [Fact]
+        public async Task RecordsInARangeCanTakeTheFirstRecordPastItsEnd()
+        {
+            var session = (InMemorySessionBase)await Open(Write(string.Empty,
+                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
+                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
+                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            await session.ScanAsync();
+
+            Assert.Equal(new[] { 2.5 }, session.GetRecordsInRange(36930.5, 36931.5, null).Select(r => r.GetChannelValue("brake pressure").Value));
+            Assert.Equal(new[] { 2.5, 3.5 }, session.GetRecordsInRange(36930.5, 36931.5, null, true).Select(r => r.GetChannelValue("brake pressure").Value));
+        }
     }
 }
