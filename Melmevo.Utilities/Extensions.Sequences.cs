@@ -20,6 +20,23 @@ namespace Melmevo.Utilities
         }
 
         /// <summary>
+        /// The position of the first element equal to <paramref name="item"/>; -1 when there is none.
+        /// </summary>
+        public static int IndexOf<T>(this IEnumerable<T> source, T item)
+        {
+            int index = 0;
+            foreach (T element in source)
+            {
+                if (EqualityComparer<T>.Default.Equals(element, item))
+                {
+                    return index;
+                }
+                index++;
+            }
+            return -1;
+        }
+
+        /// <summary>
         /// Projects each element with the one before it: n elements give n - 1 results.
         /// </summary>
         public static IEnumerable<TResult> SelectPair<T, TResult>(this IEnumerable<T> source, Func<T, T, TResult> selector)

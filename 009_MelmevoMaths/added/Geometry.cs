@@ -120,5 +120,39 @@ namespace Melmevo.Maths
             }
             return difference;
         }
+
+        /// <summary>
+        /// The centre of the circle driven at <paramref name="speedKmh"/> with the yaw rate [deg/s, positive turning right]
+        /// from <paramref name="point"/> (X east, Y north) on the heading [deg from north, clockwise]; gives the radius [m],
+        /// negative for a left turn. Without yaw rate the path is straight: the point itself, radius infinite.
+        /// </summary>
+        public static Point GetCentrePointOfCurve(Point point, double speedKmh, double yawRateInDegreePerSecond, double headingInDegree, out double radius)
+        {
+            if (yawRateInDegreePerSecond == 0)
+            {
+                radius = double.PositiveInfinity;
+                return point;
+            }
+            radius = (speedKmh / 3.6) / (yawRateInDegreePerSecond * Math.PI / 180.0);
+            double heading = headingInDegree * Math.PI / 180.0;
+            return new Point(point.X + radius * Math.Cos(heading), point.Y - radius * Math.Sin(heading));
+        }
+
+        /// <summary>
+        /// Where the vehicle is <paramref name="seconds"/> after <paramref name="point"/>, driving round the centre
+        /// (GetCentrePointOfCurve; the radius is worked out again when not given) or straight on without yaw rate.
+        /// </summary>
+        public static Point GetNextPointInCurve(Point point, Point centre, double? radius, double speedKmh, double yawRateInDegreePerSecond, double headingInDegree, double seconds)
+        {
+            double heading = headingInDegree * Math.PI / 180.0;
+            if (yawRateInDegreePerSecond == 0)
+            {
+                double distance = speedKmh / 3.6 * seconds;
+                return new Point(point.X + distance * Math.Sin(heading), point.Y + distance * Math.Cos(heading));
+            }
+            double r = radius ?? (speedKmh / 3.6) / (yawRateInDegreePerSecond * Math.PI / 180.0);
+            double newHeading = heading + yawRateInDegreePerSecond * Math.PI / 180.0 * seconds;
+            return new Point(centre.X - r * Math.Cos(newHeading), centre.Y + r * Math.Sin(newHeading));
+        }
     }
 }

@@ -23,5 +23,8 @@ namespace Melmevo.Maths
 
         /// <summary>Height, zero for a point in the plane.</summary>
         public double Z { get; set; }
+
+        /// <summary>A point of the WPF plane (screen or canvas position) as a point in the plane.</summary>
+        public static implicit operator Point(System.Windows.Point point) => new Point(point.X, point.Y);
     }
 }

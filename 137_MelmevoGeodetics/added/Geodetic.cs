@@ -141,6 +141,9 @@ namespace Melmevo.Geodetics
 
         public double SurfaceDistance(ref Geodetic other) => SurfaceDistance(other, out _, out _);
 
+        /// <summary>Great circle distance [m]; heights above the geoid leave the distance over the surface unchanged.</summary>
+        public double SurfaceDistance(ref Geodetic other, Geoid geoid) => SurfaceDistance(other, out _, out _);
+
         /// <summary>Great circle distance [m], with the initial and final bearings [rad, 0..2pi from north].</summary>
         public double SurfaceDistance(Geodetic other, out double bearing, out double finalBearing)
         {
