@@ -333,14 +333,14 @@ namespace Melmevo.WPF.Controls
 
                         // With a background map, the view is kept at least
                         // HighZoomMinimumMapWidthInMetres wide in both directions.
-                        if (this.ShowMap && metresEast < this.HighZoomMinimumMapWidthInMetres)
+                        if (this.ShowMap && metresEast < DrawingBoard.HighZoomMinimumMapWidthInMetres)
                         {
-                            metresEast = this.HighZoomMinimumMapWidthInMetres;
+                            metresEast = DrawingBoard.HighZoomMinimumMapWidthInMetres;
                         }
 
-                        if (this.ShowMap && metresNorth < this.HighZoomMinimumMapWidthInMetres)
+                        if (this.ShowMap && metresNorth < DrawingBoard.HighZoomMinimumMapWidthInMetres)
                         {
-                            metresNorth = this.HighZoomMinimumMapWidthInMetres;
+                            metresNorth = DrawingBoard.HighZoomMinimumMapWidthInMetres;
                         }
                         // The buffer is half the factor because it is applied on each side of the
                         // centre. A factor of 1 puts the corners exactly half a span from the

@@ -5,7 +5,7 @@ namespace Melmevo.WPF.Controls
     /// <summary>
     /// A struct required for regular and animated maps to find interpolated and exact latlong and xy points
     /// </summary>
-    public struct InterpolatableTime
+    public partial struct InterpolatableTime
     {
         /// <summary>
         /// Gets or sets the time in seconds

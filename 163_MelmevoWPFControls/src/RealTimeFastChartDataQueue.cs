@@ -9,7 +9,7 @@ namespace Melmevo.WPF.Controls
     /// Samples are kept in x order. A running y range is kept until the first dequeue; after that
     /// the range is found by scanning.
     /// </summary>
-    public class RealTimeFastChartDataQueue : IEnumerable<(double x, double y, string key)>
+    public class RealTimeFastChartDataQueue : IEnumerable<(double X, double Y, string key)>
     {
         ConcurrentQueue<(double x, double y, string key)> _queue = new ConcurrentQueue<(double x, double y, string key)>();
         private (double x, double y, string key)? _lastItem = null;
@@ -65,14 +65,14 @@ namespace Melmevo.WPF.Controls
             _lastItem = item;
         }
 
-        public bool TryDequeue(out (double x, double y, string key) result)
+        public bool TryDequeue(out (double X, double Y, string key) result)
         {
             // This is set even when the queue was empty and nothing was removed.
             deQueued = true;
             return _queue.TryDequeue(out result);
         }
 
-        public bool TryPeek(out (double x, double y, string key) result)
+        public bool TryPeek(out (double X, double Y, string key) result)
         {
             return _queue.TryPeek(out result);
         }
@@ -95,7 +95,7 @@ namespace Melmevo.WPF.Controls
             }
         }
 
-        public bool TryPeekLast(out (double x, double y, string key)? result)
+        public bool TryPeekLast(out (double X, double Y, string key)? result)
         {
             if (_queue.IsEmpty)
             {
@@ -135,7 +135,7 @@ namespace Melmevo.WPF.Controls
             return this._queue.Max(c => c.y);
         }
 
-        public IEnumerator<(double x, double y, string key)> GetEnumerator()
+        public IEnumerator<(double X, double Y, string key)> GetEnumerator()
         {
             return _queue.GetEnumerator();
         }
