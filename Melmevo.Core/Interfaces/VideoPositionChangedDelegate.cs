@@ -2,7 +2,7 @@ namespace Melmevo.Core.Interfaces
 {
     /// <summary>
     /// Reports the file and time (ms) a video player is at; -1 means back at the start.
-    /// videoSteppingBackOrFront is true when the move came from a frame step.
+    /// moveHandled is true when the player moved itself there (a frame step back or forward).
     /// </summary>
-    public delegate void VideoPositionChangedDelegate(object sender, string file, long time, bool videoSteppingBackOrFront);
+    public delegate void VideoPositionChangedDelegate(object sender, string file, long time, bool moveHandled);
 }
