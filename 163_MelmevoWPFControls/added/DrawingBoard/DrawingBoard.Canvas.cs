@@ -95,7 +95,7 @@ namespace Melmevo.WPF.Controls
         private List<CanvasPointOfPolylineCollection> GetCanvasPointCollectionListByUsingMultipleThreads(DrawingBoardPolyline polyline, bool showMap, RotationParams rotationPrms, Geodetic? localReference, Ecef? localReferenceEcef)
         {
             var points = polyline.Points;
-            var outside = points.Select(p => IsOutSide(p.Location, p.LatLongLocation, out _, out _, out _, out _)).ToArray();
+            var outside = points.Select(IsOutsideView).ToArray();
             var canvasPoints = ConvertPolylinePoints(localReference, localReferenceEcef, points, showMap, rotationPrms);
             var collections = new List<CanvasPointOfPolylineCollection>();
             CanvasPointOfPolylineCollection current = null;
@@ -117,6 +117,10 @@ namespace Melmevo.WPF.Controls
             collections.RemoveAll(c => c.Count < 2);
             return collections;
         }
+
+        /// <summary>A point with no position counts as outside.</summary>
+        private bool IsOutsideView(DrawingBoardPolylinePoint point)
+            => (point.Location == null && (point.LatLongLocation == null || !ShowMap)) || IsOutSide(point.Location, point.LatLongLocation, out _, out _, out _, out _);
 
         private Point?[] ConvertPolylinePoints(Geodetic? localReference, Ecef? localReferenceEcef, List<DrawingBoardPolylinePoint> points, bool showMap, RotationParams rotationPrms)
         {
@@ -173,7 +177,8 @@ namespace Melmevo.WPF.Controls
             {
                 return;
             }
-            linePointsInCanvas.Add(collection);
+            // A new list each time, so that the UI thread can go through the one it holds.
+            linePointsInCanvas = new List<CanvasPointOfPolylineCollection>(linePointsInCanvas) { collection };
             if (HeatMapRadiusNonUI > 0)
             {
                 reducedCanvasPointsForHeatMap.Add(collection);
@@ -198,7 +203,7 @@ namespace Melmevo.WPF.Controls
             var canvasPointsOfLines = new List<(Guid, string, List<Point>)>();
             foreach (var markerLine in markerLines.Where(c => c.Points.Count > 1))
             {
-                if (markerLine.ShowOnlyWhenWithinTheBoundsOfOtherShapes && markerLine.Points.Any(p => IsOutSide(p.Location, p.LatLongLocation, out _, out _, out _, out _)))
+                if (markerLine.ShowOnlyWhenWithinTheBoundsOfOtherShapes && markerLine.Points.Any(IsOutsideView))
                 {
                     if (shapesOutsideExtent.Length != 0)
                     {

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using Melmevo.Core.Win;
 using Melmevo.Geodetics;
 using Point = System.Windows.Point;
 
@@ -30,12 +29,15 @@ namespace Melmevo.WPF.Controls
         /// <summary>The bitmap layers at the bottom of the canvas.</summary>
         private int layerCount;
 
+        /// <summary>A draw was asked for while another was under way.</summary>
+        private volatile bool redrawWhenFree;
+
         /// <summary>
-        /// Draws the board again. Unless <paramref name="drawSynchronously"/> (which never waits
-        /// for a draw under way), the shapes are worked out on a worker thread; a draw that
-        /// <paramref name="canIgnoreWhenBusy"/> is dropped while another is under way, others wait
-        /// for it, and a <paramref name="priority"/> draw goes before those put off after the map
-        /// moved.
+        /// Draws the board again, the shapes worked out on a worker thread unless
+        /// <paramref name="drawSynchronously"/>. Requests made while a draw is under way collapse
+        /// into one more draw after it (none for a draw that <paramref name="canIgnoreWhenBusy"/>);
+        /// a <paramref name="priority"/> draw waits for its turn and goes before those put off
+        /// after the map moved.
         /// </summary>
         internal void Draw(bool drawSynchronously = false, bool canIgnoreWhenBusy = false, bool mapControlTransformChange = false, bool priority = false)
         {
@@ -54,12 +56,12 @@ namespace Melmevo.WPF.Controls
             Geodetic? localReference = reference;
             Ecef? localReferenceEcef = referenceEcef;
 
-            bool Work(bool wait)
+            void Work()
             {
                 bool taken = false;
                 try
                 {
-                    if (wait || priority)
+                    if (priority && !drawSynchronously)
                     {
                         Monitor.Enter(drawasyncLocker, ref taken);
                     }
@@ -68,30 +70,53 @@ namespace Melmevo.WPF.Controls
                         Monitor.TryEnter(drawasyncLocker, 0, ref taken);
                     }
 
-                    if (!taken || (killOtherDrawPendings && !priority))
+                    if (!taken)
                     {
-                        return taken;
+                        // A draw that must not be lost is made again once the one under way ends.
+                        if (canIgnoreWhenBusy)
+                        {
+                            return;
+                        }
+                        redrawWhenFree = true;
+                        Monitor.TryEnter(drawasyncLocker, 0, ref taken);
+                        if (!taken)
+                        {
+                            return;
+                        }
+                        redrawWhenFree = false;
+                    }
+
+                    if (killOtherDrawPendings && !priority)
+                    {
+                        return;
                     }
 
                     drawingInProgress = true;
-                    DrawAsynch(mapWindowOpen, captureCursorOverShape, polylines, polygons, points, regions, markerLines, localReference, localReferenceEcef, wait, priority, mapControlTransformChange);
+                    DrawAsynch(mapWindowOpen, captureCursorOverShape, polylines, polygons, points, regions, markerLines, localReference, localReferenceEcef, false, priority, mapControlTransformChange);
                     // Queued after the shapes DrawAsynch queued, so it completes that picture.
                     Application.Current.Dispatcher.BeginInvoke(new Action(() => AfterDraw(mapWindowOpen)));
-                    return true;
                 }
                 finally
                 {
                     if (taken)
                     {
                         Monitor.Exit(drawasyncLocker);
+                        if (redrawWhenFree)
+                        {
+                            redrawWhenFree = false;
+                            Application.Current.Dispatcher.BeginInvoke(new Action(() => Draw()));
+                        }
                     }
                 }
             }
 
-            // A synchronous draw that finds another under way is made on a worker instead.
-            if (!drawSynchronously || !Work(false))
+            if (drawSynchronously)
             {
-                Task.Run(() => Work(!canIgnoreWhenBusy));
+                Work();
+            }
+            else
+            {
+                Task.Run(Work);
             }
         }
 
@@ -115,6 +140,7 @@ namespace Melmevo.WPF.Controls
             }
 
             cursorCrosses ??= new List<CursorShape>();
+            cursorPoints ??= new List<DrawingBoardPoint>();
             int width = Math.Max(1, (int)myCanvas.ActualWidth), height = Math.Max(1, (int)myCanvas.ActualHeight);
             PrepareLayer(ref imgForRegions, ref writeableBmpForRegions, width, height);
             PrepareLayer(ref mainImage, ref writeableBmp, width, height);
@@ -141,7 +167,7 @@ namespace Melmevo.WPF.Controls
         /// <summary>Clears every layer and the elements of the picture shown (from any thread).</summary>
         private void ClearImages()
         {
-            Helper.TryInvokeOnOwningDispatcher(this, () =>
+            Dispatcher.BeginInvoke(new Action(() =>
             {
                 foreach (var bitmap in new[] { writeableBmp, writeableBmpForRegions, writeableBmpForMarkerLines, writeableBmpForTracking })
                 {
@@ -149,7 +175,7 @@ namespace Melmevo.WPF.Controls
                 }
                 RemoveFrameElements();
                 clearOnNextShape = true;
-            });
+            }));
         }
 
         /// <summary>The first shape of a new picture clears the last one.</summary>
