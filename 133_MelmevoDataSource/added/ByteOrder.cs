@@ -12,6 +12,8 @@ namespace Melmevo.DataSource
         Motorola,
 
         IntelMotorola = Intel,
-        MotorolaIntel = Motorola
+        MotorolaIntel = Motorola,
+        LittleEndian = Intel,
+        BigEndian = Motorola
     }
 }

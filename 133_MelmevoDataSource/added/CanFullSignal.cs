@@ -1,3 +1,4 @@
+using Melmevo.DataSource.Can;
 using Melmevo.DataTypes.CAN;
 
 namespace Melmevo.DataSource
@@ -9,35 +10,6 @@ namespace Melmevo.DataSource
     {
         /// <summary>Gets or sets the name of the group (message or file) the signal belongs to.</summary>
         public string Group { get; set; } = string.Empty;
-
-        public int Identifier { get; set; }
-
-        public bool IsExtended { get; set; }
-
-        public byte StartBit { get; set; }
-
-        public byte Length { get; set; }
-
-        public int DataLengthCode { get; set; } = 8;
-
-        public ByteOrder ByteOrder { get; set; }
-
-        public DataFormat DataFormat { get; set; }
-
-        public double Scale { get; set; } = 1.0;
-
-        public double Offset { get; set; }
-
-        public double Minimum { get; set; }
-
-        public double Maximum { get; set; }
-
-        public MultiplexorType MultiplexorType { get; set; }
-
-        /// <summary>Gets or sets the multiplexer value for which this signal is present.</summary>
-        public float Multiplexor { get; set; }
-
-        public bool IsEncrypted { get; set; }
 
         public string EncryptedData { get; set; }
 
@@ -57,6 +29,17 @@ namespace Melmevo.DataSource
         public CANTranOutputTypes CanTranOutputType { get; set; }
 
         public byte CanTranOutputLevel { get; set; }
+
+        /// <summary>Gets the signal's frame as a new editable frame (the group is the frame's name).</summary>
+        public DataFrame DataFrame => new DataFrame { Name = this.Group, Identifier = (uint)base.Identifier, IsExtended = this.IsExtended, DataLengthCode = base.DataLengthCode };
+
+        /// <summary>Gets the signal's layout and scaling as a new editable signal.</summary>
+        public DataSignal DataSignal => new DataSignal
+        {
+            Name = this.Name, Units = this.Units, StartBit = base.StartBit, Length = base.Length, ByteOrder = this.ByteOrder,
+            DataFormat = this.DataFormat, Scale = this.Scale, Offset = this.Offset, Minimum = this.Minimum, Maximum = this.Maximum,
+            MultiplexorType = this.MultiplexorType, Multiplexor = base.Multiplexor.HasValue ? (uint?)base.Multiplexor.Value : null
+        };
 
         /// <summary>
         /// Turns a raw value of the signal into its physical value.

@@ -24,6 +24,15 @@ namespace Melmevo.DataSource
 
         BigEndian,
 
+        /// <summary>Unsigned 64-bit integer, the whole of an 8 byte field.</summary>
+        UInt64,
+
+        /// <summary>Signed 64-bit integer (fixed length of 64 bits).</summary>
+        LongLong,
+
+        /// <summary>Signed 32-bit integer (fixed length of 32 bits).</summary>
+        Long,
+
         UnsignedInteger = Unsigned,
         SignedInteger = Signed,
         Signed2sComp = Signed,
@@ -32,6 +41,9 @@ namespace Melmevo.DataSource
         FloatingLittleEndian = IEEE_Float,
         Double = IEEE_Double,
         IEEEDouble = IEEE_Double,
-        DoubleLittleEndian = IEEE_Double
+        DoubleLittleEndian = IEEE_Double,
+        Single = IEEE_Float,
+        IEEE754_Float32 = IEEE_Float,
+        IEEE754_Float64 = IEEE_Double
     }
 }

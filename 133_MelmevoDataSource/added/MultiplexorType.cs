@@ -13,6 +13,10 @@ namespace Melmevo.DataSource
         /// <summary>A signal present only when the multiplexer has the signal's value.</summary>
         Multiplexed,
 
-        Multiplexor = Multiplexer
+        Multiplexor = Multiplexer,
+        Standard = Multiplexer,
+        MultiplexedSignal = Multiplexed,
+        Extended = Multiplexed,
+        Mux = Multiplexed
     }
 }

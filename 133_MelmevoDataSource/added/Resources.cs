@@ -19,6 +19,9 @@ namespace Melmevo.DataSource
         public static string RTKFixed => "RTK fixed";
         public static string FixedPos => "Fixed position";
         public static string Unknown => "Unknown";
+        public static string User => "User";
+        public static string Custom => "Custom";
+        public static string VehicleDatabase => "Vehicle database";
 
         public static string Distance => "Distance";
         public static string ElapsedTime => "Elapsed time";

@@ -19,6 +19,8 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             CanFD_1 = 11,
             [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "CAN FD 2")]
             CanFD_2 = 12,
+            Can1_FD_Setup = CanFD_1,
+            Can2_FD_Setup = CanFD_2,
             [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "Dual antenna")]
             DualAntennaValues = 14,
             [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "GNSS extra")]

@@ -9,6 +9,7 @@ using Melmevo.WPF.Controls.CAN.Enums;
 using Melmevo.WPF.Controls.CAN.Messages;
 
 namespace Melmevo.WPF.Controls.CAN.Extensions;
+using Signal = Melmevo.CanPackage.Signal;
 
 public static class ConvenienceExtensions
 {
@@ -81,7 +82,7 @@ public static class ConvenienceExtensions
 
     public static (bool foundProperty, WheelLocation wheel) GetWheel(this WrappedSignalBase wrappedSignalBase) => wrappedSignalBase.GetProperty<WheelLocation>("Wheel");
 
-    public static (bool foundProperty, bool customSignal) GetCustomSignal(this WrappedSignalBase wrappedSignalBase) => wrappedSignalBase.GetProperty<bool>("CustomSignalSelected");
+    public static (bool foundProperty, bool IsCustomSignal) GetCustomSignal(this WrappedSignalBase wrappedSignalBase) => wrappedSignalBase.GetProperty<bool>("CustomSignalSelected");
 
     /// <summary>
     /// Builds the list right away, so later changes to the view models do not affect the wrappers.

@@ -3,6 +3,7 @@ using Melmevo.CanPackage;
 
 namespace Melmevo.WPF.Controls.CAN.Messages
 {
+    using Signal = Melmevo.CanPackage.Signal;
     public class QueryVehicleDbSignalMessage : RequestMessage<(Signal signal, string message)>
     {
         /// <summary>

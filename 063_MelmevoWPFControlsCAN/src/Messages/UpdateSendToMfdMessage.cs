@@ -21,5 +21,7 @@ namespace Melmevo.WPF.Controls.CAN.Messages
         }
 
         public static UpdateSendToMfdMessage Create(uint value, MessageType token) => new(value, token);
+
+        public static UpdateSendToMfdMessage Create(MessageType messageType) => new(0, messageType);
     }
 }

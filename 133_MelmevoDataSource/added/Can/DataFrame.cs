@@ -19,5 +19,16 @@ namespace Melmevo.DataSource.Can
         public int DataLengthCode { get => this.dataLengthCode; set { this.dataLengthCode = value; this.RaisePropertyChanged(); } }
 
         public ObservableCollection<IDataSignal> ContainedSignals { get; } = new ObservableCollection<IDataSignal>();
+
+        /// <summary>
+        /// Takes over the name, identifier and size of another frame; the signals are not copied.
+        /// </summary>
+        public void Copy(IDataFrame source)
+        {
+            this.Name = source.Name;
+            this.Identifier = source.Identifier;
+            this.IsExtended = source.IsExtended;
+            this.DataLengthCode = source.DataLengthCode;
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Melmevo.DataSource.Can
         private double minimum;
         private double maximum;
         private MultiplexorType multiplexorType;
-        private uint multiplexor;
+        private uint? multiplexor;
 
         public string Name { get => this.name; set { this.name = value; this.RaisePropertyChanged(); } }
 
@@ -39,8 +39,27 @@ namespace Melmevo.DataSource.Can
 
         public MultiplexorType MultiplexorType { get => this.multiplexorType; set { this.multiplexorType = value; this.RaisePropertyChanged(); } }
 
-        public uint Multiplexor { get => this.multiplexor; set { this.multiplexor = value; this.RaisePropertyChanged(); } }
+        public uint? Multiplexor { get => this.multiplexor; set { this.multiplexor = value; this.RaisePropertyChanged(); } }
 
         public IDataSignal Copy() => (DataSignal)this.MemberwiseClone();
+
+        /// <summary>
+        /// Takes over every setting of another signal, raising a change for each.
+        /// </summary>
+        public void Copy(IDataSignal source)
+        {
+            this.Name = source.Name;
+            this.Units = source.Units;
+            this.StartBit = source.StartBit;
+            this.Length = source.Length;
+            this.ByteOrder = source.ByteOrder;
+            this.DataFormat = source.DataFormat;
+            this.Scale = source.Scale;
+            this.Offset = source.Offset;
+            this.Minimum = source.Minimum;
+            this.Maximum = source.Maximum;
+            this.MultiplexorType = source.MultiplexorType;
+            this.Multiplexor = source.Multiplexor;
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace Melmevo.DataSource.Can
 
         MultiplexorType MultiplexorType { get; set; }
 
-        uint Multiplexor { get; set; }
+        uint? Multiplexor { get; set; }
 
         IDataSignal Copy();
     }

@@ -1,3 +1,4 @@
+using System;
 using Melmevo.DataSource.Can;
 
 namespace Melmevo.DataSource.CanFd
@@ -6,7 +7,7 @@ namespace Melmevo.DataSource.CanFd
     /// A full CAN signal of a CAN FD database: frames up to 64 bytes, so bit positions and
     /// identifiers are unsigned.
     /// </summary>
-    public class CanFdFullSignal : CanFullSignal
+    public class CanFdFullSignal : CanFullSignal, ICloneable
     {
         public CanFdFullSignal()
         {
@@ -33,7 +34,7 @@ namespace Melmevo.DataSource.CanFd
             this.Minimum = signal.Minimum;
             this.Maximum = signal.Maximum;
             this.MultiplexorType = signal.MultiplexorType;
-            this.Multiplexor = signal.Multiplexor;
+            this.Multiplexor = signal.Multiplexor ?? 0;
         }
 
         public new uint Identifier
@@ -57,12 +58,12 @@ namespace Melmevo.DataSource.CanFd
         public new uint DataLengthCode
         {
             get => (uint)base.DataLengthCode;
-            set => base.DataLengthCode = (int)value;
+            set => base.DataLengthCode = (byte)value;
         }
 
         public new uint Multiplexor
         {
-            get => (uint)base.Multiplexor;
+            get => (uint)(base.Multiplexor ?? 0);
             set => base.Multiplexor = value;
         }
 
@@ -74,5 +75,24 @@ namespace Melmevo.DataSource.CanFd
         }
 
         public IdFormatType IdFormat { get; set; }
+
+        /// <summary>Gets or sets whether the signal was loaded from a reference (.ref) file.</summary>
+        public bool IsRef { get; set; }
+
+        /// <summary>Gets whether the signal carries an encrypted data segment.</summary>
+        public bool HasEncryptedDataSegment => !string.IsNullOrEmpty(this.EncryptedData);
+
+        /// <summary>A shallow copy of the signal.</summary>
+        public object Clone() => this.MemberwiseClone();
+
+        /// <summary>
+        /// Whether this signal is the other one with possibly shortened name and units: the frame
+        /// and bit layout are the same, and this signal's name and units start with the other's.
+        /// </summary>
+        public bool EqualsCheckNameAndUnitsStartsWith(CanFdFullSignal other) =>
+            other != null && this.Identifier == other.Identifier && this.IsExtended == other.IsExtended &&
+            this.StartBit == other.StartBit && this.Length == other.Length && this.ByteOrder == other.ByteOrder &&
+            (this.Name ?? string.Empty).StartsWith(other.Name ?? string.Empty, StringComparison.Ordinal) &&
+            (this.Units ?? string.Empty).StartsWith(other.Units ?? string.Empty, StringComparison.Ordinal);
     }
 }

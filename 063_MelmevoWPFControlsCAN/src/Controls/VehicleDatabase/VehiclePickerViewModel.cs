@@ -16,8 +16,10 @@ using Melmevo.DataSource.CanFd;
 using Melmevo.WPF.Controls.CAN.Extensions;
 using Melmevo.WPF.Controls.CAN.Messages;
 using Melmevo.WPF.Controls.CAN.Properties;
+using Resources = Melmevo.WPF.Controls.CAN.Properties.Resources;
 
 namespace Melmevo.WPF.Controls.CAN.Controls.VehicleDatabase;
+using Signal = Melmevo.CanPackage.Signal;
 
 public partial class VehiclePickerViewModel : ObservableRecipient,
     IRecipient<QueryVehicleDbVersionMessage>,

@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using Melmevo.DataSource;
 using Melmevo.WPF.Controls.CAN.Properties;
+using Resources = Melmevo.WPF.Controls.CAN.Properties.Resources;
 
 namespace Melmevo.WPF.Controls.CAN.Signal.ValidationRules
 {

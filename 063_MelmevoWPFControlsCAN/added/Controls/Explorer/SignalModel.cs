@@ -1,0 +1,18 @@
+using Melmevo.DataSource.CanFd;
+
+namespace Melmevo.WPF.Controls.CAN.Controls.Explorer
+{
+    /// <summary>
+    /// A signal leaf of the explorer tree.
+    /// </summary>
+    public class SignalModel : TreeNodeModel
+    {
+        public SignalModel(CanFdFullSignal signal)
+        {
+            Signal = signal;
+            Name = signal?.Name;
+        }
+
+        public CanFdFullSignal Signal { get; }
+    }
+}
