@@ -13,11 +13,12 @@ using System.Windows.Shapes;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Melmevo.FileRoutines;
-using static Melmevo.FileRoutines.MelmevoDataFile;
+using Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.LapTiming;
 
 namespace Melmevo.TrackDatabaseControls
 {
+    using Maths = Melmevo.Core.Maths;
     public static class TrackUtilities
     {
         private class CircuitData
