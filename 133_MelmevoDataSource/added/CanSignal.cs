@@ -9,6 +9,21 @@ namespace Melmevo.DataSource
     /// </summary>
     public class CanSignal : BasePropertyChanged, ICanSignal
     {
+        private int identifier;
+        private bool isExtended;
+        private byte startBit;
+        private byte length;
+        private byte dataLengthCode = 8;
+        private ByteOrder byteOrder;
+        private DataFormat dataFormat;
+        private double scale = 1.0;
+        private double offset;
+        private double minimum;
+        private double maximum;
+        private MultiplexorType multiplexorType;
+        private float? multiplexor;
+        private bool isEncrypted;
+
         /// <summary>
         /// The value of a raw 32-bit channel word as sent by the unit (the bits of a single-precision
         /// number), as invariant-culture text.
@@ -20,35 +35,35 @@ namespace Melmevo.DataSource
 
         public string Units { get; set; } = string.Empty;
 
-        public int Identifier { get; set; }
+        public int Identifier { get => this.identifier; set { this.identifier = value; this.RaisePropertyChanged(); } }
 
-        public bool IsExtended { get; set; }
+        public bool IsExtended { get => this.isExtended; set { this.isExtended = value; this.RaisePropertyChanged(); } }
 
-        public byte StartBit { get; set; }
+        public byte StartBit { get => this.startBit; set { this.startBit = value; this.RaisePropertyChanged(); } }
 
-        public byte Length { get; set; }
+        public byte Length { get => this.length; set { this.length = value; this.RaisePropertyChanged(); } }
 
         /// <summary>Gets or sets the number of data bytes of the frame.</summary>
-        public byte DataLengthCode { get; set; } = 8;
+        public byte DataLengthCode { get => this.dataLengthCode; set { this.dataLengthCode = value; this.RaisePropertyChanged(); } }
 
-        public ByteOrder ByteOrder { get; set; }
+        public ByteOrder ByteOrder { get => this.byteOrder; set { this.byteOrder = value; this.RaisePropertyChanged(); } }
 
-        public DataFormat DataFormat { get; set; }
+        public DataFormat DataFormat { get => this.dataFormat; set { this.dataFormat = value; this.RaisePropertyChanged(); } }
 
-        public double Scale { get; set; } = 1.0;
+        public double Scale { get => this.scale; set { this.scale = value; this.RaisePropertyChanged(); } }
 
-        public double Offset { get; set; }
+        public double Offset { get => this.offset; set { this.offset = value; this.RaisePropertyChanged(); } }
 
-        public double Minimum { get; set; }
+        public double Minimum { get => this.minimum; set { this.minimum = value; this.RaisePropertyChanged(); } }
 
-        public double Maximum { get; set; }
+        public double Maximum { get => this.maximum; set { this.maximum = value; this.RaisePropertyChanged(); } }
 
-        public MultiplexorType MultiplexorType { get; set; }
+        public MultiplexorType MultiplexorType { get => this.multiplexorType; set { this.multiplexorType = value; this.RaisePropertyChanged(); } }
 
         /// <summary>Gets or sets the multiplexer value for which this signal is present.</summary>
-        public float? Multiplexor { get; set; }
+        public float? Multiplexor { get => this.multiplexor; set { this.multiplexor = value; this.RaisePropertyChanged(); } }
 
-        public bool IsEncrypted { get; set; }
+        public bool IsEncrypted { get => this.isEncrypted; set { this.isEncrypted = value; this.RaisePropertyChanged(); } }
 
         /// <summary>Gets or sets the units the signal may be scaled to, with their scale and offset.</summary>
         public List<Tuple<ObdUnitTypes, double, double>> AvailableScaledUnits { get; set; }
