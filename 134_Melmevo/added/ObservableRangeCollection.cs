@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 
-namespace Melmevo.DataTypes
+namespace Melmevo.DataTypes.Win
 {
     /// <summary>
     /// An <see cref="ObservableCollection{T}"/> that takes many items at once and tells its observers once

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Melmevo.DataTypes;
+using Melmevo.DataTypes.Win;
 using Melmevo.Geodetics;
 using Melmevo.MapsLibrary;
 using Melmevo.MapsLibrary.Model;
