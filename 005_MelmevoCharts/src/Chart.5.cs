@@ -12,7 +12,9 @@ namespace Melmevo.Charts
    using Melmevo.WPF.Controls;
    using Melmevo.WPF.Utilities;
 
+#if WPF_CONTROLS_CURSOR // unused here; no file declares Melmevo.WPF.Controls.Cursor
    using Cursor = Melmevo.WPF.Controls.Cursor;
+#endif
 
    public partial class Chart : Control
    {
