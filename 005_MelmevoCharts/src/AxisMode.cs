@@ -13,5 +13,9 @@ namespace Melmevo.Charts
         /// An axis displays hours, days, minutes and seconds.
         /// </summary>
         Time,
+        /// <summary>
+        /// A number axis (the same as Decimal).
+        /// </summary>
+        Normal = Decimal,
     }
 }

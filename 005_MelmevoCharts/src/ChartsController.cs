@@ -11,7 +11,17 @@ namespace Melmevo.Charts
         None,
         Standard,
         Melmevo,
-        Custom
+        Custom,
+
+        /// <summary>
+        /// Dragging pans the view.
+        /// </summary>
+        Pan,
+
+        /// <summary>
+        /// Dragging draws a rectangle to zoom into.
+        /// </summary>
+        Rectangle
     };
 
     public enum LabelOrientationMode

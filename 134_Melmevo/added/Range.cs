@@ -57,6 +57,35 @@ namespace Melmevo.DataTypes
     public bool IntersectsWith(Range<T> other) =>
       hasValue && other.hasValue && Order.Compare(Min, other.Max) <= 0 && Order.Compare(other.Min, Max) <= 0;
 
+    /// <summary>True when <paramref name="other"/> lies wholly inside this range.</summary>
+    public bool Contains(Range<T> other) => hasValue && other.hasValue && Contains(other.Min) && Contains(other.Max);
+
+    /// <summary>The smallest range holding both (see <see cref="Merge"/>).</summary>
+    public static Range<T> operator +(Range<T> a, Range<T> b) => a.Merge(b);
+
+    /// <summary>
+    /// A range given as fractions of <paramref name="absolute"/> (0 its Min, 1 its Max) in the
+    /// values of <paramref name="absolute"/>: [0.25, 0.5] of [0, 100] is [25, 50].
+    /// </summary>
+    public static Range<T> operator *(Range<T> normalized, Range<T> absolute)
+    {
+      if (!normalized.hasValue || !absolute.hasValue)
+        return Empty;
+      dynamic width = absolute.Width;
+      return new Range<T>((T)(absolute.Min + normalized.Min * width), (T)(absolute.Min + normalized.Max * width));
+    }
+
+    public static bool operator ==(Range<T> a, Range<T> b) => a.Equals(b);
+
+    public static bool operator !=(Range<T> a, Range<T> b) => !a.Equals(b);
+
+    public bool Equals(Range<T> other) =>
+      hasValue == other.hasValue && (!hasValue || (EqualityComparer<T>.Default.Equals(Min, other.Min) && EqualityComparer<T>.Default.Equals(Max, other.Max)));
+
+    public override bool Equals(object obj) => obj is Range<T> other && Equals(other);
+
+    public override int GetHashCode() => hasValue ? EqualityComparer<T>.Default.GetHashCode(Min) * 31 + EqualityComparer<T>.Default.GetHashCode(Max) : 0;
+
     public override string ToString() => hasValue ? $"[{Min}, {Max}]" : "[]";
   }
 }

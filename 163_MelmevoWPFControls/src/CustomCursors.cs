@@ -29,6 +29,11 @@ namespace Melmevo.WPF.Controls
         private static readonly Cursor zoomOutCursor = new Cursor(new System.IO.MemoryStream(Resources.ZoomOutCursor));
 
         /// <summary>
+        /// Private field holds the horizontal split cursor.
+        /// </summary>
+        private static readonly Cursor hSplitCursor = new Cursor(new System.IO.MemoryStream(Resources.HSplitCursor));
+
+        /// <summary>
         /// Gets the I Beam Cursor.
         /// </summary>
         public static Cursor IBeam
@@ -62,6 +67,14 @@ namespace Melmevo.WPF.Controls
         public static Cursor ZoomOut
         {
             get { return CustomCursors.zoomOutCursor; }
+        }
+
+        /// <summary>
+        /// Gets the horizontal split Cursor.
+        /// </summary>
+        public static Cursor HSplit
+        {
+            get { return CustomCursors.hSplitCursor; }
         }
     }
 }

@@ -44,6 +44,44 @@ namespace System.Windows.Media
             });
         }
 
+        /// <summary>Holds the bitmap's back buffer locked until disposed.</summary>
+        public static BitmapContext GetBitmapContext(this WriteableBitmap bitmap)
+        {
+            return new BitmapContext(bitmap);
+        }
+
+        /// <summary>Joins the points given as x, y pairs in turn with a one pixel line (not smoothed here).</summary>
+        public static void DrawPolylineWu(this WriteableBitmap bitmap, Collections.Generic.IEnumerable<double> points, Color color)
+        {
+            DrawPolylineThickWu(bitmap, points, color, 1.0);
+        }
+
+        /// <summary>Joins the points given as x, y pairs in turn with a line of the given width (not smoothed here).</summary>
+        public static void DrawPolylineThickWu(this WriteableBitmap bitmap, Collections.Generic.IEnumerable<double> points, Color color, double thickness)
+        {
+            int[] rounded = Linq.Enumerable.ToArray(Linq.Enumerable.Select(points, p => (int)Math.Round(p)));
+            DrawPolyline(bitmap, rounded, color, LineDrawingMode.Bresenham, thickness);
+        }
+
+        /// <summary>A filled circle of the given radius round (x, y).</summary>
+        public static void FillCircleWu(this WriteableBitmap bitmap, double x, double y, double radius, Color color)
+        {
+            Draw(bitmap, pixels =>
+            {
+                int r = (int)Math.Ceiling(radius);
+                for (int py = (int)y - r; py <= (int)y + r; py++)
+                {
+                    for (int px = (int)x - r; px <= (int)x + r; px++)
+                    {
+                        if ((px - x) * (px - x) + (py - y) * (py - y) <= radius * radius)
+                        {
+                            Plot(pixels, bitmap.PixelWidth, bitmap.PixelHeight, px, py, ToPixel(color), 1);
+                        }
+                    }
+                }
+            });
+        }
+
         private static void Draw(WriteableBitmap bitmap, Action<int[]> paint)
         {
             int width = bitmap.PixelWidth, height = bitmap.PixelHeight;

@@ -117,6 +117,8 @@ namespace Melmevo.WPF.Controls.Properties
 
         public static byte[] ZoomOutCursor => ReadCursor("ZoomOutCursor");
 
+        public static byte[] HSplitCursor => ReadCursor("HSplitCursor");
+
         public static string None => ResourceManager.GetString("None", Culture);
 
         public static string EqualTo => ResourceManager.GetString("EqualTo", Culture);
