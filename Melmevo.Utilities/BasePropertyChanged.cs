@@ -33,6 +33,22 @@ namespace Melmevo.Utilities
         }
 
         /// <summary>
+        /// Raises <see cref="PropertyChanged"/> on the object's own (UI) thread when
+        /// <paramref name="onUiThread"/> is true, else directly on the current thread.
+        /// </summary>
+        protected void OnPropertyChanged(string propertyName, bool onUiThread)
+        {
+            if (onUiThread)
+            {
+                this.OnPropertyChangedUI(propertyName);
+            }
+            else
+            {
+                this.RaisePropertyChanged(propertyName);
+            }
+        }
+
+        /// <summary>
         /// Raises <see cref="PropertyChanged"/> for the property the expression reads (() => Name).
         /// </summary>
         protected void RaisePropertyChanged<T>(Expression<Func<T>> property)

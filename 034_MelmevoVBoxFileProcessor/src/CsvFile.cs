@@ -10,7 +10,7 @@ namespace Melmevo.VBoxFileProcessor
     using Melmevo.FileRoutines;
     using Melmevo.FileRoutines.MelmevoDataFile.File;
     using Melmevo.Utilities;
-    using Properties = Melmevo.VBoxFileProcessor.Properties;
+    using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
     /// <summary>
     /// Reads a CSV export laid out as a header row of channel names, an optional units row, then

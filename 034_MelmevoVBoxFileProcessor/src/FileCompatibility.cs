@@ -6,6 +6,7 @@ namespace Melmevo.VBoxFileProcessor
     using Melmevo.FileRoutines.MelmevoDataFile;
     using Melmevo.Libraries.Adas;
     using Melmevo.Utilities;
+    using FileRoutines = Melmevo.FileRoutines;
 
     /// <summary>
     /// Base for compatibility hooks. Every member defaults to no issues, an empty message and no-op

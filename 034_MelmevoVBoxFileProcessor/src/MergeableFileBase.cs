@@ -7,6 +7,7 @@ namespace Melmevo.VBoxFileProcessor
     using System.Runtime.Serialization;
     using Melmevo.DataSource;
     using Melmevo.FileRoutines;
+    using FileRoutines = Melmevo.FileRoutines;
 
     /// <summary>
     /// Base class for input files

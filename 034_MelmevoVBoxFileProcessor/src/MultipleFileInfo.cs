@@ -7,6 +7,7 @@ namespace Melmevo.VBoxFileProcessor
     using System.Linq.Expressions;
     using Melmevo.DataSource;
     using Melmevo.FileRoutines.MelmevoDataFile.File;
+    using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
     /// <summary>
     /// Summary of a group of files: per-file details plus the union and intersection of their

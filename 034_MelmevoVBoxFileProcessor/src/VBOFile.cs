@@ -12,7 +12,7 @@ namespace Melmevo.VBoxFileProcessor
     using Melmevo.FileRoutines.MelmevoDataFile;
     using Melmevo.FileRoutines.MelmevoDataFile.File;
     using Melmevo.Utilities;
-    using Properties = Melmevo.VBoxFileProcessor.Properties;
+    using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
     /// <summary>
     /// Native log file read through VBOReader. Construction blocks until the reader reports

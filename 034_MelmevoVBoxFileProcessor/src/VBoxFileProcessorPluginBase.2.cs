@@ -48,6 +48,8 @@ namespace Melmevo.VBoxFileProcessor
         MultipleViewModelsDetected = 5,
         UnableToLocateView = 6,
         RequiredDataNotDefined = 7,
-        IncomingDataNotDefined = 8
+        IncomingDataNotDefined = 8,
+        NullViewException = 9,
+        NullModelException = 10
     }
 }

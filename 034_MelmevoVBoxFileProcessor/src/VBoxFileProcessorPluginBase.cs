@@ -22,6 +22,7 @@ using System.Windows;
 using System.Windows.Threading;
 using MelmevoDataFile = Melmevo.FileRoutines.MelmevoDataFile.File;
 using Details = Melmevo.FileRoutines.MelmevoDataFile.File.Details;
+using Resources = Melmevo.VBoxFileProcessor.Properties.Resources;
 
 namespace Melmevo.VBoxFileProcessor
 {

@@ -12,6 +12,7 @@ namespace Melmevo.DataSource
         [Description("ms")] Milliseconds,
 
         DecimalSeconds = SecondsSinceMidnight,
+        Long = HoursMinutesSeconds,
         Msarc = HoursMinutesSecondsNoSeparator
     }
 

@@ -24,5 +24,8 @@ namespace Melmevo.WPF.Utilities
         public string Text { get; set; }
 
         public string Title { get; set; }
+
+        /// <summary>Seconds the panel stays shown; 0 leaves the view's default.</summary>
+        public double Timeout { get; set; }
     }
 }

@@ -34,5 +34,8 @@ namespace Melmevo.WPF.Utilities
         public object YesButtonContent { get; set; }
 
         public object NoButtonContent { get; set; }
+
+        /// <summary>Seconds before the box closes by itself; 0 keeps it until answered.</summary>
+        public double Timeout { get; set; }
     }
 }

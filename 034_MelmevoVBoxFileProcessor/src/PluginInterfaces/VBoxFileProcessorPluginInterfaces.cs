@@ -8,6 +8,7 @@ using Melmevo.Libraries.Adas;
 using Melmevo.Licensing;
 using Melmevo.Utilities;
 using Melmevo.WPF.Controls;
+using StaticPoint = Melmevo.Libraries.Adas.StaticPoint;
 
 namespace Melmevo.VBoxFileProcessor.PluginInterfaces
 {
