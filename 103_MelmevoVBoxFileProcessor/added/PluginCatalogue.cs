@@ -1,0 +1,55 @@
+namespace Melmevo.VBoxFileProcessor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel.Composition;
+    using System.ComponentModel.Composition.Hosting;
+    using System.Linq;
+    using Melmevo.FileRoutines.MelmevoDataFile.File;
+
+    /// <summary>
+    /// The plug-ins found in a folder through MEF: view models exported by
+    /// <see cref="VBoxFileProcessorPluginAttribute"/> and views by
+    /// <see cref="VBoxFileProcessorPluginUIAttribute"/>, paired by their product code.
+    /// </summary>
+    [CLSCompliant(false)]
+    public sealed class PluginCatalogue : IDisposable
+    {
+        private readonly DirectoryCatalog catalog;
+        private readonly CompositionContainer container;
+
+        public PluginCatalogue(string folder)
+        {
+            this.catalog = new DirectoryCatalog(folder, "*.dll");
+            this.container = new CompositionContainer(this.catalog);
+        }
+
+        public IEnumerable<Lazy<VBoxFileProcessorPluginBase, IProductIdentifier>> ViewModels =>
+            this.container.GetExports<VBoxFileProcessorPluginBase, IProductIdentifier>();
+
+        public IEnumerable<Lazy<object, IProductIdentifierUI>> Views =>
+            this.container.GetExports<object, IProductIdentifierUI>(VBoxFileProcessorPluginUIAttribute.ContractName);
+
+        /// <summary>Product codes of the view models that have no view, so cannot be shown.</summary>
+        public IEnumerable<string> ViewModelsWithoutView =>
+            this.ViewModels.Select(c => c.Metadata.ProductIdentifier).Except(this.Views.Select(c => c.Metadata.ProductIdentifier)).ToList();
+
+        /// <summary>
+        /// A new plug-in of <paramref name="pluginType"/> for another plug-in's own use, checked
+        /// against that plug-in's incoming data; it raises no chain-wide data changes.
+        /// </summary>
+        public VBoxFileProcessorPluginBase GetOtherPlugin(Type pluginType, Details incomingData)
+        {
+            var plugin = (VBoxFileProcessorPluginBase)Activator.CreateInstance(pluginType);
+            plugin.UsedInternallyByAnotherPlugin = true;
+            plugin.CheckIncomingData(incomingData, false);
+            return plugin;
+        }
+
+        public void Dispose()
+        {
+            this.container.Dispose();
+            this.catalog.Dispose();
+        }
+    }
+}
