@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+using Melmevo.DataSource;
+using Melmevo.Licensing;
+using Melmevo.VBoxFileProcessor;
+using Xunit;
+
+namespace Melmevo.Tests.FileProcessor
+{
+    public class FileProcessorTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "fp-" + Guid.NewGuid().ToString("N"));
+
+        public FileProcessorTests()
+        {
+            Directory.CreateDirectory(this.folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(this.folder, true);
+        }
+
+        private string WriteCsv(params string[] lines)
+        {
+            string path = Path.Combine(this.folder, "input.csv");
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        [Fact]
+        public void CsvInput_GivesChannelsUnitsTimesAndLogRate()
+        {
+            string time = VBoxChannel.UtcTime.ToString();
+            var file = new CsvFile(this.WriteCsv(time + ",PedalX1,WheelX2", "s,N,deg", "093015.00,5,1", "093015.05,6,2", "093015.10,7,3"));
+
+            Assert.True(file.HasData);
+            Assert.Equal(VBoxChannel.UtcTime, file.AvailableChannels);
+            Assert.Equal(new[] { "PedalX1 N", "WheelX2 deg" }, file.AvailableCanChannels.Select(c => c.Name + " " + c.Units));
+            Assert.Equal(34215.0, (double)file.StartUtcTime.Value, 6);
+            Assert.Equal(34215.1, (double)file.EndUtcTime.Value, 6);
+            Assert.Equal(20.0, file.LogRateHz, 3);
+        }
+
+        [Fact]
+        public void CsvInput_WithoutUnitsRow_TakesSecondLineAsData()
+        {
+            string time = VBoxChannel.UtcTime.ToString();
+            var file = new CsvFile(this.WriteCsv(time + ",PedalX1", "093015.00,5", "093015.10,6"));
+
+            Assert.Equal(string.Empty, file.AvailableCanChannels.Single().Units);
+            Assert.Equal(34215.0, (double)file.StartUtcTime.Value, 6);
+            Assert.Equal(10.0, file.LogRateHz, 3);
+        }
+
+        [Fact]
+        public void CsvInput_WithoutTimeColumn_IsRejected()
+        {
+            string latitude = VBoxChannel.Latitude.ToString();
+            var error = Assert.Throws<Exception>(() => new CsvFile(this.WriteCsv(latitude + ",PedalX1", "min,N", "3001.5,1")));
+
+            Assert.Equal("The input CSV does not contain the expected number of channels.", error.Message);
+        }
+
+        [Fact]
+        public void ProgramStart_WithoutRegistration_LeavesSoftwareUnregistered()
+        {
+            Assert.False(RegistrationEntryPoint.RegisterTheSoftware(VBoxFileProcessorPluginBase.SoftwareRegistrationCode));
+        }
+
+        [Fact]
+        public void PluginFolder_WithoutPlugins_GivesNone()
+        {
+            using (var catalogue = new PluginCatalogue(this.folder))
+            {
+                Assert.Empty(catalogue.ViewModels);
+                Assert.Empty(catalogue.ViewModelsWithoutView);
+            }
+        }
+    }
+}
