@@ -12,6 +12,7 @@ namespace Melmevo.VBoxFileProcessor
         [Core.LocalizableDescription("Category_MathsChannel", typeof(Properties.Resources))] MathsChannel,
         [Core.LocalizableDescription("Category_Filtering", typeof(Properties.Resources))] Filtering,
         [Core.LocalizableDescription("Category_ChannelSelection", typeof(Properties.Resources))] ChannelSelection,
+        [Core.LocalizableDescription("Category_Coordinate", typeof(Properties.Resources))] Coordinate,
     }
 
 }

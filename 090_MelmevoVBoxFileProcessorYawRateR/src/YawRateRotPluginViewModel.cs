@@ -10,6 +10,7 @@ namespace Melmevo.VBoxFileProcessor.YawRateRotPlugin
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
+    using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
     /// <summary>
     /// Defines the <see cref="YawRateRotPluginViewModel" />

@@ -4,7 +4,9 @@ namespace Melmevo.VBoxFileProcessor
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.ComponentModel.Composition.Hosting;
+    using System.IO;
     using System.Linq;
+    using System.Reflection;
     using Melmevo.FileRoutines.MelmevoDataFile.File;
 
     /// <summary>
@@ -15,12 +17,31 @@ namespace Melmevo.VBoxFileProcessor
     [CLSCompliant(false)]
     public sealed class PluginCatalogue : IDisposable
     {
-        private readonly DirectoryCatalog catalog;
+        private readonly AggregateCatalog catalog = new AggregateCatalog();
         private readonly CompositionContainer container;
 
+        /// <summary>
+        /// Reads every assembly of <paramref name="folder"/>. A plug-in whose types cannot all be
+        /// loaded (a dependency missing) still gives the exports of the types that load; a view
+        /// model left without its view shows in <see cref="ViewModelsWithoutView"/>.
+        /// </summary>
         public PluginCatalogue(string folder)
         {
-            this.catalog = new DirectoryCatalog(folder, "*.dll");
+            foreach (string file in Directory.GetFiles(folder, "*.dll"))
+            {
+                Type[] types;
+                try
+                {
+                    types = Assembly.LoadFrom(file).GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    types = ex.Types.Where(c => c != null).ToArray();
+                }
+
+                this.catalog.Catalogs.Add(new TypeCatalog(types));
+            }
+
             this.container = new CompositionContainer(this.catalog);
         }
 

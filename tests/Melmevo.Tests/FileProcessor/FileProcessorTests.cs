@@ -70,12 +70,17 @@ namespace Melmevo.Tests.FileProcessor
         }
 
         [Fact]
-        public void PluginFolder_WithoutPlugins_GivesNone()
+        public void PluginFolder_GivesPluginsWithTheirProductCodes()
         {
+            const string Plugin = "Melmevo.VBoxFileProcessor.YawRateRotPlugin.dll";
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(FileProcessorTests).Assembly.Location), Plugin), Path.Combine(this.folder, Plugin));
+
             using (var catalogue = new PluginCatalogue(this.folder))
             {
-                Assert.Empty(catalogue.ViewModels);
-                Assert.Empty(catalogue.ViewModelsWithoutView);
+                var plugin = catalogue.ViewModels.Single().Metadata;
+                Assert.Equal("AAB", plugin.ProductIdentifier);
+                Assert.Equal("Radius of Turn From Yaw Rate", plugin.ProductName);
+                Assert.False(plugin.RequiresRegistration);
             }
         }
     }
