@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Licensing;
 using Melmevo.VBoxFileProcessor;
@@ -61,6 +62,25 @@ namespace Melmevo.Tests.FileProcessor
             var error = Assert.Throws<Exception>(() => new CsvFile(this.WriteCsv(latitude + ",PedalX1", "min,N", "3001.5,1")));
 
             Assert.Equal("The input CSV does not contain the expected number of channels.", error.Message);
+        }
+
+        [Fact]
+        public void VboInput_LoadsAndNamesMissingRequiredChannels()
+        {
+            string path = Path.Combine(this.folder, "run.vbo");
+            File.WriteAllText(path,
+                "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\n\r\n" +
+                "[column names]\r\nsats time lat long velocity\r\n\r\n[data]\r\n" +
+                "008 101530.00 +03119.09973 +00058.49637 036.000\r\n008 101531.00 +03119.09980 +00058.49600 072.000\r\n");
+
+            var file = new VBOFile(path, VBoxChannel.Speed | VBoxChannel.Heading);
+
+            Assert.True(file.HasData);
+            Assert.Equal(2, file.Samples.Count());
+            Assert.Equal(36930.0, (double)file.StartUtcTime.Value, 6);
+            Assert.Equal(1.0, file.LogRateHz);
+            Assert.Contains(VBoxChannel.Heading.LocalisedString(false), file["Display"]);
+            Assert.DoesNotContain(VBoxChannel.Speed.LocalisedString(false), file["Display"]);
         }
 
         [Fact]
