@@ -62,6 +62,7 @@ namespace VBOXFileProcessor
             var window = new MainWindow
             {
                 Title = string.Format(CultureInfo.CurrentCulture, Strings.Title, version),
+                Plugins = plugins,
                 DataContext = plugins.GroupBy(c => c.Category).Select(c => new PluginCategory(c.Key, c.ToList())).ToList()
             };
             this.MainWindow = window;
