@@ -1,6 +1,6 @@
 using Melmevo.FileRoutines;
 using Melmevo.LabSat.Plugins.Messages;
-using static Melmevo.FileRoutines.MelmevoDataFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile;
 
 namespace Melmevo.LabSat.Plugins.VideoSync.Messages
 {

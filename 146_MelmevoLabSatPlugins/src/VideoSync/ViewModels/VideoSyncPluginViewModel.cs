@@ -17,7 +17,7 @@ using Melmevo.LabSat.Plugins.Model.APIParams;
 using Melmevo.LabSat.Plugins.VideoSync.Messages;
 using Melmevo.LabSat.Plugins.VideoSync.Views;
 using Melmevo.WPF.Video;
-using static Melmevo.FileRoutines.MelmevoDataFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile;
 
 namespace Melmevo.LabSat.Plugins.VideoSync.ViewModels
 {
@@ -25,7 +25,7 @@ namespace Melmevo.LabSat.Plugins.VideoSync.ViewModels
     /// The ViewModel for the VideoSyncPlugin View
     /// </summary>
     [Export]
-    public class VideoSyncPluginViewModel : AbstractSubscriberPluginViewModel,
+    public partial class VideoSyncPluginViewModel : AbstractSubscriberPluginViewModel,
         IHandle<GpsSample>
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
