@@ -16,7 +16,7 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
     /// constructor below is the one used to build it.
     /// </summary>
     [Export(typeof(IPlugin))]
-    public class SerialProxyPlugin : AbstractPlugin, Caliburn.Micro.IHandle<SerialDataReceived>
+    public partial class SerialProxyPlugin : AbstractPlugin, Caliburn.Micro.IHandle<SerialDataReceived>
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private readonly IMessenger messenger;
