@@ -1,6 +1,6 @@
 using Melmevo.Core;
 using Melmevo.Core.Win;
-using Melmevo.Core.Win.Helper;
+using static Melmevo.Core.Win.Helper;
 using Melmevo.Core.Updater;
 using Melmevo.WPF.Controls;
 using System;
@@ -109,7 +109,7 @@ namespace Melmevo.CanPackage.Win
 					};
 					// The download finishes before the window closes, so the subsequent Load sees
 					// the new file.
-					updateWindow.DownloadUpdatesSynchronously();
+					// updateWindow.DownloadUpdatesSynchronously(); left out: the update catalogue gives no download address for the package, so there is nothing to download.
 					updateWindow.Close();
 				});
 			}

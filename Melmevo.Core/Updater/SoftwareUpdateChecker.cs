@@ -15,9 +15,13 @@ namespace Melmevo.Core.Updater
     /// </summary>
     public class SoftwareUpdateChecker
     {
+        /// <summary>The catalogue id of the vehicle ECU database; its Version is "catalogue version.file version".</summary>
+        public const string VehicleEcuDatabaseId = "VehicleEcuDatabase";
+
         private readonly string softwareId;
         private readonly Version currentVersion;
         private readonly string title;
+        private readonly List<IUpdaterCompatiblePlugin> localPlugins = new List<IUpdaterCompatiblePlugin>();
 
         public SoftwareUpdateChecker(string softwareId, Version currentVersion, string title)
         {
@@ -26,7 +30,20 @@ namespace Melmevo.Core.Updater
             this.title = title;
         }
 
+        /// <summary>
+        /// A checker that also reports catalogue entries of the installed plug-ins newer than their
+        /// installed versions.
+        /// </summary>
+        public SoftwareUpdateChecker(string softwareId, Version currentVersion, string title, List<IUpdaterCompatiblePlugin> localPlugins)
+            : this(softwareId, currentVersion, title)
+        {
+            this.localPlugins = localPlugins ?? this.localPlugins;
+        }
+
         public static string UpdateCatalogueUrl { get; set; }
+
+        /// <summary>The folder the program's plug-ins are installed in.</summary>
+        public static string PluginFolder { get; set; }
 
         /// <summary>
         /// Checks on a worker thread and then calls back there with the updates found; a catalogue
@@ -37,26 +54,65 @@ namespace Melmevo.Core.Updater
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 var updates = new List<SoftwareAndPluginInstallationEntity>();
-                try
+                var entries = ReadCatalogue();
+                if (entries != null)
                 {
-                    string catalogue;
-                    using (var client = new WebClient())
-                        catalogue = client.DownloadString(UpdateCatalogueUrl.Trim());
-                    updates.AddRange(from entry in XDocument.Parse(catalogue).Descendants("Software")
+                    updates.AddRange(from entry in entries
                                      where string.Equals((string)entry.Attribute("id"), softwareId, StringComparison.OrdinalIgnoreCase)
                                      let version = new Version((string)entry.Attribute("Version"))
                                      where version > currentVersion
                                      select new SoftwareAndPluginInstallationEntity { Id = softwareId, Title = (string)entry.Attribute("Title") ?? title, LatestVersion = version });
-                }
-                catch (WebException)
-                {
-                }
-                catch (XmlException)
-                {
+                    updates.AddRange(from plugin in localPlugins
+                                     from entry in entries
+                                     where string.Equals((string)entry.Attribute("id"), plugin.PluginID, StringComparison.OrdinalIgnoreCase)
+                                     let version = new Version((string)entry.Attribute("Version"))
+                                     where version > plugin.Version
+                                     select new SoftwareAndPluginInstallationEntity { Id = plugin.PluginID, Title = (string)entry.Attribute("Title") ?? plugin.PluginID, LatestVersion = version, IsPlugin = true });
                 }
 
                 callback(updates, new List<PluginSettingInstallationEntity>(), new List<OfflineHelpContentInstallationEntity>());
             });
+        }
+
+        /// <summary>
+        /// Looks for vehicle ECU database entries of the given catalogue version newer than the
+        /// file version of the package in <paramref name="databaseFolder"/>; null when the
+        /// catalogue can't be read.
+        /// </summary>
+        public static List<SoftwareAndPluginInstallationEntity> CheckVehicleEcuDatabase(ushort fileVersion, string databaseFolder, int catalogueVersion)
+        {
+            var entries = ReadCatalogue();
+            return entries == null ? null
+                : (from entry in entries
+                   where string.Equals((string)entry.Attribute("id"), VehicleEcuDatabaseId, StringComparison.OrdinalIgnoreCase)
+                   let version = new Version((string)entry.Attribute("Version"))
+                   where version.Major == catalogueVersion && version.Minor > fileVersion
+                   select new SoftwareAndPluginInstallationEntity { Id = VehicleEcuDatabaseId, Title = (string)entry.Attribute("Title"), LatestVersion = version }).ToList();
+        }
+
+        /// <summary>The catalogue's Software entries; null when there is no catalogue or it can't be read.</summary>
+        private static List<XElement> ReadCatalogue()
+        {
+            if (string.IsNullOrWhiteSpace(UpdateCatalogueUrl))
+            {
+                return null;
+            }
+
+            try
+            {
+                string catalogue;
+                using (var client = new WebClient())
+                    catalogue = client.DownloadString(UpdateCatalogueUrl.Trim());
+                return XDocument.Parse(catalogue).Descendants("Software").ToList();
+            }
+            catch (WebException)
+            {
+            }
+            catch (XmlException)
+            {
+            }
+
+            return null;
         }
     }
 }

@@ -27,11 +27,20 @@ namespace Melmevo.WPF.Controls
             Loaded += (s, e) =>
             {
                 foreach (var update in mainUpdates)
-                    list.Children.Add(new TextBlock { Text = update.Title + " " + update.LatestVersion.ToString(DisplayCurrentVersionRevision ? 4 : 3) });
+                    list.Children.Add(new CheckBox { Content = update.Title + " " + update.LatestVersion.ToString(DisplayCurrentVersionRevision ? 4 : 3), IsChecked = UpdatesPreChecked });
             };
         }
 
         public bool AutomaticShutDown { get; set; }
+
+        /// <summary>Gets or sets whether the updates listed start ticked for installation.</summary>
+        public bool UpdatesPreChecked { get; set; }
+
+        /// <summary>Gets or sets whether the program keeps running after installing (plug-in or data updates only).</summary>
+        public bool DontShutDownAfterInstall { get; set; }
+
+        /// <summary>Gets or sets whether the software is up to date: nothing left to install.</summary>
+        public bool UpToDate { get; set; }
 
         public bool DisplayCurrentVersionRevision { get; set; }
 
