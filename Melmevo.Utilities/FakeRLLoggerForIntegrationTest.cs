@@ -23,6 +23,11 @@ namespace Melmevo.Utilities
         {
         }
 
+        /// <summary>Exceptions stay in memory here, so providers are not used.</summary>
+        public void AddProvider(ExceptionSerialization provider)
+        {
+        }
+
         public void LogMessage(string message) => Messages.Add(message);
 
         public void LogException(Exception exception, bool showMessage = false)

@@ -17,6 +17,9 @@ namespace Melmevo.Utilities
         /// <summary>Logs every exception the program does not handle.</summary>
         void LogUnhandledExceptions();
 
+        /// <summary>Adds a provider that also keeps the exceptions logged.</summary>
+        void AddProvider(ExceptionSerialization provider);
+
         void LogMessage(string message);
 
         void LogException(Exception exception, bool showMessage = false);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Melmevo.Utilities
@@ -13,6 +14,7 @@ namespace Melmevo.Utilities
         private bool logToFile = true;
         private bool showExceptions = true;
         private bool unhandledHooked;
+        private readonly List<ExceptionSerialization> providers = new List<ExceptionSerialization>();
 
         private RLLogger()
         {
@@ -58,6 +60,14 @@ namespace Melmevo.Utilities
             };
         }
 
+        public void AddProvider(ExceptionSerialization provider)
+        {
+            lock (this.fileLock)
+            {
+                this.providers.Add(provider);
+            }
+        }
+
         public void LogMessage(string message)
         {
             if (!this.logToFile)
@@ -85,6 +95,27 @@ namespace Melmevo.Utilities
         public void LogException(Exception exception, bool showMessage = false)
         {
             LogMessage($"EXCEPTION: {exception}");
+            if (this.logToFile)
+            {
+                lock (this.fileLock)
+                {
+                    // Providers keep the exception in an Exceptions folder beside the log file.
+                    foreach (var provider in this.providers)
+                    {
+                        try
+                        {
+                            provider.Serialize(exception, Path.Combine(Path.GetDirectoryName(LogFileName), "Exceptions"));
+                        }
+                        catch (IOException)
+                        {
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                        }
+                    }
+                }
+            }
+
             if (showMessage)
             {
                 Console.Error.WriteLine(exception.Message);
