@@ -31,5 +31,15 @@ namespace Melmevo.Utilities
             double mean = values.Average();
             return Math.Sqrt(values.Sum(v => (v - mean) * (v - mean)) / values.Count);
         }
+
+        /// <summary>
+        /// Harmonic mean: the count divided by the sum of the reciprocals (suits averaging rates such
+        /// as speeds over equal distances); NaN for an empty sequence.
+        /// </summary>
+        public static double HarmonicAverage(this IEnumerable<double> source)
+        {
+            var values = source.ToList();
+            return values.Count == 0 ? double.NaN : values.Count / values.Sum(v => 1d / v);
+        }
     }
 }

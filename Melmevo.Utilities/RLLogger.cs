@@ -81,6 +81,9 @@ namespace Melmevo.Utilities
             }
         }
 
+        /// <summary>Logs a one-line message, as <see cref="LogMessage"/>.</summary>
+        public void LogShortMessage(string message) => LogMessage(message);
+
         /// <summary>Logs the exception with its stack trace; with showMessage it is also written to the console.</summary>
         public void LogException(Exception exception, bool showMessage = false)
         {

@@ -99,5 +99,7 @@ namespace Melmevo.TestConditions
         [LocalizableDescriptionAttribute("CentrelineDeviationOutsideTolerance", typeof(Resources))]
         CentrelineDeviationOutsideTolerance = 1 << 13,
         SoftReset = 1 << 14,
+        [LocalizableDescriptionAttribute("CentrelineDeviationWaitingForValidationData", typeof(Resources))]
+        CentrelineDeviationWaitingForValidationData = 1 << 15,
     }
 }

@@ -144,7 +144,7 @@ namespace Melmevo.TestConditions
                                MemoryMappedViewAccessor accessor,
                                ChannelGroupDefinition gpsGroup,
                                List<ChannelGroupDefinition> canGroups,
-                               List<(int TimeCode, GroupRecord GpsRecord, List<(int SampleRate, List<GroupRecord> Records)> CanRecords)> sampleRecords,
+                               List<(int gpsIndex, GroupRecord gpsGroupRecord, List<(int group, List<GroupRecord> canGroupRecord)> canGroupRecords)> sampleRecords,
                                int currentIndex,
                                double gpsSampleRateHz,
                                AccelerationState accelerationState,

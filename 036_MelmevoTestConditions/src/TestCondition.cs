@@ -1,3 +1,5 @@
+extern alias FileRoutines;
+using MelmevoDataFile = FileRoutines::Melmevo.FileRoutines.MelmevoDataFile;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -8,6 +8,8 @@ namespace Melmevo.DataSource
     {
         public static double SpeedKmhToUserUnits(double kmh, SpeedUnit unit) => SpeedConstants.ConvertFromDefaultSpeedUnit(kmh, unit);
 
+        public static double SpeedKmhToUserUnitsScale(SpeedUnit unit) => SpeedConstants.ConvertFromDefaultSpeedUnit(1d, unit);
+
         public static double SpeedUserUnitsToKmh(double value, SpeedUnit unit) => SpeedConstants.ConvertToDefaultSpeedUnit(value, unit);
 
         public static double DistanceMetresToUserUnits(double metres, DistanceUnit unit) => DistanceConstants.ConvertFromDefaultDistanceUnit(metres, unit);

@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 
 namespace Melmevo.DataSource
 {
@@ -8,6 +9,11 @@ namespace Melmevo.DataSource
     /// </summary>
     public class MelmevoChannel : IEquatable<MelmevoChannel>
     {
+        public MelmevoChannel(string name, double value)
+            : this(name, value, string.Empty)
+        {
+        }
+
         public MelmevoChannel(string name, double value, string units)
             : this(name, value, VBoxChannel.None, units)
         {
@@ -30,6 +36,14 @@ namespace Melmevo.DataSource
             : this(name, value, VBoxChannel.None, string.Empty)
         {
             this.StandardChannel2 = standardChannel;
+        }
+
+        // groupId is optional so that a literal 0 as the channel still picks the VBoxChannel constructor.
+        public MelmevoChannel(string name, double value, VBoxChannel2 standardChannel, string units, int groupId = 0)
+            : this(name, value, VBoxChannel.None, units)
+        {
+            this.StandardChannel2 = standardChannel;
+            this.GroupId = groupId;
         }
 
         public string Name { get; set; }
@@ -62,6 +76,27 @@ namespace Melmevo.DataSource
         public static bool operator ==(MelmevoChannel left, MelmevoChannel right) => left is null ? right is null : left.Equals(right);
 
         public static bool operator !=(MelmevoChannel left, MelmevoChannel right) => !(left == right);
+
+        /// <summary>
+        /// Reads which channel this is (name, units, standard channels) from the attributes of the
+        /// current element; the reader stays on the element.
+        /// </summary>
+        public void ReadXml(XmlReader reader)
+        {
+            this.Name = reader.GetAttribute("Name") ?? string.Empty;
+            this.Units = reader.GetAttribute("Units") ?? string.Empty;
+            this.StandardChannel = Enum.TryParse(reader.GetAttribute("StandardChannel"), out VBoxChannel standardChannel) ? standardChannel : VBoxChannel.None;
+            this.StandardChannel2 = Enum.TryParse(reader.GetAttribute("StandardChannel2"), out VBoxChannel2 standardChannel2) ? standardChannel2 : VBoxChannel2.None;
+        }
+
+        /// <summary>Writes which channel this is as attributes of the current element; the value is not written.</summary>
+        public void WriteXml(XmlWriter writer)
+        {
+            writer.WriteAttributeString("Name", this.Name ?? string.Empty);
+            writer.WriteAttributeString("Units", this.Units ?? string.Empty);
+            writer.WriteAttributeString("StandardChannel", this.StandardChannel.ToString());
+            writer.WriteAttributeString("StandardChannel2", this.StandardChannel2.ToString());
+        }
 
         public override string ToString() => string.IsNullOrEmpty(this.Units) ? $"{this.Name}: {this.Value}" : $"{this.Name}: {this.Value} {this.Units}";
     }

@@ -10,6 +10,10 @@ namespace Melmevo.DataSource
         public const double DefaultPsiToKiloPascal = 6.894757;
         public const double DefaultPsiToBar = 0.06894757;
 
+        /// <summary>psi to kPa and to inHg; a standard that fixes its own factors may set them.</summary>
+        public static double PsiToKiloPascal = DefaultPsiToKiloPascal;
+        public static double PsiToInHg = 2.03602;
+
         public static double ConvertFromDefaultPressureUnit(double value, PressureUnit unit)
         {
             switch (unit)
@@ -64,6 +68,7 @@ namespace Melmevo.DataSource
     public static class MassConstants
     {
         public const double KilogramsToPounds = 2.20462262;
+        public const double KilogramToNewton = 9.80665;
 
         public static double ConvertFromDefaultMassUnit(double value, MassUnit unit)
         {
@@ -131,6 +136,7 @@ namespace Melmevo.DataSource
     public static class AccelerationConstants
     {
         public const double GToMetresPerSecondSquared = 9.80665;
+        public const double DefaultGToMetresPerSecondSquared = GToMetresPerSecondSquared;
         public const double GToFeetPerSecondSquared = 32.1740486;
 
         public static double ConvertFromDefaultAccelerationUnit(double value, AccelerationUnit unit)

@@ -12,6 +12,10 @@ namespace Melmevo.DataSource
         [Description("ms")] Milliseconds,
 
         DecimalSeconds = SecondsSinceMidnight,
+        // Times as logs in the UK style write them: hours, minutes and seconds (a count of days
+        // shows as hours past 24).
+        UkTime = HoursMinutesSeconds,
+        UkTimeIncludingDayCount = HoursMinutesSeconds,
         Msarc = HoursMinutesSecondsNoSeparator
     }
 

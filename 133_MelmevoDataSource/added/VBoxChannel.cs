@@ -57,6 +57,16 @@ namespace Melmevo.DataSource
         [Description("yaw rate of change")] YawRateOfChange = 1UL << 56,
         [Description("pitch rate of change")] PitchRateOfChange = 1UL << 57,
         [Description("timer")] Timer = 1UL << 58,
+        // Channels that test conditions name: a CAN channel marker, trigger inputs and flags, the
+        // end of an acceleration and time since midnight as its own condition source.
+        CANChannel = 1UL << 28,
+        TimeSinceMidnight = 1UL << 29,
+        BrakeTriggerFlag = 1UL << 30,
+        RTKHeading = 1UL << 31,
+        ExternalSignal = 1UL << 32,
+        ADCTrigger = 1UL << 33,
+        ADCTriggerFlag = 1UL << 34,
+        EndOfAcceleration = 1UL << 35,
         Status = Satellites,
         TrackDistanceMetres = Distance,
         SatellitesUsedInGPS = GpsSatellites,
@@ -109,6 +119,19 @@ namespace Melmevo.DataSource
         NumberOfSvs = Satellites,
         SpeedMilesPerHour = Speed,
         Ptime = Time,
-        AbsoluteTime = Time
+        AbsoluteTime = Time,
+        SPEED = Speed,
+        GpsSpeedKmH = Speed,
+        GpsSpeedInCMS = Speed,
+        GPSVelocityKMH = Speed,
+        OutSpeed = Speed,
+        OutLat = Latitude,
+        OutLong = Longitude
+    }
+
+    /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>
+    public enum VBoxExtendedChannel : ulong
+    {
+        Distance = VBoxChannel.Distance
     }
 }

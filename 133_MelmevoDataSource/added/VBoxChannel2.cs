@@ -24,6 +24,8 @@ namespace Melmevo.DataSource
         XAccelImu = 1UL << 12,
         YAccelImu = 1UL << 13,
         YawRateImu = 1UL << 14,
-        ZAccelImu = 1UL << 15
+        ZAccelImu = 1UL << 15,
+        /// <summary>A channel of the GPS group that is not one of the standard channels.</summary>
+        GPSChannel = 1UL << 16
     }
 }

@@ -19,6 +19,7 @@ namespace Melmevo.DataSource
         Shortrange,
         Remote,
         Race550,
-        Race450
+        Race450,
+        VBoxSto
     }
 }

@@ -18,6 +18,24 @@ namespace Melmevo.FileRoutines
         public static SpeedKilometresPerHour? GetSpeed(this Sample sample)
             => sample.StandardChannels?.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed)?.Value;
 
+        /// <summary>The UTC time (seconds since midnight), null when the sample has none.</summary>
+        public static TimeSeconds? GetUtcTime(this Sample sample)
+            => sample.StandardChannels?.Channels.Find(c => c.StandardChannel == VBoxChannel.Time)?.Value;
+
+        /// <summary>The value of a standard channel, null when the sample has none.</summary>
+        public static double? GetChannelValue(this Sample sample, VBoxChannel channel)
+            => sample.StandardChannels?.Channels.Find(c => c.StandardChannel == channel)?.Value;
+
+        /// <summary>
+        /// The value of the channel of that name (case insensitive), looked for among the CAN, then
+        /// the calculated, then the standard channels; null when there is none.
+        /// </summary>
+        public static double? GetChannelValue(this Sample sample, string channelName)
+            => new[] { sample.CanChannels?.Channels, sample.CalculatedChannels?.Channels, sample.StandardChannels?.Channels }
+                .Where(channels => channels != null)
+                .Select(channels => channels.Find(c => string.Equals(c.Name, channelName, StringComparison.InvariantCultureIgnoreCase)))
+                .FirstOrDefault(c => c != null)?.Value;
+
         /// <summary>Whether a true heading (robot, filtered, IMU) is logged among the CAN channels.</summary>
         public static bool HasNonStandardHeadingChannel(this Sample sample) => sample.GetNonStandardHeadingChannel() != null;
 

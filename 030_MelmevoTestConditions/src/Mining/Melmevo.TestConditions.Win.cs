@@ -332,7 +332,7 @@ namespace Melmevo.TestConditions.Mining
                 {
                     errorBuilder.AppendLine();
                 }
-                errorBuilder.Append(Melmevo.TestConditions.Properties.Resources.BridgestoneCorrectionMaximumSpeedExceeded);
+                errorBuilder.Append(Melmevo.TestConditions.Resources.BridgestoneCorrectionMaximumSpeedExceeded);
             }
             else
             {

@@ -22,6 +22,7 @@ namespace Melmevo.TestConditions
         }
 
         internal static string AccelerationUnit_G => ResourceManager.GetString("AccelerationUnit_G", resourceCulture);
+        internal static string BridgestoneCorrectionMaximumSpeedExceeded => ResourceManager.GetString("BridgestoneCorrectionMaximumSpeedExceeded", resourceCulture);
         internal static string Bias => ResourceManager.GetString("Bias", resourceCulture);
         internal static string Dozer => ResourceManager.GetString("Dozer", resourceCulture);
         internal static string Dump => ResourceManager.GetString("Dump", resourceCulture);

@@ -18,7 +18,11 @@ namespace Melmevo.TestConditions.Mining
         /// Bias tyre construction.
         /// </summary>
         [LocalizableDescription(nameof(Resources.Bias), typeof(Resources))]
-        Bias = 1
+        Bias = 1,
+        /// <summary>
+        /// Radial tyre construction as the Pacific size code writes it (an "R" in the size).
+        /// </summary>
+        RadialPacific = 2
     }
 
     /// <summary>

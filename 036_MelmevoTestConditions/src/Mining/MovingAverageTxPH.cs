@@ -587,20 +587,20 @@ namespace Melmevo.TestConditions.Mining
             TimeIntervalSeconds = timeIntervalSeconds;
             AveragingPeriodSeconds = averagingPeriodSeconds;
             WeightDistribution = weightDistribution ?? new WeightDistribution(
-                emptyWeight: 240,       // User configurable.
-                loadedWeight: 600,      // User configurable.
+                emptyWeightTonnage: 240,       // User configurable.
+                loadedWeightTonnage: 600,      // User configurable.
                 frontAxle: new DefaultFrontAxle(),
                 rearAxle: new DefaultRearAxle(),
                 extraAxles: new IAxle[0]);
             AmbientTemperature = ambientTemperature ?? new AmbientTemperature(
-                warmestTimeSecond: 25200, 
-                warmestBeforeTemperature: 38, 
-                warmestBeforeTemperature2: 38, 
-                warmestBeforeTemperature3: 38, 
-                coolestTimeSecond: 68400, 
-                coolestBeforeTemperature: 20, 
-                coolestBeforeTemperature2: 20, 
-                coolestBeforeTemperature3: 20);
+                startOfDayShiftSecondsSinceMidnight: 25200, 
+                dayShiftMaximumAmbientTemperatureDegreesC: 38, 
+                dayShiftAmbientTemperatureDegreesC: 38, 
+                dayShiftAverageTemperatureDegreesC: 38, 
+                startOfNightShiftSecondsSinceMidnight: 68400, 
+                nightShiftMaximumAmbientTemperatureDegreesC: 20, 
+                nightShiftAmbientTemperatureDegreesC: 20, 
+                nightShiftAverageTemperatureDegreesC: 20);
             FrontAxleChannelName = Resources.MovingAverageFrontAxleTxPH;
             RearAxleChannelName = Resources.MovingAverageRearAxleTxPH;
             WeightChannel = weightChannel;

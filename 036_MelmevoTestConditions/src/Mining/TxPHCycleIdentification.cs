@@ -593,7 +593,7 @@ namespace Melmevo.TestConditions.Mining
             // minutes; they are turned into east/north metres relative to Reference before the
             // region test.
             var ned = Geodetic.FromDegrees(CurrentLatitude / 60, CurrentLongitude / 60, 0).ToEcef2().ToNed(Reference);
-            return sites.IsPointInsideRegion(new Maths.Point(ned.East, ned.North));
+            return sites.IsPointInsideRegion(new Melmevo.Maths.Point(ned.East, ned.North));
         }
 
         /// <summary>
