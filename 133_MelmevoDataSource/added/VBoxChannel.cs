@@ -57,16 +57,17 @@ namespace Melmevo.DataSource
         [Description("yaw rate of change")] YawRateOfChange = 1UL << 56,
         [Description("pitch rate of change")] PitchRateOfChange = 1UL << 57,
         [Description("timer")] Timer = 1UL << 58,
-        // Channels that test conditions name: a CAN channel marker, trigger inputs and flags, the
-        // end of an acceleration and time since midnight as its own condition source.
-        CANChannel = 1UL << 28,
-        TimeSinceMidnight = 1UL << 29,
-        BrakeTriggerFlag = 1UL << 30,
-        RTKHeading = 1UL << 31,
-        ExternalSignal = 1UL << 32,
-        ADCTrigger = 1UL << 33,
-        ADCTriggerFlag = 1UL << 34,
-        EndOfAcceleration = 1UL << 35,
+        // Channels that test conditions name: time since midnight as its own condition source,
+        // trigger inputs and flags.
+        TimeSinceMidnight = 1UL << 59,
+        RTKHeading = 1UL << 60,
+        ExternalSignal = 1UL << 61,
+        ADCTrigger = 1UL << 62,
+        ADCTriggerFlag = 1UL << 63,
+        // Markers, never part of a set of logged channels: a channel read from the CAN data and the
+        // end of an acceleration as a condition source.
+        CANChannel = (1UL << 62) | (1UL << 63),
+        EndOfAcceleration = (1UL << 61) | (1UL << 62) | (1UL << 63),
         Status = Satellites,
         TrackDistanceMetres = Distance,
         SatellitesUsedInGPS = GpsSatellites,
@@ -120,6 +121,7 @@ namespace Melmevo.DataSource
         SpeedMilesPerHour = Speed,
         Ptime = Time,
         AbsoluteTime = Time,
+        BrakeTriggerFlag = BrakeTrigger,
         SPEED = Speed,
         GpsSpeedKmH = Speed,
         GpsSpeedInCMS = Speed,
