@@ -21,7 +21,7 @@ namespace Melmevo.TestConditions.Coastdown
                                                1.60, 1.25, 1.06, 0.94, 0.85, 0.77, 0.73,        //4, 5, 6, 7, 8, 9, 10
                                                0.66, 0.64, 0.61, 0.59, 0.57 };                  //11, 12, 13, 14, 15
 
-            var coefficients = useOldCoefficient ? coefficientsUpdated : coefficientsOld;
+            var coefficients = useOldCoefficient ? coefficientsOld : coefficientsUpdated;
 
             double? ret = null;
             // Counts above 15 are clamped to the last table entry, so 20 traverses use 0.57.
