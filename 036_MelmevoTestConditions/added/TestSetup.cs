@@ -22,6 +22,7 @@ namespace Melmevo.TestConditions
 
         private readonly Condition startCondition, endCondition, resetCondition, lineCondition, preStartCondition, preEndCondition, validationCondition;
         private readonly bool allowRestartOnEndCondition;
+        private readonly Mfdd mfdd;
         private readonly List<LineResult> lineResults = new List<LineResult>();
         private readonly Collection<ValidationResult> validationErrors = new Collection<ValidationResult>();
         private TestStatus status;
@@ -30,7 +31,14 @@ namespace Melmevo.TestConditions
         private LineResult? lastLine;
 
         public TestSetup(Condition startCondition, Condition endCondition, Condition resetCondition, Condition lineCondition, Condition preStartCondition, Condition preEndCondition, Condition testRegionValidationCondition, bool allowRestartOnEndCondition, Collection<MelmevoChannel> requiredChannels, ICorrectedDistanceSettings correctedDistanceSettings, ICentrelineDeviationSettings centrelineDeviationSettings, bool interpolateValues, bool saeStandardCorrectedDistance)
+            : this(startCondition, endCondition, resetCondition, lineCondition, preStartCondition, preEndCondition, testRegionValidationCondition, allowRestartOnEndCondition, requiredChannels, null, correctedDistanceSettings, centrelineDeviationSettings, interpolateValues, saeStandardCorrectedDistance)
         {
+        }
+
+        /// <summary>With an <see cref="Mfdd"/>, each run also measures the mean fully developed deceleration.</summary>
+        public TestSetup(Condition startCondition, Condition endCondition, Condition resetCondition, Condition lineCondition, Condition preStartCondition, Condition preEndCondition, Condition testRegionValidationCondition, bool allowRestartOnEndCondition, Collection<MelmevoChannel> requiredChannels, Mfdd mfdd, ICorrectedDistanceSettings correctedDistanceSettings, ICentrelineDeviationSettings centrelineDeviationSettings, bool interpolateValues, bool saeStandardCorrectedDistance)
+        {
+            this.mfdd = mfdd;
             this.startCondition = startCondition ?? throw new ArgumentNullException(nameof(startCondition));
             this.endCondition = endCondition ?? throw new ArgumentNullException(nameof(endCondition));
             this.resetCondition = resetCondition;
@@ -185,6 +193,8 @@ namespace Melmevo.TestConditions
                 return;
             }
 
+            mfdd?.CheckConditions(vboxType, gpsLatency, data, index, previous, time, step.OldTime, step.Speed, step.OldSpeed, distance, step.OldDistance, sampleRateHz);
+
             if (validationCondition != null && Evaluate(validationCondition, step))
             {
                 LineResult failure = MakeLine(step, validationCondition.EventTime, validationCondition.Description);
@@ -260,6 +270,8 @@ namespace Melmevo.TestConditions
             step.OldDistance -= atStart;
             lastLine = null;
             lastLine = startLine = MakeLine(step, eventTime, startCondition.Description);
+            mfdd?.Reset();
+            mfdd?.TestStarted(startLine.SpeedKmh, 0);
             startDistance = DistanceFromStartConditionToStartOfTest > 0 ? double.NaN : 0d;
             endDistance = double.NaN;
         }
@@ -268,7 +280,7 @@ namespace Melmevo.TestConditions
         {
             if (!double.IsNaN(startDistance) || resultStatus == TestStatus.Reset)
             {
-                Results.Add(new TestResult(startLine, endLine, new List<LineResult>(lineResults), status | resultStatus, new Collection<ValidationResult>(validationErrors.ToList())));
+                Results.Add(new TestResult(startLine, endLine, new List<LineResult>(lineResults), status | resultStatus, new Collection<ValidationResult>(validationErrors.ToList()), mfdd));
             }
 
             Status = resultStatus;

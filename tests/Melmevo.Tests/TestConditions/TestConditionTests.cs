@@ -143,6 +143,27 @@ namespace Melmevo.Tests.TestConditions
         }
 
         [Fact]
+        public void BrakingRunMeasuresTheMeanFullyDevelopedDeceleration()
+        {
+            // 100 km/h down by 1 km/h every 0.1 s: a steady 10 km/h/s, 2.78 m/s².
+            var samples = new Collection<Sample>();
+            for (int i = 0; i <= 100; i++)
+            {
+                samples.Add(MakeSample(StartTime + (0.1 * i), 100 - i));
+            }
+
+            var setup = new TestSetup(SpeedCrosses(99.5), SpeedCrosses(0.5), null, null, null, null, null, false, new Collection<MelmevoChannel>(), new Mfdd(MfddStartEndType.SpeedKmh, 80, 10), null, null, true, false);
+            for (int i = 0; i < samples.Count; i++)
+            {
+                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
+            }
+
+            TestResult result = Assert.Single(setup.Results);
+            Assert.Equal(MfddStatus.Calculated, result.Mfdd.Status);
+            Assert.Equal(10 / 3.6, result.Mfdd.Result.Value, 6);
+        }
+
+        [Fact]
         public void RepeatedSampleTimesAreOverSamples()
         {
             var samples = new Collection<Sample> { MakeSample(10.0, 1), MakeSample(10.1, 2), MakeSample(10.1, 2), MakeSample(10.1, 2) };
