@@ -235,8 +235,9 @@ namespace Melmevo.TestConditions
                 }
 
                 FinishTest(TestStatus.None);
-                if (allowRestartOnEndCondition && (preStartCondition == null || (status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet))
+                if (allowRestartOnEndCondition)
                 {
+                    // The end of this run is the start of the next.
                     StartConditionMet(step, (double)endLine.UtcTimeIncludingDayCount - (step.Day * SecondsInADay));
                 }
             }
