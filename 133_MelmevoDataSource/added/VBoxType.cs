@@ -20,6 +20,9 @@ namespace Melmevo.DataSource
         Remote,
         Race550,
         Race450,
-        VBoxSto
+        Race450,
+        VBoxSto,
+        /// <summary>A unit that reports IMU data with its GNSS data.</summary>
+        IMUDataAvailable
     }
 }
