@@ -20,7 +20,6 @@ namespace Melmevo.DataSource
         Remote,
         Race550,
         Race450,
-        Race450,
         VBoxSto,
         /// <summary>A unit that reports IMU data with its GNSS data.</summary>
         IMUDataAvailable
