@@ -8,7 +8,8 @@ using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities;
 
 namespace Melmevo.SessionManager

@@ -19,7 +19,7 @@ namespace Melmevo.SessionManager
     /// group. Built from vbb, VBO, ASC, CAN and live sources.
     /// </summary>
     [DebuggerDisplay("{!string.IsNullOrEmpty(ChannelName) ? ChannelName : StandardChannel.ToString()} {Units == null ? string.Empty : Units}")]
-    public class SessionChannelInfo
+    public partial class SessionChannelInfo
     {
         public const string CanHubVCI1GroupName = "CAN Input - VCI 1";
         public const string CanHubVCI2GroupName = "CAN Input - VCI 2";
@@ -83,7 +83,8 @@ namespace Melmevo.SessionManager
                         int key = (int)group;
                         var masterName = group.LocalisedString();
                         string groupName = identifier.Description;
-                        GroupIdsAndNames.Add((int)groupid, (groupName, key, masterName));
+                        // a record id named twice (an alias) gives its entry once
+                        GroupIdsAndNames[(int)groupid] = (groupName, key, masterName);
                     }
                 }
             }
@@ -189,7 +190,7 @@ namespace Melmevo.SessionManager
         /// Channel taken from a vbb file definition. GPS and dual antenna standard channels get
         /// their key replaced by the standard key.
         /// </summary>
-        internal SessionChannelInfo(MelmevoDataFile.VbbFile vbbFile, MelmevoDataFile.VbbFile.ChannelDefinition vbbChannelDefinition, bool isautocalculatedChannel, bool iscustomchannel, string channelKey, string contextid, string customcaption = null)
+        internal SessionChannelInfo(MelmevoDataFile.VbbFile vbbFile, MelmevoDataFile.VbbFile.ChannelDefinition vbbChannelDefinition, bool isautocalculatedChannel, bool iscustomchannel, string channelKey, string contextid = null, string customcaption = null)
         {
             VbbChannelDefinition = vbbChannelDefinition;
 
@@ -251,7 +252,7 @@ namespace Melmevo.SessionManager
         }
 
         // for VBO Channels
-        internal SessionChannelInfo(string channelKey, MelmevoChannel channel, bool isautocalculatedChannel, bool iscustomchannel, string contextid, string customcaption = null)
+        internal SessionChannelInfo(string channelKey, MelmevoChannel channel, bool isautocalculatedChannel, bool iscustomchannel, string contextid = null, string customcaption = null)
         {
             ChannelKey = channelKey;
 
@@ -358,16 +359,21 @@ namespace Melmevo.SessionManager
                 {
                     return (int)MelmevoDataFile.VbbFile.RecordId.CAN02Type;
                 }
+#if VBO_MODULE_GROUP_NUMBERS
+                // left out: the group numbers of the slip angle, torque gradient and spring damper
+                // modules are not in the tree
                 else if (moduleCaption.IndexOf("slip", StringComparison.OrdinalIgnoreCase) != -1)
                 {
                     return (int)MelmevoDataFile.VbbFile.RecordId.VboxSlipAngleType;
                 }
+#endif
                 else if (string.Compare(moduleCaption, "adc", true) == 0)
                 {
                     return (int)MelmevoDataFile.VbbFile.RecordId.AnalogueDigitalInputtType;
                 }
             }
 
+#if VBO_MODULE_GROUP_NUMBERS
             if (channelName.EndsWith("-tg1", StringComparison.OrdinalIgnoreCase))
             {
                 return (int)MelmevoDataFile.VbbFile.RecordId.InternalTorqueGradient1Type;
@@ -388,7 +394,9 @@ namespace Melmevo.SessionManager
             {
                 return (int)MelmevoDataFile.VbbFile.RecordId.InternalSpringDamperMotion2Type;
             }
-            else if (IsModulePresent.IsImuChannel(channelName))
+            else
+#endif
+            if (IsModulePresent.IsImuChannel(channelName))
             {
                 return (byte)MelmevoDataFile.VbbFile.RecordId.InertialSensorTypeV2;
             }

@@ -10,7 +10,7 @@ namespace Melmevo.DataSource
     public class MelmevoChannel : IEquatable<MelmevoChannel>
     {
         public MelmevoChannel(string name, double value)
-            : this(name, value, string.Empty)
+            : this(name, value, VBoxChannel.None, string.Empty)
         {
         }
 
@@ -65,7 +65,7 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(MelmevoChannel channel) => channel.Value;
 
-        public bool Equals(MelmevoChannel other) =>
+        public virtual bool Equals(MelmevoChannel other) =>
             !(other is null) && string.Equals(this.Name, other.Name) && string.Equals(this.Units, other.Units)
             && this.StandardChannel == other.StandardChannel && this.StandardChannel2 == other.StandardChannel2;
 
@@ -97,6 +97,12 @@ namespace Melmevo.DataSource
             writer.WriteAttributeString("StandardChannel", this.StandardChannel.ToString());
             writer.WriteAttributeString("StandardChannel2", this.StandardChannel2.ToString());
         }
+
+        /// <summary>
+        /// A copy of the channel with its value.
+        /// </summary>
+        public virtual MelmevoChannel Clone() =>
+            new MelmevoChannel(this.Name, this.Value, this.StandardChannel, this.Units) { StandardChannel2 = this.StandardChannel2, GroupId = this.GroupId };
 
         public override string ToString() => string.IsNullOrEmpty(this.Units) ? $"{this.Name}: {this.Value}" : $"{this.Name}: {this.Value} {this.Units}";
     }

@@ -57,6 +57,19 @@ namespace Melmevo.DataSource
         [Description("yaw rate of change")] YawRateOfChange = 1UL << 56,
         [Description("pitch rate of change")] PitchRateOfChange = 1UL << 57,
         [Description("timer")] Timer = 1UL << 58,
+        CorrectedGpsSpeedMph = 1UL << 28,
+        SpeedsGpsAltitudeKm = 1UL << 29,
+        LonBoxSpeedKmh = 1UL << 30,
+        Shx1DigitalInputState = 1UL << 31,
+        Shx1DigitalOutput = 1UL << 32,
+        UsePredictiveFlag = 1UL << 33,
+        VideoSyncEvent = 1UL << 34,
+        SessionVideoWindow1 = 1UL << 35,
+        SessionVideoWindow3 = 1UL << 36,
+        Move2DDistance = 1UL << 37,
+        DualAntennaInputStatus = 1UL << 38,
+        Cadrpm = 1UL << 39,
+        ErgnatelGear = 1UL << 40,
         // Channels that test conditions name: time since midnight as its own condition source,
         // trigger inputs and flags.
         TimeSinceMidnight = 1UL << 59,
@@ -128,7 +141,21 @@ namespace Melmevo.DataSource
         GPSVelocityKMH = Speed,
         OutSpeed = Speed,
         OutLat = Latitude,
-        OutLong = Longitude
+        OutLong = Longitude,
+        UTCTimeSeconds = Time,
+        UTCTimeOfSecond = Time,
+        Utc = Time,
+        UTC = Time,
+        AVI_Index = VideoFileName,
+        AVIIndex_1 = VideoFileName,
+        AVI_Sync_Time = VideoSyncTime,
+        AVIVideoTime_1 = VideoSyncTime,
+        SpeedsGpsSpeedKmh = Speed,
+        SpeedsSolutionType = SolutionType,
+        VelocityGpsHeadingDegrees = Heading,
+        PositionAltitude = Height,
+        AbsoluteHeight = Height,
+        TriggerEventTimeCO_PRON_VBOXII = TriggerTimeSec
     }
 
     /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>

@@ -22,6 +22,8 @@ namespace Melmevo.DataSource
         Race450,
         VBoxSto,
         /// <summary>A unit that reports IMU data with its GNSS data.</summary>
-        IMUDataAvailable
+        IMUDataAvailable,
+        VBox,
+        NotAvailable
     }
 }

@@ -70,6 +70,17 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.External }, "Sound meter 2")]
             SoundMeter_Module2 = 66,
             // ids 80 to 95 are external modules (RecordIdExtensionMethods.IsExternalModule)
+            // The session manager names the module groups of VBO files by their module type; the
+            // ones that are groups above share their number (and description). The group numbers of
+            // the slip angle, torque gradient and spring damper modules are not in the tree.
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "CAN")]
+            CAN02Type = Can02_1,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.External }, "IMU")]
+            InertialSensorTypeV2 = SerialImu,
+            [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "Dual antenna")]
+            AdvancedDualAntennaPosition = DualAntennaValues,
+            [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log | ModifibleSettings.SendOverCan, new[] { UIChannelGroup.Preview }, "Analogue inputs")]
+            AnalogueDigitalInputtType = Analogues,
             Debug = 100,
             End = 101,
             // record type bytes that start each record of the file
