@@ -1,7 +1,7 @@
 using System;
 using Melmevo.DataSource;
 using Melmevo.Utilities;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.TestConditions
 {

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using System.Collections.Generic;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using System.IO.MemoryMappedFiles;
 using Melmevo.FileRoutines;
 

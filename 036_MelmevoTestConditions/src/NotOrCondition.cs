@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using Melmevo.DataSource;
 using Melmevo.Utilities;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.TestConditions
 {    

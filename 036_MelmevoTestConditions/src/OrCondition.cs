@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.TestConditions
 {
@@ -144,7 +144,7 @@ namespace Melmevo.TestConditions
                                MemoryMappedViewAccessor accessor,
                                ChannelGroupDefinition gpsGroup,
                                List<ChannelGroupDefinition> canGroups,
-                               List<(int TimeCode, GroupRecord GpsRecord, List<(int SampleRate, List<GroupRecord> Records)> CanRecords)> sampleRecords,
+                               List<(int gpsIndex, GroupRecord gpsGroupRecord, List<(int group, List<GroupRecord> canGroupRecord)> canGroupRecords)> sampleRecords,
                                int currentIndex,
                                double gpsSampleRateHz,
                                AccelerationState accelerationState,

@@ -13,6 +13,10 @@ namespace Melmevo.DataSource
 
         DecimalSeconds = SecondsSinceMidnight,
         Long = HoursMinutesSeconds,
+        // Times as logs in the UK style write them: hours, minutes and seconds (a count of days
+        // shows as hours past 24).
+        UkTime = HoursMinutesSeconds,
+        UkTimeIncludingDayCount = HoursMinutesSeconds,
         Msarc = HoursMinutesSecondsNoSeparator
     }
 

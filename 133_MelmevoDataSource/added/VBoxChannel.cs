@@ -70,6 +70,17 @@ namespace Melmevo.DataSource
         DualAntennaInputStatus = 1UL << 38,
         Cadrpm = 1UL << 39,
         ErgnatelGear = 1UL << 40,
+        // Channels that test conditions name: time since midnight as its own condition source,
+        // trigger inputs and flags.
+        TimeSinceMidnight = 1UL << 59,
+        RTKHeading = 1UL << 60,
+        ExternalSignal = 1UL << 61,
+        ADCTrigger = 1UL << 62,
+        ADCTriggerFlag = 1UL << 63,
+        // Markers, never part of a set of logged channels: a channel read from the CAN data and the
+        // end of an acceleration as a condition source.
+        CANChannel = (1UL << 62) | (1UL << 63),
+        EndOfAcceleration = (1UL << 61) | (1UL << 62) | (1UL << 63),
         Status = Satellites,
         TrackDistanceMetres = Distance,
         SatellitesUsedInGPS = GpsSatellites,
@@ -123,6 +134,14 @@ namespace Melmevo.DataSource
         SpeedMilesPerHour = Speed,
         Ptime = Time,
         AbsoluteTime = Time,
+        BrakeTriggerFlag = BrakeTrigger,
+        SPEED = Speed,
+        GpsSpeedKmH = Speed,
+        GpsSpeedInCMS = Speed,
+        GPSVelocityKMH = Speed,
+        OutSpeed = Speed,
+        OutLat = Latitude,
+        OutLong = Longitude,
         UTCTimeSeconds = Time,
         UTCTimeOfSecond = Time,
         Utc = Time,
@@ -137,5 +156,11 @@ namespace Melmevo.DataSource
         PositionAltitude = Height,
         AbsoluteHeight = Height,
         TriggerEventTimeCO_PRON_VBOXII = TriggerTimeSec
+    }
+
+    /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>
+    public enum VBoxExtendedChannel : ulong
+    {
+        Distance = VBoxChannel.Distance
     }
 }

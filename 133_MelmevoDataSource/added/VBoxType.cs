@@ -20,6 +20,7 @@ namespace Melmevo.DataSource
         Remote,
         Race550,
         Race450,
+        VBoxSto,
         /// <summary>A unit that reports IMU data with its GNSS data.</summary>
         IMUDataAvailable,
         VBox,
