@@ -6,7 +6,7 @@ namespace Melmevo.VBoxFileProcessor.ButterworthFilterPlugin
     /// Interaction logic for ButterworthFilterPluginView.xaml
     /// </summary>
     [VBoxFileProcessorPluginUI(ProductIdentifier = "AAF")]
-    public sealed class ButterworthFilterPluginView : System.Windows.Controls.UserControl
+    public sealed partial class ButterworthFilterPluginView : System.Windows.Controls.UserControl
     {
         #region Public Constructor   
         public ButterworthFilterPluginView()

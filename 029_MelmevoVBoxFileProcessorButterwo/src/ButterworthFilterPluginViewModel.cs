@@ -14,8 +14,10 @@ namespace Melmevo.VBoxFileProcessor.ButterworthFilterPlugin
     using DataSource;
     using FileRoutines;
     using FileRoutines.MelmevoDataFile.File;
+    using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
     using PluginInterfaces;
     using Properties;
+    using Resources = Properties.Resources;
 
     /// <summary>
     /// View model class for calculation plugin 

@@ -13,6 +13,8 @@ namespace Melmevo.VBoxFileProcessor
         [Core.LocalizableDescription("Category_Filtering", typeof(Properties.Resources))] Filtering,
         [Core.LocalizableDescription("Category_ChannelSelection", typeof(Properties.Resources))] ChannelSelection,
         [Core.LocalizableDescription("Category_Coordinate", typeof(Properties.Resources))] Coordinate,
+        [Core.LocalizableDescription("Category_Filter", typeof(Properties.Resources))] Filter,
+        [Core.LocalizableDescription("Category_MathsOperator", typeof(Properties.Resources))] MathsOperator,
     }
 
 }

@@ -8,6 +8,7 @@ using System.Runtime.Serialization;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 using Melmevo.VBoxFileProcessor;
 using Melmevo.VBoxFileProcessor.PluginInterfaces;
 using Melmevo.WPF.Controls;

@@ -22,6 +22,13 @@ namespace Melmevo.WPF.Controls
             IsNewChannel = isNewChannel;
         }
 
+        /// <summary>A standard VBOX channel, named after its enum member.</summary>
+        public ChannelSelection(Melmevo.DataSource.VBoxChannel standardChannel)
+            : this(standardChannel.ToString(), string.Empty)
+        {
+            StandardChannel = standardChannel;
+        }
+
         /// <summary>No channel chosen.</summary>
         public static ChannelSelection None { get; } = new ChannelSelection(string.Empty, string.Empty);
 
@@ -47,6 +54,13 @@ namespace Melmevo.WPF.Controls
 
         [DataMember]
         public string Units { get; set; }
+
+        /// <summary>The standard channel this entry stands for; None for a CAN (additional) channel.</summary>
+        [DataMember]
+        public Melmevo.DataSource.VBoxChannel StandardChannel { get; set; }
+
+        /// <summary>Whether this entry is a standard VBOX channel rather than a CAN channel.</summary>
+        public bool IsStandard => StandardChannel != Melmevo.DataSource.VBoxChannel.None;
 
         /// <summary>A channel the user is creating rather than one that exists.</summary>
         public bool IsNewChannel { get; }
