@@ -15,6 +15,7 @@ namespace Melmevo.VBoxFileProcessor
         [Core.LocalizableDescription("Category_Coordinate", typeof(Properties.Resources))] Coordinate,
         [Core.LocalizableDescription("Category_Filter", typeof(Properties.Resources))] Filter,
         [Core.LocalizableDescription("Category_MathsOperator", typeof(Properties.Resources))] MathsOperator,
+        [Core.LocalizableDescription("Category_DataProcess", typeof(Properties.Resources))] DataProcess,
     }
 
 }

@@ -7,7 +7,7 @@ namespace Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin
     /// Interaction logic for StandardCalculatedChannelPluginView.xaml
     /// </summary>
     [VBoxFileProcessorPluginUI(ProductIdentifier = "AAJ")]
-    public sealed class StandardCalculatedChannelPluginView : UserControl
+    public sealed partial class StandardCalculatedChannelPluginView : UserControl
     {
         public StandardCalculatedChannelPluginView()
         {

@@ -103,6 +103,9 @@ namespace Melmevo.WPF.Controls
         [DataMember]
         public bool RequireAlternateName { get; set; }
 
+        /// <summary>The name callers of the plug-ins use for RequireAlternateName.</summary>
+        public bool MustAcceptAlternateName => RequireAlternateName;
+
         public bool AllowRenamingOfAdditionalChannels { get; set; }
 
         /// <summary>Restored from saved settings rather than chosen in this session.</summary>
