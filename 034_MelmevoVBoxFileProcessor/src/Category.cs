@@ -16,6 +16,7 @@ namespace Melmevo.VBoxFileProcessor
         [Core.LocalizableDescription("Category_Filter", typeof(Properties.Resources))] Filter,
         [Core.LocalizableDescription("Category_MathsOperator", typeof(Properties.Resources))] MathsOperator,
         [Core.LocalizableDescription("Category_DataProcess", typeof(Properties.Resources))] DataProcess,
+        [Core.LocalizableDescription("Category_Calculations", typeof(Properties.Resources))] Calculations,
     }
 
 }

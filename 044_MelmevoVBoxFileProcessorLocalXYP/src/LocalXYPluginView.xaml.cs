@@ -7,7 +7,7 @@ namespace Melmevo.VBoxFileProcessor.LocalXYPlugin
     /// Interaction logic for LocalXYPluginView.xaml
     /// </summary>
     [VBoxFileProcessorPluginUI(ProductIdentifier = "AAD")]
-    public sealed class LocalXYPluginView : UserControl
+    public sealed partial class LocalXYPluginView : UserControl
     {
         public LocalXYPluginView()
         {

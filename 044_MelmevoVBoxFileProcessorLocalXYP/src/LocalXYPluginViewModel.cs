@@ -10,6 +10,8 @@ using Melmevo.LapTiming;
 using Melmevo.Maths;
 using Melmevo.VBoxFileProcessor.Properties;
 using Resources_Local = Melmevo.VBoxFileProcessor.LocalXYPlugin.Properties.Resources;
+using Resources = Melmevo.VBoxFileProcessor.Properties.Resources;
+using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
 
 namespace Melmevo.VBoxFileProcessor.LocalXYPlugin
 {

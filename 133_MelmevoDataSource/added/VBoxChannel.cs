@@ -109,6 +109,8 @@ namespace Melmevo.DataSource
         NumberOfSvs = Satellites,
         SpeedMilesPerHour = Speed,
         Ptime = Time,
-        AbsoluteTime = Time
+        AbsoluteTime = Time,
+        WGS84PositionLatitude = Latitude,
+        WGS84PositionLongitude = Longitude
     }
 }
