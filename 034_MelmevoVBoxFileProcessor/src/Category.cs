@@ -13,6 +13,10 @@ namespace Melmevo.VBoxFileProcessor
         [Core.LocalizableDescription("Category_Filtering", typeof(Properties.Resources))] Filtering,
         [Core.LocalizableDescription("Category_ChannelSelection", typeof(Properties.Resources))] ChannelSelection,
         [Core.LocalizableDescription("Category_Coordinate", typeof(Properties.Resources))] Coordinate,
+        [Core.LocalizableDescription("Category_Filter", typeof(Properties.Resources))] Filter,
+        [Core.LocalizableDescription("Category_MathsOperator", typeof(Properties.Resources))] MathsOperator,
+        [Core.LocalizableDescription("Category_DataProcess", typeof(Properties.Resources))] DataProcess,
+        [Core.LocalizableDescription("Category_Calculations", typeof(Properties.Resources))] Calculations,
     }
 
 }

@@ -155,7 +155,9 @@ namespace Melmevo.DataSource
         VelocityGpsHeadingDegrees = Heading,
         PositionAltitude = Height,
         AbsoluteHeight = Height,
-        TriggerEventTimeCO_PRON_VBOXII = TriggerTimeSec
+        TriggerEventTimeCO_PRON_VBOXII = TriggerTimeSec,
+        WGS84PositionLatitude = Latitude,
+        WGS84PositionLongitude = Longitude
     }
 
     /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>
