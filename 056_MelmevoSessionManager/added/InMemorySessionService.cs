@@ -48,14 +48,7 @@ namespace Melmevo.SessionManager
                         session.RequiresInitialScan = false;
                     }
 
-                    int count = 0;
-                    foreach (var record in this.calculatedChannelService.PopulateForModifiedSessions(session, this.GetAllRecordsOneTime(session).ToList()))
-                    {
-                        cancellationToken?.ThrowIfCancellationRequested();
-                        count++;
-                    }
-
-                    session.GPSGroupRecordCount = count;
+                    CountRecordsWithCalculatedChannels(this.calculatedChannelService, session, this.GetAllRecordsOneTime(session).ToList(), cancellationToken);
                     completed = true;
                 }
                 catch (OperationCanceledException)

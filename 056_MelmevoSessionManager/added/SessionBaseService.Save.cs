@@ -10,6 +10,22 @@ namespace Melmevo.SessionManager
     internal abstract partial class SessionBaseService<SessionClass>
     {
         /// <summary>
+        /// Passes the session's records through the calculated channels and counts them as its GNSS
+        /// records; a cancelled scan stops at the record it reached.
+        /// </summary>
+        protected static void CountRecordsWithCalculatedChannels(CalculatedChannelService calculatedChannelService, SessionClass session, IEnumerable<ChannelsRecord> records, CancellationToken? cancellationToken)
+        {
+            int count = 0;
+            foreach (var record in calculatedChannelService.PopulateForModifiedSessions(session, records))
+            {
+                cancellationToken?.ThrowIfCancellationRequested();
+                count++;
+            }
+
+            session.GPSGroupRecordCount = count;
+        }
+
+        /// <summary>
         /// Writes the session back to its file with the channels added to it. Only sessions kept in
         /// a file that can take added channels (VBB) are saved this way.
         /// </summary>

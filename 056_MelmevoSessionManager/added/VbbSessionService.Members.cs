@@ -33,14 +33,7 @@ namespace Melmevo.SessionManager
                 bool completed = false;
                 try
                 {
-                    int count = 0;
-                    foreach (var record in this.calculatedChannelService.PopulateForModifiedSessions(session, this.GetAllRecordsOneTime(session)))
-                    {
-                        cancellationToken?.ThrowIfCancellationRequested();
-                        count++;
-                    }
-
-                    session.GPSGroupRecordCount = count;
+                    CountRecordsWithCalculatedChannels(this.calculatedChannelService, session, this.GetAllRecordsOneTime(session), cancellationToken);
                     completed = true;
                 }
                 catch (OperationCanceledException)
