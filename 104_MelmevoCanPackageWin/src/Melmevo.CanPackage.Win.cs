@@ -109,7 +109,7 @@ namespace Melmevo.CanPackage.Win
 					};
 					// The download finishes before the window closes, so the subsequent Load sees
 					// the new file.
-					// updateWindow.DownloadUpdatesSynchronously(); left out: the update catalogue gives no download address for the package, so there is nothing to download.
+					updateWindow.DownloadUpdatesSynchronously();
 					updateWindow.Close();
 				});
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -10,8 +11,9 @@ namespace Melmevo.Core.Updater
 {
     /// <summary>
     /// Looks in the update catalogue (an XML document at <see cref="UpdateCatalogueUrl"/>) for a
-    /// &lt;Software id="..." Version="..." Title="..."/&gt; entry of this program newer than the
-    /// running version.
+    /// &lt;Software id="..." Version="..." Title="..." DownloadUrl="..." Size="..." SHA256="..."/&gt; entry of
+    /// this program newer than the running version. DownloadUrl is the address of the update's file;
+    /// Size (bytes) and SHA256 (hex), when given, are what the downloaded file is checked against.
     /// </summary>
     public class SoftwareUpdateChecker
     {
@@ -61,13 +63,13 @@ namespace Melmevo.Core.Updater
                                      where string.Equals((string)entry.Attribute("id"), softwareId, StringComparison.OrdinalIgnoreCase)
                                      let version = new Version((string)entry.Attribute("Version"))
                                      where version > currentVersion
-                                     select new SoftwareAndPluginInstallationEntity { Id = softwareId, Title = (string)entry.Attribute("Title") ?? title, LatestVersion = version });
+                                     select WithDownload(new SoftwareAndPluginInstallationEntity { Id = softwareId, Title = (string)entry.Attribute("Title") ?? title, LatestVersion = version }, entry, Path.GetTempPath()));
                     updates.AddRange(from plugin in localPlugins
                                      from entry in entries
                                      where string.Equals((string)entry.Attribute("id"), plugin.PluginID, StringComparison.OrdinalIgnoreCase)
                                      let version = new Version((string)entry.Attribute("Version"))
                                      where version > plugin.Version
-                                     select new SoftwareAndPluginInstallationEntity { Id = plugin.PluginID, Title = (string)entry.Attribute("Title") ?? plugin.PluginID, LatestVersion = version, IsPlugin = true });
+                                     select WithDownload(new SoftwareAndPluginInstallationEntity { Id = plugin.PluginID, Title = (string)entry.Attribute("Title") ?? plugin.PluginID, LatestVersion = version, IsPlugin = true }, entry, PluginFolder ?? Path.GetTempPath()));
                 }
 
                 callback(updates, new List<PluginSettingInstallationEntity>(), new List<OfflineHelpContentInstallationEntity>());
@@ -87,7 +89,21 @@ namespace Melmevo.Core.Updater
                    where string.Equals((string)entry.Attribute("id"), VehicleEcuDatabaseId, StringComparison.OrdinalIgnoreCase)
                    let version = new Version((string)entry.Attribute("Version"))
                    where version.Major == catalogueVersion && version.Minor > fileVersion
-                   select new SoftwareAndPluginInstallationEntity { Id = VehicleEcuDatabaseId, Title = (string)entry.Attribute("Title"), LatestVersion = version }).ToList();
+                   select WithDownload(new SoftwareAndPluginInstallationEntity { Id = VehicleEcuDatabaseId, Title = (string)entry.Attribute("Title"), LatestVersion = version }, entry, databaseFolder)).ToList();
+        }
+
+        /// <summary>
+        /// Gives the update the download address, length and hash of its catalogue entry and the folder
+        /// its file goes to: the temporary folder for the program's installer, the plug-in folder for a
+        /// plug-in, the package's own folder for the vehicle ECU database.
+        /// </summary>
+        private static SoftwareAndPluginInstallationEntity WithDownload(SoftwareAndPluginInstallationEntity update, XElement entry, string downloadFolder)
+        {
+            update.DownloadUrl = (string)entry.Attribute("DownloadUrl");
+            update.Size = (long?)entry.Attribute("Size");
+            update.Sha256 = (string)entry.Attribute("SHA256");
+            update.DownloadFolder = downloadFolder;
+            return update;
         }
 
         /// <summary>The catalogue's Software entries; null when there is no catalogue or it can't be read.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Melmevo.Core.Updater;
@@ -7,28 +8,63 @@ using Melmevo.Core.Updater;
 namespace Melmevo.WPF.Controls
 {
     /// <summary>
-    /// Lists the updates that the update check found and lets the user choose whether updates are
-    /// checked for automatically.
+    /// Lists the updates that the update check found, downloads the ones ticked and lets the user
+    /// choose whether updates are checked for automatically.
     /// </summary>
     public class UpdaterWindow : Window
     {
         private readonly CheckBox automaticCheck = new CheckBox { Content = "Check for updates automatically", IsChecked = true, Margin = new Thickness(0, 10, 0, 10) };
 
+        private readonly List<SoftwareAndPluginInstallationEntity> mainUpdates;
+
+        /// <summary>The tick box of each update listed, once the window has been shown.</summary>
+        private readonly Dictionary<SoftwareAndPluginInstallationEntity, CheckBox> ticks = new Dictionary<SoftwareAndPluginInstallationEntity, CheckBox>();
+
         public UpdaterWindow(List<SoftwareAndPluginInstallationEntity> mainUpdates, List<PluginSettingInstallationEntity> settingsUpdates, List<OfflineHelpContentInstallationEntity> documentUpdates, Action shuttingDown = null)
         {
+            this.mainUpdates = mainUpdates;
             Title = "Software updates";
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             var list = new StackPanel();
             var close = new Button { Content = "Close", MinWidth = 75, HorizontalAlignment = HorizontalAlignment.Right };
             close.Click += (s, e) => Close();
-            Content = new StackPanel { Margin = new Thickness(10), Children = { list, automaticCheck, close } };
+            var download = new Button { Content = "Download", MinWidth = 75, Margin = new Thickness(0, 0, 10, 0) };
+            download.Click += (s, e) =>
+            {
+                DownloadUpdatesSynchronously();
+                DialogResult = true;
+            };
+            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Children = { download, close } };
+            Content = new StackPanel { Margin = new Thickness(10), Children = { list, automaticCheck, buttons } };
             // The version is written when shown, after the caller's initialiser has set DisplayCurrentVersionRevision.
             Loaded += (s, e) =>
             {
                 foreach (var update in mainUpdates)
-                    list.Children.Add(new CheckBox { Content = update.Title + " " + update.LatestVersion.ToString(DisplayCurrentVersionRevision ? 4 : 3), IsChecked = UpdatesPreChecked });
+                {
+                    var tick = new CheckBox { Content = update.Title + " " + update.LatestVersion.ToString(DisplayCurrentVersionRevision ? 4 : 3), IsChecked = UpdatesPreChecked };
+                    ticks[update] = tick;
+                    list.Children.Add(tick);
+                }
+
+                download.Visibility = mainUpdates.Count == 0 ? Visibility.Collapsed : Visibility.Visible;
             };
+        }
+
+        /// <summary>
+        /// Downloads each ticked update from the address its catalogue entry gives, and waits for
+        /// them. A window that has not been shown has no tick boxes: it downloads every update it
+        /// lists. Afterwards <see cref="UpToDate"/> tells whether every update listed is in place.
+        /// </summary>
+        public void DownloadUpdatesSynchronously()
+        {
+            var chosen = ticks.Count == 0 ? mainUpdates : mainUpdates.Where(u => ticks[u].IsChecked == true).ToList();
+            foreach (var update in chosen)
+            {
+                update.DownloadFile();
+            }
+
+            UpToDate = mainUpdates.All(u => u.LocalPath != null);
         }
 
         public bool AutomaticShutDown { get; set; }
