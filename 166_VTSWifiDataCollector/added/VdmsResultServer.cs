@@ -60,6 +60,11 @@ namespace VTSWifiDataCollector
                 {
                     return;
                 }
+                catch (InvalidOperationException)
+                {
+                    // Stopped before it was first waited on.
+                    return;
+                }
 
                 lock (this.clients)
                 {

@@ -17,15 +17,12 @@ namespace Melmevo.Tests.WifiDataCollector
         private const string Result = "JT123/45,x:GPSTIME,10.15.30:GPSDATE,03/14/2024:VDMS,2.1:OPERATOR,Ann:TPMS,PASS,[210,OK],[211,OK],[209,OK],[212,OK]:CLEARVISION,PASS,1.5:CENTRELINE,PASS,3,1,0.2,[5m/s,2m/s],1,2,3,4,5,6:SETTINGS,[1,2],[3],[0,1,2,3,4,0.5m/s,0.6m/s]";
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), "wifi-server-" + Guid.NewGuid().ToString("N"));
-        private readonly CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
         private readonly MainWindowViewModel viewModel = new MainWindowViewModel();
         private readonly int port;
 
         public WifiServerTests()
         {
             Directory.CreateDirectory(folder);
-            // The server writes on its own threads, which take the default culture (the CSV list separator).
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -39,7 +36,6 @@ namespace Melmevo.Tests.WifiDataCollector
         public void Dispose()
         {
             viewModel.Dispose();
-            CultureInfo.DefaultThreadCurrentCulture = culture;
             Directory.Delete(folder, true);
         }
 
@@ -58,6 +54,16 @@ namespace Melmevo.Tests.WifiDataCollector
             Assert.NotNull(viewModel.LastResult);
         }
 
+        /// <summary>The CSV columns are separated by the culture's list separator, and the server writes on threads of its own.</summary>
+        private static string ListSeparatorOfNewThreads()
+        {
+            string separator = null;
+            var thread = new Thread(() => separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator);
+            thread.Start();
+            thread.Join();
+            return separator;
+        }
+
         [Fact]
         public void ResultFromUnit_WrittenAsCsvReport()
         {
@@ -66,8 +72,8 @@ namespace Melmevo.Tests.WifiDataCollector
             ReceiveFromUnit(Result);
 
             var lines = File.ReadAllLines(Path.Combine(folder, "JT123_45.CSV"), Encoding.UTF8);
-            var headers = lines[0].Split(',');
-            var values = lines[1].Split(',');
+            var headers = lines[0].Split(new[] { ListSeparatorOfNewThreads() }, StringSplitOptions.None);
+            var values = lines[1].Split(new[] { ListSeparatorOfNewThreads() }, StringSplitOptions.None);
             Assert.Equal("JT123/45", values[Array.IndexOf(headers, "VinCode")]);
             Assert.Equal("PASS", values[Array.IndexOf(headers, "TPMS (result string)")]);
             Assert.Equal("JT123/45", viewModel.LastResult.VinNumber);
