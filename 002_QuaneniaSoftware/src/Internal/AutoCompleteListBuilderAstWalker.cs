@@ -140,7 +140,7 @@ namespace QuaneniaSoftware.Internal { [SuppressMessage("Microsoft.Maintainabilit
 						break;
 					}
 
-					if ((literalExpression.Kind == QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.String || literalExpression.Kind == QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.UnicodeString)) {
+					if ((literalExpression.Kind == QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.SingleQuoteString || literalExpression.Kind == QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.DoubleQuoteString || literalExpression.Kind == QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.SingleQuoteLongString || literalExpression.Kind == QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.DoubleQuoteLongString || literalExpression.Kind == QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.ConcatenatedString)) {
 
 						string text = literalExpression.StringValue;
 						if (string.IsNullOrEmpty(text)) {
@@ -577,8 +577,8 @@ namespace QuaneniaSoftware.Internal { [SuppressMessage("Microsoft.Maintainabilit
 							// Get the text
 							string text;
 							switch (expression.Kind) {
-								case QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.UnicodeString:
-								case QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.String:
+								case QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.SingleQuoteString: case QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.DoubleQuoteString:
+								case QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.SingleQuoteLongString: case QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.DoubleQuoteLongString: case QuaneniaSoftware.Text.Languages.Python.Ast.LiteralExpressionKind.ConcatenatedString:
 									text = expression.StringValue;
 									break;
 								default:
@@ -793,8 +793,8 @@ namespace QuaneniaSoftware.Internal { [SuppressMessage("Microsoft.Maintainabilit
 				moduleDefinition.types = TypeDefinitionCollection.Create(typeDefinitions);
 			}
 			if (functionDefinitions.Count > 0) {
-				// Module-level functions are stored in the Xml property.
-				moduleDefinition.Xml = FunctionDefinitionCollection.FromItems(functionDefinitions);
+				// Module-level functions are stored in the functions field.
+				moduleDefinition.functions = FunctionDefinitionCollection.FromItems(functionDefinitions);
 			}
 			if (varDefinitions.Count > 0) {
 				// Module-level walking only ever creates ReflectedVariable entries. OfType keeps

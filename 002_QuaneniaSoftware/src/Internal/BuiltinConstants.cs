@@ -27,8 +27,8 @@ internal class BuiltinConstants
 
 	private void Initialize() {
 		// False and True share the same built-in type, looked up separately for each.
-		this.False = new ConstantVariableDefinition("False", ModuleLoader.GetBuiltinTypes().OPB());
-		this.True = new ConstantVariableDefinition("True", ModuleLoader.GetBuiltinTypes().OPB());
+		this.False = new ConstantVariableDefinition("False", ModuleLoader.GetBuiltinTypes().GetBoolType());
+		this.True = new ConstantVariableDefinition("True", ModuleLoader.GetBuiltinTypes().GetBoolType());
 		// None, NotImplemented and Ellipsis are given no type.
 		this.None = new ConstantVariableDefinition("None", null);
 		this.NotImplemented = new ConstantVariableDefinition("NotImplemented", null);

@@ -54,7 +54,7 @@ namespace QuaneniaSoftware.Internal
 								{
 									// The file being edited is never added as a module of itself;
 									// when the scope has no source path, nothing is excluded.
-									if (IsModuleFile(fileInfo, includeInitFile) && (string.IsNullOrEmpty(scope.SourcePath()) || string.Compare(fileInfo.FullName, scope.SourcePath(), StringComparison.OrdinalIgnoreCase) != 0))
+									if (IsModuleFile(fileInfo, includeInitFile) && (string.IsNullOrEmpty(scope.SourcePath) || string.Compare(fileInfo.FullName, scope.SourcePath, StringComparison.OrdinalIgnoreCase) != 0))
 									{
 										if (fileNames != null)
 										{
@@ -103,11 +103,11 @@ namespace QuaneniaSoftware.Internal
 		private static IEnumerable<FileInfo> GetModuleFiles(ResolverScope scope, DirectoryInfo directory, string name)
 		{
 			IDictionary<string, FileInfo> dictionary;
-			if (!scope.Files().TryGetValue(directory.FullName, out dictionary))
+			if (!scope.Files.TryGetValue(directory.FullName, out dictionary))
 			{
 				dictionary = (from f in directory.EnumerateFiles(StringTable.GetString(278))
 							  select f).ToDictionary((FileInfo f) => f.Name);
-				scope.Files()[directory.FullName] = dictionary;
+				scope.Files[directory.FullName] = dictionary;
 			}
 			if (!string.IsNullOrEmpty(name))
 			{
@@ -163,7 +163,7 @@ namespace QuaneniaSoftware.Internal
 					else
 					{
 						FileInfo fileInfo = GetModuleFiles(scope, directory, names[index]).FirstOrDefault<FileInfo>();
-						if (IsModuleFile(fileInfo, false) && index == names.Count - 1 && (string.IsNullOrEmpty(scope.SourcePath()) || string.Compare(fileInfo.FullName, scope.SourcePath(), StringComparison.OrdinalIgnoreCase) != 0))
+						if (IsModuleFile(fileInfo, false) && index == names.Count - 1 && (string.IsNullOrEmpty(scope.SourcePath) || string.Compare(fileInfo.FullName, scope.SourcePath, StringComparison.OrdinalIgnoreCase) != 0))
 						{
 							scope.AddModule(fileInfo.FullName, alias, isWithinImportStatement, filterByPublicNames);
 							return true;
@@ -181,12 +181,12 @@ namespace QuaneniaSoftware.Internal
 		private static DirectoryInfo GetPackageDirectory(ResolverScope scope, DirectoryInfo directory, string name)
 		{
 			IDictionary<string, DirectoryInfo> dictionary;
-			if (!scope.Directories().TryGetValue(directory.FullName, out dictionary))
+			if (!scope.Directories.TryGetValue(directory.FullName, out dictionary))
 			{
 				dictionary = (from d in directory.EnumerateDirectories()
 							  where ImportPathSearcher.GetPackageKind(d) != PackageKind.None
 							  select d).ToDictionary((DirectoryInfo d) => d.Name);
-				scope.Directories()[directory.FullName] = dictionary;
+				scope.Directories[directory.FullName] = dictionary;
 			}
 			DirectoryInfo result;
 			if (dictionary.TryGetValue(name, out result))
@@ -332,13 +332,13 @@ namespace QuaneniaSoftware.Internal
 			}
 			if (leadingDotCount > 0)
 			{
-				if (string.IsNullOrEmpty(scope.SourcePath()))
+				if (string.IsNullOrEmpty(scope.SourcePath))
 				{
 					return false;
 				}
 				try
 				{
-					string directoryName = Path.GetDirectoryName(scope.SourcePath());
+					string directoryName = Path.GetDirectoryName(scope.SourcePath);
 					if (!string.IsNullOrEmpty(directoryName) && Directory.Exists(directoryName))
 					{
 						// One leading dot means the current folder, so each dot after the first

@@ -363,7 +363,7 @@ namespace QuaneniaSoftware.Internal {
 				externalNameReferences = externalNameReferences,
 				imports = imports,
 				types = types,
-				Xml = functions,
+				functions = functions,
 				variables = variables,
 			};
 		}
@@ -395,10 +395,10 @@ namespace QuaneniaSoftware.Internal {
 				string moduleName = br.ReadString();
 				string typeName = br.ReadString();
 				if (moduleName == StringTable.v5O(11160)) {
-					if (typeName == ModuleLoader.GetBuiltinTypes().nPE().Name)
-						context.SetTypeAt(index, ModuleLoader.GetBuiltinTypes().nPE());
+					if (typeName == ModuleLoader.GetBuiltinTypes().GetObjectType().Name)
+						context.SetTypeAt(index, ModuleLoader.GetBuiltinTypes().GetObjectType());
 					else
-						context.SetTypeAt(index, ModuleLoader.GetBuiltinTypes().VPY()[typeName]);
+						context.SetTypeAt(index, ModuleLoader.GetBuiltinTypes().GetAllTypes()[typeName]);
 				}
 			}
 		}
@@ -514,7 +514,7 @@ namespace QuaneniaSoftware.Internal {
 				return context.GetTypeAt(index);
 			
 			if ((module != null) && module.IsBuiltin)
-				return ModuleLoader.GetBuiltinTypes().VPY()[name];
+				return ModuleLoader.GetBuiltinTypes().GetAllTypes()[name];
 			
 			return new TypeReference() {
 				declaringModule = module,

@@ -37,7 +37,7 @@ internal class PythonResolver:
       return false;
     // A class already loaded in the project's module is preferred; a new definition is built from
     // the syntax tree only when that lookup fails.
-    ITypeDefinition type = (this.FindReflectionDefinition(scope, classDeclaration) as ITypeDefinition) ?? scope.Environment().LoadClass(scope.SourcePath(), classDeclaration);
+    ITypeDefinition type = (this.FindReflectionDefinition(scope, classDeclaration) as ITypeDefinition) ?? scope.Environment.LoadClass(scope.SourcePath, classDeclaration);
     if (type == null)
       return false;
     scope.AddType(type, null, false);
@@ -50,7 +50,7 @@ internal class PythonResolver:
     if (scope == null)
       throw new ArgumentNullException(StringTable.v5O(240));
     bool flag = false;
-    IResolverRequest resolverRequest = scope.Request();
+    IResolverRequest resolverRequest = scope.Request;
     if (resolverRequest != null)
     {
       bool includeFollowing = false;
@@ -167,7 +167,7 @@ internal class PythonResolver:
       matchesName = name == null || functionDeclaration.Name.Text == name;
     if (!(includeParameters | matchesName))
       return result;
-    IFunctionDefinition function = (this.FindReflectionDefinition(scope, functionDeclaration) as IFunctionDefinition) ?? scope.Environment().LoadFunction(scope.SourcePath(), functionDeclaration);
+    IFunctionDefinition function = (this.FindReflectionDefinition(scope, functionDeclaration) as IFunctionDefinition) ?? scope.Environment.LoadFunction(scope.SourcePath, functionDeclaration);
     if (function == null)
       return result;
     if (includeParameters)
@@ -216,7 +216,7 @@ internal class PythonResolver:
       return false;
     if (name != null && text != name)
       return false;
-    IVariableDefinition variable = scope.Environment().CreateVariable(scope.SourcePath(), simpleName);
+    IVariableDefinition variable = scope.Environment.CreateVariable(scope.SourcePath, simpleName);
     if (variable == null)
       return false;
     if (enumerableExpression != null)
@@ -364,7 +364,7 @@ internal class PythonResolver:
         {
           // Imports are not followed while the scope is disabled, which keeps loading cheap when
           // only local names are needed.
-          if (!scope.IsEnabled())
+          if (!scope.IsEnabled)
             return false;
           FromImportStatement fromImportStatement = statement as FromImportStatement;
           if (fromImportStatement != null && fromImportStatement.ModuleName != null)
@@ -374,7 +374,7 @@ internal class PythonResolver:
             // only the identifiers imported from it.
             if (ImportPathSearcher.ResolveDottedImport(childScope, this.Project, fromImportStatement.ModuleName.Original, fromImportStatement.ModuleName.Binding, false, !fromImportStatement.HasIdentifiers))
             {
-              IResolverResult result = childScope.FirstResult();
+              IResolverResult result = childScope.FirstResult;
               if (result != null)
               {
                 IPackageResolverResult packageResult = result.Kind == ResolverResultKind.Package ? result as IPackageResolverResult : null;
@@ -576,7 +576,7 @@ internal class PythonResolver:
   private static bool AddBuiltinVariables(ResolverScope scope, string name)
   {
     bool flag = false;
-    foreach (ConstantVariableDefinition variable in (IEnumerable<IVariableDefinition>) ModuleLoader.GetRegistry().KiZ())
+    foreach (ConstantVariableDefinition variable in (IEnumerable<IVariableDefinition>) ModuleLoader.GetRegistry().GetVariables())
     {
       if (name == null || variable.Name == name)
       {
@@ -592,7 +592,7 @@ internal class PythonResolver:
   private static bool AddBuiltinFunctions(ResolverScope scope, string name)
   {
     bool flag = false;
-    foreach (ReflectionFunctionDefinition function in (IEnumerable<IFunctionDefinition>) ModuleLoader.GetBuiltinFunctionTable().cik())
+    foreach (ReflectionFunctionDefinition function in (IEnumerable<IFunctionDefinition>) ModuleLoader.GetBuiltinFunctionTable().GetFunctionDefinitions())
     {
       if (name == null || function.Name == name)
       {
@@ -621,7 +621,7 @@ internal class PythonResolver:
   private static bool AddBuiltinTypes(ResolverScope scope, string name)
   {
     bool flag = false;
-    foreach (ClassDefinition type in (IEnumerable<ITypeDefinition>) ModuleLoader.GetBuiltinTypes().VPY())
+    foreach (ClassDefinition type in (IEnumerable<ITypeDefinition>) ModuleLoader.GetBuiltinTypes().GetAllTypes())
     {
       if (name == null || type.Name == name)
       {
@@ -639,9 +639,9 @@ internal class PythonResolver:
   {
     // The module name is read from the text between the two earlier keyword tokens before the
     // cursor, and not from the syntax tree, which may be incomplete while typing.
-    if (scope.Request() != null && scope.Request().Context != null && scope.Request().Context.InitializationSnapshotRange.HasValue)
+    if (scope.Request != null && scope.Request.Context != null && scope.Request.Context.InitializationSnapshotRange.HasValue)
     {
-      ITextSnapshotReader reader = scope.Request().Context.InitializationSnapshotRange.Value.Snapshot.GetReader(scope.Request().Context.InitializationSnapshotRange.Value.StartOffset);
+      ITextSnapshotReader reader = scope.Request.Context.InitializationSnapshotRange.Value.Snapshot.GetReader(scope.Request.Context.InitializationSnapshotRange.Value.StartOffset);
       if (reader.GoToPreviousTokenWithId(new int[] { 14083, 14001 }))
       {
         int endOffset = reader.Offset;
@@ -658,7 +658,7 @@ internal class PythonResolver:
               ResolverScope childScope = scope.CreateChildScope();
               if (ImportPathSearcher.ResolveDottedImport(childScope, this.Project, moduleName, null, false, false))
               {
-                IResolverResult result = childScope.FirstResult();
+                IResolverResult result = childScope.FirstResult;
                 if (result != null)
                 {
                   switch (result.Kind)
@@ -728,7 +728,7 @@ internal class PythonResolver:
   {
     this.ResolveName(scope, null);
     IResolverResultSet resultSet = scope.ToResultSet();
-    IPythonContextLocation location = scope.Request() != null && scope.Request().Context != null ? scope.Request().Context.Location : null;
+    IPythonContextLocation location = scope.Request != null && scope.Request.Context != null ? scope.Request.Context.Location : null;
     if (location != null)
     {
       for (int index = resultSet.Results.Count - 1; index >= 0; --index)
@@ -743,9 +743,9 @@ internal class PythonResolver:
 
   private IResolverResultSet ResolveContext(ResolverScope scope)
   {
-    if (scope.Request() == null || scope.Request().Context == null || scope.Request().Context.Location == null)
+    if (scope.Request == null || scope.Request.Context == null || scope.Request.Context.Location == null)
       return this.ResolveAllowedNames(scope);
-    IPythonContextLocation location = scope.Request().Context.Location;
+    IPythonContextLocation location = scope.Request.Context.Location;
     if (location == PythonContextLocations.ImportName || location == PythonContextLocations.FromImportName)
       return this.ResolveImportNames(scope);
     if (location == PythonContextLocations.FromImportIdentifier)
@@ -758,9 +758,9 @@ internal class PythonResolver:
   {
     // The declaration is found again in the loaded module by walking up the tree and collecting
     // class and function names from innermost to outermost.
-    if (!string.IsNullOrEmpty(scope.SourcePath()) && this.Project.ActiveModules != null)
+    if (!string.IsNullOrEmpty(scope.SourcePath) && this.Project.ActiveModules != null)
     {
-      IModuleDefinition module = scope.ModuleDefinition() ?? ((IKeyedObservableCollection<IModuleDefinition>) this.Project.ActiveModules)[scope.SourcePath()];
+      IModuleDefinition module = scope.ModuleDefinition ?? ((IKeyedObservableCollection<IModuleDefinition>) this.Project.ActiveModules)[scope.SourcePath];
       if (module != null)
       {
         List<string> names = new List<string>();
@@ -827,9 +827,9 @@ internal class PythonResolver:
     ITypeResolverResult result;
     // Narrowed types are cached per name on the scope, so each name is narrowed only once per
     // request, from the nearest assert.
-    if (scope.TypeResults().ContainsKey(name))
+    if (scope.TypeResults.ContainsKey(name))
     {
-      if (!scope.TypeResults().TryGetValue(name, out result))
+      if (!scope.TypeResults.TryGetValue(name, out result))
         return false;
     }
     else
@@ -837,7 +837,7 @@ internal class PythonResolver:
       result = new TypeNarrowingResolver(this, condition, name).Resolve(scope);
       if (result == null)
         return false;
-      scope.TypeResults()[name] = result;
+      scope.TypeResults[name] = result;
     }
     scope.AddType(result.Type, null, true);
     return true;
@@ -908,57 +908,57 @@ internal class PythonResolver:
                 // Only same-type pairs of the types from gpn and fPo combine with addition; the
                 // others follow a widening order, where the type from oPz gives way to OPd, and
                 // OPd to OP4, so the wider operand type wins.
-                if (leftType == ModuleLoader.GetBuiltinTypes().gpn() && rightType == ModuleLoader.GetBuiltinTypes().gpn())
+                if (leftType == ModuleLoader.GetBuiltinTypes().GetStringType() && rightType == ModuleLoader.GetBuiltinTypes().GetStringType())
                 {
                   if (binaryExpression.Operator == OperatorKind.Addition)
                   {
-                    scope.AddType(ModuleLoader.GetBuiltinTypes().gpn(), null, true);
+                    scope.AddType(ModuleLoader.GetBuiltinTypes().GetStringType(), null, true);
                     return true;
                   }
                 }
-                else if (leftType == ModuleLoader.GetBuiltinTypes().fPo() && rightType == ModuleLoader.GetBuiltinTypes().fPo())
+                else if (leftType == ModuleLoader.GetBuiltinTypes().GetBytesType() && rightType == ModuleLoader.GetBuiltinTypes().GetBytesType())
                 {
                   if (binaryExpression.Operator == OperatorKind.Addition)
                   {
-                    scope.AddType(ModuleLoader.GetBuiltinTypes().fPo(), null, true);
+                    scope.AddType(ModuleLoader.GetBuiltinTypes().GetBytesType(), null, true);
                     return true;
                   }
                 }
-                else if (leftType == ModuleLoader.GetBuiltinTypes().oPz())
+                else if (leftType == ModuleLoader.GetBuiltinTypes().GetIntegerType())
                 {
-                  if (rightType == ModuleLoader.GetBuiltinTypes().oPz() || rightType == ModuleLoader.GetBuiltinTypes().OPd() || rightType == ModuleLoader.GetBuiltinTypes().OP4())
+                  if (rightType == ModuleLoader.GetBuiltinTypes().GetIntegerType() || rightType == ModuleLoader.GetBuiltinTypes().GetFloatType() || rightType == ModuleLoader.GetBuiltinTypes().GetComplexType())
                   {
                     scope.AddType(rightType, null, true);
                     return true;
                   }
                 }
-                else if (rightType == ModuleLoader.GetBuiltinTypes().oPz())
+                else if (rightType == ModuleLoader.GetBuiltinTypes().GetIntegerType())
                 {
-                  if (leftType == ModuleLoader.GetBuiltinTypes().oPz() || leftType == ModuleLoader.GetBuiltinTypes().OPd() || leftType == ModuleLoader.GetBuiltinTypes().OP4())
+                  if (leftType == ModuleLoader.GetBuiltinTypes().GetIntegerType() || leftType == ModuleLoader.GetBuiltinTypes().GetFloatType() || leftType == ModuleLoader.GetBuiltinTypes().GetComplexType())
                   {
                     scope.AddType(leftType, null, true);
                     return true;
                   }
                 }
-                else if (leftType == ModuleLoader.GetBuiltinTypes().OPd())
+                else if (leftType == ModuleLoader.GetBuiltinTypes().GetFloatType())
                 {
-                  if (rightType == ModuleLoader.GetBuiltinTypes().OPd() || rightType == ModuleLoader.GetBuiltinTypes().OP4())
+                  if (rightType == ModuleLoader.GetBuiltinTypes().GetFloatType() || rightType == ModuleLoader.GetBuiltinTypes().GetComplexType())
                   {
                     scope.AddType(rightType, null, true);
                     return true;
                   }
                 }
-                else if (rightType == ModuleLoader.GetBuiltinTypes().OPd())
+                else if (rightType == ModuleLoader.GetBuiltinTypes().GetFloatType())
                 {
-                  if (leftType == ModuleLoader.GetBuiltinTypes().OPd() || leftType == ModuleLoader.GetBuiltinTypes().OP4())
+                  if (leftType == ModuleLoader.GetBuiltinTypes().GetFloatType() || leftType == ModuleLoader.GetBuiltinTypes().GetComplexType())
                   {
                     scope.AddType(leftType, null, true);
                     return true;
                   }
                 }
-                else if (leftType == ModuleLoader.GetBuiltinTypes().OP4() && rightType == ModuleLoader.GetBuiltinTypes().OP4())
+                else if (leftType == ModuleLoader.GetBuiltinTypes().GetComplexType() && rightType == ModuleLoader.GetBuiltinTypes().GetComplexType())
                 {
-                  scope.AddType(ModuleLoader.GetBuiltinTypes().OP4(), null, true);
+                  scope.AddType(ModuleLoader.GetBuiltinTypes().GetComplexType(), null, true);
                   return true;
                 }
               }
@@ -980,7 +980,7 @@ internal class PythonResolver:
         case OperatorKind.NotIn:
           // Comparisons, membership tests and boolean operators all give the type from OPB,
           // whatever their operands.
-          scope.AddType(ModuleLoader.GetBuiltinTypes().OPB(), null, true);
+          scope.AddType(ModuleLoader.GetBuiltinTypes().GetBoolType(), null, true);
           return true;
       }
     }
@@ -1010,7 +1010,7 @@ internal class PythonResolver:
   {
     if (dictionaryExpression != null)
     {
-      scope.AddType(ModuleLoader.GetBuiltinTypes().BPk(), null, true);
+      scope.AddType(ModuleLoader.GetBuiltinTypes().GetDictType(), null, true);
       return true;
     }
     return false;
@@ -1089,14 +1089,14 @@ internal class PythonResolver:
                 case FunctionReferenceKind.FunctionReference:
                   // An unknown return type is resolved from the return annotation; a null result
                   // (annotation of None) leaves the call unresolved.
-                  ITypeDefinition returnType = this.ResolveUnknownType(scope, functionResult.Type ?? ModuleLoader.GetBuiltinTypes().nPE(), functionResult.Function, invocationExpression.Arguments);
+                  ITypeDefinition returnType = this.ResolveUnknownType(scope, functionResult.Type ?? ModuleLoader.GetBuiltinTypes().GetObjectType(), functionResult.Function, invocationExpression.Arguments);
                   if (returnType == null)
                     break;
                   scope.AddFunction(functionResult.Function, null, FunctionReferenceKind.FunctionInvocation, returnType, invocationExpression.Arguments);
                   flag = true;
                   break;
                 case FunctionReferenceKind.MethodReference:
-                  ITypeDefinition methodReturnType = this.ResolveUnknownType(scope, functionResult.Type ?? ModuleLoader.GetBuiltinTypes().nPE(), functionResult.Function, invocationExpression.Arguments);
+                  ITypeDefinition methodReturnType = this.ResolveUnknownType(scope, functionResult.Type ?? ModuleLoader.GetBuiltinTypes().GetObjectType(), functionResult.Function, invocationExpression.Arguments);
                   if (methodReturnType == null)
                     break;
                   scope.AddFunction(functionResult.Function, null, FunctionReferenceKind.MethodInvocation, methodReturnType, invocationExpression.Arguments);
@@ -1171,7 +1171,7 @@ internal class PythonResolver:
   {
     if (listExpression != null)
     {
-      scope.AddType(ModuleLoader.GetBuiltinTypes().ppO(), null, true);
+      scope.AddType(ModuleLoader.GetBuiltinTypes().GetListType(), null, true);
       return true;
     }
     return false;
@@ -1188,23 +1188,23 @@ internal class PythonResolver:
         case LiteralExpressionKind.DecimalInteger:
         case LiteralExpressionKind.HexadecimalInteger:
         case LiteralExpressionKind.OctalInteger:
-          scope.AddType(ModuleLoader.GetBuiltinTypes().oPz(), null, true);
+          scope.AddType(ModuleLoader.GetBuiltinTypes().GetIntegerType(), null, true);
           return true;
         case LiteralExpressionKind.Bytes:
-          scope.AddType(ModuleLoader.GetBuiltinTypes().fPo(), null, true);
+          scope.AddType(ModuleLoader.GetBuiltinTypes().GetBytesType(), null, true);
           return true;
         case LiteralExpressionKind.DoubleQuoteString:
         case LiteralExpressionKind.DoubleQuoteLongString:
         case LiteralExpressionKind.SingleQuoteString:
         case LiteralExpressionKind.SingleQuoteLongString:
         case LiteralExpressionKind.ConcatenatedString:
-          scope.AddType(ModuleLoader.GetBuiltinTypes().gpn(), null, true);
+          scope.AddType(ModuleLoader.GetBuiltinTypes().GetStringType(), null, true);
           return true;
         case LiteralExpressionKind.Real:
-          scope.AddType(ModuleLoader.GetBuiltinTypes().OPd(), null, true);
+          scope.AddType(ModuleLoader.GetBuiltinTypes().GetFloatType(), null, true);
           return true;
         case LiteralExpressionKind.Imaginary:
-          scope.AddType(ModuleLoader.GetBuiltinTypes().OP4(), null, true);
+          scope.AddType(ModuleLoader.GetBuiltinTypes().GetComplexType(), null, true);
           return true;
       }
     }
@@ -1227,7 +1227,7 @@ internal class PythonResolver:
   {
     if (setExpression != null)
     {
-      scope.AddType(ModuleLoader.GetBuiltinTypes().ypu(), null, true);
+      scope.AddType(ModuleLoader.GetBuiltinTypes().GetSetType(), null, true);
       return true;
     }
     return false;
@@ -1256,7 +1256,7 @@ internal class PythonResolver:
   {
     if (stringConversionExpression != null)
     {
-      scope.AddType(ModuleLoader.GetBuiltinTypes().gpn(), null, true);
+      scope.AddType(ModuleLoader.GetBuiltinTypes().GetStringType(), null, true);
       return true;
     }
     return false;
@@ -1519,10 +1519,10 @@ internal class PythonResolver:
         if (matches)
         {
           ResolverScope childScope = scope.CreateChildScope();
-          childScope.SetSourcePath(modulePath);
+          childScope.SourcePath = modulePath;
           if (ImportPathSearcher.ResolveDottedImport(childScope, this.Project, import.Source.Text, import.Source.Alias, true, isStarImport))
           {
-            IResolverResult result = childScope.FirstResult();
+            IResolverResult result = childScope.FirstResult;
             if (result != null)
             {
               Dictionary<string, string> aliases = null;
@@ -1573,10 +1573,10 @@ internal class PythonResolver:
         if (name == null || text == name)
         {
           ResolverScope childScope = scope.CreateChildScope();
-          childScope.SetSourcePath(modulePath);
+          childScope.SourcePath = modulePath;
           if (ImportPathSearcher.ResolveDottedImport(childScope, this.Project, import.Source.Text, import.Source.Alias, true, false))
           {
-            IResolverResult result = childScope.FirstResult();
+            IResolverResult result = childScope.FirstResult;
             if (result != null)
             {
               switch (result.Kind)
@@ -1713,7 +1713,7 @@ internal class PythonResolver:
             typeDefinition = module.Types[typeReference.Name];
         }
         else
-          typeDefinition = ModuleLoader.GetBuiltinTypes().VPY()[typeReference.Name];
+          typeDefinition = ModuleLoader.GetBuiltinTypes().GetAllTypes()[typeReference.Name];
       }
       return typeDefinition;
     }
@@ -1722,10 +1722,10 @@ internal class PythonResolver:
 
   private CompilationUnit GetCompilationUnit(ResolverScope scope, string path)
   {
-    if (!string.IsNullOrEmpty(path) && path != scope.Request()?.SourceModulePath)
+    if (!string.IsNullOrEmpty(path) && path != scope.Request?.SourceModulePath)
       return FileBasedPackageRepository.ParseCompilationUnit(this.Project, path);
     Expression expression;
-    return ((expression = scope.Request().Expression) != null ? expression.Root : (IAstNode) null) as CompilationUnit;
+    return ((expression = scope.Request.Expression) != null ? expression.Root : (IAstNode) null) as CompilationUnit;
   }
 
   private IEnumerable<ITypeDefinition> GetTypeHierarchy(ResolverScope scope, ITypeDefinition type)
@@ -1734,8 +1734,8 @@ internal class PythonResolver:
     this.CollectTypeHierarchy(scope, generatedList, type);
     // The type from Tpr is always appended last unless it is already present, so its members are
     // offered on every type, after the type's own and its bases'.
-    if (!generatedList.Contains(ModuleLoader.GetBuiltinTypes().Tpr()))
-      generatedList.Add(ModuleLoader.GetBuiltinTypes().Tpr());
+    if (!generatedList.Contains(ModuleLoader.GetBuiltinTypes().GetSequenceType()))
+      generatedList.Add(ModuleLoader.GetBuiltinTypes().GetSequenceType());
     return (IEnumerable<ITypeDefinition>) generatedList;
   }
 
@@ -1773,12 +1773,12 @@ internal class PythonResolver:
       return module.PublicNames;
     HashSet<string> collection = new HashSet<string>();
     ResolverScope residence = scope.CreateChildScope();
-    residence.SetSourcePath(((IModuleReference) module).Path);
+    residence.SourcePath = ((IModuleReference) module).Path;
     foreach (string externalPublicNameReference in module.ExternalPublicNameReferences)
     {
       if (ImportPathSearcher.ResolveDottedImport(residence, this.Project, externalPublicNameReference, (string) null, true, true))
       {
-        IResolverResult result = residence.FirstResult();
+        IResolverResult result = residence.FirstResult;
         if (result != null)
         {
           IModuleDefinition moduleDefinition = (IModuleDefinition) null;
@@ -1833,7 +1833,7 @@ internal class PythonResolver:
   {
     // Only the placeholder type from nPE triggers the extra work below; any concrete type, or a
     // disabled scope, is returned unchanged.
-    if (type != ModuleLoader.GetBuiltinTypes().nPE() || !scope.IsEnabled())
+    if (type != ModuleLoader.GetBuiltinTypes().GetObjectType() || !scope.IsEnabled)
       return type;
     string str = (string) null;
     TextRange textRange = TextRange.Deleted;
@@ -1853,7 +1853,7 @@ internal class PythonResolver:
       textRange = variableDefinition.TypeExpressionTextRange;
     }
     if (string.IsNullOrEmpty(str))
-      str = scope.SourcePath();
+      str = scope.SourcePath;
     if (!string.IsNullOrEmpty(str) && !textRange.IsDeleted)
     {
       Expression startNode = this.GetCompilationUnit(scope, str)?.FindDescendantNode(textRange.FirstOffset) as Expression;
@@ -1890,7 +1890,7 @@ internal class PythonResolver:
       return type;
     // When neither the annotation nor the callback gives a type, the type from Tpr is used as a
     // fallback so member lists still show its members.
-    return ModuleLoader.GetBuiltinTypes().Tpr();
+    return ModuleLoader.GetBuiltinTypes().GetSequenceType();
   }
 
   private ITypeDefinition ResolveEnumeratedElementType(ResolverScope scope, Expression enumerableExpression)
@@ -1900,7 +1900,7 @@ internal class PythonResolver:
     if (enumerableExpression == null || this.UnknownReturnTypeReferenceCallback == null)
       return (ITypeDefinition) null;
     ITypeDefinition enumerableType = this.GetExpressionType(scope, enumerableExpression, true);
-    if (enumerableType == null || enumerableType == ModuleLoader.GetBuiltinTypes().nPE())
+    if (enumerableType == null || enumerableType == ModuleLoader.GetBuiltinTypes().GetObjectType())
       return (ITypeDefinition) null;
     // A synthetic function definition on the enumerable's type is handed to the callback, so it
     // can report the element type by name just as it reports any return type.
@@ -1915,7 +1915,7 @@ internal class PythonResolver:
 
   private IModuleDefinition GetModuleDefinition(ResolverScope scope, IModuleReference moduleReference)
   {
-    if (!scope.IsEnabled() || moduleReference == null)
+    if (!scope.IsEnabled || moduleReference == null)
       return (IModuleDefinition) null;
     // Builtin modules come from the loader; project modules come from the active module list by
     // path before the package repository is tried.
@@ -1952,12 +1952,12 @@ internal class PythonResolver:
     IPackageDefinition packageIfTracked;
     // Package lookups are cached per scope under an upper-case path, so paths differing only in
     // case share an entry; a null result is cached too and is not looked up again.
-    if (scope.Packages().TryGetValue(upperInvariant, out packageIfTracked))
+    if (scope.Packages.TryGetValue(upperInvariant, out packageIfTracked))
       return packageIfTracked;
     if (AmbientPackageRepositoryProvider.Repository == null)
       return (IPackageDefinition) null;
     packageIfTracked = AmbientPackageRepositoryProvider.Repository.GetPackageDefinition(path);
-    scope.Packages()[upperInvariant] = packageIfTracked;
+    scope.Packages[upperInvariant] = packageIfTracked;
     return packageIfTracked;
   }
 
@@ -1966,24 +1966,24 @@ internal class PythonResolver:
     if (expression == null)
       return (ITypeDefinition) null;
     ITypeDefinition typeDefinition;
-    if (scope.ExpressionTypes().TryGetValue(expression, out typeDefinition))
+    if (scope.ExpressionTypes.TryGetValue(expression, out typeDefinition))
       return typeDefinition;
     // The expression is marked with null before it is resolved, so a recursive lookup of the same
     // expression (for example x = x + 1) reads the cached null and stops instead of recursing
     // forever.
-    scope.ExpressionTypes()[expression] = (ITypeDefinition) null;
+    scope.ExpressionTypes[expression] = (ITypeDefinition) null;
     ResolverScope childScope = scope.CreateChildScope();
     if (!this.ResolveExpression(childScope, expression))
       return (ITypeDefinition) null;
     // A result whose instance flag differs from the one asked for counts as no type, and the null
     // marker stays cached for this expression even though the requested flag is not part of the
     // key.
-    if (childScope.FirstResult() == null || childScope.FirstResult().TypeIsInstance != typeIsInstance)
+    if (childScope.FirstResult == null || childScope.FirstResult.TypeIsInstance != typeIsInstance)
       return (ITypeDefinition) null;
     // A result with no type becomes the placeholder type from nPE, so later lookups can tell
     // "resolved but unknown" from "not resolvable" (null).
-    typeDefinition = childScope.FirstResult().Type ?? ModuleLoader.GetBuiltinTypes().nPE();
-    scope.ExpressionTypes()[expression] = typeDefinition;
+    typeDefinition = childScope.FirstResult.Type ?? ModuleLoader.GetBuiltinTypes().GetObjectType();
+    scope.ExpressionTypes[expression] = typeDefinition;
     return typeDefinition;
   }
 
@@ -1991,15 +1991,15 @@ internal class PythonResolver:
   private void NarrowAssignedType(ResolverScope scope, Expression target, Expression value)
   {
     // Narrowing only fills in a missing type; a result that already has one is left as is.
-    if (scope.FirstResult() == null)
+    if (scope.FirstResult == null)
       return;
     // A tuple target has no single element type, so each name in it gets the fallback type from
     // Tpr rather than the right-hand side's type.
-    Func<ITypeDefinition> func = () => target != null && target.Id == 14055 ? ModuleLoader.GetBuiltinTypes().Tpr() : this.GetExpressionType(scope, value, true);
-    switch (scope.FirstResult().Kind)
+    Func<ITypeDefinition> func = () => target != null && target.Id == 14055 ? ModuleLoader.GetBuiltinTypes().GetSequenceType() : this.GetExpressionType(scope, value, true);
+    switch (scope.FirstResult.Kind)
     {
       case ResolverResultKind.Field:
-        IFieldResolverResult fieldResult = scope.FirstResult() as IFieldResolverResult;
+        IFieldResolverResult fieldResult = scope.FirstResult as IFieldResolverResult;
         if (fieldResult == null || fieldResult.Type != null)
           return;
         ITypeDefinition fieldType = func();
@@ -2010,7 +2010,7 @@ internal class PythonResolver:
         return;
 
       case ResolverResultKind.Function:
-        IFunctionResolverResult functionResult = scope.FirstResult() as IFunctionResolverResult;
+        IFunctionResolverResult functionResult = scope.FirstResult as IFunctionResolverResult;
         if (functionResult == null || functionResult.Type != null)
           return;
         ITypeDefinition functionType = func();
@@ -2021,7 +2021,7 @@ internal class PythonResolver:
         return;
 
       case ResolverResultKind.Parameter:
-        IParameterResolverResult parameterResult = scope.FirstResult() as IParameterResolverResult;
+        IParameterResolverResult parameterResult = scope.FirstResult as IParameterResolverResult;
         if (parameterResult == null || parameterResult.Type != null)
           return;
         ITypeDefinition parameterType = func();
@@ -2032,7 +2032,7 @@ internal class PythonResolver:
         return;
 
       case ResolverResultKind.Variable:
-        if (scope.FirstResult() is IVariableResolverResult variableResult && variableResult.Type == null)
+        if (scope.FirstResult is IVariableResolverResult variableResult && variableResult.Type == null)
         {
           if (variableResult.Variable is ReflectedVariable variable)
           {
@@ -2057,7 +2057,7 @@ internal class PythonResolver:
   private bool ResolveMembers(ResolverScope scope, string name, int depth = 0)
   {
     bool flag = false;
-    IResolverResult result = scope.FirstResult();
+    IResolverResult result = scope.FirstResult;
     if (result != null)
     {
       // The result is read before Reset and then replaced by its members, so the set never holds
@@ -2069,7 +2069,7 @@ internal class PythonResolver:
           if (result is IFieldResolverResult fieldResult)
           {
             ITypeDefinition type;
-            if ((type = this.ResolveUnknownType(scope, fieldResult.Type ?? ModuleLoader.GetBuiltinTypes().nPE(), fieldResult.Field, (IList<Argument>) null)) != null)
+            if ((type = this.ResolveUnknownType(scope, fieldResult.Type ?? ModuleLoader.GetBuiltinTypes().GetObjectType(), fieldResult.Field, (IList<Argument>) null)) != null)
             {
               scope.AddType(type, null, fieldResult.TypeIsInstance);
               flag |= this.ResolveMembers(scope, name, 0);
@@ -2094,7 +2094,7 @@ internal class PythonResolver:
               if (depth != 0 && name != null && functionResult.Function.Name != name)
                 break;
               ITypeDefinition type;
-              if ((type = this.ResolveUnknownType(scope, functionResult.Function.ReturnType ?? ModuleLoader.GetBuiltinTypes().nPE(), functionResult.Function, functionResult.InvocationArguments)) != null)
+              if ((type = this.ResolveUnknownType(scope, functionResult.Function.ReturnType ?? ModuleLoader.GetBuiltinTypes().GetObjectType(), functionResult.Function, functionResult.InvocationArguments)) != null)
               {
                 scope.AddType(type, null, true);
                 flag |= this.ResolveMembers(scope, name, depth + 1);
@@ -2130,7 +2130,7 @@ internal class PythonResolver:
           if (result is IParameterResolverResult parameterResult)
           {
             ITypeDefinition type;
-            if ((type = this.ResolveUnknownType(scope, parameterResult.Type ?? ModuleLoader.GetBuiltinTypes().nPE(), parameterResult.Parameter, (IList<Argument>) null)) != null)
+            if ((type = this.ResolveUnknownType(scope, parameterResult.Type ?? ModuleLoader.GetBuiltinTypes().GetObjectType(), parameterResult.Parameter, (IList<Argument>) null)) != null)
             {
               scope.AddType(type, null, parameterResult.TypeIsInstance);
               flag |= this.ResolveMembers(scope, name, 0);
@@ -2178,7 +2178,7 @@ internal class PythonResolver:
           if (result is IVariableResolverResult variableResult)
           {
             ITypeDefinition type;
-            if ((type = this.ResolveUnknownType(scope, variableResult.Type ?? ModuleLoader.GetBuiltinTypes().nPE(), variableResult.Variable, (IList<Argument>) null)) != null)
+            if ((type = this.ResolveUnknownType(scope, variableResult.Type ?? ModuleLoader.GetBuiltinTypes().GetObjectType(), variableResult.Variable, (IList<Argument>) null)) != null)
             {
               scope.AddType(type, null, variableResult.TypeIsInstance);
               flag |= this.ResolveMembers(scope, name, 0);
@@ -2238,7 +2238,7 @@ internal class PythonResolver:
                   if (residence == null)
                   {
                     residence = new ResolverScope((IResolverRequest) resolverRequest, loader, module, sourcePath, 0);
-                    residence.SetIsEnabled(isEnabled);
+                    residence.IsEnabled = isEnabled;
                   }
                   // Base classes are resolved as classes, not instances, which is why false is
                   // passed.
@@ -2254,7 +2254,7 @@ internal class PythonResolver:
                       string targetText = assertedTargetNode.Text;
                       IModuleResolverResult moduleResult = this.Resolve((IResolverRequest) new ResolverRequest((Expression) assertedTargetNode)
                       {
-                        SourceModulePath = residence.Request()?.SourceModulePath
+                        SourceModulePath = residence.Request?.SourceModulePath
                       }).Results.FirstOrDefault<IResolverResult>() as IModuleResolverResult;
                       if (moduleResult != null)
                       {
@@ -2304,12 +2304,12 @@ internal class PythonResolver:
                 if (residence == null)
                 {
                   residence = new ResolverScope((IResolverRequest) resolverRequest, loader, module, sourcePath, 0);
-                  residence.SetIsEnabled(isEnabled);
+                  residence.IsEnabled = isEnabled;
                 }
                 // An annotation that cannot be resolved still marks the definition with the
                 // placeholder type, so ResolveUnknownType later retries it from the recorded
                 // range.
-                ITypeDefinition typeDefinition = this.GetExpressionType(residence, expression, true) ?? ModuleLoader.GetBuiltinTypes().nPE();
+                ITypeDefinition typeDefinition = this.GetExpressionType(residence, expression, true) ?? ModuleLoader.GetBuiltinTypes().GetObjectType();
                 TextRange textRange = TextRange.Deleted;
                 int? startOffset = expression.StartOffset;
                 if (startOffset.HasValue)

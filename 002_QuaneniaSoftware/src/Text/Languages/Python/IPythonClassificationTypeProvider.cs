@@ -5,7 +5,6 @@ using System.CodeDom.Compiler;
 using QuaneniaSoftware.Text.Utility;
 using System.Diagnostics.CodeAnalysis;
 using QuaneniaSoftware.Text.Parsing.LLParser;
-using QuaneniaSoftware.ComponentModel;
 
 namespace QuaneniaSoftware.Text.Languages.Python {
 	/// <summary>

@@ -2,8 +2,6 @@ using QuaneniaSoftware.Text.Implementation;
 using QuaneniaSoftware.Text.Languages.Python.Ast.Implementation;
 using QuaneniaSoftware.Text.Parsing;
 using QuaneniaSoftware.Text.Parsing.LLParser;
-using QuaneniaSoftware.Text.Languages.Python.IntelliPrompt.Configuration;
-using QuaneniaSoftware.Properties.Text.Wpf;
 using System.Xml.Serialization;
 
 namespace QuaneniaSoftware.Text.Languages.Python {

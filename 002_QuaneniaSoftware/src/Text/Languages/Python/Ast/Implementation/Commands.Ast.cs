@@ -10,11 +10,11 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     /// Represents a subscription expression.
     /// </summary>
     [GeneratedCode("LanguageDesigner", "14.2.610.0")]
-    public class SubscriptionExpression : global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression {
+    public class SubscriptionExpression : global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression {
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression indexExpression;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression indexExpression;
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression targetExpression;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression targetExpression;
         
         /// <summary>
         /// Gets the AST node ID.
@@ -28,7 +28,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the index expression.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression IndexExpression {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression IndexExpression {
             get {
                 return this.indexExpression;
             }
@@ -40,7 +40,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the target expression.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression TargetExpression {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression TargetExpression {
             get {
                 return this.targetExpression;
             }
@@ -74,15 +74,15 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     /// Represents a try statement.
     /// </summary>
     [GeneratedCode("LanguageDesigner", "14.2.610.0")]
-    public class TryStatement : global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement {
+    public class TryStatement : global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement {
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement elseStatement;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement elseStatement;
         
         private System.Collections.Generic.IList<global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.TryStatementExceptClause> exceptClauses;
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement executedStatement;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement executedStatement;
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement finallyStatement;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement finallyStatement;
         
         /// <summary>
         /// Gets the AST node ID.
@@ -96,7 +96,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the else statement.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement ElseStatement {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement ElseStatement {
             get {
                 return this.elseStatement;
             }
@@ -134,7 +134,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the executed statement.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement ExecutedStatement {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement ExecutedStatement {
             get {
                 return this.executedStatement;
             }
@@ -146,7 +146,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the finally statement.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement FinallyStatement {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement FinallyStatement {
             get {
                 return this.finallyStatement;
             }
@@ -192,11 +192,11 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     [GeneratedCode("LanguageDesigner", "14.2.610.0")]
     public class TryStatementExceptClause : global::QuaneniaSoftware.Text.Parsing.Implementation.AstNodeBase {
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression conditionExpression;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression conditionExpression;
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement statement;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement statement;
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression targetExpression;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression targetExpression;
         
         /// <summary>
         /// Gets the AST node ID.
@@ -210,7 +210,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the condition expression.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression ConditionExpression {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression ConditionExpression {
             get {
                 return this.conditionExpression;
             }
@@ -222,7 +222,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the statement.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Statement Statement {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Statement Statement {
             get {
                 return this.statement;
             }
@@ -234,7 +234,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the target expression.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression TargetExpression {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression TargetExpression {
             get {
                 return this.targetExpression;
             }
@@ -271,9 +271,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     /// Represents a tuple expression.
     /// </summary>
     [GeneratedCode("LanguageDesigner", "14.2.610.0")]
-    public class TupleExpression : global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression {
+    public class TupleExpression : global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression {
         
-        private System.Collections.Generic.IList<global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression> items;
+        private System.Collections.Generic.IList<global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression> items;
         
         /// <summary>
         /// Gets the AST node ID.
@@ -287,7 +287,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets the list of items.
         /// </summary>
-        public System.Collections.Generic.IList<global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression> Items {
+        public System.Collections.Generic.IList<global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression> Items {
             get {
                 if ((items == null)) {
                     this.items = new List<Expression>();
@@ -323,7 +323,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
                 }
             }
             if ((items!= null)) {
-                foreach (global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression ___childNode in items) {
+                foreach (global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression ___childNode in items) {
                     if ((___childNode != null)) {
                         yield return ___childNode;
                     }
@@ -337,9 +337,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     /// Represents a type annotation expression.
     /// </summary>
     [GeneratedCode("LanguageDesigner", "23.1.4.0")]
-    public class TypeAnnotationExpression : global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression {
+    public class TypeAnnotationExpression : global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression {
         
-        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression childExpression;
+        private global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression childExpression;
         
         /// <summary>
         /// Gets the AST node ID.
@@ -353,7 +353,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
         /// <summary>
         /// Gets or sets the child expression.
         /// </summary>
-        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Expression ChildExpression {
+        public global::QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.Expression ChildExpression {
             get {
                 return this.childExpression;
             }

@@ -3,11 +3,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     using System.Collections;
     using System.Collections.Generic;
     using QuaneniaSoftware.Text;
-    using QuaneniaSoftware.Text.Ast;
     using QuaneniaSoftware.Text.Implementation;
     using QuaneniaSoftware.Text.Parsing;
     using QuaneniaSoftware.Text.Parsing.Implementation;
-    using QuaneniaSoftware.Properties.Shared;
     
     #region ComprehensionIf
 

@@ -1,11 +1,9 @@
 namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     using System.CodeDom.Compiler;
     using QuaneniaSoftware.Text;
-    using QuaneniaSoftware.Text.Ast;
     using QuaneniaSoftware.Text.Implementation;
     using QuaneniaSoftware.Text.Parsing;
     using QuaneniaSoftware.Text.Parsing.Implementation;
-    using QuaneniaSoftware.Properties.Shared;
     
     #region ContinueStatement
 
