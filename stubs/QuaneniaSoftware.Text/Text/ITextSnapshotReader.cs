@@ -13,9 +13,11 @@ namespace QuaneniaSoftware.Text
         bool IsAtSnapshotStart { get; }
         bool IsAtSnapshotEnd { get; }
         bool IsAtTokenStart { get; }
+        bool IsAtSnapshotLineStart { get; }
+        ITextSnapshotLine SnapshotLine { get; }
         Lexing.IToken Token { get; }
         string TokenText { get; }
-    
+
         char ReadCharacterReverse();
         Lexing.IToken ReadToken();
         Lexing.IToken ReadTokenReverse();

@@ -8,16 +8,16 @@ namespace QuaneniaSoftware.Text
     {
         private readonly TextPosition startPosition;
         private readonly TextPosition endPosition;
-    
+
         public TextPositionRange(TextPosition startPosition, TextPosition endPosition)
         {
             this.startPosition = startPosition;
             this.endPosition = endPosition;
         }
-    
+
         public TextPositionRange(int startLine, int startCharacter, int endLine, int endCharacter)
             : this(new TextPosition(startLine, startCharacter), new TextPosition(endLine, endCharacter)) { }
-    
+
         public TextPosition StartPosition { get { return this.startPosition; } }
         public TextPosition EndPosition { get { return this.endPosition; } }
     }

@@ -7,18 +7,18 @@ namespace QuaneniaSoftware.Text
     public struct TextRange
     {
         public static readonly TextRange Deleted = new TextRange(-1, -1);
-    
+
         private readonly int startOffset;
         private readonly int endOffset;
-    
+
         public TextRange(int offset) : this(offset, offset) { }
-    
+
         public TextRange(int startOffset, int endOffset)
         {
             this.startOffset = startOffset;
             this.endOffset = endOffset;
         }
-    
+
         public int StartOffset { get { return this.startOffset; } }
         public int EndOffset { get { return this.endOffset; } }
         public int Length { get { return Math.Abs(this.endOffset - this.startOffset); } }
@@ -26,10 +26,10 @@ namespace QuaneniaSoftware.Text
         public int LastOffset { get { return Math.Max(this.startOffset, this.endOffset); } }
         public bool IsDeleted { get { return this.startOffset < 0 || this.endOffset < 0; } }
         public bool IsZeroLength { get { return this.startOffset == this.endOffset; } }
-    
+
         public bool Contains(int offset) { return offset >= this.FirstOffset && offset < this.LastOffset; }
         public bool IntersectsWith(int offset) { return offset >= this.FirstOffset && offset <= this.LastOffset; }
-    
+
         public static bool operator ==(TextRange left, TextRange right) { return left.startOffset == right.startOffset && left.endOffset == right.endOffset; }
         public static bool operator !=(TextRange left, TextRange right) { return !(left == right); }
         public override bool Equals(object obj) { return obj is TextRange && this == (TextRange)obj; }

@@ -8,23 +8,23 @@ namespace QuaneniaSoftware.Text
     {
         private readonly ITextSnapshot snapshot;
         private readonly TextRange textRange;
-    
+
         public TextSnapshotRange(ITextSnapshot snapshot, TextRange textRange)
         {
             this.snapshot = snapshot;
             this.textRange = textRange;
         }
-    
+
         public TextSnapshotRange(ITextSnapshot snapshot, int startOffset, int endOffset)
             : this(snapshot, new TextRange(startOffset, endOffset)) { }
-    
+
         public ITextSnapshot Snapshot { get { return this.snapshot; } }
         public TextRange TextRange { get { return this.textRange; } }
         public int StartOffset { get { return this.textRange.StartOffset; } }
         public int EndOffset { get { return this.textRange.EndOffset; } }
         public bool IsDeleted { get { return this.snapshot == null || this.textRange.IsDeleted; } }
         public string Text { get { return this.snapshot.GetSubstring(this.textRange); } }
-    
+
         public static bool operator ==(TextSnapshotRange left, TextSnapshotRange right) { return left.snapshot == right.snapshot && left.textRange == right.textRange; }
         public static bool operator !=(TextSnapshotRange left, TextSnapshotRange right) { return !(left == right); }
         public override bool Equals(object obj) { return obj is TextSnapshotRange && this == (TextSnapshotRange)obj; }

@@ -10,13 +10,13 @@ namespace QuaneniaSoftware.Internal
         {
             this.Value = value;
         }
-    
+
         public T Value { get; }
-    
+
         public bool Equals(GroupKey<T> other) => EqualityComparer<T>.Default.Equals(this.Value, other.Value);
-    
+
         public override bool Equals(object obj) => obj is GroupKey<T> other && this.Equals(other);
-    
+
         public override int GetHashCode() => (this.Value == null) ? 0 : EqualityComparer<T>.Default.GetHashCode(this.Value);
     }
 }

@@ -7,11 +7,11 @@ namespace QuaneniaSoftware.Internal
     internal static class StringTable
     {
         private const string Missing = "The hidden string table QuaneniaSoftware.Internal.StringTable is not in the tree.";
-    
+
         public static string Get(int index) { throw new InvalidOperationException(Missing); }
-    
+
         public static string GetString(int index) { throw new InvalidOperationException(Missing); }
-    
+
         public static string v5O(int index) { throw new InvalidOperationException(Missing); }
     }
 }

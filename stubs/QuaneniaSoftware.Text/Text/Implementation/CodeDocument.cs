@@ -10,13 +10,13 @@ namespace QuaneniaSoftware.Text.Implementation
         {
             this.CurrentSnapshot = new TextSnapshot(this, string.Empty);
         }
-    
+
         public ISyntaxLanguage Language { get; set; }
         public ITextSnapshot CurrentSnapshot { get; private set; }
         public Parsing.IParseData ParseData { get; set; }
         public string FileName { get; set; }
         public int TabSize { get; set; } = 4;
-    
+
         /// <summary>Replaces the text; the new text is read through a new snapshot.</summary>
         public void SetText(string text)
         {

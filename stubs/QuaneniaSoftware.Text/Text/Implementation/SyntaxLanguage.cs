@@ -7,20 +7,20 @@ namespace QuaneniaSoftware.Text.Implementation
     public class SyntaxLanguage : ISyntaxLanguage, Utility.IServiceLocator
     {
         private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
-    
+
         public SyntaxLanguage(string key)
         {
             this.Key = key;
         }
-    
+
         public string Key { get; private set; }
-    
+
         public T GetService<T>() where T : class
         {
             object service;
             return this.services.TryGetValue(typeof(T), out service) ? (T)service : null;
         }
-    
+
         public void RegisterService<T>(T service) where T : class
         {
             if (service == null)
@@ -28,7 +28,7 @@ namespace QuaneniaSoftware.Text.Implementation
             else
                 this.services[typeof(T)] = service;
         }
-    
+
         public void UnregisterService<T>() where T : class
         {
             this.services.Remove(typeof(T));

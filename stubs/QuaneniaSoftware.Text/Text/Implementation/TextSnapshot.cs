@@ -8,27 +8,27 @@ namespace QuaneniaSoftware.Text.Implementation
     {
         private readonly string text;
         private IList<Lexing.IToken> tokens;
-    
+
         public TextSnapshot(ITextDocument document, string text)
         {
             this.Document = document;
             this.text = text ?? string.Empty;
         }
-    
+
         public ITextDocument Document { get; private set; }
         public string Text { get { return this.text; } }
         public int Length { get { return this.text.Length; } }
         public char this[int offset] { get { return (offset >= 0 && offset < this.text.Length) ? this.text[offset] : '\0'; } }
-    
+
         public ITextSnapshotReader GetReader(int offset) { return new TextSnapshotReader(this, offset); }
-    
+
         public string GetSubstring(TextRange textRange)
         {
             int start = Math.Max(0, Math.Min(this.text.Length, textRange.FirstOffset));
             int end = Math.Max(start, Math.Min(this.text.Length, textRange.LastOffset));
             return this.text.Substring(start, end - start);
         }
-    
+
         public TextPosition OffsetToPosition(int offset)
         {
             offset = Math.Max(0, Math.Min(this.text.Length, offset));
@@ -41,7 +41,7 @@ namespace QuaneniaSoftware.Text.Implementation
                 }
             return new TextPosition(line, offset - lineStart);
         }
-    
+
         public int PositionToOffset(TextPosition position)
         {
             int line = 0, offset = 0;
@@ -50,7 +50,7 @@ namespace QuaneniaSoftware.Text.Implementation
                     line++;
             return Math.Min(this.text.Length, offset + position.Character);
         }
-    
+
         /// <summary>
         /// The tokens of the whole text, lexed once by the lexer that the document's language holds
         /// as a service. Text the lexer does not match becomes one-character tokens of id 0.

@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Text.Implementation
     public class TextSnapshotLine : ITextSnapshotLine
     {
         private readonly ITextSnapshot snapshot;
-    
+
         public TextSnapshotLine(ITextSnapshot snapshot, int index)
         {
             this.snapshot = snapshot;
@@ -18,12 +18,12 @@ namespace QuaneniaSoftware.Text.Implementation
                 end++;
             this.EndOffset = (end > this.StartOffset && snapshot[end - 1] == '\r') ? end - 1 : end;
         }
-    
+
         public int Index { get; private set; }
         public int StartOffset { get; private set; }
         public int EndOffset { get; private set; }
         public string Text { get { return this.snapshot.GetSubstring(new TextRange(this.StartOffset, this.EndOffset)); } }
-    
+
         /// <summary>The offset of the line's first character that is not a space or tab (the line's end if there is none).</summary>
         public int FirstNonWhitespaceCharacterOffset
         {
@@ -35,7 +35,7 @@ namespace QuaneniaSoftware.Text.Implementation
                 return offset;
             }
         }
-    
+
         /// <summary>The columns of the line's leading spaces and tabs, a tab reaching the next multiple of the document's tab size.</summary>
         public int IndentAmount
         {

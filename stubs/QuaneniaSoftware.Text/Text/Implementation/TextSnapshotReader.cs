@@ -8,7 +8,7 @@ namespace QuaneniaSoftware.Text.Implementation
     {
         private readonly TextSnapshot snapshot;
         private readonly StringTextBufferReader bufferReader;
-    
+
         public TextSnapshotReader(TextSnapshot snapshot, int offset)
         {
             if (snapshot == null)
@@ -16,22 +16,24 @@ namespace QuaneniaSoftware.Text.Implementation
             this.snapshot = snapshot;
             this.bufferReader = new StringTextBufferReader(snapshot.Text, offset);
         }
-    
+
         public ITextSnapshot Snapshot { get { return this.snapshot; } }
         public ITextBufferReader BufferReader { get { return this.bufferReader; } }
         public int Offset { get { return this.bufferReader.Offset; } set { this.bufferReader.Offset = value; } }
         public int Length { get { return this.bufferReader.Length; } }
         public bool IsAtSnapshotStart { get { return this.Offset <= 0; } }
         public bool IsAtSnapshotEnd { get { return this.Offset >= this.Length; } }
+        public bool IsAtSnapshotLineStart { get { return this.Offset == this.SnapshotLine.StartOffset; } }
+        public ITextSnapshotLine SnapshotLine { get { return new TextSnapshotLine(this.snapshot, this.snapshot.OffsetToPosition(this.Offset).Line); } }
         public bool IsAtTokenStart { get { Lexing.IToken token = this.Token; return token != null && token.StartOffset == this.Offset; } }
-    
+
         /// <summary>The token that holds the offset, or <c>null</c> at the end of the snapshot.</summary>
         public Lexing.IToken Token { get { int index = this.IndexAt(this.Offset); return index >= 0 ? this.snapshot.GetTokens()[index] : null; } }
-    
+
         public string TokenText { get { Lexing.IToken token = this.Token; return token != null ? this.snapshot.GetSubstring(token.TextRange) : null; } }
-    
+
         public char ReadCharacterReverse() { return this.bufferReader.ReadReverse(); }
-    
+
         public Lexing.IToken ReadToken()
         {
             Lexing.IToken token = this.Token;
@@ -39,7 +41,7 @@ namespace QuaneniaSoftware.Text.Implementation
                 this.Offset = token.EndOffset;
             return token;
         }
-    
+
         public Lexing.IToken ReadTokenReverse()
         {
             Lexing.IToken token = this.PeekTokenReverse();
@@ -47,7 +49,7 @@ namespace QuaneniaSoftware.Text.Implementation
                 this.Offset = token.StartOffset;
             return token;
         }
-    
+
         /// <summary>The token before the offset: the one holding it when the offset is inside a token, else the one ending there.</summary>
         public Lexing.IToken PeekTokenReverse()
         {
@@ -58,9 +60,9 @@ namespace QuaneniaSoftware.Text.Implementation
             index = (index >= 0) ? index - 1 : this.IndexAt(this.Offset - 1);
             return index >= 0 ? tokens[index] : null;
         }
-    
+
         public bool GoToNextToken() { return this.GoToNextToken(null); }
-    
+
         public bool GoToNextToken(Func<Lexing.IToken, bool> stop)
         {
             IList<Lexing.IToken> tokens = this.snapshot.GetTokens();
@@ -72,9 +74,9 @@ namespace QuaneniaSoftware.Text.Implementation
                 }
             return false;
         }
-    
+
         public bool GoToPreviousToken() { return this.GoToPreviousToken(null); }
-    
+
         public bool GoToPreviousToken(Func<Lexing.IToken, bool> stop)
         {
             IList<Lexing.IToken> tokens = this.snapshot.GetTokens();
@@ -88,12 +90,12 @@ namespace QuaneniaSoftware.Text.Implementation
                 }
             return false;
         }
-    
+
         public bool GoToPreviousTokenWithId(params int[] ids)
         {
             return this.GoToPreviousToken(t => Array.IndexOf(ids, t.Id) != -1);
         }
-    
+
         /// <summary>From a closing token, goes back to the opening token that matches it, counting nested pairs.</summary>
         public bool GoToPreviousMatchingTokenById(int closeId, int openId)
         {
@@ -114,7 +116,7 @@ namespace QuaneniaSoftware.Text.Implementation
             this.Offset = start;
             return false;
         }
-    
+
         private int IndexAt(int offset)
         {
             IList<Lexing.IToken> tokens = this.snapshot.GetTokens();

@@ -11,7 +11,7 @@ namespace QuaneniaSoftware.Text.Lexing
             this.LexicalState = lexicalState;
             this.TokenId = tokenId;
         }
-    
+
         public ILexicalState LexicalState { get; private set; }
         public int TokenId { get; private set; }
     }

@@ -11,7 +11,7 @@ namespace QuaneniaSoftware.Text.Utility
             this.Index = index;
             this.Item = item;
         }
-    
+
         public int Index { get; private set; }
         public T Item { get; private set; }
     }

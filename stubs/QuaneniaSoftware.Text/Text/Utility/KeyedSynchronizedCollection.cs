@@ -14,9 +14,9 @@ namespace QuaneniaSoftware.Text.Utility
                 return index >= 0 ? this[index] : default(T);
             }
         }
-    
+
         public bool Contains(string key) { return this.IndexOf(key) >= 0; }
-    
+
         public int IndexOf(string key)
         {
             int index = 0;

@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Text.Utility
     public class SimpleObservableCollection<T> : System.Collections.ObjectModel.Collection<T>, IObservableCollection<T>
     {
         public event EventHandler<CollectionChangeEventArgs<T>> ItemAdded;
-    
+
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);

@@ -12,9 +12,9 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
                 throw new ArgumentNullException("lexer");
             this.Lexer = lexer;
         }
-    
+
         public ILexer Lexer { get; private set; }
-    
+
         public ILexicalState this[string key]
         {
             get
@@ -25,7 +25,7 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
                 return null;
             }
         }
-    
+
         /// <summary>Every transition that leaves a state of the collection.</summary>
         public IEnumerable<ILexicalStateTransition> GetAllLexicalStateTransitions()
         {

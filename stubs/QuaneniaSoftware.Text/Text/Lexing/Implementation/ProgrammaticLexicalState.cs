@@ -11,7 +11,7 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
             this.Id = id;
             this.Key = key;
         }
-    
+
         public int Id { get; private set; }
         public string Key { get; private set; }
         public IList<ILexicalStateTransition> ChildLexicalStateTransitions { get; } = new List<ILexicalStateTransition>();

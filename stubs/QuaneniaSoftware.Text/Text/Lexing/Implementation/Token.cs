@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
     public class Token : IToken
     {
         private readonly ITextSnapshot snapshot;
-    
+
         public Token(ITextSnapshot snapshot, int id, int lexicalStateId, int startOffset, int endOffset)
         {
             this.snapshot = snapshot;
@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
             this.StartOffset = startOffset;
             this.EndOffset = endOffset;
         }
-    
+
         public int Id { get; private set; }
         public int LexicalStateId { get; private set; }
         public int StartOffset { get; private set; }

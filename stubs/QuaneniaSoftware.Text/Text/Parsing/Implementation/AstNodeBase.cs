@@ -7,21 +7,21 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
     public abstract class AstNodeBase : IAstNode
     {
         public abstract int Id { get; }
-    
+
         public virtual string Value { get { return this.GetType().Name; } }
-    
+
         public int? StartOffset { get; set; }
         public int? EndOffset { get; set; }
-    
+
         /// <summary>The length of the node's range, 0 when the node has no range.</summary>
         public int Length
         {
             get { return (this.StartOffset.HasValue && this.EndOffset.HasValue) ? this.EndOffset.Value - this.StartOffset.Value : 0; }
         }
-    
+
         /// <summary>The parent node. A node's children name it as their parent when they are read.</summary>
         public IAstNode Parent { get; set; }
-    
+
         /// <summary>The topmost node above this one.</summary>
         public IAstNode Root
         {
@@ -33,7 +33,7 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
                 return node;
             }
         }
-    
+
         public IList<IAstNode> Children
         {
             get
@@ -51,7 +51,7 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
                 return children.AsReadOnly();
             }
         }
-    
+
         public bool HasChildren
         {
             get
@@ -60,19 +60,19 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
                 return enumerator != null && enumerator.MoveNext();
             }
         }
-    
+
         /// <summary>Yields the node's children; a node class adds its own after the base's.</summary>
         protected virtual IEnumerator<IAstNode> GetChildrenEnumerator()
         {
             yield break;
         }
-    
+
         /// <summary>Whether the offset is within the node's range (its end excluded).</summary>
         public bool Contains(int offset)
         {
             return this.StartOffset.HasValue && this.EndOffset.HasValue && offset >= this.StartOffset.Value && offset < this.EndOffset.Value;
         }
-    
+
         /// <summary>The deepest node at or below this one whose range holds the offset.</summary>
         public IAstNode FindDescendantNode(int offset)
         {
@@ -81,7 +81,7 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
                     return child.FindDescendantNode(offset) ?? child;
             return null;
         }
-    
+
         public override string ToString() { return this.Value; }
     }
 }

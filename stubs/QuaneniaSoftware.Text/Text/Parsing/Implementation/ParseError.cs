@@ -12,7 +12,7 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
             this.Description = description;
             this.PositionRange = positionRange;
         }
-    
+
         public ParseErrorLevel Level { get; private set; }
         public string Description { get; private set; }
         public TextPositionRange PositionRange { get; private set; }

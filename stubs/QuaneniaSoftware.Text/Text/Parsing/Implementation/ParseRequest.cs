@@ -19,7 +19,7 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
             this.Parser = parser;
             this.Document = document;
         }
-    
+
         public string Key { get; private set; }
         public IParser Parser { get; private set; }
         public ITextBufferReader TextBufferReader { get; private set; }

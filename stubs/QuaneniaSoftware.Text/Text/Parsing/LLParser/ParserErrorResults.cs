@@ -11,7 +11,7 @@ namespace QuaneniaSoftware.Text.Parsing.LLParser
             public Result(string key) { this.Key = key; }
             public string Key { get; private set; }
         }
-    
+
         public static readonly IParserErrorResult Continue = new Result("Continue");
     }
 }

@@ -48,7 +48,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
 
 			PythonContextFactory factory = new PythonContextFactory();
 
-			return factory.CreateContext(view.Selection.EndSnapshotOffset, PythonContextKind.IntelliPrompt);
+			return factory.CreateContext(view.Selection.EndSnapshotOffset, PythonContextKind.SelfAndSiblings);
 		}
 
 		/// <summary>
@@ -369,13 +369,12 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
 			var textTargetExpression = context.TargetExpression as LiteralExpression;
 			if (textTargetExpression != null) {
 				switch (textTargetExpression.Kind) {
-					case LiteralExpressionKind.BinaryString:
-					case LiteralExpressionKind.NonInterpolatedTripleQuoteString:
-					case LiteralExpressionKind.NonInterpolatedString:
-					case LiteralExpressionKind.RawString:
-					case LiteralExpressionKind.TripleQuoteString:
-					case LiteralExpressionKind.UntaggedRawString:
-					case LiteralExpressionKind.UntaggedString:
+					case LiteralExpressionKind.Bytes:
+					case LiteralExpressionKind.SingleQuoteLongString:
+					case LiteralExpressionKind.SingleQuoteString:
+					case LiteralExpressionKind.ConcatenatedString:
+					case LiteralExpressionKind.DoubleQuoteLongString:
+					case LiteralExpressionKind.DoubleQuoteString:
 						return false;
 				}
 			}

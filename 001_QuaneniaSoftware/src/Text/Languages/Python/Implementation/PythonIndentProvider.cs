@@ -3,7 +3,6 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
 	using QuaneniaSoftware.Windows.Controls.SyntaxEditor.Implementation;
 	using System;
 	using System.Diagnostics.CodeAnalysis;
-	using PythonTokenId = QuaneniaSoftware.Text.Languages.Python.Implementation.PythonTokenId;
 	
 	/// <summary>
 	/// Provides auto indent behavior.

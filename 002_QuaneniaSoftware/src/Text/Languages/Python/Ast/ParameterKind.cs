@@ -33,6 +33,8 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast
 		/// <summary>
 		/// Forces positional-only arguments.
 		/// </summary>
-		Slash = 4
+		Slash = 4,
+		ListParameter = Tuple,
+		KeywordParameter = Dictionary
 	}
 }

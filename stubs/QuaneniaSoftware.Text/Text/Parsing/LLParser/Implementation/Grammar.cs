@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Text.Parsing.LLParser.Implementation
     public class Grammar
     {
         private readonly Dictionary<string, NonTerminal> nonTerminals = new Dictionary<string, NonTerminal>();
-    
+
         public IDictionary<string, NonTerminal> NonTerminals { get { return this.nonTerminals; } }
     }
 }

@@ -12,11 +12,11 @@ namespace QuaneniaSoftware.Text.Parsing.LLParser.Implementation
                 throw new ArgumentNullException("grammar");
             this.Grammar = grammar;
         }
-    
+
         public Grammar Grammar { get; private set; }
-    
+
         public virtual string Key { get { return this.GetType().Name; } }
-    
+
         /// <summary>Running the grammar over the request's tokens is the framework engine's work; without it there is no parse data.</summary>
         public virtual IParseData Parse(IParseRequest request)
         {

@@ -10,9 +10,9 @@ namespace QuaneniaSoftware.Text.Parsing.LLParser.Implementation
         {
             this.Key = key;
         }
-    
+
         public string Key { get; private set; }
-    
+
         /// <summary>Whether the rule can start at the parser's look-ahead: the framework's engine decides this.</summary>
         public bool CanMatch(IParserState state)
         {

@@ -7,6 +7,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 {
     public static class PythonAstNodeId
     {
+        public const int CompilationUnit = PyNodeId.CompilationUnit;
         public const int Argument = PyNodeId.Argument;
         public const int AssertStatement = PyNodeId.AssertStatement;
         public const int AssignmentStatement = PyNodeId.AssignmentStatement;
@@ -41,7 +42,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
         public const int UnaryOperatorExpression = PyNodeId.UnaryOperatorExpression;
         public const int WithStatement = PyNodeId.WithStatement;
         public const int YieldExpression = PyNodeId.YieldExpression;
-    
+
         // Kinds that no node class of this tree makes.
         public const int PassStatement = 14041;
         public const int RaiseStatement = 14043;

@@ -8,7 +8,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
     public class PythonLexicalStateId : ILexicalStateIdProvider
     {
         public const int Default = 1;
-    
+
         public int MinId { get { return Default; } }
         public int MaxId { get { return Default; } }
         public bool ContainsId(int id) { return id == Default; }

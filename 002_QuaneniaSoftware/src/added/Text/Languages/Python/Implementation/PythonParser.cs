@@ -13,7 +13,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
         public PythonParser() : base(new PythonGrammar())
         {
         }
-    
+
         /// <summary>Parses a piece of text on its own, as the context factory does with the expression before the caret.</summary>
         public static IParseData ParseExpression(string text)
         {

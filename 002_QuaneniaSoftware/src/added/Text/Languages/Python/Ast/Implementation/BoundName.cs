@@ -9,13 +9,13 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
     public class BoundName : Expression
     {
         public override int Id => PyNodeId.BoundName;
-    
+
         /// <summary>Gets or sets the name as written (a dotted name, with any leading dots of a relative import).</summary>
         public string Original { get; set; }
-    
+
         /// <summary>Gets or sets the alias given with <c>as</c>, or <see langword="null"/>.</summary>
         public string Binding { get; set; }
-    
+
         /// <summary>Gets the first part of the dotted name, without leading dots: the name that <c>import a.b</c> binds.</summary>
         public string ResolvedFirstName
         {
@@ -28,12 +28,12 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
                 return (dot >= 0) ? name.Substring(0, dot) : name;
             }
         }
-    
+
         /// <summary>Gets the name that the import binds in the scope: the alias, else the first part of the name.</summary>
         public string ResolvedBinding => this.Binding ?? this.ResolvedFirstName;
-    
+
         public override string ToString() => (this.Binding != null) ? this.Original + " as " + this.Binding : this.Original;
-    
+
         public override string Value => string.Format(System.Globalization.CultureInfo.CurrentCulture, @"{0} ({1})", this.GetType().Name, this.ToString());
     }
 }

@@ -10,19 +10,19 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
     public class Parameter : AstNodeBase
     {
         public override int Id => PyNodeId.Parameter;
-    
+
         /// <summary>Gets or sets the <see cref="ParameterKind"/>.</summary>
         public ParameterKind Kind { get; set; }
-    
+
         /// <summary>Gets or sets the name.</summary>
         public SimpleName Name { get; set; }
-    
+
         /// <summary>Gets or sets the annotation expression (after <c>:</c>).</summary>
         public Expression AnnotationExpression { get; set; }
-    
+
         /// <summary>Gets or sets the default value expression (after <c>=</c>).</summary>
         public Expression InitializerExpression { get; set; }
-    
+
         protected override IEnumerator<IAstNode> GetChildrenEnumerator()
         {
             IEnumerator<IAstNode> baseEnumerator = base.GetChildrenEnumerator();

@@ -9,10 +9,10 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
     public class ParenthesizedExpression : Expression
     {
         public override int Id => PyNodeId.ParenthesizedExpression;
-    
+
         /// <summary>Gets or sets the expression inside the parentheses.</summary>
         public Expression ChildExpression { get; set; }
-    
+
         protected override IEnumerator<IAstNode> GetChildrenEnumerator()
         {
             IEnumerator<IAstNode> baseEnumerator = base.GetChildrenEnumerator();
