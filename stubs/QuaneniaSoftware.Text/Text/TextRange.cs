@@ -25,10 +25,6 @@ namespace QuaneniaSoftware.Text
         public int FirstOffset { get { return Math.Min(this.startOffset, this.endOffset); } }
         public int LastOffset { get { return Math.Max(this.startOffset, this.endOffset); } }
         public bool IsDeleted { get { return this.startOffset < 0 || this.endOffset < 0; } }
-        public bool IsZeroLength { get { return this.startOffset == this.endOffset; } }
-
-        public bool Contains(int offset) { return offset >= this.FirstOffset && offset < this.LastOffset; }
-        public bool IntersectsWith(int offset) { return offset >= this.FirstOffset && offset <= this.LastOffset; }
 
         public static bool operator ==(TextRange left, TextRange right) { return left.startOffset == right.startOffset && left.endOffset == right.endOffset; }
         public static bool operator !=(TextRange left, TextRange right) { return !(left == right); }

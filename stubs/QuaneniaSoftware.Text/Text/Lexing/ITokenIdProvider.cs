@@ -8,8 +8,6 @@ namespace QuaneniaSoftware.Text.Lexing
     {
         int MinId { get; }
         int MaxId { get; }
-        bool ContainsId(int id);
         string GetDescription(int id);
-        string GetKey(int id);
     }
 }

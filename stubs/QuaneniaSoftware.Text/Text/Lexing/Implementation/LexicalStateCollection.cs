@@ -10,12 +10,9 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
         {
             if (lexer == null)
                 throw new ArgumentNullException("lexer");
-            this.Lexer = lexer;
-        }
+            }
 
-        public ILexer Lexer { get; private set; }
-
-        public ILexicalState this[string key]
+            public ILexicalState this[string key]
         {
             get
             {

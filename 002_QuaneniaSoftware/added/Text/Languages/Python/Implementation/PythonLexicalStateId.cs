@@ -11,8 +11,6 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 
         public int MinId { get { return Default; } }
         public int MaxId { get { return Default; } }
-        public bool ContainsId(int id) { return id == Default; }
         public string GetDescription(int id) { return (id == Default) ? "Default" : null; }
-        public string GetKey(int id) { return this.GetDescription(id); }
     }
 }

@@ -315,16 +315,12 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 
         public int MaxId { get { return LongStringEscapeSequence; } }
 
-        public bool ContainsId(int id) { return descriptions.ContainsKey(id); }
-
         /// <summary>The keyword as written for a keyword id; the token's name for the others; <see langword="null"/> for an unknown id.</summary>
         public string GetDescription(int id)
         {
             string description;
             return descriptions.TryGetValue(id, out description) ? description : null;
         }
-
-        public string GetKey(int id) { return this.GetDescription(id); }
 
         /// <summary>Whether the id is a keyword's.</summary>
         public static bool IsKeywordClassificationType(int id) { return (id >= FirstKeyword) && (id <= LastKeyword); }
