@@ -16,6 +16,14 @@ namespace Melmevo.Core
             SubTypes = subTypes?.Select(c => new ModuleSubType(c.Key, c.Value)).ToList();
         }
 
+        public ModuleDefinition(byte unitType, string melmevoName, string userFriendlyName, int sizeOfEeprom, ModuleFunctions moduleFunctions, byte? defaultSubType, Dictionary<byte, string> subTypes = null)
+            : this(unitType, melmevoName, userFriendlyName, subTypes)
+        {
+            SizeOfEeprom = sizeOfEeprom;
+            ModuleFunctions = (int)moduleFunctions;
+            DefaultSubType = defaultSubType;
+        }
+
         public byte UnitType { get; }
 
         public string MelmevoName { get; }
@@ -24,6 +32,15 @@ namespace Melmevo.Core
 
         /// <summary>The module's sub-types with their names; null when it has none.</summary>
         public List<ModuleSubType> SubTypes { get; }
+
+        /// <summary>Bytes of settings memory (EEPROM) read from the unit when it connects; 0 when it has none to read.</summary>
+        public int SizeOfEeprom { get; }
+
+        /// <summary>The <see cref="Core.ModuleFunctions"/> flags of the module.</summary>
+        public int ModuleFunctions { get; }
+
+        /// <summary>The sub-type whose module is used when none is exported for the unit's own sub-type.</summary>
+        public byte? DefaultSubType { get; }
 
         /// <summary>The name of the sub-type, or null when it is not known.</summary>
         public string GetDescription(byte subType) => SubTypes?.Find(c => c.Value == subType)?.Description;

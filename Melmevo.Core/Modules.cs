@@ -1,19 +1,90 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 
 namespace Melmevo.Core
 {
     /// <summary>
-    /// The module kinds the programs know. The maker's catalogue of modules is not part of these
-    /// sources, so the list starts empty and holds what a program adds.
+    /// The module kinds the programs know: the units that the set-up modules export, with the
+    /// unit type numbers of their exports. A module definition file, when one is given, replaces
+    /// the list.
     /// </summary>
     public static class Modules
     {
-        private static readonly List<ModuleDefinition> modules = new List<ModuleDefinition>();
+        /// <summary>
+        /// Bytes of settings memory read when a unit connects: the 4 KB that every unit holds (a
+        /// VBOX 3i with later firmware reads the rest itself). The sources give no size per unit.
+        /// </summary>
+        public const int DefaultSizeOfEeprom = 4096;
+
+        private const byte AnySubType = 0xAA;
+
+        private static readonly List<ModuleDefinition> modules = new List<ModuleDefinition>
+        {
+            Unit(0x02, "VBoxII", "VBOX II", ModuleFunctions.Gps, (byte)'0'),
+            Unit(0x04, "ADC02", "ADC02", ModuleFunctions.None, AnySubType),
+            Unit(0x05, "TC8", "TC8", ModuleFunctions.None, AnySubType),
+            Unit(0x0E, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
+            Unit(0x0F, "ADC03", "ADC03", ModuleFunctions.None, (byte)'0'),
+            Unit(0x13, "FIM", "FIM", ModuleFunctions.None, AnySubType),
+            Unit(0x16, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType),
+            Unit((byte)UnitType.Imu04, "IMU04", "IMU04", ModuleFunctions.IMU, (byte)'0'),
+            Unit(0x18, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType),
+            Unit(0x19, "IMU", "IMU", ModuleFunctions.IMU, AnySubType),
+            Unit(0x20, "FIM", "FIM", ModuleFunctions.None, AnySubType),
+            Unit(0x23, "CAN02", "CAN02", ModuleFunctions.None, (byte)'0'),
+            Unit(0x26, "DAC02", "DAC02", ModuleFunctions.None, (byte)'0'),
+            Unit(0x27, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
+            Unit(0x28, "MIM01", "MIM01", ModuleFunctions.None, AnySubType),
+            Unit(0x29, "VBoxII_SX_SL", "VBOX II SL", ModuleFunctions.Gps, (byte)'0'),
+            Unit(0x30, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
+            Unit(0x3A, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
+            Unit((byte)UnitType.VBOX3i, "VBox3i", "VBOX 3i", ModuleFunctions.Gps, (byte)'0'),
+            Unit(0x3D, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
+            Unit(0x3E, "VBoxII_SX_SL", "VBOX II SL", ModuleFunctions.Gps, (byte)'0'),
+            Unit(0x40, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
+            Unit(0x41, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
+            Unit(0x42, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
+            Unit(0x49, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, AnySubType),
+            Unit(0x53, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, AnySubType),
+            Unit(0x55, "IMU", "IMU", ModuleFunctions.IMU, AnySubType),
+            Unit(0x5D, "GalviVan_Japan", "GalviVan", ModuleFunctions.Gps, 0x00),
+            Unit((byte)UnitType.VBOX4, "VBox4", "VBOX 4", ModuleFunctions.Gps, (byte)'a'),
+        };
+
+        private static string moduleDefinitionXmlFile;
 
         public static ReadOnlyCollection<ModuleDefinition> List { get; } = modules.AsReadOnly();
 
         public static void Add(ModuleDefinition module) => modules.Add(module);
+
+        /// <summary>
+        /// A module definition file: each <c>Module</c> element gives UnitType, MelmevoName,
+        /// UserFriendlyName, SizeOfEeprom, ModuleFunctions and DefaultSubType as attributes. Setting
+        /// the name of an existing file replaces the list with the file's modules.
+        /// </summary>
+        public static string ModuleDefinitionXMLFile
+        {
+            get => moduleDefinitionXmlFile;
+            set
+            {
+                moduleDefinitionXmlFile = value;
+                if (File.Exists(value))
+                {
+                    var loaded = XDocument.Load(value).Descendants("Module").Select(m => new ModuleDefinition(
+                        (byte)(int)m.Attribute("UnitType"),
+                        (string)m.Attribute("MelmevoName"),
+                        (string)m.Attribute("UserFriendlyName"),
+                        (int?)m.Attribute("SizeOfEeprom") ?? DefaultSizeOfEeprom,
+                        (ModuleFunctions)((int?)m.Attribute("ModuleFunctions") ?? 0),
+                        (byte?)(int?)m.Attribute("DefaultSubType"))).ToList();
+                    modules.Clear();
+                    modules.AddRange(loaded);
+                }
+            }
+        }
 
         /// <summary>
         /// The name of the unit type: its sub-type's name when that is known, else the module's;
@@ -24,5 +95,8 @@ namespace Melmevo.Core
             var module = modules.Find(c => c.UnitType == unitType);
             return (subType.HasValue ? module?.GetDescription(subType.Value) : null) ?? module?.UserFriendlyName;
         }
+
+        private static ModuleDefinition Unit(byte unitType, string melmevoName, string userFriendlyName, ModuleFunctions functions, byte defaultSubType) =>
+            new ModuleDefinition(unitType, melmevoName, userFriendlyName, DefaultSizeOfEeprom, functions, defaultSubType);
     }
 }

@@ -1,0 +1,23 @@
+using System;
+
+namespace Melmevo.Core
+{
+    /// <summary>
+    /// What a kind of module does, as flags of its <see cref="ModuleDefinition.ModuleFunctions"/>.
+    /// </summary>
+    [Flags]
+    public enum ModuleFunctions
+    {
+        None = 0,
+        /// <summary>Has a GPS engine, which is stopped while its settings are read.</summary>
+        Gps = 0x01,
+        /// <summary>Has an IMU; its settings are readable only in stand-alone mode.</summary>
+        IMU = 0x02,
+        /// <summary>Its log file is closed at the start of each session.</summary>
+        CloseFileEachSession = 0x04,
+        /// <summary>Has no bootloader mode.</summary>
+        NoBootloaderMode = 0x08,
+        /// <summary>Its upgrade files are TDES encrypted.</summary>
+        TdesEncryption = 0x10,
+    }
+}
