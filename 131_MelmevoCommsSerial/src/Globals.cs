@@ -541,6 +541,23 @@ namespace Melmevo.Comms.Serial
         /// VideoVBox Protocol type.
         /// </summary>
         VideoVBox,
+
+        /// <summary>
+        /// The standard serial protocol (framed commands with a CRC-16).
+        /// </summary>
+        Standard,
+        StandardProtocol = Standard,
+        VBOX = VBox,
+
+        /// <summary>
+        /// The VBOX API protocol.
+        /// </summary>
+        Api,
+
+        /// <summary>
+        /// The standard protocol on a unit whose settings memory needs no unlocking.
+        /// </summary>
+        Unlocked_protocol,
     }
 
     /// <summary>
@@ -623,6 +640,23 @@ namespace Melmevo.Comms.Serial
         /// 1000000 baud
         /// </summary>
         br1000000 = 1000000,
+
+        // The names of the newer generation of the list; the rates above keep their values.
+        Baud_600 = br600,
+        Baud_1200 = br1200,
+        Baud_2400 = br2400,
+        Baud_7200 = 7200,
+        Baud_14400 = br14400,
+        Baud_28800 = br28800,
+        Baud_46800 = 46800,
+        Baud_56000 = br56000,
+        Baud_115200 = br115200,
+        Baud_128000 = br128000,
+        Baud_256000 = br256000,
+        Baud_460800 = 460800,
+        Baud_471420 = 471420,
+        Baud_921600 = 921600,
+        Baud_1000000 = br1000000,
     }
 
     /// <summary>
