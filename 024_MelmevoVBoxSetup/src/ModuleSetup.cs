@@ -59,7 +59,7 @@ namespace Melmevo.VBox.Setup
             Permissions = PermissionsFile.LoadPermissionFile();
             // Only the supported-functions list is kept from the customer file. It is copied into
             // an array this instance owns.
-            PermissionsFile.LoadCustomerFile(out int[] supportedFunctions, useDefaultIfFileDoesNotExist: true, Assembly.GetAssembly(typeof(ModuleSetup)));
+            PermissionsFile.LoadCustomerFile(out int[] supportedFunctions, readExtraFunctions: true, Assembly.GetAssembly(typeof(ModuleSetup)));
             SupportedFunctions = new int[supportedFunctions.Length];
             for (int i = 0; i < supportedFunctions.Length; i++)
             {

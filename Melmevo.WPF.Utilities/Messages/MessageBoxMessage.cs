@@ -35,6 +35,9 @@ namespace Melmevo.WPF.Utilities
 
         public object NoButtonContent { get; set; }
 
+        /// <summary>Whether the box shows its close button; null leaves the view's default.</summary>
+        public Visibility? CloseButtonVisibility { get; set; }
+
         /// <summary>Seconds before the box closes by itself; 0 keeps it until answered.</summary>
         public double Timeout { get; set; }
     }
