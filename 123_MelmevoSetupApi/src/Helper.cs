@@ -10,7 +10,7 @@ namespace Melmevo.SetupApi
     /// Byte-level readers and writers for the configuration image. Multi-byte values are written
     /// least significant byte first unless a swap is asked for.
     /// </summary>
-    internal static class Helper
+    internal static partial class Helper
     {
         /// <summary>
         /// Each byte becomes one char, so a field padded with zero bytes keeps those zeros in the

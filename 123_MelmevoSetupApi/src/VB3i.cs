@@ -174,9 +174,9 @@ namespace Melmevo.SetupApi
                 }
             }
 
-            if (rcfLoaded.AdasModules != null && rcfLoaded.AdasModules.Length > 0)
+            if (rcfLoaded.AdasModuleSettings != null && rcfLoaded.AdasModuleSettings.Length > 0)
             {
-                foreach (RcfInternalModuleSettings internalModule in rcfLoaded.AdasModules)
+                foreach (RcfInternalModuleSettings internalModule in rcfLoaded.AdasModuleSettings)
                 {
                     // A serial number not listed below leaves address at 0, so its channels are
                     // written from the very start of the image.
@@ -222,7 +222,7 @@ namespace Melmevo.SetupApi
         {
             data[105] = rcfLoaded.CanSettings.Btr0;
             data[106] = rcfLoaded.CanSettings.Btr1;
-            data[177] = rcfLoaded.CanSettings.ClosedCanBus;
+            data[177] = (byte)rcfLoaded.CanSettings.ClosedCanBus;
             data[216] = rcfLoaded.CanSettings.CanTermination;
             data[3545] = rcfLoaded.CanSettings.CanBusConfiguration;
             data[3200] = rcfLoaded.CanSettings.IsCanDelayEnabled ? byte.MaxValue : (byte)0;
@@ -314,15 +314,15 @@ namespace Melmevo.SetupApi
         /// </summary>
         private static void LoadInternalVciSettings(RcfFile.RcfLoaded rcfLoaded, ref byte[] data)
         {
-            for (int i = 0; i < rcfLoaded.InternalVciSettings.Channels.Length; i++)
+            for (int i = 0; i < rcfLoaded.InternalVci.Channels.Length; i++)
             {
                 if (i < 8)
                 {
-                    SetInternalVciChannel(rcfLoaded.InternalVciSettings.Channels[i], ref data, 3546 + i * 38);
+                    SetInternalVciChannel(rcfLoaded.InternalVci.Channels[i], ref data, 3546 + i * 38);
                 }
                 else if (i < 16)
                 {
-                    SetInternalVciChannel(rcfLoaded.InternalVciSettings.Channels[i], ref data, 3241 + (i - 8) * 38);
+                    SetInternalVciChannel(rcfLoaded.InternalVci.Channels[i], ref data, 3241 + (i - 8) * 38);
                 }
             }
         }
@@ -444,12 +444,12 @@ namespace Melmevo.SetupApi
                     float offset = -rcfLoaded.OutputConfigureSettings.AnalogueSettings[i].Offset * scale;
                     Helper.SetFloat32Data(scale, ref data, 3898 + i * 13);
                     Helper.SetFloat32Data(offset, ref data, 3902 + i * 13);
-                    data[3910 + i * 13] = rcfLoaded.OutputConfigureSettings.AnalogueSettings[i].ChannelNumber;
+                    data[3910 + i * 13] = (byte)rcfLoaded.OutputConfigureSettings.AnalogueSettings[i].ChannelNumber;
                 }
 
                 if (rcfLoaded.OutputConfigureLevelSettings.Configured)
                 {
-                    data[691] = rcfLoaded.OutputConfigureLevelSettings.ChannelNumber;
+                    data[691] = (byte)rcfLoaded.OutputConfigureLevelSettings.ChannelNumber;
                     // The condition sits above bit 0, and bit 0 marks the trigger active. Channel
                     // 255 leaves it clear.
                     data[692] = (byte)(rcfLoaded.OutputConfigureLevelSettings.Condition << 1);
@@ -465,7 +465,7 @@ namespace Melmevo.SetupApi
                     // byte. They are taken from the logging settings but written only here.
                     for (int i = 0; i < 8; i++)
                     {
-                        data[3850 + i * 6] = rcfLoaded.LoggingSettings.AdvancedConditions[i].Channel;
+                        data[3850 + i * 6] = (byte)rcfLoaded.LoggingSettings.AdvancedConditions[i].Channel;
                         Helper.SetFloat32Data(rcfLoaded.LoggingSettings.AdvancedConditions[i].Value, ref data, 3851 + i * 6);
                         data[3855 + i * 6] = rcfLoaded.LoggingSettings.AdvancedConditions[i].Condition;
                     }
@@ -604,11 +604,11 @@ namespace Melmevo.SetupApi
             {
                 if (rcfLoaded.SectionsLoaded.HasFlag(RcfFile.RcfSections.Vci))
                 {
-                    for (int i = 0; i < rcfLoaded.InternalVciSettings.Channels.Length; i++)
+                    for (int i = 0; i < rcfLoaded.InternalVci.Channels.Length; i++)
                     {
-                        if (CheckInternalCanChannelLogSerial(rcfLoaded.InternalVciSettings.Channels[i].Status != 0, rcfLoaded.InternalVciSettings.Channels[i].IsSendOverSerial, j == 0, logCount, ref data))
+                        if (CheckInternalCanChannelLogSerial(rcfLoaded.InternalVci.Channels[i].Status != 0, rcfLoaded.InternalVci.Channels[i].IsSendOverSerial, j == 0, logCount, ref data))
                         {
-                            SetCanModuleConfiguration(ref data, logCount, rcfLoaded.InternalVciSettings.Channels[i].Name, rcfLoaded.InternalVciSettings.Channels[i].Units, serialNumber, i);
+                            SetCanModuleConfiguration(ref data, logCount, rcfLoaded.InternalVci.Channels[i].Name, rcfLoaded.InternalVci.Channels[i].Units, serialNumber, i);
                             logCount++;
                         }
                     }
@@ -616,9 +616,9 @@ namespace Melmevo.SetupApi
 
                 if (rcfLoaded.SectionsLoaded.HasFlag(RcfFile.RcfSections.Adas))
                 {
-                    if (rcfLoaded.AdasModules != null && rcfLoaded.AdasModules.Length > 0)
+                    if (rcfLoaded.AdasModuleSettings != null && rcfLoaded.AdasModuleSettings.Length > 0)
                     {
-                        foreach (RcfInternalModuleSettings internalModule in rcfLoaded.AdasModules)
+                        foreach (RcfInternalModuleSettings internalModule in rcfLoaded.AdasModuleSettings)
                         {
                             for (int i = 0; i < internalModule.Channels.Length; i++)
                             {

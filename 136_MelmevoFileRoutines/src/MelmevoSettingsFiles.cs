@@ -812,7 +812,7 @@ namespace Melmevo.FileRoutines
         }
     }
 
-    public struct CanTxIdentifier
+    public partial struct CanTxIdentifier
     {
         public readonly UInt32 DefaultIdentifier;
         public readonly UInt32 Identifier;

@@ -11,7 +11,7 @@ using Melmevo.Utilities;
 
 namespace Melmevo.FileRoutines
     {
-    public class RcfFile
+    public partial class RcfFile
         {
         [Flags]
         public enum FileSection
@@ -51,9 +51,10 @@ namespace Melmevo.FileRoutines
             VBoxOptionsSectionNotFound,
             [LocalizableDescription("FileStatus_FileNotForThisUnit", typeof(Resources))]
             FileNotForThisUnit,
+            OK = Success,
             }
 
-        public class RcfLoaded
+        public partial class RcfLoaded
             {
             public readonly FileSection SectionsLoaded;
             public readonly FileStatus Status;

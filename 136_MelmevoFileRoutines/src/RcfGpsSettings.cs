@@ -4,7 +4,7 @@ namespace Melmevo.FileRoutines;
 /// filter structs are rebuilt field by field, so the stored record never shares state with the
 /// caller's values.
 /// </summary>
-public struct RcfGpsSettings
+public partial struct RcfGpsSettings
 {
     public readonly int BaudRate;
     public readonly byte DgpsMode;
