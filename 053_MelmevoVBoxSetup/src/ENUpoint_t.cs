@@ -8,7 +8,7 @@ namespace Melmevo.VBox.Setup
   /// The units of these points are in cm.
   /// </summary>
   [StructLayout(LayoutKind.Sequential, Pack = 1)]
-  public struct ENUpoint_t
+  public partial struct ENUpoint_t
   {
     /// <summary>
     /// Sixteen bytes per point with Pack = 1, so a 24-point shape array occupies 384 bytes in the

@@ -3,7 +3,7 @@ using System.Linq;
 using Melmevo.FileRoutines;
 using Melmevo.Geodetics;
 using Melmevo.VBox.Setup;
-using Melmevo.VBox.Setup.Eeprom.VBox3iv3;
+using static Melmevo.VBox.Setup.Eeprom.VBox3iv3;
 using VBox4 = Melmevo.VBox.Setup.Eeprom.VBox4;
 
 namespace Melmevo.SessionManager

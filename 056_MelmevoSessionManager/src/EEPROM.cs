@@ -1,6 +1,6 @@
 using Melmevo.Core;
-using Melmevo.VBox.Setup.Eeprom.VBox3iv3;
-using Melmevo.VBox.Setup.Eeprom.VBox4;
+using static Melmevo.VBox.Setup.Eeprom.VBox3iv3;
+using static Melmevo.VBox.Setup.Eeprom.VBox4;
 
 namespace Melmevo.SessionManager
 {

@@ -6,7 +6,7 @@ using Melmevo.Core.File;
 using Melmevo.DataSource;
 using Melmevo.Geodetics;
 using Melmevo.Utilities;
-using Melmevo.VBox.Setup.Eeprom.VBox3iv3;
+using static Melmevo.VBox.Setup.Eeprom.VBox3iv3;
 using Melmevo.Setup.Eeprom;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melmevo.Core;
-using Melmevo.VBox.Setup.Eeprom.VBox4;
+using static Melmevo.VBox.Setup.Eeprom.VBox4;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.FileRoutines

@@ -2,9 +2,10 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Single = Melmevo.VBox.Setup.DataTypes.ByteSwapped.Single;
 using Int32 = Melmevo.VBox.Setup.DataTypes.ByteSwapped.Int32;
+using UInt16 = Melmevo.VBox.Setup.DataTypes.ByteSwapped.UInt16;
 
 namespace Melmevo.VBox.Setup.Eeprom
 {

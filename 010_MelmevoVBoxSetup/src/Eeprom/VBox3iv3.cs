@@ -4,7 +4,7 @@ using System.Text;
 using System.Reflection;
 
 using Melmevo.Core;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using VBox4;
 using Melmevo.VBox.Setup.DataTypes;
 

@@ -17,6 +17,7 @@ namespace Melmevo.Tests.VBoxSetup
     /// The unit's standard serial protocol, spoken over a pseudo-terminal with the VBOX unit
     /// stand-in: identify, settings memory read/write and the checksum and framing rules.
     /// </summary>
+    [Collection(VBoxUnitCollection.Name)]
     public class StandardProtocolTests : IDisposable
     {
         private readonly Unit unit;
@@ -55,7 +56,7 @@ namespace Melmevo.Tests.VBoxSetup
             line.Dispose();
         }
 
-        private byte[] Send(byte[] request, int replyLength, int timeOut = 1000)
+        private byte[] Send(byte[] request, int replyLength, int timeOut = 2000)
         {
             while (received.TryTake(out _))
             {

@@ -1,6 +1,6 @@
-// Stand-in for the ADAS mode word of the set-up program's EEPROM layout (Melmevo.VBox.Setup), used by
-// its ADAS_EEprom_t (053): the mode names and numbers are not in the tree, so the mode holds the raw
-// value and shows it as its number.
+// The ADAS mode word of the EEPROM layouts, used by ADAS_EEprom_t (053): the mode names and numbers
+// are not in this part, so the mode holds the raw value and shows it as its number. It is a C enum of
+// the firmware, 4 bytes: the layout's ADAS block runs from 4280 to the CAN identifiers at 7616.
 using System.Runtime.InteropServices;
 
 namespace Melmevo.VBox.Setup
@@ -10,7 +10,7 @@ namespace Melmevo.VBox.Setup
     {
         public Modes Value;
 
-        public enum Modes : ushort
+        public enum Modes : int
         {
         }
 
