@@ -140,8 +140,8 @@ namespace Melmevo.FileRoutines
                 loadDataFile.PropertyChanged -= this.loadDataFile_PropertyChanged;
             }
 
-            // The worker is created before the handler is attached; anything it raises before the
-            // attach is not seen here.
+            // The worker is created before the handler is attached; a load that has already ended
+            // tells the handler as it is attached.
             loadDataFile = new LoadDataFile(vboFilename, allChannels,
                 RequiredCalculatedChannel.None,
                 true, ref parsedData, true,

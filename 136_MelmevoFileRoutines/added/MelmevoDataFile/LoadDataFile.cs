@@ -49,7 +49,30 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             worker.RunWorkerAsync();
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// A handler attached after a background load has already ended (the owner attaches it once
+        /// the constructor has started the worker) is told of the result at once, so no completion is lost.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add
+            {
+                bool ended;
+                lock (completionLock)
+                {
+                    propertyChanged += value;
+                    ended = hasEnded;
+                }
+
+                if (ended)
+                    value?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
+            }
+            remove { lock (completionLock) propertyChanged -= value; }
+        }
+
+        private readonly object completionLock = new object();
+        private PropertyChangedEventHandler propertyChanged;
+        private bool hasEnded;
 
         public FileInfo TheFile { get; }
 
@@ -79,8 +102,15 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             get => result;
             private set
             {
-                result = value;
-                OnPropertyChanged(nameof(Result));
+                PropertyChangedEventHandler handlers;
+                lock (completionLock)
+                {
+                    result = value;
+                    hasEnded = true;
+                    handlers = propertyChanged;
+                }
+
+                handlers?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
                 LoadCompleteAction?.Invoke(value);
             }
         }
@@ -111,6 +141,6 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             return data;
         }
 
-        private void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        private void OnPropertyChanged(string name) => propertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 }
