@@ -55,7 +55,7 @@ sealed partial class AlmanacEntry : Satellite
         weekNumber,
         accuracyIndex;
 
-    [MethodImpl(AggressiveOptimization)]
+    [MethodImpl(MethodImplOptions.AggressiveOptimization)]
     internal override (Ecef, Vector3D) ComputeStateVectors(in GnssTime time, in double timeOffset, AccuracyLevel accuracy, out double relativisticCorrection)
     {
         var epoch = GnssTime.FromBeiDou(WeekNumber, TimeOfEphemeris);

@@ -53,7 +53,7 @@ internal struct DoubleSplineKernel : ISplineKernel<DoubleSplineKernel>
     private static readonly unsafe ValueQuad* SinCosOffsetsRef = (ValueQuad*)SinCosOffsets.Origin;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static double ISplineKernel<DoubleSplineKernel>.InterpolateSnapshot(in CubicSegment cubic, in double u)
+    double ISplineKernel<DoubleSplineKernel>.InterpolateSnapshot(in CubicSegment cubic, in double u)
     {
         // Horner evaluation of the cubic in u.
         var x = cubic.QuadraticTerm + u * cubic.CubicTerm;
@@ -63,7 +63,7 @@ internal struct DoubleSplineKernel : ISplineKernel<DoubleSplineKernel>
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static unsafe void ISplineKernel<DoubleSplineKernel>.CarrierOscillator(ref double i, ref double q, in double phase, in double amplitude)
+    unsafe void ISplineKernel<DoubleSplineKernel>.CarrierOscillator(ref double i, ref double q, in double phase, in double amplitude)
     {
         // Phase is in turns; only the fraction in [0, 1) selects the table position.
         double intphase = Floor(phase), fractphase = phase - intphase;
@@ -83,7 +83,7 @@ internal struct DoubleSplineKernel : ISplineKernel<DoubleSplineKernel>
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static unsafe void ISplineKernel<DoubleSplineKernel>.CarrierOscillatorF(ref double i, ref double q, in double phase, in double amplitude)
+    unsafe void ISplineKernel<DoubleSplineKernel>.CarrierOscillatorF(ref double i, ref double q, in double phase, in double amplitude)
     {
         double intphase = Floor(phase), fractphase = phase - intphase;
 
@@ -101,7 +101,7 @@ internal struct DoubleSplineKernel : ISplineKernel<DoubleSplineKernel>
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static unsafe void ISplineKernel<DoubleSplineKernel>.CarrierOscillatorS(ref double i, ref double q, in double phase, in double amplitude, in double sin)
+    unsafe void ISplineKernel<DoubleSplineKernel>.CarrierOscillatorS(ref double i, ref double q, in double phase, in double amplitude, in double sin)
     {
         double intphase = Floor(phase), fractphase = phase - intphase;
 

@@ -60,7 +60,7 @@ internal struct FusedSplineKernel : ISplineKernel<FusedSplineKernel>
     private static readonly unsafe ValueQuad* SinCosOffsetsRef = (ValueQuad*)SinCosOffsets.Origin;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static double ISplineKernel<FusedSplineKernel>.InterpolateSnapshot(in CubicSegment cubic, in double u)
+    double ISplineKernel<FusedSplineKernel>.InterpolateSnapshot(in CubicSegment cubic, in double u)
     {
         // Horner form, ((c3·u + c2)·u + c1)·u + c0, with one rounding per step.
         var x = FusedMultiplyAdd(cubic.CubicTerm, u, cubic.QuadraticTerm);
@@ -70,7 +70,7 @@ internal struct FusedSplineKernel : ISplineKernel<FusedSplineKernel>
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static unsafe void ISplineKernel<FusedSplineKernel>.CarrierOscillator(ref double i, ref double q, in double phase, in double amplitude)
+    unsafe void ISplineKernel<FusedSplineKernel>.CarrierOscillator(ref double i, ref double q, in double phase, in double amplitude)
     {
         // Only the fractional turn matters; Floor keeps it in [0, 1) for negative phases too, e.g.
         // -0.25 becomes 0.75.
@@ -91,7 +91,7 @@ internal struct FusedSplineKernel : ISplineKernel<FusedSplineKernel>
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static unsafe void ISplineKernel<FusedSplineKernel>.CarrierOscillatorF(ref double i, ref double q, in double phase, in double amplitude)
+    unsafe void ISplineKernel<FusedSplineKernel>.CarrierOscillatorF(ref double i, ref double q, in double phase, in double amplitude)
     {
         double intphase = Floor(phase), fractphase = phase - intphase;
 
@@ -109,7 +109,7 @@ internal struct FusedSplineKernel : ISplineKernel<FusedSplineKernel>
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining | MethodImplOptions.AggressiveOptimization)]
-    static unsafe void ISplineKernel<FusedSplineKernel>.CarrierOscillatorS(ref double i, ref double q, in double phase, in double amplitude, in double sin)
+    unsafe void ISplineKernel<FusedSplineKernel>.CarrierOscillatorS(ref double i, ref double q, in double phase, in double amplitude, in double sin)
     {
         double intphase = Floor(phase), fractphase = phase - intphase;
 

@@ -105,7 +105,7 @@ internal sealed class SatelliteSimulator : IDisposable
                 if (channels == 10 || (int)output.ChannelPlan.MaxQuantization == 10)
                 {
                     var simulationMarginBeforeStartSimulation = GnssTimeSpan.FromMilliSeconds(0x30);
-                    return liveOutput.fec switch
+                    return liveOutput.DesiredLatencyMode switch
                     {
                         OutputLatencyMode.USB => (GnssTimeSpan.FromMilliSeconds(48), simulationMarginBeforeStartSimulation),
                         OutputLatencyMode.Serial => (GnssTimeSpan.FromMilliSeconds(11), simulationMarginBeforeStartSimulation),
@@ -114,7 +114,7 @@ internal sealed class SatelliteSimulator : IDisposable
                 }
 
                 var simulationMarginBeforeStartSimulation2 = GnssTimeSpan.FromMilliSeconds(79);
-                return liveOutput.fec switch
+                return liveOutput.DesiredLatencyMode switch
                 {
                     OutputLatencyMode.USB => (GnssTimeSpan.FromMilliSeconds(79), simulationMarginBeforeStartSimulation2),
                     OutputLatencyMode.Serial => (GnssTimeSpan.FromMilliSeconds(80), simulationMarginBeforeStartSimulation2),
@@ -127,7 +127,7 @@ internal sealed class SatelliteSimulator : IDisposable
 
             // SatGen
             var simulationMarginBeforeStartSimulation3 = GnssTimeSpan.FromMilliSeconds(48);
-            return liveOutput.fec switch
+            return liveOutput.DesiredLatencyMode switch
             {
                 OutputLatencyMode.USB => (GnssTimeSpan.FromMilliSeconds(48), simulationMarginBeforeStartSimulation3),
                 OutputLatencyMode.Serial => (GnssTimeSpan.FromMilliSeconds(11), simulationMarginBeforeStartSimulation3),

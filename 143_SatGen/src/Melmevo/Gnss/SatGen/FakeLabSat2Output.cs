@@ -15,7 +15,7 @@ public sealed class FakeLabSat2Output : LabSat2Output
     }
 
     /// <inheritdoc/>
-    internal override bool ProcessSamples(SatelliteSimulator simulator)
+    internal override bool HasPendingData(SatelliteSimulator simulator)
     {
         simulator.State = CompressionLevel.Channel0;
         _ = WriteManagedBuffer(simulator);

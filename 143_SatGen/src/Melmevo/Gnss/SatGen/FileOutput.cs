@@ -49,7 +49,7 @@ public abstract class FileOutput : Output
     /// </summary>
     private protected bool OpenFile()
     {
-        __n833ba6ce13a16aead3bae1c4();
+        Flush();
 
         var path = Path.GetDirectoryName(filePath)!;
         if (!string.IsNullOrWhiteSpace(path))
@@ -102,7 +102,7 @@ public abstract class FileOutput : Output
         return true;
     }
 
-    internal override void __n833ba6ce13a16aead3bae1c4()
+    internal override void Flush()
     {
         // Interlocked.Exchange makes sure only one caller gets and closes the stream, even under
         // concurrent calls.
@@ -123,7 +123,7 @@ public abstract class FileOutput : Output
         {
             if (disposing)
             {
-                __n833ba6ce13a16aead3bae1c4();
+                Flush();
             }
         }
     }

@@ -58,7 +58,7 @@ namespace Melmevo.Gnss.SatGen
 			get => 0;
 		}
 
-		internal override bool WriteOutput(SatelliteSimulator simulator)
+		internal override bool HasPendingData(SatelliteSimulator simulator)
 		{
 			simulator.State = (CompressionLevel) IntConstants.GetInt(8);
 
@@ -80,7 +80,7 @@ namespace Melmevo.Gnss.SatGen
 			return result;
 		}
 
-		internal override SampleWriterBase CreateChannel(in Memory<byte> buffer, Channel channel, in double offset)
+		internal override SampleWriterBase CreateSignal(in Memory<byte> buffer, Channel channel, in double offset)
 		{
 			return new SignalPacker(in buffer, channel, ChannelPlan, in offset);
 		}

@@ -155,7 +155,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
     }
 
     /// <inheritdoc/>
-    internal override bool ProcessSamples(SatelliteSimulator simulator)
+    internal override bool HasPendingData(SatelliteSimulator simulator)
     {
         simulator.State = CompressionLevel.Channel0;
         ReadOnlyMemory<byte> channelZero = WriteManagedBuffer(simulator);
@@ -165,7 +165,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
 
         ReadOnlyMemory<byte> data = channelZero.Slice(0, outputByteCount);
 
-        bool write = WriteToReplayer(in data);
+        bool write = WriteBytes(in data);
 
         simulator.State = CompressionLevel.Done;
 
@@ -194,7 +194,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
     /// <returns><see langword="true"/> if the buffer was passed to the device;
     /// <see langword="false"/> if the device is disabled.</returns>
     [MethodImpl(MethodImplOptions.Synchronized)]
-    private protected override bool WriteToReplayer(in ReadOnlyMemory<byte> buffer)
+    private protected override bool WriteBytes(in ReadOnlyMemory<byte> buffer)
     {
         if (_replayer is null)
         {

@@ -58,7 +58,7 @@ namespace Melmevo.Gnss.SatGen
             this._signalCombination = Array.Empty<SignalType>();
         }
 
-        internal override bool WriteSamples(SatelliteSimulator source)
+        internal override bool HasPendingData(SatelliteSimulator source)
         {
             source.State = CompressionLevel.Writing;
             if (OutputStream == null)
@@ -141,7 +141,7 @@ namespace Melmevo.Gnss.SatGen
         /// </summary>
         private protected virtual int FormatVersion => 28;
 
-        internal override SampleWriterBase CreateChannelWriter(in Memory<byte> outputMemory, Channel channel, in double conversionCoefficient)
+        internal override SampleWriterBase CreateSignal(in Memory<byte> outputMemory, Channel channel, in double conversionCoefficient)
             => new QuantizedSampleWriter(in outputMemory, channel, this.ChannelPlan, in conversionCoefficient);
 
         /// <summary>

@@ -116,7 +116,7 @@ public partial class LabSat4Output : FileOutput
 	}
 
 
-	internal override bool TryWriteBlocks(SatelliteSimulator frame)
+	internal override bool HasPendingData(SatelliteSimulator frame)
 	{
 		frame.State = (CompressionLevel)IntConstants.ewj(8);
 		EnsureOutputOpen();
@@ -236,10 +236,10 @@ public partial class LabSat4Output : FileOutput
 		resumeChannel = -1;
 	}
 
-	internal override void __n833ba6ce13a16aead3bae1c4()
+	internal override void Flush()
 	{
 		FlushPendingBlocks();
-		base.__n833ba6ce13a16aead3bae1c4();
+		base.Flush();
 	}
 
 
@@ -326,7 +326,7 @@ public partial class LabSat4Output : FileOutput
 	}
 
 
-	internal override SampleWriterBase CreateSink(in Memory<byte> internalMemory, Channel channel,in double amp)
+	internal override SampleWriterBase CreateSignal(in Memory<byte> internalMemory, Channel channel,in double amp)
 	{
 		return new QuantizingBitPacker(in internalMemory, channel.QuantizationScheme, in amp);
 	}

@@ -56,7 +56,7 @@ public sealed class LabSat4RTOutput : LabSat4Output, ILiveOutput, INotifyPropert
     /// </summary>
     public const int DefaultDiscoveryPort = 9878;
 
-    event EventHandler<(TimeSpan pts, bool)>? ILiveOutput.BufferUnderrun
+    event EventHandler<(TimeSpan playbackTime, bool valid)>? ILiveOutput.BufferUnderrun
     {
         add => BufferUnderrun += value;
         remove => BufferUnderrun -= value;
@@ -68,7 +68,7 @@ public sealed class LabSat4RTOutput : LabSat4Output, ILiveOutput, INotifyPropert
     /// <inheritdoc />
     public event EventHandler<int>? BufferLevelChanged;
 
-    OutputLatencyMode ILiveOutput.LatencyMode2 => outputLatencyMode;
+    OutputLatencyMode ILiveOutput.DesiredLatencyMode => outputLatencyMode;
 
     TimeSpan ILiveOutput.Latency => outputLatency;
 
@@ -77,7 +77,7 @@ public sealed class LabSat4RTOutput : LabSat4Output, ILiveOutput, INotifyPropert
     /// </summary>
     public GnssTime? TrueTimeStart => trueTimeStart;
 
-    int ILiveOutput.OutputCount => 1;
+    int ILiveOutput.BufferLength => 1;
 
     /// <inheritdoc/>
     public bool IsReady
@@ -185,7 +185,7 @@ public sealed class LabSat4RTOutput : LabSat4Output, ILiveOutput, INotifyPropert
         return GetChannelPlan(signalTypes, desiredQuantization, in byteIncrement);
     }
 
-    private protected override bool CurrentlyLocationIndependent()
+    private protected override bool EnsureOutputOpen()
     {
         return true;
     }
