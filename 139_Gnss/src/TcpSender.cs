@@ -10,7 +10,7 @@ internal sealed partial class TcpSender : IDisposable
     public const int DefaultPort = 43686;
     public static readonly TimeSpan WriteTimeout = TimeSpan.FromMilliseconds(ResourceArrays.GetDoubleElement(0));
     public const int ChunkSize = 32768;
-    public static readonly byte[] ScratchBuffer = GC.AllocateArray<byte>(ResourceArrays.GetIntElement(17));
+    public static readonly byte[] ScratchBuffer = new byte[ResourceArrays.GetIntElement(17)];
 
     private string ethernetAddress;
     private int ethernetPort;

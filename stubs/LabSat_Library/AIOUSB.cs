@@ -32,6 +32,8 @@ namespace LabSat_Library
 
         public static uint ResolveDeviceIndex(uint deviceIndex) { return NoDevice; }
 
+        public static uint CloseDevice(uint deviceIndex) { return DeviceNotConnected; }
+
         public static uint QueryDeviceInfo(uint deviceIndex, ref uint pid, ref uint vid, StringBuilder name, ref uint dioBytes, ref uint counters) { return DeviceNotConnected; }
 
         public static uint GetDeviceSerialNumber(uint deviceIndex, ref ulong serialNumber) { return DeviceNotConnected; }

@@ -44,7 +44,7 @@ public abstract class LabSat2Controller
 
         if (quantization == 1 && frequencyBands.Length <= 1)
         {
-            _currentLatency *= ResourceArrays.GetDoubleElement(8);
+            _currentLatency = TimeSpan.FromTicks((long)(_currentLatency.Ticks * ResourceArrays.GetDoubleElement(8)));
         }
 
         if (referenceClock == ReferenceClock.External && (int)new DeviceStatus(_sdr).ReferenceClockAvailable != 1)
