@@ -6,7 +6,7 @@ namespace Melmevo.DataTypes
     /// <summary>
     /// A named monitor lock taken with a time limit; Lock returns a token whose Dispose releases it.
     /// </summary>
-    public class SyncLock
+    public class SyncLock : BasicLock
     {
         private readonly object gate = new object();
         private readonly string name;
@@ -22,7 +22,7 @@ namespace Melmevo.DataTypes
         /// Waits up to the timeout (milliseconds, -1 for ever) for the lock.
         /// </summary>
         /// <exception cref="TimeoutException">The lock was not free within the timeout.</exception>
-        public LockToken Lock()
+        public override LockToken Lock()
         {
             if (!Monitor.TryEnter(gate, timeout))
             {

@@ -37,7 +37,16 @@ internal enum CompressionLevel : int
     Fast = 2,
     Normal = 3,
     Maximum = 4,
-    Ultra = 5
+    Ultra = 5,
+
+    // The simulation states that SatelliteSimulator and the outputs set (the names they use).
+    SatGen_Status_Idle = 6,
+    SatGen_Status_Initialising = 7,
+    SatGen_Status_Running = 8,
+    Channel0 = 9,
+    Done = 10,
+    Writing = Channel0,
+    Idle = Done
 }
 
 internal enum ExtraBits : int

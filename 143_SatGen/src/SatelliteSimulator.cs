@@ -38,27 +38,27 @@ internal sealed class SatelliteSimulator : IDisposable
     {
         var generator = Simulation.bsd ? (GeneratorBase)new SignalBlockGenerator<FusedSplineKernel>(in seed, bufferCache, trackData, simulationParams)
                                        : new SignalBlockGenerator<DoubleSplineKernel>(in seed, bufferCache, trackData, simulationParams);
-        generators = generators.Append(generator).OrderBy(x => x.fci.Channel.Index).ToArray();
+        generators = generators.Append(generator).OrderBy(x => x.Context.Channel.Index).ToArray();
     }
 
     /// <summary>Gets the level of a channel.</summary>
     public double GetChannelLevel(Channel channel)
     {
-        var generator = generators.FirstOrDefault(x => x.fci.Channel.Index == channel.Index);
-        return generator?.ComputeValue() ?? double.NaN;
+        var generator = generators.FirstOrDefault(x => x.Context.Channel.Index == channel.Index);
+        return generator?.ReadValue() ?? double.NaN;
     }
 
     /// <summary>Sets the level of a channel.</summary>
     public void SetChannelLevel(Channel channel, double dopplerHz)
     {
-        var generator = generators.FirstOrDefault(x => x.fci.Channel.Index == channel.Index);
-        generator?.SetOffset(dopplerHz);
+        var generator = generators.FirstOrDefault(x => x.Context.Channel.Index == channel.Index);
+        generator?.SetValue(dopplerHz);
     }
 
     /// <summary>
     /// Gets the sample buffer of a channel. <see langword="null"/> if no generator serves the channel.
     /// </summary>
-    public PooledBuffer<byte>? GetChannelSample(Channel channel) => generators.FirstOrDefault(x => x.fci.Channel.Index == channel.Index)?.fch;
+    public PooledBuffer<byte>? GetChannelSample(Channel channel) => generators.FirstOrDefault(x => x.Context.Channel.Index == channel.Index)?.Buffer;
 
     /// <summary>Prepares the output buffers and the start time of the simulation.</summary>
     public unsafe void Prepare(in bool resetOutput)
@@ -68,11 +68,11 @@ internal sealed class SatelliteSimulator : IDisposable
         if (resetOutput)
         {
             foreach (var generator in generators.AsParallel().WithDegreeOfParallelism(generators.Length).WithExecutionMode(ParallelExecutionMode.ForceParallelism))
-                generator.GetOutput();
+                generator.GetBuffer();
         }
 
         var segmentPointersList = new List<nint>();
-        foreach (var segmentPointer in generators.SelectMany(x => x.fci.SignalMap.Values.SelectMany(y => y)))
+        foreach (var segmentPointer in generators.SelectMany(x => x.Context.SignalMap.Values.SelectMany(y => y)))
         {
             segmentPointersList.Add((nint)segmentPointer.CodePointer);
             segmentPointersList.Add((nint)segmentPointer.PhasePointer);

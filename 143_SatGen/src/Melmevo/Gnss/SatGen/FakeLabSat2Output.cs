@@ -18,7 +18,7 @@ public sealed class FakeLabSat2Output : LabSat2Output
     internal override bool HasPendingData(SatelliteSimulator simulator)
     {
         simulator.State = CompressionLevel.Channel0;
-        _ = WriteManagedBuffer(simulator);
+        _ = MergeSegments(simulator);
         simulator.State = CompressionLevel.Done;
 
         return true;

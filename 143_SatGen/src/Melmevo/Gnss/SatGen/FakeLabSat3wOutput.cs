@@ -26,12 +26,12 @@ public sealed class FakeLabSat3wOutput : LabSat3wOutput
     }
 
     /// <inheritdoc/>
-    internal override bool WriteSamples(SatelliteSimulator simulator)
+    internal override bool HasPendingData(SatelliteSimulator simulator)
     {
         // The state is set before apc runs and set again after it, so apc always sees the first
         // state and callers always see the second.
         simulator.State = (CompressionLevel)IntConstants.ewj(8);
-        apc(simulator);
+        MergeSegments(simulator);
         simulator.State = (CompressionLevel)IntConstants.ewj(19);
         // This returns true only when the constant is non-zero. No file is written, because the
         // base is given an empty path.

@@ -68,7 +68,7 @@ public abstract class FileOutput : Output
         }
         catch (IOException e)
         {
-            this.aph(e);
+            this.ReportException(e);
             return false;
         }
 
@@ -93,7 +93,7 @@ public abstract class FileOutput : Output
         }
         catch (IOException e)
         {
-            this.aph(e);
+            this.ReportException(e);
             return false;
         }
 

@@ -66,11 +66,11 @@ namespace Melmevo.Gnss.SatGen
 			if(OutputStream==null)
 			{
 				if(!OpenFile()){ simulator.State=(CompressionLevel) IntConstants.GetInt(19); return false;}
-				maybeMemory=avq();
+				maybeMemory=Payload;
 				if(!WriteBytes(in maybeMemory)){ simulator.State=(CompressionLevel) IntConstants.GetInt(19); return false;}
 			}
 
-			maybeMemory=apc(simulator);
+			maybeMemory=MergeSegments(simulator);
 			GnssTimeSpan width=simulator.TimeRange.Width;
 			int byteCount=(int)GetOutputByteCount(in width);
 			ReadOnlyMemory<byte> slice=maybeMemory.Slice(0,byteCount);

@@ -158,7 +158,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
     internal override bool HasPendingData(SatelliteSimulator simulator)
     {
         simulator.State = CompressionLevel.Channel0;
-        ReadOnlyMemory<byte> channelZero = WriteManagedBuffer(simulator);
+        ReadOnlyMemory<byte> channelZero = MergeSegments(simulator);
 
         GnssTimeSpan width = simulator.TimeRange.Width;
         int outputByteCount = (int)GetOutputByteCount(in width);
@@ -244,7 +244,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
         IsAlive = false;
         if (!e)
         {
-            ReportError(new IOException("Playback was stopped"));
+            ReportException(new IOException("Playback was stopped"));
         }
     }
 
@@ -294,7 +294,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
         _replayer = new LabSat2Replayer(_channelBands, _maxQuantization, _latencyMode, null, _referenceClock, _usbSerialNumber);
         if (!_replayer.IsConnected)
         {
-            ReportError(new LabSatException("No LabSat2RT could be connected to, or the operation was cancelled."));
+            ReportException(new LabSatException("No LabSat2RT could be connected to, or the operation was cancelled."));
             return;
         }
 

@@ -49,12 +49,12 @@ public class LabSat3Output : LabSat2Output
 	internal override bool WriteBlock(SatelliteSimulator output)
     {
         output.State = (CompressionLevel)IntConstants.ewj(8);
-        Memory<byte> slice = apc(output);
+        Memory<byte> slice = MergeSegments(output);
         bool success = false;
         if (fea == null)
         {
             // This is the first time this has been written
-            avq().CopyTo(slice);
+            Payload.CopyTo(slice);
             if (WriteIdTag(channelId++))
             {
                 int byteCount = (int)GetOutputByteCount(output.TimeRange.Width);

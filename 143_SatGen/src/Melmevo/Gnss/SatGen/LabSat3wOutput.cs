@@ -72,7 +72,7 @@ namespace Melmevo.Gnss.SatGen
                 WriteHeader(FilePath);
             }
 
-            ReadOnlyMemory<byte> sampledData = GetSampledData(source);
+            ReadOnlyMemory<byte> sampledData = MergeSegments(source);
             var sampledByteCount = (int)GetOutputByteCount(source.TimeRange.Width);
             var result = WriteBytes(sampledData.Slice(0, sampledByteCount));
             source.State = CompressionLevel.Idle;

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Melmevo.DataTypes;
 using Melmevo.Geodetics;
-using Melmevo.Gnss.LabSat;
 using Melmevo.Maths;
 using Melmevo.Utilities;
 
@@ -121,7 +120,7 @@ public partial class LabSat4Output : FileOutput
 		frame.State = (CompressionLevel)IntConstants.ewj(8);
 		EnsureOutputOpen();
 
-		var memory = Output.apb(frame);
+		var memory = GetSegmentViews(frame);
 
 		bool consumedData = WriteChannelBlocks(memory);
 		frame.State = (CompressionLevel)IntConstants.ewj(19);

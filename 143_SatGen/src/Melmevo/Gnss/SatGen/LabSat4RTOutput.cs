@@ -182,7 +182,7 @@ public sealed class LabSat4RTOutput : LabSat4Output, ILiveOutput, INotifyPropert
     public static ChannelPlan GetChannelPlan(IEnumerable<SignalType> signalTypes, Quantization desiredQuantization)
     {
         var byteIncrement = IntConstants.ewj(106);
-        return GetChannelPlan(signalTypes, desiredQuantization, in byteIncrement);
+        return CreateChannelPlan(signalTypes, desiredQuantization, in byteIncrement);
     }
 
     private protected override bool EnsureOutputOpen()

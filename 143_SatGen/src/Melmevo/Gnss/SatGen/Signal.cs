@@ -13,7 +13,7 @@ namespace Melmevo.Gnss.SatGen;
 /// Represents a signal, transmitted by a satellite, that can be received by a GPS or GNSS receiver.
 /// </summary>
 [DebuggerDisplay("{signalType}  Freq={NominalFrequency}")]
-public sealed class Signal
+public sealed partial class Signal
 {
     /// <summary>
     /// Default <see cref="Signal"/> instances, readonly.
