@@ -96,7 +96,7 @@ namespace Melmevo.SatGen.API
                     SatGenAPI api = new SatGenAPI();
                     // Signals must be a non-negative integer that fits in 64 bits, or the
                     // conversion throws and the reply is null. The result is returned as text.
-                    return api.VerifyWideBandSignalCombination(Convert.ToUInt64(message.Message.value)).ToString();
+                    return api.VerifyWideBandSignalCombination((ulong)message.Message.value).ToString();
                 }
                 else if(message.MessageType == 2)
                 {
