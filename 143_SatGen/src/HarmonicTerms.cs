@@ -18,12 +18,12 @@ internal sealed class HarmonicTerms
     public HarmonicTerms(in double x)
     {
         var temp = x;
-        (_sinFirst, _cosFirst) = Math.SinCos(temp);
+        (_sinFirst, _cosFirst) = SinCos(temp);
         temp = x + x;
-        (_sinSecond, _cosSecond) = Math.SinCos(temp);
+        (_sinSecond, _cosSecond) = SinCos(temp);
         temp = x + x + x;
-        (_sinThird, _cosThird) = Math.SinCos(temp);
-        (_sinFourth, _cosFourth) = Math.SinCos(temp + x);
+        (_sinThird, _cosThird) = SinCos(temp);
+        (_sinFourth, _cosFourth) = SinCos(temp + x);
     }
 
     public double SinFirst => _sinFirst;

@@ -8,11 +8,11 @@ namespace Melmevo.Gnss.SatGen
         {
         }
 
-        internal override bool WriteBlock(SatelliteSimulator source)
+        internal override bool HasPendingData(SatelliteSimulator source)
         {
             source.State = CompressionLevel.Writing;
 
-            this.GetSampledData(source);
+            this.MergeSegments(source);
 
             source.State = CompressionLevel.Idle;
             return true;

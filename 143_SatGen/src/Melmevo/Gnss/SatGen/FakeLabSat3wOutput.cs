@@ -1,4 +1,3 @@
-using Melmevo.Gnss.LabSat;
 using System.Collections.Generic;
 
 namespace Melmevo.Gnss.SatGen;

@@ -12,7 +12,7 @@ namespace Melmevo.Gnss.SatGen;
 /// <summary>
 /// Writer for LabSat 3 files.
 /// </summary>
-public class LabSat3Output : LabSat2Output
+public partial class LabSat3Output : LabSat2Output
 {
     private readonly byte[] fileHeader;
 
@@ -22,58 +22,58 @@ public class LabSat3Output : LabSat2Output
 
     private int channelId;
 
-    private protected sealed override byte[] Buffer
+    private protected sealed override byte[] Payload
     {
         [DebuggerStepThrough]
         get => fileHeader;
     }
 
-    private protected sealed override byte SyncByte
+    private protected sealed override byte QuantizationOffset
     {
         [DebuggerStepThrough]
         get => 1;
     }
 
-    private protected sealed override byte CommandByte
+    private protected sealed override byte SubframeLength
     {
         [DebuggerStepThrough]
         get => (byte)IntConstants.ewj(82);
     }
 
-    private protected sealed override byte StatusByte
+    private protected sealed override byte BytesPerSample
     {
         [DebuggerStepThrough]
         get => 0;
     }
 
-	internal override bool WriteBlock(SatelliteSimulator output)
+	internal override bool HasPendingData(SatelliteSimulator output)
     {
         output.State = (CompressionLevel)IntConstants.ewj(8);
         Memory<byte> slice = MergeSegments(output);
         bool success = false;
-        if (fea == null)
+        if (OutputStream == null)
         {
             // This is the first time this has been written
             Payload.CopyTo(slice);
             if (WriteIdTag(channelId++))
             {
                 int byteCount = (int)GetOutputByteCount(output.TimeRange.Width);
-                success = xndvkjcdydsn(slice.Slice(0, byteCount));
+                success = WriteBytes(slice.Slice(0, byteCount));
             }
         }
-        else if (feb + slice.Length <= MaxLabSat3FileSizeInBytes)
+        else if (BytesWritten + slice.Length <= MaxLabSat3FileSizeInBytes)
         {
             // Normal case : there's enough space remaining to fit this whole packet in the file
             int byteCount = (int)GetOutputByteCount(output.TimeRange.Width);
-            success = xndvkjcdydsn(slice.Slice(0, byteCount));
+            success = WriteBytes(slice.Slice(0, byteCount));
         }
         else
         {
             // Split packet over a file boundary
-            int numberOfBytesToWriteNow = (int)(MaxLabSat3FileSizeInBytes - feb);
+            int numberOfBytesToWriteNow = (int)(MaxLabSat3FileSizeInBytes - BytesWritten);
             if (numberOfBytesToWriteNow > 0)
             {
-                if (!xndvkjcdydsn(slice.Slice(0, numberOfBytesToWriteNow)))
+                if (!WriteBytes(slice.Slice(0, numberOfBytesToWriteNow)))
                 {
                     output.State = (CompressionLevel)IntConstants.ewj(19);
                     return false;
@@ -87,7 +87,7 @@ public class LabSat3Output : LabSat2Output
                     return false;
                 }
             }
-            success = xndvkjcdydsn(slice.Slice(numberOfBytesToWriteNow, slice.Length - numberOfBytesToWriteNow));
+            success = WriteBytes(slice.Slice(numberOfBytesToWriteNow, slice.Length - numberOfBytesToWriteNow));
         }
         output.State = (CompressionLevel)IntConstants.ewj(19);
         return success;
@@ -95,18 +95,18 @@ public class LabSat3Output : LabSat2Output
 
     private bool WriteIdTag(in int blockNumber)
     {
-        fdz = $"{channel0}{StringTable.exa("", 60647)}{blockNumber.ToString(StringTable.exa("", 63713))}{StringTable.exa("", 58788)}";
+        FilePath = $"{channel0}{StringTable.exa("", 60647)}{blockNumber.ToString(StringTable.exa("", 63713))}{StringTable.exa("", 58788)}";
 
-        return aoq();
+        return OpenFile();
     }
 
-    internal sealed override SampleWriterBase CreateSampler(in Memory<byte> memory, Melmevo.Gnss.SatGen.Channel channel, in double approximateMaximumPowerOfOneBit) => new SampleChannelWriter(in memory, channel, ChannelPlan, in approximateMaximumPowerOfOneBit);
+    internal sealed override SampleWriterBase CreateSignal(in Memory<byte> memory, Melmevo.Gnss.SatGen.Channel channel, in double approximateMaximumPowerOfOneBit) => new SampleChannelWriter(in memory, channel, ChannelPlan, in approximateMaximumPowerOfOneBit);
 
     public static ChannelPlan GetChannelPlan(IEnumerable<SignalType> signalTypes, Quantization desiredQuantization)
     {
         var providedSignals = Signal.ResolveSignalsFromEnumerable(signalTypes);
         var distinctSignalTypes = providedSignals.Select(x => x.FrequencyBand).Distinct().ToArray();
-        Quantization quantization = avn(desiredQuantization, distinctSignalTypes.Length);
+        Quantization quantization = ClampQuantization(desiredQuantization, distinctSignalTypes.Length);
         FrequencyBand?[] bands = GetFrequencyBands(distinctSignalTypes);
         int numberOfChannels = bands.Count(x => x.HasValue);
         if (numberOfChannels == 0)
@@ -130,7 +130,7 @@ public class LabSat3Output : LabSat2Output
 
             uint freq = (uint)band;
 
-            decimal power = avm(band.Value);
+            decimal power = ToDecimalFrequency(band.Value);
 
             int localChannelID = channelIndex;
 
@@ -143,7 +143,7 @@ public class LabSat3Output : LabSat2Output
         if (!channels.Any(x => x != null))
         {
             //One empty channel, used when no signals are present to provide something to modulate
-            channels = new Channel[] { new Channel(0, Array.Empty<Signal>(), new FrequencyBand[] { (FrequencyBand)IntConstants.ewj(35) }, (uint)IntConstants.ewj(35), avm((FrequencyBand)IntConstants.ewj(35)), IntConstants.ewj(77), IntConstants.ewj(77), quantization, in frameSize, in samplesPerChannel) };
+            channels = new Channel[] { new Channel(0, Array.Empty<Signal>(), new FrequencyBand[] { (FrequencyBand)IntConstants.ewj(35) }, (uint)IntConstants.ewj(35), ToDecimalFrequency((FrequencyBand)IntConstants.ewj(35)), IntConstants.ewj(77), IntConstants.ewj(77), quantization, in frameSize, in samplesPerChannel) };
         }
 
         int dataRate = GetDataRate(in numberOfChannels, quantization);
