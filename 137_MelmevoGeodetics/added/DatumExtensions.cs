@@ -16,5 +16,26 @@ namespace Melmevo.Geodetics
                 default: return (Geodetic.SemiMajorAxis, Geodetic.Flattening);
             }
         }
+
+        extension(Datum datum)
+        {
+            /// <summary>The semi-major axis [m] of the datum's ellipsoid.</summary>
+            public double SemiMajorAxis => datum.Ellipsoid().SemiMajorAxis;
+
+            /// <summary>The Earth's rotation rate [rad/s] that the constellation's interface specification gives.</summary>
+            public double AngularVelocity => datum switch
+            {
+                Datum.PZ90 or Datum.CGCS2000 => 7.292115e-5,
+                _ => 7.2921151467e-5,
+            };
+
+            /// <summary>The Earth's gravitational constant GM [m^3/s^2] that the constellation's interface specification gives.</summary>
+            public double GM => datum switch
+            {
+                Datum.PZ90 => 3.9860044e14,
+                Datum.GTRF or Datum.CGCS2000 => 3.986004418e14,
+                _ => 3.986005e14,
+            };
+        }
     }
 }

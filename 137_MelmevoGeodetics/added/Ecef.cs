@@ -28,8 +28,9 @@ namespace Melmevo.Geodetics
             Velocity = velocity;
         }
 
-        public Vector3D Position { get; }
-        public Vector3D Velocity { get; }
+        // Fields, so callers can pass them by reference (in).
+        public readonly Vector3D Position;
+        public readonly Vector3D Velocity;
 
         public double X => Position.X;
         public double Y => Position.Y;

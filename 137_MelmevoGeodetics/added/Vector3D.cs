@@ -30,6 +30,9 @@ namespace Melmevo.Geodetics
             return magnitude == 0 ? this : this / magnitude;
         }
 
+        /// <summary>The vector divided by its magnitude when the caller already has it (0 leaves it as it is).</summary>
+        public Vector3D Normalize(double magnitude) => magnitude == 0 ? this : this / magnitude;
+
         public double DotProduct(Vector3D other) => (X * other.X) + (Y * other.Y) + (Z * other.Z);
 
         public Vector3D CrossProduct(Vector3D other) => new Vector3D((Y * other.Z) - (Z * other.Y), (Z * other.X) - (X * other.Z), (X * other.Y) - (Y * other.X));

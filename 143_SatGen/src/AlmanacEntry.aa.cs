@@ -242,7 +242,7 @@ sealed partial class AlmanacEntry
             // Sine and cosine are cached here and used directly when no inclination rate or
             // harmonic correction applies.
             inclination = value;
-            (inclinationSine, inclinationCosine) = Math.SinCos(inclination);
+            (inclinationSine, inclinationCosine) = SinCos(inclination);
         }
     }
 

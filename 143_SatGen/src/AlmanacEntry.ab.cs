@@ -186,7 +186,7 @@ sealed partial class AlmanacEntry : Satellite
         return ClockBias + elapsed * (ClockDrift + elapsed * ClockDriftRate);
     }
 
-    internal override AlmanacEntry WithSignal(SatelliteStatus status)
+    internal override Satellite WithSignal(SatelliteStatus status)
     {
         // The copy has all clock terms zeroed, so its ComputeClockBias returns 0 at any time; the
         // original keeps its values.
@@ -201,5 +201,5 @@ sealed partial class AlmanacEntry : Satellite
     /// MemberwiseClone is shallow, so the copy shares the Coefficients and SecondaryCoefficients
     /// arrays with the original.
     /// </summary>
-    internal override AlmanacEntry CloneSatellite() => (AlmanacEntry)MemberwiseClone();
+    internal override Satellite CloneSatellite() => (AlmanacEntry)MemberwiseClone();
 }

@@ -72,8 +72,8 @@ internal sealed class BeiDouAlmanac :
         if ((int)almanac.Orbit == IntConstants.Get(10))
         {
             double rotation = almanac.GeodeticDatum.AngularVelocity * sow;
-            (double sinNode, double cosNode) = Math.SinCos(pR - rotation);
-            (double sinInclination, double cosInclination) = Math.SinCos(almanac.Inclination);
+            (double sinNode, double cosNode) = SinCos(pR - rotation);
+            (double sinInclination, double cosInclination) = SinCos(almanac.Inclination);
             double tanInclination = Math.Tan(almanac.Inclination);
             inclination = Math.Acos(CosReferenceAngle * cosInclination + SinReferenceAngle * sinInclination * cosNode);
             inclinationOffset = inclination;

@@ -73,5 +73,5 @@ internal sealed class GeostationarySatellite : Satellite
         return _orbitalParameters.ComputeStateVectors(in time, in compensateBias, accuracy, out clockCorrection);
     }
 
-    internal override GeostationarySatellite CloneSatellite() => (GeostationarySatellite)MemberwiseClone();
+    internal override Satellite CloneSatellite() => (GeostationarySatellite)MemberwiseClone();
 }

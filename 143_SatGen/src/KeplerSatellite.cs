@@ -122,7 +122,7 @@ internal sealed class KeplerSatellite : Satellite
         set
         {
             myArgumentOfPerigee = value;
-            (mySinArgumentOfPerigee, myCosArgumentOfPerigee) = Math.SinCos(value);
+            (mySinArgumentOfPerigee, myCosArgumentOfPerigee) = SinCos(value);
         }
     }
 
@@ -370,20 +370,20 @@ internal sealed class KeplerSatellite : Satellite
             double inclination = myArgumentOfPerigee + PerigeeRate * tk;
             if (myHasHarmonicCorrections)
             {
-                (sin2u, cos2u) = Math.SinCos(argument + argument);
+                (sin2u, cos2u) = SinCos(argument + argument);
                 argument += SineArgumentCorrection * sin2u + CosineArgumentCorrection * cos2u;
                 radius += SineRadiusCorrection * sin2u + CosineRadiusCorrection * cos2u;
                 inclination += SineInclinationCorrection * sin2u + CosineInclinationCorrection * cos2u;
             }
 
-            (sinInclination, cosInclination) = Math.SinCos(inclination);
+            (sinInclination, cosInclination) = SinCos(inclination);
         }
 
-        var (sinArgument, cosArgument) = Math.SinCos(argument);
+        var (sinArgument, cosArgument) = SinCos(argument);
         double xOrbit = radius * cosArgument;
         double yOrbit = radius * sinArgument;
 
-        var (sinNode, cosNode) = Math.SinCos(FastMath.NormalizeRadiansPi(RightAscension - GeodeticDatum.AngularVelocity * (tk + TimeOfEphemeris) + RightAscensionRate * tk));
+        var (sinNode, cosNode) = SinCos(FastMath.NormalizeRadiansPi(RightAscension - GeodeticDatum.AngularVelocity * (tk + TimeOfEphemeris) + RightAscensionRate * tk));
 
         double yCosInclination = yOrbit * cosInclination;
         double x = xOrbit * cosNode - yCosInclination * sinNode;
@@ -456,7 +456,7 @@ internal sealed class KeplerSatellite : Satellite
         return ClockBias + delta * (ClockDrift + delta * ClockDriftRate);
     }
 
-    internal override KeplerSatellite WithSignal(SatelliteStatus status)
+    internal override Satellite WithSignal(SatelliteStatus status)
     {
         var result = (KeplerSatellite)base.WithSignal(status);
         result.ClockBias = 0.0;
@@ -465,5 +465,5 @@ internal sealed class KeplerSatellite : Satellite
         return result;
     }
 
-    internal override KeplerSatellite CloneSatellite() => (KeplerSatellite)MemberwiseClone();
+    internal override Satellite CloneSatellite() => (KeplerSatellite)MemberwiseClone();
 }

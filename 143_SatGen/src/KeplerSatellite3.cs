@@ -77,7 +77,7 @@ internal sealed partial class KeplerSatellite3 : Satellite
             // or those caches go stale.
             argumentBase = value;
             argumentOfLatitude = IntConstants.ewm(414) + value;
-            (sinArgumentOfLatitude, cosArgumentOfLatitude) = Math.SinCos(argumentOfLatitude);
+            (sinArgumentOfLatitude, cosArgumentOfLatitude) = SinCos(argumentOfLatitude);
         }
     }
 
@@ -193,7 +193,7 @@ internal sealed partial class KeplerSatellite3 : Satellite
         harmonics[IntConstants.ewj(2)] = new HarmonicTerms(in meanArgument);
         harmonics[IntConstants.ewj(1)] = new HarmonicTerms(in meanLongitude);
 
-        var (sinPerigee, cosPerigee) = Math.SinCos(perigee);
+        var (sinPerigee, cosPerigee) = SinCos(perigee);
         var eSinPerigee = Eccentricity * sinPerigee;
         var eCosPerigee = Eccentricity * cosPerigee;
         var axisRatio = GeodeticDatum.SemiMajorAxis / semiMajorAxis;
@@ -206,7 +206,7 @@ internal sealed partial class KeplerSatellite3 : Satellite
         var eCosCorrection = ComputeEccentricityCosCorrection(in correctionScale, in sinInclinationSquared, in cosInclinationSquared, in inclinationTerm, in eCosPerigee, in eSinPerigee, harmonics);
         node += ComputeNodeLongitudeCorrection(in correctionScale, in cosArgumentOfLatitude, in eCosPerigee, in eSinPerigee, harmonics);
         meanLongitude += ComputeMeanLongitudeCorrection(in correctionScale, in sinInclinationSquared, in cosInclinationSquared, in inclinationTerm, in eCosPerigee, in eSinPerigee, harmonics);
-        var (sinInclination, cosInclination) = Math.SinCos(ArgumentOfLatitude + ComputeInclinationCorrection(in correctionScale, in sinArgumentOfLatitude, in cosArgumentOfLatitude, in eCosPerigee, in eSinPerigee, harmonics));
+        var (sinInclination, cosInclination) = SinCos(ArgumentOfLatitude + ComputeInclinationCorrection(in correctionScale, in sinArgumentOfLatitude, in cosArgumentOfLatitude, in eCosPerigee, in eSinPerigee, harmonics));
         // Applied after the correction calls above. Moving this earlier would feed partly
         // corrected values into the later corrections.
         eSinPerigee += eSinCorrection;
@@ -225,10 +225,10 @@ internal sealed partial class KeplerSatellite3 : Satellite
         // Half-angle relation from eccentric to true anomaly. Atan keeps the half angle in (−π/2,
         // π/2), which puts the true anomaly in (−π, π).
         var trueAnomaly = IntConstants.ewm(26) * Math.Atan(Math.Sqrt((IntConstants.ewm(9) + currentEccentricity) / (IntConstants.ewm(9) - currentEccentricity)) * Math.Tan(IntConstants.ewm(31) * eccentricAnomaly));
-        var (sinTrueAnomaly, cosTrueAnomaly) = Math.SinCos(trueAnomaly);
+        var (sinTrueAnomaly, cosTrueAnomaly) = SinCos(trueAnomaly);
         var latitudeArgument = trueAnomaly + perigee;
-        var (sinNode, cosNode) = Math.SinCos(node);
-        var (sinLatitude, cosLatitude) = Math.SinCos(latitudeArgument);
+        var (sinNode, cosNode) = SinCos(node);
+        var (sinLatitude, cosLatitude) = SinCos(latitudeArgument);
 
         var zFactor = sinLatitude * sinInclination;
         var cosNodeCosLatitude = cosNode * cosLatitude;
@@ -353,7 +353,7 @@ internal sealed partial class KeplerSatellite3 : Satellite
     /// </summary>
     internal override double ComputeClockBias(GnssTime time) => -GroupDelay;
 
-    internal override KeplerSatellite3 WithSignal(SatelliteStatus status)
+    internal override Satellite WithSignal(SatelliteStatus status)
     {
         KeplerSatellite3 satellite = (KeplerSatellite3)base.WithSignal(status);
         // Every signal copy gets the same fixed group delay, overwriting whatever the source
@@ -366,5 +366,5 @@ internal sealed partial class KeplerSatellite3 : Satellite
     /// MemberwiseClone copies fields shallowly, so reference-typed fields would be shared with the
     /// source.
     /// </summary>
-    internal override KeplerSatellite3 CloneSatellite() => (KeplerSatellite3)MemberwiseClone();
+    internal override Satellite CloneSatellite() => (KeplerSatellite3)MemberwiseClone();
 }

@@ -84,7 +84,7 @@ internal sealed class KeplerSatellite4 : Satellite
         set
         {
             _argumentOfLatitude = value;
-            (_sinArgumentOfLatitude, _cosArgumentOfLatitude) = Math.SinCos(_argumentOfLatitude);
+            (_sinArgumentOfLatitude, _cosArgumentOfLatitude) = SinCos(_argumentOfLatitude);
             _argumentOfLatitudeOffset = _argumentOfLatitude - IntConstants.GetDouble(439);
         }
     }
@@ -96,7 +96,7 @@ internal sealed class KeplerSatellite4 : Satellite
         {
             _argumentOfLatitudeOffset = value;
             _argumentOfLatitude = IntConstants.GetDouble(439) + _argumentOfLatitudeOffset;
-            (_sinArgumentOfLatitude, _cosArgumentOfLatitude) = Math.SinCos(_argumentOfLatitude);
+            (_sinArgumentOfLatitude, _cosArgumentOfLatitude) = SinCos(_argumentOfLatitude);
         }
     }
 
@@ -112,7 +112,7 @@ internal sealed class KeplerSatellite4 : Satellite
         set
         {
             _argumentOfPerigee = value;
-            (_sinArgumentOfPerigee, _cosArgumentOfPerigee) = Math.SinCos(_argumentOfPerigee);
+            (_sinArgumentOfPerigee, _cosArgumentOfPerigee) = SinCos(_argumentOfPerigee);
             _eccentricityCosine = _eccentricity * _cosArgumentOfPerigee;
             _eccentricitySine = _eccentricity * _sinArgumentOfPerigee;
             _correctedLatitudeArgument = FastMath.NormalizeRadiansPi(_argumentOfLatitudeAtEpoch + _argumentOfPerigee);
@@ -241,18 +241,18 @@ internal sealed class KeplerSatellite4 : Satellite
             double inclination = _argumentOfLatitude + ArgumentRate * timeFromReference;
             if (_hasHarmonicCorrections)
             {
-                (sinTwiceLatitude, cosTwiceLatitude) = Math.SinCos(latitude + latitude);
+                (sinTwiceLatitude, cosTwiceLatitude) = SinCos(latitude + latitude);
                 latitude += SineLatitudeCorrection * sinTwiceLatitude + CosineLatitudeCorrection * cosTwiceLatitude;
                 radius += SineRadiusCorrection * sinTwiceLatitude + CosineRadiusCorrection * cosTwiceLatitude;
                 inclination += SineInclinationCorrection * sinTwiceLatitude + CosineInclinationCorrection * cosTwiceLatitude;
             }
-            (sinInclination, cosInclination) = Math.SinCos(inclination);
+            (sinInclination, cosInclination) = SinCos(inclination);
         }
 
-        var (sinLatitude, cosLatitude) = Math.SinCos(latitude);
+        var (sinLatitude, cosLatitude) = SinCos(latitude);
         double orbitalX = radius * cosLatitude;
         double orbitalY = radius * sinLatitude;
-        var (sinNode, cosNode) = Math.SinCos(FastMath.NormalizeRadiansPi(RightAscensionAtEpoch - GeodeticDatum.AngularVelocity * (timeFromReference + ToeSeconds) + RightAscensionRate * timeFromReference));
+        var (sinNode, cosNode) = SinCos(FastMath.NormalizeRadiansPi(RightAscensionAtEpoch - GeodeticDatum.AngularVelocity * (timeFromReference + ToeSeconds) + RightAscensionRate * timeFromReference));
 
         double orbitalYCosInclination = orbitalY * cosInclination;
         double x = orbitalX * cosNode - orbitalYCosInclination * sinNode;
@@ -322,7 +322,7 @@ internal sealed class KeplerSatellite4 : Satellite
 
     #endregion
 
-    internal override KeplerSatellite4 WithSignal(SatelliteStatus status)
+    internal override Satellite WithSignal(SatelliteStatus status)
     {
         KeplerSatellite4 resultant = (KeplerSatellite4)base.WithSignal(status);
         resultant.ClockBias = 0;
@@ -331,7 +331,7 @@ internal sealed class KeplerSatellite4 : Satellite
         return resultant;
     }
 
-    internal override KeplerSatellite4 CloneSatellite()
+    internal override Satellite CloneSatellite()
     {
         return (KeplerSatellite4)MemberwiseClone();
     }

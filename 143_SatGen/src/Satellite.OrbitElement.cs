@@ -28,14 +28,14 @@ internal sealed class KeplerianSatellite : Satellite
         this.MeanAnomaly = ke.MeanAnomaly;
 
         var iota = this.Inclination;
-        (var siniota, var cosiota) = double.SinCos(iota);
+        (var siniota, var cosiota) = SinCos(iota);
         var smsiniota = 2 * siniota * cosiota;
 
         this.MeanMotion = OrbitalMechanics.SemiMajorAxisToMeanMotion(this.SemiMajorAxis);
-        this.SqrtEofCosE = double.Sqrt((1 + this.Eccentricity) / (1 - this.Eccentricity));
-        this.SqrtEsqd = double.Sqrt(1 - (this.Eccentricity * this.Eccentricity));
+        this.SqrtEofCosE = Math.Sqrt((1 + this.Eccentricity) / (1 - this.Eccentricity));
+        this.SqrtEsqd = Math.Sqrt(1 - (this.Eccentricity * this.Eccentricity));
 
-        var enn = double.Sin(2 * this.ArgumentOfPerigee);
+        var enn = Math.Sin(2 * this.ArgumentOfPerigee);
         var dfi1 = SemiMajorAxis * (1 - (this.Eccentricity * this.Eccentricity));
         var dfi2 = GeodeticDatum.SemiMajorAxis / dfi1;
         var dfi = IntConstants.ewm(27) * dfi2 * dfi2;
@@ -95,21 +95,21 @@ internal sealed class KeplerianSatellite : Satellite
         var revTime = this.MeanMotion * t;
         var mVal = FastMath.NormalizeRadiansPi(this.MeanAnomaly + revTime);
         var uk = OrbitalMechanics.InverseKepler(ref mVal, Eccentricity, out var dMd_MeanAnomaly, out var Rk);
-        var vk = (2 * double.Atan(this.SqrtEofCosE * double.Tan(0.5 * uk))) + this.ArgumentOfPerigee;
+        var vk = (2 * Math.Atan(this.SqrtEofCosE * Math.Tan(0.5 * uk))) + this.ArgumentOfPerigee;
         var rk = SemiMajorAxis * Rk;
 
-        (var sinV2k, var cosV2k) = double.SinCos(vk + vk);
+        (var sinV2k, var cosV2k) = SinCos(vk + vk);
         var dVd_MeanAnomaly = vk + (AmplitudeOfCosineTermSinECos2WpwrWT * cosV2k);
         rk += this.AmplitudeOfSineTermCos2WpwrWT * sinV2k;
 
-        (var sinIk, var cosIk) = double.SinCos(this.Inclination + (AmplitudeOfCosineTermSin2WpwrWT * sinV2k));
+        (var sinIk, var cosIk) = SinCos(this.Inclination + (AmplitudeOfCosineTermSin2WpwrWT * sinV2k));
 
-        (var sinVk, var cosVk) = double.SinCos(dVd_MeanAnomaly);
+        (var sinVk, var cosVk) = SinCos(dVd_MeanAnomaly);
 
         var xpk = rk * cosVk;
         var ypk = rk * sinVk;
 
-        (var sinOmegak, var cosOmegak) = double.SinCos(this.LongitudeOfAscendingNode + (this.RateOfOrbitalNodeLongitudeRightAscension * t));
+        (var sinOmegak, var cosOmegak) = SinCos(this.LongitudeOfAscendingNode + (this.RateOfOrbitalNodeLongitudeRightAscension * t));
 
         var ypkTimesCosIk = ypk * cosIk;
         var x = (xpk * cosOmegak) - (ypkTimesCosIk * sinOmegak);
@@ -168,7 +168,7 @@ internal sealed class KeplerianSatellite : Satellite
     }
 
     /// <inheritdoc/>
-    internal override KeplerianSatellite CloneSatellite()
+    internal override Satellite CloneSatellite()
     {
         var value = (KeplerianSatellite)this.MemberwiseClone();
 

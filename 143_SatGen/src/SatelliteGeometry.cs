@@ -28,14 +28,14 @@ internal static class SatelliteGeometry
         do
         {
             var tp = signalTime * IntConstants.ewm(4);
-            (siniotol, cosiotol) = double.SinCos(satellite.GeodeticDatum.AngularVelocity * tp);
+            (siniotol, cosiotol) = SinCos(satellite.GeodeticDatum.AngularVelocity * tp);
 
             svEcef = satellite.GetPositionAndTime(in pvt.Time, -tp, out _);
             var positionEci = OrbitalMechanics.EcefToEci(in svEcef.Position, in siniotol, in cosiotol);
             losVectorEci = positionEci - pvt.Ecef.Position;
 
             var val = losVectorEci.Magnitude();
-            delta = double.Abs(val - range);
+            delta = Math.Abs(val - range);
             range = val;
         }
         while (delta > IntConstants.ewm(35));
@@ -64,14 +64,14 @@ internal static class SatelliteGeometry
         do
         {
             var tp = signalTime * IntConstants.ewm(4);
-            (var siniotol, var cosiotol) = double.SinCos(satellite.GeodeticDatum.AngularVelocity * tp);
+            (var siniotol, var cosiotol) = SinCos(satellite.GeodeticDatum.AngularVelocity * tp);
             var svEcef = satellite.GetPosition(in pvt.Time, -tp);
 
             var positionEci = OrbitalMechanics.EcefToEci(in svEcef.Position, in siniotol, in cosiotol);
             losVectorEci = positionEci - pvt.Ecef.Position;
 
             var val = losVectorEci.Magnitude();
-            delta = double.Abs(val - range);
+            delta = Math.Abs(val - range);
             range = val;
         }
         while (delta > IntConstants.ewm(35));

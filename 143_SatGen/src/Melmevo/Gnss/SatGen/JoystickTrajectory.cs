@@ -264,7 +264,7 @@ public sealed class JoystickTrajectory : FixedLengthTrajectory
 
 
                 // Turn this 2D representation of vectors into an actual bearing-space vector.
-                var (bearingNorm, bearingEast) = Math.SinCos(bearingRads);
+                var (bearingNorm, bearingEast) = SinCos(bearingRads);
                 double scaledBearingNorm = bearingNorm * mps,
                        scaledBearingEast = bearingEast * mps;
 

@@ -227,7 +227,7 @@ internal sealed class KeplerSatellite2 : Satellite
 			inclination = value;
 			// Sine and cosine are cached here so the propagator can skip the trigonometry when the
 			// inclination does not drift.
-			var (sinValue, cosValue) = Math.SinCos(inclination);
+			var (sinValue, cosValue) = SinCos(inclination);
 			sinInclination = sinValue;
 			cosInclination = cosValue;
 		}
@@ -599,23 +599,23 @@ internal sealed class KeplerSatellite2 : Satellite
 			{
 				// The harmonic corrections use twice the uncorrected argument of latitude. sin2U
 				// and cos2U are kept because the velocity block reuses them.
-				var (sinDouble, cosDouble) = Math.SinCos(argumentOfLatitude + argumentOfLatitude);
+				var (sinDouble, cosDouble) = SinCos(argumentOfLatitude + argumentOfLatitude);
 				sin2U = sinDouble;
 				cos2U = cosDouble;
 				argumentOfLatitude += SinLatitudeCorrection * sin2U + CosLatitudeCorrection * cos2U;
 				radius += SinRadiusCorrection * sin2U + CosRadiusCorrection * cos2U;
 				correctedInclination += SinInclinationCorrection * sin2U + CosInclinationCorrection * cos2U;
 			}
-			var (sinCorrected, cosCorrected) = Math.SinCos(correctedInclination);
+			var (sinCorrected, cosCorrected) = SinCos(correctedInclination);
 			sinI = sinCorrected;
 			cosI = cosCorrected;
 		}
-		var (sinU, cosU) = Math.SinCos(argumentOfLatitude);
+		var (sinU, cosU) = SinCos(argumentOfLatitude);
 		double xOrbital = radius * cosU;
 		double yOrbital = radius * sinU;
 		// Earth rotation is applied over elapsed plus TimeOfEphemeris, which is the time since the
 		// start of the week. This places the node in the Earth-fixed frame.
-		var (sinNode, cosNode) = Math.SinCos(FastMath.NormalizeRadiansPi(RightAscensionAtWeek - GeodeticDatum.AngularVelocity * (elapsed + TimeOfEphemeris) + RightAscensionRate * elapsed));
+		var (sinNode, cosNode) = SinCos(FastMath.NormalizeRadiansPi(RightAscensionAtWeek - GeodeticDatum.AngularVelocity * (elapsed + TimeOfEphemeris) + RightAscensionRate * elapsed));
 		double yCosI = yOrbital * cosI;
 		double x = xOrbital * cosNode - yCosI * sinNode;
 		double y = xOrbital * sinNode + yCosI * cosNode;
@@ -692,7 +692,7 @@ internal sealed class KeplerSatellite2 : Satellite
 		return ClockBias + elapsed * (ClockDrift + elapsed * ClockDriftRate) - GroupDelay;
 	}
 
-	internal override KeplerSatellite2 WithSignal(SatelliteStatus status)
+	internal override Satellite WithSignal(SatelliteStatus status)
 	{
 		// The copy from the base class has all four clock terms cleared, so its clock offset
 		// evaluates to the same constant at every time.
@@ -704,7 +704,7 @@ internal sealed class KeplerSatellite2 : Satellite
 		return satellite;
 	}
 
-	internal override KeplerSatellite2 CloneSatellite()
+	internal override Satellite CloneSatellite()
 	{
 		// MemberwiseClone is shallow, so the polynomial and periodic coefficient arrays are shared
 		// with the clone.

@@ -266,7 +266,7 @@ namespace Melmevo.Gnss.SatGen
             LocalTangentPlane ned = target.ToNed(in geodetic);
             double nedMag = ned.Magnitude2D();
             double speedToTargetRatio = speed / nedMag;
-            if (double.IsFinite(speedToTargetRatio))
+            if (IsFinite(speedToTargetRatio))
             {
                 if (isEcef)
                 {

@@ -57,10 +57,10 @@ public sealed class Unb3M : TroposphericModel
             topoElevation = IntConstants.ewm(62);
         }
 
-        var absLat = double.Abs(lat * IntConstants.ewm(36));
+        var absLat = Math.Abs(lat * IntConstants.ewm(36));
 
         // Seasonal phase
-        var cos_Factor = double.Cos((T - IntConstants.ewm(63)) * IntConstants.ewm(64));
+        var cos_Factor = Math.Cos((T - IntConstants.ewm(63)) * IntConstants.ewm(64));
 
         int indexAbsLatitud, indexAbsLatitudPlus1;
         double fAzb;
@@ -145,8 +145,8 @@ public sealed class Unb3M : TroposphericModel
         var pressureAtHeight = pressureNow * Math.Pow(temperatureRatio, exponent);
         var vapourAtHeight = vapourPressure * Math.Pow(temperatureRatio, exponent * lambdaPlus1);
 
-        var geocentricLat = double.Atan(IntConstants.ewm(78) * double.Tan(lat));
-        var gravityFactor = 1 - (IntConstants.ewm(79) * double.Cos(2 * geocentricLat)) - (IntConstants.ewm(80) * h);
+        var geocentricLat = Math.Atan(IntConstants.ewm(78) * Math.Tan(lat));
+        var gravityFactor = 1 - (IntConstants.ewm(79) * Math.Cos(2 * geocentricLat)) - (IntConstants.ewm(80) * h);
         var gravity = IntConstants.ewm(81) * gravityFactor;
         var lambdaGravity = lambdaPlus1 * gravity;
         var gasOverLambdaGravity = IntConstants.ewm(82) / lambdaGravity;
@@ -183,7 +183,7 @@ public sealed class Unb3M : TroposphericModel
         var bHydro = yb - (Gyb * cos_Factor);
         var cHydro = zb - (Gzb * cos_Factor);
 
-        var sinElevation = double.Sin(topoElevation);
+        var sinElevation = Math.Sin(topoElevation);
         var fraction1 = bHydro / (sinElevation + cHydro);
         var fraction2 = aHydro / (sinElevation + fraction1);
         var hydrostaticMapping = (1 + (aHydro / (1 + (bHydro / (1 + cHydro))))) / (sinElevation + fraction2);

@@ -1,0 +1,61 @@
+using System;
+using Melmevo.Geodetics;
+
+/// <summary>
+/// Orbit computations shared by the satellite models: Kepler's equation, the mean motion of an orbit, and the
+/// rotation of a vector by the Earth's turn during the signal's travel.
+/// </summary>
+internal static class OrbitalMechanics
+{
+    /// <summary>The Earth's gravitational constant GM [m^3/s^2] of the GPS interface specification.</summary>
+    private const double EarthGM = 3.986005e14;
+
+    private const int MaxIterations = 20;
+    private const double Tolerance = 1e-15;
+
+    /// <summary>
+    /// Solves Kepler's equation M = E - e sin E for the eccentric anomaly E (Newton's method), and gives
+    /// e sin E and 1 - e cos E at the solution.
+    /// </summary>
+    internal static double InverseKepler(ref double meanAnomaly, ref double eccentricity, ref double eSinE, ref double oneMinusECosE)
+    {
+        double e = eccentricity;
+        double anomaly = InverseKepler(ref meanAnomaly, e, out double sinTerm, out double cosTerm);
+        eSinE = sinTerm;
+        oneMinusECosE = cosTerm;
+        return anomaly;
+    }
+
+    /// <summary>
+    /// Solves Kepler's equation M = E - e sin E for the eccentric anomaly E (Newton's method), and gives
+    /// e sin E and 1 - e cos E at the solution.
+    /// </summary>
+    internal static double InverseKepler(ref double meanAnomaly, double eccentricity, out double eSinE, out double oneMinusECosE)
+    {
+        double anomaly = meanAnomaly;
+        for (int i = 0; i < MaxIterations; i++)
+        {
+            double step = (anomaly - eccentricity * Math.Sin(anomaly) - meanAnomaly) / (1 - eccentricity * Math.Cos(anomaly));
+            anomaly -= step;
+            if (Math.Abs(step) < Tolerance)
+            {
+                break;
+            }
+        }
+
+        eSinE = eccentricity * Math.Sin(anomaly);
+        oneMinusECosE = 1 - eccentricity * Math.Cos(anomaly);
+        return anomaly;
+    }
+
+    /// <summary>The mean motion n = sqrt(GM / a^3) [rad/s] of an orbit with the semi-major axis a [m].</summary>
+    internal static double SemiMajorAxisToMeanMotion(double semiMajorAxis)
+        => Math.Sqrt(EarthGM / (semiMajorAxis * semiMajorAxis * semiMajorAxis));
+
+    /// <summary>
+    /// The vector rotated about the Earth's axis by the angle whose sine and cosine are given (the Earth's turn
+    /// while the signal travels), as the receiver's frame sees it.
+    /// </summary>
+    internal static Vector3D EcefToEci(in Vector3D vector, in double sin, in double cos)
+        => new Vector3D(cos * vector.X + sin * vector.Y, cos * vector.Y - sin * vector.X, vector.Z);
+}
