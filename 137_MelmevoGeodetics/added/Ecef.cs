@@ -22,6 +22,12 @@ namespace Melmevo.Geodetics
         {
         }
 
+        /// <summary>A point given by its position vector; with withVelocity the same vector is its velocity too.</summary>
+        public Ecef(in Vector3D position, bool withVelocity)
+            : this(in position, withVelocity ? position : Vector3D.Empty)
+        {
+        }
+
         public Ecef(in Vector3D position, in Vector3D velocity)
         {
             Position = position;
@@ -83,7 +89,7 @@ namespace Melmevo.Geodetics
         /// <summary>This position north, east and down of the reference.</summary>
         public LocalTangentPlane ToNed(Geodetic reference) => ToNed(reference, reference.ToEcef());
 
-        public LocalTangentPlane ToNed(ref Geodetic reference) => ToNed(reference, reference.ToEcef());
+        public LocalTangentPlane ToNed(ref readonly Geodetic reference) => ToNed(reference, reference.ToEcef());
 
         public LocalTangentPlane ToNed(Ecef reference) => ToNed(reference.ToGeodetic(), reference);
 

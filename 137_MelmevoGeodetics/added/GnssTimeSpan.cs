@@ -32,6 +32,10 @@ namespace Melmevo.Geodetics
 
         public static GnssTimeSpan FromSeconds(double seconds) => new GnssTimeSpan((decimal)seconds);
 
+        public static GnssTimeSpan FromSeconds(decimal seconds) => new GnssTimeSpan(seconds);
+
+        public static GnssTimeSpan FromSeconds(int seconds) => new GnssTimeSpan(seconds);
+
         public static GnssTimeSpan FromMilliSeconds(double milliseconds) => new GnssTimeSpan((decimal)milliseconds / 1000m);
 
         public static GnssTimeSpan FromMinutes(double minutes) => new GnssTimeSpan((decimal)minutes * 60m);

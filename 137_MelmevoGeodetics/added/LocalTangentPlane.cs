@@ -29,6 +29,9 @@ namespace Melmevo.Geodetics
         public double East { get; }
         public double Down { get; }
 
+        /// <summary>The horizontal length, sqrt(north^2 + east^2).</summary>
+        public double Magnitude2D() => System.Math.Sqrt((North * North) + (East * East));
+
         /// <summary>The ECEF position of this point, given its reference and the reference's ECEF position.</summary>
         public Ecef ToEcef(ref Geodetic reference, ref Ecef referenceEcef)
         {

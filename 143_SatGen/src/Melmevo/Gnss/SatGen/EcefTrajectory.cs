@@ -1,7 +1,6 @@
 using Melmevo.DataTypes;
 using Melmevo.Geodetics;
 using Melmevo.Maths;
-using Melmevo.MathTypes;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using Melmevo.DataTypes;
 using Melmevo.Geodetics;
 using Melmevo.Libraries.Nmea;
 using Melmevo.Maths;
-using Melmevo.MathTypes;
 using Melmevo.Utilities;
 using System;
 using System.Buffers;
