@@ -3,7 +3,6 @@ using Melmevo.DataTypes;
 using Melmevo.Geodetics;
 using Melmevo.Libraries.Nmea;
 using Melmevo.Maths;
-using Melmevo.MathTypes;
 using Melmevo.Utilities;
 using System;
 using System.Buffers;
@@ -266,7 +265,7 @@ namespace Melmevo.Gnss.SatGen
             LocalTangentPlane ned = target.ToNed(in geodetic);
             double nedMag = ned.Magnitude2D();
             double speedToTargetRatio = speed / nedMag;
-            if (double.IsFinite(speedToTargetRatio))
+            if (IsFinite(speedToTargetRatio))
             {
                 if (isEcef)
                 {
