@@ -73,7 +73,7 @@ internal static class SeriesCalculator
         return a + a;
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveOptimization)]
+    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.AggressiveOptimization)]
     public static (double t, double f) ComputeSeriesTerms(in double a)
     {
         var g = Constants.GetDouble(14);

@@ -6,6 +6,8 @@ using System.Threading;
 using Melmevo.Geodetics;
 using Melmevo.Utilities;
 using Melmevo.Maths;
+using AngleUnit = Melmevo.DataSource.AngleUnit;
+using SpeedUnit = Melmevo.DataSource.SpeedUnit;
 using System.Runtime.CompilerServices;
 
 namespace Melmevo.Kinematics
