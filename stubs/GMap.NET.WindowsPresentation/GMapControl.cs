@@ -28,7 +28,7 @@ namespace GMap.NET.WindowsPresentation
         ViewCenter,
     }
 
-    public class GMapControl : ItemsControl
+    public class GMapControl : ItemsControl, IDisposable
     {
         private double zoom;
 
@@ -59,7 +59,7 @@ namespace GMap.NET.WindowsPresentation
         public bool CanDragMap { get; set; } = true;
 
         /// <summary>The mouse button that drags the map.</summary>
-        public MouseButton DragButton { get; set; } = MouseButton.Right;
+        public MouseButton[] DragButton { get; set; } = { MouseButton.Right };
 
         public bool MouseWheelZoomEnabled { get; set; } = true;
 
@@ -136,6 +136,11 @@ namespace GMap.NET.WindowsPresentation
             }
             Zoom = MinZoom;
             return true;
+        }
+    
+        /// <summary>Stops the control's work; it has no tile loader or timers to stop here.</summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Melmevo.MapsLibrary.Model
 		public int MarkerID
 		{
 			get => _markerId;
-			internal set
+			set
 			{
 				// Setting the same id again raises no notification.
 				if (_markerId == value)
@@ -162,7 +162,7 @@ namespace Melmevo.MapsLibrary.Model
 		public bool IsDragging
 		{
 			get => _isDragging;
-			internal set
+			set
 			{
 				_isDragging = value;
 				OnPropertyChanged(nameof(IsDragging));

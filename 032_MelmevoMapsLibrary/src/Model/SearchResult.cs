@@ -20,7 +20,7 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// The location of the search results
 		/// </summary>
-		public Geodetic? Location { get; internal set; }
+		public Geodetic? Location { get; set; }
 
 		/// <summary>
 		/// Class constructor.

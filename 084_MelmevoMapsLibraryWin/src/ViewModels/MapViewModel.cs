@@ -220,7 +220,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
 
         public override void SetFocusOnMap(bool reset = false)
         {
-            this.SearchBoxViewModel?.EndSearch(reset);
+            this.SearchBoxViewModel?.EndSearch(reset, reset);
             this.MapService.SetFocus();
         }
 
@@ -263,7 +263,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
         {
             // The waypoint type is set before base.OnLoaded so the base loads with the default
             // type.
-            this.MapModel.MapWaypointType = MapWaypointType.Default;
+            this.MapModel.MapWaypointType = MapWaypointType.Marker;
             base.OnLoaded();
         }
 
@@ -271,7 +271,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
         {
             base.OnMapModelReset();
 
-            this.MapModel.MapWaypointType = MapWaypointType.Default;
+            this.MapModel.MapWaypointType = MapWaypointType.Marker;
 
             this.RoutingModeSelectionViewModel?.ResetMapModel(this.MapModel);
             this.SearchBoxViewModel?.ResetMapModel(this.MapModel);

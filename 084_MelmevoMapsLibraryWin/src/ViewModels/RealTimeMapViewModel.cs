@@ -57,7 +57,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
             // fastest routing and no waypoint labels.
             MapModel.TrajectoryMode = TrajectoryMode.Stepped;
             MapModel.ElevationProvider = ElevationProvider.None;
-            MapModel.RoutingMode = RoutingMode.Fastest;
+            MapModel.RoutingMode = RoutingMode.Road;
             MapModel.ShowWaypointLabels = false;
 
             _trailPositions = new List<(DateTime Timestamp, Geodetic Position)>();
@@ -381,7 +381,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
         /// <param name="position">The position at which to create the start marker at.</param>
         private void CreateStartMarker(Geodetic position)
         {
-            MapModel.MapWaypointType = MapWaypointType.Standard;
+            MapModel.MapWaypointType = MapWaypointType.Marker;
             MapService.AddMarker(position);
             // Taking the first marker relies on SetStartingPosition having removed every marker
             // beforehand. If any marker were already present, its ID would be used instead.

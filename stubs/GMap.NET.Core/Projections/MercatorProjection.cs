@@ -44,5 +44,15 @@ namespace GMap.NET.Projections
             double lat = 180 / Math.PI * Math.Atan(Math.Sinh(n));
             return new PointLatLng(lat, lng);
         }
+    
+        /// <summary>Great-circle (haversine) distance between two points in kilometres.</summary>
+        public double GetDistance(PointLatLng p1, PointLatLng p2)
+        {
+            double lat1 = p1.Lat * Math.PI / 180, lat2 = p2.Lat * Math.PI / 180;
+            double dLat = lat2 - lat1;
+            double dLng = (p2.Lng - p1.Lng) * Math.PI / 180;
+            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Sin(dLng / 2) * Math.Sin(dLng / 2);
+            return EarthRadius / 1000 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
+        }
     }
 }
