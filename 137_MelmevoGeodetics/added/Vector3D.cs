@@ -16,6 +16,12 @@ namespace Melmevo.Geodetics
             Z = z;
         }
 
+        /// <summary>A vector from the first three values of an array (X, Y, Z).</summary>
+        public Vector3D(double[] values)
+            : this(values[0], values[1], values[2])
+        {
+        }
+
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
@@ -29,6 +35,10 @@ namespace Melmevo.Geodetics
             double magnitude = Magnitude();
             return magnitude == 0 ? this : this / magnitude;
         }
+
+        public double DotProduct(ref Vector3D other) => DotProduct(other);
+
+        public Vector3D CrossProduct(ref Vector3D other) => CrossProduct(other);
 
         public double DotProduct(Vector3D other) => (X * other.X) + (Y * other.Y) + (Z * other.Z);
 

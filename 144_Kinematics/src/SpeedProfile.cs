@@ -10,7 +10,7 @@ using Melmevo.Maths;
 /// allows one.  When the resulting distance exceeds the given limit, the entry or exit speed is adjusted (depending on
 /// the travel direction) so that the profile ends at the limit.
 /// </summary>
-internal sealed class SpeedProfile {
+internal sealed partial class SpeedProfile {
 
     /// <summary>
     /// Fields not assigned before the equal-speed early return in the constructor stay zero.

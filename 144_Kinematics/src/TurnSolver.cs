@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 /// speed, so that the curve radius meets targetRadius and the end position stays within
 /// maximumEndPosition.
 /// </summary>
-internal sealed class TurnSolver
+internal sealed partial class TurnSolver
 {
     private readonly double length;
 

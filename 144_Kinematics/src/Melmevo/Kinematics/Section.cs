@@ -9,7 +9,7 @@ namespace Melmevo.Kinematics
     /// <remarks>
     /// Time starts at <c>0</c>s; distances start at <c>0</c>m; velocity is always positive.
     /// </remarks>
-    public abstract class Section
+    public abstract partial class Section
     {
         /// <summary>Specifies the backing field for <see cref="EntryHeading"/>.</summary>
         private double entryHeading = Constants.GetDouble(15);
