@@ -36,6 +36,9 @@ namespace Melmevo.Geodetics
             return magnitude == 0 ? this : this / magnitude;
         }
 
+        /// <summary>The vector divided by its magnitude when the caller already has it (0 leaves it as it is).</summary>
+        public Vector3D Normalize(double magnitude) => magnitude == 0 ? this : this / magnitude;
+
         public double DotProduct(ref Vector3D other) => DotProduct(other);
 
         public Vector3D CrossProduct(ref Vector3D other) => CrossProduct(other);
