@@ -27,7 +27,9 @@ namespace Melmevo.DataSource
         /// <summary>The position in the older <see cref="Ecef"/> form.</summary>
         public Ecef ToEcef2() => this.ToEcef();
 
-        public static explicit operator Geodetics.Geodetic(Geodetic value) => new Geodetics.Geodetic(value.Latitude, value.Longitude, value.Altitude);
+        // Implicit, so that a caller holding the older form hands it where the newer is taken (the
+        // lane origin that 071's VBC export saves).
+        public static implicit operator Geodetics.Geodetic(Geodetic value) => new Geodetics.Geodetic(value.Latitude, value.Longitude, value.Altitude);
 
         public static explicit operator Geodetic(Geodetics.Geodetic value) => new Geodetic(value.Latitude, value.Longitude, value.Altitude);
 

@@ -157,7 +157,14 @@ namespace Melmevo.DataSource
         AbsoluteHeight = Height,
         TriggerEventTimeCO_PRON_VBOXII = TriggerTimeSec,
         WGS84PositionLatitude = Latitude,
-        WGS84PositionLongitude = Longitude
+        WGS84PositionLongitude = Longitude,
+        // The channels the File Processor's exports require (110 KMLExport, 158 MultiVboExport);
+        // the older copy of the multi-file export gives the value 15 for the second.
+        VehicleSpeed = Speed,
+        // The video channels under the names the VBO export (040) gives them.
+        AVIFileTitle = VideoFileName,
+        AVIFileSync = VideoSyncTime,
+        LatG_LongVelocitySmooth = Satellites | Time | Latitude | Longitude
     }
 
     /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>

@@ -1,10 +1,10 @@
 using Melmevo.FileRoutines;
-using static Melmevo.FileRoutines.MelmevoDataFile;
+using Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.DataSource;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Melmevo.FileRoutines.MelmevoDataFile.File;
+using Melmevo.FileRoutines.MelmevoDataFile.File;
 
 namespace Melmevo.VBoxFileProcessor.Persistence.VBOExport
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Melmevo.FileRoutines;
-using static Melmevo.FileRoutines.MelmevoDataFile;
+using Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.VBoxFileProcessor.Persistence.CSVExport.Properties;
 using static Melmevo.VBoxFileProcessor.Persistence.CSVExport.Properties.Resources;
 

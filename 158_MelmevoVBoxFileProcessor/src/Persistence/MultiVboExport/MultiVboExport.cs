@@ -140,7 +140,7 @@ namespace Melmevo.VBoxFileProcessor.Persistence.MultiVboExport
                     stream.WriteLine();
                 }
 
-                MelmevoDataFile.WriteData(stream, file, samples, progressReportReceiver, doNotWriteHeader);
+                MelmevoDataFile.MelmevoDataFile.WriteData(stream, file, samples, progressReportReceiver, doNotWriteHeader);
             }
         }
     }

@@ -1,0 +1,26 @@
+using System.Globalization;
+using System.Resources;
+
+namespace Melmevo.VBoxFileProcessor.Persistence.VBCExport.Properties
+{
+    /// <summary>
+    /// Strings of the export (its file type description), read from Properties/Resources.resx in
+    /// the current UI culture.
+    /// </summary>
+    internal class Resources
+    {
+        private static ResourceManager resourceMan;
+        private static CultureInfo resourceCulture;
+
+        internal static ResourceManager ResourceManager =>
+            resourceMan ?? (resourceMan = new ResourceManager("Melmevo.VBoxFileProcessor.Persistence.VBCExport.Properties.Resources", typeof(Resources).Assembly));
+
+        internal static CultureInfo Culture
+        {
+            get => resourceCulture;
+            set => resourceCulture = value;
+        }
+
+        internal static string Description => ResourceManager.GetString("Description", resourceCulture);
+    }
+}
