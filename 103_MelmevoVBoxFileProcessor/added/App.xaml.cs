@@ -15,8 +15,8 @@ namespace VBOXFileProcessor
 
     /// <summary>
     /// The program's start: checks the software registration (plug-ins that need it stay
-    /// unavailable without it), loads the plug-ins of the Plugins folder through MEF and shows
-    /// them by category in the main window.
+    /// unavailable without it), loads the plug-ins and exports of the Plugins folder through MEF
+    /// and hands them to the main window's run.
     /// </summary>
     public partial class App : Application
     {
@@ -32,6 +32,7 @@ namespace VBOXFileProcessor
             LicensedPlugin.MainSoftwareRegistered = RegistrationEntryPoint.RegisterTheSoftware(VBoxFileProcessorPluginBase.SoftwareRegistrationCode);
 
             var plugins = new ObservableCollection<Plugin>();
+            var exports = new System.Collections.Generic.List<Melmevo.VBoxFileProcessor.Persistence.FileProcessorExportBase>();
             string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PluginFolderName);
             if (!Directory.Exists(folder))
             {
@@ -51,6 +52,8 @@ namespace VBOXFileProcessor
                     }
                 }
 
+                exports.AddRange(this.catalogue.Exports);
+
                 var withoutView = this.catalogue.ViewModelsWithoutView.ToList();
                 if (withoutView.Count > 0)
                 {
@@ -63,7 +66,8 @@ namespace VBOXFileProcessor
             {
                 Title = string.Format(CultureInfo.CurrentCulture, Strings.Title, version),
                 Plugins = plugins,
-                DataContext = plugins.GroupBy(c => c.Category).Select(c => new PluginCategory(c.Key, c.ToList())).ToList()
+                Categories = plugins.GroupBy(c => c.Category).Select(c => new PluginCategory(c.Key, c.ToList())).ToList(),
+                DataContext = new MainWindowViewModel(exports)
             };
             this.MainWindow = window;
             window.Show();

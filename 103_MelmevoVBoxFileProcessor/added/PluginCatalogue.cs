@@ -10,9 +10,10 @@ namespace Melmevo.VBoxFileProcessor
     using Melmevo.FileRoutines.MelmevoDataFile.File;
 
     /// <summary>
-    /// The plug-ins found in a folder through MEF: view models exported by
+    /// The plug-ins and exports found in a folder through MEF: view models exported by
     /// <see cref="VBoxFileProcessorPluginAttribute"/> and views by
-    /// <see cref="VBoxFileProcessorPluginUIAttribute"/>, paired by their product code.
+    /// <see cref="VBoxFileProcessorPluginUIAttribute"/>, paired by their product code, and the
+    /// exports marked by <see cref="Persistence.FileProcessorExportAttribute"/>.
     /// </summary>
     [CLSCompliant(false)]
     public sealed class PluginCatalogue : IDisposable
@@ -50,6 +51,10 @@ namespace Melmevo.VBoxFileProcessor
 
         public IEnumerable<Lazy<object, IProductIdentifierUI>> Views =>
             this.container.GetExports<object, IProductIdentifierUI>(VBoxFileProcessorPluginUIAttribute.ContractName);
+
+        /// <summary>The exports (file types the output can be saved as) of the same folder.</summary>
+        public IEnumerable<Persistence.FileProcessorExportBase> Exports =>
+            this.container.GetExportedValues<Persistence.FileProcessorExportBase>();
 
         /// <summary>Product codes of the view models that have no view, so cannot be shown.</summary>
         public IEnumerable<string> ViewModelsWithoutView =>

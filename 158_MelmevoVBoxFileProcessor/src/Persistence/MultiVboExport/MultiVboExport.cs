@@ -86,10 +86,11 @@ namespace Melmevo.VBoxFileProcessor.Persistence.MultiVboExport
             {
                 // The turn moves on in finally, so a failed save still hands over to the next file
                 // rather than leaving the others blocked. The queue is cleared after the last file
-                // so the next export starts a new run.
+                // has been written (not when its turn is given), so the next export starts a new
+                // run and a last file that arrives late does not start one.
                 if (workQueue?.Count > 0)
                     nowServing = workQueue.Dequeue();
-                if (workQueue?.Count == 0)
+                else if (workQueue?.Count == 0)
                     workQueue = null;
                 Monitor.Exit(lockObject);
             }
