@@ -175,6 +175,32 @@ namespace Melmevo.Tests.FileProcessor
         }
 
         [Fact]
+        public async Task Plugin_InputWithoutItsRequiredChannel_IsRefusedNamingItAndWritesNothing()
+        {
+            // The radius-of-turn plug-in needs the speed channel; the plug-in is found as the program finds it.
+            const string Plugin = "Melmevo.VBoxFileProcessor.YawRateRotPlugin.dll";
+            string plugins = Path.Combine(this.folder, "YawRate");
+            Directory.CreateDirectory(plugins);
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(FileProcessorRunTests).Assembly.Location), Plugin), Path.Combine(plugins, Plugin));
+            string input = Path.Combine(this.folder, "nospeed.vbo");
+            File.WriteAllText(input,
+                "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\n\r\n" +
+                "[column names]\r\nsats time lat long\r\n\r\n[data]\r\n008 101530.00 +03119.09973 +00058.49637\r\n008 101530.10 +03119.10027 +00058.49637\r\n");
+
+            using (var found = new PluginCatalogue(plugins))
+            {
+                this.run.Plugin = found.ViewModels.Single().Value;
+                Assert.True(await Task.Run(() => this.run.OpenFilesAsync(new[] { input })));
+                this.run.SelectedExport = this.run.Exports.Single(c => c.FileExtension == "vbo");
+
+                Assert.False(await Task.Run(() => this.run.ProcessAsync(this.Out("run.vbo"))));
+            }
+
+            Assert.Contains(VBoxChannel.Speed.LocalisedString(), this.run.Message);
+            Assert.False(File.Exists(this.Out("run.vbo")));
+        }
+
+        [Fact]
         public async Task Export_InputWithoutARequiredChannel_IsRefusedNamingItAndWritesNothing()
         {
             string input = Path.Combine(this.folder, "nospeed.vbo");
