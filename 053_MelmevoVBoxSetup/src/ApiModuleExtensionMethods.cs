@@ -1,6 +1,6 @@
 using System.Linq;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.VBox.Setup
 {

@@ -3,7 +3,7 @@ using Melmevo.Core;
 using Melmevo.Core.Win;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Eeprom;
 using System.Collections.ObjectModel;

@@ -14,7 +14,7 @@ using System.Windows.Threading;
 using Melmevo.Comms.Serial;
 using Melmevo.Core;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Core.Win;
 using Melmevo.VBox.Setup.Properties;
 

@@ -5,7 +5,7 @@ using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Core;
 using Melmevo.Core.Win;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Permissions;
 using Melmevo.Utilities;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;

@@ -1,4 +1,4 @@
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using System.Threading.Tasks;
 using System.Windows.Input;
 

@@ -1,5 +1,5 @@
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

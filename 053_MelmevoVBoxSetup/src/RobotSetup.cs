@@ -6,7 +6,7 @@ using Melmevo.Core;
 using Melmevo.Utilities;
 using Melmevo.Core.Windows;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Helpers;

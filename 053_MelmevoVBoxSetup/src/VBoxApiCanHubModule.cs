@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Core;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 

@@ -8,7 +8,7 @@ using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities.Win;
 using Melmevo.WPF.Utilities;
 

@@ -1,7 +1,7 @@
 using System;
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.VBox.Setup
 {

@@ -1,7 +1,7 @@
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.Core;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using System;
 using System.Collections.Generic;
 using System.Linq;
