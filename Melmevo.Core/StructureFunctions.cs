@@ -46,5 +46,38 @@ namespace Melmevo.Core
                 Marshal.FreeHGlobal(buffer);
             }
         }
+
+        /// <summary>
+        /// The text held in a fixed-length byte field of a unit's memory: ASCII up to the first
+        /// zero byte (or the whole field when there is none).
+        /// </summary>
+        public static string ByteArrayToString(byte[] data)
+        {
+            if (data == null)
+            {
+                return string.Empty;
+            }
+
+            int length = Array.IndexOf(data, (byte)0);
+            return System.Text.Encoding.ASCII.GetString(data, 0, length < 0 ? data.Length : length);
+        }
+
+        /// <summary>
+        /// A fixed-length byte field holding the text as ASCII, cut to the field and padded with
+        /// zeros; with <paramref name="nullTerminated"/> the last byte is kept for the terminating
+        /// zero, so at most length - 1 characters are stored.
+        /// </summary>
+        public static byte[] StringToByteArray(string value, uint length, bool nullTerminated)
+        {
+            byte[] result = new byte[length];
+            byte[] text = System.Text.Encoding.ASCII.GetBytes(value ?? string.Empty);
+            int count = Math.Min(text.Length, (int)length - (nullTerminated ? 1 : 0));
+            if (count > 0)
+            {
+                Array.Copy(text, result, count);
+            }
+
+            return result;
+        }
     }
 }

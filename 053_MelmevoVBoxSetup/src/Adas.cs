@@ -19,7 +19,7 @@ using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using static Melmevo.FileRoutines.LaneDefinition;
 using Melmevo.FileRoutines.MelmevoDataFile;
-using Melmevo.FileRoutines.VBoxConfigurationFiles;
+using static Melmevo.FileRoutines.VBoxConfigurationFiles;
 using Melmevo.Geodetics;
 using Melmevo.Maths;
 using Melmevo.Maths.RL_Filters;

@@ -14,7 +14,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.Comms.Serial;
     using Melmevo.Core;
     using Melmevo.Core.Win;
-    using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
     using Melmevo.VBox.Setup.Properties;
 
     /// <summary>

@@ -51,6 +51,6 @@ namespace Melmevo.VBox.Setup
         /// Updates the ADAS model from an eeprom object (e.g. when loading whereby SMA filters need changing).
         /// </summary>
         /// <param name="newData">Eeprom object to convert into base ADAS model.</param>
-        void UpdateAdasModel(Eeprom.ADAS_EEprom_t newData);
+        void UpdateAdasModel(ADAS_EEprom_t newData);
     }
 }

@@ -20,7 +20,7 @@ namespace Melmevo.VBox.Setup
 		/// </summary>
 		/// <param name="kalmanFilter">settings from eeprom.</param>
 		/// <param name="kalmanFilterStatusChanged">method to call when status changes.</param>
-		public KalmanFilter(Eeprom.KalmanFilterDefinition kalmanFilter, Action kalmanFilterStatusChanged) : this(kalmanFilter, kalmanFilterStatusChanged, false, 0) { }
+		public KalmanFilter(KalmanFilterDefinition kalmanFilter, Action kalmanFilterStatusChanged) : this(kalmanFilter, kalmanFilterStatusChanged, false, 0) { }
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="KalmanFilter"/> class.
@@ -29,7 +29,7 @@ namespace Melmevo.VBox.Setup
 		/// <param name="kalmanFilterStatusChanged">method to call when status changes</param>
 		/// <param name="supportsImu"><see langword="true" /> if IMU supported, <see langword="false" /> otherwise.</param>
 		/// <param name="imuEnabled">true is IMU is available; false otherwise.</param>
-		public KalmanFilter(Eeprom.KalmanFilterDefinition kalmanFilter, Action kalmanFilterStatusChanged, bool supportsImu, byte imuEnabled) :
+		public KalmanFilter(KalmanFilterDefinition kalmanFilter, Action kalmanFilterStatusChanged, bool supportsImu, byte imuEnabled) :
 			this(kalmanFilter, kalmanFilterStatusChanged, supportsImu, imuEnabled, null, null, null) { }
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace Melmevo.VBox.Setup
 		/// <param name="imuXOffset">imu X offset.</param>
 		/// <param name="imuYOffset">imu Y offset.</param>
 		/// <param name="imuZOffset">imu Z offset.</param>
-		public KalmanFilter(Eeprom.KalmanFilterDefinition kalmanFilter, Action kalmanFilterStatusChanged, bool supportsImu, byte imuEnabled, float? imuXOffset, float? imuYOffset, float? imuZOffset)
+		public KalmanFilter(KalmanFilterDefinition kalmanFilter, Action kalmanFilterStatusChanged, bool supportsImu, byte imuEnabled, float? imuXOffset, float? imuYOffset, float? imuZOffset)
 		{
 			PositionLevel = kalmanFilter.PositionFilterLevel;
 			VelocityLevel = kalmanFilter.VelocityFilterLevel;
@@ -568,7 +568,7 @@ namespace Melmevo.VBox.Setup
 		/// </summary>
 		/// <param name="kalmanFilter">The data file to update.</param>
 		/// <param name="e">The <see cref="System.ComponentModel.PropertyChangedEventArgs"/> instance containing the event data.</param>
-		public void PropertyHasChanged(ref Eeprom.KalmanFilterDefinition kalmanFilter, PropertyChangedEventArgs e)
+		public void PropertyHasChanged(ref KalmanFilterDefinition kalmanFilter, PropertyChangedEventArgs e)
 		{
 			byte imu = 0;
 			PropertyHasChanged(ref kalmanFilter, ref imu, e);
@@ -580,7 +580,7 @@ namespace Melmevo.VBox.Setup
 		/// <param name="kalmanFilter">The data file to update.</param>
 		/// <param name="imuEnabled">imu enabled/disabled flag.</param>
 		/// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
-		public void PropertyHasChanged(ref Eeprom.KalmanFilterDefinition kalmanFilter, ref byte imuEnabled, PropertyChangedEventArgs e)
+		public void PropertyHasChanged(ref KalmanFilterDefinition kalmanFilter, ref byte imuEnabled, PropertyChangedEventArgs e)
 		{
 			float f = 0;
 			// The same local f is passed by ref for all three offsets, so any offset writes land
@@ -598,7 +598,7 @@ namespace Melmevo.VBox.Setup
 		/// <param name="imuYOffset">imu y-offset.</param>
 		/// <param name="imuZOffset">imu z-offset.</param>
 		/// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
-		public void PropertyHasChanged(ref Eeprom.KalmanFilterDefinition kalmanFilter, ref byte imuEnabled, ref float imuXOffset, ref float imuYOffset, ref float imuZOffset, PropertyChangedEventArgs e)
+		public void PropertyHasChanged(ref KalmanFilterDefinition kalmanFilter, ref byte imuEnabled, ref float imuXOffset, ref float imuYOffset, ref float imuZOffset, PropertyChangedEventArgs e)
 		{
 			switch (e.PropertyName)
 			{

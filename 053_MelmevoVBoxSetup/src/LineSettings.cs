@@ -17,7 +17,7 @@ using Melmevo.Core.Win;
 using Melmevo.DataSource;
 using Melmevo.DataSource.Win;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.VBoxConfigurationFiles;
+using static Melmevo.FileRoutines.VBoxConfigurationFiles;
 using Melmevo.FileRoutines.Win;
 using Melmevo.Geodetics;
 using Melmevo.VBox.Setup.DataTypes;

@@ -12,7 +12,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.Core;
     using Melmevo.Core.Win;
     using Melmevo.DataSource;
-    using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
     using Melmevo.Utilities;
     using Melmevo.VBox.Setup.Eeprom;
     using Melmevo.VBox.Setup.Properties;

@@ -28,7 +28,7 @@ namespace Melmevo.VBox.Setup
         private int? oldPulsesPerMeter;
         private int pulsesPerMeter;
 
-        internal OutputConfigureFrequencySettings(MelmevoGpsModule vbox, double processorFrequency, Eeprom.OutputConfigureFrequencyDefinition settings, bool speedInKnots)
+        internal OutputConfigureFrequencySettings(MelmevoGpsModule vbox, double processorFrequency, OutputConfigureFrequencyDefinition settings, bool speedInKnots)
         {
             this.VBox = vbox;
             // Kept as the timer clock for every later conversion, so it must be set before

@@ -24,7 +24,7 @@ namespace Melmevo.VBox.Setup
         private double oldTriggerValue;
         private double triggerValue;
 
-        internal OutputConfigureLevelSettings(MelmevoGpsModule vbox, IStandardChannels standardChannels, Eeprom.DigitalPulseOutputDefinition settings)
+        internal OutputConfigureLevelSettings(MelmevoGpsModule vbox, IStandardChannels standardChannels, DigitalPulseOutputDefinition settings)
         {
             // Only a SpeedSensorModule supplies its own channel list. Any other module leaves VBox
             // null, and the list is built from the standard channels.

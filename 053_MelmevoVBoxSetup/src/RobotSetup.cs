@@ -1,3 +1,4 @@
+using static Melmevo.VBox.Setup.Eeprom.CanBusSettings_t.CanHubPortSettings_t;
 using System;
 using System.Collections.Generic;
 using System.Linq;

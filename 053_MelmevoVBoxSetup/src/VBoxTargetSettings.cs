@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Core.Win;
-using Melmevo.FileRoutines.VBoxConfigurationFiles;
+using static Melmevo.FileRoutines.VBoxConfigurationFiles;
 using Melmevo.Libraries.Adas;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
@@ -22,7 +22,7 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public class VBoxTargetSettings : BasePropertyChanged
     {
-        public VBoxTargetSettings(Eeprom.ADAS_EEprom_t adasSettings, Dispatcher uiDispatcher)
+        public VBoxTargetSettings(ADAS_EEprom_t adasSettings, Dispatcher uiDispatcher)
         {
             UiDispatcher = uiDispatcher;
             // Targets must be filled before the second Initialize subscribes to CollectionChanged,
@@ -150,7 +150,7 @@ namespace Melmevo.VBox.Setup
             }
         }
 
-        public void Initialize(Eeprom.ADAS_EEprom_t adasSettings)
+        public void Initialize(ADAS_EEprom_t adasSettings)
         {
             // Targets is bound to the UI, so it has to be changed on the UI thread.
             UiDispatcher.Invoke(() =>
@@ -199,7 +199,7 @@ namespace Melmevo.VBox.Setup
             Messenger.Default.Unregister<(VBoxTarget target, bool selected)>(this);
         }
 
-        internal void UpdateEeprom(ref Eeprom.ADAS_EEprom_t adasSettings, int lineCount)
+        internal void UpdateEeprom(ref ADAS_EEprom_t adasSettings, int lineCount)
         {
             // Every slot is written. A missing target or point is stored as PointNotSet, which
             // clears earlier data in the EEPROM.

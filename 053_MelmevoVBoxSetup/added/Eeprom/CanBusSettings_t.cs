@@ -1,0 +1,63 @@
+using System.Runtime.InteropServices;
+
+namespace Melmevo.VBox.Setup.Eeprom
+{
+    /// <summary>
+    /// The CAN bus settings of the unit's settings memory: the VCI bus timings and, for a CAN hub,
+    /// one settings byte per port.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct CanBusSettings_t
+    {
+        public Vci_t Vci1;
+        public Vci_t Vci2;
+
+        /// <summary>A VCI bus timing: the two bus timing registers.</summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct Vci_t
+        {
+            public byte Btr0;
+            public byte Btr1;
+
+            public override string ToString() => "BTR0 : 0x" + Btr0.ToString("X2") + ", BTR1 : 0x" + Btr1.ToString("X2");
+        }
+
+        /// <summary>
+        /// The settings byte of a CAN hub port: its mode in the low seven bits and the termination
+        /// resistor in the top bit.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct CanHubPortSettings_t
+        {
+            private byte bits;
+
+            public CanHubPortMode Mode
+            {
+                get => (CanHubPortMode)(bits & 0x7F);
+                set => bits = (byte)((bits & 0x80) | ((byte)value & 0x7F));
+            }
+
+            public bool TerminationEnabled
+            {
+                get => (bits & 0x80) == 0x80;
+                set => bits = (byte)(value ? bits | 0x80 : bits & 0x7F);
+            }
+
+            /// <summary>
+            /// What a hub port carries. The numbers of the unit's firmware are not in the tree;
+            /// they are given here in the order the code names them.
+            /// </summary>
+            public enum CanHubPortMode : byte
+            {
+                InOnly,
+                Bypassed,
+                Disabled,
+                Can,
+                None,
+                VBoxCan,
+            }
+
+            public override string ToString() => "Mode : " + Mode + ", Termination : " + TerminationEnabled;
+        }
+    }
+}
