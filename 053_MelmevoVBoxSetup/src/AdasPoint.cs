@@ -6,6 +6,8 @@ namespace Melmevo.VBox.Setup
   using Melmevo.Libraries.Adas;
   using Melmevo.Utilities;
   using Melmevo.Utilities.Win;
+  using BasePropertyChanged = Melmevo.Utilities.BasePropertyChanged;
+  using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
   /// <summary>
   /// An ADAS point, with an equivalent in Eeprom represented by a ENUpoint_t.

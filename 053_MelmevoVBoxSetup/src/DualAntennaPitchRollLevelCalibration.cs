@@ -1,6 +1,6 @@
 namespace Melmevo.VBox.Setup
 {
-  using FileRoutines.MelmevoDataFile.VbbFile;
+  using static FileRoutines.MelmevoDataFile.VbbFile;
   using System.Collections.Generic;
   using System.Linq;
   using System.Windows;

@@ -1,7 +1,7 @@
 namespace Melmevo.VBox.Setup
 {
   using Comms.Serial;
-  using FileRoutines.MelmevoDataFile.VbbFile;
+  using static FileRoutines.MelmevoDataFile.VbbFile;
   using System.Collections.Generic;
   using System.Linq;
 

@@ -20,7 +20,7 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Gets the current ADAS v2 Mode.
         /// </summary>
-        Eeprom.AdasMode_t.Modes AdasV2Mode { get; }
+        AdasMode_t.Modes AdasV2Mode { get; }
 
         /// <summary>
         /// This reads back the old ADAS style file.

@@ -1,3 +1,4 @@
+using Melmevo.Comms.Serial;
 using Melmevo.Core;
 
 namespace Melmevo.VBox.Setup
