@@ -8,7 +8,7 @@ namespace Melmevo.VBox.Setup
     /// A channel of an external CAN module (ADC, IMU, speed sensor, ...): its name, units, scale
     /// and offset and whether it is logged and sent, with the module-specific extra words.
     /// </summary>
-    public abstract class CanModuleChannel : BasePropertyChanged
+    public abstract class CanModuleChannel : BasePropertyChanged, ICloneable
     {
         protected CanModuleChannel(int channelIndex, ModuleStatus status, Func<CanModuleChannel, bool> isLoggingEnabled, List<string> availableUnits = null)
         {
@@ -30,5 +30,7 @@ namespace Melmevo.VBox.Setup
         /// Stores the module-specific words read with the channel.
         /// </summary>
         public abstract void SetExtraInformation(short[] data);
+
+        public virtual object Clone() => MemberwiseClone();
     }
 }

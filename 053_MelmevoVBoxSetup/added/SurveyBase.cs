@@ -1,11 +1,135 @@
+using System;
+using System.Windows.Input;
+using Melmevo.Core.Win;
 using Melmevo.Utilities;
 
 namespace Melmevo.VBox.Setup
 {
     /// <summary>
-    /// Base of the ADAS surveys (lines, static targets, sign posts, vehicle points).
+    /// Base of the ADAS surveys (lines, static targets, sign posts, vehicle points, pedestrian
+    /// subject): the survey window's title and commands (OK, cancel, save and load of the
+    /// surveyed settings), the datum and reference heading surveyed, and the unit the positions
+    /// come from. Each survey says which commands it supports and when they may run.
     /// </summary>
-    public abstract class SurveyBase : BasePropertyChanged
+    public abstract class SurveyBase : BasePropertyChanged, IDisposable
     {
+        private Geodetic? datum;
+        private Geodetic? referenceHeading;
+        private bool isBusy;
+
+        protected SurveyBase(string title, Action cancelSurveyMode, ComPort port, IVBoxApi api, bool isImuIntegrationEnabled = false, string okText = null)
+        {
+            Title = title;
+            CancelSurveyMode = cancelSurveyMode;
+            Port = port;
+            Api = api;
+            IsImuIntegrationEnabled = isImuIntegrationEnabled;
+            OkText = okText;
+            Ok = new MelmevoCommand(ExecuteOk, CanExecuteOk);
+            Cancel = new MelmevoCommand(ExecuteCancel);
+            SaveSettings = new MelmevoCommand(ExecuteSaveSettings, CanSaveSettings);
+            LoadSettings = new MelmevoCommand(ExecuteLoadSettings, CanLoadSettings);
+        }
+
+        public string Title { get; }
+
+        /// <summary>The text of the OK button (null for the default text).</summary>
+        public string OkText { get; }
+
+        public ComPort Port { get; }
+
+        public IVBoxApi Api { get; }
+
+        public bool IsImuIntegrationEnabled { get; }
+
+        /// <summary>Leaves survey mode (called when the survey is cancelled).</summary>
+        protected Action CancelSurveyMode { get; }
+
+        public ICommand Ok { get; }
+
+        public ICommand Cancel { get; }
+
+        public ICommand SaveSettings { get; }
+
+        public ICommand LoadSettings { get; }
+
+        public bool IsBusy
+        {
+            get => isBusy;
+            set
+            {
+                isBusy = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        public virtual Geodetic? Datum
+        {
+            get => datum;
+            set
+            {
+                datum = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        public virtual Geodetic? ReferenceHeading
+        {
+            get => referenceHeading;
+            set
+            {
+                referenceHeading = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        /// <summary>The unit's current position.</summary>
+        public virtual Geodetic CurrentPosition { get; protected internal set; }
+
+        public virtual bool IsOkSupported => true;
+
+        public virtual bool IsSaveSupported => true;
+
+        public virtual bool IsRtkSupported => false;
+
+        protected internal virtual bool CanExecuteOk(object param) => true;
+
+        protected internal virtual void ExecuteOk(object param)
+        {
+        }
+
+        /// <summary>Leaves the survey without keeping what was surveyed.</summary>
+        protected internal virtual void ExecuteCancel(object param)
+        {
+            CancelSurveyMode?.Invoke();
+        }
+
+        protected internal virtual bool CanSaveSettings(object param) => false;
+
+        protected internal virtual void ExecuteSaveSettings(object param)
+        {
+        }
+
+        protected internal virtual bool CanLoadSettings(object param) => false;
+
+        protected internal virtual void ExecuteLoadSettings(object param)
+        {
+        }
+
+        /// <summary>A loaded file held nothing usable: the survey stops being busy.</summary>
+        protected internal virtual void FileDidNotContainAnyValidData()
+        {
+            IsBusy = false;
+        }
+
+        /// <summary>Releases what the survey holds (subscriptions, the unit's live data).</summary>
+        protected virtual void DisposeOfThis()
+        {
+        }
+
+        public void Dispose()
+        {
+            DisposeOfThis();
+        }
     }
 }
