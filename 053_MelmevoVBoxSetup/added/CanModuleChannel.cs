@@ -18,7 +18,30 @@ namespace Melmevo.VBox.Setup
             AvailableUnits = availableUnits;
         }
 
+        private string name;
+        private string units;
+
         public int ChannelIndex { get; }
+
+        public string Name
+        {
+            get => name;
+            set
+            {
+                name = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        public string Units
+        {
+            get => units;
+            set
+            {
+                units = value;
+                RaisePropertyChanged();
+            }
+        }
 
         public ModuleStatus Status { get; }
 

@@ -66,7 +66,7 @@ namespace Melmevo.VBox.Setup
         public virtual Geodetic? Datum
         {
             get => datum;
-            set
+            protected set
             {
                 datum = value;
                 RaisePropertyChanged();
@@ -76,7 +76,7 @@ namespace Melmevo.VBox.Setup
         public virtual Geodetic? ReferenceHeading
         {
             get => referenceHeading;
-            set
+            protected set
             {
                 referenceHeading = value;
                 RaisePropertyChanged();
@@ -90,7 +90,7 @@ namespace Melmevo.VBox.Setup
 
         public virtual bool IsSaveSupported => true;
 
-        public virtual bool IsRtkSupported => false;
+        public virtual bool IsRtkSupported { get; protected internal set; }
 
         protected internal virtual bool CanExecuteOk(object param) => true;
 

@@ -510,7 +510,7 @@ namespace Melmevo.VBox.Setup
 		/// <summary>
 		/// Gets or sets the port.
 		/// </summary>
-		private Comms.Serial.ComPort Port { get; set; }
+		private Comms.Serial.ComPort.ComPort Port { get; set; }
 
 		/// <summary>
 		/// Adds supports for disable static initialisation.

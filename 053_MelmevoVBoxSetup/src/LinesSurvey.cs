@@ -22,7 +22,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.VBox.Setup.Properties;
     using Melmevo.FileRoutines;
     using static Melmevo.FileRoutines.LaneDefinition;
-    using static Melmevo.FileRoutines.MelmevoDataFile;
+    using Melmevo.FileRoutines.MelmevoDataFile;
 
     using Channel = Melmevo.DataSource.MelmevoChannel;
     using Geodetic = Melmevo.Geodetics.Geodetic;

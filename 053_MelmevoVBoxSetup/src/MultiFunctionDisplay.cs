@@ -26,6 +26,7 @@ using Melmevo.VBox.Setup.Eeprom.ApiModels;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.WPF.Utilities;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
+using MelmevoSettingsFiles = Melmevo.FileRoutines.MelmevoSettingsFiles;
 
 namespace Melmevo.VBox.Setup
 {

@@ -8,7 +8,7 @@ using Melmevo.Utilities;
 using Melmevo.Core.Windows;
 using Melmevo.DataSource;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Helpers;
 using Melmevo.VBox.Setup.Properties;

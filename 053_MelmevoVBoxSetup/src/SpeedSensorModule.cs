@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Collections.ObjectModel;
 using System.Text;
-using Melmevo.Core.MelmevoCommand;
+using static Melmevo.Core.MelmevoCommand;
 using Melmevo.Core.Win;
 using Melmevo.DataSource;
 using System.Reflection;

@@ -11,6 +11,8 @@ namespace Melmevo.VBox.Setup
   using Melmevo.Libraries.Adas;
   using Melmevo.Utilities;
   using Melmevo.Utilities.Win;
+  using BasePropertyChanged = Melmevo.Utilities.BasePropertyChanged;
+  using Geodetic = Melmevo.Geodetics.Geodetic;
   using System.Collections.Generic;
   using System.Collections.ObjectModel;
   using System.Linq;

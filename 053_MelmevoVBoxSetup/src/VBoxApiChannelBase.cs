@@ -527,6 +527,15 @@ namespace Melmevo.VBox.Setup
 
         public double? OldScale { get; private set; }
 
+        /// <summary>
+        /// Keeps the scale and offset the live data were last scaled with.
+        /// </summary>
+        public void UpdateOldScaleOffset(double scale, double offset)
+        {
+            OldScale = scale;
+            OldOffset = offset;
+        }
+
         public OutputConfigureUsage OutputConfigureUsage
         {
             get { return outputConfigureUsage; }

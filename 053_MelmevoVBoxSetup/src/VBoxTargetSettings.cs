@@ -12,7 +12,7 @@ using static Melmevo.FileRoutines.VBoxConfigurationFiles;
 using Melmevo.Libraries.Adas;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
-using ENUpoint_t = Melmevo.VBox.Setup.DataTypes.ByteSwapped.ENUpoint_t;
+using ENUpoint_t = Melmevo.VBox.Setup.ENUpoint_t;
 
 namespace Melmevo.VBox.Setup
 {

@@ -702,7 +702,14 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Engine 2.
         /// </summary>
-        Two = 8
+        Two = 8,
+
+        /// <summary>
+        /// Engine 1 under the names of the GPS engine files: the unit's main GPS engine, at 6.
+        /// </summary>
+        Engine6 = One,
+
+        GPS = One
     };
 
     /// <summary>

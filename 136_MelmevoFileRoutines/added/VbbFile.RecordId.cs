@@ -9,6 +9,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         /// </summary>
         public enum RecordId : byte
         {
+            /// <summary>No record (a channel that belongs to no module).</summary>
+            [RecordId(ModifibleSettings.None, null, "None")]
+            None = 0,
             [RecordId(ModifibleSettings.None, new[] { UIChannelGroup.Preview }, "GNSS")]
             Gnss = 1,
             [RecordId(ModifibleSettings.NameAndUnits | ModifibleSettings.Log | ModifibleSettings.SendOverCan, new[] { UIChannelGroup.Preview }, "Analogue inputs")]

@@ -1,0 +1,5 @@
+using System.Runtime.CompilerServices;
+
+// The set-up program's module base names this library's Resources (its file filters and settings
+// file messages), which are internal here.
+[assembly: InternalsVisibleTo("Melmevo.VBox.Setup")]
