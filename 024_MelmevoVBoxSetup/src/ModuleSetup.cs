@@ -21,6 +21,8 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Melmevo.VBox.Setup.Properties;
 using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
+// ModuleSetup imports Melmevo.DataSource, which has a Resources class too: its texts are this part's.
+using Resources = Melmevo.VBox.Setup.Properties.Resources;
 
 namespace Melmevo.VBox.Setup
 {
