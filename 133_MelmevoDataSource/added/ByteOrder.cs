@@ -14,6 +14,12 @@ namespace Melmevo.DataSource
         IntelMotorola = Intel,
         MotorolaIntel = Motorola,
         LittleEndian = Intel,
-        BigEndian = Motorola
+        BigEndian = Motorola,
+
+        // Names the set-up program's CAN outputs use: Motorola order, most significant byte first.
+        MotorolaMsb = Motorola,
+        MotorolaLsb = Motorola,
+        MostSignificant = Motorola,
+        MSB = Motorola
     }
 }

@@ -45,5 +45,11 @@ namespace Melmevo.DataSource
         /// Turns a raw value of the signal into its physical value.
         /// </summary>
         public double ToPhysical(double raw) => raw * this.Scale + this.Offset;
+
+        /// <summary>
+        /// A copy of the signal (its settings are values and text, so the copy shares nothing that
+        /// can change).
+        /// </summary>
+        public object Clone() => this.MemberwiseClone();
     }
 }

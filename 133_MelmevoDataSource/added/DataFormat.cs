@@ -44,6 +44,28 @@ namespace Melmevo.DataSource
         DoubleLittleEndian = IEEE_Double,
         Single = IEEE_Float,
         IEEE754_Float32 = IEEE_Float,
-        IEEE754_Float64 = IEEE_Double
+        IEEE754_Float64 = IEEE_Double,
+
+        // Names the set-up program's CAN outputs and module channels use for the same formats.
+        UnsignedBinary = Unsigned,
+        SignedBinary = Signed,
+        Short = Signed,
+        Int = Signed,
+        Int16 = Signed,
+        Integer = Signed,
+        Byte = Unsigned,
+        DoubleWord = Unsigned,
+        ScaledUns16 = Unsigned,
+        Float32 = IEEE_Float,
+        Unsigned32bitFloat = IEEE_Float,
+        SinglePrecisionFloatingPoint = IEEE_Float,
+        IEEE_float = IEEE_Float,
+        FloatingPoint = IEEE_Float,
+
+        /// <summary>Binary coded decimal digits.</summary>
+        BinaryCodedDecimal = Long + 1,
+
+        /// <summary>No format (a signal that carries no value).</summary>
+        None
     }
 }
