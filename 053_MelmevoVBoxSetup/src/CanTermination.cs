@@ -43,6 +43,16 @@ namespace Melmevo.VBox.Setup
         /// On
         /// </summary>
         [LocalizableDescription("CanTermination_On", typeof(BaseModulesResources))]
-        On = 0xFF
+        On = 0xFF,
+
+        // Names the module files of other generations use for the same terminations.
+        None = Off,
+        Disabled = Off,
+        Ch1Can = Can,
+        CanOutTerminated = Can,
+        CanInTerminated = Can2,
+        CanHubInTerminated = Can2,
+        Ch2Vci = Vci2,
+        CanVciTerminated = Vci2,
     }
 }

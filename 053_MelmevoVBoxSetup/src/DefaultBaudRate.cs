@@ -26,5 +26,33 @@ namespace Melmevo.VBox.Setup
 
         [LocalizableDescriptionAttribute(nameof(BaseModulesResources.DefaultBaudRate_OneHundredTwentyFiveKHz), typeof(BaseModulesResources))]
         OneHundredTwentyFiveKHz = 125,
+
+        // Names the module files of other generations use for the same rates (the default rate is 500 kbit/s); CAN FD data rates.
+        UserEntry = Custom,
+        _default = FiveHundredKHz,
+        OneHundred0Kbps = OneMHz,
+        Baud1000 = OneMHz,
+        _1000 = OneMHz,
+        OneMeg = OneMHz,
+        Kbps1M = OneMHz,
+        FiveHundredKbps = FiveHundredKHz,
+        Baud500 = FiveHundredKHz,
+        _500 = FiveHundredKHz,
+        FiveHundred = FiveHundredKHz,
+        FiveHundredK = FiveHundredKHz,
+        Kbps500 = FiveHundredKHz,
+        TwoHundredAndFiftyKbps = TwoHundredFiftyKHz,
+        Baud250 = TwoHundredFiftyKHz,
+        _250 = TwoHundredFiftyKHz,
+        TwoHundredAndFiftyK = TwoHundredFiftyKHz,
+        Kbps250 = TwoHundredFiftyKHz,
+        OneHundredAndTwentyFiveKbps = OneHundredTwentyFiveKHz,
+        Baud125 = OneHundredTwentyFiveKHz,
+        _125 = OneHundredTwentyFiveKHz,
+        OneHundredAndTwentyFiveK = OneHundredTwentyFiveKHz,
+        Kbps125 = OneHundredTwentyFiveKHz,
+        Kbps2M = 2000,
+        Kbps4M = 4000,
+        Kbps5M = 5000,
     }
 }

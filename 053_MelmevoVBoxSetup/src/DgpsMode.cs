@@ -91,5 +91,35 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("DgpsMode_NTRIP", typeof(BaseModulesResources))]
         Topnet = 13,
+
+        // Names of the GPS engine files: aliases of the modes above, and the engines' own modes (their codes are not in the tree: numbered from 14 on; Invalid is -1).
+        Off = None,
+        RTCM = Rtcm,
+        RTCM3 = RtcmV3,
+        CMR = Cmr,
+        Local = LocalBaseStation,
+        Ntrip = Topnet,
+        Invalid = -1,
+        Internal = 14,
+        Wide = 15,
+        CMRPlus = 16,
+        Serial = 17,
+        OmnistarHP = 18,
+        NtripSerial = 19,
+        NtripDualFreq = 20,
+        NtripBale = 21,
+        Neubad = 22,
+        MelmevoWay = 23,
+        HighAccuracy = 24,
+        Crane = 25,
+        Coast = 26,
+        CanNtrip = 27,
+        CMROutput = 28,
+        CMRInput = 29,
+        TopnetLegacy = 30,
+        RtkFloat = 31,
+        RtkFixed = 32,
+        RTK = 33,
+        Commercial = 34,
     }
 }

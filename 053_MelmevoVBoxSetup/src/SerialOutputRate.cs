@@ -55,5 +55,21 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("ZeroPointFiveHz", typeof(BaseModulesResources))]
         ZeroPointFiveHz = 0x40,
+
+        // Names the module files of other generations use for the same rates; 200 Hz takes the free bit 0x01 (its code is not in the tree).
+        OneHundredHertz = OneHundredHz,
+        _100Hz = OneHundredHz,
+        FiftyHertz = FiftyHz,
+        _50Hz = FiftyHz,
+        TwentyHertz = TwentyHz,
+        _20Hz = TwentyHz,
+        TenHertz = TenHz,
+        FiveHertz = FiveHz,
+        _5Hz = FiveHz,
+        _2Hz = TwoHz,
+        OneOrTwoHertz = TwoHz,
+        _1Hz = OneHz,
+        ZeroPointFiveHertz = ZeroPointFiveHz,
+        _200Hz = 0x01,
     }
 }

@@ -95,6 +95,22 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             Dictionary = 0xF3,
             BinaryDataBlock = 0xF4,
             Sample = 0xFF,
+
+            // Record ids the set-up program's modules name whose numbers are not in the tree: numbered from 200 on; Invalid (no record) is 0xEF.
+            NotSet = None,
+            Vbox = 200,
+            VboxTrueHeading = 201,
+            Gps4 = 202,
+            Gps4v3 = 203,
+            VelocityVbox = 204,
+            vehModule = 205,
+            RT_ACQ_GNSS_VBOX_MODULE = 206,
+            GpsInstantaneousScalars = 207,
+            FMUX = 208,
+            CanModuleRoofMountImu_Internal = 209,
+            CanModuleRoofMountImu04_Internal = 210,
+            AnalogueInputBoard = 211,
+            Invalid = 0xEF,
         }
     }
 }
