@@ -52,7 +52,6 @@ namespace Melmevo.DataSource
         Short = Signed,
         Int = Signed,
         Int16 = Signed,
-        Integer = Signed,
         Byte = Unsigned,
         DoubleWord = Unsigned,
         ScaledUns16 = Unsigned,
@@ -66,6 +65,9 @@ namespace Melmevo.DataSource
         BinaryCodedDecimal = Long + 1,
 
         /// <summary>No format (a signal that carries no value).</summary>
-        None
+        None,
+
+        /// <summary>A VCI channel's 32-bit integer value (its own format bit, apart from signed).</summary>
+        Integer
     }
 }
