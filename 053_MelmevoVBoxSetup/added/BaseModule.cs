@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Windows;
+using System.Windows.Threading;
 using Melmevo.Utilities;
 
 namespace Melmevo.VBox.Setup
@@ -30,6 +32,53 @@ namespace Melmevo.VBox.Setup
 
         private byte[] originalEeprom;
         private byte subType;
+        private bool isBusy;
+        private int serialNumber;
+
+        /// <summary>The dispatcher of the thread the module was made on (the UI thread).</summary>
+        public Dispatcher UiDispatcher { get; } = Dispatcher.CurrentDispatcher;
+
+        public int SerialNumber
+        {
+            get => serialNumber;
+            set
+            {
+                serialNumber = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        /// <summary>True while the module talks to the unit (the view shows it as busy).</summary>
+        public bool IsBusy
+        {
+            get => isBusy;
+            set
+            {
+                isBusy = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        /// <summary>True between <see cref="BeginEdit"/> and the end or cancel of the edit.</summary>
+        public bool IsEditing { get; protected set; }
+
+        /// <summary>Set when settings were written that the unit only takes after reloading its settings memory.</summary>
+        public bool ReloadEepromRequired { get; set; }
+
+        /// <summary>Tells bindings that every property may have changed.</summary>
+        public void RaiseAllPropertiesChanged()
+        {
+            RaisePropertyChanged(string.Empty);
+        }
+
+        /// <summary>
+        /// Shows a message box above every other window, on the UI thread, and returns the
+        /// user's answer.
+        /// </summary>
+        public MessageBoxResult ShowMessageBoxAlwaysOnTop(string text, string caption, MessageBoxButton button, MessageBoxImage image, MessageBoxResult defaultResult = MessageBoxResult.None)
+        {
+            return UiDispatcher.Invoke(() => MessageBox.Show(text, caption, button, image, defaultResult, MessageBoxOptions.DefaultDesktopOnly));
+        }
 
         /// <summary>Unit type, the high byte of the unit type codes the modules are exported for.</summary>
         public byte UnitType { get; protected set; }
