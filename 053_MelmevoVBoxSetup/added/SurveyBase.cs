@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Input;
+using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Core.Win;
+using Melmevo.DataSource;
 using Melmevo.Utilities;
 
 namespace Melmevo.VBox.Setup
@@ -16,6 +18,14 @@ namespace Melmevo.VBox.Setup
         private Geodetic? datum;
         private Geodetic? referenceHeading;
         private bool isBusy;
+        private string okButtonText;
+        private bool isSatellitesCountOk;
+
+        /// <summary>The fewest satellites a surveyed position may be taken with (a 3D fix).</summary>
+        public const byte MinimumSatellites = 4;
+
+        /// <summary>Set once the survey has been disposed.</summary>
+        protected bool disposed;
 
         protected SurveyBase(string title, Action cancelSurveyMode, ComPort port, IVBoxApi api, bool isImuIntegrationEnabled = false, string okText = null)
         {
@@ -24,7 +34,8 @@ namespace Melmevo.VBox.Setup
             Port = port;
             Api = api;
             IsImuIntegrationEnabled = isImuIntegrationEnabled;
-            OkText = okText;
+            okButtonText = okText;
+            Messenger.Default.Register<(byte Satellites, double Speed, SolutionType Solution, double SpeedIxsFix, double Latitude, double Longitude, double Altitude)>(this, OnLiveDataUpdated);
             Ok = new MelmevoCommand(ExecuteOk, CanExecuteOk);
             Cancel = new MelmevoCommand(ExecuteCancel);
             SaveSettings = new MelmevoCommand(ExecuteSaveSettings, CanSaveSettings);
@@ -34,7 +45,59 @@ namespace Melmevo.VBox.Setup
         public string Title { get; }
 
         /// <summary>The text of the OK button (null for the default text).</summary>
-        public string OkText { get; }
+        public string OkButtonText
+        {
+            get => okButtonText;
+            protected set
+            {
+                okButtonText = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        /// <summary>Whether settings can be loaded from a file in this survey.</summary>
+        public bool IsLoadSupported { get; protected set; }
+
+        /// <summary>The origin the surveyed points are measured from.</summary>
+        public Geodetic Origin { get; protected set; }
+
+        /// <summary>The unit's GPS engine and where its GNSS optimisation setting is kept.</summary>
+        protected GpsEngine Gps { get; private set; }
+
+        protected int GnssOptimisationAddress { get; private set; }
+
+        /// <summary>The last live survey data from the unit.</summary>
+        public (byte Satellites, double Speed, SolutionType Solution, double SpeedIxsFix, double Latitude, double Longitude, double Altitude) CurrentLiveData { get; private set; }
+
+        /// <summary>True while the unit sees enough satellites for a position to be surveyed.</summary>
+        public bool IsSatellitesCountOk
+        {
+            get => isSatellitesCountOk;
+            private set
+            {
+                isSatellitesCountOk = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        protected void InitializeGpsInformation(GpsEngine gps, int gnssOptimisationAddress)
+        {
+            Gps = gps;
+            GnssOptimisationAddress = gnssOptimisationAddress;
+        }
+
+        /// <summary>Lets the unit send its data again, so that the live survey data flow.</summary>
+        protected void StartCommsRunning()
+        {
+            Port?.SetQuiet_StandardProtocol(false, false);
+        }
+
+        private void OnLiveDataUpdated((byte Satellites, double Speed, SolutionType Solution, double SpeedIxsFix, double Latitude, double Longitude, double Altitude) data)
+        {
+            CurrentLiveData = data;
+            IsSatellitesCountOk = data.Satellites >= MinimumSatellites;
+            CurrentPosition = new Geodetic(data.Latitude, data.Longitude, data.Altitude);
+        }
 
         public ComPort Port { get; }
 
@@ -129,7 +192,9 @@ namespace Melmevo.VBox.Setup
 
         public void Dispose()
         {
+            Messenger.Default.Unregister(this);
             DisposeOfThis();
+            disposed = true;
         }
     }
 }
