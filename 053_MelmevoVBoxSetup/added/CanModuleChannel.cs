@@ -34,11 +34,14 @@ namespace Melmevo.VBox.Setup
         private AdvancedLoggingUsage advancedLoggingUsage;
         private CanPassThroughUsage canPassThroughUsage;
 
+        /// <summary>Says whether the module lets this channel be logged.</summary>
+        protected readonly Func<CanModuleChannel, bool> isLoggingEnabled;
+
         protected CanModuleChannel(int channelIndex, ModuleStatus status, Func<CanModuleChannel, bool> isLoggingEnabled, List<string> availableUnits = null)
         {
             ChannelIndex = channelIndex;
             ModuleStatus = status;
-            IsLoggingEnabled = isLoggingEnabled;
+            this.isLoggingEnabled = isLoggingEnabled;
             AvailableUnits = availableUnits;
         }
 
@@ -67,7 +70,10 @@ namespace Melmevo.VBox.Setup
         /// <summary>Whether the unit can send one more channel over serial.</summary>
         public bool SendOverSerialLimitNotReached { get; set; } = true;
 
-        protected Func<CanModuleChannel, bool> IsLoggingEnabled { get; }
+        public Func<CanModuleChannel, bool> IsLoggingEnabled => isLoggingEnabled;
+
+        /// <summary>The channel's status word as the module reports it.</summary>
+        public short Status { get; set; }
 
         public string Name
         {

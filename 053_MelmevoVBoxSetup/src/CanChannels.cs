@@ -73,6 +73,13 @@ public struct VBoxCanInformation
         this.signal = (CanFullSignal)signal.Clone();
     }
 
+    /// <summary>
+    /// The same, named after the signal (the form the default ADAS outputs use).
+    /// </summary>
+    public VBoxCanInformation(CanFullSignal signal, string description, bool alwaysExport) : this(signal.Name, signal, description, alwaysExport)
+    {
+    }
+
     #region Public Properties
 
     /// <summary>

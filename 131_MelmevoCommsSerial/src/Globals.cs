@@ -19,7 +19,14 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Write configuration.
         /// </summary>
-        Write = 0x20
+        Write = 0x20,
+
+        // Names the CAN module files use: the read and write commands, a single channel written as a write; reading all channels and writing one bit have codes not in the tree (chosen: 0x40, 0x10).
+        ReadCommand = Read,
+        WriteCommand = Write,
+        WriteSingleChannel = Write,
+        ReadAllChannels = 0x40,
+        WriteBit = 0x10,
     };
 
     /// <summary>
