@@ -1,16 +1,21 @@
+// The VBOX firmware structures of the EEPROM layouts (010), written from their callers: the
+// fields the set-up code and the data file routines use, in order, and sized by the layouts'
+// fixed addresses (VBox3iv3.Addresses); bytes whose fields no caller names are kept as reserved.
 using System.Runtime.InteropServices;
 
 namespace Melmevo.VBox.Setup.Eeprom
 {
     /// <summary>
-    /// The CAN bus settings of the unit's settings memory: the VCI bus timings and, for a CAN hub,
-    /// one settings byte per port.
+    /// The CAN bus settings of the unit's settings memory (24 bytes). The set-up code reads parts
+    /// of it through the nested records: a VCI bus timing, and the settings byte of a CAN hub port.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct CanBusSettings_t
     {
-        public Vci_t Vci1;
-        public Vci_t Vci2;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
+        private byte[] reserved;
+
+        public override string ToString() => string.Empty;
 
         /// <summary>A VCI bus timing: the two bus timing registers.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
