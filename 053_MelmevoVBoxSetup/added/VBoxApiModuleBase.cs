@@ -1,13 +1,45 @@
+using System;
+using System.Collections.Generic;
 using Melmevo.Utilities;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.VBox.Setup
 {
     /// <summary>
-    /// A module of a unit that is set up through the unit's API: its channels and what is logged
-    /// and sent.
+    /// A module of a unit that is set up through the unit's API: the record (module) id it has in
+    /// the unit's data, its type, serial number and firmware version, the unit's answer when it
+    /// was found, and its channels (what is logged and sent).
     /// </summary>
     public abstract class VBoxApiModuleBase : BasePropertyChanged
     {
+        protected VBoxApiModuleBase(IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
+        {
+            VBoxApi = vboxApi;
+            VbbId = id;
+            UnitType = unitType;
+            SerialNumber = serialNumber;
+            Version = version;
+            ResponseCode = code;
+        }
+
+        public IVBoxApi VBoxApi { get; }
+
+        /// <summary>The module's record id in the unit's data.</summary>
+        public RecordId VbbId { get; }
+
+        public ushort UnitType { get; }
+
+        public int SerialNumber { get; }
+
+        public Version Version { get; }
+
+        /// <summary>The unit's answer when the module was looked for.</summary>
+        public ApiProtocol.ResponseCode ResponseCode { get; }
+
+        public List<VBoxApiChannelBase> Channels { get; protected set; } = new List<VBoxApiChannelBase>();
+
+        /// <summary>True for modules whose channels the unit always logs.</summary>
+        public virtual bool ChannelsAreAlwaysLogged => false;
     }
 
     /// <summary>
@@ -15,12 +47,23 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public class DefaultVBoxApiModule : VBoxApiModuleBase
     {
+        public DefaultVBoxApiModule(IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
+            : base(vboxApi, id, unitType, serialNumber, version, code)
+        {
+        }
     }
 
     /// <summary>
-    /// An API module that the user can calibrate.
+    /// An API module that the user can calibrate through the unit's port.
     /// </summary>
     public abstract class VboxApiModuleWithCalibration : VBoxApiModuleBase
     {
+        protected VboxApiModuleWithCalibration(ComPort port, IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
+            : base(vboxApi, id, unitType, serialNumber, version, code)
+        {
+            Port = port;
+        }
+
+        protected ComPort Port { get; }
     }
 }

@@ -17,5 +17,10 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         SendComPort4Required = 16,
         ValueIsSentOverCAN2 = 64,
         NotInUse = 128,
+
+        // Names of the set-up program's API channels: the reserved bit (a channel not in use), and bit 5, which external modules set for a channel on the external CAN bus.
+        RESERVED_USEDINTERNALLY = NotInUse,
+        IsCalculatedChannel_InRS3FilesThisIsTheIsMovingBit = 32,
+        ExternalCanBus = IsCalculatedChannel_InRS3FilesThisIsTheIsMovingBit,
     }
 }

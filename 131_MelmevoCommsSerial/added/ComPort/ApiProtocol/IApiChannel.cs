@@ -1,15 +1,26 @@
 namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
 {
     /// <summary>
-    /// A channel of a module as the API protocol sees it.
+    /// A channel of a module as the API protocol sees it: its name, units, scaling and extra bytes,
+    /// and where its value goes (logged, sent over CAN or serial).
     /// </summary>
     public interface IApiChannel
     {
-        bool IsBeingLogged { get; }
+        string Name { get; set; }
 
-        bool IsBeingSentOverCan { get; }
+        string Units { get; set; }
 
-        bool IsBeingSentOverSerial { get; }
+        double Scale { get; set; }
+
+        double Offset { get; set; }
+
+        byte[] ExtraInformation { get; set; }
+
+        bool IsBeingLogged { get; set; }
+
+        bool IsBeingSentOverCan { get; set; }
+
+        bool IsBeingSentOverSerial { get; set; }
 
         bool IsExternalCan { get; }
 
