@@ -17,7 +17,7 @@ public struct VBoxCanChannel
     /// Chaining to this() sets every field to its default before the properties are assigned, which
     /// the struct needs before it can call its own property setters.
     /// </summary>
-    public VBoxCanChannel(int identifier, VBoxCanInformation[] signals) : this()
+    public VBoxCanChannel(int identifier, params VBoxCanInformation[] signals) : this()
     {
         Identifier = identifier;
         // The array is copied element by element, so later changes to the caller's array do not
