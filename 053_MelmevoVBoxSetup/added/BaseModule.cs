@@ -59,6 +59,12 @@ namespace Melmevo.VBox.Setup
             }
         }
 
+        /// <summary>The version details of the module's library (its software version).</summary>
+        public Melmevo.Core.Updater.AssemblyInfo AssemblyInformation { get; protected set; }
+
+        /// <summary>Whether the unit's GPS engine may be stopped while its settings are read or written.</summary>
+        public virtual bool AllowsStoppingOfGpsEngine => true;
+
         /// <summary>True between <see cref="BeginEdit"/> and the end or cancel of the edit.</summary>
         public bool IsEditing { get; protected set; }
 

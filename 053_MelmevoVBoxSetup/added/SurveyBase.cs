@@ -58,6 +58,9 @@ namespace Melmevo.VBox.Setup
         /// <summary>Whether settings can be loaded from a file in this survey.</summary>
         public bool IsLoadSupported { get; protected set; }
 
+        /// <summary>True once the origin has been surveyed.</summary>
+        public bool IsOriginSet { get; protected set; }
+
         /// <summary>The origin the surveyed points are measured from.</summary>
         public Geodetic Origin { get; protected set; }
 
