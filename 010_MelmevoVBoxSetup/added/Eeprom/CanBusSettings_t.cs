@@ -6,8 +6,9 @@ using System.Runtime.InteropServices;
 namespace Melmevo.VBox.Setup.Eeprom
 {
     /// <summary>
-    /// The CAN bus settings of the unit's settings memory (24 bytes). The set-up code reads parts
-    /// of it through the nested records: a VCI bus timing, and the settings byte of a CAN hub port.
+    /// The CAN bus settings (24 bytes, 1280 to the dual antenna settings at 1304). The set-up code
+    /// reads parts of it through the nested records: a VCI bus timing, and the settings byte of a
+    /// CAN hub port.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct CanBusSettings_t
