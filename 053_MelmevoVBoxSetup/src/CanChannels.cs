@@ -17,7 +17,7 @@ public struct VBoxCanChannel
     /// Chaining to this() sets every field to its default before the properties are assigned, which
     /// the struct needs before it can call its own property setters.
     /// </summary>
-    public VBoxCanChannel(int identifier, VBoxCanInformation[] signals) : this()
+    public VBoxCanChannel(int identifier, params VBoxCanInformation[] signals) : this()
     {
         Identifier = identifier;
         // The array is copied element by element, so later changes to the caller's array do not
@@ -71,6 +71,13 @@ public struct VBoxCanInformation
         // The signal is cloned so this struct holds its own copy; edits to the caller's signal
         // afterwards are not seen here, and a null signal throws.
         this.signal = (CanFullSignal)signal.Clone();
+    }
+
+    /// <summary>
+    /// The same, named after the signal (the form the default ADAS outputs use).
+    /// </summary>
+    public VBoxCanInformation(CanFullSignal signal, string description, bool alwaysExport) : this(signal.Name, signal, description, alwaysExport)
+    {
     }
 
     #region Public Properties

@@ -1,3 +1,4 @@
+using static Melmevo.VBox.Setup.Eeprom.CanBusSettings_t.CanHubPortSettings_t;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,8 +7,8 @@ using Melmevo.Core;
 using Melmevo.Utilities;
 using Melmevo.Core.Windows;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Helpers;
 using Melmevo.VBox.Setup.Properties;

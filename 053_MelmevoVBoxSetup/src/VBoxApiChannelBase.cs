@@ -8,7 +8,7 @@ using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities.Win;
 using Melmevo.WPF.Utilities;
 
@@ -526,6 +526,15 @@ namespace Melmevo.VBox.Setup
         public double? OldOffset { get; private set; }
 
         public double? OldScale { get; private set; }
+
+        /// <summary>
+        /// Keeps the scale and offset the live data were last scaled with.
+        /// </summary>
+        public void UpdateOldScaleOffset(double scale, double offset)
+        {
+            OldScale = scale;
+            OldOffset = offset;
+        }
 
         public OutputConfigureUsage OutputConfigureUsage
         {
