@@ -134,7 +134,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// plugin must not be null. A null mathsChannel leaves the formula and groupId null, so the
         /// entry is then not a maths channel.
         /// </summary>
-        public ChannelInfo(MelmevoChannel channel, bool definedByPlugin, bool calculatedAfterTestProcessing, bool calculatedBasedOnTestResult, ResourceMapper customCaptionMapper, MathsChannel mathschannel, PluginViewModelBase plugin)
+        public ChannelInfo(MelmevoChannel channel, bool definedByPlugin, bool calculatedAfterTestProcessing, bool calculatedBasedOnTestResult, ResourceMapper customCaptionMapper, Settings.MathsChannel mathschannel, PluginViewModelBase plugin)
             : this(channel, definedByPlugin, calculatedAfterTestProcessing, calculatedBasedOnTestResult, customCaptionMapper)
         {
             this.SetCorrespondingMathsChannel(mathschannel, plugin);
@@ -401,7 +401,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// groupId is always overwritten here, even with null, replacing any group taken from a VBB
         /// channel.
         /// </summary>
-        internal void SetCorrespondingMathsChannel(MathsChannel mathsChannel, PluginViewModelBase plugin)
+        internal void SetCorrespondingMathsChannel(Settings.MathsChannel mathsChannel, PluginViewModelBase plugin)
         {
             pluginContentId = plugin.ContentID;
             mathsChannelFormula = mathsChannel?.Expression;

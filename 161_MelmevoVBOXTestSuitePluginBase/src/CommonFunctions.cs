@@ -20,7 +20,7 @@ using DataSource = Melmevo.DataSource;
 using static System.Convert;
 using System.Linq.Expressions;
 using System.Windows.Controls;
-using Melmevo.Core.Win.Helper;
+using static Melmevo.Core.Win.Helper;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

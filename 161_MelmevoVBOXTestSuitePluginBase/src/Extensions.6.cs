@@ -7,7 +7,7 @@ using Melmevo.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
+using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 
 namespace Melmevo.VBOXTestSuite.PluginBase;
 

@@ -4,7 +4,7 @@ using Melmevo.DataSource;
 using Melmevo.Geodetics;
 using Melmevo.SessionManager;
 using System.Linq;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Maths;
 using Melmevo.TestConditions;
 

@@ -26,7 +26,6 @@ using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.NewEuroNCAP;
 using Melmevo.VBOXTestSuite.PluginBase.PGTest;
 using Melmevo.VBOXTestSuite.PluginBase.SideGuard;
-using Melmevo.VBOXTestSuite.PluginBase.Stopwatch;
 using Melmevo.VBOXTestSuite.PluginBase.TimeGraphPlugin;
 using Melmevo.VBOXTestSuite.PluginBase.TimeLine;
 using Melmevo.VBOXTestSuite.PluginBase.ValidationSummary;

@@ -18,6 +18,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {
@@ -147,7 +148,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             });
         }
 
-        private void CalculateMathsChannels(PluginViewModelBase plugin, SessionBase session, ChannelsRecord record, List<MathsChannel> mathsChannelsToCompute)
+        private void CalculateMathsChannels(PluginViewModelBase plugin, SessionBase session, ChannelsRecord record, List<Settings.MathsChannel> mathsChannelsToCompute)
         {
             // Nothing is done unless at least one maths channel belongs to this record's group.
             // The per-group state persists in the plugin across records.

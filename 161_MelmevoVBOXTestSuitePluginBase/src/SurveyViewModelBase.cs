@@ -11,6 +11,7 @@ using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.WPF.Utilities;
 using Melmevo.DataSource;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

@@ -6,7 +6,7 @@ namespace Melmevo.Core.Filters
     /// Moving average of a stream of samples over the last <c>level</c> values (fewer at the start);
     /// a level of 1 passes samples through.
     /// </summary>
-    public class WindowsmoothFilter
+    public class WindowsmoothFilter : IRealTimeSmoother
     {
         private readonly int level;
         private readonly Queue<double> window = new Queue<double>();

@@ -42,6 +42,12 @@ namespace Xceed.Wpf.Toolkit
             IsOpen = !IsOpen;
         }
 
+        /// <summary>Raises Click and runs the command, as a plain button's click does.</summary>
+        protected void RaiseClickAndCommand()
+        {
+            base.OnClick();
+        }
+
         private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var button = (DropDownButton)d;

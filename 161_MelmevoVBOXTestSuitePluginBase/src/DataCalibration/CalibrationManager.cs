@@ -790,7 +790,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
         /// Gauges are de-duplicated by data type key and mode. A second calibration that needs the
         /// GPS speed gauge adds nothing, and its Loaded handler is not attached.
         /// </summary>
-        private void AddGauge(Melmevo.WPF.Controls.DashboardControlShell cntl)
+        private void AddGauge(Melmevo.WPF.Controls.DashBoardControl.DashboardControlShell cntl)
         {
             if (gauges.Any(c => c.DataType.Key == cntl.DataType.Key
                     &&

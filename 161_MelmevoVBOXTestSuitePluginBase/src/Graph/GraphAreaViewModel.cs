@@ -43,6 +43,7 @@ using Melmevo.VBOXTestSuite.PluginBase.Messages;
 using static System.Net.Mime.MediaTypeNames;
 using static Melmevo.VBOXTestSuite.PluginBase.Graph.FlagCuttingTrigger;
 using System.Collections.Immutable;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph;
 

@@ -1,7 +1,6 @@
 using Melmevo.Charts;
 using Melmevo.Core;
 using Melmevo.Core.Win;
-using Melmevo.VBOXTestSuite.Core;
 using Melmevo.VBOXTestSuite.PluginBase.Messages;
 using Melmevo.VBOXTestSuite.UI.Common.Helpers;
 using Melmevo.WPF.Controls;
@@ -19,7 +18,7 @@ using Legend = Melmevo.Charts.Legend;
 using UserControl = System.Windows.Controls.UserControl;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
-using CommonFunctions = Melmevo.VBOXTestSuite.UI.Common.Helpers.CommonFunctions;
+using CommonFunctions = Melmevo.VBOXTestSuite.PluginBase.CommonFunctions;
 using Button = System.Windows.Controls.Button;
 using KeyboardNavigationMode = Melmevo.Charts.KeyboardNavigationMode;
 

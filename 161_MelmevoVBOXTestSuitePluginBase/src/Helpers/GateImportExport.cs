@@ -6,7 +6,7 @@ using System.Windows;
 using Microsoft.Win32;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.Events;
+using static Melmevo.FileRoutines.Events;
 using Melmevo.SessionManager;
 using Melmevo.VBOXTestSuite.PluginBase.CommonGraph;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;

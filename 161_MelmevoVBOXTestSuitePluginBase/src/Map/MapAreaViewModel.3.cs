@@ -23,7 +23,7 @@ using Melmevo.Utilities.Win;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.WPF.Controls;
-using Melmevo.WPF.Controls.DrawingBoard;
+using static Melmevo.WPF.Controls.DrawingBoard;
 using Melmevo.WPF.Controls.Extensions;
 using Melmevo.WPF.Utilities;
 using CommunityToolkit.Mvvm.Messaging;

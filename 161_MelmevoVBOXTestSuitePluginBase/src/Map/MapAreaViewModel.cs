@@ -28,6 +28,7 @@ using System.Windows.Media;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Map
 {

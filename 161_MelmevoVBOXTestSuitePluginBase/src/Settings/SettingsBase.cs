@@ -21,11 +21,12 @@ using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;
 using Melmevo.WPF.Controls;
-using Melmevo.WPF.Controls.DrawingBoard;
-using Melmevo.WPF.Controls.DrawingBoard.Shapes;
+using static Melmevo.WPF.Controls.DrawingBoard;
+using Melmevo.WPF.Controls;
 using static Melmevo.Core.Extensions;
 using static Melmevo.WPF.Utilities.WPFExtensions;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 {

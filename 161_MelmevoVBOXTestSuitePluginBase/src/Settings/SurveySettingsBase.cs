@@ -7,6 +7,7 @@ using Melmevo.Core.Win;
 using Melmevo.Libraries.Adas;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;
 using Melmevo.WPF.Controls;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 {

@@ -1,0 +1,25 @@
+using Melmevo.TestConditions;
+
+namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
+{
+    /// <summary>
+    /// A line condition that a plug-in defines for its test (TestConditionBase's
+    /// PreDefinedLineConditions), as opposed to the ones the user adds: a condition on a channel
+    /// that marks a line in each run, with an optional caption.
+    /// </summary>
+    public class PreDefinedLineCondition
+    {
+        public PreDefinedLineCondition(string caption, TestCondition condition, bool hideFromLineResultsGrid)
+        {
+            Caption = caption;
+            Condition = condition;
+            HideFromLineResultsGrid = hideFromLineResultsGrid;
+        }
+
+        public string Caption { get; }
+
+        public TestCondition Condition { get; }
+
+        public bool HideFromLineResultsGrid { get; }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for the QuaneniaSoftware.Shared.Wpf library: the XAML namespace of its charts.
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://schemas.quaneniasoftware.com/winfx/xaml/charts", "QuaneniaSoftware.Windows.Controls.Charts")]
+[assembly: XmlnsDefinition("http://schemas.quaneniasoftware.com/winfx/xaml/charts", "QuaneniaSoftware.Windows.Controls.Charts.Primitives")]
