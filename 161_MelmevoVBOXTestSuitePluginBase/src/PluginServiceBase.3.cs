@@ -50,12 +50,8 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using Melmevo.VBOXTestSuite.PluginBase.GVITS.GVITS_RLP056_0006;
-using static Melmevo.FileRoutines.Constants.GeneralConstants;
-using static Melmevo.SessionManager.SessionBaseExtension;
 using static Melmevo.VBOXTestSuite.PluginBase.PluginViewModelBase;
-using Channel = Melmevo.DataSource.Channel;
 using Encoding = System.Text.Encoding;
-using IChannelBase = Melmevo.DataSource.IChannelBase;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

@@ -22,10 +22,21 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// With no arguments, the property needs no plug-in reload and is included in export and
         /// import.
         /// </summary>
-        public SessionDataAttribute(bool RequiresPluginReloadOnChange = false) : this(RequiresPluginReloadOnChange, false)
+        public SessionDataAttribute(bool RequiresPluginReloadOnChange) : this(RequiresPluginReloadOnChange, false)
         {
             
         }
+
+        /// <summary>
+        /// exportOrImportOnly marks a value that is carried by the session file's export and
+        /// import only (e.g. the test date).
+        /// </summary>
+        public SessionDataAttribute(bool RequiresPluginReloadOnChange = false, bool DontExportOrImport = false, bool exportOrImportOnly = false) : this(RequiresPluginReloadOnChange, DontExportOrImport)
+        {
+            ExportOrImportOnly = exportOrImportOnly;
+        }
+
+        public bool ExportOrImportOnly { get; }
 
         public bool RequiresPluginReload
         {

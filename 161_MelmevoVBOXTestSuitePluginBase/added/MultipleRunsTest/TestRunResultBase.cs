@@ -11,6 +11,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
     public abstract partial class TestRunResultBase : DynamicObject, INotifyPropertyChanged, IDisposable, IGridResultRow
     {
         private readonly Guid id;
+        private bool isSelected;
 
         protected TestRunResultBase()
         {
@@ -20,6 +21,30 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         public event PropertyChangedEventHandler PropertyChanged;
 
         public Guid Id => id;
+
+        /// <summary>Whether the run is selected (drawn in the graph and map, counted in aggregates).</summary>
+        public bool IsSelected
+        {
+            get => isSelected;
+            set
+            {
+                if (isSelected != value)
+                {
+                    isSelected = value;
+                    OnPropertyChanged(nameof(IsSelected));
+                }
+            }
+        }
+
+        /// <summary>True for the rows that aggregate the runs (average, accuracy); false for a run.</summary>
+        public virtual bool IsAggregateRow => false;
+
+        /// <summary>The value of a column: the property it binds, or a dynamic column.</summary>
+        public virtual object GetPropertyValue(GridColumnInfo column)
+        {
+            var property = GetType().GetProperty(column.BindingPropertyName);
+            return property != null ? property.GetValue(this) : GetDynamicPropertyValue(column.BindingPropertyName);
+        }
 
         protected void OnPropertyChanged(string propertyName)
         {

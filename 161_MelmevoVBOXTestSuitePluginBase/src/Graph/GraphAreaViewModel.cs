@@ -36,12 +36,10 @@ using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;
 using Melmevo.WPF.Controls;
 using Melmevo.WPF.Utilities;
-using DataSeries = Melmevo.Charts.DataSeries;
 using Extensions = Melmevo.Charts.Extensions;
 using MessageBox = System.Windows.MessageBox;
 using Melmevo.VBOXTestSuite.PluginBase.Messages;
 using static System.Net.Mime.MediaTypeNames;
-using static Melmevo.VBOXTestSuite.PluginBase.Graph.FlagCuttingTrigger;
 using System.Collections.Immutable;
 using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 

@@ -13,6 +13,7 @@ using Melmevo.TestConditions;
 using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase.Graph.Measurement;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
+using MelmevoCommand = Melmevo.Core.MelmevoCommand;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {

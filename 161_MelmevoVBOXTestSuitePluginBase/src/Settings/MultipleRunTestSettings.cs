@@ -22,6 +22,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
         /// We currently only recognise receiver dynamic region in a drag & drop manner
         /// </summary>
         Rectangle,
+        Default,
+        Polyline,
     }
 
 

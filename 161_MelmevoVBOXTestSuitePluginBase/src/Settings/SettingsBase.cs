@@ -24,7 +24,7 @@ using Melmevo.WPF.Controls;
 using static Melmevo.WPF.Controls.DrawingBoard;
 using Melmevo.WPF.Controls;
 using static Melmevo.Core.Extensions;
-using static Melmevo.WPF.Utilities.WPFExtensions;
+using static Melmevo.WPF.Utilities.Extensions;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
 using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 

@@ -322,7 +322,7 @@ namespace Melmevo.TestConditions
             return false;
         }
 
-        public void SetInitialValue(VbbFile vbb, ChannelGroupDefinition gpsGroup, List<ChannelGroupDefinition> canGroups, List<(int, GroupRecord record, List<(int, List<GroupRecord>)>)> sampleRecords, int currentIndex, double distance, double oldDistance, double eventTime)
+        public void SetInitialValue(VbbFile vbb, ChannelGroupDefinition gpsGroup, List<ChannelGroupDefinition> canGroups, List<(int gpsIndex, GroupRecord gpsGroupRecord, List<(int group, List<GroupRecord> canGroupRecord)> canGroupRecords)> sampleRecords, int currentIndex, double distance, double oldDistance, double eventTime)
         {
         }
     }
