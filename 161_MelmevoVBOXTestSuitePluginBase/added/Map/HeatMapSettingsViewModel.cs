@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Melmevo.Core;
+using Melmevo.Utilities;
 using Melmevo.WPF.Utilities;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Map
