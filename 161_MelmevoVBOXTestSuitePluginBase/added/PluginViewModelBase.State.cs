@@ -98,16 +98,50 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The id of this plug-in's content in the host (its dock), which keys its channels in the sessions.</summary>
         public string ContentID { get; set; } = Guid.NewGuid().ToString();
 
-        /// <summary>The service of the plug-in: the class beside the view model named as it with Service for ViewModel, found once.</summary>
+        /// <summary>
+        /// The service of the plug-in: the service class of the plug-in's assembly that is made
+        /// for this view model (a TestServiceBase or PluginServiceBase whose first type argument
+        /// is the view model's type or a base of it), created once.
+        /// </summary>
         public PluginServiceBase GetService()
         {
             if (service == null)
             {
-                var attribute = (PluginViewModelAttribute)Attribute.GetCustomAttribute(GetType(), typeof(PluginViewModelAttribute));
-                Type serviceType = attribute?.ServiceType;
+                Type viewModelType = GetType();
+                Type serviceType = viewModelType.Assembly.GetTypes()
+                    .Where(t => typeof(PluginServiceBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                    .Select(t => (Type: t, Distance: DistanceOfServedType(t, viewModelType)))
+                    .Where(c => c.Distance >= 0)
+                    .OrderBy(c => c.Distance)
+                    .Select(c => c.Type)
+                    .FirstOrDefault();
                 service = serviceType == null ? null : (PluginServiceBase)Activator.CreateInstance(serviceType);
             }
             return service;
+        }
+
+        /// <summary>
+        /// How far the view model type that a service is made for stands from the given type
+        /// (0: the same type); -1 when the service is not made for it.
+        /// </summary>
+        private static int DistanceOfServedType(Type serviceType, Type viewModelType)
+        {
+            for (Type t = serviceType; t != null && t != typeof(PluginServiceBase); t = t.BaseType)
+            {
+                if (t.IsGenericType && t.GetGenericArguments().Length > 0)
+                {
+                    Type served = t.GetGenericArguments()[0];
+                    int distance = 0;
+                    for (Type v = viewModelType; v != null; v = v.BaseType, distance++)
+                    {
+                        if (v == served)
+                        {
+                            return distance;
+                        }
+                    }
+                }
+            }
+            return -1;
         }
 
         /// <summary>The plug-in's settings.</summary>
@@ -267,7 +301,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public GateSettings GateForOnlineCapturing { get; set; }
 
-        public List<GateSettings> Gates => mySetting?.Gates;
+        public ObservableCollection<GateSettings> Gates => mySetting?.Gates;
 
         #endregion
 

@@ -715,7 +715,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         List<ITestSetup> ITestService.AllTestSetups(MultipleRunsTestViewModel plugin, SessionBase session, SessionDataBase sessionData, List<TestConditionBase> conditionsUsed)
         {
             var setups = AllTestSetups((PluginType)plugin, session, sessionData, conditionsUsed);
-            plugin.TestSetups[session?.Key ?? string.Empty] = setups;
+            plugin.TestSetups[session?.SessionKey ?? string.Empty] = setups;
             return setups;
         }
 
@@ -738,7 +738,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 var setup = new TestSetup(condition.StartCondition, condition.EndCondition, condition.ResetCondition, condition.LineCondition,
                     condition.PreStartCondition, condition.PreEndCondition, condition.TestRegionValidationConditionForSetup,
                     condition.AllowRestartOnSampleSampleAsEnding, plugin.RequiredChannelsForTestSetup, condition.MFDD,
-                    CorrectedDistanceSettings.Instance, CentrelineDeviationSettings.Instance, true, false)
+                    (ICorrectedDistanceSettings)CorrectedDistanceSettings.Instance, (ICentrelineDeviationSettings)CentrelineDeviationSettings.Instance, true, false)
                 {
                     Id = condition.Id,
                     SupplementaryTest = condition.SupplementaryTestCondition,

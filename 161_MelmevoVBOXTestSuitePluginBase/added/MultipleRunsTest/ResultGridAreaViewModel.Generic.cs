@@ -12,6 +12,7 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.SessionManager;
 using Melmevo.TestConditions;
+using Melmevo.VBOXTestSuite.PluginBase.Settings;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 {
@@ -199,7 +200,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             {
                 if (sessionDataInvalidMessage == null)
                 {
-                    sessionDataInvalidMessage = SessionData?.Validate() ?? string.Empty;
+                    sessionDataInvalidMessage = SessionData?.ValidateMain(parent.MySetting, out bool allowToSave, out bool validForTest, out bool validForReport) ?? string.Empty;
                 }
                 return sessionDataInvalidMessage;
             }
@@ -218,7 +219,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                         {
                             string target = p as string ?? "csv";
                             string extension = Path.HasExtension(target) ? Path.GetExtension(target).TrimStart('.') : target;
-                            string fileName = Path.HasExtension(target) ? target : Path.ChangeExtension(sessionInfo?.Session?.FileName ?? SessionKey ?? "Results", extension);
+                            string fileName = Path.HasExtension(target) ? target : Path.ChangeExtension(sessionInfo?.Session?.CurrentFileName ?? SessionKey ?? "Results", extension);
                             ExportMainResultsTo(fileName, extension);
                         },
                         p => results.Count != 0);
@@ -398,7 +399,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 
         protected override void EditSession(object prm)
         {
-            parent.EditSessionData(this);
+            // The session's data is edited in its dialog; an accepted edit re-validates it.
+            if (Melmevo.WPF.Utilities.DialogService.MyInstance.ShowDialog(parent, new SessionDataViewModel(SessionData)) == true)
+            {
+                RefreshDataValidationBindings();
+            }
         }
 
         /// <summary>
@@ -463,10 +468,6 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }
             foreach (var manager in testSetupManagers)
             {
-                if (lastSampleInSession && manager.Setup is TestSetup setup)
-                {
-                    setup.EndCondition?.SetEndOfSession();
-                }
                 manager.Setup.ProcessData(session.Type, session.GpsLatency ?? 0, bufferedSamples, session.LogRate, index);
             }
         }
@@ -479,7 +480,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }
             testSetupManagers.Add(new TestSetupManager<TestRunResultClass, TestRunLineResultClass>(parent, testSetup, null, this, false, false)
             {
-                DynamicTestLife = condition.Life,
+                DynamicTestLife = condition.AutoRemoveMode,
             });
         }
 

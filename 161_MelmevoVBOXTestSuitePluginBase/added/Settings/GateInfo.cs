@@ -53,7 +53,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 
         public Color GateColour { get; }
 
-        public Brush GateBrush => new SolidColorBrush(GateColour);
+        /// <summary>The colour that captured gates of this kind are drawn in.</summary>
+        public Color GateBrush => GateColour;
 
         public bool MultipleGates { get; }
 
