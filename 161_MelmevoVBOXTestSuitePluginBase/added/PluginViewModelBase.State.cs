@@ -41,17 +41,17 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public virtual IEnumerable<DefaultGaugeLayout> DefaultGaugeLayouts => Enumerable.Empty<DefaultGaugeLayout>();
 
         /// <summary>The channels that the plug-in computes; none unless it says.</summary>
-        protected virtual IEnumerable<PluginDefinedChannel> ChannelsComputedByPlugin => Enumerable.Empty<PluginDefinedChannel>();
+        protected internal virtual IEnumerable<PluginDefinedChannel> ChannelsComputedByPlugin => Enumerable.Empty<PluginDefinedChannel>();
 
-        protected virtual IEnumerable<CustomGaugeInfo> PluginSpecificCustomGauges => Enumerable.Empty<CustomGaugeInfo>();
+        protected internal virtual IEnumerable<CustomGaugeInfo> PluginSpecificCustomGauges => Enumerable.Empty<CustomGaugeInfo>();
 
-        protected virtual IEnumerable<CountDownGaugeInfo> PluginSpecificCountDownOnRunGauges => Enumerable.Empty<CountDownGaugeInfo>();
+        protected internal virtual IEnumerable<CountDownGaugeInfo> PluginSpecificCountDownOnRunGauges => Enumerable.Empty<CountDownGaugeInfo>();
 
         public virtual IEnumerable<Type> CalibrationTypes => null;
 
         public virtual bool CanShowReport => false;
 
-        protected virtual IEnumerable<Type> ReportDatabaseTypes => Enumerable.Empty<Type>();
+        protected internal virtual IEnumerable<Type> ReportDatabaseTypes => Enumerable.Empty<Type>();
 
         public virtual bool HasTxtExport => false;
 
@@ -65,25 +65,25 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public virtual IEnumerable<PluginSpecificCommandInfo> PluginSpecificCommandInfos => null;
 
-        protected virtual bool PinnedByDefault => false;
+        protected internal virtual bool PinnedByDefault => false;
 
-        protected virtual bool CanShowSettingsDialogOnPluginAdd => true;
+        protected internal virtual bool CanShowSettingsDialogOnPluginAdd => true;
 
-        protected virtual bool CanShowSettingsDialogOnPluginAddWithoutSessionsInOfflineMode => false;
+        protected internal virtual bool CanShowSettingsDialogOnPluginAddWithoutSessionsInOfflineMode => false;
 
-        protected virtual bool RescanSessionOnVehicleDimensionChange => false;
+        protected internal virtual bool RescanSessionOnVehicleDimensionChange => false;
 
-        protected virtual int? TargetLogRate => null;
+        protected internal virtual int? TargetLogRate => null;
 
-        protected virtual string TargetLogRateCustomValidationMessageInOnlineMode => null;
+        protected internal virtual string TargetLogRateCustomValidationMessageInOnlineMode => null;
 
-        protected virtual string TargetLogRateCustomValidationMessageInOfflineMode => null;
+        protected internal virtual string TargetLogRateCustomValidationMessageInOfflineMode => null;
 
-        protected virtual string TargetLogRateCustomValidationMessageInOfflineModeWhenSessionAlreadyExists => null;
+        protected internal virtual string TargetLogRateCustomValidationMessageInOfflineModeWhenSessionAlreadyExists => null;
 
-        protected virtual eTimeAndDstanceSinceMode TimeAndDistanceSinceMode => eTimeAndDstanceSinceMode.None;
+        protected internal virtual eTimeAndDstanceSinceMode TimeAndDistanceSinceMode => eTimeAndDstanceSinceMode.None;
 
-        protected virtual bool ShowOnlyTestRunsInMap => false;
+        protected internal virtual bool ShowOnlyTestRunsInMap => false;
 
         #endregion
 
