@@ -196,6 +196,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public PluginLevelSessionInfo LastSessionInitiated { get; set; }
 
+        /// <summary>The session last tested.</summary>
+        public SessionBase LastSession => LastSessionInitiated?.Session;
+
+        /// <summary>True while a run has met its start condition and not yet ended.</summary>
+        public bool StartConditionMet { get; set; }
+
         public string LastInitiatedSessionKey => LastSessionInitiated?.SessionKey;
 
         public PluginLevelSessionInfo OnlineNoSessionPluginLevelSessionInfo { get; set; }

@@ -164,7 +164,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     {
         None,
         SinceLastCompletedRun,
-        SinceLastCompletedOrStarted
+        SinceLastCompletedOrStarted,
+        AlwaysFromBeginning
     }
 
     /// <summary>

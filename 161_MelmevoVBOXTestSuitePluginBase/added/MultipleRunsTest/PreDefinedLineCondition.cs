@@ -9,16 +9,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
     /// </summary>
     public class PreDefinedLineCondition
     {
-        public PreDefinedLineCondition(string caption, TestCondition condition, bool hideFromLineResultsGrid)
+        public PreDefinedLineCondition(string caption, IEvaluatesToBoolean lineCondition, bool hideFromLineResultsGrid)
         {
             Caption = caption;
-            Condition = condition;
+            LineCondition = lineCondition;
             HideFromLineResultsGrid = hideFromLineResultsGrid;
         }
 
         public string Caption { get; }
 
-        public TestCondition Condition { get; }
+        public IEvaluatesToBoolean LineCondition { get; }
 
         public bool HideFromLineResultsGrid { get; }
     }

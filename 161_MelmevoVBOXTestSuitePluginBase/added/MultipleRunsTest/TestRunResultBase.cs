@@ -95,7 +95,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         }
 
         /// <summary>True when the run was reset before it reached its end condition.</summary>
-        public bool TestWasReset => testConditionResult?.TestWasReset ?? false;
+        public bool TestWasReset { get; set; }
 
         /// <summary>False when the run failed the test's validation.</summary>
         public bool IsValid
@@ -188,6 +188,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         {
             testConditionResult = result;
             RunComplete = false;
+            TestWasReset = true;
             OnPropertyChanged(nameof(TestWasReset));
         }
 
