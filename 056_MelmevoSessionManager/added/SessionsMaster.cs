@@ -56,6 +56,21 @@ namespace Melmevo.SessionManager
             }
         }
 
+        /// <summary>True when the online data comes from a replayed file rather than a connected unit.</summary>
+        public static bool IsInSimulatedOnlineMode { get; set; }
+
+        /// <summary>The host's session with the key; null when it has none.</summary>
+        public SessionBase GetSession(string hostid, string sessionKey)
+        {
+            return this.GetSessions(hostid).FirstOrDefault(c => c.SessionKey == sessionKey);
+        }
+
+        /// <summary>The host's session of the connected unit; null when it is not online.</summary>
+        public OnlineSession GetOnlineConnectionSession(string hostid)
+        {
+            return this.GetSessions(hostid).OfType<OnlineSession>().FirstOrDefault(c => !(c is OnlineEmptySession));
+        }
+
         public int OnlineSessionCount(string hostid)
         {
             return this.GetSessions(hostid).Count(c => c is OnlineSession && !(c is OnlineEmptySession));
