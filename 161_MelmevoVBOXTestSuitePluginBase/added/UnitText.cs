@@ -15,7 +15,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             DependencyProperty.Register(nameof(Caption), typeof(string), typeof(UnitText), new PropertyMetadata(null, OnTextPartChanged));
 
         public static readonly DependencyProperty UnitOptionProperty =
-            DependencyProperty.Register(nameof(UnitOption), typeof(ParameterUnitType), typeof(UnitText), new PropertyMetadata(ParameterUnitType.General, OnTextPartChanged));
+            DependencyProperty.Register(nameof(UnitOption), typeof(ParameterUnitType), typeof(UnitText), new PropertyMetadata(ParameterUnitType.None, OnTextPartChanged));
 
         public static readonly DependencyProperty FixedUnitProperty =
             DependencyProperty.Register(nameof(FixedUnit), typeof(string), typeof(UnitText), new PropertyMetadata(null, OnTextPartChanged));
@@ -63,8 +63,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     return UnitsCache.AngleUnitText;
                 case ParameterUnitType.Distance:
                     return UnitsCache.DistanceUnitText;
-                case ParameterUnitType.Lat:
-                case ParameterUnitType.Long:
+                case ParameterUnitType.Latitude:
+                case ParameterUnitType.Longitude:
                     return UnitsCache.LatLongUnitText;
                 case ParameterUnitType.Temperature:
                     return UnitsCache.TempUnitText;

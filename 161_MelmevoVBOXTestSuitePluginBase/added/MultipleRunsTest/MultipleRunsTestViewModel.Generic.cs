@@ -246,7 +246,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 {
                     var description = property.GetCustomAttribute(typeof(LocalizableDescriptionAttribute)) as LocalizableDescriptionAttribute;
                     var unit = property.GetCustomAttribute(typeof(UnitTypeAttribute)) as UnitTypeAttribute;
-                    columns.Add(new GridColumnInfo(this, property.Name, unit?.UnitType ?? ParameterUnitType.General, property.PropertyType, column, description, false));
+                    columns.Add(new GridColumnInfo(this, property.Name, unit?.UnitType ?? ParameterUnitType.None, property.PropertyType, column, description, false));
                 }
             }
             return columns.OrderBy(c => c.ColumnAttribute.Order).ToList();
