@@ -17,5 +17,14 @@ namespace Melmevo.Charts
         /// A number axis (the same as Decimal).
         /// </summary>
         Normal = Decimal,
+        /// <summary>
+        /// The axis kinds the graph area picks for its series.
+        /// </summary>
+        Linear = 2,
+        Numeric,
+        LowQualityNumeric,
+        TimeDateAxis,
+        DoubleAxis,
+        Channel,
     }
 }

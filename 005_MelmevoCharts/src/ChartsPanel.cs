@@ -55,7 +55,15 @@ namespace Melmevo.Charts
         Line,
         Points,
         LineAndPoints,
-        Dash
+        Dash,
+        // The line styles the graph area picks for its series.
+        Normal,
+        Linear,
+        Straight,
+        Steps,
+        Markers,
+        LinearWithMarker,
+        LinearWithDistinctLine
     };
 
     public enum LabelMode

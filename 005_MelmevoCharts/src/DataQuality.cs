@@ -24,6 +24,22 @@ namespace Melmevo.Charts
         /// <summary>
         /// Fixed rate data, and the rate is well known by the developer. Recordings are done with constant sample rate. Allows for best possible graph performance.
         /// </summary>
-        FixedRate
+        FixedRate,
+
+        /// <summary>
+        /// How the graph area's series were produced and how far their points can be trusted.
+        /// </summary>
+        Good,
+        Perfect,
+        PerfectWithFrequentExtremePeaks,
+        LowQuality,
+        Smoothed,
+        Calculated,
+        Floored,
+        Ceiled,
+        Vbox,
+        AdjustedVbox,
+        Waveform,
+        AdjustedWaveform
     }
 }

@@ -203,7 +203,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             if (channel.StandardChannel != VBoxChannel.None)
             {
-                if (this.channel.StandardChannel == VBoxChannel.Position)
+                if (this.channel.StandardChannel == (VBoxChannel.Latitude | VBoxChannel.Longitude))
                 {
                     this.channelName = Resources.DashboardPanel_Position;
                 }
@@ -325,16 +325,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 captionWithoutUnits = VBoxChannel2.CSearch_Estimated_X.LocalisedString(false);
             }
-            else if (StandardChannel == VBoxChannel.GPSTime)
+            else if (StandardChannel == VBoxChannel.Time)
             {
                 // ToUpper uses the current culture.
                 captionWithoutUnits = this.ChannelName.ToUpper();
             }
-            else if (StandardChannel == VBoxChannel.GNSSVelocityQuality)
+            else if (StandardChannel == VBoxChannel.SpeedQuality)
             {
                 captionWithoutUnits = Resources.VelocityQualityChannelTitle;
             }
-            else if (StandardChannel == VBoxChannel.Trigger)
+            else if (StandardChannel == VBoxChannel.BrakeTrigger)
             {
                 captionWithoutUnits = Resources.Trigger;
             }
@@ -537,7 +537,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 {
                     case ParameterUnitType.Distance:
                         return UnitsCache.DistanceUnitText;
-                    case ParameterUnitType.Accel:
+                    case ParameterUnitType.Acceleration:
                         return UnitsCache.AccelUnitText;
                     case ParameterUnitType.Speed:
                         return UnitsCache.SpeedUnitText;
@@ -551,7 +551,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                         return UnitsCache.MassUnitText;
                     case ParameterUnitType.Sound:
                         return UnitsCache.SoundUnitText;
-                    case ParameterUnitType.TimeInSecondsNoConversion:
+                    case ParameterUnitType.TimeAlwaysInSeconds:
                         return "s";
                     case ParameterUnitType.Unknown:
                     default:
@@ -720,7 +720,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
                 // Start_Trigger channels show the trigger record id, upper-cased, in place of
                 // their stored group name.
-                string sessionGroupName = this.StandardChannel == VBoxChannel.Start_Trigger
+                string sessionGroupName = this.StandardChannel == VBoxChannel.BrakeTrigger
                     ? MelmevoDataFile.VbbFile.RecordId.Trigger.ToString().ToUpper()
                     : groupName;
                 // The serial number is appended only for group ids 80 to 96 inclusive, and never
@@ -749,7 +749,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// 1.
         /// </summary>
         public int GroupSortOrder => IsMathsChannel ? int.MaxValue :
-                                                      StandardChannel == VBoxChannel.Start_Trigger
+                                                      StandardChannel == VBoxChannel.BrakeTrigger
                                                             ? 1
                                                             : groupId ?? 1;
 
@@ -798,7 +798,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 case ParameterUnitType.Distance:
                     convertedValue = DistanceConstants.ConvertToDefaultDistanceUnit(value, UnitsCache.DistanceUnits);
                     break;
-                case ParameterUnitType.Accel:
+                case ParameterUnitType.Acceleration:
                     convertedValue = AccelerationConstants.ConvertToDefaultAccelerationUnit(value, UnitsCache.AccelUnits);
                     break;
                 case ParameterUnitType.Angle:
@@ -838,7 +838,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     DistanceMetres distanceInDefaultUnit = (DistanceMetres)value;
                     channelValueAsString = distanceInDefaultUnit.ToString();
                     break;
-                case ParameterUnitType.Accel:
+                case ParameterUnitType.Acceleration:
                     AccelerationG accInDefaultUnit = (AccelerationG)value;
                     channelValueAsString = accInDefaultUnit.ToString();
                     break;
@@ -870,15 +870,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     SoundDb soundDb = (SoundDb)value;
                     channelValueAsString = soundDb.ToString();
                     break;
-                case ParameterUnitType.TimeInSeconds:
+                case ParameterUnitType.TimeSeconds:
                     TimeSeconds timeInSeconds = (TimeSeconds)value;
                     channelValueAsString = timeInSeconds.ToString();
                     break;
-                case ParameterUnitType.TimeInSecondsNoConversion:
+                case ParameterUnitType.TimeAlwaysInSeconds:
                     TimeAlwaysInSeconds timeInSecNoConversion = (TimeAlwaysInSeconds)value;
                     channelValueAsString = timeInSecNoConversion.ToString();
                     break;
-                case ParameterUnitType.TimeInMinutesNoConversion:
+                case ParameterUnitType.TimeAlwaysInMinutes:
                     TimeAlwaysInMinutes timeMinuteNoConversion = (TimeAlwaysInMinutes)value;
                     channelValueAsString = timeMinuteNoConversion.ToString();
                     break;
@@ -943,11 +943,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 {
                     currentSampleChannel = sample.CalculatedChannels.Channels.Find(c => string.Compare(c.Name, "Distance", StringComparison.InvariantCultureIgnoreCase) == 0);
                 }
-                else if (StandardChannel == VBoxChannel.SmoothedLongAcc)
+                else if (StandardChannel == VBoxChannel.LongAccelerationG)
                 {
                     currentSampleChannel = sample.CalculatedChannels.Channels.Find(c => string.Compare(c.Name, "Longitudinal acceleration", StringComparison.InvariantCultureIgnoreCase) == 0);
                 }
-                else if (StandardChannel == VBoxChannel.SmoothedLatAcc)
+                else if (StandardChannel == VBoxChannel.LatAccelerationG)
                 {
                     currentSampleChannel = sample.CalculatedChannels.Channels.Find(c => string.Compare(c.Name, "Lateral acceleration", StringComparison.InvariantCultureIgnoreCase) == 0);
                 }
@@ -976,7 +976,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         public double GetChannelValue(ChannelsRecord record, PluginViewModelBase plugin, bool givePriorityToSmoothedChannel = false)
         {
-            if (StandardChannel == VBoxChannel.UTCTime)
+            if (StandardChannel == VBoxChannel.Time)
             {
                 return record.GetUtcTimeIncludingDay();
             }
@@ -1003,7 +1003,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     return SpeedConstants.ConvertFromDefaultSpeedUnit(valueInDefaultUnit, UnitsCache.SpeedUnits);
                 case ParameterUnitType.Distance:
                     return DistanceConstants.ConvertFromDefaultDistanceUnit(valueInDefaultUnit, UnitsCache.DistanceUnits);
-                case ParameterUnitType.Accel:
+                case ParameterUnitType.Acceleration:
                     return AccelerationConstants.ConvertFromDefaultAccelerationUnit(valueInDefaultUnit, UnitsCache.AccelUnits);
                 case ParameterUnitType.Angle:
                     return AngleConstants.ConvertFromDefaultAngleUnit(valueInDefaultUnit, UnitsCache.AngleUnits);
@@ -1032,7 +1032,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     return SpeedConstants.ConvertToDefaultSpeedUnit(valueInUserUnit, UnitsCache.SpeedUnits);
                 case ParameterUnitType.Distance:
                     return DistanceConstants.ConvertToDefaultDistanceUnit(valueInUserUnit, UnitsCache.DistanceUnits);
-                case ParameterUnitType.Accel:
+                case ParameterUnitType.Acceleration:
                     return AccelerationConstants.ConvertToDefaultAccelerationUnit(valueInUserUnit, UnitsCache.AccelUnits);
                 case ParameterUnitType.Angle:
                     return AngleConstants.ConvertToDefaultAngleUnit(valueInUserUnit, UnitsCache.AngleUnits);
@@ -1100,13 +1100,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 return cmpValue;
             }
 
-            cmpValue = CompareChannel(VBoxChannel.SmoothedLongAcc, other);
+            cmpValue = CompareChannel(VBoxChannel.LongAccelerationG, other);
             if (cmpValue != 0)
             {
                 return cmpValue;
             }
 
-            cmpValue = CompareChannel(VBoxChannel.SmoothedLatAcc, other);
+            cmpValue = CompareChannel(VBoxChannel.LatAccelerationG, other);
             if (cmpValue != 0)
             {
                 return cmpValue;
@@ -1166,7 +1166,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 return cmpValue;
             }
 
-            cmpValue = CompareChannel(VBoxChannel.Position, other);
+            cmpValue = CompareChannel((VBoxChannel.Latitude | VBoxChannel.Longitude), other);
             if (cmpValue != 0)
             {
                 return cmpValue;
@@ -1184,7 +1184,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 return cmpValue;
             }
 
-            cmpValue = CompareChannel(VBoxChannel.UTCTime, other);
+            cmpValue = CompareChannel(VBoxChannel.Time, other);
             if (cmpValue != 0)
             {
                 return cmpValue;

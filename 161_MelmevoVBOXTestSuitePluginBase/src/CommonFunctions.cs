@@ -518,76 +518,76 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         public ParameterUnitType GetUnitTypeByDataType(Type dataType)
         {
-            ParameterUnitType unitType = ParameterUnitType.UNIT_TYPE_NO_UNIT;
+            ParameterUnitType unitType = ParameterUnitType.None;
             if ((dataType == typeof(SpeedKilometresPerHour)) ||
                 (dataType == typeof(SpeedKilometresPerHour?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_SPEED;
+                unitType = ParameterUnitType.Speed;
             }
             else if ((dataType == typeof(AccelerationG)) ||
                 (dataType == typeof(AccelerationG?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_ACCELERATION;
+                unitType = ParameterUnitType.Acceleration;
             }
             else if ((dataType == typeof(DistanceMetres)) ||
                 (dataType == typeof(DistanceMetres?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_DISTANCE;
+                unitType = ParameterUnitType.Distance;
             }
             else if ((dataType == typeof(TimeSeconds)) ||
                 (dataType == typeof(TimeSeconds?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_TIME;
+                unitType = ParameterUnitType.Time;
             }
             else if ((dataType == typeof(TimeAlwaysInSeconds)) ||
                 (dataType == typeof(TimeAlwaysInSeconds?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_TIME_IN_SECOND;
+                unitType = ParameterUnitType.TimeAlwaysInSeconds;
             }
             else if ((dataType == typeof(TimeAlwaysInMinutes)) ||
                 (dataType == typeof(TimeAlwaysInMinutes?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_TIME_IN_MINUTE;
+                unitType = ParameterUnitType.TimeAlwaysInMinutes;
             }
             else if ((dataType == typeof(IntegerDataWithoutUnit)) ||
                 (dataType == typeof(IntegerDataWithoutUnit?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_INTEGER_NO_UNIT;
+                unitType = ParameterUnitType.IntegerDataWithoutUnit;
             }
             else if ((dataType == typeof(LatitudeMinutes)) ||
                 (dataType == typeof(LatitudeMinutes?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_LATITUDE;
+                unitType = ParameterUnitType.Latitude;
             }
             else if ((dataType == typeof(LongitudeMinutes)) ||
                 (dataType == typeof(LongitudeMinutes?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_LONGITUDE;
+                unitType = ParameterUnitType.Longitude;
             }
             else if ((dataType == typeof(AngleDegrees)) ||
                 (dataType == typeof(AngleDegrees?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_ANGLE;
+                unitType = ParameterUnitType.Angle;
             }
             else if ((dataType == typeof(PressurePsi)) ||
                 (dataType == typeof(PressurePsi?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_PRESSURE;
+                unitType = ParameterUnitType.Pressure;
             }
             else if ((dataType == typeof(TemperatureDegreeC)) ||
                 (dataType == typeof(TemperatureDegreeC?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_TEMPERATURE;
+                unitType = ParameterUnitType.Temperature;
             }
             else if ((dataType == typeof(MassKilogram)) ||
                 (dataType == typeof(MassKilogram?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_MASS;
+                unitType = ParameterUnitType.Mass;
             }
             else if ((dataType == typeof(SoundDb)) ||
                 (dataType == typeof(SoundDb?)))
             {
-                unitType = ParameterUnitType.UNIT_TYPE_DB;
+                unitType = ParameterUnitType.Sound;
             }
 
             return unitType;
@@ -752,29 +752,28 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             // INTEGER_NO_UNIT fall to the empty default.
             switch (unitType)
             {
-                case ParameterUnitType.UNIT_TYPE_ACCELERATION:
+                case ParameterUnitType.Acceleration:
                     return "g";
-                case ParameterUnitType.UNIT_TYPE_ANGLE:
+                case ParameterUnitType.Angle:
                     return "degree";
-                case ParameterUnitType.UNIT_TYPE_DISTANCE:
+                case ParameterUnitType.Distance:
                     return "m";
-                case ParameterUnitType.UNIT_TYPE_NO_UNIT:
-                case ParameterUnitType.UNIT_TYPE_LATITUDE:
-                case ParameterUnitType.UNIT_TYPE_LONGITUDE:
-                case ParameterUnitType.UNIT_TYPE_NULL:
+                case ParameterUnitType.None:
+                case ParameterUnitType.Latitude:
+                case ParameterUnitType.Longitude:
                     return string.Empty;
-                case ParameterUnitType.UNIT_TYPE_MASS:
+                case ParameterUnitType.Mass:
                     return "kg";
-                case ParameterUnitType.UNIT_TYPE_PRESSURE:
+                case ParameterUnitType.Pressure:
                     return "psi";
-                case ParameterUnitType.UNIT_TYPE_DB:
+                case ParameterUnitType.Sound:
                     return "db";
-                case ParameterUnitType.UNIT_TYPE_SPEED:
+                case ParameterUnitType.Speed:
                     return "kmh";
-                case ParameterUnitType.UNIT_TYPE_TEMPERATURE:
+                case ParameterUnitType.Temperature:
                     return "°c";
-                case ParameterUnitType.UNIT_TYPE_TIME:
-                case ParameterUnitType.UNIT_TYPE_TIME_IN_SECOND:
+                case ParameterUnitType.Time:
+                case ParameterUnitType.TimeAlwaysInSeconds:
                     return "s";
                 default:
                     return string.Empty;
@@ -858,36 +857,36 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 switch (unitType.Value)
                 {
-                    case ParameterUnitType.UNIT_TYPE_ACCELERATION:
+                    case ParameterUnitType.Acceleration:
                         return (AccelerationG)value;
-                    case ParameterUnitType.UNIT_TYPE_SPEED:
+                    case ParameterUnitType.Speed:
                         return (SpeedKilometresPerHour)value;
-                    case ParameterUnitType.UNIT_TYPE_DISTANCE:
+                    case ParameterUnitType.Distance:
                         return (DistanceMetres)value;
-                    case ParameterUnitType.UNIT_TYPE_ANGLE:
+                    case ParameterUnitType.Angle:
                         return (AngleDegrees)value;
-                    case ParameterUnitType.UNIT_TYPE_TIME:
+                    case ParameterUnitType.Time:
                         return (TimeSeconds)value;
-                    case ParameterUnitType.UNIT_TYPE_TIME_IN_SECOND:
+                    case ParameterUnitType.TimeAlwaysInSeconds:
                         return (TimeAlwaysInSeconds)value;
-                    case ParameterUnitType.UNIT_TYPE_TIME_IN_MINUTE:
+                    case ParameterUnitType.TimeAlwaysInMinutes:
                         return (TimeAlwaysInMinutes)value;
-                    case ParameterUnitType.UNIT_TYPE_INTEGER_NO_UNIT:
+                    case ParameterUnitType.IntegerDataWithoutUnit:
                         if (!floatValueForIntegerChannel)
                             return (IntegerDataWithoutUnit)value;
                         else
                             return Math.Round(value, 2);
-                    case ParameterUnitType.UNIT_TYPE_LATITUDE:
+                    case ParameterUnitType.Latitude:
                         return (LatitudeMinutes)value;
-                    case ParameterUnitType.UNIT_TYPE_LONGITUDE:
+                    case ParameterUnitType.Longitude:
                         return (LongitudeMinutes)value;
-                    case ParameterUnitType.UNIT_TYPE_PRESSURE:
+                    case ParameterUnitType.Pressure:
                         return (PressurePsi)value;
-                    case ParameterUnitType.UNIT_TYPE_TEMPERATURE:
+                    case ParameterUnitType.Temperature:
                         return (TemperatureDegreeC)value;
-                    case ParameterUnitType.UNIT_TYPE_MASS:
+                    case ParameterUnitType.Mass:
                         return (MassKilogram)value;
-                    case ParameterUnitType.UNIT_TYPE_DB:
+                    case ParameterUnitType.Sound:
                         return (SoundDb)value;
                 }
             }
@@ -904,7 +903,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 return ConvertToBaseUnit(valueInUserUnit, unitType);
             }
             // No channel is passed but user has passed the units
-            else if (channel != null && channel.UnitType != ParameterUnitType.UNIT_TYPE_NO_UNIT)
+            else if (channel != null && channel.UnitType != ParameterUnitType.None)
             {
                 return ConvertToBaseUnit(valueInUserUnit, channel.UnitType);
             }
@@ -935,21 +934,21 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             switch (unitType)
             {
-                case ParameterUnitType.UNIT_TYPE_SPEED:
+                case ParameterUnitType.Speed:
                     return SpeedConstants.ConvertToDefaultSpeedUnit(valueInUserUnit, UnitsCache.SpeedUnits);
-                case ParameterUnitType.UNIT_TYPE_DISTANCE:
+                case ParameterUnitType.Distance:
                     return DistanceConstants.ConvertToDefaultDistanceUnit(valueInUserUnit, UnitsCache.DistanceUnits);
-                case ParameterUnitType.UNIT_TYPE_ANGLE:
+                case ParameterUnitType.Angle:
                     return AngleConstants.ConvertToDefaultAngleUnit(valueInUserUnit, UnitsCache.AngleUnits);
-                case ParameterUnitType.UNIT_TYPE_ACCELERATION:
+                case ParameterUnitType.Acceleration:
                     return AccelerationConstants.ConvertToDefaultAccelerationUnit(valueInUserUnit, UnitsCache.AccelUnits);
-                case ParameterUnitType.UNIT_TYPE_PRESSURE:
+                case ParameterUnitType.Pressure:
                     return PressureConstants.ConvertToDefaultPressureUnit(valueInUserUnit, UnitsCache.PressureUnits);
-                case ParameterUnitType.UNIT_TYPE_TEMPERATURE:
+                case ParameterUnitType.Temperature:
                     return TemperatureConstants.ConvertToDefaultTemperatureUnit(valueInUserUnit, UnitsCache.TempUnits);
-                case ParameterUnitType.UNIT_TYPE_MASS:
+                case ParameterUnitType.Mass:
                     return MassConstants.ConvertToDefaultMassUnit(valueInUserUnit, UnitsCache.MassUnits);
-                case ParameterUnitType.UNIT_TYPE_DB:
+                case ParameterUnitType.Sound:
                     return SoundConstants.ConvertToDefaultSoundUnit(valueInUserUnit, UnitsCache.SoundUnits);
                 default: //Dealing with NO_UNIT here
                     return valueInUserUnit;
@@ -973,7 +972,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 return val;
             }
             // Channel is not passed, But the user has passed the units.
-            else if (channel != null && channel.UnitType != ParameterUnitType.UNIT_TYPE_NO_UNIT)
+            else if (channel != null && channel.UnitType != ParameterUnitType.None)
             {
                 return ConvertToUserUnit(valueInBaseUnit, channel.UnitType, noRound);
             }
@@ -1014,28 +1013,28 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             switch (unitType)
             {
-                case ParameterUnitType.UNIT_TYPE_SPEED:
+                case ParameterUnitType.Speed:
                     double temp1 = SpeedConstants.ConvertFromDefaultSpeedUnit(valueInBaseUnit, UnitsCache.SpeedUnits);
                     return Math.Round(temp1, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Speed.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_DISTANCE:
+                case ParameterUnitType.Distance:
                     double temp2 = DistanceConstants.ConvertFromDefaultDistanceUnit(valueInBaseUnit, UnitsCache.DistanceUnits);
                     return Math.Round(temp2, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Distance.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_ANGLE:
+                case ParameterUnitType.Angle:
                     double temp3 = AngleConstants.ConvertFromDefaultAngleUnit(valueInBaseUnit, UnitsCache.AngleUnits);
                     return Math.Round(temp3, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Angle.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_ACCELERATION:
+                case ParameterUnitType.Acceleration:
                     double temp4 = AccelerationConstants.ConvertFromDefaultAccelerationUnit(valueInBaseUnit, UnitsCache.AccelUnits);
                     return Math.Round(temp4, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Acceleration.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_PRESSURE:
+                case ParameterUnitType.Pressure:
                     double temp5 = PressureConstants.ConvertFromDefaultPressureUnit(valueInBaseUnit, UnitsCache.PressureUnits);
                     return Math.Round(temp5, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Pressure.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_TEMPERATURE:
+                case ParameterUnitType.Temperature:
                     double temp6 = TemperatureConstants.ConvertFromDefaultTemperatureUnit(valueInBaseUnit, UnitsCache.TempUnits);
                     return Math.Round(temp6, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Temperature.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_MASS:
+                case ParameterUnitType.Mass:
                     double temp7 = MassConstants.ConvertFromDefaultMassUnit(valueInBaseUnit, UnitsCache.MassUnits);
                     return Math.Round(temp7, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Mass.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_DB:
+                case ParameterUnitType.Sound:
                     double temp8 = SoundConstants.ConvertFromDefaultSoundUnit(valueInBaseUnit, UnitsCache.SoundUnits);
                     return Math.Round(temp8, noRound ? DefaultRoundingDecimalPlacefForNoRoundingRequired : FormatOptions.Instance.Sound.DecimalPlaces);
                 default:
@@ -1066,21 +1065,21 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             switch (unitType)
             {
-                case ParameterUnitType.UNIT_TYPE_SPEED:
+                case ParameterUnitType.Speed:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Speed.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_DISTANCE:
+                case ParameterUnitType.Distance:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Distance.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_ANGLE:
+                case ParameterUnitType.Angle:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Angle.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_ACCELERATION:
+                case ParameterUnitType.Acceleration:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Acceleration.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_PRESSURE:
+                case ParameterUnitType.Pressure:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Pressure.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_TEMPERATURE:
+                case ParameterUnitType.Temperature:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Temperature.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_MASS:
+                case ParameterUnitType.Mass:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Mass.DecimalPlaces);
-                case ParameterUnitType.UNIT_TYPE_DB:
+                case ParameterUnitType.Sound:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Sound.DecimalPlaces);
                 default:
                     return Math.Round(valueInUserUnit, (int)FormatOptions.Instance.Can.DecimalPlaces);

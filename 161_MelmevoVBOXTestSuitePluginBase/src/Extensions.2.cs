@@ -41,11 +41,11 @@ public static partial class Extensions
 			{
 				// Time, time including day and distance travelled are not remapped. They fall
 				// through to the generic branch below and are added unchanged.
-				if (tc.Source is MelmevoChannel { StandardChannel: not VBoxChannel.Time and not VBoxChannel.TimeIncludingDay and not VBoxChannel.DistanceTravelled })
+				if (tc.Source is MelmevoChannel { StandardChannel: not VBoxChannel.Time and not VBoxChannel.Time and not VBoxChannel.Distance })
 				{
 					// A satellite-count condition is kept as it is, without any session channel
 					// lookup.
-					if (tc.Source is MelmevoChannel { StandardChannel: VBoxChannel.NumberOfSatellites })
+					if (tc.Source is MelmevoChannel { StandardChannel: VBoxChannel.Satellites })
 					{
 						list.Add(current);
 						continue;
@@ -54,7 +54,7 @@ public static partial class Extensions
 					// A RisesAboveZero condition is always resolved against the Brake channel,
 					// whatever its own source is. The original condition keeps its operator and
 					// value.
-					var sessionChannelInfo = tc.Condition == TriggerCondition.RisesAboveZero
+					var sessionChannelInfo = tc.Condition == TriggerCondition.ValueGreaterThanOrEqualAndIncreasing
 						? GetSessionChannelInfo(session, new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), plugin)
 						: GetSessionChannelInfo(session, (MelmevoChannel)tc.Source, plugin);
 
@@ -175,7 +175,7 @@ public static partial class Extensions
 
 			if (!heading.HasValue)
 			{
-				heading = result.GetChannelValue(session, plugin, VBoxChannel.GPSHeading);
+				heading = result.GetChannelValue(session, plugin, VBoxChannel.Heading);
 			}
 		}
 
@@ -192,9 +192,9 @@ public static partial class Extensions
 		if (session is VbbSession vbbSession)
 		{
 			// Get reading at the time of the line.
-			var nearestRecord = vbbSession.GetRecordAt(result.GetUtcTimeIncludingDay(session), VBoxChannel.GPSHeading);
+			var nearestRecord = vbbSession.GetRecordAt(result.GetUtcTimeIncludingDay(session), VBoxChannel.Heading);
 
-			var headingValue = nearestRecord?.GetChannelValue(VBoxChannel.GPSHeading, plugin);
+			var headingValue = nearestRecord?.GetChannelValue(VBoxChannel.Heading, plugin);
 
 			if (!headingValue.HasValue)
 			{
@@ -204,7 +204,7 @@ public static partial class Extensions
 			return (AngleDegrees)headingValue.Value;
 		}
 
-		var heading = result.GetChannelValue(session, plugin, VBoxChannel.GPSHeading);
+		var heading = result.GetChannelValue(session, plugin, VBoxChannel.Heading);
 
 		if (heading.HasValue)
 		{
@@ -288,14 +288,14 @@ public static partial class Extensions
 
 	public static double? GetChannelValue (this LineResult result, SessionBase session, PluginViewModelBase plugin, VBoxChannel channel)
 	{
-		if (channel == VBoxChannel.TimeIncludingDay)
+		if (channel == VBoxChannel.Time)
 		{
 			// TimeIncludingDay comes from result.UtcTime, while GetUtcTimeIncludingDay uses
 			// UtcTimeIncludingDayCount. Both add the VBB offset only for VBB sessions.
 			return (double)result.UtcTime + (session is VbbSession vbb ? vbb.UtcTimeOffsetInSeconds : 0d);
 		}
 
-		if (channel == VBoxChannel.GroundSpeedKmh && session.GpsLatency.GetValueOrDefault() == 0)
+		if (channel == VBoxChannel.Speed && session.GpsLatency.GetValueOrDefault() == 0)
 		{
 			// With new GPS code there appears to be an issue with instances where the speed crosses the 0 point.
 			// This then returns -0.2 which generates an incorrect sign value of -1 not 0. This then causes lines to be detected
@@ -311,12 +311,12 @@ public static partial class Extensions
 			return (double)result.SpeedKmh;
 		}
 
-		if (channel == VBoxChannel.DistanceTravelled)
+		if (channel == VBoxChannel.Distance)
 		{
 			return (double)result.DistanceTravelled;
 		}
 
-		if (channel == VBoxChannel.TestTime)
+		if (channel == VBoxChannel.Timer)
 		{
 			return (double)result.TestTime;
 		}
@@ -359,12 +359,12 @@ public static partial class Extensions
 
 	public static double? GetChannelValue (this LineResult result, SessionChannelInfo channel, SessionBase session)
 	{
-		if (channel.StandardChannel == VBoxChannel.TimeIncludingDay)
+		if (channel.StandardChannel == VBoxChannel.Time)
 		{
 			return (double)result.UtcTime + (session is VbbSession vbb ? vbb.UtcTimeOffsetInSeconds : 0d);
 		}
 
-		if (channel.StandardChannel == VBoxChannel.GroundSpeedKmh && session.GpsLatency.GetValueOrDefault() == 0)
+		if (channel.StandardChannel == VBoxChannel.Speed && session.GpsLatency.GetValueOrDefault() == 0)
 		{
 			// With new GPS code there appears to be an issue with instances where the speed crosses the 0 point.
 			// This then returns -0.2 which generates an incorrect sign value of -1 not 0. This then causes lines to be detected
@@ -416,9 +416,9 @@ public static partial class Extensions
 
 	public static double? GetChannelValue (this LineResult result, MelmevoChannel channel, SessionBase session, PluginViewModelBase plugin)
 	{
-		if (channel.StandardChannel == VBoxChannel.TimeIncludingDay
-			|| channel.StandardChannel == VBoxChannel.TestTime
-			|| channel.StandardChannel == VBoxChannel.DistanceTravelled)
+		if (channel.StandardChannel == VBoxChannel.Time
+			|| channel.StandardChannel == VBoxChannel.Timer
+			|| channel.StandardChannel == VBoxChannel.Distance)
 		{
 			return result.GetChannelValue(session, plugin, channel.StandardChannel);
 		}
@@ -484,7 +484,7 @@ public static partial class Extensions
 		// This returns a new channel carrying the result's name, value and units, tagged as
 		// TestTime. Name matching is case-insensitive on the expression-friendly name, and the
 		// first match wins.
-		return new MelmevoChannel(channel.Name, channel.Value, VBoxChannel.TestTime, channel.Units);
+		return new MelmevoChannel(channel.Name, channel.Value, VBoxChannel.Timer, channel.Units);
 	}
 
 	public static (double, double)? GetMinMaxValueFromStartOfTest (this TestRunLineResultBase lineresult, string channelName)

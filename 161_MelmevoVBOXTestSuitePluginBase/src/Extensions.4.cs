@@ -118,7 +118,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 // A replaced GPS speed or heading channel for this plugin overrides the GNSS
                 // channel that the test setup reads. With no replacement, the default is left
                 // untouched.
-                var gpsSpeedReplacedChannel = vbb.GetReplacedChannel(plugin.ContentID, new MelmevoChannel(string.Empty, 0, VBoxChannel.GpsVelocity));
+                var gpsSpeedReplacedChannel = vbb.GetReplacedChannel(plugin.ContentID, new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
                 if (gpsSpeedReplacedChannel != null)
                 {
                     testSetup.SetGnssSpeedChannelOverride(vbb.VbbFileAccess, gpsSpeedReplacedChannel.VbbChannelDefinition);

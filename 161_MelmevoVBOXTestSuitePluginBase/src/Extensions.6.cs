@@ -54,7 +54,7 @@ public static partial class Extensions
                 {
                     // For velocity on a cycle result, the cycle's own average speed is reported
                     // instead of the mean of the samples.
-                    if (channel.StandardChannel == VBoxChannel.VELOCITY && testresult.TestConditionResult is CycleResult cycleResult)
+                    if (channel.StandardChannel == VBoxChannel.Speed && testresult.TestConditionResult is CycleResult cycleResult)
                     {
                         avg = (double)cycleResult.AverageSpeedKmh;
                     }
@@ -208,9 +208,9 @@ public static partial class Extensions
     /// </summary>
     public static List<GNSSGroupChannelsRecord> GetGNSSRecordsInTestRange(this IResultRegion testresult, List<MelmevoChannel> requiredChannels)
     {
-        if (requiredChannels.Any(c => c.StandardChannel == VBoxChannel.VELOCITY))
+        if (requiredChannels.Any(c => c.StandardChannel == VBoxChannel.Speed))
         {
-            requiredChannels.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.VELOCITY));
+            requiredChannels.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
         }
 
         return testresult.GetRecordsInTestRange(requiredChannels).Where(c => c is GNSSGroupChannelsRecord).Cast<GNSSGroupChannelsRecord>().ToList();
@@ -224,7 +224,7 @@ public static partial class Extensions
         // Any channel outside the GPS group pulls in velocity as well, when the session has it.
         if (requiredChannels.Any(c => !c.IsGpsGroup()))
         {
-            var velocity = GetSessionChannelInfo(testresult.Session, VBoxChannel.VELOCITY);
+            var velocity = GetSessionChannelInfo(testresult.Session, VBoxChannel.Speed);
             if (velocity != null)
             {
                 requiredChannels.Add(velocity);
@@ -243,7 +243,7 @@ public static partial class Extensions
         if (requiredStdChannels == 0 || requiredStdChannels == VBoxChannel.GpsGroup)
         {
             //we want gps channels then
-            requiredStdChannels = VBoxChannel.VELOCITY;
+            requiredStdChannels = VBoxChannel.Speed;
         }
 
         return testresult.GetRecordsInTestRange(requiredStdChannels, requiredAdditionalChannels).Where(c => c is GNSSGroupChannelsRecord).Cast<GNSSGroupChannelsRecord>().ToList();

@@ -32,15 +32,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
 			//All plugins require these channels
 			//	Basic details
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.TimeAsSeconds), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.LatitudeAsDDMMMMMMxN), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.LongitudeAsDDMMMMMMxE), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Numsv), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Latitude), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Longitude), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.PDOP), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Alt), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.SyncMarker), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Height), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoSyncEvent), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.BaseLap), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.RaceLap), eChannelRequiredReason.Basic));
 
@@ -58,7 +58,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 				{
 					// Standard heading channels are already covered by the basic list above; only
 					// non-standard ones need adding.
-					if (item.StandardChannel == VBoxChannel.NotStandard)
+					if (item.StandardChannel == VBoxChannel.None)
 						chnls.Add(new(item.ToMelmevoChannel(), eChannelRequiredReason.UsedForHeading));//Needed for heading
 				}
 			}

@@ -246,8 +246,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                                     if (rchnl != null)
                                     {
                                         //grab track channels available in the expression to the collection of channels that requires to be tracked for computing maths channels
-                                        if (!currentChannelGroupMathsData.ChannelsRequiresToBeTrackedForMathsChannels.Any(c => (c.StandardChannel == rchnl.StandardChannel && rchnl.StandardChannel != VBoxChannel.Undefined) ||
-                                                                                                                                (string.Compare(c.Name, rchnl.Name, true) == 0 && !string.IsNullOrEmpty(c.Name) && c.StandardChannel == VBoxChannel.Undefined)))
+                                        if (!currentChannelGroupMathsData.ChannelsRequiresToBeTrackedForMathsChannels.Any(c => (c.StandardChannel == rchnl.StandardChannel && rchnl.StandardChannel != VBoxChannel.None) ||
+                                                                                                                                (string.Compare(c.Name, rchnl.Name, true) == 0 && !string.IsNullOrEmpty(c.Name) && c.StandardChannel == VBoxChannel.None)))
                                         {
                                             currentChannelGroupMathsData.ChannelsRequiresToBeTrackedForMathsChannels.Add(rchnl);
                                         }

@@ -91,8 +91,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase {
                         case ParameterUnitType.Distance:
                             displayunit = UnitsCache.DistanceUnitText;
                             break;
-                        case ParameterUnitType.Lat:
-                        case ParameterUnitType.Long:
+                        case ParameterUnitType.Latitude:
+                        case ParameterUnitType.Longitude:
                             displayunit = UnitsCache.LatLongUnitText;
                             break;
                         case ParameterUnitType.Temperature:

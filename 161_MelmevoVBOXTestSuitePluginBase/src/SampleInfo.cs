@@ -224,7 +224,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             // With a dual-antenna channel present, the latency depends on each sample's
             // SlaveDetection value, so it is left unset here and worked out per sample in
             // GetGpsLatency.
-            hasDualAntennaChannel = (availableStandardChannels & VBoxChannel.SlaveDetection) != 0;
+            hasDualAntennaChannel = (availableStandardChannels & VBoxChannel.DualAntenna) != 0;
 
             if (!hasDualAntennaChannel)
             {
@@ -295,8 +295,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 // There is only a video when a file base is present and both the index channel and
                 // the sync channel are present.
-                return !string.IsNullOrEmpty(AviFileBase) && (availableStandardChannels & VBoxChannel.AVISecondsIndex) != 0 &&
-                    (availableStandardChannels & VBoxChannel.AVISyncTime) != 0;
+                return !string.IsNullOrEmpty(AviFileBase) && (availableStandardChannels & VBoxChannel.VideoFileName) != 0 &&
+                    (availableStandardChannels & VBoxChannel.VideoSyncTime) != 0;
             }
         }
        
@@ -331,9 +331,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             }
 
             // Create Channels for Merged Videos
-            if ((availableStandardChannels & VBoxChannel.AVISecondsIndex) == 0)
+            if ((availableStandardChannels & VBoxChannel.VideoFileName) == 0)
             {
-                availableStandardChannels = availableStandardChannels | VBoxChannel.AVISecondsIndex | VBoxChannel.AVISyncTime;
+                availableStandardChannels = availableStandardChannels | VBoxChannel.VideoFileName | VBoxChannel.VideoSyncTime;
             }
             else
             {
@@ -345,10 +345,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 // for video 1. With one extra pair already present, the new pair is named
                 // AVISecondsIndex3 and AVISyncTime3. GetAVIIndexChannel and
                 // GetFileNameFromAVIIndex rely on this number being the list index plus 2.
-                int n = availableAdditionalChannels.Count(c => c.Name.StartsWith(VBoxChannel.AVISecondsIndex.ToString()));
+                int n = availableAdditionalChannels.Count(c => c.Name.StartsWith(VBoxChannel.VideoFileName.ToString()));
                 n += 2;
-                string videoindex = VBoxChannel.AVISecondsIndex.ToString() + n;
-                string videosync = VBoxChannel.AVISyncTime.ToString() + n;
+                string videoindex = VBoxChannel.VideoFileName.ToString() + n;
+                string videosync = VBoxChannel.VideoSyncTime.ToString() + n;
                 availableAdditionalChannels.Add(new CanChannel { Name = videoindex, Units = string.Empty });
                 availableAdditionalChannels.Add(new CanChannel { Name = videosync, Units = string.Empty });
             }
@@ -358,16 +358,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 {
                     // One more numbered pair is added for each extra video channel that a merged
                     // session already had.
-                    foreach (var additionalChannel in mergeSampleInfo.availableAdditionalChannels.Where(c => c.Name.StartsWith(VBoxChannel.AVISecondsIndex.ToString())))
+                    foreach (var additionalChannel in mergeSampleInfo.availableAdditionalChannels.Where(c => c.Name.StartsWith(VBoxChannel.VideoFileName.ToString())))
                     {
                         if (availableAdditionalChannels == null)
                         {
                             availableAdditionalChannels = new List<CanChannel>();
                         }
-                        int n = availableAdditionalChannels.Count(c => c.Name.StartsWith(VBoxChannel.AVISecondsIndex.ToString()));
+                        int n = availableAdditionalChannels.Count(c => c.Name.StartsWith(VBoxChannel.VideoFileName.ToString()));
                         n += 2;
-                        string videoindex = VBoxChannel.AVISecondsIndex.ToString() + n;
-                        string videosync = VBoxChannel.AVISyncTime.ToString() + n;
+                        string videoindex = VBoxChannel.VideoFileName.ToString() + n;
+                        string videosync = VBoxChannel.VideoSyncTime.ToString() + n;
                         availableAdditionalChannels.Add(new CanChannel { Name = videoindex, Units = string.Empty });
                         availableAdditionalChannels.Add(new CanChannel { Name = videosync, Units = string.Empty });
                     }
@@ -673,8 +673,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
             if(AviFileBase == aviFileBase && AviFileExtension == aviFileExtension)
             {
-                aviIndexChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.AVISecondsIndex);
-                aviSyncTimeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.AVISyncTime);
+                aviIndexChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoFileName);
+                aviSyncTimeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoSyncTime);
                 return;
             }
 
@@ -695,8 +695,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     // the same rule used in VideoMerge. If nothing matches, both out values stay
                     // null.
                     string aviPrefix = (aviFileIndex + 2).ToString();
-                    aviIndexChannel = new MelmevoChannel(VBoxChannel.AVISecondsIndex.ToString() + aviPrefix, 0, string.Empty);
-                    aviSyncTimeChannel = new MelmevoChannel(VBoxChannel.AVISyncTime.ToString() + aviPrefix, 0, string.Empty);
+                    aviIndexChannel = new MelmevoChannel(VBoxChannel.VideoFileName.ToString() + aviPrefix, 0, string.Empty);
+                    aviSyncTimeChannel = new MelmevoChannel(VBoxChannel.VideoSyncTime.ToString() + aviPrefix, 0, string.Empty);
                 }
             }
         }
@@ -712,7 +712,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             do
             {
                 string aviFileWithoutFullPath;
-                if (aviIndexChannel.StandardChannel == VBoxChannel.AVISecondsIndex)
+                if (aviIndexChannel.StandardChannel == VBoxChannel.VideoFileName)
                 {
                     if (AviFileBase == null)
                         break;
@@ -723,7 +723,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 {
                     // The list index is taken back out of the channel name by removing the
                     // "AVISecondsIndex" prefix and subtracting 2.
-                    var index = Convert.ToInt32(aviIndexChannel.Name.Replace(VBoxChannel.AVISecondsIndex.ToString(), string.Empty)) - 2;
+                    var index = Convert.ToInt32(aviIndexChannel.Name.Replace(VBoxChannel.VideoFileName.ToString(), string.Empty)) - 2;
 
                     if (additionalAviFileBases[index] == null)
                         break;
@@ -762,7 +762,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
             if(hasDualAntennaChannel)
             {                
-                return VBoxData.GetGpsLatency(type, engineType, firmWareVersion, sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.SlaveDetection).Value == 1);
+                return VBoxData.GetGpsLatency(type, engineType, firmWareVersion, sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.DualAntenna).Value == 1);
             }
 
             return 0;

@@ -56,7 +56,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             }
 
             // A missing localisation channel becomes -1, which falls to the unknown, grey status.
-            SetRTKStatus( settings, currentRecord.GetChannelValue( VBoxChannel.Rtk_LocalizationMode, plugin, false ) ?? -1 );
+            SetRTKStatus( settings, currentRecord.GetChannelValue( VBoxChannel.Rtk, plugin, false ) ?? -1 );
 
             if ( plugin.AcquireSamples ) {
                 AcquireSample( plugin, session, currentRecord );

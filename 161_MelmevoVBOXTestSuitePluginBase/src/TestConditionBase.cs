@@ -378,7 +378,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                                 // The lower bound is skipped only for a free channel with a zero
                                 // low threshold. For example, a free channel with low 0 and high 5
                                 // gives only "less than 5".
-                                if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.FreeChannel || passCondition.ThresholdLowInBaseUnit != 0)
+                                if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.User_Defined || passCondition.ThresholdLowInBaseUnit != 0)
                                 {
                                     conditions.Add(new TestCondition(passCondition.ChannelToValidate.Channel, TriggerCondition.GreaterThan, passCondition.ThresholdLowInBaseUnit, true));
                                 }
@@ -400,7 +400,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                             {
                                 // Tolerance checks are inclusive, unlike the strict pass
                                 // thresholds above.
-                                conditions.Add(new TestCondition(passCondition.ChannelToValidate.Channel, TriggerCondition.LessThanOrEqualTo, passCondition.ToleranceInBaseUnit, true));
+                                conditions.Add(new TestCondition(passCondition.ChannelToValidate.Channel, TriggerCondition.LessThanOrEqual, passCondition.ToleranceInBaseUnit, true));
                             }
                         }
                     }
@@ -433,7 +433,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                             {
                                 if (passCondition.Mode.Anytime)
                                 {
-                                    if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.FreeChannel || passCondition.ThresholdLowInBaseUnit != 0)
+                                    if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.User_Defined || passCondition.ThresholdLowInBaseUnit != 0)
                                     {
                                         conditions.Add(new TestCondition(passCondition.ChannelToValidate.Channel, TriggerCondition.GreaterThan, passCondition.ThresholdLowInBaseUnit, true));
                                     }
@@ -453,7 +453,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                         {
                             if (passCondition.Channel.ChannelName != "Distance" && passCondition.Channel.ChannelName != "Elapsed time")
                             {
-                                conditions.Add(new TestCondition(passCondition.ChannelToValidate.Channel, TriggerCondition.LessThanOrEqualTo, passCondition.ToleranceInBaseUnit, true));
+                                conditions.Add(new TestCondition(passCondition.ChannelToValidate.Channel, TriggerCondition.LessThanOrEqual, passCondition.ToleranceInBaseUnit, true));
                             }
                         }
                     }
@@ -483,8 +483,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 // Brake pedal status OR brake pedal applied
                 return new OrCondition(new Collection<IEvaluatesToBoolean>() {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.CanChannel_I_118494976), TriggerCondition.Equal, true),
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BButton_CAN), TriggerCondition.RisingThrough, 0, true) });
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.CANChannel), TriggerCondition.Equal, true),
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BButton_CAN), TriggerCondition.ValueGreaterThanOrEqualAndIncreasing, 0, true) });
             }
         }
     }

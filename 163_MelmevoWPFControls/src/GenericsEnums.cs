@@ -39,7 +39,31 @@ namespace Melmevo.WPF.Controls
         [EnumMember]
         AtStart,
         [EnumMember]
-        AtEnd
+        AtEnd,
+
+        // Channel and maths-channel elements of the expression builder.
+        [EnumMember]
+        MelmevoChannel,
+        [EnumMember]
+        IntegratedMelmevoChannel,
+        [EnumMember]
+        DifferenceMelmevoChannel,
+        [EnumMember]
+        AccumulatedMelmevoChannel,
+        [EnumMember]
+        MathsChannelStartValue,
+        [EnumMember]
+        MathsChannelEndValue,
+        [EnumMember]
+        MathsChannelMinAtEnd,
+        [EnumMember]
+        MathsChannelMaxAtEnd,
+        [EnumMember]
+        MathsChannelAvgAtEnd,
+        [EnumMember]
+        MathsChannelRangeAtEnd,
+        [EnumMember]
+        MathsChannelStdDev
     }
 
     /// <summary>
@@ -69,7 +93,21 @@ namespace Melmevo.WPF.Controls
         [ParameterType(typeof(IAngularMeter))]
         AngularMeter = 1 << 4,
         Location = 1 << 5,
-        Custom = 1 << 6
+        Custom = 1 << 6,
+
+        // The dashboard's gauge styles.
+        Analogue = 1 << 7,
+        Digital = 1 << 8,
+        Text = 1 << 9,
+        Dial = 1 << 10,
+        Equaliser = 1 << 11,
+        Map = 1 << 12,
+        Chart = 1 << 13,
+        Numeric = 1 << 14,
+        Numeric_AM_PM = 1 << 15,
+        GPSPositionDigital = 1 << 16,
+        DigitalSpeed3DecimalPlaces = 1 << 17,
+        DialStateLed = 1 << 18
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
         {
             // The unit type is fixed to General here, so a whole-number gauge carries no specific
             // unit.
-            dataType = new DashboardDataType(key, Caption, null, wholeNumber, ParameterUnitType.General, false, 0);
+            dataType = new DashboardDataType(key, Caption, null, wholeNumber, ParameterUnitType.Regular, false, 0);
             this.selectedTestRunBased = selectedTestRunBased;
         }
 

@@ -442,7 +442,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 					{
 						chnl.SelectionChanged += GaugeChannelsSelectionChanged;
 						//Don't put the combined latitude/longitude channel onto the gauge list
-						if (chnl.StandardChannel != (VBoxChannel.VbboxLatitude | VBoxChannel.VbboxLongitude))
+						if (chnl.StandardChannel != (VBoxChannel.Latitude | VBoxChannel.Longitude))
 						{
 							availableChannelsForGauges.Add(chnl);
 						}
@@ -1008,7 +1008,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 				}
 
 				//Supplementary gauges - PassedRun (how many runs have been successful - used for multiple run) 
-				var suppGauge1 = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{PassedRunGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_OKRuns"), null, true, ParameterUnitType.Unitless);
+				var suppGauge1 = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{PassedRunGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_OKRuns"), null, true, ParameterUnitType.None);
 				suppGauge1.AvailableModes = DashboardDataMode.Analogue | DashboardDataMode.Numeric;
 				suppGauge1.Mode = DashboardDataMode.Analogue;
 				suppGauge1.Category = eGaugeCategory.OverallTestBased.ToString();
@@ -1023,7 +1023,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 				keys.Add((gaugeItem1.DataType.Key, gaugeItem1.DataType.GroupId, gaugeItem1.DataType.CaptionWithoutUnits, gaugeItem1.DataType.UnitType));
 
 				//Supplementary gauges - RunStatus (whether the run was successful or not) 
-				var suppGauge2 = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{RunStatusGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_RunStatus"), null, true, ParameterUnitType.Unitless) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.OverallTestBased.ToString() };
+				var suppGauge2 = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{RunStatusGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_RunStatus"), null, true, ParameterUnitType.None) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.OverallTestBased.ToString() };
 				//Set layout if there
 				DefaultGaugeLayout defaultLayout2 = parent.DefaultGaugeLayouts?.FirstOrDefault(g =>
 					string.Equals(g.Key, suppGauge2.Key, StringComparison.InvariantCultureIgnoreCase));
@@ -1511,8 +1511,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 			var channelsRequiredInDashboard = new List<MelmevoChannel>();
 
 			//Always put time, velocity and distance in
-			channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.VBoxTime));
-			channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.VBoxVelocity));
+			channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time));
+			channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
 			channelsRequiredInDashboard.Add(new MelmevoChannel("Distance", 0));
 
 			var channelsAvailable = session.GetAllChannels(parent).Select(c=>c.ToChannelInfo()).ToList();
@@ -1532,18 +1532,18 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 					}
 
 					//The location gauge needs both latitude and longitude
-					if (key.Item1 == "Std_" + (VBoxChannel.VbboxLatitude | VBoxChannel.VbboxLongitude).ToString())
+					if (key.Item1 == "Std_" + (VBoxChannel.Latitude | VBoxChannel.Longitude).ToString())
 					{
-						bool latitudeIsAlreadyRequired = channelsRequiredInDashboard.Any(c => c.StandardChannel == VBoxChannel.VbboxLatitude);
+						bool latitudeIsAlreadyRequired = channelsRequiredInDashboard.Any(c => c.StandardChannel == VBoxChannel.Latitude);
 						if (!latitudeIsAlreadyRequired)
 						{
-							channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.VbboxLatitude));
+							channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Latitude));
 						}
 
-						bool longitudeIsAlreadyRequired = channelsRequiredInDashboard.Any(c => c.StandardChannel == VBoxChannel.VbboxLongitude);
+						bool longitudeIsAlreadyRequired = channelsRequiredInDashboard.Any(c => c.StandardChannel == VBoxChannel.Longitude);
 						if (!longitudeIsAlreadyRequired)
 						{
-							channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.VbboxLongitude));
+							channelsRequiredInDashboard.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Longitude));
 						}
 					}
 				}
@@ -1745,11 +1745,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 							var chgroupId = 0;
 							if (chnl.StandardChannel != 0)
 							{
-								if (chnl.StandardChannel == VBoxChannel.VbboxLatitude)
+								if (chnl.StandardChannel == VBoxChannel.Latitude)
 								{
 									latChannelInfo = chnl;
 								}
-								else if (chnl.StandardChannel == VBoxChannel.VbboxLongitude)
+								else if (chnl.StandardChannel == VBoxChannel.Longitude)
 								{
 									longChannelInfo = chnl;
 								}
@@ -1801,7 +1801,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
                                         object addThis = null;
 										if (chnl.StandardChannel != 0)
 										{
-											if (chnl.StandardChannel == VBoxChannel.VBoxTime)
+											if (chnl.StandardChannel == VBoxChannel.Time)
 											{
 												// Time is sent as seconds into the day. For example,
 												// 90061.5 becomes 3661.5 (01:01:01.5).
@@ -1886,7 +1886,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 						// The combined latitude|longitude flag name is the location gauge's key.
 						// The same key is kept out of AvailableChannelsForGauges and expanded in
 						// GetChannelsRequired.
-						var channelKey = "Std_" + (VBoxChannel.VbboxLatitude | VBoxChannel.VbboxLongitude).ToString();
+						var channelKey = "Std_" + (VBoxChannel.Latitude | VBoxChannel.Longitude).ToString();
 						if (gaugeKeysInterested.Any(c => c.Item1 == channelKey))
 						{
 							var sc = new DashBoardDataEventArgs(channelKey, locations, 0);

@@ -61,7 +61,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
             {
                 this.dataType = new DashboardDataType(channel.ChannelKeyWithoutGroupId, displayName, isDistance :true);
             }
-            else if (channel.StandardChannel != VBoxChannel.Unknown)
+            else if (channel.StandardChannel != VBoxChannel.None)
             {
                 var isZeroStart = channel.StandardChannel == VBoxChannel.Speed
                     || channel.StandardChannel == VBoxChannel.VboxBatterySupplyVoltage

@@ -594,18 +594,18 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
             if (calibration is CoastdownSaeJ2263WindSpeedCalibration || calibration is CoastdownWLTPWindSpeedAndDirectionCalibration)
             {
                 yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed);
-                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSHA);
-                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSLongVelocity);
+                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading);
+                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
             }
             else if (calibration is ConstantSpeedOffsetAverageValueCalibration || (calibration is SteadySpeedCalibration))
             {
                 yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed);
-                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSLongVelocity);
+                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
             }
             else if (calibration is ContinuousAccelOffsetAverageValueCalibration)
             {
                 yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed);
-                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSLongVelocity);
+                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
             }
         }
 
@@ -748,12 +748,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
 
                                         // Position gauges are looked up under this fixed key, not
                                         // under a ChannelInfo key.
-                                        string key = "Std_" + VBoxChannel.GPSPosition.ToString();
+                                        string key = "Std_" + (VBoxChannel.Latitude | VBoxChannel.Longitude).ToString();
                                         if (loadedGauges.ContainsKey(key))
                                         {
-                                            var lat = record.GetChannelValue(VBoxChannel.GPSLat, null, false);
-                                            var lon = record.GetChannelValue(VBoxChannel.GPSLon, null, false);
-                                            var heading = record.GetChannelValue(VBoxChannel.GPSHA, null, false);
+                                            var lat = record.GetChannelValue(VBoxChannel.Latitude, null, false);
+                                            var lon = record.GetChannelValue(VBoxChannel.Longitude, null, false);
+                                            var heading = record.GetChannelValue(VBoxChannel.Heading, null, false);
                                             // Position gauges need latitude, longitude and heading
                                             // together, and they are skipped if any one is
                                             // missing.
@@ -887,7 +887,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
                         AddGauge(ctrllatlong);
 
 
-                        var lattesChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSPosition), null);
+                        var lattesChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, (VBoxChannel.Latitude | VBoxChannel.Longitude)), null);
 
                         var dashdatatypelongvelocity = new DashboardDataType(lattesChannel.UniqueChannelKeyIncludingGroupId,
                             lattesChannel.CaptionWithoutUnits,

@@ -763,15 +763,15 @@ public class CalibrationToPerform : IComparable<CalibrationToPerform>, INotifyPr
                 {
                     //special handler because a pure vbb is way too slow
                     //select only the channels we need
-                    StandardChannels requiredStandardChannels = new StandardChannels { Channels = { new MelmevoChannel(string.Empty, record.GetUtcTime(), VBoxChannel.TimeSeconds) } };
+                    StandardChannels requiredStandardChannels = new StandardChannels { Channels = { new MelmevoChannel(string.Empty, record.GetUtcTime(), VBoxChannel.Time) } };
                     // The reduced sample has the record's UTC time as its first standard channel.
                     // After it come clones of the mandatory channels with a known standard
                     // channel. Mandatory channels with an unknown standard channel are added as
                     // CAN channels instead, and calculated channels are left empty.
-                    requiredStandardChannels.Channels.AddRange(mandatoryChannelsRequiredUsedForProcessInThisSession.Where(c => c.StandardChannel != VBoxChannel.Unknown).Select(d => d.Clone()));
+                    requiredStandardChannels.Channels.AddRange(mandatoryChannelsRequiredUsedForProcessInThisSession.Where(c => c.StandardChannel != VBoxChannel.None).Select(d => d.Clone()));
                     CalculatedChannels requiredCalculatedChannels = new CalculatedChannels();
                     CanChannels requiredCanChannels = new CanChannels();
-                    requiredCanChannels.Channels.AddRange(mandatoryChannelsRequiredUsedForProcessInThisSession.Where(c => c.StandardChannel == VBoxChannel.Unknown).Select(d => d.Clone()));
+                    requiredCanChannels.Channels.AddRange(mandatoryChannelsRequiredUsedForProcessInThisSession.Where(c => c.StandardChannel == VBoxChannel.None).Select(d => d.Clone()));
                     recordToProcess = new Sample(requiredStandardChannels, requiredCalculatedChannels, requiredCanChannels);
                 }
                 else

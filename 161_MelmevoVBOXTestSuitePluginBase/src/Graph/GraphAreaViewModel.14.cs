@@ -129,7 +129,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 // session, while the relative axes below only use the active
                                 // session. For any other X channel, no session gets its gate times
                                 // set here.
-                                if (channel.Channel.StandardChannel == VBoxChannel.ElapsedTime)
+                                if (channel.Channel.StandardChannel == VBoxChannel.Timer)
                                 {
                                     sessionKeysToUse = parent.SessionInfos.Values.ToList();
                                 }
@@ -233,7 +233,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                         if (correspondingdataSeries != null)
                                                         {
                                                             double? x = null;
-                                                            if (channel.Channel.StandardChannel == VBoxChannel.ElapsedTime)
+                                                            if (channel.Channel.StandardChannel == VBoxChannel.Timer)
                                                             {
                                                                 x = timeForMarker.timeInSeconds;
                                                             }
@@ -278,7 +278,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                                         {
                                                                             x = distance;
                                                                         }
-                                                                        x = CommonFunctions.Instance.ConvertToUserUnit(x.Value, ParameterUnitType.Length);
+                                                                        x = CommonFunctions.Instance.ConvertToUserUnit(x.Value, ParameterUnitType.Distance);
                                                                     }
                                                                 }
                                                             }

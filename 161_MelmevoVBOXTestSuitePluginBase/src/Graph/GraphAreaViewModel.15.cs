@@ -263,7 +263,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                         // averages the series added before it for this
                                                         // channel. It is not computed in whole-session mode
                                                         // or against a UTC time X axis.
-                                                        if (currentDataSer.Count != 0 && !wholeSessionMode && xAxisChannel.Channel.StandardChannel != VBoxChannel.UTCTIME_InS)
+                                                        if (currentDataSer.Count != 0 && !wholeSessionMode && xAxisChannel.Channel.StandardChannel != VBoxChannel.Time)
                                                         {
                                                             //all dataseries should have same pset.. and they have already gone through linear check..
                                                             //override datapoint calculation...
@@ -368,7 +368,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                     // and a log rate that did not start from zero. The X
                                                     // axis must also be either linear UTC time without
                                                     // uneven jumps, or Elapsed time.
-                                                    if ((WholeSessionMode && !timeGotJumped && !intervalLogRateStartedFromZero && ((xAxisChannel.Channel.StandardChannel == VBoxChannel.UTCTIME_InS && isLinear && !session.HasUnevenUTCTimeJumps) ||
+                                                    if ((WholeSessionMode && !timeGotJumped && !intervalLogRateStartedFromZero && ((xAxisChannel.Channel.StandardChannel == VBoxChannel.Time && isLinear && !session.HasUnevenUTCTimeJumps) ||
                                                         xAxisChannel.Channel.ChannelName == "Elapsed time")) && isGPS)
                                                     {
                                                         dataQuality = DataQuality.Floored;
@@ -381,7 +381,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                     {
                                                         // Non-linear data against any X axis other than UTC
                                                         // time is drawn as steps.
-                                                        if (xAxisChannel.Channel.StandardChannel != VBoxChannel.UTCTIME_InS)
+                                                        if (xAxisChannel.Channel.StandardChannel != VBoxChannel.Time)
                                                         {
                                                             lineMode = LineMode.Steps;
                                                         }
@@ -483,8 +483,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                         XAxisKey = xaxiskey,
                                                         YAxisName = yaxisname,
                                                         YAxisKey = yaxiskey,
-                                                        XAxisMode = xAxisChannel.Channel.StandardChannel == VBoxChannel.UTCTIME_InS || xAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Linear,
-                                                        YAxisMode = yAxisChannel.Channel.StandardChannel == VBoxChannel.UTCTIME_InS || yAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Linear,
+                                                        XAxisMode = xAxisChannel.Channel.StandardChannel == VBoxChannel.Time || xAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Linear,
+                                                        YAxisMode = yAxisChannel.Channel.StandardChannel == VBoxChannel.Time || yAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Linear,
                                                         GraphIndex = indexToUse,
                                                         OriginalGraphIndex = yAxisChannel.YAxisOriginalOrder,
                                                         Color = colourToUse,
@@ -565,7 +565,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                                     ChannelsRecord sample = parent.GetRecordAt(positionargs);
                                                                     position = dataseries.XAxis.Channel.GetChannelValue(sample, dataseries.XAxis.Channel.DefinedByPlugin ? parent : null);
                                                                 }
-                                                                else if (dataseries.XAxis.Channel.StandardChannel == VBoxChannel.UTCTIME_InS)
+                                                                else if (dataseries.XAxis.Channel.StandardChannel == VBoxChannel.Time)
                                                                 {
                                                                     position = events.EventTime;
                                                                 }
@@ -607,7 +607,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                                             // to their value at the region start.
                                                                             position = dataseries.XAxis.Channel.GetChannelValue(sample, parent) - dataseries.XAxis.Channel.GetChannelValue(sampleStart, parent);
                                                                         }
-                                                                        else if (dataseries.XAxis.Channel.StandardChannel == VBoxChannel.UTCTIME_InS)
+                                                                        else if (dataseries.XAxis.Channel.StandardChannel == VBoxChannel.Time)
                                                                         {
                                                                             position = events.EventTime;
                                                                         }

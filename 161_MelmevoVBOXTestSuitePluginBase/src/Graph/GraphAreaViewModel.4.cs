@@ -34,7 +34,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 // The axis is read from the channel list here, while CanCut looks at
                 // selectedXAxis.
                 AxisChannel axisChannelXAxis = ChannelsAvailableList?.FirstOrDefault(c => c.SelectedForXAxis);
-                if (axisChannelXAxis != null && axisChannelXAxis.Channel.StandardChannel == VBoxChannel.ElapsedTimeSeconds && this.WholeSessionMode)
+                if (axisChannelXAxis != null && axisChannelXAxis.Channel.StandardChannel == VBoxChannel.Timer && this.WholeSessionMode)
                 {
                     foreach (var si in parent.SessionInfos.Values)
                     {
@@ -313,7 +313,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             {
                 // The accepted axes are the ones OnCut has branches for. A different axis would
                 // enable the command but produce no regions.
-                return (selectedXAxis?.StandardChannel == VBoxChannel.ElapsedTimeSeconds || selectedXAxis?.Name == "Distance" || selectedXAxis?.Name == "Elapsed time" || parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out var unit));
+                return (selectedXAxis?.StandardChannel == VBoxChannel.Timer || selectedXAxis?.Name == "Distance" || selectedXAxis?.Name == "Elapsed time" || parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out var unit));
             }
             return false;
         }
@@ -488,7 +488,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             // alone.
             if (WholeSessionMode == true && this.SessionInfos != null && this.SessionInfos.Count != 0 && !parent.ParentWindowViewModel.IsRunningTestInOnlineMode)
             {
-                return (selectedXAxis?.StandardChannel == VBoxChannel.ElapsedTimeSeconds || selectedXAxis?.Name == "Distance" || selectedXAxis?.Name == "Elapsed time" || parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out var unit));
+                return (selectedXAxis?.StandardChannel == VBoxChannel.Timer || selectedXAxis?.Name == "Distance" || selectedXAxis?.Name == "Elapsed time" || parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out var unit));
             }
             return false;
         }
@@ -502,7 +502,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 AxisChannel axisChannelXAxis = ChannelsAvailableList?.FirstOrDefault(c => c.SelectedForXAxis);
                 // There is no WholeSessionMode check here, because CanCutBefore already requires
                 // it.
-                if (axisChannelXAxis != null && axisChannelXAxis.Channel.StandardChannel == VBoxChannel.ElapsedTimeSeconds)
+                if (axisChannelXAxis != null && axisChannelXAxis.Channel.StandardChannel == VBoxChannel.Timer)
                 {
                     foreach (var si in parent.SessionInfos.Values)
                     {
@@ -631,7 +631,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             // online test and a supported axis.
             if (WholeSessionMode == true && this.SessionInfos != null && this.SessionInfos.Count != 0 && !parent.ParentWindowViewModel.IsRunningTestInOnlineMode)
             {
-                return (selectedXAxis?.StandardChannel == VBoxChannel.ElapsedTimeSeconds || selectedXAxis?.Name == "Distance" || selectedXAxis?.Name == "Elapsed time" || parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out var unit));
+                return (selectedXAxis?.StandardChannel == VBoxChannel.Timer || selectedXAxis?.Name == "Distance" || selectedXAxis?.Name == "Elapsed time" || parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out var unit));
             }
             return false;
         }

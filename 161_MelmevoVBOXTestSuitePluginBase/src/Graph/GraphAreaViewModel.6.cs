@@ -340,7 +340,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                         {
                             // Known channels are matched on their standard channel; unknown ones
                             // are matched by name, ignoring case.
-                            if ((channel.Channel.StandardChannel != VBoxChannel.Unknown && parent.GraphDefaultXAxis.StandardChannel == channel.Channel.StandardChannel) || (channel.Channel.StandardChannel == VBoxChannel.Unknown && string.Compare(parent.GraphDefaultXAxis.Name, channel.Channel.ChannelName, ignoreCase: true) == 0))
+                            if ((channel.Channel.StandardChannel != VBoxChannel.None && parent.GraphDefaultXAxis.StandardChannel == channel.Channel.StandardChannel) || (channel.Channel.StandardChannel == VBoxChannel.None && string.Compare(parent.GraphDefaultXAxis.Name, channel.Channel.ChannelName, ignoreCase: true) == 0))
                             {
                                 channel.SetXAxisSelectedWithoutRedrawing();
                             }

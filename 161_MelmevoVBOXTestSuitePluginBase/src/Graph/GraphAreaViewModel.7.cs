@@ -236,7 +236,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     }
 
                     // Finding TimeUtc Channel
-                    var tUTCChnl = channelsAvailable.FirstOrDefault(c => ((AxisChannel)c).Channel.StandardChannel == VBoxChannel.TIMEUTC);
+                    var tUTCChnl = channelsAvailable.FirstOrDefault(c => ((AxisChannel)c).Channel.StandardChannel == VBoxChannel.Time);
                     if (tUTCChnl != null)
                     {
                         xAxisChannels.Add(tUTCChnl);
@@ -378,8 +378,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 string xaxiskey = xAxisChannel.Channel.UniqueChannelKeyIncludingGroupId;
                 // When the X axis is not UTC time and a calculated, non-linear series is plotted
                 // against it, regions are not drawn.
-                if (xAxisChannel.Channel.StandardChannel != VBoxChannel.TIMEUTC
-                    && GraphData.Any(c => c.XAxisKey == xaxiskey && c.DataQuality == DataQuality.Calcualted && !((GraphDataSeries)c).Linear))
+                if (xAxisChannel.Channel.StandardChannel != VBoxChannel.Time
+                    && GraphData.Any(c => c.XAxisKey == xaxiskey && c.DataQuality == DataQuality.Calculated && !((GraphDataSeries)c).Linear))
                 {
                     return;
                 }
@@ -553,8 +553,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             string xaxiskey = xAxisChannel.Channel.UniqueChannelKeyIncludingGroupId;
             // This repeats the check made by the caller, so a legend series is never added where
             // its region was refused.
-            if (xAxisChannel.Channel.StandardChannel != VBoxChannel.TIMEUTC
-                && GraphData.Any(c => c.XAxisKey == xaxiskey && c.DataQuality == DataQuality.Calcualted && !((GraphDataSeries)c).Linear))
+            if (xAxisChannel.Channel.StandardChannel != VBoxChannel.Time
+                && GraphData.Any(c => c.XAxisKey == xaxiskey && c.DataQuality == DataQuality.Calculated && !((GraphDataSeries)c).Linear))
             {
                 return;
             }
@@ -585,8 +585,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 XAxisKey = xaxiskey,
                 YAxisName = string.Empty,
                 YAxisKey = yAxisSmoothedKey,
-                XAxisMode = xAxisChannel.Channel.StandardChannel == VBoxChannel.TIMEUTC || xAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Numeric,
-                YAxisMode = yAxisChannel.Channel.StandardChannel == VBoxChannel.TIMEUTC || yAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Numeric,
+                XAxisMode = xAxisChannel.Channel.StandardChannel == VBoxChannel.Time || xAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Numeric,
+                YAxisMode = yAxisChannel.Channel.StandardChannel == VBoxChannel.Time || yAxisChannel.Channel.ChannelName == "Elapsed time" ? AxisMode.Time : AxisMode.Numeric,
                 GraphIndex = yAxisChannel.YAxisLastUsedOrder ?? 0,
                 MergeOrder = yAxisChannel.MergeOrder,
                 OriginalGraphIndex = yAxisChannel.YAxisOriginalOrder,

@@ -55,7 +55,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             this.bindItWithSessionOrRegionColour = bindItWithSessionOrRegionColour;
             // xAxisValueInBaseUnit was just assigned from a non-nullable double, so HasValue is
             // always true at this point.
-            if (xaxisChannel is not null && xaxisChannel.StandardChannel == VBoxChannel.EventMarkTimeS && xAxisValueInBaseUnit.HasValue)
+            if (xaxisChannel is not null && xaxisChannel.StandardChannel == VBoxChannel.TriggerTimeSec && xAxisValueInBaseUnit.HasValue)
             {
                 eventTime = (TimeSeconds)xAxisValueInBaseUnit.Value;
             }

@@ -39,7 +39,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                     {
                         // The speed channel is fetched only so that the low-speed filter below can
                         // read it.
-                        lsc.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGroundInKMPerHourId));
+                        lsc.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
                     }
 
                     IEnumerable<Melmevo.SessionManager.ChannelsRecord> records =  session.GetAllRecords(lsc);
@@ -59,7 +59,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                             if (eitherCorneringOrLatOrLongG) {
                                 // A missing speed reads as 0, so that point is skipped as well.
                                 // Skipped points have no heat value.
-                                if (rec.GetChannelValue(VBoxChannel.SpeedOverGroundInKMPerHourId).GetValueOrDefault() < 4d) {
+                                if (rec.GetChannelValue(VBoxChannel.Speed).GetValueOrDefault() < 4d) {
                                     continue;
                                 }
                             }

@@ -750,7 +750,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             get
             {
                 string lineChannelString = string.Empty;
-                if (this.testResultColumnChannelForUserDefinedLineCondition != null && this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel != VBoxChannel.GpsTimeOfDay &&
+                if (this.testResultColumnChannelForUserDefinedLineCondition != null && this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel != VBoxChannel.Time &&
                     this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel != VBoxChannel.RaceTime && this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel != VBoxChannel.SectorTime)
                 {
                     lineChannelString = this.testResultColumnChannelForUserDefinedLineCondition.CaptionWithoutUnits;
@@ -811,7 +811,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             // set and the type is not NoUnit. For example, caption "Sector" with fixed unit "s"
             // gives "Sector (s)"; with no unit it gives "Sector".
             string unit = this.fixedUnit;
-            if (string.IsNullOrEmpty(unit) && this.unitType != ParameterUnitType.NoUnit)
+            if (string.IsNullOrEmpty(unit) && this.unitType != ParameterUnitType.None)
             {
                 unit = CommonFunctions.Instance.GetUnitStringForUnitType(unitType);
             }
@@ -1675,7 +1675,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         {
             this.channel = channel;
             this.aggregateMode = mode;
-            if (this.channel.StandardChannel != VBoxChannel.Null)
+            if (this.channel.StandardChannel != VBoxChannel.None)
             {
                 this.propertyname = this.channel.StandardChannel.ToString();
             }
@@ -2056,7 +2056,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             {
                 return CommonFunctions.Instance.GetValueInDefaultUnit(val, Channel, floatValueForIntegerChannel);
             }
-            if (this.UnitType != ParameterUnitType.NoUnit)
+            if (this.UnitType != ParameterUnitType.None)
             {
                 return CommonFunctions.Instance.GetValueInDefaultUnit(val, this.UnitType, floatValueForIntegerChannel);
             }

@@ -343,7 +343,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                             {
                                 // A CALC channel has no value to cross, so At mode uses an
                                 // immediate Strike trigger instead.
-                                condition = new Melmevo.TestConditions.TestCondition(new MelmevoChannel(string.Empty, 0, (Melmevo.DataSource.VBoxChannel)VBoxChannel.Strike), Melmevo.TestConditions.TriggerCondition.Immediate, 0, true);
+                                condition = new Melmevo.TestConditions.TestCondition(new MelmevoChannel(string.Empty, 0, (Melmevo.DataSource.VBoxChannel)VBoxChannel.Strike), Melmevo.TestConditions.TriggerCondition.Immediately, 0, true);
                             }
                             else
                             {

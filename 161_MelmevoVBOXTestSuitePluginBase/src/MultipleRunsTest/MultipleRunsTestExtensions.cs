@@ -60,7 +60,7 @@ public class ChannelInfoOnLine
 
             // For elapsed time the value is the line time itself and the aggregates are forced to
             // 0.
-            if (result.StandardChannel == VBoxChannel.Elapsed)
+            if (result.StandardChannel == VBoxChannel.Timer)
             {
                 this.Value = startOrEndLine ? startTime : endTime;
                 minimumFromStartOfTest = 0;

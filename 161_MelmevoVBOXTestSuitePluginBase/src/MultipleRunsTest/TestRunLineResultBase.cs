@@ -722,13 +722,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                                     case VBoxChannel.UTC:
                                         theResult = new MelmevoChannelResult(string.Empty, this.GetUtcTimeIncludingDay(), standardChannel);
                                         break;
-                                    case VBoxChannel.Vel:
+                                    case VBoxChannel.Speed:
                                         theResult = new MelmevoChannelResult(string.Empty, result.SpeedKmh, standardChannel);
                                         break;
-                                    case VBoxChannel.Dx:
+                                    case VBoxChannel.Distance:
                                         theResult = new MelmevoChannelResult(string.Empty, result.DistanceTravelled, standardChannel);
                                         break;
-                                    case VBoxChannel.TestTime:
+                                    case VBoxChannel.Timer:
                                         theResult = new MelmevoChannelResult(string.Empty, result.TestTime, standardChannel);
                                         break;
                                     default:
@@ -859,7 +859,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                                                 // line. This applies only to the standard VelKmh
                                                 // channel. The named-channel branch below adds no
                                                 // line values and does no zeroing.
-                                                if (standardChannel == VBoxChannel.VelKmh)
+                                                if (standardChannel == VBoxChannel.Speed)
                                                 {
                                                     for (int loop = 0; loop < envelopedValues.Count; loop++)
                                                     {
@@ -887,7 +887,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                                     // The same minimum-speed zeroing is applied to the earlier
                                     // line's value, so a Delta on VelKmh starts from 0 below the
                                     // threshold.
-                                    if (standardChannel == VBoxChannel.VelKmh && Math.Round(otherResult, FormatOptions.Instance.Speed.DecimalPlaces) <= SpeedConstants.MinimumSpeedKilometresPerHour)
+                                    if (standardChannel == VBoxChannel.Speed && Math.Round(otherResult, FormatOptions.Instance.Speed.DecimalPlaces) <= SpeedConstants.MinimumSpeedKilometresPerHour)
                                     {
                                         otherResult = 0.0;
                                     }
@@ -1095,9 +1095,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                     return (LatitudeMinutes)value;
                 case ParameterUnitType.Longitude:
                     return (LongitudeMinutes)value;
-                case ParameterUnitType.TimeInSeconds:
+                case ParameterUnitType.TimeSeconds:
                     return (TimeSeconds)value;
-                case ParameterUnitType.Weight:
+                case ParameterUnitType.Mass:
                     return (MassKilogram)value;
                 case ParameterUnitType.Phone:
                     return (SoundDb)value;

@@ -80,7 +80,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             AdjustBrakeTriggerResetConditionIfAny();
             session = gridVm.Session.Session;
             // Whether the session has a smoothed speed channel is checked once per manager.
-            this.sessionHasSmoothedSpeedChannel = this.session.HasSmoothedChannel(new MelmevoChannel(String.Empty, 0, VBoxChannel.E_Speed), vm);
+            this.sessionHasSmoothedSpeedChannel = this.session.HasSmoothedChannel(new MelmevoChannel(String.Empty, 0, VBoxChannel.Speed), vm);
         }
 
   #endregion 
@@ -100,7 +100,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 var resetCond = ts.ResetCondition;
                 if (startCond is not null && endCond is not null && resetCond is not null && startCond.HasBrakeTriggerCondition() && !endCond.HasBrakeTriggerCondition() && resetCond.HasBrakeTriggerCondition())
                 {
-                    resetCond.AndWithEachBrakeTriggerCondition(() => new TestCondition(new MelmevoChannel(string.Empty, default, VBoxChannel.E_Time), Melmevo.TestConditions.TriggerCondition.Down, plugin.MySetting.MinimumTimeBetweenStartAndResetConditionWhenBrakeTriggerInvolved(), true));
+                    resetCond.AndWithEachBrakeTriggerCondition(() => new TestCondition(new MelmevoChannel(string.Empty, default, VBoxChannel.Time), Melmevo.TestConditions.TriggerCondition.ValueDecreasing, plugin.MySetting.MinimumTimeBetweenStartAndResetConditionWhenBrakeTriggerInvolved(), true));
                 }
             }
         }
@@ -147,11 +147,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                     if (sessionHasSmoothedSpeedChannel) //add the smoothed speed if the session actually has it since channels are added as logged
                     {
                         var sessionRecord = data[index];
-                        var smoothedSpeedChannelValue = Extensions.GetChannelValue(sessionRecord, VBoxChannel.E_Speed, plugin, true);
+                        var smoothedSpeedChannelValue = Extensions.GetChannelValue(sessionRecord, VBoxChannel.Speed, plugin, true);
                         if(smoothedSpeedChannelValue.HasValue)
                         {
                             var convertedSample = ChannelsRecordExtension.ToSample(sessionRecord, this.session);
-                            convertedSample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.E_Speed).Value = smoothedSpeedChannelValue.Value;
+                            convertedSample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed).Value = smoothedSpeedChannelValue.Value;
                         }
                     }
 
@@ -306,14 +306,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                                 // Distance and Time between conditions accept the start of test
                                 // only when Value is 0. Speed accepts it only when both Value and
                                 // the start speed are 0.
-                                if (cnd.ConditionChannel.Channel.StandardChannel == VBoxChannel.E_Distance || cnd.ConditionChannel.Channel.StandardChannel == VBoxChannel.E_Time)
+                                if (cnd.ConditionChannel.Channel.StandardChannel == VBoxChannel.Distance || cnd.ConditionChannel.Channel.StandardChannel == VBoxChannel.Time)
                                 {
                                     if (cnd.Value == 0)
                                     {
                                         ok = true;
                                     }
                                 }
-                                else if (cnd.ConditionChannel.Channel.StandardChannel == VBoxChannel.E_Speed && cnd.Value == 0 && startOfTest.Value.SpeedKmh == 0)
+                                else if (cnd.ConditionChannel.Channel.StandardChannel == VBoxChannel.Speed && cnd.Value == 0 && startOfTest.Value.SpeedKmh == 0)
                                 {
                                     ok = true;
                                 }
@@ -365,7 +365,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                                                         // sample. Its result is the time of the record that
                                                         // becomes the substitute first end.
                                                         TimeSeconds timeNeeded = (TimeSeconds)Melmevo.Core.Maths.FindExactValue(chnlVal, startOfTestChannelValue.Value, val1, timeVal, timeToBeginSearchAt);
-                                                        var rec = plugin.GetRecordAt(plugin.LastInitiatedSessionKey, timeNeeded, VBoxChannel.E_None);
+                                                        var rec = plugin.GetRecordAt(plugin.LastInitiatedSessionKey, timeNeeded, VBoxChannel.None);
                                                         var totalDistanceOfSessionAtTheStartline = startOfTest.Value.GetTotalDistanceOfSessionAtTheLine(session, plugin);
                                                         // The substitute line carries the session's total
                                                         // distance at the real start line.
@@ -982,7 +982,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 				{
 					// A start line does not name its condition. It is linked to a speed condition
 					// whose Value equals the start speed within 1e-4.
-					var t = currentCondition.LineConditionList.FirstOrDefault(c => c.Source is MelmevoChannel r && r.StandardChannel == VBoxChannel.E_Speed && Math.Abs(c.Value - (double)lineResult.SpeedKmh) < 1e-4);
+					var t = currentCondition.LineConditionList.FirstOrDefault(c => c.Source is MelmevoChannel r && r.StandardChannel == VBoxChannel.Speed && Math.Abs(c.Value - (double)lineResult.SpeedKmh) < 1e-4);
 					if (t != null && !correspondingConditions.Contains(t))
 						correspondingConditions.Add(t);
 				}

@@ -105,7 +105,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }
 
             //To support reporting of speed channels with Test Conditions based on DLC types (Not Properties for examples) for cases when SpeedType is set to default to the speed type in the session 
-            if(chnl.StandardChannel == VBoxChannel.velocity_kmh || chnl.StandardChannel == VBoxChannel.UTC_time)
+            if(chnl.StandardChannel == VBoxChannel.Speed || chnl.StandardChannel == VBoxChannel.Time)
             {
                 // Only channels found in the session are cached, so a missing channel is looked up
                 // again on the next call.
@@ -175,7 +175,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         {
             if (result.StartOfTest.SpeedKmh == 0)
             {
-                var velocity_kmh = result.StartOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.velocity_kmh);
+                var velocity_kmh = result.StartOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
                 if(velocity_kmh != null)
                 {
                     // Rounded to the display precision before the threshold test so a value that
@@ -207,7 +207,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             // Same fallback as the start speed, using the end-of-test channels.
             if (result.EndOfTest.SpeedKmh == 0)
             {
-                var velocity_kmh = result.EndOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.velocity_kmh);
+                var velocity_kmh = result.EndOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
                 if (velocity_kmh != null)
                 {
                     var roundedSpeed = Math.Round(velocity_kmh.Value, FormatOptions.Instance.Speed.DecimalPlaces);
@@ -266,7 +266,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 if (result.EndOfTest.UtcTime != 0)
                     return result.EndOfTest.UtcTime;
 
-                MelmevoChannelResult utcRequiredChnl = result.EndOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.UTC_time);
+                MelmevoChannelResult utcRequiredChnl = result.EndOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time);
 
                 if (utcRequiredChnl != null)
                     return utcRequiredChnl.Value + ((Session as VbbSession)?.UtcTimeOffsetInSeconds ?? 0);
@@ -289,7 +289,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 if (result.StartOfTest.UtcTime != 0)
                     return result.StartOfTest.UtcTime;
 
-                MelmevoChannelResult utcRequiredChnl = result.StartOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.UTC_time);
+                MelmevoChannelResult utcRequiredChnl = result.StartOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time);
 
                 if (utcRequiredChnl != null)
                     return utcRequiredChnl.Value + ((Session as VbbSession)?.UtcTimeOffsetInSeconds ?? 0);

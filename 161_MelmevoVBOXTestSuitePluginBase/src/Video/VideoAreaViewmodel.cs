@@ -636,10 +636,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
                 ChannelsRecord recordAt = this.parent.GetRecordAt(e);
                 if (recordAt != null)
                 {
-                  MelmevoChannel videoCh = recordAt.GetMelmevoChannelAndValue(pluginLevelSessionInfo.Session, VBoxChannel.VideoInfo, this.parent);
+                  MelmevoChannel videoCh = recordAt.GetMelmevoChannelAndValue(pluginLevelSessionInfo.Session, VBoxChannel.VideoFileName, this.parent);
                   if (videoCh != null)
                   {
-                    double? channelValue = recordAt.GetChannelValue(VBoxChannel.VideoTimeIndex, this.parent);
+                    double? channelValue = recordAt.GetChannelValue(VBoxChannel.VideoSyncTime, this.parent);
                     List<(MelmevoChannel, double?)> valueTupleList = new List<(MelmevoChannel, double?)>()
                     {
                       (videoCh, channelValue)
@@ -647,14 +647,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
                     // Extra video channels are numbered from 2 (VideoInfo2, VideoTimeIndex2, …).
                     // They are read until the first missing one.
                     int num = 2;
-                    string inputChannelName = VBoxChannel.VideoInfo.ToString() + num.ToString();
+                    string inputChannelName = VBoxChannel.VideoFileName.ToString() + num.ToString();
                     videoCh = recordAt.GetMelmevoChannelAndValue(pluginLevelSessionInfo.Session, inputChannelName, this.parent);
                     while (videoCh != null)
                     {
-                      channelValue = recordAt.GetChannelValue(VBoxChannel.VideoTimeIndex.ToString() + num.ToString(), this.parent);
+                      channelValue = recordAt.GetChannelValue(VBoxChannel.VideoSyncTime.ToString() + num.ToString(), this.parent);
                       valueTupleList.Add((videoCh, channelValue));
                       ++num;
-                      inputChannelName = VBoxChannel.VideoInfo.ToString() + num.ToString();
+                      inputChannelName = VBoxChannel.VideoFileName.ToString() + num.ToString();
                       videoCh = recordAt.GetMelmevoChannelAndValue(pluginLevelSessionInfo.Session, inputChannelName, this.parent);
                     }
                     foreach ((MelmevoChannel Ch, double? Value) in valueTupleList)

@@ -87,7 +87,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph.Measurement
 
             // For event-mark time, "Distance" and "Elapsed time", max, min and average are blanked
             // and only start, end and difference are shown.
-            if (this.channelInfo.StandardChannel == VBoxChannel.EventMarkTimeS || this.channelInfo.ChannelName == "Distance" || this.channelInfo.ChannelName == "Elapsed time")
+            if (this.channelInfo.StandardChannel == VBoxChannel.TriggerTimeSec || this.channelInfo.ChannelName == "Distance" || this.channelInfo.ChannelName == "Elapsed time")
             {
                 maximum = new Tuple<string, double>("--", Double.NaN);
                 minimum = new Tuple<string, double>("--", Double.NaN);
