@@ -318,6 +318,50 @@ namespace Melmevo.SessionManager
                 : InMemorySessionBaseExtension.GetAllRecords((InMemorySessionBase)this, channelsRequired);
         }
 
+        /// <summary>
+        /// The record at a time (UTC including the day) of a file or an in-memory session, interpolated
+        /// between the records around it when asked.
+        /// </summary>
+        public ChannelsRecord GetRecordAt(double utcTimeIncludingDay, List<MelmevoChannel> channelsRequired = null, bool interpolateifRequired = true, bool dontApplyVbbTimeOffset = false)
+        {
+            if (this is VbbSession vbb)
+            {
+                return VbbSessionExtension.GetRecordAt(vbb, utcTimeIncludingDay, channelsRequired, interpolateifRequired, dontApplyVbbTimeOffset);
+            }
+
+            double? upperRecordTime = null;
+            double? lowerRecordTime = null;
+            return InMemorySessionBaseExtension.GetRecordAt((InMemorySessionBase)this, utcTimeIncludingDay, ref upperRecordTime, ref lowerRecordTime, channelsRequired, interpolateifRequired);
+        }
+
+        public ChannelsRecord GetRecordAt(double utcTimeIncludingDay, VBoxChannel standardChannels)
+        {
+            return GetRecordAt(utcTimeIncludingDay, ToChannelList(standardChannels));
+        }
+
+        /// <summary>The records from one time to another (UTC including the day); null bounds leave that end open.</summary>
+        public IEnumerable<ChannelsRecord> GetRecordsInRange(double? startTimeIncludingDay, double? endTimeIncludingDay, List<MelmevoChannel> channelsRequired = null, bool fetchValuesUptoOrOneRecordBeyondEndTime = false)
+        {
+            return this is VbbSession vbb
+                ? VbbSessionExtension.GetRecordsInRange(vbb, startTimeIncludingDay, endTimeIncludingDay, channelsRequired, fetchValuesUptoOrOneRecordBeyondEndTime)
+                : InMemorySessionBaseExtension.GetRecordsInRange((InMemorySessionBase)this, startTimeIncludingDay, endTimeIncludingDay, channelsRequired, fetchValuesUptoOrOneRecordBeyondEndTime);
+        }
+
+        /// <summary>One channel for each standard channel set in the flags; null (all channels) when none is set.</summary>
+        private static List<MelmevoChannel> ToChannelList(VBoxChannel standardChannels)
+        {
+            if (standardChannels == VBoxChannel.None)
+            {
+                return null;
+            }
+
+            return Enum.GetValues(typeof(VBoxChannel)).Cast<VBoxChannel>()
+                .Where(c => c != VBoxChannel.None && ((ulong)c & ((ulong)c - 1)) == 0 && (standardChannels & c) == c)
+                .Distinct()
+                .Select(c => new MelmevoChannel(string.Empty, 0, c))
+                .ToList();
+        }
+
         internal IEnumerable<ChannelsRecord> GetAllRecordsOneTime()
         {
             return this is VbbSession vbb

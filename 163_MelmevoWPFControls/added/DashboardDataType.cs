@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
+using System.Windows.Input;
+using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Utilities;
 using Melmevo.WPF.Utilities;
@@ -18,6 +20,7 @@ namespace Melmevo.WPF.Controls
     public class DashboardDataType : INotifyPropertyChanged
     {
         private DashboardDataMode mode;
+        private string secondaryChannelKey;
         private string caption;
         private int smoothLevel;
         private int decimalPlaces = 2;
@@ -33,6 +36,52 @@ namespace Melmevo.WPF.Controls
             GroupId = groupId;
             caption = name;
         }
+
+        /// <summary>A channel's gauge; a time gauge shows the UTC time, a distance gauge the distance travelled.</summary>
+        public DashboardDataType(string key, string name, bool isTime = false, bool isDistance = false)
+            : this(key, name, 0)
+        {
+            IsUtcTime = isTime;
+            IsDistance = isDistance;
+        }
+
+        /// <summary>
+        /// A channel's gauge of a unit kind. A zero-start gauge's scale begins at zero; a gauge that is
+        /// not numeric shows its value as text.
+        /// </summary>
+        public DashboardDataType(string key, string name, bool isZeroStart, ParameterUnitType unitType, bool isNumeric = true, int groupId = 0)
+            : this(key, name, groupId)
+        {
+            IsZeroStart = isZeroStart;
+            UnitType = unitType;
+            IsNumeric = isNumeric;
+        }
+
+        /// <summary>A gauge the plug-in defines, with a caption and tool tip from its resources.</summary>
+        public DashboardDataType(string key, ResourceMapper caption, ResourceMapper toolTip, bool isWholeNumber, ParameterUnitType unitType, bool isNumeric = true, int groupId = 0)
+            : this(key, caption?.Text, isWholeNumber, unitType, isNumeric, groupId)
+        {
+            IsWholeNumber = isWholeNumber;
+            CaptionMapper = caption;
+            ToolTip = toolTip;
+        }
+
+        public DashboardDataType(string key, ResourceMapper caption, ResourceMapper toolTip, bool isWholeNumber, bool isNumeric)
+            : this(key, caption, toolTip, isWholeNumber, ParameterUnitType.None, isNumeric)
+        {
+        }
+
+        /// <summary>Raised when the gauge is taken off the dashboard.</summary>
+        public event EventHandler Closed;
+
+        /// <summary>Raised when the gauge is changed to show another channel (see ModifyDataType).</summary>
+        public event EventHandler DataTypeChanged;
+
+        /// <summary>Raised when the second channel of a two-channel gauge changes.</summary>
+        public event EventHandler SecondaryChannelChanged;
+
+        /// <summary>Raised when the smoothing level changes.</summary>
+        public event EventHandler SmoothLevelChanged;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -134,6 +183,7 @@ namespace Melmevo.WPF.Controls
                 {
                     smoothLevel = value;
                     PropertyChanged.Raise(this, nameof(SmoothLevel));
+                    SmoothLevelChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
@@ -201,6 +251,59 @@ namespace Melmevo.WPF.Controls
         /// <summary>The label of the second alert value; null (hidden) unless the condition is a range.</summary>
         public string AlertValue2Caption => IsRange ? "To" : null;
 
+        /// <summary>The caption as the plug-in's resources give it (null for a channel's own name).</summary>
+        public ResourceMapper CaptionMapper { get; private set; }
+
+        public ResourceMapper ToolTip { get; private set; }
+
+        /// <summary>The name without units.</summary>
+        public string CaptionWithoutUnits => Name;
+
+        /// <summary>The modes the user may choose between for this gauge.</summary>
+        [DataMember]
+        public DashboardDataMode AvailableModes { get; set; }
+
+        /// <summary>The group the gauge is listed under in the add-gauge menu.</summary>
+        [DataMember]
+        public string Category { get; set; }
+
+        /// <summary>The image shown beside the gauge in the add-gauge menu.</summary>
+        public string Icon { get; set; }
+
+        public bool IsZeroStart { get; set; }
+
+        public bool IsDistance { get; set; }
+
+        public bool IsNumeric { get; set; } = true;
+
+        /// <summary>True until the gauge is first laid out on the dashboard.</summary>
+        public bool JustAdded { get; set; }
+
+        /// <summary>The command that opens the gauge's settings.</summary>
+        public ICommand SettingsCommand { get; set; }
+
+        /// <summary>The colours given to the channels of a multi-channel gauge.</summary>
+        public DefaultColourProvider ColorProvider { get; } = new DefaultColourProvider();
+
+        /// <summary>The second channel of a two-channel gauge (e.g. longitude beside latitude); null for none.</summary>
+        [DataMember]
+        public string SecondaryChannelKey
+        {
+            get => secondaryChannelKey;
+            set
+            {
+                if (secondaryChannelKey != value)
+                {
+                    secondaryChannelKey = value;
+                    PropertyChanged.Raise(this, nameof(SecondaryChannelKey));
+                    SecondaryChannelChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        [DataMember]
+        public int SecondaryChannelGroupId { get; set; }
+
         /// <summary>The parameters of the gauge itself, as last committed in the settings dialog.</summary>
         public List<SettingParameter> SettingParameters { get; set; }
 
@@ -220,11 +323,70 @@ namespace Melmevo.WPF.Controls
             Caption = string.IsNullOrEmpty(Units) ? Name : Name + " (" + Units + ")";
         }
 
+        /// <summary>Takes the channel's name anew (after the language changes) and rebuilds the caption; a null name keeps the old one.</summary>
+        public void RefreshCaption(string name)
+        {
+            if (name != null)
+            {
+                Name = name;
+            }
+
+            RefreshCaption();
+        }
+
         /// <summary>Takes new units and rebuilds the caption.</summary>
         public void RefreshCaption(string units, ParameterUnitType unitType)
         {
             Units = units;
             UnitType = unitType;
+            RefreshCaption();
+        }
+
+        /// <summary>A new gauge of the same channel, kind and look, without its place, settings or alert.</summary>
+        public DashboardDataType CloneBasicInformation()
+        {
+            var clone = new DashboardDataType(Key, Name, GroupId);
+            clone.CopyBasicInformationFrom(this);
+            return clone;
+        }
+
+        /// <summary>Makes this gauge show what another shows, keeping its place on the dashboard.</summary>
+        public void ModifyDataType(DashboardDataType newDataType)
+        {
+            Key = newDataType.Key;
+            GroupId = newDataType.GroupId;
+            Name = newDataType.Name;
+            CopyBasicInformationFrom(newDataType);
+            DataTypeChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Starts a multi-channel gauge with its first channel.</summary>
+        public void InitialiseMultiSelection(GaugeChannelSelection firstSelection)
+        {
+            MultiChannelSelection = new List<GaugeChannelSelection> { firstSelection };
+        }
+
+        private void CopyBasicInformationFrom(DashboardDataType other)
+        {
+            Units = other.Units;
+            UnitType = other.UnitType;
+            CaptionMapper = other.CaptionMapper;
+            ToolTip = other.ToolTip;
+            AvailableModes = other.AvailableModes;
+            Mode = other.Mode;
+            Category = other.Category;
+            Icon = other.Icon;
+            IsWholeNumber = other.IsWholeNumber;
+            IsUtcTime = other.IsUtcTime;
+            IsLocation = other.IsLocation;
+            IsZeroStart = other.IsZeroStart;
+            IsDistance = other.IsDistance;
+            IsNumeric = other.IsNumeric;
+            CanApplySmoothing = other.CanApplySmoothing;
+            SecondaryChannelKey = other.SecondaryChannelKey;
+            SecondaryChannelGroupId = other.SecondaryChannelGroupId;
+            SettingsCommand = other.SettingsCommand;
+            JustAdded = other.JustAdded;
             RefreshCaption();
         }
 

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Linq;
+using Melmevo.DataSource;
+using Melmevo.SessionManager;
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    /// <summary>A plug-in's session read through the session it holds; nothing while that is not loaded.</summary>
+    public static class PluginLevelSessionInfoExtension
+    {
+        public static ChannelsRecord GetRecordAt(this PluginLevelSessionInfo sessionInfo, double utcTimeIncludingDay, List<MelmevoChannel> channelsRequired = null, bool interpolateifRequired = true)
+        {
+            return sessionInfo.Session?.GetRecordAt(utcTimeIncludingDay, channelsRequired, interpolateifRequired);
+        }
+
+        public static IEnumerable<ChannelsRecord> GetRecordsInRange(this PluginLevelSessionInfo sessionInfo, double? startTimeIncludingDay, double? endTimeIncludingDay, List<MelmevoChannel> channelsRequired = null)
+        {
+            return sessionInfo.Session?.GetRecordsInRange(startTimeIncludingDay, endTimeIncludingDay, channelsRequired) ?? Enumerable.Empty<ChannelsRecord>();
+        }
+    }
+}
