@@ -25,6 +25,14 @@ namespace Melmevo.DataSource
         IntegerDataWithoutUnit,
         Regular,
         TimeSeconds,
-        Unknown = None
+        Unknown = None,
+
+        // Kinds that are shown without converting to the user's units.
+        MetresAlwaysInMetres = 100,
+        meters = MetresAlwaysInMetres,
+        TemperatureC = 101,
+        TimeSpanHHMMSS = 102,
+        DistancePerDataUnit = 103,
+        Phone = 104,
     }
 }

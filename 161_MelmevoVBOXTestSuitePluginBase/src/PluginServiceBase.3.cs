@@ -26,7 +26,6 @@ using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.NewEuroNCAP;
 using Melmevo.VBOXTestSuite.PluginBase.PGTest;
 using Melmevo.VBOXTestSuite.PluginBase.SideGuard;
-using Melmevo.VBOXTestSuite.PluginBase.Stopwatch;
 using Melmevo.VBOXTestSuite.PluginBase.TimeGraphPlugin;
 using Melmevo.VBOXTestSuite.PluginBase.TimeLine;
 using Melmevo.VBOXTestSuite.PluginBase.ValidationSummary;
@@ -51,12 +50,8 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using Melmevo.VBOXTestSuite.PluginBase.GVITS.GVITS_RLP056_0006;
-using static Melmevo.FileRoutines.Constants.GeneralConstants;
-using static Melmevo.SessionManager.SessionBaseExtension;
 using static Melmevo.VBOXTestSuite.PluginBase.PluginViewModelBase;
-using Channel = Melmevo.DataSource.Channel;
 using Encoding = System.Text.Encoding;
-using IChannelBase = Melmevo.DataSource.IChannelBase;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

@@ -18,6 +18,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {
@@ -147,7 +148,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             });
         }
 
-        private void CalculateMathsChannels(PluginViewModelBase plugin, SessionBase session, ChannelsRecord record, List<MathsChannel> mathsChannelsToCompute)
+        private void CalculateMathsChannels(PluginViewModelBase plugin, SessionBase session, ChannelsRecord record, List<Settings.MathsChannel> mathsChannelsToCompute)
         {
             // Nothing is done unless at least one maths channel belongs to this record's group.
             // The per-group state persists in the plugin across records.
@@ -245,8 +246,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                                     if (rchnl != null)
                                     {
                                         //grab track channels available in the expression to the collection of channels that requires to be tracked for computing maths channels
-                                        if (!currentChannelGroupMathsData.ChannelsRequiresToBeTrackedForMathsChannels.Any(c => (c.StandardChannel == rchnl.StandardChannel && rchnl.StandardChannel != VBoxChannel.Undefined) ||
-                                                                                                                                (string.Compare(c.Name, rchnl.Name, true) == 0 && !string.IsNullOrEmpty(c.Name) && c.StandardChannel == VBoxChannel.Undefined)))
+                                        if (!currentChannelGroupMathsData.ChannelsRequiresToBeTrackedForMathsChannels.Any(c => (c.StandardChannel == rchnl.StandardChannel && rchnl.StandardChannel != VBoxChannel.None) ||
+                                                                                                                                (string.Compare(c.Name, rchnl.Name, true) == 0 && !string.IsNullOrEmpty(c.Name) && c.StandardChannel == VBoxChannel.None)))
                                         {
                                             currentChannelGroupMathsData.ChannelsRequiresToBeTrackedForMathsChannels.Add(rchnl);
                                         }
