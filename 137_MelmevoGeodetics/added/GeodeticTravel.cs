@@ -1,6 +1,4 @@
 using System;
-using System.Globalization;
-using System.Text;
 
 namespace Melmevo.Geodetics
 {
@@ -69,77 +67,6 @@ namespace Melmevo.Geodetics
             var referenceEcef = position.ToEcef();
             var offset = new LocalTangentPlane(distance * Math.Cos(heading), distance * Math.Sin(heading));
             return offset.ToEcef(ref reference, ref referenceEcef).ToGeodetic();
-        }
-
-        /// <summary>Talker and sentence of the GGA lines written.</summary>
-        public const string GgaSentence = "GPGGA";
-
-        /// <summary>Fix quality given in the GGA lines of a computed position: 1, a GPS fix.</summary>
-        public const int GgaFixQuality = 1;
-
-        /// <summary>Satellites in use given in the GGA lines of a computed position.</summary>
-        public const int GgaSatellitesInUse = 8;
-
-        /// <summary>Horizontal dilution of precision given in the GGA lines of a computed position.</summary>
-        public const double GgaHdop = 1.0;
-
-        /// <summary>
-        /// The NMEA GGA sentence of the position at a time stamp. The time stamp is rounded to the
-        /// <paramref name="timestampDecimalPlaces"/> that the sentence shows and handed back so rounded; latitude and
-        /// longitude minutes have <paramref name="latLongDecimalPlaces"/> decimals and the altitude
-        /// <paramref name="altDecimalPlaces"/>.
-        /// </summary>
-        public static string ToGGALine(this Geodetic position, ref DateTime timeStamp, int timestampDecimalPlaces, int latLongDecimalPlaces, int altDecimalPlaces)
-        {
-            long step = TimeSpan.TicksPerSecond;
-            for (int i = 0; i < timestampDecimalPlaces; i++)
-            {
-                step /= 10;
-            }
-
-            timeStamp = new DateTime((timeStamp.Ticks + (step / 2)) / step * step, timeStamp.Kind);
-
-            var culture = CultureInfo.InvariantCulture;
-            var line = new StringBuilder(GgaSentence);
-            line.Append(',').Append(timeStamp.ToString("HHmmss", culture));
-            if (timestampDecimalPlaces > 0)
-            {
-                line.Append('.').Append(timeStamp.ToString(new string('f', timestampDecimalPlaces), culture));
-            }
-
-            AppendAngle(line, position.Latitude.ToDegrees(), 2, latLongDecimalPlaces, 'N', 'S');
-            AppendAngle(line, position.Longitude.ToDegrees(), 3, latLongDecimalPlaces, 'E', 'W');
-            line.Append(',').Append(GgaFixQuality.ToString(culture));
-            line.Append(',').Append(GgaSatellitesInUse.ToString("00", culture));
-            line.Append(',').Append(GgaHdop.ToString("0.0", culture));
-            line.Append(',').Append(position.Altitude.ToString("F" + altDecimalPlaces, culture)).Append(",M");
-            line.Append(",0.0,M,,");
-
-            byte checksum = 0;
-            for (int i = 0; i < line.Length; i++)
-            {
-                checksum ^= (byte)line[i];
-            }
-
-            return "$" + line + "*" + checksum.ToString("X2", culture);
-        }
-
-        /// <summary>Appends ",dd[d]mm.mmm,H": whole degrees, then minutes with the given decimals, then the hemisphere.</summary>
-        private static void AppendAngle(StringBuilder line, double degrees, int degreeDigits, int decimals, char positive, char negative)
-        {
-            double absolute = Math.Abs(degrees);
-            int whole = (int)absolute;
-            double minutes = Math.Round((absolute - whole) * 60, decimals, MidpointRounding.AwayFromZero);
-            if (minutes >= 60)
-            {
-                whole++;
-                minutes -= 60;
-            }
-
-            var culture = CultureInfo.InvariantCulture;
-            line.Append(',').Append(whole.ToString(new string('0', degreeDigits), culture));
-            line.Append(minutes.ToString(decimals > 0 ? "00." + new string('0', decimals) : "00", culture));
-            line.Append(',').Append(degrees < 0 ? negative : positive);
         }
     }
 }
