@@ -53,6 +53,15 @@ namespace Melmevo.Core.Win
             return true;
         }
 
+        /// <summary>
+        /// Lets the dispatcher of this thread run the work queued at a higher priority than
+        /// background (bindings, progress shown) before a long loop goes on.
+        /// </summary>
+        public static void WaitForPriority()
+        {
+            Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
+        }
+
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 
         /// <summary>

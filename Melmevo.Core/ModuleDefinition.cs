@@ -13,14 +13,14 @@ namespace Melmevo.Core
             UnitType = unitType;
             MelmevoName = melmevoName;
             UserFriendlyName = userFriendlyName;
-            SubTypes = subTypes?.Select(c => new ModuleSubType(c.Key, c.Value)).ToList();
+            SubTypes = subTypes?.Select(c => new SubTypeDefinition(c.Key, c.Value)).ToList();
         }
 
         public ModuleDefinition(byte unitType, string melmevoName, string userFriendlyName, int sizeOfEeprom, ModuleFunctions moduleFunctions, byte? defaultSubType, Dictionary<byte, string> subTypes = null)
             : this(unitType, melmevoName, userFriendlyName, subTypes)
         {
             SizeOfEeprom = sizeOfEeprom;
-            ModuleFunctions = (int)moduleFunctions;
+            ModuleFunctions = moduleFunctions;
             DefaultSubType = defaultSubType;
         }
 
@@ -31,16 +31,22 @@ namespace Melmevo.Core
         public string UserFriendlyName { get; }
 
         /// <summary>The module's sub-types with their names; null when it has none.</summary>
-        public List<ModuleSubType> SubTypes { get; }
+        public List<SubTypeDefinition> SubTypes { get; }
 
         /// <summary>Bytes of settings memory (EEPROM) read from the unit when it connects; 0 when it has none to read.</summary>
         public int SizeOfEeprom { get; }
 
         /// <summary>The <see cref="Core.ModuleFunctions"/> flags of the module.</summary>
-        public int ModuleFunctions { get; }
+        public ModuleFunctions ModuleFunctions { get; }
 
         /// <summary>The sub-type whose module is used when none is exported for the unit's own sub-type.</summary>
         public byte? DefaultSubType { get; }
+
+        /// <summary>The processor the module's firmware runs on; an upgrade file's image is laid out for it.</summary>
+        public Processor Processor { get; set; }
+
+        /// <summary>The baud rate the module's serial port runs at when it is switched on.</summary>
+        public int DefaultBaudRate { get; set; } = Modules.DefaultBaudRate;
 
         /// <summary>The name of the sub-type, or null when it is not known.</summary>
         public string GetDescription(byte subType) => SubTypes?.Find(c => c.Value == subType)?.Description;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -18,6 +19,12 @@ namespace Melmevo.Core
         /// VBOX 3i with later firmware reads the rest itself). The sources give no size per unit.
         /// </summary>
         public const int DefaultSizeOfEeprom = 4096;
+
+        /// <summary>
+        /// The serial baud rate of a unit that its module definition does not give: the rate the
+        /// serial ports start at (115200).
+        /// </summary>
+        public const int DefaultBaudRate = 115200;
 
         private const byte AnySubType = 0xAA;
 
@@ -62,7 +69,8 @@ namespace Melmevo.Core
 
         /// <summary>
         /// A module definition file: each <c>Module</c> element gives UnitType, MelmevoName,
-        /// UserFriendlyName, SizeOfEeprom, ModuleFunctions and DefaultSubType as attributes. Setting
+        /// UserFriendlyName, SizeOfEeprom, ModuleFunctions and DefaultSubType as attributes, and
+        /// Processor and DefaultBaudRate where they are known. Setting
         /// the name of an existing file replaces the list with the file's modules.
         /// </summary>
         public static string ModuleDefinitionXMLFile
@@ -79,7 +87,11 @@ namespace Melmevo.Core
                         (string)m.Attribute("UserFriendlyName"),
                         (int?)m.Attribute("SizeOfEeprom") ?? DefaultSizeOfEeprom,
                         (ModuleFunctions)((int?)m.Attribute("ModuleFunctions") ?? 0),
-                        (byte?)(int?)m.Attribute("DefaultSubType"))).ToList();
+                        (byte?)(int?)m.Attribute("DefaultSubType"))
+                    {
+                        Processor = Enum.TryParse((string)m.Attribute("Processor"), out Processor processor) ? processor : Processor.Unknown,
+                        DefaultBaudRate = (int?)m.Attribute("DefaultBaudRate") ?? DefaultBaudRate,
+                    }).ToList();
                     modules.Clear();
                     modules.AddRange(loaded);
                 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 
 namespace Melmevo.Core
@@ -43,6 +45,13 @@ namespace Melmevo.Core
                 return output.ToArray();
             }
         }
+
+        /// <summary>
+        /// Decrypts data that a unit sent, with the IV in force.
+        /// </summary>
+        public byte[] Decrypt(byte[] data) => Decrypt(new MemoryStream(data), IV);
+
+        public List<byte> Decrypt(List<byte> data) => Decrypt(data.ToArray()).ToList();
 
         /// <summary>
         /// Encrypts the rest of a stream into a file, replacing it.

@@ -15,6 +15,9 @@ namespace Melmevo.Comms.Serial
 
         public bool IsAvailable { get; }
 
+        /// <summary>The description the system gives the port's device; null when it gives none.</summary>
+        public string Description { get; set; }
+
         public override string ToString() => Name;
     }
 }

@@ -657,6 +657,11 @@ namespace Melmevo.Comms.Serial
         Baud_471420 = 471420,
         Baud_921600 = 921600,
         Baud_1000000 = br1000000,
+
+        // Rates and a name that ObraLix (165) uses.
+        br19200 = 19200,
+        br230400 = 230400,
+        Baud115200 = br115200,
     }
 
     /// <summary>

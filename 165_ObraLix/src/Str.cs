@@ -195,7 +195,7 @@ namespace ObraLix
 							port.TxData(new byte[] { 82, 85, 13 });
 							Thread.Sleep(500);
 						}
-						port.Settings.BaudRate = upgradeFileInfo.Module.DefaultBaudRate;
+						port.Settings.BaudRate = (SerialBaudRate)upgradeFileInfo.Module.DefaultBaudRate;
 						break;
 
 					case 1:
@@ -2477,9 +2477,9 @@ namespace ObraLix
 
 			internal static void SetPortParity(ComPort port, ZylSoft.Serial.SerialParityBits parityBits, bool checkParity, ZylSoft.Serial.SerialDataWidth dataWidth)
 			{
-				port.Settings.Port.ParityBits = parityBits;
-				port.Settings.Port.ParityCheck = checkParity;
-				port.Settings.Port.DataWidth = dataWidth;
+				port.Settings.Port.Parity = (Parity)parityBits;
+				port.Settings.Port.ParityReplace = checkParity ? (byte)'?' : (byte)0;
+				port.Settings.Port.DataBits = (int)dataWidth;
 			}
 
 			#endregion

@@ -3,9 +3,9 @@ namespace Melmevo.Core
     /// <summary>
     /// A sub-type of a module kind: its number and its name.
     /// </summary>
-    public class ModuleSubType
+    public class SubTypeDefinition
     {
-        public ModuleSubType(byte value, string description)
+        public SubTypeDefinition(byte value, string description)
         {
             Value = value;
             Description = description;
