@@ -43,11 +43,17 @@ namespace ObraLix
 
             if (string.IsNullOrEmpty(inFile))
             {
+                // The dialog is a local function, so the rest of the method runs where WPF does
+                // not (the tests under Mono).
+                AskForFile();
+                void AskForFile()
+                {
                 var dialog = new Microsoft.Win32.OpenFileDialog();
                 dialog.Filter = Properties.Resources.UpgradeFileFilter;
                 if (dialog.ShowDialog().GetValueOrDefault())
                 {
                     inFile = dialog.FileName;
+                }
                 }
             }
                 

@@ -2,6 +2,7 @@
 // programs (Melmevo.Comms.Serial.ComPort.StandardProtocol, the same definition the programs use)
 // on a pseudo-terminal. It reports its unit type, sub type and serial number when asked who it is,
 // and reads and writes its settings memory (the unit's EEPROM image). It does not stream data.
+// Its bootloader (UnitBootloader.cs) takes an upgrade and an identity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,7 @@ using Melmevo.Comms.Serial.ComPort;
 
 namespace VBoxUnit
 {
-    public sealed class Unit : IDisposable
+    public sealed partial class Unit : IDisposable
     {
         /// <summary>Settings memory of a unit whose size is not given: the 8 KB of a VBOX 3i layout.</summary>
         public const int DefaultMemorySize = 8192;
@@ -37,11 +38,11 @@ namespace VBoxUnit
             thread.Start();
         }
 
-        public byte UnitType { get; }
+        public byte UnitType { get; private set; }
 
-        public char SubType { get; }
+        public char SubType { get; private set; }
 
-        public int SerialNumber { get; }
+        public int SerialNumber { get; private set; }
 
         /// <summary>The settings memory (EEPROM image).</summary>
         public byte[] Memory { get; }
@@ -88,9 +89,9 @@ namespace VBoxUnit
         private bool TryTakeRequest(out byte[] request)
         {
             request = null;
-            while (received.Count >= 2)
+            while (received.Count >= 3)
             {
-                int length = StandardProtocol.RequestLength(received[0], received[1]);
+                int length = StrProtocol.IsCommand(received[0]) ? StrProtocol.RequestLength(received[1], received[2]) : StandardProtocol.RequestLength(received[0], received[1]);
                 if (length < 4)
                 {
                     received.RemoveAt(0);
@@ -156,7 +157,7 @@ namespace VBoxUnit
                     }
 
                 default:
-                    return StandardProtocol.Reply(false);
+                    return StrProtocol.IsCommand(request[0]) ? AnswerBootloader(request) : StandardProtocol.Reply(false);
             }
         }
 
@@ -188,6 +189,10 @@ namespace VBoxUnit
 
                 case StandardProtocol.ImuSynchronising:
                     return StandardProtocol.Reply(true, 0);
+
+                case (byte)VBoxSubCommand.Reboot:
+                    InBootloader = true;
+                    return StandardProtocol.Reply(true);
 
                 default:
                     return StandardProtocol.Reply(false);

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Melmevo.Comms.Serial;
+using Melmevo.Comms.Serial.ComPort;
+using Melmevo.Compression;
+using Melmevo.Core;
+using ObraLix;
+using ObraLix.ViewModels;
+using VBoxUnit;
+using Xunit;
+
+namespace Melmevo.Tests.ObraLix
+{
+    /// <summary>
+    /// ObraLix's upgrade job: a RUF upgrade file made here is read by the main window's view
+    /// model, a file of the wrong kind is refused, and the image read is programmed into the VBOX
+    /// unit stand-in with the bootloader protocol's requests (as the port's Str_ requests frame
+    /// them) and arrives whole; the identity is written the same way.
+    /// </summary>
+    public class UpgradeTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "ObraLixTests" + Guid.NewGuid().ToString("N"));
+        private readonly byte[] image = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
+        private Unit unit;
+        private FileStream line;
+        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+
+        public UpgradeTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            unit?.Dispose();
+            line?.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// A V6 RUF file: header line, unit type, sub type, then the zlib blocks of the serial list
+        /// (4-byte length), the flash image and the EEPROM (2-byte lengths), then an instruction.
+        /// </summary>
+        private string MakeRufFile(string name, byte unitType, char subType, string serials)
+        {
+            var file = new List<byte>(Encoding.ASCII.GetBytes("Melmevo Upgrade File V6\r\n")) { unitType, (byte)subType };
+            byte[] serialBlock = ZLib.Compress(Encoding.ASCII.GetBytes(serials));
+            file.AddRange(new[] { (byte)(serialBlock.Length >> 24), (byte)(serialBlock.Length >> 16), (byte)(serialBlock.Length >> 8), (byte)serialBlock.Length });
+            file.AddRange(serialBlock);
+            foreach (byte[] block in new[] { ZLib.Compress(image), ZLib.Compress(new byte[] { 1, 2, 3, 4 }) })
+            {
+                file.AddRange(new[] { (byte)(block.Length >> 8), (byte)block.Length });
+                file.AddRange(block);
+            }
+            file.AddRange(Encoding.ASCII.GetBytes("Eeprom Required\r\n"));
+            string path = Path.Combine(folder, name);
+            File.WriteAllBytes(path, file.ToArray());
+            return path;
+        }
+
+        [Fact]
+        public void RufFileMadeHere_IsRead_SerialsImageAndItsChecksum()
+        {
+            var viewModel = new MainViewModel();
+
+            Assert.True(viewModel.LoadFile(MakeRufFile("unit.ruf", (byte)UnitType.VBOX3i, '0', "123456, 654321")));
+
+            UpgradeUnitInformation info = viewModel.UpgradeInformation;
+            Assert.Equal((byte)UnitType.VBOX3i, info.Module.UnitType);
+            Assert.Equal('0', info.SubType);
+            Assert.Equal(new[] { 123456, 654321 }, info.SerialList);
+            Assert.True(info.EEPROMRequired);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, info.EEPROMData.Take(4));
+            // Bytes 2 and 3 of the image move to the end of the 122880-byte area, 240 and 70 take
+            // their place, and the byte sum of the area goes in its last two bytes.
+            Assert.Equal(image.Take(2), info.FlashData.Take(2));
+            Assert.Equal(new byte[] { 240, 70 }, info.FlashData.Skip(2).Take(2));
+            Assert.Equal(image.Skip(4).Take(image.Length - 4), info.FlashData.Skip(4).Take(image.Length - 4));
+            Assert.Equal(image.Skip(2).Take(2), info.FlashData.Skip(122876).Take(2));
+            int sum = info.FlashData.Take(122878).Sum(b => b);
+            Assert.Equal(new[] { (byte)(sum / 256), (byte)(sum % 256) }, info.FlashData.Skip(122878).Take(2));
+        }
+
+        [Fact]
+        public void FileOfTheWrongKind_IsRefused_TheKindGoesByTheExtension()
+        {
+            var viewModel = new MainViewModel();
+            // A ".UPGRADE" header in a file with another extension is read as a RUF file, whose
+            // header line it is not.
+            string path = Path.Combine(folder, "unit.ruf");
+            File.WriteAllBytes(path, Encoding.ASCII.GetBytes("VB3i Upgrade File Version 02.01\0").Concat(new byte[64]).ToArray());
+
+            Assert.False(viewModel.LoadFile(path));
+            Assert.Equal(global::ObraLix.Properties.Resources.FileTypeNotRecognised, viewModel.StatusText);
+
+            File.WriteAllBytes(path, Encoding.ASCII.GetBytes("Melmevo Upgrade File V7\r\n"));
+            Assert.False(viewModel.LoadFile(path));
+            Assert.Equal(global::ObraLix.Properties.Resources.UpgradeFileNotSupported, viewModel.StatusText);
+        }
+
+        private void Connect(byte unitType, char subType, int serialNumber)
+        {
+            unit = new Unit(unitType, subType, serialNumber);
+            // Mono's SerialPort sets modem lines that a pseudo-terminal does not have, so the line
+            // is opened as a plain file, raw already.
+            line = new FileStream(unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            new Thread(() =>
+            {
+                var buffer = new byte[2048];
+                try
+                {
+                    int count;
+                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        for (int i = 0; i < count; i++)
+                        {
+                            received.Add(buffer[i]);
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Sends a bootloader request and returns the reply: [FF, ACK/NACK, length (2), body, CRC].
+        /// </summary>
+        private byte[] Send(StrCommandDefinition command, IList<byte> body)
+        {
+            while (received.TryTake(out _))
+            {
+            }
+            byte[] request = StrProtocol.Request(command, body);
+            line.Write(request, 0, request.Length);
+            line.Flush();
+            var reply = new List<byte>();
+            var end = DateTime.Now.AddMilliseconds(2000);
+            while ((reply.Count < StrProtocol.ReplyHeaderLength || reply.Count < StrProtocol.ReplyBodyLength(reply) + StrProtocol.ReplyHeaderLength + 2)
+                && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
+            {
+                reply.Add(b);
+            }
+            Assert.True(StandardProtocol.IsValid(reply));
+            return reply.ToArray();
+        }
+
+        private static bool Ack(byte[] reply) => reply[1] == StandardProtocol.Ack;
+
+        private void Unlock()
+        {
+            byte[] seed = Send(StrProtocol.GetSeed, new byte[0]);
+            ushort key = StandardProtocol.Key(seed[4], seed[5], false);
+            Assert.True(Ack(Send(StrProtocol.Unlock, new[] { (byte)(key >> 8), (byte)key })));
+        }
+
+        /// <summary>[address prefix, address (3 bytes)] and the data, as the update's packets are laid out.</summary>
+        private static List<byte> Packet(int address, IEnumerable<byte> data) =>
+            new List<byte> { 0, (byte)(address >> 16), (byte)(address >> 8), (byte)address }.Concat(data).ToList();
+
+        [Fact]
+        public void ImageRead_IsProgrammedIntoTheUnit_AndArrivesWhole()
+        {
+            var viewModel = new MainViewModel();
+            Assert.True(viewModel.LoadFile(MakeRufFile("unit.ruf", (byte)UnitType.VBOX3i, '0', "123456")));
+            byte[] flash = viewModel.UpgradeInformation.FlashData;
+            Connect((byte)UnitType.VBOX3i, '0', 123456);
+            const int offset = 0x400000;
+
+            // Nothing is programmed before the flash is unlocked.
+            byte[] refused = Send(StrProtocol.Download, Packet(offset, flash.Take(1024)));
+            Assert.False(Ack(refused));
+            Assert.Equal(StrProtocol.MemoryLocked, refused[4]);
+
+            Unlock();
+            Assert.True(Ack(Send(StrProtocol.Erase, new byte[] { 2, 0 })));
+            for (int index = 0; index < flash.Length; index += 1024)
+            {
+                Assert.True(Ack(Send(StrProtocol.Download, Packet(offset + index, flash.Skip(index).Take(1024)))));
+            }
+
+            Assert.Equal(flash.Length, unit.ProgrammedBytes);
+            Assert.Equal(flash, unit.Flash.Skip(offset).Take(flash.Length));
+            byte[] readBack = Send(StrProtocol.Upload, Packet(offset + 122876, new byte[] { 0, 4 }));
+            Assert.Equal(flash.Skip(122876).Take(4), readBack.Skip(StrProtocol.ReplyHeaderLength).Take(4));
+        }
+
+        [Fact]
+        public void Identity_IsWrittenOnceUnlocked_AndTheUnitReportsIt()
+        {
+            Connect((byte)UnitType.VBOX3i, '0', 123456);
+            byte[] identity = new byte[] { (byte)UnitType.VBOX3i, (byte)'1' }.Concat(StrProtocol.Bytes(777001)).ToArray();
+
+            Assert.Equal(StrProtocol.MemoryLocked, Send(StrProtocol.SetSerial, identity)[4]);
+            Unlock();
+            Assert.True(Ack(Send(StrProtocol.SetSerial, identity)));
+
+            byte[] reply = Send(StrProtocol.GetSerial, new byte[0]);
+            Assert.Equal(identity, reply.Skip(StrProtocol.ReplyHeaderLength).Take(6));
+            Assert.Equal(777001, unit.SerialNumber);
+        }
+    }
+}
