@@ -26,6 +26,7 @@ namespace ObraLix.ViewModels
         private ModuleDefinition module;
         private SubTypeDefinition subType;
         private string serialNumber = string.Empty;
+        private string pcbInformation = string.Empty;
 
         /// <param name="upgradeFileInfo">The upgrade file whose module and serial number are offered; may be null.</param>
         /// <param name="checkForUsbUnits">Finds the units connected over USB, to open the port of the one found; null to use the port as it is.</param>
@@ -40,7 +41,7 @@ namespace ObraLix.ViewModels
                 serialNumber = upgradeFileInfo.SerialList[0].ToString();
             }
             SetIdentityCommand = new RelayCommand(
-                () => SetIdentity(port, Module, SubType?.Value ?? Module.DefaultSubType ?? 0, new StringBuilder(SerialNumber), true, false, true, GPSEngine.SX2, 65535, string.Empty),
+                () => SetIdentity(port, Module, SubType?.Value ?? Module.DefaultSubType ?? 0, new StringBuilder(SerialNumber), true, false, true, GPSEngine.SX2, 65535, PcbInformation ?? string.Empty),
                 () => Module != null && !string.IsNullOrEmpty(SerialNumber));
         }
 
@@ -54,6 +55,7 @@ namespace ObraLix.ViewModels
                 if (Set(ref module, value))
                 {
                     RaisePropertyChanged(nameof(SubTypes));
+                    RaisePropertyChanged(nameof(PcbInformationList));
                     SubType = null;
                 }
             }
@@ -64,7 +66,45 @@ namespace ObraLix.ViewModels
         public SubTypeDefinition SubType
         {
             get => subType;
-            set => Set(ref subType, value);
+            set
+            {
+                if (Set(ref subType, value))
+                {
+                    RaisePropertyChanged(nameof(PcbInformationList));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The main PCB revisions the unit may have: a CAN gateway's, a VIPS board's (by its sub
+        /// type), an HD Lite's, an NTRIP modem's or an audible sensor's; none for other units.
+        /// </summary>
+        public IReadOnlyList<string> PcbInformationList
+        {
+            get
+            {
+                switch (module?.UnitType)
+                {
+                    case 102:
+                        return CanGatewayPcbInformation.PcbInformation;
+                    case 104:
+                        return subType == null ? null : VipsPcbInformation.GetPcbInformation(subType);
+                    case 105:
+                        return HdLitePcbInformation.PcbInformation;
+                    case 108:
+                        return NtripModemPcbInformation.PcbInformation;
+                    case 109:
+                        return VboxAdasAudibleSensorPcbInformation.PcbInformation;
+                    default:
+                        return null;
+                }
+            }
+        }
+
+        public string PcbInformation
+        {
+            get => pcbInformation;
+            set => Set(ref pcbInformation, value);
         }
 
         public string SerialNumber
