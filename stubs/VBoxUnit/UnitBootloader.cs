@@ -11,8 +11,8 @@ namespace VBoxUnit
 {
     public sealed partial class Unit
     {
-        /// <summary>Bytes of flash: every 3-byte address the protocol can give.</summary>
-        public const int FlashSize = 0x1000000;
+        /// <summary>Bytes of flash: 8 MB, past the highest address an update programs.</summary>
+        public const int FlashSize = 0x800000;
 
         private readonly byte[] bootloaderSeed = new byte[2];
         private byte[] flash;
@@ -145,9 +145,10 @@ namespace VBoxUnit
         private static byte[] Erased()
         {
             var image = new byte[FlashSize];
-            for (int i = 0; i < image.Length; i++)
+            image[0] = 0xFF;
+            for (int filled = 1; filled < image.Length; filled *= 2)
             {
-                image[i] = 0xFF;
+                Array.Copy(image, 0, image, filled, Math.Min(filled, image.Length - filled));
             }
             return image;
         }
