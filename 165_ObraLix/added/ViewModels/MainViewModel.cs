@@ -15,9 +15,12 @@ namespace ObraLix.ViewModels
 {
     /// <summary>
     /// View model of the main window: the unit's port, the upgrade file read (RUF, STR or
-    /// ".UPGRADE"), the update sent to the unit through its bootloader (serial) or through a CAN
-    /// adapter (CAN bootloader), the identity set, the debug security read or cleared, and the
-    /// status line that all of them write to.
+    /// ".UPGRADE"), the update sent to the unit, the identity set, the debug security read or
+    /// cleared, and the status line that all of them write to. A ".UPGRADE" file and a RUF file
+    /// of hex records go to the unit's bootloader over the serial line (<see cref="Str"/>, which
+    /// lays the records out as a flat image); a RUF file of a flat image (its checksum closing the
+    /// 0x1E0 pages of 256 bytes) goes through a CAN adapter to the module's CAN bootloader
+    /// (<see cref="CANBootloader"/>), which programs those pages.
     /// </summary>
     internal class MainViewModel : ViewModelBase
     {
@@ -25,7 +28,6 @@ namespace ObraLix.ViewModels
         private string portName = string.Empty;
         private string fileName = string.Empty;
         private double progress;
-        private bool useCanBootloader;
         private UpgradeUnitInformation upgradeInformation;
 
         internal MainViewModel()
@@ -69,12 +71,10 @@ namespace ObraLix.ViewModels
             private set => Set(ref progress, value);
         }
 
-        /// <summary>Send the update through a CAN adapter to a module's CAN bootloader.</summary>
-        public bool UseCanBootloader
-        {
-            get => useCanBootloader;
-            set => Set(ref useCanBootloader, value);
-        }
+        /// <summary>True when the file read goes through a CAN adapter to a module's CAN bootloader.</summary>
+        internal bool UsesCanBootloader =>
+            upgradeInformation != null && upgradeInformation.StrData == null
+            && !upgradeInformation.FileName.EndsWith(".UPGRADE", StringComparison.OrdinalIgnoreCase);
 
         internal UpgradeUnitInformation UpgradeInformation => upgradeInformation;
 
@@ -119,7 +119,7 @@ namespace ObraLix.ViewModels
             {
                 result = Properties.Resources.FailedToFindUnit;
             }
-            else if (UseCanBootloader)
+            else if (UsesCanBootloader)
             {
                 result = CANBootloader.Update(new UpgradeOptions(), upgradeInformation, Port);
             }
