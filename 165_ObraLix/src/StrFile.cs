@@ -255,7 +255,7 @@ namespace ObraLix
                         case 0x02: // Extended Segment Address Record                       
                             // Type 02 records are accepted but only shown to the user; they do not
                             // change the offset.
-                            MessageBox.Show("Extended segment address record found.");
+                            ShowMessage("Extended segment address record found.");
 
                             break;
                         case 0x04: // Extended Linear Address Record
@@ -302,6 +302,15 @@ namespace ObraLix
             }
 
             return retVal;
+        }
+
+        /// <summary>
+        /// Shows a message box; in a method of its own, so the reading runs where WPF does not
+        /// (the tests under Mono).
+        /// </summary>
+        private static void ShowMessage(string text)
+        {
+            MessageBox.Show(text);
         }
 
         /// <summary>

@@ -17,10 +17,11 @@ using Xunit;
 namespace Melmevo.Tests.ObraLix
 {
     /// <summary>
-    /// ObraLix's upgrade job: a RUF upgrade file made here is read by the main window's view
-    /// model, a file of the wrong kind is refused, and the image read is programmed into the VBOX
-    /// unit stand-in with the bootloader protocol's requests (as the port's Str_ requests frame
-    /// them) and arrives whole; the identity is written the same way.
+    /// ObraLix's upgrade job: RUF upgrade files made here (a flat image, and hex records) are read
+    /// by the main window's view model, a file of the wrong kind is refused, and the records read
+    /// are programmed into the VBOX unit stand-in with the bootloader protocol's requests (as the
+    /// port's Str_ requests frame them) and arrive whole; the identity is written the same way.
+    /// Mono's serial port opens no pseudo-terminal, so the port itself is not driven here.
     /// </summary>
     public class UpgradeTests : IDisposable
     {
@@ -46,13 +47,20 @@ namespace Melmevo.Tests.ObraLix
         /// A V6 RUF file: header line, unit type, sub type, then the zlib blocks of the serial list
         /// (4-byte length), the flash image and the EEPROM (2-byte lengths), then an instruction.
         /// </summary>
-        private string MakeRufFile(string name, byte unitType, char subType, string serials)
+        private string MakeRufFile(string name, byte unitType, char subType, string serials, byte[] hexRecords = null)
         {
             var file = new List<byte>(Encoding.ASCII.GetBytes("Melmevo Upgrade File V6\r\n")) { unitType, (byte)subType };
             byte[] serialBlock = ZLib.Compress(Encoding.ASCII.GetBytes(serials));
             file.AddRange(new[] { (byte)(serialBlock.Length >> 24), (byte)(serialBlock.Length >> 16), (byte)(serialBlock.Length >> 8), (byte)serialBlock.Length });
             file.AddRange(serialBlock);
-            foreach (byte[] block in new[] { ZLib.Compress(image), ZLib.Compress(new byte[] { 1, 2, 3, 4 }) })
+            if (hexRecords != null)
+            {
+                // Hex records have a 4-byte length.
+                byte[] records = ZLib.Compress(hexRecords);
+                file.AddRange(new[] { (byte)(records.Length >> 24), (byte)(records.Length >> 16), (byte)(records.Length >> 8), (byte)records.Length });
+                file.AddRange(records);
+            }
+            foreach (byte[] block in (hexRecords == null ? new[] { ZLib.Compress(image) } : new byte[0][]).Concat(new[] { ZLib.Compress(new byte[] { 1, 2, 3, 4 }) }))
             {
                 file.AddRange(new[] { (byte)(block.Length >> 8), (byte)block.Length });
                 file.AddRange(block);
@@ -164,31 +172,54 @@ namespace Melmevo.Tests.ObraLix
         private static List<byte> Packet(int address, IEnumerable<byte> data) =>
             new List<byte> { 0, (byte)(address >> 16), (byte)(address >> 8), (byte)address }.Concat(data).ToList();
 
-        [Fact]
-        public void ImageRead_IsProgrammedIntoTheUnit_AndArrivesWhole()
+        /// <summary>An Intel hex record line: count, address, type, data and the two's complement sum.</summary>
+        private static string HexRecord(int address, byte type, IEnumerable<byte> data)
         {
+            byte[] bytes = new[] { (byte)data.Count(), (byte)(address >> 8), (byte)address, type }.Concat(data).ToArray();
+            return ":" + string.Concat(bytes.Select(b => b.ToString("X2"))) + ((byte)-bytes.Sum(b => b)).ToString("X2") + "\r\n";
+        }
+
+        [Fact]
+        public void HexRecordFileRead_IsProgrammedIntoTheUnit_AndArrivesWhole()
+        {
+            // Sixteen records at 0x1000, an extended linear address of 1, sixteen more at 0x1000
+            // (so 0x11000), then the end record: the hex-record RUF file of a TC8 of sub type '2'.
+            var records = new StringBuilder();
+            for (int i = 0; i < 32; i++)
+            {
+                if (i == 16)
+                {
+                    records.Append(HexRecord(0, 4, new byte[] { 0, 1 }));
+                }
+                records.Append(HexRecord(0x1000 + 16 * (i % 16), 0, image.Skip(16 * i).Take(16)));
+            }
+            records.Append(HexRecord(0, 1, new byte[0]));
             var viewModel = new MainViewModel();
-            Assert.True(viewModel.LoadFile(MakeRufFile("unit.ruf", (byte)UnitType.VBOX3i, '0', "123456")));
-            byte[] flash = viewModel.UpgradeInformation.FlashData;
-            Connect((byte)UnitType.VBOX3i, '0', 123456);
-            const int offset = 0x400000;
+            Assert.True(viewModel.LoadFile(MakeRufFile("tc8.ruf", 0x05, '2', "123456", Encoding.ASCII.GetBytes(records.ToString()))));
+            StrData[] read = viewModel.UpgradeInformation.StrData;
+            Assert.Equal(32, read.Length);
+            Assert.Equal(1u, read[16].Offset);
+            Connect(0x05, '2', 123456);
 
             // Nothing is programmed before the flash is unlocked.
-            byte[] refused = Send(StrProtocol.Download, Packet(offset, flash.Take(1024)));
+            byte[] refused = Send(StrProtocol.Download, Packet(0x1000, read[0].Data));
             Assert.False(Ack(refused));
             Assert.Equal(StrProtocol.MemoryLocked, refused[4]);
 
             Unlock();
             Assert.True(Ack(Send(StrProtocol.Erase, new byte[] { 2, 0 })));
-            for (int index = 0; index < flash.Length; index += 1024)
+            foreach (StrData record in read)
             {
-                Assert.True(Ack(Send(StrProtocol.Download, Packet(offset + index, flash.Skip(index).Take(1024)))));
+                // The unit's address: the extended offset above the record's own address.
+                int address = (int)((record.Offset << 16) | (record.Address + record.LinearOffset));
+                Assert.True(Ack(Send(StrProtocol.Download, Packet(address, record.Data))));
             }
 
-            Assert.Equal(flash.Length, unit.ProgrammedBytes);
-            Assert.Equal(flash, unit.Flash.Skip(offset).Take(flash.Length));
-            byte[] readBack = Send(StrProtocol.Upload, Packet(offset + 122876, new byte[] { 0, 4 }));
-            Assert.Equal(flash.Skip(122876).Take(4), readBack.Skip(StrProtocol.ReplyHeaderLength).Take(4));
+            Assert.Equal(512, unit.ProgrammedBytes);
+            Assert.Equal(image.Take(256), unit.Flash.Skip(0x1000).Take(256));
+            Assert.Equal(image.Skip(256).Take(256), unit.Flash.Skip(0x11000).Take(256));
+            byte[] readBack = Send(StrProtocol.Upload, Packet(0x11000, new byte[] { 0, 16 }));
+            Assert.Equal(image.Skip(256).Take(16), readBack.Skip(StrProtocol.ReplyHeaderLength).Take(16));
         }
 
         [Fact]
