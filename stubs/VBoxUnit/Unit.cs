@@ -71,6 +71,11 @@ namespace VBoxUnit
                 {
                     continue;
                 }
+                if (IsCanAdapter)
+                {
+                    AnswerCanAdapter(data);
+                    continue;
+                }
                 received.AddRange(data);
                 while (TryTakeRequest(out byte[] request))
                 {

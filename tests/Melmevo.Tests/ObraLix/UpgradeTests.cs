@@ -222,6 +222,69 @@ namespace Melmevo.Tests.ObraLix
             Assert.Equal(image.Skip(256).Take(16), readBack.Skip(StrProtocol.ReplyHeaderLength).Take(16));
         }
 
+        /// <summary>Sends a CAN adapter line and returns the lines that come back within the time.</summary>
+        private List<string> SendLine(string text, int lines)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            line.Write(bytes, 0, bytes.Length);
+            line.Flush();
+            var answers = new List<string>();
+            var current = new StringBuilder();
+            var end = DateTime.Now.AddMilliseconds(2000);
+            while (answers.Count < lines && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
+            {
+                if (b == CanBootloaderProtocol.Ok)
+                {
+                    answers.Add(current.ToString());
+                    current.Clear();
+                }
+                else
+                {
+                    current.Append((char)b);
+                }
+            }
+            return answers;
+        }
+
+        [Fact]
+        public void FlatImageRead_GoesPageByPageToTheCanBootloader_AndArrivesWhole()
+        {
+            var viewModel = new MainViewModel();
+            Assert.True(viewModel.LoadFile(MakeRufFile("module.ruf", (byte)UnitType.VBOX3i, '0', "123456")));
+            byte[] flash = viewModel.UpgradeInformation.FlashData;
+            Connect((byte)UnitType.VBOX3i, '0', 123456);
+            unit.IsCanAdapter = true;
+
+            Assert.Equal(new[] { "" }, SendLine("S" + CanBootloaderProtocol.BitRate500k + "\r", 1));
+            Assert.Equal(new[] { "" }, SendLine("O\r", 1));
+            string reply(byte command) => CanBootloaderProtocol.Frame(CanBootloaderProtocol.ReplyIdentifier, new byte[] { command, 0 }).TrimEnd('\r');
+            Assert.Equal(new[] { "z", reply(CanBootloaderProtocol.EraseFlash) },
+                SendLine(CanBootloaderProtocol.Frame(CanBootloaderProtocol.RequestIdentifier, new[] { CanBootloaderProtocol.EraseFlash }), 2));
+
+            // The 0x1E0 pages of 256 bytes, blank ones left out, as the CAN bootloader update sends them.
+            int sent = 0;
+            for (int address = 0; address < 0x1E0 * 256; address += 256)
+            {
+                byte[] data = flash.Skip(address).Take(256).ToArray();
+                if (data.All(b => b == 0xFF))
+                {
+                    continue;
+                }
+                SendLine(CanBootloaderProtocol.Frame(CanBootloaderProtocol.RequestIdentifier,
+                    new byte[] { CanBootloaderProtocol.ProgramData, (byte)(address >> 16), (byte)(address >> 8), (byte)address, 1, 0 }), 1);
+                List<string> answers = null;
+                for (int i = 0; i < 256; i += 8)
+                {
+                    answers = SendLine(CanBootloaderProtocol.Frame(CanBootloaderProtocol.RequestIdentifier, data.Skip(i).Take(8)), i == 248 ? 2 : 1);
+                }
+                Assert.Equal(new[] { "z", reply(CanBootloaderProtocol.ProgramData) }, answers);
+                sent += 256;
+            }
+
+            Assert.Equal(sent, unit.ProgrammedBytes);
+            Assert.Equal(flash.Take(0x1E0 * 256), unit.Flash.Take(0x1E0 * 256));
+        }
+
         [Fact]
         public void Identity_IsWrittenOnceUnlocked_AndTheUnitReportsIt()
         {
