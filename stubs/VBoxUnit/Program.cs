@@ -8,15 +8,15 @@ namespace VBoxUnit
     public static class Program
     {
         /// <summary>
-        /// VBoxUnit.exe unitType(hex) subType serialNumber [settings.bin] [--link /dev/ttyUSBn]:
-        /// prints the port name, answers until its input ends, then writes the settings memory
+        /// VBoxUnit.exe unitType(hex) subType serialNumber [settings.bin] [--link /dev/ttyUSBn] [--can]:
+        /// prints the port name (with --can the line is a CAN adapter with the unit on its bus), answers until its input ends, then writes the settings memory
         /// back to the file when one was given.
         /// </summary>
         public static int Main(string[] args)
         {
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("VBoxUnit unitType(hex) subType serialNumber [settings.bin] [--link /dev/ttyUSBn]");
+                Console.Error.WriteLine("VBoxUnit unitType(hex) subType serialNumber [settings.bin] [--link /dev/ttyUSBn] [--can]");
                 return 1;
             }
 
@@ -25,9 +25,14 @@ namespace VBoxUnit
             int serialNumber = int.Parse(args[2]);
             string file = null;
             string link = null;
+            bool canAdapter = false;
             for (int i = 3; i < args.Length; i++)
             {
-                if (args[i] == "--link" && i + 1 < args.Length)
+                if (args[i] == "--can")
+                {
+                    canAdapter = true;
+                }
+                else if (args[i] == "--link" && i + 1 < args.Length)
                 {
                     link = args[++i];
                 }
@@ -40,6 +45,7 @@ namespace VBoxUnit
             byte[] memory = file != null && File.Exists(file) ? File.ReadAllBytes(file) : null;
             using (var unit = new Unit(unitType, subType, serialNumber, memory, link))
             {
+                unit.IsCanAdapter = canAdapter;
                 Console.WriteLine(unit.PortName);
                 while (Console.ReadLine() != null)
                 {
