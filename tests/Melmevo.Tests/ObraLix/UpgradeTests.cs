@@ -11,6 +11,7 @@ using Melmevo.Compression;
 using Melmevo.Core;
 using ObraLix;
 using ObraLix.ViewModels;
+using Melmevo.Tests.VBoxSetup;
 using VBoxUnit;
 using Xunit;
 
@@ -23,6 +24,7 @@ namespace Melmevo.Tests.ObraLix
     /// port's Str_ requests frame them) and arrive whole; the identity is written the same way.
     /// Mono's serial port opens no pseudo-terminal, so the port itself is not driven here.
     /// </summary>
+    [Collection(VBoxUnitCollection.Name)]
     public class UpgradeTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "ObraLixTests" + Guid.NewGuid().ToString("N"));
