@@ -9,7 +9,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
     /// Loads one data file, in the background or at once, and reports PercentComplete, Status and
     /// finally Result (or Error) through PropertyChanged.
     /// </summary>
-    public class LoadDataFile : INotifyPropertyChanged
+    public partial class LoadDataFile : INotifyPropertyChanged
     {
         private readonly RequiredChannel requiredChannels;
         private readonly RequiredCalculatedChannel requiredCalculatedChannels;
@@ -102,6 +102,8 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
 
         private ParsedData Load(Action<int> progress, Func<bool> cancelled)
         {
+            if (string.Equals(TheFile.Extension, ".vbb", StringComparison.OrdinalIgnoreCase))
+                return LoadVbb();
             if (!string.Equals(TheFile.Extension, ".vbo", StringComparison.OrdinalIgnoreCase))
                 throw new NotSupportedException("Not a VBO file: " + TheFile.Name);
 
