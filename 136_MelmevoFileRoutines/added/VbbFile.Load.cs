@@ -122,6 +122,8 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                 RecordsInOrder = new List<List<byte>>();
             }
 
+            // a file read on its own has details naming it and no unit (none is named in its records)
+            Details = Details ?? new File.Details { TheFile = new FileInfo(fileName), VBoxType = Melmevo.DataSource.VBoxType.NotAvailable, UnitInformation = new Melmevo.DataSource.UnitInformation() };
             Dates = dates.AsReadOnly();
             DatesIgnored = datesIgnored.AsReadOnly();
             WavFiles = wavFiles.AsReadOnly();

@@ -6,16 +6,13 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
     {
         /// <summary>
         /// A .vbb file is read by VbbFile (the channels are told as they are found, the progress as
-        /// it goes); the details know the file, its unit (none named) and its times.
+        /// it goes); the details are the file's.
         /// </summary>
         private ParsedData LoadVbb()
         {
             var vbb = new VbbFile();
             vbb.LoadAsync(TheFile.FullName, VbbLoadProgress, AvailableVbbChannelsUpdated).GetAwaiter().GetResult();
-            var data = new ParsedData { VbbFile = vbb };
-            data.Details.TheFile = TheFile;
-            data.Details.VBoxType = VBoxType.NotAvailable;
-            data.Details.UnitInformation = new UnitInformation();
+            var data = new ParsedData { VbbFile = vbb, Details = vbb.Details };
             data.Details.LineCount = vbb.RecordsInOrder.Count;
             return data;
         }

@@ -44,7 +44,6 @@ namespace Melmevo.Tests.SessionManager
         public async Task SavedSessionLeavesOutTheRemovedRange()
         {
             var session = await Open(WriteVbb((100, 10), (101, 20), (102, 30)));
-            Assert.NotNull(session);
             Assert.Equal(3, session.GetAllRecords().Count());
             double start = (double)session.StartTime;
             session.RemoveDataInrange(start + 0.5, start + 1.5);
@@ -56,7 +55,6 @@ namespace Melmevo.Tests.SessionManager
             session.Dispose();
 
             var reread = await Open(saved);
-            Assert.NotNull(reread);
             Assert.Equal(new[] { 0.0, 2.0 }, reread.GetAllRecords().Select(r => r.GetUtcTimeIncludingDay() - (double)reread.StartTime));
         }
     }
