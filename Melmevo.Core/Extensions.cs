@@ -27,5 +27,14 @@ namespace Melmevo.Core
 
             return value.ToString();
         }
+
+        /// <summary>
+        /// Gives the text of an enumeration value through the converter its type declares (see
+        /// <see cref="GlobalisedEnumConverter.ConvertToString"/>).
+        /// </summary>
+        public static string ConvertToString(this Enum value)
+        {
+            return GlobalisedEnumConverter.ConvertToString(value);
+        }
     }
 }

@@ -1,6 +1,5 @@
 namespace Melmevo.VBoxFileProcessor.IntersectionPlugin
 {
-    using Melmevo.ViewModel;
     using Melmevo.WPF.Controls;
 
     [VBoxFileProcessorPluginUI(ProductIdentifier = "AAQ")]  // Arms it up ready for use as a plugin

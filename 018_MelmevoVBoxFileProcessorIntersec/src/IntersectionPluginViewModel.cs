@@ -21,6 +21,8 @@ namespace Melmevo.VBoxFileProcessor.IntersectionPlugin
 	using Melmevo.Utilities;
 	using Melmevo.WPF.Controls;
 	using Resources = Melmevo.VBoxFileProcessor.IntersectionPlugin.Properties.Resources;
+	using File = Melmevo.FileRoutines.MelmevoDataFile.File;
+	using StaticPoint = Melmevo.Libraries.Adas.StaticPoint;
 
 	[VBoxFileProcessorPluginAttribute(ProductIdentifier = "AAQ", ProductName = "Intersection", RequiresRegistration = false)]
 	[DataContract]

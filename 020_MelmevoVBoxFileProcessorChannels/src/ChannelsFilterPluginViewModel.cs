@@ -20,7 +20,7 @@ namespace Melmevo.VBoxFileProcessor.ChannelsFilterPlugin
     RequiresRegistration = false)]
   [DataContract]
   [CLSCompliant(false)]
-  public class ChannelsFilterPluginViewModel : VBoxFileProcessorPluginBase, ICsvExport
+  public partial class ChannelsFilterPluginViewModel : VBoxFileProcessorPluginBase, ICsvExport
   {
     /// <summary>
     /// Serialized so the user's selections and their order persist with the plugin's saved

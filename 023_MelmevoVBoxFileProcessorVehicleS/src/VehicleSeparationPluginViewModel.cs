@@ -21,6 +21,7 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
     using WPF.Controls;
     using Details = FileRoutines.MelmevoDataFile.File.Details;
     using MelmevoCommand = Core.MelmevoCommand;
+    using StaticPoint = Libraries.Adas.StaticPoint;
 
     #endregion
 

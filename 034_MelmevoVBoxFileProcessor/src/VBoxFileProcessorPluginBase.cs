@@ -60,7 +60,26 @@ namespace Melmevo.VBoxFileProcessor
         /// Without an Application, the dispatcher of the constructing thread is captured instead,
         /// so UI property notifications go to that thread.
         /// </summary>
-        private readonly Dispatcher uidispatcher = Application.Current != null
+        private readonly Dispatcher uidispatcher = UiDispatcher();
+
+        /// <summary>
+        /// Application lives in PresentationFramework; where that assembly is missing (under Mono)
+        /// there is no Application either, and the constructing thread's dispatcher is taken.
+        /// </summary>
+        private static Dispatcher UiDispatcher()
+        {
+            try
+            {
+                return ApplicationDispatcher();
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return Dispatcher.CurrentDispatcher;
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static Dispatcher ApplicationDispatcher() => Application.Current != null
                                                       ? Application.Current.Dispatcher
                                                       : Dispatcher.CurrentDispatcher;
 

@@ -10,6 +10,7 @@ namespace Melmevo.VBoxFileProcessor.LocalTimePlugin
     using Melmevo.DataSource;
     using Melmevo.FileRoutines;
     using Melmevo.VBoxFileProcessor.LocalTimePlugin.Properties;
+    using Resources = Melmevo.VBoxFileProcessor.LocalTimePlugin.Properties.Resources;
     using MainProperties = Melmevo.VBoxFileProcessor.Properties;
 
     /// <summary>
@@ -70,7 +71,7 @@ namespace Melmevo.VBoxFileProcessor.LocalTimePlugin
         /// <summary>
         /// Gets the category where the plugin should be displayed in.
         /// </summary>
-        public override VBoxFileProcessorPluginBase.Category Category => VBoxFileProcessorPluginBase.Category.General;
+        public override Category Category => Category.General;
 
         /// <summary>
         /// Gets the description of this instance.

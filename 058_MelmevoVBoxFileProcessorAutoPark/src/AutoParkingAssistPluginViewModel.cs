@@ -5,6 +5,7 @@ namespace Melmevo.VBoxFileProcessor.AutoParkingAssistPlugin
     using Melmevo.DataSource;
     using Melmevo.FileRoutines;
     using Melmevo.FileRoutines.MelmevoDataFile.File;
+    using CanChannel = Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel;
     using Melmevo.Geodetics;
     using Melmevo.Utilities;
     using Melmevo.VBoxFileProcessor.PluginInterfaces;

@@ -1,4 +1,4 @@
-using BaseGlobal = Melmevo.Core.Global;
+using BaseGlobal = Melmevo.Global;
 using Microsoft.Win32;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile;
@@ -227,7 +227,7 @@ namespace Melmevo.VBoxFileProcessor.LaneDataGenerationPlugin
             OpenFileDialog dialog = new OpenFileDialog();
 
             StringBuilder filter = new StringBuilder();
-            filter.Append(FileRoutines.Resources.VboFilter);
+            filter.Append(FileRoutines.Properties.Resources.VboFilter);
 
             dialog.Filter = filter.ToString();
 

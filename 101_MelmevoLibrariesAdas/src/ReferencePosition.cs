@@ -19,5 +19,10 @@ namespace Melmevo.Libraries.Adas
         /// The end.
         /// </summary>
         End,
+
+        // The newer lane data plug-in's names.
+        StartOfLine = Start,
+        MiddleOfLine = Centre,
+        EndOfLine = End,
     }
 }

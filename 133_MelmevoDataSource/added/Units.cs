@@ -12,6 +12,7 @@ namespace Melmevo.DataSource
         [Description("ms")] Milliseconds,
 
         DecimalSeconds = SecondsSinceMidnight,
+        Seconds = SecondsSinceMidnight,
         Long = HoursMinutesSeconds,
         // Times as logs in the UK style write them: hours, minutes and seconds (a count of days
         // shows as hours past 24).
@@ -34,7 +35,9 @@ namespace Melmevo.DataSource
         [Description("ft/s\u00B2")] FeetPerSecondSquared,
 
         Gravities = G,
-        MetersPerSecondSquared = MetresPerSecondSquared
+        MetersPerSecondSquared = MetresPerSecondSquared,
+        g = G,
+        MeterPerSecondSquared = MetresPerSecondSquared
     }
 
     public enum SpeedUnit
@@ -46,7 +49,8 @@ namespace Melmevo.DataSource
         [Description("ft/s")] FeetPerSecond,
 
         Kmh = KilometresPerHour,
-        MetersPerSecond = MetresPerSecond
+        MetersPerSecond = MetresPerSecond,
+        KilometersPerHour = KilometresPerHour
     }
 
     public enum DistanceUnit
@@ -55,7 +59,10 @@ namespace Melmevo.DataSource
         [Description("km")] Kilometres,
         [Description("ft")] Feet,
         [Description("miles")] Miles,
-        [Description("nmi")] NauticalMiles
+        [Description("nmi")] NauticalMiles,
+
+        Meters = Metres,
+        Kilometers = Kilometres
     }
 
     public enum PressureUnit
@@ -88,6 +95,8 @@ namespace Melmevo.DataSource
     public enum AngleUnit
     {
         [Description("\u00B0")] Degrees,
-        [Description("rad")] Radian
+        [Description("rad")] Radian,
+
+        Degree = Degrees
     }
 }

@@ -157,7 +157,18 @@ namespace Melmevo.DataSource
         AbsoluteHeight = Height,
         TriggerEventTimeCO_PRON_VBOXII = TriggerTimeSec,
         WGS84PositionLatitude = Latitude,
-        WGS84PositionLongitude = Longitude
+        WGS84PositionLongitude = Longitude,
+        // The newer file processor plug-ins' names.
+        Seconds = Time,
+        TLT = Time,
+        GPS_Time = Time,
+        Time_GPS = Time,
+        GPS_Speed = Speed,
+        Sats = Satellites,
+        Time_AviIndex = VideoFileName,
+        Time_AviOffset = VideoSyncTime,
+        LatLonInDeg = Latitude | Longitude,
+        All = ulong.MaxValue
     }
 
     /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>

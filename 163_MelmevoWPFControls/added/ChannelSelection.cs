@@ -99,6 +99,9 @@ namespace Melmevo.WPF.Controls
         /// <summary>The alternate name when one is given, else the name.</summary>
         public string DisplayName => string.IsNullOrEmpty(AlternateName) ? Name : AlternateName;
 
+        /// <summary>The name the channel takes in the output: the display name.</summary>
+        public string EffectiveName => DisplayName;
+
         /// <summary>Whether this channel is to be given an alternate name when selected.</summary>
         [DataMember]
         public bool RequireAlternateName { get; set; }

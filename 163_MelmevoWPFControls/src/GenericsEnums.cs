@@ -39,7 +39,10 @@ namespace Melmevo.WPF.Controls
         [EnumMember]
         AtStart,
         [EnumMember]
-        AtEnd
+        AtEnd,
+        // The newer maths channel plug-in's names for the modes that take time steps.
+        Subtraction = RateOfChange,
+        Addition = Integration
     }
 
     /// <summary>
@@ -94,6 +97,9 @@ namespace Melmevo.WPF.Controls
         AdditionalChannel,
         [EnumMember]
         Column,
+        // The newer maths channel plug-in's names.
+        Can = AdditionalChannel,
+        BuiltInFunction = Method,
     }
 
     /// <summary>

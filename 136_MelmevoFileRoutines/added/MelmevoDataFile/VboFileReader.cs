@@ -118,6 +118,11 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                     }
                 }
 
+                if (data.Heading != null && data.Heading.Count > 0)
+                {
+                    details.FirstHeading = new Melmevo.Core.Heading((double)data.Heading[0]);
+                }
+
                 if (data.UtcTime != null && data.UtcTime.Count > 0)
                 {
                     details.StartUtcTime = data.UtcTime[0];

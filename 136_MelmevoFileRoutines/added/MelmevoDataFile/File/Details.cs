@@ -43,6 +43,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile.File
 
         public TimeSeconds? EndUtcTime { get; set; }
 
+        /// <summary>The heading of the first sample, when the file has a heading channel.</summary>
+        public Melmevo.Core.Heading? FirstHeading { get; set; }
+
         public VBoxType VBoxType { get; set; }
 
         public int UnitModelNumber { get; set; }

@@ -1,0 +1,53 @@
+namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin.Properties {
+    /// <summary>
+    /// The plug-in's texts, read from Resources.resx (the strongly typed class the plug-in's files use).
+    /// </summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal class Resources {
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        private static global::System.Globalization.CultureInfo resourceCulture;
+
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    resourceMan = new global::System.Resources.ResourceManager("Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+
+        internal static string Title {
+            get {
+                return ResourceManager.GetString("Title", resourceCulture);
+            }
+        }
+
+        internal static string Description {
+            get {
+                return ResourceManager.GetString("Description", resourceCulture);
+            }
+        }
+
+        internal static string OutputChannel {
+            get {
+                return ResourceManager.GetString("OutputChannel", resourceCulture);
+            }
+        }
+
+        internal static string OutputChannelAlreadyExists {
+            get {
+                return ResourceManager.GetString("OutputChannelAlreadyExists", resourceCulture);
+            }
+        }
+    }
+}

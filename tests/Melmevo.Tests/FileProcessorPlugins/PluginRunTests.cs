@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Melmevo.FileRoutines;
+using Melmevo.VBoxFileProcessor;
+using Xunit;
+
+namespace Melmevo.Tests.FileProcessorPlugins
+{
+    /// <summary>
+    /// Each plug-in run as the program runs it: a VBO file made here is loaded, the plug-in checks
+    /// the file's details (CheckIncomingData, which sets its outgoing channels) and then works on the
+    /// file's samples (DoWork); the output channel is read back from the samples it gives.
+    /// </summary>
+    public class PluginRunTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "fpp-" + Guid.NewGuid().ToString("N"));
+
+        public PluginRunTests()
+        {
+            Directory.CreateDirectory(this.folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(this.folder, true);
+        }
+
+        /// <summary>A VBO file with time and speed and the given extra (CAN) channels.</summary>
+        private VBOFile Vbo(string name, string[] extraChannels, params string[] rows)
+        {
+            string path = Path.Combine(this.folder, name + ".vbo");
+            File.WriteAllText(path,
+                "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nheading\r\n" +
+                string.Concat(extraChannels.Select(c => c + "\r\n")) + "\r\n" +
+                "[column names]\r\nsats time lat long velocity heading " + string.Join(" ", extraChannels) + "\r\n\r\n[data]\r\n" + string.Join("\r\n", rows) + "\r\n");
+            return new VBOFile(path, Melmevo.DataSource.VBoxChannel.None);
+        }
+
+        private static List<Sample> Run(VBoxFileProcessorPluginBase plugin, VBOFile input)
+        {
+            plugin.CheckIncomingData(input.Details, false);
+            Assert.False(plugin.HasError, plugin.BaseLevelValidationMessage + plugin.Validate(string.Empty));
+            return plugin.DoWork(input.Details, input.Samples, new AdditionalFileInformations()).ToList();
+        }
+
+        private static double Channel(Sample sample, string name) => sample.CanChannels.Channels.Single(c => c.Name == name).Value;
+
+        [Fact]
+        public void SaeStandard_LateralAccelerationBecomesPositiveLeft()
+        {
+            var input = this.Vbo("sae", new[] { "y_accel" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 0.25");
+
+            var output = Run(new Melmevo.VBoxFileProcessor.SaeStandardPlugin.SaeStandardPluginViewModel(), input);
+
+            Assert.Equal(-0.25, Channel(output.Single(), "y_accel"), 6);
+        }
+
+        [Fact]
+        public void LocalTime_AddsTheTimeOfTheChosenZoneAsHhmmss()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.LocalTimePlugin.LocalTimeViewModel();
+            plugin.SelectedTimeZone = TimeZoneInfo.CreateCustomTimeZone("UTC+2", TimeSpan.FromHours(2), "UTC+2", "UTC+2");
+            var input = this.Vbo("local", new string[0], "008 101530.00 +03119.09973 +00058.49637 036.000 090.00");
+
+            var output = Run(plugin, input);
+
+            // 10:15:30 UTC is 12:15:30 two hours east.
+            Assert.Equal(121530.0, Channel(output.Single(), "Local Time"), 3);
+        }
+
+        [Fact]
+        public void SlipAngle_FrontLeftWheel_FromBodySlipYawRateAndWheelbase()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.SlipAnglePlugin.SlipAnglePluginViewModel();
+            plugin.DistanceToFront = 1.5;
+            // 72 km/h, body slip 5 degrees, yaw rate 0.2 rad/s (11.4592 deg/s).
+            var input = this.Vbo("slip", new[] { "Slip_Angle", "Yaw_Rate" }, "008 101530.00 +03119.09973 +00058.49637 072.000 090.00 5.0 11.459156");
+
+            var output = Run(plugin, input);
+
+            // ux = 20 cos 5 = 19.9239, uy = 20 sin 5 - 0.2 * 1.5 = 1.4431: atan(1.4431 / 19.9239) = 4.1427 degrees.
+            Assert.Equal(4.1427, Channel(output.Single(), "Slip_FL"), 3);
+        }
+    }
+}
