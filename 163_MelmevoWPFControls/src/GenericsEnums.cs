@@ -99,7 +99,7 @@ namespace Melmevo.WPF.Controls
         Column,
         // The newer maths channel plug-in's names.
         Can = AdditionalChannel,
-        BuiltInFunction = Method,
+        BuiltInFunction = StandardChannel,
     }
 
     /// <summary>

@@ -17,6 +17,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         private int percentComplete;
         private string status = string.Empty;
         private ParsedData result;
+        private readonly object completionLock = new object();
+        private bool backgroundLoadEnded;
+        private PropertyChangedEventHandler propertyChanged;
 
         /// <summary>
         /// Starts loading fileName. When runInBackground is false the load runs now and data holds
@@ -43,13 +46,50 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             worker.RunWorkerCompleted += (s, e) =>
             {
                 Error = e.Error;
+                lock (completionLock)
+                {
+                    backgroundLoadEnded = true;
+                }
+
                 Result = e.Error == null && !e.Cancelled ? e.Result as ParsedData : null;
             };
             Status = "Loading " + TheFile.Name;
             worker.RunWorkerAsync();
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// The load starts in the constructor, and its creator attaches its handler afterwards. In
+        /// the program the end of a background load comes on the creating (UI) thread, after the
+        /// creator has attached; where there is no UI thread it may come first, so a handler that
+        /// attaches after the end is told of Result at once.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add
+            {
+                bool ended;
+                lock (completionLock)
+                {
+                    propertyChanged += value;
+                    ended = backgroundLoadEnded && resultRaised;
+                }
+
+                if (ended)
+                {
+                    value?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
+                }
+            }
+
+            remove
+            {
+                lock (completionLock)
+                {
+                    propertyChanged -= value;
+                }
+            }
+        }
+
+        private bool resultRaised;
 
         public FileInfo TheFile { get; }
 
@@ -80,7 +120,14 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             private set
             {
                 result = value;
-                OnPropertyChanged(nameof(Result));
+                PropertyChangedEventHandler handler;
+                lock (completionLock)
+                {
+                    resultRaised = true;
+                    handler = propertyChanged;
+                }
+
+                handler?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
                 LoadCompleteAction?.Invoke(value);
             }
         }
@@ -111,6 +158,6 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             return data;
         }
 
-        private void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        private void OnPropertyChanged(string name) => propertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 }

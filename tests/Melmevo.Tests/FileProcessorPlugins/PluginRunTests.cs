@@ -83,5 +83,43 @@ namespace Melmevo.Tests.FileProcessorPlugins
             // ux = 20 cos 5 = 19.9239, uy = 20 sin 5 - 0.2 * 1.5 = 1.4431: atan(1.4431 / 19.9239) = 4.1427 degrees.
             Assert.Equal(4.1427, Channel(output.Single(), "Slip_FL"), 3);
         }
+
+        [Fact]
+        public void ChannelsFilter_LeavesOnlyTheTickedChannels()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.ChannelsFilterPlugin.ChannelsFilterPluginViewModel();
+            var input = this.Vbo("filter", new[] { "pedal", "wheel" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 5.0 1.5");
+            plugin.CheckIncomingData(input.Details, false);
+            plugin.AvailableAdditionalChannels.Single(c => c.Name == "wheel").Selected = false;
+
+            var output = Run(plugin, input);
+
+            Assert.Equal("pedal=5", string.Join(" ", output.Single().CanChannels.Channels.Select(c => c.Name + "=" + c.Value)));
+        }
+
+        [Fact]
+        public void TrueHeading_SecondAntennaDueSouth_GivesHeading180()
+        {
+            var second = this.Vbo("second", new string[0], "008 101530.00 +03119.09873 +00058.49637 036.000 090.00");
+            var plugin = new Melmevo.VBoxFileProcessor.TrueHeadingPlugin.TrueHeadingPluginViewModel { SecondFile = second.FileName };
+            var input = this.Vbo("first", new string[0], "008 101530.00 +03119.09973 +00058.49637 036.000 090.00");
+
+            var output = Run(plugin, input);
+
+            // North -1.85 m, east 0 from the first antenna to the second: bearing -90 from east, heading 90 - (-90).
+            Assert.Equal(180.0, Channel(output.Single(), "True_Head"), 3);
+        }
+
+        [Fact]
+        public void LaneDataGeneration_PassesTheRunThroughAndHandsTheMiddleOfLineToTheExport()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.LaneDataGenerationPlugin.LaneDataGenerationPluginViewModel { AtStart = false, AtMiddle = true };
+            var input = this.Vbo("lane", new[] { "height" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 120.5");
+
+            var output = Run(plugin, input);
+
+            Assert.Equal(120.5, output.Single().StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Height).Value, 3);
+            Assert.Equal(Melmevo.Libraries.Adas.ReferencePosition.MiddleOfLine, plugin.VbcReferencePosition);
+        }
     }
 }
