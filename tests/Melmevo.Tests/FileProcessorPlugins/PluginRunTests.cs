@@ -121,5 +121,36 @@ namespace Melmevo.Tests.FileProcessorPlugins
             Assert.Equal(120.5, output.Single().StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Height).Value, 3);
             Assert.Equal(Melmevo.Libraries.Adas.ReferencePosition.MiddleOfLine, plugin.VbcReferencePosition);
         }
+
+        [Fact]
+        public void CustomMathsChannel_WritesTheExpressionOfAnAdditionalChannel()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin.CustomMathsChannelPluginViewModel();
+            var input = this.Vbo("maths", new[] { "pressure" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 1.5");
+            plugin.CheckIncomingData(input.Details, false);
+            var pressure = new Melmevo.WPF.Controls.ExpressionElement("pressure", "pressure", string.Empty, Melmevo.WPF.Controls.ExpressionElementType.AdditionalChannel);
+            plugin.ElementsUsed = new System.Collections.ObjectModel.ReadOnlyCollection<Melmevo.WPF.Controls.ExpressionElement>(new[] { pressure });
+            plugin.Expression = pressure.InsertText + " * 2 + 1";
+
+            var output = Run(plugin, input);
+
+            Assert.Equal(4.0, Channel(output.Single(), plugin.OutputChannel.Name), 6);
+        }
+
+        [Fact]
+        public void PluginFolder_NewerBasePlugin_IsFoundByTheProgramsCatalogue()
+        {
+            const string Plugin = "Melmevo.VBoxFileProcessor.SaeStandardPlugin.dll";
+            string plugins = Path.Combine(this.folder, "Plugins");
+            Directory.CreateDirectory(plugins);
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(PluginRunTests).Assembly.Location), Plugin), Path.Combine(plugins, Plugin));
+
+            using (var catalogue = new PluginCatalogue(plugins))
+            {
+                var plugin = catalogue.ViewModels.Single();
+                Assert.Equal("AAE SAE Standard", plugin.Metadata.ProductIdentifier + " " + plugin.Metadata.ProductName);
+                Assert.Equal(Category.Validation, plugin.Value.Category);
+            }
+        }
     }
 }
