@@ -152,5 +152,24 @@ namespace Melmevo.Tests.FileProcessorPlugins
                 Assert.Equal(Category.Validation, plugin.Value.Category);
             }
         }
+
+        [Fact]
+        public void VideoSync_TakesTheVideoOffsetOfTheVideoFileAtEachTime()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.VideoSyncPlugin.VideoSyncPluginViewModel();
+            plugin.Files.Add(this.Vbo("video", new[] { "avifileindex", "avisynctime" },
+                "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 3 1000",
+                "008 101531.00 +03119.09977 +00058.49637 036.000 090.00 3 2000"));
+            var input = this.Vbo("run", new string[0],
+                "008 101530.00 +03119.09973 +00058.49637 036.000 090.00",
+                "008 101530.50 +03119.09975 +00058.49637 036.000 090.00");
+
+            var output = Run(plugin, input);
+
+            // 10:15:30.5 is half way between the video times 1000 and 2000 of file 3.
+            Assert.Equal("3 1000, 3 1500", string.Join(", ", output.Select(s =>
+                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Time_AviIndex).Value + " " +
+                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Time_AviOffset).Value)));
+        }
     }
 }
