@@ -164,7 +164,18 @@ namespace Melmevo.DataSource
         // The video channels under the names the VBO export (040) gives them.
         AVIFileTitle = VideoFileName,
         AVIFileSync = VideoSyncTime,
-        LatG_LongVelocitySmooth = Satellites | Time | Latitude | Longitude
+        LatG_LongVelocitySmooth = Satellites | Time | Latitude | Longitude,
+        // The newer file processor plug-ins' names.
+        Seconds = Time,
+        TLT = Time,
+        GPS_Time = Time,
+        Time_GPS = Time,
+        GPS_Speed = Speed,
+        Sats = Satellites,
+        Time_AviIndex = VideoFileName,
+        Time_AviOffset = VideoSyncTime,
+        LatLonInDeg = Latitude | Longitude,
+        All = ulong.MaxValue
     }
 
     /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>

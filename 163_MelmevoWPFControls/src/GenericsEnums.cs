@@ -63,7 +63,10 @@ namespace Melmevo.WPF.Controls
         [EnumMember]
         MathsChannelRangeAtEnd,
         [EnumMember]
-        MathsChannelStdDev
+        MathsChannelStdDev,
+        // The newer maths channel plug-in's names for the modes that take time steps.
+        Subtraction = RateOfChange,
+        Addition = Integration
     }
 
     /// <summary>
@@ -132,6 +135,9 @@ namespace Melmevo.WPF.Controls
         AdditionalChannel,
         [EnumMember]
         Column,
+        // The newer maths channel plug-in's names.
+        Can = AdditionalChannel,
+        BuiltInFunction = StandardChannel,
     }
 
     /// <summary>

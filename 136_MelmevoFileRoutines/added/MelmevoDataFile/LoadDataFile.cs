@@ -17,6 +17,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         private int percentComplete;
         private string status = string.Empty;
         private ParsedData result;
+        private readonly object completionLock = new object();
+        private bool backgroundLoadEnded;
+        private PropertyChangedEventHandler propertyChanged;
 
         /// <summary>
         /// Starts loading fileName. When runInBackground is false the load runs now and data holds
@@ -43,6 +46,11 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             worker.RunWorkerCompleted += (s, e) =>
             {
                 Error = e.Error;
+                lock (completionLock)
+                {
+                    backgroundLoadEnded = true;
+                }
+
                 Result = e.Error == null && !e.Cancelled ? e.Result as ParsedData : null;
             };
             Status = "Loading " + TheFile.Name;
@@ -50,8 +58,10 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         }
 
         /// <summary>
-        /// A handler attached after a background load has already ended (the owner attaches it once
-        /// the constructor has started the worker) is told of the result at once, so no completion is lost.
+        /// The load starts in the constructor, and its creator attaches its handler afterwards. In
+        /// the program the end of a background load comes on the creating (UI) thread, after the
+        /// creator has attached; where there is no UI thread it may come first, so a handler that
+        /// attaches after the end is told of Result at once.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
@@ -61,18 +71,25 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                 lock (completionLock)
                 {
                     propertyChanged += value;
-                    ended = hasEnded;
+                    ended = backgroundLoadEnded && resultRaised;
                 }
 
                 if (ended)
+                {
                     value?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
+                }
             }
-            remove { lock (completionLock) propertyChanged -= value; }
+
+            remove
+            {
+                lock (completionLock)
+                {
+                    propertyChanged -= value;
+                }
+            }
         }
 
-        private readonly object completionLock = new object();
-        private PropertyChangedEventHandler propertyChanged;
-        private bool hasEnded;
+        private bool resultRaised;
 
         public FileInfo TheFile { get; }
 
@@ -102,15 +119,15 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             get => result;
             private set
             {
-                PropertyChangedEventHandler handlers;
+                result = value;
+                PropertyChangedEventHandler handler;
                 lock (completionLock)
                 {
-                    result = value;
-                    hasEnded = true;
-                    handlers = propertyChanged;
+                    resultRaised = true;
+                    handler = propertyChanged;
                 }
 
-                handlers?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
+                handler?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
                 LoadCompleteAction?.Invoke(value);
             }
         }

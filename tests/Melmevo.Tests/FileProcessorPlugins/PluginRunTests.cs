@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Melmevo.FileRoutines;
+using Melmevo.VBoxFileProcessor;
+using Xunit;
+
+namespace Melmevo.Tests.FileProcessorPlugins
+{
+    /// <summary>
+    /// Each plug-in run as the program runs it: a VBO file made here is loaded, the plug-in checks
+    /// the file's details (CheckIncomingData, which sets its outgoing channels) and then works on the
+    /// file's samples (DoWork); the output channel is read back from the samples it gives.
+    /// </summary>
+    public class PluginRunTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "fpp-" + Guid.NewGuid().ToString("N"));
+
+        public PluginRunTests()
+        {
+            Directory.CreateDirectory(this.folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(this.folder, true);
+        }
+
+        /// <summary>A VBO file with time and speed and the given extra (CAN) channels.</summary>
+        private VBOFile Vbo(string name, string[] extraChannels, params string[] rows)
+        {
+            string path = Path.Combine(this.folder, name + ".vbo");
+            File.WriteAllText(path,
+                "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nheading\r\n" +
+                string.Concat(extraChannels.Select(c => c + "\r\n")) + "\r\n" +
+                "[column names]\r\nsats time lat long velocity heading " + string.Join(" ", extraChannels) + "\r\n\r\n[data]\r\n" + string.Join("\r\n", rows) + "\r\n");
+            return new VBOFile(path, Melmevo.DataSource.VBoxChannel.None);
+        }
+
+        private static List<Sample> Run(VBoxFileProcessorPluginBase plugin, VBOFile input)
+        {
+            plugin.CheckIncomingData(input.Details, false);
+            Assert.False(plugin.HasError, plugin.BaseLevelValidationMessage + plugin.Validate(string.Empty));
+            return plugin.DoWork(input.Details, input.Samples, new AdditionalFileInformations()).ToList();
+        }
+
+        private static double Channel(Sample sample, string name) => sample.CanChannels.Channels.Single(c => c.Name == name).Value;
+
+        [Fact]
+        public void SaeStandard_LateralAccelerationBecomesPositiveLeft()
+        {
+            var input = this.Vbo("sae", new[] { "y_accel" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 0.25");
+
+            var output = Run(new Melmevo.VBoxFileProcessor.SaeStandardPlugin.SaeStandardPluginViewModel(), input);
+
+            Assert.Equal(-0.25, Channel(output.Single(), "y_accel"), 6);
+        }
+
+        [Fact]
+        public void LocalTime_AddsTheTimeOfTheChosenZoneAsHhmmss()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.LocalTimePlugin.LocalTimeViewModel();
+            plugin.SelectedTimeZone = TimeZoneInfo.CreateCustomTimeZone("UTC+2", TimeSpan.FromHours(2), "UTC+2", "UTC+2");
+            var input = this.Vbo("local", new string[0], "008 101530.00 +03119.09973 +00058.49637 036.000 090.00");
+
+            var output = Run(plugin, input);
+
+            // 10:15:30 UTC is 12:15:30 two hours east.
+            Assert.Equal(121530.0, Channel(output.Single(), "Local Time"), 3);
+        }
+
+        [Fact]
+        public void SlipAngle_FrontLeftWheel_FromBodySlipYawRateAndWheelbase()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.SlipAnglePlugin.SlipAnglePluginViewModel();
+            plugin.DistanceToFront = 1.5;
+            // 72 km/h, body slip 5 degrees, yaw rate 0.2 rad/s (11.4592 deg/s).
+            var input = this.Vbo("slip", new[] { "Slip_Angle", "Yaw_Rate" }, "008 101530.00 +03119.09973 +00058.49637 072.000 090.00 5.0 11.459156");
+
+            var output = Run(plugin, input);
+
+            // ux = 20 cos 5 = 19.9239, uy = 20 sin 5 - 0.2 * 1.5 = 1.4431: atan(1.4431 / 19.9239) = 4.1427 degrees.
+            Assert.Equal(4.1427, Channel(output.Single(), "Slip_FL"), 3);
+        }
+
+        [Fact]
+        public void ChannelsFilter_LeavesOnlyTheTickedChannels()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.ChannelsFilterPlugin.ChannelsFilterPluginViewModel();
+            var input = this.Vbo("filter", new[] { "pedal", "wheel" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 5.0 1.5");
+            plugin.CheckIncomingData(input.Details, false);
+            plugin.AvailableAdditionalChannels.Single(c => c.Name == "wheel").Selected = false;
+
+            var output = Run(plugin, input);
+
+            Assert.Equal("pedal=5", string.Join(" ", output.Single().CanChannels.Channels.Select(c => c.Name + "=" + c.Value)));
+        }
+
+        [Fact]
+        public void TrueHeading_SecondAntennaDueSouth_GivesHeading180()
+        {
+            var second = this.Vbo("second", new string[0], "008 101530.00 +03119.09873 +00058.49637 036.000 090.00");
+            var plugin = new Melmevo.VBoxFileProcessor.TrueHeadingPlugin.TrueHeadingPluginViewModel { SecondFile = second.FileName };
+            var input = this.Vbo("first", new string[0], "008 101530.00 +03119.09973 +00058.49637 036.000 090.00");
+
+            var output = Run(plugin, input);
+
+            // North -1.85 m, east 0 from the first antenna to the second: bearing -90 from east, heading 90 - (-90).
+            Assert.Equal(180.0, Channel(output.Single(), "True_Head"), 3);
+        }
+
+        [Fact]
+        public void LaneDataGeneration_PassesTheRunThroughAndHandsTheMiddleOfLineToTheExport()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.LaneDataGenerationPlugin.LaneDataGenerationPluginViewModel { AtStart = false, AtMiddle = true };
+            var input = this.Vbo("lane", new[] { "height" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 120.5");
+
+            var output = Run(plugin, input);
+
+            Assert.Equal(120.5, output.Single().StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Height).Value, 3);
+            Assert.Equal(Melmevo.Libraries.Adas.ReferencePosition.MiddleOfLine, plugin.VbcReferencePosition);
+        }
+
+        [Fact]
+        public void CustomMathsChannel_WritesTheExpressionOfAnAdditionalChannel()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin.CustomMathsChannelPluginViewModel();
+            var input = this.Vbo("maths", new[] { "pressure" }, "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 1.5");
+            plugin.CheckIncomingData(input.Details, false);
+            var pressure = new Melmevo.WPF.Controls.ExpressionElement("pressure", "pressure", string.Empty, Melmevo.WPF.Controls.ExpressionElementType.AdditionalChannel);
+            plugin.ElementsUsed = new System.Collections.ObjectModel.ReadOnlyCollection<Melmevo.WPF.Controls.ExpressionElement>(new[] { pressure });
+            plugin.Expression = pressure.InsertText + " * 2 + 1";
+
+            var output = Run(plugin, input);
+
+            Assert.Equal(4.0, Channel(output.Single(), plugin.OutputChannel.Name), 6);
+        }
+
+        [Fact]
+        public void PluginFolder_NewerBasePlugin_IsFoundByTheProgramsCatalogue()
+        {
+            const string Plugin = "Melmevo.VBoxFileProcessor.SaeStandardPlugin.dll";
+            string plugins = Path.Combine(this.folder, "Plugins");
+            Directory.CreateDirectory(plugins);
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(PluginRunTests).Assembly.Location), Plugin), Path.Combine(plugins, Plugin));
+
+            using (var catalogue = new PluginCatalogue(plugins))
+            {
+                var plugin = catalogue.ViewModels.Single();
+                Assert.Equal("AAE SAE Standard", plugin.Metadata.ProductIdentifier + " " + plugin.Metadata.ProductName);
+                Assert.Equal(Category.Validation, plugin.Value.Category);
+            }
+        }
+
+        [Fact]
+        public void VideoSync_TakesTheVideoOffsetOfTheVideoFileAtEachTime()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.VideoSyncPlugin.VideoSyncPluginViewModel();
+            plugin.Files.Add(this.Vbo("video", new[] { "avifileindex", "avisynctime" },
+                "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 3 1000",
+                "008 101531.00 +03119.09977 +00058.49637 036.000 090.00 3 2000"));
+            var input = this.Vbo("run", new string[0],
+                "008 101530.00 +03119.09973 +00058.49637 036.000 090.00",
+                "008 101530.50 +03119.09975 +00058.49637 036.000 090.00");
+
+            var output = Run(plugin, input);
+
+            // 10:15:30.5 is half way between the video times 1000 and 2000 of file 3.
+            Assert.Equal("3 1000, 3 1500", string.Join(", ", output.Select(s =>
+                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Time_AviIndex).Value + " " +
+                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Time_AviOffset).Value)));
+        }
+    }
+}
