@@ -1,6 +1,7 @@
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace Melmevo.SessionManager
@@ -64,6 +65,30 @@ namespace Melmevo.SessionManager
             }
 
             return IntegerStandardChannels.Contains(standard) || string.Compare(channel.Name, ChannelNames.KalmanFilterStatusChannelName, true) == 0;
+        }
+
+        /// <summary>The key of the channel as one test context stores it (the channel's key when there is no context).</summary>
+        public static string GetContextBasedChannelKey(this MelmevoChannel channel, string contextId)
+        {
+            return string.IsNullOrEmpty(contextId) ? channel.GetKey() : channel.GetKey() + SessionChannelInfo.ContextSpecificChannelKeyPart + contextId;
+        }
+
+        /// <summary>The channel without the test context its name carries; the channel itself when it carries none.</summary>
+        public static MelmevoChannel GetChannelWithoutContext(this MelmevoChannel channel)
+        {
+            int index = channel.Name?.IndexOf(SessionChannelInfo.ContextSpecificChannelKeyPart, StringComparison.Ordinal) ?? -1;
+            if (index < 0)
+            {
+                return channel;
+            }
+
+            return new MelmevoChannel(channel.Name.Substring(0, index), channel.Value, channel.StandardChannel, channel.Units) { StandardChannel2 = channel.StandardChannel2, GroupId = channel.GroupId };
+        }
+
+        /// <summary>The kind of quantity the channel is, from its standard channel.</summary>
+        public static ParameterUnitType GetUnitTypeForChannel(this MelmevoChannel channel)
+        {
+            return (ParameterUnitType)new ChannelToUnitTypeConverter().Convert(channel, typeof(ParameterUnitType), null, CultureInfo.InvariantCulture);
         }
     }
 }

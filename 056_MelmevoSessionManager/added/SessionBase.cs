@@ -259,7 +259,7 @@ namespace Melmevo.SessionManager
         /// <summary>
         /// Heading channels in order of preference: dual antenna, then IMU, then GNSS heading.
         /// </summary>
-        internal IEnumerable<SessionChannelInfo> GetAllHeadingChannels()
+        public IEnumerable<SessionChannelInfo> GetAllHeadingChannels()
         {
             foreach (var name in new[] { ChannelNames.TrueHeading, ChannelNames.TrueHeading2, ChannelNames.HeadingImu, ChannelNames.HeadingImu2 })
             {

@@ -26,6 +26,26 @@ namespace Melmevo.DataSource
         YawRateImu = 1UL << 14,
         ZAccelImu = 1UL << 15,
         /// <summary>A channel of the GPS group that is not one of the standard channels.</summary>
-        GPSChannel = 1UL << 16
+        GPSChannel = 1UL << 16,
+        // Channels of the line, driven-row IMU and searcher modules, and the UTC time channel, which the
+        // plug-ins find by these names.
+        TimeUTC = 1UL << 17,
+        CentreLineDeviation = 1UL << 18,
+        LineLatitude = 1UL << 19,
+        IMU_Driven_Row_Yaw = 1UL << 20,
+        IMU_Driven_Row_Lateral_Accel = 1UL << 21,
+        IMU_Driven_Row_Front_Accel = 1UL << 22,
+        IMU_Driven_Longitudinal_Speed = 1UL << 23,
+        CSearcher_1_StringsTracked = 1UL << 24,
+        CSearcher_2_StringsTracked = 1UL << 25,
+        CSearch_RTC_X_Position = 1UL << 26,
+        CSearch_RTC_Y_Position = 1UL << 27,
+        CSearch_Paired = 1UL << 28,
+        CSearch_LED_Configuration = 1UL << 29,
+        CSearch_LED_Colour = 1UL << 30,
+        CSearch_Estimated_X = 1UL << 31,
+        CSearch_Control_Buttons_State = 1UL << 32,
+        CSearch_Control_Buttons_Changes = 1UL << 33,
+        C2D_Yaw_Gyro_Mounting_Calibration_Runs_Completed = 1UL << 34
     }
 }
