@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 
 namespace Melmevo.SessionManager
 {
@@ -399,9 +400,26 @@ namespace Melmevo.SessionManager
         {
         }
 
+        /// <summary>True for a session read from a file (not one logged online).</summary>
+        public bool IsFile => this is IFileSession;
+
+        /// <summary>
+        /// Held for reading while the session's data is drawn; closing the session waits for the
+        /// drawing to let go, and drawing that cannot have it skips the session.
+        /// </summary>
+        public ReaderWriterLockSlim SessionCloseLock { get; } = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+
         public virtual void Dispose()
         {
-            this.OnBeforeDispose();
+            this.SessionCloseLock.EnterWriteLock();
+            try
+            {
+                this.OnBeforeDispose();
+            }
+            finally
+            {
+                this.SessionCloseLock.ExitWriteLock();
+            }
         }
     }
 }

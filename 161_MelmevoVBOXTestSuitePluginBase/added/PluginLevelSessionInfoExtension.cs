@@ -13,6 +13,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             return sessionInfo.Session?.GetRecordAt(utcTimeIncludingDay, channelsRequired, interpolateifRequired);
         }
 
+        public static List<(double value, double timestamp)> GetChannelValsIncludingInterPolatedStartAndEndVal(this PluginLevelSessionInfo sessionInfo, SessionChannelInfo channel, double startTime, double endTime, out bool startInterPolated, out bool endInterpolated)
+        {
+            startInterPolated = false;
+            endInterpolated = false;
+            return sessionInfo.Session?.GetChannelValsIncludingInterPolatedStartAndEndVal(channel, startTime, endTime, out startInterPolated, out endInterpolated);
+        }
+
         public static IEnumerable<ChannelsRecord> GetRecordsInRange(this PluginLevelSessionInfo sessionInfo, double? startTimeIncludingDay, double? endTimeIncludingDay, List<MelmevoChannel> channelsRequired = null)
         {
             return sessionInfo.Session?.GetRecordsInRange(startTimeIncludingDay, endTimeIncludingDay, channelsRequired) ?? Enumerable.Empty<ChannelsRecord>();

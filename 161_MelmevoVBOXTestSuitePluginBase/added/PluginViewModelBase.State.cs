@@ -293,6 +293,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public List<ChannelSmoothingInfo> SmoothingInformation { get; } = new List<ChannelSmoothingInfo>();
 
+        /// <summary>
+        /// Channels that plug-ins earlier in the chain changed (smoothed or replaced) since this one last
+        /// refreshed, with the plug-in that changed each; the next refresh reads them and clears the list.
+        /// </summary>
+        public List<(MelmevoChannel, PluginViewModelBase)> ChannelsChangedInOtherPluginsBeforeThisPlugin { get; } = new List<(MelmevoChannel, PluginViewModelBase)>();
+
         public List<ChannelThreshold> ChannelThresholds { get; set; } = new List<ChannelThreshold>();
 
         public List<XAxisEventMark> XAxisEventMarks { get; } = new List<XAxisEventMark>();

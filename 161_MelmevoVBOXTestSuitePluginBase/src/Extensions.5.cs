@@ -421,7 +421,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="startInterPolated">if the interpolated value of start time included</param>
         /// <param name="endInterpolated">if the interpolated value of end time included</param>
-        static List<(double value, double timestamp)> GetChannelValsIncludingInterPolatedStartAndEndVal(SessionBase session, SessionChannelInfo channel, double startTime, double endTime, out bool startInterPolated, out bool endInterpolated)
+        internal static List<(double value, double timestamp)> GetChannelValsIncludingInterPolatedStartAndEndVal(this SessionBase session, SessionChannelInfo channel, double startTime, double endTime, out bool startInterPolated, out bool endInterpolated)
         {
             startInterPolated = false;
             endInterpolated = false;

@@ -123,7 +123,12 @@ namespace Melmevo.WPF.Controls
             Complete,
             Flash,
             Positive,
-            Negative
+            Negative,
+            // The plug-ins' categories: a plain value, a valid reading, and a status that is fine or critical.
+            Default,
+            Valid,
+            StatusOK,
+            StatusCritical
         }
     }
 }
