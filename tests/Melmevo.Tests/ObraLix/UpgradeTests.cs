@@ -13,6 +13,7 @@ using ObraLix;
 using ObraLix.ViewModels;
 using Melmevo.Tests.VBoxSetup;
 using VBoxUnit;
+using Unit = VBoxUnit.Unit;
 using Xunit;
 
 namespace Melmevo.Tests.ObraLix

@@ -9,6 +9,7 @@ using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Core;
 using VBoxUnit;
+using Unit = VBoxUnit.Unit;
 using Xunit;
 
 namespace Melmevo.Tests.VBoxSetup
