@@ -9,6 +9,7 @@ using Melmevo.FileRoutines;
 using Melmevo.Utilities;
 using System.Windows;
 using Melmevo.VBox.Setup.Properties;
+using Resources = Melmevo.VBox.Setup.Properties.Resources;
 
 namespace Melmevo.VBox.Setup
 {

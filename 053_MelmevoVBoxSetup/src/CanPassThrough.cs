@@ -9,6 +9,7 @@ using Melmevo.Core.Win;
 using Melmevo.DataSource;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.Utilities;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {

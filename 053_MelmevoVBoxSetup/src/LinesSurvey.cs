@@ -1,3 +1,4 @@
+using Resources = Melmevo.VBox.Setup.Properties.Resources;
 namespace Melmevo.VBox.Setup
 {
     using System;

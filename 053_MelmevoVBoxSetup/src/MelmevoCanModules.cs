@@ -13,6 +13,8 @@ using Melmevo.VBox.Setup.Properties;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Utilities;
 using static Melmevo.Utilities.Extensions;
+using Resources = Melmevo.VBox.Setup.Properties.Resources;
+using DataFormat = Melmevo.DataSource.DataFormat;
 
 namespace Melmevo.VBox.Setup
 {

@@ -24,6 +24,7 @@ using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 using Resources = Melmevo.FileRoutines.Resources;
+using MelmevoSettingsFiles = Melmevo.FileRoutines.MelmevoSettingsFiles;
 
 namespace Melmevo.VBox.Setup
 {

@@ -27,6 +27,8 @@ using Melmevo.VBox.Setup.Properties;
 using Melmevo.WPF.Utilities;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 using MelmevoSettingsFiles = Melmevo.FileRoutines.MelmevoSettingsFiles;
+using Resources = Melmevo.VBox.Setup.Properties.Resources;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {

@@ -13,6 +13,7 @@ using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.WPF.Utilities;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {

@@ -16,6 +16,7 @@ using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.Setup.Misc;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.Utilities;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {

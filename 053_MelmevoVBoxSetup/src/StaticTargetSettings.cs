@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Threading;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {
