@@ -1,4 +1,3 @@
-using Resources = Melmevo.VBox.Setup.Properties.Resources;
 namespace Melmevo.VBox.Setup
 {
     using System;
@@ -28,6 +27,7 @@ namespace Melmevo.VBox.Setup
     using Channel = Melmevo.DataSource.MelmevoChannel;
     using Geodetic = Melmevo.Geodetics.Geodetic;
     using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
+    using Resources = Melmevo.VBox.Setup.Properties.Resources;
     using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
     using VBC = Melmevo.FileRoutines.VBoxConfigurationFiles;
 

@@ -21,7 +21,7 @@ namespace Melmevo.VBox.Setup
   /// <summary>
   /// Defines the output of one VBox Can module.
   /// </summary>
-  public class VBoxCan : BasePropertyChanged, ISummary
+  public partial class VBoxCan : BasePropertyChanged, ISummary
   {
     /// <summary>
     /// CAN chip type used to determine the BTR0/1 equivalent.

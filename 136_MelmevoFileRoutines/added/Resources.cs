@@ -22,5 +22,25 @@ namespace Melmevo.FileRoutines
         internal static string UnknownRefFileVersion => Properties.Resources.UnknownRefFileVersion;
 
         internal static string VersionOfFileNotSupported => Properties.Resources.VersionOfFileNotSupported;
+
+        internal static string ProblemOccurredLoadingFile => Properties.Resources.ProblemOccurredLoadingFile;
+
+        internal static string RmsFilter => Properties.Resources.RmsFilter;
+
+        internal static string RsfFileForIncorrectUnit => Properties.Resources.RsfFileForIncorrectUnit;
+
+        internal static string RsfFilter => Properties.Resources.RsfFilter;
+
+        internal static string SerialNumber => Properties.Resources.SerialNumber;
+
+        internal static string StandAloneModuleSettingsFilter => Properties.Resources.StandAloneModuleSettingsFilter;
+
+        internal static string UnitConnectedIs => Properties.Resources.UnitConnectedIs;
+
+        internal static string AllConfigFilesFilter => Properties.Resources.AllConfigFilesFilter;
+
+        internal static string RcfFilter => Properties.Resources.RcfFilter;
+
+        internal static string VbcFilter => Properties.Resources.VbcFilter;
     }
 }
