@@ -70,7 +70,8 @@ namespace Melmevo.VBox.Setup
         /// <summary>Whether the unit can send one more channel over serial.</summary>
         public bool SendOverSerialLimitNotReached { get; set; } = true;
 
-        public Func<CanModuleChannel, bool> IsLoggingEnabled => isLoggingEnabled;
+        /// <summary>Whether the unit lets this channel be logged (true when the module gave no rule).</summary>
+        public bool IsLoggingEnabled => isLoggingEnabled?.Invoke(this) ?? true;
 
         /// <summary>The channel's status word as the module reports it.</summary>
         public short Status { get; set; }
@@ -218,7 +219,7 @@ namespace Melmevo.VBox.Setup
         }
 
         /// <summary>Whether logging may be switched on (the module allows it and the limit is not reached).</summary>
-        public bool IsLogEnabled => (IsLoggingEnabled?.Invoke(this) ?? true) && (IsBeingLogged || LogChannelLimitNotReached);
+        public bool IsLogEnabled => IsLoggingEnabled && (IsBeingLogged || LogChannelLimitNotReached);
 
         /// <summary>Whether sending over serial may be switched on.</summary>
         public bool IsSerialEnabled => IsBeingSentOverSerial || SendOverSerialLimitNotReached;

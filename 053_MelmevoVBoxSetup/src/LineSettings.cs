@@ -28,6 +28,7 @@ using Melmevo.Comms.Serial;
 
 namespace Melmevo.VBox.Setup
 {
+    using Maths = Melmevo.Core.Maths;
     #region Classes
     using Geodetic = Melmevo.Geodetics.Geodetic;
 

@@ -20,6 +20,7 @@ using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {
+    using Maths = Melmevo.Core.Maths;
   /// <summary>
   /// OutputConfigure class
   /// </summary>

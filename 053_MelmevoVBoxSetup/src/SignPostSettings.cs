@@ -15,6 +15,7 @@ using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {
+    using Maths = Melmevo.Core.Maths;
     /// <summary>
     /// Signposts are edited as geodetic positions. The device stores them as local east/north/down
     /// offsets from a reference point.

@@ -17,6 +17,7 @@ using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {
+    using Maths = Melmevo.Core.Maths;
     /// <summary>
     /// Static targets are edited as geodetic positions with heading. The device stores them as
     /// local offsets from a reference point.
