@@ -9,7 +9,7 @@ namespace Melmevo.VBox.Setup
     /// This defines a point in the Geodetic coordinate system.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct GEODETICpoint_t
+    public partial struct GEODETICpoint_t
     {
         /// <summary>
         /// Field order and Pack = 1 fix this struct at 24 bytes with no padding, so it can sit
