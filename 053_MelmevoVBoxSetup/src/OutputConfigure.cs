@@ -16,9 +16,11 @@ using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.Setup.Misc;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.Utilities;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {
+    using Maths = Melmevo.Core.Maths;
   /// <summary>
   /// OutputConfigure class
   /// </summary>

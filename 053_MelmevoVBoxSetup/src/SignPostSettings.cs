@@ -11,9 +11,11 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows.Forms;
 using System.Windows.Input;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup
 {
+    using Maths = Melmevo.Core.Maths;
     /// <summary>
     /// Signposts are edited as geodetic positions. The device stores them as local east/north/down
     /// offsets from a reference point.
