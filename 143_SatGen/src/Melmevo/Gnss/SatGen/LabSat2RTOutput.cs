@@ -155,17 +155,17 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
     }
 
     /// <inheritdoc/>
-    internal override bool ProcessSamples(SatelliteSimulator simulator)
+    internal override bool HasPendingData(SatelliteSimulator simulator)
     {
         simulator.State = CompressionLevel.Channel0;
-        ReadOnlyMemory<byte> channelZero = WriteManagedBuffer(simulator);
+        ReadOnlyMemory<byte> channelZero = MergeSegments(simulator);
 
         GnssTimeSpan width = simulator.TimeRange.Width;
         int outputByteCount = (int)GetOutputByteCount(in width);
 
         ReadOnlyMemory<byte> data = channelZero.Slice(0, outputByteCount);
 
-        bool write = WriteToReplayer(in data);
+        bool write = WriteBytes(in data);
 
         simulator.State = CompressionLevel.Done;
 
@@ -194,7 +194,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
     /// <returns><see langword="true"/> if the buffer was passed to the device;
     /// <see langword="false"/> if the device is disabled.</returns>
     [MethodImpl(MethodImplOptions.Synchronized)]
-    private protected override bool WriteToReplayer(in ReadOnlyMemory<byte> buffer)
+    private protected override bool WriteBytes(in ReadOnlyMemory<byte> buffer)
     {
         if (_replayer is null)
         {
@@ -244,7 +244,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
         IsAlive = false;
         if (!e)
         {
-            ReportError(new IOException("Playback was stopped"));
+            ReportException(new IOException("Playback was stopped"));
         }
     }
 
@@ -294,7 +294,7 @@ public sealed class LabSat2RTOutput : LabSat2Output, ILiveOutput
         _replayer = new LabSat2Replayer(_channelBands, _maxQuantization, _latencyMode, null, _referenceClock, _usbSerialNumber);
         if (!_replayer.IsConnected)
         {
-            ReportError(new LabSatException("No LabSat2RT could be connected to, or the operation was cancelled."));
+            ReportException(new LabSatException("No LabSat2RT could be connected to, or the operation was cancelled."));
             return;
         }
 
