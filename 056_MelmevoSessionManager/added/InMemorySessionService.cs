@@ -56,6 +56,7 @@ namespace Melmevo.SessionManager
                 }
                 finally
                 {
+                    session.IsLoaded |= completed;
                     ScanFinished?.Invoke(completed);
                 }
             });

@@ -15,7 +15,7 @@ namespace Melmevo.SessionManager
     /// UTC time that the services fill while scanning it. Work that depends on where the data is
     /// kept is passed to the session's own extensions (in-memory or VBB file).
     /// </summary>
-    public abstract class SessionBase : IDisposable
+    public abstract partial class SessionBase : IDisposable
     {
         List<SessionChannelInfo> availableSessionLevelChannelsCache;
 

@@ -41,6 +41,7 @@ namespace Melmevo.SessionManager
                 }
                 finally
                 {
+                    session.IsLoaded |= completed;
                     ScanFinished?.Invoke(completed);
                 }
             });

@@ -7,7 +7,7 @@ namespace Melmevo.SessionManager {
     /// <summary>
     /// A point in a plane with its own number, raising change notifications for X, Y and No.
     /// </summary>
-    public class VehiclePoint : INotifyPropertyChanged {
+    public partial class VehiclePoint : INotifyPropertyChanged {
         double x;
         double y;
         int no;

@@ -10,6 +10,7 @@ using Melmevo.Core;
 using System.Windows.Input;
 using System.IO;
 using CanChannel = Melmevo.DataSource.CanChannel;
+using Melmevo.SessionManager;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

@@ -17,6 +17,7 @@ using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.WPF.Controls;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

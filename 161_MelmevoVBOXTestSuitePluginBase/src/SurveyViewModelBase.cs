@@ -12,6 +12,7 @@ using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.WPF.Utilities;
 using Melmevo.DataSource;
 using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

@@ -3,6 +3,7 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

@@ -14,6 +14,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 	using CommunityToolkit.Mvvm.Messaging;
 	using Melmevo.Core;
 	using Melmevo.DataSource;
+	using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 	using Melmevo.FileRoutines.MelmevoDataFile;
 	using Melmevo.SessionManager;
 	using Melmevo.TestConditions;

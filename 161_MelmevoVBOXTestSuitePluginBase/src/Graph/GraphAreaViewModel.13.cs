@@ -13,6 +13,7 @@ using Melmevo.Charts;
 using Melmevo.SessionManager;
 using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {

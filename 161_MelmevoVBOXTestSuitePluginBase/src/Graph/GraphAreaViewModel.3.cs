@@ -19,6 +19,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
+using Melmevo.Utilities;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {

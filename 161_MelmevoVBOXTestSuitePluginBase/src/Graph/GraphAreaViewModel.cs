@@ -42,6 +42,7 @@ using Melmevo.VBOXTestSuite.PluginBase.Messages;
 using static System.Net.Mime.MediaTypeNames;
 using System.Collections.Immutable;
 using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph;
 

@@ -13,6 +13,7 @@ using Melmevo.VBOXTestSuite.PluginBase.Properties;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.WPF.Controls;
 using Melmevo.WPF.Utilities;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Helpers
 {

@@ -15,6 +15,7 @@ using Melmevo.WPF.Controls;
 using Melmevo.WPF.Utilities;
 #if !IS_ELECTRON
 using System.Windows.Controls.Ribbon;
+using Melmevo.Utilities;
 #endif
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Map

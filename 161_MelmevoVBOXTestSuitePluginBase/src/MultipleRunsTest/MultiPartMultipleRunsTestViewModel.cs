@@ -8,6 +8,7 @@ using Melmevo.TestConditions;
 using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase.Properties;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 {

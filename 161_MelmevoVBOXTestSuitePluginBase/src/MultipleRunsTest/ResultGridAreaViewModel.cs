@@ -17,6 +17,7 @@ using Melmevo.WPF.Controls;
 using Microsoft.Win32;
 using Melmevo.WPF.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase;
+using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 
 namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Resources;
 using System.Runtime.Serialization;
 using static Melmevo.Utilities.Extensions;
+using Melmevo.Utilities;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 {
