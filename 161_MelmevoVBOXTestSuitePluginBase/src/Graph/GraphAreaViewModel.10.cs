@@ -10,6 +10,7 @@ using Melmevo.Core.Win;
 using Melmevo.DataSource;
 using Melmevo.DataTypes.Win;
 using Melmevo.SessionManager;
+using Region = Melmevo.VBOXTestSuite.PluginBase.Region;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {

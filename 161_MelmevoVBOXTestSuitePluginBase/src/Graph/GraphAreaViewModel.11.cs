@@ -23,6 +23,7 @@ using System.Threading.Tasks;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
+using Region = Melmevo.VBOXTestSuite.PluginBase.Region;
 
 #endregion
 

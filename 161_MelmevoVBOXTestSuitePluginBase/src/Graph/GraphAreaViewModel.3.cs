@@ -20,6 +20,7 @@ using System.Windows;
 using System.Windows.Media;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
 using Melmevo.Utilities;
+using Region = Melmevo.VBOXTestSuite.PluginBase.Region;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {

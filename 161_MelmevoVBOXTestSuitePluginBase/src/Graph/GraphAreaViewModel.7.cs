@@ -25,6 +25,7 @@ using System.Runtime.InteropServices;
 using Melmevo.Core.Resources;
 using Melmevo.VBOXTestSuite.PluginBase;
 using static Melmevo.Core.Win.Helper;
+using Region = Melmevo.VBOXTestSuite.PluginBase.Region;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {

@@ -26,6 +26,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Geometry = Melmevo.Maths.Geometry;
 using Point = Melmevo.Maths.Point;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Map
 {

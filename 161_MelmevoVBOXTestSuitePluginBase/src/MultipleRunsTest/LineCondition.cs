@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using Melmevo.Core;
 using Melmevo.Utilities;
 using MelmevoChannel = Melmevo.DataSource.MelmevoChannel;
+using VBoxChannel = Melmevo.DataSource.VBoxChannel;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 {

@@ -9,6 +9,7 @@ using Melmevo.Maths;
 using Melmevo.SessionManager;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Point = System.Windows.Point;
+using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 
 namespace Melmevo.Libraries.Adas;
 
