@@ -11,7 +11,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
     /// Outline or point file shown on the map. Positions and lags can be looked up by time only
     /// when UtcTimes (and Lags) are set with one entry per location, in ascending time order.
     /// </summary>
-    public class OutlineFile : INotifyPropertyChanged
+    public partial class OutlineFile : INotifyPropertyChanged
     {
         private string id;
         private string caption;
