@@ -9,6 +9,14 @@ namespace Melmevo.DataSource
     /// </summary>
     public class MelmevoChannel : IEquatable<MelmevoChannel>
     {
+        /// <summary>
+        /// A channel known by its name only (no value, no standard channel).
+        /// </summary>
+        public MelmevoChannel(string name)
+            : this(name, 0)
+        {
+        }
+
         public MelmevoChannel(string name, double value)
             : this(name, value, VBoxChannel.None, string.Empty)
         {
