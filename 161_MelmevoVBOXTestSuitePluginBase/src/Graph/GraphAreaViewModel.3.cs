@@ -19,6 +19,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
+using Melmevo.Utilities;
+using Region = Melmevo.VBOXTestSuite.PluginBase.Region;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {
