@@ -3,7 +3,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Properties
     /// <summary>
     /// The assembly's strings (Resources.resx), with the names that the files use.
     /// </summary>
-    public class Resources
+    public partial class Resources
     {
         private static global::System.Resources.ResourceManager resourceMan;
 
