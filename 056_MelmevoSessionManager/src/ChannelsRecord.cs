@@ -8,7 +8,7 @@ namespace Melmevo.SessionManager
     /// One moment of logged channel values, keyed by channel key. It is backed either by a vbb
     /// record position, by a live sample, or by a plain dictionary from a non-vbb source.
     /// </summary>
-    public class ChannelsRecord
+    public partial class ChannelsRecord
     {
         private int groupid;
 

@@ -8,7 +8,7 @@ namespace Melmevo.SessionManager
     /// Walks time-ordered records of one channel group, either multi-channel session rows or
     /// single-channel bus log values, and gives values at a requested time by linear interpolation.
     /// </summary>
-    internal class ChannelGroupDataHelper
+    internal partial class ChannelGroupDataHelper
     {
         private int index;
         private List<(double UtcTime, List<double> Values)> vbbValues;

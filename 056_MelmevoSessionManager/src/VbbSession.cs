@@ -21,7 +21,7 @@ namespace Melmevo.SessionManager
     /// <summary>
     /// Base class for all the logged data and video containing session data
     /// </summary>
-    public class VbbSession : SessionBase, IFileSession, IVideoSupportingSession, IRecipient<AscFilesLoadCompletedMessage>
+    public partial class VbbSession : SessionBase, IFileSession, IVideoSupportingSession, IRecipient<AscFilesLoadCompletedMessage>
     {
         public const string GNSSOffsetDictionaryKey = "GNSS Offset";
         private bool isDisabled = false;
@@ -216,7 +216,7 @@ namespace Melmevo.SessionManager
 
         internal SemaphoreSlim VbbReadForTestConcurrencyLock { get; private set; }
 
-        public List<(int index, int timedelta)> IndicesToSkipInGNSSGroup { get; } = new List<(int index, int timedelta)>();
+        public List<(int improperGpsIndex, int numberOfImproperEntries)> IndicesToSkipInGNSSGroup { get; } = new List<(int improperGpsIndex, int numberOfImproperEntries)>();
 
         EEPROMData eepromDefinition;
         public EEPROMData EepromDefinition

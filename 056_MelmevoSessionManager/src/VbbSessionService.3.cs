@@ -15,7 +15,7 @@ namespace Melmevo.SessionManager
         /// group sets the timeline, and every other group is interpolated onto its timestamps. A
         /// disabled session yields nothing.
         /// </summary>
-        public IEnumerable<ChannelsRecord> GetEnumerator(VbbSession session, MelmevoChannel primaryChannel, IEnumerable<MelmevoChannel> otherChannelsRequired, int primaryChannelContextId, double? startTimeIncludingDay, double? endTimeIncludingDay)
+        public IEnumerable<ChannelsRecord> GetEnumerator(VbbSession session, MelmevoChannel primaryChannel, IEnumerable<MelmevoChannel> otherChannelsRequired, string primaryChannelContextId, double? startTimeIncludingDay, double? endTimeIncludingDay)
         {
             if (!session.IsDisabled)
             {

@@ -21,10 +21,7 @@ namespace Melmevo.SessionManager
 {
     internal partial class VbbSessionService : SessionBaseService<VbbSession>
     {
-        private class CoundntEnterWriteLockException : Exception
-        {
-
-        }
+        // CoundntEnterWriteLockException is declared in VbbSessionService.2, with its message
         private class AlreadyWritingVbbFileException : Exception
         {
 

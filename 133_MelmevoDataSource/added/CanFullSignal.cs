@@ -6,7 +6,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A CAN signal with everything needed to decode it from its frame: physical value = raw * Scale + Offset.
     /// </summary>
-    public class CanFullSignal : CanSignal
+    public partial class CanFullSignal : CanSignal
     {
         /// <summary>Gets or sets the name of the group (message or file) the signal belongs to.</summary>
         public string Group { get; set; } = string.Empty;

@@ -4,7 +4,7 @@ namespace Melmevo.FileRoutines
     /// A collection of channel names used to bind with already created channels with specified names.
     /// </summary>
     [System.Obsolete("Use Melmevo.Datasource.PredefinedChannelNames")]
-    public static class ChannelNames
+    public static partial class ChannelNames
     {
         /// <summary>
         /// Gets name used for distance.

@@ -5,7 +5,7 @@ namespace Melmevo.Geodetics
     /// <summary>
     /// An earth-centred, earth-fixed (WGS84) position [m] with an optional velocity [m/s].
     /// </summary>
-    public readonly struct Ecef : IEquatable<Ecef>
+    public readonly partial struct Ecef : IEquatable<Ecef>
     {
         public Ecef(double x, double y, double z)
             : this(new Vector3D(x, y, z), Vector3D.Empty)
