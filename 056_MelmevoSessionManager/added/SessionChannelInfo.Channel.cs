@@ -12,7 +12,7 @@ namespace Melmevo.SessionManager
         /// <summary>
         /// The channel as the records carry it.
         /// </summary>
-        public MelmevoChannel MelmevoChannel => this.ToMelmevoChannel();
+        public VbbMelmevoChannel MelmevoChannel => (VbbMelmevoChannel)this.ToMelmevoChannel();
 
         /// <summary>
         /// The channel, with its group, as the records carry it. A channel of a VBB file is made from

@@ -111,15 +111,13 @@ namespace Melmevo.SessionManager
             }
         }
 
+        /// <summary>
+        /// The records of the primary channel's group between the times, the other channels'
+        /// values interpolated at each (VbbSessionService.3).
+        /// </summary>
         internal IEnumerable<ChannelsRecord> GetRecordsInRangeAgainstPrimaryChannel(VbbSession session, double? startTimeIncludingDay, double? endTimeIncludingDay, MelmevoChannel primaryChannel, List<MelmevoChannel> otherChannelsRequired, string contextId)
         {
-            var channels = new List<MelmevoChannel> { primaryChannel };
-            if (otherChannelsRequired != null)
-            {
-                channels.AddRange(otherChannelsRequired);
-            }
-
-            return this.GetRecordsInRange(session, startTimeIncludingDay, endTimeIncludingDay, channels, false, false, null);
+            return this.GetEnumerator(session, primaryChannel, otherChannelsRequired, contextId, startTimeIncludingDay, endTimeIncludingDay);
         }
 
         /// <summary>
@@ -166,28 +164,38 @@ namespace Melmevo.SessionManager
             return session;
         }
 
+        /// <summary>
+        /// The positions of the session's latitude and longitude group by their UTC time, and of
+        /// each other vehicle from its latitude, longitude and yaw differences (channels
+        /// "Latdiff-", "Lngdiff-", "Yawdiff-" and the vehicle's name).
+        /// </summary>
         internal Dictionary<TimeSeconds, Position> GetPositions(VbbSession session, out Dictionary<string, Dictionary<TimeSeconds, Position>> positionsForOtherVehicles)
         {
             positionsForOtherVehicles = new Dictionary<string, Dictionary<TimeSeconds, Position>>();
             var positions = new Dictionary<TimeSeconds, Position>();
-            Geodetic? reference = null;
-            foreach (var record in this.GetAllRecords(session).OfType<GNSSGroupChannelsRecord>())
+            if (session.IsDisabled)
             {
-                var latlong = record.GetLocation(session);
-                var time = (TimeSeconds)record.GetUtcTimeIncludingDay();
-                if (!latlong.HasValue || positions.ContainsKey(time))
-                {
-                    continue;
-                }
-
-                if (!reference.HasValue)
-                {
-                    this.GetPositionReference(session, out _, out reference);
-                }
-
-                positions.Add(time, new Position(latlong, new Melmevo.Geodetics.LocalTangentPlane(latlong.Value, reference.Value), record.GetBestHeadingValue(session)));
+                return positions;
             }
 
+            if (session.OtherVehiclesAvailable == null)
+            {
+                session.OtherVehiclesAvailable = new List<string>();
+            }
+
+            var otherVehicleChannels = new Dictionary<string, (int, MelmevoChannel, MelmevoChannel, MelmevoChannel)>();
+            foreach (var vehicle in session.OtherVehiclesAvailable)
+            {
+                SessionChannelInfo DiffChannel(string name) => session.AvailableSessionLevelChannels.FirstOrDefault(c => c.ChannelKey != null
+                    && (c.ChannelKey.StartsWith(name + "diff-" + vehicle, StringComparison.InvariantCultureIgnoreCase) || c.ChannelKey.StartsWith(name + "dif-" + vehicle, StringComparison.InvariantCultureIgnoreCase)));
+                var latdiff = DiffChannel("Lat");
+                otherVehicleChannels[vehicle] = (latdiff?.GroupId ?? MelmevoDataFile.VbbFile.GpsGroupIdentifier, latdiff?.ToMelmevoChannel(), DiffChannel("Lng")?.ToMelmevoChannel(), DiffChannel("Yaw")?.ToMelmevoChannel());
+                positionsForOtherVehicles[vehicle] = new Dictionary<TimeSeconds, Position>();
+            }
+
+            var latLongChannelGroupId = session.AllAvailableChannels.FirstOrDefault(c => c.VbbChannelDefinition != null && c.StandardChannel == VBoxChannel.Latitude)?.GroupId
+                ?? MelmevoDataFile.VbbFile.GpsGroupIdentifier;
+            this.GetPositionData(session, latLongChannelGroupId, positions, otherVehicleChannels, positionsForOtherVehicles);
             return positions;
         }
 
