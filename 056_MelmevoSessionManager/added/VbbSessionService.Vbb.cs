@@ -118,19 +118,42 @@ namespace Melmevo.SessionManager
         /// <summary>
         /// The rows of the blocks as records in time order: each with its group's place in the file,
         /// its time and its values under the channels of the group (with those interpolated onto it
-        /// when the group has them).
+        /// when the group has them). Each block keeps its own order (the file's), so a record whose
+        /// time steps back stays where it is, and the GNSS records to skip are counted in that order.
         /// </summary>
         internal IEnumerable<(ChannelGroupPositionPointer, double, List<SessionChannelInfo>, List<double>)> GetRecordGroupedByChannelGroupAndUtcTime(VbbSession session, List<(List<SessionChannelInfo>, List<(double, List<double>)>)> recordBlocks, Action<double> dataReadProgressPercentage, Dictionary<int, List<SessionChannelInfo>> interpolatedChannelsByGroup, bool dataGotFromTemporaryStorage)
         {
-            var rows = recordBlocks.Where(b => b.Item1.Count > 0)
-                .SelectMany(b =>
+            var blocks = recordBlocks.Where(b => b.Item1.Count > 0 && b.Item2.Count > 0)
+                .Select(b =>
                 {
                     var groupId = b.Item1[0].GroupId;
                     var channels = interpolatedChannelsByGroup != null && interpolatedChannelsByGroup.TryGetValue(groupId, out var withInterpolated) ? withInterpolated : b.Item1;
-                    return b.Item2.Select(r => (groupId, time: r.Item1, channels, values: r.Item2));
+                    return (groupId, channels, rows: b.Item2);
                 })
-                .OrderBy(r => r.time)
                 .ToList();
+
+            // the blocks merged: at each step the block whose next row is the earliest gives it
+            var rows = new List<(int groupId, double time, List<SessionChannelInfo> channels, List<double> values)>();
+            var next = new int[blocks.Count];
+            while (true)
+            {
+                int earliest = -1;
+                for (int b = 0; b < blocks.Count; b++)
+                {
+                    if (next[b] < blocks[b].rows.Count && (earliest < 0 || blocks[b].rows[next[b]].Item1 < blocks[earliest].rows[next[earliest]].Item1))
+                    {
+                        earliest = b;
+                    }
+                }
+
+                if (earliest < 0)
+                {
+                    break;
+                }
+
+                var row = blocks[earliest].rows[next[earliest]++];
+                rows.Add((blocks[earliest].groupId, row.Item1, blocks[earliest].channels, row.Item2));
+            }
 
             var pointers = new Dictionary<int, ChannelGroupPositionPointer>();
             for (int i = 0; i < rows.Count; i++)

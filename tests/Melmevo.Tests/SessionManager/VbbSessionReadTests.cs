@@ -98,6 +98,15 @@ namespace Melmevo.Tests.SessionManager
         }
 
         [Fact]
+        public async Task GnssRecordsAfterTheClockStepsBackAreSkipped()
+        {
+            // the GNSS clock steps back at the fourth record; that record and the next one are not given
+            var session = await Open(WriteVbb((100, 10), (101, 20), (102, 30), (101.5, 99), (103, 40), (104, 50)));
+
+            Assert.Equal(new[] { 10.0, 20.0, 30.0, 50.0 }, Read(session, "Wheel speed").Select(r => r.value));
+        }
+
+        [Fact]
         public async Task PositionsComeFromTheLatitudeAndLongitudeInMinutes()
         {
             var session = await Open(WriteVbb((100, 10), (101, 20)));
