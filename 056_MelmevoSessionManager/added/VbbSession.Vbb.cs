@@ -6,13 +6,11 @@ namespace Melmevo.SessionManager
 {
     public partial class VbbSession
     {
-        private VbbSessionFile vbbFile;
-
         /// <summary>
         /// The session's file as its records: each channel group of the file with the records of the
-        /// session's channels in it.
+        /// session's channels in it (read anew each time, so channels added and ranges removed count).
         /// </summary>
-        internal VbbSessionFile VbbFile => this.vbbFile ?? (this.vbbFile = new VbbSessionFile(this));
+        internal VbbSessionFile VbbFile => new VbbSessionFile(this);
     }
 
     /// <summary>

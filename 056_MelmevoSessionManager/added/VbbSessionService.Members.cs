@@ -196,6 +196,27 @@ namespace Melmevo.SessionManager
             var latLongChannelGroupId = session.AllAvailableChannels.FirstOrDefault(c => c.VbbChannelDefinition != null && c.StandardChannel == VBoxChannel.Latitude)?.GroupId
                 ?? MelmevoDataFile.VbbFile.GpsGroupIdentifier;
             this.GetPositionData(session, latLongChannelGroupId, positions, otherVehicleChannels, positionsForOtherVehicles);
+            if (positions.Count == 0)
+            {
+                return positions;
+            }
+
+            // as for the other sessions, each point north and east of the session's reference (the first position)
+            this.GetPositionReference(session, out _, out var reference);
+            Position FromReference(Position p) => p.LatLong.HasValue ? new Position(p.LatLong, new Melmevo.Geodetics.LocalTangentPlane(p.LatLong.Value, reference.Value), p.Heading) : p;
+            foreach (var time in positions.Keys.ToList())
+            {
+                positions[time] = FromReference(positions[time]);
+            }
+
+            foreach (var vehiclePositions in positionsForOtherVehicles.Values)
+            {
+                foreach (var time in vehiclePositions.Keys.ToList())
+                {
+                    vehiclePositions[time] = FromReference(vehiclePositions[time]);
+                }
+            }
+
             return positions;
         }
 

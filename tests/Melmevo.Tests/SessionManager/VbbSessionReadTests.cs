@@ -118,6 +118,10 @@ namespace Melmevo.Tests.SessionManager
             var first = positions.Values.First().LatLong.Value;
             Assert.Equal((3120.0 + 100.0 / 60) / 60 * Math.PI / 180, first.Latitude, 9);
             Assert.Equal(-1.0 * Math.PI / 180, first.Longitude, 9);
+            // one second later the latitude is a sixtieth of a minute more: about 30.9 m north of the first position
+            var second = positions.Values.Last().XYPoint.Value;
+            Assert.InRange(second.North, 30.5, 31.5);
+            Assert.InRange(second.East, -0.5, 0.5);
         }
     }
 }
