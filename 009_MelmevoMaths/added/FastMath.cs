@@ -103,6 +103,9 @@ namespace Melmevo.Maths
         /// </summary>
         public static int FloorToInt(double value) => (int)Math.Floor(value);
 
+        /// <summary>The largest whole number not greater than the value.</summary>
+        public static double Floor(double value) => Math.Floor(value);
+
         /// <summary>
         /// value + offset, saturating at 0 and uint.MaxValue instead of wrapping.
         /// </summary>

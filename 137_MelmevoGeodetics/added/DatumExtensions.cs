@@ -36,6 +36,9 @@ namespace Melmevo.Geodetics
                 Datum.GTRF or Datum.CGCS2000 => 3.986004418e14,
                 _ => 3.986005e14,
             };
+
+            /// <summary>The value of pi that the constellation's interface specification fixes for its message scale factors.</summary>
+            public double PI => datum == Datum.PZ90 ? System.Math.PI : 3.1415926535898;
         }
     }
 }

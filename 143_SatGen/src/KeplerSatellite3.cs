@@ -331,7 +331,7 @@ internal sealed partial class KeplerSatellite3 : Satellite
         {
             double scaledPeriod = currentPeriod * IntConstants.ewm(418);
             // Kepler's third law with a scaled period, a = ∛(T²·GM), using the datum's GM.
-            axis = Math.Cbrt(scaledPeriod * scaledPeriod * GeodeticDatum.GM);
+            axis = Math.Pow(scaledPeriod * scaledPeriod * GeodeticDatum.GM, 1.0 / 3.0);
             double semiLatusRectum = axis * oneMinusESquared;
             double ratio = GeodeticDatum.SemiMajorAxis / semiLatusRectum;
             // harmonicFactor is always set before the tolerance test, so the out value comes from

@@ -95,7 +95,7 @@ internal sealed class SlidingBuffer
     /// Slices move forward through the current window. Each new slice starts right after the last
     /// one, e.g. slices of 4 then 6 bytes cover window bytes 0–3 then 4–9.
     /// </summary>
-    internal Span<byte> AdvanceSlice(in int length)
+    internal Span<byte> AdvanceSlice(scoped in int length)
     {
         sliceStart += sliceLength;
         sliceLength = length;

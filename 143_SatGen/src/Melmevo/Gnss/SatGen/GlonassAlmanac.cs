@@ -16,28 +16,28 @@ namespace Melmevo.Gnss.SatGen
     private static readonly char[] Separator = { ' ' };
 
     /// <inheritdoc />
-    private protected override GnssTime FloorToSlot(in GnssTime dateTime, LeapSeconds leapSeconds)
+    private protected override GnssTime GetLeapAdjustedTime(in GnssTime dateTime, LeapSeconds leapSeconds)
     {
       double num = dateTime.GlonassSecondOfDay(leapSeconds) / RollOverTimeInSeconds * RollOverTimeInSeconds;
       return GnssTime.FromGlonass(dateTime.GlonassFourYearPeriodNumber(leapSeconds), dateTime.GlonassFourYearPeriodDayNumber(leapSeconds), num, null);
     }
 
     /// <inheritdoc />
-    private protected override GnssTime AddSignalOffset(in GnssTime dateTime, SignalType signalType, LeapSeconds leapSeconds)
+    private protected override GnssTime ConvertSignalTime(in GnssTime dateTime, SignalType signalType, LeapSeconds leapSeconds)
     {
-      var weekRolloverDateTime = FloorToSlot(in dateTime, leapSeconds);
+      var weekRolloverDateTime = GetLeapAdjustedTime(in dateTime, leapSeconds);
       GnssTime toe = weekRolloverDateTime + GnssTimeSpan.FromMinutes(45);
       return toe;
     }
 
     /// <inheritdoc />
-    private protected override KeplerSatellite3 ComputeSatelliteState(in GnssTime dateTime, in GnssTime toe, Satellite satelliteData, LeapSeconds leapSeconds)
+    private protected override Satellite PropagateSatellite(in GnssTime dateTime, in GnssTime toe, Satellite satelliteData, LeapSeconds leapSeconds)
     {
       KeplerSatellite3 glonassSatellite = (KeplerSatellite3)satelliteData;
       int secondOfDay = toe.GlonassSecondOfDay(leapSeconds);
 
       var state = glonassSatellite.GetPositionAndTime(in toe, 0.0, out _);
-      var toeForCourse = FloorToSlot(in dateTime, leapSeconds);
+      var toeForCourse = GetLeapAdjustedTime(in dateTime, leapSeconds);
       var courseTimeRange = new Range<GnssTime, GnssTimeSpan>(toeForCourse, ValidityWindow);
       return new KeplerSatellite3()
       {
@@ -55,7 +55,7 @@ namespace Melmevo.Gnss.SatGen
       };
     }
 
-    internal override GnssTime GetTransmitTime(in GnssTime dateTime, in int satIndex = 0)
+    internal override GnssTime ComputeTime(in GnssTime dateTime, in int satIndex = 0)
     {
       if (GetAlmanac(satIndex) is not KeplerSatellite3 foundSatellite)
       {
@@ -65,13 +65,13 @@ namespace Melmevo.Gnss.SatGen
     }
 
     /// <inheritdoc />
-    private protected override KeplerSatellite3 CastToSatellite(in GnssTime dateTime, in GnssTime toe, Satellite satelliteData, LeapSeconds leapSeconds)
+    private protected override Satellite InterpolateSatellite(in GnssTime dateTime, in GnssTime toe, Satellite satelliteData, LeapSeconds leapSeconds)
     {
       return (KeplerSatellite3)satelliteData;
     }
 
     /// <inheritdoc />
-    internal override void FixSatelliteState(in GnssTime dateTime, Satellite satData)
+    internal override void UpdateSatellite(in GnssTime dateTime, Satellite satData)
     {
     }
 

@@ -24,7 +24,7 @@ namespace Melmevo.Gnss.SatGen
 
     internal static Datum GeodeticDatum => Datum.PZ90;
 
-    private protected override void ValidateSignals(IEnumerable<SignalType> value)
+    private protected override void ValidateSignalCodeLength(IEnumerable<SignalType> value)
     {
       var maxSvsPerCodeType = 0;
       foreach (var signalType in Signal.ExpandToIndividualTypes(value))
@@ -43,11 +43,11 @@ namespace Melmevo.Gnss.SatGen
       }
     }
     /// <inheritdoc />
-    private protected override sealed SignedByteChunk BuildSignal(PinnedBufferCache constellationData, Signal signal, SatelliteContext signalData, in Range<GnssTime, GnssTimeSpan> signalBenchmark, SimulationParams simulationParams)
+    private protected override sealed SignedByteChunk GenerateSignal(PinnedBufferCache constellationData, Signal signal, SatelliteContext signalData, in Range<GnssTime, GnssTimeSpan> signalBenchmark, SimulationParams simulationParams)
     {
       if (this.Almanac is not GlonassAlmanac almanac)
       {
-        throw new InvalidOperationException($"{nameof(BuildSignal)}: Must {nameof(LoadAlmanac)} for Glonass constellation");
+        throw new InvalidOperationException($"{nameof(GenerateSignal)}: Must {nameof(LoadAlmanac)} for Glonass constellation");
       }
 
       /* We need this stream of data for a segment of time that fits with the code */
