@@ -10,7 +10,7 @@ internal readonly partial struct PooledBuffer<T>
 {
     private readonly MemoryHandle pin;
 
-    public unsafe PooledBuffer(int elementCount)
+    public unsafe PooledBuffer(in int elementCount)
     {
         int byteCount = elementCount * Unsafe.SizeOf<T>();
         var array = new byte[byteCount + AlignmentBytes];

@@ -62,7 +62,7 @@ internal sealed class GeostationarySatellite : Satellite
         return _orbitalParameters?.ComputeClockBias(time) ?? 0d;
     }
 
-    internal override (Ecef Position, Vector3D Velocity) ComputeStateVectors(in GnssTime time, in double compensateBias, AccuracyLevel accuracy, out double clockCorrection)
+    internal override (Ecef, Vector3D) ComputeStateVectors(in GnssTime time, in double compensateBias, AccuracyLevel accuracy, out double clockCorrection)
     {
         if (_orbitalParameters is null)
         {
