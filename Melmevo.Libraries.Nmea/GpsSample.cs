@@ -21,6 +21,12 @@ namespace Melmevo.Libraries.Nmea
 
         public double Speed { get; set; }
 
+        /// <summary>Speed over ground in knots (RMC).</summary>
+        public double Knots { get; set; }
+
+        /// <summary>Height of the geoid above the WGS84 ellipsoid in metres (GGA); 0 where the receiver gives none.</summary>
+        public double GeoidHeight { get; set; }
+
         public double Heading { get; set; }
 
         /// <summary>Satellites used in the fix.</summary>

@@ -106,6 +106,9 @@ namespace Melmevo.Maths
         /// <summary>The largest whole number not greater than the value.</summary>
         public static double Floor(double value) => Math.Floor(value);
 
+        /// <summary>Whether the value is a number and not infinite.</summary>
+        public static bool IsFinite(double value) => !double.IsNaN(value) && !double.IsInfinity(value);
+
         /// <summary>
         /// value + offset, saturating at 0 and uint.MaxValue instead of wrapping.
         /// </summary>

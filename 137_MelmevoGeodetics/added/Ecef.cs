@@ -35,6 +35,17 @@ namespace Melmevo.Geodetics
         }
 
         // Fields, so callers can pass them by reference (in).
+        /// <summary>
+        /// The ECEF position of a latitude and longitude in degrees and a height above mean sea level. Where the
+        /// geoid height (the geoid above the WGS84 ellipsoid) is given, the ellipsoidal height is the height plus
+        /// it; where it is 0 the gravitational model's geoid gives it.
+        /// </summary>
+        public static Ecef FromCoordinates(double latitudeDegrees, double longitudeDegrees, double height, double geoidHeight, GravitationalModel gravitationalModel)
+        {
+            Geodetic geodetic = Geodetic.FromDegrees(latitudeDegrees, longitudeDegrees, height + geoidHeight);
+            return geoidHeight != 0.0 ? geodetic.ToEcef(Datum.WGS84, null) : geodetic.ToEcef(gravitationalModel);
+        }
+
         public readonly Vector3D Position;
         public readonly Vector3D Velocity;
 
