@@ -29,7 +29,7 @@ namespace Melmevo.Maths
         /// <summary>
         /// Wraps an angle in radians into the range [-pi, pi).
         /// </summary>
-        public static double NormalizeRadiansPi(double radians)
+        public static double NormalizeRadiansPi(this double radians)
         {
             double twoPi = 2.0 * Math.PI;
             double wrapped = (radians + Math.PI) % twoPi;

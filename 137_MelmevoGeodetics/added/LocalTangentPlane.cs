@@ -61,6 +61,13 @@ namespace Melmevo.Geodetics
 
         public Geodetic ToGeodetic(Geodetic reference) => ToEcef(reference).ToGeodetic();
 
+        /// <summary>The ECEF position of this offset from the reference position (its own latitude and longitude give the directions).</summary>
+        public Ecef ToRelativeEcef(Ecef reference)
+        {
+            Geodetic referenceGeodetic = reference.ToGeodetic();
+            return ToEcef(ref referenceGeodetic, ref reference);
+        }
+
         /// <summary>Straight-line distance [m].</summary>
         public double DistanceFrom(LocalTangentPlane other) => Math.Sqrt(Square(North - other.North) + Square(East - other.East) + Square(Down - other.Down));
 
