@@ -19,5 +19,9 @@ namespace Melmevo.Core
         NoBootloaderMode = 0x08,
         /// <summary>Its upgrade files are TDES encrypted.</summary>
         TdesEncryption = 0x10,
+        /// <summary>Its GPS engine may not be stopped by the user (log options).</summary>
+        LockoutGps = 0x20,
+        /// <summary>Runs experimental firmware: the GPS page shows the extra engine details.</summary>
+        IsExperimentalFirmware = 0x40,
     }
 }

@@ -9,7 +9,7 @@ namespace Melmevo.Utilities
     /// <summary>
     /// Base class for objects that tell bindings when one of their properties changes.
     /// </summary>
-    public class BasePropertyChanged : INotifyPropertyChanged
+    public partial class BasePropertyChanged : INotifyPropertyChanged
     {
         /// <summary>The synchronisation context (the UI thread's) that was current when the object was made.</summary>
         private readonly SynchronizationContext createdOn = SynchronizationContext.Current;

@@ -90,7 +90,11 @@ namespace Melmevo.VBox.Setup
         public byte UnitType { get; protected set; }
 
         /// <summary>Sub type, the low byte of the unit type codes.</summary>
-        public virtual byte SubType => subType;
+        public virtual byte SubType
+        {
+            get => subType;
+            protected set => subType = value;
+        }
 
         /// <summary>The module's firmware version.</summary>
         public virtual Version Version { get; protected set; } = new Version();

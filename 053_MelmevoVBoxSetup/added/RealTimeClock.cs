@@ -7,5 +7,12 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public class RealTimeClock : BasePropertyChanged
     {
+        /// <summary>
+        /// Called when the module is made; like the analogue inputs the clock is read when it is
+        /// shown, so nothing is done here.
+        /// </summary>
+        internal void Create()
+        {
+        }
     }
 }

@@ -91,7 +91,7 @@ namespace Melmevo.VBox.Setup {
 				Melmevo.FileRoutines.Win.VBoxConfigurationFiles.Load(args => {
 					if (File.Exists(args.TheFile?.FullName)) {
 						if (args.Lanes?.Length > 0) {
-							var lane = args.Lanes.FirstOrDefault(l => l.StructureID == VBoxConfigurationFiles.VbcStructureType.StructureWFHDevice);
+							var lane = args.Lanes.FirstOrDefault(l => l.StructureID == VBoxConfigurationFiles.VbcStructureType.ReferenceHeading);
 							// Only a lane with exactly one raw point is accepted; that point
 							// becomes the reference heading and the lane reference becomes the
 							// datum.

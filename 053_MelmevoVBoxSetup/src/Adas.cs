@@ -618,8 +618,8 @@ namespace Melmevo.VBox.Setup {
     private List<AdasSyncTargetNumber> GetTargets(AdasSyncTargetNumber requiredTarget) {
       // All expands to the targets numbered 1 to the current remote target count. Any other value
       // is sent on its own.
-      List<AdasSyncTargetNumber> targets = new List<AdasSyncTargetNumber>((requiredTarget == AdasSyncTargetNumber.All ? VBoxTargets.Targets.Count : 1));
-      if (requiredTarget == AdasSyncTargetNumber.All) {
+      List<AdasSyncTargetNumber> targets = new List<AdasSyncTargetNumber>((requiredTarget == AdasSyncTargetNumber.AllTargets ? VBoxTargets.Targets.Count : 1));
+      if (requiredTarget == AdasSyncTargetNumber.AllTargets) {
         for (byte i = 1; i <= VBoxTargets.Targets.Count; i++) {
           targets.Add((AdasSyncTargetNumber)i);
         }
@@ -820,7 +820,7 @@ namespace Melmevo.VBox.Setup {
     private void SetLineDataFromSurvey((Geodetic pointGPS, IEnumerable<LocalTangentPlane> points, LaneTypeIndicator lineType, int laneNumber, string fileName) line) {
       // A survey result is added only when its line file exists on disk.
       if (File.Exists(line.fileName)) {
-        LineSettings.Lines.Add((Path.GetFileName(line.fileName), new LaneDefinition(VbcStructureType.Vbl, Path.GetFileName(line.fileName), new Geodetic(line.pointGPS.Latitude, line.pointGPS.Longitude, line.pointGPS.Altitude),
+        LineSettings.Lines.Add((Path.GetFileName(line.fileName), new LaneDefinition(VbcStructureType.Lane, Path.GetFileName(line.fileName), new Geodetic(line.pointGPS.Latitude, line.pointGPS.Longitude, line.pointGPS.Altitude),
            line.points.ToList(), line.lineType, line.laneNumber, GetLineCurvature(line.points.ToList(), line.lineType == LaneTypeIndicator.Circuit))));
       }
     }
@@ -1216,7 +1216,7 @@ namespace Melmevo.VBox.Setup {
       // All is offered only when there are at least two targets, since with one target it would be
       // the same as target 1.
       if (AvailableAdasSyncTargets.Count > 1) {
-        AvailableAdasSyncTargets.Add(AdasSyncTargetNumber.All);
+        AvailableAdasSyncTargets.Add(AdasSyncTargetNumber.AllTargets);
       }
     }
 

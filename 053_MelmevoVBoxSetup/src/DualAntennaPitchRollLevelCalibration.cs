@@ -24,7 +24,7 @@ ComPort port, float initialValue, OrientationMode orientation, float minSpeedKmh
       // Capacity assumes about 100 samples a second over the test time plus half a second, e.g. 10
       // s gives 1050.
       this.DataForAveraging = new List<float>((int)((testTimeSeconds + 0.5) * 100));
-      this.CalibrationDescription = this.Orientation == OrientationMode.UpsideDown ? BaseModulesResources.PitchLevelCalibration : BaseModulesResources.RollLevelCalibration;
+      this.CalibrationDescription = this.Orientation == OrientationMode.Pitch ? BaseModulesResources.PitchLevelCalibration : BaseModulesResources.RollLevelCalibration;
     }
 
     private List<float> DataForAveraging { get; set; }
@@ -37,7 +37,7 @@ ComPort port, float initialValue, OrientationMode orientation, float minSpeedKmh
       var pitchAndRoll = this.LiveData.DefaultIfEmpty((RecordId.Invalid, null)).Where(m => m.Item1 == RecordId.VboxTrueHeading);
       if (pitchAndRoll.FirstOrDefault().Item1 == RecordId.VboxTrueHeading)
       {
-        this.DataForAveraging.Add(this.Orientation == OrientationMode.UpsideDown ? pitchAndRoll.FirstOrDefault().Item2[PitchChannel] : pitchAndRoll.FirstOrDefault().Item2[RollChannel]);
+        this.DataForAveraging.Add(this.Orientation == OrientationMode.Pitch ? pitchAndRoll.FirstOrDefault().Item2[PitchChannel] : pitchAndRoll.FirstOrDefault().Item2[RollChannel]);
       }
       else
       {

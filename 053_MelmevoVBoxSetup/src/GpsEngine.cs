@@ -143,7 +143,7 @@ namespace Melmevo.VBox.Setup
                     if (string.Equals(e.PropertyName, "VBoxData"))
                     {
                         // Update time used in GPS properties to reflect more accurate UTC
-                        this.UtcTime = this.vbox.Port.VBoxData.UtcTime.ToString(TimeUnit.Micro);
+                        this.UtcTime = this.vbox.Port.VBoxData.UtcTime.ToString(TimeUnit.HoursMinutesSeconds);
                     }
                 }
             };
@@ -1224,7 +1224,7 @@ namespace Melmevo.VBox.Setup
                 }
             }
 
-            this.GpsEngine2 = this.vbox.GetExtraGpsEngineInformation(GpsEngineNumber.GPS2);
+            this.GpsEngine2 = this.vbox.GetExtraGpsEngineInformation(GpsEngineNumber.Two);
 
             this.RaisePropertyChanged("EngineType");
             this.EngineTypeSet = true;
@@ -1254,7 +1254,7 @@ namespace Melmevo.VBox.Setup
 
             if (this.GpsEngine2 != null)
             {
-                gpsEngineAvailable.Add(GpsEngineNumber.GPS2);
+                gpsEngineAvailable.Add(GpsEngineNumber.Two);
                 foreach (var e in this.GpsEngine2)
                 {
                     // GPS2 lines go into Information[1], which is created only for VBOX4 units.

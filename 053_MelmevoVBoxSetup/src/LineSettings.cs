@@ -150,7 +150,7 @@ namespace Melmevo.VBox.Setup
                 }
                 else
                 {
-                    OldLineData[i] = (null, 0, LaneDefinition.LaneTypeIndicator.SingleSided);
+                    OldLineData[i] = (null, 0, LaneDefinition.LaneTypeIndicator.Lane);
                 }
             }
         }
@@ -269,7 +269,7 @@ namespace Melmevo.VBox.Setup
                 {
                     if (args.Lanes?.Length > 0)
                     {
-                        LaneDefinition line = args.Lanes.FirstOrDefault(l => l.StructureID == VbcStructureType.LineVersionTwo);
+                        LaneDefinition line = args.Lanes.FirstOrDefault(l => l.StructureID is VbcStructureType.SingleLane or VbcStructureType.SingleTrack);
                         if (line != null)
                         {
                             {
@@ -534,13 +534,13 @@ namespace Melmevo.VBox.Setup
             // with a window of 4.
             AddData(line.Line.Curvature?[0] ??
                     LaneDefinition.GetCurvature(line.Line.NewData, 0, 4,
-                        line.Line.LaneType == LaneDefinition.LaneTypeIndicator.TwoSided));
+                        line.Line.LaneType == LaneDefinition.LaneTypeIndicator.Circuit));
             for (int i = 1; i < line.Line.NewData.Count; i++)
             {
                 AddTangentPlane(line.Line.NewData[i], heading[i]);
                 AddData(line.Line.Curvature?[i] ??
                         LaneDefinition.GetCurvature(line.Line.NewData, i, 4,
-                            line.Line.LaneType == LaneDefinition.LaneTypeIndicator.TwoSided));
+                            line.Line.LaneType == LaneDefinition.LaneTypeIndicator.Circuit));
             }
 
             return data;
@@ -583,13 +583,13 @@ namespace Melmevo.VBox.Setup
 
         private string RoadLinesSummary()
         {
-            var count = Lines.Sum(l => l.Line.LaneType == LaneDefinition.LaneTypeIndicator.SingleSided ? 1 : 0);
+            var count = Lines.Sum(l => l.Line.LaneType == LaneDefinition.LaneTypeIndicator.Lane ? 1 : 0);
             return count == 0 ? "" : string.Format(count == 1 ? BaseModulesResources.Adas_Line : BaseModulesResources.Adas_Lines, count);
         }
 
         private string CircuitLinesSummary()
         {
-            var count = Lines.Sum(l => l.Line.LaneType == LaneDefinition.LaneTypeIndicator.TwoSided ? 1 : 0);
+            var count = Lines.Sum(l => l.Line.LaneType == LaneDefinition.LaneTypeIndicator.Circuit ? 1 : 0);
             return count == 0 ? "" : string.Format(count == 1 ? BaseModulesResources.Adas_CircuitLine : BaseModulesResources.Adas_CircuitLines, count);
         }
 

@@ -59,7 +59,7 @@ namespace Melmevo.VBox.Setup
             GpsEngine gps,
             int gnssOptimisationAddress,
             bool isImuIntegrationEnabled)
-            : base(title, cancelSurveyMode, port, api, isImuIntegrationEnabled, lineType == LaneTypeIndicator.TrackRecordingNew ? BaseModulesResources.CompleteSurvey : BaseModulesResources.SaveAndContinue)
+            : base(title, cancelSurveyMode, port, api, isImuIntegrationEnabled, lineType == LaneTypeIndicator.Circuit ? BaseModulesResources.CompleteSurvey : BaseModulesResources.SaveAndContinue)
         {
             if (gps is not null)
             {
@@ -144,7 +144,7 @@ namespace Melmevo.VBox.Setup
                     this.RaisePropertyChanged();
                     // A new track recording shows CompleteSurvey until an entry point is being
                     // chosen. After that the same button saves the line.
-                    this.OkButtonText = this.RequiredLineType == LaneTypeIndicator.TrackRecordingNew && !value ? BaseModulesResources.CompleteSurvey : BaseModulesResources.SaveAndContinue;
+                    this.OkButtonText = this.RequiredLineType == LaneTypeIndicator.Circuit && !value ? BaseModulesResources.CompleteSurvey : BaseModulesResources.SaveAndContinue;
                 }
             }
         }
@@ -444,7 +444,7 @@ namespace Melmevo.VBox.Setup
                                     var (reducedData, _) = this.ReduceData(this.GetVboData(args.ParsedData.Samples, this.TrackEntryPoint).ToList(), out Geodetic reference);
                                     this.CreateLineFromFileData(ofd.FileName, reference, reducedData);
 
-                                    if (this.RequiredLineType == LaneTypeIndicator.TrackRecordingNew)
+                                    if (this.RequiredLineType == LaneTypeIndicator.Circuit)
                                     {
                                         this.SettingTrackStartPoint = true;
 
@@ -466,7 +466,7 @@ namespace Melmevo.VBox.Setup
                                     var (reducedData, _) = this.ReduceData(this.GetVbbData(args.ParsedData.VbbFile, this.TrackEntryPoint).ToList(), out Geodetic reference);
                                     this.CreateLineFromFileData(ofd.FileName, reference, reducedData);
 
-                                    if (this.RequiredLineType == LaneTypeIndicator.TrackRecordingNew)
+                                    if (this.RequiredLineType == LaneTypeIndicator.Circuit)
                                     {
                                         this.SettingTrackStartPoint = true;
 
@@ -616,10 +616,10 @@ namespace Melmevo.VBox.Setup
 
                 switch (this.RequiredLineType)
                 {
-                    case LaneTypeIndicator.StraightLeft:
+                    case LaneTypeIndicator.Lane:
                         SaveLine();
                         break;
-                    case LaneTypeIndicator.TrackRecordingNew:
+                    case LaneTypeIndicator.Circuit:
                         // The first OK on a track recording only starts entry-point selection at
                         // index 0. The second OK saves.
                         if (this.SettingTrackStartPoint is false)
@@ -643,7 +643,7 @@ namespace Melmevo.VBox.Setup
             {
                 this.IsBusy = false;
 
-                var line = LineSurveyExtensionMethods.Save((this.Reference, this.CurrentLine.Select(l => l.Value), this.CurrentFileName), this.RequiredLineType == LaneTypeIndicator.TrackRecordingNew, this.TrackEntryPoint);
+                var line = LineSurveyExtensionMethods.Save((this.Reference, this.CurrentLine.Select(l => l.Value), this.CurrentFileName), this.RequiredLineType == LaneTypeIndicator.Circuit, this.TrackEntryPoint);
                 // An empty name is treated as a save that did not complete. Only a named save
                 // hands the line back and closes the window.
                 if (string.IsNullOrWhiteSpace(line.Item3) is false)
@@ -1086,19 +1086,19 @@ namespace Melmevo.VBox.Setup
                 args.Lanes is not null &&
                 args.Lanes.Length > 0)
             {
-                var line = args.Lanes.FirstOrDefault(line => line.StructureID == VBC.VbcStructureType.LaneGeometrySettings || line.StructureID == VBC.VbcStructureType.AlteredLaneGeometrySettings);
+                var line = args.Lanes.FirstOrDefault(line => line.StructureID == VBC.VbcStructureType.SingleLane || line.StructureID == VBC.VbcStructureType.SingleTrack);
                 if (line is not null)
                 {
                     // Clearing this first means the later true sends a fresh change notification,
                     // even if selection was already active.
                     this.SettingTrackStartPoint = false;
 
-                    if (this.RequiredLineType == LaneTypeIndicator.TrackRecordingNew)
+                    if (this.RequiredLineType == LaneTypeIndicator.Circuit)
                     {
                         // A stored entry point is reused only when the file holds a track
                         // recording and its value is not negative. Otherwise selection starts at
                         // 0.
-                        if (line.LaneType == LaneTypeIndicator.TrackRecordingNew && line.ExpectedStartPoint >= 0)
+                        if (line.LaneType == LaneTypeIndicator.Circuit && line.ExpectedStartPoint >= 0)
                         {
                             this.TrackEntryPoint = line.ExpectedStartPoint;
                         }

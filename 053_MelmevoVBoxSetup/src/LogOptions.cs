@@ -1014,7 +1014,7 @@ namespace Melmevo.VBox.Setup
                 case 1:
                     this.LogCondition = LogCondition.Advanced;
 
-                    if (this.AdvancedLogOptions[0].Condition == AdvancedLogCondition.Over)
+                    if (this.AdvancedLogOptions[0].Condition == AdvancedLogCondition.GreaterThanOrEqual)
                     {
                         if (this.AdvancedLogOptions[0].Channel.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort>)
                         {
@@ -1032,7 +1032,7 @@ namespace Melmevo.VBox.Setup
 
                     // This final assignment decides the outcome for the single-slot case. It
                     // matches the minimum GPS speed only, to within 0.00001.
-                    this.LogCondition = (this.AdvancedLogOptions[0].Condition == AdvancedLogCondition.Over
+                    this.LogCondition = (this.AdvancedLogOptions[0].Condition == AdvancedLogCondition.GreaterThanOrEqual
                                          && Maths.Compare(
                                                 this.advancedLogOptions[0].Value,
                                                 (float)SpeedConstants.MinimumGpsSpeedKilometresPerHour,
@@ -1147,7 +1147,7 @@ namespace Melmevo.VBox.Setup
                                             // is the same pattern that ConfigureLogOptions reads
                                             // back as OnlyWhenMoving.
                                             this.AdvancedLogOptions[0].Channel = ac;
-                                            this.AdvancedLogOptions[0].Condition = AdvancedLogCondition.Over;
+                                            this.AdvancedLogOptions[0].Condition = AdvancedLogCondition.GreaterThanOrEqual;
                                             this.AdvancedLogOptions[0].Value = (float)SpeedConstants.MinimumGpsSpeedKilometresPerHour;
                                             break;
                                         }
@@ -1305,7 +1305,7 @@ namespace Melmevo.VBox.Setup
                 }
 
                 // for the last swapped channel - only operate over the previous values - if UsageContinuous is set then there is a problem - so lets fix it.
-                if (logChannel != null && (logChannel.AdvancedLoggingUsage != AdvancedLoggingUsage.UsageContinuous))
+                if (logChannel != null && (logChannel.AdvancedLoggingUsage != AdvancedLoggingUsage.None))
                 {
                     var channelsToClean = (AdvancedLoggingUsage[])Enum.GetValues(typeof(AdvancedLoggingUsage));
 
@@ -1442,7 +1442,7 @@ namespace Melmevo.VBox.Setup
             // Only the first free slot is activated, with "Under" as its starting condition.
             foreach (AdvancedLoggingChannel item in this.advancedLogOptions.Where(a => a.Condition == (AdvancedLogCondition)IntegerValuesNotUsed.CanChannel))
             {
-                item.Condition = AdvancedLogCondition.Under;
+                item.Condition = AdvancedLogCondition.LessThan;
                 this.RaisePropertyChanged("AdvancedLogOptions");
                 break;
             }

@@ -28,7 +28,7 @@ using MelmevoSettingsFiles = Melmevo.FileRoutines.MelmevoSettingsFiles;
 
 namespace Melmevo.VBox.Setup
 {
-    public abstract class MelmevoModule : BaseModule, IChangeTracking
+    public abstract partial class MelmevoModule : BaseModule, IChangeTracking
     {
         private const string DoNotShowMessageOnSuccess = "DoNotShowMessageOnSuccess";
 
@@ -153,7 +153,7 @@ namespace Melmevo.VBox.Setup
                 {
                     foreach (SubTypeDefinition subTypeDefinition in moduleDefinition.SubTypes.Where(s => s.Value == SubType))
                     {
-                        unitTypeText = BaseModulesResources.UnitType + " : " + (string.Equals(Melmevo.Core.Resources.Default, subTypeDefinition.Description) ? moduleDefinition.MelmevoName : subTypeDefinition.Description);
+                        unitTypeText = BaseModulesResources.UnitType + " : " + (string.Equals(BaseModulesResources.Default, subTypeDefinition.Description) ? moduleDefinition.MelmevoName : subTypeDefinition.Description);
                     }
                 }
 
@@ -163,11 +163,11 @@ namespace Melmevo.VBox.Setup
 
             if (assembly != null)
             {
-                AssemblyInformation = new AssemblyInfo(assembly);
+                AssemblyInformation = new Melmevo.Core.Updater.AssemblyInfo(assembly);
             }
             else
             {
-                AssemblyInformation = new AssemblyInfo(Assembly.GetExecutingAssembly());
+                AssemblyInformation = new Melmevo.Core.Updater.AssemblyInfo(Assembly.GetExecutingAssembly());
             }
 
             // '*' in a wildcard assembly version is read as 0, so Version can parse it.
@@ -324,7 +324,7 @@ namespace Melmevo.VBox.Setup
                 // Clears any search each time the getter runs. When the vehicle database is being
                 // edited, its ECU database is returned instead of the field.
                 canDataBase?.ClearSearch.Execute(null);
-                return this is Melmevo.VBox.Setup.IVehicleDataBase h && h.VehicleDataBase.Source == DataSourceType.EditVariable ? h.VehicleEcuDataBaseInUse : canDataBase;
+                return this is Melmevo.VBox.Setup.IVehicleDataBase h && h.VehicleDataBase.Source == CanSource.User ? h.VehicleEcuDataBaseInUse : canDataBase;
             }
 
             set
@@ -998,7 +998,7 @@ namespace Melmevo.VBox.Setup
             {
                 switch (args.Status)
                 {
-                    case RcfFileStatus.RcfVersionMismatch:
+                    case RcfFileStatus.FileVersionNotSupported:
                         Messenger.Default.Send(new InformationMessage($"{BaseModulesResources.ErrorSavingConfigurationFile}{Environment.NewLine}{BaseModulesResources.UnitDoesNotSupportRcfFiles}", BaseModulesResources.Information), "SlidingInformationMessage");
                         break;
                     default:

@@ -288,7 +288,7 @@ namespace Melmevo.VBox.Setup
 
                 if (args.Lanes != null && args.Lanes.Length > 0)
                 {
-                    LaneDefinition[] signPostsToLoad = args.Lanes.Where(lane => lane.StructureID == VBoxConfigurationFiles.VbcStructureType.SpLaneDefinition).ToArray();
+                    LaneDefinition[] signPostsToLoad = args.Lanes.Where(lane => lane.StructureID == VBoxConfigurationFiles.VbcStructureType.StaticPoints).ToArray();
                     if (signPostsToLoad != null && signPostsToLoad.Length > 0)
                     {
                         //// there should only be one lane definition.

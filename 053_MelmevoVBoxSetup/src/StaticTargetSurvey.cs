@@ -365,7 +365,7 @@ namespace Melmevo.VBox.Setup
 
                 if (args.Lanes != null && args.Lanes.Length > 0)
                 {
-                    LaneDefinition[] staticTargetsToLoad = args.Lanes.Where(lane => lane.StructureID == VBoxConfigurationFiles.VbcStructureType.SpLaneDefinition).ToArray();
+                    LaneDefinition[] staticTargetsToLoad = args.Lanes.Where(lane => lane.StructureID == VBoxConfigurationFiles.VbcStructureType.StaticPoints).ToArray();
                     if (staticTargetsToLoad != null && staticTargetsToLoad.Length > 0)
                     {
                         foreach (LaneDefinition laneDef in staticTargetsToLoad.Where(st => st.StaticPoints?.Length > 0))

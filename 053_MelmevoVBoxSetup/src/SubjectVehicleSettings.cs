@@ -161,7 +161,7 @@ namespace Melmevo.VBox.Setup
     /// The survey view gets the live collections and limits, and returns its result through
     /// SetVehiclePointsData.
     /// </summary>
-    private void ExecuteSetSurveyMode(object param) => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send((SurveyModeType.SubjectVehicle, (object)(((IVehicle)this).Id, FileRoutines.VBoxConfigurationFiles.VbcStructureType.AdasSubjectSideSlopeContactPoints, (MaximumVehiclePointsAllowed, MaximumLinePointsAllowed), (this.VehiclePoints, this.LineReferencePoints), new System.Action<(System.Guid, IList<AdasPoint>, IList<AdasPoint>)>(this.SetVehiclePointsData))));
+    private void ExecuteSetSurveyMode(object param) => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send((SurveyModeType.SubjectVehicle, (object)(((IVehicle)this).Id, FileRoutines.VBoxConfigurationFiles.VbcStructureType.ContactPointsSubject, (MaximumVehiclePointsAllowed, MaximumLinePointsAllowed), (this.VehiclePoints, this.LineReferencePoints), new System.Action<(System.Guid, IList<AdasPoint>, IList<AdasPoint>)>(this.SetVehiclePointsData))));
 
     private void SetVehiclePointsData((System.Guid id, IList<AdasPoint> shape, IList<AdasPoint> lines) points)
     {
@@ -211,7 +211,7 @@ namespace Melmevo.VBox.Setup
 
       // Only the first side-slope contact point lane is used; a file without one leaves the points
       // untouched.
-      var laneDefinitions = args.Lanes.Where(lane => lane.StructureID == FileRoutines.VBoxConfigurationFiles.VbcStructureType.AdasSubjectSideSlopeContactPoints);
+      var laneDefinitions = args.Lanes.Where(lane => lane.StructureID == FileRoutines.VBoxConfigurationFiles.VbcStructureType.ContactPointsSubject);
       if (laneDefinitions.Count() <= 0)
       {
         return;

@@ -40,7 +40,7 @@ namespace Melmevo.VBox.Setup
         {
             // The byte array is sent as a string, and the UTF-7 decoding is part of how those
             // bytes reach the port. Change the encoding and the bytes on the wire change too.
-            var response = vbox.Gps.SendGPSMessage(vbox.Port, new System.Text.UTF7Encoding().GetString(new byte[] { 0xB5, 0x62, 0x06, 0x16, 0x08, 0x00, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x25, 0x90 }), vbox.UnitType, vbox.FirmwareRevision, GpsEngineType.U_Blox_6, false, GpsEngineNumber.GPSEngine6);
+            var response = vbox.Gps.SendGPSMessage(vbox.Port, new System.Text.UTF7Encoding().GetString(new byte[] { 0xB5, 0x62, 0x06, 0x16, 0x08, 0x00, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x25, 0x90 }), vbox.UnitType, vbox.FirmwareRevision, GpsEngineType.U_Blox_6, false, GpsEngineNumber.One);
 
             // Both commands are checked against the same reply constant, so success only shows
             // that the receiver answered, not which mode it is now in.
@@ -49,7 +49,7 @@ namespace Melmevo.VBox.Setup
 
         private static bool EnableWaas(MelmevoGpsModule vbox)
         {
-            var response = vbox.Gps.SendGPSMessage(vbox.Port, new System.Text.UTF7Encoding().GetString(new byte[] { 0xB5, 0x62, 0x06, 0x16, 0x08, 0x00, 0x03, 0x02, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x2A, 0xB6 }), vbox.UnitType, vbox.FirmwareRevision, GpsEngineType.U_Blox_6, false, GpsEngineNumber.GPSEngine6);
+            var response = vbox.Gps.SendGPSMessage(vbox.Port, new System.Text.UTF7Encoding().GetString(new byte[] { 0xB5, 0x62, 0x06, 0x16, 0x08, 0x00, 0x03, 0x02, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00, 0x2A, 0xB6 }), vbox.UnitType, vbox.FirmwareRevision, GpsEngineType.U_Blox_6, false, GpsEngineNumber.One);
 
             return response.Contains(ComPort.VboxLiteEnableDisableDgpsReply);
         }

@@ -326,7 +326,7 @@ namespace Melmevo.VBox.Setup
 
                 // The three 3i unit types use the VBox3i message format, and every other unit uses
                 // the VBox2i format.
-                int serialDataLength = ComPort.CalculateStandardChannelsMessageLength(UnitType == Vb3iUnitType || UnitType == Vb3iSlpV1UnitType || UnitType == Vb3iSlpV2UnitType ? VBoxType.VBox3i : VBoxType.VBox2i, channels);
+                int serialDataLength = ComPort.CalculateStandardChannelsMessageLength(UnitType == Vb3iUnitType || UnitType == Vb3iSlpV1UnitType || UnitType == Vb3iSlpV2UnitType ? VBoxType.VBox3i : VBoxType.VBoxII, channels);
 
                 //See if we have CAN Can Channels being sent out on serial.
                 if (canModules?.CanModules != null)
@@ -804,7 +804,7 @@ namespace Melmevo.VBox.Setup
                 {
                     Tuple<int, int> numberOfLoggedChannels = CanChannelsBeingLogged(canModules);
                     returnValue =
-                       channel.ModuleStatus == ModuleStatus.Ok &&
+                       channel.ModuleStatus == ModuleStatus.Detected &&
                        // Can't go above Max Possible
                         numberOfLoggedChannels.Item1 < MaximumCanLogChannelsAllowed(UnitType, Version, this as IKalmanFilter) &&
                        // It's OK to go above the External CAN limit, as long as the module is Internal

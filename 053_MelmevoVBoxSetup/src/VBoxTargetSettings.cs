@@ -286,9 +286,9 @@ namespace Melmevo.VBox.Setup
                 // other index throws.
                 return targets.IndexOf(target) switch
                 {
-                    0 => VbcStructureType.Target1,
-                    1 => VbcStructureType.Target2,
-                    2 => VbcStructureType.Target3,
+                    0 => VbcStructureType.ContactPointsTarget1,
+                    1 => VbcStructureType.ContactPointsTarget2,
+                    2 => VbcStructureType.ContactPointsTarget3,
                     _ => throw new ArgumentOutOfRangeException("VBoxTargetSettings.GetVbcStructureType targets can only contain thress items.")
                 };
             }

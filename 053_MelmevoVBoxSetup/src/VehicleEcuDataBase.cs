@@ -158,7 +158,7 @@ namespace Melmevo.VBox.Setup
         /// Gives "Manufacturer-&gt;Model" only for a package source with both selections made;
         /// otherwise it gives an empty string, not null.
         /// </summary>
-        public string VehicleSource => (Source == CanSource.Package && SelectedManufacturer != null && SelectedModel != null) ? $"{SelectedManufacturer.Name}->{SelectedModel.Name}" : "";
+        public string VehicleSource => (Source == CanSource.VehicleDatabase && SelectedManufacturer != null && SelectedModel != null) ? $"{SelectedManufacturer.Name}->{SelectedModel.Name}" : "";
 
         /// <summary>
         /// Checks the data base for recognised wheel speed channel names.

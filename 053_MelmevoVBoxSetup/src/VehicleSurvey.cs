@@ -958,7 +958,7 @@ namespace Melmevo.VBox.Setup
                             });
                         }
                     }
-                    var lineLane = args.Lanes.FirstOrDefault(l => l.StructureID == VbcStructureType.StandardSensor);
+                    var lineLane = args.Lanes.FirstOrDefault(l => l.StructureID == VbcStructureType.CornerInfo);
                     // Line points come from the standard sensor lane's corners, with width, length
                     // and height as X, Y and Z, capped by the line limit.
                     lineLane?.Corners?.ForEach(AddCornerAsPoint);

@@ -84,6 +84,8 @@ namespace Melmevo.Comms.Serial
         Dgnss = 0x00000008,
         Can = 0x00000010,
         Other = 0x00000020,
+        // The settings memory is loaded again (the second reload mechanism); value chosen.
+        ReloadEeprom = 0x00000040,
         /// <summary>
         /// The top bit: unchecked is needed because 0x80000000 does not fit a positive int. It
         /// marks the changes to be kept rather than applied only temporarily.

@@ -4,7 +4,7 @@ namespace Melmevo.VBox.Setup.Properties
     /// Strings shared by the set-up program's module bases and the device modules, read from
     /// BaseModulesResources.resx in the current UI culture.
     /// </summary>
-    public class BaseModulesResources
+    public partial class BaseModulesResources
     {
         private static global::System.Resources.ResourceManager resourceMan;
 
