@@ -254,7 +254,8 @@ namespace Melmevo.VBox.Setup
             }
         }
 
-        public virtual bool IsLiveDataSupported => true;
+        /// <summary>Whether the channel's live value can be asked for (the module or the unit may not support it).</summary>
+        public virtual bool IsLiveDataSupported { get; set; } = true;
 
         public bool IsLiveDataRequired
         {

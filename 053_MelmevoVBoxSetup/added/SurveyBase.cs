@@ -154,7 +154,10 @@ namespace Melmevo.VBox.Setup
 
         public virtual bool IsOkSupported => true;
 
-        public virtual bool IsSaveSupported => true;
+        public virtual bool IsSaveSupported { get; protected set; } = true;
+
+        /// <summary>Whether the survey can use the IMU's integration (the view offers it).</summary>
+        public bool IsImuIntegrationSupported { get; protected set; }
 
         public virtual bool IsRtkSupported { get; protected internal set; }
 

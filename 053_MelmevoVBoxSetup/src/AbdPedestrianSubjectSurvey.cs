@@ -65,7 +65,7 @@ namespace Melmevo.VBox.Setup {
 		public ICommand SetMode { get; private set; }
 		public ICommand SetTrackDirection { get; private set; }
 
-		public bool SetHeadingHelpRequired => Datum.HasValue && !Heading.HasValue;
+		public bool SetHeadingHelpRequired => Datum.HasValue && !ReferenceHeading.HasValue;
 
 		/// <summary>
 		/// Saving needs both points, and OK needs only the datum.

@@ -121,6 +121,6 @@ namespace Melmevo.VBox.Setup
     /// from the reference point in meters.
     /// </summary>
     public override string ToString() =>
-      this.X.ToString("0.00") + DistanceUnit.m.LocalisedString(false) + ", " + this.Y.ToString("0.00") + DistanceUnit.m.LocalisedString(false);
+      this.X.ToString("0.00") + DistanceUnit.Metres.LocalisedString(false) + ", " + this.Y.ToString("0.00") + DistanceUnit.Metres.LocalisedString(false);
   }
 }

@@ -18,7 +18,7 @@ namespace Melmevo.VBox.Setup
     /// several kinds, so name, category and usage setters all switch on the runtime type of
     /// Channel.
     /// </summary>
-    public class AvailableChannel : BasePropertyChanged
+    public partial class AvailableChannel : BasePropertyChanged
     {
         public readonly byte Index;
         public readonly object Channel;

@@ -127,7 +127,7 @@ namespace Melmevo.VBox.Setup
             {
                 isInternal = true;
             }
-            else if (serialNumber == 30006 || Melmevo.Core.Helper.IsSerialNumberValid((uint)serialNumber, out _))
+            else if (serialNumber == 30006 || Helper.IsSerialNumberValid((uint)serialNumber, out _))
             {
                 // A type 35 module is treated as internal only when its serial number is exactly
                 // one above the VBox serial. For example, VBox 12345 with module 12346 counts as

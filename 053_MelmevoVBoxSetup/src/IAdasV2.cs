@@ -39,7 +39,7 @@ namespace Melmevo.VBox.Setup
         /// <param name="unlock">Unlock the eeprom when writing it and reset to lock it after.</param>
         /// <param name="originalEEPROM">It's possible it failed because one or more of the modules wasn't in the correct mode, so restore the original values first (connect causes this).</param>
         /// <returns>Was it succesful?.</returns>
-        bool WriteSettingsToUnit(bool unlock, List<byte> originalEEPROM);
+        bool WriteSettingsToUnit(bool unlock, List<byte> originalEEPROM = null);
 
         /// <summary>
         /// Gets the ADAS Eeprom byte array.

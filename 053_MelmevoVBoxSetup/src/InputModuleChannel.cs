@@ -9,7 +9,7 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// Class InputModuleChannel.
     /// </summary>
-    public class InputModuleChannel : CanModuleChannel
+    public partial class InputModuleChannel : CanModuleChannel
     {
         #region Public Methods
 

@@ -31,7 +31,7 @@ namespace Melmevo.VBox.Setup
     using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
     using VBC = Melmevo.FileRoutines.VBoxConfigurationFiles;
 
-    public class LinesSurvey : SurveyBase
+    public partial class LinesSurvey : SurveyBase
     {
         #region Constructor
 

@@ -15,7 +15,7 @@ namespace Melmevo.VBox.Setup
 		internal readonly ReadWriteConfig ReadWrite;
 
 		internal ReadWriteCanChannelEventArgs(ReadWriteConfig readWrite, int channel,
-			CanModuleConfigBits? configBit)
+			CanModuleConfigBits? configBit = null)
 		{
 			ReadWrite = readWrite;
 			Channel = channel;

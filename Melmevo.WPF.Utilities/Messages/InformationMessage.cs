@@ -4,7 +4,7 @@ namespace Melmevo.WPF.Utilities
     /// Asks a view (through the messenger) to show a passing information panel. Null Text or
     /// Title leave the view's defaults.
     /// </summary>
-    public class InformationMessage
+    public partial class InformationMessage
     {
         public InformationMessage()
         {

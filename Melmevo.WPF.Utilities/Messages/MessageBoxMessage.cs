@@ -7,7 +7,7 @@ namespace Melmevo.WPF.Utilities
     /// Asks a view (through the messenger) to show a message box; Callback receives the button
     /// the user chose. Null properties leave the view's defaults.
     /// </summary>
-    public class MessageBoxMessage
+    public partial class MessageBoxMessage
     {
         public MessageBoxMessage(Action<MessageBoxResult> callback)
         {

@@ -62,6 +62,13 @@ namespace Melmevo.Comms.Serial.ComPort
         public bool UpdateSettings(VBoxSettingsToUpdate settings) =>
             StandardCommand(StandardProtocol.VBoxRequest((VBoxSubCommand)SetupProtocol.UpdateSettings, BigEndian((int)settings)), 5000);
 
+        /// <summary>
+        /// Writes the blocks of the settings memory from the address that differ from the
+        /// original bytes (all of them when there are none).
+        /// </summary>
+        public bool UploadToUnit_StandardProtocol(int address, List<byte> data, List<byte> originalData, bool unlockRequired) =>
+            UploadEEPROM(ProtocolTypes.Standard, address, data, originalData, unlockRequired);
+
         /// <summary>Re-initialises the unit's CAN bus (after a change of speed).</summary>
         public bool ReinitialiseCAN_StandardProtocol() =>
             StandardCommand(StandardProtocol.VBoxRequest(VBoxSubCommand.ReinitialiseCAN), 5000);
