@@ -143,6 +143,18 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public abstract class DualAntennaSettingsBase : BasePropertyChanged
     {
+        private bool isEnabled;
+
+        /// <summary>Whether the unit works in dual antenna mode.</summary>
+        public bool IsEnabled
+        {
+            get => isEnabled;
+            set
+            {
+                isEnabled = value;
+                RaisePropertyChanged();
+            }
+        }
     }
 
     /// <summary>

@@ -64,11 +64,11 @@ namespace Melmevo.VBox.Setup
         /// <summary>Lets a setting be written although it did not change.</summary>
         public bool ForceEdit { get; set; }
 
-        /// <summary>Whether the unit can log one more channel.</summary>
-        public bool LogChannelLimitNotReached { get; set; } = true;
+        /// <summary>Whether the unit can log one more channel (asked with whether the channel is an internal module's).</summary>
+        public Func<bool, bool> LogChannelLimitNotReached { get; set; } = isInternal => true;
 
-        /// <summary>Whether the unit can send one more channel over serial.</summary>
-        public bool SendOverSerialLimitNotReached { get; set; } = true;
+        /// <summary>Whether the unit can send one more channel over serial (asked with whether the channel is an internal module's).</summary>
+        public Func<bool, bool> SendOverSerialLimitNotReached { get; set; } = isInternal => true;
 
         /// <summary>Whether the unit lets this channel be logged (true when the module gave no rule).</summary>
         public bool IsLoggingEnabled => isLoggingEnabled?.Invoke(this) ?? true;
@@ -219,10 +219,10 @@ namespace Melmevo.VBox.Setup
         }
 
         /// <summary>Whether logging may be switched on (the module allows it and the limit is not reached).</summary>
-        public bool IsLogEnabled => IsLoggingEnabled && (IsBeingLogged || LogChannelLimitNotReached);
+        public bool IsLogEnabled => IsLoggingEnabled && (IsBeingLogged || LogChannelLimitNotReached(IsInternal));
 
         /// <summary>Whether sending over serial may be switched on.</summary>
-        public bool IsSerialEnabled => IsBeingSentOverSerial || SendOverSerialLimitNotReached;
+        public bool IsSerialEnabled => IsBeingSentOverSerial || SendOverSerialLimitNotReached(IsInternal);
 
         public bool IsBeingUsedByOutputConfigure
         {

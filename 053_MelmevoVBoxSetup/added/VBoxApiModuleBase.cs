@@ -10,7 +10,7 @@ namespace Melmevo.VBox.Setup
     /// the unit's data, its type, serial number and firmware version, the unit's answer when it
     /// was found, and its channels (what is logged and sent).
     /// </summary>
-    public abstract class VBoxApiModuleBase : BasePropertyChanged
+    public abstract partial class VBoxApiModuleBase : BasePropertyChanged
     {
         protected VBoxApiModuleBase(IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
         {
@@ -36,7 +36,7 @@ namespace Melmevo.VBox.Setup
         /// <summary>The unit's answer when the module was looked for.</summary>
         public ApiProtocol.ResponseCode ResponseCode { get; }
 
-        public List<VBoxApiChannelBase> Channels { get; protected set; } = new List<VBoxApiChannelBase>();
+        public System.Collections.ObjectModel.ObservableCollection<VBoxApiChannelBase> Channels { get; protected set; } = new System.Collections.ObjectModel.ObservableCollection<VBoxApiChannelBase>();
 
         /// <summary>True for modules whose channels the unit always logs.</summary>
         public virtual bool ChannelsAreAlwaysLogged => false;

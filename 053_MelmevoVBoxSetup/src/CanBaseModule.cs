@@ -147,7 +147,7 @@ namespace Melmevo.VBox.Setup
 
             this.ModuleStatus = moduleStatus;
             this.SerialNumber = serialNumber;
-            this.UnitType = unitType;
+            this.UnitType = (byte)unitType;
             // Version is built from the first four bytes of extraInfo, with bytes 2 and 3 forming
             // a 16-bit build number. For example {1, 10, 0x02, 0x05} gives 1.10.517, because (2 <<
             // 8) | 5 = 517. extraInfo[6] is read next, so the array needs at least seven bytes or

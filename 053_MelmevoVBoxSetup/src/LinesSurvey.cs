@@ -436,7 +436,7 @@ namespace Melmevo.VBox.Setup
                         case ".VBO":
                             MelmevoDataFile.Load(
                                 ofd.FileName,
-                                (MelmevoDataFile.LoadCompleteEventArgs args) =>
+                                (Melmevo.FileRoutines.MelmevoDataFile.LoadCompleteEventArgs args) =>
                                 {
                                     this.LoadedVboSamples = args.ParsedData.Samples;
                                     // TrackEntryPoint at this moment still holds any earlier
@@ -460,7 +460,7 @@ namespace Melmevo.VBox.Setup
                         case ".VBB":
                             MelmevoDataFile.Load(
                                 ofd.FileName,
-                                (MelmevoDataFile.LoadCompleteEventArgs args) =>
+                                (Melmevo.FileRoutines.MelmevoDataFile.LoadCompleteEventArgs args) =>
                                 {
                                     this.LoadedVbbFile = args.ParsedData.VbbFile;
                                     var (reducedData, _) = this.ReduceData(this.GetVbbData(args.ParsedData.VbbFile, this.TrackEntryPoint).ToList(), out Geodetic reference);
@@ -564,7 +564,7 @@ namespace Melmevo.VBox.Setup
                 {
                     var lat = GetChannelValue(s.StandardChannels.Channels, VBoxChannel.Latitude);
                     var lon = GetChannelValue(s.StandardChannels.Channels, VBoxChannel.Longitude);
-                    var height = GetChannelValue(s.StandardChannels.Channels, VBoxChannel.AntennaHeight);
+                    var height = GetChannelValue(s.StandardChannels.Channels, VBoxChannel.Height);
 
                     // As in GetVbbData, the index advances only for samples that pass the speed
                     // filter.

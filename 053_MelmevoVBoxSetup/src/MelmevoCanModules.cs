@@ -677,7 +677,7 @@ namespace Melmevo.VBox.Setup
                                                 Units = { Data = channel.Units },
                                                 SerialNumber = module.SerialNumber,
                                                 Status = 128,
-                                                ChannelNumber = channel.ChannelIndex
+                                                ChannelNumber = (byte)channel.ChannelIndex
                                             };
 
                                             canModuleConfigurationDefinitions.Add(conf);

@@ -106,14 +106,14 @@ namespace Melmevo.VBox.Setup
 			var writer = ChannelStatusBits.None;
 
 			if (channel.IsBeingLogged)
-				writer |= ChannelStatusBits.Logged;
+				writer |= ChannelStatusBits.LogRequired;
 			if (channel.IsBeingSentOverSerial)
-				writer |= ChannelStatusBits.SentOverSerial;
+				writer |= ChannelStatusBits.SendComPort2Required;
 			if (channel.IsBeingSentOverCan)
-				writer |= ChannelStatusBits.SentOverCan;
+				writer |= ChannelStatusBits.SendCanRequired;
             // A channel that is not usable is marked FreeText.
             if (!channel.IsUsable)
-				writer |= ChannelStatusBits.FreeText;
+				writer |= ChannelStatusBits.NotInUse;
 
 			return (byte)writer;
 		}

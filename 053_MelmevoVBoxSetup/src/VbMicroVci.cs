@@ -135,7 +135,7 @@ namespace Melmevo.VBox.Setup
             {
                 // Mirrors the byte position and re-adds the original value, e.g. start 10: 56 - 16
                 // + 10 = 50, which is byte 6 bit 2.
-                startBit = 56 - ((startBit / 8) * 16);
+                startBit = (byte)(56 - ((startBit / 8) * 16));
                 startBit += channel.RequestPositionStart;
             }
 

@@ -70,7 +70,7 @@ namespace Melmevo.VBox.Setup
             // the two are different instances.
             if (!current.SequenceEqual(old))
             {
-                return (@this.ChannelRequests | ChannelRequests.ExtraConfig, @this.DataToSet.Append(current));
+                return (@this.ChannelRequests | ChannelRequests.ExtraConfigInfo, @this.DataToSet.Append(current));
             }
 
             return @this;
@@ -113,10 +113,10 @@ namespace Melmevo.VBox.Setup
         {
             // Starts from no bits set, so each flag reflects only its property. NotAvailable is
             // the inverse of IsUsable.
-            return ((ChannelStatusBits)0).SetChannelStatus(ChannelStatusBits.IsBeingLogged, @this.IsBeingLogged)
-                .SetChannelStatus(ChannelStatusBits.OperateOverSerial, @this.IsBeingSentOverSerial)
-                .SetChannelStatus(ChannelStatusBits.OperateOverCan, @this.IsBeingSentOverCan)
-                .SetChannelStatus(ChannelStatusBits.NotAvailable, !@this.IsUsable)
+            return ((ChannelStatusBits)0).SetChannelStatus(ChannelStatusBits.LogRequired, @this.IsBeingLogged)
+                .SetChannelStatus(ChannelStatusBits.SendComPort2Required, @this.IsBeingSentOverSerial)
+                .SetChannelStatus(ChannelStatusBits.SendCanRequired, @this.IsBeingSentOverCan)
+                .SetChannelStatus(ChannelStatusBits.NotInUse, !@this.IsUsable)
                 .SetChannelStatus(ChannelStatusBits.ExternalCanBus, @this.IsExternalCan); 
         }
 
