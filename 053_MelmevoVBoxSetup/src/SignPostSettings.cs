@@ -108,7 +108,7 @@ namespace Melmevo.VBox.Setup
                     });
                     LocalTangentPlane ltp = signposts[i].ToLocalTangentPlane();
                     Geodetic point = ltp.ToEcef(OriginalReference.ToGeodetic()).ToGeodetic();
-                    SignPosts.Add(new VBoxGeodeticWithHeading(point.Altitude, point.Latitude, point.Longitude, name: null));
+                    SignPosts.Add(new VBoxGeodeticWithHeading(point.Altitude, point.Latitude, point.Longitude, label: null));
                 }
             }
             SignPosts.CollectionChanged += SignPosts_CollectionChanged;
@@ -266,7 +266,7 @@ namespace Melmevo.VBox.Setup
             OldSignPosts = new VBoxGeodeticWithHeading[SignPosts.Count];
             for (int i = 0; i < SignPosts.Count; i++)
             {
-                OldSignPosts[i] = new VBoxGeodeticWithHeading(SignPosts[i].AltitudeMetres, SignPosts[i].LatitudeRadians, SignPosts[i].LongitudeRadians, name: null);
+                OldSignPosts[i] = new VBoxGeodeticWithHeading(SignPosts[i].AltitudeMetres, SignPosts[i].LatitudeRadians, SignPosts[i].LongitudeRadians, label: null);
             }
         }
         #endregion

@@ -162,7 +162,7 @@ namespace Melmevo.VBox.Setup
                         LocalTangentPlane ltp = targets[i].ToLocalTangentPlane();
                         Geodetic point = ltp.ToEcef(OriginalReference.ToGeodetic()).ToGeodetic();
                         // The heading comes straight from the device value, narrowed to float.
-                        Targets.Add(new VBoxGeodeticWithHeading(point.Altitude, point.Latitude, point.Longitude, heading: (float)targets[i].Heading, name: null));
+                        Targets.Add(new VBoxGeodeticWithHeading(point.Altitude, point.Latitude, point.Longitude, headingReference: (float)targets[i].Heading, label: null));
                     }
                 }
             });
@@ -279,7 +279,7 @@ namespace Melmevo.VBox.Setup
             OldTargets = new VBoxGeodeticWithHeading[Targets.Count];
             for (int i = 0; i < Targets.Count; i++)
             {
-                OldTargets[i] = new VBoxGeodeticWithHeading(Targets[i].AltitudeMetres, Targets[i].LatitudeRadians, Targets[i].LongitudeRadians, heading: Targets[i].HeadingReference, name: null);
+                OldTargets[i] = new VBoxGeodeticWithHeading(Targets[i].AltitudeMetres, Targets[i].LatitudeRadians, Targets[i].LongitudeRadians, headingReference: Targets[i].HeadingReference, label: null);
             }
         }
         #endregion

@@ -371,7 +371,7 @@ namespace Melmevo.VBox.Setup
                         foreach (LaneDefinition laneDef in staticTargetsToLoad.Where(st => st.StaticPoints?.Length > 0))
                         {
                             // Points with an angle of -1 are skipped.
-                            foreach (StaticPoint staticTarget in laneDef.StaticPoints.Where(s => s.Angle != -1f))
+                            foreach (Melmevo.FileRoutines.StaticPoint staticTarget in laneDef.StaticPoints.Where(s => s.Angle != -1f))
                             {
                                 // This check uses greater than, so loading can go one past the
                                 // limit; the overflow is reported after the loop.

@@ -7,7 +7,7 @@ namespace Melmevo.VBox.Setup
 	/// <summary>
 	/// Class representing a VCI channel for the CAN module.
 	/// </summary>
-	public class VciChannel : CanModuleChannel, ICanSignal
+	public partial class VciChannel : CanModuleChannel, ICanSignal
     {
         #region Data Members
 		/// <summary>
@@ -548,7 +548,7 @@ namespace Melmevo.VBox.Setup
 		{
 			get
 			{
-				return MultiplexorType.Unused;
+				return MultiplexorType.None;
 			}
 
 			set

@@ -561,10 +561,10 @@ namespace Melmevo.VBox.Setup
                                                         // removed, so only the required unit can be picked
                                                         // later.
                                                         foundAppropriateUnit = true;
-                                                        ((CanSignal)newData.Manufacturers[i].Models[j].Signals[k]).Units = ((ObdUnitTypes)requiredUnitType).LocalisedString();
-                                                        ((CanSignal)newData.Manufacturers[i].Models[j].Signals[k]).Scale = newData.Manufacturers[i].Models[j].Signals[k]
+                                                        newData.Manufacturers[i].Models[j].Signals[k].DataSignal.Units = ((ObdUnitTypes)requiredUnitType).LocalisedString();
+                                                        newData.Manufacturers[i].Models[j].Signals[k].DataSignal.Scale = newData.Manufacturers[i].Models[j].Signals[k]
                                                             .AvailableUnits[unitIndex].Item2;
-                                                        ((CanSignal)newData.Manufacturers[i].Models[j].Signals[k]).Offset = newData.Manufacturers[i].Models[j].Signals[k]
+                                                        newData.Manufacturers[i].Models[j].Signals[k].DataSignal.Offset = newData.Manufacturers[i].Models[j].Signals[k]
                                                             .AvailableUnits[unitIndex].Item3;
                                                         for (int deleteIndex = 0;
                                                             deleteIndex < newData.Manufacturers[i].Models[j].Signals[k]

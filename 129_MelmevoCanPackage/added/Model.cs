@@ -15,5 +15,8 @@ namespace Melmevo.CanPackage
         public List<string> Images { get; set; } = new List<string>();
 
         public List<string> ImageURLs { get; set; } = new List<string>();
+
+        /// <summary>How the unit is connected to the vehicle for this model (shown with its images).</summary>
+        public string ConnectionDetails { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A named CAN signal with its units, its frame and where its bits lie in the frame.
     /// </summary>
-    public class CanSignal : BasePropertyChanged, ICanSignal
+    public partial class CanSignal : BasePropertyChanged, ICanSignal
     {
         private int identifier;
         private bool isExtended;

@@ -3,7 +3,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A CAN signal as set up on a device channel: its frame and where its bits lie in the data.
     /// </summary>
-    public interface ICanSignal
+    public partial interface ICanSignal
     {
         string Name { get; set; }
 
