@@ -6,7 +6,7 @@ namespace Melmevo.Core
     /// <summary>
     /// Number helpers shared by the suite.
     /// </summary>
-    public static class Maths
+    public static partial class Maths
     {
         /// <summary>
         /// Compares two values, taking them as equal when they differ by no more than epsilon.

@@ -8,7 +8,7 @@ namespace Melmevo.VBox.Setup
 	/// <summary>
 	/// Utility functions for ADAS.
 	/// </summary>
-	internal class AdasHelper
+	internal static class AdasHelper
 	{
 		internal static double VehiclePointMaxDistance = 50;
 
@@ -38,7 +38,7 @@ namespace Melmevo.VBox.Setup
 			return result;
 		}
 
-		internal static void SetPoint(AdasPoint adasPoint, ref ENUpoint_t eNUpoint_t)
+		internal static void SetPoint(this AdasPoint adasPoint, ref ENUpoint_t eNUpoint_t)
 		{
 			eNUpoint_t.xLng = (float)adasPoint.X;
 			eNUpoint_t.yLat = (float)adasPoint.Y;
@@ -48,7 +48,7 @@ namespace Melmevo.VBox.Setup
 			eNUpoint_t.Heading = ENUpoint_t.PointNotSet.Heading;
 		}
 
-		internal static AdasPoint GetVehiclePoint(IList<AdasPoint> availablePoints, int index)
+		internal static AdasPoint GetVehiclePoint(this IList<AdasPoint> availablePoints, int index)
 		{
 			var adasPoint = AdasPoint.PointNotSet;
 			// Vehicle points are no longer defined relative to each other. Normalise with respect to (X = 0, Y = 0)
@@ -66,7 +66,7 @@ namespace Melmevo.VBox.Setup
 			return adasPoint;
 		}
 
-		internal static AdasPoint GetLineReferencePoint(IList<AdasPoint> availablePoints, int index, int numberOfLinesDefined)
+		internal static AdasPoint GetLineReferencePoint(this IList<AdasPoint> availablePoints, int index, int numberOfLinesDefined)
 		{
 			var adasPoint = AdasPoint.PointNotSet;
 			if (availablePoints != null && availablePoints.Count > index)

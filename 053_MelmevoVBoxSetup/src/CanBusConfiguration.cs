@@ -13,6 +13,11 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// RS232 only.
         /// </summary>
-        Rs232 = 0xFF
+        Rs232 = 0xFF,
+
+        // The CAN port on the unit's own module bus or as the vehicle CAN interface; numbers chosen.
+        MelmevoBus = 1,
+
+        VCI = 2
     }
 }

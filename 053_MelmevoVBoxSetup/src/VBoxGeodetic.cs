@@ -125,14 +125,14 @@ namespace Melmevo.VBox.Setup
 		{
 			// A null radian value gives a null minute value through lifted nullable arithmetic,
 			// and the setter maps null back the same way.
-			get => (LongitudeMinutes?)(LongitudeRadians * Maths.RadianToMinute);
-			set => LongitudeRadians = (double?)(value * Maths.MinuteToRadian);
+			get => (LongitudeMinutes?)(LongitudeRadians * Melmevo.Core.Maths.RadianToMinute);
+			set => LongitudeRadians = (double?)(value * Melmevo.Core.Maths.MinuteToRadian);
 		}
 
 		LatitudeMinutes? ISignPost.Latitude
 		{
-			get => (LatitudeMinutes?)(LatitudeRadians * Maths.RadianToMinute);
-			set => LatitudeRadians = (double?)(value * Maths.MinuteToRadian);
+			get => (LatitudeMinutes?)(LatitudeRadians * Melmevo.Core.Maths.RadianToMinute);
+			set => LatitudeRadians = (double?)(value * Melmevo.Core.Maths.MinuteToRadian);
 		}
 
 		DistanceMetres? ISignPost.Altitude { get => (DistanceMetres?)AltitudeMetres; set => AltitudeMetres = (double?)value; }

@@ -6,7 +6,7 @@ namespace Melmevo.Comms.Serial.Properties
     /// <summary>
     /// Strings of the serial library, read from Resources.resx in the current UI culture.
     /// </summary>
-    internal class Resources
+    public partial class Resources
     {
         private static ResourceManager resourceMan;
         private static CultureInfo resourceCulture;
