@@ -5,7 +5,7 @@ namespace Melmevo.VBox.Setup
 {
     /// <summary>
     /// A text field of 3 bytes in a unit's memory layout, read and written as a string: the text
-    /// is cut or padded with zeros to the field, its last byte kept for the terminating zero.
+    /// is cut or padded with zeros to the field, which it may fill ("100" is three digits).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 3)]
     public struct StringThreeBytes
@@ -16,7 +16,7 @@ namespace Melmevo.VBox.Setup
         public string Data
         {
             get { return StructureFunctions.ByteArrayToString(data); }
-            set { data = StructureFunctions.StringToByteArray(value, 3u, true); }
+            set { data = StructureFunctions.StringToByteArray(value, 3u, false); }
         }
 
         public override string ToString() => Data;
@@ -24,7 +24,7 @@ namespace Melmevo.VBox.Setup
 
     /// <summary>
     /// A text field of 5 bytes in a unit's memory layout, read and written as a string: the text
-    /// is cut or padded with zeros to the field, its last byte kept for the terminating zero.
+    /// is cut or padded with zeros to the field, which it may fill ("1.500" is five characters).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 5)]
     public struct StringFiveBytes
@@ -35,7 +35,7 @@ namespace Melmevo.VBox.Setup
         public string Data
         {
             get { return StructureFunctions.ByteArrayToString(data); }
-            set { data = StructureFunctions.StringToByteArray(value, 5u, true); }
+            set { data = StructureFunctions.StringToByteArray(value, 5u, false); }
         }
 
         public override string ToString() => Data;

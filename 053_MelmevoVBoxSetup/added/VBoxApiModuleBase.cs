@@ -10,7 +10,7 @@ namespace Melmevo.VBox.Setup
     /// the unit's data, its type, serial number and firmware version, the unit's answer when it
     /// was found, and its channels (what is logged and sent).
     /// </summary>
-    public abstract class VBoxApiModuleBase : BasePropertyChanged
+    public abstract partial class VBoxApiModuleBase : BasePropertyChanged
     {
         protected VBoxApiModuleBase(IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
         {

@@ -352,10 +352,10 @@ namespace Melmevo.VBox.Setup
                     this.Data.LapTiming.Splits.Clear();
                     // No more splits are copied than the EEPROM has slots; with 10 global splits
                     // and 8 slots, only the first 8 are uploaded.
-                    for (int i = 0; i < Global.Instance.Splits.Count; i++)
+                    for (int i = 0; i < DataSource.Global.Instance.Splits.Count; i++)
                     {
                         if (i < _Model.Eeprom.Splits.Length)
-                            this.Data.LapTiming.Splits.Add(new SplitPoint(Global.Instance.Splits[i]));
+                            this.Data.LapTiming.Splits.Add(new SplitPoint(DataSource.Global.Instance.Splits[i]));
                     }
 
                     break;
@@ -364,10 +364,10 @@ namespace Melmevo.VBox.Setup
                 // splits never share SplitPoint instances.
                 case MfdSynchroniseSplits.DownloadFromMfd:
                     // Download the splits from the eeprom
-                    Global.Instance.Splits.Clear();
+                    DataSource.Global.Instance.Splits.Clear();
                     foreach (SplitPoint item in this.Data.LapTiming.Splits)
                     {
-                        Global.Instance.Splits.Add(new SplitPoint(item));
+                        DataSource.Global.Instance.Splits.Add(new SplitPoint(item));
                     }
 
                     break;

@@ -461,11 +461,11 @@ namespace Melmevo.VBox.Setup
         if (channel.Channel is StandardChannel)
         {
           var standardChan = (channel.Channel as StandardChannel).Channel;
-          if (standardChan == VBoxChannel.Distance1 || standardChan == VBoxChannel.BrakingDistance)
+          if (standardChan == (VBoxChannel)(1UL << (int)vehChan.Distance1) || standardChan == (VBoxChannel)(1UL << (int)vehChan.BrakingDistance))
           {
             value = GpsUnitsConverter.DistanceUserUnitsToMetres(value, FormatOptions.Instance.Distance.Units);
           }
-          else if (standardChan == VBoxChannel.Acceleration1 || standardChan == VBoxChannel.Acceleration2)
+          else if (standardChan == VBoxChannel.LongAccelerationG || standardChan == VBoxChannel.LatAccelerationG)
           {
             value = GpsUnitsConverter.AccelerationUserUnitsToG(value, FormatOptions.Instance.Acceleration.Units);
           }
@@ -519,11 +519,11 @@ namespace Melmevo.VBox.Setup
           {
             value = GpsUnitsConverter.SpeedKmhToUserUnits(value, FormatOptions.Instance.Speed.Units);
           }
-          else if (standardChan == VBoxChannel.Acceleration1 || standardChan == VBoxChannel.Acceleration2)
+          else if (standardChan == VBoxChannel.LongAccelerationG || standardChan == VBoxChannel.LatAccelerationG)
           {
             value = GpsUnitsConverter.AccelerationGToUserUnits(value, FormatOptions.Instance.Acceleration.Units);
           }
-          else if (standardChan == VBoxChannel.Distance1 || standardChan == VBoxChannel.BrakingDistance)
+          else if (standardChan == (VBoxChannel)(1UL << (int)vehChan.Distance1) || standardChan == (VBoxChannel)(1UL << (int)vehChan.BrakingDistance))
           {
             value = GpsUnitsConverter.DistanceMetresToUserUnits(value, FormatOptions.Instance.Distance.Units);
           }
@@ -692,15 +692,15 @@ namespace Melmevo.VBox.Setup
             case VBoxChannel.GpsHeading:
               units = BaseModulesResources.Degrees;
               break;
-            case VBoxChannel.Distance1:
+            case (VBoxChannel)(1UL << (int)vehChan.Distance1):
               units = FormatOptions.Instance.Distance.Units.LocalisedString();
               break;
-            case VBoxChannel.Acceleration1:
-            case VBoxChannel.Acceleration2:
+            case VBoxChannel.LongAccelerationG:
+            case VBoxChannel.LatAccelerationG:
               units = FormatOptions.Instance.Acceleration.Units.LocalisedString();
               break;
-            case VBoxChannel.GpsVertVelocity:
-              units = SpeedUnit.Metres_Second.LocalisedString();
+            case VBoxChannel.VerticalVelocity:
+              units = SpeedUnit.MetresPerSecond.LocalisedString();
               break;
             default:
               break;
@@ -749,16 +749,16 @@ namespace Melmevo.VBox.Setup
       double multiplier = 1;
       switch (FormatOptions.Instance.Speed.Units)
       {
-        case SpeedUnit.Feet_Second:
+        case SpeedUnit.FeetPerSecond:
           multiplier = SpeedConstants.KilometresPerHourToKnots / SpeedConstants.KilometresPerHourToFeetPerSecond;
           break;
-        case SpeedUnit.Kilometres_Hour:
+        case SpeedUnit.KilometresPerHour:
           multiplier = SpeedConstants.KilometresPerHourToKnots;
           break;
-        case SpeedUnit.Metres_Second:
+        case SpeedUnit.MetresPerSecond:
           multiplier = SpeedConstants.KilometresPerHourToKnots / SpeedConstants.KilometresPerHourToMetresPerSecond;
           break;
-        case SpeedUnit.Miles_Hour:
+        case SpeedUnit.MilesPerHour:
           multiplier = SpeedConstants.KilometresPerHourToKnots / SpeedConstants.KilometresPerHourToMilesPerHour;
           break;
         default:
@@ -1169,7 +1169,7 @@ namespace Melmevo.VBox.Setup
 
           if (analogueChannels[i].Channel is ValueTuple<VbbFile.RecordId, VBoxApiChannelBase, ushort> vehTuple)
           {
-            vehTuple.Item2.OutputConfigureUsage |= i == 0 ? OutputConfigureUsage.Analogue0 : OutputConfigureUsage.Analogue1;
+            vehTuple.Item2.OutputConfigureUsage |= i == 0 ? OutputConfigureUsage.Analog1 : OutputConfigureUsage.Analog2;
           }
         }
       }

@@ -55,10 +55,10 @@ namespace Melmevo.VBox.Setup
             // Bits 1 and 2 hold the condition. For example, flags 0b101 give condition 2.
             settings.StatusFlags &= 6;
             settings.StatusFlags >>= 1;
-            // An unknown condition code falls back to GreaterThanOrEqual.
+            // An unknown condition code falls back to GreaterThan.
             if (!System.Enum.IsDefined(typeof(OutputConfigureLevelSettingsCondition), (int)settings.StatusFlags))
             {
-                settings.StatusFlags = (int)OutputConfigureLevelSettingsCondition.GreaterThanOrEqual;
+                settings.StatusFlags = (int)OutputConfigureLevelSettingsCondition.GreaterThan;
             }
 
             this.Condition = (OutputConfigureLevelSettingsCondition)settings.StatusFlags;

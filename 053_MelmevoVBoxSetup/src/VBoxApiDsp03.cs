@@ -23,7 +23,7 @@ namespace Melmevo.VBox.Setup
             {
                 SerialNumber = serialNumber,
                 UnitType = unit,
-                ExtraInformation = new[]
+                ExtraInformation = new byte[]
                 {
                     (byte)version.Major,
                     (byte)version.Minor,
