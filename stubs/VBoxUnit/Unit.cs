@@ -2,7 +2,8 @@
 // programs (Melmevo.Comms.Serial.ComPort.StandardProtocol, the same definition the programs use)
 // on a pseudo-terminal. It reports its unit type, sub type and serial number when asked who it is,
 // and reads and writes its settings memory (the unit's EEPROM image). It does not stream data.
-// Its bootloader (UnitBootloader.cs) takes an upgrade and an identity.
+// Its bootloader (UnitBootloader.cs) takes an upgrade and an identity; its modules (UnitModules.cs)
+// answer the API's module memory requests and a display on its CAN bus the display's requests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +11,7 @@ using System.Text;
 using System.Threading;
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
+using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 
 namespace VBoxUnit
 {
@@ -96,7 +98,9 @@ namespace VBoxUnit
             request = null;
             while (received.Count >= 3)
             {
-                int length = StrProtocol.IsCommand(received[0]) ? StrProtocol.RequestLength(received[1], received[2]) : StandardProtocol.RequestLength(received[0], received[1]);
+                int length = StrProtocol.IsCommand(received[0]) ? StrProtocol.RequestLength(received[1], received[2])
+                    : received[0] == ApiFrames.Command ? ApiFrames.RequestLength(received[1], received[2])
+                    : StandardProtocol.RequestLength(received[0], received[1]);
                 if (length < 4)
                 {
                     received.RemoveAt(0);
@@ -162,6 +166,10 @@ namespace VBoxUnit
                     }
 
                 default:
+                    if (request[0] == ApiFrames.Command)
+                    {
+                        return AnswerApi(request);
+                    }
                     return StrProtocol.IsCommand(request[0]) ? AnswerBootloader(request) : StandardProtocol.Reply(false);
             }
         }
@@ -198,6 +206,24 @@ namespace VBoxUnit
                 case (byte)VBoxSubCommand.Reboot:
                     InBootloader = true;
                     return StandardProtocol.Reply(true);
+
+                case (byte)VBoxSubCommand.DebugVelocityMode:
+                    IsInDebugVelocityMode = body.Length > 1 && body[1] != 0;
+                    return StandardProtocol.Reply(true);
+
+                case (byte)VBoxSubCommand.DebugVelocityValue:
+                    if (body.Length < 3)
+                    {
+                        return StandardProtocol.Reply(false);
+                    }
+                    DebugVelocity = (ushort)((body[1] << 8) | body[2]);
+                    return StandardProtocol.Reply(true);
+
+                case MfdProtocol.ReadMemory:
+                case MfdProtocol.WriteMemory:
+                case MfdProtocol.ReadParameterName:
+                case MfdProtocol.ReadEepromVersion:
+                    return AnswerDisplay(body);
 
                 default:
                     return StandardProtocol.Reply(false);
