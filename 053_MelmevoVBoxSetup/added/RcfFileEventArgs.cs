@@ -1,11 +1,21 @@
 using System;
+using System.IO;
 
 namespace Melmevo.VBox.Setup
 {
     /// <summary>
-    /// Result of saving the settings to an RCF file.
+    /// Result of saving the settings to an RCF file: how it went and the file written.
     /// </summary>
     public class RcfFileEventArgs : EventArgs
     {
+        public RcfFileEventArgs(RcfFileStatus status, FileInfo theFile)
+        {
+            Status = status;
+            TheFile = theFile;
+        }
+
+        public RcfFileStatus Status { get; }
+
+        public FileInfo TheFile { get; }
     }
 }

@@ -148,7 +148,7 @@ namespace Melmevo.VBox.Setup
             foreach (var rcfSetting in externalModuleSettings)
             {
                 // If they match add a tuple saying serial number is already correct
-                foreach (var module in modules.Where(c => c.ModuleStatus == CanModuleStatus.Connected && c.SerialNumber == rcfSetting.SerialNumber))
+                foreach (var module in modules.Where(c => c.ModuleStatus == ModuleStatus.Detected && c.SerialNumber == rcfSetting.SerialNumber))
                 {
                     modulesToConfigure.Add((rcfSetting.SerialNumber, module.SerialNumber));
                 }

@@ -95,7 +95,7 @@ namespace Melmevo.VBox.Setup
                 fileBuilder.AppendLine(openFileDialog.FileName);
 
                 // Load just the ADAS settings - target/camera speed, hotspots, CAN outputs and roll/pitch filters
-                rcfLoaded = FileRoutines.RcfFile.Load(0, 0, openFileDialog.FileName, FileRoutines.RcfFile.FileSection.AdasSettings | FileRoutines.RcfFile.FileSection.RobotSettings);
+                rcfLoaded = FileRoutines.RcfFile.Load(0, 0, openFileDialog.FileName, FileRoutines.RcfFile.FileSection.Adas | FileRoutines.RcfFile.FileSection.Robot);
                 status = rcfLoaded.Status;
 
 
@@ -133,7 +133,7 @@ namespace Melmevo.VBox.Setup
                     rcfLoaded = null;
                     module.IsBusy = false;
                     // Don't show the message if the user clicked cancel on the file open dialog
-                    if (status != FileRoutines.RcfFile.FileStatus.UserCancelled)
+                    if (status != FileRoutines.RcfFile.FileStatus.Cancelled)
                     {
                         GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new WPF.Utilities.InformationMessage(Properties.BaseModulesResources.UnableToLoadConfigurationFile + Environment.NewLine + status.LocalisedString(), Properties.BaseModulesResources.Information), "SlidingInformationMessage");
                     }
