@@ -14,7 +14,7 @@ namespace Melmevo.FileRoutines
     /// Loads CAN databases (DBC, VCI, REF and CANTran files) on a background worker and reports the
     /// signals through LoadComplete, as SplitFile does for split files.
     /// </summary>
-    public static class CanDataBase
+    public static partial class CanDataBase
     {
         /// <summary>The kinds of CAN database file, combined to build a file filter.</summary>
         [Flags]

@@ -23,7 +23,7 @@ namespace Melmevo.FileRoutines
         /// <param name="fileName">File name to save as</param>
         /// <param name="saveComplete">Action called when the file has been saved</param>
         /// <remarks>Task 1089: Create New SaveCanFile Class for Saving CAN Signal Databases Files</remarks>
-        private void SaveDbcAsync(Collection<CanFullSignal> signals, string fileName, Action<string> saveComplete)
+        internal void SaveDbcAsync(Collection<CanFullSignal> signals, string fileName, Action<string> saveComplete)
         {
             BackgroundWorker bgw = new BackgroundWorker();
             

@@ -21,6 +21,13 @@ namespace Melmevo.FileRoutines.Win.Properties
         internal static string AllSplitFiles => ResourceManager.GetString("AllSplitFiles", Culture);
         internal static string CanTranFilter => ResourceManager.GetString("CanTranFilter", Culture);
         internal static string CirFilter => ResourceManager.GetString("CirFilter", Culture);
+        /// <summary>
+        /// The VCI to REF converter program that the REF export runs. It is not in the tree, so
+        /// the REF export stops here with this message (README).
+        /// </summary>
+        internal static byte[] VCItoREF => (byte[])ResourceManager.GetObject("VCItoREF", Culture)
+            ?? throw new System.InvalidOperationException("The VCI to REF converter program (resource VCItoREF) is not in the tree.");
+
         internal static string DbcFilter => ResourceManager.GetString("DbcFilter", Culture);
         internal static string DbnFilter => ResourceManager.GetString("DbnFilter", Culture);
         internal static string DsfFilter => ResourceManager.GetString("DsfFilter", Culture);
