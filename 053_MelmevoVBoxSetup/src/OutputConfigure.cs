@@ -166,7 +166,7 @@ namespace Melmevo.VBox.Setup
           this.oldProcessorFrequency = 40000000;
 
           // V3 and Adasi V2 do not support outputting knots
-          if (vbox.IsVBox3iV3() || vbox.IsVBox3iAdas(firmware: Vb3iFirmware.AdaS2Physical))
+          if (vbox.IsVBox3iV3() || vbox.IsVBox3iAdas(firmware: Vb3iFirmware.V3))
           {
             this.SpeedInKnots = false;
           }
@@ -631,7 +631,7 @@ namespace Melmevo.VBox.Setup
     /// </returns>
     public DigitalPulseOutputDefinition UpdateLevelSettingsSetup(CanModuleConfigurationDefinition[] canConfiguration, DigitalPulseOutputDefinition levelSettings)
     {
-      if (vbox.IsVBox3iV3() || vbox.IsVBox3iAdas(firmware: Vb3iFirmware.AdaS2Physical))
+      if (vbox.IsVBox3iV3() || vbox.IsVBox3iAdas(firmware: Vb3iFirmware.V3))
       {
         levelSettings.Hysteresis = this.LevelSettings[0].Hysteresis;
       }
