@@ -36,7 +36,7 @@ namespace Melmevo.VBox.Setup
         /// <summary>The unit's answer when the module was looked for.</summary>
         public ApiProtocol.ResponseCode ResponseCode { get; }
 
-        public List<VBoxApiChannelBase> Channels { get; protected set; } = new List<VBoxApiChannelBase>();
+        public System.Collections.ObjectModel.ObservableCollection<VBoxApiChannelBase> Channels { get; protected set; } = new System.Collections.ObjectModel.ObservableCollection<VBoxApiChannelBase>();
 
         /// <summary>True for modules whose channels the unit always logs.</summary>
         public virtual bool ChannelsAreAlwaysLogged => false;

@@ -158,7 +158,7 @@ namespace Melmevo.VBox.Setup
         /// Gives "Manufacturer-&gt;Model" only for a package source with both selections made;
         /// otherwise it gives an empty string, not null.
         /// </summary>
-        public string VehicleSource => (Source == CanSource.Package && SelectedManufacturer != null && SelectedModel != null) ? $"{SelectedManufacturer.Name}->{SelectedModel.Name}" : "";
+        public string VehicleSource => (Source == CanSource.VehicleDatabase && SelectedManufacturer != null && SelectedModel != null) ? $"{SelectedManufacturer.Name}->{SelectedModel.Name}" : "";
 
         /// <summary>
         /// Checks the data base for recognised wheel speed channel names.
@@ -561,10 +561,10 @@ namespace Melmevo.VBox.Setup
                                                         // removed, so only the required unit can be picked
                                                         // later.
                                                         foundAppropriateUnit = true;
-                                                        ((CanSignal)newData.Manufacturers[i].Models[j].Signals[k]).Units = ((ObdUnitTypes)requiredUnitType).LocalisedString();
-                                                        ((CanSignal)newData.Manufacturers[i].Models[j].Signals[k]).Scale = newData.Manufacturers[i].Models[j].Signals[k]
+                                                        newData.Manufacturers[i].Models[j].Signals[k].DataSignal.Units = ((ObdUnitTypes)requiredUnitType).LocalisedString();
+                                                        newData.Manufacturers[i].Models[j].Signals[k].DataSignal.Scale = newData.Manufacturers[i].Models[j].Signals[k]
                                                             .AvailableUnits[unitIndex].Item2;
-                                                        ((CanSignal)newData.Manufacturers[i].Models[j].Signals[k]).Offset = newData.Manufacturers[i].Models[j].Signals[k]
+                                                        newData.Manufacturers[i].Models[j].Signals[k].DataSignal.Offset = newData.Manufacturers[i].Models[j].Signals[k]
                                                             .AvailableUnits[unitIndex].Item3;
                                                         for (int deleteIndex = 0;
                                                             deleteIndex < newData.Manufacturers[i].Models[j].Signals[k]
