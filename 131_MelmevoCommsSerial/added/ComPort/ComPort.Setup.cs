@@ -266,11 +266,7 @@ namespace Melmevo.Comms.Serial.ComPort
             {
                 return false;
             }
-            var bytes = new List<byte> { (byte)laneType };
-            bytes.AddRange(BigEndian(expectedStartPoint));
-            bytes.AddRange(BigEndian(data.Count));
-            bytes.AddRange(data);
-            bool result = UploadToUnit_StandardProtocol(address, bytes, false);
+            bool result = UploadToUnit_StandardProtocol(address, SetupProtocol.LaneSlot(laneType, expectedStartPoint, data), false);
             progress?.Report(100);
             return result;
         }
@@ -416,6 +412,19 @@ namespace Melmevo.Comms.Serial.ComPort
 
         /// <summary>[line type, expected start point (4 bytes), data length (4 bytes)].</summary>
         public const int LaneHeaderLength = 9;
+
+        /// <summary>
+        /// The bytes of an ADAS line slot in the flash: [line type, expected start point (4 bytes),
+        /// data length (4 bytes), data], high bytes first.
+        /// </summary>
+        public static List<byte> LaneSlot(LaneDefinition.LaneTypeIndicator laneType, int expectedStartPoint, IList<byte> data)
+        {
+            var bytes = new List<byte>(LaneHeaderLength + data.Count) { (byte)laneType };
+            bytes.AddRange(new[] { (byte)(expectedStartPoint >> 24), (byte)(expectedStartPoint >> 16), (byte)(expectedStartPoint >> 8), (byte)expectedStartPoint });
+            bytes.AddRange(new[] { (byte)(data.Count >> 24), (byte)(data.Count >> 16), (byte)(data.Count >> 8), (byte)data.Count });
+            bytes.AddRange(data);
+            return bytes;
+        }
 
         /// <summary>The value of an erased flash byte: a slot starting with it holds no line.</summary>
         public const byte ErasedByte = 0xFF;
