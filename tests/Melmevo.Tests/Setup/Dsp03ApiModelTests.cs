@@ -57,7 +57,7 @@ namespace Melmevo.Tests.Setup
             // 8 presets of 23 bytes and the 6 beep-at-speed tokens, as the "PreSet - {...}" line is read
             string[] tokens = data.PreSetTestAsRcfString.Split(' ');
             Assert.Equal(190, tokens.Length);
-            Assert.Equal("Accel", Encoding.ASCII.GetString(tokens.Take(5).Select(byte.Parse).ToArray()));
+            Assert.Equal("Accel", Encoding.ASCII.GetString(tokens.Take(5).Select(t => byte.Parse(t)).ToArray()));
             Assert.Equal(new[] { "48", "56", "48", "0", "0", "0" }, tokens.Skip(184));
         }
     }
