@@ -102,8 +102,9 @@ namespace Melmevo.SessionManager
 
         public virtual bool HasUnevenUTCTimeJumps => false;
 
-        Color colour;
-        public Color Colour
+        Color? colour;
+        /// <summary>The session's colour; none until the session is first shown.</summary>
+        public Color? Colour
         {
             get => this.colour;
             set
@@ -247,7 +248,7 @@ namespace Melmevo.SessionManager
         /// <summary>
         /// Adds a channel of the GNSS group, for a test context when one is given.
         /// </summary>
-        public void AddChannelInGpsGroup(MelmevoChannel channel, string contextId)
+        public void AddChannelInGpsGroup(MelmevoChannel channel, string contextId = null)
         {
             var key = channel.GetKey() + (!string.IsNullOrEmpty(contextId) ? SessionChannelInfo.ContextSpecificChannelKeyPart + contextId : string.Empty);
             if (!this.AllAvailableChannels.Any(c => c.ChannelKey == key))
@@ -299,7 +300,7 @@ namespace Melmevo.SessionManager
             return null;
         }
 
-        public SessionChannelInfo GetSessionChannelInfo(MelmevoChannel channel, string contextId)
+        public SessionChannelInfo GetSessionChannelInfo(MelmevoChannel channel, string contextId = null)
         {
             switch (this)
             {

@@ -10,7 +10,7 @@ using static Melmevo.FileRoutines.Calculate;
 
 namespace Melmevo.SessionManager
 {
-    public class CalculatedChannelService
+    public partial class CalculatedChannelService
     {
         /// <summary>
         /// A key matches case-insensitively, and only in the GPS group.

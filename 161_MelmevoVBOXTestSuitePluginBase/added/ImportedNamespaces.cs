@@ -31,7 +31,7 @@ namespace Melmevo.WPF.Controls.Grids { }
 namespace Melmevo.WPF.Controls.Messages { }
 namespace Melmevo.WPF.Controls.TypeConverters { }
 namespace Melmevo.VBOXTestSuite.PluginBase.ALCAN { }
-namespace Melmevo.VBOXTestSuite.PluginBase.Analysis.MultipleSessionTest { }
+
 namespace Melmevo.VBOXTestSuite.PluginBase.Analysis.CircuitTest { }
 namespace Melmevo.VBOXTestSuite.PluginBase.AntilockBrakingSystemTest { }
 namespace Melmevo.VBOXTestSuite.PluginBase.Ar { }

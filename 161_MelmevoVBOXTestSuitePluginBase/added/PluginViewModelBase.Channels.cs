@@ -108,7 +108,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public Dictionary<string, Color> PastSessionColorsBeforeCut { get; } = new Dictionary<string, Color>();
 
-        public List<ChannelSmoothingInfo> SmoothingInformationHavingSmoothLevels => SmoothingInformation.Where(c => c.SmoothLevel != 0).ToList();
+        public List<ChannelSmoothingInfo> SmoothingInformationHavingSmoothLevels { get; set; } = new List<ChannelSmoothingInfo>();
 
         /// <summary>The most samples any channel is smoothed over.</summary>
         public int HighestSmoothingLevel => SmoothingInformation.Count == 0 ? 0 : SmoothingInformation.Max(c => (int)c.SmoothLevel);

@@ -23,7 +23,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     {
         internal SettingsBase mySetting;
         internal ChannelsRecord lastSampleProcessed;
-        internal readonly SemaphoreSlim onlinemodeSessionRescanLocker = new SemaphoreSlim(1, 1);
+        internal SemaphoreSlim onlinemodeSessionRescanLocker = new SemaphoreSlim(1, 1);
 
         private readonly Dictionary<string, PluginLevelSessionInfo> sessionInfos = new Dictionary<string, PluginLevelSessionInfo>();
         private PluginServiceBase service;
@@ -147,7 +147,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The plug-in's settings.</summary>
         public SettingsBase MySetting => mySetting;
 
-        public LayoutManager Layout { get; set; }
+        public LayoutContainer Layout { get; set; }
 
         public GraphAreaViewModel GraphVM => GraphVMCollection?.FirstOrDefault();
 
@@ -181,7 +181,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public Dictionary<string, PluginLevelSessionInfo> SessionInfos => sessionInfos;
 
         /// <summary>The sessions of the plug-in in the order they were added.</summary>
-        public List<PluginLevelSessionInfo> SessionInfoList => sessionInfos.Values.ToList();
+        public List<PluginLevelSessionInfo> SessionInfoList { get; set; } = new List<PluginLevelSessionInfo>();
 
         /// <summary>The sessions that the plug-in tests.</summary>
         public IEnumerable<PluginLevelSessionInfo> SessionsList => sessionInfos.Values.Where(c => !c.OnlineModeNoSession);
@@ -271,7 +271,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public double? LogRate { get; set; }
 
-        public double CurrentVariableLogRate { get; set; }
+        public double? CurrentVariableLogRate { get; set; }
 
         public double? PrevUtcTimeForVariableLogRate { get; set; }
 

@@ -43,7 +43,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         [EnumMember]
         VerticalSplitter,
         [EnumMember]
-        Container
+        Container,
+        // the contexts of the host's data and design views, and no context at all
+        [EnumMember]
+        None,
+        [EnumMember]
+        DataView,
+        [EnumMember]
+        DesignView
     }
 
     /// <summary>
@@ -95,11 +102,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     }
 
     /// <summary>
-    /// Average is the only aggregate supported for regions.
+    /// Average aggregates a region over runs; Individual keeps each session's own region.
     /// </summary>
     public enum RegionAggregate
     {
-        Average
+        Average,
+        Individual
     }
 
     /// <summary>

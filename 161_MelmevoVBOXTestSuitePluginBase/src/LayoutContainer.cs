@@ -16,7 +16,7 @@ using Grid = System.Windows.Controls.Grid;
 namespace Melmevo.VBOXTestSuite.PluginBase
 {
     [DataContract]
-    public class LayoutContainer : LayoutElement
+    public partial class LayoutContainer : LayoutElement
     {
         public event EventHandler LayoutSizeChanged;
 

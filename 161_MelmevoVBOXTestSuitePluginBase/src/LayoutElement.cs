@@ -14,6 +14,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.VBOXTestSuite.PluginBase.Messages;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {

@@ -29,7 +29,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase;
 /// <summary>
 /// Class for the "per session" level, children of top level SessionInfo class
 /// </summary>
-public class PluginLevelSessionInfo : INotifyPropertyChanged, IGraphSession, IDisposable
+public partial class PluginLevelSessionInfo : INotifyPropertyChanged, IGraphSession, IDisposable
 {
     #region Private members
 
@@ -60,7 +60,7 @@ public class PluginLevelSessionInfo : INotifyPropertyChanged, IGraphSession, IDi
 
     #region Constructors
 
-    public PluginLevelSessionInfo(SessionBase session, DefaultColourProvider colourProvider, PluginViewModelBase parent, bool onlineModeNoSession)
+    public PluginLevelSessionInfo(SessionBase session, DefaultColourProvider colourProvider, PluginViewModelBase parent, bool onlineModeNoSession = false)
     {
         Parent = parent;
         isSelected = true;

@@ -27,7 +27,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 if (plugin.ChannelsComputedByPluginMain.Any(c => c.ComputedBasedOnTestResult))
                 {
                     int progress = 0;
-                    var dataPresent = session.GetAllRecords(GetRequiredChannelsForData(plugin, session, false).Select(c => c.Channel).ToList());
+                    var dataPresent = session.GetAllRecords(GetRequiredChannelsForData(plugin, session, false).Select(c => c.Chnl).ToList());
 
                     foreach (var rec in OnRecordsReceivedForSecondIteration(plugin, session, dataPresent).Where(x => x != null))
                     {
@@ -50,7 +50,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         private void RecordReceivedPreProcessMain(PluginViewModelBase plugin, SessionBase session, ChannelsRecord record)
         {
-            if (plugin.LastSessionInitiated?.Session?.HasContinousVariableGPSLogRate ?? false)
+            if (plugin.LastSessionInitiated?.Session?.HasVariableGPSLogRate ?? false)
             {
                 var currentTime = record.GetUtcTimeIncludingDay();
                 if (plugin.PrevUtcTimeForVariableLogRate.HasValue)

@@ -176,7 +176,7 @@ public partial class PluginServiceBase
 		}
 
 		// Test date and timestamp derived from the session date and the run start.
-		DateTime runStart = session.CreationDateTime.Date.AddSeconds(runStartSeconds);
+		DateTime runStart = session.GetCreationDateTime().Date.AddSeconds(runStartSeconds);
 		return new EuroNcapRun
 		{
 			Description = session.SessionDisplayName,

@@ -36,13 +36,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Latitude), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Longitude), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.PDOP), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel("PDOP", 0, string.Empty), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.Height), eChannelRequiredReason.Basic));
 			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoSyncEvent), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.BaseLap), eChannelRequiredReason.Basic));
-			chnls.Add(new(new MelmevoChannel(string.Empty, 0, VBoxChannel.RaceLap), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel("BaseLap", 0, string.Empty), eChannelRequiredReason.Basic));
+			chnls.Add(new(new MelmevoChannel("RaceLap", 0, string.Empty), eChannelRequiredReason.Basic));
 
 			//Extra channels needed for Graph/map
 			chnls.Add(new(new MelmevoChannel("Distance", 0, "m"), eChannelRequiredReason.Basic));

@@ -168,7 +168,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     plugin.MathsChannelIntermediateDataByChannelGroup.Add(record.GroupId, currentChannelGroupMathsData);
                 }
 
-                foreach (MathsChannel mathsChannel in mathsChannelsToCompute)
+                foreach (Settings.MathsChannel mathsChannel in mathsChannelsToCompute)
                 {
                     if (mathsChannel.GroupId == record.GroupId)
                     {
@@ -218,7 +218,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     currentChannelGroupMathsData.RequiresAccumulativeSampleValue = new List<string>();
                     currentChannelGroupMathsData.RequiresIntegratedSampleValue = new List<string>();
 
-                    foreach (MathsChannel mathsChannel in mathsChannelsToCompute)
+                    foreach (Settings.MathsChannel mathsChannel in mathsChannelsToCompute)
                     {
                         // Maths channels with a missing dependant channel are left out of tracking
                         // altogether. They still receive a 0 placeholder above and are still
@@ -296,7 +296,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 // first trapezoid adds nothing. Example: stored 100.0 s and record 100.1 s give
                 // timeDiff 0.1.
                 double timeDiff = record.GetUtcTimeIncludingDay() - currentChannelGroupMathsData.UtcTimeIncludingDay;
-                foreach (MathsChannel mathsChannel in mathsChannelsToCompute)
+                foreach (Settings.MathsChannel mathsChannel in mathsChannelsToCompute)
                 {
                     if (mathsChannel.GroupId == record.GroupId)
                     {
@@ -322,7 +322,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 #region keep track of accumulated maths channel values using a seperate record
                 foreach (MelmevoChannel chnl in currentChannelGroupMathsData.ChannelsRequiresToBeTrackedForMathsChannels)
                 {
-                    MathsChannel mathsChannel = mathsChannelsToCompute.Find(c => c.GroupId == record.GroupId && c.Name == chnl.Name);
+                    Settings.MathsChannel mathsChannel = mathsChannelsToCompute.Find(c => c.GroupId == record.GroupId && c.Name == chnl.Name);
 
                     double? currentRawValue, lastRawValue = null, accumulatedValue = null, integratedValue = null;
                     // Time is read as UTC including the day, so that values which cross midnight
@@ -494,7 +494,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     // complete, so computed values are not overwritten.
                     if (!newChannel.IsCalculationCompleteForSession(session))
                     {
-                        MelmevoChannel channelToAdd = session is VbbSession ? new VbbMelmevoChannel(newChannel.Channel.Name, newChannel.Channel.Units, SessionsMaster.Instance.GetDefaultValue(newChannel.Channel.Name), newChannel.GroupId, newChannel.GroupName) : new MelmevoChannel(newChannel.Channel.Name, SessionsMaster.Instance.GetDefaultValue(newChannel.Channel.Name), newChannel.Channel.Units);//add or replace plugin defined channels with some initial values, so that each channels record will have all plugin defined channels
+                        MelmevoChannel channelToAdd = session is VbbSession ? new VbbMelmevoChannel(newChannel.Channel.Name, newChannel.Channel.Units, SamplesInternalStorageOrganiser.GetDefaultValue(newChannel.Channel.Name), newChannel.GroupId, newChannel.GroupName) : new MelmevoChannel(newChannel.Channel.Name, SamplesInternalStorageOrganiser.GetDefaultValue(newChannel.Channel.Name), newChannel.Channel.Units);//add or replace plugin defined channels with some initial values, so that each channels record will have all plugin defined channels
                         record.AddOrModifyChannelValue(session, channelToAdd, plugin);
                     }
                 }
@@ -635,7 +635,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 // is logged at most once.
                 deviceSessions.ForEach(c => c.Logged = true);
 
-                List<string> sessionIds = deviceSessions.Select(c => c.Session.Id.ToString()).ToList();
+                List<string> sessionIds = deviceSessions.Select(c => c.Session.SessionKey.ToString()).ToList();
 
                 Licensing.SoftwareUsageLogger.Instance?.Log(SoftwareSuites.TestSuite, pluginName, $"{plugin.VersionText} / {plugin.ParentWindowViewModel?.Version ?? string.Empty}", plugin.IsInOnlineMode ? "Online" : "Offline", device, sessionIds);
             }

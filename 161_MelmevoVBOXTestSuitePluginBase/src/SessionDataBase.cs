@@ -432,9 +432,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 // The creation time is used only when the store has no TestDate and the creation
                 // time is actually set, i.e. not DateTime.MinValue. Throws if pluginVM has not
                 // been set yet.
-                if (this.Info is not null && this.Info.Session is not null && string.IsNullOrEmpty(this.Info.Session.GetSessionData("TestDate")) && this.Info.Session.CreationDateTime != DateTime.MinValue)
+                if (this.Info is not null && this.Info.Session is not null && string.IsNullOrEmpty(this.Info.Session.GetSessionData("TestDate")) && this.Info.Session.GetCreationDateTime() != DateTime.MinValue)
                 {
-                    TestDate = this.Info.Session.CreationDateTime;
+                    TestDate = this.Info.Session.GetCreationDateTime();
                 }
             }
         }

@@ -3,7 +3,7 @@ namespace Melmevo.SessionManager.Messages
     /// <summary>
     /// Reports that a session was enabled or disabled, identified by key and path.
     /// </summary>
-    public class SessionEnableChangedMessage
+    public partial class SessionEnableChangedMessage
     {
         public string SessionKey { get; set; }
 

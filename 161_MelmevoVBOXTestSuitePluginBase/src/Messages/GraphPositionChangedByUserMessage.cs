@@ -5,7 +5,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Messages
     /// <summary>
     /// Sent when the user moves a graph position; both values are fixed at construction.
     /// </summary>
-    public class GraphPositionChangedByUserMessage
+    public partial class GraphPositionChangedByUserMessage
     {
         public GraphPositionChangedByUserMessage(GraphAreaViewModel sender, PositionsChangedEventArgs eventargs)
         {

@@ -5,7 +5,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Messages
     /// <summary>
     /// Sent when the user moves the map position; sender and arguments are fixed at construction.
     /// </summary>
-    public class MapPositionChangedByUserMessage
+    public partial class MapPositionChangedByUserMessage
     {
         public MapPositionChangedByUserMessage(MapAreaViewModel sender, PositionChangedEventArgs eventArgs)
         {

@@ -7,7 +7,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Messages
     /// Message in relation to a session event occuring in another plugin instance
     /// </summary>
     /// <seealso cref="System.Object" />
-    public class PluginLevelSessionColourChangedMessage
+    public partial class PluginLevelSessionColourChangedMessage
     {
         /// <summary>
         /// Gets the plugin instance that sent the message

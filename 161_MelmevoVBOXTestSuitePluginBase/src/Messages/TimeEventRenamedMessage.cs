@@ -4,7 +4,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Messages
     /// Message class to indicate that a time event within a session had it's name changed.
     /// </summary>
     /// <seealso cref="System.Object" />
-    public class TimeEventRenamedMessage
+    public partial class TimeEventRenamedMessage
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="TimeEventRenamedMessage"/> class.

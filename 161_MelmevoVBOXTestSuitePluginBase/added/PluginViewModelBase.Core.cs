@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Melmevo.VBOXTestSuite.PluginBase.Graph;
+using Melmevo.VBOXTestSuite.PluginBase.Map;
+using Melmevo.VBOXTestSuite.PluginBase.Settings;
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    public abstract partial class PluginViewModelBase
+    {
+        private readonly Dictionary<string, XYComparePerScanState> xyComparePerScanStates = new Dictionary<string, XYComparePerScanState>();
+
+        /// <summary>The saved settings of the plug-in's graphs, one per graph, applied when the plug-in is loaded.</summary>
+        public List<GraphPersistence> GraphSettings { get; set; }
+
+        /// <summary>
+        /// Readies the plug-in before its service initialises it: the graph list exists and the
+        /// settings know their plug-in.
+        /// </summary>
+        internal void Initialise()
+        {
+            if (GraphVMCollection == null)
+            {
+                GraphVMCollection = new ObservableCollection<GraphAreaViewModel>();
+            }
+            if (mySetting != null)
+            {
+                mySetting.Parent = this;
+            }
+        }
+
+        /// <summary>The state of the live position comparison of a session for the scan in progress.</summary>
+        internal XYComparePerScanState GetXYComparePerScanState(string sessionKey)
+        {
+            if (!xyComparePerScanStates.TryGetValue(sessionKey ?? string.Empty, out var state))
+            {
+                state = new XYComparePerScanState();
+                xyComparePerScanStates[sessionKey ?? string.Empty] = state;
+            }
+            return state;
+        }
+
+        /// <summary>Keeps the settings of each graph, so that they are saved with the plug-in.</summary>
+        public void PrepareGraphSettings()
+        {
+            GraphSettings = GraphVMCollection?.Select(c => c.GetSettings()).ToList();
+        }
+
+        /// <summary>Adds a graph to the plug-in; the first one is the active main graph.</summary>
+        public GraphAreaViewModel AddChart()
+        {
+            if (GraphVMCollection == null)
+            {
+                GraphVMCollection = new ObservableCollection<GraphAreaViewModel>();
+            }
+            var graph = new GraphAreaViewModel(this);
+            GraphVMCollection.Add(graph);
+            if (ActiveMainGraphVM == null)
+            {
+                ActiveMainGraphVM = graph;
+            }
+            RaisePropertyChanged(nameof(HasGraph));
+            RaisePropertyChanged(nameof(HasMultipleGraph));
+            return graph;
+        }
+
+        /// <summary>The video pane is shown while the sessions have a video file and hidden while they have none.</summary>
+        public void ShowOrHideVideoBasedOnFileAvailability()
+        {
+            Layout?.ShowOrHideElementWithContextIfExists(LayoutContext.Video, HasVideoFile);
+        }
+
+        /// <summary>
+        /// Marks the gate of the settings with the given key: the gate with that key, made (with the
+        /// caption and width of its gate kind) when there is none yet. Null when the settings do not
+        /// let the gate be marked. With pointsSetByCaller the caller places the gate's points;
+        /// otherwise the settings are told at once that the gate was marked.
+        /// </summary>
+        internal GateSettings MarkGate(string gateKey, bool pointsSetByCaller)
+        {
+            var settings = mySetting;
+            if (settings == null || settings.Gates == null || !settings.CanMarkGate(gateKey))
+            {
+                return null;
+            }
+            GateSettings gate = settings.Gates.FirstOrDefault(c => c.Key == gateKey);
+            if (gate == null)
+            {
+                GateInfo info = settings.GatesToBeCapturedMain?.FirstOrDefault(c => c.Key == gateKey);
+                if (info == null)
+                {
+                    return null;
+                }
+                gate = new GateSettings(info.Size) { Key = gateKey, Caption = info.GetGateCaption(settings.Gates) };
+                settings.Gates.Add(gate);
+            }
+            if (!pointsSetByCaller)
+            {
+                settings.GateMarked(gateKey);
+            }
+            return gate;
+        }
+
+        /// <summary>The configuration changed (the plug-in itself changed it).</summary>
+        public void RaiseConfigurationChanged()
+        {
+            RaiseConfigurationChanged(this, EventArgs.Empty, false);
+        }
+    }
+}
