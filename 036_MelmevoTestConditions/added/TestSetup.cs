@@ -140,7 +140,7 @@ namespace Melmevo.TestConditions
             }
 
             int day = GetDay(sample), oldDay = GetDay(oldSample);
-            var step = new Step(vboxType, sample, oldSample, time, oldTime, day, oldDay, sampleRateHz);
+            var step = new Step(vboxType, sample, oldSample, time, oldTime, day, oldDay, sampleRateHz, gnssSpeedChannelName);
             double oldDistance = distance;
             distance = GetDistance(distance, step.Speed, step.OldSpeed, time, oldTime);
             step.Distance = distance;
@@ -148,7 +148,7 @@ namespace Melmevo.TestConditions
 
             if (!Running)
             {
-                CentrelineDeviation?.CalculateCentreLineAndDeviation(step.Speed, (double?)sample.GetHeading() ?? 0d, distance, sampleRateHz);
+                CentrelineDeviation?.CalculateCentreLineAndDeviation(step.Speed, GetHeading(sample) ?? 0d, distance, sampleRateHz);
                 if (preStartCondition == null || Evaluate(preStartCondition, step))
                 {
                     Status |= TestStatus.PreStartConditionMet;
@@ -157,6 +157,14 @@ namespace Melmevo.TestConditions
                 if ((status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet && Evaluate(startCondition, step))
                 {
                     StartConditionMet(step, startCondition.EventTime);
+                    CheckValidation(TestStartValidationCondition, step);
+                }
+                else if ((status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet && TestPrimedNotRunningValidationCondition != null
+                    && Evaluate(TestPrimedNotRunningValidationCondition, step))
+                {
+                    // Primed but not yet running: the failure counts against the run that starts next.
+                    LineResult failure = MakeLine(step, TestPrimedNotRunningValidationCondition.EventTime, TestPrimedNotRunningValidationCondition.Description);
+                    primedValidationFailure = new ValidationResult(failure.UtcTimeIncludingDayCount, failure.DistanceTravelled, failure.SpeedKmh, TestPrimedNotRunningValidationCondition.Description);
                 }
 
                 return;
@@ -169,7 +177,7 @@ namespace Melmevo.TestConditions
 
             if (CentrelineDeviation != null)
             {
-                CentrelineDeviation.CalculateCentreLineAndDeviation(step.Speed, (double?)sample.GetHeading() ?? 0d, distance, sampleRateHz);
+                CentrelineDeviation.CalculateCentreLineAndDeviation(step.Speed, GetHeading(sample) ?? 0d, distance, sampleRateHz);
                 Status = (status & ~(TestStatus.CentrelineDeviationNotEnoughData | TestStatus.CentrelineDeviationThresholdExceeded | TestStatus.CentrelineDeviationOutsideTolerance)) | CentrelineDeviation.Status;
             }
 
@@ -177,6 +185,12 @@ namespace Melmevo.TestConditions
             {
                 endLine = MakeLine(step, resetCondition.EventTime, resetCondition.Description);
                 FinishTest(TestStatus.Reset);
+                return;
+            }
+
+            if (SoftResetCondition != null && Evaluate(SoftResetCondition, step))
+            {
+                SoftReset();
                 return;
             }
 
@@ -234,6 +248,7 @@ namespace Melmevo.TestConditions
                     endLine = MakeLine(step, TimeAtDistance(step, endDistance), endLine.Description);
                 }
 
+                CheckValidation(TestEndValidationCondition, step);
                 FinishTest(TestStatus.None);
                 if (allowRestartOnEndCondition)
                 {
@@ -259,7 +274,14 @@ namespace Melmevo.TestConditions
             }
 
             Status = (status | TestStatus.StartConditionMet) & ~(TestStatus.PreEndConditionMet | TestStatus.Reset | TestStatus.ValidationFailed);
-            foreach (Condition condition in new[] { startCondition, endCondition, resetCondition, lineCondition, preEndCondition, validationCondition }.Where(c => c != null))
+            if (primedValidationFailure.HasValue)
+            {
+                validationErrors.Add(primedValidationFailure.Value);
+                primedValidationFailure = null;
+                Status |= TestStatus.ValidationFailed;
+            }
+
+            foreach (Condition condition in new[] { startCondition, endCondition, resetCondition, lineCondition, preEndCondition, validationCondition, SoftResetCondition, TestStartValidationCondition, TestEndValidationCondition }.Where(c => c != null))
             {
                 condition.SetTestStartTime(eventTime, step.Day);
             }
@@ -288,7 +310,7 @@ namespace Melmevo.TestConditions
             startDistance = endDistance = double.NaN;
         }
 
-        private bool Evaluate(Condition condition, Step step) => condition.Evaluate(step.VBoxType, step.Sample, step.OldSample, step.Time, step.OldTime, step.Distance, step.OldDistance, step.SampleRateHz, step.Day, step.OldDay);
+        private bool Evaluate(Condition condition, Step step) => HeldForDelay(condition, step, condition.Evaluate(step.VBoxType, step.Sample, step.OldSample, step.Time, step.OldTime, step.Distance, step.OldDistance, step.SampleRateHz, step.Day, step.OldDay));
 
         /// <summary>A line at eventTime (seconds of the day), its values interpolated between the two samples.</summary>
         private LineResult MakeLine(Step step, double eventTime, string description)
@@ -323,7 +345,7 @@ namespace Melmevo.TestConditions
         /// <summary>The current and previous sample with the values the conditions take.</summary>
         private sealed class Step
         {
-            public Step(VBoxType vboxType, Sample sample, Sample oldSample, double time, double oldTime, int day, int oldDay, double sampleRateHz)
+            public Step(VBoxType vboxType, Sample sample, Sample oldSample, double time, double oldTime, int day, int oldDay, double sampleRateHz, string speedChannelName = null)
             {
                 VBoxType = vboxType;
                 Sample = sample;
@@ -333,8 +355,8 @@ namespace Melmevo.TestConditions
                 Day = day;
                 OldDay = oldDay;
                 SampleRateHz = sampleRateHz;
-                Speed = (double?)sample.GetSpeed() ?? 0d;
-                OldSpeed = (double?)oldSample.GetSpeed() ?? Speed;
+                Speed = (speedChannelName == null ? (double?)sample.GetSpeed() : GetNamedValue(sample, speedChannelName)) ?? 0d;
+                OldSpeed = (speedChannelName == null ? (double?)oldSample.GetSpeed() : GetNamedValue(oldSample, speedChannelName)) ?? Speed;
             }
 
             public VBoxType VBoxType { get; }

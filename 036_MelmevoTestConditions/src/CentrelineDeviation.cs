@@ -11,7 +11,7 @@ namespace Melmevo.TestConditions
     /// <summary>
     /// Speed class that handles calculations of the centreline.
     /// </summary>
-    public class CentrelineDeviation
+    public partial class CentrelineDeviation
     {
         private TestStatus status;
 

@@ -17,7 +17,7 @@ namespace Melmevo.TestConditions
     /// Base class for logical combinations of child conditions; most members either aggregate
     /// across TestConditions or forward calls to them.
     /// </summary>
-    public abstract class Condition : ICondition
+    public abstract partial class Condition : ICondition
     {
         #region Fields
 

@@ -46,6 +46,21 @@ namespace Melmevo.DataSource
         CSearch_Estimated_X = 1UL << 31,
         CSearch_Control_Buttons_State = 1UL << 32,
         CSearch_Control_Buttons_Changes = 1UL << 33,
-        C2D_Yaw_Gyro_Mounting_Calibration_Runs_Completed = 1UL << 34
+        C2D_Yaw_Gyro_Mounting_Calibration_Runs_Completed = 1UL << 34,
+        // Channels of the test suite that have no bit among the standard channels: lap and sector
+        // times, a calculated line condition, the user's speed, a run's average speed, the braking
+        // trigger by force or deceleration, a strike, the B button of a CAN unit, the multi-GNSS RMS
+        // channel and the file name.
+        RaceTime = 1UL << 35,
+        SectorTime = 1UL << 36,
+        CALC = 1UL << 37,
+        UserSpeed = 1UL << 38,
+        ChannelAvgSpeedKmh = 1UL << 39,
+        BrakingTriggerForce = 1UL << 40,
+        BrakingTriggerAcceleration = 1UL << 41,
+        Strike = 1UL << 42,
+        BButton_CAN = 1UL << 43,
+        RMSMultGPS = 1UL << 44,
+        VBoxFileName = 1UL << 45
     }
 }

@@ -197,11 +197,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             // The RMSMultGPS channel always sorts first. If both items hold it, the result is -1
             // in both directions, so order between them is not stable.
-            if (channel != null && channel.StandardChannel == StandardChannels.RMSMultGPS)
+            if (channel != null && channel.StandardChannel2 == VBoxChannel2.RMSMultGPS)
             {
                 return -1;
             }
-            if (other.channel != null && other.channel.StandardChannel == StandardChannels.RMSMultGPS)
+            if (other.channel != null && other.channel.StandardChannel2 == VBoxChannel2.RMSMultGPS)
             {
                 return 1;
             }

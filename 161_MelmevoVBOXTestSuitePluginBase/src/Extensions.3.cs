@@ -389,7 +389,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 		{
 			// Secondary standard channels and the file name and date-time channels are returned as
 			// they are, without any plugin context.
-			if (normalChannel.StandardChannel2 != VBoxChannel2.None || normalChannel.StandardChannel == VBoxChannel.VBoxFileName || normalChannel.StandardChannel == VBoxChannel.Time)
+			if (normalChannel.StandardChannel2 != VBoxChannel2.None || normalChannel.StandardChannel2 == VBoxChannel2.VBoxFileName || normalChannel.StandardChannel == VBoxChannel.Time)
 			{
 				return normalChannel;
 			}

@@ -287,7 +287,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             if(records != null)
             {
                 //If Channel= Average Speed and Result currently is in an instance of cycleResult, get the avg value from CycleResult.
-                if(channel.StandardChannel == VBoxChannel.ChannelAvgSpeedKmh && testresult.TestConditionResult is CycleResult cycleResult)
+                if(channel.StandardChannel2 == VBoxChannel2.ChannelAvgSpeedKmh && testresult.TestConditionResult is CycleResult cycleResult)
                 {
                     return cycleResult.AverageSpeedKmh;
                 }
@@ -354,7 +354,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 double min = result.Min(c => c.value);
                 double avg;
                 //The average speed of a cycle run is taken from the cycle result.
-                if(channel.StandardChannel == VBoxChannel.ChannelAvgSpeedKmh && testresult.TestConditionResult is CycleResult cycleResult)
+                if(channel.StandardChannel2 == VBoxChannel2.ChannelAvgSpeedKmh && testresult.TestConditionResult is CycleResult cycleResult)
                 {
                     avg = cycleResult.AverageSpeedKmh;
                 }

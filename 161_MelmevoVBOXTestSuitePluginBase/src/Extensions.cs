@@ -320,7 +320,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     }
                     else if (evaluatesToBoolean is TestCondition testCondition)
                     {
-                        if (testCondition.Source is MelmevoChannel melmevoChannel && melmevoChannel.StandardChannel == VBoxChannel.BrakingTriggerForce)
+                        if (testCondition.Source is MelmevoChannel melmevoChannel && melmevoChannel.StandardChannel2 == VBoxChannel2.BrakingTriggerForce)
                             return true;
                         var melmevoDataFileChannel = testCondition.Source as ChannelDefinition;
                         if (melmevoDataFileChannel != null && melmevoDataFileChannel.Id == 284)
@@ -362,7 +362,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         private static bool IsBrakeTriggerCondition(this TestCondition testCondition)
         {
             if (testCondition.Source is MelmevoChannel melmevoChannel
-                    && (melmevoChannel.StandardChannel == VBoxChannel.BrakingTriggerForce || melmevoChannel.StandardChannel == VBoxChannel.BrakingTriggerAcceleration))
+                    && (melmevoChannel.StandardChannel2 == VBoxChannel2.BrakingTriggerForce || melmevoChannel.StandardChannel2 == VBoxChannel2.BrakingTriggerAcceleration))
                 return true;
             var melmevoDataFileChannel = testCondition.Source as ChannelDefinition;
             if (melmevoDataFileChannel != null && melmevoDataFileChannel.Id == 284)

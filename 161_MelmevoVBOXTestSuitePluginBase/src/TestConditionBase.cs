@@ -484,7 +484,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 // Brake pedal status OR brake pedal applied
                 return new OrCondition(new Collection<IEvaluatesToBoolean>() {
                     new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.CANChannel), TriggerCondition.Equal, true),
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BButton_CAN), TriggerCondition.ValueGreaterThanOrEqualAndIncreasing, 0, true) });
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.BButton_CAN), TriggerCondition.ValueGreaterThanOrEqualAndIncreasing, 0, true) });
             }
         }
     }

@@ -751,7 +751,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             {
                 string lineChannelString = string.Empty;
                 if (this.testResultColumnChannelForUserDefinedLineCondition != null && this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel != VBoxChannel.Time &&
-                    this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel != VBoxChannel.RaceTime && this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel != VBoxChannel.SectorTime)
+                    this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel2 != VBoxChannel2.RaceTime && this.testResultColumnChannelForUserDefinedLineCondition.StandardChannel2 != VBoxChannel2.SectorTime)
                 {
                     lineChannelString = this.testResultColumnChannelForUserDefinedLineCondition.CaptionWithoutUnits;
                 }
@@ -948,7 +948,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         {
             get
             {
-                return this.TestResultColumnChannelForUserDefinedLineCondition != null && (this.TestResultColumnChannelForUserDefinedLineCondition.StandardChannel == VBoxChannel.SectorTime || this.TestResultColumnChannelForUserDefinedLineCondition.StandardChannel == VBoxChannel.RaceTime);
+                return this.TestResultColumnChannelForUserDefinedLineCondition != null && (this.TestResultColumnChannelForUserDefinedLineCondition.StandardChannel2 == VBoxChannel2.SectorTime || this.TestResultColumnChannelForUserDefinedLineCondition.StandardChannel2 == VBoxChannel2.RaceTime);
             }
         }
         
@@ -1623,7 +1623,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                     // With race time or sector time, the Delta, Maximum, Minimum and standard
                     // deviation modes are switched to the plugin's Delta mode, so parentPlugin
                     // must be set here.
-                    if (channel.StandardChannel == VBoxChannel.RaceTime || channel.StandardChannel == VBoxChannel.SectorTime)
+                    if (channel.StandardChannel2 == VBoxChannel2.RaceTime || channel.StandardChannel2 == VBoxChannel2.SectorTime)
                     {
                         if (this.testResultColumnModeForUserDefinedLineCondition.Mode == eAggregateMode.Delta || this.testResultColumnModeForUserDefinedLineCondition.Mode == eAggregateMode.Maximum || this.testResultColumnModeForUserDefinedLineCondition.Mode == eAggregateMode.Minimum || this.testResultColumnModeForUserDefinedLineCondition.Mode == eAggregateMode.StandardDeviation)
                         {

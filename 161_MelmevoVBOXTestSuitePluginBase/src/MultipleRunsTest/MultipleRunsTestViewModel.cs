@@ -70,8 +70,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             // Set once in the static constructor, so these shared settings are overwritten the
             // first time any multiple-runs test type is touched. A maximum of double.MaxValue
             // means no full-period standard deviation ever exceeds the limit.
-            CentrelineDeviationSettings.Instance.FullPeriodStdDevMax = double.MaxValue;
-            CentrelineDeviationSettings.Instance.FullPeriodDurationSeconds = 0.5;
+            ((CentrelineDeviationSettings)CentrelineDeviationSettings.Instance).FullPeriodStdDevMax = double.MaxValue;
+            ((CentrelineDeviationSettings)CentrelineDeviationSettings.Instance).FullPeriodDurationSeconds = 0.5;
         }
         protected internal ObservableCollection<ResultGridAreaViewModel> ResultGridAreasInternal { get; set; }
 

@@ -702,7 +702,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                             Enum.TryParse<VBoxChannel>(actualChannelName, out standardChannel);
                             // UserSpeed parses as a standard channel but is treated as a named
                             // channel, so it goes through the name lookups below.
-                            if (standardChannel == VBoxChannel.UserSpeed)
+                            if (actualChannelName == nameof(VBoxChannel2.UserSpeed))
                             {
                                 standardChannel = VBoxChannel.None;
                             }
