@@ -8,7 +8,7 @@ namespace Melmevo.TestConditions
     /// One line of a test (its start, its end or a line crossed in between): the time, distance and speed
     /// there, and how much each changed since the line before.
     /// </summary>
-    public struct LineResult : ILineResult
+    public partial struct LineResult : ILineResult
     {
         private const double SecondsPerDay = 86400d;
 

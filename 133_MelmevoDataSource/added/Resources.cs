@@ -24,6 +24,11 @@ namespace Melmevo.DataSource
         public static string VehicleDatabase => "Vehicle database";
 
         public static string Distance => "Distance";
+        // captions of the calculated channels (the plug-in base shows them for the session's calculated channels)
+        public static string CalculatedChannel_ElapsedTime => ElapsedTime;
+        public static string CalculatedChannel_Distance => Distance;
+        public static string CalculatedChannel_LatAcc => LateralAcceleration;
+        public static string CalculatedChannel_LongAcc => LongitudinalAcceleration;
         public static string ElapsedTime => "Elapsed time";
         public static string CombinedAcceleration => "Combined acceleration";
         public static string LateralAcceleration => "Lateral acceleration";

@@ -17,6 +17,9 @@ namespace Melmevo.DataSource
 
         public static implicit operator TimeAlwaysInSeconds(double value) => new TimeAlwaysInSeconds(value);
 
+        /// <summary>A time in seconds is the same time, shown always in seconds.</summary>
+        public static implicit operator TimeAlwaysInSeconds(TimeSeconds value) => new TimeAlwaysInSeconds((double)value);
+
         public static implicit operator double(TimeAlwaysInSeconds value) => value.data;
 
         public bool Equals(TimeAlwaysInSeconds other) => this.data == other.data;

@@ -110,6 +110,8 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             CanModuleRoofMountImu_Internal = 209,
             CanModuleRoofMountImu04_Internal = 210,
             AnalogueInputBoard = 211,
+            [RecordId(ModifibleSettings.None, null, "Trigger")]
+            Trigger = 212,
             Invalid = 0xEF,
         }
     }

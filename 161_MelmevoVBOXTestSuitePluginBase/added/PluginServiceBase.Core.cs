@@ -4,6 +4,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.DataSource;
 using Melmevo.SessionManager;
+using Melmevo.Core.Win;
 using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase.Graph;
 using Melmevo.VBOXTestSuite.PluginBase.Messages;

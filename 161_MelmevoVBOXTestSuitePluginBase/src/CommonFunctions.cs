@@ -337,7 +337,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 return channel1.Equals(channel2);
             }
-            else if (schnl1.IsKalmanFilterStatusChannel() && schnl2.IsKalmanFilterStatusChannel())
+            else if (schnl1.IsKalmanFilterStatusChannel && schnl2.IsKalmanFilterStatusChannel)
             {
                 return true;
             }
@@ -379,7 +379,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 {
                     // Add the VBB channel when Standard CHannel and standard channel 2 are same
                     // KF Status channels should be added only in the following condition. 
-                    if (itemA.info.IsKalmanFilterStatusChannel())
+                    if (itemA.info.IsKalmanFilterStatusChannel)
                     {
                         if (!(itemA.session is VbbSession) && itemB.session is VbbSession)
                         {
@@ -441,11 +441,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 // Kalman filter special channels: Kalman Filter Status channels
                 // are considered to be equal if both are KF status channels. 
 
-                if (itemB.info.IsKalmanFilterStatusChannel())
+                if (itemB.info.IsKalmanFilterStatusChannel)
                 {
                     // Any Kalman filter status channel in A matches, by taking the first one. A
                     // wins unless its session is VBB.
-                    var itemA = collectionA.FirstOrDefault(c => c.info.IsKalmanFilterStatusChannel());
+                    var itemA = collectionA.FirstOrDefault(c => c.info.IsKalmanFilterStatusChannel);
                     if (itemA.channel != null)
                     {
                         if (!(itemA.session is VbbSession))

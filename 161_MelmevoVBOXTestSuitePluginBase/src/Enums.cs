@@ -206,7 +206,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         None,
         All,
         AllValid,
-        LastOne
+        LastOne,
+        // a plug-in that needs no checking of its online runs
+        NotNeeded
     }
 
     /// <summary>

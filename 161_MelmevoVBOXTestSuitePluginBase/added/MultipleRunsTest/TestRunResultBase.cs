@@ -222,7 +222,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         }
 
         /// <summary>The value of a column that no property of the run holds; the plug-in may compute it.</summary>
-        protected virtual object GetLateBindingPropertyValue(string propertyName)
+        protected internal virtual object GetLateBindingPropertyValue(string propertyName)
         {
             return dynamicValues.TryGetValue(propertyName, out object value) ? value : null;
         }

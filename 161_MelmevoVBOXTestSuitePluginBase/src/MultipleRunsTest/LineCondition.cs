@@ -193,7 +193,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         public Core.ResourceMapper GetColumnCaption(double? lineValue)
         {
             // CALC channels and gates are captioned by their description rather than a value.
-            if (this.ConditionChannel?.Channel != null && this.ConditionChannel.Channel.StandardChannel2 != VBoxChannel2.CALC)
+            if (this.ConditionChannel?.Channel != null && this.ConditionChannel.Channel.StandardChannel2 != Melmevo.DataSource.VBoxChannel2.CALC)
             {
                 if (this.conditionMode == TestConditionMode.At)
                 {
@@ -340,11 +340,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                         Melmevo.TestConditions.TestCondition condition = null;
                         if (this.conditionChannel.Channel != null)
                         {
-                            if (this.conditionChannel.Channel.StandardChannel2 == VBoxChannel2.CALC)
+                            if (this.conditionChannel.Channel.StandardChannel2 == Melmevo.DataSource.VBoxChannel2.CALC)
                             {
                                 // A CALC channel has no value to cross, so At mode uses an
                                 // immediate Strike trigger instead.
-                                condition = new Melmevo.TestConditions.TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Strike), Melmevo.TestConditions.TriggerCondition.Immediately, 0, true);
+                                condition = new Melmevo.TestConditions.TestCondition(new MelmevoChannel(string.Empty, 0, Melmevo.DataSource.VBoxChannel2.Strike), Melmevo.TestConditions.TriggerCondition.Immediately, 0, true);
                             }
                             else
                             {
@@ -387,7 +387,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             get
             {
                 // We can specify a value for Speed, Distance & Time channels but not Gates.
-                return this.ConditionChannel == null || (this.ConditionChannel.Gate == null && (this.ConditionChannel.Channel == null || this.ConditionChannel.Channel.StandardChannel2 != VBoxChannel2.CALC));
+                return this.ConditionChannel == null || (this.ConditionChannel.Gate == null && (this.ConditionChannel.Channel == null || this.ConditionChannel.Channel.StandardChannel2 != Melmevo.DataSource.VBoxChannel2.CALC));
             }
         }
 

@@ -17,7 +17,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
     /// results.
     /// </summary>
     [DataContract]
-    public abstract class MultiPartMultipleRunsTestViewModel<TestRunResultClass, TestRunPartResultClass, TestRunLineResultClass>
+    public abstract partial class MultiPartMultipleRunsTestViewModel<TestRunResultClass, TestRunPartResultClass, TestRunLineResultClass>
         : MultipleRunsTestViewModel<TestRunResultClass, TestRunLineResultClass>
         where TestRunResultClass : TestRunResultBase
         where TestRunPartResultClass : TestPartResultBase

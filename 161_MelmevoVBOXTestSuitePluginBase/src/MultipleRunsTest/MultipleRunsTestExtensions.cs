@@ -99,14 +99,14 @@ public class ChannelInfoOnLine
             if (!aggregateValuesCalculated)
             {
                 aggregateValuesCalculated = true;
-                minimumFromStartOfTest = maxMinAvg.Value.min;
-                maximumFromStartOfTest = maxMinAvg.Value.max;
-                averageFromStartOfTest = maxMinAvg.Value.avg;
+                minimumFromStartOfTest = maxMinAvg.Value.Min;
+                maximumFromStartOfTest = maxMinAvg.Value.Max;
+                averageFromStartOfTest = maxMinAvg.Value.Avg;
             }
             if (!standardDeviationCalculated)
             {
                 standardDeviationCalculated = true;
-                standardDeviationFromStartOfTest = maxMinAvg.Value.stdDev;
+                standardDeviationFromStartOfTest = maxMinAvg.Value.StdDev;
             }
         }
     }

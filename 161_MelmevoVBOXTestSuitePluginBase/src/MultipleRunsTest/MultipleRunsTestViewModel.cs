@@ -16,7 +16,7 @@ using Melmevo.VBOXTestSuite.PluginBase.Settings;
 namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 {
     [DataContract]
-    public abstract class MultipleRunsTestViewModel : PluginViewModelBase
+    public abstract partial class MultipleRunsTestViewModel : PluginViewModelBase
     {
         [DataMember]
         private List<MathsColumn> mathsColumns;
