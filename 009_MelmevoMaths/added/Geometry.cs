@@ -5,7 +5,7 @@ namespace Melmevo.Maths
     /// <summary>
     /// Plane geometry of points, line segments and circles.
     /// </summary>
-    public static class Geometry
+    public static partial class Geometry
     {
         /// <summary>
         /// True when segment a1-a2 crosses segment b1-b2 (touching counts); gives the crossing point.

@@ -154,11 +154,11 @@ namespace Melmevo.SessionManager
 
         internal List<string> DuplicateChannelNames { get; }
 
-        public MelmevoChannel LatitudeChannel { get; internal set; }
+        public MelmevoChannel LatitudeChannel { get; set; }
 
-        public MelmevoChannel LongitudeChannel { get; internal set; }
+        public MelmevoChannel LongitudeChannel { get; set; }
 
-        public bool InvertLongitude { get; internal set; }
+        public bool InvertLongitude { get; set; }
 
         public bool IsTargetVehicle { get; internal set; }
 

@@ -57,7 +57,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         }
 
         /// <summary>The configuration changed: the service refreshes the channels, the marks and the validation.</summary>
-        public void RaiseConfigurationChanged(object sender, EventArgs e, bool channelSmoothingLevelChanged)
+        public void RaiseConfigurationChanged(object sender = null, EventArgs e = null, bool channelSmoothingLevelChanged = false)
         {
             GetService()?.OnConfigurationChangedMain(this, channelSmoothingLevelChanged);
             RefreshDataValidationMessage();

@@ -10,7 +10,7 @@ namespace Melmevo.WPF.Controls
     /// thickness, orientation and the unit its coordinates are in. Everything except
     /// DefaultHeadingInDegree is fixed at construction.
     /// </summary>
-    public class CursorDimension
+    public partial class CursorDimension
     {
         private System.Guid id;
         private string description;

@@ -31,6 +31,8 @@ namespace Melmevo.WPF.Controls
             Pan = 2,
             DrawRectangle = 3,
             Measure = 4,
+            // The map area's delete mode (leaving it clears the measurements); a drag does nothing.
+            Delete = 5,
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Melmevo.WPF.Controls
         /// </summary>
         /// <param name="latlong">The latlong.</param>
         /// <param name="xypoint">The xypoint.</param>
-        public LatLongAndXY(Geodetic? latlong, LocalTangentPlane? xypoint, double? heading = null)
+        public LatLongAndXY(Geodetic? latlong, LocalTangentPlane? xypoint = null, double? heading = null)
         {
             // Any part may be null. A default-constructed instance has all three parts null.
             this.latlong = latlong;

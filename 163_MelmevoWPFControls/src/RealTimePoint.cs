@@ -10,7 +10,7 @@ namespace Melmevo.WPF.Controls
     /// Snapshot of one vehicle position for the live map. Only MapCoordinate can change after
     /// construction.
     /// </summary>
-    public class RealTimePoint
+    public partial class RealTimePoint
     {
         #region Fields
 

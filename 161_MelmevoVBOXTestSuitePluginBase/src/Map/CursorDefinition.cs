@@ -251,22 +251,22 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                         // Two diagonals through the centre form an unfilled X. With size 5 they
                         // run from (-5,-5) to (5,5) and from (-5,5) to (5,-5). Points are pixel
                         // offsets from the marker position.
-                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(-this.size, -this.size)), (string.Empty, new System.Windows.Point(this.size, this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, false, CursorDimension.CoOrdinateUnit.PixelsFromPosition));
+                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(-this.size, -this.size)), (string.Empty, new System.Windows.Point(this.size, this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, false, CursorDimension.CoOrdinateUnit.Pixels));
 
-                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(-this.size, this.size)), (string.Empty, new System.Windows.Point(this.size, -this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, false, CursorDimension.CoOrdinateUnit.PixelsFromPosition));
+                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(-this.size, this.size)), (string.Empty, new System.Windows.Point(this.size, -this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, false, CursorDimension.CoOrdinateUnit.Pixels));
                     }
                     else if (this.cursorType == Type.Square)
                     {
                         // Four corners of a filled square 2 × size wide, for example 10 px for
                         // size 5.
-                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(-this.size, -this.size)), (string.Empty, new System.Windows.Point(-this.size, this.size)), (string.Empty, new System.Windows.Point(this.size, this.size)), (string.Empty, new System.Windows.Point(this.size, -this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, true, CursorDimension.CoOrdinateUnit.PixelsFromPosition));
+                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(-this.size, -this.size)), (string.Empty, new System.Windows.Point(-this.size, this.size)), (string.Empty, new System.Windows.Point(this.size, this.size)), (string.Empty, new System.Windows.Point(this.size, -this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, true, CursorDimension.CoOrdinateUnit.Pixels));
                     }
                     else if (this.cursorType == Type.Triangle)
                     {
                         // All three points lie on a circle of radius size. For size 5 they are (0,
                         // 5), (2.5, -4.33) and (-2.5, -4.33), since sin 30° = 0.5 and cos 30° ≈
                         // 0.866.
-                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(0, this.size)), (string.Empty, new System.Windows.Point(System.Math.Sin(30 * System.Math.PI / 180) * this.size, -System.Math.Cos(30 * System.Math.PI / 180) * this.size)), (string.Empty, new System.Windows.Point(-System.Math.Sin(30 * System.Math.PI / 180) * this.size, -System.Math.Cos(30 * System.Math.PI / 180) * this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, true, CursorDimension.CoOrdinateUnit.PixelsFromPosition));
+                        this.dimensions.Add(new CursorDimension(string.Empty, new List<(string, System.Windows.Point)> { (string.Empty, new System.Windows.Point(0, this.size)), (string.Empty, new System.Windows.Point(System.Math.Sin(30 * System.Math.PI / 180) * this.size, -System.Math.Cos(30 * System.Math.PI / 180) * this.size)), (string.Empty, new System.Windows.Point(-System.Math.Sin(30 * System.Math.PI / 180) * this.size, -System.Math.Cos(30 * System.Math.PI / 180) * this.size)) }, 0d, new SolidColorBrush(this.color), this.thickness, true, CursorDimension.CoOrdinateUnit.Pixels));
                     }
                     else if (this.cursorType == Type.Circle)
                     {
@@ -288,7 +288,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                             points.Add((string.Empty, new System.Windows.Point(x, y)));
                         }
 
-                        this.dimensions.Add(new CursorDimension(string.Empty, points, 0d, new SolidColorBrush(this.color), this.thickness, true, CursorDimension.CoOrdinateUnit.PixelsFromPosition));
+                        this.dimensions.Add(new CursorDimension(string.Empty, points, 0d, new SolidColorBrush(this.color), this.thickness, true, CursorDimension.CoOrdinateUnit.Pixels));
                     }
                 }
 

@@ -83,7 +83,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                 if (parent != null && parent.MySetting != null)
                 {
                     if (parent.MySetting.AreasToBeCaptured != null)
-                        return parent.MySetting.AreasToBeCaptured.Any(c => c.AreaType == GeometryType.Rectangle);
+                        return parent.MySetting.AreasToBeCaptured.Any(c => c.GeometryType == GeometryType.Rectangle);
                     else
                         return false;
                 }

@@ -146,7 +146,7 @@ public partial class MapAreaViewModel : INotifyPropertyChanged, IDisposable
                                         // targets of one session stay distinct. When the session
                                         // itself is a target vehicle the label is the subject
                                         // label rather than the target key.
-                                        this.vehicleDimensions.Add(new CursorDimension(this.parent.SessionInfoList[i].SessionKey + "-" + targetKey, points, 90, targetFillBrush, 1, true, CursorDimension.CoOrdinateUnit.Pixel, this.parent.SessionInfoList[i].Session.IsTargetVehicle ? SubjectVehicleLabel : targetKey));
+                                        this.vehicleDimensions.Add(new CursorDimension(this.parent.SessionInfoList[i].SessionKey + "-" + targetKey, points, 90, targetFillBrush, 1, true, CursorDimension.CoOrdinateUnit.Pixels, this.parent.SessionInfoList[i].Session.IsTargetVehicle ? SubjectVehicleLabel : targetKey));
                                     }
                                 }
                             }
@@ -594,7 +594,7 @@ public partial class MapAreaViewModel : INotifyPropertyChanged, IDisposable
     /// <param name="parameter">The parameter.</param>
     private void OnVehicleDimension(object parameter)
     {
-        var vd = new VehicleDimensionsDialogViewModel(this.parent, this.parent.RescanSessionOnVehicleDimensionChange);
+        var vd = new VehicleDimensionsDialogViewModel(this.parent, this.parent.RescanSessionOnVehicleDimensionChange, false);
         var res = DialogService.MyInstance.ShowDialog(this, vd);
         if (res.GetValueOrDefault())
         {
@@ -799,9 +799,9 @@ public partial class MapAreaViewModel : INotifyPropertyChanged, IDisposable
     {
         // Choosing measurement again while it is already active toggles it off and falls back to
         // zoom.
-        if (object.Equals(value, this.mouseLeftButtonToolMode) && value is eLeftMouseMode.Measurement)
+        if (object.Equals(value, this.mouseLeftButtonToolMode) && value is eLeftMouseMode.Measure)
         {
-            value = eLeftMouseMode.Zoom;
+            value = eLeftMouseMode.BoxZoom;
         }
 
         eLeftMouseMode old = this.mouseLeftButtonToolMode;
@@ -820,9 +820,9 @@ public partial class MapAreaViewModel : INotifyPropertyChanged, IDisposable
         // External callers pass true, so the mode is not echoed back to the graphs.
         if (!setFromExternal)
         {
-            if (value is eLeftMouseMode.Zoom or eLeftMouseMode.Pan)
+            if (value is eLeftMouseMode.BoxZoom or eLeftMouseMode.Pan)
             {
-                Graph.eMouseLeftButtonGraphToolMode iconMode = value == eLeftMouseMode.Zoom ? Graph.eMouseLeftButtonGraphToolMode.Zoom : Graph.eMouseLeftButtonGraphToolMode.Pan;
+                Graph.eMouseLeftButtonGraphToolMode iconMode = value == eLeftMouseMode.BoxZoom ? Graph.eMouseLeftButtonGraphToolMode.ZoomXY : Graph.eMouseLeftButtonGraphToolMode.Pan;
                 foreach (Graph.GraphAreaViewModel gvm in this.parent.GraphVMCollection)
                 {
                     gvm.SetLeftButtonToolMode(iconMode, true, false);

@@ -164,7 +164,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                             var otherVehiclePosition = currentRecord.GetTargetVehiclePosition(currentSession.Session, otherVehicle);
                             // Target offsets larger than one minute of latitude or longitude are
                             // skipped and not drawn.
-                            if (Math.Abs(otherVehiclePosition.Latitude ?? 0) > 1 || Math.Abs(otherVehiclePosition.Longitude ?? 0) > 1)
+                            if (Math.Abs(otherVehiclePosition.LateralOffset ?? 0) > 1 || Math.Abs(otherVehiclePosition.LongitudinalOffset ?? 0) > 1)
                             {
                                 //Otherwise the other vehicle is at GPS zero position so we will ignore it
                                 continue;
@@ -172,12 +172,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
 
                             // The offsets and relative heading are applied with the opposite sign
                             // when this session is itself the target vehicle.
-                            var trackLatMins = latitudeMinutes.Value + otherVehiclePosition.Latitude.GetValueOrDefault() * (currentSession.Session.IsTargetVehicle ? -1 : 1);
-                            var trackLngMins = longitudeMinutes.Value + otherVehiclePosition.Longitude.GetValueOrDefault() * (currentSession.Session.IsTargetVehicle ? -1 : 1);
-                            var trackHeading = bestheading + otherVehiclePosition.RelativeHeading.GetValueOrDefault() * (currentSession.Session.IsTargetVehicle ? -1 : 1);
+                            var trackLatMins = latitudeMinutes.Value + otherVehiclePosition.LateralOffset.GetValueOrDefault() * (currentSession.Session.IsTargetVehicle ? -1 : 1);
+                            var trackLngMins = longitudeMinutes.Value + otherVehiclePosition.LongitudinalOffset.GetValueOrDefault() * (currentSession.Session.IsTargetVehicle ? -1 : 1);
+                            var trackHeading = bestheading + otherVehiclePosition.HeadingOffset.GetValueOrDefault() * (currentSession.Session.IsTargetVehicle ? -1 : 1);
 
                             TrackAdditionalVehicles(otherVehicle, trackLatMins, trackLngMins,
-                                otherVehiclePosition.Height.GetValueOrDefault(), height ?? 0, trackHeading, currentSession, manipulatedLogRate, utcTimeWithoutDay, out var trackingpoint);
+                                0d /* the session manager reads no height difference of a target */, height ?? 0, trackHeading, currentSession, manipulatedLogRate, utcTimeWithoutDay, out var trackingpoint);
 
                             if (trackingpoint != null)
                             {

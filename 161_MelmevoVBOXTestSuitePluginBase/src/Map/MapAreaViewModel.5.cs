@@ -195,7 +195,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                 Position? pos = session.GetPositionAt(previousTimeStamp, args1.ExactHigherEndTime, args1.ExactLowerEndTime);
                 if (pos != null && pos.Value.XYPoint != null && refLatLongSession != null)
                 {
-                    newCursorLocations.Add(new DrawingBoardPoint(args1.SessionName, pos.Value.XYPoint.Value, refLatLongSession.Value, null, 0, false, pos.Value.LatLong, null, null, Heading: pos.Value.Heading) { OccuredAt = new InterpolatableTime { Time = args1.Time, ExactHigherEndTime = args1.ExactHigherEndTime, ExactLowerEndTime = args1.ExactLowerEndTime } });
+                    newCursorLocations.Add(new DrawingBoardPoint(args1.SessionName, pos.Value.XYPoint.Value, refLatLongSession.Value, null, 0, false, pos.Value.LatLong, null, null, headingInDegree: pos.Value.Heading) { OccuredAt = new InterpolatableTime { Time = args1.Time, ExactHigherEndTime = args1.ExactHigherEndTime, ExactLowerEndTime = args1.ExactLowerEndTime } });
                 }
                 string compareTag = "XYCompare_" + args1.SessionName;
                 OutlineFile? compareFile = outlineFiles.FirstOrDefault(o => o.Id == compareTag && o.UtcTimes != null);

@@ -495,7 +495,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
         {
             // Lines named in any line's LinkedWithPolyLines are hidden whenever TargetsVisible is
             // false.
-            MapPolyLines.Where(c => MapPolyLines.Any(d => d.LinkedWithPolyLines != null && d.LinkedWithPolyLines.Contains(c.Description))).ToList().ForEach(c => c.Hidden = !TargetsVisible);
+            MapPolyLines.Where(c => MapPolyLines.Any(d => d.LinkedWithPolyLines != null && d.LinkedWithPolyLines.Contains(c.Id))).ToList().ForEach(c => c.Hidden = !TargetsVisible);
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
                 Melmevo.Utilities.Extensions.Raise(handler, this, nameof(ShowVertices), false);

@@ -122,12 +122,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                     }
                     else
                     {
-                        vPoints = session.SessionData.OtherVehiclePoints.ContainsKey(vType.Key) && session.SessionData.OtherVehiclePoints[vType.Key].points != null ? new ObservableCollection<VehiclePoint>(this.ClonePoints(session.SessionData.OtherVehiclePoints[vType.Key].points)) : null;
+                        vPoints = session.SessionData.OtherVehiclePoints.ContainsKey(vType.Key) && session.SessionData.OtherVehiclePoints[vType.Key].vehiclePoints != null ? new ObservableCollection<VehiclePoint>(this.ClonePoints(session.SessionData.OtherVehiclePoints[vType.Key].vehiclePoints)) : null;
                         if (session.SessionData.OtherVehiclePoints.ContainsKey(vType.Key))
                         {
-                            if (session.SessionData.OtherVehiclePoints[vType.Key].colour.HasValue)
+                            if (session.SessionData.OtherVehiclePoints[vType.Key].vehicleColour.HasValue)
                             {
-                                vBrush = new SolidColorBrush(session.SessionData.OtherVehiclePoints[vType.Key].colour.Value.ToMediaColour());
+                                vBrush = new SolidColorBrush(session.SessionData.OtherVehiclePoints[vType.Key].vehicleColour.Value.ToMediaColour());
                             }
                         }
                     }
@@ -675,10 +675,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                 if (!this.vehiclePointsForEachSession[this.selectedSession.SessionKey].ContainsKey(vehicle))
                                 {
                                     var cachedPointsAndColour = this.selectedSession.SessionData.OtherVehiclePoints[vehicle];
-                                    ObservableCollection<VehiclePoint> collection = new ObservableCollection<VehiclePoint>(this.ClonePoints(cachedPointsAndColour.points ?? new List<VehiclePoint>()));
+                                    ObservableCollection<VehiclePoint> collection = new ObservableCollection<VehiclePoint>(this.ClonePoints(cachedPointsAndColour.vehiclePoints ?? new List<VehiclePoint>()));
                                     collection.CollectionChanged += VehiclePoints_CollectionChanged;
                                     this.vehiclePointsForEachSession[this.selectedSession.SessionKey].Add(vehicle, collection);
-                                    this.vehicleBrushesForEachSession[this.selectedSession.SessionKey].Add(vehicle, cachedPointsAndColour.colour.HasValue ? new SolidColorBrush(cachedPointsAndColour.colour.Value.ToMediaColour()) : this.selectedSession.SessionData.VehicleFillBrush);
+                                    this.vehicleBrushesForEachSession[this.selectedSession.SessionKey].Add(vehicle, cachedPointsAndColour.vehicleColour.HasValue ? new SolidColorBrush(cachedPointsAndColour.vehicleColour.Value.ToMediaColour()) : this.selectedSession.SessionData.VehicleFillBrush);
                                 }
                             }
                         }
@@ -975,7 +975,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                           // A colour equal to the session colour, compared as hex
                                           // strings, is written as null. Only a vehicle's own
                                           // colour ends up in the file.
-                                          if (colour.HasValue && selectedSession.Session.Colour.HasValue && colour.Value.ToHex() == selectedSession.Session.Colour.Value.ToHex())
+                                          if (colour.HasValue && colour.Value.ToHex() == selectedSession.Session.Colour.ToHex())
                                           {
                                               colour = null;
                                           }

@@ -8,7 +8,7 @@ namespace Melmevo.WPF.Controls
     /// <summary>
     /// A closed, filled shape on the drawing board (e.g. a vehicle outline), labelled with its caption.
     /// </summary>
-    public class DrawingBoardPolygon : DrawingBoardShape
+    public partial class DrawingBoardPolygon : DrawingBoardShape
     {
         public DrawingBoardPolygon(string caption, Brush fill, Brush stroke, bool showOnlyWhenWithinTheBoundsOfOtherShapes, List<DrawingBoardPolylinePoint> points, Geodetic reference, Guid? externalID = null)
             : base(caption, points, reference, showOnlyWhenWithinTheBoundsOfOtherShapes, externalID)

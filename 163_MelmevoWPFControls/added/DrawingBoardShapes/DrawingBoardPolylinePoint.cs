@@ -9,7 +9,7 @@ namespace Melmevo.WPF.Controls
     /// </summary>
     public struct DrawingBoardPolylinePoint
     {
-        public DrawingBoardPolylinePoint(LatLongAndXY point, InterpolatableTime occuredAt)
+        public DrawingBoardPolylinePoint(LatLongAndXY point, InterpolatableTime occuredAt = default)
         {
             Location = point.XYPoint;
             LatLongLocation = point.LatLong;

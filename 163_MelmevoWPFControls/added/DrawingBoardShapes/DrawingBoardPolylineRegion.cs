@@ -5,7 +5,7 @@ namespace Melmevo.WPF.Controls
     /// <summary>
     /// A stretch of a polyline between two sample times, highlighted on the board when selected.
     /// </summary>
-    public class DrawingBoardPolylineRegion
+    public partial class DrawingBoardPolylineRegion
     {
         public Guid PolyLineID { get; set; }
 
