@@ -44,6 +44,12 @@ namespace Melmevo.FileRoutines
             // A lane read from a configuration file, and one made from a data file's samples.
             Lane,
             File2,
+
+            // Outlines of a target vehicle and of the boxes on it, read for the map's vehicle shapes.
+            TargetVehicle,
+            TargetExternalBox,
+            TargetInternalBox,
+            TargetOceanblocks,
         }
 
         public static async Task<VbcStructureType[]> GetAvailableStructuresAsync(string fileName)

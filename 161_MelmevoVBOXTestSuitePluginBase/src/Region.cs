@@ -14,7 +14,7 @@ using System.Windows.Forms;
 using System.Windows.Media;
 
 namespace Melmevo.VBOXTestSuite.PluginBase;
-public class Region : INotifyPropertyChanged, IComparable<Region>, IGraphResult
+public partial class Region : INotifyPropertyChanged, IComparable<Region>, IGraphResult
 {
     private Guid id;
     private TimeSeconds? startUtcTime;

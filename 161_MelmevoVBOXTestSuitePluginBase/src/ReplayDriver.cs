@@ -249,7 +249,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             }
         }
 
-        internal void AdjustPlayBackUtcTime(string sessionKey, double? utctime, bool VideoAdjustedByUser)
+        internal void AdjustPlayBackUtcTime(string sessionKey, double? utctime, bool VideoAdjustedByUser = false)
         {
             if (sessionPlayed == sessionKey)
             {

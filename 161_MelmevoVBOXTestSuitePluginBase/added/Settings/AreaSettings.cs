@@ -66,7 +66,17 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 
         public Geodetic? Reference => reference;
 
-        public IEnumerable<LocalTangentPlane?> CoOrds => coOrds.Select(c => (LocalTangentPlane?)c);
+        /// <summary>The area's corners; set when the area is edited on the map.</summary>
+        public List<LocalTangentPlane> CoOrds
+        {
+            get => coOrds;
+            set
+            {
+                coOrds = value ?? new List<LocalTangentPlane>();
+                MakeDirty();
+                OnPropertyChanged(nameof(CoOrds));
+            }
+        }
 
         /// <summary>The area is filled with its category's colour, mostly transparent, and edged with it.</summary>
         public Brush AreaBrush => new SolidColorBrush(Color.FromArgb(0x40, CategoryColour.R, CategoryColour.G, CategoryColour.B));

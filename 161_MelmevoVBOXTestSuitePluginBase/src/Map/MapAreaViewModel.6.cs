@@ -28,11 +28,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                 foreach (DrawingBoardPolyline pl in this.mapPolyLines) {
                     var session = SessionsMaster.Instance.GetSessions(parent?.HostId).FirstOrDefault(c => c.SessionKey == pl.Description);
                     List<MelmevoChannel> lsc = new List<MelmevoChannel>() { this.currentHeatMapSettings.Channel.Channel };
-                    bool eitherCorneringOrLatOrLongG = this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.LatitudeAccelerometerID
-                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.CorneringG
-                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.YawRateID
-                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.VerticalAccelerometerID
-                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.AdvancedCorneringG
+                    bool eitherCorneringOrLatOrLongG = this.currentHeatMapSettings.Channel.Channel.StandardChannel2 == VBoxChannel2.YAccelImu
+                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.LatAccelerationG
+                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel2 == VBoxChannel2.YawRateImu
+                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel2 == VBoxChannel2.ZAccelImu
+                                                       || this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.LatAccelerationG
                                                        || this.currentHeatMapSettings.Channel.Channel.Name == "Lateral acceleration"
                                                        || this.currentHeatMapSettings.Channel.Channel.Name == "Longitudinal acceleration";
                     if (eitherCorneringOrLatOrLongG)

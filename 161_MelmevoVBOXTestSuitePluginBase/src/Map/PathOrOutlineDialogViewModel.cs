@@ -244,7 +244,7 @@ public class PathOrOutlineDialogViewModel : INotifyPropertyChanged
             if (file.EndsWith(".vbc", StringComparison.InvariantCultureIgnoreCase))
             {
                 //Load File as TestTrack file
-                Lane vbcfile = new Lane(file, LaneType.Adas);
+                Lane vbcfile = new Lane(file, LaneType.Lane);
                 List<LatLongAndXY> positions = new List<LatLongAndXY>();
                 foreach (Melmevo.DataSource.LocalTangentPlane item in vbcfile.Definition.Data)
                 {

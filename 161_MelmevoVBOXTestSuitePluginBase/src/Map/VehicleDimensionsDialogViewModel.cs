@@ -975,7 +975,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                           // A colour equal to the session colour, compared as hex
                                           // strings, is written as null. Only a vehicle's own
                                           // colour ends up in the file.
-                                          if (colour.HasValue && colour.Value.ToHex() == selectedSession.Session.Colour.ToHex())
+                                          if (colour.HasValue && selectedSession.Session.Colour.HasValue && colour.Value.ToHex() == selectedSession.Session.Colour.Value.ToHex())
                                           {
                                               colour = null;
                                           }
@@ -1055,7 +1055,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                         targeteAntennaPosition = new Geodetic(targeteAntennaPosition.Latitude, -targeteAntennaPosition.Longitude, targeteAntennaPosition.Altitude);
 
                                         Ecef mainAntenna = mainAntennaPosition.ToEcefEGM96();
-                                        LocalTangentPlane targetRelativeToMain = targeteAntennaPosition.ToEcefEGM96().ToNed(ref mainAntennaPosition, null, null);
+                                        LocalTangentPlane targetRelativeToMain = targeteAntennaPosition.ToEcefEGM96().ToNed(ref mainAntennaPosition);
                                         // When both antennas are at the same place no heading can
                                         // be derived, so 90 degrees is used.
                                         double heading = targetRelativeToMain.North == 0 && targetRelativeToMain.East == 0 ? 90 : Melmevo.Maths.Geometry.GetHeadingInDegrees(new Point(targetRelativeToMain.East, targetRelativeToMain.North), new Point(0,0));

@@ -7,7 +7,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
     /// Channel choices and time-lag options for position comparison. Each setter raises
     /// PropertyChanged only when the stored value actually changes.
     /// </summary>
-    public class XYComparisonSettings : INotifyPropertyChanged
+    public partial class XYComparisonSettings : INotifyPropertyChanged
     {
         private ChannelInfo latitudeChannel;
         private ChannelInfo longitudeChannel;

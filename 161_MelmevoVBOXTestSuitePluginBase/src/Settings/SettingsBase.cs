@@ -31,7 +31,7 @@ using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
 namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 {
 	[DataContract]
-	public abstract class SettingsBase : BasePropertyChanged
+	public abstract partial class SettingsBase : BasePropertyChanged
 	{
 		[DataMember]
 		private bool isLineConditionInColumn = true;
