@@ -608,7 +608,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
             {
               PluginLevelSessionInfo pluginLevelSessionInfo = this.parent.SessionInfos[position.SessionName];
               bool flag1;
-              if (pluginLevelSessionInfo.Session is IVideoSupportingSession session && !string.IsNullOrEmpty(session.VideoFilePrefix) && !string.IsNullOrEmpty(session.VideoFileExtension))
+              if (pluginLevelSessionInfo.Session is IVideoSupportingSession session && !string.IsNullOrEmpty(session.AviFileBase) && !string.IsNullOrEmpty(session.AviFileExtension))
               {
                 flag1 = true;
               }
@@ -622,7 +622,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
               // cursor's UTC time. This happens only when more than one session is loaded.
               if (!flag1 && this.parent.SessionInfos.Count > 1)
               {
-                PluginLevelSessionInfo info = this.parent.SessionInfos.FirstOrDefault<KeyValuePair<string, PluginLevelSessionInfo>>((Func<KeyValuePair<string, PluginLevelSessionInfo>, bool>) (c => c.Value.Session is IVideoSupportingSession ses && !string.IsNullOrEmpty(ses.VideoFilePrefix) && !string.IsNullOrEmpty(ses.VideoFileExtension))).Value;
+                PluginLevelSessionInfo info = this.parent.SessionInfos.FirstOrDefault<KeyValuePair<string, PluginLevelSessionInfo>>((Func<KeyValuePair<string, PluginLevelSessionInfo>, bool>) (c => c.Value.Session is IVideoSupportingSession ses && !string.IsNullOrEmpty(ses.AviFileBase) && !string.IsNullOrEmpty(ses.AviFileExtension))).Value;
                 if (info != null)
                 {
                   e = new PositionChangedEventArgs(info.SessionKey, this.parent.GraphVM.GetUtcTimeOfCursor(info.Session));
