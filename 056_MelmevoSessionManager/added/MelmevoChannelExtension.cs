@@ -84,11 +84,5 @@ namespace Melmevo.SessionManager
 
             return new MelmevoChannel(channel.Name.Substring(0, index), channel.Value, channel.StandardChannel, channel.Units) { StandardChannel2 = channel.StandardChannel2, GroupId = channel.GroupId };
         }
-
-        /// <summary>The kind of quantity the channel is, from its standard channel.</summary>
-        public static ParameterUnitType GetUnitTypeForChannel(this MelmevoChannel channel)
-        {
-            return (ParameterUnitType)new ChannelToUnitTypeConverter().Convert(channel, typeof(ParameterUnitType), null, CultureInfo.InvariantCulture);
-        }
     }
 }

@@ -46,6 +46,15 @@ namespace Melmevo.DataSource
         CSearch_Estimated_X = 1UL << 31,
         CSearch_Control_Buttons_State = 1UL << 32,
         CSearch_Control_Buttons_Changes = 1UL << 33,
-        C2D_Yaw_Gyro_Mounting_Calibration_Runs_Completed = 1UL << 34
+        C2D_Yaw_Gyro_Mounting_Calibration_Runs_Completed = 1UL << 34,
+        // The unit's own state: supply voltage, temperature, external sensor inputs, its flags and
+        // whether it is logging (the dashboard starts their gauges at zero or shows them On/Off).
+        VboxBatterySupplyVoltage = 1UL << 35,
+        VboxTemp = 1UL << 36,
+        ExternalSensor1 = 1UL << 37,
+        ExternalSensor2 = 1UL << 38,
+        ExternalSensor3 = 1UL << 39,
+        VbboxFlags = 1UL << 40,
+        VboxLoggingStatus = 1UL << 41
     }
 }

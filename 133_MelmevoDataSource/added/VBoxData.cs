@@ -100,6 +100,15 @@ namespace Melmevo.DataSource
         }
 
         /// <summary>
+        /// Text of a dual antenna status code: -1 (or any negative code) means no code was received;
+        /// the names of the codes are not known here, so a code shows as its number.
+        /// </summary>
+        public static string GetDualAntennaStatusAsString(short code)
+        {
+            return code < 0 ? Resources.KalmanFilterStatus_NoData : code.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// A copy that later changes to this sample don't reach.
         /// </summary>
         public VBoxData Clone() => (VBoxData)MemberwiseClone();

@@ -12,5 +12,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             this.OnlineEmptySessionDataChanged(plugin, session);
         }
+
+        /// <summary>One of the plug-in's own ribbon commands was pressed (by its key); nothing unless the plug-in's service acts on it.</summary>
+        public virtual void OnPressingPluginSpecificCommand(PluginViewModelBase plugin, string commandKey)
+        {
+        }
     }
 }

@@ -20,7 +20,7 @@ using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 namespace Melmevo.VBOXTestSuite.PluginBase
 {
     [DataContract]
-    public class ChannelInfo : INotifyPropertyChanged, IComparable<ChannelInfo>, IExpressionBuilderChannelItem, IChannelOrganiserItem, IChannelDropDownItem, IExpressionBuilderChannelItem2
+    public partial class ChannelInfo : INotifyPropertyChanged, IComparable<ChannelInfo>, IExpressionBuilderChannelItem, IChannelOrganiserItem, IChannelDropDownItem, IExpressionBuilderChannelItem2
     {
         /// <summary>
         /// Keeps standard-channel keys apart from plain channel names. Example: Velocity keys as

@@ -66,6 +66,14 @@ namespace Melmevo.WPF.Controls
             ToolTip = toolTip;
         }
 
+        /// <summary>A gauge the plug-in defines with a caption of its own (e.g. a result column's) and a tool tip from its resources.</summary>
+        public DashboardDataType(string key, string caption, ResourceMapper toolTip, bool isWholeNumber, ParameterUnitType unitType, bool isNumeric = true, int groupId = 0)
+            : this(key, caption, isWholeNumber, unitType, isNumeric, groupId)
+        {
+            IsWholeNumber = isWholeNumber;
+            ToolTip = toolTip;
+        }
+
         public DashboardDataType(string key, ResourceMapper caption, ResourceMapper toolTip, bool isWholeNumber, bool isNumeric)
             : this(key, caption, toolTip, isWholeNumber, ParameterUnitType.None, isNumeric)
         {

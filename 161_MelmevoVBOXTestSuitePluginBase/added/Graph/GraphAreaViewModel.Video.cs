@@ -36,9 +36,9 @@ public partial class GraphAreaViewModel
         return parent != null && parent.IsPluginDefinedLinearChannel(axis.Name, out _) ? eXAxixPositioningMode.PluginDefinedLinearChannel : eXAxixPositioningMode.None;
     }
 
-    /// <summary>The UTC time (seconds including the day) at the cursor for the session; null without one.</summary>
-    public double? GetUtcTimeOfCursor(SessionBase session)
+    /// <summary>The UTC time (seconds including the day) at the cursor for the session; NaN without one.</summary>
+    public double GetUtcTimeOfCursor(SessionBase session)
     {
-        return session == null ? null : GetUtcTimeBasedOnCursor(session.SessionKey);
+        return (session == null ? null : GetUtcTimeBasedOnCursor(session.SessionKey)) ?? double.NaN;
     }
 }

@@ -1808,7 +1808,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 												// 90061.5 becomes 3661.5 (01:01:01.5).
 												val = val.Value % 86400;
 											}
-											if (chnl.StandardChannel == VBoxChannel.VbboxFlags || chnl.StandardChannel == VBoxChannel.VboxLoggingStatus)
+											if (chnl.StandardChannel2 == VBoxChannel2.VbboxFlags || chnl.StandardChannel2 == VBoxChannel2.VboxLoggingStatus)
 											{
 												// A raw value of exactly 1 shows On; every other
 												// value shows Off.

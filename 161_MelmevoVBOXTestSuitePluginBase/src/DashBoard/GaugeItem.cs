@@ -64,11 +64,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
             else if (channel.StandardChannel != VBoxChannel.None)
             {
                 var isZeroStart = channel.StandardChannel == VBoxChannel.Speed
-                    || channel.StandardChannel == VBoxChannel.VboxBatterySupplyVoltage
-                    || channel.StandardChannel == VBoxChannel.ExternalSensor1
-                    || channel.StandardChannel == VBoxChannel.ExternalSensor2
-                    || channel.StandardChannel == VBoxChannel.ExternalSensor3
-                    || channel.StandardChannel == VBoxChannel.VboxTemp;
+                    || channel.StandardChannel2 == VBoxChannel2.VboxBatterySupplyVoltage
+                    || channel.StandardChannel2 == VBoxChannel2.ExternalSensor1
+                    || channel.StandardChannel2 == VBoxChannel2.ExternalSensor2
+                    || channel.StandardChannel2 == VBoxChannel2.ExternalSensor3
+                    || channel.StandardChannel2 == VBoxChannel2.VboxTemp;
 
                 this.dataType = new DashboardDataType(channel.ChannelKeyWithoutGroupId, displayName, isZeroStart, channel.UnitType, channel.StandardChannel != VBoxChannel.Time);
             }

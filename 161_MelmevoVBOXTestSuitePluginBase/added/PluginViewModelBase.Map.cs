@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Controls.Ribbon;
+using System.Windows.Media;
+using Melmevo.SessionManager;
+using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.TestSetupRibbonGroups;
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    /// <summary>
+    /// What the map, video and dashboard areas ask of the plug-in: its ribbon groups (gates, time
+    /// events, its own commands for a tab), extra context-menu items of the graph and map, the
+    /// vehicle outlines of the online session, and the refreshes that follow a redraw or a
+    /// smoothing change.
+    /// </summary>
+    public abstract partial class PluginViewModelBase
+    {
+        private GateRibbonGroup gatesRibbonGroup;
+        private TimeEventsRibbonGroup timeEventsRibbonGroup;
+
+        /// <summary>The plug-in's gates group (one, moved between the tabs that show it).</summary>
+        public GateRibbonGroup GatesRibbonGroup => gatesRibbonGroup ??= new GateRibbonGroup { DataContext = this };
+
+        /// <summary>The plug-in's time events group (one, moved between the tabs that show it).</summary>
+        public TimeEventsRibbonGroup TimeEventsRibbonGroup => timeEventsRibbonGroup ??= new TimeEventsRibbonGroup { DataContext = this };
+
+        /// <summary>
+        /// A group with a button for each of the plug-in's own commands on the tab; a button tells
+        /// the plug-in's service which command was pressed.
+        /// </summary>
+        public PluginSpecificRibbonGroup PluginSpecificRibbonGroup(ePluginCommandTab tab)
+        {
+            var group = new PluginSpecificRibbonGroup { DataContext = this };
+            foreach (var info in (PluginSpecificCommandInfos ?? Enumerable.Empty<PluginSpecificCommandInfo>()).Where(c => c.CommandTab == tab))
+            {
+                var button = new RibbonButton
+                {
+                    Label = info.Caption,
+                    ToolTipTitle = info.ToolTip,
+                    SmallImageSource = ToImage(info.SmallImage),
+                    LargeImageSource = ToImage(info.LargeImage),
+                };
+                string key = info.Key;
+                button.Click += (sender, e) => GetService()?.OnPressingPluginSpecificCommand(this, key);
+                group.Items.Add(button);
+            }
+
+            return group;
+        }
+
+        /// <summary>The plug-in's own items for the graph's and map's context menus; none unless a plug-in adds some.</summary>
+        public virtual List<MenuItem> GetGraphOrMapContextMenuItems()
+        {
+            return new List<MenuItem>();
+        }
+
+        /// <summary>The vehicle outlines (and colours) of the online session by vehicle ("main" for the session's own vehicle).</summary>
+        public Dictionary<string, (List<VehiclePoint> vehiclePoints, Color? vehicleColour)> CurrentOnlineVehicleDimension => CurrentOnlineSessionData?.GetVehicleDrawingDetails();
+
+        /// <summary>The map or a graph started or finished drawing: the plug-in's drawing state is shown again.</summary>
+        public void RefreshDrawingInBackgroundProperties()
+        {
+            RaisePropertyChanged(nameof(DrawingInBackground));
+        }
+
+        /// <summary>The smoothing of the channels changed: with any, the plug-in reads its data again smoothed.</summary>
+        public void SmoothLevelChangedForChannels(IEnumerable<ChannelInfo> channels)
+        {
+            if (channels != null && channels.Any())
+            {
+                RaiseConfigurationChanged(this, System.EventArgs.Empty, true);
+            }
+        }
+
+        private static ImageSource ToImage(string image)
+        {
+            return string.IsNullOrEmpty(image) ? null : new System.Windows.Media.Imaging.BitmapImage(new System.Uri(image, System.UriKind.RelativeOrAbsolute));
+        }
+    }
+}
