@@ -122,12 +122,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                     }
                     else
                     {
-                        vPoints = session.SessionData.OtherVehiclePoints.ContainsKey(vType.Key) && session.SessionData.OtherVehiclePoints[vType.Key].points != null ? new ObservableCollection<VehiclePoint>(this.ClonePoints(session.SessionData.OtherVehiclePoints[vType.Key].points)) : null;
+                        vPoints = session.SessionData.OtherVehiclePoints.ContainsKey(vType.Key) && session.SessionData.OtherVehiclePoints[vType.Key].vehiclePoints != null ? new ObservableCollection<VehiclePoint>(this.ClonePoints(session.SessionData.OtherVehiclePoints[vType.Key].vehiclePoints)) : null;
                         if (session.SessionData.OtherVehiclePoints.ContainsKey(vType.Key))
                         {
-                            if (session.SessionData.OtherVehiclePoints[vType.Key].colour.HasValue)
+                            if (session.SessionData.OtherVehiclePoints[vType.Key].vehicleColour.HasValue)
                             {
-                                vBrush = new SolidColorBrush(session.SessionData.OtherVehiclePoints[vType.Key].colour.Value.ToMediaColour());
+                                vBrush = new SolidColorBrush(session.SessionData.OtherVehiclePoints[vType.Key].vehicleColour.Value.ToMediaColour());
                             }
                         }
                     }
@@ -675,10 +675,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                 if (!this.vehiclePointsForEachSession[this.selectedSession.SessionKey].ContainsKey(vehicle))
                                 {
                                     var cachedPointsAndColour = this.selectedSession.SessionData.OtherVehiclePoints[vehicle];
-                                    ObservableCollection<VehiclePoint> collection = new ObservableCollection<VehiclePoint>(this.ClonePoints(cachedPointsAndColour.points ?? new List<VehiclePoint>()));
+                                    ObservableCollection<VehiclePoint> collection = new ObservableCollection<VehiclePoint>(this.ClonePoints(cachedPointsAndColour.vehiclePoints ?? new List<VehiclePoint>()));
                                     collection.CollectionChanged += VehiclePoints_CollectionChanged;
                                     this.vehiclePointsForEachSession[this.selectedSession.SessionKey].Add(vehicle, collection);
-                                    this.vehicleBrushesForEachSession[this.selectedSession.SessionKey].Add(vehicle, cachedPointsAndColour.colour.HasValue ? new SolidColorBrush(cachedPointsAndColour.colour.Value.ToMediaColour()) : this.selectedSession.SessionData.VehicleFillBrush);
+                                    this.vehicleBrushesForEachSession[this.selectedSession.SessionKey].Add(vehicle, cachedPointsAndColour.vehicleColour.HasValue ? new SolidColorBrush(cachedPointsAndColour.vehicleColour.Value.ToMediaColour()) : this.selectedSession.SessionData.VehicleFillBrush);
                                 }
                             }
                         }
@@ -1055,7 +1055,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                         targeteAntennaPosition = new Geodetic(targeteAntennaPosition.Latitude, -targeteAntennaPosition.Longitude, targeteAntennaPosition.Altitude);
 
                                         Ecef mainAntenna = mainAntennaPosition.ToEcefEGM96();
-                                        LocalTangentPlane targetRelativeToMain = targeteAntennaPosition.ToEcefEGM96().ToNed(ref mainAntennaPosition, null, null);
+                                        LocalTangentPlane targetRelativeToMain = targeteAntennaPosition.ToEcefEGM96().ToNed(ref mainAntennaPosition);
                                         // When both antennas are at the same place no heading can
                                         // be derived, so 90 degrees is used.
                                         double heading = targetRelativeToMain.North == 0 && targetRelativeToMain.East == 0 ? 90 : Melmevo.Maths.Geometry.GetHeadingInDegrees(new Point(targetRelativeToMain.East, targetRelativeToMain.North), new Point(0,0));
