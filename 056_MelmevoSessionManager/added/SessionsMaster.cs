@@ -8,7 +8,7 @@ namespace Melmevo.SessionManager
     /// <summary>
     /// Keeps the open sessions of each host and passes on the records that live sessions receive.
     /// </summary>
-    public class SessionsMaster
+    public partial class SessionsMaster
     {
         private readonly Dictionary<string, List<SessionBase>> sessionsByHost = new Dictionary<string, List<SessionBase>>();
 

@@ -13,7 +13,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     /// not.
     /// </summary>
     [DataContract]
-    public class ChannelSmoothingInfo : INotifyPropertyChanged, ICloneable
+    public partial class ChannelSmoothingInfo : INotifyPropertyChanged, ICloneable
     {
         [DataMember]
         private ChannelInfo channel;

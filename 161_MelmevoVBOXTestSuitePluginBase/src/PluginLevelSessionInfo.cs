@@ -29,7 +29,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase;
 /// <summary>
 /// Class for the "per session" level, children of top level SessionInfo class
 /// </summary>
-public class PluginLevelSessionInfo : INotifyPropertyChanged, IGraphSession, IDisposable
+public partial class PluginLevelSessionInfo : INotifyPropertyChanged, IGraphSession, IDisposable
 {
     #region Private members
 

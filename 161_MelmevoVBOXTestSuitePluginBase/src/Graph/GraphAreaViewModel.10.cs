@@ -164,7 +164,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                         datapoints = new List<GraphDataPoint>();
                         if (!isTheDeltaRegion && wholeSessionMode)
                         {
-                            isRegionFromDeltaCalculation = graphRegions.Any(c => c.From == regionToUse.Id.ToString()); 
+                            isRegionFromDeltaCalculation = graphRegions.Any(c => c.RegionKey == regionToUse.Id.ToString()); 
                             if (isRegionFromDeltaCalculation)
                             {
                                 xValAwaysRises = true;
@@ -260,7 +260,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
                         if (datapointEmpty && !isTheDeltaRegion && wholeSessionMode && !isRegionFromDeltaCalculation && xValAwaysRises)
                         {
-                            if (!graphRegions.Any(c => c.From == regionToUse.Id.ToString()))
+                            if (!graphRegions.Any(c => c.RegionKey == regionToUse.Id.ToString()))
                             {
                                 var xValMax = xAxisChannel.Channel.GetChannelValue(parent.GetRecordAt(regionToUse.SessionName, regionToUse.StartUtcTime.Value), xAxisChannel.Channel.DefinedByPlugin ? parent : null, false);
                                 var xValMin = xAxisChannel.Channel.GetChannelValue(parent.GetRecordAt(regionToUse.SessionName, regionToUse.EndUtcTime.Value), xAxisChannel.Channel.DefinedByPlugin ? parent : null, false);
@@ -269,7 +269,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 {
                                     lock (graphRegions) // required as another  BW might be updating this collection
                                     {
-                                        if (!graphRegions.Any(c => c.From == ourRegion.From))
+                                        if (!graphRegions.Any(c => c.RegionKey == ourRegion.RegionKey))
                                         {
                                             graphRegions.Add(ourRegion);
                                         }

@@ -216,10 +216,10 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
                         if (!regionSelectionChangedEventArgs.Selected)
                         {
                             //If the removed region is not itself an average, then remove the avg regions of the same category from the chart too.
-                            if (!concernedSession.Value.Regions.Any(c => c.AggregateMode != null && c.AggregateMode == GraphAverageMode.Average && c.Id.Equals(regionSelectionChangedEventArgs.RegionKey)))
+                            if (!concernedSession.Value.Regions.Any(c => c.AggregateMode != null && c.AggregateMode == RegionAggregate.Average && c.Id.Equals(regionSelectionChangedEventArgs.RegionKey)))
                             {
                                 //To remove the avg region.
-                                Region avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode != null && c.AggregateMode == GraphAverageMode.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
+                                Region avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode != null && c.AggregateMode == RegionAggregate.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
                                 // Keeps looking until no average region of this category still has
                                 // a series in graphDataUsed. When a match has no series with that
                                 // key, nothing is removed and the same region is found again, so
@@ -232,7 +232,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
                                         RemoveDataSeries(datasseries, true);
                                         avgOlds.Add(avgOld);
                                     }
-                                    avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode == GraphAverageMode.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
+                                    avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode == RegionAggregate.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
                                 }
                             }
                             // Removes series starting with the highest YAxisLastUsedOrder, meaning
@@ -290,7 +290,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
                             // itself must not remove other averages.
                             if (classRegion.AggregateMode == null)
                             {
-                                Region avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode != null && c.AggregateMode == GraphAverageMode.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
+                                Region avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode != null && c.AggregateMode == RegionAggregate.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
                                 // Same clearing loop as on the removal path. An average computed
                                 // from the old set of regions would be stale once a plain region
                                 // is added, so it is removed now and redrawn after the semaphore
@@ -303,7 +303,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
                                         RemoveDataSeries(datasseries, true);
                                         avgOlds.Add(avgOld);
                                     }
-                                    avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode == GraphAverageMode.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
+                                    avgOld = concernedSession.Value.Regions.FirstOrDefault(c => c.AggregateMode == RegionAggregate.Average && c.Category == regionSelectionChangedEventArgs.RegionCategory && graphDataUsed.Any(d => d.SeriesKey == c.Id.ToString()));
                                 }
                             }
                             if (parent.HasSessions)

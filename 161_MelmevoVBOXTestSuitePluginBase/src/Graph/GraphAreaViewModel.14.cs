@@ -104,7 +104,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             // Loading is set on the calling thread before the draw task starts. Draw runs on the
             // thread pool, so this method returns before drawing finishes.
             Loading = true;
-            Task.Run(()=> Draw(callback)); 
+            Task.Run(()=> DrawChart(callback)); 
         }
 
         internal void RefreshGateMarkers(GraphDataSeries dataseriesAdded = null)

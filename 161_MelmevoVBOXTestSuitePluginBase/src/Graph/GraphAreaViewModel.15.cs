@@ -72,7 +72,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 Dictionary<string, double> mxsrv = new Dictionary<string, double>();
                 Dictionary<string, double> mnsrv = new Dictionary<string, double>();
                 Dictionary<string, List<XAxisEventPosition>> srevLine = null;
-                AxisChannel xAxisChannel = ChannelsAvailableList.FirstOrDefault(ax => ax.XAxisEnabled);
+                AxisChannel xAxisChannel = ChannelsAvailableList.FirstOrDefault(ax => ax.SelectedForXAxis);
                 ObservableRangeCollection<Melmevo.Charts.Region> tmpgd = new ObservableRangeCollection<Melmevo.Charts.Region>();
                 string sessionFilter = null;
                 string categoryFilter = null;
@@ -144,7 +144,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     {
                         // The sort order decides the order in which channels receive graph indexes
                         // below.
-                        List<AxisChannel> availableChannelsList = ChannelsAvailableList.Where(ch => ch.YAxisEnabled).ToList();
+                        List<AxisChannel> availableChannelsList = ChannelsAvailableList.Where(ch => ch.SelectedForYAxis).ToList();
                         availableChannelsList.Sort();
                         Dictionary<string, List<ChannelsRecord>> xAxisAvailableData = new Dictionary<string, List<ChannelsRecord>>();
                         //This loop is to check each and every Y channel.    
@@ -293,7 +293,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                             // In whole-session mode, a region already turned
                                                             // into a shaded band (by an earlier Y channel) needs
                                                             // no samples fetched again.
-                                                            hasTestRegionDataSeries = tmpgd.Any(testRegion => testRegion.Id == regionToUse.Id.ToString());
+                                                            hasTestRegionDataSeries = tmpgd.Any(testRegion => testRegion.RegionKey == regionToUse.Id.ToString());
                                                             if (hasTestRegionDataSeries)
                                                             {
                                                                 isLinear = true;
@@ -438,7 +438,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                             // already at or after it shift down by one to make
                                                             // room.
                                                             indexToUse = index;
-                                                            foreach (AxisChannel channel in ChannelsAvailableList.Where(p => p.YAxisEnabled && p.YAxisLastUsedOrder >= indexToUse))
+                                                            foreach (AxisChannel channel in ChannelsAvailableList.Where(p => p.SelectedForYAxis && p.YAxisLastUsedOrder >= indexToUse))
                                                             {
                                                                 channel.YAxisLastUsedOrder = channel.YAxisLastUsedOrder.Value + 1;
                                                             }
@@ -525,12 +525,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
                                                         if (threshold != null && threshold.ThresholdLow != null)
                                                         {
-                                                            dataseries.ThresholdLines.Add(new GraphThresholdLine(threshold.Id.ToString(), GraphThresholdLineType.Min, threshold.ThresholdLow.Value, Colors.Black));
+                                                            dataseries.ThresholdLines.Add(new GraphThresholdLine(threshold.Id.ToString(), GraphThresholdLineType.MinRange, threshold.ThresholdLow.Value, Colors.Black));
                                                         }
 
                                                         if (threshold != null && threshold.ThresholdHigh != null)
                                                         {
-                                                            dataseries.ThresholdLines.Add(new GraphThresholdLine(threshold.Id.ToString(), GraphThresholdLineType.Max, threshold.ThresholdHigh.Value, Colors.Black));
+                                                            dataseries.ThresholdLines.Add(new GraphThresholdLine(threshold.Id.ToString(), GraphThresholdLineType.MaxRange, threshold.ThresholdHigh.Value, Colors.Black));
                                                         }
                                                     }
 

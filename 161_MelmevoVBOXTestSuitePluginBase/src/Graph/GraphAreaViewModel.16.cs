@@ -12,6 +12,8 @@ using Melmevo.Utilities;
 using Melmevo.DataTypes;
 using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.VBOXTestSuite.PluginBase.Messages;
+// the standard channel index of the brake trigger is the data source's VBoxChannel
+using StandardChannelIndex = Melmevo.DataSource.VBoxChannel;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {
@@ -23,7 +25,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
     /// Chart series for one channel of a test recording; equality and hashing use SeriesKey and
     /// YAxisKey, so two series on the same key pair count as the same series in hashed collections.
     /// </summary>
-    public class GraphDataSeries : DataSeries<GraphDataPoint>, IComparable<GraphDataSeries>
+    public partial class GraphDataSeries : DataSeries<GraphDataPoint>, IComparable<GraphDataSeries>
     {
         private MelmevoCommand changeColourCommand;
         private IList originalDataPoints;

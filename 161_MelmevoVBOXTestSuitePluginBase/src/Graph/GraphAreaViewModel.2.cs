@@ -1148,7 +1148,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 var currentUtc = GetUtcTimeBasedOnCursor(largestSessionUniqueId);
                 var playbackRefusedReason = parent.TheReplayDriver.Play(largestSessionUniqueId, currentUtc);
 
-				if(playbackRefusedReason != PlaybackRefusedReason.NoReasonRefused)
+				if(playbackRefusedReason != PlaybackRefusedReason.None)
 				{
 					ShowPlaybackRefusedMessage(playbackRefusedReason);
 				}

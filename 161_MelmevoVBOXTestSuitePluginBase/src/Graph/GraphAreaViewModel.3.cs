@@ -20,10 +20,13 @@ using System.Windows;
 using System.Windows.Media;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
 using Melmevo.Utilities;
-using Region = Melmevo.VBOXTestSuite.PluginBase.Region;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 {
+	// the marker region here is a chart region of GraphRegions; inside the namespace so that it comes
+	// before the base namespace's Region
+	using Region = Melmevo.Charts.Region;
+
 	/// <summary>
 	/// View model handling the graphical time based plot display.
 	/// </summary>

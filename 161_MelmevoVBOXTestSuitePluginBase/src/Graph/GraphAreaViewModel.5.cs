@@ -336,7 +336,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 previousDistancePacket = utcTimeByDistance.First();
             }
 
-            if (previousDistancePacket.Key.Value == nextDistancePacket.Key.Value) { return previousDistancePacket.Value; }
+            if (previousDistancePacket.Key == nextDistancePacket.Key) { return previousDistancePacket.Value; }
 
             // For example, distances 100 and 200 mapped to times 50 and 60 give, for 150, 50 + 10
             // * 50 / 100 = 55.

@@ -36,7 +36,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             {
                 // Throws if no x-axis channel is marked Selected, so the message must arrive after
                 // the new selection has been applied.
-                selectedXAxis = xAxisChannels.Cast<AxisChannel>().First(c => c.Selected).Channel.Channel;
+                selectedXAxis = xAxisChannels.Cast<AxisChannel>().First(c => c.SelectedForXAxis).Channel.Channel;
                 // Markers and zoom belong to the old x-axis scale and no longer apply after the
                 // x-axis changes. Custom series colours are saved before the full redraw so it can
                 // restore them.
@@ -404,7 +404,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     {
                         foreach (ChannelInfo chnl2 in smoothLevelChangedChannels)
                         {
-                            foreach (GraphDataSeries sr in graphData.Cast<GraphDataSeries>().Where((GraphDataSeries c) => c.XAxis == chnl2.Channel).ToList())
+                            foreach (GraphDataSeries sr in graphData.Cast<GraphDataSeries>().Where((GraphDataSeries c) => c.XAxis.Channel.Channel == chnl2.Channel).ToList())
                             {
                                 PluginLevelSessionInfo session2 = SessionInfos.Find((PluginLevelSessionInfo c) => c.SessionKey == sr.SessionName);
                                 Region region2;

@@ -54,7 +54,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
         // looked up again rather than returning an empty plot.
         if (temp != null && temp.EmptyDataPoints == false)
         {
-            return temp.Data;
+            return temp.Data.Cast<GraphDataPoint>();
         }
 
         // Have we already got the graph points calulated silently previously. Has this been generated as a thread was busy.
@@ -62,7 +62,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
         // Unlike the check above, a silently stored series is returned even when it is empty.
         if (temp != null)
         {
-            return temp.Data;
+            return temp.Data.Cast<GraphDataPoint>();
         }
 
         //No so do we generate the points and use them or store them and show that a thread/calutation is already running to generate this data.
@@ -78,7 +78,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
             // against UTC time, results stays null.
             if (graphDataUsed.Where(c => !c.UsedJustForlegend).Count() != 0 && !wholeSessionMode && xAxisChannel.Channel.StandardChannel != VBoxChannel.UtcTime)
             {
-                if (regionToUse.AggregateMode.Value == GraphAggregateMethods.Average)
+                if (regionToUse.AggregateMode.Value == RegionAggregate.Average)
                 {
                     List<List<GraphDataPoint>> dataToBeUsed = graphDataUsed.Cast<GraphDataSeries>().Where(d => d.YAxis.Channel.Equals(yAxisChannel.Channel) && d.SessionName == regionToUse.SessionName && d.RegionCategory == regionToUse.Category && d.IsAdditionalDataseriesForTestRegion == false).Select(c => c.Data.Cast<GraphDataPoint>().ToList()).ToList();
                     // The average is treated as linear only when every plotted series is linear.

@@ -46,6 +46,10 @@ using Resources = Melmevo.VBOXTestSuite.PluginBase.Properties.Resources;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Graph;
 
+// graphRegions holds the chart's shaded regions (GraphRegions is a collection of Melmevo.Charts.Region);
+// inside the namespace so that it comes before the base namespace's Region
+using Region = Melmevo.Charts.Region;
+
 public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDynamicDetailedLegendSupportingChart, IDisposable {
     private const int DesiredNumberOfPointsInAverageOfNonLinear = 10000;
     private const int AverageGraphWindowsSmoothFilterLevel = 4;
@@ -342,9 +346,9 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
     private GraphPositionChangedByUserMessage lastMessageWhileDragging;
     private bool cursorDragging;
     private MelmevoCommand autoScaleYAxisCommand;
-    private MelmevoCommand autoScaleCommand;
-    private MelmevoCommand applyYAxisDefaultRangeCommand;
-    private MelmevoCommand escapeMouseCaptureCommand;
+    private Melmevo.Core.MelmevoCommand autoScaleCommand;
+    private Melmevo.Core.MelmevoCommand applyYAxisDefaultRangeCommand;
+    private Melmevo.Core.MelmevoCommand escapeMouseCaptureCommand;
     private MelmevoCommand cursorFinishDragCommand;
     private MelmevoCommand cutBeforeComamnd;
     private MelmevoCommand cutAfterComamnd;

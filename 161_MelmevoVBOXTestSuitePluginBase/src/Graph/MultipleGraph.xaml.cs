@@ -32,7 +32,7 @@ internal partial class MultipleGraph
         {
             var singleGraphs = mainGrid.Children.Cast<SingleGraph>().ToList();
 
-            singleGraphs.First().chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Control;
+            singleGraphs.First().chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Custom;
 
             return;
         }
@@ -76,7 +76,7 @@ internal partial class MultipleGraph
             if (mainGrid.Children.Count > 0)
             {
                  mainGrid.Children.Cast<SingleGraph>().First().
-                    chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Control;
+                    chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Custom;
             }
         }
     }
@@ -190,7 +190,7 @@ internal partial class MultipleGraph
 
         var sl = mainGrid.Children.Cast<SingleGraph>().Where(c => c.DataContext == (object)message.Sender).ToList();
 
-        sl.ForEach(d => d.chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Control);
+        sl.ForEach(d => d.chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Custom);
     }
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -44,7 +44,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
         {
             InitializeComponent();
             DataContextChanged += SingleGraph_DataContextChanged;
-            chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Moving;
+            chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Custom;
             IsVisibleChanged += SingleGraph_IsVisibleChanged;
             MouseDown += SingleGraph_PreviewMouseDown;
             vbtsChartShortCuts = FindResource("VBTSKeyboardShortcuts");
@@ -216,7 +216,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             {
                 if (IsVisible)
                 {
-                    chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Moving;
+                    chartControl.KeyboardNavigationMode = KeyboardNavigationMode.Custom;
                 }
                 else
                 {
@@ -369,7 +369,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
         BitmapSource GetSnapShotImage()
         {
-            return chartControl.ExportToBitmapSource(ChartElements.AllElements);
+            return chartControl.ExportToBitmapSource(ChartElements.All);
         }
 
         /// <summary>
@@ -455,7 +455,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
         /// </summary>
         private void SetMode(eMouseLeftButtonGraphToolMode mode)
         {
-            if (mode == eMouseLeftButtonGraphToolMode.ZoomOut)
+            if (mode == eMouseLeftButtonGraphToolMode.ZoomX)
             {
                 chartControl.MouseNavigationMode = MouseNavigationMode.None;
                 var navigations = (InputBindingCollection)FindResource("ZoomXDefaultMouseNavigation");
