@@ -60,7 +60,7 @@ public partial class PluginLevelSessionInfo : INotifyPropertyChanged, IGraphSess
 
     #region Constructors
 
-    public PluginLevelSessionInfo(SessionBase session, DefaultColourProvider colourProvider, PluginViewModelBase parent, bool onlineModeNoSession)
+    public PluginLevelSessionInfo(SessionBase session, DefaultColourProvider colourProvider, PluginViewModelBase parent, bool onlineModeNoSession = false)
     {
         Parent = parent;
         isSelected = true;
