@@ -6,7 +6,7 @@ namespace Melmevo.Charts
     /// <summary>
     /// The legend of a chart: its items raise <see cref="LegendItemClickedEvent"/> when clicked.
     /// </summary>
-    public class Legend : ItemsControl
+    public partial class Legend : ItemsControl
     {
         public static readonly RoutedEvent LegendItemClickedEvent = EventManager.RegisterRoutedEvent(
             "LegendItemClicked", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(Legend));

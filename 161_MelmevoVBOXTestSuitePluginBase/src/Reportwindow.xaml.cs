@@ -224,7 +224,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase {
                 {
                     File.Delete(sourceImage);
                 }
-                this.chartWithLegend.ExportToImage(sourceImage, GraphicsFileFormat.Png);
+                this.chartWithLegend.ExportToImage(sourceImage, GraphicsFileFormat.PNG);
                 // The report loads images from this URI, which needs EnableExternalImages set in
                 // LoadReport.
                 string image = "file:\\\\\\" + sourceImage;

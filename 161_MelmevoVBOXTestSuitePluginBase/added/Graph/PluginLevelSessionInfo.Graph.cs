@@ -11,6 +11,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase;
 /// </summary>
 public partial class PluginLevelSessionInfo
 {
+    /// <summary>The session's label in the plug-in's session list: its key.</summary>
+    public string Label => this.SessionKey;
+
     /// <summary>The session's test runs: its regions that are no aggregate (average).</summary>
     public List<Region> Tests => this.NonAggregateRegions ?? new List<Region>();
 

@@ -516,7 +516,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
                                                     {
                                                         // Add threshold lines
-                                                        ChannelThreshold threshold = parent.ChannelThresholds.FirstOrDefault(t => t.GraphChannelName == yAxisChannel.Channel);
+                                                        ChannelThreshold threshold = parent.ChannelThresholds.FirstOrDefault(t => t.Channel == yAxisChannel.Channel);
 
                                                         // The grand X range is updated from this series
                                                         // before any test-region series can widen minX/maxX.
@@ -591,7 +591,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                                         {
                                                                             PositionChangedEventArgs positionargs = new PositionChangedEventArgs(regionToUse.SessionName, (double)events.EventTime, false);
                                                                             ChannelsRecord sample = parent.GetRecordAt(positionargs);
-                                                                            double sampleVal = dataseries.XAxis.Channel.GetChannelValue(sample);
+                                                                            double sampleVal = dataseries.XAxis.Channel.GetChannelValue(sample, dataseries.XAxis.Channel.DefinedByPlugin ? parent : null);
                                                                             {
                                                                                 // Distance is relative to the distance at the region
                                                                                 // start.

@@ -6,6 +6,7 @@ using Melmevo.DataTypes.Win;
 using Melmevo.FileRoutines;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
+using Melmevo.SessionManager;
 using Melmevo.VBOXTestSuite.PluginBase.Messages;
 using Melmevo.WPF.Controls;
 using System;
@@ -210,7 +211,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 														{
 															valueText += ", ";
 														}
-														valueText += dataseriesTemplate.Channel.GetChannelValueAsStringWithoutUnitConversion(point.Y, showUnits: true);
+														valueText += dataseriesTemplate.Channel.GetChannelValueAsStringWithoutUnitConversion(point.Y, includeUnitStringAsSuffix: true);
 														j++;
 													}
 
@@ -296,7 +297,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 														interpolatedValue = InterpolateYValue(minPoint, maxPoint,CursorValue);
 													}
 
-													valueText = dataseriesTemplate.Channel.GetChannelValueAsStringWithoutUnitConversion(interpolatedValue, showUnits: true);
+													valueText = dataseriesTemplate.Channel.GetChannelValueAsStringWithoutUnitConversion(interpolatedValue, includeUnitStringAsSuffix: true);
 												}
 											}
 										}

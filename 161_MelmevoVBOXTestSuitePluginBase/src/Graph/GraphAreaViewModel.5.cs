@@ -35,7 +35,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             if (cursorModifiedManually && IsPlaying)
             {
                 // A manual move during playback moves the replay to the time under the cursor.
-                parent.TheReplayDriver.AdjustPlayBackUtcTime(parent.TheReplayDriver.SessionPlayed, GetUtcTimeBasedOnCursor(parent.TheReplayDriver.SessionPlayed));
+                parent.TheReplayDriver.AdjustPlayBackUtcTime(parent.TheReplayDriver.SessionPlayed, GetUtcTimeBasedOnCursor(parent.TheReplayDriver.SessionPlayed), false);
             }
             var cursorChannel = ChannelsAvailableList.FirstOrDefault(c => c.SelectedForXAxis);
             List<PositionChangedEventArgs> args = null;

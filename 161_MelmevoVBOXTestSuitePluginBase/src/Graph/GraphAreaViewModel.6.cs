@@ -331,7 +331,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     bool flag3 = graphDataUsed == null || graphDataUsed.Cast<GraphDataSeries>().Any(c => c.UsedJustForlegend) || graphDataUsed.Count((IDataSeries c) => !c.UsedJustForlegend) == 0 || (graphDataUsed.Count((IDataSeries c) => !c.UsedJustForlegend) == 1 && string.IsNullOrEmpty(((GraphDataSeries)graphDataUsed.First((IDataSeries c) => !c.UsedJustForlegend)).SeriesKey));
                     // Default y-axes are not applied when the only default is the
                     // yaw-rate/yaw-angle channel.
-                    bool flag4 = parent.GraphDefaultYAxis.Count() == 1 && parent.GraphDefaultYAxis.First().Channel?.StandardChannel == VBoxChannel.YawRateYawAngle;
+                    bool flag4 = parent.GraphDefaultYAxis.Count() == 1 && parent.GraphDefaultYAxis.First().Channel?.StandardChannel2 == VBoxChannel2.YawRateImu;
                     // Default x-axis selection is skipped when the default is "Elapsed time",
                     // matched by name.
                     bool flag5 = parent.GraphDefaultXAxis.Name == "Elapsed time";
@@ -369,7 +369,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                     {
                                         return false;
                                     }
-                                    return c.Channel.Channel?.MelmevoChannelType == chnl.Channel?.MelmevoChannelType;
+                                    return c.Channel.Channel?.IsStandardChannel == chnl.Channel?.IsStandardChannel;
                                 });
                                 axisChannel?.SetYAxisSelectedWithoutRedrawing();
                             }
@@ -379,13 +379,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 {
                                     AxisChannel axisChannel2 = ChannelsAvailableList.FirstOrDefault(delegate (AxisChannel c)
                                     {
-                                        VBoxChannel? standardChannel = chnlOneByOne.Channel.StandardChannel;
+                                        VBoxChannel? standardChannel = chnlOneByOne.StandardChannel;
                                         VBoxChannel? vBoxChannel3 = c.Channel.Channel?.StandardChannel;
                                         if (!(standardChannel.GetValueOrDefault() == vBoxChannel3.GetValueOrDefault() && standardChannel.HasValue == vBoxChannel3.HasValue))
                                         {
                                             return false;
                                         }
-                                        return chnlOneByOne.MelmevoChannelType == c.Channel.Channel?.MelmevoChannelType;
+                                        return chnlOneByOne.IsStandardChannel == c.Channel.Channel?.IsStandardChannel;
                                     });
                                     if (axisChannel2 != null)
                                     {

@@ -105,7 +105,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
         AudioTag,
         MeasurementMarker,
         Gate,
-        TimeEvent
+        TimeEvent,
+        // a line a test run asks the graph to draw with its results (at an X or a Y value)
+        DisplayThresholdLine
     }
 
     /// <summary>

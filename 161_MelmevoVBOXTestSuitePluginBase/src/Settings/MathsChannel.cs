@@ -573,7 +573,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                 // The token stays null for elements that are not Channel or Maths, and when the
                 // record has no value. Evaluate then drops the element and skips evaluation.
                 string channelOfInterest = null;        
-                if ((element.Type == ExpressionElementType.Channel) || (element.Type == ExpressionElementType.Maths))
+                if ((element.Type == ExpressionElementType.StandardChannel) || (element.Type == ExpressionElementType.AdditionalChannel))
                 {
                     MelmevoChannel sessionChannel;
                     string contextId;
@@ -589,9 +589,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                         sessionChannel = element.GetChannelInExpression();
                         contextId = plugin.ContentID;
                     }
-                    // RaceDateTime is not read as a stored channel; the record's UTC time
+                    // The UTC time channel (the race date-time) is not read as a stored channel; the record's UTC time
                     // including day is used instead.
-                    var currentRecordValue = sessionChannel.StandardChannel == VBoxChannel.RaceDateTime ? currentRecord.GetUtcTimeIncludingDay() : currentRecord.GetChannelValue(sessionChannel, contextId);
+                    var currentRecordValue = sessionChannel.StandardChannel == VBoxChannel.Time ? currentRecord.GetUtcTimeIncludingDay() : currentRecord.GetChannelValue(sessionChannel, contextId);
                     if (currentRecordValue.HasValue)
                     {
                         currentValue = CommonFunctions.Instance.ConvertToUserUnit(currentRecordValue.GetValueOrDefault(), sessionChannel, true, false);

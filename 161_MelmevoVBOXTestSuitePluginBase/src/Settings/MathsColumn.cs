@@ -148,7 +148,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
             foreach (ExpressionElement element in this.ElementsUsed)
             {
                 bool elementAdded = false;
-                if (element.Type == ExpressionElementType.Channel || element.Type == ExpressionElementType.MathsChannel)
+                if (element.Type == ExpressionElementType.StandardChannel || element.Type == ExpressionElementType.AdditionalChannel)
                 {
                     double? val = null;
                     //For channel & maths channel we need to get the value.
@@ -157,27 +157,27 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                         switch (element.Mode)
                         {
                             case ElementMode.MathsChannelAvgAtEnd:
-                                val = result.GetAvgValueFromStartOfTest(element.ExpressionFriendlyName);
+                                val = result.GetAvgValueFromStartOfTest(element.ExpressionFriendlyName, true);
                                 break;
                             case ElementMode.MathsChannelMaxAtEnd:
-                                val = result.GetMaxValueFromStartOfTest(element.ExpressionFriendlyName)?.Item1;
+                                val = result.GetMaxValueFromStartOfTest(element.ExpressionFriendlyName, true)?.Item1;
                                 break;
                             case ElementMode.MathsChannelMinAtEnd:
-                                val = result.GetMinValueFromStartOfTest(element.ExpressionFriendlyName)?.Item1;
+                                val = result.GetMinValueFromStartOfTest(element.ExpressionFriendlyName, true)?.Item1;
                                 break;
                             case ElementMode.MathsChannelRangeAtEnd:
                                 // Range is max minus min. If either is missing the result is null,
                                 // and the element counts as 0.
-                                val = result.GetMaxValueFromStartOfTest(element.ExpressionFriendlyName)?.Item1 - result.GetMinValueFromStartOfTest(element.ExpressionFriendlyName)?.Item1;
+                                val = result.GetMaxValueFromStartOfTest(element.ExpressionFriendlyName, true)?.Item1 - result.GetMinValueFromStartOfTest(element.ExpressionFriendlyName, true)?.Item1;
                                 break;
                             case ElementMode.MathsChannelStartValue:
-                                val = result.GetValueAtStartOfTest(element.ExpressionFriendlyName);
+                                val = result.GetValueAtStartOfTest(element.ExpressionFriendlyName, true);
                                 break;
                             case ElementMode.MathsChannelStdDev:
-                                val = result.GetStdDevFromStartOfTest(element.ExpressionFriendlyName);
+                                val = result.GetStdDevFromStartOfTest(element.ExpressionFriendlyName, true);
                                 break;
                             case ElementMode.MathsChannelEndValue:
-                                val = result.GetValueAtEndOfTest(element.ExpressionFriendlyName);
+                                val = result.GetValueAtEndOfTest(element.ExpressionFriendlyName, true);
                                 break;
                         }
                     }
@@ -195,7 +195,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                     elementValues.Add(element.InsertText, v);
                     elementAdded = true;
                 }
-                else if (element.Type == ExpressionElementType.ResultsGridColumn)
+                else if (element.Type == ExpressionElementType.Column)
                 {
                     MultipleRunsTest.GridColumnInfo column = result.Parent.GridColumns.Find(c => element.ConvertToExpressionFriendlyString(c.BindingPropertyName) == element.ExpressionFriendlyName);
                     if (column != null)

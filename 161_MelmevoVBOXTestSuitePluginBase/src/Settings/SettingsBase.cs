@@ -27,6 +27,8 @@ using static Melmevo.Core.Extensions;
 using static Melmevo.WPF.Utilities.Extensions;
 using MelmevoCommand = Melmevo.Core.MelmevoCommand;
 using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
+// the format options of the data source (Melmevo.DataTypes.FormatOptions is an enum of formats)
+using FormatOptions = Melmevo.DataSource.FormatOptions;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 {
@@ -1294,7 +1296,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 			}
 
 			int totalErrorFiles;
-			int erroneousVbbSessionCount = SessionsMaster.Instance.GetSessions(parent?.HostId).Where(f => f.IsLoaded).Count(c => c is VbbSession d && d.ErroneousData.Any(d => d.Value.discardReasons > 0));
+			int erroneousVbbSessionCount = SessionsMaster.Instance.GetSessions(parent?.HostId).Where(f => f.IsLoaded).Count(c => c is VbbSession d && d.ErroneousData.Any(d => d.Value.StartIndex > 0));
 			if (erroneousVbbSessionCount > 0)
 			{
 				totalErrorFiles = erroneousVbbSessionCount;
@@ -1307,14 +1309,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 						// Only the first time jump of each file, with groups ordered by key, goes
 						// into the message. Once the accumulator is non-empty, later groups are
 						// passed over.
-						string temp = item.ErroneousData.Where(e => e.Value.discardReasons > 0).OrderBy(y => y.Key).Aggregate(string.Empty, (accum2, erItem) =>
+						string temp = item.ErroneousData.Where(e => e.Value.StartIndex > 0).OrderBy(y => y.Key).Aggregate(string.Empty, (accum2, erItem) =>
 							{
 								if (!string.IsNullOrEmpty(accum2))
 								{
 									return accum2;
 								}
-								string utcFromDisplay = ((TimeSeconds)erItem.Value.utcFromDisplay.Value).ToString();
-								string utcToDisplay = ((TimeSeconds)erItem.Value.utcToDisplay.Value).ToString();
+								string utcFromDisplay = ((TimeSeconds)erItem.Value.Item2.Value).ToString();
+								string utcToDisplay = ((TimeSeconds)erItem.Value.Item3.Value).ToString();
 								if (erItem.Key != 1)
 								{
 									// The group id is shown only when the group is not 1, and the
@@ -1436,7 +1438,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 			if (Parent != null && Parent.HasMap && Parent.IsMapLayoutVisible)
 			{
 				Parent.CurrentContext = LayoutContext.Map;
-				Parent.MapVM.MouseLeftButtonModeCommand.Execute(Melmevo.WPF.Controls.DrawingBoard.eLeftMouseMode.AddRegion);
+				Parent.MapVM.MouseLeftButtonModeCommand.Execute(Melmevo.WPF.Controls.DrawingBoard.eLeftMouseMode.DrawRectangle);
 			}
 		}
 
@@ -1759,7 +1761,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 				// set after the first read does not rebuild it.
 				if (availableUnCategorisedChannels == null && Parent != null)
 				{
-					availableUnCategorisedChannels = Parent.AvailableCommonAdditionalChannelsExcludingPluginDefinedChannels.Where(d => !d.Channel.IsAutoCalculatedChannel()).Cast<IChannelDropDownItem>().ToList();
+					availableUnCategorisedChannels = Parent.AvailableCommonAdditionalChannelsExcludingPluginDefinedChannels.Where(d => !d.Channel.IsCalculatedChannel()).Cast<IChannelDropDownItem>().ToList();
 				}
 				return availableUnCategorisedChannels;
 			}

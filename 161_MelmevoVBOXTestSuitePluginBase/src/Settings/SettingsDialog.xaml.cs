@@ -74,7 +74,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 		{
 			// Only wheel events from elements inside this dialog scroll it; the delta is
 			// subtracted so wheeling down moves the content up.
-			if (e.OriginalSource is FrameworkElement element && Extensions.FindVisualParent<SettingsDialog>(element, int.MaxValue) != null)
+			if (e.OriginalSource is FrameworkElement element && Melmevo.WPF.Utilities.Extensions.FindVisualParent<SettingsDialog>(element, int.MaxValue) != null)
 				vScroll.ScrollToVerticalOffset(vScroll.VerticalOffset - e.Delta);
 		}
 

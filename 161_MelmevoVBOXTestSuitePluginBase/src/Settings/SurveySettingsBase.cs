@@ -228,8 +228,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                 var index = colourIndex.Index;
                 lanesReturn.Add(new Lane(string.Format(laneIdFormat, index + 1), doNotPersistFilename)
                 {
-                    Type = LaneType.Manual,
-                    Colour = colour,
+                    Type = LaneType.Lane,
+                    Colour = System.Windows.Media.Color.FromArgb(colour.A, colour.R, colour.G, colour.B),
                     Title = string.Format(laneIdFormat, index + 1)
                 });
             }

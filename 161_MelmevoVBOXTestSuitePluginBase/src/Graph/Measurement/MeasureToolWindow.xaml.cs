@@ -99,7 +99,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph.Measurement
                 // there.
                 maximum = new Tuple<string, double>(this.channelInfo.GetChannelValueAsStringWithoutUnitConversion(max.Y), max.X);
                 minimum = new Tuple<string, double>(this.channelInfo.GetChannelValueAsStringWithoutUnitConversion(min.Y), min.X);
-                average = this.channelInfo.GetChannelValueAsStringWithoutUnitConversion(avg, roundOrFormat: true);
+                average = this.channelInfo.GetChannelValueAsStringWithoutUnitConversion(avg, floatValueForIntegerChannel: true);
             }        
         }
 
