@@ -35,7 +35,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             if (cursorModifiedManually && IsPlaying)
             {
                 // A manual move during playback moves the replay to the time under the cursor.
-                parent.TheReplayDriver.AdjustPlayBackUtcTime(parent.TheReplayDriver.SessionPlayed, GetUtcTimeBasedOnCursor(parent.TheReplayDriver.SessionPlayed));
+                parent.TheReplayDriver.AdjustPlayBackUtcTime(parent.TheReplayDriver.SessionPlayed, GetUtcTimeBasedOnCursor(parent.TheReplayDriver.SessionPlayed), false);
             }
             var cursorChannel = ChannelsAvailableList.FirstOrDefault(c => c.SelectedForXAxis);
             List<PositionChangedEventArgs> args = null;
@@ -336,7 +336,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 previousDistancePacket = utcTimeByDistance.First();
             }
 
-            if (previousDistancePacket.Key.Value == nextDistancePacket.Key.Value) { return previousDistancePacket.Value; }
+            if (previousDistancePacket.Key == nextDistancePacket.Key) { return previousDistancePacket.Value; }
 
             // For example, distances 100 and 200 mapped to times 50 and 60 give, for 150, 50 + 10
             // * 50 / 100 = 55.
