@@ -49,29 +49,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             return group;
         }
 
-        /// <summary>The plug-in's own items for the graph's and map's context menus; none unless a plug-in adds some.</summary>
-        public virtual List<MenuItem> GetGraphOrMapContextMenuItems()
-        {
-            return new List<MenuItem>();
-        }
-
         /// <summary>The vehicle outlines (and colours) of the online session by vehicle ("main" for the session's own vehicle).</summary>
         public Dictionary<string, (List<VehiclePoint> vehiclePoints, Color? vehicleColour)> CurrentOnlineVehicleDimension => CurrentOnlineSessionData?.GetVehicleDrawingDetails();
-
-        /// <summary>The map or a graph started or finished drawing: the plug-in's drawing state is shown again.</summary>
-        public void RefreshDrawingInBackgroundProperties()
-        {
-            RaisePropertyChanged(nameof(DrawingInBackground));
-        }
-
-        /// <summary>The smoothing of the channels changed: with any, the plug-in reads its data again smoothed.</summary>
-        public void SmoothLevelChangedForChannels(IEnumerable<ChannelInfo> channels)
-        {
-            if (channels != null && channels.Any())
-            {
-                RaiseConfigurationChanged(this, System.EventArgs.Empty, true);
-            }
-        }
 
         private static ImageSource ToImage(string image)
         {
