@@ -7,6 +7,10 @@ namespace Melmevo.SessionManager
     {
         Solid,
         Dashed,
-        Dotted
+        Dotted,
+        // the plug-in base's traces drawn in segments or as points, and no style given
+        Segmented,
+        Points,
+        None
     }
 }

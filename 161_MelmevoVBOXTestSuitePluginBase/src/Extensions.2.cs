@@ -332,24 +332,24 @@ public static partial class Extensions
 
 	public static double? GetChannelValue (this LineResult result, ChannelInfo channel, SessionBase session, PluginViewModelBase plugin)
 	{
-		if (channel.CurrentSessionChannel?.SessionChannel is null)
+		if (channel.CurrentSessionChannel?.Channel is null)
 		{
 			// When no current session channel is set, this falls back to the channel's default
 			// definition.
 			return result.GetChannelValue(channel.Channel, session, plugin);
 		}
 
-		return result.GetChannelValue(channel.CurrentSessionChannel.Value.SessionChannel.ToMelmevoChannel(), session, plugin);
+		return result.GetChannelValue(channel.CurrentSessionChannel.Value.Channel.ToMelmevoChannel(), session, plugin);
 	}
 
 	public static double? GetChannelValue (this TestRunLineResultBase result, ChannelInfo channel)
 	{
-		if (channel.CurrentSessionChannel?.SessionChannel is null)
+		if (channel.CurrentSessionChannel?.Channel is null)
 		{
 			return result.GetChannelValue(channel.Channel);
 		}
 
-		return result.GetChannelValue(channel.CurrentSessionChannel.Value.SessionChannel);
+		return result.GetChannelValue(channel.CurrentSessionChannel.Value.Channel);
 	}
 
 	public static double? GetChannelValue (this TestRunLineResultBase result, SessionChannelInfo channel)

@@ -240,7 +240,7 @@ public static partial class Extensions
     {
         // Zero or the whole GPS group is narrowed to velocity alone, which is enough to get GNSS
         // records back.
-        if (requiredStdChannels == 0 || requiredStdChannels == VBoxChannel.GpsGroup)
+        if (requiredStdChannels == 0 || requiredStdChannels == GpsGroupStandardChannels)
         {
             //we want gps channels then
             requiredStdChannels = VBoxChannel.Speed;

@@ -73,7 +73,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public static bool IsInGpsChannelGroup(this ChannelInfo channel)
         {
             return (channel.GroupId == null) || 
-                (channel.GroupId == 0) || channel.GroupId == VbbFile.GpsGroupIdentifier;
+                (channel.GroupId == 0) || channel.GroupId == MelmevoDataFile.VbbFile.GpsGroupIdentifier;
         }
 
         public static bool IsInGpsChannelGroup(this ChannelInfo channel, Melmevo.SessionManager.SessionBase session, PluginViewModelBase plugin)
@@ -84,7 +84,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 if (channel.CurrentSessionChannel.Value.Item2 != null)
                 {
-                    return channel.CurrentSessionChannel.Value.Item2.GroupId == VbbFile.GpsGroupIdentifier;
+                    return channel.CurrentSessionChannel.Value.Item2.GroupId == MelmevoDataFile.VbbFile.GpsGroupIdentifier;
                 }
             }
 

@@ -153,7 +153,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 // Average and std dev are formatted as aggregate rows, while min and max are
                 // formatted as ordinary values, because they equal a real run's value. For
                 // example, values 10, 12 and 14 give an average of 12 and a max of 14.
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Average(), isAggregateRow: true);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.Average(), floatValueForIntegerChannel: true);
                 return answer;
             }
             return null;
@@ -168,7 +168,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Max(), isAggregateRow: false);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.Max(), floatValueForIntegerChannel: false);
                 return answer;
             }
             return null;
@@ -191,7 +191,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Min(), isAggregateRow: false);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.Min(), floatValueForIntegerChannel: false);
                 return answer;
             }
             return null;
@@ -206,7 +206,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.StdDev(), isAggregateRow: true);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.StdDev(), floatValueForIntegerChannel: true);
                 return answer;
             }
             return null;

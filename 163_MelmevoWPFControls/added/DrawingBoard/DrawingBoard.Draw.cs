@@ -265,6 +265,18 @@ namespace Melmevo.WPF.Controls
                 case PolylineDrawingStyle.Dotted:
                     DrawDottedPolyLine(points, colour, polyline.Thickness);
                     break;
+                case PolylineDrawingStyle.Pointed:
+                    foreach (var (point, _) in points)
+                    {
+                        writeableBmp.FillCircleWu(point.Point.X, point.Point.Y, Math.Max(1d, polyline.Thickness), colour);
+                    }
+                    break;
+                case PolylineDrawingStyle.Segmented:
+                    for (int i = 1; i < points.Count; i++)
+                    {
+                        writeableBmp.DrawLine(points[i - 1].Item1.Point.X, points[i - 1].Item1.Point.Y, points[i].Item1.Point.X, points[i].Item1.Point.Y, colour, LineDrawingMode.NoDots, polyline.Thickness);
+                    }
+                    break;
                 default:
                     writeableBmp.DrawPolyline(points.SelectMany(c => new[] { (int)c.Item1.Point.X, (int)c.Item1.Point.Y }).ToArray(), colour, LineDrawingMode.NoDots, polyline.Thickness);
                     break;

@@ -1,0 +1,50 @@
+using System;
+using Melmevo.DataSource;
+using Melmevo.SessionManager;
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    public static partial class Extensions
+    {
+        /// <summary>The standard channels of the satellite-positioning group, asked for as one set.</summary>
+        internal const VBoxChannel GpsGroupStandardChannels = VBoxChannel.Satellites | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude
+            | VBoxChannel.Speed | VBoxChannel.Heading | VBoxChannel.Height | VBoxChannel.VerticalVelocity;
+
+        /// <summary>The group of the session that the channel (in the given test context) is in; 0 when the session does not have it.</summary>
+        public static int GetGroupId(this MelmevoChannel channel, SessionBase session, string contextId)
+        {
+            if (channel == null || session == null)
+            {
+                return 0;
+            }
+            return session.GetSessionChannelInfo(channel, contextId)?.GroupId ?? 0;
+        }
+
+        /// <summary>Whether the channel (in the given test context) is of the session's satellite-positioning group.</summary>
+        public static bool IsInGpsChannelGroup(this MelmevoChannel channel, SessionBase session, string contextId)
+        {
+            if (channel == null || session == null)
+            {
+                return false;
+            }
+            var info = session.GetSessionChannelInfo(channel, contextId);
+            return info == null ? channel is not VbbMelmevoChannel grouped || grouped.GroupId == MelmevoDataFile.VbbFile.GpsGroupIdentifier : info.IsGpsGroup();
+        }
+    }
+
+    /// <summary>Conversion factors between units that the files' positions use.</summary>
+    internal static class DataConversion
+    {
+        /// <summary>Degrees in a radian.</summary>
+        public const double RADIANS_TO_DEGREES = 180d / Math.PI;
+    }
+
+    public partial class PluginLevelSessionInfo
+    {
+        /// <summary>A plug-in's session stands for the session it holds.</summary>
+        public static implicit operator SessionBase(PluginLevelSessionInfo sessionInfo)
+        {
+            return sessionInfo?.Session;
+        }
+    }
+}
