@@ -23,6 +23,16 @@ namespace Melmevo.DataSource
             this.LatitudeMinutesMinus10 = latitudeOld;
         }
 
+        /// <summary>A split with the reference point its gate is measured from, when it has one.</summary>
+        public SplitPoint(SplitType type, string name, LongitudeMinutes longitudeNow, LatitudeMinutes latitudeNow, LongitudeMinutes longitudeOld, LatitudeMinutes latitudeOld, Geodetic reference)
+            : this(type, name, longitudeNow, latitudeNow, longitudeOld, latitudeOld)
+        {
+            if (reference != null)
+            {
+                this.Reference = reference;
+            }
+        }
+
         public SplitPoint(SplitPoint other)
             : this(other.Type, other.Name, other.LongitudeMinutes, other.LatitudeMinutes, other.LongitudeMinutesMinus10, other.LatitudeMinutesMinus10)
         {

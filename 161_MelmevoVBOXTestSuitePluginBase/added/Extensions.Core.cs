@@ -48,3 +48,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         }
     }
 }
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    public static partial class Extensions
+    {
+        /// <summary>Adds or sets a channel's value on the record outside any test context (e.g. a calibration's channels).</summary>
+        public static SessionManager.ChannelsRecord AddOrModifyChannelValue(this SessionManager.ChannelsRecord record, SessionManager.SessionBase session, DataSource.MelmevoChannel channelAndValue)
+        {
+            return SessionManager.ChannelsRecordExtension.AddOrModifyChannelValue(record, session, channelAndValue, (string)null);
+        }
+    }
+}

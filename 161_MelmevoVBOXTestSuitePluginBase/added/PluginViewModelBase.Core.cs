@@ -110,3 +110,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         }
     }
 }
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    public abstract partial class PluginViewModelBase
+    {
+        /// <summary>The record of a session at a time as logged (not interpolated), with the standard channels asked for.</summary>
+        public SessionManager.ChannelsRecord GetSampleWithNoInterpolationAt(string sessionKey, double utcTimeIncludingDay, DataSource.VBoxChannel requiredStandardChannels)
+        {
+            return GetRecordAt(new PositionChangedEventArgs(sessionKey, utcTimeIncludingDay), true, requiredStandardChannels);
+        }
+    }
+}

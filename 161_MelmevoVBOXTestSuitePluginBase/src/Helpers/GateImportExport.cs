@@ -56,7 +56,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Helpers
                 var lastKeyPart = g.Key.Split('_').Last();
                 var splitType = lastKeyPart.IndexOf("StartFinish", StringComparison.InvariantCultureIgnoreCase) >= 0
                     ? SplitType.StartFinish
-                    : SplitType.Standard;
+                    : SplitType.Split;
 
                 // Missing coordinates are written as 0.0, not skipped, so a partly defined gate
                 // still exports.

@@ -545,7 +545,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         {
             var myTest = testSetup as TxPHGetCycles;
 
-            if (!StartConditionMet && myTest.Status.HasFlag(TestSetupStatus.StartedWait))
+            if (!StartConditionMet && myTest.Status.HasFlag(TestStatus.StartConditionMet))
             {
                 StartConditionMet = true;
                 var nTest = (TestRunResultClass)Activator.CreateInstance(plugin.MainResultType);
@@ -690,7 +690,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 			{
 				// One row per start: the flag stays set until a result, a reset or a missing row
 				// clears it. Until then no further row is created.
-				if (!StartConditionMet && myTest.Status.HasFlag(TestSetupStatus.StartedWait))
+				if (!StartConditionMet && myTest.Status.HasFlag(TestStatus.StartConditionMet))
 				{
 					/*this is required when it happens that start condition was set up as motion required and a data
 					 * trigger later on uses speed((distance)particular condition) to be below or above a certain value
