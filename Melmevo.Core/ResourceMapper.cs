@@ -12,11 +12,19 @@ namespace Melmevo.Core
     {
         private readonly Type resourceType;
         private readonly string key;
+        private readonly object[] formatArguments;
 
         public ResourceMapper(Type resourceType, string key)
         {
             this.resourceType = resourceType;
             this.key = key;
+        }
+
+        /// <summary>A resource text with values filled into its placeholders ({0}, ...).</summary>
+        public ResourceMapper(Type resourceType, string key, object[] formatArguments)
+            : this(resourceType, key)
+        {
+            this.formatArguments = formatArguments;
         }
 
         public ResourceMapper(string fixedText)
@@ -39,7 +47,8 @@ namespace Melmevo.Core
                 }
                 PropertyInfo property = resourceType?.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                 ResourceManager manager = property?.GetValue(null, null) as ResourceManager;
-                return manager?.GetString(key) ?? key;
+                string text = manager?.GetString(key) ?? key;
+                return formatArguments == null || formatArguments.Length == 0 ? text : string.Format(text, formatArguments);
             }
         }
 

@@ -18,7 +18,7 @@ namespace Melmevo.TestConditions
     /// </summary>
     [DebuggerDisplay("{!string.IsNullOrEmpty(Name) ? Name : StandardChannel != DataSource.VBoxChannel.None ? StandardChannel.ToString() : StandardChannel2.ToString() }")]
     [DebuggerDisplay("{!string.IsNullOrEmpty(Name) ? Name : StandardChannel != DataSource.VBoxChannel.None ? StandardChannel.ToString() : StandardChannel2.ToString() }")]
-    public class MelmevoChannelResult : MelmevoChannel, ICloneable, INotifyPropertyChanged
+    public partial class MelmevoChannelResult : MelmevoChannel, ICloneable, INotifyPropertyChanged
     {
         private double averageAverageBetweenLinesAllTests;
         private double averageEndValueAllTests;

@@ -5,7 +5,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A whole-number channel value without a unit, such as a count or a state.
     /// </summary>
-    public struct IntegerDataWithoutUnit
+    public struct IntegerDataWithoutUnit : IMelmevoData
     {
         private readonly double data;
 

@@ -217,7 +217,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 
             // Shares are rounded to the display precision of seconds or distance, chosen by the
             // parent's type.
-            var decimalPlace = this.parent.Parent.MySetting.FrequencyDistributionType == eFrequencyDistributionType.TimeSpent ? ((GpsDataTypeOptions)FormatOptions.Instance.TimeAlwaysInSeconds).DecimalPlaces : ((GpsDataTypeOptions)FormatOptions.Instance.Distance).DecimalPlaces;
+            var decimalPlace = this.parent.Parent.MySetting.FrequencyDistributionType == eFrequencyDistributionType.TimeSpent ? FormatOptions.Instance.TimeAlwaysInSeconds.DecimalPlaces : FormatOptions.Instance.Distance.DecimalPlaces;
 
             // Both samples are in the same band, so the whole amount goes to that band.
             if (lowerStep == previousLowerStep)

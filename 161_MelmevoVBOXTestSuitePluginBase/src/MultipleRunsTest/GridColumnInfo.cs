@@ -1527,7 +1527,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                         {
                             Width = 10,
                             Height = 10,
-                            Source = new BitmapImage(new Uri(@"..\Images\SharpCross10.png", UriKind.Relative))
+                            Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"..\Images\SharpCross10.png", UriKind.Relative))
                         }
                     };
 

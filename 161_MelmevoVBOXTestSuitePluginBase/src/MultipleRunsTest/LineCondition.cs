@@ -49,7 +49,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         public LineCondition()
         {
             // The default is 10 in the user's speed unit, stored in base units.
-            this.value = CommonFunctions.Instance.ConvertToBaseUnit(10, Core.ParameterUnitType.Speed);
+            this.value = CommonFunctions.Instance.ConvertToBaseUnit(10, ParameterUnitType.Speed);
             this.id = Guid.NewGuid();
             // The channel must be assigned before InitialiseResultColumnChannelAndMode, which
             // reads it.

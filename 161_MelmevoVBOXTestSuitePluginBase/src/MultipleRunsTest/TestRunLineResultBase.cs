@@ -547,7 +547,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 foreach (var loopInfo in this.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
                 {
                     // Only properties marked as result columns are re-raised.
-                    if (loopInfo.GetCustomAttribute(typeof(Melmevo.VBOXTestSuite.PluginBase.ResultColumnAttribute)) != null)
+                    if (loopInfo.GetCustomAttribute(typeof(Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.ResultColumnAttribute)) != null)
                     {
                         PropertyChanged(this, new PropertyChangedEventArgs(loopInfo.Name));
                     }

@@ -7,7 +7,7 @@ namespace Melmevo.WPF.Controls
     /// The suite's data grid. Each column can carry a tag (the ColumnTag attached property),
     /// which the result grids use to keep the binding path of the column.
     /// </summary>
-    public class MelmevoDataGrid : DataGrid
+    public partial class MelmevoDataGrid : DataGrid
     {
         public static readonly DependencyProperty ColumnTagProperty =
             DependencyProperty.RegisterAttached("ColumnTag", typeof(object), typeof(MelmevoDataGrid), new PropertyMetadata(null));
