@@ -58,6 +58,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The vehicle outlines (and colours) of the online session by vehicle ("main" for the session's own vehicle).</summary>
         public Dictionary<string, (List<VehiclePoint> vehiclePoints, Color? vehicleColour)> CurrentOnlineVehicleDimension => CurrentOnlineSessionData?.GetVehicleDrawingDetails();
 
+        /// <summary>The map area was made (it is made when first shown): what binds to it is told.</summary>
+        public void MapVMChanged()
+        {
+            RaisePropertyChanged(nameof(MapVM));
+            RaisePropertyChanged(nameof(HasMap));
+        }
+
         /// <summary>The map or a graph started or finished drawing: the plug-in's drawing state is shown again.</summary>
         public void RefreshDrawingInBackgroundProperties()
         {
