@@ -55,6 +55,21 @@ namespace Melmevo.DataSource
         ExternalSensor2 = 1UL << 38,
         ExternalSensor3 = 1UL << 39,
         VbboxFlags = 1UL << 40,
-        VboxLoggingStatus = 1UL << 41
+        VboxLoggingStatus = 1UL << 41,
+        // Channels of the test suite that have no bit among the standard channels: lap and sector
+        // times, a calculated line condition, the user's speed, a run's average speed, the braking
+        // trigger by force or deceleration, a strike, the B button of a CAN unit, the multi-GNSS RMS
+        // channel and the file name.
+        RaceTime = 1UL << 42,
+        SectorTime = 1UL << 43,
+        CALC = 1UL << 44,
+        UserSpeed = 1UL << 45,
+        ChannelAvgSpeedKmh = 1UL << 46,
+        BrakingTriggerForce = 1UL << 47,
+        BrakingTriggerAcceleration = 1UL << 48,
+        Strike = 1UL << 49,
+        BButton_CAN = 1UL << 50,
+        RMSMultGPS = 1UL << 51,
+        VBoxFileName = 1UL << 52
     }
 }
