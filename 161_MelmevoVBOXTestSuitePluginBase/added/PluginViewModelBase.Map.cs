@@ -52,6 +52,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The vehicle outlines (and colours) of the online session by vehicle ("main" for the session's own vehicle).</summary>
         public Dictionary<string, (List<VehiclePoint> vehiclePoints, Color? vehicleColour)> CurrentOnlineVehicleDimension => CurrentOnlineSessionData?.GetVehicleDrawingDetails();
 
+        /// <summary>The map area was made (it is made when first shown): what binds to it is told.</summary>
+        public void MapVMChanged()
+        {
+            RaisePropertyChanged(nameof(MapVM));
+            RaisePropertyChanged(nameof(HasMap));
+        }
+
         private static ImageSource ToImage(string image)
         {
             return string.IsNullOrEmpty(image) ? null : new System.Windows.Media.Imaging.BitmapImage(new System.Uri(image, System.UriKind.RelativeOrAbsolute));
