@@ -73,7 +73,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public static bool IsInGpsChannelGroup(this ChannelInfo channel)
         {
             return (channel.GroupId == null) || 
-                (channel.GroupId == 0) || channel.GroupId == VbbFile.GpsGroupIdentifier;
+                (channel.GroupId == 0) || channel.GroupId == MelmevoDataFile.VbbFile.GpsGroupIdentifier;
         }
 
         public static bool IsInGpsChannelGroup(this ChannelInfo channel, Melmevo.SessionManager.SessionBase session, PluginViewModelBase plugin)
@@ -84,7 +84,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 if (channel.CurrentSessionChannel.Value.Item2 != null)
                 {
-                    return channel.CurrentSessionChannel.Value.Item2.GroupId == VbbFile.GpsGroupIdentifier;
+                    return channel.CurrentSessionChannel.Value.Item2.GroupId == MelmevoDataFile.VbbFile.GpsGroupIdentifier;
                 }
             }
 
@@ -320,7 +320,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     }
                     else if (evaluatesToBoolean is TestCondition testCondition)
                     {
-                        if (testCondition.Source is MelmevoChannel melmevoChannel && melmevoChannel.StandardChannel == VBoxChannel.BrakingTriggerForce)
+                        if (testCondition.Source is MelmevoChannel melmevoChannel && melmevoChannel.StandardChannel2 == VBoxChannel2.BrakingTriggerForce)
                             return true;
                         var melmevoDataFileChannel = testCondition.Source as ChannelDefinition;
                         if (melmevoDataFileChannel != null && melmevoDataFileChannel.Id == 284)
@@ -362,7 +362,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         private static bool IsBrakeTriggerCondition(this TestCondition testCondition)
         {
             if (testCondition.Source is MelmevoChannel melmevoChannel
-                    && (melmevoChannel.StandardChannel == VBoxChannel.BrakingTriggerForce || melmevoChannel.StandardChannel == VBoxChannel.BrakingTriggerAcceleration))
+                    && (melmevoChannel.StandardChannel2 == VBoxChannel2.BrakingTriggerForce || melmevoChannel.StandardChannel2 == VBoxChannel2.BrakingTriggerAcceleration))
                 return true;
             var melmevoDataFileChannel = testCondition.Source as ChannelDefinition;
             if (melmevoDataFileChannel != null && melmevoDataFileChannel.Id == 284)

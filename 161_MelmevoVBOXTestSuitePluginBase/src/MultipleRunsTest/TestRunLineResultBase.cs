@@ -547,7 +547,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 foreach (var loopInfo in this.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
                 {
                     // Only properties marked as result columns are re-raised.
-                    if (loopInfo.GetCustomAttribute(typeof(Melmevo.VBOXTestSuite.PluginBase.ResultColumnAttribute)) != null)
+                    if (loopInfo.GetCustomAttribute(typeof(Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.ResultColumnAttribute)) != null)
                     {
                         PropertyChanged(this, new PropertyChangedEventArgs(loopInfo.Name));
                     }
@@ -702,7 +702,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                             Enum.TryParse<VBoxChannel>(actualChannelName, out standardChannel);
                             // UserSpeed parses as a standard channel but is treated as a named
                             // channel, so it goes through the name lookups below.
-                            if (standardChannel == VBoxChannel.UserSpeed)
+                            if (actualChannelName == nameof(VBoxChannel2.UserSpeed))
                             {
                                 standardChannel = VBoxChannel.None;
                             }
