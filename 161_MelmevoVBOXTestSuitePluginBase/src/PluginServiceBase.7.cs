@@ -528,7 +528,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         protected internal void LoadCirFile(PluginViewModelBase plugin, string cirFilename, bool force = false)
         {
-            MelmevoDataFile.Load(MelmevoDataFile.RequiredChannel.CIRFileData, MelmevoDataFile.RequiredCalculatedChannel.None, cirFilename, e =>
+            MelmevoDataFile.MelmevoDataFile.Load(MelmevoDataFile.RequiredChannel.CIRFileData, MelmevoDataFile.RequiredCalculatedChannel.None, cirFilename, e =>
             {
                 if (e.CirFileData != null && e.CirFileData.Count > 0)
                 {

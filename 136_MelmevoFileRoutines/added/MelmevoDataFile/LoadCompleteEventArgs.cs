@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Melmevo.Geodetics;
 
 namespace Melmevo.FileRoutines.MelmevoDataFile
 {
@@ -13,5 +16,23 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         }
 
         public ParsedData ParsedData { get; }
+
+        /// <summary>
+        /// The positions of a circuit file, in file order (its latitude and longitude in minutes
+        /// as degrees); null when the load failed or the file has no positions.
+        /// </summary>
+        public List<Geodetic> CirFileData
+        {
+            get
+            {
+                var latitudes = ParsedData?.Data?.LatitudeMinutes;
+                var longitudes = ParsedData?.Data?.LongitudeMinutes;
+                if (latitudes == null || longitudes == null)
+                {
+                    return null;
+                }
+                return latitudes.Zip(longitudes, (lat, lon) => Geodetic.FromDegrees((double)lat / 60, (double)lon / 60, 0)).ToList();
+            }
+        }
     }
 }

@@ -26,5 +26,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         SolutionType = 1 << 14,
         AviFiles = 1 << 15,
         Can = 1 << 16,
+        // a circuit file (*.circuit.vbo): its positions only, the points of the circuit's outline
+        CIRFileData = Latitude | Longitude,
     }
 }

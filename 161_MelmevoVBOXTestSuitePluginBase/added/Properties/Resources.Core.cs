@@ -3,5 +3,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Properties
     public partial class Resources
     {
         public static string Calculated => ResourceManager.GetString("Calculated", Culture);
+
+        public static string TestName => ResourceManager.GetString("TestName", Culture);
     }
 }
