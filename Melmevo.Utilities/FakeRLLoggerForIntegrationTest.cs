@@ -30,6 +30,8 @@ namespace Melmevo.Utilities
 
         public void LogMessage(string message) => Messages.Add(message);
 
+        public void LogShortMessage(string message) => Messages.Add(message);
+
         public void LogException(Exception exception, bool showMessage = false)
         {
             CalledLogException = true;

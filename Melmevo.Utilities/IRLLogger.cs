@@ -22,6 +22,9 @@ namespace Melmevo.Utilities
 
         void LogMessage(string message);
 
+        /// <summary>Logs a one-line message (kept as the last short message).</summary>
+        void LogShortMessage(string message);
+
         void LogException(Exception exception, bool showMessage = false);
     }
 }

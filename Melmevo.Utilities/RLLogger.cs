@@ -91,13 +91,29 @@ namespace Melmevo.Utilities
             }
         }
 
+        private string previousShortMessage;
+
+        /// <summary>
+        /// When set, an exception logged is followed by the last one-line message logged before it
+        /// (what the program was doing when it failed).
+        /// </summary>
+        public bool LogPreviousShortMessageAsAdditionalMessageInException { get; set; }
+
         /// <summary>Logs a one-line message, as <see cref="LogMessage"/>.</summary>
-        public void LogShortMessage(string message) => LogMessage(message);
+        public void LogShortMessage(string message)
+        {
+            previousShortMessage = message;
+            LogMessage(message);
+        }
 
         /// <summary>Logs the exception with its stack trace; with showMessage it is also written to the console.</summary>
         public void LogException(Exception exception, bool showMessage = false)
         {
             LogMessage($"EXCEPTION: {exception}");
+            if (LogPreviousShortMessageAsAdditionalMessageInException && !string.IsNullOrEmpty(previousShortMessage))
+            {
+                LogMessage($"Previous message: {previousShortMessage}");
+            }
             if (this.logToFile)
             {
                 lock (this.fileLock)

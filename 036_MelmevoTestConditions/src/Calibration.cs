@@ -10,7 +10,7 @@ namespace Melmevo.TestConditions
     /// <summary>
     /// Abstract Test Calibration that provides base functionality for Test Calibration.
     /// </summary>
-    public abstract class Calibration : BasePropertyChanged
+    public abstract partial class Calibration : BasePropertyChanged
     {
         /// <summary>
         /// Holds end time.

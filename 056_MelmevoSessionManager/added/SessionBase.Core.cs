@@ -53,6 +53,17 @@ namespace Melmevo.SessionManager
         }
 
         /// <summary>
+        /// The records of a range read against the primary channel's timing (its group's records,
+        /// with the other channels' values at those times), whichever kind of session this is.
+        /// </summary>
+        public IEnumerable<ChannelsRecord> GetRecordsInRangeAgainstPrimaryChannel(MelmevoChannel primaryChannel, List<MelmevoChannel> otherChannelsRequired, string contextId = null, double? startTimeIncludingDay = null, double? endTimeIncludingDay = null)
+        {
+            return this is VbbSession vbb
+                ? VbbSessionExtension.GetRecordsInRangeAgainstPrimaryChannel(vbb, primaryChannel, otherChannelsRequired, contextId, startTimeIncludingDay, endTimeIncludingDay)
+                : InMemorySessionBaseExtension.GetRecordsInRangeAgainstPrimaryChannel((InMemorySessionBase)this, primaryChannel, otherChannelsRequired, contextId, startTimeIncludingDay, endTimeIncludingDay);
+        }
+
+        /// <summary>
         /// The date and time the session's file was made, read from its creation line ("File
         /// created on dd/MM/yyyy @ HH:mm:ss" or a plain date); DateTime.MinValue when it has none.
         /// </summary>

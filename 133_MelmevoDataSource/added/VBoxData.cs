@@ -5,6 +5,19 @@ namespace Melmevo.DataSource
     /// </summary>
     public class VBoxData
     {
+        /// <summary>
+        /// The delay of a unit's satellite data that the latency table of the units gives for its
+        /// type, engine, firmware and predictive mode. That table is not in the tree: no delay is
+        /// taken off (the same as a session whose latency is not known).
+        /// </summary>
+        public static double GetGpsLatency(VBoxType vboxType, Melmevo.Core.GpsEngineType engineType, byte firmwareVersion, bool usePredictiveGps)
+        {
+            return NoLatencyTableSeconds;
+        }
+
+        /// <summary>The delay taken for every unit while the latency table is missing.</summary>
+        public const double NoLatencyTableSeconds = 0d;
+
         public VBoxType VBoxType { get; set; }
 
         public byte Satellites { get; set; }

@@ -60,3 +60,21 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         }
     }
 }
+
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    public static partial class Extensions
+    {
+        /// <summary>A colour that is already a WPF colour (a lane's colour) as it is.</summary>
+        public static System.Windows.Media.Color ToMediaColour(this System.Windows.Media.Color colour)
+        {
+            return colour;
+        }
+
+        /// <summary>A brush of a WPF colour.</summary>
+        public static System.Windows.Media.Brush ToMediaBrush(this System.Windows.Media.Color colour)
+        {
+            return new System.Windows.Media.SolidColorBrush(colour);
+        }
+    }
+}

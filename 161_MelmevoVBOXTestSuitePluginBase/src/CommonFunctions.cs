@@ -28,7 +28,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     /// This class contains functions that are common to more than one
     /// plugin. It is a singleton class.
     /// </summary>
-    public class CommonFunctions
+    public partial class CommonFunctions
     {
         #region "Constructor"
 

@@ -531,7 +531,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
                         var correctedChannelInfo = channel.GetCorrectedChannelInfoBasedOnSourceContext(plugin,
                             session,
-                            session.RecordingStopChannel.CurrentSessionChannel?.Item2?.Units,
+                            channel.CurrentSessionChannel?.Item2?.Units,
                             out string correctedContextId);
 
                         if (correctedChannelInfo?.Channel != null)

@@ -598,7 +598,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 {
                     // The result of the unit check is stored the first time it is read, so later
                     // changes to unitInfo are not picked up.
-                    isvb3is = Extensions.IsVb3iS(unitInfo);
+                    isvb3is = UnitInformationExtension.IsVb3iS(unitInfo);
                 }
 
                 return isvb3is == true;

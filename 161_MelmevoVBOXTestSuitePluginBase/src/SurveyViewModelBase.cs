@@ -284,7 +284,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             targetFilename = fileDialog.FileName;
             // The save runs asynchronously. The callback shows the message, records the file and
             // resets, so the samples are cleared only after this callback.
-            MelmevoDataFile.SaveToVboAsync(new MelmevoDataFile.ParsedData(), samplesToSave, targetFilename, success =>
+            MelmevoDataFile.MelmevoDataFile.SaveToVboAsync(new MelmevoDataFile.ParsedData(), samplesToSave, targetFilename, success =>
             {
                 DialogService.MyInstance.ShowMessageBox(this, Resources.LaneSavedMessage, Resources.LaneSavedTitle,
                         System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);

@@ -23,6 +23,19 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         }
 
         /// <summary>
+        /// Writes samples as a new VBO file (the details of file for its header) on a
+        /// BackgroundWorker; saveComplete gets the path when the file exists afterwards, otherwise
+        /// an empty string.
+        /// </summary>
+        public static void SaveToVboAsync(ParsedData file, IEnumerable<Sample> samples, string saveFileName, Action<string> saveComplete)
+        {
+            var bw = new BackgroundWorker();
+            bw.DoWork += (s, e) => SaveToVbo(file, samples, saveFileName, true, null, null, null, false);
+            bw.RunWorkerCompleted += (s, e) => saveComplete?.Invoke(e.Error == null && System.IO.File.Exists(saveFileName) ? saveFileName : string.Empty);
+            bw.RunWorkerAsync();
+        }
+
+        /// <summary>
         /// Writes the file back in VBO form: creation line, [header], [channel units], [comments],
         /// the extra sections, [column names] and the [data] rows, overwriting saveFileName.
         /// </summary>

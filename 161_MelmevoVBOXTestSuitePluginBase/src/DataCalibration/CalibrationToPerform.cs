@@ -18,7 +18,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration;
 /// A straightforward implementation of a calibration that can be shared equally by all 
 /// existing plugins
 /// </summary>
-public class CalibrationToPerform : IComparable<CalibrationToPerform>, INotifyPropertyChanged
+public partial class CalibrationToPerform : IComparable<CalibrationToPerform>, INotifyPropertyChanged
 {
     #region Fields
 

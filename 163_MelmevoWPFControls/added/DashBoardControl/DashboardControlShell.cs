@@ -16,7 +16,7 @@ namespace Melmevo.WPF.Controls.DashBoardControl
     /// mode asks for, a boundary shown while gauges are being arranged, and the edge under the
     /// mouse (CurrentResizeMode) while it is selected, which the dashboard uses to resize it.
     /// </summary>
-    public class DashboardControlShell : UserControl
+    public partial class DashboardControlShell : UserControl
     {
         /// <summary>Distance (px) from an edge within which dragging resizes instead of moving.</summary>
         private const double ResizeMargin = 6;

@@ -278,7 +278,14 @@ namespace Melmevo.WPF.Controls
                     }
                     break;
                 default:
-                    writeableBmp.DrawPolyline(points.SelectMany(c => new[] { (int)c.Item1.Point.X, (int)c.Item1.Point.Y }).ToArray(), colour, LineDrawingMode.NoDots, polyline.Thickness);
+                    if (polyline.IsSmoothDisplay)
+                    {
+                        writeableBmp.DrawPolylineThickWu(points.SelectMany(c => new[] { c.Item1.Point.X, c.Item1.Point.Y }), colour, polyline.Thickness);
+                    }
+                    else
+                    {
+                        writeableBmp.DrawPolyline(points.SelectMany(c => new[] { (int)c.Item1.Point.X, (int)c.Item1.Point.Y }).ToArray(), colour, LineDrawingMode.NoDots, polyline.Thickness);
+                    }
                     break;
             }
 

@@ -24,7 +24,7 @@ namespace Melmevo.TestConditions
     /// <summary>
     /// Represents a test condition that is triggered by a CAN time based event
     /// </summary>
-    public class TimeEventCondition : IEvaluatesToBoolean, IXmlSerializable, IEquatable<IEvaluatesToBoolean>, ICustomLineCondition
+    public partial class TimeEventCondition : IEvaluatesToBoolean, IXmlSerializable, IEquatable<IEvaluatesToBoolean>, ICustomLineCondition
     {
         /// <summary>
         /// The utc time of the time event (with day count)
@@ -302,7 +302,7 @@ namespace Melmevo.TestConditions
     /// <summary>
     /// Represents a test condition that is triggered by a DBC decoded CAN time based event
     /// </summary>
-    public class TimeEventTypeCondition : IEvaluatesToBoolean, IXmlSerializable, IEquatable<IEvaluatesToBoolean>, ICustomLineCondition
+    public partial class TimeEventTypeCondition : IEvaluatesToBoolean, IXmlSerializable, IEquatable<IEvaluatesToBoolean>, ICustomLineCondition
     {
         List<double> utctimesWithDay = new List<double>();
         /// <summary>

@@ -2,6 +2,7 @@ using Melmevo.WPF.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using TestViewModel = Melmevo.VBOXTestSuite.PluginBase.Settings.SettingsBase;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.Controls;
 

@@ -43,7 +43,7 @@ public static class ChannelsRecordADASExtensions
     {
         var refPoint = entrancePoint.Point.ToEcefEGM96(entrancePoint.Reference.Value);
         var geodetic = record.GetLocationGeodetic().Value;
-        var position = offset.ToRLPoint();
+        var position = offset;
         var pos = HelperFunctions.MoveVehicle(geodetic, position, record.GetBestHeadingValue(session).GetValueOrDefault());
         var ned = refPoint.ToNed(pos);
         LocalTangentPlane origin = new LocalTangentPlane(0, 0, 0);
@@ -119,9 +119,9 @@ public static class ChannelsRecordADASExtensions
                 // expected to hold one entry per corner.
                 results[j] = d[i].GetData(
                     r.GetValueOrDefault(),
-                    new List<Maths.Point>
+                    new List<Point>
                     {
-                        c.ToRLPoint()
+                        c
                     },
                     (double)speedKph,
                     heading,
