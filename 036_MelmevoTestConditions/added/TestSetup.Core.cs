@@ -10,6 +10,7 @@ namespace Melmevo.TestConditions
     public partial class TestSetup
     {
         private readonly Dictionary<Condition, double> conditionTrueSince = new Dictionary<Condition, double>();
+        private readonly HashSet<Condition> conditionsRaised = new HashSet<Condition>();
         private ValidationResult? primedValidationFailure;
         private string gnssSpeedChannelName, gnssHeadingChannelName;
 
@@ -55,7 +56,7 @@ namespace Melmevo.TestConditions
             {
                 return;
             }
-            LineResult failure = MakeLine(step, condition.EventTime, condition.Description);
+            LineResult failure = MakeLine(step, EventTimeOf(condition, step), condition.Description);
             validationErrors.Add(new ValidationResult(failure.UtcTimeIncludingDayCount, failure.DistanceTravelled, failure.SpeedKmh, condition.Description));
             Status |= TestStatus.ValidationFailed;
         }
@@ -71,8 +72,8 @@ namespace Melmevo.TestConditions
         }
 
         /// <summary>
-        /// A condition with a delay before it is raised counts as met only once it has been met
-        /// for that long without a break.
+        /// A condition with a delay before it is raised counts as met once it has been met for that
+        /// long without a break (and once only, until it is no longer met).
         /// </summary>
         private bool HeldForDelay(Condition condition, Step step, bool met)
         {
@@ -85,6 +86,7 @@ namespace Melmevo.TestConditions
             if (!met)
             {
                 conditionTrueSince.Remove(condition);
+                conditionsRaised.Remove(condition);
                 return false;
             }
             if (!conditionTrueSince.TryGetValue(condition, out double since))
@@ -92,7 +94,26 @@ namespace Melmevo.TestConditions
                 conditionTrueSince[condition] = now;
                 return false;
             }
-            return now - since >= delay;
+            // Raised once when the delay has passed, not again until it has been false.
+            if (now - since >= delay && conditionsRaised.Add(condition))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The time (seconds of the step's day) at which a condition was raised: for a condition
+        /// held for a delay, the time it became true plus the delay, else its own event time.
+        /// </summary>
+        private double EventTimeOf(Condition condition, Step step)
+        {
+            double delay = (double)condition.DelayBeforeRaisingCondition;
+            if (!double.IsNaN(delay) && delay > 0 && conditionTrueSince.TryGetValue(condition, out double since))
+            {
+                return since + delay - (step.Day * SecondsInADay);
+            }
+            return (double)condition.EventTime;
         }
 
         private double? GetHeading(Sample sample)

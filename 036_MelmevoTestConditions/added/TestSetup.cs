@@ -156,14 +156,14 @@ namespace Melmevo.TestConditions
 
                 if ((status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet && Evaluate(startCondition, step))
                 {
-                    StartConditionMet(step, startCondition.EventTime);
+                    StartConditionMet(step, EventTimeOf(startCondition, step));
                     CheckValidation(TestStartValidationCondition, step);
                 }
                 else if ((status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet && TestPrimedNotRunningValidationCondition != null
                     && Evaluate(TestPrimedNotRunningValidationCondition, step))
                 {
                     // Primed but not yet running: the failure counts against the run that starts next.
-                    LineResult failure = MakeLine(step, TestPrimedNotRunningValidationCondition.EventTime, TestPrimedNotRunningValidationCondition.Description);
+                    LineResult failure = MakeLine(step, EventTimeOf(TestPrimedNotRunningValidationCondition, step), TestPrimedNotRunningValidationCondition.Description);
                     primedValidationFailure = new ValidationResult(failure.UtcTimeIncludingDayCount, failure.DistanceTravelled, failure.SpeedKmh, TestPrimedNotRunningValidationCondition.Description);
                 }
 
@@ -183,7 +183,7 @@ namespace Melmevo.TestConditions
 
             if (resetCondition != null && Evaluate(resetCondition, step))
             {
-                endLine = MakeLine(step, resetCondition.EventTime, resetCondition.Description);
+                endLine = MakeLine(step, EventTimeOf(resetCondition, step), resetCondition.Description);
                 FinishTest(TestStatus.Reset);
                 return;
             }
@@ -211,14 +211,14 @@ namespace Melmevo.TestConditions
 
             if (validationCondition != null && Evaluate(validationCondition, step))
             {
-                LineResult failure = MakeLine(step, validationCondition.EventTime, validationCondition.Description);
+                LineResult failure = MakeLine(step, EventTimeOf(validationCondition, step), validationCondition.Description);
                 validationErrors.Add(new ValidationResult(failure.UtcTimeIncludingDayCount, failure.DistanceTravelled, failure.SpeedKmh, validationCondition.Description));
                 Status |= TestStatus.ValidationFailed;
             }
 
             if (lineCondition != null && Evaluate(lineCondition, step))
             {
-                LineResult line = MakeLine(step, lineCondition.EventTime, lineCondition.Description);
+                LineResult line = MakeLine(step, EventTimeOf(lineCondition, step), lineCondition.Description);
                 lineResults.Add(line);
                 lastLine = line;
                 foreach (MelmevoChannelResult channel in RequiredChannels)
@@ -235,7 +235,7 @@ namespace Melmevo.TestConditions
             bool endArmed = preEndCondition == null || (status & TestStatus.PreEndConditionMet) == TestStatus.PreEndConditionMet;
             if (double.IsNaN(endDistance) && endArmed && Evaluate(endCondition, step))
             {
-                endLine = MakeLine(step, endCondition.EventTime, endCondition.Description);
+                endLine = MakeLine(step, EventTimeOf(endCondition, step), endCondition.Description);
                 endDistance = (double)endLine.DistanceTravelled + DistanceFromEndConditionToEndOfTest;
                 Status |= TestStatus.EndConditionDelayRunning;
             }
