@@ -1707,7 +1707,7 @@ namespace Melmevo.VBoxFileProcessor.IntersectionPlugin
 			{
 				if (this.lanes.Any(c => c.Definition != null))
 				{
-					Geodetic reference = this.lanes.First(c => c.Definition != null).Reference.Value;
+					Melmevo.Geodetics.Geodetic reference = this.lanes.First(c => c.Definition != null).Reference.Value;
 
 					newDrawingBoardLanes.AddRange(
 						this.lanes.Where(lane => lane.Definition != null).Select(

@@ -813,7 +813,7 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
                                                     : incomingData.AvailableChannels;
                 var availableAdditionalChannels = multipleFileInfo != null
                                                       ? multipleFileInfo.AdditionalChannelsUnion
-                                                      : new ReadOnlyCollection<CanChannel>(incomingData
+                                                      : new ReadOnlyCollection<Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel>(incomingData
                                                                                                .AvailableCanChannels);
 
                 var incomingStandardChannelList = standardChannelOptions.Cast<VBoxChannel>()
@@ -1076,7 +1076,7 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
 
                     // This mutates incomingData's channel list directly, and the same object is
                     // returned as the outgoing data.
-                    incomingData.AvailableCanChannels.Add(new CanChannel(selection.DisplayName, selection.Units));
+                    incomingData.AvailableCanChannels.Add(new Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel(selection.DisplayName, selection.Units));
                 }
 
                 OnPropertyChanged(nameof(MainVehicleMaxCutOffrate));

@@ -1277,9 +1277,9 @@ namespace Melmevo.VBoxFileProcessor.InterruptionPlugin
             var fileExtensions = new System.Text.StringBuilder();
             fileExtensions.Append(Properties.Resources.AllFilesFilter);
             fileExtensions.Append('|');
-            fileExtensions.Append(FileRoutines.Resources.VboFilter);
+            fileExtensions.Append(FileRoutines.Properties.Resources.VboFilter);
             fileExtensions.Append('|');
-            fileExtensions.Append(FileRoutines.Resources.DbnFilter);
+            fileExtensions.Append(FileRoutines.Properties.Resources.DbnFilter);
             ofd.Filter = fileExtensions.ToString();
             ofd.Multiselect = true;
 
@@ -1320,9 +1320,9 @@ namespace Melmevo.VBoxFileProcessor.InterruptionPlugin
             var fileExtensions = new System.Text.StringBuilder();
             fileExtensions.Append(Properties.Resources.AllFilesFilter);
             fileExtensions.Append('|');
-            fileExtensions.Append(FileRoutines.Resources.VboFilter);
+            fileExtensions.Append(FileRoutines.Properties.Resources.VboFilter);
             fileExtensions.Append('|');
-            fileExtensions.Append(FileRoutines.Resources.DbnFilter);
+            fileExtensions.Append(FileRoutines.Properties.Resources.DbnFilter);
             ofd.Filter = fileExtensions.ToString();
             ofd.Multiselect = true;
             if (ofd.ShowDialog().Value)

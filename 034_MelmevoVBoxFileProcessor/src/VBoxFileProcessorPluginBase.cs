@@ -622,7 +622,7 @@ namespace Melmevo.VBoxFileProcessor
         /// Hands back another plug-in for internal use and forces it available. It returns null
         /// when no provider is set.
         /// </summary>
-        protected T GetAnotherPlugin<T>(Melmevo.FileRoutines.MelmevoDataFile.File.Details incomingData)
+        protected T GetAnotherPlugin<T>(Melmevo.FileRoutines.MelmevoDataFile.File.Details incomingData = null)
         {
             if (GetOtherPlugin != null)
             {

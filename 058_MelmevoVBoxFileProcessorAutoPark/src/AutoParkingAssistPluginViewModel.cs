@@ -1060,14 +1060,14 @@ namespace Melmevo.VBoxFileProcessor.AutoParkingAssistPlugin
                         {
                             var generatedVehicleSepration = vehicleSeparations1[getLocationIndex];
                             var sample1 = sample;
-                            var startPoint1 = new StaticPoint("e1");
+                            var startPoint1 = new Libraries.Adas.StaticPoint("e1");
                             startPoint1.Latitude = (double)this.entrancePoints[0].LatitudeValue;
                             startPoint1.Longitude = (double)this.entrancePoints[0].LongitudeValue;
                             data4 = generatedVehicleSepration.GetData(sample1, new List<Point> { new Point(measuringPoint.XOffset, measuringPoint.YOffset) }, startPoint1);
 
                             var generatedVehicleSepration2 = vehicleSeparations2[getLocationIndex];
                             var sample2 = sample;
-                            var startPoint2 = new StaticPoint("e2");
+                            var startPoint2 = new Libraries.Adas.StaticPoint("e2");
                             startPoint2.Latitude = (double)this.entrancePoints[1].LatitudeValue;
                             startPoint2.Longitude = (double)this.entrancePoints[1].LongitudeValue;
                             data5 = generatedVehicleSepration2.GetData(sample2, new List<Point> { new Point(measuringPoint.XOffset, measuringPoint.YOffset) }, startPoint2);

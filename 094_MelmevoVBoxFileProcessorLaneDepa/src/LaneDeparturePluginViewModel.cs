@@ -1698,7 +1698,7 @@ namespace Melmevo.VBoxFileProcessor.LaneDeparturePlugin
             {
                 // center is assigned but never read in this method. Lane 1 takes NewReference
                 // while lane 2 takes Reference.
-                center = this.lane1.Definition.NewReference;
+                center = (Geodetic)this.lane1.Definition.NewReference.Value;
                 newLanes.Add(new DrawingBoardPolyline(this.Lane1.DisplayName, this.Lane1.LaneBrush, this.Lane1.Thickness, this.Lane1.Dashed, this.Lane1.Points.Select(c => new DrawingBoardPolylinePoint(new LatLongAndXY(null, c))).ToList(),this.Lane1.Reference.Value,false,false, false, null, null, false, null, null, true));
             }
 

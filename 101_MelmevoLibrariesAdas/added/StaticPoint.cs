@@ -3,7 +3,7 @@ namespace Melmevo.Libraries.Adas
     /// <summary>
     /// A fixed target point (e.g. a marked post) that a vehicle's separation is measured to.
     /// </summary>
-    public class StaticPoint
+    public partial class StaticPoint
     {
         public StaticPoint(string name)
         {

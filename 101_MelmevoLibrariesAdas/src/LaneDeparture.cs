@@ -297,7 +297,7 @@ namespace Melmevo.Libraries.Adas
             {
                 HelperFunctions.GetInterSectionPoint(vehiclePositions, this.LaneData, false, LineToPointDistanceCalculationMode.ShortestDistance, vehicleHeading, out intersectionPointOnLane, out intersectionPointOnVehicle, out distance, out laneAngle, out side, extendLineToGetPerpendicularIntersection, true);
             }
-            else if (calculationMode == LaneSeperationCalculationMode.ShortestDistancePerpendicularToLane)
+            else if (calculationMode == LaneSeperationCalculationMode.ShortestDistancePerpendicularToLane || calculationMode >= LaneSeperationCalculationMode.FrontCentre)
             {
                 HelperFunctions.GetInterSectionPoint(vehiclePositions, this.LaneData, false, LineToPointDistanceCalculationMode.PerpendicularToLine, vehicleHeading, out intersectionPointOnLane, out intersectionPointOnVehicle, out distance, out laneAngle, out side, extendLineToGetPerpendicularIntersection, true);
             }

@@ -32,5 +32,18 @@ namespace Melmevo.Libraries.Adas
         /// </summary>
         [LocalizableDescription("ShortestDistance", typeof(Properties.Resources))]
         ShortestDistance,
+
+        // The File Processor plug-ins' choice of the vehicle point measured to the lane, each
+        // measured perpendicular to the lane (LaneDeparture.GetLaneDistance): the centre of the
+        // vehicle's front (094; 018's first point), the nearest point of its outline (094's
+        // silhouette; 018's point near the subject vehicle), its centre (094; 018's point of the
+        // subject vehicle), and both sides at once (058's bay lines).
+        FrontCentre,
+        Silhouette,
+        Centre,
+        Both,
+        FirstPoint = FrontCentre,
+        PointNearSubjectVehicleAndShortestDistanceToTheLane = Silhouette,
+        PointOfSubjectVehicleAndShortestDistanceToTheLane = Centre,
     }
 }

@@ -18,5 +18,9 @@ namespace Melmevo.Libraries.Adas
         /// </summary>
         [LocalizableDescription("LaneType_StopLine", typeof(Properties.Resources))]
         StopLine,
+
+        // The File Processor plug-ins' names for a lane line (018) and a solid bay line (058).
+        LaneLine = Lane,
+        Solid = Lane,
     }
 }

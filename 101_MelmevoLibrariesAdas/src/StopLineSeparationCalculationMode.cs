@@ -18,5 +18,10 @@ namespace Melmevo.Libraries.Adas
         /// </summary>
         [LocalizableDescription("ShortestDistance", typeof(Properties.Resources))]
         ShortestDistance,
+
+        // The lane departure plug-in's (094) choice of the vehicle point measured to the stop
+        // line: the centre of its front, or the corner that protrudes furthest.
+        Centre,
+        MaxProtrusion,
     }
 }

@@ -18,5 +18,14 @@ namespace Melmevo.Libraries.Adas
         /// </summary>
         [LocalizableDescription("Polygon", typeof(Properties.Resources))]
         Polygon,
+
+        // The File Processor plug-ins' names: a single point (023's centre of gravity, 018's
+        // centre, 094's point) and the vehicle's outline (018's point of the subject vehicle
+        // nearest the target, 094's silhouette).
+        CenterOfGravity = FixedPoint,
+        CentreOfSubjectVehicle = FixedPoint,
+        Point = FixedPoint,
+        PointOfSubjectVehicle = Polygon,
+        Silhouette = Polygon,
     }
 }

@@ -67,7 +67,7 @@ namespace VBOXFileProcessor
                 Title = string.Format(CultureInfo.CurrentCulture, Strings.Title, version),
                 Plugins = plugins,
                 Categories = plugins.GroupBy(c => c.Category).Select(c => new PluginCategory(c.Key, c.ToList())).ToList(),
-                DataContext = new MainWindowViewModel(exports)
+                DataContext = new MainWindowViewModel(exports) { GetOtherPlugin = this.catalogue == null ? null : new Func<Type, Melmevo.FileRoutines.MelmevoDataFile.File.Details, VBoxFileProcessorPluginBase>(this.catalogue.GetOtherPlugin) }
             };
             this.MainWindow = window;
             window.Show();

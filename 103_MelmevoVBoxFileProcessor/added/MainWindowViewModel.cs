@@ -56,6 +56,11 @@ namespace Melmevo.VBoxFileProcessor
                 if (this.plugin != value)
                 {
                     this.plugin = value;
+                    if (value != null && this.GetOtherPlugin != null)
+                    {
+                        value.GetOtherPlugin = this.GetOtherPlugin;
+                    }
+
                     this.OnPropertyChanged(nameof(this.Plugin));
                     this.InputsOrPluginChanged();
                 }
@@ -66,6 +71,12 @@ namespace Melmevo.VBoxFileProcessor
         /// Gets a value indicating whether several input files may be opened: where the chosen
         /// plug-in expects them, or where no plug-in is chosen.
         /// </summary>
+        /// <summary>
+        /// How the picked plug-in reaches the plug-ins it runs inside itself (the catalogue's
+        /// <see cref="PluginCatalogue.GetOtherPlugin"/>).
+        /// </summary>
+        public Func<Type, Details, VBoxFileProcessorPluginBase> GetOtherPlugin { get; set; }
+
         public bool ExpectsMultipleFiles => this.plugin == null || this.plugin.ExpectsMultipleFiles;
 
         /// <summary>Gets the names of the input files open.</summary>

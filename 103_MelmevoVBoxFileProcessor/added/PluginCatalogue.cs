@@ -62,13 +62,29 @@ namespace Melmevo.VBoxFileProcessor
 
         /// <summary>
         /// A new plug-in of <paramref name="pluginType"/> for another plug-in's own use, checked
-        /// against that plug-in's incoming data; it raises no chain-wide data changes.
+        /// against that plug-in's incoming data where it gives some; it raises no chain-wide data
+        /// changes. A plug-in interface (<c>IWindowSmoothPlugin</c>, <c>IVehicleSeparation</c>, ...)
+        /// is the plug-in of this folder that implements it; the new plug-in reaches others the
+        /// same way.
         /// </summary>
         public VBoxFileProcessorPluginBase GetOtherPlugin(Type pluginType, Details incomingData)
         {
-            var plugin = (VBoxFileProcessorPluginBase)Activator.CreateInstance(pluginType);
+            Type type = pluginType.IsAbstract
+                ? this.catalog.Parts.Select(c => System.ComponentModel.Composition.ReflectionModel.ReflectionModelServices.GetPartType(c).Value).FirstOrDefault(c => pluginType.IsAssignableFrom(c) && !c.IsAbstract)
+                : pluginType;
+            if (type == null)
+            {
+                throw new InvalidOperationException(pluginType.Name);
+            }
+
+            var plugin = (VBoxFileProcessorPluginBase)Activator.CreateInstance(type);
             plugin.UsedInternallyByAnotherPlugin = true;
-            plugin.CheckIncomingData(incomingData, false);
+            plugin.GetOtherPlugin = this.GetOtherPlugin;
+            if (incomingData != null)
+            {
+                plugin.CheckIncomingData(incomingData, false);
+            }
+
             return plugin;
         }
 

@@ -18,14 +18,20 @@ namespace Melmevo.DataSource
         // shows as hours past 24).
         UkTime = HoursMinutesSeconds,
         UkTimeIncludingDayCount = HoursMinutesSeconds,
-        Msarc = HoursMinutesSecondsNoSeparator
+        Msarc = HoursMinutesSecondsNoSeparator,
+        // The File Processor plug-ins' names for the time ranges and cursor times they show.
+        HoursMinutesLocaleSecondsLocaleMilliseconds = HoursMinutesSeconds,
+        MinutesSeconds = HoursMinutesSeconds,
+        HundredthsSeconds = HoursMinutesSeconds
     }
 
     public enum LatLongUnit
     {
         [Description("min")] Minutes,
         [Description("\u00B0 min")] DegreesDecimalMinutes,
-        [Description("\u00B0")] DegreesDp5
+        [Description("\u00B0")] DegreesDp5,
+
+        Degrees = DegreesDp5
     }
 
     public enum AccelerationUnit

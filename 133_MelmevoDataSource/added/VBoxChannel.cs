@@ -175,6 +175,11 @@ namespace Melmevo.DataSource
         Time_AviIndex = VideoFileName,
         Time_AviOffset = VideoSyncTime,
         LatLonInDeg = Latitude | Longitude,
+        // The names the File Processor's separation, intersection and interruption plug-ins give
+        // the UTC time and the heading (the course over ground, as 023 reads it).
+        EpochTime = Time,
+        GpsTime = Time,
+        TrueHeading = Heading,
         All = ulong.MaxValue
     }
 

@@ -38,6 +38,9 @@ namespace Melmevo.FileRoutines
                 .FirstOrDefault(c => c != null);
         }
 
+        /// <summary>The value of the true heading CAN channel; null when there is none.</summary>
+        public static double? GetNonStandardHeadingValue(this Sample sample) => sample.GetNonStandardHeadingChannel()?.Value;
+
         /// <summary>The true heading where one is logged, else the GPS heading; null without either.</summary>
         public static double? GetBestHeadingValue(this Sample sample)
             => sample.GetNonStandardHeadingChannel()?.Value ?? (double?)sample.GetHeading();

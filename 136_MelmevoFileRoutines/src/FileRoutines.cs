@@ -8,7 +8,7 @@ namespace Melmevo.FileRoutines
     /// Public entry point. It starts the loads and re-raises their events with this object as
     /// sender.
     /// </summary>
-    public class FileRoutines
+    public partial class FileRoutines
     {
         /// <summary>
         /// Holds only the current data-file load; IsBusy and CancelFileLoad see this load and no

@@ -53,6 +53,9 @@ namespace Melmevo.Geodetics
 
         public Ecef ToEcef(Geodetic reference, Datum datum, Geoid geoid) => ToEcef(ref reference, datum, geoid);
 
+        /// <summary>On WGS84 with EGM96 heights, as the auto parking plug-in's points are converted back.</summary>
+        public Ecef ToEcef(ref Geodetic reference) => ToEcef(ref reference, Datum.WGS84, Geoid.EGM96);
+
         public Ecef ToEcef(Geodetic reference)
         {
             Ecef referenceEcef = reference.ToEcef();

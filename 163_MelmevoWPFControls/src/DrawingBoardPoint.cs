@@ -13,7 +13,7 @@ namespace Melmevo.WPF.Controls
     /// position is held both as local tangent plane coordinates relative to a reference and as a
     /// geodetic location.
     /// </summary>
-    public class DrawingBoardPoint : IMapPoint, IMapObject, INotifyPropertyChanged
+    public partial class DrawingBoardPoint : IMapPoint, IMapObject, INotifyPropertyChanged
     {
         #region [ Private Members ]
 

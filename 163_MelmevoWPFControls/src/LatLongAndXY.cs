@@ -8,7 +8,7 @@ namespace Melmevo.WPF.Controls
     /// <summary>
     /// A struct containing the Geodetic and LocalTangentPlane points
     /// </summary>
-    public struct LatLongAndXY
+    public partial struct LatLongAndXY
     {
         /// <summary>
         /// The <see cref="LocalTangentPlane"/>

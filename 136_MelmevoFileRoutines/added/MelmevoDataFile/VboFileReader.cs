@@ -123,6 +123,21 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                     details.FirstHeading = new Melmevo.Core.Heading((double)data.Heading[0]);
                 }
 
+                if (data.LatitudeMinutes != null && data.LatitudeMinutes.Count > 0)
+                {
+                    details.FirstLatitude = data.LatitudeMinutes[0];
+                }
+
+                if (data.LongitudeMinutes != null && data.LongitudeMinutes.Count > 0)
+                {
+                    details.FirstLongitude = data.LongitudeMinutes[0];
+                }
+
+                if (data.HeightMetres != null && data.HeightMetres.Count > 0)
+                {
+                    details.FirstHeight = data.HeightMetres[0];
+                }
+
                 if (data.UtcTime != null && data.UtcTime.Count > 0)
                 {
                     details.StartUtcTime = data.UtcTime[0];

@@ -8,7 +8,7 @@ namespace Melmevo.WPF.Controls
     /// <summary>
     /// A line through points on the drawing board (a track, a lane, a marker or measurement line).
     /// </summary>
-    public class DrawingBoardPolyline : DrawingBoardShape
+    public partial class DrawingBoardPolyline : DrawingBoardShape
     {
         public DrawingBoardPolyline(string description, Brush colour, double thickness, PolylineDrawingStyle drawingStyle, List<DrawingBoardPolylinePoint> points, Geodetic reference,
                                     bool showOnlyWhenWithinTheBoundsOfOtherShapes, bool cantBeSelectedByCursor, bool selectable, Guid? externalID, string caption, bool labelMovable, string externalReferenceKey)

@@ -7,7 +7,7 @@ namespace Melmevo.WPF.Controls
     /// reference), its lat/long when known, and the time it was recorded. A default point has no
     /// location.
     /// </summary>
-    public struct DrawingBoardPolylinePoint
+    public partial struct DrawingBoardPolylinePoint
     {
         public DrawingBoardPolylinePoint(LatLongAndXY point, InterpolatableTime occuredAt)
         {

@@ -11,6 +11,12 @@ namespace Melmevo.FileRoutines.MelmevoDataFile.File
             Units = units;
         }
 
+        /// <summary>A channel whose units are not known (a requirement named by the channel alone).</summary>
+        public CanChannel(string name)
+            : this(name, string.Empty)
+        {
+        }
+
         public string Name { get; set; }
 
         public string Units { get; set; }

@@ -46,6 +46,13 @@ namespace Melmevo.FileRoutines.MelmevoDataFile.File
         /// <summary>The heading of the first sample, when the file has a heading channel.</summary>
         public Melmevo.Core.Heading? FirstHeading { get; set; }
 
+        /// <summary>The position of the first sample, when the file has latitude, longitude and height.</summary>
+        public LatitudeMinutes? FirstLatitude { get; set; }
+
+        public LongitudeMinutes? FirstLongitude { get; set; }
+
+        public DistanceMetres? FirstHeight { get; set; }
+
         public VBoxType VBoxType { get; set; }
 
         public int UnitModelNumber { get; set; }
