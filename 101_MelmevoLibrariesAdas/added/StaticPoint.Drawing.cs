@@ -24,7 +24,7 @@ namespace Melmevo.Libraries.Adas
             }
         }
 
-        public Brush StaticPointBrush { get; set; } = Brushes.Red;
+        public Brush StaticPointBrush => Brushes.Red;
 
         /// <summary>Marker size on the map.</summary>
         public double Size { get; set; } = 3;

@@ -23,8 +23,9 @@ namespace Melmevo.Libraries.Adas
         [DataMember]
         private bool draw = true;
 
+        // Kept as ARGB, not as a Color, so that the vehicle's fields need no WPF type.
         [DataMember]
-        private Color colour = Colors.Blue;
+        private uint colour = 0xFF0000FF;
 
         [DataMember]
         private double thickness = 1;
@@ -50,16 +51,17 @@ namespace Melmevo.Libraries.Adas
 
         public Color Colour
         {
-            get => this.colour;
+            get => Color.FromArgb((byte)(this.colour >> 24), (byte)(this.colour >> 16), (byte)(this.colour >> 8), (byte)this.colour);
             set
             {
-                this.SetDrawing(ref this.colour, value, nameof(this.Colour));
+                uint argb = ((uint)value.A << 24) | ((uint)value.R << 16) | ((uint)value.G << 8) | value.B;
+                this.SetDrawing(ref this.colour, argb, nameof(this.Colour));
                 this.OnPropertyChanged(nameof(this.VehicleBrush));
             }
         }
 
         /// <summary>A new brush of the vehicle's colour on every read.</summary>
-        public Brush VehicleBrush => new SolidColorBrush(this.colour);
+        public Brush VehicleBrush => new SolidColorBrush(this.Colour);
 
         public double Thickness
         {
