@@ -109,5 +109,30 @@ namespace Melmevo.Tests.FileProcessor
             Assert.Equal(0.00217 * HundredthMinuteNorth * 100, Channel(last, "Range-tg1"), 2);
             Assert.Equal(0.00217 * HundredthMinuteNorth * 100 / 5, Channel(last, "T2Csv-tg1"), 2);
         }
+
+        [Fact]
+        public async Task Interruption_VehicleCuttingInBetween_GivesItsRangeFromTheSubjectAndFromTheTarget()
+        {
+            // The target is 0.01' ahead and a vehicle 0.005' ahead cuts in between, both at 18 km/h;
+            // the subject closes on them at 36 km/h.
+            string subject = this.Drive("subject", 3119.09973, 58.49637);
+            string target = this.Drive("target", 3119.10973, 58.49637, 18);
+            string cutIn = this.Drive("cutin", 3119.10473, 58.49637, 18);
+            var plugin = this.Pick<Melmevo.VBoxFileProcessor.InterruptionPlugin.InterruptionPluginViewModel>("AAR");
+
+            var output = await this.Process(subject, () =>
+            {
+                plugin.TestLoadTargetVehicleFile(target);
+                plugin.TestLoadInterruptionVehicleFile(cutIn);
+            });
+
+            var last = output.Last();
+            // After 29 samples the target is 0.01' - 29 x 0.00027' = 0.00217' (4.024 m) ahead of the
+            // subject, the vehicle cutting in 0.005' - 0.00783' = -0.00283' (5.248 m behind: passed),
+            // and that vehicle stays 0.005' (9.272 m) behind the target.
+            Assert.Equal(0.00217 * HundredthMinuteNorth * 100, Channel(last, "LngRsv-tg"), 2);
+            Assert.Equal(-0.00283 * HundredthMinuteNorth * 100, Channel(last, "LngRsv-in"), 2);
+            Assert.Equal(-0.005 * HundredthMinuteNorth * 100, Channel(last, "LngRtg-in"), 2);
+        }
     }
 }
