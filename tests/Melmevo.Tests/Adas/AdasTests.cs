@@ -34,6 +34,20 @@ namespace Melmevo.Tests.Adas
         }
 
         [Fact]
+        public void LaneDepartureOfTheVehiclesSilhouette_IsMeasuredPerpendicularToTheLane()
+        {
+            // The lane departure plug-in's silhouette mode: a vehicle heading north along the line,
+            // 2.5 m east of it, its outline 0.9 m to the left of the antenna; the nearest corner is
+            // 1.6 m from the line (along its heading the line is never reached).
+            var departure = new LaneDeparture(Reference, NorthLane(), LaneType.Lane);
+            var outline = new List<Point> { new Point(2, -0.9), new Point(2, 0.8), new Point(-1, 0.8), new Point(-1, -0.9) };
+
+            var result = departure.GetData(new LocalTangentPlane(50, 2.5, 0), outline, 50, 0, LaneSeperationCalculationMode.Silhouette);
+
+            Assert.Equal(1.6, Math.Abs(result.Distance), 3);
+        }
+
+        [Fact]
         public void StaticTargetRangeFollowsTheApproachingVehicle()
         {
             var separation = new VehicleSeparation(null, null, false, false, null, 1, 0);
