@@ -21,6 +21,9 @@ namespace Melmevo.DataSource
         /// <summary>Gets or sets the vehicle model the signal belongs to.</summary>
         public string Model { get; set; }
 
+        /// <summary>Gets or sets the vehicle make the signal belongs to (the vehicle database it comes from).</summary>
+        public string Make { get; set; }
+
         // Settings of a CAN transmit (CANTran) output of the signal.
         public CANTranChannels CanTranChannel { get; set; }
 

@@ -99,6 +99,87 @@ namespace Melmevo.FileRoutines
             System.IO.File.WriteAllText(fileName, dbc.ToString());
         }
 
+        /// <summary>
+        /// The vehicle databases (makes, in upper case) a CAN display holds; only signals of these
+        /// makes are exported to it. The display's own list is not in the tree: the program adds
+        /// the makes of the display it exports for.
+        /// </summary>
+        public static List<string> CanDisplayKnownDatabases { get; } = new List<string>();
+
+        /// <summary>Writes the signals as a DBC file on a worker thread, then hands the file name to <paramref name="saveComplete"/>.</summary>
+        public static void SaveToDbcAsync(Collection<CanFullSignal> signals, Action<string> saveComplete, string fileName)
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                SaveDbc(signals, fileName);
+                saveComplete?.Invoke(fileName);
+            });
+        }
+
+        /// <summary>
+        /// Writes the signals as a VCI file in the layout the VCI loader reads: the name, then the
+        /// identifier (bit 31 set when extended), units, start bit, length, offset, scale, maximum,
+        /// minimum, data format and byte order, one a line; Motorola start bits as the file gives
+        /// them. With <paramref name="saveDlc"/> each signal's data length code follows on a line of
+        /// its own (the form the REF converter reads when asked for the DLC).
+        /// </summary>
+        public static void SaveVci(Collection<CanFullSignal> signals, string fileName, bool saveDlc)
+        {
+            var vci = new StringBuilder();
+            foreach (var signal in signals)
+            {
+                vci.AppendLine(signal.Name);
+                vci.AppendLine(((uint)signal.Identifier | (signal.IsExtended ? 0x80000000 : 0)).ToString(CultureInfo.CurrentCulture));
+                vci.AppendLine(signal.Units);
+                vci.AppendLine(FileStartBit(signal).ToString(CultureInfo.CurrentCulture));
+                vci.AppendLine(signal.Length.ToString(CultureInfo.CurrentCulture));
+                vci.AppendLine(signal.Offset.ToString(CultureInfo.CurrentCulture));
+                vci.AppendLine(signal.Scale.ToString(CultureInfo.CurrentCulture));
+                vci.AppendLine(signal.Maximum.ToString(CultureInfo.CurrentCulture));
+                vci.AppendLine(signal.Minimum.ToString(CultureInfo.CurrentCulture));
+                vci.AppendLine(signal.DataFormat.ToString());
+                vci.AppendLine(signal.ByteOrder.ToString());
+                if (saveDlc)
+                {
+                    vci.AppendLine(signal.DataLengthCode.ToString(CultureInfo.CurrentCulture));
+                }
+            }
+
+            System.IO.File.WriteAllText(fileName, vci.ToString());
+        }
+
+        /// <summary>
+        /// Writes the CAN display file: a [databases] section naming each vehicle database, then a
+        /// section per database holding its signals, one a line, in the fields and order of a REF
+        /// file's signal records (name, identifier, units, start bit, length, offset, scale,
+        /// maximum, minimum, data format, byte order, data length code).
+        /// </summary>
+        public static void SaveCanDisplay(string fileName, List<string> databaseNames, List<CanFullSignal> signals)
+        {
+            var file = new StringBuilder();
+            file.AppendLine("[databases]");
+            foreach (var name in databaseNames)
+            {
+                file.AppendLine(name);
+            }
+
+            foreach (var name in databaseNames)
+            {
+                file.AppendLine().AppendLine("[" + name + "]");
+                foreach (var signal in signals.Where(s => string.Equals(s.Make, name, StringComparison.OrdinalIgnoreCase)))
+                {
+                    file.AppendLine(string.Join(",", signal.Name, signal.Identifier, signal.Units, FileStartBit(signal), signal.Length, signal.Offset, signal.Scale,
+                        signal.Maximum, signal.Minimum, signal.DataFormat, signal.ByteOrder, signal.DataLengthCode));
+                }
+            }
+
+            System.IO.File.WriteAllText(fileName, file.ToString());
+        }
+
+        /// <summary>The start bit as database files give it (the loaders turn Motorola ones over the same way).</summary>
+        private static byte FileStartBit(CanFullSignal signal)
+            => signal.ByteOrder == ByteOrder.Motorola ? (byte)(56 - (signal.StartBit / 8 * 16) + signal.StartBit) : signal.StartBit;
+
         /// <summary>Event args for a CAN database load.</summary>
         public class LoadCompleteEventArgs : EventArgs
         {

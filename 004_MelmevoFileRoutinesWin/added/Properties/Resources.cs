@@ -38,5 +38,11 @@ namespace Melmevo.FileRoutines.Win.Properties
         internal static string VboFilter => ResourceManager.GetString("VboFilter", Culture);
         internal static string VciFilter => ResourceManager.GetString("VciFilter", Culture);
 
+        /// <summary>
+        /// The VCI-to-REF converter program that REF version 1 files are made with; it is not in
+        /// the tree, so this is a blank placeholder (running it fails, and no REF file is written).
+        /// </summary>
+        internal static byte[] VCItoREF => new byte[0];
+
     }
 }
