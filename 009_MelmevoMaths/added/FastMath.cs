@@ -29,7 +29,7 @@ namespace Melmevo.Maths
         /// <summary>
         /// Wraps an angle in radians into the range [-pi, pi).
         /// </summary>
-        public static double NormalizeRadiansPi(double radians)
+        public static double NormalizeRadiansPi(this double radians)
         {
             double twoPi = 2.0 * Math.PI;
             double wrapped = (radians + Math.PI) % twoPi;
@@ -102,6 +102,12 @@ namespace Melmevo.Maths
         /// The largest whole number not above the value.
         /// </summary>
         public static int FloorToInt(double value) => (int)Math.Floor(value);
+
+        /// <summary>The largest whole number not greater than the value.</summary>
+        public static double Floor(double value) => Math.Floor(value);
+
+        /// <summary>Whether the value is a number and not infinite.</summary>
+        public static bool IsFinite(double value) => !double.IsNaN(value) && !double.IsInfinity(value);
 
         /// <summary>
         /// value + offset, saturating at 0 and uint.MaxValue instead of wrapping.

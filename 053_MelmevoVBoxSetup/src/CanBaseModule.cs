@@ -127,7 +127,7 @@ namespace Melmevo.VBox.Setup
             {
                 isInternal = true;
             }
-            else if (serialNumber == 30006 || Melmevo.Core.Helper.IsSerialNumberValid((uint)serialNumber, out _))
+            else if (serialNumber == 30006 || Helper.IsSerialNumberValid((uint)serialNumber, out _))
             {
                 // A type 35 module is treated as internal only when its serial number is exactly
                 // one above the VBox serial. For example, VBox 12345 with module 12346 counts as
@@ -147,7 +147,7 @@ namespace Melmevo.VBox.Setup
 
             this.ModuleStatus = moduleStatus;
             this.SerialNumber = serialNumber;
-            this.UnitType = unitType;
+            this.UnitType = (byte)unitType;
             // Version is built from the first four bytes of extraInfo, with bytes 2 and 3 forming
             // a 16-bit build number. For example {1, 10, 0x02, 0x05} gives 1.10.517, because (2 <<
             // 8) | 5 = 517. extraInfo[6] is read next, so the array needs at least seven bytes or

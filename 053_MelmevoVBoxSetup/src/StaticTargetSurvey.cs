@@ -365,13 +365,13 @@ namespace Melmevo.VBox.Setup
 
                 if (args.Lanes != null && args.Lanes.Length > 0)
                 {
-                    LaneDefinition[] staticTargetsToLoad = args.Lanes.Where(lane => lane.StructureID == VBoxConfigurationFiles.VbcStructureType.SpLaneDefinition).ToArray();
+                    LaneDefinition[] staticTargetsToLoad = args.Lanes.Where(lane => lane.StructureID == VBoxConfigurationFiles.VbcStructureType.StaticPoints).ToArray();
                     if (staticTargetsToLoad != null && staticTargetsToLoad.Length > 0)
                     {
                         foreach (LaneDefinition laneDef in staticTargetsToLoad.Where(st => st.StaticPoints?.Length > 0))
                         {
                             // Points with an angle of -1 are skipped.
-                            foreach (StaticPoint staticTarget in laneDef.StaticPoints.Where(s => s.Angle != -1f))
+                            foreach (Melmevo.FileRoutines.StaticPoint staticTarget in laneDef.StaticPoints.Where(s => s.Angle != -1f))
                             {
                                 // This check uses greater than, so loading can go one past the
                                 // limit; the overflow is reported after the loop.

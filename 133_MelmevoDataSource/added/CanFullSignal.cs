@@ -6,7 +6,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A CAN signal with everything needed to decode it from its frame: physical value = raw * Scale + Offset.
     /// </summary>
-    public class CanFullSignal : CanSignal
+    public partial class CanFullSignal : CanSignal
     {
         /// <summary>Gets or sets the name of the group (message or file) the signal belongs to.</summary>
         public string Group { get; set; } = string.Empty;
@@ -21,7 +21,7 @@ namespace Melmevo.DataSource
         /// <summary>Gets or sets the vehicle model the signal belongs to.</summary>
         public string Model { get; set; }
 
-        /// <summary>Gets or sets the vehicle make the signal belongs to (the vehicle database it comes from).</summary>
+        /// <summary>The vehicle make the signal is for (the CAN display export groups by it).</summary>
         public string Make { get; set; }
 
         // Settings of a CAN transmit (CANTran) output of the signal.

@@ -16,7 +16,7 @@ using Melmevo.VBOXTestSuite.PluginBase.Settings;
 namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 {
     [DataContract]
-    public abstract class MultipleRunsTestViewModel : PluginViewModelBase
+    public abstract partial class MultipleRunsTestViewModel : PluginViewModelBase
     {
         [DataMember]
         private List<MathsColumn> mathsColumns;
@@ -70,8 +70,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             // Set once in the static constructor, so these shared settings are overwritten the
             // first time any multiple-runs test type is touched. A maximum of double.MaxValue
             // means no full-period standard deviation ever exceeds the limit.
-            CentrelineDeviationSettings.Instance.FullPeriodStdDevMax = double.MaxValue;
-            CentrelineDeviationSettings.Instance.FullPeriodDurationSeconds = 0.5;
+            ((CentrelineDeviationSettings)CentrelineDeviationSettings.Instance).FullPeriodStdDevMax = double.MaxValue;
+            ((CentrelineDeviationSettings)CentrelineDeviationSettings.Instance).FullPeriodDurationSeconds = 0.5;
         }
         protected internal ObservableCollection<ResultGridAreaViewModel> ResultGridAreasInternal { get; set; }
 
@@ -153,7 +153,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 // Average and std dev are formatted as aggregate rows, while min and max are
                 // formatted as ordinary values, because they equal a real run's value. For
                 // example, values 10, 12 and 14 give an average of 12 and a max of 14.
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Average(), isAggregateRow: true);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.Average(), floatValueForIntegerChannel: true);
                 return answer;
             }
             return null;
@@ -168,7 +168,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Max(), isAggregateRow: false);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.Max(), floatValueForIntegerChannel: false);
                 return answer;
             }
             return null;
@@ -191,7 +191,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Min(), isAggregateRow: false);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.Min(), floatValueForIntegerChannel: false);
                 return answer;
             }
             return null;
@@ -206,7 +206,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.StdDev(), isAggregateRow: true);
+                var answer = col.GetValueInCorrectUnitFormat(allValues.StdDev(), floatValueForIntegerChannel: true);
                 return answer;
             }
             return null;
