@@ -1,0 +1,338 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Threading;
+using Melmevo.DataTypes;
+using Melmevo.Geodetics;
+using Melmevo.Utilities;
+
+namespace Melmevo.Gnss.SatGen
+{
+    /// <summary>
+    /// The simulation run: a worker thread steps through the parameters' interval a slice (SliceSpan) at a
+    /// time, raising BeforeProgress before each slice and ProgressChanged after it (progress = simulated time
+    /// from the start over the interval's width; elapsed and remaining wall-clock time from a
+    /// ProgressEstimator). A live output is fed at the pace of real time, OutputAdvanceSeconds ahead; a file
+    /// output as fast as the slices are made. Pause, Resume and Cancel move the state machine, which the
+    /// worker follows between slices; Completed is raised once at the end with the reason.
+    /// </summary>
+    public sealed partial class Simulation : INotifyPropertyChanged, IDisposable
+    {
+        /// <summary>The shortest slice of simulated time generated at a time, in milliseconds.</summary>
+        public const int MinimumSliceTimeMilliseconds = 100;
+
+        private readonly object stateLock = new object();
+        private readonly ManualResetEventSlim resumeEvent = new ManualResetEventSlim(true);
+        private readonly ProgressEstimator progressEstimator = new ProgressEstimator();
+        private Thread worker;
+        private SimulationState simulationState = SimulationState.NotStarted;
+        private bool cancelRequested;
+        private bool disposed;
+        private ReadOnlyDictionary<ConstellationType, IReadOnlyList<Satellite>> visibleSats =
+            new ReadOnlyDictionary<ConstellationType, IReadOnlyList<Satellite>>(new Dictionary<ConstellationType, IReadOnlyList<Satellite>>());
+
+        private Simulation(SimulationParams simulationParameters)
+        {
+            SimulationParameters = simulationParameters;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event EventHandler<BeforeSimulationProgressEventArgs> BeforeProgress;
+        public event EventHandler<SimulationProgressChangedEventArgs> ProgressChanged;
+        public event EventHandler<SimulationCompletedEventArgs> Completed;
+        public event EventHandler BufferUnderrun;
+
+        public SimulationParams SimulationParameters { get; }
+
+        public SimulationState SimulationState
+        {
+            get
+            {
+                lock (stateLock)
+                {
+                    return simulationState;
+                }
+            }
+        }
+
+        /// <summary>The satellites of each constellation in view at the last slice.</summary>
+        public ReadOnlyDictionary<ConstellationType, IReadOnlyList<Satellite>> VisibleSats => visibleSats;
+
+        /// <summary>
+        /// Creates the simulation of the parameters and starts it on its own thread.
+        /// </summary>
+        public static Simulation Create(SimulationParams simulationParams)
+        {
+            if (simulationParams == null)
+            {
+                throw new ArgumentNullException(nameof(simulationParams));
+            }
+
+            var simulation = new Simulation(simulationParams);
+            simulation.Start();
+            return simulation;
+        }
+
+        private void Start()
+        {
+            SetState(SimulationState.Starting);
+
+            if (SimulationParameters.LiveOutput is { } liveOutput)
+            {
+                liveOutput.BufferUnderrun += OnLiveOutputBufferUnderrun;
+            }
+
+            worker = new Thread(Run)
+            {
+                IsBackground = true,
+                Name = "Simulation",
+                Priority = (ThreadPriority)SimulationParameters.SimulationPriority,
+            };
+            worker.Start();
+        }
+
+        /// <summary>Pauses a running simulation after the slice in hand.</summary>
+        public void Pause()
+        {
+            lock (stateLock)
+            {
+                if (simulationState != SimulationState.Running && simulationState != SimulationState.Starting)
+                {
+                    return;
+                }
+
+                resumeEvent.Reset();
+            }
+
+            SetState(SimulationState.Pausing);
+        }
+
+        /// <summary>Resumes a paused simulation.</summary>
+        public void Resume()
+        {
+            lock (stateLock)
+            {
+                if (simulationState != SimulationState.Paused && simulationState != SimulationState.Pausing)
+                {
+                    return;
+                }
+            }
+
+            SetState(SimulationState.Resuming);
+            resumeEvent.Set();
+        }
+
+        /// <summary>Stops the simulation after the slice in hand; Completed reports Cancelled.</summary>
+        public void Cancel()
+        {
+            lock (stateLock)
+            {
+                if (simulationState >= SimulationState.Completing || cancelRequested)
+                {
+                    return;
+                }
+
+                cancelRequested = true;
+            }
+
+            SetState(SimulationState.Cancelling);
+            resumeEvent.Set();
+        }
+
+        private void Run()
+        {
+            ClosingReason reason;
+            try
+            {
+                reason = Generate();
+            }
+            catch (Exception ex)
+            {
+                RLLogger.GetLogger().LogException(ex);
+                reason = ClosingReason.Error;
+            }
+
+            if (SimulationParameters.LiveOutput is { } liveOutput)
+            {
+                liveOutput.BufferUnderrun -= OnLiveOutputBufferUnderrun;
+            }
+
+            SetState(reason switch
+            {
+                ClosingReason.Success => SimulationState.Completed,
+                ClosingReason.Cancelled => SimulationState.Cancelled,
+                ClosingReason.Error => SimulationState.Error,
+                _ => SimulationState.Stopped,
+            });
+
+            Completed?.Invoke(this, new SimulationCompletedEventArgs(reason));
+        }
+
+        private ClosingReason Generate()
+        {
+            Range<GnssTime, GnssTimeSpan> interval = SimulationParameters.Interval;
+            GnssTimeSpan width = interval.End - interval.Start;
+            GnssTimeSpan slice = SimulationParameters.SliceSpan;
+            if (slice <= GnssTimeSpan.Zero)
+            {
+                slice = GnssTimeSpan.FromMilliSeconds(MinimumSliceTimeMilliseconds);
+            }
+
+            bool live = SimulationParameters.LiveOutput != null;
+            Stopwatch realTime = Stopwatch.StartNew();
+            GnssTimeSpan advance = GnssTimeSpan.FromSeconds(SimulationParameters.OutputAdvanceSeconds);
+
+            SetState(SimulationState.Running);
+
+            GnssTimeSpan fromStart = GnssTimeSpan.Zero;
+            while (fromStart < width)
+            {
+                if (!WaitWhilePaused(realTime))
+                {
+                    return ClosingReason.Cancelled;
+                }
+
+                GnssTime time = interval.Start + fromStart;
+                BeforeProgress?.Invoke(this, new BeforeSimulationProgressEventArgs(time, fromStart));
+
+                GnssTimeSpan step = width - fromStart < slice ? width - fromStart : slice;
+                GenerateSlice(new Range<GnssTime, GnssTimeSpan>(time, time + step));
+                fromStart += step;
+
+                double progress = fromStart / width;
+                progressEstimator.Update(progress);
+                ProgressChanged?.Invoke(this, new SimulationProgressChangedEventArgs(progress, interval.Start + fromStart, fromStart, progressEstimator.ElapsedTime, progressEstimator.TimeLeft));
+
+                if (live)
+                {
+                    // A live output plays in real time: the slices are made no further ahead of the wall
+                    // clock than the output's advance.
+                    TimeSpan wait = (fromStart - advance).TimeSpan - realTime.Elapsed;
+                    if (wait > TimeSpan.Zero && WaitForCancel(wait))
+                    {
+                        return ClosingReason.Cancelled;
+                    }
+                }
+            }
+
+            if (IsCancelRequested)
+            {
+                return ClosingReason.Cancelled;
+            }
+
+            SetState(SimulationState.Completing);
+            SimulationParameters.Output.Flush();
+            return ClosingReason.Success;
+        }
+
+        /// <summary>
+        /// The trajectory's state and the satellites in view at the slice. The signal samples are made by the
+        /// constellations' generators (SatelliteSimulator); the constellations that the tree builds give no
+        /// satellite positions yet, so no satellite is in view and the output receives no samples.
+        /// </summary>
+        private void GenerateSlice(in Range<GnssTime, GnssTimeSpan> range)
+        {
+            var visible = new Dictionary<ConstellationType, IReadOnlyList<Satellite>>();
+            foreach (Constellation constellation in SimulationParameters.Constellations)
+            {
+                visible[constellation.ConstellationType] = Array.Empty<Satellite>();
+            }
+
+            visibleSats = new ReadOnlyDictionary<ConstellationType, IReadOnlyList<Satellite>>(visible);
+        }
+
+        private bool IsCancelRequested
+        {
+            get
+            {
+                lock (stateLock)
+                {
+                    return cancelRequested;
+                }
+            }
+        }
+
+        /// <summary>Blocks while paused; false when cancelled.</summary>
+        private bool WaitWhilePaused(Stopwatch realTime)
+        {
+            if (IsCancelRequested)
+            {
+                return false;
+            }
+
+            if (resumeEvent.IsSet)
+            {
+                return true;
+            }
+
+            realTime.Stop();
+            progressEstimator.Pause();
+            SetState(SimulationState.Paused);
+            resumeEvent.Wait();
+            if (IsCancelRequested)
+            {
+                return false;
+            }
+
+            progressEstimator.Resume();
+            realTime.Start();
+            SetState(SimulationState.Running);
+            return true;
+        }
+
+        /// <summary>Waits the time given; true when cancelled meanwhile.</summary>
+        private bool WaitForCancel(TimeSpan wait)
+        {
+            var until = DateTime.UtcNow + wait;
+            while (DateTime.UtcNow < until)
+            {
+                if (IsCancelRequested)
+                {
+                    return true;
+                }
+
+                Thread.Sleep(Math.Min(50, Math.Max(1, (int)(until - DateTime.UtcNow).TotalMilliseconds)));
+            }
+
+            return IsCancelRequested;
+        }
+
+        private void OnLiveOutputBufferUnderrun(object sender, (TimeSpan playbackTime, bool valid) e)
+        {
+            BufferUnderrun?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void SetState(SimulationState state)
+        {
+            lock (stateLock)
+            {
+                if (state == simulationState)
+                {
+                    return;
+                }
+
+                simulationState = state;
+            }
+
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SimulationState)));
+        }
+
+        /// <summary>Cancels a running simulation and waits for its thread to end.</summary>
+        public void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            disposed = true;
+            Cancel();
+            if (worker != null && worker != Thread.CurrentThread)
+            {
+                worker.Join();
+            }
+
+            resumeEvent.Dispose();
+        }
+    }
+}
