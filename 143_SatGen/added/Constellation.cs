@@ -13,7 +13,7 @@ namespace Melmevo.Gnss.SatGen
     /// constellations that a set of signals needs; each constellation checks that its signals fit, loads and
     /// saves its almanac, maps satellite ids to indices and builds the code chips of one satellite's signal.
     /// </summary>
-    public abstract class Constellation
+    public abstract partial class Constellation
     {
         private static readonly ConstellationType[] constellationTypes =
         {

@@ -97,7 +97,7 @@ public abstract class BaseLabSatOutput<T> : BaseOutput<T>, ISatellitesOutput whe
 		return this.ScenarioSimulation.Simulation.SimulationParameters.Constellations;
 	}
 
-	public (IReadOnlyList<Signal> signals, ReadOnlyDictionary<SignalType, double[]> levels) GetSignalsAndLevels()
+	public (IReadOnlyList<Signal> Signals, ReadOnlyDictionary<SignalType, double[]> Levels) GetSignalsAndLevels()
 	{
 		if (this.ScenarioSimulation.Simulation == null)
 		{

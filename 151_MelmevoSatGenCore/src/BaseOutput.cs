@@ -6,7 +6,7 @@ namespace Melmevo.SatGen.Core;
 /// Common lifecycle contract for outputs. Subclasses drive it and raise the events through the
 /// protected On* methods.
 /// </summary>
-public abstract class BaseOutput : BaseModel
+public abstract partial class BaseOutput : BaseModel
 {
 	private ScenarioSimulation scenarioSimulation;
 	private readonly OutputParameters baseOutputParameters;

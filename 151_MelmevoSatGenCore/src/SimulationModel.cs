@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Linq;
 
 using IMapModel = Melmevo.MapsLibrary.Model.IMapModel;
+using Route = Melmevo.Kinematics.Route;
 
 namespace Melmevo.SatGen.Core;
 

@@ -15,6 +15,8 @@ namespace Melmevo.Gnss.SatGen
     /// ProgressEstimator). A live output is fed at the pace of real time, OutputAdvanceSeconds ahead; a file
     /// output as fast as the slices are made. Pause, Resume and Cancel move the state machine, which the
     /// worker follows between slices; Completed is raised once at the end with the reason.
+    /// Create makes the simulation ready (its parameters are read by the outputs that walk the trajectory
+    /// themselves); Start begins the run.
     /// </summary>
     public sealed partial class Simulation : INotifyPropertyChanged, IDisposable
     {
@@ -24,7 +26,9 @@ namespace Melmevo.Gnss.SatGen
         private readonly object stateLock = new object();
         private readonly ManualResetEventSlim resumeEvent = new ManualResetEventSlim(true);
         private readonly ProgressEstimator progressEstimator = new ProgressEstimator();
+        private readonly Stopwatch playedTime = new Stopwatch();
         private Thread worker;
+        private double generatedSeconds;
         private SimulationState simulationState = SimulationState.NotStarted;
         private bool cancelRequested;
         private bool disposed;
@@ -58,8 +62,23 @@ namespace Melmevo.Gnss.SatGen
         /// <summary>The satellites of each constellation in view at the last slice.</summary>
         public ReadOnlyDictionary<ConstellationType, IReadOnlyList<Satellite>> VisibleSats => visibleSats;
 
+        /// <summary>True while the run's thread works.</summary>
+        public bool IsAlive => worker?.IsAlive ?? false;
+
         /// <summary>
-        /// Creates the simulation of the parameters and starts it on its own thread.
+        /// The simulated seconds made and not yet played: how far the generation is ahead of the wall clock
+        /// since the run began (pauses excluded); 0 before the run.
+        /// </summary>
+        public double TimeInProcess => Math.Max(0, generatedSeconds - playedTime.Elapsed.TotalSeconds);
+
+        /// <summary>
+        /// The simulated seconds of one slice: a progress report comes at the end of a slice, which the
+        /// output receives whole.
+        /// </summary>
+        public double ProgressOffset => SimulationParameters.SliceSpan.Seconds;
+
+        /// <summary>
+        /// Creates the simulation of the parameters, ready to start.
         /// </summary>
         public static Simulation Create(SimulationParams simulationParams)
         {
@@ -69,12 +88,28 @@ namespace Melmevo.Gnss.SatGen
             }
 
             var simulation = new Simulation(simulationParams);
-            simulation.Start();
+            simulation.SetState(SimulationState.Ready);
             return simulation;
         }
 
-        private void Start()
+        /// <summary>Starts the run on its own thread (once).</summary>
+        public void Start()
         {
+            lock (stateLock)
+            {
+                if (worker != null || cancelRequested)
+                {
+                    return;
+                }
+
+                worker = new Thread(Run)
+                {
+                    IsBackground = true,
+                    Name = "Simulation",
+                    Priority = (ThreadPriority)SimulationParameters.SimulationPriority,
+                };
+            }
+
             SetState(SimulationState.Starting);
 
             if (SimulationParameters.LiveOutput is { } liveOutput)
@@ -82,12 +117,6 @@ namespace Melmevo.Gnss.SatGen
                 liveOutput.BufferUnderrun += OnLiveOutputBufferUnderrun;
             }
 
-            worker = new Thread(Run)
-            {
-                IsBackground = true,
-                Name = "Simulation",
-                Priority = (ThreadPriority)SimulationParameters.SimulationPriority,
-            };
             worker.Start();
         }
 
@@ -135,6 +164,14 @@ namespace Melmevo.Gnss.SatGen
                 cancelRequested = true;
             }
 
+            if (worker == null)
+            {
+                // Never started: nothing runs, so it ends here.
+                SetState(SimulationState.Cancelled);
+                Completed?.Invoke(this, new SimulationCompletedEventArgs(ClosingReason.Cancelled));
+                return;
+            }
+
             SetState(SimulationState.Cancelling);
             resumeEvent.Set();
         }
@@ -179,7 +216,8 @@ namespace Melmevo.Gnss.SatGen
             }
 
             bool live = SimulationParameters.LiveOutput != null;
-            Stopwatch realTime = Stopwatch.StartNew();
+            Stopwatch realTime = playedTime;
+            realTime.Start();
             GnssTimeSpan advance = GnssTimeSpan.FromSeconds(SimulationParameters.OutputAdvanceSeconds);
 
             SetState(SimulationState.Running);
@@ -198,6 +236,7 @@ namespace Melmevo.Gnss.SatGen
                 GnssTimeSpan step = width - fromStart < slice ? width - fromStart : slice;
                 GenerateSlice(new Range<GnssTime, GnssTimeSpan>(time, time + step));
                 fromStart += step;
+                generatedSeconds = fromStart.Seconds;
 
                 double progress = fromStart / width;
                 progressEstimator.Update(progress);
