@@ -287,7 +287,6 @@ namespace VBOXTestSuite
 			PropertyChanged.Raise(this, "RecentConfigurations");
 		}
 
-		private MelmevoCommand saveSettingsCommand;
 		public MelmevoCommand SaveSettingsCommand
 		{
 			get
@@ -387,7 +386,6 @@ namespace VBOXTestSuite
 			}
 		}
 
-		private MelmevoCommand saveasSettingsCommand;
 		public MelmevoCommand SaveasSettingsCommand
 		{
 			get
@@ -422,7 +420,6 @@ namespace VBOXTestSuite
 
 		#region Vbb Asc Configuration
 
-		private MelmevoCommand showVbbAscSettingsCommand;
 		public MelmevoCommand ShowVbbAscSettingsCommand
 		{
 			get
@@ -467,7 +464,6 @@ namespace VBOXTestSuite
 
 		#region Add Test Command
 
-		private MelmevoCommand addTestCommand;
 		public MelmevoCommand AddTestCommand
 		{
 			get
@@ -553,7 +549,6 @@ namespace VBOXTestSuite
 			}
 			return false;
 		}
-		IPluginViewModel pluginReset;
 		internal void ResetLayout(PluginViewModelBase plugin, Action callBack)
 		{
 			//Reset design layout result
@@ -581,7 +576,6 @@ namespace VBOXTestSuite
 			}
 			catch { }
 		}
-		Timer resetLayoutTimer;
 		private void ResetLayoutCallBack(object state)
 		{
 			resetLayoutTimer.Dispose();
