@@ -131,7 +131,7 @@ namespace Melmevo.VBox.Setup
             internal uint CanOutputIdentifierE;
             internal byte AdasSmoothingLevel;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
-            internal Core.CanModulesDefinition[] CanModules;
+            internal CanModulesDefinition[] CanModules;
             internal KalmanFilterDefinition KalmanFilter;
             internal byte SmiLevel;
             internal uint CanPassThroughEnable;
@@ -232,7 +232,7 @@ namespace Melmevo.VBox.Setup
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
             internal byte[] Spare2;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
-            internal Core.CanModuleConfigurationDefinition[] CanModuleConfiguration;
+            internal CanModuleConfigurationDefinition[] CanModuleConfiguration;
             internal byte CanDelayEnabled;
             internal float LeverArmImu2GpsX;
             internal float LeverArmImu2GpsY;
@@ -450,8 +450,8 @@ namespace Melmevo.VBox.Setup
         internal struct VehicleSeparationDefinition
         {
             internal ChannelScaleOffsetDefinition ScaleOffset;
-            internal Core.StringTenBytes Name;
-            internal Core.StringNineBytes Units;
+            internal StringTenBytes Name;
+            internal StringNineBytes Units;
             internal byte DataType;
             internal ushort Status;
         }

@@ -2083,13 +2083,13 @@ namespace Melmevo.VBox.Setup
             return null;
         }
 
-        public void SetWheelSpeedEepromData(List<(uint Address, byte[] Data)> newData)
+        public void SetWheelSpeedEepromData(List<(uint eepromAddress, byte[] data)> newData)
         {
             // Wheel-speed inputs are bound to the UI, so their updates run on the dispatcher
             // thread. This needs a running WPF application.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                foreach (var d in newData)
+                foreach ((uint Address, byte[] Data) d in newData)
                 {
                     switch (d.Address)
                     {
