@@ -18,28 +18,11 @@ namespace Melmevo.Core.Win
             get { return Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher; }
         }
 
-        /// <summary>
-        /// Whether the code runs outside a WPF application (no Application object, or no WPF at
-        /// all where the runtime has none, as under Mono).
-        /// </summary>
+        /// <summary>Whether the code runs outside a WPF application (no Application object).</summary>
         public static bool IsNotWpfApplication
         {
-            get
-            {
-                try
-                {
-                    return HasNoCurrentApplication();
-                }
-                catch (FileNotFoundException)
-                {
-                    return true;
-                }
-            }
+            get { return Application.Current == null; }
         }
-
-        // Apart, so that a runtime without WPF fails on calling it rather than on the caller.
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static bool HasNoCurrentApplication() => Application.Current == null;
 
         /// <summary>Whether a touch screen is attached.</summary>
         public static bool IsTouchDevice
