@@ -7,13 +7,13 @@ namespace Melmevo.WPF.Controls
 {
     /// <summary>
     /// The form the File Processor's lane plug-ins (018, 058, 094) draw lanes and vehicle paths in:
-    /// dashed or solid, and drawn smoothed through its points.
+    /// dashed or solid, with a fill (the shorter calls take the lanes' form, which has none).
     /// </summary>
     public partial class DrawingBoardPolyline
     {
         public DrawingBoardPolyline(string description, Brush colour, double thickness, bool dashed, List<DrawingBoardPolylinePoint> points, Geodetic reference,
-                                    bool showOnlyWhenWithinTheBoundsOfOtherShapes, bool cantBeSelectedByCursor, bool selectable, Guid? externalID = null, string caption = null,
-                                    bool labelMovable = false, string externalReferenceKey = null, Brush fill = null, bool isSmoothDisplay = false)
+                                    bool showOnlyWhenWithinTheBoundsOfOtherShapes, bool cantBeSelectedByCursor, bool selectable, Guid? externalID, string caption,
+                                    bool labelMovable, string externalReferenceKey, Brush fill, bool isSmoothDisplay)
             : this(description, colour, thickness, dashed ? PolylineDrawingStyle.Dashed : PolylineDrawingStyle.Standard, points, reference,
                    showOnlyWhenWithinTheBoundsOfOtherShapes, cantBeSelectedByCursor, selectable, externalID, caption, labelMovable, externalReferenceKey)
         {
@@ -23,8 +23,5 @@ namespace Melmevo.WPF.Controls
 
         /// <summary>The brush the area under the line is filled with; none by default.</summary>
         public Brush Fill { get; set; }
-
-        /// <summary>Drawn as a smooth curve through its points rather than straight segments.</summary>
-        public bool IsSmoothDisplay { get; set; }
     }
 }
