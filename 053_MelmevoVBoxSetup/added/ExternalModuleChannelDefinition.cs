@@ -25,6 +25,11 @@ namespace Melmevo.VBox.Setup
         {
         }
 
+        public ExternalModuleChannelDefinition(string name, string units, float scale, float offset, uint? responseIdentifier, uint? requestIdentifier, bool isExtended, Dispatcher uiDispatcher, List<string> availableUnits, bool isLogged)
+            : this(name, false, units, false, scale, false, offset, false, responseIdentifier, requestIdentifier, isExtended, uiDispatcher, availableUnits, isLogged)
+        {
+        }
+
         public ExternalModuleChannelDefinition(string name, bool isNameReadonly, string units, bool isUnitsReadonly, float scale, bool isScaleReadonly, float offset, bool isOffsetReadonly, uint? responseIdentifier, uint? requestIdentifier, bool isExtended, Dispatcher uiDispatcher, List<string> availableUnits, bool isLogged)
         {
             this.name = name;
@@ -126,7 +131,8 @@ namespace Melmevo.VBox.Setup
 
         public uint? RequestIdentifier { get; }
 
-        public bool IsExtended { get; }
+        /// <summary>Set by the modules whose extended-identifier setting covers all their channels.</summary>
+        public bool IsExtended { get; set; }
 
         protected Dispatcher UiDispatcher { get; }
 

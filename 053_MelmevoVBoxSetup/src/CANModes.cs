@@ -23,6 +23,11 @@ namespace Melmevo.VBox.Setup
         /// Timed where the module transmits a block of data every block period.
         /// </summary>
         [LocalizableDescription("CANModes_Timed", typeof(Properties.BaseModulesResources))]
-        Timed = 2
+        Timed = 2,
+
+        /// <summary>
+        /// The module sends nothing (the ADC03 module's fallback for a mode it does not know).
+        /// </summary>
+        OutputDisabled = 3
     }
 }

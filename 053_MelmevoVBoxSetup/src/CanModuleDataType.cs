@@ -42,5 +42,10 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("Int32", typeof(Properties.BaseModulesResources))]
         Int32 = 5,
+
+        /// <summary>
+        /// Motorola (big-endian) byte order (the ADC03 module's fallback for a format it does not know).
+        /// </summary>
+        Motorola = 6,
     }
 }

@@ -18,7 +18,7 @@ namespace Melmevo.VBox.Setup
     /// Registers this view model only for unit type 3888.
     /// </summary>
     [MelmevoModule(UnitType = new short[] { 3888 })]
-    public class ViewModel : MelmevoModule
+    public partial class ViewModel : MelmevoModule
     {
         #region Fields
 
@@ -388,7 +388,7 @@ namespace Melmevo.VBox.Setup
         /// operation. 
         /// </summary>
         /// <returns>EEPROM data as a byte list.</returns>
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return new List<byte>(StructureFunctions.StructureToByteArray(_model.eeprom));
         }
@@ -408,7 +408,7 @@ namespace Melmevo.VBox.Setup
         /// Sets the eeprom special code.
         /// </summary>
         /// <param name="data">The data.</param>
-        protected override void SetEepromSpecialCode(List<byte> data)
+        protected override void SetEepromSpecialCode(List<byte> data, bool unlockRequired)
         {
             var eepromSize = GetEepromSize();
             // Data shorter than the struct cannot hold the regions copied below, so it is rejected
