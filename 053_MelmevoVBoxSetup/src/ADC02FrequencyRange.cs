@@ -29,6 +29,9 @@ namespace Melmevo.VBox.Setup
         OneToTwoThousand = 4,
 
         [LocalizableDescription("ADC02FrequencyRange_OneToFiveHundred", typeof(BaseModulesResources))]
-        OneToFiveHundred = 5
+        OneToFiveHundred = 5,
+
+        // The ADC02 TC8 module's name for the first range, which it reads where the unit holds none.
+        Category1 = TwoHundredTwentyFiveToSeventeenThousand
     }
 }

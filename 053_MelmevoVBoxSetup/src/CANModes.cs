@@ -28,6 +28,9 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// The module sends nothing (the ADC03 module's fallback for a mode it does not know).
         /// </summary>
-        OutputDisabled = 3
+        OutputDisabled = 3,
+
+        // The ADC02 TC8 module's name for it.
+        Off = OutputDisabled
     }
 }

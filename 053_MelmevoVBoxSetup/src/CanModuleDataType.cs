@@ -47,5 +47,10 @@ namespace Melmevo.VBox.Setup
         /// Motorola (big-endian) byte order (the ADC03 module's fallback for a format it does not know).
         /// </summary>
         Motorola = 6,
+
+        /// <summary>
+        /// Intel (little-endian) byte order (the ADC02 TC8 module's fallback for a format it does not know).
+        /// </summary>
+        Intel = 7,
     }
 }

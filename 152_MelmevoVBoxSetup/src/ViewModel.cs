@@ -17,7 +17,7 @@ namespace Melmevo.VBox.Setup
     ///     Class containing all of the data and operations associated with the ADC-02-TC8 and Temperature Converter.
     /// </summary>
     [MelmevoModule(UnitType = new short[] { 1072, 1194, 1328, 1330, 1450 })]
-    public class ViewModel : MelmevoModule
+    public partial class ViewModel : MelmevoModule
     {
         #region Fields
 
@@ -307,7 +307,7 @@ namespace Melmevo.VBox.Setup
             OnSettingsSaved(MelmevoSettingsFiles.Save(UnitType, SubType, Version, SerialNumber, GetEepromDataAsByteList().ToArray()));
         }
         /// <inheritdoc />
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return new List<byte>(StructureFunctions.StructureToByteArray(_model.eeprom));
         }
@@ -316,7 +316,7 @@ namespace Melmevo.VBox.Setup
         protected override int GetEepromSize() => Marshal.SizeOf(_model.eeprom);
 
         /// <inheritdoc />
-        protected override void SetEepromSpecialCode(List<byte> data)
+        protected override void SetEepromSpecialCode(List<byte> data, bool unlockRequired)
         {
             // Shorter data would let the serial-number bytes land outside the image, so it is
             // rejected before touching the unit.
@@ -409,14 +409,14 @@ namespace Melmevo.VBox.Setup
                             {
                                 // Stored as float values near the Celsius-to-Fahrenheit factors,
                                 // for example 100 °C gives about 100 × 1.799 + 32.07 ≈ 212.
-                                channels[index].Scale = 1.7992759943008423;
-                                channels[index].Offset = 32.072357177734375;
+                                channels[index].Scale = 1.7992759943008423F;
+                                channels[index].Offset = 32.072357177734375F;
                             }
                             if (string.Equals(channels[index].Units, ADC02_TC8Resources.DegreesKelvin, StringComparison.OrdinalIgnoreCase))
                             {
                                 channels[index].Scale = 1;
                                 // 273.15 as a float, so 0 °C reads as about 273.15 K.
-                                channels[index].Offset = 273.1499938964844;
+                                channels[index].Offset = 273.1499938964844F;
                             }
                         }
                     }
