@@ -52,5 +52,15 @@ namespace Melmevo.VBox.Setup
         /// Intel (little-endian) byte order (the ADC02 TC8 module's fallback for a format it does not know).
         /// </summary>
         Intel = 7,
+
+        /// <summary>
+        /// Data logging format (the IMU module's fallback for a format it does not know).
+        /// </summary>
+        DataLogging = 8,
+
+        /// <summary>
+        /// Units format (the MIM01 module's fallback for a format it does not know).
+        /// </summary>
+        Units = 9,
     }
 }
