@@ -11,7 +11,7 @@ using Melmevo.VBox.Setup.Properties;
 namespace Melmevo.VBox.Setup
 {
     [MelmevoModule(UnitType = new short[] { 0x000028AA })]
-    public class ViewModel : MelmevoModule
+    public partial class ViewModel : MelmevoModule
     {
         private Model model;
         private Model backupModel;
@@ -309,12 +309,12 @@ namespace Melmevo.VBox.Setup
             this.CreateCopyOfOriginalEeprom(data);
         }
 
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return new List<byte>(StructureFunctions.StructureToByteArray(this.model.eeprom));
         }
 
-        protected override void SetEepromSpecialCode(List<byte> data)
+        protected override void SetEepromSpecialCode(List<byte> data, bool unlockRequired)
         {
             //Some parts of this eeprom are setup by specifc code therefore send that code first
             if (data.Count < this.GetEepromSize())
