@@ -42,5 +42,25 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("Int32", typeof(Properties.BaseModulesResources))]
         Int32 = 5,
+
+        /// <summary>
+        /// Motorola (big-endian) byte order (the ADC03 module's fallback for a format it does not know).
+        /// </summary>
+        Motorola = 6,
+
+        /// <summary>
+        /// Intel (little-endian) byte order (the ADC02 TC8 module's fallback for a format it does not know).
+        /// </summary>
+        Intel = 7,
+
+        /// <summary>
+        /// Data logging format (the IMU module's fallback for a format it does not know).
+        /// </summary>
+        DataLogging = 8,
+
+        /// <summary>
+        /// Units format (the MIM01 module's fallback for a format it does not know).
+        /// </summary>
+        Units = 9,
     }
 }
