@@ -126,7 +126,7 @@ namespace Melmevo.VBox.Setup
 
         public uint? RequestIdentifier { get; }
 
-        public bool IsExtended { get; }
+        public bool IsExtended { get; set; }
 
         protected Dispatcher UiDispatcher { get; }
 

@@ -23,6 +23,9 @@ namespace Melmevo.VBox.Setup
         /// Timed where the module transmits a block of data every block period.
         /// </summary>
         [LocalizableDescription("CANModes_Timed", typeof(Properties.BaseModulesResources))]
-        Timed = 2
+        Timed = 2,
+
+        // the FIM module's name for the timed output
+        Broadcast = Timed
     }
 }

@@ -42,5 +42,8 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("Int32", typeof(Properties.BaseModulesResources))]
         Int32 = 5,
+
+        // the FIM module's default data format (IEEE single precision)
+        Normal = Single,
     }
 }

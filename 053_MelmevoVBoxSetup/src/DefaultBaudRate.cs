@@ -54,5 +54,10 @@ namespace Melmevo.VBox.Setup
         Kbps2M = 2000,
         Kbps4M = 4000,
         Kbps5M = 5000,
+        // the FIM module's names
+        Baud1Mb = OneMHz,
+        Baud500k = FiveHundredKHz,
+        Baud250k = TwoHundredFiftyKHz,
+        Baud125k = OneHundredTwentyFiveKHz,
     }
 }

@@ -49,5 +49,13 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("FimDataType_FuelUsed", typeof(Properties.BaseModulesResources))]
         FuelUsed = 7,
+
+        // The FIM module's names: its fuel flow is written as code 6 (ViewModel.UpdateEeprom);
+        // the vehicle separation types have no code of their own above, so they take the next two.
+        RPM = Rpm,
+        Speed = SpeedKmh,
+        Fuel = TotalFuelFlow,
+        VehicleSeparation = 8,
+        VehicleSeparationMph = 9,
     }
 }

@@ -618,7 +618,7 @@ namespace Melmevo.VBox.Setup
 
         protected abstract int GetEepromSize();
 
-        protected abstract void SetEepromSpecialCode(List<byte> data, bool unlockRequired);
+        protected virtual void SetEepromSpecialCode(List<byte> data, bool unlockRequired) => this.SetEepromSpecialCode(data);
 
         public static void GetExternalModuleDisplayName(ModuleDefinition module, out string tabHeaderText, out string tabTitle)
         {

@@ -266,7 +266,7 @@ namespace Melmevo.VBox.Setup
                     // With litres the factor is 1000, so 2 pulses per cc gives Scale = 1 / (1000 *
                     // 2) = 0.0005.
                     var conversionFactor = 1000 / GetPulsesPerCCScale(this.Units);
-                    this.Scale = 1 / (conversionFactor * value);
+                    this.Scale = (float)(1 / (conversionFactor * value));
                 }
 
                 this.RaisePropertyChanged("PulsesPerCc");

@@ -447,7 +447,7 @@ namespace Melmevo.VBox.Setup
         /// <param name="param">The param.</param>
         protected override void ExecuteSaveSettings(object param)
         {
-            bool isSuccess = MelmevoSettingsFiles.Save(this.UnitType, this.SubType, this.Version, this.SerialNumber, this.GetEepromDataAsByteList().ToArray());
+            var isSuccess = MelmevoSettingsFiles.Save(this.UnitType, this.SubType, this.Version, this.SerialNumber, this.GetEepromDataAsByteList().ToArray());
 
             this.OnSettingsSaved(isSuccess);
         }
