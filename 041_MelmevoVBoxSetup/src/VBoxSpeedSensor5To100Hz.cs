@@ -1093,7 +1093,7 @@ namespace Melmevo.VBox.Setup
             CreateCopyOfOriginalEeprom(data);
         }
 
-        protected override void OnUpdateSuccess(string message = "", Tuple<string, Action<RcfFileEventArgs>> onRcfSaveComplete = null)
+        protected override void OnUpdateSuccess(string message = "", Tuple<string, Action<RcfFileEventArgs>> onRcfSaveComplete = null, bool checkKalmanFilterInitialised = false)
         {
             // The output descriptions are refreshed, and the stored update rate is read back into
             // GpsSpeed and CurrentGpsSpeed, before the base completes the update.
@@ -1101,7 +1101,7 @@ namespace Melmevo.VBox.Setup
             digitalOutput.UpdateDescription();
             digitalInput.UpdateDescription();
             SetGpsSpeed();
-            base.OnUpdateSuccess(message, onRcfSaveComplete);
+            base.OnUpdateSuccess(message, onRcfSaveComplete, checkKalmanFilterInitialised);
         }
 
         private void AddError(StringBuilder sb, string error)
