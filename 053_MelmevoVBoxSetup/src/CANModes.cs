@@ -31,6 +31,9 @@ namespace Melmevo.VBox.Setup
         OutputDisabled = 3,
 
         // The ADC02 TC8 module's name for it.
-        Off = OutputDisabled
+        Off = OutputDisabled,
+
+        // the FIM module's name for the timed output
+        Broadcast = Timed
     }
 }

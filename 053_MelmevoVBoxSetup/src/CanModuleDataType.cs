@@ -62,5 +62,8 @@ namespace Melmevo.VBox.Setup
         /// Units format (the MIM01 module's fallback for a format it does not know).
         /// </summary>
         Units = 9,
+
+        // the FIM module's default data format (IEEE single precision)
+        Normal = Single,
     }
 }
