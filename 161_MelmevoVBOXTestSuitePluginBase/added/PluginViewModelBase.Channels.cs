@@ -127,7 +127,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public bool HasTestProcessedChannel => ChannelsComputedByPluginMain.Any(c => c.ComputedWhileTestProcessing);
 
-        public bool HasSettings => mySetting != null;
+        public virtual bool HasSettings => mySetting != null;
 
         public bool IsCustom { get; set; }
 
