@@ -408,7 +408,7 @@ namespace Melmevo.VBox.Setup
         /// Sets the eeprom special code.
         /// </summary>
         /// <param name="data">The data.</param>
-        protected override void SetEepromSpecialCode(List<byte> data, bool unlockRequired)
+        protected override void SetEepromSpecialCode(List<byte> data)
         {
             var eepromSize = GetEepromSize();
             // Data shorter than the struct cannot hold the regions copied below, so it is rejected

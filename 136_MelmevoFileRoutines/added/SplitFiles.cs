@@ -38,7 +38,40 @@ namespace Melmevo.FileRoutines
             };
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        private readonly object completionLock = new object();
+        private PropertyChangedEventHandler propertyChanged;
+        private bool resultRaised;
+
+        /// <summary>
+        /// The load starts in the constructor and its creator (SplitFile.Load) attaches its handler
+        /// afterwards; where the end of the load does not wait for a UI thread it may come first, so a
+        /// handler that attaches after the end is told of Result at once.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add
+            {
+                bool ended;
+                lock (completionLock)
+                {
+                    propertyChanged += value;
+                    ended = resultRaised;
+                }
+
+                if (ended)
+                {
+                    value?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
+                }
+            }
+
+            remove
+            {
+                lock (completionLock)
+                {
+                    propertyChanged -= value;
+                }
+            }
+        }
 
         public FileInfo TheFile { get; }
 
@@ -47,13 +80,24 @@ namespace Melmevo.FileRoutines
         public int PercentComplete
         {
             get => percentComplete;
-            private set { percentComplete = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(PercentComplete))); }
+            private set { percentComplete = value; propertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(PercentComplete))); }
         }
 
         public List<SplitPoint> Result
         {
             get => result;
-            private set { result = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Result))); }
+            private set
+            {
+                result = value;
+                PropertyChangedEventHandler handler;
+                lock (completionLock)
+                {
+                    resultRaised = true;
+                    handler = propertyChanged;
+                }
+
+                handler?.Invoke(this, new PropertyChangedEventArgs(nameof(Result)));
+            }
         }
     }
 

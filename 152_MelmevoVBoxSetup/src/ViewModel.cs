@@ -316,7 +316,7 @@ namespace Melmevo.VBox.Setup
         protected override int GetEepromSize() => Marshal.SizeOf(_model.eeprom);
 
         /// <inheritdoc />
-        protected override void SetEepromSpecialCode(List<byte> data, bool unlockRequired)
+        protected override void SetEepromSpecialCode(List<byte> data)
         {
             // Shorter data would let the serial-number bytes land outside the image, so it is
             // rejected before touching the unit.

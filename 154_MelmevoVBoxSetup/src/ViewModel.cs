@@ -249,7 +249,7 @@ namespace Melmevo.VBox.Setup
             return new List<byte>(StructureFunctions.StructureToByteArray(this._model.eeprom));
         }
 
-        protected override void SetEepromSpecialCode(List<byte> data, bool unlockRequired)
+        protected override void SetEepromSpecialCode(List<byte> data)
         {
             // The data must cover at least the whole structure. Several regions below are written
             // at fixed offsets up to 4091 + 6.

@@ -314,7 +314,7 @@ namespace Melmevo.VBox.Setup
             return new List<byte>(StructureFunctions.StructureToByteArray(this.model.eeprom));
         }
 
-        protected override void SetEepromSpecialCode(List<byte> data, bool unlockRequired)
+        protected override void SetEepromSpecialCode(List<byte> data)
         {
             //Some parts of this eeprom are setup by specifc code therefore send that code first
             if (data.Count < this.GetEepromSize())
