@@ -3,7 +3,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// Texts of this assembly: names and units of calculated channels, compass and GNSS solution texts.
     /// </summary>
-    public static class Resources
+    internal static class Resources
     {
         public static string West => "W";
         public static string East => "E";

@@ -29,14 +29,22 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         /// <summary>
         /// exportOrImportOnly marks a value that is carried by the session file's export and
-        /// import only (e.g. the test date).
+        /// import only (e.g. the test date). The newer plug-ins name the other flags: a value that is
+        /// not serialised is one that is not exported or imported; isDataStoredInTestData marks a value
+        /// kept with each test's data, includeInSessionDataPickers whether the session data pickers offer it.
         /// </summary>
-        public SessionDataAttribute(bool RequiresPluginReloadOnChange = false, bool DontExportOrImport = false, bool exportOrImportOnly = false) : this(RequiresPluginReloadOnChange, DontExportOrImport)
+        public SessionDataAttribute(bool RequiresPluginReloadOnChange = false, bool DontExportOrImport = false, bool exportOrImportOnly = false, bool serialise = true, bool isDataStoredInTestData = false, bool includeInSessionDataPickers = true) : this(RequiresPluginReloadOnChange, DontExportOrImport || !serialise)
         {
             ExportOrImportOnly = exportOrImportOnly;
+            IsDataStoredInTestData = isDataStoredInTestData;
+            IncludeInSessionDataPickers = includeInSessionDataPickers;
         }
 
         public bool ExportOrImportOnly { get; }
+
+        public bool IsDataStoredInTestData { get; }
+
+        public bool IncludeInSessionDataPickers { get; }
 
         public bool RequiresPluginReload
         {
