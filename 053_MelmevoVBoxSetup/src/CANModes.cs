@@ -34,6 +34,9 @@ namespace Melmevo.VBox.Setup
         Off = OutputDisabled,
 
         // the FIM module's name for the timed output
-        Broadcast = Timed
+        Broadcast = Timed,
+
+        // the MIM01 module's name for the unit's own polled output (its default, which its operation modes need)
+        Data3 = PolledMelmevo
     }
 }

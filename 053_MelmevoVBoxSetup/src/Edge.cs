@@ -17,6 +17,9 @@ namespace Melmevo.VBox.Setup
         /// Rising edge for the digital channel.
         /// </summary>
         [LocalizableDescription("RisingEdge", typeof(Properties.BaseModulesResources))]
-        Rising = 2
+        Rising = 2,
+
+        // the MIM01 module's name for the falling edge
+        Descending = Falling
     }
 }

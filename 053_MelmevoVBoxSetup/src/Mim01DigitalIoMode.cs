@@ -26,5 +26,9 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("State", typeof(BaseModulesResources))]
         State = 3,
+
+        // the MIM01 module's names: speed from the counted pulses, the input's level
+        VehicleSpeed = PulseCounter,
+        DigitalLevel = State,
     }
 }

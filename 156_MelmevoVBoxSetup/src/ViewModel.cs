@@ -357,7 +357,7 @@ namespace Melmevo.VBox.Setup
 
         protected override void ExecuteSaveSettings(object param)
         {
-            this.OnSettingsSaved(FileRoutines.MelmevoSettingsFiles.Save(
+            this.OnSettingsSaved(FileRoutines.Win.MelmevoSettingsFiles.Save(
                 this.UnitType,
                 this.SubType,
                 this.Version,
@@ -550,14 +550,14 @@ namespace Melmevo.VBox.Setup
 
                             if (string.Equals(((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Units, MIM01Resources.DegreesFahrenheit, StringComparison.OrdinalIgnoreCase))
                             {
-                                ((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Scale = 1.7992759943008423;
-                                ((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Offset = 32.072357177734375;
+                                ((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Scale = 1.7992759943008423F;
+                                ((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Offset = 32.072357177734375F;
                             }
 
                             if (string.Equals(((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Units, MIM01Resources.DegreesKelvin, StringComparison.OrdinalIgnoreCase))
                             {
                                 ((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Scale = 1;
-                                ((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Offset = 273.1499938964844;
+                                ((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Offset = 273.1499938964844F;
                             }
                         }
                         else if (itemIndex == 12 && string.Equals(((ExternalModuleChannelStandardDefinition)this.channels[itemIndex]).Units, MIM01Resources.Rpm, StringComparison.OrdinalIgnoreCase))
