@@ -26,5 +26,9 @@ namespace Melmevo.VBox.Setup
         /// Unknown chip type. This is used as a base for the Calibration class.
         /// </summary>
         Unknown = 3,
+
+        // The DAC module's controller: its bit timing registers count time quanta of two clock
+        // periods, as the Intel controller's do.
+        Mcp2515 = Intel,
     }
 }

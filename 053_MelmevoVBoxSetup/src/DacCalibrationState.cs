@@ -31,5 +31,16 @@ namespace Melmevo.VBox.Setup
         /// As part of the calibration routine, waiting for the user to cancel the calibration, clearing the the previous Dac calibration values.
         /// </summary>
         Cancelled,
+
+        // The DAC01/DAC02 module's steps: not started (the first step starts the unit's
+        // calibration mode), the outputs to be set to their maximum, the measured values to be
+        // stored, the transaction to be closed.
+        Start = NotCalibrating,
+
+        SetMaximumOutput,
+
+        Store,
+
+        CloseTransaction,
     }
 }

@@ -23,6 +23,13 @@ namespace Melmevo.VBox.Setup
         /// Analogue output.
         /// </summary>
         [LocalizableDescription("Analogue", typeof(Properties.BaseModulesResources))]
-        Analogue = 2
+        Analogue = 2,
+
+        // The DAC01/DAC02 module's names: a voltage output (on the channels that have no other,
+        // and on those that may also follow CAN), and the on/off output that follows a CAN signal
+        // through its lower, middle and upper states.
+        Analog = Analogue,
+        AnalogOnly = Analogue,
+        CAN = Level
     }
 }

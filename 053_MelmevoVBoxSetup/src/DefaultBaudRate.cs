@@ -71,5 +71,10 @@ namespace Melmevo.VBox.Setup
         Baud500k = FiveHundredKHz,
         Baud250k = TwoHundredFiftyKHz,
         Baud125k = OneHundredTwentyFiveKHz,
+        // the DAC module's names
+        Baud_1000Kbps = OneMHz,
+        Baud_500Kbps = FiveHundredKHz,
+        Baud_250Kbps = TwoHundredFiftyKHz,
+        Baud_125Kbps = OneHundredTwentyFiveKHz,
     }
 }

@@ -24,6 +24,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.Utilities;
     using Melmevo.VBox.Setup.Properties;
     using Melmevo.WPF.Utilities;
+    using DataFormat = Melmevo.DataSource.DataFormat;
 
     internal class Model
     {
@@ -87,7 +88,7 @@ namespace Melmevo.VBox.Setup
     /// Represents the view model for DAC01 and DAC02 modules
     /// </summary>
     [MelmevoModule(UnitType = new short[] { DAC })]
-    public class Dac02ViewModel : MelmevoModule
+    public partial class Dac02ViewModel : MelmevoModule
     {
         private const short DAC = 0x2630;
         
@@ -499,7 +500,7 @@ namespace Melmevo.VBox.Setup
                 {
                     Messenger.Default.Send(
                         new InformationMessage(
-                            $"{Melmevo.FileRoutines.Resources.ProblemOccurredLoadingFile}{Environment.NewLine}" +
+                            $"{Melmevo.FileRoutines.Properties.Resources.ProblemOccurredLoadingFile}{Environment.NewLine}" +
                             fileError,
                             BaseModulesResources.Information),
                         "SlidingInformationMessage");

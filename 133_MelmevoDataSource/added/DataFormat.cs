@@ -68,6 +68,13 @@ namespace Melmevo.DataSource
         None,
 
         /// <summary>A VCI channel's 32-bit integer value (its own format bit, apart from signed).</summary>
-        Integer
+        Integer,
+
+        /// <summary>Text characters (the DAC module's ASCII format bit).</summary>
+        ASCII,
+
+        // the DAC module's names
+        SignMagnitude = Signed,
+        IEEESingle = IEEE_Float
     }
 }

@@ -225,6 +225,9 @@ namespace VBoxUnit
                 case MfdProtocol.ReadEepromVersion:
                     return AnswerDisplay(body);
 
+                case (byte)VBoxSubCommand.CalibrationMode:
+                    return AnswerDacCalibration(body);
+
                 default:
                     return StandardProtocol.Reply(false);
             }
