@@ -37,6 +37,15 @@ namespace Melmevo.VBox.Setup
         Broadcast = Timed,
 
         // the MIM01 module's name for the unit's own polled output (its default, which its operation modes need)
-        Data3 = PolledMelmevo
+        Data3 = PolledMelmevo,
+
+        // the CAN02 module's names
+        Polled = PolledMelmevo,
+        User_Polled = PolledUser,
+
+        // the IMU04 module's names: the unit's own polled output (raw values, no scale or offset)
+        // and the timed output of several messages
+        Standard = PolledMelmevo,
+        MultiMessage = Timed
     }
 }

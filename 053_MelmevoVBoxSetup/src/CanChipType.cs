@@ -30,5 +30,7 @@ namespace Melmevo.VBox.Setup
         // The DAC module's controller: its bit timing registers count time quanta of two clock
         // periods, as the Intel controller's do.
         Mcp2515 = Intel,
+        MCP2515 = Mcp2515,
+        CAN_MCP2515 = Mcp2515,
     }
 }

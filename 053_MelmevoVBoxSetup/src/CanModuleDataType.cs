@@ -65,5 +65,8 @@ namespace Melmevo.VBox.Setup
 
         // the FIM module's default data format (IEEE single precision)
         Normal = Single,
+
+        // the IMU04 module's default data format
+        StandardCAN = Single,
     }
 }

@@ -76,5 +76,12 @@ namespace Melmevo.VBox.Setup
         Baud_500Kbps = FiveHundredKHz,
         Baud_250Kbps = TwoHundredFiftyKHz,
         Baud_125Kbps = OneHundredTwentyFiveKHz,
+        // the IMU04 module's names
+        RATE_1000 = OneMHz,
+        RATE_500 = FiveHundredKHz,
+        RATE_250 = TwoHundredFiftyKHz,
+        RATE_125 = OneHundredTwentyFiveKHz,
+        // the CAN02 module's name for a rate of its own bit timing
+        NA = Custom,
     }
 }

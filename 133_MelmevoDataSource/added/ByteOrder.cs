@@ -20,6 +20,8 @@ namespace Melmevo.DataSource
         MotorolaMsb = Motorola,
         MotorolaLsb = Motorola,
         MostSignificant = Motorola,
-        MSB = Motorola
+        MSB = Motorola,
+        // and Intel order, least significant byte first
+        LSB = Intel
     }
 }

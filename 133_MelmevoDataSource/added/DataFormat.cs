@@ -73,8 +73,14 @@ namespace Melmevo.DataSource
         /// <summary>Text characters (the DAC module's ASCII format bit).</summary>
         ASCII,
 
+        /// <summary>A coded value (the CAN02 module's coded format bit).</summary>
+        Coded,
+
         // the DAC module's names
         SignMagnitude = Signed,
-        IEEESingle = IEEE_Float
+        IEEESingle = IEEE_Float,
+
+        // the CAN02 module's name
+        SignedBit = Signed
     }
 }

@@ -16,7 +16,7 @@ namespace Melmevo.VBox.Setup
         /// The int is reinterpreted as uint, so a negative value formats as its two's-complement
         /// bits, e.g. -1 gives FFFFFFFF.
         /// </summary>
-        static public string IntToHex(int value, uint numberOfCharacters, bool includeLeading_0x)
+        static public string IntToHex(int value, uint numberOfCharacters, bool includeLeading_0x = false)
         {
             return IntToHex((uint)value, numberOfCharacters, includeLeading_0x);
         }

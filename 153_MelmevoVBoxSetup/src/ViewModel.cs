@@ -25,7 +25,7 @@ using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 namespace Melmevo.VBox.Setup
 {
     [MelmevoModuleAttribute(UnitType = new short[] { 9008 })]
-    public class ViewModel : MelmevoModule
+    public partial class ViewModel : MelmevoModule
     {
         #region Fields
         private Model _backupModel;
@@ -526,7 +526,7 @@ namespace Melmevo.VBox.Setup
             {
                 Messenger.Default.Send(
                     new InformationMessage(
-                        string.Format("{0}{1}{2}", Melmevo.FileRoutines.Resources.ProblemOccurredLoadingFile, Environment.NewLine, fullyQualifiedFileName),
+                        string.Format("{0}{1}{2}", Melmevo.FileRoutines.Properties.Resources.ProblemOccurredLoadingFile, Environment.NewLine, fullyQualifiedFileName),
                         Properties.BaseModulesResources.Information),
                     "SlidingInformationMessage");
             }
@@ -537,7 +537,7 @@ namespace Melmevo.VBox.Setup
             this.OnSettingsSaved(MelmevoSettingsFiles.Save(this.UnitType, this.SubType, this.Version, base.SerialNumber, this.GetEepromDataAsByteList().ToArray()));
         }
 
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return new List<byte>(StructureFunctions.StructureToByteArray(this._model.eeprom));
         }
@@ -684,7 +684,7 @@ namespace Melmevo.VBox.Setup
                 channels.Add(item);
             }
 
-            CanDataBase.SaveToDbcAsync(channels);
+            Melmevo.FileRoutines.Win.CanDataBase.SaveToDbcAsync(channels, null);
         }
 
         private void ExecuteRemove(object param)

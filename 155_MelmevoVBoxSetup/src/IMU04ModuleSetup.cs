@@ -11,7 +11,7 @@ using Melmevo.Core;
 namespace Melmevo.VBox.Setup
 {
     [MelmevoModule(UnitType = new short[] { 5940 })]
-    public class ViewModel : MelmevoModule
+    public partial class ViewModel : MelmevoModule
     {
         #region Private members
 
@@ -219,7 +219,7 @@ namespace Melmevo.VBox.Setup
             CreateCopyOfOriginalEeprom(data);
         }
 
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return new List<byte>(StructureFunctions.StructureToByteArray(model.eeprom));
         }
