@@ -54,5 +54,8 @@ namespace Melmevo.Core
         U_Blox_6,
         VboxDeluxe,
         uBloxNeo_7M,
+
+        // the engines the GPS, VBOX II and VBOX III module files name
+        NovAtelOem617D,
     }
 }

@@ -13,7 +13,7 @@ using Melmevo.Utilities;
 namespace Melmevo.VBox.Setup
 {
     [MelmevoModule(UnitType = new short[] { 3754 })]
-    public class ViewModel : MelmevoGpsModule, IOutputConfigure, IDebugMode
+    public partial class ViewModel : MelmevoGpsModule, IOutputConfigure, IDebugMode
     {
         private Model model;
         private Model backupModel;
@@ -37,7 +37,7 @@ namespace Melmevo.VBox.Setup
         {
             get
             {
-                return gps ?? (Gps = new GpsEngine(this, GetGpsRevisionCallBack));
+                return gps ?? (Gps = new GpsEngine(this, GetGpsRevisionCallBack, null));
             }
 
             set
@@ -97,7 +97,7 @@ namespace Melmevo.VBox.Setup
                 // The output configuration is created once from the settings loaded at that point;
                 // if the model is later recreated, this instance keeps the earlier values until
                 // the property is reset.
-                return outputConfigure ?? (outputConfigure = new OutputConfigure(ApplyOutputConfigureChanges, this, model.eeprom.OutputConfigureFrequencySettings, model.eeprom.OutputConfigureAnalogueSettings));
+                return outputConfigure ?? (outputConfigure = new OutputConfigure(ApplyOutputConfigureChanges, this, model.eeprom.OutputConfigureFrequencySettings, model.eeprom.OutputConfigureAnalogueSettings, false));
             }
 
             set
@@ -109,7 +109,7 @@ namespace Melmevo.VBox.Setup
 
         public bool StartStopTestMode(bool startTest)
         {
-            return OutputConfigure.EnterTestMode(Port, startTest);
+            return OutputConfigure.EnterTestMode(Port, startTest, this, false);
         }
 
         public bool SetTestValue(double value)
@@ -182,7 +182,7 @@ namespace Melmevo.VBox.Setup
         /// Generates a copy of the eeprom data based on the Model.
         /// </summary>
         /// <returns>Generate a copy of the eeprom data based on the Model.</returns>
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return StructureFunctions.StructureToByteArray(model.eeprom).ToList();
         }
