@@ -57,5 +57,6 @@ namespace Melmevo.Core
 
         // the engines the GPS, VBOX II and VBOX III module files name
         NovAtelOem617D,
+        VBoxMicro,
     }
 }

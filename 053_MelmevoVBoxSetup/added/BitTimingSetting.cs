@@ -21,6 +21,9 @@ namespace Melmevo.VBox.Setup
 
         public string BaudRateKHzAsString => BaudRateKHz.ToString("0.###", CultureInfo.CurrentCulture);
 
+        /// <summary>The standard rate this timing is on the given controller (custom when it is none).</summary>
+        public DefaultBaudRate GetBaudRate(CanChipType canChipType) => VBoxCan.GetBaudRate(this, canChipType);
+
         public override string ToString() => BaudRateKHzAsString + " kbit/s";
     }
 }

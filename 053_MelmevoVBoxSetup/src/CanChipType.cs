@@ -32,5 +32,9 @@ namespace Melmevo.VBox.Setup
         Mcp2515 = Intel,
         MCP2515 = Mcp2515,
         CAN_MCP2515 = Mcp2515,
+
+        // The VBOX Micro's controller (its VCI bus, 48 MHz clock); the standard rates' register
+        // values for it are not in the tree, so its timing is worked out from the registers only.
+        RCLX33160 = 4,
     }
 }

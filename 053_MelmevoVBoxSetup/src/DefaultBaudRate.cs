@@ -83,5 +83,8 @@ namespace Melmevo.VBox.Setup
         RATE_125 = OneHundredTwentyFiveKHz,
         // the CAN02 module's name for a rate of its own bit timing
         NA = Custom,
+        // the VBOX Micro module's name
+        BAUD_500K = FiveHundredKHz,
+        CUSTOM = Custom,
     }
 }

@@ -26,5 +26,8 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("LogCondition_Advanced", typeof(BaseModulesResources))]
         Advanced,
+
+        // the VBOX Micro module's name: logging also while stationary
+        Stationary = Continuously,
     }
 }

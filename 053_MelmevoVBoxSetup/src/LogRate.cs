@@ -175,6 +175,43 @@ namespace Melmevo.VBox.Setup
         /// Sample Count 6000
         /// </summary>
         [LocalizableDescription("ZeroPointZeroOneSevenHz", typeof(BaseModulesResources))]
-        ZeroPointZeroOneSevenHz = 588235
+        ZeroPointZeroOneSevenHz = 588235,
+
+        // the VBOX Micro module's names (the same numbers)
+        HZ_1_000 = 1000,
+        HZ_2_000 = 2000,
+        HZ_3_333 = 3333,
+        HZ_4_000 = 4000,
+        HZ_5_000 = 5000,
+        HZ_5_988 = 5988,
+        HZ_6_998 = 6998,
+        HZ_8_000 = 8000,
+        HZ_9_001 = 9001,
+        HZ_10_000 = 10000,
+        HZ_20_000 = 20000,
+        HZ_30_030 = 30030,
+        HZ_40_000 = 40000,
+        HZ_50_000 = 50000,
+        HZ_59_880 = 59880,
+        HZ_69_930 = 69930,
+        HZ_80_000 = 80000,
+        HZ_90_090 = 90090,
+        HZ_100_000 = 100000,
+        HZ_200_000 = 200000,
+        HZ_303_030 = 303030,
+        HZ_400_000 = 400000,
+        HZ_500_000 = 500000,
+        HZ_588_235 = 588235,
+
+        // the speed sensor module's names (the same numbers)
+        LogRate100Hz = 100,
+        LogRate200Hz = 200,
+        LogRate400Hz = 400,
+        LogRate500Hz = 500,
+        LogRate1000Hz = 1000,
+        LogRate2000Hz = 2000,
+        LogRate5000Hz = 5000,
+        LogRate10000Hz = 10000,
+        LogRate20000Hz = 20000
     }
 }

@@ -21,7 +21,7 @@ using GalaSoft.MvvmLight.Messaging;
 namespace Melmevo.VBox.Setup
 {
     [MelmevoModule(UnitType = new short[] { 15786, 16554, 16810, 17066 })]
-    public class ViewModel : MelmevoGpsModule, ILogging, IVBoxSerialOutput, IDebugMode
+    public partial class ViewModel : MelmevoGpsModule, ILogging, IVBoxSerialOutput, IDebugMode
     {
         #region Public variables and controls
 
@@ -53,7 +53,7 @@ namespace Melmevo.VBox.Setup
         {
             // The stored flag byte is 170 when the VCI is enabled; the handler below writes 170 or
             // 85, so any other value reads as disabled.
-            vci = new VbMicroVci(UnitType, Model.eeprom.VciEnabled == 170, Model.eeprom.InternalVci);
+            vci = new VbMicroVci(UnitType, Model.eeprom.VciEnabled == 170, Model.eeprom.InternalVci, null);
             Vci.PropertyChanged += (s, e) =>
                 {
                     if (string.Equals(e.PropertyName, "IsEnabled"))
@@ -215,7 +215,7 @@ namespace Melmevo.VBox.Setup
             OnSettingsSaved(MelmevoSettingsFiles.Save(UnitType, SubType, Version, SerialNumber, GetEepromDataAsByteList().ToArray()));
         }
 
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return StructureFunctions.StructureToByteArray(Model.eeprom).ToList();
         }

@@ -76,11 +76,23 @@ namespace Melmevo.DataSource
         /// <summary>A coded value (the CAN02 module's coded format bit).</summary>
         Coded,
 
+        /// <summary>A VCI channel's unsigned value (its own format bit, apart from unsigned).</summary>
+        UnsignedValue,
+
+        /// <summary>A VCI channel that is on or off (no format bit set).</summary>
+        Boolean,
+
+        /// <summary>The VBOX Micro VCI's two's complement format bit (0x10), apart from its integer bit (0x20).</summary>
+        Signed2sComplement,
+
         // the DAC module's names
         SignMagnitude = Signed,
         IEEESingle = IEEE_Float,
 
         // the CAN02 module's name
-        SignedBit = Signed
+        SignedBit = Signed,
+
+        // the VBOX Micro module's name
+        UInt = Unsigned
     }
 }

@@ -228,6 +228,10 @@ namespace VBoxUnit
                 case (byte)VBoxSubCommand.CalibrationMode:
                     return AnswerDacCalibration(body);
 
+                case ComPort.ResetTotalDistanceCommand:
+                    TotalDistanceResetCount++;
+                    return StandardProtocol.Reply(true);
+
                 default:
                     return StandardProtocol.Reply(false);
             }

@@ -42,6 +42,22 @@ namespace Melmevo.Comms.Serial.ComPort
             }
         }
 
+        private Melmevo.DataSource.Nmea.NmeaData nmeaData;
+
+        /// <summary>
+        /// The last NMEA sentences the port received from a unit that sends NMEA; bindings hear of
+        /// a new one by its name.
+        /// </summary>
+        public Melmevo.DataSource.Nmea.NmeaData NmeaData
+        {
+            get => nmeaData;
+            set
+            {
+                nmeaData = value;
+                RaisePropertyChanged(nameof(NmeaData));
+            }
+        }
+
         /// <summary>True when the unit is streaming its VBOX data on the open port.</summary>
         public bool IsReceivingVBoxComms => IsReceivingComms;
 
