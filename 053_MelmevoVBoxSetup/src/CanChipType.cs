@@ -26,5 +26,15 @@ namespace Melmevo.VBox.Setup
         /// Unknown chip type. This is used as a base for the Calibration class.
         /// </summary>
         Unknown = 3,
+
+        // The DAC module's controller: its bit timing registers count time quanta of two clock
+        // periods, as the Intel controller's do.
+        Mcp2515 = Intel,
+        MCP2515 = Mcp2515,
+        CAN_MCP2515 = Mcp2515,
+
+        // The VBOX Micro's controller (its VCI bus, 48 MHz clock); the standard rates' register
+        // values for it are not in the tree, so its timing is worked out from the registers only.
+        RCLX33160 = 4,
     }
 }

@@ -71,5 +71,20 @@ namespace Melmevo.VBox.Setup
         Baud500k = FiveHundredKHz,
         Baud250k = TwoHundredFiftyKHz,
         Baud125k = OneHundredTwentyFiveKHz,
+        // the DAC module's names
+        Baud_1000Kbps = OneMHz,
+        Baud_500Kbps = FiveHundredKHz,
+        Baud_250Kbps = TwoHundredFiftyKHz,
+        Baud_125Kbps = OneHundredTwentyFiveKHz,
+        // the IMU04 module's names
+        RATE_1000 = OneMHz,
+        RATE_500 = FiveHundredKHz,
+        RATE_250 = TwoHundredFiftyKHz,
+        RATE_125 = OneHundredTwentyFiveKHz,
+        // the CAN02 module's name for a rate of its own bit timing
+        NA = Custom,
+        // the VBOX Micro module's name
+        BAUD_500K = FiveHundredKHz,
+        CUSTOM = Custom,
     }
 }
