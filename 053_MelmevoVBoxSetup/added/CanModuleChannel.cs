@@ -12,7 +12,7 @@ namespace Melmevo.VBox.Setup
     /// words, and the values as last read from the module (the "old" values) so that only what
     /// the user changed is written back. Its live value is shown while it is requested.
     /// </summary>
-    public abstract class CanModuleChannel : BasePropertyChanged, ICloneable, ILiveData
+    public abstract partial class CanModuleChannel : BasePropertyChanged, ICloneable, ILiveData
     {
         /// <summary>The module-specific words a channel carries.</summary>
         public const int ExtraInformationLength = 8;

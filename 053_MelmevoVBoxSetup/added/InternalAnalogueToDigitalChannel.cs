@@ -6,7 +6,7 @@ namespace Melmevo.VBox.Setup
     /// A channel of the unit's internal analogue to digital converter: its name, units, scale and
     /// offset, whether it is logged and sent over serial, and its live value while requested.
     /// </summary>
-    public class InternalAnalogueToDigitalChannel : BasePropertyChanged, ILiveData
+    public partial class InternalAnalogueToDigitalChannel : BasePropertyChanged, ILiveData
     {
         private string name;
         private string units;

@@ -57,5 +57,14 @@ namespace Melmevo.VBox.Setup
         Fuel = TotalFuelFlow,
         VehicleSeparation = 8,
         VehicleSeparationMph = 9,
+
+        // The output modes that 067's output mode panel shows properties for; no code of their
+        // own is in the tree, so they take the next numbers.
+        DetectBeacon = 10,
+        LongitudinalBrakeDecel = 11,
+        LateralInwardsAcceleration = 12,
+        LongitudinalAcceleration = 13,
+        Incrementing = 14,
+        UserDefined = 15,
     }
 }

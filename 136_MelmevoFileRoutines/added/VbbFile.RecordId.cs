@@ -24,6 +24,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             CanFD_2 = 12,
             Can1_FD_Setup = CanFD_1,
             Can2_FD_Setup = CanFD_2,
+            // the VBOX's own CAN bus (its internal CAN02), as the set-up views tell it from an
+            // external CAN02 module
+            InternalCan = Can02_1,
             [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "Dual antenna")]
             DualAntennaValues = 14,
             [RecordId(ModifibleSettings.Log, new[] { UIChannelGroup.Preview }, "GNSS extra")]

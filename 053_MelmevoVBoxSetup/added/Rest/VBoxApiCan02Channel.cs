@@ -74,6 +74,25 @@ namespace Melmevo.VBox.Setup
             set => Set(() => ExtraInformation[9] = (byte)(value ? ExtraInformation[9] | 1 : ExtraInformation[9] & ~1));
         }
 
+        /// <summary>
+        /// Takes the signal picked in a CAN database (067's channel dialog): its frame, decoding,
+        /// name, units, scale and offset.
+        /// </summary>
+        public void Copy(ICanSignal source)
+        {
+            Identifier = (uint)source.Identifier;
+            IsExtended = source.IsExtended;
+            StartBit = source.StartBit;
+            Length = source.Length;
+            DataLengthCode = source.DataLengthCode;
+            ByteOrder = source.ByteOrder;
+            DataFormat = source.DataFormat;
+            Name = source.Name;
+            Units = source.Units;
+            Scale = source.Scale;
+            Offset = source.Offset;
+        }
+
         /// <summary>Changes the signal on a copy of the extra information, so that its change is seen.</summary>
         private void Set(Action change)
         {
