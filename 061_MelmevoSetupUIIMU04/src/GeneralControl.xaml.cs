@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Melmevo.Setup.ModulesContract;
+using Melmevo.VBox.Setup; // the module contract's namespace in this generation (was Melmevo.Setup.ModulesContract)
 
 namespace Melmevo.SetupUI.IMU04
 {
