@@ -34,6 +34,18 @@ namespace Melmevo.VBox.Setup
         Off = OutputDisabled,
 
         // the FIM module's name for the timed output
-        Broadcast = Timed
+        Broadcast = Timed,
+
+        // the MIM01 module's name for the unit's own polled output (its default, which its operation modes need)
+        Data3 = PolledMelmevo,
+
+        // the CAN02 module's names
+        Polled = PolledMelmevo,
+        User_Polled = PolledUser,
+
+        // the IMU04 module's names: the unit's own polled output (raw values, no scale or offset)
+        // and the timed output of several messages
+        Standard = PolledMelmevo,
+        MultiMessage = Timed
     }
 }
