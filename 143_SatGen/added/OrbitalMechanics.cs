@@ -5,7 +5,7 @@ using Melmevo.Geodetics;
 /// Orbit computations shared by the satellite models: Kepler's equation, the mean motion of an orbit, and the
 /// rotation of a vector by the Earth's turn during the signal's travel.
 /// </summary>
-internal static class OrbitalMechanics
+public static class OrbitalMechanics
 {
     /// <summary>The Earth's gravitational constant GM [m^3/s^2] of the GPS interface specification.</summary>
     private const double EarthGM = 3.986005e14;
@@ -49,7 +49,7 @@ internal static class OrbitalMechanics
     }
 
     /// <summary>The mean motion n = sqrt(GM / a^3) [rad/s] of an orbit with the semi-major axis a [m].</summary>
-    internal static double SemiMajorAxisToMeanMotion(double semiMajorAxis)
+    public static double SemiMajorAxisToMeanMotion(double semiMajorAxis)
         => Math.Sqrt(EarthGM / (semiMajorAxis * semiMajorAxis * semiMajorAxis));
 
     /// <summary>
@@ -58,4 +58,20 @@ internal static class OrbitalMechanics
     /// </summary>
     internal static Vector3D EcefToEci(in Vector3D vector, in double sin, in double cos)
         => new Vector3D(cos * vector.X + sin * vector.Y, cos * vector.Y - sin * vector.X, vector.Z);
+    /// <summary>The semi-major axis a = (GM / n^2)^(1/3) [m] of an orbit with the mean motion n [rad/s].</summary>
+    public static double MeanMotionToSemiMajorAxis(double meanMotion)
+        => Math.Pow(EarthGM / (meanMotion * meanMotion), 1.0 / 3.0);
+
+    /// <summary>
+    /// The longitude [rad, 0..2 pi) of the J2000 frame's x axis (the vernal equinox) at the epoch: minus the
+    /// Greenwich mean sidereal time (IAU 1982, 280.46061837 deg + 360.98564736629 deg a day from J2000).
+    /// </summary>
+    public static double GetJ2000OriginLongitude(GnssTime epoch)
+    {
+        DateTime utc = epoch.UtcTime();
+        double daysFromJ2000 = (utc - new DateTime(2000, 1, 1, 12, 0, 0, DateTimeKind.Utc)).TotalDays;
+        double gmstDegrees = (280.46061837 + 360.98564736629 * daysFromJ2000) % 360.0;
+        double longitude = -gmstDegrees * Math.PI / 180.0;
+        return (longitude % (2 * Math.PI) + 2 * Math.PI) % (2 * Math.PI);
+    }
 }

@@ -172,7 +172,7 @@ public class AlmanacService : BaseSatGenService
 
     #region Private methods
     private static AlmanacLibrary CreateAlmanacLibrary(AlmanacProvider almanacProvider) =>
-        new(almanacProvider == AlmanacProvider.Trimble
+        new(almanacProvider == AlmanacProvider.ThirdParty
             ? new AlmanacThirdPartyDownloader()
             : new AlmanacServerDownloader(),
             default(AlmanacLocalStorageOptions)

@@ -6,7 +6,7 @@ namespace Melmevo.SatGen.Core
 	/// <summary>
 	/// A base class to provide <see cref="INotifyPropertyChanged"/> implementation.
 	/// </summary>
-	public abstract class BaseModel : BasePropertyChanged, IDisposable
+	public abstract partial class BaseModel : BasePropertyChanged, IDisposable
 	{
 		private bool disposed;
 

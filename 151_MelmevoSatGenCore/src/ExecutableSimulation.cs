@@ -728,9 +728,9 @@ internal sealed partial class ExecutableSimulation : BaseModel
 
         switch (scenario.OutputDevice)
         {
-            case OutputDevice.File_LabSat3:
-            case OutputDevice.File_LabSat3_Wideband:
-            case OutputDevice.File_LabSat_4:
+            case OutputDevice.LabSat3:
+            case OutputDevice.LabSat3W:
+            case OutputDevice.LabSat4:
                 // File targets must have a valid path before the factory is called. An invalid
                 // name returns null with InvalidOutputFilenameKey instead of throwing.
                 if (!OutputHelper.VerifyFileName(scenario.OutputFilePath))
@@ -748,7 +748,7 @@ internal sealed partial class ExecutableSimulation : BaseModel
                 }
 
                 return outputFactory.GetSimulationOutput(scenario);
-            case OutputDevice.LabSat_2:
+            case OutputDevice.LabSatRT:
                 switch (scenario.OutputMode)
                 {
                     case OutputMode.BulkImport:
@@ -774,7 +774,7 @@ internal sealed partial class ExecutableSimulation : BaseModel
                     default:
                         throw new InvalidOperationException($"Unhandled {nameof(OutputMode)} value: {scenario.OutputMode}");
                 }
-            case OutputDevice.File_LabSat_4_RT:
+            case OutputDevice.LabSat4RT:
                 switch (scenario.OutputMode)
                 {
                     case OutputMode.BulkImport:

@@ -9,7 +9,7 @@ namespace Melmevo.SatGen.Core
 	/// Stores trajectory-related data.
 	/// </summary>
 	[JsonObject(MemberSerialization.OptIn)]
-	public class ImportedTrajectoryData
+	public partial class ImportedTrajectoryData
 	{
 		private readonly Trajectory? nmeaFileTrajectory;
 

@@ -61,7 +61,7 @@ namespace Melmevo.SatGen.Core
 
           // The provider is set before the lookup starts, so the map shows the source while the
           // request is still running.
-          this.EditedMapModel.ElevationProvider = location.UseElevation ? ElevationProvider.Calculated : ElevationProvider.Previous;
+          this.EditedMapModel.ElevationProvider = location.UseElevation ? ElevationProvider.Google : ElevationProvider.None;
           Task.Run(async () =>
           {
               // Runs off the UI thread; ConfigureAwait(false) means the marker move below must be

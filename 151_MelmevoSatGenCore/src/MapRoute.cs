@@ -102,7 +102,7 @@ public sealed class MapRoute : BaseModel
 	/// <summary>
 	/// Whether this route should auto generate routes that follow roads or not.
 	/// </summary>
-	public bool AutoGenerateRoute => RoutingMode == RoutingMode.PositionUpdateRate ? true : false;
+	public bool AutoGenerateRoute => RoutingMode == RoutingMode.Road ? true : false;
 	
 	/// <summary>
 	/// The list of positions that define the route.

@@ -310,7 +310,7 @@ namespace Melmevo.SatGen.Core
             // Trimmed so the trailing newline from the GGA line does not appear in the preview.
             this.PreviousOutput = currentOutput.ToString().Trim();
 
-            this.OnOutputProgressChanged(this, new OutputProgressChangedEventArgs((this.outputTime - trajectory.Interval.Start).TimeSpan / trajectory.Interval.Width.TimeSpan, this.outputTime, this.outputTime - trajectory.Interval.Start, (this.outputTime - trajectory.Interval.Start).TimeSpan, (trajectory.Interval.End - this.outputTime).TimeSpan, false));
+            this.OnOutputProgressChanged(this, new OutputProgressChangedEventArgs((this.outputTime - trajectory.Interval.Start) / trajectory.Interval.Width, this.outputTime, this.outputTime - trajectory.Interval.Start, (this.outputTime - trajectory.Interval.Start).TimeSpan, (trajectory.Interval.End - this.outputTime).TimeSpan, false));
             // Advanced after reporting, so the progress shown is for the sentences that were just
             // sent.
             this.outputTime = this.outputTime + rate;

@@ -42,7 +42,7 @@ namespace Melmevo.SatGen.Core
 			this.epochMode = OrbitalTrajectoryEpochMode.DateTime;
 			this.eccentricity = 0.001519;
 			this.semiMajorAxis = 7250.647;
-			this.metricMode = OrbitalTrajectoryMetricMode.MeanMotion;
+			this.metricMode = OrbitalTrajectoryMetricMode.SemiMajorAxis;
 			this.inclination = 97.4;
 			this.longitudeOfAscendingNodeEpoch = 13.5204;
 			this.longitudeOfAscendingNodeMode = OrbitalTrajectoryLongitudeOfAscendingNodeMode.Epoch;
@@ -219,7 +219,7 @@ namespace Melmevo.SatGen.Core
 				case OrbitalTrajectoryEpochMode.DateTime:
 					epoch = GnssTime.FromUtc(this.Epoch);
 					break;
-				case OrbitalTrajectoryEpochMode.DateTimeAndFractionalDay:
+				case OrbitalTrajectoryEpochMode.Fractional:
 					epoch = ConvertToEpochDateTimeMode(this.EpochYear, this.EpochFractionalDay);
 					break;
 				default:
@@ -229,11 +229,11 @@ namespace Melmevo.SatGen.Core
 			double semiMajorAxis;
 			switch (this.MetricMode)
 			{
-				case OrbitalTrajectoryMetricMode.MeanMotion:
+				case OrbitalTrajectoryMetricMode.SemiMajorAxis:
 					semiMajorAxis = this.SemiMajorAxis;
 					break;
 				case OrbitalTrajectoryMetricMode.RevolutionsPerDay:
-					semiMajorAxis = ConvertToMetricMode(this.RevolutionsPerDay, OrbitalTrajectoryMetricMode.RevolutionsPerDay, OrbitalTrajectoryMetricMode.MeanMotion);
+					semiMajorAxis = ConvertToMetricMode(this.RevolutionsPerDay, OrbitalTrajectoryMetricMode.RevolutionsPerDay, OrbitalTrajectoryMetricMode.SemiMajorAxis);
 					break;
 				default:
 					throw new NotImplementedException();
@@ -292,14 +292,14 @@ namespace Melmevo.SatGen.Core
 
 			switch (inputMode)
 			{
-				case OrbitalTrajectoryMetricMode.MeanMotion:
+				case OrbitalTrajectoryMetricMode.SemiMajorAxis:
 					if (outputMode == OrbitalTrajectoryMetricMode.RevolutionsPerDay)
 					{
 						return OrbitalMechanics.SemiMajorAxisToMeanMotion(input) * 86400;
 					}
 					break;
 				case OrbitalTrajectoryMetricMode.RevolutionsPerDay:
-					if (outputMode == OrbitalTrajectoryMetricMode.MeanMotion)
+					if (outputMode == OrbitalTrajectoryMetricMode.SemiMajorAxis)
 					{
 						return OrbitalMechanics.MeanMotionToSemiMajorAxis(input / 86400);
 					}

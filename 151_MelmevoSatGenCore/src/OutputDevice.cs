@@ -57,5 +57,43 @@ namespace Melmevo.SatGen.Core
         /// Melmevo TunnelSat.
         /// </summary>
         TunnelSat = 51,
+
+        // Values of the devices that the callers name and the list above does not hold (file
+        // targets, the fake devices and the LabSat hardware variants).
+        /// <summary>LabSat file output (Pro).</summary>
+        LabSatPro = 61,
+        /// <summary>LabSat file output (Plus).</summary>
+        LabSatPlus = 62,
+        /// <summary>A plain file, also the export from the settings page.</summary>
+        File = 63,
+        /// <summary>LabSat 3 Plus file.</summary>
+        File_LabSat3_Plus = 64,
+        /// <summary>LabSat 3 file on an SD card.</summary>
+        SdCard_File_LabSat_3 = 65,
+        /// <summary>Output independent of a GNSS receiver (export modes only).</summary>
+        GnssReceiverIndependent = 66,
+        /// <summary>A network output.</summary>
+        Network = 67,
+        /// <summary>A serial output.</summary>
+        Serial = 68,
+        /// <summary>Fake LabSat 1.</summary>
+        FakeLabSat1 = 71,
+        /// <summary>Fake LabSat 2.</summary>
+        FakeLabSat2 = 72,
+        /// <summary>Fake LabSat 3.</summary>
+        FakeLabSat3 = 73,
+        /// <summary>LabSat hardware variants with split bandwidth.</summary>
+        LabSatCmpact = 81,
+        LabSatLegacyMicroAndSimpleBox = 82,
+        LabSatLegacyStandard = 83,
+        LabSatHighPower = 84,
+        LabSatSatGenSimpleBox = 85,
+        LabSat3Compact = 86,
+        LabSat3Standard = 87,
+        LabSatStandardSimpleBox = 88,
+        LabSatHighPowerSimpleBox = 89,
+        LabSatStandard12Channel = 90,
+        LabSatHighPowerGNSSOnly = 91,
+
     }
 }

@@ -34,7 +34,7 @@ namespace Melmevo.SatGen.Core
             case OutputDevice.LabSat4:
                return new LabSat4Output(scenario.OutputFilePath, signals, scenario.Quantization);
 
-            case OutputDevice.LabSat2Wide:
+            case OutputDevice.LabSatRT:
             {
                switch (scenario.OutputMode)
                {
@@ -54,7 +54,7 @@ namespace Melmevo.SatGen.Core
                      throw new InvalidOperationException($"Output Mode : {scenario.OutputMode}");
                }
             }
-            case OutputDevice.LabSat4Wide:
+            case OutputDevice.LabSat4RT:
             {
                switch (scenario.OutputMode)
                {
@@ -87,7 +87,7 @@ namespace Melmevo.SatGen.Core
                      throw new InvalidOperationException($"Output Mode : {scenario.OutputMode}");
                }
             }
-            case OutputDevice.LabSat3w:
+            case OutputDevice.LabSat3W:
                return new LabSat3wOutput(scenario.OutputFilePath, signals, scenario.Quantization);
 
             case OutputDevice.FakeLabSat1:
@@ -101,7 +101,7 @@ namespace Melmevo.SatGen.Core
                switch (scenario.OutputMode)
                {
                   case OutputMode.File:
-                     return new TunnelSatFileOutput(scenario.OutputFilePath);
+                     return new Melmevo.Gnss.SatGen.TunnelSatFileOutput(scenario.OutputFilePath);
 
                   // Real time only applies when the active output already holds a tunnel
                   // connection, whose address and port are reused; otherwise it falls to the

@@ -22,6 +22,39 @@ namespace Melmevo.SatGen.Core
         RealTimeCurrent = 110,
 
         /// <summary>Supported by: TunnelSat</summary>
-        RS232Stream = 200
+        RS232Stream = 200,
+
+        // Modes that the callers name. Modes ordered before Repeat can be queued (OutputService.CanAddToQueue).
+
+        /// <summary>File export.</summary>
+        FileExport = 10,
+
+        /// <summary>Bulk export.</summary>
+        BulkExport = 20,
+
+        /// <summary>Repeated playback (TunnelSat).</summary>
+        Repeat = 50,
+
+        /// <summary>Live output.</summary>
+        Live = 60,
+
+        /// <summary>Real time, starting straight away.</summary>
+        RealTime = 70,
+
+        /// <summary>Real time, starting at a given time.</summary>
+        Scheduled = 80,
+
+        /// <summary>Bulk import to a device.</summary>
+        BulkImport = 120,
+
+        /// <summary>Direct buffer accumulation on a device.</summary>
+        DirectBufferAccumulation = 130,
+
+        /// <summary>Streaming.</summary>
+        Streaming = 210,
+
+        /// <summary>Serial output (NMEA).</summary>
+        Serial = 220,
+
     }
 }

@@ -601,7 +601,7 @@ namespace Melmevo.SatGen.Core
         #endregion
     }
 
-    public class NMEASerialOutputParameters : OutputParameters, ISerialPortOutputParameters
+    public partial class NMEASerialOutputParameters : OutputParameters, ISerialPortOutputParameters
     {
         #region Fields
         /// <summary>

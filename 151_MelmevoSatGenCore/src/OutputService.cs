@@ -311,7 +311,7 @@ namespace Melmevo.SatGen.Core
             if (queuedOutput != null)
             {
                 //if the output has not been completed, confirm that it should be removed
-                if (queuedOutput.SimulationState < SimulationState.Completed && ViewModelLocator.Messenger.ShowConfirmation(ViewModelLocator.Localisation.GetString("Queue_Confirm_Remove")) != SimulationSelected.Simulate)
+                if (queuedOutput.SimulationState < SimulationState.Completed && ViewModelLocator.Messenger.ShowConfirmation(ViewModelLocator.Localisation.GetString("Queue_Confirm_Remove")) != MessageResult.Yes)
                     return;
 
                 //remove from queue
@@ -320,7 +320,7 @@ namespace Melmevo.SatGen.Core
             else //if no specific output is being referenced, prefer options to clear the queue entirely
             {
                 //if any outputs have not been completed, confirm that it should be removed
-                if (OutputQueue.Any(ss => ss.SimulationState < SimulationState.Completed) && ViewModelLocator.Messenger.ShowConfirmation(ViewModelLocator.Localisation.GetString("Queue_Confirm_ClearQueue")) != SimulationSelected.Simulate)
+                if (OutputQueue.Any(ss => ss.SimulationState < SimulationState.Completed) && ViewModelLocator.Messenger.ShowConfirmation(ViewModelLocator.Localisation.GetString("Queue_Confirm_ClearQueue")) != MessageResult.Yes)
                     return;
 
                 //no need for further validation, clear the queue and disable default behaviours for play/pause in the queue
@@ -456,17 +456,17 @@ namespace Melmevo.SatGen.Core
                         result = new LabSatOutputParameters(scenario);
                         break;
                     }
-                case OutputDevice.LabSatPlusRealtime:
+                case OutputDevice.LabSatRT:
                     {
                         result = new LabSatRealTimeOutputParameters(scenario);
                         break;
                     }
-                case OutputDevice.LabSat4Plus:
+                case OutputDevice.LabSat4RT:
                     {
                         result = new LabSat4RealTimeOutputParameters(scenario);
                         break;
                     }
-                case OutputDevice.NMEADataStreamer:
+                case OutputDevice.NMEA:
                     {
                         switch (scenario.OutputMode)
                         {
@@ -483,12 +483,12 @@ namespace Melmevo.SatGen.Core
                         }
                         break;
                     }
-                case OutputDevice.TagOriginDataFailover:
+                case OutputDevice.KML:
                     {
                         result = new KMLFileOutputParameters(scenario);
                         break;
                     }
-                case OutputDevice.MotecGLA:
+                case OutputDevice.CSV:
                     {
                         result = new CSVFileOutputParameters(scenario);
                         break;
@@ -502,7 +502,7 @@ namespace Melmevo.SatGen.Core
                                     result = new TunnelSatFileOutputParameters(scenario);
                                     break;
                                 }
-                            case OutputMode.Repeat:
+                            case OutputMode.RealTime:
                                 {
                                     result = new TunnelSatOutputParameters(scenario);
                                     break;
@@ -533,7 +533,7 @@ namespace Melmevo.SatGen.Core
                         }
                         break;
                     }
-                case OutputDevice.LabSatPlusRealtime:
+                case OutputDevice.LabSatRT:
                     {
                         if (outputParameters is LabSatRealTimeOutputParameters labSatOutputParameters)
                         {
@@ -541,7 +541,7 @@ namespace Melmevo.SatGen.Core
                         }
                         break;
                     }
-                case OutputDevice.LabSat4Plus:
+                case OutputDevice.LabSat4RT:
                     {
                         if (outputParameters is LabSat4RealTimeOutputParameters labSatOutputParameters)
                         {
@@ -549,7 +549,7 @@ namespace Melmevo.SatGen.Core
                         }
                         break;
                     }
-                case OutputDevice.NMEADataStreamer:
+                case OutputDevice.NMEA:
                     {
                         switch (scenario.OutputMode)
                         {
@@ -577,7 +577,7 @@ namespace Melmevo.SatGen.Core
                         }
                         break;
                     }
-                case OutputDevice.TagOriginDataFailover:
+                case OutputDevice.KML:
                     {
                         if (outputParameters is KMLFileOutputParameters kmlFileOutputParameters)
                         {
@@ -586,7 +586,7 @@ namespace Melmevo.SatGen.Core
                         }
                         break;
                     }
-                case OutputDevice.MotecGLA:
+                case OutputDevice.CSV:
                     {
                         if (outputParameters is CSVFileOutputParameters csvTemp)
                         {
@@ -608,7 +608,7 @@ namespace Melmevo.SatGen.Core
                                     }
                                     break;
                                 }
-                            case OutputMode.Repeat:
+                            case OutputMode.RealTime:
                                 {
                                     if (outputParameters is TunnelSatOutputParameters tunnelSatTemp)
                                     {

@@ -560,7 +560,7 @@ namespace Melmevo.SatGen.Core
 
             // Only entries with IsError decide the status. Warnings, such as a capped turn radius,
             // still leave the script NotStarted.
-            return new SatGenScriptParsedOutput(positions, timelineEvents, model, (errors.Count((SatGenScriptParsingError error) => error.IsError) == 0) ? ScriptStatus.NotStarted : ScriptStatus.ErrorsPresent, errors.ToArray());
+            return new SatGenScriptParsedOutput(positions, timelineEvents, model, (errors.Count((SatGenScriptParsingError error) => error.IsError) == 0) ? ScriptStatus.OK : ScriptStatus.Error, errors.ToArray());
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Melmevo.SatGen.Core
     /// ChannelPlan are never stored in the file and are rebuilt or left unset after loading.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public sealed class Scenario : BaseModel, IChangeTracking
+    public sealed partial class Scenario : BaseModel, IChangeTracking
     {
         #region Scenario info fields and properties
 

@@ -11,7 +11,7 @@ using Route = Melmevo.Kinematics.Route;
 
 namespace Melmevo.SatGen.Core;
 
-public class SimulationModel : BaseModel
+public partial class SimulationModel : BaseModel
 {
     #region Members
     private Scenario simulationScenario;
@@ -226,9 +226,9 @@ public class SimulationModel : BaseModel
     {
         EditedMapModel.AutomaticallySelectMarker = false;
         EditedMapModel.ElevationProvider = ElevationProvider.None;
-        EditedMapModel.RouteProvider = RouteProvider.LatLon;
+        EditedMapModel.RouteProvider = RouteProvider.None;
         EditedMapModel.SearchProvider = SearchProvider.None;
-        EditedMapModel.TrajectoryMode = TrajectoryMode.Normal;
+        EditedMapModel.TrajectoryMode = TrajectoryMode.SingleLocation;
     }
     #endregion
 

@@ -7,7 +7,7 @@ using System.Linq;
 namespace Melmevo.SatGen.Core;
 
 [JsonObject(MemberSerialization.OptIn)]
-public class TimelineEntry : BaseModel
+public partial class TimelineEntry : BaseModel
 {
     #region Members
     private readonly List<SatelliteTimelineChange> satelliteChanges;

@@ -176,23 +176,23 @@ namespace Melmevo.SatGen.Core
             // any imported data.
             EditedScenario.CanEdit = trajectory == null;
             // Trajectory types not listed below keep the None data type but are still stored.
-            var dataType = ImportedTrajectoryData.ImportedDataType.None;
+            var dataType = ImportedTrajectoryData.ImportedDataType.Unknown;
 
             if (trajectory is NmeaFileTrajectory)
             {
-                dataType = ImportedTrajectoryData.ImportedDataType.Nmea;
+                dataType = ImportedTrajectoryData.ImportedDataType.NMEA;
             }
             else if (trajectory is VboxFileTrajectory)
             {
-                dataType = ImportedTrajectoryData.ImportedDataType.Vbox;
+                dataType = ImportedTrajectoryData.ImportedDataType.VBOX;
             }
             else if (trajectory is OrbitalTrajectory)
             {
-                dataType = ImportedTrajectoryData.ImportedDataType.Orbital;
+                dataType = ImportedTrajectoryData.ImportedDataType.OrbitalTrajectory;
             }
             else if (trajectory is EcefTrajectory)
             {
-                dataType = ImportedTrajectoryData.ImportedDataType.Ecef;
+                dataType = ImportedTrajectoryData.ImportedDataType.Script;
             }
 
             EditedScenario.ImportedTrajectoryData = trajectory == null

@@ -28,6 +28,16 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// Waypoints are connected with a custom line.
 		/// </summary>
-		Custom
+		Custom,
+
+		/// <summary>
+		/// No routing: the first point of an imported route.
+		/// </summary>
+		None,
+
+		/// <summary>
+		/// A straight line whose speed follows from the distance and a travel time.
+		/// </summary>
+		TravelTime
 	}
 }

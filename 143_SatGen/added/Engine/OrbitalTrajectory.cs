@@ -9,7 +9,7 @@ namespace Melmevo.Gnss.SatGen
     /// perturbations) and turned into the earth-fixed frame; the node's longitude moves west with the earth's
     /// rotation. One sample a second.
     /// </summary>
-    public sealed class OrbitalTrajectory : Trajectory
+    public sealed class OrbitalTrajectory : FixedLengthTrajectory
     {
         /// <summary>The earth's gravitational constant GM (m^3/s^2, WGS84).</summary>
         private const double EarthGM = 3.986004418e14;

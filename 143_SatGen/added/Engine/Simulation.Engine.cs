@@ -21,6 +21,8 @@ namespace Melmevo.Gnss.SatGen
     public sealed partial class Simulation : INotifyPropertyChanged, IDisposable
     {
         /// <summary>The shortest slice of simulated time generated at a time, in milliseconds.</summary>
+        private volatile bool stopRequested;
+
         public const int MinimumSliceTimeMilliseconds = 100;
 
         private readonly object stateLock = new object();
@@ -227,7 +229,7 @@ namespace Melmevo.Gnss.SatGen
             {
                 if (!WaitWhilePaused(realTime))
                 {
-                    return ClosingReason.Cancelled;
+                    return EndEarly();
                 }
 
                 GnssTime time = interval.Start + fromStart;
@@ -249,14 +251,14 @@ namespace Melmevo.Gnss.SatGen
                     TimeSpan wait = (fromStart - advance).TimeSpan - realTime.Elapsed;
                     if (wait > TimeSpan.Zero && WaitForCancel(wait))
                     {
-                        return ClosingReason.Cancelled;
+                        return EndEarly();
                     }
                 }
             }
 
             if (IsCancelRequested)
             {
-                return ClosingReason.Cancelled;
+                return EndEarly();
             }
 
             SetState(SimulationState.Completing);
@@ -292,6 +294,29 @@ namespace Melmevo.Gnss.SatGen
         }
 
         /// <summary>Blocks while paused; false when cancelled.</summary>
+        /// <summary>
+        /// Ends the simulation after the slice in hand and keeps what was made: the output is flushed and
+        /// Completed reports UserStopped.
+        /// </summary>
+        public void Stop()
+        {
+            stopRequested = true;
+            Cancel();
+        }
+
+        /// <summary>The end of a run cut short: saved (flushed, UserStopped) after Stop, else Cancelled.</summary>
+        private ClosingReason EndEarly()
+        {
+            if (!stopRequested)
+            {
+                return ClosingReason.Cancelled;
+            }
+
+            SetState(SimulationState.Completing);
+            SimulationParameters.Output.Flush();
+            return ClosingReason.UserStopped;
+        }
+
         private bool WaitWhilePaused(Stopwatch realTime)
         {
             if (IsCancelRequested)

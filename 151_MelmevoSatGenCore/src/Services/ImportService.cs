@@ -130,11 +130,11 @@ namespace Melmevo.SatGen.Core.Services
           var filterX = new WindowsmoothFilter(nmeaSmoothingLevel);
           var filterY = new WindowsmoothFilter(nmeaSmoothingLevel);
 
-          var filteredSamples = new List<Melmevo.Geodetics.Pvt>();
+          var filteredSamples = new List<Pvt>();
           foreach (var sample in samples)
           {
-            var x = filterX.GetNextValue(sample.Ecef.Position.X);
-            var y = filterY.GetNextValue(sample.Ecef.Position.Y);
+            var x = (double?)filterX.GetNextValue(sample.Ecef.Position.X);
+            var y = (double?)filterY.GetNextValue(sample.Ecef.Position.Y);
             if (x.HasValue && y.HasValue)
             {
               var time = sample.Time;
@@ -282,7 +282,7 @@ namespace Melmevo.SatGen.Core.Services
       return new ImportedData(GetUpdatedRoutePositions(route));
     }
 
-    public ImportedData ImportScript(string script, GnssTime startTime, Dynamics dynamics, GravitationalModel gravitationalModel, int outputDataRate, out SatGenScriptParsedOutput parsedOutput)
+    public ImportedData ImportScript(string script, GnssTime startTime, Melmevo.Kinematics.Dynamics dynamics, GravitationalModel gravitationalModel, int outputDataRate, out SatGenScriptParsedOutput parsedOutput)
     {
       // Script samples are taken to arrive at 50 Hz. The parser receives the ratio of the maximum
       // RINEX rate to this rate.
@@ -294,8 +294,8 @@ namespace Melmevo.SatGen.Core.Services
         dynamics.LongitudinalAcceleration,
         dynamics.LateralAcceleration,
         (double)Melmevo.Gnss.Rinex.Constants.MaximumRinexDataRateHz / InputDataRate);
-      parsedOutput = SatGenScriptParser.Parse(script.Split(Environment.NewLine).ToList(), parserInputParameters);
-      if (parsedOutput?.Status == SatGenScriptStatus.Ok)
+      parsedOutput = SatGenScriptParser.ParseScript(script.Split(Environment.NewLine).ToList(), parserInputParameters);
+      if (parsedOutput?.Status == ScriptStatus.OK)
       {
         // Create the trajectory for each marker sample
         foreach (var marker in parsedOutput.Timeline)

@@ -7,7 +7,7 @@ namespace Melmevo.Gnss.SatGen;
 /// A collection of <see cref="Channel"/>s to be included in a simulation.
 /// </summary>
 [DebuggerDisplay("{Channels.Count} ch,  {MaxSampleRate} Hz,  {MaxQuantization}")]
-public sealed class ChannelPlan
+public sealed partial class ChannelPlan
 {
     /// <summary>
     /// Maxima start at zero and the default Quantization, and null channels are skipped. An empty

@@ -15,7 +15,7 @@ namespace Melmevo.Gnss.SatGen;
 /// <summary>
 /// SatGen interface for LabSat 4 RT
 /// </summary>
-public sealed class LabSat4RTOutput : LabSat4Output, ILiveOutput, INotifyPropertyChanged
+public sealed partial class LabSat4RTOutput : LabSat4Output, ILiveOutput, INotifyPropertyChanged
 {
     private const long PlayGridDataSize = 1500;
 

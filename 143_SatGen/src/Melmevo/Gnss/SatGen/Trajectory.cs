@@ -13,7 +13,7 @@ namespace Melmevo.Gnss.SatGen
     /// <summary>
     /// Generates a trajectory over time based on a set of basic parameters.
     /// </summary>
-    public abstract class Trajectory : IDisposable
+    public abstract partial class Trajectory : IDisposable
     {
         /// <summary>
         /// Conversion factor from minutes of arc to degrees.

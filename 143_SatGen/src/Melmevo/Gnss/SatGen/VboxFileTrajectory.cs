@@ -6,6 +6,7 @@ using Melmevo.Geodetics.MathsHelper;
 using Melmevo.Maths;
 using Melmevo.SessionManager;
 using Melmevo.SessionManager.Interfaces;
+using Ecef = Melmevo.Geodetics.Ecef;
 
 namespace Melmevo.Gnss.SatGen;
 
@@ -25,9 +26,9 @@ public sealed class VboxFileTrajectory : FixedLengthTrajectory
     {
         SessionBase sessionBase = Task.Run(() =>
                                               new FileLoadService().OpenFileSessionAsync(
-                                                    null, vboxFileName, displaySessionOnLoad: false)).Result;
+                                                    null, vboxFileName, null, null, false)).Result;
 
-        var vbs = sessionBase.GetAllRecords(VBoxChannel.TimePositionSeconds).ToArray();
+        var vbs = sessionBase.GetAllRecords(VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude).ToArray();
 
         #region
 
@@ -110,7 +111,7 @@ public sealed class VboxFileTrajectory : FixedLengthTrajectory
                                                          longitude,
                                                          height,
                                                          0.0, gravitationalModel);
-            double speed = cr.GetChannelValue(VBoxChannel.Speed2DAverage).GetValueOrDefault();
+            double speed = cr.GetChannelValue(VBoxChannel.Speed).GetValueOrDefault();
 
             speeds[startIndex2] = speed * GeoConstants.KPHTMS;
 
