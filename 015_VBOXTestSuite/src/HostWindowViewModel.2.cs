@@ -57,7 +57,7 @@ using Form = System.Windows.Forms.Form;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Button = System.Windows.Controls.Button;
 using CommandHelper = Melmevo.Core.CommandHelper;
-using MelmevoCommand = Melmevo.Core.MelmevoCommand;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 using Melmevo.WPF.Utilities.Localisation;
 using Melmevo.VBOXTestSuite.PluginBase.DynamicDataTypes.DataHandlers.Metadata;
 using Melmevo.VBOXTestSuite.PluginBase.Units;

@@ -43,6 +43,7 @@ using VBOXTestSuite.Persistence;
 using VBOXTestSuite.Properties;
 using VBOXTestSuite.UserControls;
 using Timer = System.Threading.Timer;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace VBOXTestSuite
 {

@@ -15,7 +15,7 @@ namespace Melmevo.Core.Updater
     /// this program newer than the running version. DownloadUrl is the address of the update's file;
     /// Size (bytes) and SHA256 (hex), when given, are what the downloaded file is checked against.
     /// </summary>
-    public class SoftwareUpdateChecker
+    public partial class SoftwareUpdateChecker
     {
         /// <summary>The catalogue id of the vehicle ECU database; its Version is "catalogue version.file version".</summary>
         public const string VehicleEcuDatabaseId = "VehicleEcuDatabase";

@@ -4,7 +4,7 @@ using Melmevo.Comms.Serial.FluentApi;
 using Melmevo.Core;
 using Melmevo.Core.Win;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.SessionManager;
 using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase;

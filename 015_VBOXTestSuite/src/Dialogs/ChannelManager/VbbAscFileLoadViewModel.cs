@@ -11,7 +11,7 @@ using Microsoft.Win32;
 using Melmevo.Core;
 using Melmevo.Core.Win;
 using Melmevo.DataSource.CanFd;
-using Melmevo.FileRoutines.AscFile2;
+using static Melmevo.FileRoutines.AscFile2;
 using Melmevo.SessionManager;
 using Melmevo.SessionManager.Sessions.Messages;
 using Melmevo.Utilities;
