@@ -43,7 +43,7 @@ namespace Melmevo.VBOXTestSuite.Workspace
         /// <summary>
         /// Specifies the category to which the plugin belongs to for targeted icon support.
         /// </summary>
-        public override Category PluginCategory => Category.Default;
+        public override Category PluginCategory => Category.General;
 
         /// <summary>
         /// With no settings, the plugin does not expose WorkspaceSettings to the user.
@@ -73,10 +73,10 @@ namespace Melmevo.VBOXTestSuite.Workspace
                 // Each gauge is anchored by a point with both coordinates between 0 and 1, so
                 // positions scale with the dashboard rather than sitting at fixed pixels. For
                 // example, (0.35, 0.3) sits 35% across and 30% down.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Speed), new Point(0.05, 0.1), DashboardDataMode.Compact);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Speed), new Point(0.05, 0.1), DashboardDataMode.Text);
                 // The satellites gauge shares the 0.3 vertical offset with the time gauge, which
                 // puts the two on one row below the speed gauge at 0.1.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Satellites), new Point(0.35, 0.3), DashboardDataMode.InOut);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Satellites), new Point(0.35, 0.3), DashboardDataMode.DialStateLed);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Time), new Point(0.7, 0.3), DashboardDataMode.Digital);
             }
         }
