@@ -8,6 +8,7 @@ namespace VBOXTestSuite
     using System.Windows.Input;
     using Melmevo.SessionManager;
     using Melmevo.Utilities;
+    using Melmevo.WPF.Utilities;
     using Melmevo.VBOXTestSuite.PluginBase;
     using Melmevo.VBOXTestSuite.PluginBase.Map;
     using Melmevo.VBOXTestSuite.PluginBase.Messages;
@@ -38,6 +39,103 @@ namespace VBOXTestSuite
                 this.PropertyChanged.Raise(this, nameof(this.ActivePlugins));
             }
         }
+
+        /// <summary>The plug-in tab shown.</summary>
+        public Dockable SelectedPlugin
+        {
+            get => this.selectedPlugin;
+            set
+            {
+                if (this.selectedPlugin != value)
+                {
+                    this.selectedPlugin = value;
+                    this.PropertyChanged.Raise(this, nameof(this.SelectedPlugin));
+                }
+            }
+        }
+
+        /// <summary>The plug-ins found in the Plugins folder that the user may open.</summary>
+        public ObservableCollection<Dockable> AvailablePlugins
+        {
+            get => this.availablePlugins;
+            set
+            {
+                this.availablePlugins = value;
+                this.PropertyChanged.Raise(this, nameof(this.AvailablePlugins));
+            }
+        }
+
+        /// <summary>True in online mode (data from a connected unit); false offline (data from files) and before either is chosen.</summary>
+        public bool IsOnline
+        {
+            get => this.isOnline == true;
+            set => this.SetOnlineMode(value);
+        }
+
+        /// <summary>True in offline mode; setting it true leaves online mode and closes the unit's port.</summary>
+        public bool IsOffline
+        {
+            get => this.isOnline == false;
+            set => this.SetOnlineMode(!value);
+        }
+
+        /// <summary>Whether the ribbon is folded; the choice is kept in the user's settings.</summary>
+        public bool IsRibbonMinimised
+        {
+            get => this.isRibbonMinimised;
+            set
+            {
+                if (this.isRibbonMinimised != value)
+                {
+                    this.isRibbonMinimised = value;
+                    Settings.Default.RibbonMinimised = value;
+                    this.PropertyChanged.Raise(this, nameof(this.IsRibbonMinimised));
+                }
+            }
+        }
+
+        /// <summary>True while the files being loaded can be cancelled.</summary>
+        public bool FileLoadingCancellable
+        {
+            get => this.fileLoadingCancellable;
+            set
+            {
+                if (this.fileLoadingCancellable != value)
+                {
+                    this.fileLoadingCancellable = value;
+                    this.PropertyChanged.Raise(this, nameof(this.FileLoadingCancellable));
+                }
+            }
+        }
+
+        /// <summary>Where the data comes from (the file or the port), for the status bar.</summary>
+        public string Source
+        {
+            get => this.source;
+            set
+            {
+                this.source = value;
+                this.PropertyChanged.Raise(this, nameof(this.Source));
+            }
+        }
+
+        /// <summary>The kind of VBOX that logged the data, for the status bar.</summary>
+        public string VBOXType
+        {
+            get => this.vboxtype;
+            set
+            {
+                this.vboxtype = value;
+                this.PropertyChanged.Raise(this, nameof(this.VBOXType));
+            }
+        }
+
+        /// <summary>
+        /// The types a saved layout may hold: the view model types of the plug-ins found, which the
+        /// data contract serializer must know to read them back.
+        /// </summary>
+        public List<System.Type> KnownTypes => this.knownTypes
+            ?? (this.knownTypes = (this.plugins ?? Enumerable.Empty<System.Lazy<PluginViewModelBase, IPluginParameter>>()).Select(c => c.Value.GetType()).Distinct().ToList());
 
         /// <summary>The program's version (the assembly's).</summary>
         public string Version => this.version ?? (this.version = Assembly.GetExecutingAssembly().GetName().Version.ToString());
@@ -91,6 +189,26 @@ namespace VBOXTestSuite
         /// <summary>Opens the save data options for the loaded sessions.</summary>
         public Melmevo.Core.MelmevoCommand SaveDataAsCommand => this.saveDataAsCommand
             ?? (this.saveDataAsCommand = new MelmevoCommand(p => this.SaveDataAs(), p => SessionsMaster.Instance.GetSessions(this.hostId).Any()));
+
+        private void SetOnlineMode(bool online)
+        {
+            if (this.isOnline == online)
+            {
+                return;
+            }
+
+            this.isOnline = online;
+            if (!online)
+            {
+                this.onlineManager?.CloseActivePort();
+            }
+
+            this.PropertyChanged.Raise(this, nameof(this.IsOnline));
+            this.PropertyChanged.Raise(this, nameof(this.IsOffline));
+            this.PropertyChanged.Raise(this, nameof(this.IsOnlineRunningOrOfflineLoading));
+            this.PropertyChanged.Raise(this, nameof(this.CanRefreshOnlineChannels));
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new OnlineOfflineModeChangedMessage(online));
+        }
 
         public void SaveUserSettings()
         {

@@ -9,7 +9,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     /// of the host's own, with its caption.
     /// </summary>
     [DataContract]
-    public class Dockable
+    public partial class Dockable
     {
         public Dockable(Type viewType, PluginViewModelBase viewModel)
         {
@@ -28,7 +28,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public Type ViewType { get; }
 
         [DataMember]
-        public PluginViewModelBase ViewModel { get; private set; }
+        public PluginViewModelBase ViewModel { get; set; }
 
         public UserControl Content { get; }
 
