@@ -30,6 +30,5 @@ namespace QuaneniaSoftware.Windows.Controls.Docking { }
 namespace QuaneniaSoftware.Windows.Themes { }
 namespace VBOXTestSuite.Dialogs.FalseLanguageDetector { }
 namespace VBOXTestSuite.Dialogs.RunManager { }
-namespace VBOXTestSuite.Helper { }
 namespace VBOXTestSuite.Modules { }
 namespace VBOXTestSuite.UserControls { }

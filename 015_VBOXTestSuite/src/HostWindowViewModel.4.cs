@@ -28,6 +28,7 @@ using VBOXTestSuite.Persistence;
 using VBOXTestSuite.Properties;
 using LicensedPlugin = Melmevo.Licensing.LicensedPlugin;
 using MessageBoxHelper = Melmevo.VBOXTestSuite.PluginBase.MessageBoxHelper;
+using Resources = VBOXTestSuite.Properties.Resources;
 
 namespace VBOXTestSuite
 {

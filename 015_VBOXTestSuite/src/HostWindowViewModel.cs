@@ -37,7 +37,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VBOXTestSuite.Dialogs;
 using VBOXTestSuite.Dialogs.RunManager;
-using VBOXTestSuite.Helper;
 using VBOXTestSuite.Online;
 using VBOXTestSuite.Persistence;
 using VBOXTestSuite.Properties;

@@ -16,6 +16,7 @@ using VBOXTestSuite.Properties;
 using Melmevo.VBOXTestSuite.PluginBase;
 using System.Threading.Tasks;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using Resources = VBOXTestSuite.Properties.Resources;
 
 namespace VBOXTestSuite.Dialogs
 {

@@ -15,6 +15,7 @@ using Melmevo.Charts;
 using Melmevo.DataTypes.Win;
 
 using VBOXTestSuite.Properties;
+using Resources = VBOXTestSuite.Properties.Resources;
 
 namespace VBOXTestSuite.Dialogs
 {

@@ -395,7 +395,7 @@ namespace VBOXTestSuite.Online
                 return;
             }
             var reqChnls = requiredOnlineChannelsProvider.GetRequiredOnlineChannels();
-            currentRequiredChannels = reqChnls.Select(c => c.channel).ToList();
+            currentRequiredChannels = reqChnls.Select(c => c.Channel).ToList();
             var needToBeOnSerial = loggedchannels.Where(
         c => currentRequiredChannels.Any(r => 
                 (!(r is VbbMelmevoChannel vbbc) || vbbc.GroupId == c.GroupId)
@@ -420,7 +420,7 @@ namespace VBOXTestSuite.Online
                     Helper.ApplicationCurrentDispatcher.BeginInvoke(new Action(() =>
                     {
                         CommandHelper.DoEvents(DispatcherPriority.Background);
-                        OnlineChannelsLimitationDialogViewModel ocldvm = new OnlineChannelsLimitationDialogViewModel(reqChnls.Where(c => c.channel is VbbMelmevoChannel vcc && !groupIdsNotApplicableForChannelLimitation.Contains(vcc.GroupId)).ToList());
+                        OnlineChannelsLimitationDialogViewModel ocldvm = new OnlineChannelsLimitationDialogViewModel(reqChnls.Where(c => c.Channel is VbbMelmevoChannel vcc && !groupIdsNotApplicableForChannelLimitation.Contains(vcc.GroupId)).ToList());
                         DialogService.MyInstance.ShowDialog(null, ocldvm);
                     }));
                 }
