@@ -11,8 +11,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     public partial class Dockable : ICloneable
     {
         private UserControl control;
+        private Melmevo.Core.MelmevoCommand closeCommand;
 
-        /// <summary>Raised when the pane is closed (by the window's docking view).</summary>
+        /// <summary>Raised when the pane is closed (<see cref="CloseCommand"/>).</summary>
         public event EventHandler Closed;
 
         /// <summary>
@@ -44,6 +45,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         /// <summary>True for the empty pane and the host's own pages.</summary>
         public bool IsEmptyOrNotAPlugin => this.ViewModel == null;
+
+        /// <summary>Closes the pane (raises <see cref="Closed"/>); not for a pane that can't be closed.</summary>
+        public Melmevo.Core.MelmevoCommand CloseCommand => this.closeCommand
+            ?? (this.closeCommand = new Melmevo.Core.MelmevoCommand(p => this.Closed?.Invoke(this, EventArgs.Empty), p => this.Closable && !this.NonRemovable));
 
         /// <summary>True for a pane the user can't close.</summary>
         public bool NonRemovable { get; set; }
