@@ -36,6 +36,9 @@ namespace Melmevo.ScreenCapture.Common
 
         public ScreenRecorderState CurrentState { get; protected set; } = ScreenRecorderState.Stopped;
 
+        /// <summary>True when the recorder's encoding engine is installed (the extension can record).</summary>
+        public abstract bool HasEngine { get; }
+
         /// <summary>Starts recording into a file of the given name (an empty name: one the recorder makes).</summary>
         public abstract void StartRecording(string fileName);
 

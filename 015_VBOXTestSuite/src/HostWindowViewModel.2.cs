@@ -134,7 +134,7 @@ namespace VBOXTestSuite
 				// calibration manager is then rebuilt against the new, empty collection.
 				ActivePlugins?.ForEach(c => ((LicensedPlugin)c.ViewModel)?.Dispose());
 				ActivePlugins = new ObservableCollection<Dockable>();
-				CalibrationManager.Create(ActivePlugins);
+				CalibrationManager.Create(hostId, ActivePlugins);
 				bool fromSettings = false;
 				if (settings == null)
 				{

@@ -232,11 +232,11 @@ namespace VBOXTestSuite
 				Helper.ApplicationCurrentDispatcher.BeginInvoke(
 					(Action)(() =>
 					{
-						if (Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance.RequiresCalibration)
+						if (Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance(hostId).RequiresCalibration)
 						{
-							CalibrationDialog calibration = new() { DataContext = Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance };
+							CalibrationDialog calibration = new() { DataContext = Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance(hostId) };
 							calibration.ShowDialog();
-							if (Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance.Cancelled)
+							if (Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance(hostId).Cancelled)
 							{
 								DiscardSession();
 							}
@@ -388,9 +388,9 @@ namespace VBOXTestSuite
 
 		private void RefreshCalibrations()
 		{
-			if (Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance is not null)
+			if (Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance(hostId) is not null)
 			{
-				Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance.Refresh();
+				Melmevo.VBOXTestSuite.PluginBase.DataCalibration.CalibrationManager.Instance(hostId).Refresh();
 			}
 
 			for (int i = 0; i < ActivePlugins.Count; i++)

@@ -241,7 +241,7 @@ namespace VBOXTestSuite
 
             // ActivePlugins must be assigned before this call, because the collection is passed in
             // here. AddEmptyPlugin then runs against the same collection.
-            CalibrationManager.Create(this.ActivePlugins);
+            CalibrationManager.Create(this.hostId, this.ActivePlugins);
 
             this.AddEmptyPlugin();
 

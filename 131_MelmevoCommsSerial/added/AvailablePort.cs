@@ -3,7 +3,7 @@ namespace Melmevo.Comms.Serial
     /// <summary>
     /// A serial port the system lists, and whether it could be opened when the list was made.
     /// </summary>
-    public class AvailablePort
+    public partial class AvailablePort
     {
         public AvailablePort(string name, bool isAvailable)
         {
