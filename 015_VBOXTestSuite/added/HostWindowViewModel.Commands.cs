@@ -1,5 +1,7 @@
 namespace VBOXTestSuite
 {
+    using System;
+    using System.IO;
     using System.Windows;
     using Melmevo.Utilities;
     using Melmevo.VBOXTestSuite.PluginBase.Messages;
@@ -67,6 +69,34 @@ namespace VBOXTestSuite
             this.StatusProgressMax = progress.StatusProgressMax;
             this.StatusProgress = progress.StatusProgressValue;
             this.StatusMessage = progress.StatusProgressMessage;
+        }
+
+        /// <summary>The release notes page that ships beside the program.</summary>
+        private const string ReleaseNotesFileName = "ReleaseNotes.html";
+
+        /// <summary>
+        /// Prepares a host that has no window (the test API's): the ports are listed and the host
+        /// starts offline. The software registration is not run here, so unregistered plug-ins stay
+        /// unavailable.
+        /// </summary>
+        internal void InitialiseForAPI()
+        {
+            this.onlineManager.Initialise();
+            this.IsOffline = true;
+        }
+
+        /// <summary>Opens the release notes in a tab; when <paramref name="whenIdle"/>, once no file is loading and no run is going.</summary>
+        private void ShowReleaseNotes(bool whenIdle)
+        {
+            string url = new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ReleaseNotesFileName)).AbsoluteUri;
+            if (whenIdle)
+            {
+                _ = this.AddReleaseNotesTabWhenIdle(url);
+            }
+            else
+            {
+                this.AddReleaseNotesTab(url);
+            }
         }
 
         /// <summary>Ends the program at once (an installer is about to replace it): no questions, settings kept.</summary>
