@@ -37,12 +37,12 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VBOXTestSuite.Dialogs;
 using VBOXTestSuite.Dialogs.RunManager;
-using VBOXTestSuite.Helper;
 using VBOXTestSuite.Online;
 using VBOXTestSuite.Persistence;
 using VBOXTestSuite.Properties;
 using VBOXTestSuite.UserControls;
 using Timer = System.Threading.Timer;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace VBOXTestSuite
 {
@@ -241,7 +241,7 @@ namespace VBOXTestSuite
 
             // ActivePlugins must be assigned before this call, because the collection is passed in
             // here. AddEmptyPlugin then runs against the same collection.
-            CalibrationManager.Create(this.ActivePlugins);
+            CalibrationManager.Create(this.hostId, this.ActivePlugins);
 
             this.AddEmptyPlugin();
 
