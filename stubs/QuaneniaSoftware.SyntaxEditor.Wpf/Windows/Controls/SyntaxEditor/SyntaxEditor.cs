@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
 {
-    public class SyntaxEditor
+    public class SyntaxEditor : System.Windows.Controls.Control
     {
         public IEditorView ActiveView { get; set; }
     }
