@@ -38,8 +38,8 @@ namespace Melmevo.SatGen.Core
         /// <summary>Live output.</summary>
         Live = 60,
 
-        /// <summary>Real time, starting straight away.</summary>
-        RealTime = 70,
+        /// <summary>Real time, starting straight away: the live mode (the almanacs are those of now).</summary>
+        RealTime = Live,
 
         /// <summary>Real time, starting at a given time.</summary>
         Scheduled = 80,

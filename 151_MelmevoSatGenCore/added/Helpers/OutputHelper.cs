@@ -80,12 +80,12 @@ namespace Melmevo.SatGen.Core
         }
 
         /// <summary>
-        /// The time the scenario's output starts: now for the live modes, else the scenario's simulation time.
+        /// The time the scenario's output starts: now for the live (real-time) modes, else the scenario's simulation time.
         /// </summary>
         public static GnssTime GetStartTime(Scenario scenario)
         {
             LeapSeconds leapSeconds = LeapSecondsHelper.GetLeapSeconds();
-            return scenario.OutputMode is OutputMode.Live or OutputMode.RealTime or OutputMode.RealTimeUser or OutputMode.RealTimeCurrent
+            return scenario.OutputMode is OutputMode.Live or OutputMode.RealTimeUser or OutputMode.RealTimeCurrent
                 ? GnssTime.FromUtc(DateTime.UtcNow, leapSeconds)
                 : GnssTime.FromUtc(scenario.SimulationTime, leapSeconds);
         }
