@@ -17,7 +17,7 @@ internal partial class AlmanacViewModel : Melmevo.SatGen.BaseViewModel
     /// <summary>
     /// The almanac mode.
     /// </summary>
-    private Melmevo.SatGen.Core.AlmanacMode almanacMode;
+    private Melmevo.Gnss.AlmanacMode almanacMode;
 
     /// <summary>
     /// The available almanac paths.
@@ -109,7 +109,7 @@ internal partial class AlmanacViewModel : Melmevo.SatGen.BaseViewModel
     /// <summary>
     /// Gets or sets the almanac mode.
     /// </summary>
-    public Melmevo.SatGen.Core.AlmanacMode AlmanacMode
+    public Melmevo.Gnss.AlmanacMode AlmanacMode
     {
         get
         {

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Melmevo.MapsLibrary.Model;
 using Melmevo.Geodetics;
 using Melmevo.Licensing;
-using Melmevo.MapsLibrary.Extensions;
+using static Melmevo.MapsLibrary.Extensions;
 using Melmevo.MapsLibrary.Providers;
 using Melmevo.Utilities;
 using Melmevo.WPF.Utilities;

@@ -3,7 +3,7 @@ using Melmevo.MapsLibrary;
 using System;
 using System.Windows;
 using System.Windows.Data;
-using Melmevo.Utilities.Extensions;
+using static Melmevo.Utilities.Extensions;
 using Melmevo.Geodetics;
 using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;
