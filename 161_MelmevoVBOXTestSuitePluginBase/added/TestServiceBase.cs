@@ -218,9 +218,23 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             OnSessionScanInitiated((PluginType)plugin, session);
         }
 
+        /// <summary>The session's scan starts: plug-ins of this generation override the form that takes the plug-in's information on the session.</summary>
         protected virtual void OnSessionScanInitiated(PluginType plugin, SessionBase session)
         {
-            base.OnSessionScanInitiated(plugin, session);
+            var sessionInfo = plugin.SessionsList.FirstOrDefault(c => c.Session == session);
+            if (sessionInfo != null)
+            {
+                OnSessionScanInitiated(plugin, sessionInfo);
+            }
+            else
+            {
+                base.OnSessionScanInitiated(plugin, session);
+            }
+        }
+
+        protected virtual void OnSessionScanInitiated(PluginType plugin, PluginLevelSessionInfo sessionInfo)
+        {
+            base.OnSessionScanInitiated(plugin, sessionInfo.Session);
         }
 
         protected override void OnAllSessionScansFinished(PluginViewModelBase plugin, bool channelSmoothingReload)

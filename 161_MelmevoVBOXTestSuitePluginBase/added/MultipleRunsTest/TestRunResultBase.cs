@@ -195,12 +195,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// <summary>Called when the run's result has been received, for the plug-in to compute its columns.</summary>
         protected virtual void OnResultReceived(ITestSetup setup, ITestResult result, List<GridColumnInfo> columns)
         {
+            OnResultRecieved(setup, result);
         }
 
         /// <summary>The run is valid when the test setup found no validation error in it.</summary>
         internal virtual void ValidateResult()
         {
             IsValid = testConditionResult == null || testConditionResult.ValidationErrors == null || testConditionResult.ValidationErrors.Count == 0;
+            OnValidateResult();
             PopulateValidationFailedColumns();
         }
 
@@ -277,6 +279,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 
         protected object GetDynamicPropertyValue(string name)
         {
+            if (IsFailedColumnBackground(name))
+            {
+                return FailedColumnBrush;
+            }
             return GetLateBindingPropertyValue(name);
         }
 
