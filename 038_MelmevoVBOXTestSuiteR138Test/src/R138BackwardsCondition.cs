@@ -9,7 +9,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
             // swap.
             VehicleStartOffset = sessionData.RearOffset;
             VehicleEndOffset = sessionData.FrontOffset;
-            VehicleDirection = Melmevo.TestConditions.TriggerCondition.FallingThreshold;
+            VehicleDirection = Melmevo.TestConditions.TriggerCondition.GreaterThanOrEqual;
         }
     }
 }

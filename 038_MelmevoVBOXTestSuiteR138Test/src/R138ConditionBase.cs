@@ -48,12 +48,12 @@ namespace Melmevo.VBOXTestSuite.R138Test
                 {
                     // Digital input 1 starts on a falling edge, together with an analogue input 1
                     // test at 0.
-                    if (MySettings.StartOn.Channel.StandardChannel == VBoxChannel.DigitalInput1)
+                    if (MySettings.StartOn.Channel.StandardChannel == VBoxChannel.Shx1DigitalInputState)
                     {
                         singles = new Collection<IEvaluatesToBoolean>
                                   {
-                                      new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.DigitalInput1), TriggerCondition.FallingEdge, true),
-                                      new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.AnalogueInput1), TriggerCondition.Fixed, 0, true)
+                                      new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Shx1DigitalInputState), TriggerCondition.ValueDecreasing, true),
+                                      new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.InternalA2D_0), TriggerCondition.Equal, 0, true)
                                   };
                     }
                     else
@@ -62,8 +62,8 @@ namespace Melmevo.VBOXTestSuite.R138Test
                         // direction.
                         var c = new Collection<IEvaluatesToBoolean>
                                 {
-                                    new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.RisingThreshold, MySettings.StartOnVal, true),
-                                    new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.FallingThreshold, MySettings.StartOnVal, true)
+                                    new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.ValueGreaterThanAndIncreasing, MySettings.StartOnVal, true),
+                                    new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.ValueLessThanAndDecreasing, MySettings.StartOnVal, true)
                                 };
 
                         singles = new Collection<IEvaluatesToBoolean>
@@ -88,7 +88,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
                 // must hold together.
                 if (singles != null && singles.Any())
                 {
-                    singles.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.DistanceIncrementalInMetersFromGPSSource), TriggerCondition.RisingTrue, 2, true));
+                    singles.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.GreaterThan, 2, true));
                     // The subclass's trigger on DirectionOfMotion ties the start to this run's
                     // direction.
                     singles.Add(new TestCondition(new MelmevoChannel("DirectionOfMotion", 0), this.VehicleDirection, 2, true));
@@ -106,7 +106,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
                 // Forwards with RearOffset 1.5 gives 21.5 m.
                 var c1 = new Collection<IEvaluatesToBoolean>
                          {
-                             new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.DistanceFromStopInMeters), TriggerCondition.BelowThreshold, TestDistance + VehicleEndOffset, true)
+                             new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.GreaterThanOrEqual, TestDistance + VehicleEndOffset, true)
                          };
 
                 // This is the same direction check as the start, so the end applies only to a run
@@ -122,7 +122,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
         /// </summary>
         protected override Condition ResetCondition => new OrCondition(new Collection<IEvaluatesToBoolean>
                                                                        {
-                                                                           new TestCondition(new MelmevoChannel("HeadingChange", 0, "degrees"), TriggerCondition.RisingTrue, 0.1, true)
+                                                                           new TestCondition(new MelmevoChannel("HeadingChange", 0, "degrees"), TriggerCondition.ValueGreaterThanAndIncreasing, 0.1, true)
                                                                        });
 
         /// <summary>

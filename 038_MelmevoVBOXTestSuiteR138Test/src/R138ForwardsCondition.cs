@@ -8,7 +8,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
             // Driving forwards, the front leads at the start and the rear trails at the end.
             VehicleStartOffset = sessionData.FrontOffset;
             VehicleEndOffset = sessionData.RearOffset;
-            VehicleDirection = Melmevo.TestConditions.TriggerCondition.FallingTrue;
+            VehicleDirection = Melmevo.TestConditions.TriggerCondition.LessThan;
         }
     }
 }

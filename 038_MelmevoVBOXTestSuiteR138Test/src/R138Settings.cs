@@ -581,7 +581,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
                     this.availableCommonAdditionalChannelsAndBrakeTrigger.Sort();
                     // Blank channel at index 0 lets heading, temperature or wind speed be left
                     // unselected.
-                    this.availableCommonAdditionalChannelsAndBrakeTrigger.Insert(0, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.LastChannel), null));
+                    this.availableCommonAdditionalChannelsAndBrakeTrigger.Insert(0, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.None), null));
                 }
 
                 return this.availableCommonAdditionalChannelsAndBrakeTrigger;

@@ -86,10 +86,10 @@ namespace Melmevo.VBOXTestSuite.R138Test
 
             Category = "Uncategorised";
 
-            // Category here is decided from the average WindSpeed channel value with the same
+            // Category here is decided from the average speed with the same
             // bands as the speed check, and OnValidateResult later overwrites it from the speeds
             // through SpeedSoundValid.
-            double windSpeed = this.GetAvgValueFromStartOfTest(VBoxChannel.WindSpeed).Value;
+            double windSpeed = this.GetAvgValueFromStartOfTest(VBoxChannel.Speed).Value;
             if (direction == R138Helpers.TravelDirection.Forwards)
             {
                 // Forward bands are inclusive at both ends, so 19 and 21 fall in Lcrs,20 and 12 in

@@ -27,7 +27,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
             if (pluginChannel.Channel.Name == "DirectionOfMotion"
                 || pluginChannel.Channel.Name == "HeadingChange")
             {
-                return session.GetSessionChannelInfo(VBoxChannel.GpsVelocityAtSpeedSensor);
+                return session.GetSessionChannelInfo(VBoxChannel.Speed);
             }
             return null;
         }
@@ -48,7 +48,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
             if (pluginChannel.Channel.Name == "DirectionOfMotion"
                 || pluginChannel.Channel.Name == "HeadingChange")
             {
-                yield return session.GetSessionChannelInfo(VBoxChannel.GpsVelocityAtSpeedSensor);
+                yield return session.GetSessionChannelInfo(VBoxChannel.Speed);
                 yield return session.GetBestHeadingChannel();
             }
         }

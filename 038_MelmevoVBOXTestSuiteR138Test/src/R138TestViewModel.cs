@@ -178,7 +178,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
         /// <summary>
         /// Gets the Category for the plugin into which it falls.
         /// </summary>
-        public override Category PluginCategory { get { return Category.EmissionsAndConformity; } }
+        public override Category PluginCategory { get { return Category.DriveByNoise; } }
 
         #endregion
 
@@ -249,8 +249,8 @@ namespace Melmevo.VBOXTestSuite.R138Test
                 // Both gauges use an empty channel name and take their data from the VBOX speed
                 // and accuracy virtual channels; the points place them side by side at the same
                 // height.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed), new Point(0.1, 0.3), DashboardDataMode.VirtualChannel);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Accuracy), new Point(0.6, 0.3), DashboardDataMode.VirtualChannel);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed), new Point(0.1, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.SpeedQuality), new Point(0.6, 0.3), DashboardDataMode.DisplayValue);
             }
         }
 
@@ -262,7 +262,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
         /// <summary>
         /// Specify that in online testing, the plugin should accumulate the previous runs even after a Stop Test button is pushed.
         /// </summary>
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode { get { return OnlineTestRunsCheckingMode.NeverStopTestUntilUserStopsManually; } }
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode { get { return OnlineTestRunsCheckingMode.All; } }
 
         /// <summary>
         /// These represent the channels that are calculated within the plugin for use in test conditions and would be included in the graphs
@@ -292,7 +292,7 @@ namespace Melmevo.VBOXTestSuite.R138Test
                 // Pass/fail takes column position 2 and the speeds take 4 and 5; the microphone,
                 // temperature and wind columns start at 6, so new columns need positions that do
                 // not collide with these.
-                yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_PassFail, ParameterUnitType.NotApplicable, new ResultColumnAttribute(2), new ResourceMapper(typeof(Properties.Resources), Column_PassFail));
+                yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_PassFail, ParameterUnitType.None, new ResultColumnAttribute(2), new ResourceMapper(typeof(Properties.Resources), Column_PassFail));
 
                 yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_SpeedStart, ParameterUnitType.Speed, new ResultColumnAttribute(4), new ResourceMapper(typeof(Properties.Resources), Column_SpeedStart));
                 yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_SpeedEnd, ParameterUnitType.Speed, new ResultColumnAttribute(5), new ResourceMapper(typeof(Properties.Resources), Column_SpeedEnd));
@@ -317,15 +317,15 @@ namespace Melmevo.VBOXTestSuite.R138Test
                     // Column positions 6 to 13 are fixed per channel pair, so an unconfigured
                     // channel leaves a gap in the numbering rather than shifting later columns
                     // forward.
-                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone1Minimum, ParameterUnitType.Voltage, new ResultColumnAttribute(6), new ResourceMapper(typeof(Properties.Resources), Column_Microphone1Minimum));
-                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone1Maximum, ParameterUnitType.Voltage, new ResultColumnAttribute(7), new ResourceMapper(typeof(Properties.Resources), Column_Microphone1Maximum));
+                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone1Minimum, ParameterUnitType.Sound, new ResultColumnAttribute(6), new ResourceMapper(typeof(Properties.Resources), Column_Microphone1Minimum));
+                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone1Maximum, ParameterUnitType.Sound, new ResultColumnAttribute(7), new ResourceMapper(typeof(Properties.Resources), Column_Microphone1Maximum));
                 }
 
 
                 if (settings.MicrophoneChannel2?.IsEmpty == false)
                 {
-                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone2Minimum, ParameterUnitType.Voltage, new ResultColumnAttribute(8), new ResourceMapper(typeof(Properties.Resources), Column_Microphone2Minimum));
-                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone2Maximum, ParameterUnitType.Voltage, new ResultColumnAttribute(9), new ResourceMapper(typeof(Properties.Resources), Column_Microphone2Maximum));
+                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone2Minimum, ParameterUnitType.Sound, new ResultColumnAttribute(8), new ResourceMapper(typeof(Properties.Resources), Column_Microphone2Minimum));
+                    yield return new TestConfigBasedColumnInfo(R138TestViewModel.Column_Microphone2Maximum, ParameterUnitType.Sound, new ResultColumnAttribute(9), new ResourceMapper(typeof(Properties.Resources), Column_Microphone2Maximum));
                 }
 
                 // The temperature columns appear only when a temperature channel is chosen in the
