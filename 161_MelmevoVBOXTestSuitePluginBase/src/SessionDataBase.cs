@@ -1633,12 +1633,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         #endregion Properties
 
         #region Command Functions
-        internal bool CanMoveLeft(object parameter)
+        protected internal virtual bool CanMoveLeft(object parameter)
         {
             return tabIndex > 0;
         }
 
-        internal bool CanMoveRight(object parameter)
+        protected internal virtual bool CanMoveRight(object parameter)
         {
             // Moving right is possible only when the tab count is known and the current tab is not
             // the last one; for 3 tabs, the indexes run from 0 to 2.
@@ -1648,17 +1648,17 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>
         /// No bounds check is made here; the callers rely on CanMoveRight and CanMoveLeft.
         /// </summary>
-        internal void OnMoveRight(object parameter)
+        protected internal virtual void OnMoveRight(object parameter)
         {
             this.TabIndex++;
         }
 
-        internal void OnMoveLeft(object parameter)
+        protected internal virtual void OnMoveLeft(object parameter)
         {
             this.TabIndex--;
         }
 
-        internal bool HasLeftRightNavigation => this.NumberOfTabs is not null;
+        protected internal virtual bool HasLeftRightNavigation => this.NumberOfTabs is not null;
 
         #endregion
 
