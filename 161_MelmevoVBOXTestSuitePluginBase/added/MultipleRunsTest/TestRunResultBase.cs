@@ -195,12 +195,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// <summary>Called when the run's result has been received, for the plug-in to compute its columns.</summary>
         protected virtual void OnResultReceived(ITestSetup setup, ITestResult result, List<GridColumnInfo> columns)
         {
+            OnResultRecieved(setup, result);
         }
 
         /// <summary>The run is valid when the test setup found no validation error in it.</summary>
         internal virtual void ValidateResult()
         {
-            IsValid = testConditionResult == null || testConditionResult.ValidationErrors == null || testConditionResult.ValidationErrors.Count == 0;
+            failedColumns.Clear();
+            OnValidateResult();
+            IsValid = (testConditionResult == null || testConditionResult.ValidationErrors == null || testConditionResult.ValidationErrors.Count == 0) && failedColumns.Count == 0;
             PopulateValidationFailedColumns();
         }
 
@@ -228,7 +231,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         }
 
         /// <summary>The UTC time that a column's value stands for (where the cursor goes on the graph); by default the start of the run.</summary>
-        protected internal virtual double? GetUtcTimeForResultColumn(string propertyName)
+        public virtual double? GetUtcTimeForResultColumn(string propertyName)
         {
             return testConditionResult == null ? (double?)null : (double)testConditionResult.StartTime;
         }
