@@ -201,8 +201,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// <summary>The run is valid when the test setup found no validation error in it.</summary>
         internal virtual void ValidateResult()
         {
-            IsValid = testConditionResult == null || testConditionResult.ValidationErrors == null || testConditionResult.ValidationErrors.Count == 0;
+            failedColumns.Clear();
             OnValidateResult();
+            IsValid = (testConditionResult == null || testConditionResult.ValidationErrors == null || testConditionResult.ValidationErrors.Count == 0) && failedColumns.Count == 0;
             PopulateValidationFailedColumns();
         }
 
@@ -230,7 +231,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         }
 
         /// <summary>The UTC time that a column's value stands for (where the cursor goes on the graph); by default the start of the run.</summary>
-        protected internal virtual double? GetUtcTimeForResultColumn(string propertyName)
+        public virtual double? GetUtcTimeForResultColumn(string propertyName)
         {
             return testConditionResult == null ? (double?)null : (double)testConditionResult.StartTime;
         }
