@@ -31,7 +31,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
                          {
                              new TestCondition(
                                  new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
-                                 TriggerCondition.BecomesSameAsOrLessThan, this.MySettings.EndSpeed)
+                                 TriggerCondition.ValueLessThanOrEqualAndDecreasing, this.MySettings.EndSpeed)
                          });
                 }
                 else if (this.MySettings.EndConditionType == TestConditionType.Distance)
@@ -40,8 +40,8 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
                         new Collection<IEvaluatesToBoolean>
                         {
                              new TestCondition(
-                                 new MelmevoChannel(string.Empty, 0, VBoxChannel.CumulativeDistance),
-                                 TriggerCondition.BecomesSameAsOrMoreThan, this.MySettings.EndDistance)
+                                 new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance),
+                                 TriggerCondition.ValueGreaterThanOrEqualAndIncreasing, this.MySettings.EndDistance)
                         });
                 }
                 // Any other mode gives no end condition.
@@ -69,7 +69,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
                     {
                         new TestCondition(
                             new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
-                            TriggerCondition.EqualTo, this.MySettings.StartSpeed)
+                            TriggerCondition.Equal, this.MySettings.StartSpeed)
                     });
             }
         }
@@ -83,7 +83,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
                     {
                         new TestCondition(
                             new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
-                            TriggerCondition.EqualTo, this.MySettings.StartSpeed)
+                            TriggerCondition.Equal, this.MySettings.StartSpeed)
                     });
             }
         }
@@ -99,7 +99,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
                     {
                         new TestCondition(
                             new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
-                            TriggerCondition.BecomesSameAsOrLessThan, this.MySettings.StartSpeed)
+                            TriggerCondition.ValueLessThanOrEqualAndDecreasing, this.MySettings.StartSpeed)
                     });
             }
         }

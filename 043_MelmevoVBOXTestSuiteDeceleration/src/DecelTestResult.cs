@@ -22,7 +22,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
         #endregion Private Fields
 
         #region Public Properties
-        [ResultColumn(1D, TestResultColumnContent.Time)]
+        [ResultColumn(1D, TestResultColumnContent.TestTime)]
         [LocalizableDescription("Time", typeof(PluginCommonResources))]
         public TimeAlwaysInSeconds? Time
         {
@@ -37,7 +37,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
             }
         }
 
-        [ResultColumn(3D, TestResultColumnContent.Distance)]
+        [ResultColumn(3D, TestResultColumnContent.DistanceTravelled)]
         [LocalizableDescription("Distance", typeof(PluginCommonResources))]
         public DistanceMetres? Distance
         {
@@ -52,7 +52,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
             }
         }
 
-        [ResultColumn(4D, TestResultColumnContent.Acceleration)]
+        [ResultColumn(4D, TestResultColumnContent.AverageAcceleration)]
         [LocalizableDescription("AvgAccel", typeof(PluginCommonResources))]
         public AccelerationG? AvgAccel
         {

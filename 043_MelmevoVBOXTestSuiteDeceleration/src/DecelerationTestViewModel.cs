@@ -50,7 +50,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
         {
             get
             {
-                return Category.Rolling;
+                return Category.PerformanceTests;
             }
         }
 
@@ -79,7 +79,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
                 if ((this.MySetting as DecelSettings).EndConditionType == TestConditionType.Distance)
                 {
                     yield return new CountDownGaugeInfo(new CountDownChannel(
-                       new MelmevoChannel(string.Empty, 0D, VBoxChannel.CumulativeDistance),
+                       new MelmevoChannel(string.Empty, 0D, VBoxChannel.Distance),
                        (this.MySetting as DecelSettings).EndDistance), new ResourceMapper(typeof(PluginCommonResources), "DistanceToTestEnd"));
                 }
             }
