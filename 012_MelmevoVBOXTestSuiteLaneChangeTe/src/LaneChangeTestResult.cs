@@ -15,7 +15,7 @@ namespace Melmevo.VBOXTestSuite.LaneChangeTest
         private DistanceMetres? distance;
 
         [LocalizableDescriptionAttribute("Time", typeof(Resources))]
-        [ResultColumnAttribute(1.0, TestResultColumnContent.Interim)]
+        [ResultColumnAttribute(1.0, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time
         {
             get
@@ -38,7 +38,7 @@ namespace Melmevo.VBOXTestSuite.LaneChangeTest
         /// Column 3 is left for Distance. Column 2 is not used here.
         /// </summary>
         [LocalizableDescriptionAttribute("Distance", typeof(Resources))]
-        [ResultColumnAttribute(3.0, TestResultColumnContent.Final)]
+        [ResultColumnAttribute(3.0, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get

@@ -38,7 +38,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
         /// not the declaration order.
         /// </summary>
         [LocalizableDescription(nameof(Resources.Time), typeof(Resources))]
-        [ResultColumn(1, TestResultColumnContent.Time)]
+        [ResultColumn(1, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time
         {
             get { return time; }
@@ -53,7 +53,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
         }
 
         [LocalizableDescription(nameof(Resources.Distance), typeof(Resources))]
-        [ResultColumn(3, TestResultColumnContent.Distance)]
+        [ResultColumn(3, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get { return distance; }
@@ -68,7 +68,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
         }
 
         [LocalizableDescription(nameof(Resources.AvgAccel), typeof(Resources))]
-        [ResultColumn(4, TestResultColumnContent.AccelG)]
+        [ResultColumn(4, TestResultColumnContent.AverageAcceleration)]
         public AccelerationG? AvgAccel
         {
             get { return avgAccel; }
@@ -83,7 +83,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
         }
 
         [LocalizableDescription(nameof(Resources.EndSpeed), typeof(Resources))]
-        [ResultColumn(2, TestResultColumnContent.Speed)]
+        [ResultColumn(2, TestResultColumnContent.EndSpeed)]
         public SpeedKilometresPerHour? EndSpeed
         {
             get { return endSpeed; }

@@ -25,7 +25,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
         /// Distance 3, AvgAccel 4.
         /// </summary>
         [LocalizableDescription("Time", typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(1, TestResultColumnContent.Time)]
+        [ResultColumn(1, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time {
             get => this.time; 
             // The change event is raised only when the value really differs. Assigning the same
@@ -41,7 +41,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
         }
 
         [LocalizableDescription("Distance", typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(3, TestResultColumnContent.Distance)]
+        [ResultColumn(3, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get => this.distance;
@@ -56,7 +56,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
         }
 
         [LocalizableDescription("AvgAccel", typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(4, TestResultColumnContent.LonAccel)]
+        [ResultColumn(4, TestResultColumnContent.AverageAcceleration)]
         public AccelerationG? AvgAccel
         {
             get => this.avgAccel;

@@ -29,14 +29,30 @@ public class ResultColumnAttribute : Attribute
     /// </summary>
     private bool hideByDefault;
 
+    // the newer plug-ins' column options (display format, kept out of the accuracy row, kept out of
+    // the aggregate rows, the column that normalises this one); not data members, like hideByDefault
+    private string format;
+
+    private bool excludeFromAccuracy;
+
+    private bool isAggregatable;
+
+    private string normalizationColumningURI;
+
     public ResultColumnAttribute(
         double order,
         string fixedUnitName = null,
-        bool hideByDefault = false)
+        bool hideByDefault = false,
+        string format = null,
+        bool excludeFromAccuracy = false,
+        bool isAggregatable = true)
     {
         this.order = order;
         this.fixedUnitName = fixedUnitName;
         this.hideByDefault = hideByDefault;
+        this.format = format;
+        this.excludeFromAccuracy = excludeFromAccuracy;
+        this.isAggregatable = isAggregatable;
     }
 
     /// <summary>
@@ -61,10 +77,12 @@ public class ResultColumnAttribute : Attribute
         double order,
         TestResultColumnContent testResultContent,
         string fixedUnitName = null,
-        bool hideByDefault = false)
+        bool hideByDefault = false,
+        string normalizationColumningURI = null)
         : this(order, fixedUnitName, hideByDefault)
     {
         this.testResultContent = testResultContent;
+        this.normalizationColumningURI = normalizationColumningURI;
     }
 
     public ResultColumnAttribute(
@@ -86,6 +104,14 @@ public class ResultColumnAttribute : Attribute
     public bool HideByDefault => hideByDefault;
 
     public double Order => order;
+
+    public string Format => format;
+
+    public bool ExcludeFromAccuracy => excludeFromAccuracy;
+
+    public bool IsAggregatable => isAggregatable;
+
+    public string NormalizationColumningURI => normalizationColumningURI;
 
     /// <summary>
     /// An order of exactly 0 marks a column that cannot be removed.
