@@ -143,7 +143,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
             }
         }
 
-        public override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
+        protected override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
         {
             get
             {

@@ -2,14 +2,14 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
-using Melmevo.VBOXTestSuite.R41Test.Conditions;
+// using Melmevo.VBOXTestSuite.R41Test.Conditions; (a namespace of another generation: nothing in it is used)
 using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using Melmevo.VBOXTestSuite.R41Test.Properties;
 using System.Windows.Media;
-using Melmevo.VBOXTestSuite.PluginBase.TestConditionBuilder;
+// using Melmevo.VBOXTestSuite.PluginBase.TestConditionBuilder; (a namespace of another generation: nothing in it is used)
 
 namespace Melmevo.VBOXTestSuite.R41Test
 {

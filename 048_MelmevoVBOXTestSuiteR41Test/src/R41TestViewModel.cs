@@ -18,7 +18,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
     /// </summary>
     [DataContract]
     [PluginViewModel(ProductIdentifier = "BAQ")]
-    public class R41TestViewModel : MultipleRunsTestViewModel<R41TestResult, R41LineResult>
+    public partial class R41TestViewModel : MultipleRunsTestViewModel<R41TestResult, R41LineResult>
     {
         #region Constants
 
@@ -77,7 +77,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 
         public override string Description => Properties.Resources.Description;
 
-        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.FourWheeled;
+        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.DriveByNoise;
 
         public override string Title => Properties.Resources.Title;
 
@@ -85,6 +85,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
 
         #region Methods
 
+        // The hooks of the earlier view-model generation: R41TestService does this work in this one (see README, left out).
+#if EARLIER_VIEWMODEL_HOOKS
         /// <summary>
         /// Channel lists depend on the loaded sessions, so the settings are refreshed after each
         /// load.
@@ -155,12 +157,13 @@ namespace Melmevo.VBOXTestSuite.R41Test
             base.SessionInitiated(session);
             this.lastHeading = null;
         }
+#endif
 
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.StartBeforeEndAfterStart;
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.All;
 
-        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.StartBeforeEndAfterStart;
+        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.All;
 
-        protected override MelmevoChannel GraphDefaultXAxis
+        public override MelmevoChannel GraphDefaultXAxis
         {
             get { return new MelmevoChannel("Distance", 0); }
         }
@@ -169,7 +172,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
         /// Graphs each configured microphone channel as it is recorded; channels that are missing
         /// or empty are skipped.
         /// </summary>
-        protected override IEnumerable<DefaultYAxisChannel> GraphDefaultYAxis
+        public override IEnumerable<DefaultYAxisChannel> GraphDefaultYAxis
         {
             get
             {
@@ -215,6 +218,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
             }
         }
 
+        // The hooks of the earlier view-model generation: R41TestService does this work in this one (see README, left out).
+#if EARLIER_VIEWMODEL_HOOKS
         /// <summary>
         /// Blocks the report unless every non-empty result grid has at least one selected
         /// full-throttle run and one selected steady-speed run; aggregate rows do not count.
@@ -245,6 +250,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 () => Properties.Resources.ReportTitle,
                 (R41Settings)MySetting);
         }
+#endif
 
         /// <summary>
         /// The report covers every session, not only the active one.
@@ -260,11 +266,11 @@ namespace Melmevo.VBOXTestSuite.R41Test
             get
             {
                 yield return new PluginBase.DashBoard.DefaultGaugeLayout(
-                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity_Channel),
+                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                     new System.Windows.Point(0.1, 0.3),
                     WPF.Controls.DashboardDataMode.Single);
                 yield return new PluginBase.DashBoard.DefaultGaugeLayout(
-                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Engine_Speed),
+                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Cadrpm),
                     new System.Windows.Point(0.6, 0.3),
                     WPF.Controls.DashboardDataMode.Single);
             }
@@ -277,7 +283,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
         /// <summary>
         /// Category keys here must match the strings checked in ReportValidationErrorMessage.
         /// </summary>
-        protected override IEnumerable<ResultCategory> ResultCategoriesAvailable
+        public override IEnumerable<ResultCategory> ResultCategoriesAvailable
         {
             get
             {
