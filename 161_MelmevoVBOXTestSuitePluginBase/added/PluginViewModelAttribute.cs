@@ -17,5 +17,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         }
 
         public string ProductIdentifier { get; set; }
+
+        /// <summary>The group of plug-ins (PluginGroups) the plug-in is listed under; None for a plug-in of no group.</summary>
+        public PluginGroups GroupIdentifier { get; set; }
     }
 }
