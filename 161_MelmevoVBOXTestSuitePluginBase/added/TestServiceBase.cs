@@ -766,7 +766,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         /// <summary>
         /// Makes each test condition class of the plug-in's assembly whose constructor takes the
-        /// plug-in's settings (or a base of them) and the session's data.
+        /// plug-in's settings (or a base of them) and the session's data (of the plug-in's session
+        /// data class, or any when the session has none).
         /// </summary>
         protected IEnumerable<TestConditionBase> CreateTestConditions(PluginType plugin, SessionDataBase sessionData)
         {
@@ -780,7 +781,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 ConstructorInfo constructor = type.GetConstructors().FirstOrDefault(c =>
                 {
                     var parameters = c.GetParameters();
-                    return parameters.Length == 2 && parameters[0].ParameterType.IsInstanceOfType(settings) && parameters[1].ParameterType.IsAssignableFrom(typeof(SessionDataBase));
+                    return parameters.Length == 2 && parameters[0].ParameterType.IsInstanceOfType(settings) && (sessionData == null ? parameters[1].ParameterType.IsAssignableFrom(typeof(SessionDataBase)) : parameters[1].ParameterType.IsInstanceOfType(sessionData));
                 });
                 if (constructor != null)
                 {
