@@ -31,7 +31,7 @@ namespace Melmevo.VBOXTestSuite.LaneChangeTest
         {
             get
             {
-                return PluginBase.PluginViewModelBase.Category.Testing;
+                return PluginBase.PluginViewModelBase.Category.ADAS;
             }
         }
 
@@ -53,7 +53,7 @@ namespace Melmevo.VBOXTestSuite.LaneChangeTest
         {
             get
             {
-                yield return new DefaultYAxisChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.Gps_Range_N));
+                yield return new DefaultYAxisChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Gps_Range_N));
                 // The IMU and twin antenna yaw rates are grouped so they share one axis.
                 yield return new DefaultYAxisChannel(new List<MelmevoChannel> { new MelmevoChannel (ChannelNames.IMUYawRate, 0, string.Empty),
                     new MelmevoChannel (ChannelNames.TwinAntennaYawRate, 0, string.Empty)});
@@ -66,8 +66,8 @@ namespace Melmevo.VBOXTestSuite.LaneChangeTest
             {
                 // The point sets the gauge position as fractions of the dashboard size. Speed is
                 // placed at 0.1 across and range at 0.6 across, both at 0.3 down.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Gps_Speed), new System.Windows.Point(0.1, 0.3), DashboardDataMode.DigitalNeedle);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Gps_Range_N), new System.Windows.Point(0.6, 0.3), DashboardDataMode.DigitalNeedle);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPS_Speed), new System.Windows.Point(0.1, 0.3), DashboardDataMode.AngularMeter);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Gps_Range_N), new System.Windows.Point(0.6, 0.3), DashboardDataMode.AngularMeter);
             }
         }
 
@@ -77,12 +77,12 @@ namespace Melmevo.VBOXTestSuite.LaneChangeTest
             {
                 // Four extra result columns, numbered 4 to 7, all from north range: the last
                 // value, the value at the first crossing, the minimum and the maximum.
-                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Gps_Range_N)), new ResultColumnAttribute(4), eAggregateMode.Last);
+                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Gps_Range_N)), new ResultColumnAttribute(4), eAggregateMode.EndValue);
                 // These numbers share the column order space with LaneChangeTestResult, so
                 // changing them can move them past or next to that class's own columns.
-                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Gps_Range_N)), new ResultColumnAttribute(5), eAggregateMode.AtFirstCrossing);
-                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Gps_Range_N)), new ResultColumnAttribute(6), eAggregateMode.Min);
-                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Gps_Range_N)), new ResultColumnAttribute(7), eAggregateMode.Max);            
+                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Gps_Range_N)), new ResultColumnAttribute(5), eAggregateMode.StartValue);
+                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Gps_Range_N)), new ResultColumnAttribute(6), eAggregateMode.Minimum);
+                yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Gps_Range_N)), new ResultColumnAttribute(7), eAggregateMode.Maximum);            
             }
         }
 

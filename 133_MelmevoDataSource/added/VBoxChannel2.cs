@@ -70,6 +70,8 @@ namespace Melmevo.DataSource
         Strike = 1UL << 49,
         BButton_CAN = 1UL << 50,
         RMSMultGPS = 1UL << 51,
-        VBoxFileName = 1UL << 52
+        VBoxFileName = 1UL << 52,
+        // the north range channel that the lane change test graphs and reports (012)
+        Gps_Range_N = 1UL << 53
     }
 }
