@@ -8,7 +8,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     /// placeholders and the elements that fill them, each a value in a unit type (shown in the
     /// user's unit) or a fixed text.
     /// </summary>
-    public class HeadingTitle
+    public partial class HeadingTitle
     {
         public HeadingTitle(string text, List<TitleElemment> elements)
         {
@@ -20,7 +20,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public List<TitleElemment> Elements { get; }
 
-        public class TitleElemment
+        public partial class TitleElemment
         {
             public ParameterUnitType UnitType { get; set; }
 

@@ -221,6 +221,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         protected virtual void OnSessionScanInitiated(PluginType plugin, SessionBase session)
         {
             base.OnSessionScanInitiated(plugin, session);
+            OnSessionScanInitiated(plugin, plugin.SessionInfos.TryGetValue(session.SessionKey, out PluginLevelSessionInfo sessionInfo) ? sessionInfo : plugin.OnlineNoSessionPluginLevelSessionInfo);
         }
 
         protected override void OnAllSessionScansFinished(PluginViewModelBase plugin, bool channelSmoothingReload)

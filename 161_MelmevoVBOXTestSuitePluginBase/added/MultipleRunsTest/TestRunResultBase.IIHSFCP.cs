@@ -11,6 +11,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
     {
         private readonly HashSet<string> failedColumns = new HashSet<string>();
 
+        /// <summary>The grid area of the session the run belongs to (Parent), as the plug-ins' results name it.</summary>
+        protected ResultGridAreaViewModel parent => Parent;
+
         /// <summary>The columns (property names or dynamic column keys) that failed the last validation.</summary>
         public IReadOnlyCollection<string> FailedColumns => failedColumns;
 
@@ -27,6 +30,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 
         /// <summary>Called on validation, for the plug-in to mark the columns outside its limits.</summary>
         protected virtual void OnValidateResult()
+        {
+        }
+
+        /// <summary>Called once the run is validated (IsValid is set), for the plug-in to show the outcome.</summary>
+        protected virtual void OnAfterResultValidation()
         {
         }
 

@@ -199,12 +199,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         }
 
         /// <summary>The run is valid when the test setup found no validation error in it.</summary>
-        internal virtual void ValidateResult()
+        protected internal virtual void ValidateResult()
         {
             failedColumns.Clear();
             OnValidateResult();
             IsValid = (testConditionResult == null || testConditionResult.ValidationErrors == null || testConditionResult.ValidationErrors.Count == 0) && failedColumns.Count == 0;
             PopulateValidationFailedColumns();
+            OnAfterResultValidation();
         }
 
         /// <summary>Marks the columns whose values failed the validation; none unless the plug-in says.</summary>
