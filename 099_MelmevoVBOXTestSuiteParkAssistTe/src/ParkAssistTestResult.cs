@@ -48,7 +48,7 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
         /// Gets or sets the distance of each test run.
         /// </summary>
         [LocalizableDescription("Distance", typeof(Resources))]
-        [ResultColumn(2, TestResultColumnContent.InterpolatedLatitude)]
+        [ResultColumn(2, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get

@@ -6,7 +6,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using Melmevo.Libraries.Adas;
 using Melmevo.Libraries.Adas.Extensions;
-using Melmevo.Libraries.Adas.Vehicle;
+using static Melmevo.Libraries.Adas.Vehicle;
 using Melmevo.Libraries.Adas.Voronoi;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.Controls;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;

@@ -257,7 +257,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 // Only target speed is given a unit type, with the trailing false argument, so it
                 // is shown in the speed units. All other gauges use the two-argument overload and
                 // keep its defaults.
-                yield return GetGauge(TARGET_SPEED_GAUGE_KEY, TARGET_SPEED_CHANNEL_NAME, Core.ParameterUnitType.Speed);
+                yield return GetGauge(TARGET_SPEED_GAUGE_KEY, TARGET_SPEED_CHANNEL_NAME, DataSource.ParameterUnitType.Speed);
 
                 // The second argument is a resource name for the label, not a channel name. It
                 // must match a key in Properties.Resources, so it can differ from the channel
@@ -288,7 +288,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
         /// Builds a gauge whose display name is read from this plugin's resources and whose value
         /// is shown in the given unit type.
         /// </summary>
-        private static CustomGaugeInfo GetGauge(string gaugeKey, string resourceName, Core.ParameterUnitType unitType)
+        private static CustomGaugeInfo GetGauge(string gaugeKey, string resourceName, DataSource.ParameterUnitType unitType)
         {
             return new CustomGaugeInfo(gaugeKey, new ResourceMapper(typeof(Properties.Resources), resourceName), unitType, false);
         }

@@ -26,10 +26,10 @@ public class IIHSFCPTestCondition : TestConditionBase<IIHSFCPSettings, IIHSFCPSe
             // km/h, and a yaw difference inside the band from -10 to +10.
             return new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>
                     {
-                        this.GetTTCCondition(TriggerCondition.FallingOrEqual, ApproachTTC),
-                        new TestCondition(new MelmevoChannel("Speed", 0.0, VBoxChannel.Speed), TriggerCondition.Rising, MinimumStartSpeedKmh),
-                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.Rising, -10.0),
-                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.Falling, 10.0)
+                        this.GetTTCCondition(TriggerCondition.ValueLessThanOrEqualAndDecreasing, ApproachTTC),
+                        new TestCondition(new MelmevoChannel("Speed", 0.0, VBoxChannel.Speed), TriggerCondition.ValueGreaterThanAndIncreasing, MinimumStartSpeedKmh),
+                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.ValueGreaterThanAndIncreasing, -10.0),
+                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.ValueLessThanAndDecreasing, 10.0)
                     });
         }
     }
@@ -41,8 +41,8 @@ public class IIHSFCPTestCondition : TestConditionBase<IIHSFCPSettings, IIHSFCPSe
             return new AndCondition(
                         new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>
                         {
-                            this.GetTTCCondition(TriggerCondition.LowerThan, ApproachTTC),
-                            new TestCondition(new MelmevoChannel("Speed", 0.0, VBoxChannel.Speed), TriggerCondition.LowerThan, 0.0)
+                            this.GetTTCCondition(TriggerCondition.LessThan, ApproachTTC),
+                            new TestCondition(new MelmevoChannel("Speed", 0.0, VBoxChannel.Speed), TriggerCondition.LessThan, 0.0)
                         });
         }
     }
@@ -69,8 +69,8 @@ public class IIHSFCPTestCondition : TestConditionBase<IIHSFCPSettings, IIHSFCPSe
         return new OrCondition(
                 new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel("Speed", 0.0, VBoxChannel.Speed), TriggerCondition.Falling, 0.0),
-                    new TestCondition(new MelmevoChannel("LngRtg-st1", 0.0, "m"), TriggerCondition.Falling, 0.0)
+                    new TestCondition(new MelmevoChannel("Speed", 0.0, VBoxChannel.Speed), TriggerCondition.ValueLessThanAndDecreasing, 0.0),
+                    new TestCondition(new MelmevoChannel("LngRtg-st1", 0.0, "m"), TriggerCondition.ValueLessThanAndDecreasing, 0.0)
                 });
     }
 
@@ -83,12 +83,12 @@ public class IIHSFCPTestCondition : TestConditionBase<IIHSFCPSettings, IIHSFCPSe
         {
             // The warning channel is optional; without it, the TTC threshold alone can end a
             // warning-only run.
-            conditions.Add(new TestCondition(fcwChannel, TriggerCondition.LowerThan, 0.0));
+            conditions.Add(new TestCondition(fcwChannel, TriggerCondition.LessThan, 0.0));
         }
 
         // In this mode the run also ends once TTC falls through 1.75 s, whether or not the warning
         // channel has fired.
-        conditions.Add(this.GetTTCCondition(TriggerCondition.Falling, FCWOnlyTTCThreshold));
+        conditions.Add(this.GetTTCCondition(TriggerCondition.ValueLessThanAndDecreasing, FCWOnlyTTCThreshold));
 
         if (conditions.Count == 0)
         {

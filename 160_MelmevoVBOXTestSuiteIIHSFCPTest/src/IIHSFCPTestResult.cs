@@ -117,7 +117,7 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
         /// Gets or sets the Time column value.
         /// </summary>
         [LocalizableDescription("Time", typeof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
-        [ResultColumn(1, TestResultColumnContent.TimeInSeconds)]
+        [ResultColumn(1, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time
         {
             get => time;
@@ -137,7 +137,7 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
         /// Gets or sets the Distance column value.
         /// </summary>
         [LocalizableDescription("Distance", typeof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
-        [ResultColumn(2, TestResultColumnContent.DistanceInMetres)]
+        [ResultColumn(2, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get => distance;
@@ -155,7 +155,7 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
         /// Gets or sets the Start Speed column value.
         /// </summary>
         [LocalizableDescription("StartSpeed", typeof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
-        [ResultColumn(3, TestResultColumnContent.SpeedInKph)]
+        [ResultColumn(3, TestResultColumnContent.StartSpeed)]
         public SpeedKilometresPerHour? StartSpeed
         {
             get => startSpeed;
