@@ -10,6 +10,8 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
     using Melmevo.DataSource;
     using Melmevo.FileRoutines;
     using Melmevo.Geodetics;
+    using Geodetic = Melmevo.Geodetics.Geodetic;
+    using LocalTangentPlane = Melmevo.Geodetics.LocalTangentPlane;
     using Melmevo.Libraries.Adas;
     using Melmevo.Libraries.Adas.Extensions;
     using Melmevo.Utilities;

@@ -40,14 +40,14 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
                                                    });
                     }
 
-                    if (MySettings.StartOn?.Channel?.StandardChannel == VBoxChannel.InputTrigger)
+                    if (MySettings.StartOn?.Channel?.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         // Starts on a rising edge of the input trigger. LiveTime below zero is
                         // offered as a second way in, so either one can fire the start.
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                                                    {
-                                                       new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.InputTrigger), TriggerCondition.RisesPast, true),
-                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.LiveTime), TriggerCondition.IsLessThan, 0, true)
+                                                       new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger), TriggerCondition.ValueGreaterThanAndIncreasing, true),
+                                                        new TestCondition(new MelmevoChannel("LiveTime", 0, "s"), TriggerCondition.LessThan, 0, true)
                                                    });
                     }
 
@@ -57,14 +57,14 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
                         // faster than that value when data begins has no rising edge to wait for.
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                                                    {
-                                                       new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.IsGreaterThan, MySettings.startOnVal, true)
+                                                       new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, MySettings.startOnVal, true)
                                                    });
                     }
 
                     // For any other channel, the run starts when that channel's value changes. If
                     // the channel is null, the null is passed straight to TestCondition.
                     return new OrCondition(new Collection<IEvaluatesToBoolean>
-                    {{ new TestCondition(MySettings.StartOn?.Channel?.Channel, TriggerCondition.ChangesValue, MySettings.startOnVal, true) }});
+                    {{ new TestCondition(MySettings.StartOn?.Channel?.Channel, TriggerCondition.ValueCrossed, MySettings.startOnVal, true) }});
                 }
 
                 return null;
@@ -90,12 +90,12 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
                                                    });
                     }
 
-                    if (MySettings.EndOn?.Channel?.StandardChannel == VBoxChannel.InputTrigger)
+                    if (MySettings.EndOn?.Channel?.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                                                    {
-                                                       new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.InputTrigger), TriggerCondition.RisesPast, true),
-                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.LiveTime), TriggerCondition.IsLessThan, 0, true)
+                                                       new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger), TriggerCondition.ValueGreaterThanAndIncreasing, true),
+                                                        new TestCondition(new MelmevoChannel("LiveTime", 0, "s"), TriggerCondition.LessThan, 0, true)
                                                    });
                     }
 
@@ -111,14 +111,14 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
                                                    {
                                                        new TestCondition(
                                                                          new MelmevoChannel("TimeSinceStationary", 0, "s"),
-                                                                         TriggerCondition.IsGreaterThanOrEqualTo,
+                                                                         TriggerCondition.GreaterThanOrEqual,
                                                                          Math.Max(MySettings.EndOnVal, 0.0001),
                                                                          true)
                                                    });
                     }
 
                     return new OrCondition(new Collection<IEvaluatesToBoolean>
-                    {{ new TestCondition(MySettings.EndOn?.Channel?.Channel, TriggerCondition.ChangesValue, MySettings.EndOnVal, true) }});
+                    {{ new TestCondition(MySettings.EndOn?.Channel?.Channel, TriggerCondition.ValueCrossed, MySettings.EndOnVal, true) }});
                 }
 
                 return null;

@@ -145,7 +145,7 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
                     plugin.Options ??= new Melmevo.Libraries.Adas.Extensions.LaneDepartureOptions()
                     {
                         CalculationMode
-                            = LaneSeperationCalculationMode.SmallestOfAllLanes
+                            = LaneSeperationCalculationMode.ShortestDistance
                         ,
                         ClosestChannelName = "Closest"
                         ,

@@ -42,7 +42,7 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
 
         public override string Description => Properties.Resources.ParkAssistTestDesc;
 
-        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.Survey;
+        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.ADAS;
 
         public override string Title => Properties.Resources.ParkAssistTestTitle;
 
@@ -82,13 +82,13 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Point(0.10, 0.20), Melmevo.WPF.Controls.DashboardDataMode.SpecialValues);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.10, 0.5), Melmevo.WPF.Controls.DashboardDataMode.SpecialValues);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Point(0.10, 0.20), Melmevo.WPF.Controls.DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.10, 0.5), Melmevo.WPF.Controls.DashboardDataMode.DisplayValue);
                 if (AvailableChannels != null)
                 {                    
                     if (AvailableChannels.Any(c => c.ChannelName == Closest_ChannelName))
                     {
-                        yield return new DefaultGaugeLayout(new MelmevoChannel(Closest_ChannelName, 0, "m"), new Rect(0.5,0.2, 0.3,0.55), Melmevo.WPF.Controls.DashboardDataMode.SpecialValues);
+                        yield return new DefaultGaugeLayout(new MelmevoChannel(Closest_ChannelName, 0, "m"), new Rect(0.5,0.2, 0.3,0.55), Melmevo.WPF.Controls.DashboardDataMode.DisplayValue);
                     }
                 }
             }
@@ -103,10 +103,10 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
                     // Column 3 shows the default value of the closest distance and column 4 its
                     // minimum over the run.
                     yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(Closest_ChannelName, 0, "m"), null), new ResultColumnAttribute(3, null,
-                        false), PluginBase.MultipleRunsTest.eAggregateMode.DefaultValue, false);
+                        false), PluginBase.MultipleRunsTest.eAggregateMode.Value, false);
                     
                     yield return new TestConfigBasedColumnInfo(new ChannelInfo(new MelmevoChannel(Closest_ChannelName, 0, "m"), null), new ResultColumnAttribute(4, null,
-                        false), PluginBase.MultipleRunsTest.eAggregateMode.Min, false);
+                        false), PluginBase.MultipleRunsTest.eAggregateMode.Minimum, false);
                 }
             }
         }

@@ -28,7 +28,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         private int? customGroupOrder;
 
-        public ChannelOrGate(ChannelInfo channel, GateSettings gate)
+        public ChannelOrGate(ChannelInfo channel, GateSettings gate = null)
         {
             this.channel = channel;
             this.gate = gate;

@@ -17,7 +17,7 @@ using System.Linq;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {
-    public class PluginDefinedChannel
+    public partial class PluginDefinedChannel
     {
         ResourceMapper customCaption;
         MelmevoChannel channel;

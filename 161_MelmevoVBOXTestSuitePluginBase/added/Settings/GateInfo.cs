@@ -9,7 +9,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
     /// its key, caption, colour and kind. The gates the user captures are GateSettings with the
     /// same key, or the key plus "_" and a number where the gate may be placed more than once.
     /// </summary>
-    public class GateInfo
+    public partial class GateInfo
     {
         public enum GateType
         {

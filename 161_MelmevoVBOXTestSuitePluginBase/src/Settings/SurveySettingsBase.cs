@@ -12,7 +12,7 @@ using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 {
     [DataContract]
-    public abstract class SurveySettingsBase : SettingsBase
+    public abstract partial class SurveySettingsBase : SettingsBase
     {
         [DataMember]
         protected List<Lane> lanes;
