@@ -30,6 +30,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         {
         }
 
+        /// <summary>Called once the run is validated (IsValid is set), for the plug-in to show the outcome.</summary>
+        protected virtual void OnAfterResultValidation()
+        {
+        }
+
         /// <summary>Marks a fixed column (by property name) as failed.</summary>
         protected void AddFailedColumn(string propertyName)
         {
