@@ -118,6 +118,8 @@ namespace VBOXTestSuite
                 plugin.GetService().SessionScanInitiatedMain(plugin, session);
             }
 
+            // One online session at a time: a new one replaces the last one's registration.
+            WeakReferenceMessenger.Default.Unregister<DataReceivedMessage>(this);
             WeakReferenceMessenger.Default.Register<DataReceivedMessage>(this, (recipient, message) =>
             {
                 if (message.Session != session)
