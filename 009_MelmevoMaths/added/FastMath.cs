@@ -5,7 +5,7 @@ namespace Melmevo.Maths
     /// <summary>
     /// Small numeric helpers.
     /// </summary>
-    public static class FastMath
+    public static partial class FastMath
     {
         /// <summary>
         /// Relative tolerance used by <see cref="AlmostEquals(double, double)"/>.

@@ -48,7 +48,7 @@ namespace VBOXTestSuite
             {
                 fitfordashboard = false;
                 fitForStoring = false;
-                double? lstVal = sample.GetChannelValue(VBoxChannel.GnssUtc);
+                double? lstVal = sample.GetChannelValue(VBoxChannel.Time);
                 // Without a satellite time the sample is fit for neither display nor storing.
                 if (!lstVal.HasValue)
                     return;

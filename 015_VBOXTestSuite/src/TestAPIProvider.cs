@@ -51,7 +51,7 @@ namespace VBOXTestSuite
             // reading (offline or no record yet) just keeps waiting.
             while (true)
             {
-                double? trackSatChannel = GetCurrentChannelValueInOnlineMode(VBoxChannel.TrackingSatellites);
+                double? trackSatChannel = GetCurrentChannelValueInOnlineMode(VBoxChannel.Satellites);
                 if (trackSatChannel != null && trackSatChannel.Value >= 4)
                 {
                     return true;
@@ -92,7 +92,7 @@ namespace VBOXTestSuite
 
             while (true)
             {
-                double? currentUtcSeconds = GetCurrentChannelValueInOnlineMode(VBoxChannel.GpsSecs);
+                double? currentUtcSeconds = GetCurrentChannelValueInOnlineMode(VBoxChannel.Time);
                 if (currentUtcSeconds != null && currentUtcSeconds >= targetUtcSeconds)
                 {
                     RLLogger.GetLogger().LogMessage("Utc time " + UtcTime + " reached.");

@@ -531,7 +531,7 @@ namespace VBOXTestSuite
                     TestSetupTab.DataContext = null;
                     mainRibbonItems.Remove(TestSetupTab);
                 }
-                RibbonTab dashboardTab = mainRibbonItems.Cast<RibbonTab>().FirstOrDefault(c => c.Tag != null && (LayoutContext)c.Tag == LayoutContext.DashBoard);
+                RibbonTab dashboardTab = mainRibbonItems.Cast<RibbonTab>().FirstOrDefault(c => c.Tag != null && (LayoutContext)c.Tag == LayoutContext.Dashboard);
                 if (dashboardTab != null)
                 {
                     dashboardTab.DataContext = null;
@@ -596,7 +596,7 @@ namespace VBOXTestSuite
                 if (dashboardTab != null)
                 {
                     mainRibbonItems.Add(dashboardTab);
-                    layoutContextObjects.Add(LayoutContext.DashBoard, dashboardTab);
+                    layoutContextObjects.Add(LayoutContext.Dashboard, dashboardTab);
                 }
 
                 RibbonTab graphTab = this.CreateGraphTab(plugin);
@@ -1025,11 +1025,11 @@ namespace VBOXTestSuite
         {
             if (plugin.HasDashboard)
             {
-                PluginBase.DashBoard.DashboardRibbonTab dashboardRibbonTab = new PluginBase.DashBoard.DashboardRibbonTab() { DataContext = plugin, Tag = LayoutContext.DashBoard };
+                PluginBase.DashBoard.DashboardRibbonTab dashboardRibbonTab = new PluginBase.DashBoard.DashboardRibbonTab() { DataContext = plugin, Tag = LayoutContext.Dashboard };
                 // Visibility follows the plugin's layout flag, and it is also what marks the tab
                 // as active before CurrentContext is set.
                 dashboardRibbonTab.SetBinding(RibbonTab.VisibilityProperty, new Binding() { Path = new PropertyPath("IsDashboardLayoutVisible"), Mode = BindingMode.OneWay, Source = plugin, Converter = new BooleanToVisibilityConverter() }); //Both will be needed, Dashboard tab Visibility is used to show it as active when the plugin first opens prior to CurrentContext being set.
-                dashboardRibbonTab.SetBinding(RibbonTab.HeaderStyleProperty, new Binding() { Path = new PropertyPath("SuggestedContext"), Mode = BindingMode.OneWay, Source = plugin, Converter = this.contextToHeaderStyleConverter, ConverterParameter = PluginBase.LayoutContext.DashBoard });
+                dashboardRibbonTab.SetBinding(RibbonTab.HeaderStyleProperty, new Binding() { Path = new PropertyPath("SuggestedContext"), Mode = BindingMode.OneWay, Source = plugin, Converter = this.contextToHeaderStyleConverter, ConverterParameter = PluginBase.LayoutContext.Dashboard });
                 return dashboardRibbonTab;
             }
             else

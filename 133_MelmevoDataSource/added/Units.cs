@@ -89,7 +89,10 @@ namespace Melmevo.DataSource
     {
         [Description("kg")] Kilogram,
         [Description("lb")] Pounds,
-        [Description("t")] Tonne
+        [Description("t")] Tonne,
+        // the short and long tons, which the test suite's options keep out of its mass choices
+        [Description("US ton")] UsTonne,
+        [Description("UK ton")] UkTonne
     }
 
     public enum SoundUnit

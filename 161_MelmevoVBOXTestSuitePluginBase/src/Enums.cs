@@ -50,7 +50,28 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         [EnumMember]
         DataView,
         [EnumMember]
-        DesignView
+        DesignView,
+        // the host's ribbon tabs, toolbars and layout areas that it asks for by context
+        [EnumMember]
+        TestSetup,
+        [EnumMember]
+        Layout,
+        [EnumMember]
+        ChartToolbar,
+        [EnumMember]
+        MapToolbar,
+        [EnumMember]
+        VideoButtons,
+        [EnumMember]
+        Data,
+        [EnumMember]
+        Time,
+        [EnumMember]
+        VideoData,
+        [EnumMember]
+        TimeAndMap,
+        [EnumMember]
+        GraphAndMap
     }
 
     /// <summary>

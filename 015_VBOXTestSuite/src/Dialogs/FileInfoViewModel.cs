@@ -689,8 +689,8 @@ namespace VBOXTestSuite.Dialogs
 					// by group and key without group id.
 					SessionChannelInfo findOriginalSessionLevelReferencedChnl = selectedSession.AvailableSessionLevelChannels.Find(c =>
 							(c.GroupId == chnl.GroupId) &&
-							((chnl.StandardChannel != VBoxChannel.NotMapped && c.StandardChannel == chnl.StandardChannel) ||
-							(chnl.StandardChannel == VBoxChannel.NotMapped && c.ChannelKey == chnl.ChannelKeyWithoutGroupId)));
+							((chnl.StandardChannel != VBoxChannel.None && c.StandardChannel == chnl.StandardChannel) ||
+							(chnl.StandardChannel == VBoxChannel.None && c.ChannelKey == chnl.ChannelKeyWithoutGroupId)));
 					if (findOriginalSessionLevelReferencedChnl.Scale != chnl.Scale || findOriginalSessionLevelReferencedChnl.Offset != chnl.Offset)
 					{
 						findOriginalSessionLevelReferencedChnl.Scale = chnl.Scale;

@@ -30,7 +30,7 @@ namespace VBOXTestSuite.Dialogs
             // Drops SmoothedChannel reasons, then gathers the remaining reasons per channel. A
             // channel listed only for smoothing is left out entirely. For example, (A, Maths), (A,
             // UsedInChart), (A, SmoothedChannel) gives A with [Maths, UsedInChart].
-            var grouped = requiredChannels.Where(f => f.reason != eChannelRequiredReason.SmoothedChannel).GroupBy(d => d.channel).Select(c => c.Aggregate((channel: c.Key, reason: new List<eChannelRequiredReason>()), (accumulated, currentVal) => { accumulated.reason.Add(currentVal.reason); return accumulated; })).ToList();
+            var grouped = requiredChannels.Where(f => f.reason != eChannelRequiredReason.ForSmoothedChannel).GroupBy(d => d.channel).Select(c => c.Aggregate((channel: c.Key, reason: new List<eChannelRequiredReason>()), (accumulated, currentVal) => { accumulated.reason.Add(currentVal.reason); return accumulated; })).ToList();
 
             // map the channel and reason to channel display item object
             items = grouped.Select(c => new ChannelDisplayItem(c.channel, c.reason.Distinct().ToList())).ToList();
@@ -136,13 +136,13 @@ namespace VBOXTestSuite.Dialogs
                     case eChannelRequiredReason.Basic:
                         name = PluginResources.ChannelRequiredReason_Basic;
                         break;
-                    case eChannelRequiredReason.CalculatedChannels:
+                    case eChannelRequiredReason.ForCalculatedChannels:
                         name = PluginResources.ChannelRequiredReason_ForCalculatedChannels;
                         break;
-                    case eChannelRequiredReason.Maths:
+                    case eChannelRequiredReason.ForMathsChannels:
                         name = PluginResources.ChannelRequiredReason_ForMathsChannels;
                         break;
-                    case eChannelRequiredReason.SmoothedChannel:
+                    case eChannelRequiredReason.ForSmoothedChannel:
                         name = PluginResources.ChannelRequiredReason_ForSmoothedChannel;
                         break;
                     case eChannelRequiredReason.UsedInChart:
@@ -151,7 +151,7 @@ namespace VBOXTestSuite.Dialogs
                     case eChannelRequiredReason.UsedInDashboard:
                         name = PluginResources.ChannelRequiredReason_UsedInDashboard;
                         break;
-                    case eChannelRequiredReason.UsedInHeading:
+                    case eChannelRequiredReason.UsedForHeading:
                         name = PluginResources.ChannelRequiredReason_UsedForHeading;
                         break;
                     case eChannelRequiredReason.UsedInFrequencyDistribution:
@@ -160,7 +160,7 @@ namespace VBOXTestSuite.Dialogs
                     case eChannelRequiredReason.UsedInTest:
                         name = PluginResources.ChannelRequiredReason_UsedInTest;
                         break;
-                    case eChannelRequiredReason.UsedInADASMap:
+                    case eChannelRequiredReason.UsedInADAS:
                         name = PluginResources.ChannelRequiredReason_UsedInADASMap;
                         break;
                 }

@@ -330,11 +330,11 @@ namespace VBOXTestSuite.Online
             var essentialChannels =
                  VBoxChannel.CanRxData |
                  VBoxChannel.Time |
-                 VBoxChannel.NmeaLatLonStandardResolution |
-                 VBoxChannel.NmeaSpeed |
-                 VBoxChannel.NmeaHeading |
+                 VBoxChannel.Latitude | VBoxChannel.Longitude |
+                 VBoxChannel.Speed |
+                 VBoxChannel.Heading |
                  VBoxChannel.NmeaAccuracy |
-                 VBoxChannel.NmeaSatelliteCount |
+                 VBoxChannel.Satellites |
                  VBoxChannel.SampleCount;
             // The combined value is used as a bit mask, so any flag it shares counts as essential.
             // Each match is marked right after its request is sent, so the lookup moves to the
