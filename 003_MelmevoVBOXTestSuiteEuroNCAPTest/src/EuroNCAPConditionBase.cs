@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
-using Melmevo.VBOXTestSuite.PluginBase.Settings.RangeItems;
+// using Melmevo.VBOXTestSuite.PluginBase.Settings.RangeItems; (a namespace of another generation: nothing in it is used)
 using TestCondition = Melmevo.TestConditions.TestCondition;
 
 namespace Melmevo.VBOXTestSuite.EuroNCAPTest
@@ -41,9 +41,9 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                 return
                     new TestConditions.OrCondition(new Collection<TestConditions.IEvaluatesToBoolean>()
                     {
-                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.Falling, 0, true),
-                        new TestCondition(new DataSource.MelmevoChannel("sv-tg1-SpeedDiff", 0, "kmh"), TestConditions.TriggerCondition.Falling, 0, true),
-                        new TestCondition(new DataSource.MelmevoChannel("SourceTargetRange", 0, "m"), TestConditions.TriggerCondition.Falling, 0, true),
+                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.ValueLessThanOrEqualAndDecreasing, 0, true),
+                        new TestCondition(new DataSource.MelmevoChannel("sv-tg1-SpeedDiff", 0, "kmh"), TestConditions.TriggerCondition.ValueLessThanOrEqualAndDecreasing, 0, true),
+                        new TestCondition(new DataSource.MelmevoChannel("SourceTargetRange", 0, "m"), TestConditions.TriggerCondition.ValueLessThanOrEqualAndDecreasing, 0, true),
                     });
             }
         }
@@ -86,7 +86,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                             new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit2), TestConditions.TriggerCondition.GreaterThan, this.MySettings.StartT2C, true),
                             new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit3), TestConditions.TriggerCondition.GreaterThan, this.MySettings.StartT2C, true)
                         }),
-                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.Rising, this.MySettings.MinimumStartSpeed, true),
+                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumStartSpeed, true),
                     });
             }
         }
@@ -117,7 +117,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                             new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit2), TestConditions.TriggerCondition.GreaterThan, this.MySettings.StartT2C, true),
                             new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit3), TestConditions.TriggerCondition.GreaterThan, this.MySettings.StartT2C, true)
                         }),
-                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.Rising, this.MySettings.MinimumStartSpeed, true),
+                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumStartSpeed, true),
                     });
             }
         }
@@ -141,9 +141,9 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                     {
                         new TestConditions.OrCondition(new Collection<TestConditions.IEvaluatesToBoolean>()
                         {
-                            new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit1), TestConditions.TriggerCondition.Falling, this.MySettings.StartT2C, true),
-                            new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit2), TestConditions.TriggerCondition.Falling, this.MySettings.StartT2C, true),
-                            new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit3), TestConditions.TriggerCondition.Falling, this.MySettings.StartT2C, true)
+                            new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit1), TestConditions.TriggerCondition.ValueLessThanOrEqualAndDecreasing, this.MySettings.StartT2C, true),
+                            new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit2), TestConditions.TriggerCondition.ValueLessThanOrEqualAndDecreasing, this.MySettings.StartT2C, true),
+                            new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit3), TestConditions.TriggerCondition.ValueLessThanOrEqualAndDecreasing, this.MySettings.StartT2C, true)
                         }),
                         new TestConditions.OrCondition(new Collection<TestConditions.IEvaluatesToBoolean>()
                         {
@@ -151,7 +151,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                             new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit2), TestConditions.TriggerCondition.GreaterThan, 0, true),
                             new TestCondition(new DataSource.MelmevoChannel(timeToCollisionChannelName, 0, timeToCollisionChannelUnit3), TestConditions.TriggerCondition.GreaterThan, 0, true),
                         }),
-                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.Rising, this.MySettings.MinimumStartSpeed, true),
+                        new TestCondition(new DataSource.MelmevoChannel(string.Empty, 0, DataSource.VBoxChannel.Speed), TestConditions.TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumStartSpeed, true),
                     });
             }
         }

@@ -77,8 +77,8 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
             {
                 // Speed gauge on the left and braking displacement gauge on the right; the
                 // positions are fractions of the dashboard area.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0.0, VBoxChannel.Speed), new System.Windows.Point(0.1, 0.30), DashboardDataMode.NumericFormatted);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0.0, VBoxChannel.BrakingDisplacement), new System.Windows.Point(0.6, 0.30), DashboardDataMode.NumericFormatted);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0.0, VBoxChannel.Speed), new System.Windows.Point(0.1, 0.30), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0.0, VBoxChannel.Distance), new System.Windows.Point(0.6, 0.30), DashboardDataMode.DisplayValue);
             }
         }
 
@@ -112,10 +112,10 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                 yield return new TestConfigBasedColumnInfo("R_MIN", ParameterUnitType.Distance, new ResultColumnAttribute(3 + columnOffset), new ResourceMapper(typeof(Resources), "RangeMinResultColumnCaption"), false);
                 // The unit follows the configured yaw rate channel and falls back to degree/s only
                 // when no channel is set.
-                yield return new TestConfigBasedColumnInfo("Y_MAXMIN", ParameterUnitType.Generic, new ResultColumnAttribute(4 + columnOffset, euroNCAPSettings.YawRateChannel != null ? euroNCAPSettings.YawRateChannel.Units : "degree/s"), new ResourceMapper(typeof(Resources), "YawRateMaxMinColumnCaption"), false);
+                yield return new TestConfigBasedColumnInfo("Y_MAXMIN", ParameterUnitType.None, new ResultColumnAttribute(4 + columnOffset, euroNCAPSettings.YawRateChannel != null ? euroNCAPSettings.YawRateChannel.Units : "degree/s"), new ResourceMapper(typeof(Resources), "YawRateMaxMinColumnCaption"), false);
                 // Same fallback as the yaw rate column, driven by the steering velocity channel
                 // instead.
-                yield return new TestConfigBasedColumnInfo("SV_MAXMIN", ParameterUnitType.Generic, new ResultColumnAttribute(5 + columnOffset, euroNCAPSettings.SteeringVelocityChannel != null ? euroNCAPSettings.SteeringVelocityChannel.Units : "degree/s"), new ResourceMapper(typeof(Resources), "SteeringWheelMaxMinColumnCaption"), false);
+                yield return new TestConfigBasedColumnInfo("SV_MAXMIN", ParameterUnitType.None, new ResultColumnAttribute(5 + columnOffset, euroNCAPSettings.SteeringVelocityChannel != null ? euroNCAPSettings.SteeringVelocityChannel.Units : "degree/s"), new ResourceMapper(typeof(Resources), "SteeringWheelMaxMinColumnCaption"), false);
                 yield return new TestConfigBasedColumnInfo("V_IMP", ParameterUnitType.Speed, new ResultColumnAttribute(6 + columnOffset), new ResourceMapper(typeof(Resources), "VImpactColumnCaption"), false);
 
                 // CCRs runs omit the relative impact speed column, which leaves a gap at ordinal 7

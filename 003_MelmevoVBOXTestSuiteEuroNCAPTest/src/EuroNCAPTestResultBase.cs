@@ -57,7 +57,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
 
         #region Property
 
-        [ResultColumn(1, TestResultColumnContent.InputParameters, null, false)]
+        [ResultColumn(1, TestResultColumnContent.StartSpeed, null, false)]
         [LocalizableDescription("StartSpeed", typeof(PluginBase.Properties.Resources))]
         public SpeedKilometresPerHour? StartSpeed
         {

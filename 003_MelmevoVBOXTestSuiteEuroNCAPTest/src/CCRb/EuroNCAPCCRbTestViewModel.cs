@@ -9,7 +9,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRb
     /// The view model for the CCRb EuroNCAP test.
     /// </summary>
     [DataContract]
-    [PluginViewModel(GroupIdentifier = PluginGroups.Calculated, ProductIdentifier = "BAO")]
+    [PluginViewModel(GroupIdentifier = PluginGroups.EuroNCAP, ProductIdentifier = "BAO")]
     public class EuroNCAPCCRbTestViewModel : EuroNCAPTestBase<EuroNCAPCCRbTestResult, EuroNCAPCCRbLineResult>
     {
         /// <summary>
@@ -37,7 +37,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRb
         {
             // This test is listed under the UNECE category, even though its title resources are
             // CCRb.
-            get { return PluginViewModelBase.Category.UNECE; }
+            get { return PluginViewModelBase.Category.ADAS; }
         }
     }
 }

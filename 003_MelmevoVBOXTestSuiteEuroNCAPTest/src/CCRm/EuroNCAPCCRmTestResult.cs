@@ -29,7 +29,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRm
     /// Gets or sets result column EVT (Ego Vehicle Test) speed value at Impact (or at moment the collision would have occurred).
     /// </summary>
     [LocalizableDescription(nameof(Properties.Resources.EVTSpeedColumnCaption), typeof(Properties.Resources))]
-    [Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.ResultColumn(width: 200)]
+    [Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.ResultColumn(hideByDefault: false)]
     public SpeedKilometresPerHour? EVTSpeedVar
     {
       get => this.evtSpeedVar;

@@ -10,7 +10,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRm
   /// A class that holds the test plugin
   /// </summary>
   [DataContract]
-  [PluginViewModel(GroupIdentifier = PluginGroups.Euro_NCAP, ProductIdentifier = "BAN")]
+  [PluginViewModel(GroupIdentifier = PluginGroups.EuroNCAP, ProductIdentifier = "BAN")]
   public class EuroNCAPCCRmTestViewModel : EuroNCAPTestBase<EuroNCAPCCRmTestResult, EuroNCAPCCRmLineResult>
   {
     /// <summary>
@@ -26,6 +26,6 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRm
     /// <summary>
     /// Gets the category for the test plugin
     /// </summary>
-    public override PluginViewModelBase.Category PluginCategory => Category.NCAP;
+    public override PluginViewModelBase.Category PluginCategory => Category.ADAS;
   }
 }

@@ -10,7 +10,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRs
   /// A class that holds the test plugin
   /// </summary>
   [DataContract]
-  [PluginViewModel(GroupIdentifier = PluginGroups.Euro_NCAP, ProductIdentifier = "BAM")]
+  [PluginViewModel(GroupIdentifier = PluginGroups.EuroNCAP, ProductIdentifier = "BAM")]
   public class EuroNCAPCCRsTestViewModel : EuroNCAPTestBase<EuroNCAPCCRsTestResult, EuroNCAPCCRsLineResult>
   {
     /// <summary>
@@ -26,6 +26,6 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRs
     /// <summary>
     /// Gets the category for the test plugin
     /// </summary>
-    public override PluginViewModelBase.Category PluginCategory => Category.NCAP;
+    public override PluginViewModelBase.Category PluginCategory => Category.ADAS;
   }
 }
