@@ -40,7 +40,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
 
 
         [LocalizableDescription(nameof(PluginBase.Properties.Resources.Time), typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(1, TestResultColumnContent.Time)]
+        [ResultColumn(1, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time
         {
             get => time;
@@ -55,7 +55,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
         }
 
         [LocalizableDescription(nameof(PluginBase.Properties.Resources.Distance), typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(2, TestResultColumnContent.Distance)]
+        [ResultColumn(2, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get => distance;
@@ -332,7 +332,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
 
         }
         #endregion
-        protected override List<TestRunAdditionalChartDrawing> AdditionalChartDrawings(MelmevoChannel Xaxis, MelmevoChannel YAxis, out bool suppressDefaultChannelValueDrawing)
+        protected override IEnumerable<TestRunAdditionalChartDrawing> AdditionalChartDrawings(MelmevoChannel Xaxis, MelmevoChannel YAxis, out bool suppressDefaultChannelValueDrawing)
         {
             suppressDefaultChannelValueDrawing = false;
             var toReturn = new List<TestRunAdditionalChartDrawing>();

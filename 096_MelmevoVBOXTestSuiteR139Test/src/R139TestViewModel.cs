@@ -4,10 +4,10 @@ namespace Melmevo.VBOXTestSuite.R139Test
     using System.Runtime.Serialization;
     using System.Windows;
     using Melmevo.Core;
-    using Melmevo.Core.Maths;
+    using static Melmevo.Core.Maths;
     using Melmevo.DataSource;
     using Melmevo.SessionManager;
-    using Melmevo.TestConditions.Interface;
+    // using Melmevo.TestConditions.Interface; (a namespace of another generation: nothing in it is used)
     using Melmevo.VBOXTestSuite.PluginBase;
     using Melmevo.VBOXTestSuite.PluginBase.DashBoard;
     using Melmevo.VBOXTestSuite.PluginBase.Graph;

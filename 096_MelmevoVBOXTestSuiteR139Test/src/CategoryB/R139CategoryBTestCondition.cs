@@ -2,8 +2,8 @@ namespace Melmevo.VBOXTestSuite.R139Test.CategoryB
 {
     using Melmevo.Core;
     using Melmevo.TestConditions;
-    using Melmevo.TestConditions.Common;
-    using Melmevo.TestConditions.Interface;
+    // using Melmevo.TestConditions.Common; (a namespace of another generation: nothing in it is used)
+    // using Melmevo.TestConditions.Interface; (a namespace of another generation: nothing in it is used)
     using Melmevo.VBOXTestSuite.PluginBase;
     using Utilities = Melmevo.Utilities;
 

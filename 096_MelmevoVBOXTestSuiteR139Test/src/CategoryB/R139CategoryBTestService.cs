@@ -21,7 +21,7 @@ namespace Melmevo.VBOXTestSuite.R139Test.CategoryB
         /// The header takes a delegate, so the heading text is read when the header asks for it
         /// rather than fixed here.
         /// </summary>
-        protected override ReportHeaderBase FetchReportHeader(R139CategoryBTestViewModel plugin)
+        protected override PluginBase.ReportHeaderBase FetchReportHeader(R139CategoryBTestViewModel plugin)
         {
             return new R139CategoryBReportHeader(GetSessionDataList<R139CategoryBSessionData>(plugin), (R139CategoryBSettings)plugin.MySetting, () => plugin.HeadingWithParametersToDisplay);
         }
@@ -30,7 +30,7 @@ namespace Melmevo.VBOXTestSuite.R139Test.CategoryB
         /// This is an iterator, so nothing below runs until the caller enumerates the result, and
         /// the plugin state is read at that time.
         /// </summary>
-        protected override IEnumerable<ReportDataBase> GetReportDataSet(R139CategoryBTestViewModel plugin, Type ReportDatabaseType, ReportHeaderBase header)
+        protected override IEnumerable<ReportDataBase> GetReportDataSet(R139CategoryBTestViewModel plugin, Type ReportDatabaseType, PluginBase.ReportHeaderBase header)
         {
             R139CategoryBSettings settings = plugin.MySetting as R139CategoryBSettings;
             SessionChannelInfo decelChannel = plugin.XAccelChannelToUse;

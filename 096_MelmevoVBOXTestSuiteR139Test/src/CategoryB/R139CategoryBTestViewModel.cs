@@ -10,7 +10,7 @@ namespace Melmevo.VBOXTestSuite.R139Test.CategoryB
     /// <summary>
     /// Registered in the VBOXTestSolo group under product "BBB", the same identifier as its view.
     /// </summary>
-    [PluginViewModel(ProductIdentifier = "BBB", GroupIdentifier = PluginGroups.VBOXTestSolo)]
+    [PluginViewModel(ProductIdentifier = "BBB", GroupIdentifier = PluginGroups.R139)]
     [DataContract]
     public class R139CategoryBTestViewModel : R139TestViewModel<R139CategoryBTestResult, R139CategoryBLineResult> 
     {

@@ -18,6 +18,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// <summary>The run as the test setup measured it; null until the run is complete.</summary>
         protected ITestResult result => testConditionResult;
 
+        /// <summary>Called when the run is selected or unselected, for the plug-in to act on the selection.</summary>
+        protected virtual void OnSelelectionChange()
+        {
+        }
+
         private bool IsFailedColumnBackground(string name)
         {
             return name != null && name.EndsWith(BackgroundSuffix) && failedColumns.Contains(name.Substring(0, name.Length - BackgroundSuffix.Length));

@@ -154,6 +154,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 {
                     isSelected = value;
                     OnPropertyChanged(nameof(IsSelected));
+                    OnSelelectionChange();
                 }
             }
         }
