@@ -58,5 +58,7 @@ namespace Melmevo.Core
         // the engines the GPS, VBOX II and VBOX III module files name
         NovAtelOem617D,
         VBoxMicro,
+        GSV4004A,
+        VBoxII,
     }
 }

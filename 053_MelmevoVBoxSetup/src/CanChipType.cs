@@ -36,5 +36,8 @@ namespace Melmevo.VBox.Setup
         // The VBOX Micro's controller (its VCI bus, 48 MHz clock); the standard rates' register
         // values for it are not in the tree, so its timing is worked out from the registers only.
         RCLX33160 = 4,
+
+        // The VBOX II's controller, whose bus timing registers are the Intel controller's.
+        SJA1000 = Intel,
     }
 }

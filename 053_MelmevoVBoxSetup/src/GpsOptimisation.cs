@@ -23,6 +23,10 @@ namespace Melmevo.VBox.Setup
         /// High setting.
         /// </summary>
         [LocalizableDescription("GpsOptimisation_High", typeof(Properties.BaseModulesResources))]
-        High = 2
+        High = 2,
+
+        // The VBOX II module's fastest setting (its receiver's 0.3 fix); the engine's reply maps
+        // 0.3 to High in this generation, so nothing reads it back as this.
+        Fast = 3
     }
 }

@@ -212,6 +212,14 @@ namespace Melmevo.VBox.Setup
         LogRate2000Hz = 2000,
         LogRate5000Hz = 5000,
         LogRate10000Hz = 10000,
-        LogRate20000Hz = 20000
+        LogRate20000Hz = 20000,
+
+        // the VBOX II module's name for its default rate (the same number)
+        Rate500 = 500,
+        Rate1000 = 1000,
+        Rate2000 = 2000,
+        Rate5000 = 5000,
+        Rate10000 = 10000,
+        Rate20000 = 20000
     }
 }

@@ -71,5 +71,11 @@ namespace Melmevo.VBox.Setup
         _1Hz = OneHz,
         ZeroPointFiveHertz = ZeroPointFiveHz,
         _200Hz = 0x01,
+
+        // the VBOX II module's names for its serial rate flags (none of them set: off)
+        Maximum = FiveHz,
+        Moderate = FiftyHz,
+        Minimum = OneHundredHz,
+        Off = TwentyHz,
     }
 }

@@ -11,7 +11,7 @@ namespace Melmevo.VBox.Setup
   using Melmevo.Setup;
 
   [MelmevoModule(UnitType = new short[] { 5802, 6314 })]
-  public class VBox3 : VBoxModule, IKalmanFilter, IInternalAnalogueToDigital, IExternalBattery, IGetRevisions, IRealTimeClock, IDebugMode, ICurrentUniversalLeapSeconds
+  public partial class VBox3 : VBoxModule, IKalmanFilter, IInternalAnalogueToDigital, IExternalBattery, IGetRevisions, IRealTimeClock, IDebugMode, ICurrentUniversalLeapSeconds
   {
     private readonly bool isSpeedSensor;
     private Model model;
@@ -555,9 +555,9 @@ namespace Melmevo.VBox.Setup
       return OutputConfigure.SetFrequencyOutputDebugVelocity(this.Port, value);
     }
 
-    public override bool StartStopTestMode(bool startTest)
+    public override bool StartStopTestMode(bool startTest, bool stopGpsRequired)
     {
-      return OutputConfigure.EnterTestMode(this.Port, startTest);
+      return OutputConfigure.EnterTestMode(this.Port, startTest, this, stopGpsRequired);
     }
 
     public override bool ApplyOutputConfigureChanges()
@@ -684,7 +684,7 @@ namespace Melmevo.VBox.Setup
       this.Port.UploadToUnit_StandardProtocol(0x52, new List<byte> { 0, 0 });
     }
 
-    protected override List<byte> GetEepromDataAsByteList()
+    public override List<byte> GetEepromDataAsByteList()
     {
       return StructureFunctions.StructureToByteArray(this.model.eeprom).ToList();
     }

@@ -19,7 +19,7 @@ namespace Melmevo.VBox.Setup
     /// The VBox II view model class.
     /// </summary>
     [MelmevoModule(UnitType = new short[] { 560 })]
-    public class VBoxIIViewModel : VBoxModule, IInternalRam, IDebugMode
+    public partial class VBoxIIViewModel : VBoxModule, IInternalRam, IDebugMode
     {
         /// <summary>
         /// The clear ram button command.
@@ -360,7 +360,7 @@ namespace Melmevo.VBox.Setup
             {
                 if (this.outputConfigure == null)
                 {
-                    this.outputConfigure = new OutputConfigure(this.ApplyOutputConfigureChanges, this, this._model.eeprom.OutputConfigureFrequencySettings, this._model.eeprom.OutputConfigureAnalogueSettings);
+                    this.outputConfigure = new OutputConfigure(this.ApplyOutputConfigureChanges, this, this._model.eeprom.OutputConfigureFrequencySettings, this._model.eeprom.OutputConfigureAnalogueSettings, false);
                 }
 
                 return this.outputConfigure;
@@ -469,9 +469,9 @@ namespace Melmevo.VBox.Setup
         /// <summary> Starts the stop test mode. </summary>
         /// <param name="startTest">True to start stop test mode, otherwise false.</param>
         /// <returns> e returns true if the action was accepted by the unit </returns>
-        public override bool StartStopTestMode(bool startTest)
+        public override bool StartStopTestMode(bool startTest, bool stopGpsRequired)
         {
-            return OutputConfigure.EnterTestMode(base.Port, startTest);
+            return OutputConfigure.EnterTestMode(base.Port, startTest, this, stopGpsRequired);
         }
 
         #endregion
@@ -640,21 +640,21 @@ namespace Melmevo.VBox.Setup
         /// for other items that have been upgraded manually.
         /// </summary>
         /// <param name="message">The message, which will either be the empty string, "database" or "file" depending on the type of upgrade</param>
-        protected override void OnUpdateSuccess(string message = "")
+        protected override void OnUpdateSuccess(string message = "", Tuple<string, Action<RcfFileEventArgs>> onRcfSaveComplete = null, bool checkKalmanFilterInitialised = false)
         {
             // After a successful write, the new rate and channel mask become the baseline for the
             // next clear-RAM check. The CAN channel snapshot and LogChannels2 snapshot are not
             // rolled over here.
             this.iInternalRamLogRate = this.LogOptions.LogRate;
             this.iInternalRamLogChannels1 = this._model.eeprom.LogChannels1;
-            base.OnUpdateSuccess(message);
+            base.OnUpdateSuccess(message, onRcfSaveComplete, checkKalmanFilterInitialised);
         }
 
         /// <summary>
         /// This method returns the byte type copy of the Model
         /// </summary>
         /// <returns>The EEPROM contents as a list of bytes</returns>
-        protected override List<byte> GetEepromDataAsByteList()
+        public override List<byte> GetEepromDataAsByteList()
         {
             return this._model.eeprom.StructureToByteArray().ToList();
         }
@@ -686,7 +686,7 @@ namespace Melmevo.VBox.Setup
         {
             // The data must be at least one full EEPROM structure long. The 65 serial bytes from
             // the unit are written at offsets 1 to 65, so shorter data would index out of range.
-            if (data.Count < ((MelmevoModule)this).GetEepromSize())
+            if (data.Count < this.GetEepromSize())
             {
                 throw new ArgumentException("SetEepromSpecialCode length of data does not match EEPROM structure");
             }
@@ -720,7 +720,7 @@ namespace Melmevo.VBox.Setup
 
             // Quiet mode is set before the RAM-used query in ClearRamRequired.
             // DownloadInternalRam(false) relies on this, because it does not set quiet itself.
-            base.Port.SetQuiet_StandardProtocol(quiet: true, force: false);
+            base.Port.SetQuiet_StandardProtocol(true, false);
 
             if (this.ClearRamRequired)
             {
@@ -901,7 +901,7 @@ namespace Melmevo.VBox.Setup
             base.IsBusy = true;
             if (makeQuiet)
             {
-                base.Port.SetQuiet_StandardProtocol(quiet: true, force: false);
+                base.Port.SetQuiet_StandardProtocol(true, false);
             }
 
             int internalRamUsed = this.GetInternalRamUsed();

@@ -228,6 +228,10 @@ namespace VBoxUnit
                 case (byte)VBoxSubCommand.CalibrationMode:
                     return AnswerDacCalibration(body);
 
+                case (byte)VBoxSubCommand.ResetInternalRAMPointer:
+                    InternalRamClearCount++;
+                    return StandardProtocol.Reply(true);
+
                 case ComPort.ResetTotalDistanceCommand:
                     TotalDistanceResetCount++;
                     return StandardProtocol.Reply(true);

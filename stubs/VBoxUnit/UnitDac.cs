@@ -1,6 +1,7 @@
 // Stand-in for a VBOX unit (a device): the calibration requests of a DAC01/DAC02 module on it
 // (Melmevo.Comms.Serial.ComPort.ComPort.CalibrateDac): the calibration mode it was put in, and
-// the measured output values it was given to store; and the VBOX Micro's distance reset.
+// the measured output values it was given to store; the VBOX Micro's distance reset and the VBOX
+// II's internal RAM clear.
 using System;
 using Melmevo.Comms.Serial.ComPort;
 
@@ -13,6 +14,9 @@ namespace VBoxUnit
 
         /// <summary>The measured values last stored: the four maxima, then the four minima.</summary>
         public float[] DacCalibrationValues { get; private set; }
+
+        /// <summary>How many times the unit was told to empty its internal RAM (VBOX II).</summary>
+        public int InternalRamClearCount { get; private set; }
 
         /// <summary>How many times the unit was told to reset its accumulated distance (VBOX Micro).</summary>
         public int TotalDistanceResetCount { get; private set; }

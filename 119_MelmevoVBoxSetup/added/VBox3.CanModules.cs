@@ -1,0 +1,44 @@
+namespace Melmevo.VBox.Setup
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// The CAN module members the module base (<see cref="VBoxModule"/>) asks of this unit: the
+    /// CAN module configuration held in its settings memory, the log and telemetry channel masks
+    /// with their addresses in that memory, and the end of the CAN module set when it is made anew.
+    /// </summary>
+    public partial class VBox3
+    {
+        public override void DestroyCanModules()
+        {
+            // The set's handlers are the lambdas CreateCanModules attached to it; destroying the
+            // set leaves them nothing to report.
+            this.canModules?.Destroy();
+        }
+
+        public override CanModuleConfigurationDefinition[] GetCanModuleConfiguration() => this.model.eeprom.CanModuleConfiguration;
+
+        /// <summary>
+        /// Each entry is (log mask address, log mask, telemetry mask address, telemetry mask) of
+        /// one group of channels, the addresses being the fields' places in the settings memory.
+        /// </summary>
+        public override List<Tuple<uint, uint, uint, uint>> GetLogTelemEepromInformation()
+        {
+            return new List<Tuple<uint, uint, uint, uint>>
+            {
+                Entry(nameof(Model.EepromDefinition.LogChannels1), this.model.eeprom.LogChannels1, nameof(Model.EepromDefinition.TelemetryChannels1), this.model.eeprom.TelemetryChannels1),
+                Entry(nameof(Model.EepromDefinition.LogChannels2a), this.model.eeprom.LogChannels2a, nameof(Model.EepromDefinition.TelemetryChannels2a), this.model.eeprom.TelemetryChannels2a),
+                Entry(nameof(Model.EepromDefinition.LogChannels2b), this.model.eeprom.LogChannels2b, nameof(Model.EepromDefinition.TelemetryChannels2b), this.model.eeprom.TelemetryChannels2b),
+            };
+        }
+
+        private static Tuple<uint, uint, uint, uint> Entry(string logField, uint log, string telemetryField, uint telemetry) =>
+            new Tuple<uint, uint, uint, uint>(
+                (uint)Marshal.OffsetOf(typeof(Model.EepromDefinition), logField),
+                log,
+                (uint)Marshal.OffsetOf(typeof(Model.EepromDefinition), telemetryField),
+                telemetry);
+    }
+}
