@@ -57,8 +57,8 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 // The edge direction follows the offset's sign: a negative offset needs a rising
                 // edge, zero or positive a falling one. Both conditions must hold on the same
                 // sample.
-                conditions.Add(new TestCondition(MySettings.TimeToCollisionChannel?.Channel, Math.Sign(MySettings.StartAtTimeOffset) == -1 ? TriggerCondition.RisingEdge : TriggerCondition.FallingEdge));
-                conditions.Add(new TestCondition(MySettings.TimeToCollisionChannel?.Channel, TriggerCondition.CrossingDown, MySettings.StartAtTimeOffset));
+                conditions.Add(new TestCondition(MySettings.TimeToCollisionChannel?.Channel, Math.Sign(MySettings.StartAtTimeOffset) == -1 ? TriggerCondition.ValueIncreasing : TriggerCondition.ValueDecreasing));
+                conditions.Add(new TestCondition(MySettings.TimeToCollisionChannel?.Channel, TriggerCondition.ValueLessThanAndDecreasing, MySettings.StartAtTimeOffset));
 
                 return new AndCondition(conditions);
             }
@@ -76,8 +76,8 @@ namespace Melmevo.VBOXTestSuite.DooringTest
 
                 return new AndCondition(new Collection<IEvaluatesToBoolean>()
                 {
-                    new TestCondition(MySettings.TimeToCollisionChannel?.Channel, Math.Sign(MySettings.EndAtTimeOffset) == -1 ? TriggerCondition.FallingEdge : TriggerCondition.RisingEdge),
-                    new TestCondition(MySettings.TimeToCollisionChannel?.Channel, TriggerCondition.CrossingDown, MySettings.EndAtTimeOffset),
+                    new TestCondition(MySettings.TimeToCollisionChannel?.Channel, Math.Sign(MySettings.EndAtTimeOffset) == -1 ? TriggerCondition.ValueDecreasing : TriggerCondition.ValueIncreasing),
+                    new TestCondition(MySettings.TimeToCollisionChannel?.Channel, TriggerCondition.ValueLessThanAndDecreasing, MySettings.EndAtTimeOffset),
                 });
             }
         }
@@ -155,7 +155,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
         /// </summary>
         internal static PreDefinedLineCondition Per(ChannelInfo channelInfo, double triggerValue, string conditionKey)
         {
-            var condition = new TestCondition(new MelmevoChannel(channelInfo.ChannelName, 0), TriggerCondition.CrossingUp, triggerValue, true);
+            var condition = new TestCondition(new MelmevoChannel(channelInfo.ChannelName, 0), TriggerCondition.ValueGreaterThanAndIncreasing, triggerValue, true);
             return new PreDefinedLineCondition(conditionKey, condition, true);
         }
     }

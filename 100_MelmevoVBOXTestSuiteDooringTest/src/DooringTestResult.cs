@@ -198,7 +198,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                                     ? lineResults.FirstOrDefault()
                                     : result.LineResults.FirstOrDefault(r => r.Description.Contains(conditionName));
                 // A missing line result, or one with no required channels, gives (null, null).
-                if (lineResult?.RequiredChannels == null)
+                if (lineResult.RequiredChannels == null)
                     return (null, null);
 
                 // A null channel name is passed through when the channel setting is unset.

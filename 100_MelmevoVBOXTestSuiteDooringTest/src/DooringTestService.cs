@@ -311,6 +311,8 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 record.AddOrModifyChannelValue(session, destinationChannel, plugin);
             }
 
+            SettingsBase plgSetting = plugin.MySetting;
+            DooringSettings settings = plgSetting as DooringSettings;
             void SetChannelWithThreshold(ChannelInfo sourceChannel, string destinationChannelName, double thresholdValue)
             {
                 if (sourceChannel == null || string.IsNullOrEmpty(destinationChannelName))
@@ -432,9 +434,6 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 record.AddOrModifyChannelValue(session, destinationChannel, plugin);
             }
 
-            SettingsBase plgSetting = plugin.MySetting;
-            DooringSettings settings = plgSetting as DooringSettings;
-
             if (settings == null)
             {
                 return;
@@ -498,7 +497,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 return value;
             }
 
-            valueCategory = DashBoardDataEventArgs.ValueCategory.Normal;
+            valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
             DooringSettings dooringSettings = plugin.MySetting as DooringSettings;
 
             if (dooringSettings == null)
@@ -522,17 +521,17 @@ namespace Melmevo.VBOXTestSuite.DooringTest
 
                 if (value >= 3)
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.Good;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                     answer = GetResource("HandleStateOpen");
                 }
                 else if (value >= 2)
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.Good;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                     answer = GetResource("HandleStateLatch");
                 }
                 else if (value >= 1)
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.Warning;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
                     answer = GetResource("HandleStateOperation");
                 }
 
@@ -648,7 +647,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 {
                     // Only Pass or Fail replace the shown text. Any other result text keeps the
                     // previous value but is shown with the normal category.
-                    valueCategory = string.Equals(latestRun.PassOrFail, Resources.Pass) ? DashBoardDataEventArgs.ValueCategory.Good : (string.Equals(latestRun.PassOrFail, Resources.Fail) ? DashBoardDataEventArgs.ValueCategory.Error : DashBoardDataEventArgs.ValueCategory.Normal);
+                    valueCategory = string.Equals(latestRun.PassOrFail, Resources.Pass) ? DashBoardDataEventArgs.ValueCategory.OK : (string.Equals(latestRun.PassOrFail, Resources.Fail) ? DashBoardDataEventArgs.ValueCategory.NotOK : DashBoardDataEventArgs.ValueCategory.Default);
 
                     if (string.Equals(latestRun.PassOrFail, Resources.Pass) || string.Equals(latestRun.PassOrFail, Resources.Fail))
                     {
@@ -680,7 +679,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 // For example, a target of 20 with tolerance 1 accepts 19 to 21. A NaN value fails
                 // both comparisons and is shown as an error.
                 valueCategory = (value >= targetSpeed - tolerance && value <= targetSpeed + tolerance)
-                    ? DashBoardDataEventArgs.ValueCategory.Normal : DashBoardDataEventArgs.ValueCategory.Error;
+                    ? DashBoardDataEventArgs.ValueCategory.Default : DashBoardDataEventArgs.ValueCategory.NotOK;
 
                 return value;
             }

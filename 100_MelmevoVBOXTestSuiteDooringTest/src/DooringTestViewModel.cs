@@ -31,7 +31,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
         /// <summary>
         /// Category of the plugin
         /// </summary>
-        public override PluginViewModelBase.Category PluginCategory { get { return Category.Connected; } }
+        public override PluginViewModelBase.Category PluginCategory { get { return Category.ADAS; } }
 
         /// <summary>
         /// Indicates that the plugin is a beta version
@@ -203,47 +203,47 @@ namespace Melmevo.VBOXTestSuite.DooringTest
                 // The first gauge is the built-in time channel rather than a plugin gauge key, so
                 // it needs no matching entry in PluginSpecificCustomGauges. The empty name and
                 // zero index are passed as they stand.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Point(0, 0), WPF.Controls.DashboardDataMode.Gradual);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Point(0, 0), WPF.Controls.DashboardDataMode.Digital);
 
                 // Positions are fractions of the dashboard: X steps by 0.2 across four columns (0,
                 // 0.2, 0.4, 0.6) and Y by 0.25 down three rows (0, 0.25, 0.5). Two gauges given
                 // the same point would be placed on top of each other.
                 yield return new DefaultGaugeLayout(TARGET_SPEED_GAUGE_KEY,
-                  new Point(0.2, 0), WPF.Controls.DashboardDataMode.Gradual);
+                  new Point(0.2, 0), WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(TARGET_LONGITUDINAL_RANGE_GAUGE_KEY,
-                   new Point(0.40, 0), WPF.Controls.DashboardDataMode.Gradual);
+                   new Point(0.40, 0), WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(TARGET_LATERAL_RANGE_GAUGE_KEY,
-               new Point(0.60, 0), WPF.Controls.DashboardDataMode.Gradual);
+               new Point(0.60, 0), WPF.Controls.DashboardDataMode.Digital);
 
                 // Each key used here should also be declared in PluginSpecificCustomGauges; a key
                 // with no declared gauge has nothing to lay out.
                 yield return new DefaultGaugeLayout(HANDLE_ALERT_GAUGE_KEY, new Point(0, 0.25),
-                                 WPF.Controls.DashboardDataMode.Gradual);
+                                 WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(DOOR_ALERT_GAUGE_KEY,
-                          new Point(0.2, 0.25), WPF.Controls.DashboardDataMode.Gradual);
+                          new Point(0.2, 0.25), WPF.Controls.DashboardDataMode.Digital);
 
                 // The pass/fail gauge sits in the middle row between the door alert and time to
                 // collision gauges, which puts it in the centre of the dashboard.
                 yield return new DefaultGaugeLayout(PASS_FAIL_GAUGE_KEY,
-                         new Point(0.4, 0.25), WPF.Controls.DashboardDataMode.Gradual);
+                         new Point(0.4, 0.25), WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(TIME_TO_COLLISION_GAUGE_KEY,
-                     new Point(0.6, 0.25), WPF.Controls.DashboardDataMode.Gradual);
+                     new Point(0.6, 0.25), WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(VISUAL_INFORMATION_GAUGE_KEY, new Point(0, 0.5),
-                                  WPF.Controls.DashboardDataMode.Gradual);
+                                  WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(VISUAL_WARNING_GAUGE_KEY,
-                           new Point(0.2, 0.5), WPF.Controls.DashboardDataMode.Gradual);
+                           new Point(0.2, 0.5), WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(AUDIO_ALERT_GAUGE_KEY,
-                          new Point(0.40, 0.5), WPF.Controls.DashboardDataMode.Gradual);
+                          new Point(0.40, 0.5), WPF.Controls.DashboardDataMode.Digital);
 
                 yield return new DefaultGaugeLayout(HAPTIC_ALERT_GAUGE_KEY,
-                new Point(0.60, 0.5), WPF.Controls.DashboardDataMode.Gradual);
+                new Point(0.60, 0.5), WPF.Controls.DashboardDataMode.Digital);
             }
         }
 
