@@ -169,7 +169,7 @@ namespace VBOXTestSuite
         factor = (int)Math.Round(obj.ProgressValue * step / obj.ProgressMax);
       }
 
-      if (obj.ProgressBarType == eProgressBarType.PostProcess)
+      if (obj.ProgressBarType == eProgressBarType.PreOrPostProcess)
       {
         // A ProgressMax of 0 signals that post-processing has ended. It hides the bar and clears
         // the text.

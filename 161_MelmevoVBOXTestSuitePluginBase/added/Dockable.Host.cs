@@ -66,6 +66,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             }
         }
 
+        /// <summary>The plug-in's icon (see <see cref="PluginViewModelBase.IconSource"/>).</summary>
+        public string IconSource => this.ViewModel?.IconSource;
+
         /// <summary>The category of the pane's plug-in (General for the host's own panes).</summary>
         public PluginViewModelBase.Category PluginCategory => this.ViewModel?.PluginCategory ?? PluginViewModelBase.Category.General;
 

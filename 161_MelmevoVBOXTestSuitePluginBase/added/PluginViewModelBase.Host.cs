@@ -56,6 +56,20 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The host's cutting of the loaded sessions to the regions marked in this plug-in.</summary>
         public Action<List<MarkedRegion>> CutSessions { get; set; }
 
+        private Melmevo.Core.MelmevoCommand markGateCommand;
+
+        /// <summary>Marks the gate whose key is the parameter (the host's shortcut when the settings ask for one gate).</summary>
+        public Melmevo.Core.MelmevoCommand MarkGateCommand => this.markGateCommand ?? (this.markGateCommand = new Melmevo.Core.MelmevoCommand(
+            p => this.MarkGate((string)p, false),
+            p => p is string key && this.mySetting != null && this.mySetting.CanMarkGate(key)));
+
+        /// <summary>The plug-in's icon for the host's ribbon and test lists: its category's large image.</summary>
+        public virtual string IconSource =>
+            ((CategoryDetailsAttribute)typeof(Category).GetMember(PluginCategory.ToString())[0].GetCustomAttributes(typeof(CategoryDetailsAttribute), false).FirstOrDefault())?.LargeImageUrl;
+
+        /// <summary>Whether the plug-in has a layout of areas (the host's layout commands act on it).</summary>
+        public bool HasLayout => Layout != null;
+
         /// <summary>The host has applied the pin state (its ribbon shows it).</summary>
         public void PinChangeApplied()
         {

@@ -62,7 +62,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             /// </summary>
             [LocalizableDescription("Category_DriveByNoise", typeof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
             [CategoryDetails("/Melmevo.VBOXTestSuite.PluginBase;component/Images/DriveByNoise32.png", "/Melmevo.VBOXTestSuite.PluginBase;component/Images/DriveByNoise16.png")]
-            DriveByNoise
+            DriveByNoise,
+            /// <summary>
+            /// No category: the host gives such a plug-in a button of its own.
+            /// </summary>
+            [CategoryDetails("")]
+            None
         }
     }
 

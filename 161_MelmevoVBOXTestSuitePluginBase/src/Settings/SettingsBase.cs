@@ -1452,7 +1452,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 			return string.Empty;
 		}
 
-		protected virtual IEnumerable<GateInfo> GatesToBeCaptured => null;
+		protected internal virtual IEnumerable<GateInfo> GatesToBeCaptured => null;
 
 		/// <summary>
 		/// The plugin's own gates come first. The default gate is always added at the end and is
