@@ -181,7 +181,7 @@ namespace VBOXTestSuite
 					SessionInMenu newSession;
 					// A session with no log rate and no unit type gets the placeholder form of
 					// menu entry.
-					if (info.LogRate.Equals(double.NaN) == false || info.Type != VBoxType.Null)
+					if (info.LogRate.Equals(double.NaN) == false || info.Type != VBoxType.Unknown)
 					{
 						newSession = new SessionInMenu(
 							info.SessionKey,

@@ -96,6 +96,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         Map = 2,
         Video = 4,
         TestSetup = 8,
+        // the host's Home tab
+        Home = 16,
     }
 
     /// <summary>

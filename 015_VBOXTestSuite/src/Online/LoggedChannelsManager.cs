@@ -65,9 +65,9 @@ namespace VBOXTestSuite.Online
 
                 (RecordId module,
         Melmevo.Comms.Serial.ComPort.ApiProtocol.ResponseCode status)? canModule = apiProtocol?.GetAvailableModules().FirstOrDefault(c =>
-                  c.Module == RecordId.CAN &&
+                  c.Module == RecordId.Can02_1 &&
                   apiProtocol.GetModuleInformation(c.Module, ApiProtocol.ModuleRequests.ios).moduleInformation.SerialNo == (int)Melmevo.FileRoutines.VboxModule.CanHub);
-                hasCanHub = canModule != null && canModule.Value.module != RecordId.NULL;
+                hasCanHub = canModule != null && canModule.Value.module != RecordId.None;
                 // The essential channels are enabled before the message handlers are registered
                 // below.
                 SetEssentialChannelsOnSerialIfNotAlready();
