@@ -206,7 +206,7 @@ namespace Melmevo.SessionManager
 
         public override bool HasVideo => false;
 
-        public Dictionary<int, (int StartIndex, double?, double?)> ErroneousData { get; } = new Dictionary<int, (int StartIndex, double?, double?)>();
+        public Dictionary<int, (int StartIndex, double? Start, double? End)> ErroneousData { get; } = new Dictionary<int, (int StartIndex, double? Start, double? End)>();
 
         internal DriveInfo RemovableDrive { get; set; }
 

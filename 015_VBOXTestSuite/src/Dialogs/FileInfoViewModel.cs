@@ -558,15 +558,15 @@ namespace VBOXTestSuite.Dialogs
 								dateLog += "\r\n";
 							}
 
-							if (item.DateTimeType == DateTimeType.CreationDate)
+							if (item.Type == DateTimeType.Creation)
 							{
-								dateLog += string.Format(Resources.VbbFileDetail_DateLog_CreationDate, item.DateString);
+								dateLog += string.Format(Resources.VbbFileDetail_DateLog_CreationDate, item.Date);
 							}
 							else
 							{
-								dateLog += string.Format(Resources.VbbFileDetail_DateLog_Info, item.Start == null ? string.Empty :
-									((TimeSeconds)item.Start.Value).ToString().Split('+')[0] + " ", item.DateString, item.End == null ? string.Empty :
-									((TimeSeconds)item.End.Value).ToString().Split('+')[0]);
+								dateLog += string.Format(Resources.VbbFileDetail_DateLog_Info, item.StartTime == null ? string.Empty :
+									((TimeSeconds)item.StartTime.Value).ToString().Split('+')[0] + " ", item.Date, item.EndTime == null ? string.Empty :
+									((TimeSeconds)item.EndTime.Value).ToString().Split('+')[0]);
 							}
 						}
 					}
