@@ -21,7 +21,7 @@ namespace Melmevo.Core
         }
 
         /// <summary>A resource text with values filled into its placeholders ({0}, ...).</summary>
-        public ResourceMapper(Type resourceType, string key, object[] formatArguments)
+        public ResourceMapper(Type resourceType, string key, params object[] formatArguments)
             : this(resourceType, key)
         {
             this.formatArguments = formatArguments;

@@ -114,8 +114,8 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
                 Collection<IEvaluatesToBoolean> flConditions = new Collection<IEvaluatesToBoolean>();
                 // Magnitude test on both signs: with a threshold of 15 or -15, a slip of 15 or
                 // more, or of -15 or less, trips the condition.
-                flConditions.Add(new TestCondition(flWheelChannel, TriggerCondition.IsGreaterOrEqual, Math.Abs(MySettings.SlipThreshold), true));
-                flConditions.Add(new TestCondition(flWheelChannel, TriggerCondition.IsSmallerOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
+                flConditions.Add(new TestCondition(flWheelChannel, TriggerCondition.GreaterThanOrEqual, Math.Abs(MySettings.SlipThreshold), true));
+                flConditions.Add(new TestCondition(flWheelChannel, TriggerCondition.LessThanOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
                 conditions.Add(new OrCondition(flConditions));
             }
 
@@ -123,8 +123,8 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
             {
                 MelmevoChannel frWheelChannel = new MelmevoChannel("FR_Slip", 0d, "%");
                 Collection<IEvaluatesToBoolean> frConditions = new Collection<IEvaluatesToBoolean>();
-                frConditions.Add(new TestCondition(frWheelChannel, TriggerCondition.IsGreaterOrEqual, Math.Abs(MySettings.SlipThreshold), true));
-                frConditions.Add(new TestCondition(frWheelChannel, TriggerCondition.IsSmallerOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
+                frConditions.Add(new TestCondition(frWheelChannel, TriggerCondition.GreaterThanOrEqual, Math.Abs(MySettings.SlipThreshold), true));
+                frConditions.Add(new TestCondition(frWheelChannel, TriggerCondition.LessThanOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
                 conditions.Add(new OrCondition(frConditions));
             }
 
@@ -132,8 +132,8 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
             {
                 MelmevoChannel rlWheelChannel = new MelmevoChannel("RL_Slip", 0d, "%");
                 Collection<IEvaluatesToBoolean> rlConditions = new Collection<IEvaluatesToBoolean>();
-                rlConditions.Add(new TestCondition(rlWheelChannel, TriggerCondition.IsGreaterOrEqual, Math.Abs(MySettings.SlipThreshold), true));
-                rlConditions.Add(new TestCondition(rlWheelChannel, TriggerCondition.IsSmallerOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
+                rlConditions.Add(new TestCondition(rlWheelChannel, TriggerCondition.GreaterThanOrEqual, Math.Abs(MySettings.SlipThreshold), true));
+                rlConditions.Add(new TestCondition(rlWheelChannel, TriggerCondition.LessThanOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
                 conditions.Add(new OrCondition(rlConditions));
             }
 
@@ -141,8 +141,8 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
             {
                 MelmevoChannel rrWheelChannel = new MelmevoChannel("RR_Slip", 0d, "%");
                 Collection<IEvaluatesToBoolean> rrConditions = new Collection<IEvaluatesToBoolean>();
-                rrConditions.Add(new TestCondition(rrWheelChannel, TriggerCondition.IsGreaterOrEqual, Math.Abs(MySettings.SlipThreshold), true));
-                rrConditions.Add(new TestCondition(rrWheelChannel, TriggerCondition.IsSmallerOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
+                rrConditions.Add(new TestCondition(rrWheelChannel, TriggerCondition.GreaterThanOrEqual, Math.Abs(MySettings.SlipThreshold), true));
+                rrConditions.Add(new TestCondition(rrWheelChannel, TriggerCondition.LessThanOrEqual, -Math.Abs(MySettings.SlipThreshold), true));
                 conditions.Add(new OrCondition(rrConditions));
             }
 

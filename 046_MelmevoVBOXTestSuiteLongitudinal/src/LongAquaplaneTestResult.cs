@@ -408,7 +408,7 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
                     {
                         if (condition.Channel != null)
                         {
-                            string conditionDynamicColumnName = condition.ChannelToValidate.StandardChannel != VBoxChannel.Unknown ?
+                            string conditionDynamicColumnName = condition.ChannelToValidate.StandardChannel != VBoxChannel.None ?
                                             "ValidationStandard_" + condition.ChannelToValidate.StandardChannel.ToString()
                                             : "ValidationAdditional_" + condition.ChannelToValidate.ChannelName;
                             if (conditionDynamicColumnName == property_name)
@@ -471,7 +471,7 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
                                                 // additional channels by channel name. This must
                                                 // stay identical to the key built in
                                                 // GetLateBindingPropertyValue.
-                                                string channelName = c.ChannelToValidate.StandardChannel != VBoxChannel.Unknown ?
+                                                string channelName = c.ChannelToValidate.StandardChannel != VBoxChannel.None ?
                                                                     "ValidationStandard_" + c.ChannelToValidate.StandardChannel.ToString()
                                                                     : "ValidationAdditional_" + c.ChannelToValidate.ChannelName;
                                                 AddFailedDynamicColumn(channelName);

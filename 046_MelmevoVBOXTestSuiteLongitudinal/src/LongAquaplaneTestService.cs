@@ -93,7 +93,7 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
             base.OnRecordReceivedPreProcess(plugin, session, record);
             // Slip is derived only after the steady-speed calibration is done and some wheel
             // channels were calibrated.
-            if (plugin.CalibratedWheelSpeedChannels != null && plugin.CalibratedWheelSpeedChannels.Count > 0 && CalibrationManager.Instance.IsCalibrated(typeof(SteadySpeedCalibration)))
+            if (plugin.CalibratedWheelSpeedChannels != null && plugin.CalibratedWheelSpeedChannels.Count > 0 && CalibrationManager.Instance(plugin.HostId).IsCalibrated(typeof(SteadySpeedCalibration)))
             {
                 foreach (MelmevoChannel item in plugin.CalibratedWheelSpeedChannels)
                 {

@@ -81,7 +81,7 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
         /// <value>The plugin category.</value>
         public override PluginViewModelBase.Category PluginCategory
         {
-            get { return PluginViewModelBase.Category.Braking; ; }
+            get { return PluginViewModelBase.Category.BrakeTest; ; }
         }
 
         /// <summary>
@@ -113,8 +113,8 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed), new Point(0.1, 0.3), DashboardDataMode.LiveAndReplay);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.UserDefinedInteger1), new Point(0.6, 0.3), DashboardDataMode.LiveAndReplay);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed), new Point(0.1, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.User_Defined), new Point(0.6, 0.3), DashboardDataMode.DisplayValue);
             }
         }
 
@@ -127,7 +127,7 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
             get
             {
                 // This axis is always shown, even with no settings or no wheels selected.
-                yield return new DefaultYAxisChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.UserDefinedInteger1));
+                yield return new DefaultYAxisChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.User_Defined));
 
                 // Slip axes need both settings and a calibrated wheel-speed list. Until the list
                 // is set, no slip axes appear even if wheels are selected.
@@ -240,7 +240,7 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
                         // A standard channel is keyed by its enum name, for example
                         // "ValidationStandard_GPSSpeed". Any other channel is keyed by its channel
                         // name. Two conditions on the same channel produce the same property name.
-                        string propertyName = condition.ChannelToValidate.StandardChannel != VBoxChannel.Unknown?
+                        string propertyName = condition.ChannelToValidate.StandardChannel != VBoxChannel.None?
                    StandardChannelValidationColPrefix + condition.ChannelToValidate.StandardChannel.ToString() :
                    AdditionalChannelValidationColPrefix + condition.ChannelToValidate.ChannelName;
 

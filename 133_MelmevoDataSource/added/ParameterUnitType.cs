@@ -25,6 +25,7 @@ namespace Melmevo.DataSource
         IntegerDataWithoutUnit,
         Regular,
         TimeSeconds,
+        Percent,
         Unknown = None,
 
         // Kinds that are shown without converting to the user's units.

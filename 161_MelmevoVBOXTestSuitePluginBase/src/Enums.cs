@@ -268,7 +268,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         [EnumMember]
         AverageAcceleration,
         [EnumMember]
-        Notes
+        Notes,
+        // the kinds of cell that the coastdown tests' columns ask for
+        [EnumMember]
+        ColoredCell,
+        [EnumMember]
+        MultipleLineTextBox,
+        [EnumMember]
+        RawDecimal,
+        [EnumMember]
+        TimeSpan
     }
 
     /// <summary>

@@ -204,6 +204,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             IsValid = testConditionResult == null || testConditionResult.ValidationErrors == null || testConditionResult.ValidationErrors.Count == 0;
             OnValidateResult();
             PopulateValidationFailedColumns();
+            OnAfterResultValidation();
         }
 
         /// <summary>Marks the columns whose values failed the validation; none unless the plug-in says.</summary>
@@ -230,7 +231,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         }
 
         /// <summary>The UTC time that a column's value stands for (where the cursor goes on the graph); by default the start of the run.</summary>
-        protected internal virtual double? GetUtcTimeForResultColumn(string propertyName)
+        public virtual double? GetUtcTimeForResultColumn(string propertyName)
         {
             return testConditionResult == null ? (double?)null : (double)testConditionResult.StartTime;
         }
@@ -282,6 +283,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             if (IsFailedColumnBackground(name))
             {
                 return FailedColumnBrush;
+            }
+            var backgroundColumn = GetColumnOfBackground(name);
+            if (backgroundColumn != null)
+            {
+                return GetBackroundColourOfColumn(backgroundColumn);
             }
             return GetLateBindingPropertyValue(name);
         }
