@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Melmevo.DataSource;
 using Melmevo.TestConditions;
+using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.DataSource.Win;
@@ -47,7 +48,7 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
                 }
                 // The trigger compares the running-time channel with TestEndsAtDistance, so both
                 // values must be in the same units for the run to end where the settings intend.
-                return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.RunningTime), TriggerCondition.After, MySettings.TestEndsAtDistance) });
+                return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Timer), TriggerCondition.GreaterThan, MySettings.TestEndsAtDistance) });
             }
         }
 

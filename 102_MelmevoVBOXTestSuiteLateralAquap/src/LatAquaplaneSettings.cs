@@ -94,11 +94,11 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
         {
             get
             {
-                yield return new GateInfo(Gate1Key, Resources.Gate1Caption, true, Colors.Green, true, GateInfo.GateType.Split, gateSize: 20);
-                yield return new GateInfo(Gate2Key, Resources.Gate2Caption, true, Colors.Blue, true, GateInfo.GateType.Split, gateSize: 20);
+                yield return new GateInfo(Gate1Key, Resources.Gate1Caption, true, Colors.Green, true, GateInfo.GateType.Split, size: 20);
+                yield return new GateInfo(Gate2Key, Resources.Gate2Caption, true, Colors.Blue, true, GateInfo.GateType.Split, size: 20);
                 // The third gate is a point gate and is required only when the test ends at the
                 // end of the bath.
-                yield return new GateInfo(Gate3Key, Resources.Gate3Caption, true, Colors.Red, TestEndsAtEndOfWaterBath, gateType: GateInfo.GateType.Point, gateSize: 20);
+                yield return new GateInfo(Gate3Key, Resources.Gate3Caption, true, Colors.Red, TestEndsAtEndOfWaterBath, type: GateInfo.GateType.Point, size: 20);
             }
         }
 

@@ -133,7 +133,7 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
                 // The minimum is taken on the absolute channel, so it is the smallest magnitude of
                 // lateral acceleration whatever the cornering direction. ".Value" throws if no
                 // minimum is available.
-                latAccMin = (AccelerationG)GetMinValueFromStartOfTest("LatAcc_Absolute").Value.Item1;
+                latAccMin = (AccelerationG)this.GetMinValueFromStartOfTest("LatAcc_Absolute").Value.Item1;
             }
         }
 
@@ -167,8 +167,8 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
                                             // in GetLateBindingPropertyValue, or the failed flag
                                             // and the displayed value will land in different
                                             // columns.
-                                            var key = channel.ChannelToValidate.StandardChannel != VBoxChannel.Unassigned ? $"{nameof(ValidationStandard)}_{channel.ChannelToValidate.StandardChannel.ToString()}"
-                                            : $"{nameof(ValidationAdditional)}_{channel.ChannelToValidate.ChannelName}";
+                                            var key = channel.ChannelToValidate.StandardChannel != VBoxChannel.None ? $"ValidationStandard_{channel.ChannelToValidate.StandardChannel.ToString()}"
+                                            : $"ValidationAdditional_{channel.ChannelToValidate.ChannelName}";
                                             AddFailedDynamicColumn(key);
                                         }
                                     }
@@ -194,8 +194,8 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
                     {
                         if (channel.Channel != null)
                         {
-                            var key = channel.ChannelToValidate.StandardChannel != VBoxChannel.Unassigned ? $"{nameof(ValidationStandard)}_{channel.ChannelToValidate.StandardChannel.ToString()}"
-                            : $"{nameof(ValidationAdditional)}_{channel.ChannelToValidate.ChannelName}";
+                            var key = channel.ChannelToValidate.StandardChannel != VBoxChannel.None ? $"ValidationStandard_{channel.ChannelToValidate.StandardChannel.ToString()}"
+                            : $"ValidationAdditional_{channel.ChannelToValidate.ChannelName}";
                             if (key == property_name)
                             {
                                 double originalValue = validationTestResult.GetValueAtStartOfTest(channel.ChannelToValidate.Channel).Value;

@@ -25,6 +25,7 @@ using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.WPF.Controls;
 using Channels = Melmevo.DataSource.Channel.Channels;
+using Point = System.Windows.Point;
 
 namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
 {
@@ -149,7 +150,7 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
 
         public override PluginViewModelBase.Category PluginCategory
         {
-            get { return PluginViewModelBase.Category.Handling; }
+            get { return PluginViewModelBase.Category.Tyre; }
         }
 
         public override string Title
@@ -161,8 +162,8 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0, Channels.Speed), new Point(0.1, 0.3), DashboardDataMode.MinMax);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0, Channels.LatAcc_Corr), new Point(0.6, 0.3), DashboardDataMode.MinMax);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0, Channels.Speed), new Point(0.1, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(String.Empty, 0, Channels.LatAcc_Corr), new Point(0.6, 0.3), DashboardDataMode.DisplayValue);
             }
         }
 

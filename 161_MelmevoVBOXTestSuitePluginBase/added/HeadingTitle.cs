@@ -8,7 +8,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     /// placeholders and the elements that fill them, each a value in a unit type (shown in the
     /// user's unit) or a fixed text.
     /// </summary>
-    public class HeadingTitle
+    public partial class HeadingTitle
     {
         public HeadingTitle(string text, List<TitleElemment> elements)
         {

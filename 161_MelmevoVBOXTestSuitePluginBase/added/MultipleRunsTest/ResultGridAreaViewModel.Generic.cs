@@ -47,7 +47,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         }
 
         /// <summary>The runs found in this session, in the order they were found.</summary>
-        internal ObservableCollection<TestRunResultClass> Results => results;
+        public ObservableCollection<TestRunResultClass> Results => results;
 
         /// <summary>The runs found by supplementary conditions; they are not shown in the grid.</summary>
         internal ObservableCollection<TestRunResultClass> AdditionalConditionResults => additionalConditionResults;
