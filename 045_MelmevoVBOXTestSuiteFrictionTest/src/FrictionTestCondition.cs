@@ -26,7 +26,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         /// <summary>
         /// Strictly greater, so at a start speed of zero a run starts as soon as the vehicle moves.
         /// </summary>
-        protected override Condition StartCondition => new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(MelmevoChannel.Speed, TriggerCondition.Greater, MySettings.StartSpeed) });
+        protected override Condition StartCondition => new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(MelmevoChannel.Speed, TriggerCondition.GreaterThan, MySettings.StartSpeed) });
 
         protected override Condition EndCondition
         {

@@ -60,10 +60,10 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             }
         }
         [LocalizableDescription(nameof(PluginBase.Properties.Resources.Time), typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(1.0, TestResultColumnContent.Time)]
+        [ResultColumn(1.0, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time { get => time; set { if ((double?)time != (double?)value) { time = value; OnPropertyChanged(); } } }
         [LocalizableDescription(nameof(PluginBase.Properties.Resources.Distance), typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(2.0, TestResultColumnContent.Distance)]
+        [ResultColumn(2.0, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance { get => distance; set { if ((double?)distance != (double?)value) { distance = value; OnPropertyChanged(); } } }
         [LocalizableDescription(nameof(Properties.Resources.ForceMax), typeof(Properties.Resources))]
         [ResultColumn(3.0)]

@@ -103,7 +103,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
         }
 
         /// <inheritdoc/>
-        protected override (Brush backgroundColor, string textToDisplay, string errorMessage) GetResultCategoryConnectorInfo(CoastdownGTR15TestViewModel plugin, string categoryId, ResultGridAreaViewModel sessionGrid)
+        protected override (Brush col, string key, string title) GetResultCategoryConnectorInfo(CoastdownGTR15TestViewModel plugin, string categoryId, ResultGridAreaViewModel sessionGrid)
         {
             // Always asks from the low-speed side, so the connector compares this category with
             // the next range in the settings list.
@@ -293,7 +293,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                         var pairValues = new List<double> { forward[index], reverse[index] };
                         // Each pair is reduced by harmonic or arithmetic mean according to the
                         // run-pair setting.
-                        finals.Add(plugin.RunPairAverageMethodMethodForStatisticalAccuracy == eMeanCalculationMethod.HarmonicMean ? pairValues.HarmonicAverage() : pairValues.Average());
+                        finals.Add(plugin.RunPairAverageMethodMethodForStatisticalAccuracy == eMeanCalculationMethod.Harmonic ? pairValues.HarmonicAverage() : pairValues.Average());
                     }
                 }
 
@@ -305,7 +305,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     // An app setting switches the accuracy coefficient table. Only the exact
                     // string "true" selects the old coefficients.
                     bool oldCoefficient = System.Configuration.ConfigurationManager.AppSettings["CoastDownGTRUseOldAccuracyCoefficients"] == "true";
-                    double? accuracyCalculated = CoastdownGtr15.StatisticalAccuracy(finals, finals.Count, oldCoefficient, plugin.FinalAverageMethodMethodForStatisticalAccuracy == eMeanCalculationMethod.HarmonicMean);
+                    double? accuracyCalculated = CoastdownGtr15.StatisticalAccuracy(finals, finals.Count, oldCoefficient, plugin.FinalAverageMethodMethodForStatisticalAccuracy == eMeanCalculationMethod.Harmonic);
                     if (accuracyCalculated.HasValue)
                     {
                         accuracy = accuracyCalculated.Value;
@@ -853,8 +853,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
 
                     var speedChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
                     var yawChannel = new MelmevoChannel("DirectionDifferenceFromFirstRun", 0, "degrees");
-                    var lastSpeed = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(speedChannel, TriggerCondition.LessThanOrEqualTo, range.EndSpeed, true) });
-                    var firstSpeed = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(speedChannel, TriggerCondition.MoreThan, range.StartSpeed, true) });
+                    var lastSpeed = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.EndSpeed, true) });
+                    var firstSpeed = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, true) });
                     AndCondition retraceCondition;
                     OrCondition runCondition;
                     if (usedChannel == null)
@@ -865,15 +865,15 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                         // run.
                         retraceCondition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(speedChannel, TriggerCondition.WentPast, range.StartSpeed, true),
-                            new TestCondition(speedChannel, TriggerCondition.LessThanOrEqualTo, range.StartSpeed, true),
-                            new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(yawChannel, TriggerCondition.LessThanOrEqualTo, 15, true), new TestCondition(yawChannel, TriggerCondition.MoreThanOrEqualTo, 165, true) }),
+                            new TestCondition(speedChannel, TriggerCondition.ValueCrossed, range.StartSpeed, true),
+                            new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, true),
+                            new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(yawChannel, TriggerCondition.LessThanOrEqual, 15, true), new TestCondition(yawChannel, TriggerCondition.GreaterThanOrEqual, 165, true) }),
                         });
 
                         runCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(speedChannel, TriggerCondition.MoreThan, range.StartSpeed, true),
-                            new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(yawChannel, TriggerCondition.MoreThan, 15, true), new TestCondition(yawChannel, TriggerCondition.LessThan, 165, true), }),
+                            new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, true),
+                            new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean> { new TestCondition(yawChannel, TriggerCondition.GreaterThan, 15, true), new TestCondition(yawChannel, TriggerCondition.LessThan, 165, true), }),
                         });
                     }
                     else
@@ -882,15 +882,15 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                         // the run and 0 ends it.
                         retraceCondition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(speedChannel, TriggerCondition.WentPast, range.StartSpeed, true),
-                            new TestCondition(speedChannel, TriggerCondition.LessThanOrEqualTo, range.StartSpeed, true),
-                            new TestCondition(usedChannel, TriggerCondition.Equals, 1, true),
+                            new TestCondition(speedChannel, TriggerCondition.ValueCrossed, range.StartSpeed, true),
+                            new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, true),
+                            new TestCondition(usedChannel, TriggerCondition.Equal, 1, true),
                         });
 
                         runCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(speedChannel, TriggerCondition.MoreThan, range.StartSpeed, true),
-                            new TestCondition(usedChannel, TriggerCondition.Equals, 0, true),
+                            new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, true),
+                            new TestCondition(usedChannel, TriggerCondition.Equal, 0, true),
                         });
                     }
 

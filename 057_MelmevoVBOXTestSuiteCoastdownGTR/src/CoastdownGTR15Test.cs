@@ -680,12 +680,12 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             // Empty methods from older or new settings default to the plain mean.
             if (string.IsNullOrEmpty(meanCalculationMethod))
             {
-                meanCalculationMethod = eMeanCalculationMethod.Mean.ToString();
+                meanCalculationMethod = eMeanCalculationMethod.Arithmetic.ToString();
             }
 
             if (string.IsNullOrEmpty(finalAvgMethod))
             {
-                finalAvgMethod = eMeanCalculationMethod.Mean.ToString();
+                finalAvgMethod = eMeanCalculationMethod.Arithmetic.ToString();
             }
         }
 

@@ -77,13 +77,13 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
 
         public override string Description => Properties.Resources.Description;
 
-        public override PluginViewModelBase.Category PluginCategory => Category.GRTTests;
+        public override PluginViewModelBase.Category PluginCategory => Category.CoastDown;
 
         public override string Title => Properties.Resources.Title;
 
         public override int? PluginOrder => 1;
 
-        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.NoIndividualRunChecking;
+        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.None;
 
         /// <summary>
         /// One result category per configured speed range, keyed by its CategoryID. This yields
@@ -111,7 +111,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
 
         protected override bool ReportOnAllSessions => true;
 
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.CheckAndRemoveInvalidRuns;
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.AllValid;
 
         public override eMeanCalculationMethod RunPairAverageMethodMethodForStatisticalAccuracy
         {
@@ -125,7 +125,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     return (eMeanCalculationMethod)Enum.Parse(typeof(eMeanCalculationMethod), customSetting.MeanCalculationMethod);
                 }
 
-                return eMeanCalculationMethod.Mean;
+                return eMeanCalculationMethod.Arithmetic;
             }
         }
 
@@ -140,7 +140,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     return (eMeanCalculationMethod)Enum.Parse(typeof(eMeanCalculationMethod), customSetting.FinalAvgMethod);
                 }
 
-                return eMeanCalculationMethod.Mean;
+                return eMeanCalculationMethod.Arithmetic;
             }
         }
 
@@ -293,12 +293,12 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                         yield return new TestConfigBasedColumnInfo(
                             passCondition.Channel,
                             new ResultColumnAttribute(maxOrderStart += 1),
-                            PluginBase.MultipleRunsTest.eAggregateMode.MinimumValue);
+                            PluginBase.MultipleRunsTest.eAggregateMode.Minimum);
 
                         yield return new TestConfigBasedColumnInfo(
                             passCondition.Channel,
                             new ResultColumnAttribute(maxOrderStart += 1),
-                            PluginBase.MultipleRunsTest.eAggregateMode.MaximumValue);
+                            PluginBase.MultipleRunsTest.eAggregateMode.Maximum);
                     }
                 }
             }

@@ -329,7 +329,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 Condition startCondition, stopCondition, firstRunCondition;
                 // A run ends at or below EndSpeed. intermediateStartSpeedCondition passes while
                 // speed is above StartSpeed.
-                Condition endSpeedCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(SpeedChannel, TriggerCondition.LessThanOrEqualTo, range.EndSpeed, true) });
+                Condition endSpeedCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(SpeedChannel, TriggerCondition.LessThanOrEqual, range.EndSpeed, true) });
                 Condition intermediateStartSpeedCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(SpeedChannel, TriggerCondition.GreaterThan, range.StartSpeed, true) });
 
                 if (triggerChannel == null)
@@ -340,11 +340,11 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                     // above StartSpeed or while off-line between 15° and 165°.
                     startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(SpeedChannel, TriggerCondition.PreviousGreaterThan, range.StartSpeed, true),
-                        new TestCondition(SpeedChannel, TriggerCondition.LessThanOrEqualTo, range.StartSpeed, true),
+                        new TestCondition(SpeedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, true),
+                        new TestCondition(SpeedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, true),
                         new OrCondition(new Collection<IEvaluatesToBoolean>(){
-                            new TestCondition(directionDifferenceFromFirstRunChannel, TriggerCondition.LessThanOrEqualTo, 15, true),
-                            new TestCondition(directionDifferenceFromFirstRunChannel, TriggerCondition.GreaterThanOrEqualTo, 165, true),
+                            new TestCondition(directionDifferenceFromFirstRunChannel, TriggerCondition.LessThanOrEqual, 15, true),
+                            new TestCondition(directionDifferenceFromFirstRunChannel, TriggerCondition.GreaterThanOrEqual, 165, true),
                         })
                     });
 
@@ -362,13 +362,13 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                     // run.
                     startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(SpeedChannel, TriggerCondition.PreviousGreaterThan, range.StartSpeed, true),
-                        new TestCondition(SpeedChannel, TriggerCondition.LessThanOrEqualTo, range.StartSpeed, true),
-                        new TestCondition(triggerChannel, TriggerCondition.Equals, 1, true),
+                        new TestCondition(SpeedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, true),
+                        new TestCondition(SpeedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, true),
+                        new TestCondition(triggerChannel, TriggerCondition.Equal, 1, true),
                     });
 
                     firstRunCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(SpeedChannel, TriggerCondition.GreaterThan, range.StartSpeed, true),
-                        new TestCondition(triggerChannel, TriggerCondition.Equals, 0, true)
+                        new TestCondition(triggerChannel, TriggerCondition.Equal, 0, true)
                     });
                 }
 

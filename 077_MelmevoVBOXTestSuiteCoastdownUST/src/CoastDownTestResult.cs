@@ -93,7 +93,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             }
         }
 
-        [ResultColumn(1, TestResultColumnContent.Time), LocalizableDescription("Time", typeof(PluginBase.Properties.Resources))]
+        [ResultColumn(1, TestResultColumnContent.TestTime), LocalizableDescription("Time", typeof(PluginBase.Properties.Resources))]
         public TimeAlwaysInSeconds? Time
         {
             get => this.time;
@@ -107,7 +107,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             }
         }
 
-        [ResultColumn(2, TestResultColumnContent.Distance), LocalizableDescription("Distance", typeof(PluginBase.Properties.Resources))]
+        [ResultColumn(2, TestResultColumnContent.DistanceTravelled), LocalizableDescription("Distance", typeof(PluginBase.Properties.Resources))]
         public DistanceMetres? Distance
         {
             get => this.distance;

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Melmevo.VBOXTestSuite.CoastdownUSTest;
-using static Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.TestResultBase;
+using static Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.TestRunResultBase;
 
 namespace Melmevo.VBOXTestSuite.CoastdownUSTest
 {

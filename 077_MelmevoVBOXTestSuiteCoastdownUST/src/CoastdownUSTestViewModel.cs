@@ -215,17 +215,17 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 //Position gauge at top left hand side
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Latitude | VBoxChannel.Longitude)
                     , new Rect(new Point(0.1, 0.2), new Point(0.5, 0.8))
-                    , DashboardDataMode.OnlyGauge | DashboardDataMode.Value);
+                    , DashboardDataMode.Analogue | DashboardDataMode.DisplayValue);
 
                 //Time text box on top right hand side
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time)
                     , new Point(0.6, 0.1)
-                    , DashboardDataMode.OnlyValue);
+                    , DashboardDataMode.DisplayValue);
 
                 //Speed text box
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed)
                     , new Point(0.6, 0.6)
-                    , DashboardDataMode.OnlyValue);
+                    , DashboardDataMode.DisplayValue);
                 
             }
         }

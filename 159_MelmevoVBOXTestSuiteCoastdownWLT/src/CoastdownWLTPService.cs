@@ -366,7 +366,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                         // within 15 degrees of the first run's heading, or within 15 degrees of
                         // the reverse (165 or more). This accepts both driving directions on the
                         // same track.
-                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.FallingThroughOrReach, range.StartSpeed, isManualSample: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, isManualSample: true), new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(headingChannelDifference, TriggerCondition.LessThanOrEqual, 15.0, isManualSample: true), new TestCondition(headingChannelDifference, TriggerCondition.GreaterThanOrEqual, 165.0, isManualSample: true) }) }); //case id 13299 resolution
+                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, isManualSample: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, isManualSample: true), new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(headingChannelDifference, TriggerCondition.LessThanOrEqual, 15.0, isManualSample: true), new TestCondition(headingChannelDifference, TriggerCondition.GreaterThanOrEqual, 165.0, isManualSample: true) }) }); //case id 13299 resolution
                         // The run is held off while speed is still above the start, or while the
                         // heading is off both axes by more than 15 degrees. This mirrors the start
                         // window exactly.
@@ -377,8 +377,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                         // With a trigger, its pulse replaces the heading check.
                         // TriggerChannelOnOff must be 1 on the sample where speed reaches the
                         // start speed.
-                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.FallingThroughOrReach, range.StartSpeed, isManualSample: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, isManualSample: true), new TestCondition(triggerChannels, TriggerCondition.Equals, 1.0, isManualSample: true) });
-                        holdingCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, isManualSample: true), new TestCondition(triggerChannels, TriggerCondition.Equals, 0.0, isManualSample: true) });
+                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, isManualSample: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, isManualSample: true), new TestCondition(triggerChannels, TriggerCondition.Equal, 1.0, isManualSample: true) });
+                        holdingCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, isManualSample: true), new TestCondition(triggerChannels, TriggerCondition.Equal, 0.0, isManualSample: true) });
                     }
 
                     var setup = session.PrepareBasicTestSetup(plugin, startCondition, endCondition, holdingCondition, orConditionForOverlap, resetCondition);
@@ -997,7 +997,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
             }
         }
 
-        protected override (Brush brushToUse, string text, string toolTip) GetResultCategoryConnectorInfo(CoastdownWLTPTestViewModel plugin, string categoryId, ResultGridAreaViewModel sessionGrid)
+        protected override (Brush col, string key, string title) GetResultCategoryConnectorInfo(CoastdownWLTPTestViewModel plugin, string categoryId, ResultGridAreaViewModel sessionGrid)
         {
             var isInRange = ValidateOverlappingRegion(plugin, categoryId, true, sessionGrid, out var forceValueDifference, out var forcePercentageDifference);
             if (isInRange == null)

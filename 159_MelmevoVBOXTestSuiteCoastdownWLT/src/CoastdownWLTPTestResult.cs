@@ -72,7 +72,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
             }
         }
 
-        [LocalizableDescription(nameof(PluginBase.Properties.Resources.Time), typeof(PluginBase.Properties.Resources)), ResultColumn(1, TestResultColumnContent.Time)]
+        [LocalizableDescription(nameof(PluginBase.Properties.Resources.Time), typeof(PluginBase.Properties.Resources)), ResultColumn(1, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time
         {
             get => time;
@@ -88,7 +88,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
             }
         }
 
-        [LocalizableDescription(nameof(PluginBase.Properties.Resources.Distance), typeof(PluginBase.Properties.Resources)), ResultColumn(2, TestResultColumnContent.Distance)]
+        [LocalizableDescription(nameof(PluginBase.Properties.Resources.Distance), typeof(PluginBase.Properties.Resources)), ResultColumn(2, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get => distance;

@@ -285,9 +285,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 return FailedColumnBrush;
             }
             var backgroundColumn = GetColumnOfBackground(name);
-            if (backgroundColumn != null)
+            var background = backgroundColumn != null ? GetBackroundColourOfColumn(backgroundColumn) : null;
+            if (background != null)
             {
-                return GetBackroundColourOfColumn(backgroundColumn);
+                return background;
             }
             return GetLateBindingPropertyValue(name);
         }

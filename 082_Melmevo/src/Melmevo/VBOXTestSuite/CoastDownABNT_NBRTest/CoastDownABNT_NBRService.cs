@@ -761,12 +761,12 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
 
                     Condition conditionForFalling = new OrCondition(new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(directionDeviationChannel, TriggerCondition.LessThanOrEqualTo, cat.EndSpeed, true)
+                        new TestCondition(directionDeviationChannel, TriggerCondition.LessThanOrEqual, cat.EndSpeed, true)
                     });
 
                     Condition conditionForRising = new OrCondition(new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(directionDeviationChannel,TriggerCondition.GreaterThanOrEqualTo, cat.StartSpeed, true)
+                        new TestCondition(directionDeviationChannel,TriggerCondition.GreaterThanOrEqual, cat.StartSpeed, true)
                     });
 
                     Condition conditionEnd;
@@ -778,11 +778,11 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                     {
                         conditionEnd = new AndCondition(new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(directionDeviationChannel, TriggerCondition.Rising, cat.StartSpeed, true),
-                        new TestCondition(directionDeviationChannel, TriggerCondition.LessThanOrEqualTo, cat.StartSpeed, true),
+                        new TestCondition(directionDeviationChannel, TriggerCondition.ValueGreaterThanOrEqualAndIncreasing, cat.StartSpeed, true),
+                        new TestCondition(directionDeviationChannel, TriggerCondition.LessThanOrEqual, cat.StartSpeed, true),
                         new OrCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                            new TestCondition(directionDifferenceFromInitial, TriggerCondition.LessThanOrEqualTo, 15, true),
+                            new TestCondition(directionDifferenceFromInitial, TriggerCondition.LessThanOrEqual, 15, true),
                             new TestCondition(directionDifferenceFromInitial, TriggerCondition.GreaterThan, 180-15, true),
                         })
                     });
@@ -790,10 +790,10 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                         // the heading strays between 15° and 165° from the first run.
                         conditionRestart = new OrCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                            new TestCondition(directionDeviationChannel, TriggerCondition.GreaterThanOrEqualTo, cat.StartSpeed, true),
+                            new TestCondition(directionDeviationChannel, TriggerCondition.GreaterThanOrEqual, cat.StartSpeed, true),
                             new AndCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                            new TestCondition(directionDifferenceFromInitial, TriggerCondition.GreaterThanOrEqualTo, 15, true),
+                            new TestCondition(directionDifferenceFromInitial, TriggerCondition.GreaterThanOrEqual, 15, true),
                             new TestCondition(directionDifferenceFromInitial, TriggerCondition.LessThan, 180-15, true),
                         })
                         });
@@ -803,17 +803,17 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                         //We have no flags on the channel generated, so add all conditions at top level
                         conditionEnd = new AndCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                        new TestCondition(directionDeviationChannel, TriggerCondition.Rising, cat.StartSpeed, true),
-                        new TestCondition(directionDeviationChannel, TriggerCondition.LessThanOrEqualTo, cat.StartSpeed, true),
-                        new TestCondition(triggerChannel, TriggerCondition.EqualTo, 1, true),
+                        new TestCondition(directionDeviationChannel, TriggerCondition.ValueGreaterThanOrEqualAndIncreasing, cat.StartSpeed, true),
+                        new TestCondition(directionDeviationChannel, TriggerCondition.LessThanOrEqual, cat.StartSpeed, true),
+                        new TestCondition(triggerChannel, TriggerCondition.Equal, 1, true),
                         });
 
                         // With a trigger, a restart happens when the speed is back at or above
                         // StartSpeed or when the trigger channel reads 0.
                         conditionRestart = new OrCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                            new TestCondition(directionDeviationChannel, TriggerCondition.GreaterThanOrEqualTo, cat.StartSpeed, true),
-                            new TestCondition(triggerChannel, TriggerCondition.EqualTo, 0, true),
+                            new TestCondition(directionDeviationChannel, TriggerCondition.GreaterThanOrEqual, cat.StartSpeed, true),
+                            new TestCondition(triggerChannel, TriggerCondition.Equal, 0, true),
                         });
                     }
 

@@ -283,7 +283,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
         }
 
         [Melmevo.Core.LocalizableDescriptionAttribute(nameof(Resources.Notes), typeof(Resources))]
-        [ResultColumn(20, Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.TestResultColumnContent.Note)]
+        [ResultColumn(20, Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.TestResultColumnContent.Notes)]
         public string Notes
         {
             get
