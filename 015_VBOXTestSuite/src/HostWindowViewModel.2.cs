@@ -57,7 +57,7 @@ using Form = System.Windows.Forms.Form;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Button = System.Windows.Controls.Button;
 using CommandHelper = Melmevo.Core.CommandHelper;
-using MelmevoCommand = Melmevo.Core.MelmevoCommand;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 using Melmevo.WPF.Utilities.Localisation;
 using Melmevo.VBOXTestSuite.PluginBase.DynamicDataTypes.DataHandlers.Metadata;
 using Melmevo.VBOXTestSuite.PluginBase.Units;
@@ -134,7 +134,7 @@ namespace VBOXTestSuite
 				// calibration manager is then rebuilt against the new, empty collection.
 				ActivePlugins?.ForEach(c => ((LicensedPlugin)c.ViewModel)?.Dispose());
 				ActivePlugins = new ObservableCollection<Dockable>();
-				CalibrationManager.Create(ActivePlugins);
+				CalibrationManager.Create(hostId, ActivePlugins);
 				bool fromSettings = false;
 				if (settings == null)
 				{

@@ -68,6 +68,31 @@ namespace Melmevo.DataSource
         None,
 
         /// <summary>A VCI channel's 32-bit integer value (its own format bit, apart from signed).</summary>
-        Integer
+        Integer,
+
+        /// <summary>Text characters (the DAC module's ASCII format bit).</summary>
+        ASCII,
+
+        /// <summary>A coded value (the CAN02 module's coded format bit).</summary>
+        Coded,
+
+        /// <summary>A VCI channel's unsigned value (its own format bit, apart from unsigned).</summary>
+        UnsignedValue,
+
+        /// <summary>A VCI channel that is on or off (no format bit set).</summary>
+        Boolean,
+
+        /// <summary>The VBOX Micro VCI's two's complement format bit (0x10), apart from its integer bit (0x20).</summary>
+        Signed2sComplement,
+
+        // the DAC module's names
+        SignMagnitude = Signed,
+        IEEESingle = IEEE_Float,
+
+        // the CAN02 module's name
+        SignedBit = Signed,
+
+        // the VBOX Micro module's name
+        UInt = Unsigned
     }
 }

@@ -225,6 +225,13 @@ namespace VBoxUnit
                 case MfdProtocol.ReadEepromVersion:
                     return AnswerDisplay(body);
 
+                case (byte)VBoxSubCommand.CalibrationMode:
+                    return AnswerDacCalibration(body);
+
+                case ComPort.ResetTotalDistanceCommand:
+                    TotalDistanceResetCount++;
+                    return StandardProtocol.Reply(true);
+
                 default:
                     return StandardProtocol.Reply(false);
             }
