@@ -23,7 +23,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
 {
     [DataContract]
     [PluginViewModel(ProductIdentifier = "BAE")]
-    public class FrictionTestViewModel : MultipleRunsTestViewModel<FrictionTestResult, FrictionLineResult>
+    public partial class FrictionTestViewModel : MultipleRunsTestViewModel<FrictionTestResult, FrictionLineResult>
     {
         #region Consts and Fields
 
@@ -94,6 +94,8 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             }
         }
 
+        // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void OnConfigurationChanged()
         {
             // The channel arrays are rebuilt before the base call and before MarkSlips.
@@ -117,7 +119,10 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                 this.AddXAxisEventMarks(string.Empty, null, new MelmevoChannel(WheelSlipChannelName, 0, "%"), ((FrictionTestSettings)MySetting).SlipPercentageHigh, associatedOtherColouredChannel: true);
             }
         }
+#endif
 
+        // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void OnDeserialized(StreamingContext context)
         {
             base.OnDeserialized(context);
@@ -130,10 +135,11 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             }
             MarkSlips();
         }
+#endif
 
-        protected override MelmevoChannel GraphDefaultXAxis => new MelmevoChannel(WheelSlipChannelName, 0, "%");
+        public override MelmevoChannel GraphDefaultXAxis => new MelmevoChannel(WheelSlipChannelName, 0, "%");
 
-        protected override IEnumerable<DefaultYAxisChannel> GraphDefaultYAxis
+        public override IEnumerable<DefaultYAxisChannel> GraphDefaultYAxis
         {
             get
             {
@@ -143,6 +149,8 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
 
         public override string Description => Properties.Resources.Description;
 
+        // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void OnRestart()
         {
             // Clearing hasImu makes the heading show no IMU state until the next session reports
@@ -151,6 +159,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             OnPropertyChanged(nameof(HeadingWithParametersToDisplay), false);
             base.OnRestart();
         }
+#endif
 
         public override Category PluginCategory => Category.ControlledBraking;
 
@@ -191,6 +200,8 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             }
         }
 
+        // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         public override string CalibrationTitle(Type calibrationType)
         {
             return Properties.Resources.WheelSpeed;
@@ -228,9 +239,12 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                 }
             }
         }
+#endif
         #endregion
         #region Methods
 
+        // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         /// <summary>
         /// WheelSlip is the largest per-wheel slip among the driven wheels. For example, wheels at
         /// 3.2 % and 5.1 % give 5.1 %. When no per-wheel slip channel is found the value is 0, not
@@ -396,7 +410,10 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         {
             base.SampleReceived(sample);
         }
+#endif
 
+        // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override IEnumerable<ReportDataBase> GetReportDataSet(Type ReportDatabaseType, ReportHeaderBase header)
         {
             GraphAreaViewModel grm = header.ReportGraphData[0];
@@ -471,9 +488,12 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                 ReportGraphData = new List<GraphAreaViewModel> { gam },
             };
         }
+#endif
 
         public override bool CanShowReport => SessionsList.Count() != 0 && SessionsList.Any(d => d.Regions.Any(c => c.AggregateMode == RegionAggregate.Single && c.IsSelected));
 
+        // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunCompleted(string testSetupID, FrictionTestResult testRun)
         {
             base.TestRunCompleted(testSetupID, testRun);
@@ -543,6 +563,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                 }
             }
         }
+#endif
 
         #endregion
 
@@ -557,7 +578,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             }
         }
         #endregion
-        internal bool? HasIMU => hasImu;
+        internal bool? HasIMU { get => hasImu; set => hasImu = value; }
         /// <summary>
         /// Names follow the wheel speed channel name plus "_Slip" and must match what
         /// AddWheelSlipPercentageChannels creates, or AddSlipChannel finds nothing.
