@@ -13,8 +13,8 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             {
                 // With a zero start speed the pre-start condition needs the vehicle to be exactly
                 // stationary; otherwise it needs speed at or above the start speed.
-                if (MySettings.StartSpeed != 0) { return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(MelmevoChannel.Speed, TriggerCondition.GreaterThanOrEqual, MySettings.StartSpeed) }); }
-                else { return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(MelmevoChannel.Speed, TriggerCondition.Equal, MySettings.StartSpeed) }); }
+                if (MySettings.StartSpeed != 0) { return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual, MySettings.StartSpeed) }); }
+                else { return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.Equal, MySettings.StartSpeed) }); }
             }
         }
 
@@ -26,7 +26,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         /// <summary>
         /// Strictly greater, so at a start speed of zero a run starts as soon as the vehicle moves.
         /// </summary>
-        protected override Condition StartCondition => new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(MelmevoChannel.Speed, TriggerCondition.GreaterThan, MySettings.StartSpeed) });
+        protected override Condition StartCondition => new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, MySettings.StartSpeed) });
 
         protected override Condition EndCondition
         {
@@ -47,7 +47,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         /// <summary>
         /// Resets when speed returns exactly to the start speed.
         /// </summary>
-        protected override Condition ResetCondition => new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(MelmevoChannel.Speed, TriggerCondition.Equal, MySettings.StartSpeed) });
+        protected override Condition ResetCondition => new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.Equal, MySettings.StartSpeed) });
 
         protected override Condition TestRegionSamplesValidationCondition { get => null; }
 

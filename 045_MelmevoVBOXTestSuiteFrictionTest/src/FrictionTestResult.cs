@@ -61,18 +61,18 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         }
         [LocalizableDescription(nameof(PluginBase.Properties.Resources.Time), typeof(PluginBase.Properties.Resources))]
         [ResultColumn(1.0, TestResultColumnContent.TestTime)]
-        public TimeAlwaysInSeconds? Time { get => time; set { if ((double?)time != (double?)value) { time = value; OnPropertyChanged(); } } }
+        public TimeAlwaysInSeconds? Time { get => time; set { if ((double?)time != (double?)value) { time = value; OnPropertyChanged(nameof(Time)); } } }
         [LocalizableDescription(nameof(PluginBase.Properties.Resources.Distance), typeof(PluginBase.Properties.Resources))]
         [ResultColumn(2.0, TestResultColumnContent.DistanceTravelled)]
-        public DistanceMetres? Distance { get => distance; set { if ((double?)distance != (double?)value) { distance = value; OnPropertyChanged(); } } }
+        public DistanceMetres? Distance { get => distance; set { if ((double?)distance != (double?)value) { distance = value; OnPropertyChanged(nameof(Distance)); } } }
         [LocalizableDescription(nameof(Properties.Resources.ForceMax), typeof(Properties.Resources))]
         [ResultColumn(3.0)]
-        public DataWithoutUnit ForceMax { get => forceMax; set { if ((double)forceMax != (double)value) { forceMax = value; OnPropertyChanged(); } } }
+        public DataWithoutUnit ForceMax { get => forceMax; set { if ((double)forceMax != (double)value) { forceMax = value; OnPropertyChanged(nameof(ForceMax)); } } }
         [LocalizableDescription(nameof(Properties.Resources.SlipAtForceMax), typeof(Properties.Resources))]
         [ResultColumn(4.0)]
-        public DataWithoutUnit SlipAtForceMax { get => slipAtForceMax; set { if ((double)slipAtForceMax != (double)value) { slipAtForceMax = value; OnPropertyChanged(); } } }
+        public DataWithoutUnit SlipAtForceMax { get => slipAtForceMax; set { if ((double)slipAtForceMax != (double)value) { slipAtForceMax = value; OnPropertyChanged(nameof(SlipAtForceMax)); } } }
         [LocalizableDescription(nameof(Properties.Resources.SpeedMax), typeof(Properties.Resources))]
         [ResultColumn(5.0)]
-        public SpeedKilometresPerHour SpeedMax { get => speedMax; set { if ((double)speedMax != (double)value) { speedMax = value; OnPropertyChanged(); } } }
+        public SpeedKilometresPerHour SpeedMax { get => speedMax; set { if ((double)speedMax != (double)value) { speedMax = value; OnPropertyChanged(nameof(SpeedMax)); } } }
     }
 }

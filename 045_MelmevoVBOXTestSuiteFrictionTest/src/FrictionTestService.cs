@@ -128,7 +128,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                 {
                     if (plugin.CalibratedWheelSpeedChannels != null && plugin.CalibratedWheelSpeedChannels.Count > 0)
                     {
-                        if (CalibrationManager.Instance.IsCalibrated(typeof(SteadySpeedCalibration)))
+                        if (CalibrationManager.Instance(plugin.HostId).IsCalibrated(typeof(SteadySpeedCalibration)))
                         {
                             // Populate calibrated speeds from calibrated record
                             record.PopulateChannelValuesFromRecord(plugin.CalibratedWheelSpeedChannels);
@@ -225,7 +225,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             if (xAccel.HasValue)
             {
                 // Acceleration is in Gs - convert in kg m/s^2 or N
-                var forceValue = GpsUnitsConverter.MassUserUnitsToKilogram(((FrictionTestSettings)plugin.MySetting).VehicleMass)
+                var forceValue = GpsUnitsConverter.MassUserUnitsToKilogram(((FrictionTestSettings)plugin.MySetting).VehicleMass, UnitsCache.MassUnits)
                                  * GpsUnitsConverter.AccelerationGToUserUnits(xAccel.Value, AccelerationUnit.MetresPerSecondSquared);
                 record.AddOrModifyChannelValue(session, new MelmevoChannel(Sample.ForceChannel.Name, forceValue), plugin);
             }
@@ -320,7 +320,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                 {
                     // Only the first selected region that aggregates values below it is reported.
                     // Sessions without one give no report row.
-                    Region region = graphregion.Session.Regions.FirstOrDefault(c => c.AggregateMode == RegionAggregate.Below && c.IsSelected);
+                    Region region = graphregion.Session.Regions.FirstOrDefault(c => c.AggregateMode == RegionAggregate.Individual && c.IsSelected);
                     if (region != null)
                     {
                         double forceMax, areaUnderCurve, averageForce;

@@ -261,8 +261,8 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
             {
                 return Properties.Resources.PassConditionRangeValidation;
             }
-            else if (Parent.ChannelsToCalibrate(typeof(SteadySpeedCalibration)).Select(c => c.Name).Distinct().Count() 
-                != Parent.ChannelsToCalibrate(typeof(SteadySpeedCalibration)).Count())
+            else if (Parent.GetService().ChannelsToCalibrate(Parent, typeof(SteadySpeedCalibration)).Select(c => c.Name).Distinct().Count() 
+                != Parent.GetService().ChannelsToCalibrate(Parent, typeof(SteadySpeedCalibration)).Count())
             {
                 return Properties.Resources.DuplicateWheelSpeedChannels;
             }

@@ -161,7 +161,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         }
 #endif
 
-        public override Category PluginCategory => Category.ControlledBraking;
+        public override Category PluginCategory => Category.BrakeTest;
 
         protected override IEnumerable<TestConfigBasedColumnInfo> TestConfigBasedDynamicColumnsInTestResults
         {
@@ -423,7 +423,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                 {
                     // Only a selected single-run region contributes a report row, which matches
                     // the condition in CanShowReport.
-                    Region region = cView.Session.Regions.FirstOrDefault(c => c.AggregateMode == RegionAggregate.Single && c.IsSelected);
+                    Region region = cView.Session.Regions.FirstOrDefault(c => c.AggregateMode == RegionAggregate.Individual && c.IsSelected);
                     if (region != null)
                     {
                         double maxY, areaUnderCurve, averageForce;
@@ -490,7 +490,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         }
 #endif
 
-        public override bool CanShowReport => SessionsList.Count() != 0 && SessionsList.Any(d => d.Regions.Any(c => c.AggregateMode == RegionAggregate.Single && c.IsSelected));
+        public override bool CanShowReport => SessionsList.Count() != 0 && SessionsList.Any(d => d.Regions.Any(c => c.AggregateMode == RegionAggregate.Individual && c.IsSelected));
 
         // A hook of the earlier view-model generation: FrictionTestService does this work in this one.
 #if EARLIER_VIEWMODEL_HOOKS
@@ -529,7 +529,7 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                     testRun.SlipAtForceMax = slip.Value;
                 }
             }
-            chnlRes = testRun.TestConditionResult.EndOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.SPEED_KPH);
+            chnlRes = testRun.TestConditionResult.EndOfTest.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
             if (chnlRes != null)
             {
                 testRun.SpeedMax = chnlRes.MaximumFromStartOfTest;
@@ -573,8 +573,8 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.DISTANCE_KIL), new Point(0.1, 0.3), DashboardDataMode.Single);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.SPEED_KPH), new Point(0.6, 0.3), DashboardDataMode.Single);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), new Point(0.1, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.6, 0.3), DashboardDataMode.DisplayValue);
             }
         }
         #endregion
