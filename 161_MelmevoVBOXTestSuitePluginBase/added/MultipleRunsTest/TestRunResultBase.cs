@@ -286,6 +286,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             {
                 return FailedColumnBrush;
             }
+            var backgroundColumn = GetColumnOfBackground(name);
+            var background = backgroundColumn != null ? GetBackroundColourOfColumn(backgroundColumn) : null;
+            if (background != null)
+            {
+                return background;
+            }
             return GetLateBindingPropertyValue(name);
         }
 
