@@ -5,11 +5,6 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 {
     public abstract partial class TestRunResultBase
     {
-        /// <summary>Called once the run has been validated (its validity is known), for the plug-in to act on it.</summary>
-        protected virtual void OnAfterResultValidation()
-        {
-        }
-
         /// <summary>The colour of the run's cell in a column (the grid binds it as the column's background property); none by default.</summary>
         protected virtual Brush GetBackroundColourOfColumn(GridColumnInfo column)
         {
