@@ -30,21 +30,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>
         /// exportOrImportOnly marks a value that is carried by the session file's export and
         /// import only (e.g. the test date). The newer plug-ins name the other flags: a value that is
-        /// not serialised is one that is not exported or imported; isDataStoredInTestData marks a value
-        /// kept with each test's data, includeInSessionDataPickers whether the session data pickers offer it.
+        /// not serialised is one that is not exported or imported; isDataStoredInTestData (a value kept with each
+        /// test's data) and includeInSessionDataPickers (offered by the session data pickers) have no use in this base.
         /// </summary>
         public SessionDataAttribute(bool RequiresPluginReloadOnChange = false, bool DontExportOrImport = false, bool exportOrImportOnly = false, bool serialise = true, bool isDataStoredInTestData = false, bool includeInSessionDataPickers = true) : this(RequiresPluginReloadOnChange, DontExportOrImport || !serialise)
         {
             ExportOrImportOnly = exportOrImportOnly;
-            IsDataStoredInTestData = isDataStoredInTestData;
-            IncludeInSessionDataPickers = includeInSessionDataPickers;
         }
 
         public bool ExportOrImportOnly { get; }
-
-        public bool IsDataStoredInTestData { get; }
-
-        public bool IncludeInSessionDataPickers { get; }
 
         public bool RequiresPluginReload
         {

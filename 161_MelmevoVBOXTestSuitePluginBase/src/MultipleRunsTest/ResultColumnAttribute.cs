@@ -29,16 +29,9 @@ public class ResultColumnAttribute : Attribute
     /// </summary>
     private bool hideByDefault;
 
-    // the newer plug-ins' column options (display format, kept out of the accuracy row, kept out of
-    // the aggregate rows, the column that normalises this one); not data members, like hideByDefault
-    private string format;
-
-    private bool excludeFromAccuracy;
-
-    private bool isAggregatable;
-
-    private string normalizationColumningURI;
-
+    // format, excludeFromAccuracy, isAggregatable and normalizationColumningURI are the newer plug-ins'
+    // column options (display format, accuracy row, aggregate rows, normalising column); this grid has
+    // none of those, so they are taken and not kept
     public ResultColumnAttribute(
         double order,
         string fixedUnitName = null,
@@ -50,9 +43,6 @@ public class ResultColumnAttribute : Attribute
         this.order = order;
         this.fixedUnitName = fixedUnitName;
         this.hideByDefault = hideByDefault;
-        this.format = format;
-        this.excludeFromAccuracy = excludeFromAccuracy;
-        this.isAggregatable = isAggregatable;
     }
 
     /// <summary>
@@ -82,7 +72,6 @@ public class ResultColumnAttribute : Attribute
         : this(order, fixedUnitName, hideByDefault)
     {
         this.testResultContent = testResultContent;
-        this.normalizationColumningURI = normalizationColumningURI;
     }
 
     public ResultColumnAttribute(
@@ -104,14 +93,6 @@ public class ResultColumnAttribute : Attribute
     public bool HideByDefault => hideByDefault;
 
     public double Order => order;
-
-    public string Format => format;
-
-    public bool ExcludeFromAccuracy => excludeFromAccuracy;
-
-    public bool IsAggregatable => isAggregatable;
-
-    public string NormalizationColumningURI => normalizationColumningURI;
 
     /// <summary>
     /// An order of exactly 0 marks a column that cannot be removed.
