@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Globalization;
 using System.Windows.Data;
 
@@ -12,7 +13,7 @@ namespace Melmevo.WPF.Utilities
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (!(parameter is object[] choices) || choices.Length < 2)
+            if (!(parameter is IList choices) || choices.Count < 2)
             {
                 return Binding.DoNothing;
             }
@@ -21,7 +22,7 @@ namespace Melmevo.WPF.Utilities
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return parameter is object[] choices && choices.Length >= 2 && Equals(value, choices[1]);
+            return parameter is IList choices && choices.Count >= 2 && Equals(value, choices[1]);
         }
     }
 }

@@ -739,7 +739,7 @@ namespace VBOXTestSuite
                 if (lastTimeSeconds != 0 && utcTime != currentExpectedUtcTime)
                 {
                     int missingCount = Convert.ToInt32((utcTime - currentExpectedUtcTime) / session.MinimumTimeInterval);
-                    string utcTimeSeconds = ((TimeSeconds)utcTime).ToString(TimeUnit.TimeHowPresented);
+                    string utcTimeSeconds = ((TimeSeconds)utcTime).ToString(TimeUnit.HoursMinutesSeconds);
                     droppedSamples.Add((utcTimeSeconds, missingCount));
                 }
 

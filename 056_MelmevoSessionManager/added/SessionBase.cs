@@ -98,7 +98,17 @@ namespace Melmevo.SessionManager
 
         public abstract bool HasVideo { get; }
 
-        public virtual bool IsDisabled => false;
+        private bool disabled;
+
+        /// <summary>
+        /// Whether the session's data can't be read now (its file's drive was removed); set by the
+        /// host when the drive goes and comes back. A VBB session also finds it from its drive.
+        /// </summary>
+        public virtual bool IsDisabled
+        {
+            get => this.disabled;
+            set => this.disabled = value;
+        }
 
         public virtual bool HasUnevenUTCTimeJumps => false;
 

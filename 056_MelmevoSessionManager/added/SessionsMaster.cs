@@ -45,6 +45,18 @@ namespace Melmevo.SessionManager
             }
         }
 
+        /// <summary>The sessions of every host, each host's in the order they were opened.</summary>
+        public List<SessionBase> Sessions
+        {
+            get
+            {
+                lock (this.sessionsByHost)
+                {
+                    return this.sessionsByHost.Values.SelectMany(c => c).ToList();
+                }
+            }
+        }
+
         /// <summary>
         /// The host's sessions in the order they were opened (empty when it has none).
         /// </summary>

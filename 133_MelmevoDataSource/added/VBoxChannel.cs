@@ -180,6 +180,29 @@ namespace Melmevo.DataSource
         EpochTime = Time,
         GpsTime = Time,
         TrueHeading = Heading,
+        // The online unit's channels that 015 maps (group 1 pitch, roll, velocity, temperature,
+        // pressure, IMU temperature, Z acceleration, Z gyro rate; group 40 time since state 3) and
+        // the VBOX Touch's GNSS channels its sample filter reads: the condition-source bit 63 with
+        // one or two of the bits 21-25, which no mask tests, so that no channel mask (the essential
+        // online channels, SampleInfo's video and dual-antenna checks) takes them for another channel.
+        Pitch = ADCTriggerFlag | WebcamFileIndex,
+        Roll = ADCTriggerFlag | WebcamSyncTime,
+        VBoxVelocity = ADCTriggerFlag | GalileoSatellites,
+        Temperature = ADCTriggerFlag | BeiDouSatellites,
+        Pressure = ADCTriggerFlag | User_Defined,
+        IMUTemp = ADCTriggerFlag | WebcamFileIndex | WebcamSyncTime,
+        RootZAccel = ADCTriggerFlag | WebcamFileIndex | GalileoSatellites,
+        GyroZRate = ADCTriggerFlag | WebcamFileIndex | BeiDouSatellites,
+        TimeSinceState3 = ADCTriggerFlag | WebcamFileIndex | User_Defined,
+        GnssNsa = ADCTriggerFlag | WebcamSyncTime | GalileoSatellites,
+        GnssEwa = ADCTriggerFlag | WebcamSyncTime | BeiDouSatellites,
+        GPSSpeed3D = ADCTriggerFlag | WebcamSyncTime | User_Defined,
+        // Channels that only 015's mask of essential online channels names, never a logged
+        // channel's standard channel: pairs of that mask's own channels, so that the mask matches
+        // exactly satellites, time, latitude, longitude, speed and heading.
+        CanRxData = Satellites | Speed,
+        NmeaAccuracy = Satellites | Heading,
+        SampleCount = Time | Speed,
         All = ulong.MaxValue
     }
 

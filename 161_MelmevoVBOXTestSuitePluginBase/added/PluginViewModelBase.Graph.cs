@@ -63,12 +63,19 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         /// <summary>
         /// Cuts the marked ranges out of the sessions (a range with no start runs from the session's
-        /// start, one with no end to its end); the graphs then draw the sessions again.
+        /// start, one with no end to its end); the graphs then draw the sessions again. In a host
+        /// the sessions are shared, so the host cuts them and every plug-in scans them again.
         /// </summary>
         public void CutSessionsMain(List<MarkedRegion> markedRegions)
         {
             if (markedRegions == null || markedRegions.Count == 0)
             {
+                return;
+            }
+
+            if (this.CutSessions != null)
+            {
+                this.CutSessions(markedRegions);
                 return;
             }
 

@@ -75,5 +75,41 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             this.pinnedWhenApplied = this.pinned;
         }
+
+        private Melmevo.Core.MelmevoCommand launchMindTouchPageCommand;
+
+        /// <summary>Opens the plug-in's help page (the page named by its identifier) in the browser.</summary>
+        public Melmevo.Core.MelmevoCommand LaunchMindTouchPageCommand => this.launchMindTouchPageCommand
+            ?? (this.launchMindTouchPageCommand = new Melmevo.Core.MelmevoCommand(p => Melmevo.Core.MindTouch.MindTouchHelper.MindTouchLaunchCommand.Execute(this.PluginID)));
+
+        /// <summary>
+        /// Whether the plug-in holds changes that replacing it would lose: settings changed since the
+        /// host last saved the layout (the snapshot the save takes), or a file it modified.
+        /// </summary>
+        public bool IsDirty => this.IsAnyFileModified || (this.mySetting != null && this.mySetting.HasChanged());
+
+        /// <summary>
+        /// Asks the plug-in's views to read again whether its host's data requires calibration (the
+        /// calibration warning), after the host's calibrations changed.
+        /// </summary>
+        public void RefreshRequiresCalibrationMessage()
+        {
+            this.PropertyRefresh(nameof(this.ShowCalibrationDataLogWarning));
+        }
+
+        /// <summary>
+        /// Whether the host's ribbon tab of each context is visible for this plug-in: the layout tab
+        /// always, the test set-up for a multiple-runs test, the dashboard, graph, map and video tabs
+        /// while their panes are shown.
+        /// </summary>
+        public Dictionary<LayoutContext, bool> LayoutVisibilityStatus => new Dictionary<LayoutContext, bool>
+        {
+            { LayoutContext.Layout, true },
+            { LayoutContext.TestSetup, this is MultipleRunsTest.MultipleRunsTestViewModel },
+            { LayoutContext.Dashboard, this.HasDashboard && this.IsDashboardLayoutVisible },
+            { LayoutContext.Graph, this.HasGraph && this.IsGraphLayoutVisible },
+            { LayoutContext.Map, this.HasMap && this.IsMapLayoutVisible },
+            { LayoutContext.Video, this.IsVideoLayoutVisible },
+        };
     }
 }

@@ -140,7 +140,7 @@ namespace VBOXTestSuite.Dialogs
             this.downloadPath = downloadPath;
             // Network availability is sampled once here. The link commands do not re-check it
             // later.
-            this.HasNetworkConnection = Network.InternetAvailable();
+            this.HasNetworkConnection = Melmevo.Web.NetworkHelper.InternetAvailable();
             this.productUpdateIdentifier = product;
             this.containingAssembly = assembly;
 

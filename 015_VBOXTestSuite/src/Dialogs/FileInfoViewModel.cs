@@ -182,7 +182,7 @@ namespace VBOXTestSuite.Dialogs
 				if (selectedSession != null)
 				{
 					// Date and time both use the current culture's short formats.
-					return selectedSession.CreationDateTime.ToShortDateString() + " " + selectedSession.CreationDateTime.ToShortTimeString();
+					return selectedSession.GetCreationDateTime().ToShortDateString() + " " + selectedSession.GetCreationDateTime().ToShortTimeString();
 				}
 				return string.Empty;
 			}
@@ -492,8 +492,8 @@ namespace VBOXTestSuite.Dialogs
 			get
 			{
 				// Strips the "Version : " prefix, so "Version : 1.2" gives "1.2". Returns null
-				// when the session has no unit info.
-				return selectedSession.UnitInfo?.FirmwareString.Replace("Version : ", string.Empty);
+				// when the session has no firmware text.
+				return selectedSession.FirmwareString?.Replace("Version : ", string.Empty);
 			}
 		}
 
@@ -590,7 +590,7 @@ namespace VBOXTestSuite.Dialogs
 				else
 				{
 					// Non-VBB sessions show only the creation date, with the enum name appended.
-					return selectedSession.CreationDateTime.ToString("dd/MM/yyy") + " (" + DateTimeType.CreationDate.ToString() + ")";
+					return selectedSession.GetCreationDateTime().ToString("dd/MM/yyy") + " (" + DateTimeType.Creation.ToString() + ")";
 				}
 			}
 		}

@@ -369,7 +369,7 @@ namespace VBOXTestSuite.Dialogs
 
             var file = filesToLoad[0];
             filesToLoad.RemoveAt(0);
-            SessionBase session = await GetFileLoadService().OpenFileSessionAsync(hostid, file);
+            SessionBase session = await GetFileLoadService().OpenFileSessionAsync(hostid, file, null, null, false);
             //OpenFileSessionAsync adds the session to the sessions master,so we remove it immediately
             SessionsMaster.Instance.GetSessions(hostid).Remove(session);
             HandleLoadedFie(session);

@@ -45,11 +45,11 @@ namespace Melmevo.Comms.Serial.FluentApi
 
         /// <summary>
         /// One entry per module record, each holding three header values and a channel list with
-        /// name, units, length and flags.
+        /// index, name, standard name and flags.
         /// </summary>
-        Dictionary<RecordId, (ushort,int, Version, List<(string name,string units,byte length,bool isDigital,bool isExternalCan, bool isLogged)>)> GetAllLoggedChannels();
+        Dictionary<RecordId, (ushort pdfid,int id, Version, List<(int chindex,string chName,string stndChName,bool sentOverSrl,bool sntOnCan, bool srlCon)> ch)> GetAllLoggedChannels();
 
 
-        Task<Dictionary<RecordId, (ushort, int, Version, List<(string name, string units, byte length, bool isDigital, bool isExternalCan, bool isLogged)>)>> GetAllLoggedChannelsAsync();
+        Task<Dictionary<RecordId, (ushort pdfid, int id, Version, List<(int chindex, string chName, string stndChName, bool sentOverSrl, bool sntOnCan, bool srlCon)> ch)>> GetAllLoggedChannelsAsync();
     }
 }

@@ -11,7 +11,7 @@ namespace Melmevo.WPF.Controls
     /// Lists the updates that the update check found, downloads the ones ticked and lets the user
     /// choose whether updates are checked for automatically.
     /// </summary>
-    public class UpdaterWindow : Window
+    public partial class UpdaterWindow : Window
     {
         private readonly CheckBox automaticCheck = new CheckBox { Content = "Check for updates automatically", IsChecked = true, Margin = new Thickness(0, 10, 0, 10) };
 
@@ -23,6 +23,7 @@ namespace Melmevo.WPF.Controls
         public UpdaterWindow(List<SoftwareAndPluginInstallationEntity> mainUpdates, List<PluginSettingInstallationEntity> settingsUpdates, List<OfflineHelpContentInstallationEntity> documentUpdates, Action shuttingDown = null)
         {
             this.mainUpdates = mainUpdates;
+            this.settingsUpdates = settingsUpdates ?? new List<PluginSettingInstallationEntity>();
             Title = "Software updates";
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -63,6 +64,8 @@ namespace Melmevo.WPF.Controls
             {
                 update.DownloadFile();
             }
+
+            InstallSettingsUpdates();
 
             UpToDate = mainUpdates.All(u => u.LocalPath != null);
         }

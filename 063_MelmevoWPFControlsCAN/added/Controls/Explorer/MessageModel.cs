@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows.Media;
 using Melmevo.DataSource.CanFd;
 
 namespace Melmevo.WPF.Controls.CAN.Controls.Explorer
@@ -12,6 +13,7 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Explorer
     {
         private uint identifier;
         private int selectedCount;
+        private Brush foreground;
 
         public MessageModel()
         {
@@ -37,6 +39,13 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Explorer
 
         /// <summary>Gets whether the message comes from a reference file, whose message names are kept.</summary>
         public bool IsRef { get; }
+
+        /// <summary>Gets or sets the brush of the message's name (e.g. red for a message the data lacks); null for the tree's own.</summary>
+        public Brush Foreground
+        {
+            get => foreground;
+            set => SetProperty(ref foreground, value);
+        }
 
         /// <summary>Gets or sets how many of the message's children are checked.</summary>
         public int SelectedCount

@@ -14,5 +14,14 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Explorer
         }
 
         public CanFdFullSignal Signal { get; }
+
+        private bool isEnabled = true;
+
+        /// <summary>Gets or sets whether the signal can be chosen (false when the data lacks its message).</summary>
+        public bool IsEnabled
+        {
+            get => isEnabled;
+            set => SetProperty(ref isEnabled, value);
+        }
     }
 }

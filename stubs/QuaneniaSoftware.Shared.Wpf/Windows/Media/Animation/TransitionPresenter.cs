@@ -19,6 +19,9 @@ namespace QuaneniaSoftware.Windows.Media.Animation
 
         public TransitionDirection DefaultDirection { get; set; }
 
+        /// <summary>The transition played when the content changes.</summary>
+        public Transition Transition { get; set; }
+
         protected override void OnContentChanged(object oldContent, object newContent)
         {
             base.OnContentChanged(oldContent, newContent);

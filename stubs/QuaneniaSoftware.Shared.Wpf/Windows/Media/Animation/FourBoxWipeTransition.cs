@@ -1,0 +1,8 @@
+// Stand-in for the QuaneniaSoftware.Shared.Wpf library (QuaneniaSoftware.Windows.Media.Animation):
+// one of the transitions of a TransitionPresenter (see Transition).
+namespace QuaneniaSoftware.Windows.Media.Animation
+{
+    public class FourBoxWipeTransition : Transition
+    {
+    }
+}
