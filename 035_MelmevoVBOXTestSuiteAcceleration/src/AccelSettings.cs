@@ -61,7 +61,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
             // start, so StartChannelOrGate is never null after initialisation.
             if (this.startChannel == null)
             {
-                this.startChannelOrGate = new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.UnitsKilometresPerHour)));
+                this.startChannelOrGate = new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed)));
             }
         }
 
@@ -158,7 +158,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
                     this.OnPropertyChanged("OneFtRollOut");
                     // Toggling the one-foot rollout resets the start to the km/h channel at 0, so
                     // a stale channel or gate is not combined with the new mode.
-                    this.StartChannelOrGate = new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.UnitsKilometresPerHour)));
+                    this.StartChannelOrGate = new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed)));
                     this.StartValue = 0;
                 }
             }
@@ -244,7 +244,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
 
                 // StartSpeed only follows StartValue when the start is the km/h channel; any other
                 // channel or a gate gives a start speed of 0.
-                if (this.StartChannelOrGate?.Channel?.StandardChannel == VBoxChannel.UnitsKilometresPerHour)
+                if (this.StartChannelOrGate?.Channel?.StandardChannel == VBoxChannel.Speed)
                     this.StartSpeed = this.startValue;
                 else
                     this.StartSpeed = 0;
@@ -294,7 +294,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
             {
                 // A value is only asked for when the start is a channel other than stand status;
                 // gates and stand status need no threshold.
-                return startChannelOrGate != null && startChannelOrGate.IsChannel() && startChannelOrGate.Channel.StandardChannel != VBoxChannel.StandStatus;
+                return startChannelOrGate != null && startChannelOrGate.IsChannel() && startChannelOrGate.Channel.StandardChannel2 != VBoxChannel2.StandStatus;
             }
         }
 
@@ -305,7 +305,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
         internal void SetStartSpeedFromPersistance(double newStartSpeed)
         {
             // This function is only needed for deserialising files saved by the old BETA version of the plugin where Speed was set byt start channel instead of start value
-            this.StartChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.UnitsKilometresPerHour));
+            this.StartChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
             this.startValue = newStartSpeed;
             this.OnPropertyChanged("StartValue");
             this.StartSpeed = newStartSpeed;
@@ -354,7 +354,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
                 var allChannels = AvailableTriggerChannelsAndGates.Cast<ChannelOrGate>().Union(this.AvailableUnCategorisedChannels.Cast<ChannelInfo>().Select(c => new ChannelOrGate(c)))
                     .ToList();
                 // The km/h speed channel is always offered, even when no source lists it.
-                allChannels.Add(new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.UnitsKilometresPerHour))));
+                allChannels.Add(new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed))));
                 // Channels are listed before gates; Union removes duplicates, and null entries are
                 // skipped in the channel pass.
                 return allChannels.Where(c => c?.IsChannel() ?? false).Union(allChannels.Where(g => g.Gate != null)).Cast<IChannelDropDownItem>().ToList();
@@ -371,7 +371,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
 
                 // Gates have no unit, so the value is shown as text instead of as a number with
                 // units.
-                ParameterUnitType? unitType = this.startChannelOrGate.Gate == null ? this.startChannelOrGate.Channel?.Channel.GetUnitTypeForChannel() : ParameterUnitType.NoUnits;
+                ParameterUnitType? unitType = this.startChannelOrGate.Gate == null ? this.startChannelOrGate.Channel?.Channel.GetUnitTypeForChannel() : ParameterUnitType.None;
 
                 HeadingTitle.TitleElemment startValueElement = new HeadingTitle.TitleElemment();
                 if (this.startChannelOrGate?.Gate != null)
@@ -384,7 +384,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
                     startValueElement.Text = Melmevo.VBOXTestSuite.AccelerationTest.Properties.Resources.OneFtrollout;
                     startValueElement.FixedUnit = string.Empty;
                 }
-                else if (unitType == ParameterUnitType.NoUnits || unitType == ParameterUnitType.Text)
+                else if (unitType == ParameterUnitType.None || unitType == ParameterUnitType.IntegerDataWithoutUnit)
                 {
                     startValueElement.Text = $"{this.startChannelOrGate.Channel?.CaptionWithoutUnits}={this.startValue}";
                     startValueElement.FixedUnit = string.Empty;
@@ -393,7 +393,7 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
                 {
                     // For a channel with units, the heading formats startValue in that unit type,
                     // for example 0 km/h.
-                    startValueElement = new HeadingTitle.TitleElemment { Value = this.startValue, UnitType = unitType };
+                    startValueElement = new HeadingTitle.TitleElemment { Value = this.startValue, UnitType = unitType.GetValueOrDefault() };
                 }
 
 

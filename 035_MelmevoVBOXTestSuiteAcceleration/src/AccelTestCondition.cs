@@ -41,21 +41,21 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                         {
                             return new OrCondition(new Collection<IEvaluatesToBoolean>
                             {
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.IsPastAValue, MySettings.EndSpeed, true)
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, MySettings.EndSpeed, true)
                             });
                         }
                     case TestConditionType.Distance:
                         {
                             return new OrCondition(new Collection<IEvaluatesToBoolean>()
                             {
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.NetDistance), TriggerCondition.IsPastAValue, MySettings.EndDistance, true)
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.ValueCrossed, MySettings.EndDistance, true)
                             });
                         }
                     case TestConditionType.Gate:
                         {
                             return new OrCondition(new Collection<IEvaluatesToBoolean>
                             {
-                                new TestCondition(ConditionType.Gate, true)
+                                new TestCondition(SplitType.Split, true)
                             });
                         }
                     // An unhandled end type returns null rather than throwing.
@@ -77,7 +77,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                 {
                     return new OrCondition(new Collection<IEvaluatesToBoolean>()
                             {
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.IsPastAValue, MySettings.EndSpeed, true)
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, MySettings.EndSpeed, true)
                             });
                 }
                 return null;
@@ -106,8 +106,8 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     // negative.
                     return new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, Maths.Compare(MySettings.StartValueInBaseUnit, 0, 1e-11)
-                != ValueIs.LessThan ? TriggerCondition.IsAboveAValue : TriggerCondition.IsBelowAValue, MySettings.StartValueInBaseUnit, true)
+                    new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, Core.Maths.Compare(MySettings.StartValueInBaseUnit, 0, 1e-11)
+                != ValueIs.LessThan ? TriggerCondition.GreaterThan : TriggerCondition.LessThan, MySettings.StartValueInBaseUnit, true)
                 });
                 }
 
@@ -115,7 +115,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                 // at rest first.
                 return new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.IsBelowAValue, 0, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.LessThan, 0, true)
                 });
             }
         }
@@ -133,27 +133,27 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.IsBelowAValue, 0, true),
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.LessThan, 0, true),
                         });
                     }
 
                     // A negative start speed resets when speed drops below zero; a zero or
                     // positive one resets on rising above the start value.
                     if (MySettings.StartChannelOrGate.Channel.StandardChannel == VBoxChannel.Speed
-                        && Maths.Compare(MySettings.StartValueInBaseUnit, 0, 1e-11) == ValueIs.LessThan)
+                        && Core.Maths.Compare(MySettings.StartValueInBaseUnit, 0, 1e-11) == ValueIs.LessThan)
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.IsBelowAValue, 0, true),
+                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.LessThan, 0, true),
                         });
                     }
 
                     if (MySettings.StartChannelOrGate.Channel.StandardChannel == VBoxChannel.Speed
-                        && Maths.Compare(MySettings.StartValueInBaseUnit, 0, 1e-11) != ValueIs.LessThan)
+                        && Core.Maths.Compare(MySettings.StartValueInBaseUnit, 0, 1e-11) != ValueIs.LessThan)
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.IsAboveAValue, MySettings.StartValueInBaseUnit, true),
+                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.GreaterThan, MySettings.StartValueInBaseUnit, true),
                         });
                     }
 
@@ -162,7 +162,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(ConditionType.Gate, true),
+                            new TestCondition(SplitType.Split, true),
                         });
                     }
                 }
@@ -192,8 +192,8 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                         // about 0.3048 m) and speed past zero.
                         return new AndCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.NetDistance), TriggerCondition.IsPastAValue, 1 / DistanceConstants.MetresToFeet, true),
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.IsPastAValue, 0, true)
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.ValueCrossed, 1 / DistanceConstants.MetresToFeet, true),
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, 0, true)
                         });
                     }
 
@@ -201,25 +201,25 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.IsPastAValue, MySettings.StartValueInBaseUnit, true),
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, MySettings.StartValueInBaseUnit, true),
                         });
                     }
 
                     // CanDpv starts on any change of that channel or when CanDpi equals zero,
                     // whichever comes first.
-                    if (MySettings.StartChannelOrGate.Channel.StandardChannel == VBoxChannel.CanDpv)
+                    if (MySettings.StartChannelOrGate.Channel.StandardChannel2 == VBoxChannel2.CanDpv)
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.CanDpv), TriggerCondition.AnyDAChange, true),
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.CanDpi), TriggerCondition.DaValueIsEqualTo, 0, true)
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.CanDpv), TriggerCondition.ValueIncreasing, true), new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.CanDpv), TriggerCondition.ValueDecreasing, true),
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.CanDpi), TriggerCondition.Equal, 0, true)
                         });
                     }
 
                     // Any other channel starts when it passes the start value in base units.
                     return new OrCondition(new Collection<IEvaluatesToBoolean>
                     {
-                        new TestCondition(MySettings.StartChannelOrGate?.Channel.Channel, TriggerCondition.IsPastAValue, MySettings.StartValueInBaseUnit, true),
+                        new TestCondition(MySettings.StartChannelOrGate?.Channel.Channel, TriggerCondition.ValueCrossed, MySettings.StartValueInBaseUnit, true),
                     });
                 }
                 else

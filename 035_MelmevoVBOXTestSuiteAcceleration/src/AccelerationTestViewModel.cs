@@ -54,7 +54,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
         {
             get
             {
-                return PluginViewModelBase.Category.VehicleDynamics;
+                return PluginViewModelBase.Category.PerformanceTests;
             }
         }
         public override string Title
@@ -72,7 +72,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                 // The distance-to-end countdown gauge is only added for distance end conditions,
                 // because speed and rolling-stop runs have no fixed distance to count down.
                 if (((AccelSettings)MySetting).EndConditionType == TestConditionType.Distance)
-                    yield return new CountDownGaugeInfo(new CountDownChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.UnitsMetrePerSecond),
+                    yield return new CountDownGaugeInfo(new CountDownChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance),
                         ((AccelSettings)MySetting).EndDistance), new Core.ResourceMapper(typeof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources), "DistanceToTestEnd"));
             }
         }
@@ -111,10 +111,10 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
             {
                 // Default dashboard: event time on the left and speed on the right, both at the
                 // same height and shown in run-display mode.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.EventChannelTime), new Point(0.10, 0.30),
-                    DashboardDataMode.RunDisplay);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.UnitsKilometresPerHour), new Point(0.60, 0.30),
-                    DashboardDataMode.RunDisplay);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.TriggerTimeSec), new Point(0.10, 0.30),
+                    DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.60, 0.30),
+                    DashboardDataMode.DisplayValue);
             }
         }
     }

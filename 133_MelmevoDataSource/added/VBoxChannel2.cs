@@ -72,6 +72,12 @@ namespace Melmevo.DataSource
         RMSMultGPS = 1UL << 51,
         VBoxFileName = 1UL << 52,
         // the north range channel that the lane change test graphs and reports (012)
-        Gps_Range_N = 1UL << 53
+        Gps_Range_N = 1UL << 53,
+
+        // the acceleration test's start channels (035): the stand status, and a CAN unit's DPV
+        // value with its DPI indicator
+        StandStatus = 1UL << 54,
+        CanDpv = 1UL << 55,
+        CanDpi = 1UL << 56
     }
 }

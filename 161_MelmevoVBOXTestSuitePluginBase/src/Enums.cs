@@ -172,6 +172,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         [LocalizableDescription("EndOfAcceleration", typeof(global::Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
         EndOfAcceleration,
 
+        // the acceleration test's ends (035): crossing a gate, and the vehicle rolling to a stop
+        [LocalizableDescription("Gate", typeof(global::Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
+        Gate,
+
+        [LocalizableDescription("RollingStop", typeof(global::Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
+        RollingStop,
+
    }
 
     /// <summary>
