@@ -33,7 +33,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 double offset = TestDistance + MySessionData.RearOffset + MySessionData.FrontOffset;
                 var listOfConditions = new Collection<IEvaluatesToBoolean>
                                            {
-                                               new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.RisesThrough, offset, true)
+                                               new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.ValueGreaterThanAndIncreasing, offset, true)
                                            };
 
                 return new OrCondition(listOfConditions);
@@ -52,9 +52,9 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 // heading flag changing back to 1, resets the run.
                 var listOfConditions = new Collection<IEvaluatesToBoolean>
                                            {
-                                               new TestCondition(settings.CentreLineDeviationChannel, TriggerCondition.MovesAboveConstant, 1, true),
-                                               new TestCondition(settings.CentreLineDeviationChannel, TriggerCondition.MovesBelowConstant, -1, true),
-                                               new TestCondition(new MelmevoChannel("HeadingResetChannel", 0), TriggerCondition.ChangesBackTo, 1, false)
+                                               new TestCondition(settings.CentreLineDeviationChannel, TriggerCondition.ValueGreaterThanAndIncreasing, 1, true),
+                                               new TestCondition(settings.CentreLineDeviationChannel, TriggerCondition.ValueLessThanAndDecreasing, -1, true),
+                                               new TestCondition(new MelmevoChannel("HeadingResetChannel", 0), TriggerCondition.Equal, 1, false)
                                            };
                 return new OrCondition(listOfConditions);
             }
@@ -73,14 +73,14 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 {
                     // Casts both sides to ulong so the enum values compare numerically, whatever
                     // types they are declared with.
-                    if ((ulong)MySettings.StartOn.Channel.StandardChannel == (ulong)VBoxChannel.MicrophoneTrigger)
+                    if ((ulong)MySettings.StartOn.Channel.StandardChannel2 == (ulong)VBoxChannel2.MicrophoneTrigger)
                     {
                         // For the microphone trigger, the run can also start when engine rpm
                         // changes away from 0.
                         andCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                                                            {
-                                                               new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.MicrophoneTrigger), TriggerCondition.Is, true),
-                                                               new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.EngineRpm), TriggerCondition.ChangesFrom, 0, true)
+                                                               new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.MicrophoneTrigger), TriggerCondition.True, true),
+                                                               new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.EngineRpm), TriggerCondition.NotEqual, 0, true)
 
                                                            });
                     }
@@ -90,8 +90,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
                         // counts as the start trigger.
                         andCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                                                            {
-                                                               new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.MovesOutsideRange, MySettings.StartOnVal, true),
-                                                               new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.ChangesBackTo, MySettings.StartOnVal, true)
+                                                               new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.OutsideTolerance, MySettings.StartOnVal, true),
+                                                               new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.Equal, MySettings.StartOnVal, true)
                                                            });
                     }
                 }
@@ -112,7 +112,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                     // Whatever the trigger, a run only starts once velocity moves above 2.
                     return new AndCondition(new Collection<IEvaluatesToBoolean>
                                                     {
-                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.MovesAboveConstant, 2, true),
+                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.ValueGreaterThanAndIncreasing, 2, true),
                                                         andCondition
                                                     });
                 }
@@ -133,7 +133,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 {
                     double maxWindSpeed = MySettings.MaxWindSpeed;
                     listOfExclusionConditions.Add(
-                        new TestCondition(MySettings.WindSpeed.Channel, TriggerCondition.MovesAboveConstant, maxWindSpeed, true));
+                        new TestCondition(MySettings.WindSpeed.Channel, TriggerCondition.ValueGreaterThanAndIncreasing, maxWindSpeed, true));
                 }
                 if (listOfExclusionConditions.Any())
                 {

@@ -1412,7 +1412,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 				// steady speed colour also come out null.
 				if (Session.ReferenceAccelerationUrban != null)
 				{
-					double targetAccel = AccelerationConstants.ConvertFromDefaultAccelerationUnit((double)Session.ReferenceAccelerationUrban, AccelerationUnit.Metres_Per_Sec_Per_Sec);
+					double targetAccel = AccelerationConstants.ConvertFromDefaultAccelerationUnit((double)Session.ReferenceAccelerationUrban, AccelerationUnit.MetresPerSecondSquared);
 					// Only WOT rows of the same gear with a measured acceleration count; without
 					// the Any check, Average would throw on an empty sequence.
 					if(Header.ChildrenReportDataRowList.Cast<R41ReportData>().Any(c => c.ResultCategory == "WOT" && c.Gear == Gear && c.TestResult.accel != null))
@@ -1420,7 +1420,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 						// Both the averaged WOT acceleration and the urban reference are converted
 						// to metres per second squared, so their ratio does not depend on the
 						// user's display unit.
-						double avgWotAccel = AccelerationConstants.ConvertFromDefaultAccelerationUnit(Header.ChildrenReportDataRowList.Cast<R41ReportData>().Where(c=>c.ResultCategory=="WOT" && c.Gear == Gear && c.TestResult.accel != null).Average(d => d.TestResult.accel.Value), AccelerationUnit.Metres_Per_Sec_Per_Sec);
+						double avgWotAccel = AccelerationConstants.ConvertFromDefaultAccelerationUnit(Header.ChildrenReportDataRowList.Cast<R41ReportData>().Where(c=>c.ResultCategory=="WOT" && c.Gear == Gear && c.TestResult.accel != null).Average(d => d.TestResult.accel.Value), AccelerationUnit.MetresPerSecondSquared);
 
 						// A WOT average below the urban reference gives 0, else 1 minus the ratio;
 						// e.g. reference 0.8 and average 1.6 give 1 - 0.5 = 0.5. The factor stays

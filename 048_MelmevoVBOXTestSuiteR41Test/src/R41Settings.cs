@@ -14,7 +14,7 @@ using System.Windows.Media;
 namespace Melmevo.VBOXTestSuite.R41Test
 {
     [DataContract]
-    public class R41Settings : SettingsBase
+    public partial class R41Settings : SettingsBase
     {
         internal const double TargetVehicleSpeedKmh = 50;
         private const double MinimumOffsetDistanceInMetre = 5; //in metre
@@ -227,7 +227,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
             {
                 // A value is needed for every channel trigger except Distance; gate triggers and
                 // the Distance channel do not use it.
-                if (StartOn != null && StartOn?.Channel != null && StartOn?.Channel != CommonLib.Channels.Distance)
+                if (StartOn != null && StartOn?.Channel != null && StartOn?.Channel?.StandardChannel != VBoxChannel.Distance)
                 {
                     return true;
                 }
@@ -449,7 +449,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                     availableCommonAdditionalChannelsAndBrakeTrigger.Sort();
                     // The trigger-source channel is inserted after sorting so that it always stays
                     // first in the list.
-                    availableCommonAdditionalChannelsAndBrakeTrigger.Insert(0, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.TriggerSourceBitmap)));
+                    availableCommonAdditionalChannelsAndBrakeTrigger.Insert(0, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger)));
                 }
                 return availableCommonAdditionalChannelsAndBrakeTrigger;
             }
@@ -517,7 +517,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 if (valueInDisplayedUnitNumberFormattingOnlyOnFrontPart != valueInDisplayedUnitStartOnFirstNumberFormatting)
                 {
                     //Very rare but this might sometime lead to formatting rounding precision so adding one to last number to be done
-                    valueInDisplayedUnitNumberFormattingOnlyOnFrontPart += 1 / Math.Pow(10, (FormatOptions.Instance.Distance as GpsDataTypeOptions).DecimalPlaces);
+                    valueInDisplayedUnitNumberFormattingOnlyOnFrontPart += 1 / Math.Pow(10, (FormatOptions.Instance.Distance as FormatOption).DecimalPlaces);
                 }
                 return string.Format(Resources.StartLineOffsetValidation, valueInDisplayedUnitNumberFormattingOnlyOnFrontPart, FormatOptions.Instance.Distance.Units.LocalisedString());
             }

@@ -268,11 +268,11 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 yield return new PluginBase.DashBoard.DefaultGaugeLayout(
                     new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                     new System.Windows.Point(0.1, 0.3),
-                    WPF.Controls.DashboardDataMode.Single);
+                    WPF.Controls.DashboardDataMode.DisplayValue);
                 yield return new PluginBase.DashBoard.DefaultGaugeLayout(
                     new MelmevoChannel(string.Empty, 0, VBoxChannel.Cadrpm),
                     new System.Windows.Point(0.6, 0.3),
-                    WPF.Controls.DashboardDataMode.Single);
+                    WPF.Controls.DashboardDataMode.DisplayValue);
             }
         }
 
@@ -308,19 +308,19 @@ namespace Melmevo.VBOXTestSuite.R41Test
 
                 yield return new TestConfigBasedColumnInfo(
                     VelAtStartColumnKey,
-                    ParameterUnitType.Velocity,
+                    ParameterUnitType.Speed,
                     new ResultColumnAttribute(2),
                     new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtStart)),
                     false, false, null, null, null);
                 yield return new TestConfigBasedColumnInfo(
                     VelAtLineColumnKey,
-                    ParameterUnitType.Velocity,
+                    ParameterUnitType.Speed,
                     new ResultColumnAttribute(3),
                     new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtMid)),
                     false, false, null, null, null);
                 yield return new TestConfigBasedColumnInfo(
                     VelAtEndColumnKey,
-                    ParameterUnitType.Velocity,
+                    ParameterUnitType.Speed,
                     new ResultColumnAttribute(4),
                     new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtEnd)),
                     false, false, null, null, null);
@@ -329,7 +329,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 {
                     yield return new TestConfigBasedColumnInfo(
                         Mic1MaxColumnKey,
-                        ParameterUnitType.AcousticPressure,
+                        ParameterUnitType.Sound,
                         new ResultColumnAttribute(5),
                         new ResourceMapper(typeof(Properties.Resources), Mic1MaxColumnKey),
                         false, false, null, null, null);
@@ -339,7 +339,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 {
                     yield return new TestConfigBasedColumnInfo(
                         Mic2MaxColumnKey,
-                        ParameterUnitType.AcousticPressure,
+                        ParameterUnitType.Sound,
                         new ResultColumnAttribute(6),
                         new ResourceMapper(typeof(Properties.Resources), Mic2MaxColumnKey),
                         false, false, null, null, null);
@@ -371,7 +371,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 {
                     yield return new TestConfigBasedColumnInfo(
                         GearColumnKey,
-                        ParameterUnitType.NoUnit,
+                        ParameterUnitType.None,
                         new ResultColumnAttribute(10),
                         new ResourceMapper(typeof(Properties.Resources), GearColumnKey),
                         false, false, null, null, null);
@@ -386,7 +386,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 
                 yield return new TestConfigBasedColumnInfo(
                     NoiseColumnKey,
-                    ParameterUnitType.NoUnit,
+                    ParameterUnitType.None,
                     new ResultColumnAttribute(12),
                     new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.NoiseColumnCaption)),
                     false, false, null, null, null);
@@ -407,12 +407,12 @@ namespace Melmevo.VBOXTestSuite.R41Test
                         false, false, null, null, null);
                 }
 
-                // Wind speed is aggregated with eAggregateMode.Absolute.
+                // Wind speed is aggregated with eAggregateMode.Maximum.
                 if (settings.WindSpeed != null && !settings.WindSpeed.IsEmpty)
                 {
                     yield return new TestConfigBasedColumnInfo(
                         settings.WindSpeed,
-                        new ResultColumnAttribute(15), eAggregateMode.Absolute, false, false);
+                        new ResultColumnAttribute(15), eAggregateMode.Maximum, false, false);
                 }
             }
         }

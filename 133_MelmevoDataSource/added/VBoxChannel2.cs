@@ -78,6 +78,16 @@ namespace Melmevo.DataSource
         // value with its DPI indicator
         StandStatus = 1UL << 54,
         CanDpv = 1UL << 55,
-        CanDpi = 1UL << 56
+        CanDpi = 1UL << 56,
+
+        // the R41 test's start channels (048): the microphone trigger and the engine speed
+        MicrophoneTrigger = 1UL << 57,
+        EngineRpm = 1UL << 58,
+
+        // the ADAS general test's channels (039): the sample checked against a distance pass
+        // condition at a run's end, the run's elapsed time, and the message channel of its gauge
+        Sample = 1UL << 59,
+        ElapsedTime = 1UL << 60,
+        YourMessage = 1UL << 61
     }
 }
