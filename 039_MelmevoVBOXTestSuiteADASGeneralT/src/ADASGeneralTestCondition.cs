@@ -37,7 +37,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                     // The end is reached when the channel reaches the value, equality included. It
                     // is raised only after EndConditionDelay has passed. The condition uses the
                     // base-unit field, not the user-unit property.
-                    return new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.EndConditionTriggerChannel.Channel, MySettings.EndConditionIncreasingTriggerMode ? TriggerCondition.IsAboveOrEquals : TriggerCondition.IsBelowOrEquals, this.MySettings.endConditionTriggerValue, true) { DelayBeforeRaisingCondition = this.MySettings.EndConditionDelay } });
+                    return new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.EndConditionTriggerChannel.Channel, MySettings.EndConditionIncreasingTriggerMode ? TriggerCondition.GreaterThanOrEqual : TriggerCondition.LessThanOrEqual, this.MySettings.endConditionTriggerValue, true) { DelayBeforeRaisingCondition = this.MySettings.EndConditionDelay } });
                 }
 
                 // An empty OR is returned instead of null, so the base class always has an end
@@ -57,7 +57,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                 {
                     // The strict form of the end comparison is used. The channel must be strictly
                     // past the value before the inclusive end condition can complete a run.
-                    return new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.EndConditionTriggerChannel.Channel, MySettings.EndConditionIncreasingTriggerMode ? TriggerCondition.IsAbove : TriggerCondition.IsBelow, this.MySettings.endConditionTriggerValue, true) });
+                    return new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.EndConditionTriggerChannel.Channel, MySettings.EndConditionIncreasingTriggerMode ? TriggerCondition.GreaterThan : TriggerCondition.LessThan, this.MySettings.endConditionTriggerValue, true) });
                 }
 
                 return null;
@@ -75,7 +75,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                 {
                     // The pre-start is strict while the start is inclusive. For example, with an
                     // increasing trigger at 10, a run is armed above 10 and starts at or above 10.
-                    return new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.StartConditionTriggerChannel.Channel, this.MySettings.StartConditionIncreasingTriggerMode ? TriggerCondition.IsAbove : TriggerCondition.IsBelow, this.MySettings.startConditionTriggerValue, true) });
+                    return new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.StartConditionTriggerChannel.Channel, this.MySettings.StartConditionIncreasingTriggerMode ? TriggerCondition.GreaterThan : TriggerCondition.LessThan, this.MySettings.startConditionTriggerValue, true) });
                 }
 
                 return null;
@@ -114,7 +114,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                 {
                     // Both the trigger and the minimum speed must hold. A minimum speed of 0
                     // leaves only the trigger in effect, unless speed over ground can be negative.
-                    return new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.StartConditionTriggerChannel.Channel, this.MySettings.StartConditionIncreasingTriggerMode ? TriggerCondition.IsAboveOrEquals : TriggerCondition.IsBelowOrEquals, this.MySettings.startConditionTriggerValue, true), new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.IsAboveOrEquals, this.MySettings.MinimumSpeed, true) });
+                    return new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.StartConditionTriggerChannel.Channel, this.MySettings.StartConditionIncreasingTriggerMode ? TriggerCondition.GreaterThanOrEqual : TriggerCondition.LessThanOrEqual, this.MySettings.startConditionTriggerValue, true), new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumSpeed, true) });
                 }
 
                 return new OrCondition(new Collection<IEvaluatesToBoolean>());
@@ -147,11 +147,11 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                                     // bound. The high bound is still added.
                                     if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.SpeedOverGround || passCondition.thresholdLow != 0)
                                     {
-                                        collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.IsAbove, passCondition.thresholdLow, true));
+                                        collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
                                     }
 
 
-                                    collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.IsBelow, passCondition.thresholdHigh, true));
+                                    collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
                                 }
 
                             }
@@ -184,21 +184,21 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                         {
                             if (passCondition.ThresholdHigh != passCondition.ThresholdLow || passCondition.ThresholdLow != 0)
                             {
-                                MelmevoChannel sanpleChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.Sample);
-                                MelmevoChannel elapsedTimeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.ElapsedTime);
+                                MelmevoChannel sanpleChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel2.Sample);
+                                MelmevoChannel elapsedTimeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel2.ElapsedTime);
                                 if (passCondition.Channel.ChannelName == ChannelNames.Distance)
                                 {
                                     // The distance pass condition is evaluated against the sample
                                     // channel at the end of the run, using the same thresholds.
-                                    collection.Add(new TestCondition(sanpleChannel, TriggerCondition.IsAbove, passCondition.thresholdLow, true));
-                                    collection.Add(new TestCondition(sanpleChannel, TriggerCondition.IsBelow, passCondition.thresholdHigh, true));
+                                    collection.Add(new TestCondition(sanpleChannel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
+                                    collection.Add(new TestCondition(sanpleChannel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
                                 }
                                 else if (passCondition.Channel.ChannelName == ChannelNames.ElapsedTime)
                                 {
                                     // Elapsed time is checked at the end sample against the
                                     // elapsed time channel. Other channels add nothing here.
-                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.IsAbove, passCondition.thresholdLow, true));
-                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.IsBelow, passCondition.thresholdHigh, true));
+                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
+                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
                                 }
                             }
                         }

@@ -128,7 +128,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                     // are.
                     if ((passcnd.Channel.ChannelName != ChannelNames.Distance) &&
                                 (passcnd.Channel.ChannelName != ChannelNames.ElapsedTime) &&
-                                (passcnd.Channel.StandardChannel != VBoxChannel.YourMessage) &&
+                                (passcnd.Channel.StandardChannel2 != VBoxChannel2.YourMessage) &&
                                 (passcnd.Channel.ChannelName != ChannelNames.LongitudinalAcceleration))
                     {
                         // All columns are deselected first so that only the one made current below
@@ -136,7 +136,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                         for (int i = plugin.SelectedGridArea.GridColumns.Count - 1; i >= 0; i--) plugin.SelectedGridArea.GridColumns[i].IsSelected = false;
                         // With an end delay the average is taken between the two lines. Without
                         // one it is taken at the second line.
-                        eAggregateMode defaultMode = ((ADASGeneralSettings)plugin.MySetting).EndConditionDelay != 0 ? eAggregateMode.AverageBetweenLines : eAggregateMode.AverageAtLine2;
+                        eAggregateMode defaultMode = ((ADASGeneralSettings)plugin.MySetting).EndConditionDelay != 0 ? eAggregateMode.Average : eAggregateMode.Average;
                         GridColumnInfo LongColumn = plugin.SelectedGridArea.GridColumns.FirstOrDefault(c => ((c.Channel != null) && (c.Channel.Equals(passcnd.Channel))));
                         if (LongColumn == null)
                         {

@@ -88,7 +88,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
         }
         protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode
         {
-            get { return OnlineTestRunsCheckingMode.ComparingEnumeratedResultsOnlyWhenAddingOnline; } //Workaround for a very slow seek process: disables comparing or removing of old test results when running this plugin online.
+            get { return OnlineTestRunsCheckingMode.NotNeeded; } //Workaround for a very slow seek process: disables comparing or removing of old test results when running this plugin online.
         }
 
         public override string Description
@@ -106,7 +106,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
 
         public override Category PluginCategory
         {
-            get { return Category.CurvyBoysTests; }
+            get { return Category.ADAS; }
         }
         public override string Title
         {
@@ -120,8 +120,8 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(.1, .3), DashboardDataMode.Default);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.YourMessage), new Point(.6, .3), DashboardDataMode.Default);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(.1, .3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel2.YourMessage), new Point(.6, .3), DashboardDataMode.DisplayValue);
             }
         }
 
