@@ -27,7 +27,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
 
         ///<inheritdoc/>
         [LocalizableDescription(nameof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources.Time), typeof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
-        [ResultColumn(10, TestResultColumnContent.Time, normalizationColumningURI: null)]
+        [ResultColumn(10, TestResultColumnContent.TestTime, normalizationColumningURI: null)]
         public TimeAlwaysInSeconds? Time
         {
             get
@@ -51,7 +51,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
 
         ///<inheritdoc/>
         [LocalizableDescription(nameof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources.Distance), typeof(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources))]
-        [ResultColumn(20, TestResultColumnContent.Distance, normalizationColumningURI: null)]
+        [ResultColumn(20, TestResultColumnContent.DistanceTravelled, normalizationColumningURI: null)]
         public DistanceMetres? Distance
         {
             get
@@ -72,7 +72,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
 
         ///<inheritdoc/>
         [LocalizableDescription(nameof(Properties.Resources.AverageDecel), typeof(Properties.Resources))]
-        [ResultColumn(30, TestResultColumnContent.AverageDeceleration, normalizationColumningURI: null)]
+        [ResultColumn(30, TestResultColumnContent.AverageAcceleration, normalizationColumningURI: null)]
         public AccelerationG? AvgAccel
         {
             get

@@ -86,7 +86,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         public List<IChannelDropDownItem> AvailableLineConditionChannels => AvailableChannels.Cast<IChannelDropDownItem>().ToList();
 
-        public List<IChannelDropDownItem> PassConditionChannels => AvailableChannels.Cast<IChannelDropDownItem>().ToList();
+        public List<IChannelDropDownItem> PassConditionChannels => AvailableChannels.Concat(ExtraPassConditionChannels).Cast<IChannelDropDownItem>().ToList();
 
         public List<IChannelDropDownItem> ToleranceConditionChannels => AvailableChannels.Cast<IChannelDropDownItem>().ToList();
 

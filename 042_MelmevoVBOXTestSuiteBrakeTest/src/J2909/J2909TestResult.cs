@@ -43,7 +43,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
         }
 
         [LocalizableDescription("Time", typeof(PluginBase.Properties.Resources))]
-        [ResultColumn(10, TestResultColumnContent.Time)]
+        [ResultColumn(10, TestResultColumnContent.TestTime)]
         public TimeAlwaysInSeconds? Time
         {
             get => time;
@@ -58,7 +58,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
         }
 
         [LocalizableDescription(nameof(Resources.UncorrectedDistance), typeof(Resources))]
-        [ResultColumn(20, TestResultColumnContent.Distance)]
+        [ResultColumn(20, TestResultColumnContent.DistanceTravelled)]
         public DistanceMetres? Distance
         {
             get => distance;

@@ -19,7 +19,7 @@ using System.Windows;
 namespace Melmevo.VBOXTestSuite.BrakeTest.R78
 {
     [DataContract]
-    [PluginViewModel(ProductIdentifier = "BAX", GroupIdentifier = PluginGroups.RoadTest)]
+    [PluginViewModel(ProductIdentifier = "BAX", GroupIdentifier = PluginGroups.BrakeTest)]
     public class R78BrakeTestViewModel : BrakeTestBase<R78TestResult, R78LineResult>
     {
         /// <summary>

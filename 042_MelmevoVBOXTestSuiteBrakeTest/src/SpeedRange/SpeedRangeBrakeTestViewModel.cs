@@ -19,7 +19,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
     /// <summary>
     /// Binds the view model to the product identifier and places it in the speed test group.
     /// </summary>
-    [PluginViewModel(ProductIdentifier = "BAG", GroupIdentifier = PluginGroups.SpeedTest)]
+    [PluginViewModel(ProductIdentifier = "BAG", GroupIdentifier = PluginGroups.BrakeTest)]
     [DataContract]
     public class SpeedRangeBrakeTestViewModel : BrakeTestBase<SpeedRangeTestResult, SpeedRangeLineResult>
     {

@@ -484,9 +484,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             });
         }
 
-        /// <summary>A run has started: the view shows it and the summary is refreshed.</summary>
+        /// <summary>A run has started: it takes its start line, the view shows it and the summary is refreshed.</summary>
         internal void TestRunInitiated(string testSetupId, TestRunResultClass testRun, LineResult? startLine)
         {
+            testRun.InitialiseTest(startLine);
             RefreshIsAllRunsSelected();
             OnPropertyChanged(nameof(ResultsView));
         }
