@@ -72,6 +72,22 @@ namespace Melmevo.DataSource
         RMSMultGPS = 1UL << 51,
         VBoxFileName = 1UL << 52,
         // the north range channel that the lane change test graphs and reports (012)
-        Gps_Range_N = 1UL << 53
+        Gps_Range_N = 1UL << 53,
+
+        // the acceleration test's start channels (035): the stand status, and a CAN unit's DPV
+        // value with its DPI indicator
+        StandStatus = 1UL << 54,
+        CanDpv = 1UL << 55,
+        CanDpi = 1UL << 56,
+
+        // the R41 test's start channels (048): the microphone trigger and the engine speed
+        MicrophoneTrigger = 1UL << 57,
+        EngineRpm = 1UL << 58,
+
+        // the ADAS general test's channels (039): the sample checked against a distance pass
+        // condition at a run's end, the run's elapsed time, and the message channel of its gauge
+        Sample = 1UL << 59,
+        ElapsedTime = 1UL << 60,
+        YourMessage = 1UL << 61
     }
 }
