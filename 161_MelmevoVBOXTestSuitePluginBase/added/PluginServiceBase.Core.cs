@@ -97,7 +97,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// Moves the graphs', the map's and the video's cursor of the plug-in to a time of a
         /// session (as the user does by clicking a run in the results).
         /// </summary>
-        internal void SetPositionOnChartToDriveMapAndVideo(PluginViewModelBase plugin, string sessionKey, TimeSeconds utcTime)
+        protected internal void SetPositionOnChartToDriveMapAndVideo(PluginViewModelBase plugin, string sessionKey, TimeSeconds utcTime)
         {
             var args = new PositionsChangedEventArgs(new List<PositionChangedEventArgs> { new PositionChangedEventArgs(sessionKey, (double)utcTime) }, true);
             plugin.GraphVMCollection?.ForEach(c => c.SetPositionAt(args));

@@ -46,7 +46,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public virtual ICommand AdditionalExportCommand => null;
 
         /// <summary>The time events the plug-in asks the user to mark; none unless it says.</summary>
-        public virtual IEnumerable<TimeEventType> TimeEventsToBeCaptured => null;
+        protected internal virtual IEnumerable<TimeEventType> TimeEventsToBeCaptured => null;
 
         /// <summary>The type of the plug-in's session data (its SessionDataBase), made for each session; none unless it says.</summary>
         public virtual Type SessionDataType => null;

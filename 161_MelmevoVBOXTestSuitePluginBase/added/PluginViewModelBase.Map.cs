@@ -42,6 +42,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     LargeImageSource = ToImage(info.LargeImage),
                 };
                 string key = info.Key;
+                button.IsEnabled = GetService()?.CanEnablePluginSpecificCommand(this, key) ?? true;
                 button.Click += (sender, e) => GetService()?.OnPressingPluginSpecificCommand(this, key);
                 group.Items.Add(button);
             }

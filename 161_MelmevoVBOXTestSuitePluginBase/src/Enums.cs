@@ -71,7 +71,18 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         [EnumMember]
         TimeAndMap,
         [EnumMember]
-        GraphAndMap
+        GraphAndMap,
+        // the states of an online test whose layout elements a plug-in shows or hides (the driver status monitoring plug-in)
+        [EnumMember]
+        NonRunState,
+        [EnumMember]
+        PreparingState,
+        [EnumMember]
+        RunningState,
+        [EnumMember]
+        RunCompleteState,
+        [EnumMember]
+        Offline
     }
 
     /// <summary>

@@ -571,13 +571,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 				});
 
 				WeakReferenceMessenger.Default.Register<GraphPositionChangedByUserMessage>(this, (o, eventArguments) =>
-				{ MarkerPositionChanged(plugin, eventArguments.NewStartUtcTime, eventArguments.NewEndUtcTime); });
+				{ MarkerPositionChanged(plugin, eventArguments.NewStartUtcTime, eventArguments.NewEndUtcTime); OnMapOrGraphPositionChanged(plugin, eventArguments.EventArgs); });
 
 				WeakReferenceMessenger.Default.Register<GraphSelectedMessage>(this, (o, eventArguments) =>
 				{ GraphSelectionChanged(plugin, null); });
 
 				WeakReferenceMessenger.Default.Register<MapPositionChangedByUserMessage>(this, (o, eventArguments) =>
-				{ MarkerPositionChanged(plugin, eventArguments.NewStartUtcTime, eventArguments.NewEndUtcTime); });
+				{ MarkerPositionChanged(plugin, eventArguments.NewStartUtcTime, eventArguments.NewEndUtcTime); OnMapOrGraphPositionChanged(plugin, new PositionsChangedEventArgs(new List<PositionChangedEventArgs> { eventArguments.EventArgs }, true)); });
 
 				WeakReferenceMessenger.Default.Register<SessionEnableChangedMessage>(this, (o, eventArguments) =>
 				{

@@ -35,7 +35,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
                                          this.MySettings.TriggerStartValue);
             }
 
-            return new TestCondition(BaseViewModel<BaseTestResult, TestRunLineResultBase>.CustomBrakeTriggerChannel, TriggerCondition.EqualValue, 0);
+            return new TestCondition(BaseViewModel<BaseTestResult, TestRunLineResultBase>.CustomBrakeTriggerChannel, TriggerCondition.Equal, 0);
         }
 
         protected IEnumerable<PreDefinedLineCondition> AudioVisualLineConditions()
@@ -61,7 +61,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
         /// <param name="conditionKey">The condition lookup key.</param>
         /// <param name="triggerCondition">The trigger condition.</param>
         /// <returns>Line condition to be used for displaying in setup data grid.</returns>
-        protected PreDefinedLineCondition GenerateLineCondition(ChannelInfo channelInfo, double triggerValue, string conditionKey, TriggerCondition triggerCondition = TriggerCondition.GreaterThanEqualTo)
+        protected PreDefinedLineCondition GenerateLineCondition(ChannelInfo channelInfo, double triggerValue, string conditionKey, TriggerCondition triggerCondition = TriggerCondition.GreaterThanOrEqual)
         {
             // The channel is rebuilt by name only, so the condition resolves against logged data
             // by ChannelName.

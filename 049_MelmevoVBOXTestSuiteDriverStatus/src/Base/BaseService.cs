@@ -158,7 +158,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
         protected override object GetCustomGaugeValue(TViewModel plugin, string key, ChannelsRecord record,
             SessionBase session, TimeSeconds currentTime, SpeedKilometresPerHour currentSpeed, bool isOffline, out DashBoardDataEventArgs.ValueCategory valueCategory)
         {
-            valueCategory = DashBoardDataEventArgs.ValueCategory.Normal;
+            valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
 
             if (string.Equals(key, "Gauge_Trigger", System.StringComparison.InvariantCultureIgnoreCase))
             {
@@ -206,8 +206,8 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
             if (resultItem != null)
             {
                 valueCategory = string.Equals(resultItem.PassFail, Resources.Pass)
-                    ? DashBoardDataEventArgs.ValueCategory.Good
-                    : string.Equals(resultItem.PassFail, Resources.Fail) ? DashBoardDataEventArgs.ValueCategory.Bad : DashBoardDataEventArgs.ValueCategory.Normal;
+                    ? DashBoardDataEventArgs.ValueCategory.StatusOK
+                    : string.Equals(resultItem.PassFail, Resources.Fail) ? DashBoardDataEventArgs.ValueCategory.StatusCritical : DashBoardDataEventArgs.ValueCategory.Default;
 
                 // Only a definite Pass or Fail replaces the text. Any other state keeps the
                 // previous value while the colour falls back to Normal.
@@ -249,18 +249,18 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
             {
                 // The equality tests use a 1e-11 tolerance, so 1.0 and 1.0 + 1e-12 count as equal.
                 // The ordered comparisons are exact.
-                case TriggerCondition.NotEqualTo:
+                case TriggerCondition.NotEqual:
                     return Maths.Compare(channelValue, triggerValue, 1e-11) !=
                            ValueIs.Equal;
                 case TriggerCondition.GreaterThan:
                     return channelValue > triggerValue;
                 case TriggerCondition.LessThan:
                     return channelValue < triggerValue;
-                case TriggerCondition.GreaterThanEqualTo:
+                case TriggerCondition.GreaterThanOrEqual:
                     return channelValue >= triggerValue;
-                case TriggerCondition.LessThanEqualTo:
+                case TriggerCondition.LessThanOrEqual:
                     return channelValue <= triggerValue;
-                case TriggerCondition.EqualTo:
+                case TriggerCondition.Equal:
                 // An unrecognised condition is treated as EqualTo.
                 default:
                     return Maths.Compare(channelValue, triggerValue, 

@@ -67,7 +67,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
 
         /// <summary>
         /// The default pairs GreaterThanOrEqual with its localised text, which matches the
-        /// GreaterThanEqualTo default of GenerateLineCondition.
+        /// GreaterThanOrEqual default of GenerateLineCondition.
         /// </summary>
         protected KeyValuePair<ChannelTriggerConditions, string> defaultTriggerConditionBackingField =
             new KeyValuePair<ChannelTriggerConditions, string>(ChannelTriggerConditions.GreaterThanOrEqual,

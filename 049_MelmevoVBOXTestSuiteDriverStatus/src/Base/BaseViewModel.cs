@@ -65,7 +65,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
         public override bool HideGatesFromRibbon => true;
 
         /// <inheritdoc />
-        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.DriverStatusMonitoringTest;
+        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.ADAS;
 
         /// <inheritdoc />
         public override MelmevoChannel GraphDefaultXAxis => TimeChannel;

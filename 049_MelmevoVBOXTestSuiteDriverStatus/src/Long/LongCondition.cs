@@ -77,7 +77,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Long
 
                 // Always added, so the OR always has at least one member even when neither warning
                 // channel is set.
-                var timeoutCondition = new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Unknown),
+                var timeoutCondition = new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.None),
                     TriggerCondition.Equal,
                     MySettings.TimeoutDuration);
                 expressions.Add(timeoutCondition);

@@ -171,11 +171,11 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Long
 				// Positions appear to be fractions of the dashboard. Speed sits at the left, and
 				// the four status gauges stack in a column at x 0.4, each 0.25 lower than the one
 				// before.
-				yield return new DefaultGaugeLayout(SpeedChannel, new Point(0, 0), DashboardDataMode.Real);
-				yield return new DefaultGaugeLayout(TRIGGER_GAUGE_KEY, new Point(0.4, 0), DashboardDataMode.Real);
-				yield return new DefaultGaugeLayout(PASS_FAIL_GAUGE_KEY, new Point(0.4, 0.25), DashboardDataMode.Real);
-				yield return new DefaultGaugeLayout(AUDIO_WARNING_GAUGE_KEY, new Point(0.4, 0.5), DashboardDataMode.Real);
-				yield return new DefaultGaugeLayout(VISUAL_WARNING_GAUGE_KEY, new Point(0.4, 0.75), DashboardDataMode.Real);
+				yield return new DefaultGaugeLayout(SpeedChannel, new Point(0, 0), DashboardDataMode.Digital);
+				yield return new DefaultGaugeLayout(TRIGGER_GAUGE_KEY, new Point(0.4, 0), DashboardDataMode.Digital);
+				yield return new DefaultGaugeLayout(PASS_FAIL_GAUGE_KEY, new Point(0.4, 0.25), DashboardDataMode.Digital);
+				yield return new DefaultGaugeLayout(AUDIO_WARNING_GAUGE_KEY, new Point(0.4, 0.5), DashboardDataMode.Digital);
+				yield return new DefaultGaugeLayout(VISUAL_WARNING_GAUGE_KEY, new Point(0.4, 0.75), DashboardDataMode.Digital);
 			}
 		}
 
@@ -194,13 +194,13 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Long
 		{
 			get
 			{
-				yield return new PluginSpecificCommandInfo(T_GAZE_KEY, Resources.tGazeButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/eyes-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/eyes-32.png", Resources.tGazeButtonTooltip);
+				yield return new PluginSpecificCommandInfo(T_GAZE_KEY, Resources.tGazeButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/eyes-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/eyes-32.png", Resources.tGazeButtonTooltip, ePluginCommandTab.Home);
 				// Each back-step command key pairs with its offset constant, so T_LIZARD_KEY goes
 				// with T_LIZARD_OFFSET. Keep the key and its offset in step when you change
 				// either.
-				yield return new PluginSpecificCommandInfo(T_LIZARD_KEY, Resources.Back016ButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-short-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-short-32.png", Resources.Back016sButtonTooltip);
-				yield return new PluginSpecificCommandInfo(T_OWL_KEY, Resources.Back048ButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-32.png", Resources.Back048sButtonTooltip);
-				yield return new PluginSpecificCommandInfo(T_ONE_SECOND_KEY, Resources.Back100ButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-32.png", Resources.Back100sButtonTooltip);
+				yield return new PluginSpecificCommandInfo(T_LIZARD_KEY, Resources.Back016ButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-short-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-short-32.png", Resources.Back016sButtonTooltip, ePluginCommandTab.Home);
+				yield return new PluginSpecificCommandInfo(T_OWL_KEY, Resources.Back048ButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-32.png", Resources.Back048sButtonTooltip, ePluginCommandTab.Home);
+				yield return new PluginSpecificCommandInfo(T_ONE_SECOND_KEY, Resources.Back100ButtonText, "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-16.png", "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-32.png", Resources.Back100sButtonTooltip, ePluginCommandTab.Home);
 			}
 		}
 

@@ -70,7 +70,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Short
 
                 // An ITimer trigger is tested against the custom brake trigger channel and the
                 // status marker instead of the configured start value.
-                if (this.MySettings.TriggerChannel.Channel.StandardChannel == VBoxChannel.ITimer)
+                if (this.MySettings.TriggerChannel.Channel.StandardChannel == VBoxChannel.Timer)
                 {
                     yield return TriggerLineCondition("Condition_Away");
                     yield return TriggerLineCondition("Condition_Road");
@@ -108,7 +108,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Short
                     new Collection<IEvaluatesToBoolean>
                         {
                             new TestCondition(ShortViewModel.InactivityChannel, TriggerCondition.GreaterThan, 0.0, true),
-                            new TestCondition(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.ElapsedInMarkers), TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumTestDuration + this.MySettings.InactivityTimeout, true),
+                            new TestCondition(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.TimeSinceMidnight), TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumTestDuration + this.MySettings.InactivityTimeout, true),
                         });
                 // It also needs the status channel below 1, so no glance is still open when the
                 // run ends.

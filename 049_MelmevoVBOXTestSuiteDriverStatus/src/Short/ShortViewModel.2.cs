@@ -220,12 +220,12 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Short
         {
             get
             {
-                yield return new DefaultGaugeLayout(SpeedChannel, new Point(0, 0), DashboardDataMode.Current);
-                yield return new DefaultGaugeLayout(AUDIO_WARNING_GAUGE_KEY, new Point(0.4, 0.44), DashboardDataMode.Current);
-                yield return new DefaultGaugeLayout(PASS_FAIL_GAUGE_KEY, new Point(0.4, 0), DashboardDataMode.Current);
-                yield return new DefaultGaugeLayout(TRIGGER_GAUGE_KEY, new Point(0.4, 0.22), DashboardDataMode.Current);
-                yield return new DefaultGaugeLayout(VISUAL_WARNING_GAUGE_KEY, new Point(0.4, 0.66), DashboardDataMode.Current);
-                yield return new DefaultGaugeLayout(TIME_AWAY_GAUGE_KEY, new Point(0, 0.66), DashboardDataMode.Current);
+                yield return new DefaultGaugeLayout(SpeedChannel, new Point(0, 0), DashboardDataMode.Digital);
+                yield return new DefaultGaugeLayout(AUDIO_WARNING_GAUGE_KEY, new Point(0.4, 0.44), DashboardDataMode.Digital);
+                yield return new DefaultGaugeLayout(PASS_FAIL_GAUGE_KEY, new Point(0.4, 0), DashboardDataMode.Digital);
+                yield return new DefaultGaugeLayout(TRIGGER_GAUGE_KEY, new Point(0.4, 0.22), DashboardDataMode.Digital);
+                yield return new DefaultGaugeLayout(VISUAL_WARNING_GAUGE_KEY, new Point(0.4, 0.66), DashboardDataMode.Digital);
+                yield return new DefaultGaugeLayout(TIME_AWAY_GAUGE_KEY, new Point(0, 0.66), DashboardDataMode.Digital);
             }
         }
 
@@ -299,25 +299,25 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Short
         {
             get
             {
-                // All three commands sit on the Incident tab and are identified by their key
+                // All three commands sit on the Home tab and are identified by their key
                 // constants.
                 yield return new PluginSpecificCommandInfo(T_SEEK_KEY,
                     Resources.tSeekButtonText,
                     "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-16.png",
                     "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/move-back-32.png",
-                    Resources.tSeekButtonTooltip, ePluginCommandTab.Incident);
+                    Resources.tSeekButtonTooltip, ePluginCommandTab.Home);
 
                 yield return new PluginSpecificCommandInfo(METRONOME_KEY,
                     Resources.ToggleMetronome,
                     "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/metronome-16.png",
                     "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/metronome-32.png",
-                    Resources.ToggleMetronome, ePluginCommandTab.Incident);
+                    Resources.ToggleMetronome, ePluginCommandTab.Home);
 
                 yield return new PluginSpecificCommandInfo(TOGGLE_LINE_RESULTS_KEY,
                     Resources.ToggleLineResults,
                     "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/line-results-16.png",
                     "/Melmevo.VBOXTestSuite.DriverStatusMonitoringTest;component/Images/line-results-32.png",
-                    Resources.ToggleLineResults, ePluginCommandTab.Incident);
+                    Resources.ToggleLineResults, ePluginCommandTab.Home);
             }
         }
 

@@ -232,8 +232,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             if (lineResultGridColumns == null || lineColumnsAddableByUser == null)
             {
                 var line = ColumnsOf(typeof(TestRunLineResultClass));
-                lineResultGridColumns = new ObservableCollection<GridColumnInfo>(line.Where(c => !c.ColumnAttribute.HideByDefault));
-                lineColumnsAddableByUser = line.Where(c => c.ColumnAttribute.HideByDefault).ToList();
+                Func<GridColumnInfo, bool> hidden = c => c.ColumnAttribute.HideByDefault || (HideDescriptionColumnInLineResultGrid && c.BindingPropertyName == nameof(TestRunLineResultBase.DescriptionForDisplay));
+                lineResultGridColumns = new ObservableCollection<GridColumnInfo>(line.Where(c => !hidden(c)));
+                lineColumnsAddableByUser = line.Where(hidden).ToList();
             }
         }
 

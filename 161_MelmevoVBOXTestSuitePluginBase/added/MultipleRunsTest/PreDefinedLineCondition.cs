@@ -9,7 +9,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
     /// </summary>
     public class PreDefinedLineCondition
     {
-        public PreDefinedLineCondition(string caption, IEvaluatesToBoolean lineCondition, bool hideFromLineResultsGrid)
+        public PreDefinedLineCondition(string caption, IEvaluatesToBoolean lineCondition, bool hideFromLineResultsGrid = false)
         {
             Caption = caption;
             LineCondition = lineCondition;
