@@ -36,7 +36,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
             return indices.Select(s => compareSamples[s.index].GetChannelValueFromAnyGroup(melmevoChannel, plugin, false)).ToList();
         }
 
-        public static (double distance, int index) FindClosestPoint(this Geodetic location, List<Geodetic?> compareLocations, int previousIndex)
+        public static (double distance, int index) FindClosestPoint(this Geodetics.Geodetic location, List<Geodetics.Geodetic?> compareLocations, int previousIndex)
         {
             // Among the 20 nearest compare points, the first within 19 indices of the previous
             // match wins; if none qualifies, the default (0, 0) is returned, pointing back at the
@@ -54,7 +54,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
         /// Straight-line distance in degrees, with no scaling for latitude; it is only fit for
         /// ranking points by nearness.
         /// </summary>
-        internal static double DistanceTo(this Geodetic a, Geodetic b)
+        internal static double DistanceTo(this Geodetics.Geodetic a, Geodetics.Geodetic b)
         {
             var deltaLat = System.Math.Abs(a.Latitude - b.Latitude);
             var deltaLon = System.Math.Abs(a.Longitude - b.Longitude);

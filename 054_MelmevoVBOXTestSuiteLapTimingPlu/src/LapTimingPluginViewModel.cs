@@ -72,11 +72,11 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
 
         public override string Title => Properties.Resources.PluginTitle;
         public override string Description => Properties.Resources.PluginDescription;
-        public override Category PluginCategory => Category.Aggregate;
+        public override Category PluginCategory => Category.General;
         public override bool Beta => true;
 
-        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.OneTestRunProvidesOneResult;
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.OneTestRunProvidesOneResult;
+        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.All;
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.All;
         protected override bool CanShowSettingsDialogOnPluginAdd => false;
         protected override bool ShowOnlyTestRunsInMap => true;
 
@@ -117,11 +117,11 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.VELOCITY), new System.Windows.Point(0.48, 0.04), DashboardDataMode.Text);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new System.Windows.Point(0.48, 0.04), DashboardDataMode.Text);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(GearChannelName, 0.0), new System.Windows.Point(0.74, 0.04), DashboardDataMode.Text);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(DeltaChannelName, 0.0), new System.Windows.Rect(new System.Windows.Point(0.02, 0.04), new System.Windows.Size(0.4, 0.8)), DashboardDataMode.LinearBarGraph);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(ThrottleChannelName, 0.0), new System.Windows.Rect(new System.Windows.Point(0.61, 0.3), new System.Windows.Size(0.2, 0.2)), DashboardDataMode.MapGraph);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(BrakeChannelName, 0.0), new System.Windows.Rect(new System.Windows.Point(0.8, 0.3), new System.Windows.Size(0.2, 0.2)), DashboardDataMode.MapGraph);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(DeltaChannelName, 0.0), new System.Windows.Rect(new System.Windows.Point(0.02, 0.04), new System.Windows.Size(0.4, 0.8)), DashboardDataMode.LevelBar);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(ThrottleChannelName, 0.0), new System.Windows.Rect(new System.Windows.Point(0.61, 0.3), new System.Windows.Size(0.2, 0.2)), DashboardDataMode.Map);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(BrakeChannelName, 0.0), new System.Windows.Rect(new System.Windows.Point(0.8, 0.3), new System.Windows.Size(0.2, 0.2)), DashboardDataMode.Map);
             }
         }
 

@@ -116,7 +116,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
         /// and at least two laps are selected; otherwise returns null and the normal channels are
         /// drawn.
         /// </summary>
-        protected override List<TestRunAdditionalChartDrawing> AdditionalChartDrawings(MelmevoChannel xAxis, MelmevoChannel yAxis, out bool suppressChannelDrawing)
+        protected override IEnumerable<TestRunAdditionalChartDrawing> AdditionalChartDrawings(MelmevoChannel xAxis, MelmevoChannel yAxis, out bool suppressChannelDrawing)
         {
             suppressChannelDrawing = false;
             if (this.IsAggregateRow || !string.Equals(xAxis.Name, LapTimingPluginViewModel.PositionChannelName, StringComparison.InvariantCultureIgnoreCase))
@@ -154,9 +154,9 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
 
             var referenceChannels = new List<MelmevoChannel>
             {
-                new MelmevoChannel(string.Empty, 0, VBoxChannel.LATITUDE),
-                new MelmevoChannel(string.Empty, 0, VBoxChannel.LONGITUDE),
-                new MelmevoChannel(string.Empty, 0, VBoxChannel.HEIGHT),
+                new MelmevoChannel(string.Empty, 0, VBoxChannel.Latitude),
+                new MelmevoChannel(string.Empty, 0, VBoxChannel.Longitude),
+                new MelmevoChannel(string.Empty, 0, VBoxChannel.Height),
                 timeChannel
             };
             var referenceRecords = referenceLap.GetRecordsInTestRange(referenceChannels).Where(c => c is GNSSGroupChannelsRecord).Cast<GNSSGroupChannelsRecord>().ToList();
@@ -181,7 +181,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
                 {
                     // Velocity values go through the speed unit converter so they match the chart
                     // units; missing values plot as 0.
-                    if (timeChannel.StandardChannel == VBoxChannel.VELOCITY)
+                    if (timeChannel.StandardChannel == VBoxChannel.Speed)
                     {
                         points = matches.Select((m, i) => new GraphDataPoint(i, (double)(converter.Convert(m ?? 0, null, null, null) ?? 0.0))).ToList();
                     }
@@ -197,7 +197,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
                 drawings.Add(new TestRunAdditionalChartDrawing(
                     points,
                     compareLap.LineColor.Dispatcher?.Invoke(() => compareLap.LineColor.ToColor()),
-                    LineMode.Point));
+                    LineMode.Points));
             }
 
             if (drawDelta)
@@ -207,7 +207,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
                 // uses its colour, inserted first so it draws underneath.
                 if (drawings.All(a => a.Color != referenceColour))
                 {
-                    drawings.Insert(0, new TestRunAdditionalChartDrawing(referenceRecords.Select((g, i) => new GraphDataPoint(i, 0.0)).ToList(), referenceColour, LineMode.Point));
+                    drawings.Insert(0, new TestRunAdditionalChartDrawing(referenceRecords.Select((g, i) => new GraphDataPoint(i, 0.0)).ToList(), referenceColour, LineMode.Points));
                 }
             }
 

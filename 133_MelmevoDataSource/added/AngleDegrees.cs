@@ -19,6 +19,8 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(AngleDegrees value) => value.data;
 
+        public double ToDouble(System.IFormatProvider provider) => this.data;
+
         /// <summary>
         /// Brings an angle into the compass range [0, 360).
         /// </summary>

@@ -5,5 +5,7 @@ namespace Melmevo.DataSource
     /// </summary>
     public interface IMelmevoData
     {
+        /// <summary>The value as a number (in the unit it is stored in).</summary>
+        double ToDouble(System.IFormatProvider provider);
     }
 }

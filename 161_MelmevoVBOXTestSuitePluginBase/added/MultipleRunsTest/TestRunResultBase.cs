@@ -127,7 +127,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 
         public GridColumnInfo NotesColumn { get; set; }
 
-        public Brush LineColor => Session?.Brush;
+        public Brush LineColor => FixedRegionColor.HasValue ? new SolidColorBrush(FixedRegionColor.Value) : Session?.Brush;
 
         public bool IsAverageFooterRow { get; set; }
 
@@ -142,7 +142,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// <summary>True for the rows that aggregate the runs (average, minimum, maximum, deviation, accuracy).</summary>
         public bool IsAggregateRow => IsAverageFooterRow || IsMinFooterRow || IsMaxFooterRow || IsStdDevFooterRow || IsAccuracyFooterRow;
 
-        public bool IsGraphAndMapSynchronised { get; set; }
+        protected internal virtual bool IsGraphAndMapSynchronised { get; set; }
 
         /// <summary>Whether the run is selected (drawn in the graph and map, counted in aggregates).</summary>
         public bool IsSelected
