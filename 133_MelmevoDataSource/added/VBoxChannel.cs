@@ -81,6 +81,10 @@ namespace Melmevo.DataSource
         // end of an acceleration as a condition source.
         CANChannel = (1UL << 62) | (1UL << 63),
         EndOfAcceleration = (1UL << 61) | (1UL << 62) | (1UL << 63),
+        // Markers of the coastdown tests' trigger channels: the satellite fix's valid flag and the
+        // distance the test works out itself.
+        GpsValid = (1UL << 59) | (1UL << 60),
+        CalculatedRaceDistance = (1UL << 59) | (1UL << 61),
         Status = Satellites,
         TrackDistanceMetres = Distance,
         SatellitesUsedInGPS = GpsSatellites,

@@ -72,6 +72,10 @@ namespace Melmevo.DataSource
         RMSMultGPS = 1UL << 51,
         VBoxFileName = 1UL << 52,
         // the north range channel that the lane change test graphs and reports (012)
-        Gps_Range_N = 1UL << 53
+        Gps_Range_N = 1UL << 53,
+        // the acceleration, deceleration and coasting quality gauges of the coastdown tests (082)
+        CalcAcceleration = 1UL << 54,
+        Decel = 1UL << 55,
+        CoastingQuality_m_s_100m = 1UL << 56
     }
 }

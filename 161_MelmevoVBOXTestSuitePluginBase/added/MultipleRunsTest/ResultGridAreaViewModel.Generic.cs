@@ -416,10 +416,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             {
                 CreateTestSetupManagers(session);
             }
+            processingSamples = (bufferedSamples, index);
             foreach (var manager in testSetupManagers.ToList())
             {
                 manager.ProcessData(bufferedSamples, index, lastSampleInSession);
             }
+            processingSamples = null;
         }
 
         private void CreateTestSetupManagers(SessionBase session)

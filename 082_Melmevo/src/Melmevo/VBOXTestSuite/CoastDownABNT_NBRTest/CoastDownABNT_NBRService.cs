@@ -92,15 +92,15 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                 }
 
                 if (anySelected)
-                    return ResultCategoryMode.AllPass;
+                    return ResultCategoryMode.Complete;
                 else if (anyResult)
-                    return ResultCategoryMode.AnyFail;
+                    return ResultCategoryMode.Started;
                 else
-                    return ResultCategoryMode.Normal;
+                    return ResultCategoryMode.None;
             }
             else
             {
-                return ResultCategoryMode.Normal;
+                return ResultCategoryMode.None;
             }
         }
 
@@ -454,7 +454,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
         protected override object GetCustomGaugeValue(CoastDownABNT_NBRTestViewModel plugin, string key, ChannelsRecord record, SessionBase session, TimeSeconds currentTime, SpeedKilometresPerHour currentSpeed, bool isOffline, out DashBoardDataEventArgs.ValueCategory valueCategory)
         {
             string selectedSessionKey = plugin.SelectedGridSession?.SessionKey;
-            valueCategory = DashBoardDataEventArgs.ValueCategory.NormalText;
+            valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
             if (key == "Range")
             {
                 // Ranges run from a higher StartSpeed down to a lower EndSpeed, so the current
@@ -466,7 +466,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                     // from the one shown last time.
                     if (!string.IsNullOrEmpty(plugin.PreviousCategoryInGauge) && plugin.PreviousCategoryInGauge != range.CategoryID)
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.WarningText;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
                     }
 
                     plugin.PreviousCategoryInGauge = range.CategoryID;
@@ -481,12 +481,12 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             {
                 if (!string.IsNullOrEmpty(selectedSessionKey) && plugin.LatestF0s.ContainsKey(selectedSessionKey))
                 {
-                    valueCategory = plugin.LatestF0s[selectedSessionKey] < 0.1 ? DashBoardDataEventArgs.ValueCategory.ValidText : DashBoardDataEventArgs.ValueCategory.NotValidText;
+                    valueCategory = plugin.LatestF0s[selectedSessionKey] < 0.1 ? DashBoardDataEventArgs.ValueCategory.OK : DashBoardDataEventArgs.ValueCategory.NotOK;
                     return plugin.LatestF0s[selectedSessionKey].ToString("P1");
                 }
                 else
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.NormalText;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
                     return "--";
                 }
             }
@@ -494,12 +494,12 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             {
                 if (!string.IsNullOrEmpty(selectedSessionKey) && plugin.LatestF2s.ContainsKey(selectedSessionKey))
                 {
-                    valueCategory = plugin.LatestF2s[selectedSessionKey] < 0.1 ? DashBoardDataEventArgs.ValueCategory.ValidText : DashBoardDataEventArgs.ValueCategory.NotValidText;
+                    valueCategory = plugin.LatestF2s[selectedSessionKey] < 0.1 ? DashBoardDataEventArgs.ValueCategory.OK : DashBoardDataEventArgs.ValueCategory.NotOK;
                     return plugin.LatestF2s[selectedSessionKey].ToString("P1");
                 }
                 else
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.NormalText;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
                     return "--";
                 }
             }
@@ -525,24 +525,24 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                     {
                         if (resultRangeHit.SpeedQualityFailed)
                         {
-                            valueCategory = DashBoardDataEventArgs.ValueCategory.NotValidText;
+                            valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                             return Resources.SpeedQualityFail;
                         }
                         else
                         {
-                            valueCategory = DashBoardDataEventArgs.ValueCategory.ValidText;
+                            valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                             return Resources.SpeedQualityPass;
                         }
                     }
                     else
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.NormalText;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
                         return "--";
                     }
                 }
                 else
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.NormalText;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
                     return "--";
                 }
             }
@@ -550,7 +550,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             {
                 if (plugin.MySetting != null && ((CoastDownABNT_NBRSettings)plugin.MySetting).SpeedRanges != null)
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.NormalText;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
                     for (int i = 0; i < ((CoastDownABNT_NBRSettings)plugin.MySetting).SpeedRanges.Count; i++)
                     {
                         var rng = ((CoastDownABNT_NBRSettings)plugin.MySetting).SpeedRanges[i];
@@ -642,7 +642,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
 
                     if (IsValid)
                     {
-                        CoastDownABNT_NBR.DetermineCoEfficients(coastDownSpeedsAndTimes, ((CoastDownABNT_NBRSessionData)sessionData).EffectiveWeight, ref f0, ref f2);
+                        CoastDownABNT_NBR.DetermineCoEfficients(coastDownSpeedsAndTimes, ((CoastDownABNT_NBRSessionData)sessionData).EffectiveWeight, out f0, out f2);
                         // Coefficients from direction 1 go to f0s/f1s and those from direction 2
                         // go to f2s/f3s. So allF0 below gathers every F0 from both directions, and
                         // allF2 gathers every F2 from both directions.
@@ -956,7 +956,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                 int index = pluginInt + 1;
                 foreach (var brk in range.SpeedBreaks)
                 {
-                    var resultColumn = new GridColumnInfo(plugin, brk.Id, ParameterUnitType.Delta, null, new ResultColumnAttribute(index, null, false), new ResourceMapper(brk.Caption), true);
+                    var resultColumn = new GridColumnInfo(plugin, brk.Id, ParameterUnitType.Time, null, new ResultColumnAttribute(index, null, false), new ResourceMapper(brk.Caption), true);
                     displayColumns.Add(resultColumn);
                     index++;
                 }

@@ -344,11 +344,11 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             // saved without these members.
             if (string.IsNullOrEmpty(meanCalculationMethod))
             {
-                meanCalculationMethod = eMeanCalculationMethod.ArithmeticMean.ToString();
+                meanCalculationMethod = eMeanCalculationMethod.Arithmetic.ToString();
             }
             if (string.IsNullOrEmpty(finalAvgMethod))
             {
-                finalAvgMethod = eMeanCalculationMethod.ArithmeticMean.ToString();
+                finalAvgMethod = eMeanCalculationMethod.Arithmetic.ToString();
             }
         }
 

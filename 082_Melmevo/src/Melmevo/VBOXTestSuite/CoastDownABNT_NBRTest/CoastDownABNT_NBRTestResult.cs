@@ -75,17 +75,17 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             {
                 foreach (PassCondition passCondition in mySetting.PassConditions)
                 {
-                    GridColumnInfo lower = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Lowest);
-                    GridColumnInfo upper = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Highest);
+                    GridColumnInfo lower = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Minimum);
+                    GridColumnInfo upper = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Maximum);
 
                     // A pass condition is checked only when its channel has both a Lowest and a
                     // Highest aggregate column; otherwise it is ignored.
                     if (lower != null && upper != null)
                     {
-                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(lower.BindingPropertyName)) < passCondition.ThresholdLow)
+                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(lower.BindingPropertyName)) < passCondition.ThresholdLowInBaseUnit)
                             AddFailedDynamicColumn(lower.PropertyName);
 
-                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(upper.BindingPropertyName)) > passCondition.ThresholdHigh)
+                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(upper.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
                             AddFailedColumn(upper.PropertyName);
                     }
                 }

@@ -94,7 +94,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
 
         public override Category PluginCategory
         {
-            get { return Category.Ride; }
+            get { return Category.CoastDown; }
         }
 
         public override string Title
@@ -106,7 +106,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
 
         protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode
         {
-            get { return OfflineTestRunsCheckingMode.Allowed; }
+            get { return OfflineTestRunsCheckingMode.AllValid; }
         }
 
         protected override double ResultCategoryTabButtonWidth
@@ -139,7 +139,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
 
         protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode
         {
-            get { return OnlineTestRunsCheckingMode.CurrentSessionOnly; }
+            get { return OnlineTestRunsCheckingMode.AllValid; }
         }
 
         protected override IEnumerable<PluginDefinedChannel> ChannelsComputedByPlugin
@@ -176,31 +176,31 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             {
                 yield return new DefaultGaugeLayout(
                     new MelmevoChannel(string.Empty, 0,
-                        VBoxChannel.CalcAcceleration),
+                        VBoxChannel2.CalcAcceleration),
                     new System.Windows.Point(0.075, MaximumAllowedCoEfficient), 
-                    DashboardDataMode.Average);
+                    DashboardDataMode.DisplayValue);
 
                 yield return new DefaultGaugeLayout(
                     new MelmevoChannel(string.Empty, 0,
-                        VBoxChannel.Decel),
+                        VBoxChannel2.Decel),
                     new System.Windows.Point(0.375, MaximumAllowedCoEfficient), 
-                    DashboardDataMode.Average);
+                    DashboardDataMode.DisplayValue);
 
                 // Coasting quality uses low-pass display, where the other gauges average.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.CoastingQuality_m_s_100m),
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel2.CoastingQuality_m_s_100m),
                     new System.Windows.Point(0.675, MaximumAllowedCoEfficient),
-                    DashboardDataMode.LowPass);
+                    DashboardDataMode.DisplayValue);
 
                 yield return new DefaultGaugeLayout(RangeGaugeKey,
                     new System.Windows.Point(0.075, 0.6), 
-                    DashboardDataMode.Average);
+                    DashboardDataMode.DisplayValue);
 
                 yield return new DefaultGaugeLayout(F0CoefcientGaugeKey, new System.Windows.Point(0.375, 0.6), 
-                    DashboardDataMode.Average);
+                    DashboardDataMode.DisplayValue);
 
                 yield return new DefaultGaugeLayout(F2CoefcientGaugeKey,
                     new System.Windows.Point(0.675, 0.6),
-                    DashboardDataMode.Average);
+                    DashboardDataMode.DisplayValue);
             }
         }
 
@@ -267,8 +267,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                             yield return new TestConfigBasedColumnInfo(speedBreak.Id,
                                 ParameterUnitType.Time,
                                 new ResultColumnAttribute(orderStart),
-                                new ResourceMapper(speedBreak.Caption),
-                                greyOutIfTestConditionNotMet: true);
+                                new ResourceMapper(speedBreak.Caption)) { GreyOutIfTestConditionNotMet = true };
                             // Each break moves the order by 0.01; ten breaks after order 5 end at
                             // 5.11.
                             orderStart += step;
@@ -296,10 +295,10 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                         // 7.11.
                         yield return new TestConfigBasedColumnInfo(passCondition.Channel,
                             new ResultColumnAttribute(++maxOrderStart),
-                            aggregateMode: eAggregateMode.Count);
+                            mode: eAggregateMode.Minimum);
                         yield return new TestConfigBasedColumnInfo(passCondition.Channel,
                             new ResultColumnAttribute(++maxOrderStart),
-                            aggregateMode: eAggregateMode.Maximum);
+                            mode: eAggregateMode.Maximum);
                     }
                 }
 

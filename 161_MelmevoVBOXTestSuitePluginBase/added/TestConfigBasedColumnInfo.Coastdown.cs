@@ -1,0 +1,8 @@
+namespace Melmevo.VBOXTestSuite.PluginBase
+{
+    public partial class TestConfigBasedColumnInfo
+    {
+        /// <summary>True for a column whose cells are greyed where the run did not meet the test condition behind the column (a coastdown speed break).</summary>
+        public bool GreyOutIfTestConditionNotMet { get; set; }
+    }
+}
