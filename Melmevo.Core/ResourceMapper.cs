@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Resources;
 
@@ -13,6 +15,7 @@ namespace Melmevo.Core
         private readonly Type resourceType;
         private readonly string key;
         private readonly object[] formatArguments;
+        private readonly List<ResourceMapper> parts;
 
         public ResourceMapper(Type resourceType, string key)
         {
@@ -33,6 +36,12 @@ namespace Melmevo.Core
             FixedText = true;
         }
 
+        /// <summary>A caption made of several, one after the other (a resource text and a fixed unit, say).</summary>
+        public ResourceMapper(List<ResourceMapper> parts)
+        {
+            this.parts = parts;
+        }
+
         /// <summary>True when the text is not taken from a resource table.</summary>
         public bool FixedText { get; }
 
@@ -44,6 +53,10 @@ namespace Melmevo.Core
                 if (FixedText)
                 {
                     return key;
+                }
+                if (parts != null)
+                {
+                    return string.Concat(parts.Select(p => p?.Text));
                 }
                 PropertyInfo property = resourceType?.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                 ResourceManager manager = property?.GetValue(null, null) as ResourceManager;

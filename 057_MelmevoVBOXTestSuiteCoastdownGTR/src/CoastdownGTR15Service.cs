@@ -91,15 +91,15 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
 
                 if (isOverlapOk)
                 {
-                    return ResultCategoryMode.CategoryValidationDone;
+                    return ResultCategoryMode.Complete;
                 }
 
                 // With a selection that failed validation, the result is NotDone. With no
                 // selection at all, the category is shown as Standard.
-                return hasOkSelection ? ResultCategoryMode.CategoryValidationNotDone : ResultCategoryMode.Standard;
+                return hasOkSelection ? ResultCategoryMode.Started : ResultCategoryMode.None;
             }
 
-            return ResultCategoryMode.Standard;
+            return ResultCategoryMode.None;
         }
 
         /// <inheritdoc/>
@@ -697,7 +697,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     // first match.
                     if (!string.IsNullOrEmpty(plugin.PreviousCategoryInGauge) && plugin.PreviousCategoryInGauge != rng.CategoryID)
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.Activate;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
                     }
 
                     plugin.PreviousCategoryInGauge = rng.CategoryID;
@@ -710,19 +710,19 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                 if (!string.IsNullOrEmpty(plugin.SelectedGridArea.SelectedCategory))
                 {
                     var val = this.GetResultCategoryMode(plugin, plugin.SelectedGridArea.SelectedCategory, plugin.SelectedGridArea);
-                    if (val == ResultCategoryMode.CategoryValidationNotDone)
+                    if (val == ResultCategoryMode.Started)
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.ConditionNotReady;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                         return Properties.Resources.AccuracyGaugeDisplayNotOK;
                     }
-                    else if (val == ResultCategoryMode.CategoryValidationDone)
+                    else if (val == ResultCategoryMode.Complete)
                     {
                         valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                         return Properties.Resources.AccuracyGaugeDisplayOK;
                     }
                     else
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.TestNotInitiated;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.NotStarted;
                         return Properties.Resources.AccuracyGaugeDisplayNotStarted;
                     }
                 }
@@ -753,12 +753,12 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     {
                         if (testRun.SpeedQualityFailed)
                         {
-                            valueCategory = DashBoardDataEventArgs.ValueCategory.Fail;
+                            valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                             return Properties.Resources.SpeedQualityFail;
                         }
                         else
                         {
-                            valueCategory = DashBoardDataEventArgs.ValueCategory.Pass;
+                            valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                             return Properties.Resources.SpeedQualityPass;
                         }
                     }
@@ -782,17 +782,17 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
 
                 if (key == "ForceDiffValue")
                 {
-                    valueCategory = forceValueDifference < 0 ? DashBoardDataEventArgs.ValueCategory.Fail : DashBoardDataEventArgs.ValueCategory.Pass;
+                    valueCategory = forceValueDifference < 0 ? DashBoardDataEventArgs.ValueCategory.NotOK : DashBoardDataEventArgs.ValueCategory.OK;
                     return forceValueDifference;
                 }
                 else if (key == "ForceDiffPercentage")
                 {
-                    valueCategory = forcePercentageDifference < 0 ? DashBoardDataEventArgs.ValueCategory.Fail : DashBoardDataEventArgs.ValueCategory.Pass;
+                    valueCategory = forcePercentageDifference < 0 ? DashBoardDataEventArgs.ValueCategory.NotOK : DashBoardDataEventArgs.ValueCategory.OK;
                     return forcePercentageDifference.ToString("0.00");
                 }
                 else
                 {
-                    valueCategory = result == true ? DashBoardDataEventArgs.ValueCategory.OK : DashBoardDataEventArgs.ValueCategory.NOk;
+                    valueCategory = result == true ? DashBoardDataEventArgs.ValueCategory.OK : DashBoardDataEventArgs.ValueCategory.NotOK;
                     return result == false ? PluginBase.Properties.Resources.NotOK : PluginBase.Properties.Resources.OK;
                 }
             }
@@ -909,7 +909,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
         /// <inheritdoc/>
         protected override ReportHeaderBase FetchReportHeader(CoastdownGTR15TestViewModel plugin)
         {
-            return new CoastDownGTR15ReportHeader(this.GetSessionDataList<CoastdownGTR15SessionData>(plugin), (CoastdownGTR15Settings)plugin.MySetting, () => plugin.HeadingWithParametersToDisplay);
+            return new CoastDownGTR15ReportHeader(GetSessionDataList<CoastdownGTR15SessionData>(plugin), (CoastdownGTR15Settings)plugin.MySetting, () => plugin.HeadingWithParametersToDisplay);
         }
 
         /// <inheritdoc/>
@@ -1003,7 +1003,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     {
                         var brk = range.SpeedBreaks[index];
                         // Add one accuracy row
-                        var gridInfo = new GridColumnInfo((MultipleRunsTestViewModel)plugin, brk.Id, ParameterUnitType.Time, null, new ResultColumnAttribute(), new ResourceMapper(brk.Caption), true);
+                        var gridInfo = new GridColumnInfo((MultipleRunsTestViewModel)plugin, brk.Id, ParameterUnitType.Time, null, new ResultColumnAttribute(0), new ResourceMapper(brk.Caption), true);
                         IMelmevoData? cumulativeAccuracy = GetAccuracy(plugin, gridInfo, ((CoastdownGTR15TestViewModel)plugin).SelectedGridArea.ResultItems.Cast<CoastdownGTR15TestResult>().Where(c => c.IsSelected && c.IsAggregateRow == false), range.CategoryID);
                         string accuracyVal = cumulativeAccuracy?.ToString() ?? string.Empty;
                         // An accuracy of exactly 100 is left blank in the report.

@@ -453,7 +453,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     if (requiresTrigger)
                     {
                         TriggerChannel = new ChannelInfo(
-                            new MelmevoChannel(string.Empty, 0, VBoxChannel.ExternalInput1), null);
+                            new MelmevoChannel(string.Empty, 0, VBoxChannel.ExternalSignal), null);
                     }
                     else
                     {
@@ -468,7 +468,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
         /// threshold value from the user.
         /// </summary>
         public bool TriggerChannelValRequired =>
-            triggerChannel != null && triggerChannel.StandardChannel != VBoxChannel.ExternalInput1;
+            triggerChannel != null && triggerChannel.StandardChannel != VBoxChannel.ExternalSignal;
 
         public double TriggerChannelVal
         {

@@ -64,7 +64,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                 foreach (PassCondition passCondition in settings.PassConditions)
                 {
                     GridColumnInfo varianceGridColumnInfo = this.parent.GridColumns.Find(gci => gci.Channel is object && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode is object
-                    && gci.AggregateMode.Mode == eAggregateMode.Variance);
+                    && gci.AggregateMode.Mode == eAggregateMode.Minimum);
 
                     GridColumnInfo averageGridColumnInfo = this.parent.GridColumns.Find(gci => gci.Channel is object && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode is object
                     && gci.AggregateMode.Mode == eAggregateMode.Average);
@@ -74,12 +74,12 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                         // The variance column fails below ThresholdLow, while the average column
                         // fails above ThresholdHigh. Both columns for the channel must exist, or
                         // the condition is ignored.
-                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(varianceGridColumnInfo.BindingPropertyName)) < passCondition.ThresholdLow)
+                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(varianceGridColumnInfo.BindingPropertyName)) < passCondition.ThresholdLowInBaseUnit)
                         {
                             AddFailedDynamicColumn(varianceGridColumnInfo.PropertyName);
                         }
 
-                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(averageGridColumnInfo.BindingPropertyName)) > passCondition.ThresholdHigh)
+                        if (Convert.ToDouble(GetPropertyValueForDynamicColumn(averageGridColumnInfo.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
                         {
                             AddFailedColumn(averageGridColumnInfo.PropertyName);
                         }
@@ -376,7 +376,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
         /// This is computed once, on first read. Every branch returns a non-null tuple, so later
         /// reads never recompute, even after the line results change.
         /// </summary>
-        internal (TimeSeconds, SpeedKilometresPerHour, SpeedKilometresPerHour, string)? HighSpeedOverlappingData
+        internal (TimeSeconds timeTaken, SpeedKilometresPerHour overlapStartSpeed, SpeedKilometresPerHour overlapEndSpeed, string overlapCatId)? HighSpeedOverlappingData
         {
             get
             {
@@ -413,7 +413,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             return ((TimeSeconds)(endData.GetUtcTimeIncludingDay() - startData.UtcTimeIncludingDayCount), startData.SpeedKmh, endData.TestConditionLineResult.SpeedKmh, string.Concat(startData.SpeedKmh, "-",  endData.TestConditionLineResult.SpeedKmh));
         }
 
-        internal (TimeSeconds, SpeedKilometresPerHour, SpeedKilometresPerHour, string)? LowSpeedOverlappingData
+        internal (TimeSeconds timeTaken, SpeedKilometresPerHour overlapStartSpeed, SpeedKilometresPerHour overlapEndSpeed, string overlapCatId)? LowSpeedOverlappingData
         {
             get
             {

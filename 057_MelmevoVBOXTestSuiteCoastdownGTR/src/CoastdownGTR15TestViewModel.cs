@@ -151,11 +151,11 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                 // The longitudinal acceleration channel is declared twice: once with no smoothing,
                 // and once with the configured DecelChannelSmoothLevel.
                 yield return new PluginDefinedChannel(new MelmevoChannel(LongAccChannelUsedName, 0, "g"), null);
-                yield return new PluginDefinedChannel(new MelmevoChannel(LongAccChannelUsedName, 0, "g"), ((CoastdownGTR15Settings)MySetting).DecelChannelSmoothLevel, channelResultValueMapper: null);
-                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationChannelName, 0, "degrees"), null, computeAggregateValue: true);
-                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationFromFirstRunChannelName, 0, "degrees"), null, computeAggregateValue: true);
+                yield return new PluginDefinedChannel(new MelmevoChannel(LongAccChannelUsedName, 0, "g"), ((CoastdownGTR15Settings)MySetting).DecelChannelSmoothLevel);
+                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationChannelName, 0, "degrees"), resultAggregatationToggelable: true);
+                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationFromFirstRunChannelName, 0, "degrees"), resultAggregatationToggelable: true);
 
-                yield return new PluginDefinedChannel(new MelmevoChannel(TriggerChannelUsedForTest, 0), null, computeAggregateValue: true);
+                yield return new PluginDefinedChannel(new MelmevoChannel(TriggerChannelUsedForTest, 0), resultAggregatationToggelable: true);
             }
         }
 
@@ -165,7 +165,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             {
                 // An empty name with a VBoxChannel selects a standard logger channel. The four
                 // gauges sit on a two-by-two grid.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.InputData4), new Point(0.1, 0.1));
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.InternalA2D_3), new Point(0.1, 0.1));
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), new Point(0.6, 0.1));
                 yield return new DefaultGaugeLayout(RangeGaugeKey, new Point(0.1, 0.6));
                 yield return new DefaultGaugeLayout(AccuracyGaugeKey, new Point(0.6, 0.6));
@@ -177,13 +177,13 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             get
             {
                 yield return new CustomGaugeInfo(RangeGaugeKey, new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.RangeGuageCaption)));
-                yield return new CustomGaugeInfo(AccuracyGaugeKey, new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.AccuracyGuageCaption)), false, hasAggregateMinMax: true);
+                yield return new CustomGaugeInfo(AccuracyGaugeKey, new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.AccuracyGuageCaption)), false) { HasAggregateMinMax = true };
                 yield return new CustomGaugeInfo(SpeedQualityGaugeKey, new ResourceMapper(typeof(Properties.Resources), SpeedQualityGaugeKey));
 
-                yield return new CustomGaugeInfo(ForceDiffValueGaugeKey, new ResourceMapper(new List<ResourceMapper>() { new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.ForceDiff)), new ResourceMapper(" (N)") }), false, hasAggregateMinMax: true);
-                yield return new CustomGaugeInfo(ForceDiffPercentageGaugeKey, new ResourceMapper(new List<ResourceMapper>() { new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.ForceDiff)), new ResourceMapper(" (%)") }), false, hasAggregateMinMax: true);
+                yield return new CustomGaugeInfo(ForceDiffValueGaugeKey, new ResourceMapper(new List<ResourceMapper>() { new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.ForceDiff)), new ResourceMapper(" (N)") }), false) { HasAggregateMinMax = true };
+                yield return new CustomGaugeInfo(ForceDiffPercentageGaugeKey, new ResourceMapper(new List<ResourceMapper>() { new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.ForceDiff)), new ResourceMapper(" (%)") }), false) { HasAggregateMinMax = true };
 
-                yield return new CustomGaugeInfo(ForceJudgementGaugeKey, new ResourceMapper(typeof(Properties.Resources), ForceJudgementGaugeKey), false, hasAggregateMinMax: true);
+                yield return new CustomGaugeInfo(ForceJudgementGaugeKey, new ResourceMapper(typeof(Properties.Resources), ForceJudgementGaugeKey), false) { HasAggregateMinMax = true };
 
                 // One run-count gauge per speed range, keyed "Run-" plus the range Id rather than
                 // its CategoryID.
@@ -247,11 +247,10 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                         foreach (var speedBreak in speedRange.SpeedBreaks)
                         {
                             yield return new TestConfigBasedColumnInfo(
-                                channelId: speedBreak.Id,
-                                type: ParameterUnitType.Time,
-                                columnAttribute: new ResultColumnAttribute(orderStart),
-                                columnName: new ResourceMapper(speedBreak.Caption),
-                                elapsedTimeValue: true);
+                                propertyName: speedBreak.Id,
+                                unitType: ParameterUnitType.Time,
+                                resultColumn: new ResultColumnAttribute(orderStart),
+                                description: new ResourceMapper(speedBreak.Caption)) { ElapsedTimeValue = true };
 
                             orderStart += columnOrderIndex;
                         }
@@ -265,7 +264,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                 // every later column sorts one whole step after the previous one.
                 yield return new TestConfigBasedColumnInfo(
                     "EndTime",
-                    ParameterUnitType.TimeOfDay,
+                    ParameterUnitType.Time,
                     new ResultColumnAttribute(maxOrderStart += 1),
                     new ResourceMapper(new List<ResourceMapper>()
                     {
@@ -279,7 +278,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                 {
                     yield return new TestConfigBasedColumnInfo(
                         SpeedQualityGaugeKey,
-                        ParameterUnitType.TimeOfDay,
+                        ParameterUnitType.Time,
                         new ResultColumnAttribute(maxOrderStart += 1),
                         new ResourceMapper(typeof(Properties.Resources), SpeedQualityGaugeKey));
                 }

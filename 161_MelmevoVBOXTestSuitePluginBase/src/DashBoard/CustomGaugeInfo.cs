@@ -3,7 +3,7 @@ using Melmevo.WPF.Controls;
 
 namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 {
-    public class CustomGaugeInfo
+    public partial class CustomGaugeInfo
     {
         private DashboardDataType dataType;
         private bool selectedTestRunBased;

@@ -7,7 +7,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
     /// <summary>
     /// Fields are set only in constructors and exposed read-only.
     /// </summary>
-    public class DefaultGaugeLayout
+    public partial class DefaultGaugeLayout
     {
         /// <summary>
         /// Exactly one of channel or key is set by each constructor; the other stays null, so
