@@ -152,7 +152,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             {
                 // Stored in square metres and converted to the user's distance unit; "²" is
                 // appended to the linear unit label.
-                return distanceConverter.Convert(session.FrontalArea, null, DistanceUnit.MetreSquared, null) + " " + FormatOptions.Instance.Distance.Units.LocalisedString() + "²";
+                return distanceConverter.Convert(session.FrontalArea, null, 2, null) + " " + FormatOptions.Instance.Distance.Units.LocalisedString() + "²";
             }
         }
 

@@ -183,7 +183,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 {
                     double? triggerVal = null, previousTriggerValue = null;
                     triggerVal = record.GetChannelValue(settings1.TriggerChannel.Channel, plugin);
-                    if (settings1.TriggerChannel.StandardChannel != BuiltInStandardChannels.Calculated_LogHeader && !settings1.TriggerChannel.Channel.IsIntegerChannel())
+                    if (settings1.TriggerChannel.StandardChannel != VBoxChannel.Calculated_LogHeader && !settings1.TriggerChannel.Channel.IsIntegerChannel())
                     {
                         if (plugin.PrevRecord != null)
                         {
@@ -202,7 +202,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                         // the flag to 1.
                         if (!previousTriggerValue.HasValue)
                         {
-                            if (settings1.TriggerChannel.StandardChannel == BuiltInStandardChannels.Calculated_LogHeader)
+                            if (settings1.TriggerChannel.StandardChannel == VBoxChannel.Calculated_LogHeader)
                             {
                                 triggerChannelMatch = newVal == 1.0;
                             }
@@ -294,18 +294,18 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
 
                 if (leftRuns >= settings.MinimumSets && rightRuns >= settings.MinimumSets)
                 {
-                    return ResultCategoryMode.Confirmed;
+                    return ResultCategoryMode.Complete;
                 }
                 else if (somethingSelected)
                 {
-                    return ResultCategoryMode.Unconfirmed;
+                    return ResultCategoryMode.Started;
                 }
                 else
                 {
-                    return ResultCategoryMode.NotSelected;
+                    return ResultCategoryMode.None;
                 }
             }
-            return ResultCategoryMode.NotSelected;
+            return ResultCategoryMode.None;
         }
 
         #region Test Setup Creation
@@ -412,12 +412,12 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
 
                                 if (coastdownTestResult.SpeedQualityFailed)
                                 {
-                                    valueCategory = DashBoardDataEventArgs.ValueCategory.Bad;
+                                    valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                                     return Properties.Resources.SpeedQualityFail;
                                 }
                                 else
                                 {
-                                    valueCategory = DashBoardDataEventArgs.ValueCategory.Good;
+                                    valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                                     return Properties.Resources.SpeedQualityPass;
                                 }
                             }
@@ -671,7 +671,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 var calibrationDic = new Dictionary<Type, List<IEnumerable<Sample>>>();
                 foreach (var type in ((PluginViewModelBase)plugin).CalibrationTypes)
                 {
-                    var calibration = CalibrationManager.Instance.GetCalibrationInfo(type);
+                    var calibration = CalibrationManager.Instance(plugin.HostId).GetCalibrationInfo(type);
                     if (calibration != null)
                     {
                         List<IEnumerable<Sample>> cs;
@@ -777,15 +777,15 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 // The minimum speed comes from the last condition's EndSpeed and the maximum from
                 // the first condition's StartSpeed. The conditions are therefore assumed to be
                 // ordered from fast to slow.
-                double speedInKmh = Math.Round(((CoastDownSettings)plugin.MySetting).CoastDownConditions[((CoastDownSettings)plugin.MySetting).CoastDownConditions.Count - 1].EndSpeed.ConvertFromDefaultSpeedUnit(SpeedUnit.Kilometre_per_hour),
+                double speedInKmh = Math.Round(((CoastDownSettings)plugin.MySetting).CoastDownConditions[((CoastDownSettings)plugin.MySetting).CoastDownConditions.Count - 1].EndSpeed.ConvertFromDefaultSpeedUnit(SpeedUnit.KilometresPerHour),
                     (int)FormatOptions.Instance.Speed.DecimalPlaces);
-                double speedInMph = Math.Round(((CoastDownSettings)plugin.MySetting).CoastDownConditions[0].StartSpeed.ConvertFromDefaultSpeedUnit(SpeedUnit.Kilometre_per_hour),
+                double speedInMph = Math.Round(((CoastDownSettings)plugin.MySetting).CoastDownConditions[0].StartSpeed.ConvertFromDefaultSpeedUnit(SpeedUnit.KilometresPerHour),
                     (int)FormatOptions.Instance.Speed.DecimalPlaces);
-                double rollingWeightInPounds = Math.Round(((CoastdownSessionData)plugin.SelectedGridArea.SessionData).rollingWeight.ConvertFromDefaultMassUnit(MassUnit.Pound),
+                double rollingWeightInPounds = Math.Round(((CoastdownSessionData)plugin.SelectedGridArea.SessionData).rollingWeight.ConvertFromDefaultMassUnit(MassUnit.Pounds),
                     (int)FormatOptions.Instance.Mass.DecimalPlaces);
                 double temperatureInF = Math.Round(temperature.ConvertFromDefaultTemperatureUnit(TemperatureUnit.Fahrenheit),
                     (int)FormatOptions.Instance.Temperature.DecimalPlaces);
-                double atmosphericPressureInHg = Math.Round(((CoastdownSessionData)plugin.SelectedGridArea.SessionData).atmosphericPressure.ConvertFromDefaultPressureUnit(PressureUnit.Hg_meter_per_second_squared),
+                double atmosphericPressureInHg = Math.Round(((CoastdownSessionData)plugin.SelectedGridArea.SessionData).atmosphericPressure.ConvertFromDefaultPressureUnit(PressureUnit.InchOfMercury),
                     (int)FormatOptions.Instance.Pressure.DecimalPlaces);
                 // 10.7639 converts square metres to square feet.
                 double totalFrontalAreaInSqFts = Math.Round(((CoastdownSessionData)plugin.SelectedGridArea.SessionData).frontalArea * 10.7639,
@@ -795,11 +795,11 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             }
             else
             {
-                CoastdownSaeJ2263.Solve(finalResultSamples, SpeedVoltageChannel, headChannel, outputVar, ((CoastDownSettings)plugin.MySetting).ConstrainedAnalysis ? CoastdownSolverType.Constrained : CoastdownSolverType.Fourier,
-                    temperature, ((CoastdownSessionData)plugin.SelectedGridArea.SessionData).atmosphericPressure.ConvertFromDefaultPressureUnit(PressureUnit.Kg_force_per_meter_squared),
+                CoastdownSaeJ2263.Solve(finalResultSamples, SpeedVoltageChannel, headChannel, outputVar, ((CoastDownSettings)plugin.MySetting).ConstrainedAnalysis ? CoastdownSolverType.Constrained : CoastdownSolverType.Standard,
+                    temperature, ((CoastdownSessionData)plugin.SelectedGridArea.SessionData).atmosphericPressure.ConvertFromDefaultPressureUnit(PressureUnit.KilogramForcePerSquareMetre),
                     ((CoastdownSessionData)plugin.SelectedGridArea.SessionData).frontalArea, ((CoastdownSessionData)plugin.SelectedGridArea.SessionData).AerodynamicDragCoefficient,
-                    true, true, false, true, CorrectToStandard.AtmosphericConditions,
-                    ((CoastdownSessionData)plugin.SelectedGridArea.SessionData).rollingWeight.ConvertFromDefaultMassUnit(MassUnit.Pound),
+                    true, true, false, true, CorrectToStandard.Temperature | CorrectToStandard.Pressure,
+                    ((CoastdownSessionData)plugin.SelectedGridArea.SessionData).rollingWeight.ConvertFromDefaultMassUnit(MassUnit.Pounds),
                     0, 0, out aMechKg, out bMechKgPerKmh, out cMechKgPerKmhSqr, out cAeroKgPerKmhSqr, out cTotalKgPerKmhSqr, out cD, false);
             }
 
@@ -916,13 +916,13 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             }
 
             //convert values from US lb unit system to metric kg
-            aMechKg = aMechKg / MassConstants.KilogramToPound;
-            bMechKgPerKmh = bMechKgPerKmh / MassConstants.KilogramToPound;
+            aMechKg = aMechKg / MassConstants.KilogramsToPounds;
+            bMechKgPerKmh = bMechKgPerKmh / MassConstants.KilogramsToPounds;
             bMechKgPerKmh = bMechKgPerKmh * SpeedConstants.KilometresPerHourToMilesPerHour;
-            cMechKgPerKmhSqr = cMechKgPerKmhSqr / MassConstants.KilogramToPound;
+            cMechKgPerKmhSqr = cMechKgPerKmhSqr / MassConstants.KilogramsToPounds;
             cMechKgPerKmhSqr = cMechKgPerKmhSqr * Math.Pow(SpeedConstants.KilometresPerHourToMilesPerHour, 2);
-            cAeroKgPerKmhSqr = cAeroKgPerKmhSqr / MassConstants.KilogramToPound * Math.Pow(SpeedConstants.KilometresPerHourToMilesPerHour, 2);
-            cTotalKgPerKmhSqr = cTotalKgPerKmhSqr / MassConstants.KilogramToPound * Math.Pow(SpeedConstants.KilometresPerHourToMilesPerHour, 2);
+            cAeroKgPerKmhSqr = cAeroKgPerKmhSqr / MassConstants.KilogramsToPounds * Math.Pow(SpeedConstants.KilometresPerHourToMilesPerHour, 2);
+            cTotalKgPerKmhSqr = cTotalKgPerKmhSqr / MassConstants.KilogramsToPounds * Math.Pow(SpeedConstants.KilometresPerHourToMilesPerHour, 2);
         }
 
         #endregion

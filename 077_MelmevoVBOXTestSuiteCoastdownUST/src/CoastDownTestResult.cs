@@ -191,7 +191,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             get
             {
                 if (!this.TestTime.HasValue) return 0;
-                return (int)Math.Round(this.TestTime.Value * this.Session.LogRate);
+                return (int)Math.Round(this.TestTime.Value * this.Session.Session.LogRate);
             }
         }
 
@@ -230,7 +230,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 Heading = Melmevo.Maths.Geometry.GetAverageOfAngle(gpsHeadingAtStartOfTest.Value, gpsHeadingAtEndOfTest.Value);
             }
 
-            var maxCentrelineDeviation = this.GetMaxValueFromStartOfTest(new MelmevoChannel(SR.MelmevoDefaultVBOX3ChannelNames.CentrelineDeviation, 0, VBoxChannel2.CentrelineDeviation));
+            var maxCentrelineDeviation = this.GetMaxValueFromStartOfTest(new MelmevoChannel("Centre Line Deviation", 0, VBoxChannel2.CentreLineDeviation));
             if (maxCentrelineDeviation.HasValue)
             {
                 // Item1 of the maximum is the deviation value itself.
@@ -297,11 +297,11 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                         if (average != null && max != null)
                         {
                             //check if values are breaching pass condition
-                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(average.BindingPropertyName)) < passCondition.ThresholdLow)
+                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(average.BindingPropertyName)) < passCondition.ThresholdLowInBaseUnit)
                             {
                                 AddFailedDynamicColumn(average.PropertyName);
                             }
-                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(max.BindingPropertyName)) > passCondition.ThresholdHigh)
+                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(max.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
                             {
                                 AddFailedColumn(max.PropertyName);
                             }

@@ -177,9 +177,9 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                     foreach (PassCondition passCondition in settings.PassConditions)
                     {
                         ChannelInfo channelInfo = passCondition.Channel;
-                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(definedColumnsCount++), eAggregateMode.Min);
+                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(definedColumnsCount++), eAggregateMode.Minimum);
                         channelInfo = passCondition.Channel;
-                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(definedColumnsCount++), eAggregateMode.Max);
+                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(definedColumnsCount++), eAggregateMode.Maximum);
                     }
                 }
             }
@@ -309,23 +309,23 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 {
                     yield return new PluginDefinedChannel(new MelmevoChannel(TriggerChannelUsedForTest, 0));
                 }
-                yield return new PluginDefinedChannel(new MelmevoChannel(ForceChannelName, 0, unitPostFix: "N"), showInSessionManager: false);
+                yield return new PluginDefinedChannel(new MelmevoChannel(ForceChannelName, 0, units: "N"), hideFromChannelList: true);
                 if (setting.RelativeWindSpeedChannel != null)
                 {
-                    yield return new PluginDefinedChannel(new MelmevoChannel(setting.RelativeWindSpeedChannel.Channel.Name + CalibratedChannelCustomPostFix, 0, unitPostFix: "kmh"), showInSessionManager: false);
+                    yield return new PluginDefinedChannel(new MelmevoChannel(setting.RelativeWindSpeedChannel.Channel.Name + CalibratedChannelCustomPostFix, 0, units: "kmh"), hideFromChannelList: true);
                 }
                 if (setting.RelativeWindDirectionChannel != null)
                 {
-                    yield return new PluginDefinedChannel(new MelmevoChannel(setting.RelativeWindDirectionChannel.Channel.Name + CalibratedChannelCustomPostFix, 0, unitPostFix: "Degree"), showInSessionManager: false);
+                    yield return new PluginDefinedChannel(new MelmevoChannel(setting.RelativeWindDirectionChannel.Channel.Name + CalibratedChannelCustomPostFix, 0, units: "Degree"), hideFromChannelList: true);
                 }
                 if ((setting.RelativeWindSpeedChannel != null) && (setting.RelativeWindDirectionChannel != null))
                 {
-                    yield return new PluginDefinedChannel(new MelmevoChannel(HeadWindChannelName, 0, unitPostFix: "kmh"), showInSessionManager: false);
-                    yield return new PluginDefinedChannel(new MelmevoChannel(CrossWindChannelName, 0, unitPostFix: "kmh"), showInSessionManager: false);
-                    yield return new PluginDefinedChannel(new MelmevoChannel(RelativeWindSpeedChannelName, 0, unitPostFix: "kmh"), showInSessionManager: false);
+                    yield return new PluginDefinedChannel(new MelmevoChannel(HeadWindChannelName, 0, units: "kmh"), hideFromChannelList: true);
+                    yield return new PluginDefinedChannel(new MelmevoChannel(CrossWindChannelName, 0, units: "kmh"), hideFromChannelList: true);
+                    yield return new PluginDefinedChannel(new MelmevoChannel(RelativeWindSpeedChannelName, 0, units: "kmh"), hideFromChannelList: true);
                 }
-                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationChannelName, 0, unitPostFix: "degrees"));
-                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationFromFirstRunChannelName, 0, unitPostFix: "degrees"));
+                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationChannelName, 0, units: "degrees"));
+                yield return new PluginDefinedChannel(new MelmevoChannel(DirectionDeviationFromFirstRunChannelName, 0, units: "degrees"));
 
             }
         }
@@ -353,7 +353,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
         protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode
         {
             [DebuggerStepThrough]
-            get { return OnlineTestRunsCheckingMode.OnlyLast; }
+            get { return OnlineTestRunsCheckingMode.LastOne; }
         }
 
         protected override string TargetLogRateCustomValidationMessageInOnlineMode

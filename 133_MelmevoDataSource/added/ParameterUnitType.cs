@@ -26,6 +26,8 @@ namespace Melmevo.DataSource
         Regular,
         TimeSeconds,
         Percent,
+        // a force in newtons (the coastdown tests' road load)
+        Force,
         Unknown = None,
 
         // Kinds that are shown without converting to the user's units.

@@ -20,6 +20,8 @@ namespace Melmevo.DataSource
             {
                 case PressureUnit.Bar: return value * DefaultPsiToBar / DefaultPsiToKiloPascal;
                 case PressureUnit.Psi: return value / DefaultPsiToKiloPascal;
+                case PressureUnit.InchOfMercury: return value / DefaultPsiToKiloPascal * PsiToInHg;
+                case PressureUnit.KilogramForcePerSquareMetre: return value * 1000.0 / MassConstants.KilogramToNewton;
                 default: return value;
             }
         }

@@ -75,7 +75,10 @@ namespace Melmevo.DataSource
     {
         [Description("kPa")] Kpa,
         [Description("bar")] Bar,
-        [Description("psi")] Psi
+        [Description("psi")] Psi,
+        // the units that the coastdown tests' US and legacy solvers take
+        [Description("inHg")] InchOfMercury,
+        [Description("kgf/m\u00B2")] KilogramForcePerSquareMetre
     }
 
     public enum TemperatureUnit

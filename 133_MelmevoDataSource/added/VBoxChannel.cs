@@ -85,6 +85,9 @@ namespace Melmevo.DataSource
         // distance the test works out itself.
         GpsValid = (1UL << 59) | (1UL << 60),
         CalculatedRaceDistance = (1UL << 59) | (1UL << 61),
+        // and the serial-port position and log-header flag trigger channels (077)
+        RS232Position = (1UL << 60) | (1UL << 61),
+        Calculated_LogHeader = (1UL << 59) | (1UL << 62),
         Status = Satellites,
         TrackDistanceMetres = Distance,
         SatellitesUsedInGPS = GpsSatellites,
