@@ -88,6 +88,13 @@ namespace Melmevo.DataSource
         // condition at a run's end, the run's elapsed time, and the message channel of its gauge
         Sample = 1UL << 59,
         ElapsedTime = 1UL << 60,
-        YourMessage = 1UL << 61
+        YourMessage = 1UL << 61,
+
+        // the acceleration, deceleration and coasting quality gauges of the coastdown tests (082);
+        // every bit is taken from here on: a name takes a value of several high bits, distinct from
+        // every other value (these channels are found by name and compared whole, never masked)
+        CalcAcceleration = 1UL << 62,
+        Decel = 1UL << 63,
+        CoastingQuality_m_s_100m = (1UL << 62) | (1UL << 63)
     }
 }
