@@ -166,7 +166,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             return reportValues;
         }
 
-        protected override List<ITestSetup> AllTestSetups(MiningTimeAndMotionViewModel plugin, SessionBase session, SessionDataBase sessionData, List<PluginBase.MultipleRunsTest.TestConditionBase> conditionsUsed)
+        protected override List<ITestSetup> AllTestSetups(MiningTimeAndMotionViewModel plugin, SessionBase session, SessionDataBase sessionData, List<PluginBase.TestConditionBase> conditionsUsed)
         {
             const string Break = nameof(Break);
             const string Dump = nameof(Dump);
@@ -205,7 +205,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             BasePoint.Calculate(AngleConstants.ConvertToDefaultAngleUnit(armtraclReferencePoint.Latitude, AngleUnit.Degrees) * 60.0, AngleConstants.ConvertToDefaultAngleUnit(armtraclReferencePoint.Longitude, AngleUnit.Degrees) * 60);
 
             // Minimum dump and load times are set in seconds and passed in milliseconds.
-            var getCyclesTest = new TxPHGetCycles((Ecef)armtraclReferencePoint.ToEcef(), new SiteList(sites[Load].Cast<IRegion>().ToArray()), new SiteList(sites[Dump].Cast<IRegion>().ToArray()), sites[Break].Any() ? new SiteList(sites[Break].Cast<IRegion>().ToArray()) : null, new WeightDistribution(0, 0, new DefaultFrontAxle(), new DefaultRearAxle(), Array.Empty<IAxle>()), new AmbientTemperature(25200.0, 38, 38, 38, 68400.0, 20, 20, 20), new TxPHDefaultTimerConfiguration(((uint?)(plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumDumpTime ?? 0) * 1000u, ((uint?)(plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumLoadTime ?? 0) * 1000u, 5u), new TxPHDefaultMinimumSpeedConfiguration((plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumDumpSpeed ?? 0, (plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumLoadSpeed ?? 0, 5), null, false);
+            var getCyclesTest = new TxPHGetCycles((DataSource.Ecef)armtraclReferencePoint.ToEcef(), new SiteList(sites[Load].Cast<IRegion>().ToArray()), new SiteList(sites[Dump].Cast<IRegion>().ToArray()), sites[Break].Any() ? new SiteList(sites[Break].Cast<IRegion>().ToArray()) : null, new WeightDistribution(0, 0, new DefaultFrontAxle(), new DefaultRearAxle(), Array.Empty<IAxle>()), new AmbientTemperature(25200.0, 38, 38, 38, 68400.0, 20, 20, 20), new TxPHDefaultTimerConfiguration(((uint?)(plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumDumpTime ?? 0) * 1000u, ((uint?)(plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumLoadTime ?? 0) * 1000u, 5u), new TxPHDefaultMinimumSpeedConfiguration((plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumDumpSpeed ?? 0, (plugin.MySetting as MiningTimeAndMotionSettings)?.MinimumLoadSpeed ?? 0, 5), null, false);
             testSetups.Add(getCyclesTest);
 
             return testSetups;
@@ -217,7 +217,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             var sessionData = plugin.SelectedGridArea.SessionData as MiningTimeAndMotionSessionData;
 
             const VBoxChannel ArmTracToEnable = VBoxChannel.Velocity;
-            const string Distance = ChannelNames.Distance;
+            string Distance = ChannelNames.Distance;
             var loadAreaApproachSpeed = mySettings?.LoadAreaApproachSpeed ?? 8.0;
             // Approach speed is set in km/h and converted to m/s, e.g. the default 8 km/h gives 8
             // * 1000 / 3600 ≈ 2.22 m/s.

@@ -36,7 +36,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 
         public const string QueueIfColumnKey = "QueueIf";
 
-        private Dictionary<double, List<MelmevoChannel>> PostProcessQueueData;
+        internal Dictionary<double, List<MelmevoChannel>> PostProcessQueueData;
 
         private const string QueuingChannelName = "Queuing";
 
@@ -44,21 +44,29 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 
         public override string Description => Resources.Plugin_Description;
         
-        public override Category PluginCategory => Category.BikeAndRun;
+        public override Category PluginCategory => Category.Mining;
 
         public override bool Beta => true;
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void PluginLoaded()
         {
             base.PluginLoaded();
             base.ImportAreas();
         }
+#endif
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         /// <summary>
         /// The report header uses the first session's data only.
         /// </summary>
         protected override ReportHeaderBase FetchReportHeader() => new MiningTimeAndMotionReportHeader(this.GetSessionDataList<MiningTimeAndMotionSessionData>().First().Value, () => Resources.Report_Title, this.MySetting as MiningTimeAndMotionSettings);
+#endif
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override IEnumerable<ReportDataBase> GetReportDataSet(Type reportDataBaseType, ReportHeaderBase header)
         {
             if (reportDataBaseType != typeof(MiningTimeAndMotionReportData))
@@ -89,7 +97,10 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 
             return reportData;
         }
+#endif
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override List<ITestSetup> AllTestSetups(SessionDataBase sessionData, List<TestConditionBase> conditionsUsed)
         {
             var testSetups = new List<ITestSetup>();
@@ -161,6 +172,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 
             return testSetups;
         }
+#endif
 
         protected override IEnumerable<TestConfigBasedColumnInfo> TestConfigBasedDynamicColumnsInTestResults
         {
@@ -193,6 +205,8 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             }
         }
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunCompleted(string testSetupId, MiningTimeAndMotionTestResult testRunToBePopulated)
         {
             var settings = this.MySetting as MiningTimeAndMotionSettings;
@@ -342,6 +356,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 
             testRunToBePopulated.SpeedLimitValues = speedLimitChecks.Select(x => new KeyValuePair<string, double>(x.Key, x.Value)).ToList();
         }
+#endif
 
         public void FindRunsToExcludeFromReport()
         {
@@ -364,8 +379,10 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             }
         }
 
-        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.ReportOffline;
+        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.All;
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SessionInitiated(PluginLevelSessionInfo session)
         {
             base.SessionInitiated(session);
@@ -373,7 +390,10 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             // not reused.
             this.PostProcessQueueData = new Dictionary<double, List<MelmevoChannel>>();
         }
+#endif
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SessionLoaded()
         {
             // Runs before base.SessionLoaded so pass marks are set before the base processing.
@@ -395,6 +415,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
                 falseRow.IsSelected = false;
             }
         }
+#endif
 
         /// <summary>
         /// queueStart is the first sample at or below the minimum GPS speed, searched from queueEnd
@@ -495,6 +516,8 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             }
         }
 
+        // A hook of the earlier view-model generation: MiningTimeAndMotionService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override IEnumerable<Sample> AddTestResultBasedChannelsAfterSessionLoad(IEnumerable<Sample> samples)
         {
             if (samples == null || !samples.Any())
@@ -515,5 +538,6 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
                 yield return sample;
             }
         }
+#endif
     }
 }

@@ -10,7 +10,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     /// <summary>
     /// Class to describe a column that is created from test configurations
     /// </summary>
-    public class TestConfigBasedColumnInfo
+    public partial class TestConfigBasedColumnInfo
     {
         private string propertyName;
         private ParameterUnitType unitType;
