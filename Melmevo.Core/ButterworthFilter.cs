@@ -7,7 +7,7 @@ namespace Melmevo.Core
     /// section for an odd order) from the bilinear transform. The first sample sets the filter to a
     /// steady state, so a constant input passes unchanged from the start.
     /// </summary>
-    public class ButterworthFilter
+    public partial class ButterworthFilter
     {
         // Per section: b0, b1, b2, a1, a2 and the last two inputs and outputs.
         private readonly double[][] sections;

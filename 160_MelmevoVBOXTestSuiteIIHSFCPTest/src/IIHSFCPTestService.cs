@@ -160,9 +160,9 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 
 			// AEB mode: add ≤ −0.5 g LngAccel threshold
 			var accelThresholdSi = AccelerationConstants.ConvertToDefaultAccelerationUnit(
-				-0.5, AccelerationUnit.GravitationalAcceleration);
+				-0.5, AccelerationUnit.G);
 			var accelThresholdUser = CommonFunctions.Instance.ConvertToUserUnit(
-				accelThresholdSi, ParameterUnitType.LongitudinalAcceleration, false);
+				accelThresholdSi, ParameterUnitType.Acceleration, false);
 			var phaselessAccelChannel = new ChannelInfo(
 				new MelmevoChannel("IIHS_FilteredLngAccel", 0.0, "g"));
 
@@ -528,7 +528,7 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 		{
 			if (plugin.IsTestRunInProgress)
 			{
-				valueCategory = DashBoardDataEventArgs.ValueCategory.Info;
+				valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
 				return Properties.Resources.TestStatusRunning;
 			}
 
@@ -558,7 +558,7 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 			{
 				if (isStopped || isYawStable)
 				{
-					valueCategory = DashBoardDataEventArgs.ValueCategory.Success;
+					valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
 					return Properties.Resources.TestStatusComplete;
 				}
 				plugin.TestJustCompleted = false;
@@ -566,7 +566,7 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 
 			if (isYawStable && IsNearTestSpeed(currentSpeed) && isTtcApproaching)
 			{
-				valueCategory = DashBoardDataEventArgs.ValueCategory.Info;
+				valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
 				return Properties.Resources.TestStatusApproach;
 			}
 
@@ -584,7 +584,7 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 			var isInsideTestRun = selectedGridArea?.ResultItems?.Find(r => r.StartTime <= utcTime && utcTime <= r.EndTime) is IIHSFCPTestResult;
 			if (isInsideTestRun)
 			{
-				valueCategory = DashBoardDataEventArgs.ValueCategory.Info;
+				valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
 				return Properties.Resources.TestStatusRunning;
 			}
 
@@ -623,14 +623,14 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 
 			if (testJustEnded != null && (isStopped || isYawDifStable))
 			{
-				valueCategory = DashBoardDataEventArgs.ValueCategory.Success;
+				valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
 				return Properties.Resources.TestStatusComplete;
 			}
 
 			bool isNearTestSpeed = currentSpeed != null && IsNearTestSpeed(currentSpeed.Value);
 			if (isYawDifStable && isNearTestSpeed && hasTestJustCompleted)
 			{
-				valueCategory = DashBoardDataEventArgs.ValueCategory.Info;
+				valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
 				return Properties.Resources.TestStatusApproach;
 			}
 
@@ -651,11 +651,11 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 			// negative value or a missing value shows "ready".
 			if (fcwValue.HasValue && fcwValue.Value > 0)
 			{
-				valueCategory = DashBoardDataEventArgs.ValueCategory.Warning;
+				valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
 				return Properties.Resources.FCWWarningActive;
 			}
 
-			valueCategory = DashBoardDataEventArgs.ValueCategory.Success;
+			valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
 			return Properties.Resources.FCWWarningReady;
 		}
 

@@ -102,13 +102,13 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 
         #endregion
 
-        protected override eTimeAndDstanceSinceMode TimeAndDistanceSinceMode => eTimeAndDstanceSinceMode.TimeSinceTestEnd;
+        protected override eTimeAndDstanceSinceMode TimeAndDistanceSinceMode => eTimeAndDstanceSinceMode.SinceLastCompletedRun;
 
         public override string Title => Resources.IIHSFCPTitle;
 
         public override string Description => Resources.IIHSFCPDescription;
 
-        public override PluginViewModelBase.Category PluginCategory => Category.ISO17388;
+        public override PluginViewModelBase.Category PluginCategory => Category.ADAS;
 
         protected override double ResultCategoryTabButtonWidth => 160;
 
@@ -156,13 +156,13 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
                 // In the top row, four gauges 0.22 wide sit at 0.24 steps and end at 0.96. In the
                 // bottom row, three gauges 0.30 wide sit at 0.33 steps and end at 0.98. Rows are
                 // 0.46 high at y 0.02 and 0.52, which leaves a 0.04 gap between them.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Rect(0.02, 0.02, 0.22, 0.46), DashboardDataMode.Overall);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Rect(0.26, 0.02, 0.22, 0.46), DashboardDataMode.Overall);
-                yield return new DefaultGaugeLayout(new MelmevoChannel("LngRtg-st1", 0, "m"), new Rect(0.50, 0.02, 0.22, 0.46), DashboardDataMode.Overall);
-                yield return new DefaultGaugeLayout(TTCGaugeKey, new Rect(0.74, 0.02, 0.22, 0.46), DashboardDataMode.Overall);
-                yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.02, 0.52, 0.30, 0.46), DashboardDataMode.Overall);
-                yield return new DefaultGaugeLayout(TestStatusGaugeKey, new Rect(0.35, 0.52, 0.30, 0.46), DashboardDataMode.Overall);
-                yield return new DefaultGaugeLayout(FCWWarningGaugeKey, new Rect(0.68, 0.52, 0.30, 0.46), DashboardDataMode.Overall);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Rect(0.02, 0.02, 0.22, 0.46), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Rect(0.26, 0.02, 0.22, 0.46), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel("LngRtg-st1", 0, "m"), new Rect(0.50, 0.02, 0.22, 0.46), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(TTCGaugeKey, new Rect(0.74, 0.02, 0.22, 0.46), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.02, 0.52, 0.30, 0.46), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(TestStatusGaugeKey, new Rect(0.35, 0.52, 0.30, 0.46), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(FCWWarningGaugeKey, new Rect(0.68, 0.52, 0.30, 0.46), DashboardDataMode.DisplayValue);
             }
         }
 
