@@ -66,7 +66,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                     if (endCond.SelectedItem.IsImmediately)
                                     {
                                         orConditions.Add(
-                                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), TriggerCondition.ChannelExists, true));
+                                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), TriggerCondition.Immediately, true));
                                     }
                                     else if (endCond.SelectedItem.IsEndOfSession)
                                     {
@@ -97,7 +97,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                         if (endCond.SelectedItem.Channel.StandardChannel == VBoxChannel.Brake)
                                         {
                                             // Brake on ends the test either on the raw brake bits
-                                            // or on the VehicleStopped channel going non-zero, so
+                                            // or on the speed falling to the GNSS minimum, so
                                             // a run still ends when the brake input misses the
                                             // stop.
                                             if (endCond.On)
@@ -105,8 +105,8 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                                 // This creates a new condition which can be satisfied by brake being on or speed going from 1+ to 0
                                                 OrCondition brakeOnCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                                                 {
-                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), TriggerCondition.BitsSet, true),
-                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.VehicleStopped), TriggerCondition.ChannelNotEquals, 0, true)
+                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), TriggerCondition.True, true),
+                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueLessThanOrEqualAndDecreasing, SpeedConstants.MinimumGpsSpeedKilometresPerHour, true)
                                                 });
                                                 orConditions.Add(brakeOnCondition);
                                             }
@@ -116,7 +116,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                                 // CustomBrakeTrigger channel rather than the raw
                                                 // brake channel, and must match
                                                 // CustomTestViewModel.CustomBrakeTriggerChannelName.
-                                                orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.Discrete), TriggerCondition.BitsCleared, true));
+                                                orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.CANChannel), TriggerCondition.False, true));
                                             }
                                         }
                                     }
@@ -127,22 +127,22 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                         switch (endCond.ChannelConditionType)
                                         {
                                             case ConditionType.EqualTo:
-                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelEquals, endCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.Equal, endCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.NotEqualTo:
-                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelNotEquals, endCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.NotEqual, endCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.GreaterThan:
-                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelAbove, endCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.GreaterThan, endCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.GreaterThanOrEqualTo:
-                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelAboveOrEquals, endCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.GreaterThanOrEqual, endCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.LesserThan:
-                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelBelow, endCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.LessThan, endCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.LesserThanOrEqualTo:
-                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelBelowOrEquals, endCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.LessThanOrEqual, endCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.Increasing:
                                                 orConditions.Add(new TestCondition(endCond.SelectedItem.Channel.Channel, TriggerCondition.ValueIncreasing, true));
@@ -278,14 +278,14 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                                 // 2) brake on or speed is 0 for ambiguous brake channel
                                                 if (this.MySettings.ExpectContinuousBrake)
                                                 {
-                                                    orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.Discrete), TriggerCondition.BitsCleared, true));
+                                                    orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.CANChannel), TriggerCondition.False, true));
                                                 }
                                                 else
                                                 {
                                                     // This creates a new condition which can be satisfied by speed going from 1+ to 0
                                                     OrCondition brakeOnCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                                                 {
-                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.VehicleStopped), TriggerCondition.ChannelNotEquals, 0, true)
+                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueLessThanOrEqualAndDecreasing, SpeedConstants.MinimumGpsSpeedKilometresPerHour, true)
                                                 });
                                                     orConditions.Add(brakeOnCondition);
                                                 }
@@ -294,7 +294,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                             {
                                                 // A brake-off start resets when the trigger is set
                                                 // again.
-                                                orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.Discrete), TriggerCondition.BitsSet, true));
+                                                orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.CANChannel), TriggerCondition.True, true));
                                             }
                                         }
                                     }
@@ -303,22 +303,22 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                         switch (startCond.ChannelConditionType)
                                         {
                                             case ConditionType.EqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.Equal, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.NotEqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelNotEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.NotEqual, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.GreaterThan:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelAbove, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.GreaterThan, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.GreaterThanOrEqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelAboveOrEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.GreaterThanOrEqual, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.LesserThan:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelBelow, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.LessThan, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.LesserThanOrEqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelBelowOrEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.LessThanOrEqual, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.Increasing:
                                                 orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ValueIncreasing, true));
@@ -373,7 +373,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                         // groups in the outer OR.
                         overallConditions.Add(new AndCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.Discrete), TriggerCondition.BitsCleared, true)
+                            new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.CANChannel), TriggerCondition.False, true)
                         }));
                     }
                 }
@@ -429,7 +429,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                     if (startCond.SelectedItem.IsImmediately)
                                     {
                                         orConditions.Add(
-                                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), TriggerCondition.ChannelExists, true));
+                                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), TriggerCondition.Immediately, true));
                                     }
                                     else if (startCond.SelectedItem.IsGate)
                                     {
@@ -462,15 +462,15 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                                 // 2) brake on or speed is 0 for ambiguous brake channel
                                                 if (this.MySettings.ExpectContinuousBrake)
                                                 {
-                                                    orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.Discrete), TriggerCondition.BitsSet, true));
+                                                    orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.CANChannel), TriggerCondition.True, true));
                                                 }
                                                 else
                                                 {
                                                     // This creates a new condition which can be satisfied by brake being on or speed going from 1+ to 0
                                                     OrCondition brakeOnCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                                                     {
-                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), TriggerCondition.BitsSet, true),
-                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.VehicleStopped), TriggerCondition.ChannelNotEquals, 0, true)
+                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), TriggerCondition.True, true),
+                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueLessThanOrEqualAndDecreasing, SpeedConstants.MinimumGpsSpeedKilometresPerHour, true)
                                                     });
                                                     orConditions.Add(brakeOnCondition);
                                                 }
@@ -479,7 +479,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                             {
                                                 // Brake off starts the test when the computed
                                                 // trigger clears.
-                                                orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.Discrete), TriggerCondition.BitsCleared, true));
+                                                orConditions.Add(new TestCondition(new MelmevoChannel("CustomBrakeTrigger", 0, VBoxChannel.CANChannel), TriggerCondition.False, true));
                                             }
                                         }
                                     }
@@ -488,22 +488,22 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                         switch (startCond.ChannelConditionType)
                                         {
                                             case ConditionType.EqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.Equal, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.NotEqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelNotEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.NotEqual, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.GreaterThan:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelAbove, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.GreaterThan, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.GreaterThanOrEqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelAboveOrEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.GreaterThanOrEqual, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.LesserThan:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelBelow, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.LessThan, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.LesserThanOrEqualTo:
-                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ChannelBelowOrEquals, startCond.ValueInBaseUnit, true));
+                                                orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.LessThanOrEqual, startCond.ValueInBaseUnit, true));
                                                 break;
                                             case ConditionType.Increasing:
                                                 orConditions.Add(new TestCondition(startCond.SelectedItem.Channel.Channel, TriggerCondition.ValueIncreasing, true));

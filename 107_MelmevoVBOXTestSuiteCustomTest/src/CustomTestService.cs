@@ -53,7 +53,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
             // trigger channel group, and only when that record carries a value.
             if (record.IsTriggerChannelGroup())
             {
-                var triggerUsed = record.GetChannelValue(VBoxChannel.TriggerUsed, plugin);
+                var triggerUsed = record.GetChannelValue(VBoxChannel.BrakeTrigger, plugin);
 
                 if (triggerUsed.HasValue)
                 {
@@ -69,7 +69,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                 && (((CustomTestSettings)plugin.MySetting).WheelChannels).Count > 0
                 && plugin.CalibratedWheelSpeedChannels != null
                 && plugin.CalibratedWheelSpeedChannels.Count > 0
-                && CalibrationManager.Instance.IsCalibrated(typeof(SteadySpeedCalibration)))
+                && CalibrationManager.Instance(plugin.HostId).IsCalibrated(typeof(SteadySpeedCalibration)))
             {
                 foreach (var channel in plugin.CalibratedWheelSpeedChannels)
                 {
@@ -136,7 +136,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
         {
             if (pluginChannel.Channel.Name == "CustomBrakeTrigger")
             {
-                yield return session.GetSessionChannelInfo(VBoxChannel.TriggerUsed);
+                yield return session.GetSessionChannelInfo(VBoxChannel.BrakeTrigger);
             }
 
             else if (pluginChannel.Channel.Name.EndsWith("_Slip"))

@@ -109,11 +109,11 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                 // run's start scan or from its completion.
                 if (!((CustomTestSettings)this.MySetting).TimeSinceLastCompletedOrStartedRun)
                 {
-                    return eTimeAndDstanceSinceMode.TimeAndDistanceSinceMostRecentRunScanStart;
+                    return eTimeAndDstanceSinceMode.SinceLastCompletedOrStarted;
                 }
                 else
                 {
-                    return eTimeAndDstanceSinceMode.TimeAndDistanceSinceMostRecentRunComplete;
+                    return eTimeAndDstanceSinceMode.SinceLastCompletedRun;
                 }
             }
         }
@@ -137,7 +137,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
         {
             get
             {
-                return OnlineTestRunsCheckingMode.FindAllValidValuesWithinDistanceFromEnd;
+                return OnlineTestRunsCheckingMode.AllValid;
             }
         }
 
@@ -215,7 +215,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
         {
             get
             {
-                return Category.Generic;
+                return Category.General;
             }
         }
 
@@ -239,8 +239,8 @@ namespace Melmevo.VBOXTestSuite.CustomTest
             {
                 // Gauge positions are fractions of the dashboard area: 0.1 and 0.6 across, both
                 // 0.3 down.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), new System.Windows.Point(0.1, 0.3), DashboardDataMode.Live);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new System.Windows.Point(0.6, 0.3), DashboardDataMode.Live);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), new System.Windows.Point(0.1, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new System.Windows.Point(0.6, 0.3), DashboardDataMode.DisplayValue);
             }
         }
     }

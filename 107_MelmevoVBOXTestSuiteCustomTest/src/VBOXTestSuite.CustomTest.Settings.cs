@@ -1,6 +1,7 @@
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
+using Melmevo.SessionManager;
 using Melmevo.TestConditions;
 using Melmevo.VBOXTestSuite.CustomTest.Properties;
 using Melmevo.VBOXTestSuite.PluginBase;
@@ -392,7 +393,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                     // The brake trigger is ambiguous when any start line uses the standard brake
                     // channel with On selected. Both channels are compared as long values, so
                     // channels from two enum types can be matched by their numeric value.
-                    return this.startConditions.Any(c => c.Items != null && c.Items.Any(d => d.SelectedItem != null && d.SelectedItem.Channel != null && (long)d.SelectedItem.Channel.StandardChannel == (long)VBoxChannel.brake && d.On));
+                    return this.startConditions.Any(c => c.Items != null && c.Items.Any(d => d.SelectedItem != null && d.SelectedItem.Channel != null && (long)d.SelectedItem.Channel.StandardChannel == (long)VBoxChannel.Brake && d.On));
                 }
                 return false;
             }
@@ -580,11 +581,11 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                             });
                         }
                     }
-                    foreach (var channel in this.AvailableCommonChannelsIncludingBrakeTrigger)
+                    foreach (ChannelInfo channel in this.AvailableCommonChannelsIncludingBrakeTrigger)
                     {
                         // Channels with no standard mapping and the distance channel are never
                         // offered as conditions.
-                        if (channel.StandardChannel == VBoxChannel.none || channel.ChannelName == ChannelNames.Distance)
+                        if (channel.StandardChannel == VBoxChannel.None || channel.ChannelName == ChannelNames.Distance)
                         { continue; }
                         this.startConditionItemsInOtherLines.Add(new CustomChannelItem(false, false, null, null, null, channel));
                     }
@@ -675,11 +676,14 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                     }
                     // Two standard channels that are not in the common channel list are offered
                     // only as end conditions. They are built with an empty name and a zero value.
+                    // Standard channels of another generation: this one's VBoxChannel has none such (its 64 bits are all taken).
+#if EARLIER_GENERATION_CHANNELS
                     this.endConditionItemsInOtherLines.Add(new CustomChannelItem(false, false, null, null, null, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.rolloverDirection), null)));
                     this.endConditionItemsInOtherLines.Add(new CustomChannelItem(false, false, null, null, null, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.calidated), null)));
-                    foreach (var channel in this.AvailableCommonChannelsIncludingBrakeTrigger)
+#endif
+                    foreach (ChannelInfo channel in this.AvailableCommonChannelsIncludingBrakeTrigger)
                     {
-                        if (channel.StandardChannel == VBoxChannel.none || channel.ChannelName == ChannelNames.Distance)
+                        if (channel.StandardChannel == VBoxChannel.None || channel.ChannelName == ChannelNames.Distance)
                         { continue; }
                         this.endConditionItemsInOtherLines.Add(new CustomChannelItem(false, false, null, null, null, channel));
                     }
@@ -1051,7 +1055,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                 // groups that both open with a gate give true, but if one of them opens with a
                 // value channel tested with a condition type other than Equal, the result is
                 // false.
-                this.resetOnStart = this.startConditions != null && this.startConditions.Count != 0 && this.startConditions.All(items => items.Items.Any(c => c.FirstInCollection && c.SelectedItem != null && !c.SelectedItem.IsImmediately && (c.SelectedItem.IsGate || c.SelectedItem.IsTimeEvent || c.SelectedItem.IsTimeEventType || c.SelectedItem.IsOnOffChannel || (c.ChannelConditionType == ConditionType.Equal && !c.SelectedItem.Channel.Channel.IsIntegerChannel()))));
+                this.resetOnStart = this.startConditions != null && this.startConditions.Count != 0 && this.startConditions.All(items => items.Items.Any(c => c.FirstInCollection && c.SelectedItem != null && !c.SelectedItem.IsImmediately && (c.SelectedItem.IsGate || c.SelectedItem.IsTimeEvent || c.SelectedItem.IsTimeEventType || c.SelectedItem.IsOnOffChannel || (c.ChannelConditionType == ConditionType.EqualTo && !c.SelectedItem.Channel.Channel.IsIntegerChannel()))));
                 // The backing field is written directly so that the user flag stays false. The
                 // raised notification then updates the bound control.
                 this.RaisePropertyChanged("ResetOnStart");
