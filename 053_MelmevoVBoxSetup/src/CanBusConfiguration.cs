@@ -18,6 +18,9 @@ namespace Melmevo.VBox.Setup
         // The CAN port on the unit's own module bus or as the vehicle CAN interface; numbers chosen.
         MelmevoBus = 1,
 
-        VCI = 2
+        VCI = 2,
+
+        // The VBOX III's CAN port when its settings byte names no configuration; number chosen.
+        Off = 3
     }
 }

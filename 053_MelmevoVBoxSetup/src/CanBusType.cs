@@ -22,5 +22,8 @@ namespace Melmevo.VBox.Setup
         /// A VCI Module is slotted.
         /// </summary>
         Vci = 0x02,
+
+        // the VBOX III's one CAN bus, on which its modules and its outputs are
+        GeneralPurposeCanBus = Melmevo,
     }
 }

@@ -39,5 +39,8 @@ namespace Melmevo.VBox.Setup
 
         // The VBOX II's controller, whose bus timing registers are the Intel controller's.
         SJA1000 = Intel,
+
+        // The VBOX III's controller (16 MHz clock), whose bus timing registers are the Intel controller's.
+        CAN = Intel,
     }
 }

@@ -220,6 +220,10 @@ namespace Melmevo.VBox.Setup
         Rate2000 = 2000,
         Rate5000 = 5000,
         Rate10000 = 10000,
-        Rate20000 = 20000
+        Rate20000 = 20000,
+
+        // the VBOX III module's names (the same numbers)
+        OneSecond = OneHz,
+        HundredthOfASecond = OneHundredHz
     }
 }

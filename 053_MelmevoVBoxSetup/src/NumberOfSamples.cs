@@ -12,6 +12,10 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Three
         /// </summary>
-        Three = 3
+        Three = 3,
+
+        // the VBOX III's and the VBOX3i robot module's names
+        SingleSample = One,
+        OneSample = One,
     }
 }

@@ -77,5 +77,8 @@ namespace Melmevo.VBox.Setup
         Moderate = FiftyHz,
         Minimum = OneHundredHz,
         Off = TwentyHz,
+
+        // the VBOX III module's name for its fastest rate
+        VBox100Hz = OneHundredHz,
     }
 }

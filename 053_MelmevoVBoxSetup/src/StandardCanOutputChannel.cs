@@ -12,7 +12,7 @@ namespace Melmevo.VBox.Setup
     /// Class StandardCanOutputChannel.
     /// </summary>
     /// <seealso cref="BasePropertyChanged" />
-    public class StandardCanOutputChannel : BasePropertyChanged
+    public partial class StandardCanOutputChannel : BasePropertyChanged
     {
         #region Fields
 

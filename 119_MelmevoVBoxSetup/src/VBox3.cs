@@ -230,7 +230,7 @@ namespace Melmevo.VBox.Setup
             serialRate,
             this.model.eeprom.KeepLoggingTime,
             this.model.eeprom.GpsMinimumSpeed,
-            this.model.eeprom.AdvancedLoggingFilter,
+            this.GetAdvancedLoggingSettings(),
             this,
             this.CheckLogEnabledStatus,
             this.CalculateSerialUsage);
@@ -490,7 +490,8 @@ namespace Melmevo.VBox.Setup
           this,
           this.model.eeprom.OutputConfigureFrequency,
           this.model.eeprom.AnalogueOutput,
-          this.model.eeprom.DigitalPulseOutput));
+          this.model.eeprom.DigitalPulseOutput,
+          false));
       }
 
       set
@@ -566,10 +567,10 @@ namespace Melmevo.VBox.Setup
       this.model.eeprom.OutputConfigureFrequency =
           this.OutputConfigure.UpdateFrequencySetup(this.model.eeprom.OutputConfigureFrequency);
 
-      this.model.eeprom.AnalogueOutput = OutputConfigure.UpdateAnalogueSetup(this.model.eeprom.AnalogueOutput);
+      this.model.eeprom.AnalogueOutput = OutputConfigure.UpdateAnalogueSetup(this.model.eeprom.CanModuleConfiguration, this.model.eeprom.AnalogueOutput);
 
       this.model.eeprom.DigitalPulseOutput =
-          this.OutputConfigure.UpdateLevelSettingsSetup(this.model.eeprom.DigitalPulseOutput);
+          this.OutputConfigure.UpdateLevelSettingsSetup(this.model.eeprom.CanModuleConfiguration, this.model.eeprom.DigitalPulseOutput);
 
       // While the unit is being written, only the model is updated and true is returned. Otherwise
       // the three uploads run in order, and each one runs only if the one before it succeeded. The
