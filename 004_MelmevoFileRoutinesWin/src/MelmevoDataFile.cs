@@ -6,7 +6,8 @@ using Microsoft.Win32;
 using System.Text;
 using System.IO;
 using System.Windows;
-using DataFileRoutines = Melmevo.FileRoutines.MelmevoDataFile;
+using Melmevo.FileRoutines.MelmevoDataFile;
+using DataFileRoutines = Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile;
 
 namespace Melmevo.FileRoutines.Win
 {
@@ -19,7 +20,7 @@ namespace Melmevo.FileRoutines.Win
         /// This method provides a way to load data from a type of data file, using the supplied requirements.
         /// With the calculated channel requirements being defaulted to all 
         /// </summary>
-        public static void Load(bool allowMultipleSelect = false, Action<DataFileRoutines.LoadCompleteEventArgs> loadDataFileComplete = null)
+        public static void Load(bool allowMultipleSelect = false, Action<LoadCompleteEventArgs> loadDataFileComplete = null)
         {
             // Defaults to the three run data formats that can be opened here, so FlightData files
             // stay hidden unless asked for by type.
@@ -30,7 +31,7 @@ namespace Melmevo.FileRoutines.Win
         /// This method provides a way to load data from a type of data file, using the supplied requirements.
         /// With the calculated channel requirements being defaulted to all 
         /// </summary>
-        public static void Load(bool allowMultipleSelect, Action<DataFileRoutines.LoadCompleteEventArgs> loadDataFileComplete, string initialDirectory)
+        public static void Load(bool allowMultipleSelect, Action<LoadCompleteEventArgs> loadDataFileComplete, string initialDirectory)
         {
             // Unlike the other short overloads, this one forwards an initial directory, so it has
             // to spell out the all-channel requirements itself.
@@ -47,7 +48,7 @@ namespace Melmevo.FileRoutines.Win
         /// </summary>
         /// <param name="fileType">The type of data file that the user will be allowed to load data from</param>
         public static void Load(
-            DataFileRoutines.FileType fileType, bool allowMultipleSelect = false, Action<DataFileRoutines.LoadCompleteEventArgs> loadDataFileComplete = null)
+            DataFileRoutines.FileType fileType, bool allowMultipleSelect = false, Action<LoadCompleteEventArgs> loadDataFileComplete = null)
         {
             Load(DataFileRoutines.GetAllChannels(), DataFileRoutines.GetAllCalculatedChannels(),
                 fileType, allowMultipleSelect, loadDataFileComplete);
@@ -59,7 +60,7 @@ namespace Melmevo.FileRoutines.Win
         /// </summary>
         /// <param name="requiredChannels">The channels required from the user's selected file</param>
         public static void Load(
-            DataFileRoutines.RequiredChannel requiredChannels, bool allowMultipleSelect = false, Action<DataFileRoutines.LoadCompleteEventArgs> loadDataFileComplete = null)
+            RequiredChannel requiredChannels, bool allowMultipleSelect = false, Action<LoadCompleteEventArgs> loadDataFileComplete = null)
         {
             Load(requiredChannels, DataFileRoutines.GetAllCalculatedChannels(), DataFileRoutines.FileType.Vbo | DataFileRoutines.FileType.Dbn | DataFileRoutines.FileType.Cir, allowMultipleSelect, loadDataFileComplete);
         }
@@ -70,8 +71,8 @@ namespace Melmevo.FileRoutines.Win
         /// <param name="requiredChannels">The channels required from the user's selected file</param>
         /// <param name="requiredCalculatedChannels">The calculated channels required from the user's selected file</param>
         public static void Load(
-            DataFileRoutines.RequiredChannel requiredChannels, DataFileRoutines.RequiredCalculatedChannel requiredCalculatedChannels, bool allowMultipleSelect = false,
-            Action<DataFileRoutines.LoadCompleteEventArgs> loadDataFileComplete = null)
+            RequiredChannel requiredChannels, RequiredCalculatedChannel requiredCalculatedChannels, bool allowMultipleSelect = false,
+            Action<LoadCompleteEventArgs> loadDataFileComplete = null)
         {
             Load(requiredChannels, requiredCalculatedChannels, DataFileRoutines.FileType.Vbo | DataFileRoutines.FileType.Dbn | DataFileRoutines.FileType.Cir, allowMultipleSelect, loadDataFileComplete);
         }
@@ -83,11 +84,11 @@ namespace Melmevo.FileRoutines.Win
         /// <param name="requiredCalculatedChannels">The calculated channels required from the user's selected file</param>
         /// <param name="fileType">The type of data file that the user will be allowed to load data from</param>
         public static void Load(
-            DataFileRoutines.RequiredChannel requiredChannels,
-            DataFileRoutines.RequiredCalculatedChannel requiredCalculatedChannels,
+            RequiredChannel requiredChannels,
+            RequiredCalculatedChannel requiredCalculatedChannels,
             DataFileRoutines.FileType fileType,
             bool allowMultipleSelect = false,
-            Action<DataFileRoutines.LoadCompleteEventArgs> loadDataFileComplete = null,
+            Action<LoadCompleteEventArgs> loadDataFileComplete = null,
             string initialDirectory = "",
             System.Windows.Window dialogOwner = null)
         {
@@ -119,7 +120,7 @@ namespace Melmevo.FileRoutines.Win
             // a cancelled dialog normally gives no file names, so no load follows.
             if (!dialogResult.HasValue || !dialogResult.Value)
             {
-                loadDataFileComplete?.Invoke(new DataFileRoutines.LoadCompleteEventArgs(null));
+                loadDataFileComplete?.Invoke(new LoadCompleteEventArgs(null));
             }
 
             // With Multiselect on, each chosen file is loaded on its own and raises its own
@@ -188,7 +189,7 @@ namespace Melmevo.FileRoutines.Win
         /// This overload builds its filter without the FlightData case and returns null on Cancel,
         /// or when no known type bit is set, instead of raising a callback.
         /// </summary>
-        public static DataFileRoutines.ParsedData LoadSynchronously(DataFileRoutines.FileType fileType, bool allowMultipleSelect = false, string initialDirectory = "")
+        public static ParsedData LoadSynchronously(DataFileRoutines.FileType fileType, bool allowMultipleSelect = false, string initialDirectory = "")
         {
             StringBuilder filter = new StringBuilder();
             List<String> filterNames = new List<string>();

@@ -125,7 +125,7 @@ namespace Melmevo.FileRoutines.Win
         {
             // Loading is asynchronous: onComplete is reached only through the nested callbacks
             // below, so this method returns before the lane file exists.
-            MelmevoDataFile.MelmevoDataFile.Load(inFile, args =>
+            global::Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile.Load(inFile, args =>
             {
                 // All four checks must pass; a null ParsedData makes each comparison false, so
                 // empty or unparsed files produce no lane and onComplete is never invoked.

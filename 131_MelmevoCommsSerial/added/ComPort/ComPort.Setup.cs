@@ -451,22 +451,8 @@ namespace Melmevo.Comms.Serial.ComPort
 
         /// <summary>
         /// The bytes of a channel in the serial message: satellites 1, time 3, latitude and
-        /// longitude 4, every other channel 2.
+        /// longitude 4, every other channel 2, as in the unit's raw records.
         /// </summary>
-        public static int ChannelLength(VBoxChannel channel)
-        {
-            switch (channel)
-            {
-                case VBoxChannel.Satellites:
-                    return 1;
-                case VBoxChannel.Time:
-                    return 3;
-                case VBoxChannel.Latitude:
-                case VBoxChannel.Longitude:
-                    return 4;
-                default:
-                    return 2;
-            }
-        }
+        public static int ChannelLength(VBoxChannel channel) => Melmevo.FileRoutines.MelmevoDataFile.RawRecordLayout.ChannelLength(channel);
     }
 }

@@ -5,11 +5,26 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
 {
     public partial class MelmevoDataFile
     {
-        /// <summary>The kinds of file that Load offers the user to pick.</summary>
+        /// <summary>The kinds of file that Load offers the user to pick; the Windows file routines combine them in one filter.</summary>
+        [Flags]
         public enum FileType
         {
+            None = 0,
+
             /// <summary>A VBO data file.</summary>
-            DataFile
+            Vbo = 1,
+
+            /// <summary>A VBB (flight data) file.</summary>
+            FlightData = 2,
+
+            /// <summary>A DBN (binary) data file.</summary>
+            Dbn = 4,
+
+            /// <summary>A circuit file.</summary>
+            Cir = 8,
+
+            /// <summary>A VBO data file.</summary>
+            DataFile = Vbo
         }
 
         /// <summary>
