@@ -60,5 +60,14 @@ namespace Melmevo.Core
         VBoxMicro,
         GSV4004A,
         VBoxII,
+        // the engines the 5-100 Hz speed sensor module names
+        Javad,
+        SiRfStarIII,
+        NEO_M8T,
+        Oem1,
+        Oem1Dual,
+        B110,
+        B251,
+        UBloxM9,
     }
 }

@@ -413,7 +413,7 @@ namespace Melmevo.VBox.Setup
                             this.gps = new GpsEngine(this, this.GetGpsRevisionCallBack, this._model.eeprom.SmiLevel, 0.2f, 0.15f, 0, 100);
                             break;
                         default:
-                            this.gps = new GpsEngine(this, this.GetGpsRevisionCallBack);
+                            this.gps = new GpsEngine(this, this.GetGpsRevisionCallBack, null);
                             break;
                     }
 

@@ -41,6 +41,16 @@ namespace Melmevo.VBox.Setup
         /// Mode for longitudinal acceleration.
         /// </summary>
         [LocalizableDescription("AnalogueDigitalIOMode_LongitudinalAcceleration", typeof(Properties.BaseModulesResources))]
-        LongitudinalAcceleration = 5
+        LongitudinalAcceleration = 5,
+
+        // The 5-100 Hz speed sensor's output modes: speed and the two accelerations are the modes
+        // above; the others are numbered on (chosen).
+        AnalogueSpeed = Speed,
+        AnalogueLateralAX = LateralAcceleration,
+        AnalogueLongitudinalAY = LongitudinalAcceleration,
+        AnalogueStatus = 6,
+        AnalogueVerticalAcceleration = 7,
+        AnalogueCombined = 8,
+        DigitalSpeed = 9
     }
 }

@@ -25,5 +25,8 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX III's one CAN bus, on which its modules and its outputs are
         GeneralPurposeCanBus = Melmevo,
+
+        // the 5-100 Hz speed sensor's CAN bus, on which its standard outputs are
+        StandardCan = Melmevo,
     }
 }

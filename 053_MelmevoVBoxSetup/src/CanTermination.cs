@@ -54,5 +54,6 @@ namespace Melmevo.VBox.Setup
         CanHubInTerminated = Can2,
         Ch2Vci = Vci2,
         CanVciTerminated = Vci2,
+        Termination120Ohms = Can,
     }
 }

@@ -121,5 +121,12 @@ namespace Melmevo.VBox.Setup
         RtkFixed = 32,
         RTK = 33,
         Commercial = 34,
+        // the 5-100 Hz speed sensor's modes (the unit reports each as one bit; numbered on)
+        SBAS = Sbas,
+        Omnistar = 35,
+        Omnistar_9_6k = 36,
+        Omnistar_1200 = 37,
+        OmniStar_10Hz = 38,
+        Omnistar_1200HP = 39,
     }
 }

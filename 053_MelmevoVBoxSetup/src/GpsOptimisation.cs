@@ -27,6 +27,9 @@ namespace Melmevo.VBox.Setup
 
         // The VBOX II module's fastest setting (its receiver's 0.3 fix); the engine's reply maps
         // 0.3 to High in this generation, so nothing reads it back as this.
-        Fast = 3
+        Fast = 3,
+
+        // the 5-100 Hz speed sensor module's name for the middle setting
+        Standard = Medium
     }
 }

@@ -42,6 +42,12 @@ namespace Melmevo.VBox.Setup
         /// None
         /// </summary>
         [LocalizableDescription("SerialMode_None", typeof(BaseModulesResources))]
-        None = 255
+        None = 255,
+
+        // The 5-100 Hz speed sensor's serial modes, held in the low three bits of its options:
+        // its own serial data (for logging), NMEA, and off (chosen: the free value 3).
+        Log = Melmevo,
+        NMEA = Nmea,
+        Off = 3
     }
 }

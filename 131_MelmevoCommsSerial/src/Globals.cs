@@ -669,6 +669,12 @@ namespace Melmevo.Comms.Serial
         br19200 = 19200,
         br230400 = 230400,
         Baud115200 = br115200,
+        // the 5-100 Hz speed sensor module's names
+        Baud57600 = br57600,
+        Baud38400 = br38400,
+        Baud19200 = br19200,
+        Baud9600 = br9600,
+        Baud4800 = br4800,
     }
 
     /// <summary>
@@ -755,7 +761,8 @@ namespace Melmevo.Comms.Serial
         /// </summary>
         Engine6 = One,
 
-        GPS = One
+        GPS = One,
+        GPS_ENGINE_NUMBER_6 = One
     };
 
     /// <summary>
