@@ -22,5 +22,11 @@ namespace Melmevo.VBox.Setup
         /// A VCI Module is slotted.
         /// </summary>
         Vci = 0x02,
+
+        // the VBOX III's one CAN bus, on which its modules and its outputs are
+        GeneralPurposeCanBus = Melmevo,
+
+        // the 5-100 Hz speed sensor's CAN bus, on which its standard outputs are
+        StandardCan = Melmevo,
     }
 }
