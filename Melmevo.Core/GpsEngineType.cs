@@ -60,5 +60,8 @@ namespace Melmevo.Core
         VBoxMicro,
         GSV4004A,
         VBoxII,
+
+        // the VBOX II SX / SL module's engine without satellite-count channels (079)
+        ProfilerV30,
     }
 }

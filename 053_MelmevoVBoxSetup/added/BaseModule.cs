@@ -15,7 +15,7 @@ namespace Melmevo.VBox.Setup
     /// end). The firmware versions from which features are available are named here; the
     /// versions of the units' firmware are not in the tree, so the numbers are chosen.
     /// </summary>
-    public abstract class BaseModule : BasePropertyChanged, IMelmevoModule, IEditableObject
+    public abstract partial class BaseModule : BasePropertyChanged, IMelmevoModule, IEditableObject
     {
         public static readonly Version Vb3i8KEeprom = new Version(2, 0);
         public static readonly Version AdasMultiStaticPointModeAvailable = new Version(2, 5);
@@ -163,6 +163,7 @@ namespace Melmevo.VBox.Setup
 
         public virtual void Dispose()
         {
+            this.DisposeOfThis();
         }
     }
 }

@@ -22,5 +22,11 @@ namespace Melmevo.VBox.Setup
         /// A VCI Module is slotted.
         /// </summary>
         Vci = 0x02,
+
+        // other modules' names (079, 105): the data (module) bus is the Melmevo bus; both buses are both flags
+        DataBus = Melmevo,
+        Primary = Melmevo,
+        BothBuses = Melmevo | Vci,
+        All = Melmevo | Vci,
     }
 }

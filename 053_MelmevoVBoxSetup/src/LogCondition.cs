@@ -29,5 +29,8 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX Micro module's name: logging also while stationary
         Stationary = Continuously,
+
+        // the VBOX II SX / SL module's logging under the Kalman filter (079)
+        Kalman = 3,
     }
 }

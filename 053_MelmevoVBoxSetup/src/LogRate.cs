@@ -220,6 +220,21 @@ namespace Melmevo.VBox.Setup
         Rate2000 = 2000,
         Rate5000 = 5000,
         Rate10000 = 10000,
-        Rate20000 = 20000
+        Rate20000 = 20000,
+
+        // the VBOX II SX / SL module's names (079) and the VB3i speed sensor's (105): the same numbers
+        Log500Hz = 500,
+        Log1000Hz = 1000,
+        Log2000Hz = 2000,
+        Log5000Hz = 5000,
+        Log10000Hz = 10000,
+        Rate100Hz = 100,
+        Rate200Hz = 200,
+        Rate500Hz = 500,
+        Rate1000Hz = 1000,
+        Rate2000Hz = 2000,
+        Rate5000Hz = 5000,
+        Rate10000Hz = 10000,
+        Rate20000Hz = 20000,
     }
 }

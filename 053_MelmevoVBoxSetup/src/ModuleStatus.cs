@@ -13,6 +13,9 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Module Not Detected.
         /// </summary>
-        NotDetected
+        NotDetected,
+
+        // the VBOX II SX / SL module's state of a module whose channels are wanted (079)
+        Needed,
     }
 }

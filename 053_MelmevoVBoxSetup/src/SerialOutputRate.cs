@@ -77,5 +77,12 @@ namespace Melmevo.VBox.Setup
         Moderate = FiftyHz,
         Minimum = OneHundredHz,
         Off = TwentyHz,
+
+        // the VBOX II SX / SL module's names (079); 25 Hz and "all samples" take free codes (theirs are not in the tree)
+        Serial10Hz = TenHz,
+        Serial50Hz = FiftyHz,
+        Serial100Hz = OneHundredHz,
+        Serial25Hz = 0x80,
+        SerialAll = 0x7F,
     }
 }

@@ -24,10 +24,11 @@ namespace Melmevo.VBox.Setup
         protected VBoxCan vBoxCan;
         private ObservableCollection<AvailableChannel> availableChannels;
 
-        public abstract VBoxCan VBoxCan
+        // virtual rather than abstract: the modules of one generation override the getter only (105, 091, 108), those of another both
+        public virtual VBoxCan VBoxCan
         {
-            get;
-            set;
+            get => this.vBoxCan;
+            set => this.vBoxCan = value;
         }
 
         protected int MaximumExternalCanChannelsToBeLogged

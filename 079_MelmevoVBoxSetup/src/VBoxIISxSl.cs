@@ -35,7 +35,7 @@ namespace Melmevo.VBox.Setup
             // state.
             CalculateLogUsage();
             CalculateSerialUsage();
-            vehicleDataBase = new VehicleEcuDataBase();
+            vehicleDataBase = new VehicleEcuDataBase(false);
 
             vehicleDataBase.PropertyChanged += (s, e) =>
             {
@@ -94,7 +94,7 @@ namespace Melmevo.VBox.Setup
                             {
                                 new StandardChannel(
                                     VBoxII_SX_SLResources.SerialNumber,
-                                    (byte)AvailableChannel.SerialNumber,
+                                    0x15, // the serial number channel's index, as the VBOX 3i module gives it
                                     IsConfigurable.Yes,
                                     IsConfigurable.No,
                                     this._model.eeprom.LogChannels1,
@@ -277,7 +277,7 @@ namespace Melmevo.VBox.Setup
         /// Returns the number of CAN module channels being logged, or the base count when there are no CAN modules.
         /// </summary>
         /// <returns>The number of log channels and telemetry channels</returns>
-        public override (int LogChannels, int TelemetryChannels) GetNumberOfCanChannelsBeingLogged() => this.CanModules?.GetChannelsBeingLogged() ?? base.GetNumberOfCanChannelsBeingLogged();
+        public override (int, int) GetNumberOfCanChannelsBeingLogged() => this.CanModules?.GetChannelsBeingLogged() ?? base.GetNumberOfCanChannelsBeingLogged();
 
         public void GetCanLogTelemAddresses(out uint logChannels2, out uint telemetryChannels2)
         {
