@@ -63,5 +63,8 @@ namespace Melmevo.Core
 
         // the VBOX II SX / SL module's engine without satellite-count channels (079)
         ProfilerV30,
+        // the VB3i speed sensor module's engines (105)
+        Omega,
+        MAX2,
     }
 }

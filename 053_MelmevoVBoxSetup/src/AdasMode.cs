@@ -73,5 +73,13 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("Target", typeof(Properties.BaseModulesResources))]
         Target = 10,
+
+        // the VB3i speed sensor module's modes (105); its own numbers for the unit are in the module
+        None = Off,
+        ThreeTargets_OneTargetStatus = 11,
+        ThreeTargets_TwoTargetStatus = 12,
+        PedestrianRobot = 13,
+        Abd = 14,
+        SideTarget = 15,
     }
 }

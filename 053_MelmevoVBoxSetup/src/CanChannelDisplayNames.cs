@@ -216,5 +216,10 @@ namespace Melmevo.VBox.Setup
         public static readonly string Pitch_Ang_IMU = @"Pitch_Ang_IMU";
         public static readonly string Long_acc = @"Long_acc";
         public static readonly string Lat_acc = @"Lat_acc";
+
+        // the VB3i speed sensor module's robot outputs (105), named after the robot heading of another make above
+        public static readonly string RobotHeadingAltavio = "RobotHead_altavio";
+        public static readonly string LatitudeAltavio = "Latitude_altavio";
+        public static readonly string LongitudeAltavio = "Longitude_altavio";
     }
 }

@@ -59,6 +59,12 @@ namespace Melmevo.VBox.Setup
         /// 921600 baud rate.
         /// </summary>
         [LocalizableDescription("NineHundredTwentyOneThousandSixHundred", typeof(Properties.BaseModulesResources))]
-        NineHundredTwentyOneThousandSixHundred = 921600
+        NineHundredTwentyOneThousandSixHundred = 921600,
+
+        // the VB3i speed sensor module's names (105)
+        Rate9600 = NineThousandSixHundred,
+        Rate19200 = NineteenThousandTwoHundred,
+        Rate38400 = ThirtyEightThousandFourHundred,
+        Rate115200 = OnehundredFifteenThousandTwoHundred,
     }
 }

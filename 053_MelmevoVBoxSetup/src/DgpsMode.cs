@@ -121,5 +121,16 @@ namespace Melmevo.VBox.Setup
         RtkFixed = 32,
         RTK = 33,
         Commercial = 34,
+
+        // the VB3i speed sensor module's RTK modes (105; it stores 6, 7 and 8 for the first three itself), numbered on
+        RTKRover_RTCM2x = 35,
+        RTKBase_RTCM2x = 36,
+        RTK_OutputOnly = 37,
+        CMRinput_RTCM2xDecode = 38,
+        RTK_InputOnly = 39,
+        RTKRover_NoDataOut = 40,
+        RTKRover_Compressed = 41,
+        RTKBase_NoDataOut = 42,
+        CMRoutput = CMROutput,
     }
 }

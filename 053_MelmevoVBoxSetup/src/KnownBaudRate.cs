@@ -63,5 +63,13 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("NineHundredTwentyOneThousandSixHundred", typeof(BaseModulesResources))]
         NineHundredTwentyOneThousandSixHundred = 921600,
+
+        // the VB3i speed sensor module's names (105)
+        Rate4800 = FourThousandEightHundred,
+        Rate9600 = NineThousandSixHundred,
+        Rate19200 = NineteenThousandTwoHundred,
+        Rate38400 = ThirtyEightThousandFourHundred,
+        Rate57600 = FiftySevenThousandSixHundred,
+        Rate115200 = OneHundredFifteenThousandTwoHundred,
     }
 }

@@ -42,6 +42,13 @@ namespace Melmevo.VBox.Setup
         /// None
         /// </summary>
         [LocalizableDescription("SerialMode_None", typeof(BaseModulesResources))]
-        None = 255
+        None = 255,
+
+        // the VB3i speed sensor module's serial modes (105); it stores its own numbers for the unit
+        LegacyPassThrough = 16,
+        Basic = 32,
+        Jbus = 64,
+        RTK = 128,
+        RaceCoach = 256,
     }
 }

@@ -2,7 +2,7 @@ using Melmevo.DataSource;
 
 namespace Melmevo.VBox.Setup
 {
-    internal static class DefaultVboxCanOutput
+    internal static partial class DefaultVboxCanOutput
     {
         /// <summary>
         /// Each Default property is expression-bodied, so every read builds a fresh channel, and

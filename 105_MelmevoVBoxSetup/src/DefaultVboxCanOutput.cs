@@ -5,7 +5,7 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// Used to create default can output messages.
     /// </summary>
-    internal static class DefaultVboxCanOutput
+    internal static partial class DefaultVboxCanOutput
     {
         /// <summary>
         /// Every access builds new signal and channel objects, so callers can change what they get

@@ -4,7 +4,7 @@ using Melmevo.DataSource;
 using Melmevo.FileRoutines.Win;
 using Melmevo.Setup.ModulesBase;
 using Melmevo.Utilities;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 using Melmevo.VBox.Setup.Properties;
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ using System.Windows.Input;
 
 namespace Melmevo.VBox.Setup
 {
-    public class ImuSettings : BasePropertyChanged, IWheelSpeedInput
+    public partial class ImuSettings : BasePropertyChanged, IWheelSpeedInput
     {
         /// <summary>
         /// Two slots, filled in the constructor through ref so that WheelSpeedInputs[0] and [1] are
@@ -78,11 +78,11 @@ namespace Melmevo.VBox.Setup
                 canOutput = new ObservableCollection<StandardCanOutputChannel>
                 {
                     new StandardCanOutputChannel(vbox.UnitType, vbox.Version, 795u, canOutputIdentifier[0] & 0x9FFFFFFF,
-                        (canOutputIdentifier[0] & 0x20000000) == 0x20000000, null, CanBusType.All, new ChannelNameAndLength[] { new ChannelNameAndLength("Heading IMU", 16, VBoxCan.HeadingImu), new ChannelNameAndLength("Roll IMU", 16, VBoxCan.RollImu),
-                        new ChannelNameAndLength("Pitch IMU", 16, VBoxCan.PitchImu), new ChannelNameAndLength("KF Status", 16, VBoxCan.KFStatus) }, ByteOrder.Motorola),
+                        (canOutputIdentifier[0] & 0x20000000) == 0x20000000, null, CanBusType.All, new ChannelNameAndLength[] { new ChannelNameAndLength("Heading IMU", 16, Properties.VBoxCan.HeadingImu), new ChannelNameAndLength("Roll IMU", 16, Properties.VBoxCan.RollImu),
+                        new ChannelNameAndLength("Pitch IMU", 16, Properties.VBoxCan.PitchImu), new ChannelNameAndLength("KF Status", 16, Properties.VBoxCan.KFStatus) }, ByteOrder.Motorola),
                     new StandardCanOutputChannel(vbox.UnitType, vbox.Version, 796u, canOutputIdentifier[1] & 0x9FFFFFFF,
-                        (canOutputIdentifier[1] & 0x20000000) == 0x20000000,  null, CanBusType.All, new ChannelNameAndLength[] { new ChannelNameAndLength("Speed raw", 16, VBoxCan.SpeedRaw),
-                        new ChannelNameAndLength("Unused", 48, VBoxCan.Unused) }, ByteOrder.Motorola)
+                        (canOutputIdentifier[1] & 0x20000000) == 0x20000000,  null, CanBusType.All, new ChannelNameAndLength[] { new ChannelNameAndLength("Speed raw", 16, Properties.VBoxCan.SpeedRaw),
+                        new ChannelNameAndLength("Unused", 48, Properties.VBoxCan.Unused) }, ByteOrder.Motorola)
                 };
                 foreach (var outputChannel in canOutput)
                 {
@@ -396,8 +396,8 @@ namespace Melmevo.VBox.Setup
             wheelSpeedOutput = new ObservableCollection<StandardCanOutputChannel>
             {
                 new StandardCanOutputChannel(vbox.UnitType, vbox.Version, 797u, wheelSpeedOutputIdentifier & 0x9FFFFFFF,
-                    (wheelSpeedOutputIdentifier & 0x20000000) == 0x20000000, null, CanBusType.All, new ChannelNameAndLength[] { new ChannelNameAndLength("Wheel Speed 1", 32, VBoxCan.WheelSpeed1),
-                    new ChannelNameAndLength("Wheel Speed 2", 32, VBoxCan.WheelSpeed2) }, ByteOrder.Motorola)
+                    (wheelSpeedOutputIdentifier & 0x20000000) == 0x20000000, null, CanBusType.All, new ChannelNameAndLength[] { new ChannelNameAndLength("Wheel Speed 1", 32, Properties.VBoxCan.WheelSpeed1),
+                    new ChannelNameAndLength("Wheel Speed 2", 32, Properties.VBoxCan.WheelSpeed2) }, ByteOrder.Motorola)
             };
             // Rebuilds the flagged identifier: bit 31 for extended and bit 29 for in use. It
             // reports under the WheelSpeedCanOutput name.

@@ -39,6 +39,14 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// The side F
         /// </summary>
-        F
+        F,
+
+        // the module's names for the sides by the way they face (ImuSettings): the pairs on one axis side by side
+        FacingUp = A,
+        FacingDown = B,
+        FacingForward = C,
+        FacingRearward = D,
+        FacingLeft = E,
+        FacingRight = F,
     }
 }

@@ -12,6 +12,10 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// The Roll
         /// </summary>
-        Roll
+        Roll,
+
+        // the module's names for the dual antenna orientation it stores as 0 and 1
+        Normal = Pitch,
+        Alternate = Roll,
     }
 }

@@ -56,6 +56,8 @@ namespace Melmevo.VBox.Setup
         ElririxClearSettings = 200,
         ElririxSetLocalDatum = 201,
         ElririxSetBaseStation_Datum = 202,
+        // the robot set-up's mode for a stored value it does not know: no robot mode
+        Manual = Off,
     }
 
     /// <summary>

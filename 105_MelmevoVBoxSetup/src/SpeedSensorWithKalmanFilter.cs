@@ -24,9 +24,11 @@ namespace Melmevo.VBox.Setup
     using Melmevo.Utilities;
     using Melmevo.Utilities.Win;
     using Melmevo.WPF.Utilities;
+    using DataFormat = Melmevo.DataSource.DataFormat;
+    using MelmevoSettingsFiles = Melmevo.FileRoutines.Win.MelmevoSettingsFiles;
     #endregion
 
-    [MelmevoModule(UnitType = new short[] { (short)UnitType.VB3iSSVboxII, (short)UnitType.VB3iSSVboxIITripG })]
+    [MelmevoModule(UnitType = new short[] { (short)Melmevo.Core.UnitType.VB3iSSVboxII, (short)Melmevo.Core.UnitType.VB3iSSVboxIITripG })]
     public class SpeedSensorWithKalmanFilter : SpeedSensorModule, ISupportsMultipleBaudRates, IElevationMask, IVBoxSerialOutput, IVehicleDataBase, IGetRevisions, IEthernet
     {
         #region Fields
@@ -428,7 +430,7 @@ namespace Melmevo.VBox.Setup
 
         // Pass-through, RaceCoach and RTK modes always use 115200, as does any baud rate that
         // SerialBaudRate has no equivalent for.
-        public Melmevo.Core.SerialBaudRate NewBaudRate => this.SerialMode == SerialMode.LegacyPassThrough || this.SerialMode == SerialMode.RaceCoach || this.SerialMode == SerialMode.RTK ? Melmevo.Core.SerialBaudRate.Rate115200 : !Enum.IsDefined(typeof(Melmevo.Core.SerialBaudRate), (int)this.SerialBaudRate) ? Melmevo.Core.SerialBaudRate.Rate115200 : (Melmevo.Core.SerialBaudRate)this.SerialBaudRate;
+        public Melmevo.Comms.Serial.SerialBaudRate NewBaudRate => this.SerialMode == SerialMode.LegacyPassThrough || this.SerialMode == SerialMode.RaceCoach || this.SerialMode == SerialMode.RTK ? Melmevo.Comms.Serial.SerialBaudRate.br115200 : !Enum.IsDefined(typeof(Melmevo.Comms.Serial.SerialBaudRate), (int)this.SerialBaudRate) ? Melmevo.Comms.Serial.SerialBaudRate.br115200 : (Melmevo.Comms.Serial.SerialBaudRate)this.SerialBaudRate;
 
         public NmeaMessages NmeaOutput
         {

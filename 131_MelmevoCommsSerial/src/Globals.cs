@@ -755,7 +755,10 @@ namespace Melmevo.Comms.Serial
         /// </summary>
         Engine6 = One,
 
-        GPS = One
+        GPS = One,
+
+        // the VB3i speed sensor module's name (105)
+        Gps1 = One
     };
 
     /// <summary>

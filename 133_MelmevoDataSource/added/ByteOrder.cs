@@ -22,6 +22,9 @@ namespace Melmevo.DataSource
         MostSignificant = Motorola,
         MSB = Motorola,
         // and Intel order, least significant byte first
-        LSB = Intel
+        LSB = Intel,
+
+        // the VB3i speed sensor module's name (105)
+        MSB_First = Motorola
     }
 }

@@ -93,6 +93,19 @@ namespace Melmevo.DataSource
         SignedBit = Signed,
 
         // the VBOX Micro module's name
-        UInt = Unsigned
+        UInt = Unsigned,
+
+        // the VB3i speed sensor module's names (105): its CAN outputs' formats and its wheel speed inputs' formats
+        Intel32BitSigned = Signed,
+        Unsigned32Bit = Unsigned,
+        Integer16Bit = Signed,
+        IEEE754Float = IEEE_Float,
+        Text = ASCII,
+        Binary = Unsigned,
+        Binary2sComp = Signed,
+        Hexadecimal = Signed2sComplement + 1,
+        Hex = Hexadecimal,
+        InverseBinary = Signed2sComplement + 2,
+        SpecialVbox = Signed2sComplement + 3,
     }
 }

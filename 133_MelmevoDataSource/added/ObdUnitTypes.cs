@@ -17,6 +17,9 @@ namespace Melmevo.DataSource
         [Description("km/h")] Kmh,
         [Description("mph")] Mph,
         [Description("%")] Percent,
-        [Description("rpm")] Rpm
+        [Description("rpm")] Rpm,
+
+        // the distance unit the VB3i speed sensor module (105) asks its vehicle database for
+        Kilometres,
     }
 }

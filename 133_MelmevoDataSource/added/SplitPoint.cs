@@ -7,7 +7,7 @@ namespace Melmevo.DataSource
     /// on the driven line (minus 10), which give the direction the gate is crossed in. Once placed by
     /// <see cref="GetEcefSplitPoint"/> it also holds its reference position and the gate's two ends.
     /// </summary>
-    public class SplitPoint
+    public partial class SplitPoint : ISplitDefinition
     {
         public SplitPoint()
         {

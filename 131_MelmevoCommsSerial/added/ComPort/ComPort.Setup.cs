@@ -423,6 +423,9 @@ namespace Melmevo.Comms.Serial.ComPort
         public const byte FlashInfo = 0x3F;
         public const byte UpdateSettings = 0x40;
 
+        /// <summary>A test-mode request: the first data byte is the <see cref="TestSubCommand"/>, the rest its arguments (the unit answers with an ACK).</summary>
+        public const byte TestCommand = 0x41;
+
         /// <summary>[base address (3 bytes), slot size (3 bytes), slot count].</summary>
         public const int FlashInfoLength = 7;
 

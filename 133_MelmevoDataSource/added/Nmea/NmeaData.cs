@@ -11,7 +11,7 @@ namespace Melmevo.DataSource.Nmea
     /// Times are the sentence's hhmmss.ss as a number; positions are minutes of arc (degrees x 60
     /// plus minutes), negative to the south and west.
     /// </summary>
-    public class NmeaData
+    public partial class NmeaData
     {
         public GgaSentence GGA { get; private set; }
 
