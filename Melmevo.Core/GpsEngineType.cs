@@ -69,5 +69,11 @@ namespace Melmevo.Core
         B110,
         B251,
         UBloxM9,
+
+        // the VBOX II SX / SL module's engine without satellite-count channels (079)
+        ProfilerV30,
+        // the VB3i speed sensor module's engines (105)
+        Omega,
+        MAX2,
     }
 }

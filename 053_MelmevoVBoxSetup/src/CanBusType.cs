@@ -28,5 +28,10 @@ namespace Melmevo.VBox.Setup
 
         // the 5-100 Hz speed sensor's CAN bus, on which its standard outputs are
         StandardCan = Melmevo,
+        // other modules' names (079, 105): the data (module) bus is the Melmevo bus; both buses are both flags
+        DataBus = Melmevo,
+        Primary = Melmevo,
+        BothBuses = Melmevo | Vci,
+        All = Melmevo | Vci,
     }
 }

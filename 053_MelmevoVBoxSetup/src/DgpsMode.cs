@@ -128,5 +128,16 @@ namespace Melmevo.VBox.Setup
         Omnistar_1200 = 37,
         OmniStar_10Hz = 38,
         Omnistar_1200HP = 39,
+
+        // the VB3i speed sensor module's RTK modes (105; it stores 6, 7 and 8 for the first three itself), numbered on after the speed sensor's
+        RTKRover_RTCM2x = 40,
+        RTKBase_RTCM2x = 41,
+        RTK_OutputOnly = 42,
+        CMRinput_RTCM2xDecode = 43,
+        RTK_InputOnly = 44,
+        RTKRover_NoDataOut = 45,
+        RTKRover_Compressed = 46,
+        RTKBase_NoDataOut = 47,
+        CMRoutput = CMROutput,
     }
 }

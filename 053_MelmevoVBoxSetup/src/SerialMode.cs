@@ -48,6 +48,12 @@ namespace Melmevo.VBox.Setup
         // its own serial data (for logging), NMEA, and off (chosen: the free value 3).
         Log = Melmevo,
         NMEA = Nmea,
-        Off = 3
+        Off = 3,
+        // the VB3i speed sensor module's serial modes (105); it stores its own numbers for the unit
+        LegacyPassThrough = 16,
+        Basic = 32,
+        Jbus = 64,
+        RTK = 128,
+        RaceCoach = 256,
     }
 }

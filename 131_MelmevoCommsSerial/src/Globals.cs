@@ -762,7 +762,10 @@ namespace Melmevo.Comms.Serial
         Engine6 = One,
 
         GPS = One,
-        GPS_ENGINE_NUMBER_6 = One
+        GPS_ENGINE_NUMBER_6 = One,
+
+        // the VB3i speed sensor module's name (105)
+        Gps1 = One
     };
 
     /// <summary>
