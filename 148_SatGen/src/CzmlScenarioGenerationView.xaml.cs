@@ -286,9 +286,9 @@ internal class ScriptEditorViewModel2 : RealTimeEditorBase
 		}
 	}
 
-	protected override void OnScenarioChanged_DataModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+	protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		base.OnScenarioChanged_DataModel_PropertyChanged(sender, e);
+		base.EditedScenario_PropertyChanged(sender, e);
 		string propertyName = e.PropertyName;
 		if (propertyName == StringLookup.LookupString(20474))
 		{

@@ -162,9 +162,9 @@ internal class EditorViewModel : ScenarioEditorViewModel
 		RaisePropertyChangedOnUI(nameof(EditorMode));
 	}
 
-	protected override void SatGenSimulationModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+	protected override void OnSimulationPropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		base.SatGenSimulationModel_PropertyChanged(sender, e);
+		base.OnSimulationPropertyChanged(sender, e);
 		switch(e.PropertyName)
 		{
 			case nameof(SatGenSimulationModel.DeveloperModeEnabled):

@@ -397,9 +397,9 @@ internal class OutputViewModel : ScenarioEditorViewModel
         RequestRefresh();
     }
 
-    protected override void PropertyChangedExternal(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.PropertyChangedExternal(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         switch (e.PropertyName)
         {
             case nameof(EditedScenario.Signals):

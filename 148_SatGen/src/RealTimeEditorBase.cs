@@ -198,9 +198,9 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
         }
     }
 
-    protected override void HandleEditedScienarioPropertyChanged(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.HandleEditedScienarioPropertyChanged(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
 
         switch (e.PropertyName)
         {

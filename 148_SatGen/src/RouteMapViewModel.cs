@@ -637,9 +637,9 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         MapChanged?.Invoke(this, new MarkerEventArgs(MarkerEventArgs.EventKind.LocationUpdated, null, level));
     }
 
-    protected override void __nf90da99352d95cdec789798a(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.__nf90da99352d95cdec789798a(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         string propertyName = e.PropertyName;
         // An EditorMode change triggers an elevation lookup. Dynamics and CanEdit changes re-apply
         // the map editing rules.

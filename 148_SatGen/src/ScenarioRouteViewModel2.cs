@@ -8,6 +8,7 @@ using Melmevo.Gnss.SatGen;
 using Melmevo.Kinematics;
 using Melmevo.SatGen.Core;
 using Melmevo.Utilities;
+using Melmevo.DataTypes.Win;
 
 internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
 {
@@ -519,9 +520,9 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
     /// </summary>
     /// <param name="sender">The <see cref="object"/> instance containing the event data.</param>
     /// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
-    protected override void OnEditedScenarioPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-        base.OnEditedScenarioPropertyChanged(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         switch (e.PropertyName)
         {
             case nameof(this.EditedScenario.AltitudeDatum):

@@ -464,7 +464,7 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
             return;
         }
 
-        base.OnPropertyChanged(sender, e);
+        base.OnSimulationPropertyChanged(sender, e);
 
         if (e.PropertyName == nameof(SimulationModel.IsReferenceStationConnected))
         {
@@ -502,14 +502,14 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
     /// <summary>
     /// Property changes are ignored outside script mode, including the base handling.
     /// </summary>
-    protected override void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+    protected override void OnSimulationPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (EditedScenario.EditorMode != EditorMode.Script)
         {
             return;
         }
 
-        base.OnPropertyChanged(sender, e);
+        base.OnSimulationPropertyChanged(sender, e);
 
         switch (e.PropertyName)
         {

@@ -227,9 +227,9 @@ internal class ShellViewModel : ScenarioEditorViewModel
 	/// Re-raises the scenario's FilePath and IsChanged changes through OnPropertyChangedUI with
 	/// InvokeAsync.
 	/// </summary>
-	protected override void OnSimulationPropertyChanged(object sender, PropertyChangedEventArgs e)
+	protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		base.OnSimulationPropertyChanged(sender, e);
+		base.EditedScenario_PropertyChanged(sender, e);
 
 		switch (e.PropertyName)
 		{
@@ -245,9 +245,9 @@ internal class ShellViewModel : ScenarioEditorViewModel
 	/// <summary>
 	/// A device type or connection change raises Title again.
 	/// </summary>
-	protected override void SatGenSimulationModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+	protected override void OnSimulationPropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		base.SatGenSimulationModel_PropertyChanged(sender, e);
+		base.OnSimulationPropertyChanged(sender, e);
 
 		switch (e.PropertyName)
 		{

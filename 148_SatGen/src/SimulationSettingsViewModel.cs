@@ -540,9 +540,9 @@ internal abstract class SimulationSettingsViewModel : ScenarioEditorViewModel
     /// This maps scenario property names to the names this view model exposes. Scenario changes
     /// made outside this panel reach the UI only through this switch.
     /// </summary>
-    protected override void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.OnPropertyChanged(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         switch (e.PropertyName)
         {
             case nameof(EditedScenario.CanEdit):

@@ -495,9 +495,9 @@ internal class SimulationTimelineViewModel : ScenarioEditorViewModel
         CancelRouteRefresh();
     }
 
-    protected override void OnEditedScenarioPropertyChanged(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.OnEditedScenarioPropertyChanged(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         string propertyName = e.PropertyName;
         if (propertyName == null)
         {

@@ -278,9 +278,9 @@ internal class TimelineViewModel : ScenarioEditorViewModel
     }
 
     //Update dependent properties when a base property changes.
-    protected override void BasePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    protected override void InternalPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-        base.BasePropertyChanged(sender, e);
+        base.InternalPropertyChanged(sender, e);
 
         // Re-raises the dependent descriptions by name when the port voltage changes.
         if (e.PropertyName == "SelectedPortVoltage")

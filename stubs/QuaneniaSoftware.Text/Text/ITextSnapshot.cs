@@ -14,5 +14,8 @@ namespace QuaneniaSoftware.Text
         string GetSubstring(TextRange textRange);
         TextPosition OffsetToPosition(int offset);
         int PositionToOffset(TextPosition position);
+        IList<ITextSnapshotLine> Lines { get; }
+        TextRange TextRange { get; }
+        TextSnapshotRange SnapshotRange { get; }
     }
 }

@@ -12,5 +12,6 @@ namespace QuaneniaSoftware.Text
         int FirstNonWhitespaceCharacterOffset { get; }
         int IndentAmount { get; }
         string Text { get; }
+        TextSnapshotRange SnapshotRange { get; }
     }
 }

@@ -467,9 +467,9 @@ namespace Melmevo.SatGen
         }
 
         /// <inheritdoc/>
-        protected override void OnEditedScenarioPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            base.OnEditedScenarioPropertyChanged(sender, e);
+            base.EditedScenario_PropertyChanged(sender, e);
             // Only these scenario properties change what the almanac view models show. Other
             // properties cause no refresh.
             switch (e.PropertyName)

@@ -18,7 +18,16 @@ namespace Melmevo.SatGen
         /// Initializes a new instance of the <see cref="BaseViewModel"/> class.
         /// </summary>
         protected BaseViewModel()
-        { }
+        {
+            // The view models' own property changes reach InternalPropertyChanged (ContextTabsViewModel's
+            // Context, TimelineViewModel's port voltage).
+            this.PropertyChanged += this.InternalPropertyChanged;
+        }
+
+        /// <summary>
+        /// Called for each of this view model's own property changes. Default implementation does nothing.
+        /// </summary>
+        protected virtual void InternalPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) { }
 
         /// <summary>
         /// Raises all the properties for which we want the binding to be notified.

@@ -1,5 +1,5 @@
 using Melmevo.SatGen.Core;
-using Melmevo.SatGen.Resources;
+using Melmevo.SatGen.Properties;
 using Melmevo.WPF.Utilities;
 
 namespace Melmevo.SatGen

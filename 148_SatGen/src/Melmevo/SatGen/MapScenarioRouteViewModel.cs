@@ -407,9 +407,9 @@ namespace Melmevo.SatGen
 
         #endregion
 
-        protected override void ScenarioModel_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            base.ScenarioModel_OnPropertyChanged(sender, e);
+            base.EditedScenario_PropertyChanged(sender, e);
 
             switch (e.PropertyName)
             {

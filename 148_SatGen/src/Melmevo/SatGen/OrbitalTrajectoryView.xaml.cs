@@ -1,10 +1,10 @@
-using MapsLibrary;
+using Melmevo.MapsLibrary;
 using Melmevo.Geodetics;
 using Melmevo.Maths;
 using Melmevo.Maths.Rotations;
 using Melmevo.MapsLibrary;
 using Melmevo.SatGen.Core;
-using Melmevo.SatGen.Resources;
+using Melmevo.SatGen.Properties;
 using System.Windows;
 
 

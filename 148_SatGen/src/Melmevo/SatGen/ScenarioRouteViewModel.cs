@@ -62,11 +62,11 @@ namespace Melmevo.SatGen
         /// themselves, so matching changes on the scenario are re-raised here for bindings on this
         /// view model.
         /// </summary>
-        protected override void OnScenarioViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Base handling runs first, so its reactions to the change happen before this class
             // raises anything.
-            base.OnScenarioViewModelPropertyChanged(sender, e);
+            base.EditedScenario_PropertyChanged(sender, e);
             string propertyName = e.PropertyName;
             // Only these two looked-up names are forwarded; any other property name produces no
             // notification from this class.

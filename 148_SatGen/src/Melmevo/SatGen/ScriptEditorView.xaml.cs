@@ -3,14 +3,14 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using Infralution.Localization.Wpf;
-using MapsLibrary;
+using Melmevo.MapsLibrary;
 using Melmevo.DataTypes;
 using Melmevo.Geodetics;
 using Melmevo.Maths;
 using Melmevo.MapsLibrary;
 using Melmevo.SatGen.Core;
-using Melmevo.SatGen.Resources;
-using Melmevo.SatGen.Ui.ViewModels;
+using Melmevo.SatGen.Properties;
+using Melmevo.SatGen;
 using Melmevo.WPF.Controls;
 using Melmevo.WPF.Utilities;
 

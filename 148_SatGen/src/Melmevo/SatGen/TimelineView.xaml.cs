@@ -2,8 +2,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using Melmevo.SatGen.Core;
-using Melmevo.SatGen.Resources;
-using Melmevo.SatGen.Ui.ViewModels;
+using Melmevo.SatGen.Properties;
+using Melmevo.SatGen;
 
 namespace Melmevo.SatGen
 {

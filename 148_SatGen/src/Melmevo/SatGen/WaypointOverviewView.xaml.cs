@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Melmevo.SatGen.Resources;
-using Melmevo.SatGen.Ui.ViewModels;
+using Melmevo.SatGen.Properties;
+using Melmevo.SatGen;
 using Melmevo.Geodetics;
 using Melmevo.Core;
 using System.Diagnostics.CodeAnalysis;
@@ -11,7 +11,7 @@ using Melmevo.MapsLibrary;
 using Melmevo.Maths;
 using Melmevo.WPF.Controls;
 using Melmevo.WPF.Utilities;
-using MapsLibrary;
+using Melmevo.MapsLibrary;
 using System.Runtime.CompilerServices;
 using Melmevo.DataTypes;
 using Infralution.Localization.Wpf;

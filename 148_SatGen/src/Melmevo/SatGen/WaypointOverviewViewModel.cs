@@ -258,9 +258,9 @@ namespace Melmevo.SatGen
             UpdateRouteEditors(mapManager.SelectedLocation);
         }
 
-        protected override void HandleEditedScienarioPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            base.HandleEditedScienarioPropertyChanged(sender, e);
+            base.EditedScenario_PropertyChanged(sender, e);
 
             if (e.PropertyName == nameof(EditedScenario.CanEdit))
             {

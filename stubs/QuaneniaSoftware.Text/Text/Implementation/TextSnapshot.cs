@@ -20,6 +20,23 @@ namespace QuaneniaSoftware.Text.Implementation
         public int Length { get { return this.text.Length; } }
         public char this[int offset] { get { return (offset >= 0 && offset < this.text.Length) ? this.text[offset] : '\0'; } }
 
+        /// <summary>The snapshot's lines, the last one ending at the end of the text.</summary>
+        public IList<ITextSnapshotLine> Lines
+        {
+            get
+            {
+                List<ITextSnapshotLine> lines = new List<ITextSnapshotLine>();
+                int count = 1;
+                foreach (char c in this.text)
+                    if (c == '\n')
+                        count++;
+                for (int i = 0; i < count; i++)
+                    lines.Add(new TextSnapshotLine(this, i));
+                return lines;
+            }
+        }
+        public TextRange TextRange { get { return new TextRange(0, this.text.Length); } }
+        public TextSnapshotRange SnapshotRange { get { return new TextSnapshotRange(this, this.TextRange); } }
         public ITextSnapshotReader GetReader(int offset) { return new TextSnapshotReader(this, offset); }
 
         public string GetSubstring(TextRange textRange)

@@ -22,6 +22,7 @@ namespace QuaneniaSoftware.Text.Implementation
         public int Index { get; private set; }
         public int StartOffset { get; private set; }
         public int EndOffset { get; private set; }
+        public TextSnapshotRange SnapshotRange { get { return new TextSnapshotRange(this.snapshot, this.StartOffset, this.EndOffset); } }
         public string Text { get { return this.snapshot.GetSubstring(new TextRange(this.StartOffset, this.EndOffset)); } }
 
         /// <summary>The offset of the line's first character that is not a space or tab (the line's end if there is none).</summary>

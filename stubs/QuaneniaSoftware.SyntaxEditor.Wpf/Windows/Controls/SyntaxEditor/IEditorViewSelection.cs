@@ -7,5 +7,8 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
     public interface IEditorViewSelection
     {
         QuaneniaSoftware.Text.TextSnapshotOffset EndSnapshotOffset { get; }
+        int CaretOffset { get; set; }
+        int StartOffset { get; set; }
+        void SelectToLineEnd();
     }
 }
