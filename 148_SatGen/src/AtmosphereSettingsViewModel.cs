@@ -9,6 +9,7 @@ using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
 using Melmevo.Utilities;
 using Melmevo.WPF.Utilities;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 /// <summary>
 /// Edits the scenario's atmosphere models and the leap-second table. Apply writes the models to the

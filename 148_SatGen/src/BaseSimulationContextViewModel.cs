@@ -135,8 +135,8 @@ abstract class ContextItemViewModel : ScenarioEditorViewModel
         switch (e.PropertyName)
         {
             // Changes to either Metrics or IsValid refresh the IsValid binding.
-            case nameof(EditedScenario.Metrics):
-            case nameof(EditedScenario.IsValid):
+            case "Metrics":
+            case "IsValid":
                 OnPropertyChangedUI("IsValid", InvokeMode.IfRequired);
                 break;
         }

@@ -14,6 +14,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using static Melmevo.SatGen.Core.Services.ImportService;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
+using Dynamics = Melmevo.Kinematics.Dynamics;
 
 // 'Import' module includes functionality that is unique to all scenarios with imported route.
 internal class ImportViewModel : ScenarioEditorViewModel
@@ -334,7 +336,7 @@ internal class ImportViewModel : ScenarioEditorViewModel
 			// confirmReplace is false so a reload never asks again. ImportFile's result is
 			// ignored; true means only that a file was found.
 			this.ImportFile(mode, text, false);
-			this.ImportStatus = ImportStatus.Normal;
+			this.ImportStatus = ImportStatus.None;
 			return true;
 		}
 		return false;
@@ -387,7 +389,7 @@ internal class ImportViewModel : ScenarioEditorViewModel
 		{
 			// On success Busy is not cleared here. It stays until OnMapChanged sees a map event
 			// with value 0. Only the failure path resets it.
-			this.ImportStatus = ImportStatus.Busy;
+			this.ImportStatus = ImportStatus.Importing;
 			// The import runs off the UI thread. Any UI work goes through ApplyImportedData's
 			// dispatcher call.
 			Task.Run(delegate
@@ -400,7 +402,7 @@ internal class ImportViewModel : ScenarioEditorViewModel
 				catch (Exception ex)
 				{
 					ViewModelLocator.Messenger.ShowError(Resources.MessageBox_ImportFailed, ex);
-					this.ImportStatus = ImportStatus.Normal;
+					this.ImportStatus = ImportStatus.None;
 				}
 				finally
 				{
@@ -475,13 +477,13 @@ internal class ImportViewModel : ScenarioEditorViewModel
 	private void OnMapChanged(object sender, MarkerEventArgs e)
 	{
 		// Map events are ignored unless an import started by BrowseAndImport is in progress.
-		if (this.ImportStatus != ImportStatus.Busy)
+		if (this.ImportStatus != ImportStatus.Importing)
 		{
 			return;
 		}
 		if ((int)e.Event == 0)
 		{
-			this.ImportStatus = ImportStatus.Normal;
+			this.ImportStatus = ImportStatus.None;
 			base.EditedScenario.EditorMode = EditorMode.Import;
 			// OnMapInitialised removes itself after zooming, so the zoom happens once per import.
 			this.routeMap.MapViewModel.Initialised += this.OnMapInitialised;

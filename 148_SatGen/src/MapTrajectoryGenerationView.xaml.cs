@@ -9,6 +9,7 @@ using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;
 using Melmevo.Utilities;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 
 internal class MapToolbarViewModel : RealTimeEditorBase

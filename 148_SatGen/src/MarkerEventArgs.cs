@@ -15,6 +15,20 @@ internal class MarkerEventArgs : EventArgs
         Value3,
         Value4,
         Value5,
+        // The kinds the senders and listeners name.
+        MarkerAdded,
+        MarkerRemoved,
+        MarkerUpdated,
+        LocationUpdated,
+        RouteChanged,
+        RouteUpdated,
+        EditedRouteChanged,
+        EditedScenarioChanged,
+        ScenarioReset,
+        StartEndDelayChanged,
+        ImportModeChanged,
+        ImportStatus,
+        ImportedTrajectoryDataChanged,
     };
 
     private readonly EventKind changeEvent;

@@ -87,7 +87,7 @@ static class OutputFileManager
                 // free. No queued output of any extension may share the base name, compared
                 // case-sensitively.
                 if (!File.Exists(outputFile) && (outputQueueFileNames == null || !outputQueueFileNames.Contains(outputFile)) &&
-                    ((scenarioFile.OutputDevice != OutputDevice.TunnelSat && scenarioFile.OutputDevice != OutputDevice.LS3W) ||
+                    ((scenarioFile.OutputDevice != OutputDevice.TunnelSat && scenarioFile.OutputDevice != OutputDevice.LabSat3W) ||
                      (!File.Exists(Path.Combine(scenarioFile.OutputDirectory, outputFileName + ".lvv")) &&
                       (outputQueueFileNames == null || !outputQueueFileNames.Any(x => string.Equals(Path.GetFileNameWithoutExtension(x), outputFileName))))))
                 {
@@ -145,7 +145,7 @@ static class OutputFileManager
     {
         // Without the MultiFrequency feature, or for LS1, only Q2 is offered whatever the signal
         // selection.
-        if (!ViewModelLocator.Features.Contains(Feature.MultiFrequency) || outputDevice == OutputDevice.LS1)
+        if (!ViewModelLocator.Features.Contains(Feature.MultiFrequency) || outputDevice == OutputDevice.LabSat1)
         {
             return new[] { Quantization.Q2 };
         }
@@ -190,10 +190,10 @@ static class OutputFileManager
         int result = outputDevice switch
 #pragma warning restore CS8524 // The switch expression does not handle some values of its input type (it is not exhaustive) involving an unnamed enum value.
         {
-            OutputDevice.LS1 or OutputDevice.KML or OutputDevice.CSV or OutputDevice.TunnelSat => 1,
-            OutputDevice.LS2 or OutputDevice.FSGPS                                            => 2,
-            OutputDevice.LS3 or OutputDevice.NMEA                                             => 3,
-            OutputDevice.LS4 or OutputDevice.MelmevoCAN or OutputDevice.LS3W                => 4,
+            OutputDevice.LabSat1 or OutputDevice.KML or OutputDevice.CSV or OutputDevice.TunnelSat => 1,
+            OutputDevice.LabSat2 or OutputDevice.FSGPS                                            => 2,
+            OutputDevice.LabSat3 or OutputDevice.NMEA                                             => 3,
+            OutputDevice.LabSat4 or OutputDevice.MelmevoCAN or OutputDevice.LabSat3W                => 4,
             _                                      => throw new ArgumentException($"Unknown output device: {outputDevice}", nameof(outputDevice)),
         };
 
@@ -216,11 +216,11 @@ static class OutputFileManager
             outputDevice switch
 #pragma warning restore CS8524 // The switch expression does not handle some values of its input type (it is not exhaustive) involving an unnamed enum value.
             {
-                OutputDevice.LS1 => ViewModelLocator.Settings.OutputFileFolderLS1,
-                OutputDevice.LS2 => ViewModelLocator.Settings.OutputFileFolderLS2,
-                OutputDevice.LS3 => ViewModelLocator.Settings.OutputFileFolderLS3,
-                OutputDevice.LS4 => ViewModelLocator.Settings.OutputFileFolderLS4,
-                OutputDevice.LS3W => ViewModelLocator.Settings.OutputFileFolderLS3W,
+                OutputDevice.LabSat1 => ViewModelLocator.Settings.OutputFileFolderLS1,
+                OutputDevice.LabSat2 => ViewModelLocator.Settings.OutputFileFolderLS2,
+                OutputDevice.LabSat3 => ViewModelLocator.Settings.OutputFileFolderLS3,
+                OutputDevice.LabSat4 => ViewModelLocator.Settings.OutputFileFolderLS4,
+                OutputDevice.LabSat3W => ViewModelLocator.Settings.OutputFileFolderLS3W,
                 OutputDevice.NMEA => ViewModelLocator.Settings.OutputFileFolderNMEA,
                 OutputDevice.KML => ViewModelLocator.Settings.OutputFileFolderKML,
                 OutputDevice.CSV => ViewModelLocator.Settings.OutputFileFolderCSV,
@@ -253,19 +253,19 @@ static class OutputFileManager
         switch (outputDevice)
 #pragma warning restore CS8524 // The switch expression does not handle some values of its input type (it is not exhaustive) involving an unnamed enum value.
         {
-            case OutputDevice.LS1:
+            case OutputDevice.LabSat1:
                 ViewModelLocator.Settings.OutputFileFolderLS1 = directory;
                 break;
-            case OutputDevice.LS2:
+            case OutputDevice.LabSat2:
                 ViewModelLocator.Settings.OutputFileFolderLS2 = directory;
                 break;
-            case OutputDevice.LS3:
+            case OutputDevice.LabSat3:
                 ViewModelLocator.Settings.OutputFileFolderLS3 = directory;
                 break;
-            case OutputDevice.LS4:
+            case OutputDevice.LabSat4:
                 ViewModelLocator.Settings.OutputFileFolderLS4 = directory;
                 break;
-            case OutputDevice.LS3W:
+            case OutputDevice.LabSat3W:
                 ViewModelLocator.Settings.OutputFileFolderLS3W = directory;
                 break;
             case OutputDevice.NMEA:

@@ -419,7 +419,7 @@ internal class OutputViewModel : ScenarioEditorViewModel
                 OutputFileManager.AssignOutputFileName(EditedScenario);
                 RequestRefresh();
                 break;
-            case nameof(EditedScenario.GenerationMode):
+            case "GenerationMode":
                 RequestRefresh();
                 break;
             case nameof(EditedScenario.OutputMode):

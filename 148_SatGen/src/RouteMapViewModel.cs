@@ -19,6 +19,7 @@ using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;
 using ViewModelLocator = Melmevo.SatGen.Core.ViewModelLocator;
 using IApplicationService = Melmevo.MapsLibrary.Service.IApplicationService;
+using Dynamics = Melmevo.SatGen.Core.Dynamics;
 
 internal class RouteMapViewModel : ScenarioEditorViewModel
 {
@@ -514,11 +515,11 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         Dictionary<RoutingMode, Dynamics> dictionary = new Dictionary<RoutingMode, Dynamics>
         {
             {
-                RoutingMode.WalkingMode,
+                RoutingMode.Walking,
                 Dynamics.Walk
             },
             {
-                RoutingMode.CyclingMode,
+                RoutingMode.Cycling,
                 Dynamics.Cycle
             },
             {

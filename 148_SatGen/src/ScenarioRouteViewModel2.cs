@@ -477,7 +477,7 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
                 {
                     case nameof(Scenario.SimulationLength):
                     case nameof(Scenario.SimulationTime):
-                    case nameof(Scenario.GravitationalOriginAntennaHeight):
+                    case "GravitationalOriginAntennaHeight":
                         this.RequestRouteUpdate(true, TimeSpan.FromSeconds(1));
                         break;
                     default:
@@ -526,11 +526,11 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
         switch (e.PropertyName)
         {
             case nameof(this.EditedScenario.AltitudeDatum):
-            case nameof(this.EditedScenario.OutputTemperature):
-            case nameof(this.EditedScenario.OutputPressure):
-            case nameof(Scenario.OutputMagVarAndField):
-            case nameof(this.EditedScenario.DisableIonosphericModelling):
-            case nameof(this.EditedScenario.DisableTroposphericModelling):
+            case "OutputTemperature":
+            case "OutputPressure":
+            case "OutputMagVarAndField":
+            case "DisableIonosphericModelling":
+            case "DisableTroposphericModelling":
                 // Only these six properties are suppressed while buffered values are applied. The
                 // properties in the other cases always regenerate.
                 if (this.windowClosing)
@@ -550,11 +550,11 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
 
                 this.RequestRouteUpdate(true, TimeSpan.FromSeconds(1));
                 break;
-            case nameof(Scenario.GravitationalOriginHeightCorrection):
+            case "GravitationalOriginHeightCorrection":
             // GravitationalOriginAntennaHeight also triggers a regeneration from the map-change
             // path. Cancel-pending merges the two requests into a single run.
-            case nameof(Scenario.GravitationalOriginAntennaHeight):
-            case nameof(Scenario.GeometricOriginHeightCorrection):
+            case "GravitationalOriginAntennaHeight":
+            case "GeometricOriginHeightCorrection":
                 this.RequestRouteUpdate(true, TimeSpan.FromSeconds(1));
                 break;
         }

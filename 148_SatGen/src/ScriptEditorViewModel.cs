@@ -311,7 +311,7 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
                         }
                     }
 
-                    ScriptOutput.Add(ScriptStatus.Success, timeAndDistanceOutput.ToString());
+                    ScriptOutput.Add(ScriptStatus.OK, timeAndDistanceOutput.ToString());
                 }
                 else
                 {
@@ -466,7 +466,7 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
 
         base.OnSimulationPropertyChanged(sender, e);
 
-        if (e.PropertyName == nameof(SimulationModel.IsReferenceStationConnected))
+        if (e.PropertyName == "IsReferenceStationConnected")
         {
             UpdateGeodeticsStartAndGeodeticsStartVel();
         }
@@ -513,9 +513,9 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
 
         switch (e.PropertyName)
         {
-            case nameof(SimulationModel.SelectedLocationPoint):
-            case nameof(SimulationModel.SelectedCrossTrack):
-            case nameof(SimulationModel.SelectedAlongTrack):
+            case "SelectedLocationPoint":
+            case "SelectedCrossTrack":
+            case "SelectedAlongTrack":
                 if (SelectedScript != null)
                 {
                     RequestPreview();

@@ -251,8 +251,8 @@ internal class ShellViewModel : ScenarioEditorViewModel
 
 		switch (e.PropertyName)
 		{
-			case nameof(SimulationModel.DeviceType):
-			case nameof(SimulationModel.Connected):
+			case "DeviceType":
+			case "Connected":
 				OnPropertyChangedUI(nameof(Title), InvokeMode.InvokeAsync);
 				break;
 		}

@@ -95,7 +95,7 @@ internal abstract class SimulationSettingsViewModel : ScenarioEditorViewModel
     public bool IsEnabled => !SerialPortFinder.IsLiveOutputActive(ModeSelectorSource);
     public bool CanEdit => EditedScenario.CanEdit;
 
-    public bool UseCurrentDateTime => EditedScenario.OutputMode == OutputMode.CurrentDateTime;
+    public bool UseCurrentDateTime => EditedScenario.OutputMode == OutputMode.RealTimeCurrent;
     /// <summary>
     /// This is the earliest selectable start time, the start of GPS time.
     /// </summary>
@@ -572,8 +572,8 @@ internal abstract class SimulationSettingsViewModel : ScenarioEditorViewModel
                 // speeds.
                 UpdateSpeedFromDynamics();
                 break;
-            case nameof(EditedScenario.EarthModel):
-                OnPropertyChangedUI(nameof(EditedScenario.EarthModel));
+            case "EarthModel":
+                OnPropertyChangedUI("EarthModel");
                 AvailableHeightGeoids = EarthHelper.GetAvailableHeightGeoids(EditedScenario);
                 OnPropertyChangedUI(nameof(HeightGeoid));
                 break;

@@ -9,6 +9,7 @@ using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
 using Melmevo.Utilities;
 using Constellation = Melmevo.Gnss.SatGen.Constellation;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 internal class SimulationTimelineViewModel : ScenarioEditorViewModel
 {

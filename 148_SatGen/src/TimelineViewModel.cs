@@ -5,6 +5,7 @@ using System.Linq;
 using GalaSoft.MvvmLight.CommandWpf;
 using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 /// <summary>
 /// A specialised <see cref="ScenarioEditorViewModel"/> that controls the state of the timeline component.

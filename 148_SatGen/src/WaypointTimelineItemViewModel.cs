@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 //Class for extending Start Waypoint data timeline view model with additional properties and functions
 internal class WaypointTimelineItemViewModel : LocationTimelineDataViewModel

@@ -95,5 +95,19 @@ namespace Melmevo.SatGen.Core
         LabSatStandard12Channel = 90,
         LabSatHighPowerGNSSOnly = 91,
 
+        // Devices the SatGen program (148) names: the two streaming outputs, the wideband variants, the
+        // test boxes and the USB real-time LabSat.
+        FSGPS = 101,
+        MelmevoCAN = 102,
+        LabSatW = 103,
+        LabSat3WAlpha = 104,
+        LabSatW4 = 105,
+        MultipleTest = 111,
+        MultipleTestAlpha = 112,
+        MultipleTestBeta = 113,
+        MultipleTestMini = 114,
+        MultipleTestLegacy = 115,
+        USBRealTime = 121,
+
     }
 }

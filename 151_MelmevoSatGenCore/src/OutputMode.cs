@@ -56,5 +56,12 @@ namespace Melmevo.SatGen.Core
         /// <summary>Serial output (NMEA).</summary>
         Serial = 220,
 
+        // The streaming devices' output settings and the orbital trajectory's mode, which the SatGen program (148) names.
+        Off = 300,
+        ON = 310,
+        ON2Hz = 320,
+        LowLatency = 330,
+        Trajectory = 400,
+
     }
 }

@@ -12,6 +12,11 @@ namespace Melmevo.SatGen.Core
         OK,
         Error,
         UnknownError,
-        None
+        None,
+
+        /// <summary>
+        /// A console line that only informs (the SatGen program's script console).
+        /// </summary>
+        Information
     }
 }

@@ -38,6 +38,9 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// A straight line whose speed follows from the distance and a travel time.
 		/// </summary>
-		TravelTime
+		TravelTime,
+		// Routing for bicycles and motorcycles, which the SatGen program offers beside walking.
+		Cycling,
+		MotorCycle
 	}
 }

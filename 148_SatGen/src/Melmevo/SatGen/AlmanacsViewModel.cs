@@ -476,7 +476,7 @@ namespace Melmevo.SatGen
             {
                 case nameof(this.EditedScenario.AlmanacProvider):
                 case nameof(this.EditedScenario.SimulationTime):
-                case nameof(this.EditedScenario.ConstellationAlmanacMode):
+                case "ConstellationAlmanacMode":
                 case nameof(this.EditedScenario.Constellations):
                 case nameof(this.EditedScenario.Signals):
                     this.UpdateAlmanacInformation();

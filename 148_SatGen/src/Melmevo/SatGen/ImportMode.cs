@@ -11,5 +11,8 @@ public enum ImportMode
     KML,
     NMEA,
     VBOX,
-    CSV
+    CSV,
+    Gpx,
+    Tcx24FromCourse,
+    TimestampedCoordinates
 }

@@ -10,5 +10,6 @@ public enum ImportStatus
     /// </summary>
     None,
     Importing,
-    ReImporting
+    ReImporting,
+    Completed
 }
