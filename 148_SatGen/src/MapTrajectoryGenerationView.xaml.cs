@@ -192,7 +192,7 @@ internal class MapToolbarViewModel : RealTimeEditorBase
 	private void ClearMap()
 	{
 		// The scenario is reset only when the user confirms with OK.
-		if (ViewModelLocator.Messenger.ShowConfirmation(Resources.MessageBox_ClearMapWarning) == MessageBoxResult.OK)
+		if (ViewModelLocator.Messenger.ShowConfirmation(Resources.MessageBox_ClearMapWarning) == MessageResult.OK)
 		{
 			this.editor.ResetScenario(true);
 		}

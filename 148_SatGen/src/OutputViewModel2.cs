@@ -88,7 +88,7 @@ internal class OutputViewModel2 : Melmevo.SatGen.BaseViewModel
 
             this.progress = value;
 
-            this.OnPropertyChangedUI(model => model.Progress);
+            this.OnPropertyChangedUI(nameof(Progress));
         }
     }
 
@@ -107,7 +107,7 @@ internal class OutputViewModel2 : Melmevo.SatGen.BaseViewModel
 
             this.progressMessage = value;
 
-            this.OnPropertyChangedUI(model => model.ProgressMessage);
+            this.OnPropertyChangedUI(nameof(ProgressMessage));
         }
     }
 
@@ -274,8 +274,8 @@ internal class OutputViewModel2 : Melmevo.SatGen.BaseViewModel
         // state, the tooltip and the progress.
         if (e.PropertyName == nameof(this.output.SimulationState))
         {
-            this.OnPropertyChangedUI(model => model.SimulationState);
-            this.OnPropertyChangedUI(model => model.PlayButtonToolTip);
+            this.OnPropertyChangedUI(nameof(SimulationState));
+            this.OnPropertyChangedUI(nameof(PlayButtonToolTip));
             // Called without event data, so entering Transmitting shows zero progress and the
             // unknown time-left message until the next ProgressChanged event.
             this.UpdateProgress();
@@ -293,7 +293,7 @@ internal class OutputViewModel2 : Melmevo.SatGen.BaseViewModel
     /// </param>
     private void OnOutputComplete(object sender, OutputCompletedEventArgs e)
     {
-        this.OnPropertyChangedUI(model => model.SimulationState);
+        this.OnPropertyChangedUI(nameof(SimulationState));
 
         // Note: Also, there's nothing else we need to care about when it's finished
         // Unsubscribes the event handlers to prevent memory leaks
@@ -321,8 +321,8 @@ internal class OutputViewModel2 : Melmevo.SatGen.BaseViewModel
         base.RaiseAllOnPropertyChangedUI();
         // These are held in fields rather than derived, so they are raised explicitly when all
         // properties are refreshed.
-        this.OnPropertyChangedUI(model => model.Progress);
-        this.OnPropertyChangedUI(model => model.ProgressMessage);
+        this.OnPropertyChangedUI(nameof(Progress));
+        this.OnPropertyChangedUI(nameof(ProgressMessage));
     }
 
     /// <summary>

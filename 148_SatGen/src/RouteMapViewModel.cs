@@ -529,7 +529,7 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         };
         // The user is asked only for routing modes listed here, and only when the scenario's
         // dynamics differ from the suggested ones.
-        if (dictionary.TryGetValue(EditedMapModel.RoutingMode, out var value) && EditedScenario.Dynamics != value && ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.RoutingMode_ApplyDynamics, ViewModelLocator.Localisation.GetString($"Dynamics_{value}"))) == MessageBoxResult.Yes)
+        if (dictionary.TryGetValue(EditedMapModel.RoutingMode, out var value) && EditedScenario.Dynamics != value && ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.RoutingMode_ApplyDynamics, ViewModelLocator.Localisation.GetString($"Dynamics_{value}"))) == MessageResult.Yes)
         {
             EditedScenario.Dynamics = value;
         }

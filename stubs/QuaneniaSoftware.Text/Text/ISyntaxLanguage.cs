@@ -7,5 +7,7 @@ namespace QuaneniaSoftware.Text
     public interface ISyntaxLanguage
     {
         string Key { get; }
+        T GetService<T>() where T : class;
+        void RegisterService<T>(T service) where T : class;
     }
 }

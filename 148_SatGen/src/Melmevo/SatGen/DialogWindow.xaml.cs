@@ -48,7 +48,7 @@ namespace Melmevo.SatGen
                 {
                     case DialogType.Confirmation:
                     case DialogType.Question:
-                        this.Result = MessageResult.Ok;
+                        this.Result = MessageResult.OK;
                         break;
 
                     case DialogType.Information:

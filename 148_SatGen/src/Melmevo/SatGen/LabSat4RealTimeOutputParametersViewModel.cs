@@ -81,7 +81,7 @@ namespace Melmevo.SatGen
             private set
             {
                 availableLabSat4RTs = value;
-                OnPropertyChangedUI(p => p.AvailableLabSat4RTs);
+                OnPropertyChangedUI(nameof(AvailableLabSat4RTs));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Melmevo.SatGen
             set
             {
                 selectedLabSat4RT = value;
-                OnPropertyChangedUI(p => p.SelectedLabSat4RT);
+                OnPropertyChangedUI(nameof(SelectedLabSat4RT));
 
                 // Refresh assigns this property several times while rebuilding the list. It then
                 // runs one selection itself, so each assignment made during a refresh must not
@@ -123,7 +123,7 @@ namespace Melmevo.SatGen
             {
                 ViewModelLocator.Settings.LabSat4RTIPAddressManualEntry = value;
                 ViewModelLocator.Settings.Save();
-                OnPropertyChangedUI(p => p.IsManualIPAddressMode);
+                OnPropertyChangedUI(nameof(IsManualIPAddressMode));
             }
         }
 
@@ -137,7 +137,7 @@ namespace Melmevo.SatGen
             private set
             {
                 manuallyEnteredDevice = value;
-                OnPropertyChangedUI(p => p.ManuallyEnteredLabSat4RT);
+                OnPropertyChangedUI(nameof(ManuallyEnteredLabSat4RT));
             }
         }
 
@@ -151,7 +151,7 @@ namespace Melmevo.SatGen
             set
             {
                 manuallyEnteredLabSat4RTIPAddress = value;
-                OnPropertyChangedUI(p => p.ManuallyEnteredLabSat4RTIPAddress);
+                OnPropertyChangedUI(nameof(ManuallyEnteredLabSat4RTIPAddress));
 
                 // The same rule applies as for SelectedLabSat4RT: edits made during a refresh wait
                 // for the single selection that Refresh runs at its end.
@@ -183,8 +183,8 @@ namespace Melmevo.SatGen
             set
             {
                 errorMessage = value;
-                OnPropertyChangedUI(p => p.ErrorMessage);
-                OnPropertyChangedUI(p => p.HasError);
+                OnPropertyChangedUI(nameof(ErrorMessage));
+                OnPropertyChangedUI(nameof(HasError));
             }
         }
 
@@ -197,7 +197,7 @@ namespace Melmevo.SatGen
             set
             {
                 isRefreshing = value;
-                OnPropertyChangedUI(p => p.IsRefreshing);
+                OnPropertyChangedUI(nameof(IsRefreshing));
             }
         }
 
@@ -210,7 +210,7 @@ namespace Melmevo.SatGen
             set
             {
                 isSelecting = value;
-                OnPropertyChangedUI(p => p.IsSelecting);
+                OnPropertyChangedUI(nameof(IsSelecting));
             }
         }
 
@@ -241,7 +241,7 @@ namespace Melmevo.SatGen
             }
 
             IsRefreshing = true;
-            OnPropertyChangedUI(p => p.IsRefreshing);
+            OnPropertyChangedUI(nameof(IsRefreshing));
 
             _ = Task.Run(async () =>
             {
@@ -280,8 +280,8 @@ namespace Melmevo.SatGen
                     }
 
                     // Update state
-                    OnPropertyChangedUI(p => p.IsManualIPAddressMode);
-                    OnPropertyChangedUI(p => p.ManuallyEnteredLabSat4RTIPAddress);
+                    OnPropertyChangedUI(nameof(IsManualIPAddressMode));
+                    OnPropertyChangedUI(nameof(ManuallyEnteredLabSat4RTIPAddress));
                 }).ConfigureAwait(false);
 
                 // Update the selected LabSat 4RT

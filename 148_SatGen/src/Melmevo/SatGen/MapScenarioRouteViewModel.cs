@@ -302,7 +302,7 @@ namespace Melmevo.SatGen
             // user answers Yes.
             double mps = TransportHelper.MetersPerSecondToKilometersPerHour(ref kmh);
 
-            if (ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.Dynamics_ApplyTargetSpeed, mps)) == SatGenMessageBoxResult.Yes)
+            if (ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.Dynamics_ApplyTargetSpeed, mps)) == MessageResult.Yes)
             {
                 base.UpdateSpeedFromDynamics();
             }

@@ -112,7 +112,7 @@ namespace Melmevo.SatGen
             // When verifyAction is false, the script is replaced without asking. Otherwise it is
             // replaced only on a Yes answer.
             if (!verifyAction ||
-                ViewModelLocator.Messenger.ShowConfirmation(Properties.Messages.SCM018_ConfirmReplaceScriptWithExample) == SatGenMessageBoxResult.Yes)
+                ViewModelLocator.Messenger.ShowConfirmation(Properties.Messages.SCM018_ConfirmReplaceScriptWithExample) == MessageResult.Yes)
             {
                 // Include the script so it can be rendered
                 _scriptManager.SelectedScript.Contents = scriptingExampleText;

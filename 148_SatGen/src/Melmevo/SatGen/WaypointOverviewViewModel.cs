@@ -223,7 +223,7 @@ namespace Melmevo.SatGen
                 string.Format(
                     Properties.Resources.MessageBox_DeleteSelectedWaypoint_Format,
                     MapManager.SelectedLocation?.Name))
-                == ShowConfirmationResult.Yes)
+                == MessageResult.Yes)
             {
                 MapManager.MapViewModel.DeleteWaypointCommand.Execute(null);
             }

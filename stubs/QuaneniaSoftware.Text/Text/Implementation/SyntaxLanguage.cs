@@ -15,6 +15,9 @@ namespace QuaneniaSoftware.Text.Implementation
 
         public string Key { get; private set; }
 
+        /// <summary>The language of plain text: no lexer, parser or other services until some are registered.</summary>
+        public static SyntaxLanguage PlainText { get; } = new SyntaxLanguage("PlainText");
+
         public T GetService<T>() where T : class
         {
             object service;
