@@ -47,7 +47,7 @@ internal class CoefficientTimer : IDisposable
         {
             if (_delayIntervalTimer == null)
             {
-                _delayIntervalTimer = new Timer(delayInterval.Value) { AutoReset = false };
+                _delayIntervalTimer = new Timer(delayInterval.Value.TotalMilliseconds) { AutoReset = false };
                 _delayIntervalTimer.Elapsed += DelayIntervalTimerOnElapsed;
             }
 

@@ -36,7 +36,7 @@ internal class ScriptEditorViewModel2 : RealTimeEditorBase
 		};
 		// A single-shot timer: each start produces at most one Elapsed. It fires on a thread-pool
 		// thread, so RunPreview runs off the UI thread.
-		this._previewTimer = new Timer(TimeSpan.FromSeconds(ResourceArrays.GetDouble(4)))
+		this._previewTimer = new Timer(TimeSpan.FromSeconds(ResourceArrays.GetDouble(4)).TotalMilliseconds)
 		{
 			AutoReset = false
 		};

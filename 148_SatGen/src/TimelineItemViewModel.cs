@@ -132,7 +132,7 @@ internal abstract class TimelineItemViewModel : Melmevo.SatGen.BaseViewModel
         // line is trimmed, and the lines are rejoined with Environment.NewLine. An empty array
         // gives an empty string.
         string[] splitLines = string.Join(StringLookup.LookupString(24528), lines.Where(line => !string.IsNullOrEmpty(line)))
-            .Split(Environment.NewLine, StringSplitOptions.TrimEntries);
+            .Split(Environment.NewLine, StringSplitOptions.None);
 
         return string.Join(Environment.NewLine, splitLines.Select(line => line.Trim((char)ResourceArrays.GetInt32(98)).Trim()));
     }

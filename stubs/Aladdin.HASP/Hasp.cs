@@ -2,7 +2,7 @@
 // There is no dongle here, so every login is refused.
 namespace Aladdin.HASP
 {
-    public class Hasp
+    public class Hasp : System.IDisposable
     {
         public Hasp(HaspFeature feature)
         {
@@ -15,5 +15,8 @@ namespace Aladdin.HASP
         public HaspStatus Login(string vendorCode) => HaspStatus.HaspNotFound;
 
         public HaspStatus Logout() => HaspStatus.HaspNotFound;
+
+        /// <summary>Ends the session, as <see cref="Logout"/> does.</summary>
+        public void Dispose() => Logout();
     }
 }

@@ -139,6 +139,9 @@ namespace Melmevo.MapsLibrary.Model
 		/// <summary>
 		/// Custom
 		/// </summary>
-		Custom = 26
+		Custom = 26,
+
+		// An earlier map provider that stored settings may still name (the SatGen program moves it to Bing).
+		MapQwest = 27
 	}
 }

@@ -15,6 +15,7 @@ namespace QuaneniaSoftware.Text
         TextPosition OffsetToPosition(int offset);
         int PositionToOffset(TextPosition position);
         IList<ITextSnapshotLine> Lines { get; }
+        TextRange GetWordTextRange(int offset);
         TextRange TextRange { get; }
         TextSnapshotRange SnapshotRange { get; }
     }

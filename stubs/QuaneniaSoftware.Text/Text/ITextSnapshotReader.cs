@@ -14,6 +14,9 @@ namespace QuaneniaSoftware.Text
         bool IsAtSnapshotEnd { get; }
         bool IsAtTokenStart { get; }
         bool IsAtSnapshotLineStart { get; }
+        bool IsAtSnapshotLineEnd { get; }
+        void GoToCurrentTokenStart();
+        void GoToCurrentSnapshotLineEnd();
         ITextSnapshotLine SnapshotLine { get; }
         Lexing.IToken Token { get; }
         string TokenText { get; }

@@ -37,7 +37,7 @@ namespace Melmevo.SatGen
 
             // UnsetValue lets the binding use its fallback value instead of placing the marker
             // when there is no position or no usable size yet.
-            if (newPosition == null || actualWidth <= 0 || !double.IsFinite(actualWidth) || actualHeight <= 0 || !double.IsFinite(actualHeight))
+            if (newPosition == null || actualWidth <= 0 || (double.IsInfinity(actualWidth) || double.IsNaN(actualWidth)) || actualHeight <= 0 || (double.IsInfinity(actualHeight) || double.IsNaN(actualHeight)))
             {
                 return DependencyProperty.UnsetValue;
             }

@@ -3,6 +3,9 @@ namespace QuaneniaSoftware.Text.Tagging
 {
     public interface IIndicatorManager
     {
+        /// <summary>The indicators of every tagger whose range holds the offset in the snapshot.</summary>
+        System.Collections.Generic.IEnumerable<TagSnapshotRange<IIndicatorTag>> GetIndicatorsAt(ITextSnapshot snapshot, int offset);
+
         TagVersionRange<TTag> Add<TTagger, TTag>(TextSnapshotRange snapshotRange, TTag tag)
             where TTagger : Implementation.IndicatorTagger<TTag>, new()
             where TTag : IIndicatorTag;

@@ -14,6 +14,8 @@ namespace QuaneniaSoftware.Text.Implementation
             this.Description = description;
         }
 
+        public ClassificationType(string key) : this(key, key) { }
+
         public string Key { get; private set; }
         public string Description { get; private set; }
         public override string ToString() { return this.Key; }

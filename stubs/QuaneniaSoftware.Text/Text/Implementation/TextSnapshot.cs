@@ -35,6 +35,17 @@ namespace QuaneniaSoftware.Text.Implementation
                 return lines;
             }
         }
+        /// <summary>The range of the word (letters, digits, underscores) at or just before the offset; empty at the offset when there is none.</summary>
+        public TextRange GetWordTextRange(int offset)
+        {
+            offset = Math.Max(0, Math.Min(this.text.Length, offset));
+            int start = offset, end = offset;
+            while (start > 0 && (char.IsLetterOrDigit(this.text[start - 1]) || this.text[start - 1] == '_'))
+                start--;
+            while (end < this.text.Length && (char.IsLetterOrDigit(this.text[end]) || this.text[end] == '_'))
+                end++;
+            return new TextRange(start, end);
+        }
         public TextRange TextRange { get { return new TextRange(0, this.text.Length); } }
         public TextSnapshotRange SnapshotRange { get { return new TextSnapshotRange(this, this.TextRange); } }
         public ITextSnapshotReader GetReader(int offset) { return new TextSnapshotReader(this, offset); }

@@ -25,6 +25,10 @@ namespace QuaneniaSoftware.Text.Implementation
         public bool IsAtSnapshotEnd { get { return this.Offset >= this.Length; } }
         public bool IsAtSnapshotLineStart { get { return this.Offset == this.SnapshotLine.StartOffset; } }
         public ITextSnapshotLine SnapshotLine { get { return new TextSnapshotLine(this.snapshot, this.snapshot.OffsetToPosition(this.Offset).Line); } }
+        public bool IsAtSnapshotLineEnd { get { return this.Offset == this.SnapshotLine.EndOffset; } }
+        /// <summary>Moves to the start of the token the offset is in (nowhere when it is in none).</summary>
+        public void GoToCurrentTokenStart() { Lexing.IToken token = this.Token; if (token != null) this.Offset = token.StartOffset; }
+        public void GoToCurrentSnapshotLineEnd() { this.Offset = this.SnapshotLine.EndOffset; }
         public bool IsAtTokenStart { get { Lexing.IToken token = this.Token; return token != null && token.StartOffset == this.Offset; } }
 
         /// <summary>The token that holds the offset, or <c>null</c> at the end of the snapshot.</summary>

@@ -14,5 +14,6 @@ namespace QuaneniaSoftware.Text.Lexing
         TextRange TextRange { get; }
         TextPosition StartPosition { get; }
         TextPosition EndPosition { get; }
+        string Key { get; }
     }
 }

@@ -23,6 +23,20 @@ namespace QuaneniaSoftware.Text.Tagging.Implementation
             where TTag : IIndicatorTag
             => this.GetTagger<TTagger, TTag>().FindNext(offset, options);
 
+        public IEnumerable<TagSnapshotRange<IIndicatorTag>> GetIndicatorsAt(ITextSnapshot snapshot, int offset)
+        {
+            foreach (object tagger in this.taggers.Values)
+            {
+                foreach (TagSnapshotRange<IIndicatorTag> range in ((IIndicatorTagger)tagger).GetRanges(snapshot))
+                {
+                    if (range.SnapshotRange.StartOffset <= offset && offset <= range.SnapshotRange.EndOffset)
+                    {
+                        yield return range;
+                    }
+                }
+            }
+        }
+
         private TTagger GetTagger<TTagger, TTag>()
             where TTagger : IndicatorTagger<TTag>, new()
             where TTag : IIndicatorTag

@@ -5,9 +5,18 @@ using System.Linq;
 
 namespace QuaneniaSoftware.Text.Tagging.Implementation
 {
-    public class IndicatorTagger<T>
+    /// <summary>An indicator tagger of any tag type.</summary>
+    public interface IIndicatorTagger
+    {
+        IEnumerable<TagSnapshotRange<IIndicatorTag>> GetRanges(ITextSnapshot snapshot);
+    }
+
+    public class IndicatorTagger<T> : IIndicatorTagger
         where T : IIndicatorTag
     {
+        public IEnumerable<TagSnapshotRange<IIndicatorTag>> GetRanges(ITextSnapshot snapshot) =>
+            this.ranges.Select(r => new TagSnapshotRange<IIndicatorTag>(r.VersionRange.Translate(snapshot), r.Tag));
+
         private readonly List<TagVersionRange<T>> ranges = new List<TagVersionRange<T>>();
 
         public IReadOnlyList<TagVersionRange<T>> Ranges => this.ranges;

@@ -25,6 +25,8 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
         public TextRange TextRange { get { return new TextRange(this.StartOffset, this.EndOffset); } }
         public TextPosition StartPosition { get { return this.snapshot.OffsetToPosition(this.StartOffset); } }
         public TextPosition EndPosition { get { return this.snapshot.OffsetToPosition(this.EndOffset); } }
+        /// <summary>The token's key: the text it covers (the lexers here key punctuation and words by their text).</summary>
+        public string Key { get { return this.snapshot.GetSubstring(this.TextRange); } }
         public override string ToString() { return this.Id + " " + this.TextRange; }
     }
 }

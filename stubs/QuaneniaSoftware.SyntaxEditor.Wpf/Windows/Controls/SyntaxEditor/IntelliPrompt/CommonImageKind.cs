@@ -10,6 +10,7 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
         ClassInternal,
         Constant,
         Keyword,
+        ParameterInfo,
         MembersGroup,
         Method,
         MethodInternal,

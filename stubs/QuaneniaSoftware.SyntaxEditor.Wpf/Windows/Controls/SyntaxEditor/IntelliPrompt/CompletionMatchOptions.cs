@@ -10,5 +10,7 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
         None = 0,
         UseAcronyms = 1,
         UseShorthand = 2,
+        IsCaseInsensitive = 4,
+        RequiresExact = 8,
     }
 }

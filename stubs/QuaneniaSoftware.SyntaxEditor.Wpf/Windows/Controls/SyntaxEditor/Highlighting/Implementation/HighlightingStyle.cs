@@ -7,5 +7,6 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.Highlighting.Implementa
     public class HighlightingStyle : IHighlightingStyle
     {
         public System.Windows.Media.Color? Foreground { get; set; }
+        public System.Windows.Media.Color? Background { get; set; }
     }
 }

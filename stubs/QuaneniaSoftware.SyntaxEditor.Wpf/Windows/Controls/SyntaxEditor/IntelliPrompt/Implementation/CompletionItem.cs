@@ -16,6 +16,8 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implement
             this.Tag = tag;
         }
 
+        public CompletionItem(string text, IImageSourceProvider imageSourceProvider, IContentProvider descriptionProvider)
+            : this(text, imageSourceProvider, descriptionProvider, null, null, null) { }
         public string Text { get; private set; }
         public IImageSourceProvider ImageSourceProvider { get; private set; }
         public IContentProvider DescriptionProvider { get; private set; }

@@ -11,6 +11,7 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implement
 
         public bool CanCommitWithoutPopup { get; set; }
         public bool CanFilterUnmatchedItems { get; set; }
+        public bool CanHighlightMatchedText { get; set; }
         public QuaneniaSoftware.Text.RegularExpressions.CharClass CommitCharacters { get; set; }
         public object Context { get; set; }
         public CompletionMatchOptions MatchOptions { get; set; }

@@ -13,6 +13,10 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implement
             this.htmlSnippet = htmlSnippet;
         }
 
+        public HtmlContentProvider(string htmlSnippet, System.Windows.Media.Color backgroundColorHint) : this(htmlSnippet)
+        {
+            this.BackgroundColorHint = backgroundColorHint;
+        }
         public System.Windows.Media.Color? BackgroundColorHint { get; set; }
 
         public object GetContent() { return this.htmlSnippet; }
