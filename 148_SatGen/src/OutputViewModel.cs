@@ -187,7 +187,7 @@ internal class OutputViewModel : ScenarioEditorViewModel
         // without showing the error list.
         if (_routeViewModel.GetTrajectoryDuration().TotalSeconds > ResourceArrays.GetDouble(12) && !DongleChecks.IsDongleConnected())
         {
-            if (Melmevo.SatGen.Core.ViewModelLocator.Messenger.ShowConfirmation(Properties.Resources.Create_NoDongleOutputLimited) != System.Windows.MessageResult.Yes)
+            if (Melmevo.SatGen.Core.ViewModelLocator.Messenger.ShowConfirmation(Properties.Resources.Create_NoDongleOutputLimited) != Melmevo.SatGen.Core.MessageResult.Yes)
             {
                 return false;
             }

@@ -49,5 +49,8 @@ namespace Melmevo.SatGen.Core
         /// Specifies that operations are processed at the highest priority, before other operations.
         /// </summary>
         Send = 10,
+
+        // The priority the SatGen program (148) reads the live satellite lists from the simulation at.
+        SatListRetrievalFromSimulationData = Background,
     }
 }

@@ -65,7 +65,8 @@ namespace Melmevo.SatGen
         internal enum TimelineItemPosition
         {
             Waypoint,
-            Start
+            Start,
+            End
         }
 
         internal enum DelayKind

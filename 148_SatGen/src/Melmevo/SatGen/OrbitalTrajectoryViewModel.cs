@@ -73,10 +73,10 @@ public class OrbitalTrajectoryViewModel : BaseViewModel
         // longitude.
         switch (epochMode)
         {
-            case OrbitalTrajectoryEpochMode.UtcDate:
+            case OrbitalTrajectoryEpochMode.DateTime:
                 updateEpochModes(new(_parameters.Epoch), onPropertyChanged: false);
                 break;
-            case OrbitalTrajectoryEpochMode.FractionalDaysMethod:
+            case OrbitalTrajectoryEpochMode.Fractional:
                 updateEpochModes(epochYearDay: (_parameters.EpochYear, _parameters.EpochFractionalDay), onPropertyChanged: false);
                 break;
         }
@@ -95,10 +95,10 @@ public class OrbitalTrajectoryViewModel : BaseViewModel
         longitudeOfAscendingNodeIsDegrees = ViewModelLocator.Settings.OrbitalTrajectoryLongitudeOfAscendingNodeIsDegrees;
         switch (longitudeOfAscendingNodeMode)
         {
-            case OrbitalTrajectoryLongitudeOfAscendingNodeMode.AtEpoch:
+            case OrbitalTrajectoryLongitudeOfAscendingNodeMode.Epoch:
                 updateLongitudeOfAscendingNodeModes(longitudeOfAscendingNodeEpoch: _parameters.LongitudeOfAscendingNodeEpoch, onPropertyChanged: false);
                 break;
-            case OrbitalTrajectoryLongitudeOfAscendingNodeMode.AtJ2000:
+            case OrbitalTrajectoryLongitudeOfAscendingNodeMode.J2000:
                 updateLongitudeOfAscendingNodeModes(longitudeOfAscendingNodeJ2000: _parameters.LongitudeOfAscendingNodeJ2000, onPropertyChanged: false);
                 break;
         }
@@ -464,13 +464,13 @@ public class OrbitalTrajectoryViewModel : BaseViewModel
         if (longitudeOfAscendingNodeEpoch is double lon)
         {
             this.longitudeOfAscendingNodeEpoch = Math.Clamp(LongitudeOfAscendingNodeIsDegrees ? lon : lon.ToDegrees(), 0, 360);
-            double longJ2000 = OrbitalTrajectoryParameters.ConvertToLongitudeOfAscendingNodeMode(this.longitudeOfAscendingNodeEpoch.ToRadians(), OrbitalTrajectoryLongitudeOfAscendingNodeMode.AtEpoch, OrbitalTrajectoryLongitudeOfAscendingNodeMode.AtJ2000, gnssTime);
+            double longJ2000 = OrbitalTrajectoryParameters.ConvertToLongitudeOfAscendingNodeMode(this.longitudeOfAscendingNodeEpoch.ToRadians(), OrbitalTrajectoryLongitudeOfAscendingNodeMode.Epoch, OrbitalTrajectoryLongitudeOfAscendingNodeMode.J2000, gnssTime);
             this.longitudeOfAscendingNodeJ2000 = longJ2000.ToDegrees();
         }
         else if (longitudeOfAscendingNodeJ2000 is double lonJ2000)
         {
             this.longitudeOfAscendingNodeJ2000 = Math.Clamp(LongitudeOfAscendingNodeIsDegrees ? lonJ2000 : lonJ2000.ToDegrees(), 0, 360);
-            double longAtEpoch = OrbitalTrajectoryParameters.ConvertToLongitudeOfAscendingNodeMode(this.longitudeOfAscendingNodeJ2000.ToRadians(), OrbitalTrajectoryLongitudeOfAscendingNodeMode.AtJ2000, OrbitalTrajectoryLongitudeOfAscendingNodeMode.AtEpoch, gnssTime);
+            double longAtEpoch = OrbitalTrajectoryParameters.ConvertToLongitudeOfAscendingNodeMode(this.longitudeOfAscendingNodeJ2000.ToRadians(), OrbitalTrajectoryLongitudeOfAscendingNodeMode.J2000, OrbitalTrajectoryLongitudeOfAscendingNodeMode.Epoch, gnssTime);
             this.longitudeOfAscendingNodeEpoch = longAtEpoch.ToDegrees();
         }
         if (onPropertyChanged)
