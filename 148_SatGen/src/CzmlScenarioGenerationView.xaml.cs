@@ -36,7 +36,7 @@ internal class ScriptEditorViewModel2 : RealTimeEditorBase
 		};
 		// A single-shot timer: each start produces at most one Elapsed. It fires on a thread-pool
 		// thread, so RunPreview runs off the UI thread.
-		this._previewTimer = new Timer(TimeSpan.FromSeconds(ResourceArrays.GetDouble(4)))
+		this._previewTimer = new Timer(TimeSpan.FromSeconds(ResourceArrays.GetDouble(4)).TotalMilliseconds)
 		{
 			AutoReset = false
 		};
@@ -286,9 +286,9 @@ internal class ScriptEditorViewModel2 : RealTimeEditorBase
 		}
 	}
 
-	protected override void OnScenarioChanged_DataModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+	protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		base.OnScenarioChanged_DataModel_PropertyChanged(sender, e);
+		base.EditedScenario_PropertyChanged(sender, e);
 		string propertyName = e.PropertyName;
 		if (propertyName == StringLookup.LookupString(20474))
 		{

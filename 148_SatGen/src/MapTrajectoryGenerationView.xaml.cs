@@ -9,6 +9,7 @@ using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;
 using Melmevo.Utilities;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 
 internal class MapToolbarViewModel : RealTimeEditorBase
@@ -138,9 +139,9 @@ internal class MapToolbarViewModel : RealTimeEditorBase
 		}
 	}
 
-	protected override void OnScenarioChanged_DataModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+	protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
 	{
-		base.OnScenarioChanged_DataModel_PropertyChanged(sender, e);
+		base.EditedScenario_PropertyChanged(sender, e);
 		string propertyName = e.PropertyName;
 		if (propertyName == StringLookup.LookupString(17711))
 		{
@@ -191,7 +192,7 @@ internal class MapToolbarViewModel : RealTimeEditorBase
 	private void ClearMap()
 	{
 		// The scenario is reset only when the user confirms with OK.
-		if (ViewModelLocator.Messenger.ShowConfirmation(Resources.MessageBox_ClearMapWarning) == MessageBoxResult.OK)
+		if (ViewModelLocator.Messenger.ShowConfirmation(Resources.MessageBox_ClearMapWarning) == MessageResult.OK)
 		{
 			this.editor.ResetScenario(true);
 		}

@@ -187,7 +187,7 @@ internal class OutputViewModel : ScenarioEditorViewModel
         // without showing the error list.
         if (_routeViewModel.GetTrajectoryDuration().TotalSeconds > ResourceArrays.GetDouble(12) && !DongleChecks.IsDongleConnected())
         {
-            if (Melmevo.SatGen.Core.ViewModelLocator.Messenger.ShowConfirmation(Properties.Resources.Create_NoDongleOutputLimited) != System.Windows.MessageBoxResult.Yes)
+            if (Melmevo.SatGen.Core.ViewModelLocator.Messenger.ShowConfirmation(Properties.Resources.Create_NoDongleOutputLimited) != Melmevo.SatGen.Core.MessageResult.Yes)
             {
                 return false;
             }
@@ -397,9 +397,9 @@ internal class OutputViewModel : ScenarioEditorViewModel
         RequestRefresh();
     }
 
-    protected override void PropertyChangedExternal(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.PropertyChangedExternal(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         switch (e.PropertyName)
         {
             case nameof(EditedScenario.Signals):
@@ -419,7 +419,7 @@ internal class OutputViewModel : ScenarioEditorViewModel
                 OutputFileManager.AssignOutputFileName(EditedScenario);
                 RequestRefresh();
                 break;
-            case nameof(EditedScenario.GenerationMode):
+            case "GenerationMode":
                 RequestRefresh();
                 break;
             case nameof(EditedScenario.OutputMode):

@@ -19,6 +19,7 @@ using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;
 using ViewModelLocator = Melmevo.SatGen.Core.ViewModelLocator;
 using IApplicationService = Melmevo.MapsLibrary.Service.IApplicationService;
+using Dynamics = Melmevo.SatGen.Core.Dynamics;
 
 internal class RouteMapViewModel : ScenarioEditorViewModel
 {
@@ -514,11 +515,11 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         Dictionary<RoutingMode, Dynamics> dictionary = new Dictionary<RoutingMode, Dynamics>
         {
             {
-                RoutingMode.WalkingMode,
+                RoutingMode.Walking,
                 Dynamics.Walk
             },
             {
-                RoutingMode.CyclingMode,
+                RoutingMode.Cycling,
                 Dynamics.Cycle
             },
             {
@@ -528,7 +529,7 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         };
         // The user is asked only for routing modes listed here, and only when the scenario's
         // dynamics differ from the suggested ones.
-        if (dictionary.TryGetValue(EditedMapModel.RoutingMode, out var value) && EditedScenario.Dynamics != value && ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.RoutingMode_ApplyDynamics, ViewModelLocator.Localisation.GetString($"Dynamics_{value}"))) == MessageBoxResult.Yes)
+        if (dictionary.TryGetValue(EditedMapModel.RoutingMode, out var value) && EditedScenario.Dynamics != value && ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.RoutingMode_ApplyDynamics, ViewModelLocator.Localisation.GetString($"Dynamics_{value}"))) == MessageResult.Yes)
         {
             EditedScenario.Dynamics = value;
         }
@@ -637,9 +638,9 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         MapChanged?.Invoke(this, new MarkerEventArgs(MarkerEventArgs.EventKind.LocationUpdated, null, level));
     }
 
-    protected override void __nf90da99352d95cdec789798a(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.__nf90da99352d95cdec789798a(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         string propertyName = e.PropertyName;
         // An EditorMode change triggers an elevation lookup. Dynamics and CanEdit changes re-apply
         // the map editing rules.

@@ -8,6 +8,7 @@ using Melmevo.Gnss.SatGen;
 using Melmevo.Kinematics;
 using Melmevo.SatGen.Core;
 using Melmevo.Utilities;
+using Melmevo.DataTypes.Win;
 
 internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
 {
@@ -476,7 +477,7 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
                 {
                     case nameof(Scenario.SimulationLength):
                     case nameof(Scenario.SimulationTime):
-                    case nameof(Scenario.GravitationalOriginAntennaHeight):
+                    case "GravitationalOriginAntennaHeight":
                         this.RequestRouteUpdate(true, TimeSpan.FromSeconds(1));
                         break;
                     default:
@@ -519,17 +520,17 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
     /// </summary>
     /// <param name="sender">The <see cref="object"/> instance containing the event data.</param>
     /// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
-    protected override void OnEditedScenarioPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-        base.OnEditedScenarioPropertyChanged(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         switch (e.PropertyName)
         {
             case nameof(this.EditedScenario.AltitudeDatum):
-            case nameof(this.EditedScenario.OutputTemperature):
-            case nameof(this.EditedScenario.OutputPressure):
-            case nameof(Scenario.OutputMagVarAndField):
-            case nameof(this.EditedScenario.DisableIonosphericModelling):
-            case nameof(this.EditedScenario.DisableTroposphericModelling):
+            case "OutputTemperature":
+            case "OutputPressure":
+            case "OutputMagVarAndField":
+            case "DisableIonosphericModelling":
+            case "DisableTroposphericModelling":
                 // Only these six properties are suppressed while buffered values are applied. The
                 // properties in the other cases always regenerate.
                 if (this.windowClosing)
@@ -549,11 +550,11 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
 
                 this.RequestRouteUpdate(true, TimeSpan.FromSeconds(1));
                 break;
-            case nameof(Scenario.GravitationalOriginHeightCorrection):
+            case "GravitationalOriginHeightCorrection":
             // GravitationalOriginAntennaHeight also triggers a regeneration from the map-change
             // path. Cancel-pending merges the two requests into a single run.
-            case nameof(Scenario.GravitationalOriginAntennaHeight):
-            case nameof(Scenario.GeometricOriginHeightCorrection):
+            case "GravitationalOriginAntennaHeight":
+            case "GeometricOriginHeightCorrection":
                 this.RequestRouteUpdate(true, TimeSpan.FromSeconds(1));
                 break;
         }

@@ -311,7 +311,7 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
                         }
                     }
 
-                    ScriptOutput.Add(ScriptStatus.Success, timeAndDistanceOutput.ToString());
+                    ScriptOutput.Add(ScriptStatus.OK, timeAndDistanceOutput.ToString());
                 }
                 else
                 {
@@ -464,9 +464,9 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
             return;
         }
 
-        base.OnPropertyChanged(sender, e);
+        base.OnSimulationPropertyChanged(sender, e);
 
-        if (e.PropertyName == nameof(SimulationModel.IsReferenceStationConnected))
+        if (e.PropertyName == "IsReferenceStationConnected")
         {
             UpdateGeodeticsStartAndGeodeticsStartVel();
         }
@@ -502,20 +502,20 @@ internal class ScriptEditorViewModel : ScenarioEditorViewModel
     /// <summary>
     /// Property changes are ignored outside script mode, including the base handling.
     /// </summary>
-    protected override void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+    protected override void OnSimulationPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (EditedScenario.EditorMode != EditorMode.Script)
         {
             return;
         }
 
-        base.OnPropertyChanged(sender, e);
+        base.OnSimulationPropertyChanged(sender, e);
 
         switch (e.PropertyName)
         {
-            case nameof(SimulationModel.SelectedLocationPoint):
-            case nameof(SimulationModel.SelectedCrossTrack):
-            case nameof(SimulationModel.SelectedAlongTrack):
+            case "SelectedLocationPoint":
+            case "SelectedCrossTrack":
+            case "SelectedAlongTrack":
                 if (SelectedScript != null)
                 {
                     RequestPreview();

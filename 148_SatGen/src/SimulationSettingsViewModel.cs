@@ -95,7 +95,7 @@ internal abstract class SimulationSettingsViewModel : ScenarioEditorViewModel
     public bool IsEnabled => !SerialPortFinder.IsLiveOutputActive(ModeSelectorSource);
     public bool CanEdit => EditedScenario.CanEdit;
 
-    public bool UseCurrentDateTime => EditedScenario.OutputMode == OutputMode.CurrentDateTime;
+    public bool UseCurrentDateTime => EditedScenario.OutputMode == OutputMode.RealTimeCurrent;
     /// <summary>
     /// This is the earliest selectable start time, the start of GPS time.
     /// </summary>
@@ -540,9 +540,9 @@ internal abstract class SimulationSettingsViewModel : ScenarioEditorViewModel
     /// This maps scenario property names to the names this view model exposes. Scenario changes
     /// made outside this panel reach the UI only through this switch.
     /// </summary>
-    protected override void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.OnPropertyChanged(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         switch (e.PropertyName)
         {
             case nameof(EditedScenario.CanEdit):
@@ -572,8 +572,8 @@ internal abstract class SimulationSettingsViewModel : ScenarioEditorViewModel
                 // speeds.
                 UpdateSpeedFromDynamics();
                 break;
-            case nameof(EditedScenario.EarthModel):
-                OnPropertyChangedUI(nameof(EditedScenario.EarthModel));
+            case "EarthModel":
+                OnPropertyChangedUI("EarthModel");
                 AvailableHeightGeoids = EarthHelper.GetAvailableHeightGeoids(EditedScenario);
                 OnPropertyChangedUI(nameof(HeightGeoid));
                 break;

@@ -9,6 +9,7 @@ using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
 using Melmevo.Utilities;
 using Constellation = Melmevo.Gnss.SatGen.Constellation;
+using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 internal class SimulationTimelineViewModel : ScenarioEditorViewModel
 {
@@ -495,9 +496,9 @@ internal class SimulationTimelineViewModel : ScenarioEditorViewModel
         CancelRouteRefresh();
     }
 
-    protected override void OnEditedScenarioPropertyChanged(object sender, PropertyChangedEventArgs e)
+    protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        base.OnEditedScenarioPropertyChanged(sender, e);
+        base.EditedScenario_PropertyChanged(sender, e);
         string propertyName = e.PropertyName;
         if (propertyName == null)
         {

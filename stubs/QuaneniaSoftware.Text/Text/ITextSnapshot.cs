@@ -14,5 +14,9 @@ namespace QuaneniaSoftware.Text
         string GetSubstring(TextRange textRange);
         TextPosition OffsetToPosition(int offset);
         int PositionToOffset(TextPosition position);
+        IList<ITextSnapshotLine> Lines { get; }
+        TextRange GetWordTextRange(int offset);
+        TextRange TextRange { get; }
+        TextSnapshotRange SnapshotRange { get; }
     }
 }

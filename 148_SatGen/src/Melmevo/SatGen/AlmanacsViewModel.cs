@@ -467,16 +467,16 @@ namespace Melmevo.SatGen
         }
 
         /// <inheritdoc/>
-        protected override void OnEditedScenarioPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            base.OnEditedScenarioPropertyChanged(sender, e);
+            base.EditedScenario_PropertyChanged(sender, e);
             // Only these scenario properties change what the almanac view models show. Other
             // properties cause no refresh.
             switch (e.PropertyName)
             {
                 case nameof(this.EditedScenario.AlmanacProvider):
                 case nameof(this.EditedScenario.SimulationTime):
-                case nameof(this.EditedScenario.ConstellationAlmanacMode):
+                case "ConstellationAlmanacMode":
                 case nameof(this.EditedScenario.Constellations):
                 case nameof(this.EditedScenario.Signals):
                     this.UpdateAlmanacInformation();

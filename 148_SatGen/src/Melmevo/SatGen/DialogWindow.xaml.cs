@@ -1,5 +1,5 @@
 using Melmevo.SatGen.Core;
-using Melmevo.SatGen.Resources;
+using Melmevo.SatGen.Properties;
 using Melmevo.WPF.Utilities;
 
 namespace Melmevo.SatGen
@@ -48,7 +48,7 @@ namespace Melmevo.SatGen
                 {
                     case DialogType.Confirmation:
                     case DialogType.Question:
-                        this.Result = MessageResult.Ok;
+                        this.Result = MessageResult.OK;
                         break;
 
                     case DialogType.Information:

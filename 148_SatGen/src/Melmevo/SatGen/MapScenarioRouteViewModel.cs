@@ -302,7 +302,7 @@ namespace Melmevo.SatGen
             // user answers Yes.
             double mps = TransportHelper.MetersPerSecondToKilometersPerHour(ref kmh);
 
-            if (ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.Dynamics_ApplyTargetSpeed, mps)) == SatGenMessageBoxResult.Yes)
+            if (ViewModelLocator.Messenger.ShowConfirmation(string.Format(Resources.Dynamics_ApplyTargetSpeed, mps)) == MessageResult.Yes)
             {
                 base.UpdateSpeedFromDynamics();
             }
@@ -407,9 +407,9 @@ namespace Melmevo.SatGen
 
         #endregion
 
-        protected override void ScenarioModel_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        protected override void EditedScenario_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            base.ScenarioModel_OnPropertyChanged(sender, e);
+            base.EditedScenario_PropertyChanged(sender, e);
 
             switch (e.PropertyName)
             {
