@@ -1,7 +1,7 @@
 namespace Melmevo.DataSource
 {
     /// <summary>
-    /// A lap timing gate as the VB3i speed sensor module (105) keeps it: the splits file it came
+    /// A lap timing gate as the speed sensor modules (041, 105) keep it: the splits file it came
     /// from, and whether it holds a position. A cleared gate is written at 10800 / 5400 minutes
     /// (180 degrees, 90 degrees), and a new one is at 0 / 0: neither is a gate.
     /// </summary>
@@ -19,6 +19,7 @@ namespace Melmevo.DataSource
         /// <summary>The splits file the gate was loaded from, if any.</summary>
         public string FileName { get; set; }
 
+        /// <summary>The gate holds a position: neither a new (0 / 0) nor a cleared gate.</summary>
         public bool IsValid =>
             !((double)this.LongitudeMinutes == 0.0 && (double)this.LatitudeMinutes == 0.0)
             && !((double)this.LongitudeMinutes == ClearedLongitudeMinutes && (double)this.LatitudeMinutes == ClearedLatitudeMinutes);

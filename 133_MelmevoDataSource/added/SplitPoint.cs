@@ -59,12 +59,6 @@ namespace Melmevo.DataSource
 
         public LatitudeMinutes LatitudeMinutesMinus10 { get; set; }
 
-        /// <summary>
-        /// The split has a position: a gate read with both its latitude and longitude zero (an
-        /// unset gate) is an empty split point.
-        /// </summary>
-        public bool IsValid => (double)this.LatitudeMinutes != 0.0 || (double)this.LongitudeMinutes != 0.0;
-
         /// <summary>Heights are taken above the EGM96 geoid rather than the WGS84 ellipsoid.</summary>
         public bool UseEgm96Geoid { get; set; }
 
