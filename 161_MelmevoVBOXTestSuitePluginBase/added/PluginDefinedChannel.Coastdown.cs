@@ -10,14 +10,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
         }
 
-        /// <summary>A channel the plug-in computes, which the user may or may not add to the runs grid as aggregate columns.</summary>
-        public PluginDefinedChannel(MelmevoChannel channel, bool resultAggregatationToggelable)
-            : this(channel)
+        /// <summary>
+        /// A channel the plug-in computes, which the user may or may not add to the runs grid as
+        /// aggregate columns (taken, not kept: nothing reads it). Its caption is optional, as for
+        /// any computed channel; the caption keeps this form apart from the editable one's.
+        /// </summary>
+        public PluginDefinedChannel(MelmevoChannel channel, bool resultAggregatationToggelable, ResourceMapper customCaption = null)
+            : this(channel, customCaption)
         {
-            ResultAggregationToggleable = resultAggregatationToggelable;
         }
-
-        /// <summary>True for a channel that the user may add to the runs grid as aggregate columns.</summary>
-        public bool ResultAggregationToggleable { get; }
     }
 }
