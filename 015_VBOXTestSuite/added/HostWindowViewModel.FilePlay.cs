@@ -30,16 +30,28 @@ namespace VBOXTestSuite
             }
 
             var samples = fileSession.GetRawSamples().ToList();
+            string source = System.IO.Path.GetFileName(dialog.FileName);
+
+            // As on connecting to a unit: the empty session stands for the connection (it carries
+            // the smoothing the records' calculated channels start from), the online session takes the records.
+            var connection = new OnlineEmptySession(this.hostId, fileSession.Type, fileSession.UnitType, fileSession.EngineType,
+                fileSession.FirmWareVersion, fileSession.LogRate, fileSession.AllAvailableChannels.ToList(), fileSession.CreationDateTime,
+                fileSession.StartTime ?? 0, fileSession.UnitInfo, new List<CanChannel>())
+            {
+                PortName = source,
+            };
             var online = new OnlineSession(this.hostId, Guid.NewGuid().ToString(), fileSession.Type, fileSession.UnitType, fileSession.EngineType,
                 fileSession.FirmWareVersion, fileSession.LogRate, fileSession.AllAvailableChannels.ToList(), fileSession.CreationDateTime,
                 fileSession.StartTime ?? 0, fileSession.UnitInfo, new List<CanChannel>())
             {
-                PortName = System.IO.Path.GetFileName(dialog.FileName),
+                PortName = source,
             };
             fileSession.Dispose();
 
             SessionsMaster.IsInSimulatedOnlineMode = true;
             this.IsOnline = true;
+            SessionsMaster.Instance.AddSession(connection);
+            this.SessionInitiated(connection);
             SessionsMaster.Instance.AddSession(online);
             this.SessionInitiated(online);
 

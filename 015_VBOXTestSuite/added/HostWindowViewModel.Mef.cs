@@ -4,7 +4,6 @@ namespace VBOXTestSuite
     using System.ComponentModel.Composition;
     using System.ComponentModel.Composition.Hosting;
     using System.IO;
-    using System.Reflection;
 
     /// <summary>
     /// The composition of the host's imports (the test plug-ins' view models and views, the screen
@@ -14,38 +13,10 @@ namespace VBOXTestSuite
     {
         private CompositionContainer pluginContainer;
 
-        /// <summary>
-        /// One catalogue per assembly of the folder, so that an assembly that fails to load leaves
-        /// the others found.
-        /// </summary>
-        internal static AggregateCatalog CreatePluginCatalog(string folder)
-        {
-            var catalog = new AggregateCatalog();
-            if (Directory.Exists(folder))
-            {
-                foreach (string file in Directory.GetFiles(folder, "*.dll"))
-                {
-                    try
-                    {
-                        var assemblyCatalog = new AssemblyCatalog(Assembly.LoadFrom(file));
-                        // The parts are read here, so that a type that fails to load shows now.
-                        assemblyCatalog.Parts.GetEnumerator().MoveNext();
-                        catalog.Catalogs.Add(assemblyCatalog);
-                    }
-                    catch (Exception ex) when (ex is ReflectionTypeLoadException || ex is BadImageFormatException || ex is FileLoadException)
-                    {
-                        System.Diagnostics.Debug.WriteLine("Plug-in assembly not loaded: " + file + ": " + ex.Message);
-                    }
-                }
-            }
-
-            return catalog;
-        }
-
         private void InitialiseMEFCatalog()
         {
             string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, App.PluginFolderName);
-            this.pluginContainer = new CompositionContainer(CreatePluginCatalog(folder));
+            this.pluginContainer = new CompositionContainer(PluginCatalog.Create(folder));
             this.pluginContainer.ComposeParts(this);
         }
     }
