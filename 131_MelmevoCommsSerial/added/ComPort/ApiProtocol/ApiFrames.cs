@@ -15,7 +15,7 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
     /// The command number, the request types and their argument layouts are chosen (README); the
     /// reply bodies are the ones the reply readers read.
     /// </summary>
-    public static class ApiFrames
+    public static partial class ApiFrames
     {
         /// <summary>The command byte that starts an API request, clear of the standard protocol's
         /// commands and of the bootloader's (0x20 to 0x35, with 0x80 added when encrypted).</summary>
