@@ -215,7 +215,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
             }
         }
 
-        public override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
+        protected override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
         {
             get
             {

@@ -14,7 +14,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
 	/// <summary>
 	/// View model for the CSF test.
 	/// </summary>
-	[PluginViewModel(ProductIdentifier = "BXR", GroupIdentifier = PluginGroups.R79Feature)]
+	[PluginViewModel(ProductIdentifier = "BXR", GroupIdentifier = PluginGroups.R79)]
 	[DataContract]
 	public class R79CsfTestViewModel : R79TestViewModelBase<R79CsfTestResult, R79CsfLineResult>
 	{

@@ -84,7 +84,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
         }
 
 
-        public override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
+        protected override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
         {
             get
             {

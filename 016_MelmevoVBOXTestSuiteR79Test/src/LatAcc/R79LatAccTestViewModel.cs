@@ -16,7 +16,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LatAcc
     /// Serialised plugin view model, grouped with behaviour tests and tied to the BXU product.
     /// </summary>
     [DataContract]
-    [PluginViewModel(GroupIdentifier = PluginGroups.Behaviour, ProductIdentifier = "BXU")]
+    [PluginViewModel(GroupIdentifier = PluginGroups.R79, ProductIdentifier = "BXU")]
     public class R79LatAccTestViewModel : R79TestViewModelBase<R79LatAccTestResult, R79LatAccLineResult>
     {
         #region Constants

@@ -231,7 +231,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }
             if (lineResultGridColumns == null || lineColumnsAddableByUser == null)
             {
-                var line = ColumnsOf(typeof(TestRunLineResultClass));
+                var line = ColumnsOf(typeof(TestRunLineResultClass)).Where(c => !(HideDescriptionColumnInLineResultGrid && c.BindingPropertyName == nameof(TestRunLineResultBase.DescriptionForDisplay))).ToList();
                 lineResultGridColumns = new ObservableCollection<GridColumnInfo>(line.Where(c => !c.ColumnAttribute.HideByDefault));
                 lineColumnsAddableByUser = line.Where(c => c.ColumnAttribute.HideByDefault).ToList();
             }
