@@ -169,11 +169,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }
         }
 
-        /// <summary>The run reached its end: its measures are taken from the test setup's result.</summary>
+        /// <summary>The run reached its end: its measures are taken from the test setup's result (the fixed columns first, then the plug-in's own).</summary>
         internal void GotResult(ITestSetup setup, ITestResult result, List<GridColumnInfo> columns)
         {
             testConditionResult = result;
             RunComplete = true;
+            SetResultContentColumns(result);
             OnResultReceived(setup, result, columns);
             foreach (var column in columns.Where(c => c.UserAddedChannelBasedAggregateColumn))
             {
