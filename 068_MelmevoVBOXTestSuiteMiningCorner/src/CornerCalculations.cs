@@ -11,7 +11,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
     /// Single shared instance: limits and speed-radius entries set by one caller are seen by every
     /// later caller until replaced.
     /// </summary>
-    internal class CornerCalculations
+    internal partial class CornerCalculations
     {
         private static CornerCalculations _instance;
         public static CornerCalculations Instance => _instance ?? (_instance = new CornerCalculations());

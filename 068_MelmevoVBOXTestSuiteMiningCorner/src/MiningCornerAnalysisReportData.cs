@@ -134,7 +134,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                 DateTime testEndTime;
                 // Only the date part of the file's creation time is kept; each row's seconds and
                 // day offset are added on top of that midnight.
-                var originalTime = s.SampleInfo.CreationDateTime.Date;
+                var originalTime = s.Session.GetCreationDateTime().Date;
                 {
                     // A session with no offset is shown as logged; any offset, even zero, goes
                     // through the shifted branch.

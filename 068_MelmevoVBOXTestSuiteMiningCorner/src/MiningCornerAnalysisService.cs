@@ -15,7 +15,6 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
     using Melmevo.VBOXTestSuite.MiningCornerAnalysis.Serialization;
     using Melmevo.VBOXTestSuite.PluginBase;
     using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
-    using Properties = Melmevo.VBOXTestSuite.MiningCornerAnalysis.Properties;
 
     /// <summary>
     /// The MiningCornerAnalysis service implementation
@@ -237,7 +236,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
 
             testRunToBePopulated.Corner = GetGateName(testRunToBePopulated.TestConditionResult.StartOfTest.Description) + "-" + GetGateName(testRunToBePopulated.TestConditionResult.EndOfTest.Description);
             testRunToBePopulated.StartSpeed = testRunToBePopulated.TestConditionResult.StartOfTest.SpeedKmh;
-            var turnSamples = testRunToBePopulated.GetGNSSRecordsInTestRange(VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.SpeedDirection, new List<string> { ChannelNames.LongitudinalAcceleration, new MelmevoChannel("Smoothed Lateral Acceleration", 0).GetContextBasedChannelKey(plugin.ContentID), new MelmevoChannel("Smoothed Radius of Turn", 0).GetContextBasedChannelKey(plugin.ContentID) });
+            var turnSamples = testRunToBePopulated.GetGNSSRecordsInTestRange(VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Heading, new List<string> { ChannelNames.LongitudinalAcceleration, new MelmevoChannel("Smoothed Lateral Acceleration", 0).GetContextBasedChannelKey(plugin.ContentID), new MelmevoChannel("Smoothed Radius of Turn", 0).GetContextBasedChannelKey(plugin.ContentID) });
 
             // Min and Max would throw on an empty list. Every sample is also expected to carry a
             // longitudinal acceleration value.
@@ -252,18 +251,18 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             // start speed.
             if (turnSamples.Count >= 5)
             {
-                double turnStartHeading = turnSamples.First().GetChannelValue(VBoxChannel.SpeedDirection, plugin).Value;
-                double turnFinishHeading = turnSamples.Last().GetChannelValue(VBoxChannel.SpeedDirection, plugin).Value;
+                double turnStartHeading = turnSamples.First().GetChannelValue(VBoxChannel.Heading, plugin).Value;
+                double turnFinishHeading = turnSamples.Last().GetChannelValue(VBoxChannel.Heading, plugin).Value;
 
                 // The turn starts at the first sample whose heading differs from the run's first
                 // heading by more than the start-of-corner deviation, which is 5 degrees when no
                 // settings are present. FindIndex returns -1 if no sample qualifies, and Skip(-1)
                 // then skips nothing.
-                int startOfTurnIndex = turnSamples.FindIndex(s => AngleDegrees.DifferenceBetween(s.GetChannelValue(VBoxChannel.SpeedDirection, plugin).Value, turnStartHeading, true) > (settings?.StartOfCornerDeviation ?? 5));
+                int startOfTurnIndex = turnSamples.FindIndex(s => AngleDegrees.DifferenceBetween(s.GetChannelValue(VBoxChannel.Heading, plugin).Value, turnStartHeading, true) > (settings?.StartOfCornerDeviation ?? 5));
                 // The turn ends at the last sample that still differs from the final heading by
                 // more than the same deviation, so the straight sections at both ends of the run
                 // are trimmed away.
-                int endOfTurnIndex = turnSamples.FindLastIndex(s => AngleDegrees.DifferenceBetween(s.GetChannelValue(VBoxChannel.SpeedDirection, plugin).Value, turnFinishHeading, true) > (settings?.StartOfCornerDeviation ?? 5));
+                int endOfTurnIndex = turnSamples.FindLastIndex(s => AngleDegrees.DifferenceBetween(s.GetChannelValue(VBoxChannel.Heading, plugin).Value, turnFinishHeading, true) > (settings?.StartOfCornerDeviation ?? 5));
 
                 // IndexOf finds the first equal element, so the cut depends on each sample sitting
                 // at a unique position in turnSamples. TakeWhile stops at the first sample whose
@@ -423,7 +422,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             MiningCornerAnalysisSettings settings = plugin.MySetting as MiningCornerAnalysisSettings;
 
             return new MiningCornerAnalysisReportHeader(
-                this.GetSessionDataList<MiningCornerAnalysisSessionData>(plugin),
+                GetSessionDataList<MiningCornerAnalysisSessionData>(plugin),
                 () => Properties.Resources.Report_Title,
                 settings);
         }

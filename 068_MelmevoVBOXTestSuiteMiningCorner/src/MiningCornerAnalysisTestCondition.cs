@@ -60,7 +60,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
 
                 // This passes while the heading change is at or below the minimum, the inverse of
                 // the reset's heading test, so a sample cannot meet both.
-                TestCondition headingChange = new TestCondition(new MelmevoChannel("CornerAnalysisHeadingChange", 0, "degrees"), TriggerCondition.LessThanOrEqualTo, settings.MinimumChangeOfHeading, true);
+                TestCondition headingChange = new TestCondition(new MelmevoChannel("CornerAnalysisHeadingChange", 0, "degrees"), TriggerCondition.LessThanOrEqual, settings.MinimumChangeOfHeading, true);
 
                 // The test ends only when a gate split and the small-heading test hold on the same
                 // sample.

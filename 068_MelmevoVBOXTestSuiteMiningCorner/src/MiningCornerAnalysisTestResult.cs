@@ -167,7 +167,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             {
                 // When both speeds are displayed and the unbanked limit is positive and higher
                 // than the banked one, the banked cell is left blank.
-                if (settings != null && settings.DisplayBankedUnbanked == BankedUnbankedBehaviour.BankedAndUnbanked && MaxSpeedAt0 > 0 && MaxSpeedAt0 > MaxSpeedAtX)
+                if (settings != null && settings.DisplayBankedUnbanked == BankedUnbankedBehaviour.DisplayBothSpeeds && MaxSpeedAt0 > 0 && MaxSpeedAt0 > MaxSpeedAtX)
                 {
                     return string.Empty;
                 }

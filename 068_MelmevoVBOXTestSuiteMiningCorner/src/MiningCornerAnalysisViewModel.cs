@@ -21,10 +21,6 @@ using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using ILocalised = Melmevo.DataSource.ILocalised;
-using LocalisationManager = Melmevo.Core.LocalisationManager;
-using UnitConverter = Melmevo.DataSource.UnitConverter;
-using UnitManager = Melmevo.Core.UnitManager;
 
 namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
 {
@@ -33,7 +29,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
     /// </summary>
     [DataContract]
     [PluginViewModel(ProductIdentifier = "BAU")]
-    public class MiningCornerAnalysisViewModel : MultipleRunsTestViewModel<MiningCornerAnalysisTestResult, MiningCornerAnalysisLineResult>
+    public partial class MiningCornerAnalysisViewModel : MultipleRunsTestViewModel<MiningCornerAnalysisTestResult, MiningCornerAnalysisLineResult>
     {
         #region Constants
 
@@ -205,7 +201,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
         {
             get
             {
-                return Category.BAU;
+                return Category.Mining;
             }
         }
 
@@ -265,6 +261,8 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
         /// <param name="testSetupId">Test Setup ID this belongs to</param>
         /// <param name="testRun">The run that was initiated</param>
         /// <param name="lineResult">The line result the run that was initiated</param>
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunInitiated(string testSetupId, MiningCornerAnalysisTestResult testRun, LineResult? lineResult)
         {
             base.TestRunInitiated(testSetupId, testRun, lineResult);
@@ -279,7 +277,10 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             radiusOfTurnSmoother = null;
             lateralAccelerationSmoother = null;
         }
+#endif
 
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SampleReceivedPreProcess(Sample currentSample)
         {
             base.SampleReceivedPreProcess(currentSample);
@@ -357,14 +358,20 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             }
 
         }
+#endif
 
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SessionInitiated(PluginLevelSessionInfo session)
         {
             base.SessionInitiated(session);
             reportDataSet = null;
             customReportData = null;
         }
+#endif
 
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SampleReceived(Sample sample)
         {
             base.SampleReceived(sample);
@@ -378,7 +385,10 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             // sample is considered on the next call.
             TestSetup.GetChannelSampleMinMax(PreviousProcessedSample, vehicleWeightChannel, TestSetup.ChannelMinMax.MaxValue, ref maximumVehicleWeightSample);
         }
+#endif
 
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunCompleted(string testSetupId, MiningCornerAnalysisTestResult testRunToBePopulated)
         {
             var mcas = MySetting as MiningCornerAnalysisSettings;
@@ -648,8 +658,9 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
 
             base.TestRunCompleted(testSetupId, testRunToBePopulated);
         }
+#endif
 
-        private Type ReportFirst { get; set; }
+        internal Type ReportFirst { get; set; }
 
         protected override IEnumerable<Type> ReportDatabaseTypes
         {
@@ -707,6 +718,8 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             });
         }
 
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override IEnumerable<ReportDataBase> GetReportDataSet(Type reportDataBaseType, ReportHeaderBase header)
         {
             var mcas = MySetting as MiningCornerAnalysisSettings;
@@ -794,6 +807,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             SendToExternalReport(customReportItems, SEND_REPORT_TO_EXTERNAL_RDL, append: true);
             return customReportItems;
         }
+#endif
 
         protected override IEnumerable<PluginDefinedChannel> ChannelsComputedByPlugin
         {
@@ -817,12 +831,15 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
         /// Callback when the test run has been reset to inactive, i.e. wasn't properly started or got aborted
         /// </summary>
         /// <param name="testRun">the test result that has been reset</param>
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunWasReset(MiningCornerAnalysisTestResult testRun)
         {
             testStarted = false;
             startHeading = null;
             base.TestRunWasReset(testRun);
         }
+#endif
 
         #endregion Test Data Collection and Calculation
 
@@ -832,6 +849,8 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
         /// Retrieves an instance of a ReportHeaderBase class to contain test configuration details and other essential information for a report.
         /// </summary>
         /// <returns>the ReportHeader as defined in the PluginBase project</returns>
+        // A hook of the earlier view-model generation: MiningCornerAnalysisService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override ReportHeaderBase FetchReportHeader()
         {
             var settings = this.MySetting as MiningCornerAnalysisSettings;
@@ -840,6 +859,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                 return Resources.Report_Title;
             }, settings);
         }
+#endif
 
         /// <summary>
         /// A collection of additional columns that this plugin wishes to show in the test results grid
@@ -857,7 +877,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                         var ordered = mcas.AccelerationLimits.OrderByDescending(x => x.Acceleration).Distinct().ToList();
                         foreach (var accelerationLimit in ordered)
                         {
-                            yield return new TestConfigBasedColumnInfo(accelerationLimit.Key, ParameterUnitType.Double,
+                            yield return new TestConfigBasedColumnInfo(accelerationLimit.Key, ParameterUnitType.Regular,
                                 new ResultColumnAttribute(100 + ordered.IndexOf(accelerationLimit)), accelerationLimit.CaptionMapper, true);
                         }
                     }

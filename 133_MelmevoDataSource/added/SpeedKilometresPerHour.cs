@@ -31,6 +31,14 @@ namespace Melmevo.DataSource
         public override string ToString() =>
             SpeedConstants.ConvertFromDefaultSpeedUnit(this.data, FormatOptions.Instance.Speed.Units).ToString(FormatOptions.Instance.Speed.Format, CultureInfo.CurrentCulture);
 
+        /// <summary>Gives the speed in the user's unit and decimal places, its number written for the given culture.</summary>
+        public string ToString(IFormatProvider provider) =>
+            SpeedConstants.ConvertFromDefaultSpeedUnit(this.data, FormatOptions.Instance.Speed.Units).ToString(FormatOptions.Instance.Speed.Format, provider);
+
+        /// <summary>Gives the speed in the user's unit with the given number format.</summary>
+        public string ToString(string format) =>
+            SpeedConstants.ConvertFromDefaultSpeedUnit(this.data, FormatOptions.Instance.Speed.Units).ToString(format, CultureInfo.CurrentCulture);
+
         /// <summary>Gives the speed in km/h as written in VBO files.</summary>
         public string ToVboString() => this.data.ToString("000.000", CultureInfo.InvariantCulture);
 

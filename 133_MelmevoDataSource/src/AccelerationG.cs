@@ -7,7 +7,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// Struct used as a wrapper class for a double for handling Accleration
     /// </summary>
-    public struct AccelerationG : IEquatable<AccelerationG>, IComparable<AccelerationG>
+    public partial struct AccelerationG : IEquatable<AccelerationG>, IComparable<AccelerationG>
     {
         #region Private fields
         /// <summary>

@@ -28,5 +28,11 @@ namespace Melmevo.Core.Filters
             }
             return sum / window.Count;
         }
+
+        /// <summary>Smooths the next sample of a channel that may be missing from a record; a missing sample gives none and leaves the window as it is.</summary>
+        public double? GetNextValue(double? value)
+        {
+            return value.HasValue ? GetNextValue(value.Value) : (double?)null;
+        }
     }
 }

@@ -6,7 +6,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
     /// <summary>
     /// Per-Run settings for subsequent drawing of a run
     /// </summary>
-    public class RunDrawDetail
+    public partial class RunDrawDetail
     {
         /// <summary>
         /// Session key for the run, 
