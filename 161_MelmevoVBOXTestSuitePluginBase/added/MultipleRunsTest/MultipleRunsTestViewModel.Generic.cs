@@ -231,9 +231,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }
             if (lineResultGridColumns == null || lineColumnsAddableByUser == null)
             {
-                var line = ColumnsOf(typeof(TestRunLineResultClass)).Where(c => !(HideDescriptionColumnInLineResultGrid && c.BindingPropertyName == nameof(TestRunLineResultBase.DescriptionForDisplay))).ToList();
-                lineResultGridColumns = new ObservableCollection<GridColumnInfo>(line.Where(c => !c.ColumnAttribute.HideByDefault));
-                lineColumnsAddableByUser = line.Where(c => c.ColumnAttribute.HideByDefault).ToList();
+                var line = ColumnsOf(typeof(TestRunLineResultClass));
+                Func<GridColumnInfo, bool> hidden = c => c.ColumnAttribute.HideByDefault || (HideDescriptionColumnInLineResultGrid && c.BindingPropertyName == nameof(TestRunLineResultBase.DescriptionForDisplay));
+                lineResultGridColumns = new ObservableCollection<GridColumnInfo>(line.Where(c => !hidden(c)));
+                lineColumnsAddableByUser = line.Where(hidden).ToList();
             }
         }
 
