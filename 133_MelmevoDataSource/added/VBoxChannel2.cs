@@ -74,20 +74,22 @@ namespace Melmevo.DataSource
         // the north range channel that the lane change test graphs and reports (012)
         Gps_Range_N = 1UL << 53,
 
+        // (54 to 56: the coastdown plug-ins' channels)
         // the acceleration test's start channels (035): the stand status, and a CAN unit's DPV
         // value with its DPI indicator
-        StandStatus = 1UL << 54,
-        CanDpv = 1UL << 55,
-        CanDpi = 1UL << 56,
+        StandStatus = 1UL << 57,
+        CanDpv = 1UL << 58,
+        CanDpi = 1UL << 59,
 
         // the R41 test's start channels (048): the microphone trigger and the engine speed
-        MicrophoneTrigger = 1UL << 57,
-        EngineRpm = 1UL << 58,
+        MicrophoneTrigger = 1UL << 60,
+        EngineRpm = 1UL << 61,
 
         // the ADAS general test's channels (039): the sample checked against a distance pass
         // condition at a run's end, the run's elapsed time, and the message channel of its gauge
-        Sample = 1UL << 59,
-        ElapsedTime = 1UL << 60,
-        YourMessage = 1UL << 61
+        // (no single bit is left for the last: a marker of two, as the CAN channel marker is)
+        Sample = 1UL << 62,
+        ElapsedTime = 1UL << 63,
+        YourMessage = (1UL << 62) | (1UL << 63)
     }
 }
