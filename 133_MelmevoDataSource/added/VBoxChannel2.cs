@@ -74,27 +74,26 @@ namespace Melmevo.DataSource
         // the north range channel that the lane change test graphs and reports (012)
         Gps_Range_N = 1UL << 53,
 
+        // the acceleration, deceleration and coasting quality gauges of the coastdown tests (082)
+        CalcAcceleration = 1UL << 54,
+        Decel = 1UL << 55,
+        CoastingQuality_m_s_100m = 1UL << 56,
+
         // the acceleration test's start channels (035): the stand status, and a CAN unit's DPV
         // value with its DPI indicator
-        StandStatus = 1UL << 54,
-        CanDpv = 1UL << 55,
-        CanDpi = 1UL << 56,
+        StandStatus = 1UL << 57,
+        CanDpv = 1UL << 58,
+        CanDpi = 1UL << 59,
 
         // the R41 test's start channels (048): the microphone trigger and the engine speed
-        MicrophoneTrigger = 1UL << 57,
-        EngineRpm = 1UL << 58,
+        MicrophoneTrigger = 1UL << 60,
+        EngineRpm = 1UL << 61,
 
         // the ADAS general test's channels (039): the sample checked against a distance pass
         // condition at a run's end, the run's elapsed time, and the message channel of its gauge
-        Sample = 1UL << 59,
-        ElapsedTime = 1UL << 60,
-        YourMessage = 1UL << 61,
-
-        // the acceleration, deceleration and coasting quality gauges of the coastdown tests (082);
-        // every bit is taken from here on: a name takes a value of several high bits, distinct from
-        // every other value (these channels are found by name and compared whole, never masked)
-        CalcAcceleration = 1UL << 62,
-        Decel = 1UL << 63,
-        CoastingQuality_m_s_100m = (1UL << 62) | (1UL << 63)
+        // (no single bit is left for the last: a marker of two, as the CAN channel marker is)
+        Sample = 1UL << 62,
+        ElapsedTime = 1UL << 63,
+        YourMessage = (1UL << 62) | (1UL << 63)
     }
 }
