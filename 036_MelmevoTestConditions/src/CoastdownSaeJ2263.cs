@@ -11,7 +11,7 @@ using Melmevo.Utilities;
 
 namespace Melmevo.TestConditions
 {
-    public static class CoastdownSaeJ2263
+    public static partial class CoastdownSaeJ2263
     {
         internal const int MechanicalOrder = 2;
         internal const int AirOrder = 4;

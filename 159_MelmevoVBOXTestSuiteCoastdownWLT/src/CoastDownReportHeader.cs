@@ -83,7 +83,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest;
         /// The frontal area is passed through the distance converter with centimetre as the
         /// parameter, then suffixed with the squared distance unit.
         /// </summary>
-        public string FrontalArea => $"{distanceConverter.Convert(session.FrontalArea, null, DistanceUnits.Centimetre, null)} {FormatOptions.Instance.Distance.Units.LocalisedString()}²";
+        public string FrontalArea => $"{distanceConverter.Convert(session.FrontalArea, null, 2, null)} {FormatOptions.Instance.Distance.Units.LocalisedString()}²";
         public string RollingWeight => $"{(MassKilogram)session.RollingWeight} {FormatOptions.Instance.Mass.Units.LocalisedString()}";
         public string Temperature => temperature;
         public string AverageHeadWind => averageHeadWind;
@@ -104,11 +104,11 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest;
         /// The calibration values are read from the shared calibration instance at print time, not
         /// taken from the session.
         /// </summary>
-        public string Theta0 => $"{CoastdownWLTPWindSpeedAndDirectionCalibration.Instance.Theta0:0.000000}";
-        public string Ka => $"{CoastdownWLTPWindSpeedAndDirectionCalibration.Instance.Ka:0.000000}";
-        public string Ky => $"{CoastdownWLTPWindSpeedAndDirectionCalibration.Instance.Ky:0.000000}";
-        public string Ku => $"{CoastdownWLTPWindSpeedAndDirectionCalibration.Instance.Ku:0.000000}";
-        public string Kr => $"{CoastdownWLTPWindSpeedAndDirectionCalibration.Instance.Kr:0.000000}";
+        public string Theta0 => $"{((CoastdownWLTPWindSpeedAndDirectionCalibration)CoastdownWLTPWindSpeedAndDirectionCalibration.Instance).Theta0:0.000000}";
+        public string Ka => $"{((CoastdownWLTPWindSpeedAndDirectionCalibration)CoastdownWLTPWindSpeedAndDirectionCalibration.Instance).Ka:0.000000}";
+        public string Ky => $"{((CoastdownWLTPWindSpeedAndDirectionCalibration)CoastdownWLTPWindSpeedAndDirectionCalibration.Instance).Ky:0.000000}";
+        public string Ku => $"{((CoastdownWLTPWindSpeedAndDirectionCalibration)CoastdownWLTPWindSpeedAndDirectionCalibration.Instance).Ku:0.000000}";
+        public string Kr => $"{((CoastdownWLTPWindSpeedAndDirectionCalibration)CoastdownWLTPWindSpeedAndDirectionCalibration.Instance).Kr:0.000000}";
 
         /// <summary>
         /// The display strings format with a fixed number of decimals. The matching *Val members

@@ -67,7 +67,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest;
         public string Comments => session.Comments;
         public string VehicleConfigNumber => session.VehicleConfigNumber;
         public string LicenceNumber => session.LicenceNumber;
-        public string FrontalArea => $"{distanceConverter.Convert(session.FrontalArea, null, DistanceUnits.Centimetre, null)} {FormatOptions.Instance.Distance.Units.LocalisedString()}²";
+        public string FrontalArea => $"{distanceConverter.Convert(session.FrontalArea, null, 2, null)} {FormatOptions.Instance.Distance.Units.LocalisedString()}²";
         public string RollingWeight => $"{(MassKilogram)session.RollingWeight} {FormatOptions.Instance.Mass.Units.LocalisedString()}";
         public string Temperature => temperature;
         public string AverageHeadWind => averageHeadWind;

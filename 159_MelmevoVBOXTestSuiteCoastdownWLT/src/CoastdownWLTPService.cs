@@ -196,7 +196,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                     // A previous value is only kept for analogue, non-integer channels. For on/off
                     // and integer channels a hit needs an exact match, because crossing detection
                     // makes no sense there.
-                    if (setting.TriggerChannel.StandardChannel != StandardChannels.OnOffChannel && !setting.TriggerChannel.Channel.IsIntegerChannel() && plugin.PrevRecordInTriggerChannelGroup != null)
+                    if (setting.TriggerChannel.StandardChannel != VBoxChannel.Calculated_LogHeader && !setting.TriggerChannel.Channel.IsIntegerChannel() && plugin.PrevRecordInTriggerChannelGroup != null)
                     {
                         previousTriggerValueInUserUnit = plugin.PrevRecordInTriggerChannelGroup.GetChannelValue(setting.TriggerChannel.Channel, plugin, false);
                     }
@@ -209,7 +209,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                         var currentTriggerValue = CommonFunctions.Instance.ConvertToUserUnit(triggerValueInUserUnit.Value, setting.TriggerChannel, false);
                         if (!previousTriggerValueInUserUnit.HasValue) //(special case) not to go through a range. for instance On/off Channel type no previous channel value in same group
                         {
-                            if (setting.TriggerChannel.StandardChannel == StandardChannels.OnOffChannel)
+                            if (setting.TriggerChannel.StandardChannel == VBoxChannel.Calculated_LogHeader)
                             {
                                 isTigeerHit = currentTriggerValue == 1; //1 => 'ON'
                             }
@@ -305,16 +305,16 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                 var conditionsViolated = totalAscendingTests > 0 || totalDescendingTests > 0;
                 if (totalAscendingTests >= setting.MinimumSets && totalDescendingTests >= setting.MinimumSets)
                 {
-                    return ResultCategoryMode.ReportConditionSatisfied;
+                    return ResultCategoryMode.Complete;
                 }
                 else if (conditionsViolated)
                 {
-                    return ResultCategoryMode.ReportConditionViolated;
+                    return ResultCategoryMode.Started;
                 }
-                return ResultCategoryMode.ShowWithoutReport;
+                return ResultCategoryMode.None;
             }
 
-            return ResultCategoryMode.ShowWithoutReport;
+            return ResultCategoryMode.None;
         }
 
         protected override List<ITestSetup> AllTestSetups(CoastdownWLTPTestViewModel plugin, SessionBase session, SessionDataBase sessionData, List<TestConditionBase> conditionsUsed)
@@ -334,13 +334,13 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                     {
                         // The overlap speeds are manual sample points, so each run records values
                         // at the boundary speeds shared with the neighbouring ranges.
-                        orConditionForSpeed.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), overlapHighSpeed.Value, isManualSample: true) { SourceDescription = overlapHighSpeed.Value.ToString() });
+                        orConditionForSpeed.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), overlapHighSpeed.Value, false, interpolateValues: true) { SourceDescription = overlapHighSpeed.Value.ToString() });
                     }
 
                     var overlapLowSpeed = setting.GetOverlappingLowSpeed(range);
                     if (overlapLowSpeed != null)
                     {
-                        orConditionForSpeed.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), overlapLowSpeed.Value, isManualSample: true) { SourceDescription = overlapLowSpeed.Value.ToString() });
+                        orConditionForSpeed.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), overlapLowSpeed.Value, false, interpolateValues: true) { SourceDescription = overlapLowSpeed.Value.ToString() });
                     }
 
                     var orConditionForOverlap = new OrCondition(orConditionForSpeed);
@@ -355,10 +355,10 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
 
                     Condition startCondition;
                     // The run ends when speed drops to or below the range end speed.
-                    Condition endCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.EndSpeed, isManualSample: true) });
+                    Condition endCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.EndSpeed, interpolateValues: true) });
                     Condition holdingCondition;
                     // Speed rising back above the start speed resets a run in progress.
-                    Condition resetCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, isManualSample: true) });
+                    Condition resetCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, interpolateValues: true) });
 
                     if (triggerChannels == null)
                     {
@@ -366,19 +366,19 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                         // within 15 degrees of the first run's heading, or within 15 degrees of
                         // the reverse (165 or more). This accepts both driving directions on the
                         // same track.
-                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, isManualSample: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, isManualSample: true), new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(headingChannelDifference, TriggerCondition.LessThanOrEqual, 15.0, isManualSample: true), new TestCondition(headingChannelDifference, TriggerCondition.GreaterThanOrEqual, 165.0, isManualSample: true) }) }); //case id 13299 resolution
+                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, interpolateValues: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, interpolateValues: true), new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(headingChannelDifference, TriggerCondition.LessThanOrEqual, 15.0, interpolateValues: true), new TestCondition(headingChannelDifference, TriggerCondition.GreaterThanOrEqual, 165.0, interpolateValues: true) }) }); //case id 13299 resolution
                         // The run is held off while speed is still above the start, or while the
                         // heading is off both axes by more than 15 degrees. This mirrors the start
                         // window exactly.
-                        holdingCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, isManualSample: true), new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(headingChannelDifference, TriggerCondition.GreaterThan, 15.0, isManualSample: true), new TestCondition(headingChannelDifference, TriggerCondition.LessThan, 165.0, isManualSample: true) }) });
+                        holdingCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, interpolateValues: true), new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(headingChannelDifference, TriggerCondition.GreaterThan, 15.0, interpolateValues: true), new TestCondition(headingChannelDifference, TriggerCondition.LessThan, 165.0, interpolateValues: true) }) });
                     }
                     else
                     {
                         // With a trigger, its pulse replaces the heading check.
                         // TriggerChannelOnOff must be 1 on the sample where speed reaches the
                         // start speed.
-                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, isManualSample: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, isManualSample: true), new TestCondition(triggerChannels, TriggerCondition.Equal, 1.0, isManualSample: true) });
-                        holdingCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, isManualSample: true), new TestCondition(triggerChannels, TriggerCondition.Equal, 0.0, isManualSample: true) });
+                        startCondition = new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.ValueLessThanOrEqualAndDecreasing, range.StartSpeed, interpolateValues: true), new TestCondition(speedChannel, TriggerCondition.LessThanOrEqual, range.StartSpeed, interpolateValues: true), new TestCondition(triggerChannels, TriggerCondition.Equal, 1.0, interpolateValues: true) });
+                        holdingCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, interpolateValues: true), new TestCondition(triggerChannels, TriggerCondition.Equal, 0.0, interpolateValues: true) });
                     }
 
                     var setup = session.PrepareBasicTestSetup(plugin, startCondition, endCondition, holdingCondition, orConditionForOverlap, resetCondition);
@@ -416,10 +416,10 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                     {
                         if (runForSpeedQuality.SpeedQualityFailed)
                         {
-                            valueCategory = DashBoardDataEventArgs.ValueCategory.SpeedQualityFail;
+                            valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                             return Properties.Resources.SpeedQualityFail;
                         }
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.SpeedQualityPass;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                         return Properties.Resources.SpeedQualityPass;
                     }
                 }
@@ -830,7 +830,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
             // The pressure is converted to inches of mercury, and the masses to kilograms, before
             // they are passed to the solver.
             CoastdownSaeJ2263.Solve(allSamples, relativeWindSpeed, relativeWindDirection, forceMelmevoChannel,
-                ((CoastDownWLTPSettings)plugin.MySetting).ConstrainedAnalysis ? CoastdownSolverType.Chung : CoastdownSolverType.LeastSquares,
+                ((CoastDownWLTPSettings)plugin.MySetting).ConstrainedAnalysis ? CoastdownSolverType.Constrained : CoastdownSolverType.Standard,
                 ((CoastDownWLTPSettings)plugin.MySetting).ApplyGravitationalDrag,
                 ((CoastDownWLTPSettings)plugin.MySetting).NorthOrEastWayPitch,
                 ((CoastDownWLTPSettings)plugin.MySetting).SouthOrWestWayPitch,
@@ -843,10 +843,10 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                 true,
                 false,
                 true,
-                CorrectToStandard.Iso4628,
-                MassConstants.ConvertFromDefaultMassUnit((double)((CoastdownWLTPSessionData)plugin.SelectedGridArea.SessionData).rollingWeight, MassUnit.KiloGram),
+                CorrectToStandard.Temperature | CorrectToStandard.Pressure,
+                MassConstants.ConvertFromDefaultMassUnit((double)((CoastdownWLTPSessionData)plugin.SelectedGridArea.SessionData).rollingWeight, MassUnit.Kilogram),
                 0,
-                MassConstants.ConvertFromDefaultMassUnit((double)((CoastdownWLTPSessionData)plugin.SelectedGridArea.SessionData).testViehicleWeight, MassUnit.KiloGram),
+                MassConstants.ConvertFromDefaultMassUnit((double)((CoastdownWLTPSessionData)plugin.SelectedGridArea.SessionData).testViehicleWeight, MassUnit.Kilogram),
                 out aMech,
                 out bMech,
                 out cMech,
@@ -909,7 +909,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
             SelectRuns(plugin, listOfRunsToBeselected);
         }
 
-        internal List<(double, double)> CalculateSpeedForce(double minSpeedInKmh, double maxSpeedInKmh, double speedInterval, double aMech, double bMech, double cTotal)
+        internal List<(double Speed, double Force)> CalculateSpeedForce(double minSpeedInKmh, double maxSpeedInKmh, double speedInterval, double aMech, double bMech, double cTotal)
         {
             var speeds = new List<(double, double)>();
             //From our analysis, we determined that the coefficients must be calculated in SI units and then converted to user-selected units at the end. Fix: 30502 partially.

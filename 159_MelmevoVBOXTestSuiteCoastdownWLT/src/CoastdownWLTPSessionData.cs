@@ -68,9 +68,9 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
         /// only exposed read-only as a reference, so callers add to or clear it in place and never
         /// replace it.
         /// </summary>
-        internal List<(string, double)> AverageHighSpeedForceInN { get; } = new();
+        internal List<(string categoryId, double forceVal)> AverageHighSpeedForceInN { get; } = new();
 
-        internal List<(string, double)> AverageLowSpeedForceInN { get; } = new();
+        internal List<(string categoryId, double forceVal)> AverageLowSpeedForceInN { get; } = new();
 
         #endregion
 

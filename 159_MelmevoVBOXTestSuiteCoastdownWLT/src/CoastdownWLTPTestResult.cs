@@ -159,7 +159,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
         /// Sample count is test time multiplied by log rate, rounded; e.g. 12.34 s at 10 Hz gives
         /// 123. No test time gives 0.
         /// </summary>
-        internal int SampleCount => TestTime == null ? 0 : (int)Math.Round((double)TestTime * Session.LogRate);
+        internal int SampleCount => TestTime == null ? 0 : (int)Math.Round((double)TestTime * Session.Session.LogRate);
 
         internal bool SpeedQualityFailed
         {
@@ -190,7 +190,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                 Heading = Geometry.GetAverageOfAngle(gpsHeadingBeginning.Value, gpsHeadingEnd.Value);
             }
 
-            var maxDistValue = this.GetMaxValueFromStartOfTest(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Distance));
+            var maxDistValue = this.GetMaxValueFromStartOfTest(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance));
             if (maxDistValue.HasValue)
             {
                 CentrelineDeviationDistance = maxDistValue.Value.Item1;
@@ -253,19 +253,19 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                     {
                         // A pass condition is only checked when the grid shows both a minimum and
                         // a maximum column for its channel; otherwise it is skipped silently.
-                        GridColumnInfo passGcl = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Min);
-                        GridColumnInfo passGcr = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Max);
+                        GridColumnInfo passGcl = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Minimum);
+                        GridColumnInfo passGcr = parent.GridColumns.Find(gci => gci.Channel != null && string.Equals(gci.Channel.ChannelName, passCondition.Channel.ChannelName, StringComparison.InvariantCultureIgnoreCase) && gci.AggregateMode != null && gci.AggregateMode.Mode == eAggregateMode.Maximum);
 
                         if (passGcl != null && passGcr != null)
                         {
                             // The low threshold is tested against the column's minimum and the
                             // high threshold against its maximum.
-                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(passGcl.BindingPropertyName)) < passCondition.ThresholdLow)
+                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(passGcl.BindingPropertyName)) < passCondition.ThresholdLowInBaseUnit)
                             {
                                 AddFailedDynamicColumn(passGcl.PropertyName);
                             }
 
-                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(passGcr.BindingPropertyName)) > passCondition.ThresholdHigh)
+                            if (Convert.ToDouble(GetPropertyValueForDynamicColumn(passGcr.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
                             {
                                 AddFailedColumn(passGcr.PropertyName);
                             }
@@ -415,7 +415,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                 case CentrelineDeviationColumnKey:
                     if (CentrelineDeviationDistance.HasValue)
                     {
-                        return FindTimeOfChannelValue(CentrelineDeviationDistance.Value, new MelmevoChannel(string.Empty, 0, VBoxChannel2.Distance), StartTime, EndTime);
+                        return FindTimeOfChannelValue(CentrelineDeviationDistance.Value, new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), StartTime, EndTime);
                     }
                     break;
                 case "TemperatureMax":
@@ -470,7 +470,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
         /// Computed on first read and cached; a null result is not cached, so the lookup repeats
         /// until a value is found.
         /// </summary>
-        internal (TimeSeconds timeOnSwitch, SpeedKilometresPerHour speedBegin, SpeedKilometresPerHour speedEnd, string highSpeed)? HighSpeedOverlappingData 
+        internal (TimeSeconds timeTakenFromStartSpeedToOverlapMaxSpeed, SpeedKilometresPerHour overlapStartSpeed, SpeedKilometresPerHour overlapEndSpeed, string categoryId)? HighSpeedOverlappingData 
         { 
             get
             { 
@@ -504,7 +504,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
         }
 
 
-        internal (TimeSeconds timeOnSwitch, SpeedKilometresPerHour speedBegin, SpeedKilometresPerHour speedEnd, string highSpeed)? LowSpeedOverlappingData
+        internal (TimeSeconds timeTakenFromStartSpeedToOverlapMaxSpeed, SpeedKilometresPerHour overlapStartSpeed, SpeedKilometresPerHour overlapEndSpeed, string categoryId)? LowSpeedOverlappingData
         {
             get
             {

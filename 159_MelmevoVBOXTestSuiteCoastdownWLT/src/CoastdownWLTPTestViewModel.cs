@@ -162,12 +162,12 @@ public class CoastdownWLTPTestViewModel
             if (settings.TemperatureChannel != null && !settings.TemperatureChannel.IsEmpty)
             {
                 yield return new TestConfigBasedColumnInfo(TemperatureMaxDynPropertyName,
-                    ParameterUnitType.Unitless,
+                    ParameterUnitType.Regular,
                     new ResultColumnAttribute(++definedColumnsCount),
                     new ResourceMapper(typeof(Properties.Resources), TemperatureMaxDynPropertyName));
 
                 yield return new TestConfigBasedColumnInfo(TemperatureMinDynPropertyName,
-                    ParameterUnitType.Unitless,
+                    ParameterUnitType.Regular,
                     new ResultColumnAttribute(++definedColumnsCount),
                     new ResourceMapper(typeof(Properties.Resources), TemperatureMinDynPropertyName));
             }
@@ -175,7 +175,7 @@ public class CoastdownWLTPTestViewModel
             if (settings.SpeedQualityCheck)
             {
                 yield return new TestConfigBasedColumnInfo(SpeedQualityGaugeKey,
-                    ParameterUnitType.Unitless,
+                    ParameterUnitType.Regular,
                     new ResultColumnAttribute(++definedColumnsCount),
                     new ResourceMapper(typeof(Properties.Resources), SpeedQualityGaugeKey));
             }
@@ -186,12 +186,12 @@ public class CoastdownWLTPTestViewModel
                 {
                     yield return new TestConfigBasedColumnInfo(passCondition.Channel,
                         new ResultColumnAttribute(definedColumnsCount++),
-                        eAggregateMode.Max,
+                        eAggregateMode.Maximum,
                         false);
 
                     yield return new TestConfigBasedColumnInfo(passCondition.Channel,
                         new ResultColumnAttribute(definedColumnsCount++),
-                        eAggregateMode.Min,
+                        eAggregateMode.Minimum,
                         false);
                 }
             }
@@ -199,7 +199,7 @@ public class CoastdownWLTPTestViewModel
             if (settings.GravitationalDragApplicable)
             {
                 yield return new TestConfigBasedColumnInfo("Slope",
-                    ParameterUnitType.Unitless,
+                    ParameterUnitType.Regular,
                     new ResultColumnAttribute(definedColumnsCount++),
                     new ResourceMapper(new List<ResourceMapper>{ new ResourceMapper(typeof(Properties.Resources), "Slope"),
                             new ResourceMapper(" (degrees)") }));
@@ -232,7 +232,7 @@ public class CoastdownWLTPTestViewModel
             // The heading gauge is given a rectangle from (0.1, 0.2) to (0.5, 0.8), which is 0.4
             // wide and 0.6 high, and is tied to recording mode. The other two gauges are given
             // only a position.
-            yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.HeadingVeh), new Rect(new Point(0.1, 0.2), new Point(0.5, 0.8)), DashboardDataMode.Recording);
+            yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading), new Rect(new Point(0.1, 0.2), new Point(0.5, 0.8)), DashboardDataMode.DisplayValue);
             yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Latitude), new Point(0.6, 0.1));
             yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.6, 0.6));
         }
@@ -257,7 +257,7 @@ public class CoastdownWLTPTestViewModel
     /// </summary>
     public override Category PluginCategory
     {
-        get { return Category.COAST_DOWN_WLTP; }
+        get { return Category.CoastDown; }
     }
 
     /// <summary>
@@ -310,7 +310,7 @@ public class CoastdownWLTPTestViewModel
             yield return new PluginSpecificCommandInfo(ConvergeCommandKey, Properties.Resources.ConvergeButtonCaption,
                 "/Melmevo.VBOXTestSuite.CoastdownWLTPTest;component/Converge16.png",
                 "/Melmevo.VBOXTestSuite.CoastdownWLTPTest;component/Converge32.png",
-                Properties.Resources.ConvergeButtonCaption, ePluginCommandTab.StartTab);
+                Properties.Resources.ConvergeButtonCaption, ePluginCommandTab.Home);
         }
     }
 
@@ -392,7 +392,7 @@ public class CoastdownWLTPTestViewModel
     {
         // The log rate is checked for the whole test instance and, for online data, for each run
         // according to the mode it was started in.
-        get { return OnlineTestRunsCheckingMode.TestInstanceLevelAndEachRunLevelBasedOnInitiatedDataMode; }
+        get { return OnlineTestRunsCheckingMode.AllValid; }
     }
 
     /// <summary>
