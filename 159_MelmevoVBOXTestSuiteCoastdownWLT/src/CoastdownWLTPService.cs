@@ -381,7 +381,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                         holdingCondition = new OrCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(speedChannel, TriggerCondition.GreaterThan, range.StartSpeed, interpolateValues: true), new TestCondition(triggerChannels, TriggerCondition.Equal, 0.0, interpolateValues: true) });
                     }
 
-                    var setup = session.PrepareBasicTestSetup(plugin, startCondition, endCondition, holdingCondition, orConditionForOverlap, resetCondition);
+                    var setup = session.PrepareBasicTestSetup(plugin, startCondition, endCondition, holdingCondition, orConditionForOverlap, resetCondition, null);
                     setup.Id = range.Id;
 
                     allSetups.Add(setup);
