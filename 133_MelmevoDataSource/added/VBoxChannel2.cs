@@ -71,11 +71,12 @@ namespace Melmevo.DataSource
         BButton_CAN = 1UL << 50,
         RMSMultGPS = 1UL << 51,
         VBoxFileName = 1UL << 52,
+        // the acceleration, deceleration and coasting quality gauges of the coastdown tests (082):
+        // the two highest bits and the pair of them
+        CalcAcceleration = 1UL << 62,
+        Decel = 1UL << 63,
+        CoastingQuality_m_s_100m = (1UL << 62) | (1UL << 63),
         // the north range channel that the lane change test graphs and reports (012)
-        Gps_Range_N = 1UL << 53,
-        // the acceleration, deceleration and coasting quality gauges of the coastdown tests (082)
-        CalcAcceleration = 1UL << 54,
-        Decel = 1UL << 55,
-        CoastingQuality_m_s_100m = 1UL << 56
+        Gps_Range_N = 1UL << 53
     }
 }
