@@ -29,7 +29,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 		/// </summary>
 		protected override Condition EndCondition
 			=> 
-			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(Microphone1Distance), TriggerCondition.MoreThanOrEqualto, TestDistance + MySessionData.FrontOffset + MySessionData.RearOffset) }
+			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(Microphone1Distance), TriggerCondition.GreaterThanOrEqual, TestDistance + MySessionData.FrontOffset + MySessionData.RearOffset) }
 			);
 
 		protected override Condition PreEndCondition
@@ -43,7 +43,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 		/// </summary>
 		protected override Condition ResetCondition
 			=> 
-			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel("HeadingChange", 0d, "degrees"), TriggerCondition.LessThanOrEqualTo, 0.1) }
+			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel("HeadingChange", 0d, "degrees"), TriggerCondition.LessThanOrEqual, 0.1) }
 			);
 
 		protected override Condition StartCondition
@@ -53,7 +53,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 				//Wind speed check common to all condition types
 				var windSpeedCheck = new AndCondition(new Collection<IEvaluatesToBoolean>
                 { 
-                    new TestCondition(new MelmevoChannel(StandardChannel.WindSpeed),TriggerCondition.LessThanOrEqualTo, 2) 
+                    new TestCondition(new MelmevoChannel(StandardChannel.WindSpeed),TriggerCondition.LessThanOrEqual, 2) 
                 });
 
 				// Without a start source there is no start condition, and the wind check is not
@@ -71,8 +71,8 @@ namespace Melmevo.VBOXTestSuite.R117Test
 					if (MySettings.StartOn.Channel.StandardChannel != StandardChannel.BrakingDecelerationAvg)
 						conditions = new Collection<IEvaluatesToBoolean>
                         {
-							new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.Decreasing, MySettings.StartOnVal),
-							new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.Increasing, MySettings.StartOnVal)
+							new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.ValueDecreasing, MySettings.StartOnVal),
+							new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.ValueIncreasing, MySettings.StartOnVal)
                         };
 					else
 					{
@@ -130,7 +130,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 				{
 					double maxValue =  MySettings.MaxWindSpeed;
 
-					andCondition.Add(new TestCondition(MySettings.WindSpeed.Channel, TriggerCondition.LessThanOrEqualTo, maxValue));
+					andCondition.Add(new TestCondition(MySettings.WindSpeed.Channel, TriggerCondition.LessThanOrEqual, maxValue));
 				}
 
 				if (!andCondition.Any())
@@ -144,7 +144,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 
 		#region Public Properties
 
-		public override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
+		protected override IEnumerable<PreDefinedLineCondition> PreDefinedLineConditions
 		{
 			get
 			{

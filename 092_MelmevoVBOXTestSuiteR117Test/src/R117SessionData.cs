@@ -494,7 +494,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
         {
             get
             {
-                return Enum.GetNames(typeof(Melmevo.VBOXTestSuite.PluginBase.TyreClass)).ToList();
+                return Enum.GetNames(typeof(TyreClass)).ToList();
             }
         }
 

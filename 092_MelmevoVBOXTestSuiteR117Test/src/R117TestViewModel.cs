@@ -20,7 +20,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 {
     [DataContract]
     [PluginViewModel(ProductIdentifier = "BXY")]
-    public class R117TestViewModel : MultipleRunsTestViewModel<R117TestResult, R117LineResult>
+    public partial class R117TestViewModel : MultipleRunsTestViewModel<R117TestResult, R117LineResult>
     {
         #region Fields
 
@@ -50,11 +50,11 @@ namespace Melmevo.VBOXTestSuite.R117Test
         #region Overridden Properties
         public override string Title => Properties.Resources.Plugin_Title;
         public override string Description => Properties.Resources.Plugin_Description;
-        public override Category PluginCategory => Category.Tire;
+        public override Category PluginCategory => Category.Tyre;
         public override bool Beta => true;
         protected override bool CanShowSettingsDialogOnPluginAddWithoutSessionsInOfflineMode => false;
-        protected override MelmevoChannel GraphDefaultXAxis => new MelmevoChannel("Distance", 0);
-        protected override IEnumerable<DefaultYAxisChannel> GraphDefaultYAxis
+        public override MelmevoChannel GraphDefaultXAxis => new MelmevoChannel("Distance", 0);
+        public override IEnumerable<DefaultYAxisChannel> GraphDefaultYAxis
         {
             get
             {
@@ -78,17 +78,22 @@ namespace Melmevo.VBOXTestSuite.R117Test
         /// Online runs keep being checked until the source exits, and offline sessions check all
         /// runs.
         /// </summary>
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.RepeatedlyUntilSourceExit;
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.All;
         protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.All;
         #endregion
 
         #region Overridden Methods
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SessionLoaded()
         {
             base.SessionLoaded();
             (MySetting as R117Settings)?.RefreshAvailableChannels();
         }
+#endif
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SessionInitiated(PluginLevelSessionInfo pluginLevelSessionInfo)
         {
             base.SessionInitiated(pluginLevelSessionInfo);
@@ -96,7 +101,10 @@ namespace Melmevo.VBOXTestSuite.R117Test
             headingAtStartOfTest = null;
             headingAtEndOfTest = null;
         }
+#endif
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void OnSessionRemoved(
             string sessionName,
             bool removedToAddBackImmediately = false,
@@ -106,6 +114,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 
             (MySetting as R117Settings)?.RefreshAvailableChannels();
         }
+#endif
 
         protected override IEnumerable<PluginDefinedChannel> ChannelsComputedByPlugin
         {
@@ -116,6 +125,8 @@ namespace Melmevo.VBOXTestSuite.R117Test
             }
         }
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void OnConfigurationChanged()
         {
             base.OnConfigurationChanged();
@@ -128,13 +139,14 @@ namespace Melmevo.VBOXTestSuite.R117Test
             secondStartOnGateTestCondition = null;
             previousSample = null;
         }
+#endif
 
         public override IEnumerable<DefaultGaugeLayout> DefaultGaugeLayouts
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedoMeterMph), new Point(0.1, 0.3));
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), new Point(0.6, 0.3));
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.1, 0.3), Melmevo.WPF.Controls.DashboardDataMode.Analogue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), new Point(0.6, 0.3), Melmevo.WPF.Controls.DashboardDataMode.Digital);
             }
         }
 
@@ -162,7 +174,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 
                 yield return new TestConfigBasedColumnInfo(
                     PassOrFailColumnKey,
-                    ParameterUnitType.String,
+                    ParameterUnitType.None,
                     new ResultColumnAttribute(5),
                     new ResourceMapper(typeof(Properties.Resources), PassOrFailColumnKey));
 
@@ -208,12 +220,14 @@ namespace Melmevo.VBOXTestSuite.R117Test
 
                     if (settings.WindSpeed?.IsEmpty == false)
                     {
-                        yield return new TestConfigBasedColumnInfo(settings.WindSpeed, new ResultColumnAttribute(10));
+                        yield return new TestConfigBasedColumnInfo(settings.WindSpeed, new ResultColumnAttribute(10), eAggregateMode.Average);
                     }
                 }
             }
         }
         
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void SampleReceivedPreProcess(Sample sample)
         {
             base.SampleReceivedPreProcess(sample);
@@ -227,7 +241,10 @@ namespace Melmevo.VBOXTestSuite.R117Test
             sample.SetCanChannel(HeadingChangeChannelName, resetTestFlag, "degrees");
             previousSample = sample;
         }
+#endif
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunInitiated(string guid, R117TestResult testResult, LineResult? lineResult)
         {
             base.TestRunInitiated(guid, testResult, lineResult);
@@ -236,7 +253,10 @@ namespace Melmevo.VBOXTestSuite.R117Test
             headingAtStartOfTest = (double?)previousSample.GetGpsHeading();
             testResult.RunDirection = headingAtStartOfTest.ToCompassPoint();
         }
+#endif
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunCompleted(string guid, R117TestResult testResult)
         {
             base.TestRunCompleted(guid, testResult);
@@ -246,16 +266,22 @@ namespace Melmevo.VBOXTestSuite.R117Test
             headingAtEndOfTest = headingAtStartOfTest;
             headingAtStartOfTest = null;
         }
+#endif
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override void TestRunWasReset(R117TestResult testResult)
         {
             base.TestRunWasReset(testResult);
             headingAtEndOfTest = headingAtStartOfTest;
             headingAtStartOfTest = null;
         }
+#endif
         #endregion
         #region Report
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override ReportHeaderBase FetchReportHeader()
         {
             return new R117ReportHeader(
@@ -263,7 +289,10 @@ namespace Melmevo.VBOXTestSuite.R117Test
                 () => Properties.Resources.Report_Title,
                 MySetting as R117Settings);
         }
+#endif
 
+        // A hook of the earlier view-model generation: R117TestService does this work in this one.
+#if EARLIER_VIEWMODEL_HOOKS
         protected override IEnumerable<ReportDataBase> GetReportDataSet(Type reportDataBaseType, ReportHeaderBase header)
         {
             // A null return means this plugin produces no rows for the requested report type, or
@@ -378,6 +407,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
             SendToExternalReport(reportDataSet, performAction: SEND_REPORT_TO_EXTERNAL_RDL);
             return reportDataSet;
         }
+#endif
 
         private void SendToExternalReport(IEnumerable<ReportDataBase> reportData, bool performAction, string sourceFilename = "", string destinationFilename = "", bool append = false)
         {

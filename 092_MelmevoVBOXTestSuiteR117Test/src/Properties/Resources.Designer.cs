@@ -545,6 +545,15 @@ internal class Resources {
     }
 
     /// <summary>
+    ///   Looks up a localized string similar to Wind Speed.
+    /// </summary>
+    internal static string Column_Windspeed {
+        get {
+            return ResourceManager.GetString("Column_Windspeed", resourceCulture);
+        }
+    }
+
+    /// <summary>
     ///   Looks up a localized string similar to Windspeed.
     /// </summary>
     internal static string Column_WindspeedAtMicrophone {
