@@ -81,6 +81,13 @@ namespace Melmevo.DataSource
         // end of an acceleration as a condition source.
         CANChannel = (1UL << 62) | (1UL << 63),
         EndOfAcceleration = (1UL << 61) | (1UL << 62) | (1UL << 63),
+        // Markers of the coastdown tests' trigger channels: the satellite fix's valid flag and the
+        // distance the test works out itself.
+        GpsValid = (1UL << 59) | (1UL << 60),
+        CalculatedRaceDistance = (1UL << 59) | (1UL << 61),
+        // and the serial-port position and log-header flag trigger channels (077)
+        RS232Position = (1UL << 60) | (1UL << 61),
+        Calculated_LogHeader = (1UL << 59) | (1UL << 62),
         Status = Satellites,
         TrackDistanceMetres = Distance,
         SatellitesUsedInGPS = GpsSatellites,
