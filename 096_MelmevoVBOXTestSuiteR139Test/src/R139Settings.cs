@@ -352,8 +352,8 @@ namespace Melmevo.VBOXTestSuite.R139Test
                     string part1 = this.startOn.CaptionWithoutUnits;
                     // When the channel has no known unit type, its own unit caption is shown as a
                     // fixed unit so the threshold is not displayed without units.
-                    ParameterUnitType unitType = MelmevoChannelExtensions.GetUnitTypeForChannel(this.startOn.Channel);
-                    string fixedUnit = unitType == ParameterUnitType.Empty ? this.startOn.Units : null;
+                    DataSource.ParameterUnitType unitType = this.startOn.Channel.GetUnitTypeForChannel();
+                    string fixedUnit = unitType == DataSource.ParameterUnitType.None ? this.startOn.Units : null;
 
                     // The threshold is passed in base units together with its unit type, leaving
                     // display conversion to the heading.
@@ -369,7 +369,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
                                 },
                                 new HeadingTitle.TitleElemment
                                 {
-                                    UnitType = ParameterUnitType.Speed,
+                                    UnitType = DataSource.ParameterUnitType.Speed,
                                     Value = this.endSpeed
                                 }
                         });

@@ -41,7 +41,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
                         new Collection<IEvaluatesToBoolean>()
                             {
                                 new TestCondition(
-                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.VBOXSpeed),
+                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                                     TriggerCondition.GreaterThan,
                                     MySettings.MinimumTriggerSpeed,
                                     true)
@@ -67,12 +67,12 @@ namespace Melmevo.VBOXTestSuite.R139Test
                             {
                                  new TestCondition(
                                     MySettings.StartOn.Channel,
-                                    TriggerCondition.RisingEdge,
+                                    TriggerCondition.ValueGreaterThanAndIncreasing,
                                     MySettings.startOnMinVal,
                                     true),
                                   new TestCondition(
                                     MySettings.StartOn.Channel,
-                                    TriggerCondition.GreaterThanOrEqualTo,
+                                    TriggerCondition.GreaterThanOrEqual,
                                     MySettings.startOnMinVal,
                                     true)
                             });
@@ -101,7 +101,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
                         new Collection<IEvaluatesToBoolean>()
                             {
                                 new TestCondition(
-                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.VBOXSpeed),
+                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                                     TriggerCondition.LessThan,
                                     MySettings.EndSpeed,
                                     true)

@@ -121,7 +121,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
             }
             var maxpedalForce = maxvalueinfo.Value.value;
 
-            SessionChannelInfo forceChannel = testsettings.StartOn.CurrentSessionChannel.Value.channel;
+            SessionChannelInfo forceChannel = testsettings.StartOn.CurrentSessionChannel.Value.Channel;
             SessionChannelInfo decelChannel = (parent.Parent as IR139TestViewModel).XAccelChannelToUse;
             var gnssRecordsInTestRegion = this.GetGNSSRecordsInTestRange(new List<SessionChannelInfo> { forceChannel, decelChannel });
             // Finds the first record, in time order, whose force reaches the maximum found from
@@ -275,7 +275,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
         {
             var settings = parent.Parent.MySetting as R139Settings;
             SessionChannelInfo xaccelchannel = (parent.Parent as IR139TestViewModel).XAccelChannelToUse;
-            SessionChannelInfo forcechannel = settings.StartOn.CurrentSessionChannel.Value.channel;
+            SessionChannelInfo forcechannel = settings.StartOn.CurrentSessionChannel.Value.Channel;
             var gnssRecordsInTestRegion = this.GetGNSSRecordsInTestRange(new List<SessionChannelInfo> { xaccelchannel, forcechannel });
             // Records are ordered by deceleration before pairing, so the force values that follow
             // are not sorted by time or by force.
@@ -345,10 +345,10 @@ namespace Melmevo.VBOXTestSuite.R139Test
                         var gnssRecordsInTestRegion = this.GetGNSSRecordsInTestRange(VBoxChannel.Time, null);
                         // These are the same two corridor edges used in IsDecelFallingInCoridor,
                         // with the height converted to the user's acceleration unit.
-                        var validationLineToShow = GetCorridorPoints(-0.5, 0, 1.5, CommonFunctions.Instance.ConvertToUserUnit((double)aABS_decelAvgAbove90P, ParameterUnitType.AccelG), gnssRecordsInTestRegion);
-                        toReturn.Add(new TestRunAdditionalChartDrawing(validationLineToShow, null, LineMode.warningLine));
-                        var referenceLineToShow = GetCorridorPoints(0.5, 0, 2.5, CommonFunctions.Instance.ConvertToUserUnit((double)aABS_decelAvgAbove90P, ParameterUnitType.AccelG), gnssRecordsInTestRegion);
-                        toReturn.Add(new TestRunAdditionalChartDrawing(referenceLineToShow, null, LineMode.warningLine));
+                        var validationLineToShow = GetCorridorPoints(-0.5, 0, 1.5, CommonFunctions.Instance.ConvertToUserUnit((double)aABS_decelAvgAbove90P, ParameterUnitType.Acceleration), gnssRecordsInTestRegion);
+                        toReturn.Add(new TestRunAdditionalChartDrawing(validationLineToShow, null, LineMode.Dash));
+                        var referenceLineToShow = GetCorridorPoints(0.5, 0, 2.5, CommonFunctions.Instance.ConvertToUserUnit((double)aABS_decelAvgAbove90P, ParameterUnitType.Acceleration), gnssRecordsInTestRegion);
+                        toReturn.Add(new TestRunAdditionalChartDrawing(referenceLineToShow, null, LineMode.Dash));
                     }
                 }
                 else
@@ -365,11 +365,11 @@ namespace Melmevo.VBOXTestSuite.R139Test
                         }
                         if ((parent?.SessionData as R139SessionData).aABS != null)
                         {
-                            toReturn.Add(new TestRunAdditionalChartDrawing(CommonFunctions.Instance.ConvertToUserUnit((double)(parent?.SessionData as R139SessionData).aABS.Value, ParameterUnitType.AccelG), false, "aABS", true));
+                            toReturn.Add(new TestRunAdditionalChartDrawing(CommonFunctions.Instance.ConvertToUserUnit((double)(parent?.SessionData as R139SessionData).aABS.Value, ParameterUnitType.Acceleration), false, "aABS", true));
                         }
                         if ((parent?.SessionData as R139SessionData).aBAS != null)
                         {
-                            toReturn.Add(new TestRunAdditionalChartDrawing(CommonFunctions.Instance.ConvertToUserUnit((double)(parent?.SessionData as R139SessionData).aBAS.Value, ParameterUnitType.AccelG), false, "aBAS", true));
+                            toReturn.Add(new TestRunAdditionalChartDrawing(CommonFunctions.Instance.ConvertToUserUnit((double)(parent?.SessionData as R139SessionData).aBAS.Value, ParameterUnitType.Acceleration), false, "aBAS", true));
                         }
                     }
                     var settings = parent.Parent.MySetting as R139Settings;

@@ -31,9 +31,9 @@ namespace Melmevo.VBOXTestSuite.R139Test
 			{
 				// The IMU X axis is preferred. Without one, the GPS longitudinal acceleration is
 				// used, the same choice as in OnSessionScanInitiated.
-				if (session.HasImu && session.ImuChannels.XAccel != null)
+				if (session.HasImu && session.ImuChannels.accelX != null)
 				{
-					yield return session.GetSessionChannelInfo(session.ImuChannels.XAccel, plugin);
+					yield return session.GetSessionChannelInfo(session.ImuChannels.accelX, plugin);
 				}
 				else
 				{
@@ -49,10 +49,10 @@ namespace Melmevo.VBOXTestSuite.R139Test
 		protected override void OnSessionScanInitiated(R139VM plugin, PluginLevelSessionInfo sessionInfo)
 		{
 			base.OnSessionScanInitiated(plugin, sessionInfo);
-			if (sessionInfo.Session.HasImu && sessionInfo.Session.ImuChannels.XAccel != null)
+			if (sessionInfo.Session.HasImu && sessionInfo.Session.ImuChannels.accelX != null)
 			{
 				//We do have an IMU Session. Use the X Axis as the longitudinal axis to check for
-				plugin.XAccelChannel = sessionInfo.Session.GetSessionChannelInfo(sessionInfo.Session.ImuChannels.XAccel, plugin);
+				plugin.XAccelChannel = sessionInfo.Session.GetSessionChannelInfo(sessionInfo.Session.ImuChannels.accelX, plugin);
 			}
 			else
 			{
@@ -89,7 +89,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
 				string baeSummary = string.Empty;
 				if (data.aABS != null)
 				{
-					baeSummary += $"a[sub]ABS[/sub]:{data.aABS} {CommonFunctions.Instance.GetUnitStringForUnitType(AccelerationG.Unit)}";
+					baeSummary += $"a[sub]ABS[/sub]:{data.aABS} {CommonFunctions.Instance.GetUnitStringForUnitType(ParameterUnitType.Acceleration)}";
 					baeSummary += ", ";
 				}
 
@@ -111,7 +111,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
 				}
 				if (data.aBAS != null)
 				{
-					baeSummary += $"a[sub]BAS[/sub]:{data.aBAS} {CommonFunctions.Instance.GetUnitStringForUnitType(AccelerationG.Unit)}";
+					baeSummary += $"a[sub]BAS[/sub]:{data.aBAS} {CommonFunctions.Instance.GetUnitStringForUnitType(ParameterUnitType.Acceleration)}";
 					baeSummary += ", ";
 				}
 
@@ -129,7 +129,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
 		protected override object GetCustomGaugeValue(R139VM plugin, string key, ChannelsRecord record, SessionBase session, TimeSeconds currentTime, SpeedKilometresPerHour currentSpeed, bool isOffline,
 			out Melmevo.WPF.Controls.DashBoardDataEventArgs.ValueCategory valueCategory)
 		{
-			valueCategory = Melmevo.WPF.Controls.DashBoardDataEventArgs.ValueCategory.Normal;
+			valueCategory = Melmevo.WPF.Controls.DashBoardDataEventArgs.ValueCategory.Default;
 			switch (key)
 			{
 				case "aabs":

@@ -58,7 +58,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
         /// </summary>
         internal List<(string X, List<(double Decel, double Force)> DecelForcePairs)> AvgMafCurve { get; set; }
 
-        public override Category PluginCategory => Category.Brake;
+        public override Category PluginCategory => Category.BrakeTest;
 
         public override string Description => Properties.Resources.Description;
 
@@ -82,13 +82,13 @@ namespace Melmevo.VBOXTestSuite.R139Test
                     {
                 // Rects are fractions of the dashboard as x, y, width, height. Two columns sit at
                 // x 0.1 and 0.6, and aBAS is centred, since 0.35 + 0.3 / 2 = 0.5.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Rect(0.1, 0.05, 0.3, 0.2), DashboardDataMode.Minimum);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Rect(0.6, 0.05, 0.3, 0.2), DashboardDataMode.Minimum);
-                yield return new DefaultGaugeLayout(aAbsGaugeKey, new Rect(0.1, 0.3, 0.3, 0.2), DashboardDataMode.Minimum);
-                yield return new DefaultGaugeLayout(fABSGaugeKey, new Rect(0.6, 0.3, 0.3, 0.2), DashboardDataMode.Minimum);
-                yield return new DefaultGaugeLayout(fABSUpperGaugeKey, new Rect(0.1, 0.55, 0.3, 0.2), DashboardDataMode.Minimum);
-                yield return new DefaultGaugeLayout(fABSLowerGaugeKey, new Rect(0.6, 0.55, 0.3, 0.2), DashboardDataMode.Minimum);
-                yield return new DefaultGaugeLayout(aBASGaugeKey, new Rect(0.35, 0.75, 0.3, 0.2), DashboardDataMode.Minimum);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Rect(0.1, 0.05, 0.3, 0.2), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Rect(0.6, 0.05, 0.3, 0.2), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(aAbsGaugeKey, new Rect(0.1, 0.3, 0.3, 0.2), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(fABSGaugeKey, new Rect(0.6, 0.3, 0.3, 0.2), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(fABSUpperGaugeKey, new Rect(0.1, 0.55, 0.3, 0.2), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(fABSLowerGaugeKey, new Rect(0.6, 0.55, 0.3, 0.2), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(aBASGaugeKey, new Rect(0.35, 0.75, 0.3, 0.2), DashboardDataMode.DisplayValue);
                         }
             }
 
@@ -109,8 +109,8 @@ namespace Melmevo.VBOXTestSuite.R139Test
                 // Chooses whether time and distance counters restart at the last completed or
                 // current run or run from the start of the file.
                 return ((R139Settings)MySetting).TimeSinceLastCompletedOrStartedRun
-                                    ? eTimeAndDstanceSinceMode.LastCompletedRunOrCurrentRun
-                                    : eTimeAndDstanceSinceMode.StartOfFile;
+                                    ? eTimeAndDstanceSinceMode.SinceLastCompletedOrStarted
+                                    : eTimeAndDstanceSinceMode.AlwaysFromBeginning;
             }
         }
 
@@ -146,9 +146,9 @@ namespace Melmevo.VBOXTestSuite.R139Test
 
         protected override bool DrawChartAndMapOnlyForSelectedSessionAndCategory => true;
 
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.AutoConnectWithSelectedCategory;
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.All;
 
-        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.TotalDistanceVariantAllWhiteSpaceGapSinceEarliestStartOfTestRun;
+        protected override OfflineTestRunsCheckingMode OfflineTestRunsCheckingMode => OfflineTestRunsCheckingMode.All;
 
         protected override IEnumerable<TestConfigBasedColumnInfo> TestConfigBasedDynamicColumnsInTestResults
         {
@@ -162,20 +162,20 @@ namespace Melmevo.VBOXTestSuite.R139Test
                         new List<ResourceMapper>
                         {
                             new ResourceMapper("a[sub]"),
-                                        new ResourceMapper(true, typeof(VBOXTestSuite.PluginBase.Properties.Resources), "Max"),
+                                        new ResourceMapper(typeof(VBOXTestSuite.PluginBase.Properties.Resources), "Max"),
                             new ResourceMapper("[/sub]")
                         }));
                     yield return new TestConfigBasedColumnInfo("amax90", ParameterUnitType.Acceleration, new ResultColumnAttribute(5), new ResourceMapper(
                         new List<ResourceMapper>
                         {
                             new ResourceMapper("90% a[sub]"),
-                                        new ResourceMapper(true, typeof(VBOXTestSuite.PluginBase.Properties.Resources), "Max"),
+                                        new ResourceMapper(typeof(VBOXTestSuite.PluginBase.Properties.Resources), "Max"),
                             new ResourceMapper("[/sub]")
                         }));
                     yield return new TestConfigBasedColumnInfo(aAbsGaugeKey, ParameterUnitType.Acceleration, new ResultColumnAttribute(6), new ResourceMapper("Ref-a[sub]ABS[/sub]"));
                 }
 
-                yield return new TestConfigBasedColumnInfo("passfail", ParameterUnitType.Text, new ResultColumnAttribute(9), new ResourceMapper(typeof(VBOXTestSuite.PluginBase.Properties.Resources), "PassFail"), true);
+                yield return new TestConfigBasedColumnInfo("passfail", ParameterUnitType.None, new ResultColumnAttribute(9), new ResourceMapper(typeof(VBOXTestSuite.PluginBase.Properties.Resources), "PassFail"), true);
             }
             }
 

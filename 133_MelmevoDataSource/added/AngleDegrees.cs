@@ -19,6 +19,9 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(AngleDegrees value) => value.data;
 
+        /// <summary>The number the value holds.</summary>
+        public double ToDouble(System.IFormatProvider provider) => this.data;
+
         /// <summary>
         /// Brings an angle into the compass range [0, 360).
         /// </summary>

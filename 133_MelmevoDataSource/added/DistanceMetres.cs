@@ -19,6 +19,9 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(DistanceMetres value) => value.data;
 
+        /// <summary>The number the value holds.</summary>
+        public double ToDouble(System.IFormatProvider provider) => this.data;
+
         public bool Equals(DistanceMetres other) => this.data == other.data;
 
         public override bool Equals(object obj) => obj is DistanceMetres other && this.Equals(other);

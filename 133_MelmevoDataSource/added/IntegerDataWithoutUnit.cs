@@ -18,6 +18,9 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(IntegerDataWithoutUnit value) => value.data;
 
+        /// <summary>The number the value holds.</summary>
+        public double ToDouble(System.IFormatProvider provider) => this.data;
+
         public string ToString(IFormatProvider provider) => Math.Round(this.data).ToString("0", provider);
 
         public override string ToString() => this.ToString(System.Globalization.CultureInfo.CurrentCulture);

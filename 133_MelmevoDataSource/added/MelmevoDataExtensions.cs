@@ -3,13 +3,11 @@ using System;
 namespace Melmevo.DataSource
 {
     /// <summary>
-    /// A unit value read as the plain number it holds, in the way its callers read it.
+    /// A time in seconds read as the plain number it holds, as the other unit values are
+    /// (<see cref="IMelmevoData.ToDouble"/>).
     /// </summary>
     public static class MelmevoDataExtensions
     {
-        /// <summary>The number a unit value holds, through its <see cref="IConvertible"/> conversion.</summary>
-        public static double ToDouble(this IMelmevoData value, IFormatProvider provider) => Convert.ToDouble(value, provider);
-
         /// <summary>The number of seconds a time holds.</summary>
         public static double ToDouble(this TimeSeconds value, IFormatProvider provider) => (double)value;
     }

@@ -22,6 +22,9 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(TimeAlwaysInSeconds value) => value.data;
 
+        /// <summary>The number the value holds.</summary>
+        public double ToDouble(System.IFormatProvider provider) => this.data;
+
         public bool Equals(TimeAlwaysInSeconds other) => this.data == other.data;
 
         public override bool Equals(object obj) => obj is TimeAlwaysInSeconds other && this.Equals(other);

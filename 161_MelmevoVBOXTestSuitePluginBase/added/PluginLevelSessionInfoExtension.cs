@@ -6,7 +6,7 @@ using Melmevo.SessionManager;
 namespace Melmevo.VBOXTestSuite.PluginBase
 {
     /// <summary>A plug-in's session read through the session it holds; nothing while that is not loaded.</summary>
-    public static class PluginLevelSessionInfoExtension
+    public static partial class PluginLevelSessionInfoExtension
     {
         public static ChannelsRecord GetRecordAt(this PluginLevelSessionInfo sessionInfo, double utcTimeIncludingDay, List<MelmevoChannel> channelsRequired = null, bool interpolateifRequired = true)
         {

@@ -13,7 +13,7 @@ namespace Melmevo.VBOXTestSuite.R139Test.CategoryB
     {
         private string sessionKey;
 
-        public ReferenceTestReportData(R139CategoryBReportHeader header, string sessionkey, string runno, double x, double y, int type, string typeCaption)
+        public ReferenceTestReportData(R139CategoryBReportHeader header, string sessionkey, string runno, double x, double y, int type, string typeCaption = null)
             : base(header)
         {
             this.sessionKey = sessionkey;

@@ -8,3 +8,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Melmevo.WPF.Controls.CAN")]
 [assembly: InternalsVisibleTo("Melmevo.VBOXTestSuite.PluginBase")]
 [assembly: InternalsVisibleTo("Melmevo.VBoxFileProcessor.LaneDeparturePlugin")]
+[assembly: InternalsVisibleTo("Melmevo.VBOXTestSuite.R139Test")]
