@@ -8,7 +8,7 @@ namespace Melmevo.VBox.Setup
     /// as a distance and a direction (right or left, ahead or behind, above or below). The signed
     /// values are positive to the right, ahead and above. An axis that is not enabled keeps zero.
     /// </summary>
-    public class ImuLeverArmOffsets : BasePropertyChanged
+    public partial class ImuLeverArmOffsets : BasePropertyChanged
     {
         private LeverArmRightLeft rightLeft;
         private double rightLeftValue;

@@ -21,6 +21,10 @@ namespace Melmevo.VBox.Setup
         VCI = 2,
 
         // The VBOX III's CAN port when its settings byte names no configuration; number chosen.
-        Off = 3
+        Off = 3,
+
+        // the VBOX 3i robot module's name for the unit's own bus format
+        MelmevoFormat = MelmevoBus
+
     }
 }

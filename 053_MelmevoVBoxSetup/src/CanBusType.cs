@@ -28,5 +28,11 @@ namespace Melmevo.VBox.Setup
 
         // the 5-100 Hz speed sensor's CAN bus, on which its standard outputs are
         StandardCan = Melmevo,
+
+        // the VBOX 3i robot module's names
+        BothSystems = Melmevo | Vci,
+        Vehicle = Vci,
+        SL = Melmevo
+
     }
 }

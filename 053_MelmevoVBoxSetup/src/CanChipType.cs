@@ -42,5 +42,9 @@ namespace Melmevo.VBox.Setup
 
         // The VBOX III's controller (16 MHz clock), whose bus timing registers are the Intel controller's.
         CAN = Intel,
+
+        // the VBOX 3i robot module's controller, whose registers are the Intel controller's
+        DeviceNET = Intel
+
     }
 }

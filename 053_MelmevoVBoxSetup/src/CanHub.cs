@@ -13,7 +13,7 @@ using Resources = Melmevo.VBox.Setup.Properties.Resources;
 
 namespace Melmevo.VBox.Setup
 {
-  public class CanHub : BasePropertyChanged
+  public partial class CanHub : BasePropertyChanged
   {
     /// <summary>
     /// This value is not used in the code shown here.

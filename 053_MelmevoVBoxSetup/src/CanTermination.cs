@@ -55,5 +55,10 @@ namespace Melmevo.VBox.Setup
         Ch2Vci = Vci2,
         CanVciTerminated = Vci2,
         Termination120Ohms = Can,
+
+        // the VBOX 3i robot module's terminations: the standard one and the second port's
+        Normal = Can,
+        Fei = Can2
+
     }
 }

@@ -59,6 +59,16 @@ namespace Melmevo.VBox.Setup
         /// 921600 baud rate.
         /// </summary>
         [LocalizableDescription("NineHundredTwentyOneThousandSixHundred", typeof(Properties.BaseModulesResources))]
-        NineHundredTwentyOneThousandSixHundred = 921600
+        NineHundredTwentyOneThousandSixHundred = 921600,
+
+        // the VBOX 3i robot module's names
+        Baud1200 = OneThousandTwoHundred,
+        Baud4800 = FourThousandEightHundred,
+        Baud9600 = NineThousandSixHundred,
+        Baud19200 = NineteenThousandTwoHundred,
+        Baud38400 = ThirtyEightThousandFourHundred,
+        Baud57600 = FiftySevenThousandSixHundred,
+        Baud115200 = OnehundredFifteenThousandTwoHundred
+
     }
 }

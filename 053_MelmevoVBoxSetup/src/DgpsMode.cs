@@ -128,5 +128,9 @@ namespace Melmevo.VBox.Setup
         Omnistar_1200 = 37,
         OmniStar_10Hz = 38,
         Omnistar_1200HP = 39,
+
+        // the VBOX 3i robot module's robot positioning mode (numbered on)
+        ElririxMode = 40
+
     }
 }

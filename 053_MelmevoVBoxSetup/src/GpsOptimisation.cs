@@ -30,6 +30,10 @@ namespace Melmevo.VBox.Setup
         Fast = 3,
 
         // the 5-100 Hz speed sensor module's name for the middle setting
-        Standard = Medium
+        Standard = Medium,
+
+        // the VBOX 3i robot module's name for no optimisation
+        Disabled = Low
+
     }
 }

@@ -30,6 +30,11 @@ namespace Melmevo.VBox.Setup
     public enum IsConfigurable
     {
         Yes = 0,
-        No = 1
+        No = 1,
+
+        // the VBOX 3i robot module's names
+        Enabled = Yes,
+        NotApplicable = No
+
     }
 }

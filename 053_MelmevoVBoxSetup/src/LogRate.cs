@@ -224,6 +224,11 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX III module's names (the same numbers)
         OneSecond = OneHz,
-        HundredthOfASecond = OneHundredHz
+        HundredthOfASecond = OneHundredHz,
+
+        // the VBOX 3i robot module's names
+        OneHundredHertz = OneHundredHz,
+        OneHertz = OneHz
+
     }
 }

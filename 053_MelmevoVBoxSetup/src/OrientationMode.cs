@@ -13,6 +13,11 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Roll Orientation
         /// </summary>
-        Roll = 1
+        Roll = 1,
+
+        // the VBOX 3i robot module's names
+        XyAxes = Pitch,
+        Gsum = Roll
+
     }
 }

@@ -24,7 +24,11 @@ namespace Melmevo.VBox.Setup
         SectionsSavedNotFound,
         VBoxSettingsNotFound,
         VBoxOptionsSectionNotFound,
-        FileNotForThisUnit
+        FileNotForThisUnit,
+
+        // the VBOX 3i robot module's names
+        Ok = Success
+
     }
 
     /// <summary>
@@ -37,7 +41,12 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         Load = 0,
         RemoveFromList,
-        Save
+        Save,
+
+        // the VBOX 3i robot module's names
+        Open = Load,
+        Remove = RemoveFromList
+
     }
 }
 #pragma warning restore 1591

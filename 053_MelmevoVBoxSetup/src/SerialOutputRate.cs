@@ -80,5 +80,9 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX III module's name for its fastest rate
         VBox100Hz = OneHundredHz,
+
+        // the VBOX 3i robot module's fallback: the GPS engine's own rate, its 20 Hz
+        GpsRate = TwentyHz
+
     }
 }

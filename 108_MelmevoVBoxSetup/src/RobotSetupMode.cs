@@ -25,6 +25,9 @@ namespace Melmevo.VBox.Setup
         [LocalizableDescription("AbdOpenLoop", typeof(VBox3iResources))]
         AbdOpenLoop,
         [LocalizableDescription("AbdPedestrian", typeof(VBox3iResources))]
-        AbdPedestrian
+        AbdPedestrian,
+        // the robot set-up's name for no robot mode
+        Disabled = Off
+
     }
 }

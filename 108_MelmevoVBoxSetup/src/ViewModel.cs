@@ -2170,7 +2170,7 @@ namespace Melmevo.VBox.Setup
             this.IsBusy = true;
             // The unlock result, inverted, is passed on as the extended-id flag to every
             // UpdateNewCanInformation call below.
-            var canExtIdSupported = !this.Port.Unlock_StandardProtocol();
+            var canExtIdSupported = !this.Port.Unlock_StandardProtocol(false);
             // IMU outputs and logging are switched off before the new Kalman byte is sent. They
             // are only switched back on after the user agrees, and only where enabling is allowed.
             foreach (var channel in this.vBoxCan.Output.Where(c => c.DefaultIdentifier == 0x323))
@@ -3173,7 +3173,7 @@ namespace Melmevo.VBox.Setup
                 // 7 gives (63 - 7) / 8 = 7, then 7 * 16 = 112, 112 - 56 = 56, 56 + 7 = 63. Start
                 // bit 56 gives 0 * 16 - 56 + 56 = 0. CreateWheelSpeedInputs applies the inverse
                 // when reading back.
-                var adjust = wheelSpeed.StartBit;
+                var adjust = (int)wheelSpeed.StartBit;
                 adjust = (63 - adjust) / 8;
                 adjust *= 8 * 2;
                 adjust -= 8 * 7;
@@ -3307,7 +3307,7 @@ namespace Melmevo.VBox.Setup
 
                 if (dbc != null && dbc.Count > 0)
                 {
-                    CanDataBase.SaveToDbcAsync(dbc, this.SaveCanOutputToDbcComplete);
+                    Melmevo.FileRoutines.Win.CanDataBase.SaveToDbcAsync(dbc, this.SaveCanOutputToDbcComplete);
                 }
             }
         }

@@ -93,6 +93,13 @@ namespace Melmevo.DataSource
         SignedBit = Signed,
 
         // the VBOX Micro module's name
-        UInt = Unsigned
+        UInt = Unsigned,
+
+        // the VBOX 3i robot module's names, and its wheel speed input's raw hexadecimal format
+        // (a format bit of its own, apart from signed and unsigned)
+        Float_IEEE_Encoded = IEEE_Float,
+        Motorola = BigEndian,
+        RawHex = Signed2sComplement + 1
+
     }
 }

@@ -17,6 +17,9 @@ namespace Melmevo.DataSource
         [Description("km/h")] Kmh,
         [Description("mph")] Mph,
         [Description("%")] Percent,
-        [Description("rpm")] Rpm
+        [Description("rpm")] Rpm,
+
+        // the VBOX 3i robot module's wheel speed filter: signals in km/h
+        Chassis = Kmh
     }
 }
