@@ -33,5 +33,10 @@ namespace Melmevo.VBox.Setup
         Primary = Melmevo,
         BothBuses = Melmevo | Vci,
         All = Melmevo | Vci,
+
+        // the VBOX 3i robot module's names
+        BothSystems = Melmevo | Vci,
+        Vehicle = Vci,
+        SL = Melmevo
     }
 }

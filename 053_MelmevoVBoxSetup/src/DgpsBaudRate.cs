@@ -66,5 +66,13 @@ namespace Melmevo.VBox.Setup
         Rate19200 = NineteenThousandTwoHundred,
         Rate38400 = ThirtyEightThousandFourHundred,
         Rate115200 = OnehundredFifteenThousandTwoHundred,
+        // the VBOX 3i robot module's names
+        Baud1200 = OneThousandTwoHundred,
+        Baud4800 = FourThousandEightHundred,
+        Baud9600 = NineThousandSixHundred,
+        Baud19200 = NineteenThousandTwoHundred,
+        Baud38400 = ThirtyEightThousandFourHundred,
+        Baud57600 = FiftySevenThousandSixHundred,
+        Baud115200 = OnehundredFifteenThousandTwoHundred
     }
 }

@@ -139,5 +139,7 @@ namespace Melmevo.VBox.Setup
         RTKRover_Compressed = 46,
         RTKBase_NoDataOut = 47,
         CMRoutput = CMROutput,
+        // the VBOX 3i robot module's robot positioning mode (numbered on)
+        ElririxMode = 48
     }
 }

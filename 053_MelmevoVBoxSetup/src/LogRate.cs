@@ -239,5 +239,9 @@ namespace Melmevo.VBox.Setup
         Rate5000Hz = 5000,
         Rate10000Hz = 10000,
         Rate20000Hz = 20000,
+
+        // the VBOX 3i robot module's names
+        OneHundredHertz = OneHundredHz,
+        OneHertz = OneHz
     }
 }

@@ -86,5 +86,8 @@ namespace Melmevo.VBox.Setup
         Serial100Hz = OneHundredHz,
         Serial25Hz = 0x80,
         SerialAll = 0x7F,
+
+        // the VBOX 3i robot module's fallback: the GPS engine's own rate, its 20 Hz
+        GpsRate = TwentyHz
     }
 }

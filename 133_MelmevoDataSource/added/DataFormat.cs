@@ -107,5 +107,9 @@ namespace Melmevo.DataSource
         Hex = Hexadecimal,
         InverseBinary = Signed2sComplement + 2,
         SpecialVbox = Signed2sComplement + 3,
+        // the VBOX 3i robot module's names; its wheel speed input's raw hexadecimal format is 105's
+        Float_IEEE_Encoded = IEEE_Float,
+        Motorola = BigEndian,
+        RawHex = Hexadecimal
     }
 }

@@ -21,5 +21,7 @@ namespace Melmevo.DataSource
 
         // the distance unit the VB3i speed sensor module (105) asks its vehicle database for
         Kilometres,
+        // the VBOX 3i robot module's wheel speed filter: signals in km/h
+        Chassis = Kmh
     }
 }
