@@ -236,5 +236,15 @@ namespace Melmevo.VBox.Setup
         Rate5000Hz = 5000,
         Rate10000Hz = 10000,
         Rate20000Hz = 20000,
+
+        // the VB3i speed sensor UI's names (080): the same numbers
+        Hz100 = 100,
+        Hz200 = 200,
+        Hz500 = 500,
+        Hz1000 = 1000,
+        Hz2000 = 2000,
+        Hz5000 = 5000,
+        Hz10000 = 10000,
+        Hz20000 = 20000,
     }
 }
