@@ -20,7 +20,7 @@ namespace Melmevo.VBox.Setup
 
     #endregion Using Directives
 
-    public class DebugMode : BasePropertyChanged
+    public class DebugMode : Melmevo.Utilities.BasePropertyChanged
     {
         private VBoxData VBoxData;
         private System.Object WriterLock { get; set; }

@@ -8,7 +8,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Comms.Serial;
 using Melmevo.Core;
 using Melmevo.Utilities;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.WPF.Utilities;
 

@@ -10,7 +10,7 @@ using GalaSoft.MvvmLight.Messaging;
 
 using Melmevo.Core;
 using Melmevo.DataSource;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 using Melmevo.WPF.Utilities;
 
 namespace Melmevo.VBox.Setup

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using Melmevo.Core;
 using Melmevo.Utilities;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 
 namespace Melmevo.VBox.Setup
 {

@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using Melmevo.Core.MelmevoCommand;
+using static Melmevo.Core.MelmevoCommand;
 using System.Windows.Input;
 
 namespace Melmevo.VBox.Setup

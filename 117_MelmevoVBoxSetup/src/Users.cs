@@ -7,7 +7,7 @@ namespace Melmevo.VBox.Setup
     using System.Xml;
 
     using Melmevo.Core;
-    using Melmevo.VBox.Setup.Model;
+    using static Melmevo.VBox.Setup.Model;
 
     /// <summary>
     /// <see cref="Users"/>

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Core;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 using Melmevo.DataSource;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;

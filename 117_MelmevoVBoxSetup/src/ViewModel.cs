@@ -1645,51 +1645,51 @@ namespace Melmevo.VBox.Setup
             // Each test type needs to load a split every time, so we check the type of split to load
             if ((string)param == "ClearVisionTest")
             {
-                SplitFile.Load(ClearVisionTestSplitLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(ClearVisionTestSplitLoaded);
             }
             else if ((string)param == "ClearVisionRightHandTest")
             {
-                SplitFile.Load(ClearVisionTestRightHandSplitLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(ClearVisionTestRightHandSplitLoaded);
             }
             else if ((string)param == "CentreLineTest")
             {
-                SplitFile.Load(CentreLineTestSplitLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(CentreLineTestSplitLoaded);
             }
             else if ((string)param == "CentreLineRightHandTest")
             {
-                SplitFile.Load(CentreLineTestRightHandSplitLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(CentreLineTestRightHandSplitLoaded);
             }
             else if ((string)param == "SpeedoTestStartGate")
             {
-                SplitFile.Load(SpeedoTestStartGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(SpeedoTestStartGateLoaded);
             }
             else if ((string)param == "SpeedoTestEndGate")
             {
-                SplitFile.Load(SpeedoTestEndGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(SpeedoTestEndGateLoaded);
             }
             else if ((string)param == "SpeedoTestRightHandStartGate")
             {
-                SplitFile.Load(SpeedoTestRightHandStartGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(SpeedoTestRightHandStartGateLoaded);
             }
             else if ((string)param == "SpeedoTestRightHandEndGate")
             {
-                SplitFile.Load(SpeedoTestRightHandEndGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(SpeedoTestRightHandEndGateLoaded);
             }
             else if ((string)param == "BrakeTestStartGate")
             {
-                SplitFile.Load(BrakeTestStartGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(BrakeTestStartGateLoaded);
             }
             else if ((string)param == "BrakeTestEndGate")
             {
-                SplitFile.Load(BrakeTestEndGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(BrakeTestEndGateLoaded);
             }
             else if ((string)param == "BrakeTestRightHandStartGate")
             {
-                SplitFile.Load(BrakeTestRightHandStartGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(BrakeTestRightHandStartGateLoaded);
             }
             else if ((string)param == "BrakeTestRightHandEndGate")
             {
-                SplitFile.Load(BrakeTestRightHandEndGateLoaded);
+                Melmevo.FileRoutines.Win.SplitFile.Load(BrakeTestRightHandEndGateLoaded);
             }
 
         }

@@ -8,7 +8,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using Melmevo.Core;
 using Melmevo.Utilities;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 using Melmevo.VBox.Setup;
 using Melmevo.VBox.Setup.Properties;
 using System.Runtime.InteropServices;

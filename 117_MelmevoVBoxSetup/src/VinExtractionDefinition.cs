@@ -4,7 +4,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Melmevo.Utilities;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 using Melmevo.Core;
 using Melmevo.VBox.Setup;
 using Melmevo.VBox.Setup.Properties;

@@ -3,7 +3,7 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using System.Xml;
 using System.Xml.Serialization;
-using Melmevo.VBox.Setup.Model;
+using static Melmevo.VBox.Setup.Model;
 
 namespace Melmevo.VBox.Setup
 {
