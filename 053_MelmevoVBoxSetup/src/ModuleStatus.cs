@@ -17,5 +17,8 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX II SX / SL module's state of a module whose channels are wanted (079)
         Needed,
+
+        // the VBOX setup UI's name (072)
+        NotFound = NotDetected,
     }
 }

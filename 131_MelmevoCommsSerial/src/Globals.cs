@@ -757,8 +757,9 @@ namespace Melmevo.Comms.Serial
 
         GPS = One,
 
-        // the VB3i speed sensor module's name (105)
-        Gps1 = One
+        // the VB3i speed sensor module's name (105) and the VBOX setup UI's (072)
+        Gps1 = One,
+        VBoxGps = One
     };
 
     /// <summary>

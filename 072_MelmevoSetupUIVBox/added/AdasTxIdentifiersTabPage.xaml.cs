@@ -1,0 +1,15 @@
+namespace Melmevo.SetupUI.VBox
+{
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// The AdasTxIdentifiersTabPage that the CAN control places by name; the view is not in the tree, so this is its plainest form.
+    /// </summary>
+    public partial class AdasTxIdentifiersTabPage : UserControl
+    {
+        public AdasTxIdentifiersTabPage()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
