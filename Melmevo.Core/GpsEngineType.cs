@@ -60,6 +60,15 @@ namespace Melmevo.Core
         VBoxMicro,
         GSV4004A,
         VBoxII,
+        // the engines the 5-100 Hz speed sensor module names
+        Javad,
+        SiRfStarIII,
+        NEO_M8T,
+        Oem1,
+        Oem1Dual,
+        B110,
+        B251,
+        UBloxM9,
 
         // the VBOX II SX / SL module's engine without satellite-count channels (079)
         ProfilerV30,

@@ -18,6 +18,13 @@ namespace Melmevo.VBox.Setup
         // The CAN port on the unit's own module bus or as the vehicle CAN interface; numbers chosen.
         MelmevoBus = 1,
 
-        VCI = 2
+        VCI = 2,
+
+        // The VBOX III's CAN port when its settings byte names no configuration; number chosen.
+        Off = 3,
+
+        // the VBOX 3i robot module's name for the unit's own bus format
+        MelmevoFormat = MelmevoBus
+
     }
 }

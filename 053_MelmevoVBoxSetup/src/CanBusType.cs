@@ -23,6 +23,17 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         Vci = 0x02,
 
+        // the VBOX III's one CAN bus, on which its modules and its outputs are
+        GeneralPurposeCanBus = Melmevo,
+
+        // the 5-100 Hz speed sensor's CAN bus, on which its standard outputs are
+        StandardCan = Melmevo,
+
+        // the VBOX 3i robot module's names
+        BothSystems = Melmevo | Vci,
+        Vehicle = Vci,
+        SL = Melmevo,
+
         // other modules' names (079, 105): the data (module) bus is the Melmevo bus; both buses are both flags
         DataBus = Melmevo,
         Primary = Melmevo,

@@ -61,6 +61,15 @@ namespace Melmevo.VBox.Setup
         [LocalizableDescription("NineHundredTwentyOneThousandSixHundred", typeof(Properties.BaseModulesResources))]
         NineHundredTwentyOneThousandSixHundred = 921600,
 
+        // the VBOX 3i robot module's names
+        Baud1200 = OneThousandTwoHundred,
+        Baud4800 = FourThousandEightHundred,
+        Baud9600 = NineThousandSixHundred,
+        Baud19200 = NineteenThousandTwoHundred,
+        Baud38400 = ThirtyEightThousandFourHundred,
+        Baud57600 = FiftySevenThousandSixHundred,
+        Baud115200 = OnehundredFifteenThousandTwoHundred,
+
         // the VB3i speed sensor module's names (105)
         Rate9600 = NineThousandSixHundred,
         Rate19200 = NineteenThousandTwoHundred,

@@ -121,16 +121,27 @@ namespace Melmevo.VBox.Setup
         RtkFixed = 32,
         RTK = 33,
         Commercial = 34,
+        // the 5-100 Hz speed sensor's modes (the unit reports each as one bit; numbered on)
+        SBAS = Sbas,
+        Omnistar = 35,
+        Omnistar_9_6k = 36,
+        Omnistar_1200 = 37,
+        OmniStar_10Hz = 38,
+        Omnistar_1200HP = 39,
+
+        // the VBOX 3i robot module's robot positioning mode (numbered on)
+        ElririxMode = 40,
+
 
         // the VB3i speed sensor module's RTK modes (105; it stores 6, 7 and 8 for the first three itself), numbered on
-        RTKRover_RTCM2x = 35,
-        RTKBase_RTCM2x = 36,
-        RTK_OutputOnly = 37,
-        CMRinput_RTCM2xDecode = 38,
-        RTK_InputOnly = 39,
-        RTKRover_NoDataOut = 40,
-        RTKRover_Compressed = 41,
-        RTKBase_NoDataOut = 42,
+        RTKRover_RTCM2x = 41,
+        RTKBase_RTCM2x = 42,
+        RTK_OutputOnly = 43,
+        CMRinput_RTCM2xDecode = 44,
+        RTK_InputOnly = 45,
+        RTKRover_NoDataOut = 46,
+        RTKRover_Compressed = 47,
+        RTKBase_NoDataOut = 48,
         CMRoutput = CMROutput,
     }
 }

@@ -222,6 +222,14 @@ namespace Melmevo.VBox.Setup
         Rate10000 = 10000,
         Rate20000 = 20000,
 
+        // the VBOX III module's names (the same numbers)
+        OneSecond = OneHz,
+        HundredthOfASecond = OneHundredHz,
+
+        // the VBOX 3i robot module's names
+        OneHundredHertz = OneHundredHz,
+        OneHertz = OneHz,
+
         // the VBOX II SX / SL module's names (079) and the VB3i speed sensor's (105): the same numbers
         Log500Hz = 500,
         Log1000Hz = 1000,

@@ -44,6 +44,11 @@ namespace Melmevo.VBox.Setup
         [LocalizableDescription("SerialMode_None", typeof(BaseModulesResources))]
         None = 255,
 
+        // The 5-100 Hz speed sensor's serial modes, held in the low three bits of its options:
+        // its own serial data (for logging), NMEA, and off (chosen: the free value 3).
+        Log = Melmevo,
+        NMEA = Nmea,
+        Off = 3,
         // the VB3i speed sensor module's serial modes (105); it stores its own numbers for the unit
         LegacyPassThrough = 16,
         Basic = 32,

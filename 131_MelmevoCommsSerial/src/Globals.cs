@@ -52,7 +52,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Command is for VideoVBox.
         /// </summary>
-        VideoVBox = 0x04
+        VideoVBox = 0x04,
     };
 
     /// <summary>
@@ -298,7 +298,7 @@ namespace Melmevo.Comms.Serial
         /// Command takes the unit and reboots it in boot loader
         /// mode.
         /// </summary>
-        Reboot = 0x7F
+        Reboot = 0x7F,
 
     };
 
@@ -317,7 +317,7 @@ namespace Melmevo.Comms.Serial
         /// This command allows up to 4 bytes of data to be transmitted to
         /// any address on the CAN bus.
         /// </summary>
-        PlaceDataOntoCanBus = 0x21
+        PlaceDataOntoCanBus = 0x21,
     };
 
 
@@ -330,7 +330,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Enable or Disable an NMEA message.
         /// </summary>
-        Nmea = 0x00
+        Nmea = 0x00,
     };
 
     /// <summary>
@@ -386,7 +386,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Gets the system memory.
         /// </summary>
-        GetSystemMemory = 0x0A
+        GetSystemMemory = 0x0A,
     };
 
     /// <summary>
@@ -427,7 +427,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// USB Drive
         /// </summary>
-        UsbDrive = 0x06
+        UsbDrive = 0x06,
     }
 
     /// <summary>
@@ -468,7 +468,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Timeout of the message
         /// </summary>
-        Timeout
+        Timeout,
     }
 
     /// <summary>
@@ -490,7 +490,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Error information type.
         /// </summary>
-        Error
+        Error,
     }
 
     /// <summary>
@@ -526,7 +526,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Melmevo response message
         /// </summary>
-        MelmevoResponse = 5
+        MelmevoResponse = 5,
     }
 
     /// <summary>
@@ -669,6 +669,12 @@ namespace Melmevo.Comms.Serial
         br19200 = 19200,
         br230400 = 230400,
         Baud115200 = br115200,
+        // the 5-100 Hz speed sensor module's names
+        Baud57600 = br57600,
+        Baud38400 = br38400,
+        Baud19200 = br19200,
+        Baud9600 = br9600,
+        Baud4800 = br4800,
     }
 
     /// <summary>
@@ -684,7 +690,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Waiting for the remainder of the message to be received
         /// </summary>
-        WaitingForMessage
+        WaitingForMessage,
     }
 
     /// <summary>
@@ -715,7 +721,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// 64 KiloBytes
         /// </summary>
-        SixtyFourKB = 0x40
+        SixtyFourKB = 0x40,
     }
 
     /// <summary>
@@ -731,7 +737,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// VBox is in boot loader mode.
         /// </summary>
-        Bootloader
+        Bootloader,
     }
 
     /// <summary>
@@ -756,10 +762,11 @@ namespace Melmevo.Comms.Serial
         Engine6 = One,
 
         GPS = One,
+        GPS_ENGINE_NUMBER_6 = One,
 
         // the VB3i speed sensor module's name (105) and the VBOX setup UI's (072)
         Gps1 = One,
-        VBoxGps = One
+        VBoxGps = One,
     };
 
     /// <summary>
@@ -775,7 +782,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// OSD is on
         /// </summary>
-        On = 1
+        On = 1,
     };
 
     /// <summary>
@@ -792,7 +799,7 @@ namespace Melmevo.Comms.Serial
         /// <summary>
         /// Com port is closed.
         /// </summary>
-        Closed
+        Closed,
     };
 
     #endregion

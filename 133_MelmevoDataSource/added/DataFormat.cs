@@ -95,6 +95,12 @@ namespace Melmevo.DataSource
         // the VBOX Micro module's name
         UInt = Unsigned,
 
+        // the VBOX 3i robot module's names, and its wheel speed input's raw hexadecimal format
+        // (a format bit of its own, apart from signed and unsigned)
+        Float_IEEE_Encoded = IEEE_Float,
+        Motorola = BigEndian,
+        RawHex = Signed2sComplement + 1,
+
         // the VB3i speed sensor module's names (105): its CAN outputs' formats and its wheel speed inputs' formats
         Intel32BitSigned = Signed,
         Unsigned32Bit = Unsigned,
@@ -103,8 +109,8 @@ namespace Melmevo.DataSource
         Text = ASCII,
         Binary = Unsigned,
         Binary2sComp = Signed,
-        Hexadecimal = Signed2sComplement + 1,
-        Hex = Hexadecimal,
+        Hexadecimal = RawHex,
+        Hex = RawHex,
         InverseBinary = Signed2sComplement + 2,
         SpecialVbox = Signed2sComplement + 3,
     }

@@ -423,9 +423,6 @@ namespace Melmevo.Comms.Serial.ComPort
         public const byte FlashInfo = 0x3F;
         public const byte UpdateSettings = 0x40;
 
-        /// <summary>A test-mode request: the first data byte is the <see cref="TestSubCommand"/>, the rest its arguments (the unit answers with an ACK).</summary>
-        public const byte TestCommand = 0x41;
-
         /// <summary>[base address (3 bytes), slot size (3 bytes), slot count].</summary>
         public const int FlashInfoLength = 7;
 
@@ -454,22 +451,8 @@ namespace Melmevo.Comms.Serial.ComPort
 
         /// <summary>
         /// The bytes of a channel in the serial message: satellites 1, time 3, latitude and
-        /// longitude 4, every other channel 2.
+        /// longitude 4, every other channel 2, as in the unit's raw records.
         /// </summary>
-        public static int ChannelLength(VBoxChannel channel)
-        {
-            switch (channel)
-            {
-                case VBoxChannel.Satellites:
-                    return 1;
-                case VBoxChannel.Time:
-                    return 3;
-                case VBoxChannel.Latitude:
-                case VBoxChannel.Longitude:
-                    return 4;
-                default:
-                    return 2;
-            }
-        }
+        public static int ChannelLength(VBoxChannel channel) => Melmevo.FileRoutines.MelmevoDataFile.RawRecordLayout.ChannelLength(channel);
     }
 }

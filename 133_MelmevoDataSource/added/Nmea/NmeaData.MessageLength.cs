@@ -1,22 +1,24 @@
-using System;
-using System.Linq;
-
 namespace Melmevo.DataSource.Nmea
 {
+    /// <summary>
+    /// The serial bandwidth a set of NMEA sentences takes: each sentence is counted at the NMEA
+    /// 0183 standard's longest sentence, 82 characters with the leading '$' and the closing CR LF.
+    /// </summary>
     public partial class NmeaData
     {
-        /// <summary>
-        /// The longest an NMEA 0183 sentence may be, "$" to the line end included (the standard's
-        /// 82 characters).
-        /// </summary>
+        /// <summary>The NMEA 0183 standard's longest sentence, in characters.</summary>
         public const int MaximumSentenceLength = 82;
 
-        /// <summary>
-        /// The characters one output of the sentences selected takes on the serial line, each
-        /// sentence counted at the standard's longest (the VB3i speed sensor module, 105, checks its
-        /// NMEA output against the baud rate with it).
-        /// </summary>
-        public static int GetMessageLength(NmeaMessages messages) =>
-            Enum.GetValues(typeof(NmeaMessages)).Cast<NmeaMessages>().Count(m => m != NmeaMessages.None && (messages & m) == m) * MaximumSentenceLength;
+        /// <summary>The characters one output of the given sentences takes at most.</summary>
+        public static int GetMessageLength(NmeaMessages messages)
+        {
+            int count = 0;
+            for (int bits = (int)messages; bits != 0; bits &= bits - 1)
+            {
+                count++;
+            }
+
+            return count * MaximumSentenceLength;
+        }
     }
 }
