@@ -28,15 +28,16 @@ namespace Melmevo.VBox.Setup
 
         // the 5-100 Hz speed sensor's CAN bus, on which its standard outputs are
         StandardCan = Melmevo,
+
+        // the VBOX 3i robot module's names
+        BothSystems = Melmevo | Vci,
+        Vehicle = Vci,
+        SL = Melmevo,
+
         // other modules' names (079, 105): the data (module) bus is the Melmevo bus; both buses are both flags
         DataBus = Melmevo,
         Primary = Melmevo,
         BothBuses = Melmevo | Vci,
         All = Melmevo | Vci,
-
-        // the VBOX 3i robot module's names
-        BothSystems = Melmevo | Vci,
-        Vehicle = Vci,
-        SL = Melmevo
     }
 }

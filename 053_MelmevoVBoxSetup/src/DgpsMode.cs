@@ -129,17 +129,19 @@ namespace Melmevo.VBox.Setup
         OmniStar_10Hz = 38,
         Omnistar_1200HP = 39,
 
-        // the VB3i speed sensor module's RTK modes (105; it stores 6, 7 and 8 for the first three itself), numbered on after the speed sensor's
-        RTKRover_RTCM2x = 40,
-        RTKBase_RTCM2x = 41,
-        RTK_OutputOnly = 42,
-        CMRinput_RTCM2xDecode = 43,
-        RTK_InputOnly = 44,
-        RTKRover_NoDataOut = 45,
-        RTKRover_Compressed = 46,
-        RTKBase_NoDataOut = 47,
-        CMRoutput = CMROutput,
         // the VBOX 3i robot module's robot positioning mode (numbered on)
-        ElririxMode = 48
+        ElririxMode = 40,
+
+
+        // the VB3i speed sensor module's RTK modes (105; it stores 6, 7 and 8 for the first three itself), numbered on
+        RTKRover_RTCM2x = 41,
+        RTKBase_RTCM2x = 42,
+        RTK_OutputOnly = 43,
+        CMRinput_RTCM2xDecode = 44,
+        RTK_InputOnly = 45,
+        RTKRover_NoDataOut = 46,
+        RTKRover_Compressed = 47,
+        RTKBase_NoDataOut = 48,
+        CMRoutput = CMROutput,
     }
 }

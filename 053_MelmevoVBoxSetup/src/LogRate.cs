@@ -225,6 +225,11 @@ namespace Melmevo.VBox.Setup
         // the VBOX III module's names (the same numbers)
         OneSecond = OneHz,
         HundredthOfASecond = OneHundredHz,
+
+        // the VBOX 3i robot module's names
+        OneHundredHertz = OneHundredHz,
+        OneHertz = OneHz,
+
         // the VBOX II SX / SL module's names (079) and the VB3i speed sensor's (105): the same numbers
         Log500Hz = 500,
         Log1000Hz = 1000,
@@ -240,8 +245,14 @@ namespace Melmevo.VBox.Setup
         Rate10000Hz = 10000,
         Rate20000Hz = 20000,
 
-        // the VBOX 3i robot module's names
-        OneHundredHertz = OneHundredHz,
-        OneHertz = OneHz
+        // the VB3i speed sensor UI's names (080): the same numbers
+        Hz100 = 100,
+        Hz200 = 200,
+        Hz500 = 500,
+        Hz1000 = 1000,
+        Hz2000 = 2000,
+        Hz5000 = 5000,
+        Hz10000 = 10000,
+        Hz20000 = 20000,
     }
 }

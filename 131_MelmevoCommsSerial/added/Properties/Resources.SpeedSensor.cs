@@ -2,12 +2,6 @@ namespace Melmevo.Comms.Serial.Properties
 {
     public partial class Resources
     {
-        /// <summary>The start of the unit's information line that gives its firmware revision.</summary>
-        public static string FirmwareCode => ResourceManager.GetString("FirmwareCode", resourceCulture);
-
-        /// <summary>The start of the unit's information line that gives its GPS engine's firmware.</summary>
-        public static string GpsCode => ResourceManager.GetString("GpsCode", resourceCulture);
-
         /// <summary>The start of the information line of the front panel's version (the VB3i speed sensor, 105).</summary>
         public static string FrontPanelVersion => ResourceManager.GetString("FrontPanelVersion", resourceCulture);
 
