@@ -2,7 +2,7 @@ using Melmevo.MapsLibrary.Model;
 using Melmevo.MapsLibrary.Service;
 using Melmevo.MapsLibrary.Win;
 using Melmevo.MapsLibrary.Win.ViewModels;
-using Melmevo.MapsLibrary.Win.ViewModels.MapModeTypeViewModels;
+using Melmevo.MapsLibrary.Win.ViewModels;
 using Melmevo.Utilities;
 using Melmevo.SatGen;
 using Melmevo.SatGen.Core;

@@ -3,12 +3,12 @@ using System.Windows.Threading;
 using Melmevo.Core;
 using Melmevo.Core.MindTouch;
 using Melmevo.Core.Updater;
-using Melmevo.Core.Updater.Validation;
+using Melmevo.Core.Updater;
 using Melmevo.Geodetics;
 using Melmevo.MapsLibrary.Model;
 using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
-using Melmevo.SatGen.Core.Serialization;
+using Melmevo.SatGen.Core;
 using Melmevo.Web;
 
 /// <summary>

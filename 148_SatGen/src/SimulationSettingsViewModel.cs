@@ -15,7 +15,7 @@ using MapProvider = Melmevo.MapsLibrary.Model.MapProvider;
 using Melmevo.SatGen;
 using Melmevo.SatGen.Core;
 using System.Windows;
-using Melmevo.SatGen.Core.DataFiles;
+using Melmevo.SatGen.Core;
 using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
 /// <summary>

@@ -142,6 +142,9 @@ namespace Melmevo.MapsLibrary.Model
 		Custom = 26,
 
 		// An earlier map provider that stored settings may still name (the SatGen program moves it to Bing).
-		MapQwest = 27
+		MapQwest = 27,
+
+		// Bing's satellite images with road names, which the SatGen program offers beside the street map.
+		BingHybrid = 28
 	}
 }

@@ -24,6 +24,8 @@ namespace QuaneniaSoftware.Text
         public int EndOffset { get { return this.textRange.EndOffset; } }
         public bool IsDeleted { get { return this.snapshot == null || this.textRange.IsDeleted; } }
         public string Text { get { return this.snapshot.GetSubstring(this.textRange); } }
+        /// <summary>The snapshot line the range starts on.</summary>
+        public ITextSnapshotLine StartLine { get { return new Implementation.TextSnapshotLine(this.snapshot, this.snapshot.OffsetToPosition(this.StartOffset).Line); } }
 
         public static bool operator ==(TextSnapshotRange left, TextSnapshotRange right) { return left.snapshot == right.snapshot && left.textRange == right.textRange; }
         public static bool operator !=(TextSnapshotRange left, TextSnapshotRange right) { return !(left == right); }

@@ -11,14 +11,14 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
 using Melmevo.MapsLibrary.Win;
-using Melmevo.MapsLibrary.Win.Overlays;
+using Melmevo.MapsLibrary.Win;
 using Melmevo.Kinematics;
 using Melmevo.Maths;
 using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
-using Melmevo.WPF.Controls.NumericEditBox;
+using Melmevo.WPF.Controls;
 using Melmevo.WPF.Utilities;
 
 namespace Melmevo.SatGen

@@ -1,7 +1,7 @@
 using Melmevo.MapsLibrary;
 using Melmevo.Geodetics;
 using Melmevo.Maths;
-using Melmevo.Maths.Rotations;
+using Melmevo.Maths;
 using Melmevo.MapsLibrary;
 using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;

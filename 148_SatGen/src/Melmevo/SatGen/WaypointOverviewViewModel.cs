@@ -4,7 +4,7 @@ using Melmevo.MapsLibrary.Model;
 using Melmevo.MapsLibrary.Service;
 using Melmevo.MapsLibrary.Win;
 using Melmevo.MapsLibrary.Win.ViewModels;
-using Melmevo.MapsLibrary.Win.ViewModels.MapModeTypeViewModels;
+using Melmevo.MapsLibrary.Win.ViewModels;
 using Melmevo.Maths;
 using Melmevo.SatGen.Core;
 using Melmevo.Utilities;
