@@ -7,6 +7,7 @@ using static Melmevo.Utilities.Extensions;
 using Melmevo.Geodetics;
 using Melmevo.SatGen.Core;
 using Melmevo.SatGen.Properties;
+using Melmevo.Gnss;
 
 namespace Melmevo.SatGen
 {

@@ -413,7 +413,7 @@ namespace Melmevo.SatGen
                     this.almanacService.SetAlmanacFile(almanac.ConstellationType, almanac.AlmanacPath);
                     this.almanacService.AddAlmanacFileToHistory(almanac.ConstellationType, almanac.AlmanacPath);
                     break;
-                case nameof(AlmanacViewModel.AvailableAlmanacs):
+                case nameof(AlmanacViewModel.AvailableAlmanacPaths):
                     // A change to any non-SBAS list reloads SBAS. Excluding SBAS itself means a
                     // reload that changes the SBAS list cannot re-enter this handler in a loop.
                     if (almanac.ConstellationType != ConstellationType.SBAS)
