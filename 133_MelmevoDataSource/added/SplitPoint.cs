@@ -37,7 +37,6 @@ namespace Melmevo.DataSource
             : this(other.Type, other.Name, other.LongitudeMinutes, other.LatitudeMinutes, other.LongitudeMinutesMinus10, other.LatitudeMinutesMinus10)
         {
             this.UseEgm96Geoid = other.UseEgm96Geoid;
-            this.GateWidth = other.GateWidth;
             this.Reference = other.Reference;
             this.ReferenceEcef = other.ReferenceEcef;
             this.GateStartPoint = other.GateStartPoint;
@@ -45,9 +44,6 @@ namespace Melmevo.DataSource
         }
 
         public SplitType Type { get; set; }
-
-        /// <summary>The width of the split's gate in metres (the plug-in base's default gate size, 20 m, unless set).</summary>
-        public double GateWidth { get; set; } = 20;
 
         public string Name { get; set; }
 
@@ -58,6 +54,12 @@ namespace Melmevo.DataSource
         public LongitudeMinutes LongitudeMinutesMinus10 { get; set; }
 
         public LatitudeMinutes LatitudeMinutesMinus10 { get; set; }
+
+        /// <summary>
+        /// The split has a position: a gate read with both its latitude and longitude zero (an
+        /// unset gate) is an empty split point.
+        /// </summary>
+        public bool IsValid => (double)this.LatitudeMinutes != 0.0 || (double)this.LongitudeMinutes != 0.0;
 
         /// <summary>Heights are taken above the EGM96 geoid rather than the WGS84 ellipsoid.</summary>
         public bool UseEgm96Geoid { get; set; }

@@ -1,3 +1,4 @@
+using Melmevo.Core;
 using Melmevo.DataSource;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
