@@ -37,6 +37,7 @@ namespace Melmevo.DataSource
             : this(other.Type, other.Name, other.LongitudeMinutes, other.LatitudeMinutes, other.LongitudeMinutesMinus10, other.LatitudeMinutesMinus10)
         {
             this.UseEgm96Geoid = other.UseEgm96Geoid;
+            this.GateWidth = other.GateWidth;
             this.Reference = other.Reference;
             this.ReferenceEcef = other.ReferenceEcef;
             this.GateStartPoint = other.GateStartPoint;
@@ -54,6 +55,9 @@ namespace Melmevo.DataSource
         public LongitudeMinutes LongitudeMinutesMinus10 { get; set; }
 
         public LatitudeMinutes LatitudeMinutesMinus10 { get; set; }
+
+        /// <summary>The width of the split's gate in metres (the plug-in base's default gate size, 20 m, unless set).</summary>
+        public double GateWidth { get; set; } = 20;
 
         /// <summary>
         /// The split has a position: a gate read with both its latitude and longitude zero (an
