@@ -29,6 +29,15 @@ namespace VBoxUnit
         private byte[] AnswerApi(byte[] request)
         {
             byte[] body = request.Skip(ApiFrames.RequestHeaderLength).Take(request.Length - ApiFrames.RequestHeaderLength - 2).ToArray();
+            if (body.Length >= 2 && LoggedModules.TryGetValue((RecordId)body[1], out LoggedModule module))
+            {
+                byte[] answer = AnswerChannels(body, module);
+                if (answer != null)
+                {
+                    return answer;
+                }
+            }
+
             if (body.Length < 2 || !ModuleMemory.TryGetValue((RecordId)body[1], out byte[] memory))
             {
                 return ApiFrames.Reply((byte)ResponseCode.Fail);

@@ -34,7 +34,7 @@ namespace Melmevo.Comms.Serial.FluentApi
         {
             var modules = new Dictionary<RecordId, (ushort pdfid, int id, Version, List<(int chindex, string chName, string stndChName, bool sentOverSrl, bool sntOnCan, bool srlCon)> ch)>();
             bool answered = false;
-            foreach (RecordId moduleId in Enum.GetValues(typeof(RecordId)).Cast<RecordId>().Where(m => m != RecordId.None))
+            foreach (RecordId moduleId in Enum.GetValues(typeof(RecordId)).Cast<RecordId>().Distinct().Where(m => m != RecordId.None))
             {
                 var reply = api.GetModuleInformation(moduleId, ModuleRequests.Active | ModuleRequests.SerialNumber | ModuleRequests.UnitType | ModuleRequests.Version);
                 if (!reply.ok)
