@@ -1,8 +1,10 @@
+extern alias VBoxIISxSl;
+
 using System;
 using System.Runtime.InteropServices;
 using Melmevo.Core;
-using Melmevo.VBox.Setup;
 using Xunit;
+using Model = VBoxIISxSl::Melmevo.VBox.Setup.Model;
 
 namespace Melmevo.Tests.SetupModules.VBoxII_SX_SL
 {
