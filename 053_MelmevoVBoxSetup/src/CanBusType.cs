@@ -32,7 +32,12 @@ namespace Melmevo.VBox.Setup
         // the VBOX 3i robot module's names
         BothSystems = Melmevo | Vci,
         Vehicle = Vci,
-        SL = Melmevo
+        SL = Melmevo,
 
+        // other modules' names (079, 105): the data (module) bus is the Melmevo bus; both buses are both flags
+        DataBus = Melmevo,
+        Primary = Melmevo,
+        BothBuses = Melmevo | Vci,
+        All = Melmevo | Vci,
     }
 }

@@ -68,7 +68,12 @@ namespace Melmevo.VBox.Setup
         Baud19200 = NineteenThousandTwoHundred,
         Baud38400 = ThirtyEightThousandFourHundred,
         Baud57600 = FiftySevenThousandSixHundred,
-        Baud115200 = OnehundredFifteenThousandTwoHundred
+        Baud115200 = OnehundredFifteenThousandTwoHundred,
 
+        // the VB3i speed sensor module's names (105)
+        Rate9600 = NineThousandSixHundred,
+        Rate19200 = NineteenThousandTwoHundred,
+        Rate38400 = ThirtyEightThousandFourHundred,
+        Rate115200 = OnehundredFifteenThousandTwoHundred,
     }
 }

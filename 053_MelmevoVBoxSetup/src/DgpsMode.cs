@@ -123,14 +123,24 @@ namespace Melmevo.VBox.Setup
         Commercial = 34,
         // the 5-100 Hz speed sensor's modes (the unit reports each as one bit; numbered on)
         SBAS = Sbas,
-        Omnistar = 35,
-        Omnistar_9_6k = 36,
-        Omnistar_1200 = 37,
-        OmniStar_10Hz = 38,
-        Omnistar_1200HP = 39,
+        Omnistar = 43,
+        Omnistar_9_6k = 44,
+        Omnistar_1200 = 45,
+        OmniStar_10Hz = 46,
+        Omnistar_1200HP = 47,
 
         // the VBOX 3i robot module's robot positioning mode (numbered on)
-        ElririxMode = 40
+        ElririxMode = 48,
 
+        // the VB3i speed sensor module's RTK modes (105; it stores 6, 7 and 8 for the first three itself), numbered on
+        RTKRover_RTCM2x = 35,
+        RTKBase_RTCM2x = 36,
+        RTK_OutputOnly = 37,
+        CMRinput_RTCM2xDecode = 38,
+        RTK_InputOnly = 39,
+        RTKRover_NoDataOut = 40,
+        RTKRover_Compressed = 41,
+        RTKBase_NoDataOut = 42,
+        CMRoutput = CMROutput,
     }
 }

@@ -82,7 +82,13 @@ namespace Melmevo.VBox.Setup
         VBox100Hz = OneHundredHz,
 
         // the VBOX 3i robot module's fallback: the GPS engine's own rate, its 20 Hz
-        GpsRate = TwentyHz
+        GpsRate = TwentyHz,
 
+        // the VBOX II SX / SL module's names (079); 25 Hz and "all samples" take free codes (theirs are not in the tree)
+        Serial10Hz = TenHz,
+        Serial50Hz = FiftyHz,
+        Serial100Hz = OneHundredHz,
+        Serial25Hz = 0x80,
+        SerialAll = 0x7F,
     }
 }

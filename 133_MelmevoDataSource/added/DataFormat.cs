@@ -95,11 +95,23 @@ namespace Melmevo.DataSource
         // the VBOX Micro module's name
         UInt = Unsigned,
 
-        // the VBOX 3i robot module's names, and its wheel speed input's raw hexadecimal format
-        // (a format bit of its own, apart from signed and unsigned)
+        // the VBOX 3i robot module's names (its wheel speed input's raw hexadecimal format is the
+        // speed sensor's hexadecimal one)
         Float_IEEE_Encoded = IEEE_Float,
         Motorola = BigEndian,
-        RawHex = Signed2sComplement + 1
+        RawHex = Hexadecimal,
 
+        // the VB3i speed sensor module's names (105): its CAN outputs' formats and its wheel speed inputs' formats
+        Intel32BitSigned = Signed,
+        Unsigned32Bit = Unsigned,
+        Integer16Bit = Signed,
+        IEEE754Float = IEEE_Float,
+        Text = ASCII,
+        Binary = Unsigned,
+        Binary2sComp = Signed,
+        Hexadecimal = Signed2sComplement + 1,
+        Hex = Hexadecimal,
+        InverseBinary = Signed2sComplement + 2,
+        SpecialVbox = Signed2sComplement + 3,
     }
 }

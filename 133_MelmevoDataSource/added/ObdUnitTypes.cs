@@ -20,6 +20,9 @@ namespace Melmevo.DataSource
         [Description("rpm")] Rpm,
 
         // the VBOX 3i robot module's wheel speed filter: signals in km/h
-        Chassis = Kmh
+        Chassis = Kmh,
+
+        // the distance unit the VB3i speed sensor module (105) asks its vehicle database for
+        Kilometres,
     }
 }

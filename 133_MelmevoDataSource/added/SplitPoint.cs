@@ -7,7 +7,7 @@ namespace Melmevo.DataSource
     /// on the driven line (minus 10), which give the direction the gate is crossed in. Once placed by
     /// <see cref="GetEcefSplitPoint"/> it also holds its reference position and the gate's two ends.
     /// </summary>
-    public class SplitPoint
+    public partial class SplitPoint : ISplitDefinition
     {
         public SplitPoint()
         {
@@ -54,12 +54,6 @@ namespace Melmevo.DataSource
         public LongitudeMinutes LongitudeMinutesMinus10 { get; set; }
 
         public LatitudeMinutes LatitudeMinutesMinus10 { get; set; }
-
-        /// <summary>
-        /// The split has a position: a gate read with both its latitude and longitude zero (an
-        /// unset gate) is an empty split point.
-        /// </summary>
-        public bool IsValid => (double)this.LatitudeMinutes != 0.0 || (double)this.LongitudeMinutes != 0.0;
 
         /// <summary>Heights are taken above the EGM96 geoid rather than the WGS84 ellipsoid.</summary>
         public bool UseEgm96Geoid { get; set; }

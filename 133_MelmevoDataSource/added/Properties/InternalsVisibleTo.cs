@@ -9,3 +9,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Melmevo.VBOXTestSuite.PluginBase")]
 [assembly: InternalsVisibleTo("Melmevo.VBoxFileProcessor.LaneDeparturePlugin")]
 [assembly: InternalsVisibleTo("Melmevo.VBox.Setup.VBox05_100HzSpeedSensor")]
+[assembly: InternalsVisibleTo("Melmevo.VBox.Setup.VB3iSpeedSensor")]
