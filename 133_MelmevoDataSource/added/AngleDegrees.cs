@@ -19,7 +19,6 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(AngleDegrees value) => value.data;
 
-        /// <summary>The number the value holds.</summary>
         public double ToDouble(System.IFormatProvider provider) => this.data;
 
         /// <summary>

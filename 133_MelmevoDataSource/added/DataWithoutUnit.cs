@@ -19,7 +19,6 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(DataWithoutUnit value) => value.data;
 
-        /// <summary>The number the value holds.</summary>
         public double ToDouble(System.IFormatProvider provider) => this.data;
 
         public bool Equals(DataWithoutUnit other) => this.data == other.data;

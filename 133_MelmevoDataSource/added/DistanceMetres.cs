@@ -19,7 +19,6 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(DistanceMetres value) => value.data;
 
-        /// <summary>The number the value holds.</summary>
         public double ToDouble(System.IFormatProvider provider) => this.data;
 
         public bool Equals(DistanceMetres other) => this.data == other.data;
@@ -33,6 +32,14 @@ namespace Melmevo.DataSource
         /// <summary>Gives the distance in the user's distance unit and decimal places.</summary>
         public override string ToString() =>
             DistanceConstants.ConvertFromDefaultDistanceUnit(this.data, FormatOptions.Instance.Distance.Units).ToString(FormatOptions.Instance.Distance.Format, CultureInfo.CurrentCulture);
+
+        /// <summary>Gives the distance in the user's unit and decimal places, its number written for the given culture.</summary>
+        public string ToString(IFormatProvider provider) =>
+            DistanceConstants.ConvertFromDefaultDistanceUnit(this.data, FormatOptions.Instance.Distance.Units).ToString(FormatOptions.Instance.Distance.Format, provider);
+
+        /// <summary>Gives the distance in the user's unit with the given number format.</summary>
+        public string ToString(string format) =>
+            DistanceConstants.ConvertFromDefaultDistanceUnit(this.data, FormatOptions.Instance.Distance.Units).ToString(format, CultureInfo.CurrentCulture);
 
         /// <summary>Gives the distance in metres as written in VBO files.</summary>
         public string ToVboString() => this.data.ToString("+0000000.000;-0000000.000", CultureInfo.InvariantCulture);

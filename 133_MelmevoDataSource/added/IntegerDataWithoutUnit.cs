@@ -18,7 +18,6 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(IntegerDataWithoutUnit value) => value.data;
 
-        /// <summary>The number the value holds.</summary>
         public double ToDouble(System.IFormatProvider provider) => this.data;
 
         public string ToString(IFormatProvider provider) => Math.Round(this.data).ToString("0", provider);

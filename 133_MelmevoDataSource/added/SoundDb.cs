@@ -19,7 +19,6 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(SoundDb value) => value.data;
 
-        /// <summary>The number the value holds.</summary>
         public double ToDouble(System.IFormatProvider provider) => this.data;
 
         public bool Equals(SoundDb other) => this.data == other.data;

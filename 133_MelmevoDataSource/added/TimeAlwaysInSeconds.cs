@@ -22,7 +22,6 @@ namespace Melmevo.DataSource
 
         public static implicit operator double(TimeAlwaysInSeconds value) => value.data;
 
-        /// <summary>The number the value holds.</summary>
         public double ToDouble(System.IFormatProvider provider) => this.data;
 
         public bool Equals(TimeAlwaysInSeconds other) => this.data == other.data;
