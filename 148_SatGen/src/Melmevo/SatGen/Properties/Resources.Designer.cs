@@ -4195,5 +4195,32 @@ namespace Melmevo.SatGen.Properties
                 return ResourceManager.GetString(StringLookup.LookupString(50500), resourceCulture);
             }
         }
+            // Read by the callers and missing from this designer file; looked up by name.
+        internal static string Receiver_Position_Selected_Not { // not public
+            get {
+                return ResourceManager.GetString("Receiver_Position_Selected_Not", resourceCulture);
+            }
+        }
+
+        // Read by the callers and missing from this designer file; looked up by name.
+        internal static string Satellites_SatellitesPositionDisplayText { // not public
+            get {
+                return ResourceManager.GetString("Satellites_SatellitesPositionDisplayText", resourceCulture);
+            }
+        }
+
+        // Read by the callers and missing from this designer file; looked up by name.
+        internal static string ReleaseNotesAddress { // not public
+            get {
+                return ResourceManager.GetString("ReleaseNotesAddress", resourceCulture);
+            }
+        }
+
+        // Read by the callers and missing from this designer file; looked up by name.
+        internal static string ReleaseNotesBackupAddress { // not public
+            get {
+                return ResourceManager.GetString("ReleaseNotesBackupAddress", resourceCulture);
+            }
+        }
     }
 }
