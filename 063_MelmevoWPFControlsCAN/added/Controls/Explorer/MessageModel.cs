@@ -13,7 +13,8 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Explorer
     {
         private uint identifier;
         private int selectedCount;
-        private Brush foreground;
+        // held as an object so that the model loads where WPF's media types are not present
+        private object foreground;
 
         public MessageModel()
         {
@@ -43,7 +44,7 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Explorer
         /// <summary>Gets or sets the brush of the message's name (e.g. red for a message the data lacks); null for the tree's own.</summary>
         public Brush Foreground
         {
-            get => foreground;
+            get => (Brush)foreground;
             set => SetProperty(ref foreground, value);
         }
 
