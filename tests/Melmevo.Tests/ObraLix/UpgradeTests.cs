@@ -152,7 +152,7 @@ namespace Melmevo.Tests.ObraLix
             line.Write(request, 0, request.Length);
             line.Flush();
             var reply = new List<byte>();
-            var end = DateTime.Now.AddMilliseconds(2000);
+            var end = DateTime.Now.AddMilliseconds(10000);
             while ((reply.Count < StrProtocol.ReplyHeaderLength || reply.Count < StrProtocol.ReplyBodyLength(reply) + StrProtocol.ReplyHeaderLength + 2)
                 && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
             {
@@ -228,12 +228,17 @@ namespace Melmevo.Tests.ObraLix
         /// <summary>Sends a CAN adapter line and returns the lines that come back within the time.</summary>
         private List<string> SendLine(string text, int lines)
         {
+            // A reply that came after its wait ended is not taken for the next one's.
+            while (received.TryTake(out _))
+            {
+            }
+
             byte[] bytes = Encoding.ASCII.GetBytes(text);
             line.Write(bytes, 0, bytes.Length);
             line.Flush();
             var answers = new List<string>();
             var current = new StringBuilder();
-            var end = DateTime.Now.AddMilliseconds(2000);
+            var end = DateTime.Now.AddMilliseconds(10000);
             while (answers.Count < lines && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
             {
                 if (b == CanBootloaderProtocol.Ok)

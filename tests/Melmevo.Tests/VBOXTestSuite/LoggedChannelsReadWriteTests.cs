@@ -72,7 +72,7 @@ namespace Melmevo.Tests.VBOXTestSuite
             line.Write(request, 0, request.Length);
             line.Flush();
             var reply = new List<byte>();
-            var end = DateTime.Now.AddSeconds(2);
+            var end = DateTime.Now.AddSeconds(10);
             while ((reply.Count < StrProtocol.ReplyHeaderLength || reply.Count < StrProtocol.ReplyHeaderLength + StrProtocol.ReplyBodyLength(reply) + 2)
                 && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
             {

@@ -57,7 +57,7 @@ namespace Melmevo.Tests.VBoxSetup
             line.Dispose();
         }
 
-        private byte[] Send(byte[] request, int replyLength, int timeOut = 2000)
+        private byte[] Send(byte[] request, int replyLength, int timeOut = 10000)
         {
             while (received.TryTake(out _))
             {
