@@ -2,6 +2,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace VBoxUnit
 {
@@ -10,7 +11,8 @@ namespace VBoxUnit
         /// <summary>
         /// VBoxUnit.exe unitType(hex) subType serialNumber [settings.bin] [--link /dev/ttyUSBn] [--can]:
         /// prints the port name (with --can the line is a CAN adapter with the unit on its bus), answers until its input ends, then writes the settings memory
-        /// back to the file when one was given.
+        /// back to the file when one was given. An input line "vbox mask(hex) field..." sends one message of the standard
+        /// channels the mask names, with the raw fields given (Unit.VBoxMessage).
         /// </summary>
         public static int Main(string[] args)
         {
@@ -47,8 +49,14 @@ namespace VBoxUnit
             {
                 unit.IsCanAdapter = canAdapter;
                 Console.WriteLine(unit.PortName);
-                while (Console.ReadLine() != null)
+                string input;
+                while ((input = Console.ReadLine()) != null)
                 {
+                    string[] words = input.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length > 1 && words[0] == "vbox")
+                    {
+                        unit.SendVBoxMessage(uint.Parse(words[1], NumberStyles.HexNumber), Array.ConvertAll(words.Skip(2).ToArray(), w => int.Parse(w, CultureInfo.InvariantCulture)));
+                    }
                 }
                 if (file != null)
                 {
