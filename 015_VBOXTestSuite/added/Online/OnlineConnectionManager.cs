@@ -19,9 +19,9 @@ namespace VBOXTestSuite.Online
     /// the port in use, the raw communications log, the channels the unit sends over serial
     /// (<see cref="LoggedChannelsManager"/>) and the online session of the connected unit, whose
     /// records the <see cref="Distributor"/> passes to the active plug-ins.
-    /// Not joined yet: reading the unit's logged channels and its serial stream into
-    /// <see cref="JustConnectedOnlineSession"/> (the serial library has no reader of either), so a
-    /// connection opens the port and stays without a session.
+    /// Not joined yet: making <see cref="JustConnectedOnlineSession"/> from the unit's logged channels
+    /// (131's <c>LoggedChannelsReadWrite</c>) and filling it from its serial stream (131's
+    /// <c>VBoxSerialStream</c>), so a connection opens the port and stays without a session.
     /// </summary>
     public class OnlineConnectionManager : BasePropertyChanged, IDisposable
     {
