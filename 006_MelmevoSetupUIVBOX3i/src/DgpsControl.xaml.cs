@@ -93,7 +93,7 @@ namespace Melmevo.SetupUI.VBOX3i
                     case DgpsMode.MovingBaseBase:
                         returnString = Properties.Resources.DgpsMovingBaseBaseHint;
                         break;
-                    case DgpsMode.MovingBaseRovers:
+                    case DgpsMode.MovingBaseRover:
                         returnString = Properties.Resources.DgpMovingBaseRoversHint;
                         break;
                     case DgpsMode.Rtcm:
@@ -102,7 +102,7 @@ namespace Melmevo.SetupUI.VBOX3i
                     case DgpsMode.Sbas:
                         returnString = Properties.Resources.DgpsSbasHint;
                         break;
-                    case DgpsMode.NtripClient:
+                    case DgpsMode.Ntrip:
                         returnString = Properties.Resources.DgpsNtripHint;
                         break;
                 }
@@ -366,8 +366,8 @@ namespace Melmevo.SetupUI.VBOX3i
             bool antennaEnabled = (bool)values[0];
 
             result.Add(antennaEnabled ? 
-                Properties.Resources.DualAntenna_Enabled.FirstLetterToUpperCase() : 
-                Properties.Resources.DualAntenna_Disabled.FirstLetterToUpperCase());
+                Melmevo.Core.StringExtensions.FirstLetterToUpperCase(Properties.Resources.DualAntenna_Enabled) : 
+                Melmevo.Core.StringExtensions.FirstLetterToUpperCase(Properties.Resources.DualAntenna_Disabled));
             
             if (antennaEnabled)
             {

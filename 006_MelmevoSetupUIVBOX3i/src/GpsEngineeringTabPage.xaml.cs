@@ -22,7 +22,7 @@ namespace Melmevo.SetupUI.VBOX3i
         /// </summary>
         public static readonly DependencyProperty GpsEngineNumberProperty =
             DependencyProperty.Register("GpsEngineNumber", typeof(GpsEngineNumber), typeof(GpsControl),
-                new FrameworkPropertyMetadata(GpsEngineNumber.OneAndSix, FrameworkPropertyMetadataOptions.None));
+                new FrameworkPropertyMetadata(GpsEngineNumber.One, FrameworkPropertyMetadataOptions.None));
 
         /// <summary>
         /// GPS engine to which the message is going to be sent

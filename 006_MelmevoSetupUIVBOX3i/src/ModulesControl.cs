@@ -522,7 +522,7 @@ namespace Melmevo.SetupUI.VBOX3i
                                 {
                                     var tabItem2 = new TabItem();
                                     tabItem2.Header = this.GetModuleTabHeader(module);
-                                    tabItem2.Content = this.GetModuleEditor(module);
+                                    tabItem2.Content = GetModuleEditor(module);
                                     tabGroup.TabControl.Items.Add(tabItem2);
                                 }
                             }
@@ -565,7 +565,7 @@ namespace Melmevo.SetupUI.VBOX3i
                             {
                                 var tabItem2 = new TabItem();
                                 tabItem2.Header = this.GetModuleTabHeader(module);
-                                tabItem2.Content = this.GetModuleEditor(module);
+                                tabItem2.Content = GetModuleEditor(module);
                                 tabGroup.TabControl.Items.Add(tabItem2);
                             }
 

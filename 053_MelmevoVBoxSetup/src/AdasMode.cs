@@ -81,5 +81,9 @@ namespace Melmevo.VBox.Setup
         PedestrianRobot = 13,
         Abd = 14,
         SideTarget = 15,
+
+        // the VBOX3i setup UI's turning point modes (006); numbers chosen
+        OneTurningPoint = 16,
+        TwoTurningPoints = 17,
     }
 }
