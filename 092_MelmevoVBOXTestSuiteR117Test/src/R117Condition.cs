@@ -29,7 +29,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 		/// </summary>
 		protected override Condition EndCondition
 			=> 
-			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(Microphone1Distance), TriggerCondition.GreaterThanOrEqual, TestDistance + MySessionData.FrontOffset + MySessionData.RearOffset) }
+			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.GreaterThanOrEqual, TestDistance + MySessionData.FrontOffset + MySessionData.RearOffset) }
 			);
 
 		protected override Condition PreEndCondition
@@ -53,7 +53,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 				//Wind speed check common to all condition types
 				var windSpeedCheck = new AndCondition(new Collection<IEvaluatesToBoolean>
                 { 
-                    new TestCondition(new MelmevoChannel(StandardChannel.WindSpeed),TriggerCondition.LessThanOrEqual, 2) 
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.WindSpeed),TriggerCondition.LessThanOrEqual, 2) 
                 });
 
 				// Without a start source there is no start condition, and the wind check is not
@@ -68,7 +68,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 					Collection<IEvaluatesToBoolean> conditions;
 					// Any start channel other than average braking deceleration triggers when it
 					// crosses the start value in either direction.
-					if (MySettings.StartOn.Channel.StandardChannel != StandardChannel.BrakingDecelerationAvg)
+					if (MySettings.StartOn.Channel.StandardChannel2 != VBoxChannel2.BrakingTriggerAcceleration)
 						conditions = new Collection<IEvaluatesToBoolean>
                         {
 							new TestCondition(MySettings.StartOn.Channel.Channel, TriggerCondition.ValueDecreasing, MySettings.StartOnVal),
@@ -76,13 +76,13 @@ namespace Melmevo.VBOXTestSuite.R117Test
                         };
 					else
 					{
-						static MelmevoChannel GetMelmevoChannel(StandardChannel standardChannel) => new MelmevoChannel(standardChannel);
+						static MelmevoChannel GetMelmevoChannel(VBoxChannel standardChannel) => new MelmevoChannel(string.Empty, 0, standardChannel);
 						// For average braking deceleration the start value is not used. The run
 						// starts on the GPS Doppler speed and availability channels instead.
 						conditions = new Collection<IEvaluatesToBoolean>
                         {
-							new TestCondition(GetMelmevoChannel(StandardChannel.VehicleSpeedGPSDoppler), TriggerCondition.GpsEnabled, true),
-							new TestCondition(GetMelmevoChannel(StandardChannel.GPSDopplerAvailable), TriggerCondition.Equals, true)
+							new TestCondition(GetMelmevoChannel(VBoxChannel.Speed), TriggerCondition.True, true),
+							new TestCondition(GetMelmevoChannel(VBoxChannel.GpsValid), TriggerCondition.True, true)
                         };
 					}
 
@@ -149,7 +149,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
 			get
 			{
 				// Marks the line at microphone 1, 10 m along the distance channel.
-				yield return new PreDefinedLineCondition("LineAtMicrophone", new TestCondition(new MelmevoChannel(Microphone1Distance), 10, false, true), true);
+				yield return new PreDefinedLineCondition("LineAtMicrophone", new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), 10, false, true), true);
 			}
 		}
 

@@ -94,6 +94,9 @@ namespace Melmevo.DataSource
         // (no single bit is left for the last: a marker of two, as the CAN channel marker is)
         Sample = 1UL << 62,
         ElapsedTime = 1UL << 63,
-        YourMessage = (1UL << 62) | (1UL << 63)
+        YourMessage = (1UL << 62) | (1UL << 63),
+
+        // the R117 test's wind speed, checked before a run starts (092): a marker of two bits
+        WindSpeed = (1UL << 61) | (1UL << 63)
     }
 }
