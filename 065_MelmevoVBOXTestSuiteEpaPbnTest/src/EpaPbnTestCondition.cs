@@ -65,8 +65,8 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                     {
                         condition = new OrCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                                new TestCondition(this.MySettings.StartOn.Channel.Channel, TriggerCondition.Rising, this.MySettings.StartOnValue, true),
-                                new TestCondition(this.MySettings.StartOn.Channel.Channel, TriggerCondition.Falling, this.MySettings.StartOnValue, true)
+                                new TestCondition(this.MySettings.StartOn.Channel.Channel, TriggerCondition.ValueGreaterThanAndIncreasing, this.MySettings.StartOnValue, true),
+                                new TestCondition(this.MySettings.StartOn.Channel.Channel, TriggerCondition.ValueLessThanAndDecreasing, this.MySettings.StartOnValue, true)
                         });
                     }
                     else
@@ -75,8 +75,8 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                         // starts on any change of the time channel or when ChannelA equals 0.
                         condition = new OrCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Seconds), TriggerCondition.Changed, true),
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.ChannelA), TriggerCondition.Equal, 0, true)
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Seconds), TriggerCondition.ValueIncreasing, true),
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.ChannelA), TriggerCondition.Equal, 0, true)
                         });
                     }
                 }
@@ -106,7 +106,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                     return new AndCondition(new Collection<IEvaluatesToBoolean>()
                         {
                                 // This test condition is to ensure that no fake hits are recorded
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanEqualTo, 2, true),
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual, 2, true),
                                 condition
                         });
                 }
@@ -139,8 +139,8 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                 // threshold is -1.
                 return new OrCondition(new Collection<IEvaluatesToBoolean>()
                 {
-                    new TestCondition(this.MySettings.RpmChannel.Channel, TriggerCondition.Rising, Math.Floor(this.MySessionData?.ExitRpm ?? -1), true),
-                    new TestCondition(this.MySettings.RpmChannel.Channel, TriggerCondition.Falling, Math.Floor(this.MySessionData?.ExitRpm ?? -1), true)
+                    new TestCondition(this.MySettings.RpmChannel.Channel, TriggerCondition.ValueGreaterThanAndIncreasing, Math.Floor(this.MySessionData?.ExitRpm ?? -1), true),
+                    new TestCondition(this.MySettings.RpmChannel.Channel, TriggerCondition.ValueLessThanAndDecreasing, Math.Floor(this.MySessionData?.ExitRpm ?? -1), true)
                 });
             }
         }
@@ -159,8 +159,8 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                 // direction, so each run spans at most 40 distance units after the start.
                 return new OrCondition(new Collection<IEvaluatesToBoolean>()
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.Rising, ResetDistance, true),
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.Falling, ResetDistance, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.ValueGreaterThanAndIncreasing, ResetDistance, true),
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.ValueLessThanAndDecreasing, ResetDistance, true)
                 });
             }
         }

@@ -250,7 +250,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             this.throttleBeforeExit = throttleValue;
 
             // Get the results for the current run.
-            var testSettings = (this.parent.Parent as EpaPbnTestPluginViewModel)?.MySetting as EpaPbnTestSettings;
+            var testSettings = (this.parent.Parent as EpaPbnTestViewModel)?.MySetting as EpaPbnTestSettings;
             if (testSettings is null || !(this.parent.SessionData is EpaPbnTestSessionData sessionData))
             {
                 // The pre-exit values above are already stored even if the method returns here.
@@ -267,7 +267,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             this.Distance = (DistanceMetres)Math.Round(this.TestConditionResult.DistanceTravelled + sessionData.FrontOffset, 2, MidpointRounding.AwayFromZero);
 
             // Save the Dba value at the first microphone.
-            this.Microphone1 = this.GetMaxValueFromStartOfTest(testSettings.Microphone1Channel?.ChannelName)?.Second ?? 0;
+            this.Microphone1 = this.GetMaxValueFromStartOfTest(testSettings.Microphone1Channel?.ChannelName)?.max ?? 0;
 
             // Save the demanded throttle value at the entrance line.
             if (testSettings.ThrottleChannel?.IsEmpty == false)
@@ -282,7 +282,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             if (testSettings.Microphone2Channel?.IsEmpty == false)
             {
                 // A missing maximum sample leaves zero, which always passes the sound limit.
-                this.microphone2 = this.GetMaxValueFromStartOfTest(testSettings.Microphone2Channel?.ChannelName)?.Second ?? 0;
+                this.microphone2 = this.GetMaxValueFromStartOfTest(testSettings.Microphone2Channel?.ChannelName)?.max ?? 0;
             }
 
             // Save the windspeed value.

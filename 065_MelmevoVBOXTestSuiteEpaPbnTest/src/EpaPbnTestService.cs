@@ -165,12 +165,12 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
 
         protected override object GetCustomGaugeValue(EpaPbnTestViewModel plugin, string gaugeKey, ChannelsRecord record, SessionBase session, TimeSeconds currentTime, SpeedKilometresPerHour currentSpeed, bool isOffline, out DashBoardDataEventArgs.ValueCategory valueCategory)
         {
-            if (record.IsInSameGroupAsPluginDefinedChannel(EpaPbnTestViewModel.WotCountdownChannelName, plugin, session) && string.Equals(gaugeKey, EpaPbnTestViewModel.GaugeWotCountdownName, StringComparison.InvariantCultureIgnoreCase))
+            if (record.IsInSameGroupAsPluginDefinedChannel(EpaPbnTestViewModel.WotCountdownChannelName, plugin, session) && string.Equals(gaugeKey, EpaPbnTestViewModel.WotCountdownGaugeKey, StringComparison.InvariantCultureIgnoreCase))
             {
                 var value = record.GetChannelValue(EpaPbnTestViewModel.WotCountdownChannelName, plugin);
                 // A negative value means no countdown, a positive value is a step still to come,
                 // and zero is the full-throttle point.
-                valueCategory = (value < 0) ? DashBoardDataEventArgs.ValueCategory.NotReceived : (value > 0) ? DashBoardDataEventArgs.ValueCategory.Over : DashBoardDataEventArgs.ValueCategory.Normal;
+                valueCategory = (value < 0) ? DashBoardDataEventArgs.ValueCategory.None : (value > 0) ? DashBoardDataEventArgs.ValueCategory.High : DashBoardDataEventArgs.ValueCategory.OK;
                 return ((value ?? -1) < 0) ? "--" : (value > 0) ? $"... {value} ..." : "GO! GO! GO!";
             }
 
@@ -222,19 +222,19 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             // the run.
             var beginCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.UtcTime), TriggerCondition.None, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.UtcTime), TriggerCondition.Immediately, true)
                 });
 
             var NearEngineRpm = new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.EngineRpm), TriggerCondition.AboveThreshold, 1, true),
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.EngineRpm), TriggerCondition.BelowThreshold, 1, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.EngineRpm), TriggerCondition.ValueGreaterThanAndIncreasing, 1, true),
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.EngineRpm), TriggerCondition.ValueLessThanAndDecreasing, 1, true)
                 });
 
             var NearEngineThrottle = new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.EngineRpm), TriggerCondition.AboveThreshold, 40, true),
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.EngineRpm), TriggerCondition.BelowThreshold, 40, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.EngineRpm), TriggerCondition.ValueGreaterThanAndIncreasing, 40, true),
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.EngineRpm), TriggerCondition.ValueLessThanAndDecreasing, 40, true)
                 });
 
             // Its id is stored before the condition is added, so a result that comes back for it
@@ -315,7 +315,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
 
             // Distance covered during the reaction delay, subtracted so each beep comes early
             // enough for the driver to react. At 36 km/h (10 m/s) with a 0.5 s delay this is 5 m.
-            var reactionDeltaDistance = (currentSpeed * SpeedConstants.DefaultKilometresPerHourToMetresPerSecond * settings.ReactionDelay);
+            var reactionDeltaDistance = (currentSpeed * SpeedConstants.KilometresPerHourToMetresPerSecond * settings.ReactionDelay);
 
             ref double alert1 = ref plugin.WotCountdownValues[0];
             ref double alert2 = ref plugin.WotCountdownValues[1];

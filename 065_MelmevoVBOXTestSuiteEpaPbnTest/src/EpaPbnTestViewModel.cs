@@ -158,7 +158,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
 		/// <summary>
 		/// Gets the PluginCategory
 		/// </summary>
-		public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.Dynamic_Tests;
+		public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.DriveByNoise;
 
 		/// <summary>
 		/// Gets a value indicating whether Beta
@@ -173,7 +173,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
         /// <summary>
         /// Gets the OnlineTestRunsCheckingMode
         /// </summary>
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.BasedOnConditions;
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.NotNeeded;
 
         #region Gauge Layout
 
@@ -187,11 +187,11 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             get
             {
                 //No condition on Throttle channel
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Throttle), 
-                                                    new Point(0.1, 0.3), DashboardDataMode.Normal);//Left
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Throttle), 
+                                                    new Point(0.1, 0.3), DashboardDataMode.DisplayValue);//Left
                 //Microphone1
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Microphone),
-                                                    new Point(0.6, 0.3), DashboardDataMode.Normal);//Middle
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Microphone),
+                                                    new Point(0.6, 0.3), DashboardDataMode.DisplayValue);//Middle
             }
         }
 
@@ -255,19 +255,19 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                 if (settings.ThrottleChannel != null)
 				{
 					yield return new TestConfigBasedColumnInfo(ThrottleAtEntranceColumnKey,
-																ParameterUnitType.IndicatedPercentage, new ResultColumnAttribute(displayIndex: 1.5, "%"),
+																ParameterUnitType.Percent, new ResultColumnAttribute(order: 1.5, "%"),
 																new ResourceMapper(typeof(Melmevo.VBOXTestSuite.EpaPbnTest.Properties.Resources), ThrottleAtEntranceColumnKey));
 					
 					yield return new TestConfigBasedColumnInfo(ThrottleBeforeExitColumnKey,
-																ParameterUnitType.IndicatedPercentage, new ResultColumnAttribute(displayIndex: 2.5, "%"),
+																ParameterUnitType.Percent, new ResultColumnAttribute(order: 2.5, "%"),
 																new ResourceMapper(typeof(Melmevo.VBOXTestSuite.EpaPbnTest.Properties.Resources), ThrottleBeforeExitColumnKey));
 					
 					yield return new TestConfigBasedColumnInfo(ThrottleAtExitColumnKey,
-																ParameterUnitType.IndicatedPercentage, new ResultColumnAttribute(displayIndex: 3.5, "%"),
+																ParameterUnitType.Percent, new ResultColumnAttribute(order: 3.5, "%"),
 																new ResourceMapper(typeof(Melmevo.VBOXTestSuite.EpaPbnTest.Properties.Resources), ThrottleAtExitColumnKey));
 					
 					yield return new TestConfigBasedColumnInfo(ThrottleAfterExitColumnKey,
-																ParameterUnitType.IndicatedPercentage, new ResultColumnAttribute(displayIndex: 4.5, "%"),
+																ParameterUnitType.Percent, new ResultColumnAttribute(order: 4.5, "%"),
 																new ResourceMapper(typeof(Melmevo.VBOXTestSuite.EpaPbnTest.Properties.Resources), ThrottleAfterExitColumnKey));
 				}
 
@@ -276,7 +276,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
 				if ((settings.Microphone2Channel != null))
 				{
 					yield return new TestConfigBasedColumnInfo(Microphone2ColumnKey,
-																ParameterUnitType.Sound, new ResultColumnAttribute(displayIndex: 6.5),
+																ParameterUnitType.Sound, new ResultColumnAttribute(order: 6.5),
 																new ResourceMapper(typeof(Melmevo.VBOXTestSuite.EpaPbnTest.Properties.Resources), Microphone2ColumnKey));
                 }
 
@@ -286,7 +286,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                     // the lower-indexed columns.
                     yield return new TestConfigBasedColumnInfo(WindSpeedColumnKey,
                                                                 ParameterUnitType.Speed,
-                                                                new ResultColumnAttribute(displayIndex: 100.5),
+                                                                new ResultColumnAttribute(order: 100.5),
                                                                 new ResourceMapper(typeof(Melmevo.VBOXTestSuite.EpaPbnTest.Properties.Resources), WindSpeedColumnKey));
                 }
 
@@ -296,7 +296,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                 {
                     yield return new TestConfigBasedColumnInfo(TemperatureColumnKey,
                                                                 ParameterUnitType.Temperature,
-                                                                new ResultColumnAttribute(displayIndex: 110.5),
+                                                                new ResultColumnAttribute(order: 110.5),
                                                                 new ResourceMapper(typeof(Melmevo.VBOXTestSuite.EpaPbnTest.Properties.Resources), TemperatureColumnKey));
                 }
             }

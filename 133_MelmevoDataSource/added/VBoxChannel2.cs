@@ -97,6 +97,12 @@ namespace Melmevo.DataSource
         YourMessage = (1UL << 62) | (1UL << 63),
 
         // the R117 test's wind speed, checked before a run starts (092): a marker of two bits
-        WindSpeed = (1UL << 61) | (1UL << 63)
+        WindSpeed = (1UL << 61) | (1UL << 63),
+
+        // the EPA pass-by noise test's channels (065): the throttle and microphone gauges, and the
+        // channel A input that can start a run
+        Throttle = (1UL << 60) | (1UL << 63),
+        Microphone = (1UL << 59) | (1UL << 63),
+        ChannelA = (1UL << 58) | (1UL << 63)
     }
 }

@@ -1,0 +1,20 @@
+using Melmevo.Core;
+
+namespace Melmevo.VBOXTestSuite.EpaPbnTest
+{
+    /// <summary>
+    /// The number helpers of <see cref="Melmevo.Core.Maths"/> under the name these files call them by:
+    /// from this namespace "Maths" would otherwise find the namespace Melmevo.Maths (part 009).
+    /// </summary>
+    internal static class Maths
+    {
+        public static ValueIs Compare(double value, double compareTo, double tolerance = 1e-11) => Core.Maths.Compare(value, compareTo, tolerance);
+    }
+
+    /// <summary>The comparison of <see cref="Melmevo.Core.Maths"/> written on the value, as these files call it.</summary>
+    internal static class DoubleCompareExtensions
+    {
+        /// <summary>The value compared with another, equal within the tolerance.</summary>
+        public static ValueIs Compare(this double value, double compareTo, double tolerance) => Core.Maths.Compare(value, compareTo, tolerance);
+    }
+}
