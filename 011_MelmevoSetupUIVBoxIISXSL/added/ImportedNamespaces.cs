@@ -1,5 +1,5 @@
-// The UI's modules control imports this namespace of another layer of the set-up program; no type of it
-// is used here, so it is declared empty.
+// The UI's modules control imports this namespace of another layer of the set-up program; of its types the
+// control uses only AdasModule (added/ModulesBase/AdasModule.cs).
 namespace Melmevo.Setup.ModulesBase
 {
 }

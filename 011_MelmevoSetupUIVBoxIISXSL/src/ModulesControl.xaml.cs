@@ -239,7 +239,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       // in practice.
       if (!(ModulesControl.GetModuleEditor((CanBaseModule)null) is ChannelTable moduleEditor))
         return;
-      moduleEditor.EditedModule = (BaseModule)this.StandardChannels;
+      moduleEditor.EditedModule = this.StandardChannels;
       unitTypeTabPage.TablessControl.Content = (object)moduleEditor;
       TabItem newItem = new TabItem();
       newItem.Tag = (object)"Standard";
@@ -260,7 +260,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       unitTypeTabPage.TablessControl.Visibility = Visibility.Visible;
       if (!(ModulesControl.GetModuleEditor((CanBaseModule)null) is ChannelTable moduleEditor))
         return;
-      moduleEditor.EditedModule = (BaseModule)this.InternalADChannels;
+      moduleEditor.EditedModule = this.InternalADChannels;
       unitTypeTabPage.TablessControl.Content = (object)moduleEditor;
       TabItem tabItem = new TabItem();
       tabItem.Tag = (object)"InternalAD";
@@ -283,7 +283,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       unitTypeTabPage.TablessControl.Visibility = Visibility.Visible;
       if (!(ModulesControl.GetModuleEditor((CanBaseModule)null) is ChannelTable moduleEditor))
         return;
-      moduleEditor.EditedModule = (BaseModule)this.VciChannels;
+      moduleEditor.EditedModule = this.VciChannels;
       unitTypeTabPage.TablessControl.Content = (object)moduleEditor;
       TabItem tabItem = new TabItem();
       tabItem.Tag = (object)"InternalVci";
