@@ -118,9 +118,9 @@ namespace Melmevo.VBOXTestSuite.R79Test
         /// <returns>List of channels required for plugin to data scan or collect data.</returns>
         protected override IEnumerable<SessionChannelInfo> GetRequiredChannelsForData(SessionBase session, Plugin plugin)
         {
-            yield return session.GetSessionChannelInfo(VBoxChannel.LATITUDE);
-            yield return session.GetSessionChannelInfo(VBoxChannel.LONGITUDE);
-            yield return session.GetSessionChannelInfo(VBoxChannel.HEIGHT);
+            yield return session.GetSessionChannelInfo(VBoxChannel.Latitude);
+            yield return session.GetSessionChannelInfo(VBoxChannel.Longitude);
+            yield return session.GetSessionChannelInfo(VBoxChannel.Height);
         }
 
         protected override IEnumerable<SessionChannelInfo> GetDependantChannelsForPluginDefinedChannel(SessionBase session, Plugin plugin, PluginDefinedChannel pluginChannel)
@@ -216,7 +216,7 @@ namespace Melmevo.VBOXTestSuite.R79Test
                     {
                         plugin.Options = new LaneDepartureOptions
                         {
-                            CalculationMode = LaneSeperationCalculationMode.SegmentsAndCorners,
+                            CalculationMode = LaneSeperationCalculationMode.ShortestDistance,
                             MeasureToNearestSide = false,
                             MeasureMinimumDistance = false,
                             MeasureToAllSides = true,

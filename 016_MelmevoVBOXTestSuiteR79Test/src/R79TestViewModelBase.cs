@@ -71,23 +71,23 @@ namespace Melmevo.VBOXTestSuite.R79Test
         /// <summary>
         /// Gets a value indicating the checking mode to be used in online tests
         /// </summary>
-        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.UseManualStartStop;
+        protected override OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => OnlineTestRunsCheckingMode.None;
 
         #region List of Channels that this Test generates
         protected override IEnumerable<PluginDefinedChannel> ChannelsComputedByPlugin
         {
             get
             {
-                yield return new PluginDefinedChannel(new MelmevoChannel(AbsoluteLateralAccelerationChannelName, 0, VBoxChannel.NO_CHANNEL, "g"),
+                yield return new PluginDefinedChannel(new MelmevoChannel(AbsoluteLateralAccelerationChannelName, 0, VBoxChannel.None, "g"),
                 mapper: null, hasSessionBasedRangeExtents: false, hasUserDefinedRangeExtents: false, hasConstantRangeMaximum: false, graphMaximum: 0, forceIntegerAxisLabels: false);
 
-                yield return new PluginDefinedChannel(new MelmevoChannel(LatAccFilteredChannelName, 0, VBoxChannel.NO_CHANNEL, "g"),
+                yield return new PluginDefinedChannel(new MelmevoChannel(LatAccFilteredChannelName, 0, VBoxChannel.None, "g"),
                 mapper: null, hasSessionBasedRangeExtents: false, hasUserDefinedRangeExtents: false, hasConstantRangeMaximum: false, graphMaximum: 0, forceIntegerAxisLabels: false);
 
-                yield return new PluginDefinedChannel(new MelmevoChannel(LateralJerkChannelName, 0, VBoxChannel.NO_CHANNEL, "m/s³"),
+                yield return new PluginDefinedChannel(new MelmevoChannel(LateralJerkChannelName, 0, VBoxChannel.None, "m/s³"),
                 mapper: null, hasSessionBasedRangeExtents: false, hasUserDefinedRangeExtents: false, hasConstantRangeMaximum: false, graphMaximum: 0, forceIntegerAxisLabels: false);
 
-                yield return new PluginDefinedChannel(new MelmevoChannel(LaneCrossChannelName, 0, VBoxChannel.NO_CHANNEL),
+                yield return new PluginDefinedChannel(new MelmevoChannel(LaneCrossChannelName, 0, VBoxChannel.None),
                     mapper: null, hasSessionBasedRangeExtents: false, hasUserDefinedRangeExtents: false, hasConstantRangeMaximum: false, graphMaximum: 0, forceIntegerAxisLabels: false);
 
                 foreach (PluginDefinedChannel channel in RangeChannels)
@@ -144,7 +144,7 @@ namespace Melmevo.VBOXTestSuite.R79Test
                     {
                         for (int i = 1; i <= maxPoints; i++)
                         {
-                            yield return new PluginDefinedChannel(new MelmevoChannel(string.Format(ChannelNameFormat, i.ToString("0"), lane.Id), 0, VBoxChannel.NO_CHANNEL, "m"),
+                            yield return new PluginDefinedChannel(new MelmevoChannel(string.Format(ChannelNameFormat, i.ToString("0"), lane.Id), 0, VBoxChannel.None, "m"),
                                 mapper: null, hasSessionBasedRangeExtents: false, hasUserDefinedRangeExtents: false, hasConstantRangeMaximum: false, graphMaximum: 0, forceIntegerAxisLabels: false);
                         }
                     }
@@ -162,8 +162,8 @@ namespace Melmevo.VBOXTestSuite.R79Test
                 // An empty name with the SPEED id selects the built-in speed channel.
                 yield return new DefaultYAxisChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.SPEED));
 
-                yield return new DefaultYAxisChannel(new MelmevoChannel(AbsoluteLateralAccelerationChannelName, 0, VBoxChannel.NO_CHANNEL));
-                yield return new DefaultYAxisChannel(new MelmevoChannel(LateralJerkChannelName, 0, VBoxChannel.NO_CHANNEL));
+                yield return new DefaultYAxisChannel(new MelmevoChannel(AbsoluteLateralAccelerationChannelName, 0, VBoxChannel.None));
+                yield return new DefaultYAxisChannel(new MelmevoChannel(LateralJerkChannelName, 0, VBoxChannel.None));
             }
         }
         #endregion

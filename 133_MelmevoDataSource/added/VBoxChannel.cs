@@ -88,6 +88,10 @@ namespace Melmevo.DataSource
         // and the serial-port position and log-header flag trigger channels (077)
         RS232Position = (1UL << 60) | (1UL << 61),
         Calculated_LogHeader = (1UL << 59) | (1UL << 62),
+        // the R79 corrective steering test's (016) lap channel, which a run's start or end may name, and
+        // the custom VBOX's I16 channel, checked at 0 beside its trigger
+        lap = (1UL << 60) | (1UL << 62),
+        CustomVBOX_I16 = (1UL << 58) | (1UL << 59),
         Status = Satellites,
         TrackDistanceMetres = Distance,
         SatellitesUsedInGPS = GpsSatellites,

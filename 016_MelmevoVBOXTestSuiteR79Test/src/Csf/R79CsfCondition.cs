@@ -42,11 +42,11 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                     {
                         startConditions = new Collection<IEvaluatesToBoolean>()
                         {
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.VBOX_UTCTime),
-                                TriggerCondition.Continuous, true)
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time),
+                                TriggerCondition.Immediately, true)
                         };
                     }
-                    else if (MySettings.StartOn.Channel.StandardChannel == VBoxChannel.CustomVBOX_Trigger)
+                    else if (MySettings.StartOn.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         if (MySettings.TriggerStart)
                         {
@@ -54,7 +54,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                             // end is also a custom trigger. Otherwise startConditions stays null.
                             if (MySettings.TriggerStart && MySettings.EndOn != null &&
                                 MySettings.EndOn.IsChannel() &&
-                                MySettings.EndOn.Channel.StandardChannel == VBoxChannel.CustomVBOX_Trigger)
+                                MySettings.EndOn.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                             {
                                 // When the run starts on the trigger but does not end on it, the
                                 // start condition is the trigger becoming true.
@@ -78,11 +78,11 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                                             new Collection<IEvaluatesToBoolean>()
                                             {
                                                 new TestCondition(new MelmevoChannel(string.Empty, 0,
-                                                        VBoxChannel.CustomVBOX_Trigger),
+                                                        VBoxChannel.BrakeTrigger),
                                                     TriggerCondition.True, true),
                                                 new TestCondition(new MelmevoChannel(string.Empty, 0,
                                                         VBoxChannel.CustomVBOX_I16),
-                                                    TriggerCondition.Equals, 0, true)
+                                                    TriggerCondition.Equal, 0, true)
                                             })
                                     };
                                 }
@@ -96,7 +96,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                             {
                                 new TestCondition(new MelmevoChannel("Custom Trigger", 0,
                                         VBoxChannel.None),
-                                    TriggerCondition.Seen, 1, true)
+                                    TriggerCondition.Equal, 1, true)
                             };
                         }
                     }
@@ -123,7 +123,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                 // null collection stays as it is.
                 if ((startConditions != null) && startConditions.Any())
                 {
-                    startConditions.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.VBOX_Velocity), TriggerCondition.NotEquals, 2, false));
+                    startConditions.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.NotEqual, 2, false));
                 }
 
                 // Reached with a null collection when no branch matched, for example a trigger
@@ -148,7 +148,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                 {
                     // A trigger end ends the run on either the trigger being true or I16 equal to
                     // 0. Without TriggerEnd, it ends when the trigger goes false.
-                    if (MySettings.EndOn.Channel.StandardChannel == VBoxChannel.CustomVBOX_Trigger)
+                    if (MySettings.EndOn.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         if (MySettings.TriggerEnd)
                         {
@@ -159,10 +159,10 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                                     {
                                         new TestCondition(
                                             new MelmevoChannel(string.Empty, 0,
-                                                VBoxChannel.CustomVBOX_Trigger), TriggerCondition.True, true),
+                                                VBoxChannel.BrakeTrigger), TriggerCondition.True, true),
                                         new TestCondition(
                                             new MelmevoChannel(string.Empty, 0,
-                                                VBoxChannel.CustomVBOX_I16), TriggerCondition.Equals, 0, true)
+                                                VBoxChannel.CustomVBOX_I16), TriggerCondition.Equal, 0, true)
                                     })
                             };
                         }
@@ -176,15 +176,15 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                             };
                         }
                     }
-                    else if (MySettings.EndOn.Channel.StandardChannel == VBoxChannel.VBOX_Distance ||
+                    else if (MySettings.EndOn.Channel.StandardChannel == VBoxChannel.Distance ||
                         string.Equals(MySettings.EndOn.Channel.Channel.Name , ChannelNames.Distance))
                     {
                         // DistanceGreaterThan ends the run once the distance reaches EndOnVal. For
                         // example, with EndOnVal = 100 it fires once the distance passes 100.
                         endConditions = new Collection<IEvaluatesToBoolean>()
                         {
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.VBOX_Distance),
-                                TriggerCondition.DistanceGreaterThan,
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance),
+                                TriggerCondition.GreaterThan,
                                 MySettings.EndOnVal, true)
                         };
                     }
@@ -222,11 +222,11 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                 // Lines are logged each time an alert channel crosses 0.5, in either direction,
                 // with no manual acknowledgment.
                 yield return new PreDefinedLineCondition("Condition_AudioAlert",
-                    new TestCondition(new MelmevoChannel("Audio Alert", 0), TriggerCondition.Crosses, 0.5, false)
+                    new TestCondition(new MelmevoChannel("Audio Alert", 0), TriggerCondition.ValueCrossed, 0.5, false)
                         { SourceDescription = "Condition_AudioAlert" },
                     manualAcknowledgment: false);
                 yield return new PreDefinedLineCondition("Condition_OpticalAlert",
-                    new TestCondition(new MelmevoChannel("Optical Alert", 0), TriggerCondition.Crosses, 0.5, false)
+                    new TestCondition(new MelmevoChannel("Optical Alert", 0), TriggerCondition.ValueCrossed, 0.5, false)
                         { SourceDescription = "Condition_OpticalAlert" },
                     manualAcknowledgment: false);
             }
@@ -252,13 +252,13 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                     {
                         return null;
                     }
-                    else if (MySettings.StartOn.Channel.StandardChannel == VBoxChannel.CustomVBOX_Trigger)
+                    else if (MySettings.StartOn.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         if (MySettings.TriggerStart)
                         {
                             if (MySettings.TriggerStart && MySettings.EndOn != null &&
                                 MySettings.EndOn.IsChannel() &&
-                                MySettings.EndOn.Channel.StandardChannel == VBoxChannel.CustomVBOX_Trigger)
+                                MySettings.EndOn.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                             {
                                 if (MySettings.TriggerStart && !MySettings.TriggerEnd)
                                 {
@@ -279,7 +279,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                                     {
                                         new TestCondition(new MelmevoChannel(string.Empty, 0,
                                                 VBoxChannel.CustomVBOX_I16),
-                                            TriggerCondition.Equals, 0, true)
+                                            TriggerCondition.Equal, 0, true)
                                     };
                                 }
                             }

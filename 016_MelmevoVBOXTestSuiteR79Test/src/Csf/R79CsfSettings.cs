@@ -736,7 +736,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
         {
             // "Immediately" is always first and appears only in the start list; the end list has
             // no such entry, so an end condition must be a gate or a channel.
-            var startOnChannelsAndGates = new List<ChannelOrGate> { new ChannelOrGate(new ChannelInfo("Immediately", new ResourceMapper("Immediately"), ParameterUnitType.Null), null) };
+            var startOnChannelsAndGates = new List<ChannelOrGate> { new ChannelOrGate(new ChannelInfo("Immediately", new ResourceMapper("Immediately"), ParameterUnitType.None), null) };
 
             if (this.Gates != null && this.Gates.Any())
             {
@@ -747,7 +747,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
             {
                 // Speed and Distance channels are left out of start choices; the end list drops
                 // only speed, so Distance can still end a run.
-                startOnChannelsAndGates.AddRange(this.AvailableCommonChannelsExcludingPluginDefinedChannels.Where(c => c.StandardChannel != VBoxChannel.speed && !string.Equals(c.ChannelName, ChannelNames.Distance)).Select(c => new ChannelOrGate(c, null)));
+                startOnChannelsAndGates.AddRange(this.AvailableCommonChannelsExcludingPluginDefinedChannels.Where(c => c.StandardChannel != VBoxChannel.Speed && !string.Equals(c.ChannelName, ChannelNames.Distance)).Select(c => new ChannelOrGate(c, null)));
             }
 
             return startOnChannelsAndGates;
@@ -769,7 +769,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
             if (this.AvailableCommonChannelsExcludingPluginDefinedChannels != null && this.AvailableCommonChannelsExcludingPluginDefinedChannels.Any())
             {
                 // Unlike the start list, Distance is kept here.
-                endOnChannelsAndGates.AddRange(this.AvailableCommonChannelsExcludingPluginDefinedChannels.Where(c => c.StandardChannel != VBoxChannel.speed).Select(c => new ChannelOrGate(c, null)));
+                endOnChannelsAndGates.AddRange(this.AvailableCommonChannelsExcludingPluginDefinedChannels.Where(c => c.StandardChannel != VBoxChannel.Speed).Select(c => new ChannelOrGate(c, null)));
             }
 
             return endOnChannelsAndGates;

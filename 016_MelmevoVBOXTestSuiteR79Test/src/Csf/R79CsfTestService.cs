@@ -9,6 +9,7 @@ using Melmevo.SessionManager;
 using Melmevo.TestConditions;
 using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase;
+using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 
 namespace Melmevo.VBOXTestSuite.R79Test.Csf
 {
@@ -96,7 +97,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                 var channelValue = record.GetChannelValue("Audio Alert", plugin);
                 // A gauge shows On and Good only when the value is 1 within 1e-11. A missing value
                 // counts as 0 and shows Off.
-                valueCategory = (Maths.Compare(channelValue ?? 0, 1, 1e-11) == ValueIs.Equal) ? WPF.Controls.DashBoardDataEventArgs.ValueCategory.Good : WPF.Controls.DashBoardDataEventArgs.ValueCategory.Bad;
+                valueCategory = (Maths.Compare(channelValue ?? 0, 1, 1e-11) == ValueIs.Equal) ? WPF.Controls.DashBoardDataEventArgs.ValueCategory.OK : WPF.Controls.DashBoardDataEventArgs.ValueCategory.NotOK;
                 if (Maths.Compare(channelValue ?? 0, 1, 1e-11) != ValueIs.Equal)
                     return new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Caption_Off)).Text;
                 return new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Caption_On)).Text;
@@ -104,7 +105,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
             if (string.Equals(gaugeKey, "Gauge_OpticalAlert", StringComparison.InvariantCultureIgnoreCase) && record.IsInSameGroupAsPluginDefinedChannel("Optical Alert", plugin, session))
             {
                 var channelValue = record.GetChannelValue("Optical Alert", plugin);
-                valueCategory = (Maths.Compare(channelValue ?? 0, 1, 1e-11) == ValueIs.Equal) ? WPF.Controls.DashBoardDataEventArgs.ValueCategory.Good : WPF.Controls.DashBoardDataEventArgs.ValueCategory.Bad;
+                valueCategory = (Maths.Compare(channelValue ?? 0, 1, 1e-11) == ValueIs.Equal) ? WPF.Controls.DashBoardDataEventArgs.ValueCategory.OK : WPF.Controls.DashBoardDataEventArgs.ValueCategory.NotOK;
                 if (Maths.Compare(channelValue ?? 0, 1, 1e-11) != ValueIs.Equal)
                     return new ResourceMapper(typeof(Properties.Resources),nameof(Properties.Resources.Caption_Off)).Text;
                 return new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Caption_On)).Text;

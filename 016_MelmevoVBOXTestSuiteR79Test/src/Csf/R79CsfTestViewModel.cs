@@ -3,6 +3,7 @@ using Melmevo.DataSource;
 using Melmevo.SessionManager;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.PluginBase.DashBoard;
+using Melmevo.WPF.Controls;
 using Melmevo.VBOXTestSuite.R79Test.Properties;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -121,7 +122,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
 			get
 			{
 				// Puts this plugin in the Testing category.
-				return Category.Testing;
+				return Category.PerformanceTests;
 			}
 		}
 
@@ -138,16 +139,16 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
 			get
 			{
 				//Speed Gauge
-				yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.1, 0.3), DashboardDataMode.SmallGauge);
+				yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.1, 0.3), DashboardDataMode.Analogue);
 
 				//Distance Gauge
-				yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), new Point(0.6, 0.3), DashboardDataMode.SmallGauge);
+				yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), new Point(0.6, 0.3), DashboardDataMode.Analogue);
 
 				//Optical Alert Gauge
-				yield return new DefaultGaugeLayout(OpticalAlertGaugeKey, new Point(0.1, 0.6), DashboardDataMode.SmallGauge);
+				yield return new DefaultGaugeLayout(OpticalAlertGaugeKey, new Point(0.1, 0.6), DashboardDataMode.Analogue);
 
 				//Audio Alert Gauge
-				yield return new DefaultGaugeLayout(AudioAlertGaugeKey, new Point(0.6, 0.6), DashboardDataMode.SmallGauge);
+				yield return new DefaultGaugeLayout(AudioAlertGaugeKey, new Point(0.6, 0.6), DashboardDataMode.Analogue);
 			}
 		}
 
@@ -177,13 +178,13 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
 			get
 			{
 				// The lane cross channel is listed first; its name is defined outside this class.
-				yield return new PluginDefinedChannel(new MelmevoChannel(LaneCrossChannelName, 0, VBoxChannel.Enumerated));
-				yield return new PluginDefinedChannel(new MelmevoChannel(AudioAlertChannelName, 0, VBoxChannel.Enumerated));
-				yield return new PluginDefinedChannel(new MelmevoChannel(OpticalAlertChannelName, 0, VBoxChannel.Enumerated));
+				yield return new PluginDefinedChannel(new MelmevoChannel(LaneCrossChannelName, 0, VBoxChannel.None));
+				yield return new PluginDefinedChannel(new MelmevoChannel(AudioAlertChannelName, 0, VBoxChannel.None));
+				yield return new PluginDefinedChannel(new MelmevoChannel(OpticalAlertChannelName, 0, VBoxChannel.None));
 				// Custom Trigger is declared with computed: false, so unlike the three alert and
 				// lane channels above it is listed as a plugin channel but not flagged as
 				// computed.
-				yield return new PluginDefinedChannel(new MelmevoChannel(CustomTriggerChannelName, 0, VBoxChannel.Enumerated), computed: false);
+				yield return new PluginDefinedChannel(new MelmevoChannel(CustomTriggerChannelName, 0, VBoxChannel.None), computedWhileTestProcessing: false);
 
 				// Range channels are passed through unchanged, between the fixed channels and
 				// those from the base class.

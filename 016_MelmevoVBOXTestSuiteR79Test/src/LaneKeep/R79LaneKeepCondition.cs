@@ -41,7 +41,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
                                     splitStart.SplitCondition
                                 }),
 
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.StateChanges,
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual,
                                 2, true)
                         });
             }

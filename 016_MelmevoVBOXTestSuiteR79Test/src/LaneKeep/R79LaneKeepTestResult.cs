@@ -40,31 +40,31 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
 
 			// Speed, lateral acceleration and jerk are all read over the segment from the last
 			// line result. If no data comes back, the previous field values are kept.
-			var minAndMaxSpeed = this.GetMinMaxValueFromPreviousLine(VBoxChannels.GPS_Speed, testResult.LineResults.Last());
+			var minAndMaxSpeed = this.GetMinMaxValueFromPreviousLine(VBoxChannel.Speed, testResult.LineResults.Last());
 			if (minAndMaxSpeed != null)
 			{
-				minimumSpeed = minAndMaxSpeed.Value.MinValue;
-				maximumSpeed = minAndMaxSpeed.Value.MaxValue;
+				minimumSpeed = minAndMaxSpeed.Value.Item2;
+				maximumSpeed = minAndMaxSpeed.Value.Item1;
 			}
 
 			var minAndMaxLateralAcceleration = this.GetMinMaxValueFromPreviousLine("Absolute Lateral Acceleration", testResult.LineResults.Last());
 			if (minAndMaxLateralAcceleration != null)
 			{
-				minimumLateralAcceleration = minAndMaxLateralAcceleration.Value.MinValue;
-				maximumLateralAcceleration = minAndMaxLateralAcceleration.Value.MaxValue;
+				minimumLateralAcceleration = minAndMaxLateralAcceleration.Value.Item2;
+				maximumLateralAcceleration = minAndMaxLateralAcceleration.Value.Item1;
 			}
 
 			var minAndMaxLateralJerk = this.GetMinMaxValueFromPreviousLine("Lateral Jerk", testResult.LineResults.Last());
 
 			if (minAndMaxLateralJerk != null)
 			{
-				maximumLateralJerk = minAndMaxLateralJerk.Value.MaxValue;
+				maximumLateralJerk = minAndMaxLateralJerk.Value.Item1;
 			}
 
 			var laneCrossStartOfTest = this.GetMaxValueFromStartOfTest("Lane Cross");
 			// A missing lane-cross value becomes 0, which maps to Not Applicable. A negative value
 			// maps to No and a positive one to Yes.
-			var dataPointValue = laneCrossStartOfTest != null ? laneCrossStartOfTest.Value.MaxValue : 0;
+			var dataPointValue = laneCrossStartOfTest != null ? laneCrossStartOfTest.Value.Item1 : 0;
 			laneCross = dataPointValue < 0 ? new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Caption_No)).Text : dataPointValue > 0 ? new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Caption_Yes)).Text : new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Caption_NotApplicable)).Text;
 
 			runDuration = TestTime.Value;

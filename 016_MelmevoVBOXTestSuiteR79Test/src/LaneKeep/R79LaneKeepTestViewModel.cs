@@ -32,7 +32,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
 
         public override string Description => Resources.Plugin_Description_LaneKeep;
 
-        public override Category PluginCategory => Category.Performance;
+        public override Category PluginCategory => Category.PerformanceTests;
         
         /// <summary>
         /// With no vehicle dimensions configured, lane crossing is reported as not applicable
@@ -46,8 +46,8 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
             {
                 // Both gauges use an empty channel name, so they are identified by the standard
                 // channel alone.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.VBOX_UTCTime), new Point(0.1, 0.3), DashboardDataMode.Numberview);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.VBOX_Velocity), new Point(0.6, 0.3), DashboardDataMode.Numberview);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Time), new Point(0.1, 0.3), DashboardDataMode.Numeric);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Velocity), new Point(0.6, 0.3), DashboardDataMode.Numeric);
             }
         }
 
@@ -59,9 +59,9 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
                 // ResultColumnAttribute is its position, 1 to 7.
                 yield return new TestConfigBasedColumnInfo(RunDurationColumnKey, ParameterUnitType.Time, new ResultColumnAttribute(1, null, false), 
                     new ResourceMapper(typeof(Resources), RunDurationColumnKey));
-                yield return new TestConfigBasedColumnInfo(MinimumSpeedColumnKey, ParameterUnitType.SpeedSimple, new ResultColumnAttribute(2, null, false), 
+                yield return new TestConfigBasedColumnInfo(MinimumSpeedColumnKey, ParameterUnitType.Speed, new ResultColumnAttribute(2, null, false), 
                     new ResourceMapper(typeof(Resources), MinimumSpeedColumnKey));
-                yield return new TestConfigBasedColumnInfo(MaximumSpeedColumnKey, ParameterUnitType.SpeedSimple, new ResultColumnAttribute(3, null, false), 
+                yield return new TestConfigBasedColumnInfo(MaximumSpeedColumnKey, ParameterUnitType.Speed, new ResultColumnAttribute(3, null, false), 
                     new ResourceMapper(typeof(Resources), MaximumSpeedColumnKey));
                 yield return new TestConfigBasedColumnInfo(MinimumLateralAccelerationColumnKey, ParameterUnitType.Acceleration, new ResultColumnAttribute(4, null, false),
                     new ResourceMapper(typeof(Resources), MinimumLateralAccelerationColumnKey));
@@ -69,9 +69,9 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
                     new ResourceMapper(typeof(Resources), MaximumLateralAccelerationColumnKey));
                 // Jerk has no built-in unit type, so it uses SimpleUnit with an explicit unit
                 // string.
-                yield return new TestConfigBasedColumnInfo(LateralJerkColumnKey, ParameterUnitType.SimpleUnit, new ResultColumnAttribute(6, "m/s³", false),
+                yield return new TestConfigBasedColumnInfo(LateralJerkColumnKey, ParameterUnitType.Unknown, new ResultColumnAttribute(6, "m/s³", false),
                     new ResourceMapper(typeof(Resources), LateralJerkColumnKey));
-                yield return new TestConfigBasedColumnInfo(LaneCrossColumnKey, ParameterUnitType.SimpleUnit, new ResultColumnAttribute(7, null, false), 
+                yield return new TestConfigBasedColumnInfo(LaneCrossColumnKey, ParameterUnitType.Unknown, new ResultColumnAttribute(7, null, false), 
                     new ResourceMapper(typeof(Resources), LaneCrossColumnKey));
             }
         }

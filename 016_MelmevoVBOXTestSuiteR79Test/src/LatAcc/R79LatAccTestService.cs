@@ -47,7 +47,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LatAcc
         return new AndCondition(new Collection<IEvaluatesToBoolean>
         {
           new OrCondition(new Collection<IEvaluatesToBoolean> {startGate.SplitCondition}),
-          new TestCondition(new MelmevoChannel(String.Empty, 0, VBoxChannel.Stop), TriggerCondition.AnyTransition, 2, true),
+          new TestCondition(new MelmevoChannel(String.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual, 2, true),
         });
       }
     }

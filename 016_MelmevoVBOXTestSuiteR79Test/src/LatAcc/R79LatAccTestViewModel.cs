@@ -33,7 +33,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LatAcc
 
         public override string Description => Resources.Plugin_Description_LatAcc;
 
-        public override Category PluginCategory => Category.Test;
+        public override Category PluginCategory => Category.PerformanceTests;
 
         #endregion
 
@@ -87,11 +87,11 @@ namespace Melmevo.VBOXTestSuite.R79Test.LatAcc
             get
             {
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.05, 0.1),
-                    DashboardDataMode.LatestValue);
+                    DashboardDataMode.Digital);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), new Point(0.35, 0.3),
-                    DashboardDataMode.MaximumValue);
+                    DashboardDataMode.Digital);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Point(0.7, 0.3),
-                    DashboardDataMode.MinimumValue);
+                    DashboardDataMode.Digital);
             }
         }
     }

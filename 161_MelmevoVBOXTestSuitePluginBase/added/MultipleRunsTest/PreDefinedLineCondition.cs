@@ -7,7 +7,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
     /// PreDefinedLineConditions), as opposed to the ones the user adds: a condition on a channel
     /// that marks a line in each run, with an optional caption.
     /// </summary>
-    public class PreDefinedLineCondition
+    public partial class PreDefinedLineCondition
     {
         public PreDefinedLineCondition(string caption, IEvaluatesToBoolean lineCondition, bool hideFromLineResultsGrid = false)
         {
