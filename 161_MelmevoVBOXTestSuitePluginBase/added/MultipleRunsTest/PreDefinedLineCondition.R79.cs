@@ -7,10 +7,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// <summary>
         /// A line condition whose lines may wait for the user's acknowledgment (the R79 corrective
         /// steering test's alert lines say not): this base acknowledges no lines, so the flag is
-        /// taken and not kept.
+        /// taken and not kept. It comes before the grid flag, which stays optional, so that the
+        /// calls without it keep the form above.
         /// </summary>
-        public PreDefinedLineCondition(string caption, TestCondition lineCondition, bool manualAcknowledgment)
-            : this(caption, lineCondition)
+        public PreDefinedLineCondition(string caption, IEvaluatesToBoolean lineCondition, bool manualAcknowledgment, bool hideFromLineResultsGrid = false)
+            : this(caption, lineCondition, hideFromLineResultsGrid)
         {
         }
     }
