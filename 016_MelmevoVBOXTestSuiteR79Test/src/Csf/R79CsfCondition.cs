@@ -179,7 +179,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                     else if (MySettings.EndOn.Channel.StandardChannel == VBoxChannel.Distance ||
                         string.Equals(MySettings.EndOn.Channel.Channel.Name , ChannelNames.Distance))
                     {
-                        // DistanceGreaterThan ends the run once the distance reaches EndOnVal. For
+                        // GreaterThan on the distance ends the run once the distance reaches EndOnVal. For
                         // example, with EndOnVal = 100 it fires once the distance passes 100.
                         endConditions = new Collection<IEvaluatesToBoolean>()
                         {

@@ -96,7 +96,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
             // line result.
             if (audioValue != null)
             {
-                // The 0.5 threshold matches the Crosses level used by the alert line conditions.
+                // The 0.5 threshold matches the ValueCrossed level used by the alert line conditions.
                 AudioAlert = audioValue > 0.5 ? OnText : OffText;
 
                 if (string.Equals(AudioAlert, LastAudio))

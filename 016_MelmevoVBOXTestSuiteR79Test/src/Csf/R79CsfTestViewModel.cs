@@ -181,9 +181,9 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
 				yield return new PluginDefinedChannel(new MelmevoChannel(LaneCrossChannelName, 0, VBoxChannel.None));
 				yield return new PluginDefinedChannel(new MelmevoChannel(AudioAlertChannelName, 0, VBoxChannel.None));
 				yield return new PluginDefinedChannel(new MelmevoChannel(OpticalAlertChannelName, 0, VBoxChannel.None));
-				// Custom Trigger is declared with computed: false, so unlike the three alert and
-				// lane channels above it is listed as a plugin channel but not flagged as
-				// computed.
+				// Custom Trigger is declared not computed (the newer base's computed: false; here not
+				// computed while the test is processed, as none of these four are: the service
+				// computes them record by record).
 				yield return new PluginDefinedChannel(new MelmevoChannel(CustomTriggerChannelName, 0, VBoxChannel.None), computedWhileTestProcessing: false);
 
 				// Range channels are passed through unchanged, between the fixed channels and

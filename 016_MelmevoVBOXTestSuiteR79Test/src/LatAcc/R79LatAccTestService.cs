@@ -42,7 +42,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LatAcc
         // With no start gate configured there is no start condition, so a run can never begin.
         if (startGate == null)
           return null;
-        // A run starts only when the start gate's split condition and the Stop channel test both
+        // A run starts only when the start gate's split condition and the speed test both
         // evaluate true; dropping the channel test lets every gate crossing start a run.
         return new AndCondition(new Collection<IEvaluatesToBoolean>
         {
@@ -74,7 +74,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LatAcc
     protected override Condition PreStartCondition => null;
 
     /// <summary>
-    /// Reset uses the start gate crossing without the Stop channel test, so crossing the start line
+    /// Reset uses the start gate crossing without the speed test, so crossing the start line
     /// can reset even when the start condition would not fire.
     /// </summary>
     protected override Condition ResetCondition
