@@ -87,11 +87,11 @@ namespace Melmevo.VBOXTestSuite.R79Test.LatAcc
             get
             {
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.05, 0.1),
-                    DashboardDataMode.Digital);
+                    DashboardDataMode.DisplayValue);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), new Point(0.35, 0.3),
-                    DashboardDataMode.Digital);
+                    DashboardDataMode.DisplayValue);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), new Point(0.7, 0.3),
-                    DashboardDataMode.Digital);
+                    DashboardDataMode.DisplayValue);
             }
         }
     }
