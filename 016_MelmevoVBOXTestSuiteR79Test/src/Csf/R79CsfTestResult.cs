@@ -41,7 +41,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
             // Only a Yes marks the run failed; comparing the localized captions keeps this in step
             // with the text set above.
             if (string.Equals(this.LaneCrossed, new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Caption_Yes)).Text))
-                this.AddFailedColumn(LaneCrossed);
+                this.AddFailedColumn(nameof(LaneCrossed));
         }
     }
 }
