@@ -15,6 +15,15 @@ namespace Melmevo.Core
         Equals = Equal,
         EQUAL = Equal,
         Same = Equal,
-        Nominal = Equal
+        Nominal = Equal,
+        // a structure id compared with the one the software needs (the GalviVan module's names):
+        // it matches, the unit's is older, or it could not be read
+        Relevant = Equal,
+        OK = Equal,
+        Valid = Equal,
+        TooOld = Less,
+        FirmwareIsOutOfDate = Less,
+        Invalid = Less,
+        Error = 2
     }
 }

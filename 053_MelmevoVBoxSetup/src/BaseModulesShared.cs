@@ -221,6 +221,9 @@ namespace Melmevo.VBox.Setup
     {
         [LocalizableDescription("VinMaskType_Can", typeof(BaseModulesResources))]
         Can = 0x00,
+        // the GalviVan module's other masks (117)
+        Asterisk = 0x01,
+        AutomationControlSystem = 0x02,
         [LocalizableDescription("VinMaskType_BarCode", typeof(BaseModulesResources))]
         BarCode = 0xff
     }

@@ -29,6 +29,17 @@ namespace Melmevo.VBox.Setup
         /// Test if either the lateral speed or drift distance has been breached.
         /// </summary>
         [LocalizableDescription("CentrelineTestType_DriftDistanceOrLateralSpeed", typeof(Properties.BaseModulesResources))]
-        DriftDistanceOrLateralSpeed = 4
+        DriftDistanceOrLateralSpeed = 4,
+
+        // The GalviVan module's names (117): no centreline test, and a test type of its own that
+        // keeps the drift flags as they are; the others name the flags' pairs (drift passes with
+        // lateral speed failing, drift fails with lateral speed passing), which give the same
+        // four tests as above.
+        Off = 0,
+        GPS = 5,
+        DrifttestPass = DriftDistance,
+        DrifttestPassLateralSpeedFail = LateralSpeed,
+        DrifttestFail = DriftDistanceAndLateralSpeed,
+        DrifttestFailLateralSpeedPass = DriftDistanceOrLateralSpeed
     }
 }

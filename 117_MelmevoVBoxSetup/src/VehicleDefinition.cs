@@ -101,7 +101,7 @@ namespace Melmevo.VBox.Setup
         private double requiredBatteryVoltage;
         private double requiredSpeed;
         private RequestDefinition rpmTest;
-        private VinMaskType selectedMaskType = VinMaskType.Standard;
+        private VinMaskType selectedMaskType = VinMaskType.Can;
         private ToleranceValue steeringAngleSensorLimit;
         private RequestDefinition steeringAngleTest;
         private bool speedoTestEnabled = true;
@@ -2208,7 +2208,7 @@ namespace Melmevo.VBox.Setup
             }
             else
             {
-                this.SelectedMaskType = VinMaskType.Standard;
+                this.SelectedMaskType = VinMaskType.Can;
             }
 
             strValue = reader.GetAttribute("CalculateLocalHeading");
@@ -2536,7 +2536,7 @@ namespace Melmevo.VBox.Setup
             var vinMaskStringBuilder = new StringBuilder();
             // Standard writes the 17-entry VIN mask. Every other type writes the 23-entry bar-code
             // mask.
-            var mask = (this.selectedMaskType == VinMaskType.Standard) ? this.VehicleIdentificationNumberMask : this.VehicleIdentificationNumberBarCodeMask;
+            var mask = (this.selectedMaskType == VinMaskType.Can) ? this.VehicleIdentificationNumberMask : this.VehicleIdentificationNumberBarCodeMask;
             foreach (var bit in mask)
             {
                 // Each entry is followed by one space, including the last. The reader drops the

@@ -70,6 +70,12 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("TestId_ExitNumberTest", typeof(GalviVan_JapanResources))]
         ExitNumberTest = 9,
+
+        // The speedometer accuracy and braking distance tests of subtype 0 (their gates are in
+        // SpeedometerAndBrakeTest); numbered after the others.
+        SpeedometerAccuracy = 10,
+
+        BrakingDistance = 11,
     }
 
     /// <summary>

@@ -25,6 +25,11 @@ namespace Melmevo.DataSource
         LSB = Intel,
 
         // the VB3i speed sensor module's name (105)
-        MSB_First = Motorola
+        MSB_First = Motorola,
+
+        // the GalviVan module's names (117): Motorola forward numbering (its flag 0x80), and the
+        // backward numbering it reads as the mirrored, least significant byte first, order
+        MotorolaForward = Motorola,
+        MotorolaBackward = Intel
     }
 }

@@ -21,5 +21,12 @@ namespace Melmevo.DataSource
         public static double AccelerationUserUnitsToG(double value, AccelerationUnit unit) => AccelerationConstants.ConvertToDefaultAccelerationUnit(value, unit);
 
         public static double MassUserUnitsToKilogram(double value, MassUnit unit) => MassConstants.ConvertToDefaultMassUnit(value, unit);
+
+        // Tyre pressures are kept in psi by the set-up modules that store them so.
+        public static double PressurePsiToUserUnits(double psi, PressureUnit unit) => PressureConstants.ConvertFromDefaultPressureUnit(psi * PressureConstants.PsiToKiloPascal, unit);
+
+        public static double PressurePsiToUserUnitsScale(PressureUnit unit) => PressurePsiToUserUnits(1d, unit);
+
+        public static double PressureUserUnitsToPsi(double value, PressureUnit unit) => PressureConstants.ConvertToDefaultPressureUnit(value, unit) / PressureConstants.PsiToKiloPascal;
     }
 }

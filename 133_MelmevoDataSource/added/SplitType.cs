@@ -16,6 +16,13 @@ namespace Melmevo.DataSource
         SplitFinish,
         SplitEnd,
         SplitNormal,
-        Invalid
+        Invalid,
+
+        // the GalviVan module's names (117): a start gate, an end gate, a single split, and a
+        // centre line split of its splits files
+        CenterLine,
+        StartGate = Start,
+        EndGate = Finish,
+        Single = Split
     }
 }
