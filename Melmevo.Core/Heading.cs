@@ -4,7 +4,7 @@ namespace Melmevo.Core
     /// A heading in degrees from north, clockwise, 0 to 360; a file's first heading is kept with
     /// its details.
     /// </summary>
-    public struct Heading
+    public partial struct Heading
     {
         public Heading(double degrees)
         {

@@ -51,7 +51,7 @@ namespace Melmevo.Core
         /// The text held in a fixed-length byte field of a unit's memory: ASCII up to the first
         /// zero byte (or the whole field when there is none).
         /// </summary>
-        public static string ByteArrayToString(byte[] data)
+        public static string ByteArrayToString(this byte[] data)
         {
             if (data == null)
             {
@@ -67,7 +67,7 @@ namespace Melmevo.Core
         /// zeros; with <paramref name="nullTerminated"/> the last byte is kept for the terminating
         /// zero, so at most length - 1 characters are stored.
         /// </summary>
-        public static byte[] StringToByteArray(string value, uint length, bool nullTerminated)
+        public static byte[] StringToByteArray(this string value, uint length, bool nullTerminated)
         {
             byte[] result = new byte[length];
             byte[] text = System.Text.Encoding.ASCII.GetBytes(value ?? string.Empty);

@@ -420,7 +420,7 @@ namespace Melmevo.VBox.Setup
 
                     if ((data.Flags & 0x8) == 0x8)
                     {
-                        temp.CanSignal.DataFormat = DataFormat.Bool;
+                        temp.CanSignal.DataFormat = DataFormat.Boolean;
                     }
 
                     // Edits inside the signal and on the definition itself both mark the set as
@@ -504,7 +504,7 @@ namespace Melmevo.VBox.Setup
                     loopDefinition.Flags |= 0x10;
                 }
 
-                if (data.CanSignal.DataFormat == DataFormat.Bool)
+                if (data.CanSignal.DataFormat == DataFormat.Boolean)
                 {
                     loopDefinition.Flags |= 0x08;
                 }

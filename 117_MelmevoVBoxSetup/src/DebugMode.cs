@@ -113,7 +113,7 @@ namespace Melmevo.VBox.Setup
             SaveFileDialog dialog = new SaveFileDialog()
             {
                 AddExtension = true,
-                Filter = Resources.VboFilter
+                Filter = FileRoutines.Resources.VboFilter
             };
 
             // ShowDialog returns a nullable bool, and only an explicit OK sets the file name.

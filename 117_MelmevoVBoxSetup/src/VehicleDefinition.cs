@@ -18,7 +18,7 @@ namespace Melmevo.VBox.Setup
     /// Units object. It is bound to the setup screens through property change notification, and it
     /// round-trips through the "Vehicle" XML element.
     /// </summary>
-    public class VehicleDefinition : BasePropertyChanged, ICloneable, IXmlSerializable
+    public partial class VehicleDefinition : BasePropertyChanged, ICloneable, IXmlSerializable
     {
         private string _brkPdl;
         private string _fl;
@@ -2408,7 +2408,7 @@ namespace Melmevo.VBox.Setup
                                 this.CentrelineTestSplit.ReadXml(reader);
                                 if (this.CentrelineTestSplit.Type == Melmevo.DataSource.SplitType.None)
                                 {
-                                    this.CentrelineTestSplit.Type = Melmevo.DataSource.SplitType.Single;
+                                    this.CentrelineTestSplit.Type = Melmevo.DataSource.SplitType.Split;
                                 }
                                 break;
                         }

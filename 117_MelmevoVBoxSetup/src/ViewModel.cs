@@ -194,7 +194,7 @@ namespace Melmevo.VBox.Setup
             {
                 if (gps == null)
                 {
-                    gps = new GpsEngine(this, GetGpsRevisionCallBack);
+                    gps = new GpsEngine(this, GetGpsRevisionCallBack, null);
                     RaisePropertyChanged("Gps");
                 }
 
@@ -1879,7 +1879,7 @@ namespace Melmevo.VBox.Setup
                     // The last start gate found wins, and the last end gate too when isEndGate is
                     // true. In JP mode, a centre line split is used only if nothing has been
                     // selected before it.
-                    if (sp.Type == SplitType.StartGate || (isEndGate && sp.Type == SplitType.EndGate))
+                    if (sp.Type == SplitType.Start || (isEndGate && sp.Type == SplitType.Finish))
                     {
                         splitPoint = new SplitPoint(sp);
                     }

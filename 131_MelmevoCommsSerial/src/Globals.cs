@@ -767,6 +767,9 @@ namespace Melmevo.Comms.Serial
         // the VB3i speed sensor module's name (105) and the VBOX setup UI's (072)
         Gps1 = One,
         VBoxGps = One,
+
+        // the GalviVan module's name (117) for its unit's GPS engine, whose revision it asks for
+        GpsEngineNumber_3 = One,
     };
 
     /// <summary>

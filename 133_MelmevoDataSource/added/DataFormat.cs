@@ -114,12 +114,11 @@ namespace Melmevo.DataSource
         InverseBinary = Signed2sComplement + 2,
         SpecialVbox = Signed2sComplement + 3,
 
-        // the GalviVan module's names (117): its broadcast signals' formats (flag bits of their
-        // own), and its OBD replies' formats, of which pseudo-signed is one of its own
+        // the GalviVan module's names (117): its broadcast signals' formats, and its OBD replies'
+        // formats, of which pseudo-signed is one of its own
         Default = Unsigned,
         SignedInt = Signed,
         UnsignedInt = Unsigned,
-        Bool = Boolean,
         PseudoSigned = Signed2sComplement + 4,
     }
 }

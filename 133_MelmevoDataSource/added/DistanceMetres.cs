@@ -6,7 +6,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A distance, stored in metres.
     /// </summary>
-    public struct DistanceMetres : IMelmevoData, IEquatable<DistanceMetres>, IComparable<DistanceMetres>
+    public partial struct DistanceMetres : IMelmevoData, IEquatable<DistanceMetres>, IComparable<DistanceMetres>
     {
         private readonly double data;
 

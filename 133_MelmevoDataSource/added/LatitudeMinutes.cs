@@ -6,7 +6,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A latitude in minutes of arc, positive to the north.
     /// </summary>
-    public struct LatitudeMinutes : IEquatable<LatitudeMinutes>, IComparable<LatitudeMinutes>
+    public partial struct LatitudeMinutes : IEquatable<LatitudeMinutes>, IComparable<LatitudeMinutes>
     {
         private readonly double data;
 

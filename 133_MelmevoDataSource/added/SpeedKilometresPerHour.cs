@@ -6,7 +6,7 @@ namespace Melmevo.DataSource
     /// <summary>
     /// A speed, stored in km/h.
     /// </summary>
-    public struct SpeedKilometresPerHour : IEquatable<SpeedKilometresPerHour>, IComparable<SpeedKilometresPerHour>
+    public partial struct SpeedKilometresPerHour : IEquatable<SpeedKilometresPerHour>, IComparable<SpeedKilometresPerHour>
     {
         private readonly double data;
 

@@ -18,11 +18,7 @@ namespace Melmevo.DataSource
         SplitNormal,
         Invalid,
 
-        // the GalviVan module's names (117): a start gate, an end gate, a single split, and a
-        // centre line split of its splits files
-        CenterLine,
-        StartGate = Start,
-        EndGate = Finish,
-        Single = Split
+        // a centre line split of the GalviVan module's splits files (117)
+        CenterLine
     }
 }

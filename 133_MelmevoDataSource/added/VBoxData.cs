@@ -28,6 +28,9 @@ namespace Melmevo.DataSource
 
         public bool DualAntenna { get; set; }
 
+        /// <summary>The unit was recording a sound (wav) file with the sample (a flag of the satellites column).</summary>
+        public bool WavFile { get; set; }
+
         public double SampleRateHz { get; set; }
 
         /// <summary>Samples whose rate differed from the expected one.</summary>

@@ -5,7 +5,7 @@ namespace Melmevo.DataSource
     using Melmevo.DataSource.Properties;
 
     ///<summary>Longitude in Minutes</summary>
-    public struct LongitudeMinutes : IEquatable<LongitudeMinutes>, IComparable<LongitudeMinutes>
+    public partial struct LongitudeMinutes : IEquatable<LongitudeMinutes>, IComparable<LongitudeMinutes>
     {
         /// <summary>
         /// Stores the Longitude value

@@ -7,7 +7,7 @@ using Melmevo.DataSource.Properties;
 namespace Melmevo.DataSource
 {
     /// <summary>Solution Type for GPS refinement</summary>
-    public struct SolutionType : IEquatable<SolutionType>, IComparable<SolutionType>
+    public partial struct SolutionType : IEquatable<SolutionType>, IComparable<SolutionType>
     {
         /// <summary>
         /// Stores the Solution Type value as a integer

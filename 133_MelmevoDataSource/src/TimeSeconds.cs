@@ -7,7 +7,7 @@ namespace Melmevo.DataSource
     /// Immutable from outside: a time in seconds stored as a double, converting implicitly both
     /// ways, with equality and ordering on that double.
     /// </summary>
-    public struct TimeSeconds : IEquatable<TimeSeconds>, IComparable<TimeSeconds>
+    public partial struct TimeSeconds : IEquatable<TimeSeconds>, IComparable<TimeSeconds>
     {
         private double _data;
 
