@@ -18,7 +18,7 @@ namespace Melmevo.VBox.Setup
     /// Units object. It is bound to the setup screens through property change notification, and it
     /// round-trips through the "Vehicle" XML element.
     /// </summary>
-    public class VehicleDefinition : BasePropertyChanged, ICloneable, IXmlSerializable
+    public partial class VehicleDefinition : BasePropertyChanged, ICloneable, IXmlSerializable
     {
         private string _brkPdl;
         private string _fl;
@@ -101,7 +101,7 @@ namespace Melmevo.VBox.Setup
         private double requiredBatteryVoltage;
         private double requiredSpeed;
         private RequestDefinition rpmTest;
-        private VinMaskType selectedMaskType = VinMaskType.Standard;
+        private VinMaskType selectedMaskType = VinMaskType.Can;
         private ToleranceValue steeringAngleSensorLimit;
         private RequestDefinition steeringAngleTest;
         private bool speedoTestEnabled = true;
@@ -2208,7 +2208,7 @@ namespace Melmevo.VBox.Setup
             }
             else
             {
-                this.SelectedMaskType = VinMaskType.Standard;
+                this.SelectedMaskType = VinMaskType.Can;
             }
 
             strValue = reader.GetAttribute("CalculateLocalHeading");
@@ -2408,7 +2408,7 @@ namespace Melmevo.VBox.Setup
                                 this.CentrelineTestSplit.ReadXml(reader);
                                 if (this.CentrelineTestSplit.Type == Melmevo.DataSource.SplitType.None)
                                 {
-                                    this.CentrelineTestSplit.Type = Melmevo.DataSource.SplitType.Single;
+                                    this.CentrelineTestSplit.Type = Melmevo.DataSource.SplitType.Split;
                                 }
                                 break;
                         }
@@ -2536,7 +2536,7 @@ namespace Melmevo.VBox.Setup
             var vinMaskStringBuilder = new StringBuilder();
             // Standard writes the 17-entry VIN mask. Every other type writes the 23-entry bar-code
             // mask.
-            var mask = (this.selectedMaskType == VinMaskType.Standard) ? this.VehicleIdentificationNumberMask : this.VehicleIdentificationNumberBarCodeMask;
+            var mask = (this.selectedMaskType == VinMaskType.Can) ? this.VehicleIdentificationNumberMask : this.VehicleIdentificationNumberBarCodeMask;
             foreach (var bit in mask)
             {
                 // Each entry is followed by one space, including the last. The reader drops the

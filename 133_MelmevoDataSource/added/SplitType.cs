@@ -16,6 +16,9 @@ namespace Melmevo.DataSource
         SplitFinish,
         SplitEnd,
         SplitNormal,
-        Invalid
+        Invalid,
+
+        // a centre line split of the GalviVan module's splits files (117)
+        CenterLine
     }
 }
