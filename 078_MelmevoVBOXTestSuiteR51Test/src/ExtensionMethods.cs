@@ -15,7 +15,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
         {
             // The cast reads the G value out of the struct, so the conversion takes plain G and
             // returns m/s², e.g. 1 G gives about 9.81.
-            return AccelerationConstants.ConvertFromDefaultAccelerationUnit((double)valueInG, AccelerationUnit.MetresPerSecondsSquared);
+            return AccelerationConstants.ConvertFromDefaultAccelerationUnit((double)valueInG, AccelerationUnit.MetresPerSecondSquared);
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
         {
             // A null input yields zero rather than null, so callers can't tell a missing
             // acceleration from a real zero.
-            return AccelerationConstants.ConvertFromDefaultAccelerationUnit(valueInG.GetValueOrDefault(), AccelerationUnit.MetresPerSecondsSquared);
+            return AccelerationConstants.ConvertFromDefaultAccelerationUnit(valueInG.GetValueOrDefault(), AccelerationUnit.MetresPerSecondSquared);
         }
     }
 }

@@ -285,7 +285,7 @@ namespace Melmevo.VBOXTestSuite.R51Test {
     public double? PartialPowerFactor {
       get {
         if (Session.TargetAcceleration.HasValue) {
-          var target = AccelerationConstants.ConvertFromDefaultAccelerationUnit((double)Session.TargetAcceleration.Value, AccelerationUnit.MPerSecondSquared);
+          var target = AccelerationConstants.ConvertFromDefaultAccelerationUnit((double)Session.TargetAcceleration.Value, AccelerationUnit.MetresPerSecondSquared);
           // Anonymous types compare by value, so Distinct collapses entries that share both the
           // run id and the acceleration. This way one run listed more than once counts only once
           // in the average. A missing acceleration counts as 0.

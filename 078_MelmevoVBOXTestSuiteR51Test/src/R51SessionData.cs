@@ -755,7 +755,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
                 if (PMR.Value >= 25)
                 {
                     // Calculate the target acceleration in G!
-                    return (AccelerationG)AccelerationConstants.ConvertToDefaultAccelerationUnit(1.59 * Math.Log10(PMR.Value) - 1.41, AccelerationUnit.MetresPerSecondsSquared);
+                    return (AccelerationG)AccelerationConstants.ConvertToDefaultAccelerationUnit(1.59 * Math.Log10(PMR.Value) - 1.41, AccelerationUnit.MetresPerSecondSquared);
                 }
 
                 // Below a ratio of 25 the reference acceleration equals the target acceleration;
@@ -776,7 +776,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
                 // This is computed in m/s² and converted to G; for example, a ratio of 100 gives
                 // 0.63 * 2 - 0.09 = 1.17 m/s². At a ratio of 25 this gives about 0.79 m/s², and
                 // the reference formula gives about 0.81.
-                return (AccelerationG)AccelerationConstants.ConvertToDefaultAccelerationUnit(0.63 * Math.Log10(PMR.Value) - 0.09, AccelerationUnit.MetresPerSecondsSquared);
+                return (AccelerationG)AccelerationConstants.ConvertToDefaultAccelerationUnit(0.63 * Math.Log10(PMR.Value) - 0.09, AccelerationUnit.MetresPerSecondSquared);
             }
         }
 

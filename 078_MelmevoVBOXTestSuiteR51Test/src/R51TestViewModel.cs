@@ -83,7 +83,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
         public override string Description => Properties.Resources.Description;
 
         /// <inheritdoc />
-        public override PluginViewModelBase.Category PluginCategory => Category.Noise;
+        public override PluginViewModelBase.Category PluginCategory => Category.DriveByNoise;
 
         /// <inheritdoc />
         public override string Title => Properties.Resources.Title;
@@ -148,7 +148,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
                 // The empty name with a VBOX channel type picks the gauge by type, so the layout
                 // does not depend on channel names; the points place the gauges side by side.
                 yield return new DashBoard.DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Velocity), new Point(0.1, 0.3));
-                yield return new DashBoard.DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.RPM), new Point(0.6, 0.3));
+                yield return new DashBoard.DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel2.EngineRpm), new Point(0.6, 0.3));
             }
         }
 
@@ -165,27 +165,27 @@ namespace Melmevo.VBOXTestSuite.R51Test
         }
 
         /// <inheritdoc/>
-        protected override IEnumerable<MultipleRunsTest.TestConfigBasedColumnInfo> TestConfigBasedDynamicColumnsInTestResults
+        protected override IEnumerable<TestConfigBasedColumnInfo> TestConfigBasedDynamicColumnsInTestResults
         {
             get
             {
                 // Velocity at Start
-                yield return new MultipleRunsTest.TestConfigBasedColumnInfo(VelocityAtStartColumnKey, ParameterUnitType.Velocity, new MultipleRunsTest.ResultColumnAttribute(2), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtStart)));
+                yield return new TestConfigBasedColumnInfo(VelocityAtStartColumnKey, ParameterUnitType.Speed, new MultipleRunsTest.ResultColumnAttribute(2), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtStart)));
 
                 // Velocity at Mid
-                yield return new MultipleRunsTest.TestConfigBasedColumnInfo(VelocityAtLineColumnKey, ParameterUnitType.Velocity, new MultipleRunsTest.ResultColumnAttribute(3), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtMid)));
+                yield return new TestConfigBasedColumnInfo(VelocityAtLineColumnKey, ParameterUnitType.Speed, new MultipleRunsTest.ResultColumnAttribute(3), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtMid)));
 
                 // Velocity at End
-                yield return new MultipleRunsTest.TestConfigBasedColumnInfo(VelocityAtEndColumnKey, ParameterUnitType.Velocity, new MultipleRunsTest.ResultColumnAttribute(4), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtEnd)));
+                yield return new TestConfigBasedColumnInfo(VelocityAtEndColumnKey, ParameterUnitType.Speed, new MultipleRunsTest.ResultColumnAttribute(4), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.VelocityAtEnd)));
 
                 // Acceleration
-                yield return new MultipleRunsTest.TestConfigBasedColumnInfo(AccelColumnKey, ParameterUnitType.Acceleration, new MultipleRunsTest.ResultColumnAttribute(13), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.AccelerationColumnCaption)));
+                yield return new TestConfigBasedColumnInfo(AccelColumnKey, ParameterUnitType.Acceleration, new MultipleRunsTest.ResultColumnAttribute(13), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.AccelerationColumnCaption)));
 
                 // Acceleration PP/BB
-                yield return new MultipleRunsTest.TestConfigBasedColumnInfo(AccelerationPpBbColumnKey, ParameterUnitType.Acceleration, new MultipleRunsTest.ResultColumnAttribute(17), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.AccelerationPpBbColumnCaption)));
+                yield return new TestConfigBasedColumnInfo(AccelerationPpBbColumnKey, ParameterUnitType.Acceleration, new MultipleRunsTest.ResultColumnAttribute(17), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.AccelerationPpBbColumnCaption)));
 
                 // Noise
-                yield return new MultipleRunsTest.TestConfigBasedColumnInfo(NoiseColumnKey, ParameterUnitType.Nominal, new MultipleRunsTest.ResultColumnAttribute(14), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.NoiseColumnCaption)));
+                yield return new TestConfigBasedColumnInfo(NoiseColumnKey, ParameterUnitType.None, new MultipleRunsTest.ResultColumnAttribute(14), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.NoiseColumnCaption)));
 
                 // Columns from here on appear only for channels that are set and not empty; the
                 // columns above are always present, even with no R51Settings.
@@ -198,13 +198,13 @@ namespace Melmevo.VBOXTestSuite.R51Test
                         // The resource key is the column key itself, so renaming Mic1MaxColumnKey
                         // also needs a matching resource entry; the same holds for
                         // Mic2MaxColumnKey.
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(Mic1MaxColumnKey, ParameterUnitType.NoiseLevel, new MultipleRunsTest.ResultColumnAttribute(6), new ResourceMapper(typeof(Properties.Resources), Mic1MaxColumnKey));
+                        yield return new TestConfigBasedColumnInfo(Mic1MaxColumnKey, ParameterUnitType.Sound, new MultipleRunsTest.ResultColumnAttribute(6), new ResourceMapper(typeof(Properties.Resources), Mic1MaxColumnKey));
                     }
 
                     // MIC 2 Max
                     if (settings.MicrophoneChannel2 != null && !settings.MicrophoneChannel2.IsEmpty)
                     {
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(Mic2MaxColumnKey, ParameterUnitType.NoiseLevel, new MultipleRunsTest.ResultColumnAttribute(8), new ResourceMapper(typeof(Properties.Resources), Mic2MaxColumnKey));
+                        yield return new TestConfigBasedColumnInfo(Mic2MaxColumnKey, ParameterUnitType.Sound, new MultipleRunsTest.ResultColumnAttribute(8), new ResourceMapper(typeof(Properties.Resources), Mic2MaxColumnKey));
                     }
 
                     // RPM at start, end and at line
@@ -212,16 +212,16 @@ namespace Melmevo.VBOXTestSuite.R51Test
                     {
                         // The three RPM columns depend on one channel and are added or dropped
                         // together, at positions 9 to 11.
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(RpmAtStartColumnKey, ParameterUnitType.Rpm, new MultipleRunsTest.ResultColumnAttribute(9), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.RPMAtStart)));
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(RpmAtLineColumnKey, ParameterUnitType.Rpm, new MultipleRunsTest.ResultColumnAttribute(10), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.RPMAtMid)));
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(RpmAtEndColumnKey, ParameterUnitType.Rpm, new MultipleRunsTest.ResultColumnAttribute(11), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.RPMAtEnd)));
+                        yield return new TestConfigBasedColumnInfo(RpmAtStartColumnKey, ParameterUnitType.IntegerDataWithoutUnit, new MultipleRunsTest.ResultColumnAttribute(9), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.RPMAtStart)));
+                        yield return new TestConfigBasedColumnInfo(RpmAtLineColumnKey, ParameterUnitType.IntegerDataWithoutUnit, new MultipleRunsTest.ResultColumnAttribute(10), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.RPMAtMid)));
+                        yield return new TestConfigBasedColumnInfo(RpmAtEndColumnKey, ParameterUnitType.IntegerDataWithoutUnit, new MultipleRunsTest.ResultColumnAttribute(11), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.RPMAtEnd)));
                     }
 
                     // Gear - chose not to aggregate since this seems to be a nominal value that won't change from sample to sample
                     // Using mode could often result in no common "most" gear value though which would result in blanking the cell
                     if (settings.Gear != null && !settings.Gear.IsEmpty)
                     {
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(GearColumnKey, ParameterUnitType.Nominal, new MultipleRunsTest.ResultColumnAttribute(12), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Gear)));
+                        yield return new TestConfigBasedColumnInfo(GearColumnKey, ParameterUnitType.None, new MultipleRunsTest.ResultColumnAttribute(12), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Gear)));
                     }
 
                     // MinimumTemperature and MaximumTemperature
@@ -229,8 +229,8 @@ namespace Melmevo.VBOXTestSuite.R51Test
                     {
                         // Minimum and maximum come from the same temperature channel and are added
                         // together at positions 15 and 16.
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(MinimumTemperatureColumnKey, ParameterUnitType.Temperature, new MultipleRunsTest.ResultColumnAttribute(15), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Column_MinimumTemperature)));
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(MaximumTemperatureColumnKey, ParameterUnitType.Temperature, new MultipleRunsTest.ResultColumnAttribute(16), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Column_MaximumTemperature)));
+                        yield return new TestConfigBasedColumnInfo(MinimumTemperatureColumnKey, ParameterUnitType.Temperature, new MultipleRunsTest.ResultColumnAttribute(15), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Column_MinimumTemperature)));
+                        yield return new TestConfigBasedColumnInfo(MaximumTemperatureColumnKey, ParameterUnitType.Temperature, new MultipleRunsTest.ResultColumnAttribute(16), new ResourceMapper(typeof(Properties.Resources), nameof(Properties.Resources.Column_MaximumTemperature)));
                     }
 
                     // Wind Speed column
@@ -238,7 +238,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
                     {
                         // This column shares position 17 with the PP/BB acceleration column, so
                         // with a wind speed channel set both claim the same column position.
-                        yield return new MultipleRunsTest.TestConfigBasedColumnInfo(settings.WindSpeed, new MultipleRunsTest.ResultColumnAttribute(17));
+                        yield return new TestConfigBasedColumnInfo(settings.WindSpeed, new MultipleRunsTest.ResultColumnAttribute(17));
                     }
                 }
             }
@@ -258,7 +258,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
         }
 
         /// <inheritdoc/>
-        protected override MultipleRunsTest.OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => MultipleRunsTest.OnlineTestRunsCheckingMode.MostLikelyWildcard;
+        protected override MultipleRunsTest.OnlineTestRunsCheckingMode OnlineTestRunsCheckingMode => MultipleRunsTest.OnlineTestRunsCheckingMode.AllValid;
 
         /// <inheritdoc/>
         protected override bool CanShowSettingsDialogOnPluginAddWithoutSessionsInOfflineMode => false;
