@@ -5,9 +5,11 @@ namespace VBOXTestSuite.Online
     using System.Collections.ObjectModel;
     using System.IO;
     using System.Linq;
+    using System.Threading.Tasks;
     using System.Windows.Input;
     using Melmevo.Comms.Serial;
     using Melmevo.Comms.Serial.ComPort;
+    using Melmevo.Comms.Serial.FluentApi;
     using Melmevo.DataSource;
     using Melmevo.SessionManager;
     using Melmevo.Utilities;
@@ -19,9 +21,10 @@ namespace VBOXTestSuite.Online
     /// the port in use, the raw communications log, the channels the unit sends over serial
     /// (<see cref="LoggedChannelsManager"/>) and the online session of the connected unit, whose
     /// records the <see cref="Distributor"/> passes to the active plug-ins.
-    /// Not joined yet: making <see cref="JustConnectedOnlineSession"/> from the unit's logged channels
-    /// (131's <c>LoggedChannelsReadWrite</c>) and filling it from its serial stream (131's
-    /// <c>VBoxSerialStream</c>), so a connection opens the port and stays without a session.
+    /// A connection opens the port, makes the channel manager from the unit's logged channels
+    /// (131's <c>LoggedChannelsReadWrite</c>) on a task, and back on the UI thread makes the
+    /// unit's sessions from them (<see cref="OnlineUnitSessions"/>), whose online session then takes
+    /// the records of the unit's serial stream.
     /// </summary>
     public class OnlineConnectionManager : BasePropertyChanged, IDisposable
     {
@@ -34,6 +37,7 @@ namespace VBOXTestSuite.Online
         private bool connectionBroken;
         private List<CanFullSignal> expectedCanSignals;
         private readonly HashSet<string> uniqueCanIds = new HashSet<string>();
+        private OnlineUnitSessions unitSessions;
 
         public OnlineConnectionManager(HostWindowViewModel host)
         {
@@ -170,11 +174,46 @@ namespace VBOXTestSuite.Online
             {
                 this.StartRawCommsLog(this.TargetCommsLogFile);
             }
+
+            // The channel manager waits on its thread until the unit gives its logged channels.
+            var api = this.comPort.Api;
+            var loggedChannels = new LoggedChannelsReadWrite(api);
+            Task.Run(() => new LoggedChannelsManager(new ApiProtocol(api), loggedChannels, loggedChannels, this.host))
+                .ContinueWith(t => Melmevo.Core.Win.Helper.ApplicationCurrentDispatcher.BeginInvoke(new Action(() => this.UnitChannelsKnown(t.Result, port))),
+                    TaskContinuationOptions.OnlyOnRanToCompletion);
+        }
+
+        /// <summary>
+        /// Makes the sessions of the unit on the port from its channels and hands them to the host:
+        /// the connection's empty session becomes <see cref="JustConnectedOnlineSession"/>, the
+        /// online session goes to the <see cref="Distributor"/> and takes the unit's stream from now.
+        /// </summary>
+        private void UnitChannelsKnown(LoggedChannelsManager channels, Port port)
+        {
+            if (this.activePort != port)
+            {
+                // The port was closed (or another opened) while the unit's channels were read.
+                channels.Dispose();
+                return;
+            }
+
+            this.ChannelsOverSerialManager = channels;
+            var sessions = new OnlineUnitSessions(this.host.HostId, channels, port.PortName);
+            SessionsMaster.Instance.AddSession(sessions.Connection);
+            this.host.SessionInitiated(sessions.Connection);
+            SessionsMaster.Instance.AddSession(sessions.Session);
+            this.host.SessionInitiated(sessions.Session);
+            this.unitSessions = sessions;
+            this.LastOnlineConnectionAttemptStatus = OnlineConnectionAttemptStatus.Success;
+
+            // The channels the plug-ins need for the unit's session are put on serial.
+            channels.RefreshChannelLoggings();
         }
 
         /// <summary>Closes the port in use and ends the online session's connection.</summary>
         public void CloseActivePort()
         {
+            this.unitSessions = null;
             this.ChannelsOverSerialManager?.Dispose();
             this.ChannelsOverSerialManager = null;
             if (this.comPort.IsOpen)
@@ -276,13 +315,31 @@ namespace VBOXTestSuite.Online
 
         private void ComPortDataReceived(object sender, DataReceivedEventArgs e)
         {
+            // Once the unit's sessions are made the bytes are the unit's stream: they are taken
+            // from the port's queue (the API's replies before that are read from it by the API).
+            var sessions = this.unitSessions;
+            byte[] bytes = null;
+            if (sessions != null)
+            {
+                bytes = new byte[e.Data.Count];
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    bytes[i] = e.Data.Dequeue();
+                }
+            }
+
             lock (this.rawLogLock)
             {
                 if (this.rawCommsLog != null)
                 {
-                    byte[] bytes = e.Data.ToArray();
+                    bytes = bytes ?? e.Data.ToArray();
                     this.rawCommsLog.Write(bytes, 0, bytes.Length);
                 }
+            }
+
+            if (sessions != null)
+            {
+                sessions.Add(bytes);
             }
         }
 

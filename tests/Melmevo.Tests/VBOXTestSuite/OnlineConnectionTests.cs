@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Melmevo.Comms.Serial;
+using Melmevo.Comms.Serial.ComPort;
+using Melmevo.Comms.Serial.ComPort.ApiProtocol;
+using Melmevo.Comms.Serial.FluentApi;
+using Melmevo.Core;
+using Melmevo.DataSource;
+using Melmevo.SessionManager;
+using Melmevo.Tests.VBoxSetup;
+using VBOXTestSuite.Online;
+using Xunit;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using Unit = VBoxUnit.Unit;
+
+namespace Melmevo.Tests.VBOXTestSuite
+{
+    /// <summary>
+    /// The online connection of the program (015) to the VBOX unit stand-in: the channel manager
+    /// made from the unit's logged channels, the unit's sessions made from them and the unit's
+    /// stream read into the online session's records. The program's port (131's ComPort) does not
+    /// open under Mono (WPF's message box, modem lines a pseudo-terminal lacks), so the test plays
+    /// the port's part: it reads the line as a plain file, and the unit's channel requests go over
+    /// it with 131's API frames and reply readers.
+    /// </summary>
+    [Collection(VBoxUnitCollection.Name)]
+    public class OnlineConnectionTests : IDisposable
+    {
+        private const ChannelStatusBits OnSerial = ChannelStatusBits.LogRequired | ChannelStatusBits.SendComPort2Required
+            | ChannelStatusBits.SendComPort3Required | ChannelStatusBits.SendComPort4Required;
+
+        private readonly Unit unit = new Unit((byte)UnitType.VBOX3i, '0', 123456);
+        private readonly FileStream line;
+        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+
+        public OnlineConnectionTests()
+        {
+            unit.LoggedModules[RecordId.Gnss] = new Unit.LoggedModule(0x0C, 123456, new Version(2, 1, 0), new[]
+            {
+                new Unit.LoggedChannel("Velocity", "km/h", OnSerial),
+                new Unit.LoggedChannel("Latitude", "min", OnSerial),
+                new Unit.LoggedChannel("Longitude", "min", OnSerial),
+                new Unit.LoggedChannel("Height", "m", OnSerial),
+                new Unit.LoggedChannel("Heading", "deg", OnSerial),
+            });
+            unit.LoggedModules[RecordId.Analogues] = new Unit.LoggedModule(0x17, 5001, new Version(1, 2, 3), new[]
+            {
+                new Unit.LoggedChannel("Brake", "bar", ChannelStatusBits.LogRequired),
+            });
+            line = new FileStream(unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            new Thread(() =>
+            {
+                var buffer = new byte[512];
+                try
+                {
+                    int count;
+                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        for (int i = 0; i < count; i++)
+                        {
+                            received.Add(buffer[i]);
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            unit.Dispose();
+            line.Dispose();
+        }
+
+        /// <summary>The bytes that came within 10 s, up to the count given.</summary>
+        private List<byte> Receive(int count)
+        {
+            var bytes = new List<byte>();
+            var end = DateTime.Now.AddSeconds(10);
+            while (bytes.Count < count && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
+            {
+                bytes.Add(b);
+            }
+            return bytes;
+        }
+
+        /// <summary>Sends the API request to the module and gives the reply's body as the port's API reads it.</summary>
+        private (bool ok, List<byte> data) Send(byte requestType, RecordId module, params byte[] arguments)
+        {
+            while (received.TryTake(out _))
+            {
+            }
+            byte[] request = ApiFrames.Request(requestType, module, arguments);
+            line.Write(request, 0, request.Length);
+            line.Flush();
+            var reply = Receive(StrProtocol.ReplyHeaderLength);
+            if (reply.Count == StrProtocol.ReplyHeaderLength)
+            {
+                reply.AddRange(Receive(StrProtocol.ReplyBodyLength(reply) + 2));
+            }
+            return reply.Count >= StrProtocol.ReplyHeaderLength && StandardProtocol.IsAck(reply)
+                ? (true, reply.Skip(StrProtocol.ReplyHeaderLength).Take(reply.Count - StrProtocol.ReplyHeaderLength - 2).ToList())
+                : (false, new List<byte>());
+        }
+
+        [Fact]
+        public void TheUnitsLoggedChannelsMakeTheSessionAndItsStreamReachesTheRecords()
+        {
+            var manager = new LoggedChannelsManager(null, new UnitChannels(this), null, null);
+            var sessions = new OnlineUnitSessions("OnlineConnectionTests", manager, unit.PortName);
+
+            // time 1234.56 s (bit 1), speed 50 knots (bit 4), heading 180.00 degrees (bit 5)
+            unit.SendVBoxMessage(0x32, 123456, 5000, 18000);
+            sessions.Add(Receive(VBoxSerialStream.MessageLength(0x32)));
+
+            var channels = sessions.Session.AllAvailableChannels;
+            Assert.Contains(channels, c => c.ChannelName == "Brake" && c.GroupId == (int)RecordId.Analogues && c.SentOverSerial == false);
+            Assert.Contains(channels, c => c.StandardChannel == VBoxChannel.Speed && c.GroupId == (int)RecordId.Gnss && c.SentOverSerial == true);
+            var record = sessions.Session.LastRecordReceived;
+            Assert.NotNull(record);
+            Assert.Equal(1, sessions.Session.GPSGroupRecordCount);
+            Assert.Equal(1234.56, record.GetChannelValue(VBoxChannel.Time).Value, 6);
+            Assert.Equal(50 / 0.539956803, record.GetChannelValue(VBoxChannel.Speed).Value, 6);
+            Assert.Equal(180.0, record.GetChannelValue(VBoxChannel.Heading).Value, 6);
+            manager.Dispose();
+        }
+
+        /// <summary>
+        /// The unit's logged channels as 131's LoggedChannelsReadWrite reads them (index, name,
+        /// units, logged, sent over serial, sent over CAN), asked of the stand-in's modules.
+        /// </summary>
+        private sealed class UnitChannels : IReadWrite, IChannel, ISendOverSerial, ISendOverCan, IModuleOrChannelOrUpdate
+        {
+            private const ModuleRequests Asked = ModuleRequests.Active | ModuleRequests.SerialNumber | ModuleRequests.UnitType | ModuleRequests.Version;
+            private readonly OnlineConnectionTests test;
+
+            public UnitChannels(OnlineConnectionTests test)
+            {
+                this.test = test;
+            }
+
+            public Dictionary<RecordId, (ushort pdfid, int id, Version, List<(int chindex, string chName, string stndChName, bool sentOverSrl, bool sntOnCan, bool srlCon)> ch)> GetAllLoggedChannels()
+            {
+                var modules = new Dictionary<RecordId, (ushort pdfid, int id, Version, List<(int chindex, string chName, string stndChName, bool sentOverSrl, bool sntOnCan, bool srlCon)> ch)>();
+                foreach (var module in new[] { RecordId.Gnss, RecordId.Analogues })
+                {
+                    var information = test.Send(ApiFrames.GetModuleInformation, module, (byte)Asked).ModuleInformation(Asked).Item2;
+                    var channels = new List<(int chindex, string chName, string stndChName, bool sentOverSrl, bool sntOnCan, bool srlCon)>();
+                    foreach (var (index, status) in test.Send(ApiFrames.GetActiveChannels, module).ActiveChannels(module).Single().result)
+                    {
+                        var channel = test.Send(ApiFrames.GetChannelInformation, module, index, (byte)(ChannelRequests.Name | ChannelRequests.Units))
+                            .ChannelInformation(ChannelRequests.Name | ChannelRequests.Units).Item2;
+                        channels.Add((index, channel.name, channel.units, (status & ChannelStatusBits.LogRequired) != 0,
+                            (status & OnSerial & ~ChannelStatusBits.LogRequired) == (OnSerial & ~ChannelStatusBits.LogRequired), (status & ChannelStatusBits.SendCanRequired) != 0));
+                    }
+                    modules[module] = (information.unitType, information.serialNumber, information.version, channels);
+                }
+                return modules;
+            }
+
+            public Task<Dictionary<RecordId, (ushort pdfid, int id, Version, List<(int chindex, string chName, string stndChName, bool sentOverSrl, bool sntOnCan, bool srlCon)> ch)>> GetAllLoggedChannelsAsync() =>
+                Task.FromResult(GetAllLoggedChannels());
+
+            // The unit's channels that the program needs are on serial already: no change is asked.
+            public IChannel Module(RecordId identifier) => throw new InvalidOperationException("no channel change expected");
+
+            public ISendOverSerial Channel(int index) => throw new InvalidOperationException("no channel change expected");
+
+            public ISendOverCan SetSendOverSerialTo(bool isEnabled) => throw new InvalidOperationException("no channel change expected");
+
+            public IModuleOrChannelOrUpdate SetSendOverCanTo(bool isEnabled) => throw new InvalidOperationException("no channel change expected");
+
+            public bool Update() => throw new InvalidOperationException("no channel change expected");
+
+            public Task<bool> UpdateAsync() => throw new InvalidOperationException("no channel change expected");
+        }
+    }
+}
