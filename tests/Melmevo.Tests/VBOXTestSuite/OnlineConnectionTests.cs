@@ -91,12 +91,18 @@ namespace Melmevo.Tests.VBOXTestSuite
             return bytes;
         }
 
-        /// <summary>Sends the API request to the module and gives the reply's body as the port's API reads it.</summary>
-        private (bool ok, List<byte> data) Send(byte requestType, RecordId module, params byte[] arguments)
+        /// <summary>Forgets the bytes received and not read.</summary>
+        private void Drain()
         {
             while (received.TryTake(out _))
             {
             }
+        }
+
+        /// <summary>Sends the API request to the module and gives the reply's body as the port's API reads it.</summary>
+        private (bool ok, List<byte> data) Send(byte requestType, RecordId module, params byte[] arguments)
+        {
+            Drain();
             byte[] request = ApiFrames.Request(requestType, module, arguments);
             line.Write(request, 0, request.Length);
             line.Flush();
@@ -116,6 +122,7 @@ namespace Melmevo.Tests.VBOXTestSuite
             var manager = new LoggedChannelsManager(null, new UnitChannels(this), null, null);
             var sessions = new OnlineUnitSessions("OnlineConnectionTests", manager, unit.PortName);
 
+            Drain();
             // time 1234.56 s (bit 1), speed 50 knots (bit 4), heading 180.00 degrees (bit 5)
             unit.SendVBoxMessage(0x32, 123456, 5000, 18000);
             sessions.Add(Receive(VBoxSerialStream.MessageLength(0x32)));
@@ -129,6 +136,25 @@ namespace Melmevo.Tests.VBOXTestSuite
             Assert.Equal(1234.56, record.GetChannelValue(VBoxChannel.Time).Value, 6);
             Assert.Equal(50 / 0.539956803, record.GetChannelValue(VBoxChannel.Speed).Value, 6);
             Assert.Equal(180.0, record.GetChannelValue(VBoxChannel.Heading).Value, 6);
+            manager.Dispose();
+        }
+
+        [Fact]
+        public void AMessageWhoseTimeGoesBackIsNoRecord()
+        {
+            var manager = new LoggedChannelsManager(null, new UnitChannels(this), null, null);
+            var sessions = new OnlineUnitSessions("OnlineConnectionTests", manager, unit.PortName);
+
+            Drain();
+            // time and speed (bits 1 and 4): 1234.56 s at 50 knots, then 1234.50 s at 60 knots
+            unit.SendVBoxMessage(0x12, 123456, 5000);
+            unit.SendVBoxMessage(0x12, 123450, 6000);
+            var bytes = Receive(2 * VBoxSerialStream.MessageLength(0x12));
+            sessions.Add(bytes);
+
+            Assert.Equal(2 * VBoxSerialStream.MessageLength(0x12), bytes.Count);
+            Assert.Equal(1, sessions.Session.GPSGroupRecordCount);
+            Assert.Equal(50 / 0.539956803, sessions.Session.LastRecordReceived.GetChannelValue(VBoxChannel.Speed).Value, 6);
             manager.Dispose();
         }
 
