@@ -316,15 +316,22 @@ namespace VBOXTestSuite.Online
         private void ComPortDataReceived(object sender, DataReceivedEventArgs e)
         {
             // Once the unit's sessions are made the bytes are the unit's stream: they are taken
-            // from the port's queue (the API's replies before that are read from it by the API).
+            // from the port's queue, unless a request of the API waits for its reply in them.
             var sessions = this.unitSessions;
             byte[] bytes = null;
-            if (sessions != null)
+            if (sessions != null && System.Threading.Monitor.TryEnter(this.comPort.Api.SyncRoot))
             {
-                bytes = new byte[e.Data.Count];
-                for (int i = 0; i < bytes.Length; i++)
+                try
                 {
-                    bytes[i] = e.Data.Dequeue();
+                    bytes = new byte[e.Data.Count];
+                    for (int i = 0; i < bytes.Length; i++)
+                    {
+                        bytes[i] = e.Data.Dequeue();
+                    }
+                }
+                finally
+                {
+                    System.Threading.Monitor.Exit(this.comPort.Api.SyncRoot);
                 }
             }
 
@@ -332,12 +339,12 @@ namespace VBOXTestSuite.Online
             {
                 if (this.rawCommsLog != null)
                 {
-                    bytes = bytes ?? e.Data.ToArray();
-                    this.rawCommsLog.Write(bytes, 0, bytes.Length);
+                    byte[] logged = bytes ?? e.Data.ToArray();
+                    this.rawCommsLog.Write(logged, 0, logged.Length);
                 }
             }
 
-            if (sessions != null)
+            if (sessions != null && bytes != null)
             {
                 sessions.Add(bytes);
             }

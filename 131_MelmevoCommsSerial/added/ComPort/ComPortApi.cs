@@ -82,6 +82,20 @@ namespace Melmevo.Comms.Serial.ComPort
         /// </summary>
         private (bool ok, List<byte> data) Send(byte requestType, RecordId moduleId, IEnumerable<byte> arguments, ushort timeOut)
         {
+            lock (SyncRoot)
+            {
+                return SendAndWait(requestType, moduleId, arguments, timeOut);
+            }
+        }
+
+        /// <summary>
+        /// Held while a request waits for its reply: a reader of the port's other data (the
+        /// online connection's stream) leaves the bytes received meanwhile to the request.
+        /// </summary>
+        public object SyncRoot { get; } = new object();
+
+        private (bool ok, List<byte> data) SendAndWait(byte requestType, RecordId moduleId, IEnumerable<byte> arguments, ushort timeOut)
+        {
             if (!port.IsOpen)
             {
                 return (false, new List<byte>());
