@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.SessionManager;
 using System.Threading.Tasks;
@@ -987,9 +988,9 @@ namespace VBOXTestSuite
         ///</summary>
         private void SetChannelToRequired(SessionChannelInfo s)
         {
-            // Sent through the MVVM Light messenger. The online manager is expected to act on it,
+            // Sent through the plug-ins' messenger. The online manager is expected to act on it,
             // so nothing here confirms the change.
-            Messenger.Default.Send(new OnlineChannelRequirementChangedMessage() { Channel = s.ToMelmevoChannel(false), Required = true });
+            WeakReferenceMessenger.Default.Send(new OnlineChannelRequirementChangedMessage() { Channel = s.ToMelmevoChannel(false), Required = true });
         }
 
         ///<summary>

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Comms.Serial.FluentApi;
@@ -84,7 +85,7 @@ namespace VBOXTestSuite.Online
             if (loggedchannels != null)
             {
                 Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.ConfigurationChangedMessage>(this, ConfigurationChanged);
-                Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.OnlineChannelRequirementChangedMessage>(this, ChannelRequirementChanged);
+                WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.OnlineChannelRequirementChangedMessage>(this, (r, m) => ChannelRequirementChanged(m));
             }
         }
 
@@ -482,6 +483,7 @@ namespace VBOXTestSuite.Online
             try
             {
                 Messenger.Default.Unregister(this);
+                WeakReferenceMessenger.Default.UnregisterAll(this);
                 disposed = true;
             }
             finally

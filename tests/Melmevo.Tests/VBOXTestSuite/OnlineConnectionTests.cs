@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
@@ -13,6 +14,8 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.SessionManager;
 using Melmevo.Tests.VBoxSetup;
+using Melmevo.VBOXTestSuite.PluginBase;
+using Melmevo.VBOXTestSuite.PluginBase.Messages;
 using VBOXTestSuite.Online;
 using Xunit;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
@@ -158,6 +161,37 @@ namespace Melmevo.Tests.VBOXTestSuite
             manager.Dispose();
         }
 
+        [Fact]
+        public void APlugInsChannelRequirementPutsTheChannelOnSerial()
+        {
+            var channels = new UnitChannels(this);
+            var manager = new LoggedChannelsManager(null, channels, channels, new NoRequiredChannels());
+            var brake = unit.LoggedModules[RecordId.Analogues].Channels[0];
+
+            // as 161's dashboard sends them: the whole list asked again, then one gauge's channel
+            WeakReferenceMessenger.Default.Send(new OnlineChannelRequirementChangedMessage { RefreshAllChannelRequirements = true });
+            WeakReferenceMessenger.Default.Send(new OnlineChannelRequirementChangedMessage
+            {
+                Channel = new VbbMelmevoChannel("Brake", "bar", 0, (int)RecordId.Analogues, "Analogues"),
+                Required = true,
+            });
+            var end = DateTime.Now.AddSeconds(10);
+            while (brake.Status != OnSerial && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+            }
+
+            Assert.Equal(OnSerial, brake.Status);
+            manager.Dispose();
+        }
+
+        /// <summary>No open test asks for a channel.</summary>
+        private sealed class NoRequiredChannels : IRequiredOnlineChannelsProvider
+        {
+            public List<(MelmevoChannel Channel, eChannelRequiredReason Reason)> GetRequiredOnlineChannels() =>
+                new List<(MelmevoChannel Channel, eChannelRequiredReason Reason)>();
+        }
+
         /// <summary>
         /// The unit's logged channels as 131's LoggedChannelsReadWrite reads them (index, name,
         /// units, logged, sent over serial, sent over CAN), asked of the stand-in's modules.
@@ -166,6 +200,8 @@ namespace Melmevo.Tests.VBOXTestSuite
         {
             private const ModuleRequests Asked = ModuleRequests.Active | ModuleRequests.SerialNumber | ModuleRequests.UnitType | ModuleRequests.Version;
             private readonly OnlineConnectionTests test;
+            private readonly List<(RecordId module, byte index, ChannelStatusBits status)> changes = new List<(RecordId module, byte index, ChannelStatusBits status)>();
+            private RecordId module;
 
             public UnitChannels(OnlineConnectionTests test)
             {
@@ -194,18 +230,50 @@ namespace Melmevo.Tests.VBOXTestSuite
             public Task<Dictionary<RecordId, (ushort pdfid, int id, Version, List<(int chindex, string chName, string stndChName, bool sentOverSrl, bool sntOnCan, bool srlCon)> ch)>> GetAllLoggedChannelsAsync() =>
                 Task.FromResult(GetAllLoggedChannels());
 
-            // The unit's channels that the program needs are on serial already: no change is asked.
-            public IChannel Module(RecordId identifier) => throw new InvalidOperationException("no channel change expected");
+            // The channel chain as 131's LoggedChannelsReadWrite takes it: each channel chosen is
+            // given its serial and CAN bits (kept logged) by Update.
+            public IChannel Module(RecordId identifier)
+            {
+                module = identifier;
+                return this;
+            }
 
-            public ISendOverSerial Channel(int index) => throw new InvalidOperationException("no channel change expected");
+            public ISendOverSerial Channel(int index)
+            {
+                changes.Add((module, (byte)index, ChannelStatusBits.LogRequired));
+                return this;
+            }
 
-            public ISendOverCan SetSendOverSerialTo(bool isEnabled) => throw new InvalidOperationException("no channel change expected");
+            public ISendOverCan SetSendOverSerialTo(bool isEnabled)
+            {
+                Change(isEnabled, OnSerial & ~ChannelStatusBits.LogRequired);
+                return this;
+            }
 
-            public IModuleOrChannelOrUpdate SetSendOverCanTo(bool isEnabled) => throw new InvalidOperationException("no channel change expected");
+            public IModuleOrChannelOrUpdate SetSendOverCanTo(bool isEnabled)
+            {
+                Change(isEnabled, ChannelStatusBits.SendCanRequired);
+                return this;
+            }
 
-            public bool Update() => throw new InvalidOperationException("no channel change expected");
+            private void Change(bool isEnabled, ChannelStatusBits bits)
+            {
+                var last = changes[changes.Count - 1];
+                changes[changes.Count - 1] = (last.module, last.index, isEnabled ? last.status | bits : last.status & ~bits);
+            }
 
-            public Task<bool> UpdateAsync() => throw new InvalidOperationException("no channel change expected");
+            public bool Update()
+            {
+                bool ok = true;
+                foreach (var (changed, index, status) in changes)
+                {
+                    ok &= test.Send(ApiFrames.SetChannelStatus, changed, index, (byte)ChannelRequests.Status, (byte)status).ok;
+                }
+                changes.Clear();
+                return ok;
+            }
+
+            public Task<bool> UpdateAsync() => Task.Run(() => Update());
         }
     }
 }
