@@ -6,6 +6,7 @@ namespace VBOXTestSuite
     using System.Linq;
     using System.Reflection;
     using System.Windows.Input;
+    using CommunityToolkit.Mvvm.Messaging;
     using Melmevo.SessionManager;
     using Melmevo.Utilities;
     using Melmevo.WPF.Utilities;
@@ -165,6 +166,7 @@ namespace VBOXTestSuite
                 Settings.Default.Culture = value;
                 this.PropertyChanged.Raise(this, nameof(this.SelectedCulture));
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new UICultureChangedMessage());
+                WeakReferenceMessenger.Default.Send(new UICultureChangedMessage());
             }
         }
 
@@ -207,7 +209,7 @@ namespace VBOXTestSuite
             this.PropertyChanged.Raise(this, nameof(this.IsOffline));
             this.PropertyChanged.Raise(this, nameof(this.IsOnlineRunningOrOfflineLoading));
             this.PropertyChanged.Raise(this, nameof(this.CanRefreshOnlineChannels));
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new OnlineOfflineModeChangedMessage(online));
+            WeakReferenceMessenger.Default.Send(new OnlineOfflineModeChangedMessage(online));
         }
 
         public void SaveUserSettings()

@@ -16,6 +16,7 @@ using System.Windows.Input;
 using Melmevo.Utilities;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace VBOXTestSuite
 {
@@ -141,7 +142,7 @@ namespace VBOXTestSuite
     private ProgressBarHelper(HostWindowViewModel hm)
     {
       parent = hm;
-      Messenger.Default.Register<ProgressBarMessage>(this, MessageReceived);
+      WeakReferenceMessenger.Default.Register<ProgressBarMessage>(this, (r, m) => MessageReceived(m));
     }
 
     /// <summary>

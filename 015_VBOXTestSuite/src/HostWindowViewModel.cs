@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Win32;
 using Melmevo.Comms.Serial;
 using Melmevo.Core;
@@ -317,14 +318,14 @@ namespace VBOXTestSuite
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<UICultureChangedMessage>(this, this.CultureManager_UICultureChanged);
 
             // Register for color change message
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<SessionColourChangeMessage>(this, this.OnColourChanged);
+            WeakReferenceMessenger.Default.Register<SessionColourChangeMessage>(this, (r, m) => this.OnColourChanged(m));
 
             // Register for messages
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<FileNameChangedMessage>(this, this.ViewModel_FileRenamed);
             // Messages are registered with this instance as the recipient, so they can later be
             // unregistered per window.
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<ConfigurationChangedMessage>(this, this.Dockable_ConfigurationChanged);
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<SaveSettingsMessage>(this, this.Plugin_SaveSettings);
+            WeakReferenceMessenger.Default.Register<SaveSettingsMessage>(this, (r, m) => this.Plugin_SaveSettings(m));
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<StatusBarProgressChangedMessage>(this, this.ViewModel_StatusBarProgressChanged);
 
             /// User has requested a reload of sessions - normal button click
@@ -370,8 +371,8 @@ namespace VBOXTestSuite
         private void InitialiseMessageSubscription()
         {
             // Register to remove session 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<SessionRemovedFromPluginMessage>(this,
-                (e) =>
+            WeakReferenceMessenger.Default.Register<SessionRemovedFromPluginMessage>(this,
+                (r, e) =>
                 {
                     // The session is removed here only when exactly one plugin has a view model.
                     // With several plugins, removal from one panel leaves the session loaded.

@@ -17,6 +17,7 @@ using System.IO;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.Core.Win;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.WPF.Controls;
@@ -651,14 +652,15 @@ namespace VBOXTestSuite
                     }
                 }
 
-                Messenger.Default.Unregister<Melmevo.VBOXTestSuite.PluginBase.Messages.PluginLoadedCompletlyMessage>(this);
+                WeakReferenceMessenger.Default.Unregister<Melmevo.VBOXTestSuite.PluginBase.Messages.PluginLoadedCompletlyMessage>(this);
             }
             else
             {
                 // A plugin that is still loading gets its tabs later. This rebuild runs again with
                 // added=true once the loaded message arrives, and that later call unregisters the
                 // listener.
-                Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.PluginLoadedCompletlyMessage>(this, (e) => { this.SelectedPluginChanged(plugin, true); });
+                WeakReferenceMessenger.Default.Unregister<Melmevo.VBOXTestSuite.PluginBase.Messages.PluginLoadedCompletlyMessage>(this);
+                WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.PluginLoadedCompletlyMessage>(this, (r, e) => { this.SelectedPluginChanged(plugin, true); });
             }
             foreach (RibbonTab tab in this.mainRibbon.Items)
             {

@@ -7,6 +7,7 @@ namespace VBOXTestSuite.Online
     using System.Linq;
     using System.Threading.Tasks;
     using System.Windows.Input;
+    using CommunityToolkit.Mvvm.Messaging;
     using Melmevo.Comms.Serial;
     using Melmevo.Comms.Serial.ComPort;
     using Melmevo.Comms.Serial.FluentApi;
@@ -147,7 +148,7 @@ namespace VBOXTestSuite.Online
                 {
                     this.connectionBroken = broken;
                     this.OnPropertyChanged(nameof(this.IsOnlineConnectionBroken));
-                    GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new OnlineConnectionBrokenMessage { Broken = broken });
+                    WeakReferenceMessenger.Default.Send(new OnlineConnectionBrokenMessage { Broken = broken });
                 }
             }
         }
