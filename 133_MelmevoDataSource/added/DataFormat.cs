@@ -45,6 +45,7 @@ namespace Melmevo.DataSource
         Single = IEEE_Float,
         IEEE754_Float32 = IEEE_Float,
         IEEE754_Float64 = IEEE_Double,
+        Float64 = IEEE_Double,
 
         // Names the set-up program's CAN outputs and module channels use for the same formats.
         UnsignedBinary = Unsigned,
@@ -100,6 +101,15 @@ namespace Melmevo.DataSource
         Float_IEEE_Encoded = IEEE_Float,
         Motorola = BigEndian,
         RawHex = Signed2sComplement + 1,
+
+        // the CAN controls' stacked editors (063): formats of their own that their signal editors
+        // leave out of the choices (Signed2sComplement + 4 is another module's)
+
+        /// <summary>The signal's bytes as they stand, not read as a number.</summary>
+        RawBytes = Signed2sComplement + 5,
+
+        /// <summary>IEEE 754 single precision read over the signal's own length rather than 32 bits.</summary>
+        SingleWithSignalLength = Signed2sComplement + 6,
 
         // the VB3i speed sensor module's names (105): its CAN outputs' formats and its wheel speed inputs' formats
         Intel32BitSigned = Signed,

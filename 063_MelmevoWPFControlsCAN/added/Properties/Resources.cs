@@ -19,5 +19,7 @@ namespace Melmevo.WPF.Controls.CAN.Properties
         public static string Cancel => "Cancel";
         public static string EditSignal => "Edit signal";
         public static string TheSelectedSignalIsNotAMultiplexor => "The selected signal is not a multiplexor";
+        public static string Log => "Log";
+        public static string Properties => "Properties";
     }
 }

@@ -61,5 +61,15 @@ namespace Melmevo.DataSource.Can
             this.MultiplexorType = source.MultiplexorType;
             this.Multiplexor = source.Multiplexor;
         }
+
+        /// <summary>
+        /// A new signal with this one's settings (and none of its listeners).
+        /// </summary>
+        public object Clone()
+        {
+            var clone = new DataSignal();
+            clone.Copy(this);
+            return clone;
+        }
     }
 }

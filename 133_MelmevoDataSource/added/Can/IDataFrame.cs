@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
@@ -6,7 +7,7 @@ namespace Melmevo.DataSource.Can
     /// <summary>
     /// A CAN frame (message) being edited: its identifier, size and signals.
     /// </summary>
-    public interface IDataFrame : INotifyPropertyChanged
+    public interface IDataFrame : INotifyPropertyChanged, ICloneable
     {
         string Name { get; set; }
 
@@ -16,6 +17,9 @@ namespace Melmevo.DataSource.Can
 
         /// <summary>Gets or sets the number of data bytes.</summary>
         int DataLengthCode { get; set; }
+
+        /// <summary>Gets or sets whether the frame is sent as CAN FD (flexible data rate).</summary>
+        bool IsFlexibleDataRate { get; set; }
 
         ObservableCollection<IDataSignal> ContainedSignals { get; }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 
 namespace Melmevo.DataSource.Can
@@ -5,7 +6,7 @@ namespace Melmevo.DataSource.Can
     /// <summary>
     /// A signal of a CAN frame being edited; StartBit is the position of its least significant bit.
     /// </summary>
-    public interface IDataSignal : INotifyPropertyChanged
+    public interface IDataSignal : INotifyPropertyChanged, ICloneable
     {
         string Name { get; set; }
 

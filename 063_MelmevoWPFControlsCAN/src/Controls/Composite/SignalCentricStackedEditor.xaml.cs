@@ -10,10 +10,10 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.DataSource;
 using Melmevo.DataSource.Can;
-using Melmevo.Utilities.Extensions;
-using Melmevo.WPF.Controls.CAN.Controls.Signal;
+using static Melmevo.Utilities.Extensions;
+using Melmevo.WPF.Controls.CAN.Signal;
 using Melmevo.WPF.Controls.CAN.Messages;
-using Melmevo.WPF.Controls.CAN.Validation;
+using Melmevo.WPF.Controls.CAN.SharedValidationRules;
 
 #nullable enable
 namespace Melmevo.WPF.Controls.CAN.Controls.Composite
@@ -956,16 +956,16 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Composite
                 && IsValid
                 && IsSignalNameValid(PendingSignal.Name)
                 && (!ShowDataFrameName || !string.IsNullOrEmpty(PendingFrame.Name))
-                && IsValueTypeValid(PendingSignal.DataFormat, PendingSignal.StartBit, OnlyAllowByteAlignedDoubles);
+                && IsValueTypeValid(PendingSignal.DataFormat, (uint)PendingSignal.StartBit, OnlyAllowByteAlignedDoubles);
         }
 
         internal static bool IsSignalNameValid(string name)
         {
             // A name must be non-empty, start with an allowed character and contain only allowed
             // characters. The checks short-circuit in this order.
-            return StringMustBeNonEmptyRule.IsValid(name) &&
-                   NameStartCharacterRule.IsValid(name) &&
-                   NameAllowedCharactersRule.IsValid(name);
+            return new StringMustBeNonEmptyRule().Validate(name, null).IsValid &&
+                   new NameStartCharacterRule().Validate(name, null).IsValid &&
+                   new NameAllowedCharactersRule().Validate(name, null).IsValid;
         }
 
         private bool IsValueTypeValid(DataFormat dataFormat, uint startBit, bool onlyAllowByteAlignedDoubles)

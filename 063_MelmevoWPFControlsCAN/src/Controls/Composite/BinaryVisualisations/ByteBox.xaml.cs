@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using ByteOrder = Melmevo.DataSource.ByteOrder;
-using DataFormat = Melmevo.DataSource.DataFormat;
 
 namespace Melmevo.WPF.Controls.CAN.Controls.Composite.BinaryVisualisations
 {
