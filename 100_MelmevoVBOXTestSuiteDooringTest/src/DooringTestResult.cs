@@ -129,7 +129,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
             if (!(((PluginViewModelBase)parent.Parent).MySetting is DooringSettings settings))
                 return;
 
-            (double min, double max)? handleChannel = this.GetMinMaxValueFromStartOfTest(settings.HandleChannel?.Channel);
+            (double max, double min)? handleChannel = this.GetMinMaxValueFromStartOfTest(settings.HandleChannel?.Channel);
             // A handle minimum below the operate bound marks the information category; when no
             // handle data is found, the run is treated as retention.
             var initialHandleState = handleChannel != null && handleChannel.Value.min < settings.HandleOperateLowerBound;
@@ -148,7 +148,7 @@ namespace Melmevo.VBOXTestSuite.DooringTest
             // a deviation of 0.2.
             LateralDeviation = (DistanceMetres)Math.Max(Math.Abs(lateralRange.max), Math.Abs(lateralRange.min));
 
-            (double min, double max) targetSpeed = this.GetMinMaxValueFromStartOfTest(settings.TargetSpeedChannel) ?? (0d, 0d);
+            (double max, double min) targetSpeed = this.GetMinMaxValueFromStartOfTest(settings.TargetSpeedChannel) ?? (0d, 0d);
             // When no speed data is found, min and max are both 0, so MinimumSpeed is 0 km/h and a
             // positive speed target fails it.
             var targetMin = (SpeedKilometresPerHour)targetSpeed.min;

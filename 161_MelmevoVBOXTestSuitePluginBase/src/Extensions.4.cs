@@ -288,8 +288,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="testresult">The test result.</param>
         /// <param name="channelName">Name of the channel.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, string channelName)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, string channelName)
         {
             // A null or empty name returns null straight away, so it is never turned into a
             // channel with a blank name.
@@ -306,8 +306,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="testresult">The test result.</param>
         /// <param name="stdChannel">The standard channel.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, VBoxChannel stdChannel)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, VBoxChannel stdChannel)
         {
             return testresult.GetMinMaxValueFromStartOfTest(new MelmevoChannel(string.Empty, 0, stdChannel));
         }
@@ -317,8 +317,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="testresult">The test result.</param>
         /// <param name="channel">The channel.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, SessionChannelInfo channel)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, SessionChannelInfo channel)
         {
             // The discarded out values are not needed here; only the value list feeds the range. A
             // null or empty list yields null rather than a zero range, so callers can tell "no
@@ -340,8 +340,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="testresult">The test result.</param>
         /// <param name="channel">The channel.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, ChannelInfo channel)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, ChannelInfo channel)
         {
             // A ChannelInfo that has not been resolved against the current session falls back to a
             // lookup by its channel description. Otherwise the session channel already found is
@@ -359,8 +359,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="testresult">The test result.</param>
         /// <param name="channel">The channel.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, MelmevoChannel channel)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromStartOfTest(this IResultRegion testresult, MelmevoChannel channel)
         {
             // Lookup is scoped by the plugin's ContentID, so the same channel can resolve
             // differently for different plugins. A channel absent from the session yields null.
@@ -379,8 +379,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <param name="testresult">The test result.</param>
         /// <param name="channelName">Name of the channel.</param>
         /// <param name="lineresult">The lineresult.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, string channelName, LineResult lineresult)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, string channelName, LineResult lineresult)
         {
             // A null or empty name returns null straight away, so it is never turned into a
             // channel with a blank name.
@@ -398,8 +398,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <param name="testresult">The test result.</param>
         /// <param name="stdChannel">The standard channel.</param>
         /// <param name="lineresult">The lineresult.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, VBoxChannel stdChannel, LineResult lineresult)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, VBoxChannel stdChannel, LineResult lineresult)
         {
             return testresult.GetMinMaxValueFromPreviousLine(new MelmevoChannel(string.Empty, 0, stdChannel), lineresult);
         }
@@ -410,8 +410,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <param name="testresult">The test result.</param>
         /// <param name="channel">The channel.</param>
         /// <param name="lineresult">The lineresult.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, SessionChannelInfo channel, LineResult lineresult)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, SessionChannelInfo channel, LineResult lineresult)
         {
             // Only a TestResult carries LineResults and StartOfTest, so any other condition result
             // yields null instead of a range.
@@ -441,8 +441,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <param name="testresult">The test result.</param>
         /// <param name="channel">The channel.</param>
         /// <param name="lineresult">The lineresult.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, ChannelInfo channel, LineResult lineresult)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, ChannelInfo channel, LineResult lineresult)
         {
             if (channel.CurrentSessionChannel?.Item2 == null)
             {
@@ -459,8 +459,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <param name="testresult">The test result.</param>
         /// <param name="channel">The channel.</param>
         /// <param name="lineresult">The lineresult.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, MelmevoChannel channel, LineResult lineresult)
+        /// <returns>A tuple of max and min value</returns>
+        public static (double max, double min)? GetMinMaxValueFromPreviousLine(this IResultRegion testresult, MelmevoChannel channel, LineResult lineresult)
         {
             var sessionChannel = testresult.Session.GetSessionChannelInfo(channel, testresult.Plugin.ContentID);
             if (sessionChannel != null)
@@ -476,8 +476,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="testresult">The test result.</param>
         /// <param name="channelName">Name of the channel.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMaxValueFromStartOfTest(this IResultRegion testresult, string channelName)
+        /// <returns>(Max value and Timestamp), null in case of Nodata/ no value</returns>
+        public static (double max, double timestamp)? GetMaxValueFromStartOfTest(this IResultRegion testresult, string channelName)
         {
             // A null or empty name returns null straight away, so it is never turned into a
             // channel with a blank name.
@@ -494,8 +494,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         /// <param name="testresult">The test result.</param>
         /// <param name="stdChannel">The standard channel.</param>
-        /// <returns>A tuple of min and max value</returns>
-        public static (double min, double max)? GetMaxValueFromStartOfTest(this IResultRegion testresult, VBoxChannel stdChannel)
+        /// <returns>(Max value and Timestamp), null in case of Nodata/ no value</returns>
+        public static (double max, double timestamp)? GetMaxValueFromStartOfTest(this IResultRegion testresult, VBoxChannel stdChannel)
         {
             return testresult.GetMaxValueFromStartOfTest(new MelmevoChannel(string.Empty, 0, stdChannel));
         }
