@@ -134,7 +134,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                     yield return
                         new TestConfigBasedColumnInfo(
                             "TimeSinceLastRun",
-                            ParameterUnitType.Duration,
+                            ParameterUnitType.TimeInterval,
                             new ResultColumnAttribute(columnOrder),
                             new ResourceMapper(typeof(Resources), "TimeSinceLastRun"));
                     ++columnOrder;
@@ -158,7 +158,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                     {
                         // One column for each temperature channel, holding its average over the
                         // run.
-                        yield return new TestConfigBasedColumnInfo(item.Channel, new ResultColumnAttribute(columnOrder), eAggregateMode.Avg);
+                        yield return new TestConfigBasedColumnInfo(item.Channel, new ResultColumnAttribute(columnOrder), eAggregateMode.Average);
                         ++columnOrder;
                     }
                 }

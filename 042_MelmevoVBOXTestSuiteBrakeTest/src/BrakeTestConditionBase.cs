@@ -47,7 +47,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                 return new OrCondition(
                     new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.GpsSpeedMetres), TriggerCondition.LessThan, this.MySettings.EndSpeed)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.LessThan, this.MySettings.EndSpeed)
                     });
             }
         }
@@ -73,7 +73,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                 // MfddSpeedType chooses whether the start and end bounds are speeds or
                 // percentages. The bound values are passed through without any unit conversion.
                 return new Mfdd(
-                    this.MySettings.MfddSpeedType ? MfddStartEndType.Speed : MfddStartEndType.Percentage, 
+                    this.MySettings.MfddSpeedType ? MfddStartEndType.SpeedKmh : MfddStartEndType.Percent, 
                     this.MySettings.MfddStartWithoutUnitConversion, 
                     this.MySettings.MfddEndWithoutUnitConversion);
             }

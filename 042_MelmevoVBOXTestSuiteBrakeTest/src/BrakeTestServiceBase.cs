@@ -88,13 +88,13 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
 
                     if (!isAboveMaximum && !isBelowMinimum)
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.Good;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                         return Resources.TempOK;
                     }
 
                     if (isAboveMaximum && !isBelowMinimum)
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.Warning;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.InProgress;
                         return Resources.TempHigh;
                     }
 
@@ -102,12 +102,12 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                     // too-high and too-low channels falls through to Invalid.
                     if (!isAboveMaximum && isBelowMinimum)
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.Error;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                         return Resources.TempLow;
                     }
                     else
                     {
-                        valueCategory = DashBoardDataEventArgs.ValueCategory.Invalid;
+                        valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                         return Resources.TempNotOK;
                     }
                 }
@@ -115,7 +115,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                 {
                     // A record from another group shows "--" with no category instead of a stale
                     // temperature verdict.
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.NoValue;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.None;
                     return "--";
                 }
             }
@@ -155,7 +155,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
             // record passes through with just the base processing.
             if (plugin.MySetting != null && ((BrakeTestSettingsBase)plugin.MySetting).WheelChannels != null && ((BrakeTestSettingsBase)plugin.MySetting).WheelChannels.Count != 0 
                 && plugin.CalibratedWheelSpeedChannels != null && plugin.CalibratedWheelSpeedChannels.Length != 0
-                && DataCalibration.CalibrationManager.Instance.IsCalibrated(typeof(SteadySpeedCalibration)))
+                && DataCalibration.CalibrationManager.Instance(plugin.HostId).IsCalibrated(typeof(SteadySpeedCalibration)))
             {
                 foreach (var wheelChannel in plugin.CalibratedWheelSpeedChannels)
                 {

@@ -411,7 +411,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
             {
                 // Wheel duplicates are reported first, and temperature channels are not checked
                 // until the wheel channels are unique.
-                return Resources.DuplicateWheelSpeedChannel;
+                return Properties.Resources.DuplicateWheelSpeedChannel;
             }
 
             List<string> temperatureArray = new List<string>();
@@ -430,7 +430,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
 
             if (temperatureArray.Count != count)
             {
-                return Resources.DuplicateTempChannel;
+                return Properties.Resources.DuplicateTempChannel;
             }
 
             // Base validation runs only when both channel lists are free of duplicates.

@@ -69,7 +69,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
         }
 
         // Gets the centre line deviation
-        [LocalizableDescription("CentreLineDeviation", typeof(Resources))]
+        [LocalizableDescription("CentreLineDeviation", typeof(Properties.Resources))]
         [ResultColumn(7)]
         public DistanceMetres? CentreLineDeviation
         {
@@ -82,7 +82,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
             // The base result is applied first so that GetChannelValue reads this line's data.
             base.OnResultRecieved(result);
 
-            var clc = this.GetChannelValue(VBoxChannel2.CentreLineDeviationDistance);
+            var clc = this.GetChannelValue(VBoxChannel2.CentreLineDeviation);
             // A missing channel value keeps the previous deviation and raises no change
             // notification.
             if (clc.HasValue)

@@ -151,7 +151,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
 
             // Taken at the end of the test; if the channel has no value there, the previous
             // deviation is kept.
-            var centerLine = this.GetValueAtEndOfTest(VBoxChannel2.DistanceFromCentreLine);
+            var centerLine = this.GetValueAtEndOfTest(VBoxChannel2.CentreLineDeviation);
             if (centerLine != null)
             {
                 CentreLineDeviation = (DistanceMetres)centerLine.Value;
@@ -167,7 +167,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                     var v = brakeTestSettings.MfddSpeedType ? brakeTestSettings.MfddEndWithoutUnitConversion : ((double)br.StartOfTest.SpeedKmh * brakeTestSettings.MfddEndWithoutUnitConversion) / 100.0;
                     // MFDD is reported only if the run ended at or below that limit, converted
                     // from m/s² to the default acceleration unit; otherwise it is null.
-                    MFDD = (double)br.EndOfTest.SpeedKmh <= v ? (AccelerationG?)(AccelerationG)AccelerationConstants.ConvertToDefaultAccelerationUnit(br.Mfdd.Result.Value, AccelerationUnit.MeterPerSecondSquare) : null;
+                    MFDD = (double)br.EndOfTest.SpeedKmh <= v ? (AccelerationG?)(AccelerationG)AccelerationConstants.ConvertToDefaultAccelerationUnit(br.Mfdd.Result.Value, AccelerationUnit.MetresPerSecondSquared) : null;
                 }
                 else
                 {

@@ -10,7 +10,7 @@ namespace Melmevo.DataSource
 
         public static double SpeedKmhToUserUnitsScale(SpeedUnit unit) => SpeedConstants.ConvertFromDefaultSpeedUnit(1d, unit);
 
-        public static double SpeedUserUnitsToKmh(double value, SpeedUnit unit) => SpeedConstants.ConvertToDefaultSpeedUnit(value, unit);
+        public static double SpeedUserUnitsToKmh(this double value, SpeedUnit unit) => SpeedConstants.ConvertToDefaultSpeedUnit(value, unit);
 
         public static double DistanceMetresToUserUnits(double metres, DistanceUnit unit) => DistanceConstants.ConvertFromDefaultDistanceUnit(metres, unit);
 

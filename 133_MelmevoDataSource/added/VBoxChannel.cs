@@ -204,6 +204,10 @@ namespace Melmevo.DataSource
         GnssNsa = ADCTriggerFlag | WebcamSyncTime | GalileoSatellites,
         GnssEwa = ADCTriggerFlag | WebcamSyncTime | BeiDouSatellites,
         GPSSpeed3D = ADCTriggerFlag | WebcamSyncTime | User_Defined,
+
+        // The brake test's second digital input (the J2909 test's line input for point 2), which has
+        // no bit of its own: the condition-source bit 63 with bits 23 and 24, which no mask tests.
+        Dig02Status = ADCTriggerFlag | GalileoSatellites | BeiDouSatellites,
         // Channels that only 015's mask of essential online channels names, never a logged
         // channel's standard channel: pairs of that mask's own channels, so that the mask matches
         // exactly satellites, time, latitude, longitude, speed and heading.

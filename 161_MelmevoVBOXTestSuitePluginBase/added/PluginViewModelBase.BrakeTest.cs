@@ -10,5 +10,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// brake tests' average deceleration); none in the base.
         /// </summary>
         protected virtual IEnumerable<ChannelInfo> ExtraPassConditionChannels => Enumerable.Empty<ChannelInfo>();
+
+        /// <summary>The channels a test may start on beyond its own trigger: the common channels.</summary>
+        public List<ChannelInfo> AvailableCommonAdditionalChannels => AvailableCommonChannels;
     }
 }

@@ -37,7 +37,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     if (this.MySettings.StartOnChannelToUse != null && !this.MySettings.StartOnChannelToUse.IsEmpty)
                     {
                         TestCondition customChannel = new TestCondition(this.MySettings.StartOnChannelToUse.Channel,
-                                            TriggerCondition.BelowValue,
+                                            TriggerCondition.LessThan,
                                             20.0,
                                             true);
                         condition.Add(customChannel);
@@ -61,7 +61,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 // trigger-specific tests below are ANDed onto it.
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.RiseAboveValue,
+                    TriggerCondition.ValueGreaterThanAndIncreasing,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 
@@ -73,7 +73,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                         // This uses the same below-20 threshold as PreStartCondition, so a reset
                         // re-arms on the same channel state that originally armed the run.
                         TestCondition customChannel = new TestCondition(this.MySettings.StartOnChannelToUse.Channel,
-                                            TriggerCondition.BelowValue,
+                                            TriggerCondition.LessThan,
                                             20.0,
                                             true);
                         parameters.Add(customChannel);
@@ -87,13 +87,13 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                         {                            
                             // Normal Brake Pedal condition
                             new TestCondition(
-                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.BrakePedal),
-                                TriggerCondition.StateIs,
+                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.BrakeTrigger),
+                                TriggerCondition.True,
                                 true),
                             // External Dig TTL
                             new TestCondition(
-                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Dig1Status),
-                                TriggerCondition.ChannelTransitionsTo,
+                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Shx1DigitalInputState),
+                                TriggerCondition.ValueLessThanOrEqualAndDecreasing,
                                 0,
                                 true),
                             });
@@ -114,7 +114,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 // trigger fires below MinimumTriggerSpeed.
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.RiseAboveValue,
+                    TriggerCondition.ValueGreaterThanAndIncreasing,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 
@@ -127,7 +127,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                         // channel must drop under 20 and then climb past 60 before a run starts,
                         // which keeps a value hovering near one level from retriggering.
                         TestCondition customChannel = new TestCondition(this.MySettings.StartOnChannelToUse.Channel,
-                                            TriggerCondition.RiseAboveValue,
+                                            TriggerCondition.ValueGreaterThanAndIncreasing,
                              60.0, true);
                         parameters.Add(customChannel);
                     }
@@ -140,13 +140,13 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                         {                            
                             // Normal Brake Pedal condition
                             new TestCondition(
-                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.BrakePedal),
-                                TriggerCondition.StateIs,
+                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.BrakeTrigger),
+                                TriggerCondition.True,
                                 true),
                             // External Dig TTL
                             new TestCondition(
-                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Dig1Status),
-                                TriggerCondition.ChannelTransitionsTo,
+                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Shx1DigitalInputState),
+                                TriggerCondition.ValueLessThanOrEqualAndDecreasing,
                                 0,
                                 true),
                             });
@@ -173,12 +173,12 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     !this.MySettings.RLBrakeTempChannel.IsEmpty)
                 {
                     parameters.Add(new TestCondition(this.MySettings.RLBrakeTempChannel.Channel,
-                                        TriggerCondition.BelowValue,
+                                        TriggerCondition.LessThan,
                                         80.0,
                                         true));
 
                     parameters.Add(new TestCondition(this.MySettings.RLBrakeTempChannel.Channel,
-                                       TriggerCondition.AboveValue,
+                                       TriggerCondition.GreaterThan,
                                        120.0,
                                        true));
                 }
@@ -188,12 +188,12 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     !this.MySettings.RRBrakeTempChannel.IsEmpty)
                 {
                     parameters.Add(new TestCondition(this.MySettings.RRBrakeTempChannel.Channel,
-                                        TriggerCondition.BelowValue,
+                                        TriggerCondition.LessThan,
                                         80.0,
                                         true));
 
                     parameters.Add(new TestCondition(this.MySettings.RRBrakeTempChannel.Channel,
-                                       TriggerCondition.AboveValue,
+                                       TriggerCondition.GreaterThan,
                                        120.0,
                                        true));
                 }
@@ -203,12 +203,12 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     !this.MySettings.FLBrakeTempChannel.IsEmpty)
                 {
                     parameters.Add(new TestCondition(this.MySettings.FLBrakeTempChannel.Channel,
-                                       TriggerCondition.BelowValue,
+                                       TriggerCondition.LessThan,
                                        80.0,
                                        true));
 
                     parameters.Add(new TestCondition(this.MySettings.FLBrakeTempChannel.Channel,
-                                       TriggerCondition.AboveValue,
+                                       TriggerCondition.GreaterThan,
                                        120.0,
                                        true));
                 }
@@ -218,12 +218,12 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     !this.MySettings.FRBrakeTempChannel.IsEmpty)
                 {
                     parameters.Add(new TestCondition(this.MySettings.FRBrakeTempChannel.Channel,
-                                       TriggerCondition.BelowValue,
+                                       TriggerCondition.LessThan,
                                        80.0,
                                        true));
 
                     parameters.Add(new TestCondition(this.MySettings.FRBrakeTempChannel.Channel,
-                                       TriggerCondition.AboveValue,
+                                       TriggerCondition.GreaterThan,
                                        120.0,
                                        true));
                 }

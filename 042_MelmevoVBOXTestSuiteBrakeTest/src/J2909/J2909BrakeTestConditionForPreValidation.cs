@@ -27,7 +27,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 // else.
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.RiseAboveValue,
+                    TriggerCondition.ValueGreaterThanAndIncreasing,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 
@@ -37,7 +37,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     // the pre-check starts as soon as the channel leaves the below-20 arming
                     // state.
                     TestCondition customChannel = new TestCondition(this.MySettings.StartOnChannelToUse.Channel,
-                                        TriggerCondition.RiseAboveValue,
+                                        TriggerCondition.ValueGreaterThanAndIncreasing,
                         20.0, true);
                     parameters.Add(customChannel);
                 }
@@ -57,7 +57,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                             // Line n for Point 2
                             new TestCondition(
                                 new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Dig02Status),
-                                TriggerCondition.RiseAboveValue,
+                                TriggerCondition.ValueGreaterThanAndIncreasing,
                                 0.1,
                                 true)
                         });
@@ -93,7 +93,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 if (this.MySettings.StartOnChannelToUse != null && !this.MySettings.StartOnChannelToUse.IsEmpty)
                 {
                     TestCondition customChannel = new TestCondition(this.MySettings.StartOnChannelToUse.Channel,
-                                        TriggerCondition.BelowValue,
+                                        TriggerCondition.LessThan,
                                         20.0,
                                         true); 
                     condition.Add(customChannel);
@@ -112,7 +112,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 Collection<IEvaluatesToBoolean> parameters = new Collection<IEvaluatesToBoolean>();
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.RiseAboveValue,
+                    TriggerCondition.ValueGreaterThanAndIncreasing,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 
@@ -121,7 +121,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 if (this.MySettings.StartOnChannelToUse != null && !this.MySettings.StartOnChannelToUse.IsEmpty)
                 {
                     TestCondition customChannel = new TestCondition(this.MySettings.StartOnChannelToUse.Channel,
-                                        TriggerCondition.BelowValue,
+                                        TriggerCondition.LessThan,
                         20.0, true);
                     parameters.Add(customChannel);
                 }

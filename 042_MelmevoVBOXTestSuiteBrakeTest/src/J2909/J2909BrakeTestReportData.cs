@@ -61,7 +61,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
         /// <summary>
         /// Get the Vehicle Weight
         /// </summary>
-        public string VehicleWeight { get { return this.header.GetSessiondata(this.SessionKey).VehicleWeight == 0 ? string.Empty : ((MassKilogram)this.header.GetSessiondata(this.SessionKey).VehicleWeight).ToString() + " " + MassUnit.KG.LocalisedString(); } }
+        public string VehicleWeight { get { return this.header.GetSessiondata(this.SessionKey).VehicleWeight == 0 ? string.Empty : ((MassKilogram)this.header.GetSessiondata(this.SessionKey).VehicleWeight).ToString() + " " + MassUnit.Kilogram.LocalisedString(); } }
 
         /// <summary>
         /// Get the driver name

@@ -387,12 +387,12 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 // Low (Bad), and only too-hot gives High, shown with the Complete category.
                 if (anyValuesLessThanMinRequirement && anyValuesGreaterThanMaxRequirement)
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.Invalid;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                     return Resources.NotOK;
                 }
                 else if (anyValuesLessThanMinRequirement)
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.Bad;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.NotOK;
                     return Resources.Low;
                 }
                 else if (anyValuesGreaterThanMaxRequirement)
@@ -402,7 +402,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 }
                 else
                 {
-                    valueCategory = DashBoardDataEventArgs.ValueCategory.Good;
+                    valueCategory = DashBoardDataEventArgs.ValueCategory.OK;
                     return Resources.OK;
                 }
             }

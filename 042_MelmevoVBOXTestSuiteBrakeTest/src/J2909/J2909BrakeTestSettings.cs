@@ -96,7 +96,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
             {
                 // The single heading parameter is always 0 in KPA. It does not reflect any setting
                 // held in this class.
-                var titleElmList = new List<HeadingTitle.TitleElemment> { new HeadingTitle.TitleElemment { Value = 0, UnitType = ParameterUnitType.KPA } };
+                var titleElmList = new List<HeadingTitle.TitleElemment> { new HeadingTitle.TitleElemment { Value = 0, UnitType = ParameterUnitType.Pressure } };
                 return new HeadingTitle(Resources.J2909BrakeTestHeaderText, titleElmList);
             }
         }
@@ -143,7 +143,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                         // Choosing the brake-pressed trigger forces zeroing off. Zeroing would
                         // otherwise redirect StartOnChannelToUse to an offset-calibrated channel
                         // built from this one.
-                        this.IsBrakeTriggerChannel = this.startOn.StandardChannel == VBoxChannel.BrakePressed;
+                        this.IsBrakeTriggerChannel = this.startOn.StandardChannel == VBoxChannel.BrakeTrigger;
                         if (this.IsBrakeTriggerChannel)
                         {
                             // Only the true case is handled: switching back to a force channel
@@ -355,7 +355,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     // A placeholder with an empty name, tagged as the BrakePressed standard
                     // channel, is always placed last. Selecting it is what makes
                     // IsBrakeTriggerChannel true in the StartOn setter.
-                    uncategorisedChannelWithBreakTriggerAtLast.Add(new ChannelInfo(new MelmevoChannel(string.Empty, 0.00, VBoxChannel.BrakePressed)));
+                    uncategorisedChannelWithBreakTriggerAtLast.Add(new ChannelInfo(new MelmevoChannel(string.Empty, 0.00, VBoxChannel.BrakeTrigger)));
                 }
                 return uncategorisedChannelWithBreakTriggerAtLast;
             }
@@ -379,7 +379,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
             // isBrakeTriggerChannel has no DataMember, so it is restored from startOn here.
             // ZerosBrakeForceChannel is not reset, so a stored combination of both is kept as
             // loaded.
-            this.IsBrakeTriggerChannel = this.startOn != null && this.startOn.StandardChannel == VBoxChannel.BrakePressed;
+            this.IsBrakeTriggerChannel = this.startOn != null && this.startOn.StandardChannel == VBoxChannel.BrakeTrigger;
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
 
     public override string Description => BrakeTestResources.J2909BrakeTestDescription;
 
-    public override Category PluginCategory => Category.BrakeTest | Category.Trap;
+    public override Category PluginCategory => Category.BrakeTest | Category.BrakeTest;
 
     /// <inheritdoc/>
     protected override bool SaeStandardCorrectedDistance => true;
@@ -70,8 +70,8 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
       {
         // Speed and acceleration gauges are placed side by side as live readings; positions are
         // fractions of the dashboard size.
-        yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed), new Point(0.1, 0.3), DashboardDataMode.Live);
-        yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Acceleration), new Point(0.6, 0.3), DashboardDataMode.Live);
+        yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed), new Point(0.1, 0.3), DashboardDataMode.DisplayValue);
+        yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.LongAccelerationG), new Point(0.6, 0.3), DashboardDataMode.DisplayValue);
       }
     }
 
@@ -133,9 +133,9 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
         // the rate channel.
         if (!((J2909BrakeTestSettings)MySetting).IsBrakeTriggerChannel)
         {
-          yield return new TestConfigBasedColumnInfo(nameof(J2909TestResult.BrakeForceAt), ParameterUnitType.NumberOfNil, new ResultColumnAttribute(order, "N"), new ResourceMapper(typeof(BrakeTestResources), nameof(BrakeTestResources.BrakeForceAtPoint2sCaption)));
+          yield return new TestConfigBasedColumnInfo(J2909TestResult.BrakeForceAtColumnKey, ParameterUnitType.Regular, new ResultColumnAttribute(order, "N"), new ResourceMapper(typeof(BrakeTestResources), nameof(BrakeTestResources.BrakeForceAtPoint2sCaption)));
           order += 1.0;
-          yield return new TestConfigBasedColumnInfo(nameof(J2909TestResult.BrakeRate), ParameterUnitType.NumberOfNil, new ResultColumnAttribute(order), new ResourceMapper(typeof(BrakeTestResources), nameof(BrakeTestResources.BrakeRate)));
+          yield return new TestConfigBasedColumnInfo(J2909TestResult.BrakeRateColumnKey, ParameterUnitType.Regular, new ResultColumnAttribute(order), new ResourceMapper(typeof(BrakeTestResources), nameof(BrakeTestResources.BrakeRate)));
           order += 1.0;
         }
 

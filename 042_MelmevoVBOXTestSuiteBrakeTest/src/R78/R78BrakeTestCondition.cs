@@ -49,7 +49,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
             {
                 //Min Speed Condition
                 var minSpeedCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
-                                                        { new TestCondition(new MelmevoChannel (string.Empty, 0.0d, VBoxChannel.SpeedForDisplay),TriggerCondition.GreaterThanEquals,base.MySettings.MinimumTriggerSpeed, true)
+                                                        { new TestCondition(new MelmevoChannel (string.Empty, 0.0d, VBoxChannel.Speed),TriggerCondition.GreaterThanOrEqual,base.MySettings.MinimumTriggerSpeed, true)
                 });
 
                 var startCondtition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>() { minSpeedCondition });
@@ -62,12 +62,12 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
                     OrCondition c;
                     // For the first digital input, either that input being true or external input
                     // 1 at or below zero counts as braking.
-                    if (this.MySettings.StartOnChannelToUse.StandardChannel == VBoxChannel.FirstDigitalInput1)
+                    if (this.MySettings.StartOnChannelToUse.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         c = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                         {
-                            new TestCondition( new MelmevoChannel(string.Empty,0,VBoxChannel.FirstDigitalInput1),TriggerCondition.Equals, true),
-                            new TestCondition( new MelmevoChannel(string.Empty,0,VBoxChannel.ExternalInput1In ),TriggerCondition.LessThanEquals, 0d, true)
+                            new TestCondition( new MelmevoChannel(string.Empty,0,VBoxChannel.BrakeTrigger),TriggerCondition.True, true),
+                            new TestCondition( new MelmevoChannel(string.Empty,0,VBoxChannel.Shx1DigitalInputState ),TriggerCondition.LessThanOrEqual, 0d, true)
                         });
 
                     }
@@ -75,7 +75,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
                     {
                         // Any other channel triggers on a rising edge past its start value.
                         c = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
-                        { new TestCondition( MySettings.StartOnChannelToUse.Channel,TriggerCondition.RisingEdge, MySettings.startOnMinVal,true)});
+                        { new TestCondition( MySettings.StartOnChannelToUse.Channel,TriggerCondition.ValueGreaterThanAndIncreasing, MySettings.startOnMinVal,true)});
                     }
 
                     brakeActivatedCondition.TestConditions.Add(c);
@@ -86,7 +86,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
                 if (MySettings.HasSecondStartCondition && MySettings.StartOn2ChannelToUse != null && !MySettings.StartOn2ChannelToUse.IsEmpty)
                 {
                     var c = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
-                        { new TestCondition( MySettings.StartOn2ChannelToUse.Channel,TriggerCondition.RisingEdge,MySettings.startOnMinVal2,true)});
+                        { new TestCondition( MySettings.StartOn2ChannelToUse.Channel,TriggerCondition.ValueGreaterThanAndIncreasing,MySettings.startOnMinVal2,true)});
                     brakeActivatedCondition.TestConditions.Add(c);
 
                 }
@@ -105,22 +105,22 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
             {
                 //Min Speed Condition
                 var minSpeedCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
-                { new TestCondition(new MelmevoChannel (string.Empty, 0.0d, VBoxChannel.SpeedForDisplay), TriggerCondition.GreaterThanEquals,base.MySettings.MinimumTriggerSpeed, true) });
+                { new TestCondition(new MelmevoChannel (string.Empty, 0.0d, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual,base.MySettings.MinimumTriggerSpeed, true) });
                 var resetCondition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>() { minSpeedCondition });
 
                 //Brake Channel condition
                 if (this.MySettings.StartOnChannelToUse != null)
                 {
                     OrCondition c;
-                    if (this.MySettings.StartOnChannelToUse.StandardChannel == VBoxChannel.FirstDigitalInput1)
+                    if (this.MySettings.StartOnChannelToUse.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         c = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
-                        { new TestCondition( new MelmevoChannel(string.Empty,0,VBoxChannel.ExternalInput1In ),TriggerCondition.LessThanEquals, 0d,true)});
+                        { new TestCondition( new MelmevoChannel(string.Empty,0,VBoxChannel.Shx1DigitalInputState ),TriggerCondition.LessThanOrEqual, 0d,true)});
                     }
                     else
                     {
                         c = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
-                        { new TestCondition( MySettings.StartOnChannelToUse.Channel,TriggerCondition.RisingEdge,MySettings.startOnMinVal,true)});
+                        { new TestCondition( MySettings.StartOnChannelToUse.Channel,TriggerCondition.ValueGreaterThanAndIncreasing,MySettings.startOnMinVal,true)});
                     }
 
                     resetCondition.TestConditions.Add(c);
@@ -137,10 +137,10 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
             get
             {
                 //0.5 seconds after end Condition
-                yield return new PreDefinedLineCondition(LineAtPoint5SecondsKey, new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.StopWatch1), 0.5d, false, true), true);
+                yield return new PreDefinedLineCondition(LineAtPoint5SecondsKey, new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Timer), 0.5d, false, true), true);
                
                 //1 second after end Condition
-                yield return new PreDefinedLineCondition(LineAtOneSecondsKey, new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.StopWatch1), 1.0d, false, true), true);
+                yield return new PreDefinedLineCondition(LineAtOneSecondsKey, new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Timer), 1.0d, false, true), true);
             }
         }
 

@@ -33,7 +33,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
         protected override object GetCustomGaugeValue(R78BrakeTestViewModel plugin, string key, ChannelsRecord record, SessionBase session, TimeSeconds currentTime,
             SpeedKilometresPerHour currentSpeed, bool isOffline, out DashBoardDataEventArgs.ValueCategory valueCategory)
         {
-            valueCategory = DashBoardDataEventArgs.ValueCategory.Measurement;
+            valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
 
             if (key == "Trigger")
             {
@@ -201,7 +201,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
 
 
                 OrCondition breakForceStartCondition = new OrCondition(new Collection<IEvaluatesToBoolean> {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, (VBoxChannel)16L), TriggerCondition.GreaterThanOrEqualTo, brakeForceStartSpeed,true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, (VBoxChannel)16L), TriggerCondition.GreaterThanOrEqual, brakeForceStartSpeed,true)
                 });
 
                 // Start and stop both use the start speed, so the window opens when speed reaches
@@ -211,14 +211,14 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
                 });
 
                 OrCondition breakForceEndCondition = new OrCondition(new Collection<IEvaluatesToBoolean> {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, (VBoxChannel)16L), TriggerCondition.GreaterThanOrEqualTo, brakeForceEndSpeed,true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, (VBoxChannel)16L), TriggerCondition.GreaterThanOrEqual, brakeForceEndSpeed,true)
                 });
 
                 OrCondition breakForceEndStopCondition = new OrCondition(new Collection<IEvaluatesToBoolean> {
                     new TestCondition(new MelmevoChannel(string.Empty, 0, (VBoxChannel)16L), TriggerCondition.LessThan, brakeForceEndSpeed,true)
                 });
 
-                var testConditions = new DynamicTestCondition(breakForceStartCondition,breakForceStopContition,breakForceEndCondition,breakForceEndStopCondition);
+                var testConditions = new DynamicTestCondition(breakForceStartCondition,breakForceStopContition,breakForceEndCondition,breakForceEndStopCondition, null, null, null, null, null);
 
                 // The ID and the run are saved so a later additional-condition result can be
                 // matched to this run.
@@ -227,7 +227,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
 
                 // The condition only lives while in the for area, so it does not carry over to
                 // later runs.
-                AddDynamicTestCondition(plugin, testRun.Session, testConditions, DynamicConditionLife.WhileInForArea);
+                AddDynamicTestCondition(plugin, testRun.Session, testConditions, DynamicConditionLife.CurrentMainTest);
 
             }
 

@@ -70,7 +70,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
         public override string Description => Resources.R78BrakeTestDescription;
        
 
-        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.RoadTest;
+        public override PluginViewModelBase.Category PluginCategory => PluginViewModelBase.Category.BrakeTest;
        
 
         protected override bool PluginRequiresMainSoftwareRegistration => false;
@@ -82,8 +82,8 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
         protected override eTimeAndDstanceSinceMode
             TimeAndDistanceSinceMode =>
             ((R78BrakeTestSettings)MySetting).TimeSinceLastCompletedOrStartedRun
-                ? eTimeAndDstanceSinceMode.SinceLastCompletedRunOrTestStart
-                : eTimeAndDstanceSinceMode.SinceLastStartedRunOrTestStart;
+                ? eTimeAndDstanceSinceMode.SinceLastCompletedRun
+                : eTimeAndDstanceSinceMode.SinceLastCompletedOrStarted;
 
         protected override IEnumerable<CustomGaugeInfo> PluginSpecificCustomGauges
         {
@@ -135,11 +135,11 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
             {
                 // Default dashboard positions are given as fractions of the dashboard area, as x,
                 // y, width and height.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty,0,VBoxChannel.Speed), new Rect(0.03, 0.01, 0.35, 0.4), DashboardDataMode.Last);
-                yield return new DefaultGaugeLayout("DistSinceTestStart", new Rect(0.03, 0.6, 0.35, 0.4), DashboardDataMode.Last);
-                yield return new DefaultGaugeLayout(TriggerGaugeKey, new Rect(0.53, 0.01, 0.35, 0.3), DashboardDataMode.Last);
-                yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.53, 0.34, 0.35, 0.3), DashboardDataMode.Last);
-                yield return new DefaultGaugeLayout("DistSinceTestEnd", new Rect(0.53, 0.66, 0.35, 0.3),DashboardDataMode.Last);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty,0,VBoxChannel.Speed), new Rect(0.03, 0.01, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("DistSinceTestStart", new Rect(0.03, 0.6, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(TriggerGaugeKey, new Rect(0.53, 0.01, 0.35, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.53, 0.34, 0.35, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("DistSinceTestEnd", new Rect(0.53, 0.66, 0.35, 0.3),DashboardDataMode.DisplayValue);
             }
         }
 
@@ -345,7 +345,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
             // Replaces any start speed set in InitialiseTest with the start of the final result.
             this.StartSpeed = result.StartOfTest.SpeedKmh;
 
-            var latDev = this.GetValueAtEndOfTest(VBoxChannel2.LateralDisplacement);
+            var latDev = this.GetValueAtEndOfTest(VBoxChannel2.CentreLineDeviation);
             if (latDev.HasValue) this.CentreLineDeviation = (DistanceMetres)latDev.Value;
 
             // The cast result is assigned whenever a result is received, regardless of its value.

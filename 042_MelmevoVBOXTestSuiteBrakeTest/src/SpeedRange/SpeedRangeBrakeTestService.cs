@@ -11,7 +11,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
 {
     public class SpeedRangeBrakeTestService : BrakeTestServiceBase<SpeedRangeBrakeTestViewModel, SpeedRangeTestResult, SpeedRangeLineResult>
     {
-        protected override ReportHeaderBase FetchReportHeader(SpeedRangeBrakeTestViewModel plugin) => new SpeedRangeBrakeTestReportHeader(this.GetSessionDataList<SpeedRangeBrakeTestSessionData>(plugin), (SpeedRangeBrakeTestSettings)plugin.MySetting, () => plugin.HeadingWithParametersToDisplay);
+        protected override ReportHeaderBase FetchReportHeader(SpeedRangeBrakeTestViewModel plugin) => new SpeedRangeBrakeTestReportHeader(GetSessionDataList<SpeedRangeBrakeTestSessionData>(plugin), (SpeedRangeBrakeTestSettings)plugin.MySetting, () => plugin.HeadingWithParametersToDisplay);
 
         /// <summary>
         /// Accuracy is the coefficient of variation of the selected, completed stopping distances,

@@ -39,7 +39,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
 
         public override string Description => Melmevo.VBOXTestSuite.BrakeTest.Properties.Resources.SpeedRangeBrakeTestDescription;
 
-        public override PluginViewModelBase.Category PluginCategory => Category.Speed;
+        public override PluginViewModelBase.Category PluginCategory => Category.BrakeTest;
 
         /// <summary>
         /// Adds the footer row that holds the distance accuracy.
@@ -52,7 +52,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
         /// The time and distance gauges count from the last completed or started run only when that
         /// setting is on; otherwise they are disabled.
         /// </summary>
-        protected override eTimeAndDstanceSinceMode TimeAndDistanceSinceMode => !((SpeedRangeBrakeTestSettings)this.MySetting).TimeSinceLastCompletedOrStartedRun ? eTimeAndDstanceSinceMode.Disabled : eTimeAndDstanceSinceMode.SinceLastActionable;
+        protected override eTimeAndDstanceSinceMode TimeAndDistanceSinceMode => !((SpeedRangeBrakeTestSettings)this.MySetting).TimeSinceLastCompletedOrStartedRun ? eTimeAndDstanceSinceMode.None : eTimeAndDstanceSinceMode.SinceLastCompletedOrStarted;
 
         /// <summary>
         /// The default dashboard is a 2x2 grid of speed, time since end, distance since start and
@@ -62,10 +62,10 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedForDisplay), new Rect(0.03, 0.1, 0.35, 0.4), DashboardDataMode.ActualOnly);
-                yield return new DefaultGaugeLayout(nameof(TimeSinceTestEnd), new Rect(0.53, 0.1, 0.35, 0.4), DashboardDataMode.ActualOnly);
-                yield return new DefaultGaugeLayout(nameof(DistSinceTestStart), new Rect(0.03, 0.6, 0.35, 0.4), DashboardDataMode.ActualOnly);
-                yield return new DefaultGaugeLayout(nameof(DistSinceTestEnd), new Rect(0.53, 0.6, 0.35, 0.4), DashboardDataMode.ActualOnly);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Rect(0.03, 0.1, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.53, 0.1, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("DistSinceTestStart", new Rect(0.03, 0.6, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("DistSinceTestEnd", new Rect(0.53, 0.6, 0.35, 0.4), DashboardDataMode.DisplayValue);
             }
         }
     }

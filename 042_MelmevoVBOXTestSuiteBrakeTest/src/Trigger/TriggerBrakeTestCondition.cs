@@ -32,7 +32,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                 // set it is combined by AND with the start-on input.
                 var orCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeX), TriggerCondition.IsEqualTo, this.MySettings.MinimumTriggerSpeed, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.Equal, this.MySettings.MinimumTriggerSpeed, true)
                 });
 
                 var andCondition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
@@ -45,20 +45,20 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                     OrCondition startCondition;
                     // For OCorrWarning, the start fires when that warning becomes true or Aux1
                     // becomes false. Any other channel fires on either side of startOnMinVal.
-                    if (MySettings.StartOn.StandardChannel == VBoxChannel.OCorrWarning)
+                    if (MySettings.StartOn.StandardChannel == VBoxChannel.BrakeTrigger)
                     {
                         startCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                         {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.OCorrWarning), TriggerCondition.IsBecomeTrue, true),
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Aux1), TriggerCondition.IsBecomeFalse, 0, true)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger), TriggerCondition.True, true),
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Shx1DigitalInputState), TriggerCondition.False, 0, true)
                         });
                     }
                     else
                     {
                         startCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                         {
-                        new TestCondition(MySettings.StartOn.Channel, TriggerCondition.IsAfter, this.MySettings.startOnMinVal, true),
-                        new TestCondition(MySettings.StartOn.Channel, TriggerCondition.IsBefore, this.MySettings.startOnMinVal, true)
+                        new TestCondition(MySettings.StartOn.Channel, TriggerCondition.GreaterThan, this.MySettings.startOnMinVal, true),
+                        new TestCondition(MySettings.StartOn.Channel, TriggerCondition.LessThan, this.MySettings.startOnMinVal, true)
                         });
                     }
 
@@ -84,7 +84,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                 {
                     var orCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeX), TriggerCondition.IsEqualTo, this.MySettings.MinimumTriggerSpeed, true)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.Equal, this.MySettings.MinimumTriggerSpeed, true)
                     });
 
                     var andCondition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
@@ -98,18 +98,18 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                         // Reset mirrors the start condition with one trigger per case. For
                         // OCorrWarning it is Aux1 becoming false only; otherwise it is IsAfter
                         // startOnMinVal only.
-                        if (MySettings.StartOn.StandardChannel == VBoxChannel.OCorrWarning)
+                        if (MySettings.StartOn.StandardChannel == VBoxChannel.BrakeTrigger)
                         {
                             startCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                             {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Aux1), TriggerCondition.IsBecomeFalse, 0, true)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Shx1DigitalInputState), TriggerCondition.False, 0, true)
                             });
                         }
                         else
                         {
                             startCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                             {
-                        new TestCondition(MySettings.StartOn.Channel, TriggerCondition.IsAfter, this.MySettings.startOnMinVal, true),
+                        new TestCondition(MySettings.StartOn.Channel, TriggerCondition.GreaterThan, this.MySettings.startOnMinVal, true),
                             });
                         }
 

@@ -75,7 +75,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
         /// </summary>
         protected override object GetCustomGaugeValue(TriggerBrakeTestViewModel plugin, string key, ChannelsRecord record, SessionBase session, TimeSeconds currentTime, SpeedKilometresPerHour currentSpeed, bool isOffline, out DashBoardDataEventArgs.ValueCategory valueCategory)
         {
-            valueCategory = DashBoardDataEventArgs.ValueCategory.NA;
+            valueCategory = DashBoardDataEventArgs.ValueCategory.None;
             if (key == TriggerBrakeTestViewModel.TriggerGaugeKey)
             {
                 ChannelInfo trigger = ((TriggerBrakeTestSettings)plugin.MySetting).StartOn;
@@ -88,7 +88,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                     {
                         // The dedicated trigger input is treated as binary, and only an exact
                         // value of 1 counts as On.
-                        if (trigger.StandardChannel == VBoxChannel.BrakeTestTrigger)
+                        if (trigger.StandardChannel == VBoxChannel.BrakeTrigger)
                         {
                             return val.Value == 1 ? Properties.Resources.TriggerGaugeOnText : Properties.Resources.TriggerGaugeOffText;
                         }

@@ -32,7 +32,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
 
             // A new test starts on the dedicated brake trigger input, so no threshold is needed by
             // default.
-            StartOn = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTestTrigger));
+            StartOn = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger));
 
         }
         #endregion
@@ -79,14 +79,14 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
         {
             get
             {
-                if (startOn != null && startOn.StandardChannel == VBoxChannel.BrakeTestTrigger)
+                if (startOn != null && startOn.StandardChannel == VBoxChannel.BrakeTrigger)
                 {
                     return new HeadingTitle(Resources.TriggerBrakeTestHeaderText1,
                                 new List<HeadingTitle.TitleElemment>() { new HeadingTitle.TitleElemment() { UnitType = ParameterUnitType.Speed, Value = this.endSpeed } });
                 }
 
                 string ch = (startOn != null && !startOn.IsEmpty) ? startOn.CaptionWithoutUnits : string.Empty;
-                ParameterUnitType type = (startOn != null) ? startOn.Channel.GetUnitTypeForChannel() : ParameterUnitType.Unitless;
+                ParameterUnitType type = (startOn != null) ? startOn.Channel.GetUnitTypeForChannel() : ParameterUnitType.Regular;
 
                 return new HeadingTitle(Resources.TriggerBrakeTestHeaderText2, new List<HeadingTitle.TitleElemment>() {
                 new HeadingTitle.TitleElemment() { Text= ch },
@@ -149,7 +149,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
         {
             // The dedicated trigger is binary and needs no threshold. A null channel also needs
             // none.
-            get { return startOn != null && startOn.StandardChannel != VBoxChannel.BrakeTestTrigger; }
+            get { return startOn != null && startOn.StandardChannel != VBoxChannel.BrakeTrigger; }
         }
 
         public double StartOnMinVal
@@ -189,7 +189,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                     availableCommonAdditionalChannelsAndBrakeTrigger.Sort();
                     // The dedicated trigger is inserted after sorting so that it always stays
                     // first in the list.
-                    availableCommonAdditionalChannelsAndBrakeTrigger.Insert(0, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTestTrigger)));
+                    availableCommonAdditionalChannelsAndBrakeTrigger.Insert(0, new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger)));
                 }
                 return availableCommonAdditionalChannelsAndBrakeTrigger;
             }

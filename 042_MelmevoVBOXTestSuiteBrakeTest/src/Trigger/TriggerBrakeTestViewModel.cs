@@ -48,7 +48,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
 
         public override PluginViewModelBase.Category PluginCategory
         {
-            get { return PluginViewModelBase.Category.Other; }
+            get { return PluginViewModelBase.Category.BrakeTest; }
         }
 
         protected override bool PluginRequiresMainSoftwareRegistration
@@ -66,8 +66,8 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                 // This chooses whether "time since" gauges count from the start of the last run or
                 // from the last completed run.
                 return ((TriggerBrakeTestSettings)MySetting).TimeSinceLastCompletedOrStartedRun
-                    ? Melmevo.VBOXTestSuite.PluginBase.eTimeAndDstanceSinceMode.FromStartOfLastRun
-                    : Melmevo.VBOXTestSuite.PluginBase.eTimeAndDstanceSinceMode.IfNotInARunFromStartOfCompletedRun;
+                    ? Melmevo.VBOXTestSuite.PluginBase.eTimeAndDstanceSinceMode.SinceLastCompletedOrStarted
+                    : Melmevo.VBOXTestSuite.PluginBase.eTimeAndDstanceSinceMode.SinceLastCompletedRun;
             }
         }
 
@@ -94,11 +94,11 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                 // Rect values are fractions of the dashboard area. The left column holds speed and
                 // distance; the right column holds trigger, time and distance since the end of the
                 // test.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), new Rect(0.03, 0.01, 0.35, 0.4), DashboardDataMode.Largest);
-                yield return new DefaultGaugeLayout("DistSinceTestStart", new Rect(0.03, 0.6, 0.35, 0.4), DashboardDataMode.Largest);
-                yield return new DefaultGaugeLayout(TriggerGaugeKey, new Rect(0.53, 0.01, 0.35, 0.3), DashboardDataMode.Largest);
-                yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.53, 0.34, 0.35, 0.3), DashboardDataMode.Largest);
-                yield return new DefaultGaugeLayout("DistSinceTestEnd", new Rect(0.53, 0.66, 0.35, 0.3), DashboardDataMode.Largest);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), new Rect(0.03, 0.01, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("DistSinceTestStart", new Rect(0.03, 0.6, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(TriggerGaugeKey, new Rect(0.53, 0.01, 0.35, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.53, 0.34, 0.35, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout("DistSinceTestEnd", new Rect(0.53, 0.66, 0.35, 0.3), DashboardDataMode.DisplayValue);
             }
         }
 

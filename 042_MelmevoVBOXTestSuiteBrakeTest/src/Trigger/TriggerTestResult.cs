@@ -68,7 +68,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
             // sample at the start of the test is used instead, if one is available.
             if (this.StartSpeed == 0)
             {
-                double? speed = GetValueAtStartOfTest(this, VBoxChannel.SpeedOverGround);
+                double? speed = this.GetValueAtStartOfTest(VBoxChannel.SpeedOverGround);
                 if (speed != null)
                 {
                     this.StartSpeed = (SpeedKilometresPerHour)speed.Value;
@@ -77,7 +77,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
 
             // Centre-line deviation is taken from the end of the run and is left unchanged when
             // there is no value.
-            double? csd = GetValueAtEndOfTest(this, VBoxChannel2.CentreLineDeviation);
+            double? csd = this.GetValueAtEndOfTest(VBoxChannel2.CentreLineDeviation);
             if(csd != null)
             {
                 this.CentreLineDeviation = (DistanceMetres)csd.Value;

@@ -11,3 +11,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Melmevo.VBox.Setup.VBox05_100HzSpeedSensor")]
 [assembly: InternalsVisibleTo("Melmevo.VBox.Setup.VB3iSpeedSensor")]
 [assembly: InternalsVisibleTo("Melmevo.VBOXTestSuite.R139Test")]
+[assembly: InternalsVisibleTo("Melmevo.VBOXTestSuite.BrakeTest")]
