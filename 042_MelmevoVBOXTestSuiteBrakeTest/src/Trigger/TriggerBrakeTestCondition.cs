@@ -32,7 +32,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                 // set it is combined by AND with the start-on input.
                 var orCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.Equal, this.MySettings.MinimumTriggerSpeed, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumTriggerSpeed, true)
                 });
 
                 var andCondition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
@@ -84,7 +84,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                 {
                     var orCondition = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.Equal, this.MySettings.MinimumTriggerSpeed, true)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumTriggerSpeed, true)
                     });
 
                     var andCondition = new AndCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>()
