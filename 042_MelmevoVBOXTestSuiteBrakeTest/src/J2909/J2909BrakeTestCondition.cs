@@ -61,7 +61,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 // trigger-specific tests below are ANDed onto it.
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.ValueGreaterThanAndIncreasing,
+                    TriggerCondition.GreaterThan,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 
@@ -114,7 +114,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 // trigger fires below MinimumTriggerSpeed.
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.ValueGreaterThanAndIncreasing,
+                    TriggerCondition.GreaterThan,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 

@@ -27,7 +27,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 // else.
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.ValueGreaterThanAndIncreasing,
+                    TriggerCondition.GreaterThan,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 
@@ -112,7 +112,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 Collection<IEvaluatesToBoolean> parameters = new Collection<IEvaluatesToBoolean>();
                 parameters.Add(new TestCondition(
                     new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed),
-                    TriggerCondition.ValueGreaterThanAndIncreasing,
+                    TriggerCondition.GreaterThan,
                     this.MySettings.MinimumTriggerSpeed,
                     true));
 
