@@ -9,10 +9,10 @@ using System.Linq;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.TxPHTest.TyreInfo;
 using System.Windows;
-using Melmevo.Core.Mvvm;
+// using Melmevo.Core.Mvvm; (a namespace of another generation: nothing in it is used)
 using Melmevo.VBOXTestSuite.TxPHTest.Properties;
-using Melmevo.VBOXTestSuite.TxPHTest.TyreTest;
-using Melmevo.ViewModel.TestConditions;
+// using Melmevo.VBOXTestSuite.TxPHTest.TyreTest; (a namespace of another generation: nothing in it is used)
+// using Melmevo.ViewModel.TestConditions; (a namespace of another generation: nothing in it is used)
 using Melmevo.DataSource;
 using Melmevo.TestConditions.Mining;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;

@@ -150,7 +150,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 			}
 		}
 
-		[ResultColumn(8.0, TestResultColumnContent.Status, null, false)]
+		[ResultColumn(8.0, TestResultColumnContent.DistanceTravelled, null, false)]
 		[LocalizableDescription("Distance_ColumnCaption", typeof(Properties.Resources))]
 		public DistanceMetres? Distance
 		{
@@ -306,7 +306,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 			{
 				// TestTime is read with .Value, so it must hold a value whenever a result is
 				// present.
-				Time = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)base.TestTime.Value);
+				Time = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)(double)base.TestTime.Value);
 				AverageCycleSpeedKmh = ((CycleResult)(object)this.result).AverageSpeedKmh;
 				AverageLoadedSpeedKmh = ((CycleResult)(object)this.result).LoadedAverageSpeedKmh;
 				AverageEmptySpeedKmh = ((CycleResult)(object)this.result).EmptyAverageSpeedKmh;
@@ -342,8 +342,8 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 				RunStartTime = (TimeWithOnePlaceDecimal)num;
 				RunEndTime = (TimeWithOnePlaceDecimal)num2;
 				DumpTime = (TimeWithOnePlaceDecimal)num3;
-				TimeEmpty = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)((CycleResult)(object)this.result).TimeEmpty);
-				TimeLoaded = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)((CycleResult)(object)this.result).TimeLoaded);
+				TimeEmpty = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)(double)((CycleResult)(object)this.result).TimeEmpty);
+				TimeLoaded = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)(double)((CycleResult)(object)this.result).TimeLoaded);
 				txPhFront = (IntegerDataWithoutUnit)((CycleResult)(object)this.result).TxPH.FrontAxle.TimeWeighted;
 				txPhRear = (IntegerDataWithoutUnit)((CycleResult)(object)this.result).TxPH.RearAxle.TimeWeighted;
 				// The corrected front value uses the time-weighted front figure, the average cycle

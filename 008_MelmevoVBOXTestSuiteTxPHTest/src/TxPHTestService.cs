@@ -101,7 +101,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                                      ? new AmbientTemperature((double)settings.DayShiftStartTimeInSeconds - (sessionData.TimeZoneOffSetInSeconds ?? 0), (double)settings.DayShiftMaxTemp, (double)sessionData.DayShiftAmbTemp, (double)sessionData.DayShiftAmbTemp, (double)settings.NightShiftStartTimeInSeconds - (sessionData.TimeZoneOffSetInSeconds ?? 0), (double)settings.NightShiftMaxTemp, (double)sessionData.NightShiftAmbTemp, (double)sessionData.NightShiftAmbTemp)
                                      : new AmbientTemperature(25200, 38, 38, 38, 68400, 20, 20, 20);
             WeightDistribution axleWeights = new WeightDistribution(emptyVehicleWeightTonne, loadedWeightTonnage, frontAxle, rearAxle, []);
-            string weightUnit = TxPHTestViewModel.HasImperialUnit ? MassUnit.Ton.LocalisedString() : MassUnit.KiloGram.LocalisedString();
+            string weightUnit = TxPHTestViewModel.HasImperialUnit ? MassUnit.UsTonne.LocalisedString() : MassUnit.Kilogram.LocalisedString();
             MelmevoChannel vehicleWeightChannel = null;
 
             // The last result grid area is taken as the one holding the cycle results. Only rows
@@ -118,7 +118,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
             {
                 // Runs from inside ProcessData and stores each axle moving average on the record
                 // currently being processed.
-                latestRecord.AddOrModifyChannelValue(session, new(axleMovingAverage.axleChannel, axleMovingAverage.value), plugin, false);
+                latestRecord.AddOrModifyChannelValue(session, new(axleMovingAverage.channelName, axleMovingAverage.value), plugin, false);
             });
             movingAvgTestSetup.FrontAxleChannelName = "MovingAvgFront";
             movingAvgTestSetup.RearAxleChannelName = "MovingAvgRear";
@@ -163,7 +163,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                     // this record before ProcessData runs. Otherwise the averages would land on
                     // the previous record or hit a null record.
                     latestRecord = record;
-                    movingAvgTestSetup.ProcessData(session.Type, (double)session.GpsLatency, [record.ToSample(session)], session.LogRate);
+                    movingAvgTestSetup.ProcessData(session.Type, (double)session.GpsLatency, [record.ToSample(session)], session.LogRate, 0);
                     if (!string.IsNullOrEmpty(movingAvgTestSetup.ErrorMessage))
                     {
                         plugin.ErrorMessage = movingAvgTestSetup.ErrorMessage;
@@ -220,7 +220,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 
                     if (movingAveragevalue.HasValue || (isMoreThanOneSample && cycleTxPHFront.HasValue))
                     {
-                        DateTime dt = session.CreationDateTime.Date;
+                        DateTime dt = session.GetCreationDateTime().Date;
                         // The session date plus the seconds elapsed since that date gives the UTC
                         // time. Adding the offset then shifts it to local time for the report.
                         dt = dt.AddSeconds(record.GetUtcTimeIncludingDay());
@@ -315,8 +315,8 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 
                 if (reference != null)
                 {
-                    double latitude = reference!.Value.Latitude.ConvertToDefaultAngleUnit(AngleUnit.MinutesOfArc) * 60;
-                    double longitude = reference!.Value.Longitude.ConvertToDefaultAngleUnit(AngleUnit.MinutesOfArc) * 60;
+                    double latitude = AngleConstants.ConvertToDefaultAngleUnit(reference!.Value.Latitude, AngleUnit.Radian) * 60;
+                    double longitude = AngleConstants.ConvertToDefaultAngleUnit(reference!.Value.Longitude, AngleUnit.Radian) * 60;
                     BasePoint.Calculate(latitude, longitude);
                 }
 
@@ -334,7 +334,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                         // milliseconds.
                         var minimumTimerConfig = new TxPHDefaultTimerConfiguration((uint)(settings.MinimumDumpTime * 1000), (uint)(settings.MinimumLoadTime * 1000), 5);
                         var minimumSpdConfig = new TxPHDefaultMinimumSpeedConfiguration((double)settings.MinimumDumpSpeed, (double)settings.MinimumLoadSpeed, 5);
-                        plugin.TestSetupUsed = new TxPHGetCycles(((Geodetic)reference).ToEcef(), loadList, dumpList, brakeList, new WeightDistribution(emptyVehicleWeightTonne, loadedWeightTonnage, frontAxle, rearAxle, []), ambientTemperature, minimumTimerConfig, minimumSpdConfig, null, settings.LogCsv);
+                        plugin.TestSetupUsed = new TxPHGetCycles((Melmevo.DataSource.Ecef)((Geodetic)reference).ToEcef(), loadList, dumpList, brakeList, new WeightDistribution(emptyVehicleWeightTonne, loadedWeightTonnage, frontAxle, rearAxle, []), ambientTemperature, minimumTimerConfig, minimumSpdConfig, null, settings.LogCsv);
                         testSetups.Add(plugin.TestSetupUsed);
                     }
                 }

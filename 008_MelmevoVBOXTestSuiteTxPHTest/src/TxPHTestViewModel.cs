@@ -42,7 +42,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
         /// <summary>
         /// Gets a value indicating whether the selected unit is metric or imperial.
         /// </summary>
-        internal static bool HasImperialUnit => FormatOptions.Instance.Speed.Units == SpeedUnit.mph;
+        internal static bool HasImperialUnit => FormatOptions.Instance.Speed.Units == SpeedUnit.MilesPerHour;
 
         /// <summary>
         /// Gets the current selected Tx PH letter.
@@ -74,7 +74,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
         /// <summary>
         /// Gets the category of the Plugin.
         /// </summary>   
-        public override Category PluginCategory => Category.MiningSystems;
+        public override Category PluginCategory => Category.Mining;
 
         /// <summary>
         /// Gets the plugin title.
@@ -124,7 +124,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                 yield return new PluginDefinedChannel(new MelmevoChannel(TxPhRearChannelName, 0), new ResourceMapper(typeof(Properties.Resources), TxPHRearAxleColumnKey, TxPhLetter), false, false);
                 // The weight channel's unit is chosen when the channel is enumerated: tons when
                 // the speed unit is mph, tonnes otherwise.
-                yield return new PluginDefinedChannel(new MelmevoChannel(WeightChannelName, 0, HasImperialUnit ? MassUnit.ton.LocalisedString() : MassUnit.Tonne.LocalisedString()), null, false, false, true, 0);
+                yield return new PluginDefinedChannel(new MelmevoChannel(WeightChannelName, 0, HasImperialUnit ? MassUnit.UsTonne.LocalisedString() : MassUnit.Tonne.LocalisedString()), null, false, false, true, 0);
             }
         }
 

@@ -232,7 +232,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                 // day, plus a day offset, plus the optional time zone offset. For example,
                 // StartTime 3600 on StartDay 1 with an offset of 7200 gives the creation date plus
                 // one day at 03:00.
-                DateTime time0 = parentSession.Session.CreationDateTime.Date;
+                DateTime time0 = parentSession.Session.GetCreationDateTime().Date;
                 time0 = time0.AddSeconds((double)run0.StartTime);
                 time0 = time0.AddDays(run0.StartDay);
                 if (this.Session.TimeZoneOffSetInSeconds != null)
@@ -240,7 +240,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                     time0 = time0.AddSeconds((double)this.Session.TimeZoneOffSetInSeconds);
                 }
 
-                DateTime time1 = parentSession.Session.CreationDateTime.Date;
+                DateTime time1 = parentSession.Session.GetCreationDateTime().Date;
                 time1 = time1.AddSeconds((double)last.EndTime);
                 time1 = time1.AddDays(last.EndDay);
                 if (this.Session.TimeZoneOffSetInSeconds != null)
@@ -262,7 +262,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
             {
                 // Uses the same midnight-plus-day-offset rule as the footer, but here a missing
                 // time zone offset counts as zero.
-                DateTime runDate = TestResult.ParentGrid.Session.Session.CreationDateTime;
+                DateTime runDate = TestResult.ParentGrid.Session.Session.GetCreationDateTime();
                 runDate = runDate.Date;
                 runDate = runDate.AddDays((double)this.TestResult.StartDay);
                 // The offset is added after the day is chosen, so a large enough offset can move

@@ -299,7 +299,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                     }
                                 }
 
-                                foreach (Region region in this.sessions[sessionName].Regions.ToList())
+                                foreach (Region region in parent?.RegionsShownOnMap != false ? this.sessions[sessionName].Regions.ToList() : new List<Region>())
                                 {
                                     if (parent is MultipleRunsTestViewModel && ((MultipleRunsTestViewModel)parent).DrawChartAndMapOnlyForSelectedSessionAndCategory) {
                                         if (region.Category != ((MultipleRunsTestViewModel)parent).SelectedGridSession?.SelectedCategory)
