@@ -60,10 +60,11 @@ namespace Melmevo.VBOXTestSuite.R51Test
                     return null;
                 }
 
-                // A run only starts once the vehicle moves (velocity above 2).
+                // A run only starts while the vehicle moves (velocity above 2; a level, as the
+                // engine ANDs the conditions of one sample step).
                 return new AndCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.ValueGreaterThanAndIncreasing, 2, true),
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.GreaterThan, 2, true),
                     trigger
                 });
             }

@@ -592,7 +592,7 @@ namespace Melmevo.TestConditions.Mining
             // Latitude and longitude are divided by 60, which means the channels are read as
             // minutes; they are turned into east/north metres relative to Reference before the
             // region test.
-            var ned = Geodetic.FromDegrees(CurrentLatitude / 60, CurrentLongitude / 60, 0).ToEcef2().ToNed(Reference);
+            var ned = Reference.ToNed(Geodetic.FromDegrees(CurrentLatitude / 60, CurrentLongitude / 60, 0).ToEcef2());
             return sites.IsPointInsideRegion(new Melmevo.Maths.Point(ned.East, ned.North));
         }
 
@@ -613,8 +613,10 @@ namespace Melmevo.TestConditions.Mining
                 MaximumCycleSpeedKmh,
                 MaximumLoadedSpeedKmh,
                 (AverageCycleSpeed - TempAverageCycleSpeed) / (AverageCycleSpeedCount - TempAverageCycleSpeedCount),
-                ((AverageCycleSpeed - TempAverageCycleSpeed) - EmptyCycleSpeed) / ((AverageCycleSpeedCount - TempAverageCycleSpeedCount) - EmptyCycleSpeedCount),
-                EmptyCycleSpeed / EmptyCycleSpeedCount,
+                // The empty sums run on to this sample too: the next cycle's samples (the Temp
+                // sums, from moving off in the load site) come off them as off the cycle's.
+                ((AverageCycleSpeed - TempAverageCycleSpeed) - (EmptyCycleSpeed - TempAverageCycleSpeed)) / ((AverageCycleSpeedCount - TempAverageCycleSpeedCount) - (EmptyCycleSpeedCount - TempAverageCycleSpeedCount)),
+                (EmptyCycleSpeed - TempAverageCycleSpeed) / (EmptyCycleSpeedCount - TempAverageCycleSpeedCount),
                 WeightDistribution,
                 TxPHHelper.GetAmbientTemperature(AmbientTemperature, CurrentStartLine.Value.UtcTimeIncludingDayCount, logCalculations, TxPHHelper.AmbientTemperatureCalculationsFile),
                 LoadSiteUtcTime));
