@@ -18,6 +18,8 @@ namespace VDMSTouchCTS
             InitializeComponent();
             var fileVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
             this.Title = string.Format("{0} {1}.{2}.{3}", fileVersionInfo.ProductName, fileVersionInfo.ProductMajorPart, fileVersionInfo.ProductMinorPart, fileVersionInfo.ProductBuildPart);
+            // the offline GalviVan set-up and its centreline view (nothing else creates them)
+            this.Container.Content = new Vdms().View;
         }
     }
 }

@@ -53,6 +53,6 @@ namespace Melmevo.DataSource
         /// A copy of the signal (its settings are values and text, so the copy shares nothing that
         /// can change).
         /// </summary>
-        public object Clone() => this.MemberwiseClone();
+        public override object Clone() => this.MemberwiseClone();
     }
 }

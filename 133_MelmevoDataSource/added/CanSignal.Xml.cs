@@ -11,7 +11,7 @@ namespace Melmevo.DataSource
         /// <summary>
         /// A new signal with the same values (the copy has no listeners of its own yet).
         /// </summary>
-        public object Clone()
+        public virtual object Clone()
         {
             return new CanSignal
             {
