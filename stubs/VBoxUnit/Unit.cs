@@ -236,6 +236,14 @@ namespace VBoxUnit
                     TotalDistanceResetCount++;
                     return StandardProtocol.Reply(true);
 
+                case ComPort.ConfigureWiFiCommand:
+                case ComPort.WiFiStatusCheckCommand:
+                case ComPort.WiFiTxTestCommand:
+                case ComPort.WiFiVersionCommand:
+                case ComPort.WiFiUpgradeCommand:
+                case ComPort.FakeSerialTxCommand:
+                    return AnswerWiFi(body);
+
                 default:
                     return StandardProtocol.Reply(false);
             }
