@@ -10,6 +10,12 @@ namespace Melmevo.Utilities
     /// </summary>
     public class ExceptionSerialization
     {
+        /// <summary>
+        /// Seconds after start-up at which the program sends in the kept reports (set by 148's App; the
+        /// sending service is the maker's and is not in the tree, so the reports stay in their folder).
+        /// </summary>
+        public int AutoUploadAfterSeconds { get; set; }
+
         public void Serialize(Exception exception, string folder)
         {
             Directory.CreateDirectory(folder);

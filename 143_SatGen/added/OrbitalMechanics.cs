@@ -48,6 +48,23 @@ public static class OrbitalMechanics
         return anomaly;
     }
 
+    /// <summary>The WGS 84 equatorial radius [m], from which a circular orbit's height is measured.</summary>
+    private const double EarthEquatorialRadius = 6378137.0;
+
+    /// <summary>
+    /// The period T = 2 pi sqrt(a^3 / GM) [s] of a circular orbit at the height [m] above the equatorial
+    /// radius; GM is the Earth's unless another is given.
+    /// </summary>
+    public static double GetOrbitalPeriod(ref double height, double? gravitationalParameter)
+        => GetOrbitalPeriodOfAxis(EarthEquatorialRadius + height, gravitationalParameter);
+
+    /// <summary>The period T = 2 pi sqrt(a^3 / GM) [s] of the orbit that the elements describe.</summary>
+    public static double GetOrbitalPeriod(KeplerianElements elements, double? gravitationalParameter)
+        => GetOrbitalPeriodOfAxis(elements.SemiMajorAxis, gravitationalParameter);
+
+    private static double GetOrbitalPeriodOfAxis(double semiMajorAxis, double? gravitationalParameter)
+        => 2 * Math.PI * Math.Sqrt(semiMajorAxis * semiMajorAxis * semiMajorAxis / (gravitationalParameter ?? EarthGM));
+
     /// <summary>The mean motion n = sqrt(GM / a^3) [rad/s] of an orbit with the semi-major axis a [m].</summary>
     public static double SemiMajorAxisToMeanMotion(double semiMajorAxis)
         => Math.Sqrt(EarthGM / (semiMajorAxis * semiMajorAxis * semiMajorAxis));

@@ -13,7 +13,7 @@ using Properties = Melmevo.SatGen.Properties;
 /// <summary>
 /// Provides access to class for serializing and deserializing user settings.
 /// </summary>
-internal class AppSettings : BaseService, Melmevo.SatGen.IApplicationSettings, Melmevo.SatGen.Core.IApplicationSettings
+internal partial class AppSettings : BaseService, Melmevo.SatGen.IApplicationSettings, Melmevo.SatGen.Core.IApplicationSettings
 {
     #region Fields
 

@@ -6,7 +6,7 @@ using Application = System.Windows.Application;
 /// <summary>
 /// Abstract base class for <see cref="ContextItemViewModel"/> that includes progress reporting.
 /// </summary>
-abstract class ProgressContextViewModel : ContextItemViewModel
+abstract partial class ProgressContextViewModel : ContextItemViewModel
 {
     /// <summary>
     /// Holds the progress percentage value.

@@ -18,7 +18,7 @@ using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 using Dynamics = Melmevo.Kinematics.Dynamics;
 
 // 'Import' module includes functionality that is unique to all scenarios with imported route.
-internal class ImportViewModel : ScenarioEditorViewModel
+internal partial class ImportViewModel : ScenarioEditorViewModel
 {
 	
 	private readonly RouteMapViewModel routeMap;
@@ -294,10 +294,10 @@ internal class ImportViewModel : ScenarioEditorViewModel
 		// untouched.
 		switch (EditedScenario.ImportedTrajectoryData.DataType)
 		{
-		case ImportedTrajectoryData.ImportedDataType.Nmea:
+		case ImportedTrajectoryData.ImportedDataType.NMEA:
 			mode = ImportMode.NMEA;
 			break;
-		case ImportedTrajectoryData.ImportedDataType.Vbox:
+		case ImportedTrajectoryData.ImportedDataType.VBOX:
 			mode = ImportMode.VBOX;
 			break;
 		default:

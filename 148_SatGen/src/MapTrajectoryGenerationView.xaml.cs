@@ -135,7 +135,7 @@ internal class MapToolbarViewModel : RealTimeEditorBase
 		{
 			ImportedTrajectoryData importedTrajectoryData = base.EditedScenario.ImportedTrajectoryData;
 			// False when the scenario has no imported trajectory data.
-			return importedTrajectoryData != null && importedTrajectoryData.DataType == SatelliteType.Orbital;
+			return importedTrajectoryData != null && importedTrajectoryData.DataType == ImportedTrajectoryData.ImportedDataType.OrbitalTrajectory;
 		}
 	}
 

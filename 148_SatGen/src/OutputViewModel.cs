@@ -436,7 +436,7 @@ internal class OutputViewModel : ScenarioEditorViewModel
                 // Only imported trajectory data of a type other than Photo makes the length affect
                 // output parameters, so only then is a refresh requested.
                 if (EditedScenario.ImportedTrajectoryData is not null &&
-                    EditedScenario.ImportedTrajectoryData.DataType != TrajectoryDatasetType.Photo)
+                    EditedScenario.ImportedTrajectoryData.DataType != ImportedTrajectoryData.ImportedDataType.Unknown)
                 {
                     RequestRefresh();
                 }

@@ -20,7 +20,7 @@ using Properties = Melmevo.SatGen.Properties;
 /// <summary>
 /// The queue view model.
 /// </summary>
-internal class QueueViewModel : ScenarioEditorViewModel
+internal partial class QueueViewModel : ScenarioEditorViewModel
 {
     /// <summary>
     /// The product guid.
@@ -266,9 +266,9 @@ internal class QueueViewModel : ScenarioEditorViewModel
     /// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
     private void OnMainViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(IViewModel.SimulationState))
+        if (e.PropertyName == nameof(BaseOutput.SimulationState))
         {
-            OnPropertyChangedUI(nameof(IViewModel.SimulationState));
+            OnPropertyChangedUI(nameof(BaseOutput.SimulationState));
             // The tooltip text depends on SimulationState, so it is refreshed with it.
             OnPropertyChangedUI(nameof(PlayPauseAllToolTip));
         }

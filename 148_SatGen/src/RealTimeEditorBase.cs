@@ -71,7 +71,7 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
     {
         get
         {
-            return RouteEditor.IsWaitingToGenerateRoute;
+            return simulation.IsWaitingToGenerateRoute;
         }
     }
 
@@ -83,7 +83,7 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
     {
         get
         {
-            return !this.IsWaitingToGenerateRoute && RouteEditor.IsGeneratingRoute;
+            return !this.IsWaitingToGenerateRoute && simulation.IsGeneratingRoute;
         }
     }
 
@@ -91,7 +91,7 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
     {
         get
         {
-            return !this.IsWaitingToGenerateRoute && !this.IsGeneratingRoute && RouteEditor.IsGeneratingActiveSatelliteCount;
+            return !this.IsWaitingToGenerateRoute && !this.IsGeneratingRoute && simulation.IsGeneratingActiveSatelliteCount;
         }
     }
 
@@ -230,7 +230,7 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
         // A trajectory counts as live when nothing is imported or the imported data is not
         // observations.
         var isLiveTrajectory = this.EditedScenario.ImportedTrajectoryData == null ||
-                               this.EditedScenario.ImportedTrajectoryData.DataType != TrajectoryDataType.Observations;
+                               this.EditedScenario.ImportedTrajectoryData.DataType is not (ImportedTrajectoryData.ImportedDataType.NMEA or ImportedTrajectoryData.ImportedDataType.VBOX);
 
         // The handler unsubscribes itself so later Loaded events do not reset the map model again.
         this.RealTimeMapViewModel.Loaded -= this.RealTimeMapViewModel_Loaded;
@@ -240,7 +240,7 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
         // Live trajectories bound the editor's zoom between two configured limits. Max is applied
         // last, so if the limits cross, the lower bound wins. Observation data keeps the editor's
         // zoom as it is.
-        this.RealTimeMapViewModel.Zoom = isLiveTrajectory
+        this.RealTimeMapViewModel.MapModel.Zoom = isLiveTrajectory
             ? Math.Max(Math.Min(ResourceArrays.GetInt32(5), this.EditedMapModel.Zoom), ResourceArrays.GetInt32(60))
             : this.EditedMapModel.Zoom;
         this.isRealTimeMapLoaded = true;
@@ -287,7 +287,7 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
             return;
         }
 
-        if (e.PropertyName == nameof(this.outputService.CurrentState))
+        if (e.PropertyName == nameof(BaseOutput.SimulationState))
         {
             // A change of output state goes through the same path as an output start, with empty
             // arguments.
@@ -372,7 +372,7 @@ internal abstract partial class RealTimeEditorBase : ScenarioEditorViewModel
         this.isRealTimeMapLoaded = false;
 
         // Reset the map view model on completion.
-        this.MapViewModel.CurrentLocation = this.EditedMapModel.CurrentLocation;
+        this.MapViewModel.MapModel.CurrentLocation = this.EditedMapModel.CurrentLocation;
         this.OnPropertyChangedUI(nameof(this.MapViewModel));
     }
 

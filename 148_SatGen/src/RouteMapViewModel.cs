@@ -265,7 +265,7 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
                 PositionAlongRoute? positionAlongRoute = null;
                 // A waypoint ID takes precedence. Otherwise the elapsed time is used, with 0 when
                 // it has none.
-                positionAlongRoute = ((!item.WaypointID.HasValue) ? settings.yy(item.ElapsedTime ?? 0.0) : settings.yy(item.WaypointID.Value));
+                positionAlongRoute = ((!item.WaypointID.HasValue) ? settings.GetPositionAlongRoute(item.ElapsedTime ?? 0.0) : settings.GetPositionAlongRoute(item.WaypointID.Value));
                 if (positionAlongRoute.HasValue)
                 {
                     list.Add(new MarkerOverlayPosition(positionAlongRoute.Value.Location, 0.0));
@@ -275,7 +275,7 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         }
         if (updateSelection)
         {
-            PositionAlongRoute? positionAlongRoute2 = timelineViewModel.SelectedElapsedTime.HasValue ? settings.yy(timelineViewModel.SelectedElapsedTime.Value) : null;
+            PositionAlongRoute? positionAlongRoute2 = timelineViewModel.SelectedElapsedTime.HasValue ? settings.GetPositionAlongRoute(timelineViewModel.SelectedElapsedTime.Value) : null;
             // There is either one marker at the selected time or none, which clears the overlay.
             MarkerOverlayPosition[] positions = ((positionAlongRoute2 != null) ? new MarkerOverlayPosition[1]
             {

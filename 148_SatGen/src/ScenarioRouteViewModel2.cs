@@ -461,7 +461,7 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
             case MarkerEventArgs.EventKind.RouteChanged:
                 // No regeneration while an import is in progress. The MapChanged event is dropped
                 // here rather than deferred.
-                if (ViewModelLocator.Get<ImportViewModel>().ImportStatus == TrajectoryImportStatus.InProgress)
+                if (ViewModelLocator.Get<ImportViewModel>().ImportStatus == Melmevo.SatGen.ImportStatus.Importing)
                 {
                     break;
                 }
@@ -543,7 +543,7 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
             case nameof(Scenario.ImportedTrajectoryData):
                 // Road-trajectory imports do not regenerate the route. A null
                 // ImportedTrajectoryData is not equal to RoadTrajectory, so it does regenerate.
-                if (this.EditedScenario.ImportedTrajectoryData?.DataType == TrajectoryImportType.RoadTrajectory)
+                if (this.EditedScenario.ImportedTrajectoryData?.DataType == ImportedTrajectoryData.ImportedDataType.Route)
                 {
                     break;
                 }

@@ -20,7 +20,7 @@ using Infralution.Localization.Wpf;
 /// Top-level view model for the main window. It keeps the panel view models it is given for binding
 /// and builds the window title from the version, the scenario name and the licensed features.
 /// </summary>
-internal class ShellViewModel : ScenarioEditorViewModel
+internal partial class ShellViewModel : ScenarioEditorViewModel
 {
 	private readonly FeatureLicenseService featureLicenseService;
 	private readonly MainViewModel ribbonViewModel;

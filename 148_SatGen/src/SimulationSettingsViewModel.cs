@@ -516,7 +516,7 @@ internal abstract class SimulationSettingsViewModel : ScenarioEditorViewModel
         {
             switch (e.PropertyName)
             {
-                case nameof(dynamicsVM.Altitude):
+                case nameof(EditedScenario.Altitude):
                     break;
                 default:
                     if (EditedScenario.Dynamics == Dynamics.Custom)

@@ -11,7 +11,7 @@ using Melmevo.Utilities;
 using Constellation = Melmevo.Gnss.SatGen.Constellation;
 using ViewModelLocator = Melmevo.SatGen.ViewModelLocator;
 
-internal class SimulationTimelineViewModel : ScenarioEditorViewModel
+internal partial class SimulationTimelineViewModel : ScenarioEditorViewModel
 {
     private readonly ScenarioRouteViewModel2 mapVM;
 
@@ -509,7 +509,7 @@ internal class SimulationTimelineViewModel : ScenarioEditorViewModel
         {
             // These two properties trigger a recount only in RaceViewRoute mode. The recount is
             // scheduled 1 s after the rebuild.
-            if(EditedScenario.EditorMode == SatGenMode.RaceViewRoute)
+            if(EditedScenario.EditorMode == EditorMode.RouteGenerator)
             {
                 UpdateTimeline();
                 routeGeneraterTaskRunner.Schedule(TimeSpan.FromSeconds(1));

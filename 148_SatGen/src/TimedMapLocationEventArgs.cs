@@ -5,7 +5,7 @@ using Melmevo.SatGen;
 /// <summary>
 /// Event arguments for when a location is changed at a given elapsed time.
 /// </summary>
-internal class TimedMapLocationEventArgs : System.EventArgs
+internal partial class TimedMapLocationEventArgs : System.EventArgs
 {
     /// <summary>
     /// Readonly fields can only be set while constructing, so the event data cannot change after it

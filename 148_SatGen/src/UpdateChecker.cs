@@ -155,7 +155,7 @@ internal sealed class UpdateChecker
                 () =>
                     {
                         var updaterWindow = new Melmevo.WPF.Controls.UpdaterWindow(
-                            result.AppAndPlugins,
+                            result.Software,
                             result.Settings,
                             result.HelpPages,
                             null)

@@ -37,5 +37,11 @@ namespace Melmevo.SatGen.Core
         public bool IsVisible { get; }
 
         public bool IsChecked { get; set; }
+
+        /// <summary>
+        /// The satellite's health code as its almanac gives it (0 healthy). The look angles are computed from
+        /// positions, which carry no health, so it stays 0 unless the caller sets it.
+        /// </summary>
+        public int Health { get; set; }
     }
 }

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace Melmevo.SatGen.Core;
 
-public class AlmanacService : BaseSatGenService
+public partial class AlmanacService : BaseSatGenService
 {
     #region Members
     private AlmanacLibrary almanacLibrary;

@@ -12,7 +12,7 @@ namespace Melmevo.SatGen.Core
   /// satellite limits. Without a scenario simulation, getters return defaults and setters do
   /// nothing.
   /// </summary>
-  public class LabSatRealTimeOutput : BaseLabSatOutput<BaseLabSatRealTimeOutputParameters>
+  public partial class LabSatRealTimeOutput : BaseLabSatOutput<BaseLabSatRealTimeOutputParameters>
   {
     internal LabSatRealTimeOutput(BaseLabSatRealTimeOutputParameters parameters)
       : base(parameters)

@@ -87,6 +87,7 @@ namespace Melmevo.SatGen.Core
                 // The change is raised after the handlers are detached from the old output but
                 // before they are attached to the new one.
                 OnPropertyChanged(nameof(ActiveOutput), false);
+                OnPropertyChanged(nameof(IsOutputting), false);
 
                 //add handlers to current output
                 if (activeOutput != null)

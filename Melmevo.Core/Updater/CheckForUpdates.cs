@@ -33,6 +33,9 @@ namespace Melmevo.Core.Updater
         public enum Product
         {
             ImportablePlugin,
+
+            /// <summary>The SatGen program itself (148): the catalogue entry is the program, the assembly its own.</summary>
+            SatGenX,
         }
 
         /// <summary>
@@ -45,8 +48,18 @@ namespace Melmevo.Core.Updater
             string id = this.assembly?.GetName().Name ?? this.title;
             var plugin = new InstalledPlugin { PluginID = id, Title = this.title, Version = installed };
             var completion = new TaskCompletionSource<Result>();
-            new SoftwareUpdateChecker(this.product.ToString(), new Version(int.MaxValue, 0), this.title, new List<IUpdaterCompatiblePlugin> { plugin })
-                .CheckUpdatesAsync((software, settings, help) => completion.SetResult(new Result(software.Where(c => c.IsPlugin).Select(c => new AppOrPlugin(c.Id, c.LatestVersion.ToString())).ToList())), string.Empty);
+            if (this.product == Product.ImportablePlugin)
+            {
+                new SoftwareUpdateChecker(this.product.ToString(), new Version(int.MaxValue, 0), this.title, new List<IUpdaterCompatiblePlugin> { plugin })
+                    .CheckUpdatesAsync((software, settings, help) => completion.SetResult(new Result(software.Where(c => c.IsPlugin).Select(c => new AppOrPlugin(c.Id, c.LatestVersion.ToString())).ToList())), string.Empty);
+            }
+            else
+            {
+                // A program is checked under its product name against its own version, with its settings and help.
+                new SoftwareUpdateChecker(this.product.ToString(), installed, this.title, new List<IUpdaterCompatiblePlugin>())
+                    .CheckUpdatesAsync((software, settings, help) => completion.SetResult(new Result(software, settings, help)), string.Empty);
+            }
+
             return completion.Task;
         }
 
@@ -56,7 +69,33 @@ namespace Melmevo.Core.Updater
             public Result(List<AppOrPlugin> appAndPlugins)
             {
                 this.AppAndPlugins = appAndPlugins;
+                this.Software = new List<SoftwareAndPluginInstallationEntity>();
+                this.Settings = new List<PluginSettingInstallationEntity>();
+                this.HelpPages = new List<OfflineHelpContentInstallationEntity>();
             }
+
+            /// <summary>
+            /// A program's result: its updates, settings and help pages to install. Without an answer (null
+            /// updates: offline, or the check failed) the result is empty and has an error.
+            /// </summary>
+            public Result(List<SoftwareAndPluginInstallationEntity> software, List<PluginSettingInstallationEntity> settings, List<OfflineHelpContentInstallationEntity> helpPages)
+            {
+                this.HasError = software == null;
+                this.Software = software ?? new List<SoftwareAndPluginInstallationEntity>();
+                this.Settings = settings ?? new List<PluginSettingInstallationEntity>();
+                this.HelpPages = helpPages ?? new List<OfflineHelpContentInstallationEntity>();
+                this.AppAndPlugins = this.Software.Select(c => new AppOrPlugin(c.Id, c.LatestVersion?.ToString())).ToList();
+            }
+
+            /// <summary>The updates to install, as the updater window takes them.</summary>
+            public List<SoftwareAndPluginInstallationEntity> Software { get; }
+
+            public List<PluginSettingInstallationEntity> Settings { get; }
+
+            public List<OfflineHelpContentInstallationEntity> HelpPages { get; }
+
+            /// <summary>Whether the check gave no answer.</summary>
+            public bool HasError { get; }
 
             public List<AppOrPlugin> AppAndPlugins { get; }
 

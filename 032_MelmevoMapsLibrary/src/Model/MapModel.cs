@@ -13,7 +13,7 @@ namespace Melmevo.MapsLibrary.Model
 	/// Represents a model that contains information about the map
 	/// and its behaviour.
 	/// </summary>
-	public class MapModel : BasePropertyChanged, IMapModel
+	public partial class MapModel : BasePropertyChanged, IMapModel
     {
 		/// <summary>
 		/// Upper bound passed to the position lock, so a SetCurrentPosition call that cannot get

@@ -68,9 +68,25 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
         public Dictionary<Guid, IEnumerable<Geodetic>> RouteOverlays { get; } = new Dictionary<Guid, IEnumerable<Geodetic>>();
 
         /// <summary>
-        /// Gets the context menu, built on every read from <see cref="DefaultContextMenu"/>.
+        /// Gets the context menu: the one set, else built on every read from <see cref="DefaultContextMenu"/>.
         /// </summary>
-        public ObservableCollection<ContextMenuItemViewModel> ContextMenu => DefaultContextMenu;
+        public ObservableCollection<ContextMenuItemViewModel> ContextMenu
+        {
+            get => _contextMenu ?? DefaultContextMenu;
+            set
+            {
+                // A menu set by the program replaces the default one until it is set back to null.
+                _contextMenu = value;
+                OnPropertyChangedUI(nameof(ContextMenu));
+            }
+        }
+
+        private ObservableCollection<ContextMenuItemViewModel> _contextMenu;
+
+        /// <summary>
+        /// Raised once the view has handed its map control over (Initialise).
+        /// </summary>
+        public event EventHandler Loaded;
 
         /// <summary>
         /// Gets the items of the map's context menu (a null item is a separator).
@@ -186,6 +202,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
         public virtual void Initialise(DependencyObject mapControl)
         {
             MapService.Initialise(mapControl);
+            Loaded?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

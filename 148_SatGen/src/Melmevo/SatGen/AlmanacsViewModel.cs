@@ -276,7 +276,7 @@ namespace Melmevo.SatGen
                 var date = this.EditedScenario.SimulationTime;
                 // date is passed by ref. The scenario's SimulationTime is not reassigned here
                 // whatever VerifyAlmanac does with it.
-                if (Constellation.VerifyAlmanac(almanacPath, ct, ref date, this.EditedScenario.Constellations.Values.ToArray()))
+                if (Constellation.VerifyAlmanac(almanacPath, ct, Geodetics.GnssTime.FromUtc(date), this.EditedScenario.Constellations.Values.ToArray()))
                 {
                     var directory = Path.GetDirectoryName(openFileDialog.FileName);
                     // A path with no directory part, such as a drive root, gives null or empty. It

@@ -10,7 +10,7 @@ namespace Melmevo.SatGen;
 /// The Core prefix is required because this interface shares its name; left unqualified, the base
 /// would resolve to this interface itself.
 /// </summary>
-public interface IApplicationSettings : Core.IApplicationSettings
+public partial interface IApplicationSettings : Core.IApplicationSettings
 {
     /// <summary>
     /// There is one folder per output format, so each format can be written to its own location.

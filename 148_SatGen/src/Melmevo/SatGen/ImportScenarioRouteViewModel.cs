@@ -18,7 +18,7 @@ namespace Melmevo.SatGen
     /// Import-route editor page. Its commands apply the import defaults (elevation, target speed,
     /// apex distance limit) to every location.
     /// </summary>
-    class ImportScenarioRouteViewModel : SimulationSettingsViewModel
+    partial class ImportScenarioRouteViewModel : SimulationSettingsViewModel
     {
         private readonly ICommand _applyUseElevationToAll;
         private readonly ICommand _applyDefaultTargetSpeedToAll;
@@ -43,14 +43,14 @@ namespace Melmevo.SatGen
         /// Tcx24FromCourse and Gpx always use the altitude, and every other import mode never does.
         /// </summary>
         public override bool UseScenarioAltitude =>
-            EditedScenario.ImportMode == ImportMode.TimestampedCoordinates
-                ? EditedScenario.KmlUseHeightAsStopTime
-                : EditedScenario.ImportMode == ImportMode.Tcx24FromCourse ? true : EditedScenario.ImportMode == ImportMode.Gpx; // Use height profile graph for "Tcx24FromCourse" and Gpx route files
+            SimulationOptionsSource.ImportMode == ImportMode.TimestampedCoordinates
+                ? SimulationOptionsSource.KmlUseHeightAsStopTime
+                : SimulationOptionsSource.ImportMode == ImportMode.Tcx24FromCourse ? true : SimulationOptionsSource.ImportMode == ImportMode.Gpx; // Use height profile graph for "Tcx24FromCourse" and Gpx route files
 
         /// <summary>
         /// Only these two import modes allow the trajectory to be edited.
         /// </summary>
-        public bool CanModifyTrajectory => EditedScenario.ImportMode == ImportMode.TimestampedCoordinates || EditedScenario.ImportMode == ImportMode.Tcx24FromCourse;
+        public bool CanModifyTrajectory => SimulationOptionsSource.ImportMode == ImportMode.TimestampedCoordinates || SimulationOptionsSource.ImportMode == ImportMode.Tcx24FromCourse;
         
         public ICommand ApplyUseElevationToAllCommand => _applyUseElevationToAll;
 

@@ -312,7 +312,7 @@ namespace Melmevo.SatGen
             // writes and saves the settings on every selection.
             if (IsManualIPAddressMode)
             {
-                _ = Core.ViewModelLocator.Get<IApplicationService>().Invoke(() =>
+                _ = Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() =>
                 {
                     // This clears the previous result before the address is tried. The Invoke is
                     // not awaited, so it may run after the select call has started.
@@ -321,7 +321,7 @@ namespace Melmevo.SatGen
                 });
 
                 var result = await OutputParameters.SelectLabSat4RT(ManuallyEnteredLabSat4RTIPAddress);
-                await Core.ViewModelLocator.Get<IApplicationService>().Invoke(() =>
+                await Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() =>
                 {
                     if (result)
                     {
@@ -359,7 +359,7 @@ namespace Melmevo.SatGen
             }
 
             // Update the UI for a selection currently in progress
-            await Core.ViewModelLocator.Get<IApplicationService>().Invoke(() => IsSelecting = false);
+            await Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() => IsSelecting = false);
         }
     }
 }

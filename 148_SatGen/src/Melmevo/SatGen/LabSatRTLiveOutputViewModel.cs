@@ -14,7 +14,7 @@ using System.Threading;
 
 namespace Melmevo.SatGen;
 
-class LabSatRTLiveOutputViewModel : ProgressContextViewModel
+partial class LabSatRTLiveOutputViewModel : ProgressContextViewModel
 {
     #region Constants
 
@@ -411,8 +411,8 @@ class LabSatRTLiveOutputViewModel : ProgressContextViewModel
         // Every defined mode is offered.
         avalivableSatCountLimitModes = Enum.GetValues<SatCountLimitMode>();
 
-        resetSatCountLimitCommand = new DelegateCommand(DoResetSatCountLimit);
-        linkAttenuationSliderCommand = new DelegateCommand(DoLinkAttenuationSlider);
+        resetSatCountLimitCommand = new WPF.Utilities.RelayCommand(DoResetSatCountLimit);
+        linkAttenuationSliderCommand = new WPF.Utilities.RelayCommand(DoLinkAttenuationSlider);
 
         cancellationTokenSource = new CancellationTokenSource();
 

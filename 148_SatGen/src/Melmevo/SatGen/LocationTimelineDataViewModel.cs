@@ -22,7 +22,7 @@ namespace Melmevo.SatGen
         /// <summary>
         /// Starts with empty texts and a valid state. Derived types fill in the texts afterwards.
         /// </summary>
-        protected LocationTimelineDataViewModel(MapLocation location, Scenario scenario, ScenarioRouteViewModel2 routeCalculationService, RouteMapViewModel locationViewModelService, SimulationTimelineViewModel timelineService)
+        public LocationTimelineDataViewModel(MapLocation location, Scenario scenario, ScenarioRouteViewModel2 routeCalculationService, RouteMapViewModel locationViewModelService, SimulationTimelineViewModel timelineService)
         {
             HeaderDisplayText = string.Empty;
             DescriptionDisplayText = string.Empty;

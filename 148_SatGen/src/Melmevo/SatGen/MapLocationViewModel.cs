@@ -420,7 +420,7 @@ namespace Melmevo.SatGen
                         OnPropertyChangedUI(nameof(Location));
                         break;
                     }
-                case nameof(marker.Altitude):
+                case nameof(marker.UserAltitude):
                     {
                         // The pattern variable hides the marker field and reads from the sender. A
                         // null user altitude is stored as 0.

@@ -77,7 +77,7 @@ namespace Melmevo.SatGen
         public bool IsOrbitalTrajectory
         {
             // False when no trajectory data has been imported.
-            get => EditedScenario.ImportedTrajectoryData?.DataType == TrajectoryDataType.Orbital;
+            get => EditedScenario.ImportedTrajectoryData?.DataType == ImportedTrajectoryData.ImportedDataType.OrbitalTrajectory;
         }
 
         /// <summary>Gets or sets whether the route breakdown should be shown when a route has been loaded or waypoints
@@ -292,7 +292,7 @@ namespace Melmevo.SatGen
         protected override void UpdateSpeedFromDynamics()
         {
             // A stationary scenario has no speed to apply, so no prompt is shown.
-            if (EditedScenario.Dynamics == DynamicsType.Stationary)
+            if (EditedScenario.Dynamics == Core.Dynamics.Static)
             {
                 return;
             }
@@ -447,7 +447,7 @@ namespace Melmevo.SatGen
             base.OnHistoryChanged(sender, e);
 
             // The waypoint count is not refreshed while the editor is generating a route.
-            if (RouteEditor.IsGeneratingRoute)
+            if (simulation.IsGeneratingRoute)
             {
                 return;
             }

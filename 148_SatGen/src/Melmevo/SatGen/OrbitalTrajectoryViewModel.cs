@@ -74,7 +74,7 @@ public class OrbitalTrajectoryViewModel : BaseViewModel
         switch (epochMode)
         {
             case OrbitalTrajectoryEpochMode.DateTime:
-                updateEpochModes(new(_parameters.Epoch), onPropertyChanged: false);
+                updateEpochModes(_parameters.Epoch, onPropertyChanged: false);
                 break;
             case OrbitalTrajectoryEpochMode.Fractional:
                 updateEpochModes(epochYearDay: (_parameters.EpochYear, _parameters.EpochFractionalDay), onPropertyChanged: false);

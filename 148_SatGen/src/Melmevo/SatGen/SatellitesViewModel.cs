@@ -75,7 +75,7 @@ namespace Melmevo.SatGen
         public bool CanEditSatellites
         {
             // Satellites can be edited only in design mode.
-            get { return IsEnabled && EditedScenario.EditorMode == RunMode.Design; }
+            get { return IsEnabled && EditedScenario.EditorMode == EditorMode.Standard; }
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Melmevo.SatGen
         /// </summary>
         public bool IsScriptMode
         {
-            get { return EditedScenario.EditorMode == RunMode.Script; }
+            get { return EditedScenario.EditorMode == EditorMode.Script; }
         }
 
         /// <summary>

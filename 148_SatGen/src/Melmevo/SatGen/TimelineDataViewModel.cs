@@ -5,7 +5,7 @@ using Melmevo.SatGen.Core;
 namespace Melmevo.SatGen
 {
     //Class for extending the data timeline view model with additional properties and functions
-    internal class TimelineDataViewModel : TimelineItemViewModel
+    internal partial class TimelineDataViewModel : TimelineItemViewModel
     {
         #region Constructors
 

@@ -7,7 +7,7 @@ namespace Melmevo.SatGen
     /// <summary>
     /// Registers SatGen services and view models in SimpleIoc on top of the shared core locator.
     /// </summary>
-    class ViewModelLocator : Core.ViewModelLocator
+    partial class ViewModelLocator : Core.ViewModelLocator
     {
         #region Static Properties
 

@@ -20,7 +20,7 @@ namespace Melmevo.SatGen
     /// Context panel for the selected waypoint, showing its inbound and outbound legs; it can be
     /// closed and only appears in context.
     /// </summary>
-    internal class WaypointOverviewViewModel : ContextItemViewModel
+    internal partial class WaypointOverviewViewModel : ContextItemViewModel
     {
         private readonly RouteMapViewModel mapManager;
         private readonly ScenarioRouteViewModel2 waypointManager;
@@ -250,7 +250,7 @@ namespace Melmevo.SatGen
         private void WaypointManager_OnRouteSolutionChanged(object sender, RouteChangedEventArgs e)
         {
             // Route changes raised while a route is generating do not rebuild the leg editors.
-            if (RouteEditor.IsGeneratingRoute)
+            if (simulation.IsGeneratingRoute)
             {
                 return;
             }
