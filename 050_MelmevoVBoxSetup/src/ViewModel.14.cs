@@ -14,7 +14,7 @@ using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.Core;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.CanPackage;

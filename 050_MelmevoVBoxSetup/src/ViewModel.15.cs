@@ -9,19 +9,17 @@ using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Geodetics;
 using Melmevo.Setup.Eeprom;
 using Melmevo.Setup.ModulesBase;
 using Melmevo.Setup.ModulesContract;
 using Melmevo.Utilities;
-using Melmevo.Utilities.Extensions;
+using static Melmevo.Utilities.Extensions;
 using Melmevo.VBox.Setup.DataTypes;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Properties;
-using RecordIdExtensions = Melmevo.VBox.Setup.Eeprom.RecordIdExtensions;
-using Melmevo.FileRoutines.RcfFile;
-using ListExtensionMethods = Melmevo.VBox.Setup.Eeprom.ListExtensionMethods;
+using static Melmevo.FileRoutines.RcfFile;
 
 namespace Melmevo.VBox.Setup
 {

@@ -13,7 +13,7 @@ using Melmevo.VBox.Setup.Settings;
 using Melmevo.Core;
 using Melmevo.Mvvm;
 using Melmevo.Utilities.UnitConversion;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Models;
 using Melmevo.VBox.Setup.PasswordManagement;

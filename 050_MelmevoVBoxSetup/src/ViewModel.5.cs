@@ -7,7 +7,7 @@ using BaseModulesResources = Melmevo.VBox.Setup.Properties.BaseModulesResources;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities;
 
 namespace Melmevo.VBox.Setup

@@ -11,7 +11,7 @@ namespace Melmevo.VBox.Setup
     using GalaSoft.MvvmLight.Messaging;
     using Melmevo.Comms.Serial.ComPort.ApiProtocol;
     using Melmevo.FileRoutines;
-    using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
     using Melmevo.Libraries.Adas;
     using Melmevo.Utilities;
     using Melmevo.WPF.Utilities;

@@ -14,7 +14,7 @@ using Microsoft.Win32;
 using Melmevo.FileRoutines;
 using Melmevo.Geodetics;
 using Melmevo.MVVM;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Flatbeds;
 using Melmevo.VBox.Setup.Properties;
@@ -22,7 +22,6 @@ using System.Text;
 
 using Melmevo.Utilities;
 
-using File = Melmevo.FileRoutines.File;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 using static Melmevo.VBox.Setup.VBoxHelpers;
 using Melmevo.Core;

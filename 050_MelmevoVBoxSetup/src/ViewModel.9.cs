@@ -17,9 +17,9 @@ using Melmevo.Utilities;
 using Melmevo.Variables;
 using Melmevo.VBox.Can;
 using Melmevo.VBox.Setup.Eeprom;
-using Melmevo.VBox.Setup.Eeprom.VBox3iv3;
+using static Melmevo.VBox.Setup.Eeprom.VBox3iv3;
 using Melmevo.VBox.Setup.Extensions;
-using Melmevo.VBox.Setup.Messages;
+using static Melmevo.VBox.Setup.Messages;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.VBox.Setup.Properties.BaseModules;
 using Melmevo.Windows;
@@ -30,10 +30,9 @@ using System.Linq;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
-using AvailableChannel = Melmevo.VBox.Setup.Eeprom.AvailableChannel;
+using AvailableChannel = Melmevo.VBox.Setup.AvailableChannel;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
-using ChannelFunctions = Melmevo.VBox.Setup.Eeprom.ChannelFunctions;
-using DefaultAdasV2CanOutput = Melmevo.VBox.Setup.Eeprom.DefaultAdasV2CanOutput;
+using DefaultAdasV2CanOutput = Melmevo.VBox.Setup.DefaultAdasV2CanOutput;
 using System.Threading.Tasks;
 using System.Threading;
 using Melmevo.Core.LA;
@@ -309,12 +308,12 @@ namespace Melmevo.VBox.Setup
             return Adas.V2Mode != AdasMode.GradeTracking;
         }
 
-        private Melmevo.VBox.Setup.Eeprom.GEODETICpoint_t GetLocalDatum()
+        private Melmevo.VBox.Setup.GEODETICpoint_t GetLocalDatum()
         {
             return _model.eeprom.RobotConfig.TrackPt1;
         }
 
-        private Melmevo.VBox.Setup.Eeprom.GEODETICpoint_t GetOldLocalDatum()
+        private Melmevo.VBox.Setup.GEODETICpoint_t GetOldLocalDatum()
         {
             // The old local datum is read from the original EEPROM image, taking the RobotConfig_t
             // block that starts at offset 3992, not from the current model.
@@ -881,7 +880,7 @@ namespace Melmevo.VBox.Setup
         int IAdasV2.ChannelsBeingSentOverSerialCount => Modules.Where(m => m.VbbId.IsAdasModule()).
             Sum(m => m.Channels.Sum(c => c.IsBeingSentOverSerial ? 1 : 0));
 
-        Melmevo.VBox.Setup.Eeprom.GEODETICpoint_t IAdasV2.Reference { get => _model.eeprom.AdasSettings.Reference; set => _model.eeprom.AdasSettings.Reference = value; }
+        Melmevo.VBox.Setup.GEODETICpoint_t IAdasV2.Reference { get => _model.eeprom.AdasSettings.Reference; set => _model.eeprom.AdasSettings.Reference = value; }
 
         #endregion
     }

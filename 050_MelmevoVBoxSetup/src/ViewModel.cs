@@ -20,16 +20,15 @@ using Melmevo.Setup;
 using Melmevo.Setup.Eeprom;
 using Melmevo.Setup.ModulesContract;
 using Melmevo.Utilities;
-using GpsOptimisation = Melmevo.VBox.Setup.Eeprom.GpsOptimisation;
-using Position = Melmevo.Libraries.Adas.Position;
+using GpsOptimisation = Melmevo.VBox.Setup.GpsOptimisation;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 
 namespace Melmevo.VBox.Setup
 {
     [MelmevoModule(UnitType = new[]
     {
-        (short) UnitType.VBOX3iAdas, (short) UnitType.VBOX3iDual,
-        (short)UnitType.VBOX3iDualAdas, (short)UnitType.VBOX3iDualPPP, (short)UnitType.VBOX3iPPP
+        (short)Melmevo.Core.UnitType.VBOX3iAdas, (short)Melmevo.Core.UnitType.VBOX3iDual,
+        (short)Melmevo.Core.UnitType.VBOX3iDualAdas, (short)Melmevo.Core.UnitType.VBOX3iDualPPP, (short)Melmevo.Core.UnitType.VBOX3iPPP
     })]
     public partial class ViewModel : VBoxModule, ISupportsPitchRollCalibration, IRobotSetup, IVBoxApi, IKalmanFilter, IAdasV2, IAdas,
         ICanPassThrough, IRealTimeClock, IOutputConfigure, IFrontPanel, IBluetooth, IGetRevisions, IExternalBattery, IDebugMode,
