@@ -624,7 +624,7 @@ namespace Melmevo.VBox.Setup
             }
         }
 
-        public List<(uint address, byte[] data)> GetWheelSpeedEepromData()
+        public List<(uint eepromAddress, byte[] data)> GetWheelSpeedEepromData()
         {
             List<(uint address, byte[] data)> dataToReturn = new List<(uint address, byte[] data)>();
             byte[] data = StructureFunctions.StructureToByteArray(this._model.eeprom.ImuWheelSpeed1);
@@ -648,7 +648,7 @@ namespace Melmevo.VBox.Setup
             return dataToReturn;
         }
 
-        public void SetWheelSpeedEepromData(List<(uint address, byte[] data)> newData)
+        public void SetWheelSpeedEepromData(List<(uint eepromAddress, byte[] data)> newData)
         {
             // All updates run on the UI thread, because they replace bound wheel-speed channels
             // and raise change notifications. Invoke blocks the caller until the whole list has
@@ -657,7 +657,7 @@ namespace Melmevo.VBox.Setup
             {
                 foreach (var item in newData)
                 {
-                    var address = item.address;
+                    var address = item.eepromAddress;
                     byte[] data = item.data;
 
                     if (address == 800) //IMU_WHEELSPEED_1

@@ -14,6 +14,7 @@ namespace Melmevo.VBox.Setup
     using System.Linq;
     using System.Windows;
     using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
+    using Geodetic = Melmevo.Geodetics.Geodetic;
 
     public partial class ViewModel
     {

@@ -259,7 +259,7 @@ namespace Melmevo.VBox.Setup
 		#endregion Private Properties
 		#region Interface Implementations
 
-		IList<(string EmbeddedName, string DisplayedName, float MaxValue, float MinValue, ChannelStatusBits ChannelStatusBits, byte[] Data)> IVBoxApi.ApiModuleChannels(RecordId moduleId)
+		IList<(string Name, string Unit, float Scale, float Offset, ChannelStatusBits ChannelStatus, byte[] Data)> IVBoxApi.ApiModuleChannels(RecordId moduleId)
 		{
 			if (moduleId == RecordId.Null) throw new ArgumentException($"moduleId {moduleId} is not valid for this method");
 			// Channels are fetched from the module only on the first request for each module id;

@@ -141,9 +141,9 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// The dual antenna settings of a unit.
     /// </summary>
-    public abstract class DualAntennaSettingsBase : BasePropertyChanged
+    public abstract partial class DualAntennaSettingsBase : BasePropertyChanged
     {
-        private bool isEnabled;
+        protected bool isEnabled;
 
         /// <summary>Whether the unit works in dual antenna mode.</summary>
         public bool IsEnabled
@@ -160,7 +160,7 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// The calibration of the unit's internal analogue inputs.
     /// </summary>
-    public abstract class InternalAnalogueToDigitalCalibrationBase : BasePropertyChanged
+    public abstract partial class InternalAnalogueToDigitalCalibrationBase : BasePropertyChanged
     {
     }
 }

@@ -17,7 +17,10 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i robot module's names
         XyAxes = Pitch,
-        Gsum = Roll
+        Gsum = Roll,
+
+        // the VBOX 3i v3 module's name: the antennas side by side measure as Pitch (0 in the EEPROM)
+        LeftRight = Pitch
 
     }
 }
