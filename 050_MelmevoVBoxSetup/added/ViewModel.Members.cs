@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Melmevo.Core;
+using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Eeprom;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 
@@ -169,6 +170,12 @@ namespace Melmevo.VBox.Setup
         public ICommand ClearWheelSpeedInput { get; private set; }
 
         bool IRobotSetup.IsAdasLowDynamicsMode => Robot_IsAdasLowDynamicsMode;
+
+        /// <summary>
+        /// The unit's hardware code: its information line that starts with the hardware code text
+        /// (as the VBOX 4's takes its main board line).
+        /// </summary>
+        private string HardwardCode => Information.First(i => i.StartsWith(Melmevo.Comms.Serial.Properties.Resources.HardwareCode));
 
         public InternalAnalogueToDigitalCalibrationBase InternalAnalogueToDigitalCalibration =>
             internalAnalogueToDigitalCalibration ??
