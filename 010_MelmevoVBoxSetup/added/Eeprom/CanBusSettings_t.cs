@@ -2,6 +2,7 @@
 // fields the set-up code and the data file routines use, in order, and sized by the layouts'
 // fixed addresses (VBox3iv3.Addresses); bytes whose fields no caller names are kept as reserved.
 using System.Runtime.InteropServices;
+using Melmevo.VBox.Setup.DataTypes;
 
 namespace Melmevo.VBox.Setup.Eeprom
 {
@@ -9,11 +10,25 @@ namespace Melmevo.VBox.Setup.Eeprom
     /// The CAN bus settings (24 bytes, 1280 to the dual antenna settings at 1304). The set-up code
     /// reads parts of it through the nested records: a VCI bus timing, and the settings byte of a
     /// CAN hub port.
+    /// The fields are those the VBOX 3i v3 module (050) reads and writes, in the order its CAN output
+    /// reads them; the module names 1284 as the bus configuration's (Orientation's) address, the
+    /// other places are not in the sources and are chosen (README).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct CanBusSettings_t
     {
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
+        public Vci_t Vci1BaudRate;                      // 1280
+        public byte OldTerminationFormat;               // 1282: the active termination
+        private byte reserved1283;
+        public ByteSwapped.Int32 Orientation;           // 1284: the bus configuration
+        public ByteSwapped.Int32 StablilisedOutput;     // 1288: not 0 = CAN delay on
+        public ByteSwapped.Single UpdateRateHz;         // 1292
+        public Vci_t Can1BaudRate;                      // 1296
+        public CanHubPortSettings_t Can1Settings;       // 1298
+        public CanHubPortSettings_t Vci1Settings;       // 1299
+        public CanHubPortSettings_t Vci2Settings;       // 1300
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
         private byte[] reserved;
 
         public override string ToString() => string.Empty;
