@@ -18,6 +18,12 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// API enabled with GNSS.
         /// </summary>
-        EnableWithGnss = 2
+        EnableWithGnss = 2,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Off = Disabled,
+        RealTime = Enabled,
+        ApiPlotter = 3,
+        PlotterOnly = 4,
     }
 }

@@ -39,5 +39,9 @@ namespace Melmevo.VBox.Setup
         Primary = Melmevo,
         BothBuses = Melmevo | Vci,
         All = Melmevo | Vci,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        VBoxOutput = Melmevo,
+        CAN1 = Melmevo,
     }
 }

@@ -44,7 +44,10 @@ namespace Melmevo.VBox.Setup
         CAN = Intel,
 
         // the VBOX 3i robot module's controller, whose registers are the Intel controller's
-        DeviceNET = Intel
+        DeviceNET = Intel,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Internal = Intel,
 
     }
 }

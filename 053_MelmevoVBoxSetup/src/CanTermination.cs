@@ -58,7 +58,11 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i robot module's terminations: the standard one and the second port's
         Normal = Can,
-        Fei = Can2
+        Fei = Can2,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Enabled = Can,
+        Terminated = Can,
 
     }
 }

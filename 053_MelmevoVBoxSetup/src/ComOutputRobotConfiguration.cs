@@ -95,7 +95,31 @@ namespace Melmevo.VBox.Setup
         HumaneticsUfo,
 
         [LocalizableDescription("HumaneticsVehicle", typeof(BaseModulesResources))]
-        HumaneticsVehicle
+        HumaneticsVehicle,
+
+        // the VBOX 3i v3 module's (050) names: its robot modes of another generation, new values after the ones above (README)
+        None = NotSet,
+        Off = NotSet,
+        Disabled = NotSet,
+        Disable = NotSet,
+        AntiLagAccelerationTest = 6,
+        Asm = 7,
+        BespokeVehicle = 8,
+        ComplexServerMode = 9,
+        GpsAbdOwn = 10,
+        HardwiredMode = 11,
+        HumaneticsHardwiredMode = 12,
+        HumaneticsSimpleServerMode = 13,
+        Igps = 14,
+        ItoBlackBox = 15,
+        ROBOST_D_Noisy = 16,
+        ROBOST_ND_Noisy = 17,
+        RelativeDistance = 18,
+        Robot1Standstill = 19,
+        RobotCentreRearAntennaImuBlend = 20,
+        RobotFixedTarget_RobotCentreRearAntennaImuBlend = 21,
+        RobotMode = 22,
+        SimpleServerMode = 23,
     }
 
     /// <summary>
@@ -114,7 +138,18 @@ namespace Melmevo.VBox.Setup
         Humanetics,
 
         [LocalizableDescription("RobotModeElririx", typeof(BaseModulesResources))]
-        Elririx
+        Elririx,
+
+        // the VBOX 3i v3 module's (050) names: its robot modes of another generation, new values after the ones above (README)
+        Disabled = NotSet,
+        Robot = 4,
+        RobotConfiguration = 5,
+        RobotNormal = 6,
+        Robot1IVO = 7,
+        RSF = 8,
+        LocationSurvey = 9,
+        WaypointSurvey = 10,
+        Unknown = 11,
     }
 
     /// <summary>
@@ -130,7 +165,21 @@ namespace Melmevo.VBox.Setup
         Subject = 1,
 
         [LocalizableDescription("RobotVehicleTarget", typeof(BaseModulesResources))]
-        Target
+        Target,
+
+        // the VBOX 3i v3 module's (050) names: its robot modes of another generation, new values after the ones above (README)
+        Disabled = NotSet,
+        Standard = 3,
+        NonInstrumented = 4,
+        Pedestrian = 5,
+        Can = 6,
+        CanFd = 7,
+        AdvancedDriverAssistance = 8,
+        DieselPassengerCar = 9,
+        MachineGuidance = 10,
+        Passenger = 11,
+        Sled = 12,
+        Truck = 13,
     }
 }
 #pragma warning restore 1591

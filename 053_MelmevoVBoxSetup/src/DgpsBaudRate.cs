@@ -1,4 +1,4 @@
-namespace Melmevo.VBox.Setup
+﻿namespace Melmevo.VBox.Setup
 {
     using Melmevo.Core;
 
@@ -75,5 +75,9 @@ namespace Melmevo.VBox.Setup
         Rate19200 = NineteenThousandTwoHundred,
         Rate38400 = ThirtyEightThousandFourHundred,
         Rate115200 = OnehundredFifteenThousandTwoHundred,
+
+        // the VBOX 3i v3 module's (050) names of 9600 baud
+        Bps9600 = NineThousandSixHundred,
+        NineHundred = NineThousandSixHundred,
     }
 }

@@ -143,5 +143,27 @@ namespace Melmevo.VBox.Setup
         RTKRover_Compressed = 47,
         RTKBase_NoDataOut = 48,
         CMRoutput = CMROutput,
+
+        // the VBOX 3i v3 module's (050) names: the same modes as above where the name says so, new values after them otherwise (README)
+        Rtcmv3 = RtcmV3,
+        RTCM_V3 = RtcmV3,
+        RTK_Moving = 49,
+        MovingBaseRTK = 50,
+        Rtk = RTK,
+        RtkMoving = RTK_Moving,
+        RtkDualIMU = 51,
+        AuscosLataccCorrections = 52,
+        BasePlusRover = 53,
+        BasePlusRoverSNA58 = 54,
+        Base_Rover_SNA1_4_message = 55,
+        LAAS = 56,
+        Melmevo_LDOC = 57,
+        Melmevo_NDOC = 58,
+        Melmevo_VDOC = 59,
+        NTRIP = Ntrip,
+        Rabbit = 60,
+        SatellitePhaseCorrectionRtk = 61,
+        SingleBase = 62,
+        StarFire = 63,
     }
 }

@@ -33,7 +33,16 @@ namespace Melmevo.VBox.Setup
         Standard = Medium,
 
         // the VBOX 3i robot module's name for no optimisation
-        Disabled = Low
+        Disabled = Low,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        HighDynamics = High,
+        VeryLowDynamics = 4,
+        ReacquisitionWithPositionHold = 5,
+        Robot = 6,
+        Solution2 = 7,
+        StationaryCosite = 8,
+        UsingRabbit = 9,
 
     }
 }

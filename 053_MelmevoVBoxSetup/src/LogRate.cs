@@ -254,5 +254,17 @@ namespace Melmevo.VBox.Setup
         Hz5000 = 5000,
         Hz10000 = 10000,
         Hz20000 = 20000,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Hz1 = OneHz,
+        Hz5 = FiveHz,
+        Hz10 = TenHz,
+        Hz_10 = TenHz,
+        Hz20 = TwentyHz,
+        Hz50 = FiftyHz,
+        TwoHundredMillisecond = FiveHz,
+        FiveHundredMillisecond = TwoHz,
+        TwoSecond = ZeroPointFiveHz,
+        TenSecond = ZeroPointOneHz,
     }
 }

@@ -116,6 +116,47 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             [RecordId(ModifibleSettings.None, null, "Trigger")]
             Trigger = 212,
             Invalid = 0xEF,
+            // The module ids of the VBOX 3i v3 module (050) that the first list lacks. "No module"
+            // is None under its names there; the serial IMU, the GNSS module and the dual antenna
+            // calibration's record are the ones above; the others are not in the sources and take
+            // free numbers from 110 (README), the Kalman filters consecutive as the module expects.
+            Null = None,
+            Unknown = None,
+            SerialIMU = SerialImu,
+            GpsModule = Gnss,
+            DualAntennaSlipAngleMisalignment = VboxTrueHeading,
+            Kalmanfilter1 = 110,
+            Kalmanfilter2 = 111,
+            Kalmanfilter3 = 112,
+            GpsOutputData = 113,
+            VBOX_DAT_191 = 114,
+            Evo_Imu2 = 115,
+            Evo_Adas_Target = 116,
+            AdasTargetDb = 117,
+            VehicleDB = 118,
+            VCI1 = 119,
+            VCI2 = 120,
+            DSP03 = 121,
+            FrontPanel = 122,
+            CanBusSettings = 123,
+            CanHubExpanderv2OrVci2Expander = 124,
+            CanHubExpanderv2OrVci2GPanel = 125,
+            ExternalBatteryWithoutCAN = 126,
+            VBoxInputsOutputs = 127,
+            VBoxSpeed = 128,
+            VBoxSpeedS1 = 129,
+            VboxifdWithVboxCan = 130,
+            Vboxifsx04 = 131,
+            APEXMobileModule1 = 132,
+            APEXMobileModule2 = 133,
+            APEXMobileModule3 = 134,
+            APEXMobileModule4 = 135,
+            LocalPosition = 136,
+            Plot = 137,
+            vmRoadHeaderIDGPS = 138,
+            vmRoadHeaderIDCAN = 139,
+            vmRoadHeaderIDCoV = 140,
+            NotRequired = 141,
         }
     }
 }

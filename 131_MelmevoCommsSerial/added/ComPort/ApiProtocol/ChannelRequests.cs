@@ -16,5 +16,10 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         Status = 16,
         ExtraConfigInfo = 32,
         All = Name | Units | Scale | Offset | Status | ExtraConfigInfo,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        ExtraConfig = ExtraConfigInfo,
+        SetChannelStatus = Status,
+        VisibleChannel = 64,
     }
 }

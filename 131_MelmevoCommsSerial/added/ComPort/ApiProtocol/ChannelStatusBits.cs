@@ -22,5 +22,12 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         RESERVED_USEDINTERNALLY = NotInUse,
         IsCalculatedChannel_InRS3FilesThisIsTheIsMovingBit = 32,
         ExternalCanBus = IsCalculatedChannel_InRS3FilesThisIsTheIsMovingBit,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        LOGGED = LogRequired,
+        CAN = SendCanRequired,
+        SERIAL = SendComPort2Required,
+        EXTERNAL = ExternalCanBus,
+        NOTUSABLE = NotInUse,
     }
 }

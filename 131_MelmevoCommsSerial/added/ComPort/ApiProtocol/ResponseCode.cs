@@ -7,5 +7,12 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
     {
         Fail = 0,
         RspOK = 1,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Ok = RspOK,
+        NoUnitFound = 2,
+        NotForThisHardware = 3,
+        UnknownModule = 4,
+        ExtensionModuleGoodCrc = 5,
     }
 }
