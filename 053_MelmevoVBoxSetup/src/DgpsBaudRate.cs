@@ -1,4 +1,4 @@
-﻿namespace Melmevo.VBox.Setup
+namespace Melmevo.VBox.Setup
 {
     using Melmevo.Core;
 
