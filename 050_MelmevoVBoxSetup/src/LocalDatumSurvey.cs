@@ -220,7 +220,7 @@ namespace Melmevo.VBox.Setup
         {
             if (CanSaveSettings(param))
             {
-                var filePath = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Resources.VbcFilter);
+                var filePath = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
 
                 // An empty or whitespace path means the save dialog was cancelled, so nothing is
                 // written.

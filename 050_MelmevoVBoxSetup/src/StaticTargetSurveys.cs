@@ -200,7 +200,7 @@ namespace Melmevo.VBox.Setup
                 return;
             }
 
-            var filenameToSaveTo = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Resources.VbcFilter);
+            var filenameToSaveTo = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
             if (!string.IsNullOrWhiteSpace(filenameToSaveTo))
             {
                 Melmevo.FileRoutines.VBoxConfigurationFiles.SaveReferenceHeading(filenameToSaveTo, Datum.Value, ReferenceHeading.Value);

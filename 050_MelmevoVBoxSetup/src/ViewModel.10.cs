@@ -531,7 +531,7 @@ namespace Melmevo.VBox.Setup
         private DgpsMode GetDgpsMode()
         {
             DgpsMode returnValue = DgpsMode.None;
-            switch (_model.eeprom.GnssSettings.DgnssMode)
+            switch ((DgpsMode)(float)_model.eeprom.GnssSettings.DgnssMode)
             {
                 case DgpsMode.LAAS:
                     returnValue = DgpsMode.Melmevo_NDOC;
@@ -543,7 +543,7 @@ namespace Melmevo.VBox.Setup
                     returnValue = DgpsMode.Melmevo_LDOC;
                     break;
                 default:
-                    returnValue = _model.eeprom.GnssSettings.DgnssMode;
+                    returnValue = (DgpsMode)(float)_model.eeprom.GnssSettings.DgnssMode;
                     break;
             }
 

@@ -202,10 +202,10 @@ namespace Melmevo.VBox.Setup
                     // other modes are stored as they are.
                     switch (gps.Dgps.Mode)
                     {
-                        case DgpsMode.RTK_Moving: _model.eeprom.GnssSettings.DgnssMode = DgpsMode.RTCM_V3; break;
-                        case DgpsMode.RTK: _model.eeprom.GnssSettings.DgnssMode = DgpsMode.MovingBaseRTK; break;
-                        case DgpsMode.BasePlusRoverSNA58: _model.eeprom.GnssSettings.DgnssMode = DgpsMode.AuscosLataccCorrections; break;
-                        default: _model.eeprom.GnssSettings.DgnssMode = gps.Dgps.Mode; break;
+                        case DgpsMode.RTK_Moving: _model.eeprom.GnssSettings.DgnssMode = (float)DgpsMode.RTCM_V3; break;
+                        case DgpsMode.RTK: _model.eeprom.GnssSettings.DgnssMode = (float)DgpsMode.MovingBaseRTK; break;
+                        case DgpsMode.BasePlusRoverSNA58: _model.eeprom.GnssSettings.DgnssMode = (float)DgpsMode.AuscosLataccCorrections; break;
+                        default: _model.eeprom.GnssSettings.DgnssMode = (float)gps.Dgps.Mode; break;
                     }
 
                     AreRobotModeSettingsStillOk(RobotSettingToCheck.DgpsRtcmV3);

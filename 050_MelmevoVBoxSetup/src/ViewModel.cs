@@ -357,7 +357,7 @@ namespace Melmevo.VBox.Setup
                 return;
             }
 
-            var suggestedFilename = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Resources.VbcFilter);
+            var suggestedFilename = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
             if (!string.IsNullOrWhiteSpace(suggestedFilename))
             {
                 // The file stores the origin and the derived heading, not TrackPt2 itself. On

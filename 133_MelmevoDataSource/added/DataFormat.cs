@@ -113,5 +113,10 @@ namespace Melmevo.DataSource
         Hex = RawHex,
         InverseBinary = Signed2sComplement + 2,
         SpecialVbox = Signed2sComplement + 3,
+
+        // the VBOX 3i v3 module's (050) names: the same formats as above (README)
+        SinglePrecision = IEEE_Float,
+        ULong = Unsigned,
+        ShortInt = Signed,
     }
 }

@@ -6,6 +6,9 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
     /// </summary>
     public interface IApiChannel
     {
+        /// <summary>The channel's number in its module.</summary>
+        byte Index { get; }
+
         string Name { get; set; }
 
         string Units { get; set; }
