@@ -75,5 +75,9 @@ namespace Melmevo.Core
         // the VB3i speed sensor module's engines (105)
         Omega,
         MAX2,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        NoviAtel,
+        Ublox,
     }
 }

@@ -85,5 +85,12 @@ namespace Melmevo.VBox.Setup
         // the VBOX3i setup UI's turning point modes (006); numbers chosen
         OneTurningPoint = 16,
         TwoTurningPoints = 17,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        PedestrianTarget = 18,
+        VehicleToVehicleTarget = 19,
+        AdasAvt = 20,
+        GradeTracking = 21,
+        MachineGuidance = 22,
     }
 }

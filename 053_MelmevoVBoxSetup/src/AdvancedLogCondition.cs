@@ -19,5 +19,9 @@ namespace Melmevo.VBox.Setup
         LessThan,
         [LocalizableDescription("NotEqual", typeof(BaseModulesResources))]
         NotEqual,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        None = NotUsed,
+        GreaterOrEqual = GreaterThanOrEqual,
     }
 }

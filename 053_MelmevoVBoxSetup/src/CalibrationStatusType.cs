@@ -60,6 +60,9 @@ namespace Melmevo.VBox.Setup
         /// The data exists but the logger does not settings to be initialised. Therefore we won't know if it was calibrated or not.
         /// </summary>
         [LocalizableDescription("CalibrationStatusType_NotApplicable", typeof(Properties.BaseModulesResources))]
-        NotApplicable
+        NotApplicable,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        CalibrationCompleteNotSaved,
     };
 }

@@ -24,7 +24,10 @@ namespace Melmevo.VBox.Setup
         Off = 3,
 
         // the VBOX 3i robot module's name for the unit's own bus format
-        MelmevoFormat = MelmevoBus
+        MelmevoFormat = MelmevoBus,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Normal = Can,
 
     }
 }

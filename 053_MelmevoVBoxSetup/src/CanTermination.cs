@@ -64,5 +64,9 @@ namespace Melmevo.VBox.Setup
         Enabled = Can,
         Terminated = Can,
 
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        VBox = Can,
+        J11_32_Ohms = 64,
+
     }
 }

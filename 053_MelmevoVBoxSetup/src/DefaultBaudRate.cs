@@ -86,5 +86,10 @@ namespace Melmevo.VBox.Setup
         // the VBOX Micro module's name
         BAUD_500K = FiveHundredKHz,
         CUSTOM = Custom,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Hz1000000 = OneMHz,
+        Hz250000 = TwoHundredFiftyKHz,
+        Hz125000 = OneHundredTwentyFiveKHz,
     }
 }

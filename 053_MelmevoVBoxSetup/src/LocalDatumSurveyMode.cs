@@ -29,6 +29,9 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Only to be used when there is a logic error
         /// </summary>
-        Done
+        Done,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        SetHeading = SetTrackDirection,
     }
 }

@@ -6,6 +6,9 @@ namespace Melmevo.VBox.Setup
     public enum LocalDatumSurveyType
     {
         Robot = 0,
-        LocalCoordinate = 1
+        LocalCoordinate = 1,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        LocalCoordinates = LocalCoordinate,
     }
 }

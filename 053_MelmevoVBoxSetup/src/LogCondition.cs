@@ -32,5 +32,10 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX II SX / SL module's logging under the Kalman filter (079)
         Kalman = 3,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        Always = Continuously,
+        MinSpeed = OnlyWhenMoving,
+        MaxSpeed = 4,
     }
 }

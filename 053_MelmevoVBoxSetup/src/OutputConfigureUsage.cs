@@ -24,5 +24,10 @@ namespace Melmevo.VBox.Setup
         /// Analog 2
         /// </summary>
         Analog2 = 1 << 2,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        AnalogueChannel1 = Analog1,
+        AnalogueChannel2 = Analog2,
+        DigitalTrigger = Digital1,
     }
 }

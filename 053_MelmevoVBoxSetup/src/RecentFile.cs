@@ -27,7 +27,10 @@ namespace Melmevo.VBox.Setup
         FileNotForThisUnit,
 
         // the VBOX 3i robot module's names
-        Ok = Success
+        Ok = Success,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        FileSaved = Success,
 
     }
 
@@ -45,7 +48,12 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i robot module's names
         Open = Load,
-        Remove = RemoveFromList
+        Remove = RemoveFromList,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        OpenFile = Load,
+        RemoveFile = RemoveFromList,
+        Saving = Save,
 
     }
 }

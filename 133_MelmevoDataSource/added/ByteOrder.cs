@@ -25,6 +25,10 @@ namespace Melmevo.DataSource
         LSB = Intel,
 
         // the VB3i speed sensor module's name (105)
-        MSB_First = Motorola
+        MSB_First = Motorola,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        MsbFirst = Motorola,
+        UsesWindowsNaturalByteOrder = Intel,
     }
 }

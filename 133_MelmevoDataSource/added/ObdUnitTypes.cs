@@ -23,5 +23,8 @@ namespace Melmevo.DataSource
         Chassis = Kmh,
         // the distance unit the VB3i speed sensor module (105) asks its vehicle database for
         Kilometres = Rpm + 1,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        kmPerHour = Kmh,
     }
 }

@@ -50,6 +50,11 @@ namespace Melmevo.FileRoutines
             TargetExternalBox,
             TargetInternalBox,
             TargetOceanblocks,
+
+            // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+            Track,
+            LocalDatumHeading,
+            LocalCoordinates,
         }
 
         public static async Task<VbcStructureType[]> GetAvailableStructuresAsync(string fileName)

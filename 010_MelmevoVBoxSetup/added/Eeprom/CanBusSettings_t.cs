@@ -76,6 +76,15 @@ namespace Melmevo.VBox.Setup.Eeprom
                 Can,
                 None,
                 VBoxCan,
+
+                // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+                Off = Disabled,
+                VBoxIII = 6,
+                VBoxII = 7,
+                Port = 8,
+                EnabledForAll = 9,
+                CanBus_hub = 10,
+                can2_out = 11,
             }
 
             public override string ToString() => "Mode : " + Mode + ", Termination : " + TerminationEnabled;
