@@ -56,10 +56,10 @@ namespace Melmevo.VBox.Setup
                     {
                         // Only vehicle and bare ports take part. Ports of any other type never
                         // affect the result.
-                        foreach (var canHubPort in CanHub.Ports.Where(p => p.PortType == CanHubPortType.VehiclePort ||
-                                                                        p.PortType == CanHubPortType.BarePort))
+                        foreach (var canHubPort in CanHub.Ports.Where(p => p.PortType == CanPortType.VehiclePort ||
+                                                                        p.PortType == CanPortType.BarePort))
                         {
-                            if (canHubPort.PortType == CanHubPortType.VehiclePort)
+                            if (canHubPort.PortType == CanPortType.VehiclePort)
                             {
                                 // For a vehicle port, the answer depends on whether any module
                                 // reports CAN bus settings with an Ok response code. Counting
@@ -72,7 +72,7 @@ namespace Melmevo.VBox.Setup
                                     // module has answered Ok for CAN bus settings.
                                     returnValue = Modules?.Sum(m =>
                                                               m.VbbId == RecordId.CanBusSettings &&
-                                                              m.ApiCode == ComPort.ApiProtocol.ResponseCode.Ok ? 1 : 0) == 0;
+                                                              m.ApiCode == Comms.Serial.ComPort.ApiProtocol.ResponseCode.Ok ? 1 : 0) == 0;
                                 }
                                 else
                                 {
@@ -80,7 +80,7 @@ namespace Melmevo.VBox.Setup
                                     // least one module has answered Ok for CAN bus settings.
                                     returnValue = Modules?.Sum(m =>
                                                               m.VbbId == RecordId.CanBusSettings &&
-                                                              m.ApiCode == ComPort.ApiProtocol.ResponseCode.Ok ? 1 : 0) > 0;
+                                                              m.ApiCode == Comms.Serial.ComPort.ApiProtocol.ResponseCode.Ok ? 1 : 0) > 0;
                                 }
                             }
                             else

@@ -366,10 +366,10 @@ namespace Melmevo.VBox.Setup
 
         private void OutputConfigure_UpdateAnalogueSetup()
         {
-            Melmevo.VBox.Setup.Eeprom.VBox3AnalogueOutputDefinition[] newAnalogueSettings = new Melmevo.VBox.Setup.Eeprom.VBox3AnalogueOutputDefinition[_model.eeprom.DigitalOutput.Analogue.Length];
+            Melmevo.VBox.Setup.VBox3AnalogueOutputDefinition[] newAnalogueSettings = new Melmevo.VBox.Setup.VBox3AnalogueOutputDefinition[_model.eeprom.DigitalOutput.Analogue.Length];
 
-            for (int k = 0; k < newAnalogueSettings.Length; k++) newAnalogueSettings[k] = new Melmevo.VBox.Setup.Eeprom.VBox3AnalogueOutputDefinition();
-            newAnalogueSettings = OutputConfigure.UpdateAnalogueSetup(new Melmevo.Core.CanModuleConfigurationDefinition[] {}, newAnalogueSettings);
+            for (int k = 0; k < newAnalogueSettings.Length; k++) newAnalogueSettings[k] = new Melmevo.VBox.Setup.VBox3AnalogueOutputDefinition();
+            newAnalogueSettings = OutputConfigure.UpdateAnalogueSetup(new Melmevo.VBox.Setup.CanModuleConfigurationDefinition[] {}, newAnalogueSettings);
 
             for (int i = 0; i < newAnalogueSettings.Length; i++)
             {
@@ -404,7 +404,7 @@ namespace Melmevo.VBox.Setup
 
         private void OutputConfigure_UpdateFrequencySetup()
         {
-            Melmevo.VBox.Setup.Eeprom.OutputConfigureFrequencyDefinition newFrequencySettings = OutputConfigure.UpdateFrequencySetup(new Melmevo.VBox.Setup.Eeprom.OutputConfigureFrequencyDefinition());
+            Melmevo.VBox.Setup.OutputConfigureFrequencyDefinition newFrequencySettings = OutputConfigure.UpdateFrequencySetup(new Melmevo.VBox.Setup.OutputConfigureFrequencyDefinition());
 
             _model.eeprom.DigitalOutput.Frequency.Constant1 = newFrequencySettings.NewFrequencyConstant1;
             _model.eeprom.DigitalOutput.Frequency.Constant2 = newFrequencySettings.NewFrequencyConstant2;
@@ -415,7 +415,7 @@ namespace Melmevo.VBox.Setup
         }
         private void OutputConfigure_UpdateLevelSettingsSetup()
         {
-            Melmevo.VBox.Setup.Eeprom.DigitalPulseOutputDefinition newLevelSettings = OutputConfigure.UpdateLevelSettingsSetup(new Melmevo.Core.CanModuleConfigurationDefinition[] {}, new Melmevo.VBox.Setup.Eeprom.DigitalPulseOutputDefinition());
+            Melmevo.VBox.Setup.DigitalPulseOutputDefinition newLevelSettings = OutputConfigure.UpdateLevelSettingsSetup(new Melmevo.VBox.Setup.CanModuleConfigurationDefinition[] {}, new Melmevo.VBox.Setup.DigitalPulseOutputDefinition());
 
             if (OutputConfigure.LevelSettings[0].Channel.Channel is (RecordId, VBoxApiChannelBase, ushort) )
             {

@@ -439,7 +439,7 @@ namespace Melmevo.VBox.Setup
         internal static VBoxGeodeticWithHeading GetGeodetic(double latitudeMinutes, double longitudeMinutes, string label)
         {
             // The height is always 0; the inputs are converted from minutes to radians.
-            return new VBoxGeodeticWithHeading(0, latitudeMinutes * Maths.MinuteToRadian, longitudeMinutes * Maths.MinuteToRadian, label: label);
+            return new VBoxGeodeticWithHeading(0, latitudeMinutes * Core.Maths.MinuteToRadian, longitudeMinutes * Core.Maths.MinuteToRadian, label: label);
         }
 
         /// <summary>

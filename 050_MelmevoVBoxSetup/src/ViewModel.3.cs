@@ -336,12 +336,12 @@ namespace Melmevo.VBox.Setup
           // When the hub reports ports, the in, out and LogToy ports must each have a specific
           // mode. The CanOut port must be can2_out at 500 with termination on. Hubs without a port
           // list are checked through CanOut and ActiveTermination instead.
-          if (CanHub.Ports.First(p => p.PortType == CanHubPortType.In).Mode != CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.CanBus_hub ||
-             CanHub.Ports.First(p => p.PortType == CanHubPortType.Out).Mode != CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.CanBus_hub ||
-             (CanHub.Ports.First(p => p.PortType == CanHubPortType.LogToy).Mode != (CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode)1))
+          if (CanHub.Ports.First(p => p.PortType == CanPortType.In).Mode != CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.CanBus_hub ||
+             CanHub.Ports.First(p => p.PortType == CanPortType.Out).Mode != CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.CanBus_hub ||
+             (CanHub.Ports.First(p => p.PortType == CanPortType.LogToy).Mode != (CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode)1))
 
             result = false;
-          CanHubPort canHubPortOut = CanHub.Ports.First(p => p.PortType == CanHubPortType.CanOut); 
+          CanHubPort canHubPortOut = CanHub.Ports.First(p => p.PortType == CanPortType.CanOut); 
           if (canHubPortOut.Mode != CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.can2_out ||
               (int)canHubPortOut.BaudRate != 500 || !canHubPortOut.IsTerminationEnabled)
           {

@@ -37,10 +37,10 @@ namespace Melmevo.VBox.Setup
 					// With a CAN Hub that reports port details, the fixed port roles are forced:
 					// the DSP03 ports use VBoxIII mode and CanOut uses VBoxII mode. First throws
 					// if any of these port types is absent.
-					CanHub.Ports.First(p => p.PortType == CanHubPortType.Dsp03).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
-					CanHub.Ports.First(p => p.PortType == CanHubPortType.Dsp03Humminbird).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
-					CanHub.Ports.First(p => p.PortType == CanHubPortType.CanOut).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxII;
-					var port_vci2 = CanHub.Ports.First(p => p.PortType == CanHubPortType.Vci2);
+					CanHub.Ports.First(p => p.PortType == CanPortType.Dsp03).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
+					CanHub.Ports.First(p => p.PortType == CanPortType.Dsp03Humminbird).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
+					CanHub.Ports.First(p => p.PortType == CanPortType.CanOut).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxII;
+					var port_vci2 = CanHub.Ports.First(p => p.PortType == CanPortType.Vci2);
 					// The warning is shown only when the VCI2 port was active and the user has not
 					// cancelled the changes. The port is turned off either way.
 					if (!userHasCancelledChanges && port_vci2.Mode != 0)

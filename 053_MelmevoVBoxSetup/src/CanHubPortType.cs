@@ -29,15 +29,5 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription(nameof(BaseModulesResources.CanHubPortType_Vci2), typeof(BaseModulesResources))]
         Vci2,
-
-        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
-        In = 4,
-        Out = 5,
-        CanOut = 6,
-        VehiclePort = 7,
-        BarePort = 8,
-        Dsp03 = 9,
-        Dsp03Humminbird = 10,
-        LogToy = 11,
     }
 }

@@ -48,5 +48,15 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("CanHubPortType_CanFd2", typeof(Properties.BaseModulesResources))]
         CanFd2 = 6,
+
+        // the VBOX 3i v3 module's (050) CAN hub ports: new values after the ones above (README)
+        In = 7,
+        Out = 8,
+        CanOut = 9,
+        VehiclePort = 10,
+        BarePort = 11,
+        Dsp03 = 12,
+        Dsp03Humminbird = 13,
+        LogToy = 14,
     }
 }

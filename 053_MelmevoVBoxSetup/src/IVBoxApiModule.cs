@@ -78,7 +78,7 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// The flag tells whether the subject RTK solution is fixed.
         /// </summary>
-        void UpdatePreview(List<float> data, bool subjectRtkIsFixed);
+        void UpdatePreview(List<float> data, bool subjectRtkIsFixed = false);
 
         /// <summary>
         /// Writes the module settings.

@@ -8,7 +8,7 @@ using Melmevo.DataSource;
 
 namespace Melmevo.VBox.Setup
 {
-    public abstract class VBoxModule : SpeedSensorModule, ILogging, ISupportsMelmevoCanModules, IStandardChannels, IVBoxSerialOutput, IOutputConfigure
+    public abstract partial class VBoxModule : SpeedSensorModule, ILogging, ISupportsMelmevoCanModules, IStandardChannels, IVBoxSerialOutput, IOutputConfigure
     {
         #region Private Constants
 

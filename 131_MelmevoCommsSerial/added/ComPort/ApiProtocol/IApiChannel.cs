@@ -7,7 +7,7 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
     public interface IApiChannel
     {
         /// <summary>The channel's number in its module.</summary>
-        byte Index { get; }
+        byte Index { get; set; }
 
         string Name { get; set; }
 
