@@ -21,7 +21,7 @@ namespace Melmevo.VBox.Setup
     {
         // The unit's modules (through the API) and what the API reported of each.
         private ObservableCollection<IVBoxApiModule> modules;
-        private IDictionary<RecordId, (ResponseCode, ushort, int, Version, byte)> apiModules;
+        private IDictionary<RecordId, (ResponseCode responseCode, ushort serialNumber, int moduleNumber, Version version, byte moduleType)> apiModules;
         private readonly object ModuleLock = new object();
 
         // Live preview: the module previewed, the second one (the CAN hub's VCI 2 on the robot page),

@@ -188,7 +188,7 @@ namespace Melmevo.VBox.Setup
 
 		#region Private Properties
 
-		private IDictionary<VbbFile.RecordId, (ResponseCode, ushort, int, Version, byte)> ApiModules
+		private IDictionary<VbbFile.RecordId, (ResponseCode responseCode, ushort serialNumber, int moduleNumber, Version version, byte moduleType)> ApiModules
 		{
 			get
 			{
