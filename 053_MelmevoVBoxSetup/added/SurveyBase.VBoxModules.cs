@@ -4,8 +4,8 @@ namespace Melmevo.VBox.Setup
 {
     /// <summary>
     /// What the VBOX 3i v3 module's surveys (050: local datum, local coordinates) take from their
-    /// base: the OK button's text as their fifth argument, and the heading from the datum toward the
-    /// reference heading point (as the module's local coordinate settings work it out).
+    /// base: the OK button's text as their fifth argument. (Their heading is the one the VBOX 4
+    /// module's branch gives the base, SurveyBase.VBox4.cs.)
     /// </summary>
     public abstract partial class SurveyBase
     {
@@ -13,10 +13,5 @@ namespace Melmevo.VBox.Setup
             : this(title, cancelSurveyMode, port, api, false, okText)
         {
         }
-
-        /// <summary>Null until both the datum and the reference heading point are set.</summary>
-        public virtual float? Heading => Datum.HasValue && ReferenceHeading.HasValue
-            ? Convert.ToSingle(StaticTargetSurvey.GetReferenceHeading(Datum.Value, ReferenceHeading.Value, 180d))
-            : (float?)null;
     }
 }
