@@ -14,7 +14,7 @@ using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.Core;
 using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.MelmevoDataFile;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Properties;
 using Melmevo.CanPackage;
@@ -439,7 +439,7 @@ namespace Melmevo.VBox.Setup
         internal static VBoxGeodeticWithHeading GetGeodetic(double latitudeMinutes, double longitudeMinutes, string label)
         {
             // The height is always 0; the inputs are converted from minutes to radians.
-            return new VBoxGeodeticWithHeading(0, latitudeMinutes * Maths.MinuteToRadian, longitudeMinutes * Maths.MinuteToRadian, label: label);
+            return new VBoxGeodeticWithHeading(0, latitudeMinutes * Core.Maths.MinuteToRadian, longitudeMinutes * Core.Maths.MinuteToRadian, label: label);
         }
 
         /// <summary>

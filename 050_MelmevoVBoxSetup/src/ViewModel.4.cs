@@ -37,10 +37,10 @@ namespace Melmevo.VBox.Setup
 					// With a CAN Hub that reports port details, the fixed port roles are forced:
 					// the DSP03 ports use VBoxIII mode and CanOut uses VBoxII mode. First throws
 					// if any of these port types is absent.
-					CanHub.Ports.First(p => p.PortType == CanHubPortType.Dsp03).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
-					CanHub.Ports.First(p => p.PortType == CanHubPortType.Dsp03Humminbird).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
-					CanHub.Ports.First(p => p.PortType == CanHubPortType.CanOut).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxII;
-					var port_vci2 = CanHub.Ports.First(p => p.PortType == CanHubPortType.Vci2);
+					CanHub.Ports.First(p => p.PortType == CanPortType.Dsp03).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
+					CanHub.Ports.First(p => p.PortType == CanPortType.Dsp03Humminbird).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxIII;
+					CanHub.Ports.First(p => p.PortType == CanPortType.CanOut).Mode = CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.VBoxII;
+					var port_vci2 = CanHub.Ports.First(p => p.PortType == CanPortType.Vci2);
 					// The warning is shown only when the VCI2 port was active and the user has not
 					// cancelled the changes. The port is turned off either way.
 					if (!userHasCancelledChanges && port_vci2.Mode != 0)
@@ -188,7 +188,7 @@ namespace Melmevo.VBox.Setup
 
 		#region Private Properties
 
-		private IDictionary<VbbFile.RecordId, (ResponseCode, ushort, int, Version, byte)> ApiModules
+		private IDictionary<VbbFile.RecordId, (ResponseCode responseCode, ushort serialNumber, int moduleNumber, Version version, byte moduleType)> ApiModules
 		{
 			get
 			{
@@ -259,7 +259,7 @@ namespace Melmevo.VBox.Setup
 		#endregion Private Properties
 		#region Interface Implementations
 
-		IList<(string EmbeddedName, string DisplayedName, float MaxValue, float MinValue, ChannelStatusBits ChannelStatusBits, byte[] Data)> IVBoxApi.ApiModuleChannels(RecordId moduleId)
+		IList<(string Name, string Unit, float Scale, float Offset, ChannelStatusBits ChannelStatus, byte[] Data)> IVBoxApi.ApiModuleChannels(RecordId moduleId)
 		{
 			if (moduleId == RecordId.Null) throw new ArgumentException($"moduleId {moduleId} is not valid for this method");
 			// Channels are fetched from the module only on the first request for each module id;

@@ -30,6 +30,10 @@ namespace Melmevo.DataSource
         // the GalviVan module's names (117): Motorola forward numbering (its flag 0x80), and the
         // backward numbering it reads as the mirrored, least significant byte first, order
         MotorolaForward = Motorola,
-        MotorolaBackward = Intel
+        MotorolaBackward = Intel,
+
+        // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
+        MsbFirst = Motorola,
+        UsesWindowsNaturalByteOrder = Intel,
     }
 }

@@ -130,5 +130,10 @@ namespace Melmevo.DataSource
         SignedInt = Signed,
         UnsignedInt = Unsigned,
         PseudoSigned = Signed2sComplement + 4,
+
+        // the VBOX 3i v3 module's (050) names: the same formats as above (README)
+        SinglePrecision = IEEE_Float,
+        ULong = Unsigned,
+        ShortInt = Signed,
     }
 }
