@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Core.Win;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Libraries.Adas;
 using static Melmevo.FileRoutines.ChannelKeyExtensionMethods;
 

@@ -1,6 +1,6 @@
 namespace Melmevo.VBox.Setup
 {
-    using Melmevo.VBox.Setup.Eeprom.VBox4;
+    using static Melmevo.VBox.Setup.Eeprom.VBox4;
     using Melmevo.Utilities.Win;
 
     /// <summary>

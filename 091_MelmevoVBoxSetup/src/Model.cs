@@ -1,6 +1,6 @@
 namespace Melmevo.VBox.Setup
 {
-    using Eeprom.VBox4;
+    using static Eeprom.VBox4;
     using Melmevo.Core;
 
     /// <summary>

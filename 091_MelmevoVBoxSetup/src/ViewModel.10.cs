@@ -6,7 +6,7 @@ using Melmevo.Core.Windows;
 using Melmevo.Core.Windows.Contracts;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Geodetics;
 using Melmevo.Setup.Modules;
 using Melmevo.Support;

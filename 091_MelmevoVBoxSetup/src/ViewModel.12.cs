@@ -19,7 +19,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.Comms.Serial.ComPort.ApiProtocol;
     using Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi;
     using Melmevo.DataSource;
-    using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
     using Melmevo.VBox.Setup.Eeprom;
     using Melmevo.VBox.Setup.SupportedRobot.Types;
     using Melmevo.VBox.Setup.SupportedRobot.Types.AbdAebs;

@@ -13,11 +13,11 @@ namespace Melmevo.VBox.Setup
     using Core;
     using DataSource;
     using DataTypes;
-    using Eeprom.VBox4;
+    using static Eeprom.VBox4;
     using Entities;
     using FileRoutines;
     using FileRoutines.MelmevoDataFile;
-    using FileRoutines.MelmevoSettingsFiles;
+    using static FileRoutines.MelmevoSettingsFiles;
     using Libraries.Adas;
     using ModulesContract;
     using ModulesBase;

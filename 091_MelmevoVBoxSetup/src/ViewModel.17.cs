@@ -10,7 +10,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Core;
 using Melmevo.Core.Windows;
 using Melmevo.FileRoutines.MelmevoDataFile;
-using Melmevo.FileRoutines.MelmevoSettingsFiles;
+using static Melmevo.FileRoutines.MelmevoSettingsFiles;
 using Melmevo.Geodetics;
 using Melmevo.Libraries.Adas;
 using Melmevo.Setup.Eeprom;

@@ -16,7 +16,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.Geodetics;
     using Melmevo.Libraries.CanPackage;
     using Melmevo.Setup.Eeprom;
-    using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+    using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
     using Melmevo.VBox.Setup.Properties;
     using Melmevo.Utilities;
     using Melmevo.Utilities.Win;

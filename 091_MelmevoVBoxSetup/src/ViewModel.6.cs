@@ -13,7 +13,7 @@ using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.Win;
 using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Eeprom;
-using Melmevo.VBox.Setup.Eeprom.VBox4;
+using static Melmevo.VBox.Setup.Eeprom.VBox4;
 using Melmevo.VBox.Setup.Properties;
 using static Melmevo.FileRoutines.MelmevoSettingsFiles;
 using EepromDefinition = Melmevo.VBox.Setup.Eeprom.VBox4.EepromDefinition;

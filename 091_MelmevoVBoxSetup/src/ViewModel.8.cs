@@ -24,7 +24,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.DataSource;
     using Melmevo.FileRoutines;
     using Melmevo.FileRoutines.MelmevoDataFile;
-    using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
     using Melmevo.Overlays;
     using Melmevo.Setup.Eeprom;
     using Melmevo.Setup.ModulesBase;

@@ -8,7 +8,7 @@ using Melmevo.Core;
 using Melmevo.Core.Win;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Geodetics;
 using Melmevo.Libraries.Adas;
 using Melmevo.Setup.ChannelFormatModels;

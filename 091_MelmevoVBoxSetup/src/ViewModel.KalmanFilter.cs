@@ -13,7 +13,7 @@ using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.FileRoutines.Win;
 using Melmevo.VBox.Setup.DataTypes;
 using static Melmevo.VBox.Setup.DataTypes.ByteSwapped.Numerics;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.Comms.Serial;
 using Melmevo.Core.Win;
 using System.Collections.ObjectModel;

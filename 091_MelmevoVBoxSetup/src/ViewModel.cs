@@ -16,7 +16,7 @@ using Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.FileRoutines.Win.Dialogs;
 using Melmevo.FileRoutines.Win.Models.VehiclesDataBase;
 using Melmevo.FileRoutines.Win.ProcessInformation;
