@@ -13,7 +13,7 @@ namespace Melmevo.VBox.Setup
     /// surveyed settings), the datum and reference heading surveyed, and the unit the positions
     /// come from. Each survey says which commands it supports and when they may run.
     /// </summary>
-    public abstract class SurveyBase : BasePropertyChanged, IDisposable
+    public abstract partial class SurveyBase : BasePropertyChanged, IDisposable
     {
         private Geodetic? datum;
         private Geodetic? referenceHeading;

@@ -1478,7 +1478,7 @@ namespace Melmevo.VBox.Setup
                 this.UpdateCanModules();
             }
         }
-        internal void ExecuteReScanCanBus(object param)
+        protected internal virtual void ExecuteReScanCanBus(object param)
         {
             Task.Factory.StartNew(() =>
             {

@@ -23,7 +23,7 @@ namespace Melmevo.VBox.Setup
         /// <param name="api">The api<see cref="IVBoxApi"/></param>
         /// <param name="isImuIntegrationEnabled">The isImuIntegrationEnabled<see cref="bool"/></param>
         /// <param name="isRtkSupported">The isRtkSupported<see cref="bool"/></param>
-        public LocalCoordinatesSurvey(string title, Action cancelSurveyMode, Comms.Serial.ComPort port, IVBoxApi api, bool isImuIntegrationEnabled, bool isRtkSupported)
+        public LocalCoordinatesSurvey(string title, Action cancelSurveyMode, ComPort port, IVBoxApi api, bool isImuIntegrationEnabled, bool isRtkSupported)
             : base(title, cancelSurveyMode, port, api, isImuIntegrationEnabled, null)
         {
             // The survey always supports load and save, and IMU integration is turned off here

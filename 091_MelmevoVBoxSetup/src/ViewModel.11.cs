@@ -10,7 +10,6 @@ using Melmevo.Module.Eeprom;
 using Melmevo.Setup.Eeprom;
 using Melmevo.UnitUtilities;
 using Melmevo.Utilities;
-using static global::Melmevo.Units.Types.Units;
 
 namespace Melmevo.VBox.Setup
 {

@@ -409,7 +409,7 @@ namespace Melmevo.VBox.Setup
                     // the final configuration.
                     if (((IVBoxApi)this).ReloadEepromRequired)
                     {
-                        ((IVBoxApi)this).CheckSendOverCanChannels(dispatcher: null);
+                        this.CheckSendOverCanChannels(dispatcher: null);
                     }
 
                     this.Port.ReloadEEPROM_StandardProtocol(string.Empty);

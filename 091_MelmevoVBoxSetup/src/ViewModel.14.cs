@@ -17,6 +17,7 @@ namespace Melmevo.VBox.Setup
     using Entities;
     using FileRoutines;
     using FileRoutines.MelmevoDataFile;
+    using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
     using static FileRoutines.MelmevoSettingsFiles;
     using Libraries.Adas;
     using ModulesContract;

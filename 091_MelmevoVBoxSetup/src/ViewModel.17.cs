@@ -205,7 +205,7 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         ///     channelInfo is for Channel specific data
         /// </summary>
-        private IEnumerable<(string label, string units, float range, float maxRange, ComPort.ApiProtocol.ChannelStatusBits status, byte[] data)> GetChannelInfo(VbbFile.RecordId moduleId, byte channelCount)
+        private IEnumerable<(string label, string units, float range, float maxRange, ApiProtocol.ChannelStatusBits status, byte[] data)> GetChannelInfo(VbbFile.RecordId moduleId, byte channelCount)
         {
             // A count of zero yields an empty sequence without calling the port.
             if (channelCount > 0)

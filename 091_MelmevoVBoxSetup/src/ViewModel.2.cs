@@ -19,6 +19,7 @@ using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Messaging;
 using Melmevo.VBox.Setup.Properties;
+using static Melmevo.VBox.Setup.Eeprom.VBox4;
 
 namespace Melmevo.VBox.Setup
 {
@@ -738,7 +739,7 @@ namespace Melmevo.VBox.Setup
         /// Sets the mode.
         /// </summary>
         /// <param name="mode">The mode.</param>
-        void IEthernet.SetMode(EthernetMode mode)
+        void SetMode(EthernetMode mode)
         {
             if (((IEthernet)this).HasEthernet)
             {
@@ -750,7 +751,7 @@ namespace Melmevo.VBox.Setup
         /// Gets the mode.
         /// </summary>
         /// <returns>The current mode, or Off if the unit has no Ethernet.</returns>
-        EthernetMode IEthernet.GetMode()
+        EthernetMode GetMode()
         {
             if (((IEthernet)this).HasEthernet)
             {

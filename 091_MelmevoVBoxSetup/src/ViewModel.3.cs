@@ -18,7 +18,6 @@ using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
 using Melmevo.VBox.Setup.DataTypes;
 using Melmevo.VBox.Setup.Properties;
-using CanId = Melmevo.VBox.Setup.DataTypes.CanId;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 
 namespace Melmevo.VBox.Setup

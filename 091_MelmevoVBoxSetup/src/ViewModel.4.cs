@@ -14,6 +14,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.FileRoutines.MelmevoDataFile;
     using Melmevo.FileRoutines.Win;
     using Melmevo.Geodetics;
+    using Geodetic = Melmevo.Geodetics.Geodetic;
     using Melmevo.Libraries.CanPackage;
     using Melmevo.Setup.Eeprom;
     using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;

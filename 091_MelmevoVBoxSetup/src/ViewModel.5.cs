@@ -22,7 +22,6 @@ using Melmevo.Setup.ModulesContract;
 using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Eeprom;
 using static Melmevo.VBox.Setup.Eeprom.VBox4;
-using VboxNetProtocol = Melmevo.Setup.ModulesContract.VboxNetProtocol;
 using Melmevo.FileRoutines.MelmevoDataFile.VbbPacket;
 using Melmevo.Utilities.Win;
 using Melmevo.Core.Win;

@@ -31,7 +31,7 @@ using Melmevo.VBox.Setup.Common.VBox4.Common;
 using Melmevo.VBox.Setup.Eeprom;
 using static Melmevo.VBox.Setup.Eeprom.VBox4;
 using GalaSoft.MvvmLight.Messaging;
-using CanTermination = Melmevo.Core.CanPorts.CanTermination;
+using CanTermination = Melmevo.VBox.Setup.CanTermination;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 
 namespace Melmevo.VBox.Setup

@@ -34,8 +34,8 @@ namespace Melmevo.VBox.Setup
 
     using VBoxFileSettings;
 
-    using MelmevoModuleAttribute = Melmevo.Setup.ModulesContract.MelmevoModuleAttribute;
-    using MelmevoModuleUIAttribute = Melmevo.Setup.ModulesContract.MelmevoModuleUIAttribute;
+    using MelmevoModuleAttribute = Melmevo.VBox.Setup.MelmevoModuleAttribute;
+    using MelmevoModuleUIAttribute = Melmevo.VBox.Setup.MelmevoModuleUIAttribute;
     using FileRoutines = Melmevo.FileRoutines.FileRoutines;
     using MelmevoSettingsFiles = Melmevo.FileRoutines.MelmevoSettingsFiles;
 

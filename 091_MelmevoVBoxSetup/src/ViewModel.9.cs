@@ -258,7 +258,7 @@ namespace Melmevo.VBox.Setup
       bool IVBoxApi.ReloadEepromRequired { get; set; }
       public bool RefreshingModules { get; private set; } = false;
 
-      void IVBoxApi.CheckSendOverCanChannels(Dispatcher dispatcher)
+      void CheckSendOverCanChannels(Dispatcher dispatcher)
       {
          // Check sending to another module over CAN in the correct order
          ((IVBoxApi)this).Modules.ForEach(m => m.CheckSendOverCanChannels(dispatcher));
@@ -380,7 +380,7 @@ namespace Melmevo.VBox.Setup
          LivePreviewIsSuspended = true;
       }
 
-      IList<(string Name, string Units, float Min, float Max, ChannelStatusBits ChannelStatusBits, byte[] customSettings)> IVBoxApi.ApiModuleChannels(RecordId moduleId)
+      IList<(string Name, string Unit, float Scale, float Offset, ChannelStatusBits ChannelStatus, byte[] Data)> IVBoxApi.ApiModuleChannels(RecordId moduleId)
       {
          if (moduleId == RecordId.None)
          {

@@ -12,7 +12,6 @@ using Melmevo.Utilities.Win;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.FileRoutines.Win;
 using Melmevo.VBox.Setup.DataTypes;
-using static Melmevo.VBox.Setup.DataTypes.ByteSwapped.Numerics;
 using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.Comms.Serial;
 using Melmevo.Core.Win;

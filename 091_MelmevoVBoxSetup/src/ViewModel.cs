@@ -280,7 +280,7 @@ namespace Melmevo.VBox.Setup
             return (builder.Length == 0, builder.ToString());
         }
 
-        bool IAdasV2.LineReferencePointsOK()
+        bool LineReferencePointsOK()
         {
             (bool isOk, string warningMessage) = this.LineReferencePointsOk();
 
@@ -298,7 +298,7 @@ namespace Melmevo.VBox.Setup
         {
             // Declining the warning returns true without writing anything, so callers treat the
             // cancel as success rather than as a failed write.
-            if (!((IAdasV2)this).LineReferencePointsOK())
+            if (!this.LineReferencePointsOK())
             {
                 return true;
             }
