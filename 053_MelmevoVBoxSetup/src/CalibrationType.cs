@@ -36,6 +36,11 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Imu Pitch and Roll calibration.
         /// </summary>
-        ImuPitchRoll = 16
+        ImuPitchRoll = 16,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Off = None,
+        TrueHeading = TrueHeadingAlignment,
+        Survey = 32,
     };
 }

@@ -8,6 +8,10 @@ namespace Melmevo.VBox.Setup
     [Flags]
     public enum CanBusType
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Can1 = Melmevo,
+        Vci1 = Vci,
+        VCI_1 = Vci,
         /// <summary>
         /// The no module slotted.
         /// </summary>

@@ -7,6 +7,12 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum CanPortType
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        CanOneFD = CanFd1,
+        CanTwoFD = CanFd2,
+        VCI1 = Vci1,
+        Vci3 = 15,
+        Vci4 = 16,
         /// <summary>
         /// Melmevos old module.
         /// </summary>

@@ -15,6 +15,26 @@ namespace Melmevo.VBox.Setup
     [Flags]
     public enum RobotSettingToCheck
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        CanId802 = 131072,
+        AdasModeAndIsInUse = 262144,
+        AdasValid = 524288,
+        AssignedModel = 1048576,
+        BrowMountImu04 = 2097152,
+        CanBaudRate = 4194304,
+        CanOrientation = 8388608,
+        CanTransmitRefreshRate = 16777216,
+        Channels = 33554432,
+        Computed = 67108864,
+        DgpsMode = DgpsRtcmV3,
+        EcuIdentifier = 134217728,
+        EthernetActive = 268435456,
+        GpsOptions = GpsOptimisation,
+        Imu = ImuIntegration,
+        ImuInUse = ImuIntegration,
+        RelativeBaudRate = CanBitTiming,
+        RobotBlendCheckConstants = ImuRobotBlend,
+        UnitCanIsActive = 536870912,
         [LocalizableDescription("LogRate100Hz", typeof(RobotResources))]
         LogRate = 1,
 
@@ -79,6 +99,10 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum RobotSubMode
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Pedestrian = AbdPedestrian,
+        StandardRobot = 24,
+        PedestrianActiveCollision = 25,
         [LocalizableDescription("RobotModeNotSet", typeof(BaseModulesResources))]
         NotSet = 0,
 
@@ -128,6 +152,12 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum RobotMode
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        ABD = Abd,
+        Manual = 12,
+        Nav = 13,
+        Target = 14,
+        VDOC = 15,
         [LocalizableDescription("RobotModeNotSet", typeof(BaseModulesResources))]
         NotSet = 0,
 
@@ -158,6 +188,9 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum RobotVehicleType
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Dual = 14,
+        RobotAttachedToVBox = 15,
         [LocalizableDescription("RobotModeNotSet", typeof(BaseModulesResources))]
         NotSet = 0,
 

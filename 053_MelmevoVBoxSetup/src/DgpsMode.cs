@@ -8,6 +8,14 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum DgpsMode
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Rtcm2 = Rtcm,
+        Rtk_Default = RTK,
+        RtkMoving_Default = RtkMoving,
+        RtkDualIMU_Default = RtkDualIMU,
+        Rtcm2Moving = 64,
+        Rtcm2SingleAxis = 65,
+        Rtk_450_450 = 66,
         /// <summary>
         /// DGPS is not in use.
         /// </summary>

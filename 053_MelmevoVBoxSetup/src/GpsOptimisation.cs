@@ -7,6 +7,11 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum GpsOptimisation
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Normal = Medium,
+        ADAS = 10,
+        Aerospace = 11,
+        ImuDynamic = 12,
         /// <summary>
         /// Low setting. No longer available but will be read from EEPROM as a legacy test system. Equivalent to High.
         /// </summary>

@@ -31,6 +31,12 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         Done,
 
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Heading = SetTrackDirection,
+        DatumExited = 5,
+        TrackDirectionExited = 6,
+        Finished = Done,
+
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         SetHeading = SetTrackDirection,
     }

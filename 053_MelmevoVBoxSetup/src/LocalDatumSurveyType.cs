@@ -5,6 +5,10 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum LocalDatumSurveyType
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Vehicle = 2,
+        Hardware = 3,
+        StartToFinish = 4,
         Robot = 0,
         LocalCoordinate = 1,
 

@@ -9,6 +9,16 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum LogRate
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        FiftyHertz = FiftyHz,
+        FiveHertz = FiveHz,
+        TenHertz = TenHz,
+        TwentyHertz = TwentyHz,
+        Hz_1 = OneHz,
+        Hz_5 = FiveHz,
+        Hz_20 = TwentyHz,
+        Hz_50 = FiftyHz,
+        Hz_100 = OneHundredHz,
         /// <summary>
         /// Sample Count 1
         /// </summary>

@@ -5,6 +5,11 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum OrientationMode
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        LeftToRight = Pitch,
+        Forward = Roll,
+        RightToLeft = 2,
+        Yaw = 3,
         /// <summary>
         /// Pitch orientation
         /// </summary>

@@ -9,6 +9,35 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         /// </summary>
         public enum RecordId : byte
         {
+            // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+            Imu = SerialImu,
+            Imu05 = SerialImu05,
+            GpsEngine = Gnss,
+            Arinc429StandardChannels = 150,
+            Attitude = 151,
+            CanInput = 152,
+            ExternalCH1 = 153,
+            ExternalCH3 = 154,
+            ExternalGnssCan02 = 155,
+            ImuOutput = 156,
+            IndicatorLights = 157,
+            MFD = 158,
+            MFDUnit = 159,
+            MainInputModule = 160,
+            Module_CanHubVct22_Tp3 = 161,
+            SensorInputModule = 162,
+            SlipAngle = 163,
+            VBoxCAN2 = 164,
+            VBoxCanHub = 165,
+            VBoxDevice_Tpro3USB = 166,
+            VBoxDisplay = 167,
+            VBoxDisplay2 = 168,
+            VBoxMeasurements = 169,
+            VBoxMfdTouch = 170,
+            VVInherComms = 171,
+            VVIntComms = 172,
+            VVRoadsterCanAdaptor = 173,
+            WideBandHr = 174,
             /// <summary>No record (a channel that belongs to no module).</summary>
             [RecordId(ModifibleSettings.None, null, "None")]
             None = 0,

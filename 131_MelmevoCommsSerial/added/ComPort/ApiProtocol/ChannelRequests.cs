@@ -8,6 +8,14 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
     [Flags]
     public enum ChannelRequests : byte
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        ChannelName = Name,
+        ChannelFlags = Status,
+        IsBeingSentOverSerial = Status,
+        ChannelType = ExtraConfigInfo,
+        Reset = All,
+        Reserved = None,
+        LogBitsLength20 = 128,
         None = 0,
         Name = 1,
         Units = 2,

@@ -5,6 +5,17 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
     /// </summary>
     public enum ResponseCode : byte
     {
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        OK = RspOK,
+        Normal = RspOK,
+        NotFound = NoUnitFound,
+        DeviceNotPresent = NoUnitFound,
+        BadUnitType = NotForThisHardware,
+        ApiError = 6,
+        Empty = 7,
+        InUse = 8,
+        ParameterOutOfRange = 9,
+        UniversalLeapSeconds = 10,
         Fail = 0,
         RspOK = 1,
 
