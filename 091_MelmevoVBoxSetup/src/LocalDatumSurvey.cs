@@ -216,7 +216,7 @@ namespace Melmevo.VBox.Setup
         {
             if (this.CanSaveSettings(param))
             {
-                string fileName = SaveFile.GetSaveFileName(Resources.VbcFilter);
+                string fileName = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
 
                 if (!string.IsNullOrWhiteSpace(fileName))
                 {

@@ -6,7 +6,7 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// Wraps the raw EEPROM image, decoded as EepromDefinition.
     /// </summary>
-    internal class Model
+    internal partial class Model
     {
         internal EepromDefinition eeprom;
 

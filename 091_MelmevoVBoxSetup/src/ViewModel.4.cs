@@ -95,7 +95,7 @@ namespace Melmevo.VBox.Setup
         {
             if (CanSaveLocalDatum(param))
             {
-                var FileName = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Resources.VbcFilter);
+                var FileName = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
                 if (!string.IsNullOrWhiteSpace(FileName))
                 {
                     Melmevo.FileRoutines.VBoxConfigurationFiles.SaveReferenceHeading(FileName, _model.eeprom.RobotConfig.TrackPt1.ToGeodetic(), Geodetic());
