@@ -79,5 +79,9 @@ namespace Melmevo.Core
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         NoviAtel,
         Ublox,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Javad_0_1m_4_5_9_0_17_0,
+        Javad_0_01m_4_5_9_0_17_0,
     }
 }

@@ -37,5 +37,10 @@ namespace Melmevo.VBox.Setup
         Always = Continuously,
         MinSpeed = OnlyWhenMoving,
         MaxSpeed = 4,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        None = 5,
+        GpsRange = 6,
+        NoDataMatrix = 7,
     }
 }

@@ -25,7 +25,18 @@ namespace Melmevo.VBox.Setup
         ClearNewDirectoryName,
         ListDirectories,
         SetTrackEntryPoint,
-        DirectoryCreated
+        DirectoryCreated,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        EepromChanged = EepromUpdated,
+        MediaApiNewDirectoryCreated = DirectoryCreated,
+        ReconfigureEcu,
+        ReinitializeContent,
+        CalibrationStateChanged,
+        MediaApiOnDirectorySelectionDialogOpened,
+        MediaApiDirectorySelectionDialogClosed,
+        ApiError,
+        FlashStatus,
     }
 
 }

@@ -17,5 +17,8 @@ namespace Melmevo.VBox.Setup
         // the VBOX III's and the VBOX3i robot module's names
         SingleSample = One,
         OneSample = One,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        ThreeSamples = Three,
     }
 }

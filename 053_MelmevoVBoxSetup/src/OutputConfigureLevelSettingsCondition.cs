@@ -31,6 +31,9 @@ namespace Melmevo.VBox.Setup
         /// Not Equal
         /// </summary>
         [LocalizableDescription("NotEqual", typeof(BaseModulesResources))]
-        NotEqual
+        NotEqual,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Off = 4,
     }
 }

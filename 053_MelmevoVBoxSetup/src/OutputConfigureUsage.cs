@@ -29,5 +29,10 @@ namespace Melmevo.VBox.Setup
         AnalogueChannel1 = Analog1,
         AnalogueChannel2 = Analog2,
         DigitalTrigger = Digital1,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        SolidStateRelay = 1 << 3,
+        WheelSpeedAnalogOutput = 1 << 4,
+        WheelSpeedAltSignAnalogOutput = 1 << 5,
     }
 }

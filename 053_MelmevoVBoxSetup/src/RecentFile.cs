@@ -32,6 +32,8 @@ namespace Melmevo.VBox.Setup
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         FileSaved = Success,
 
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        SuccessFileSaved = Success,
     }
 
     /// <summary>
@@ -55,6 +57,9 @@ namespace Melmevo.VBox.Setup
         RemoveFile = RemoveFromList,
         Saving = Save,
 
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        LoadConfig = Load,
+        RemoveConfig = RemoveFromList,
     }
 }
 #pragma warning restore 1591

@@ -38,6 +38,9 @@ namespace Melmevo.VBox.Setup
         /// TenSeconds
         /// </summary> 
         [LocalizableDescription("StopLogDelay_TenSeconds", typeof(BaseModulesResources))]
-        TenSeconds = 200
+        TenSeconds = 200,
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        Seconds3 = 60,
     }
 }

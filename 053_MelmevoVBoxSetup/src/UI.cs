@@ -44,7 +44,10 @@ namespace Melmevo.VBox.Setup
             No = 4,
             Cancel = 8,
             YesNo = Yes | No,
-            OkCancel = OK | Cancel
+            OkCancel = OK | Cancel,
+
+            // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+            Ok = OK,
         }
 
         public enum UserPromptImage

@@ -90,6 +90,10 @@ namespace Melmevo.Comms.Serial
         /// The top bit: unchecked is needed because 0x80000000 does not fit a positive int. It
         /// marks the changes to be kept rather than applied only temporarily.
         /// </summary>
-        MakeChangesRetentive = unchecked((int)0x80000000)
+        MakeChangesRetentive = unchecked((int)0x80000000),
+
+        // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+        All = DualAntenna | DynamicMode | ElevationMask | Dgnss | Can | Other,
+        AllSettings = All,
     }
 }

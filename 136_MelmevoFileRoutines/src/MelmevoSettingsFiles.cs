@@ -27,7 +27,14 @@ namespace Melmevo.FileRoutines
         {
             AdasV2Lines,
             AdasLinesAndCircuits, //List of (line data, LaneDefinition.LaneTypeIndicator, start point) for each line
-            ApiModules //Tuple list of byte[] for each module info and List of byte[] channel data
+            ApiModules, //Tuple list of byte[] for each module info and List of byte[] channel data
+
+            // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+            ModuleInfo = ApiModules,
+            EssentialAndModules = 3,
+            LaneConfiguration = 4,
+            ModuleConfiguration = 5,
+            OriginalFirmwareVersionNumber = 6,
         }
 
         #region Extra Data

@@ -55,6 +55,10 @@ namespace Melmevo.FileRoutines
             Track,
             LocalDatumHeading,
             LocalCoordinates,
+
+            // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
+            Reference = ReferenceHeading,
+            LocalCoOrdinateSurvey = LocalCoordinates,
         }
 
         public static async Task<VbcStructureType[]> GetAvailableStructuresAsync(string fileName)

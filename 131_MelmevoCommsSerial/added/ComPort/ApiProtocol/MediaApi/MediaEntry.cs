@@ -6,7 +6,7 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi
     /// A file or folder listed on the unit's media: its name (code page 1252) and the record bytes
     /// that follow the name in the listing.
     /// </summary>
-    public struct MediaEntry
+    public partial struct MediaEntry
     {
         public MediaEntry(string name, List<byte> details, List<string> entriesBefore)
         {
