@@ -32,7 +32,7 @@ namespace Melmevo.VBox.Setup
         }
     }
 
-    public sealed class ShowUserPromptMessage
+    public sealed partial class ShowUserPromptMessage
     {
         // Enums
         [Flags]

@@ -67,7 +67,7 @@ namespace Melmevo.VBox.Setup
 
                     // Nav mode uses a 48-bit latitude plus two 8-bit fields (48+8+8 = 64). Other
                     // modes use a 32-bit X position padded with 16 unused bits (32+16+8+8 = 64).
-                    var position = _model.eeprom.RobotConfig.Mode == RobotMode.Nav
+                    var position = (float)_model.eeprom.RobotConfig.Mode == (float)RobotMode.Nav
                             ? new[]
                             {
                                 new ChannelNameAndLength(CanChannelDisplayNames.Latitude_48Bit, 48, Melmevo.VBox.Setup.Properties.VBoxCan.Position_latitude_48bit),
@@ -85,13 +85,13 @@ namespace Melmevo.VBox.Setup
                     // The default frame is chosen by the same robot-mode test as the channel
                     // layout above. Both tests must change together, or the defaults will not
                     // match the channels.
-                    additionalMessages.Add(_model.eeprom.RobotConfig.Mode == RobotMode.Nav
+                    additionalMessages.Add((float)_model.eeprom.RobotConfig.Mode == (float)RobotMode.Nav
                             ? DefaultVBox3iCanOutput.Default0x308_fw2_5
                             : DefaultVBox3iCanOutput.Default0x308_fw2_5_ElririxMode);
 
                     // 0x309 follows the same rule: 48 + 16 in Nav mode, and 32 + 16 + 16
                     // otherwise.
-                    var latitude = _model.eeprom.RobotConfig.Mode == RobotMode.Nav
+                    var latitude = (float)_model.eeprom.RobotConfig.Mode == (float)RobotMode.Nav
                             ? new[]
                             {
                                 new ChannelNameAndLength(CanChannelDisplayNames.Longitude_48Bit, 48, Melmevo.VBox.Setup.Properties.VBoxCan.Position_longitude_48bit),
@@ -105,7 +105,7 @@ namespace Melmevo.VBox.Setup
                             };
                     canOutput.Add(new StandardCanOutputChannel(UnitType, Version, 0x309, _model.eeprom.CanId309.IdIncludingXtd, _model.eeprom.CanId309.Enabled, IsVciCanUseEnabled, CanBusType.VCI_1, latitude));
                     // This default is also tied to the robot-mode test, like 0x308.
-                    additionalMessages.Add(_model.eeprom.RobotConfig.Mode == RobotMode.Nav
+                    additionalMessages.Add((float)_model.eeprom.RobotConfig.Mode == (float)RobotMode.Nav
                             ? DefaultVBox3iCanOutput.Default0x309
                             : DefaultVBox3iCanOutput.Default0x309_ElririxMode);
 

@@ -90,8 +90,8 @@ namespace Melmevo.VBox.Setup
                     {
                         // Bit 0 of ActiveTermination drives CAN1 termination and bit 1 drives VCI1
                         // termination; a value of 3 enables both, 0 disables both.
-                        this._model.eeprom.CanBusSettings.Can1Settings.TerminationEnabled = 0 != (vboxCan.ActiveTermination & 1);
-                        this._model.eeprom.CanBusSettings.Vci1Settings.TerminationEnabled = 0 != (vboxCan.ActiveTermination & 2);
+                        this._model.eeprom.CanBusSettings.Can1Settings.TerminationEnabled = 0 != ((int)vboxCan.ActiveTermination & 1);
+                        this._model.eeprom.CanBusSettings.Vci1Settings.TerminationEnabled = 0 != ((int)vboxCan.ActiveTermination & 2);
                         AreRobotModeSettingsStillOk(RobotSettingToCheck.CanTermination);
                         break;
                     }

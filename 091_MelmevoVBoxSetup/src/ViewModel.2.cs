@@ -114,22 +114,22 @@ namespace Melmevo.VBox.Setup
                     case "BaudRate":
                         if (canPort.PortType == CanPortType.CanOneFD)
                         {
-                            this._model.eeprom.CanFdSettings.CanFd1BaudRate = canPort.BaudRate;
+                            this._model.eeprom.CanFdSettings.CanFd1BaudRate = (int)canPort.BaudRate;
                         }
                         else
                         {
-                            this._model.eeprom.CanFdSettings.CanFd2BaudRate = canPort.BaudRate;
+                            this._model.eeprom.CanFdSettings.CanFd2BaudRate = (int)canPort.BaudRate;
                         }
 
                         break;
                     case "DataRate":
                         if (canPort.PortType == CanPortType.CanOneFD)
                         {
-                            this._model.eeprom.CanFdSettings.CanFd1DataRate = canPort.DataRate;
+                            this._model.eeprom.CanFdSettings.CanFd1DataRate = (int)canPort.DataRate;
                         }
                         else
                         {
-                            this._model.eeprom.CanFdSettings.CanFd2DataRate = canPort.DataRate;
+                            this._model.eeprom.CanFdSettings.CanFd2DataRate = (int)canPort.DataRate;
                         }
 
                         break;

@@ -122,7 +122,7 @@ namespace Melmevo.VBox.Setup
             DgpsMode dgpsMode = DgpsMode.Off;
             // Base RTK modes stored in the eeprom are turned into their "_Default" variants for
             // the engine. Any other value passes through unchanged.
-            switch (_model.eeprom.GnssSettings.DgnssMode)
+            switch ((DgpsMode)(float)_model.eeprom.GnssSettings.DgnssMode)
             {
                 case DgpsMode.Rtk:
                     dgpsMode = DgpsMode.Rtk_Default;
@@ -198,16 +198,16 @@ namespace Melmevo.VBox.Setup
                     switch (gps.Dgps.Mode)
                     {
                         case DgpsMode.Rtk_Default:
-                            _model.eeprom.GnssSettings.DgnssMode = DgpsMode.Rtk;
+                            _model.eeprom.GnssSettings.DgnssMode = (float)DgpsMode.Rtk;
                             break;
                         case DgpsMode.RtkMoving_Default:
-                            _model.eeprom.GnssSettings.DgnssMode = DgpsMode.RtkMoving;
+                            _model.eeprom.GnssSettings.DgnssMode = (float)DgpsMode.RtkMoving;
                             break;
                         case DgpsMode.RtkDualIMU_Default:
-                            _model.eeprom.GnssSettings.DgnssMode = DgpsMode.RtkDualIMU;
+                            _model.eeprom.GnssSettings.DgnssMode = (float)DgpsMode.RtkDualIMU;
                             break;
                         default:
-                            _model.eeprom.GnssSettings.DgnssMode = gps.Dgps.Mode;
+                            _model.eeprom.GnssSettings.DgnssMode = (float)gps.Dgps.Mode;
                             break;
                     }
                     AreRobotModeSettingsStillOk(RobotSettingToCheck.DgpsMode);

@@ -445,7 +445,7 @@ namespace Melmevo.VBox.Setup
 			{
 				// A layout newer than this software supports, or one that fails conversion, sets
 				// the version error; the message then says which side to upgrade.
-				if (model.eeprom.EepromLayout > VBox4.EepromLayoutId || !Helper.ConvertEeepromData(VBox4.EepromLayoutId, ref data))
+				if (model.eeprom.EepromLayout > VBox4.EepromLayoutId || !VBox4.Helper.ConvertEeepromData(VBox4.EepromLayoutId, ref data))
 				{
 					EepromVersionError = true;
 				}

@@ -137,14 +137,14 @@ namespace Melmevo.VBox.Setup
                         {
                             case CanPortType.CanFd1:
                                 UpdateCanFdPort(canFd, _model.eeprom.CanFdSettings.CanFd1BusName,
-                                                _model.eeprom.CanFdSettings.CanFd1BaudRate,
-                                                _model.eeprom.CanFdSettings.CanFd1DataRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd1BaudRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd1DataRate,
                                                 _model.eeprom.CanFdSettings.CanFd1Settings);
                                 break;
                             case CanPortType.CanFd2:
                                 UpdateCanFdPort(canFd, _model.eeprom.CanFdSettings.CanFd2BusName,
-                                                _model.eeprom.CanFdSettings.CanFd2BaudRate,
-                                                _model.eeprom.CanFdSettings.CanFd2DataRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd2BaudRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd2DataRate,
                                                 _model.eeprom.CanFdSettings.CanFd2Settings);
                                 break;
                         }

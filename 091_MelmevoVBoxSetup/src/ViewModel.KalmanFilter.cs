@@ -21,6 +21,7 @@ using Melmevo.CanPackage;
 using System.Threading.Tasks;
 using Melmevo.VBox.Setup.Win;
 using Melmevo.Core.MelmevoCommand;
+using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 using Melmevo.VBox.Setup.Win.UserControls;
 using Melmevo.Geodetics;
 using Melmevo.DataSource.Win;

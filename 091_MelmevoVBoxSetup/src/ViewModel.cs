@@ -771,16 +771,16 @@ namespace Melmevo.VBox.Setup
                             this._model.eeprom.CanFdSettings.CanFd1Settings.IsEnabled,
                             this._model.eeprom.CanFdSettings.CanFd1Settings.IsLoggingEnabled,
                             this._model.eeprom.CanFdSettings.CanFd1Settings.IsTerminationEnabled,
-                            this._model.eeprom.CanFdSettings.CanFd1BaudRate,
-                            this._model.eeprom.CanFdSettings.CanFd1DataRate),
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd1BaudRate,
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd1DataRate),
                         new CanFdPort(
                             CanPortType.CanFd2,
                             this._model.eeprom.CanFdSettings.CanFd2BusName,
                             this._model.eeprom.CanFdSettings.CanFd2Settings.IsEnabled,
                             this._model.eeprom.CanFdSettings.CanFd2Settings.IsLoggingEnabled,
                             this._model.eeprom.CanFdSettings.CanFd2Settings.IsTerminationEnabled,
-                            this._model.eeprom.CanFdSettings.CanFd2BaudRate,
-                            this._model.eeprom.CanFdSettings.CanFd2DataRate)
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd2BaudRate,
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd2DataRate)
                     };
                     this.canPorts = new ReadOnlyCollection<ICanPortSettings>(allPorts);
                     foreach (ICanPortSettings canPortSetting in this.canPorts)

@@ -283,9 +283,17 @@ namespace Melmevo.VBox.Setup.Eeprom
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
             private byte[] canFd2BusName;
 
-            public string CanFd1BusName => Melmevo.Core.StructureFunctions.ByteArrayToString(canFd1BusName);
+            public string CanFd1BusName
+            {
+                get => Melmevo.Core.StructureFunctions.ByteArrayToString(canFd1BusName);
+                set => canFd1BusName = Melmevo.Core.StructureFunctions.StringToByteArray(value, 32, true);
+            }
 
-            public string CanFd2BusName => Melmevo.Core.StructureFunctions.ByteArrayToString(canFd2BusName);
+            public string CanFd2BusName
+            {
+                get => Melmevo.Core.StructureFunctions.ByteArrayToString(canFd2BusName);
+                set => canFd2BusName = Melmevo.Core.StructureFunctions.StringToByteArray(value, 32, true);
+            }
 
             /// <summary>Each bus's enable, logging and termination flags.</summary>
             public CanFdBusSettingsMode_t CanFd1Settings;
