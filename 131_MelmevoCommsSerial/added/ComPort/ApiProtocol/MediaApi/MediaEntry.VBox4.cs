@@ -13,7 +13,7 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi
         public const string RootDirectory = "/";
 
         private const byte Hidden = 0x02;
-        private const byte System = 0x04;
+        private const byte SystemFile = 0x04;
         private const byte Directory = 0x10;
 
         public string Name => DisplayName;
@@ -22,7 +22,7 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi
 
         public bool IsHidden => HasAttribute(Hidden);
 
-        public bool IsSystem => HasAttribute(System);
+        public bool IsSystem => HasAttribute(SystemFile);
 
         /// <summary>The entry the module lists first: the directory named, at the root.</summary>
         public static MediaEntry CreateRootDirectoryMediaEntry(string name) => new MediaEntry(name, new List<byte> { Directory }, new List<string>());
