@@ -634,7 +634,7 @@ namespace Melmevo.VBox.Setup
             // The Kalman filter check is requested only when the IMU is in use.
             base.OnUpdateSuccess(message, onRcfSaveComplete, checkKalmanFilterInitialised && this.KalmanFilter.IsImuInUse);
             this.CreateBackUpSettingsFile(this.BackUpFolder, this.SerialNumber);
-            this.RaisePropertyChanged(nameof(IVehicleDataBase.BackupFileName));
+            this.RaisePropertyChanged(nameof(BackupFileName));
             this.CreateOldKalmanFilterSettings();
             // The robot settings snapshot is refreshed after a successful write so later checks
             // compare with what the unit now holds.
