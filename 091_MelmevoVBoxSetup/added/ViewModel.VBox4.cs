@@ -20,7 +20,7 @@ namespace Melmevo.VBox.Setup
         private IRobotSetup Robot => this;
 
         /// <summary>The wheel speed inputs' module channels (the image's Imu_WheelSpeedModuleChannel1 and 2).</summary>
-        ChannelInfo_t[] IChannelInfo_tWheelSpeedInput.WheelSpeedModuleChannels
+        public ChannelInfo_t[] WheelSpeedModuleChannels
         {
             get => this.wheelSpeedModuleChannels;
             set => this.wheelSpeedModuleChannels = value;

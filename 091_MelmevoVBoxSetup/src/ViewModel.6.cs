@@ -361,9 +361,9 @@ namespace Melmevo.VBox.Setup
             CreateWheelSpeedInputs(_model.eeprom.ImuWheelSpeed1, "WheelSpd 1", ref wheelSpeedInputs[0]);
             // Each input is built from the stored wheel-speed block and then written back into the
             // same model field through ref. That keeps the model and the input in agreement.
-            UpdateImuWheelSpeed(wheelSpeedInputs[0], ref _model.eeprom.ImuWheelSpeed1);
+            UpdateImuWheelSpeed((VciChannel)wheelSpeedInputs[0], ref _model.eeprom.ImuWheelSpeed1);
             CreateWheelSpeedInputs(_model.eeprom.ImuWheelSpeed2, "WheelSpd 2", ref wheelSpeedInputs[1]);
-            UpdateImuWheelSpeed(wheelSpeedInputs[1], ref _model.eeprom.ImuWheelSpeed2);
+            UpdateImuWheelSpeed((VciChannel)wheelSpeedInputs[1], ref _model.eeprom.ImuWheelSpeed2);
             AntennaToWheelSpeedOffset.SetOffsetValue((float)_model.eeprom.ImuIntegrationSettings.Ant2Wss.Y,
                                                      (float)_model.eeprom.ImuIntegrationSettings.Ant2Wss.X, (float)_model.eeprom.ImuIntegrationSettings.Ant2Wss.Z);
             WheelSpeedModuleChannels[0] = _model.eeprom.Imu_WheelSpeedModuleChannel1;
