@@ -1,12 +1,12 @@
 namespace Melmevo.VBox.Setup
 {
-    using Eeprom.VBox4;
+    using static Eeprom.VBox4;
     using Melmevo.Core;
 
     /// <summary>
     /// Wraps the raw EEPROM image, decoded as EepromDefinition.
     /// </summary>
-    internal class Model
+    internal partial class Model
     {
         internal EepromDefinition eeprom;
 

@@ -19,7 +19,7 @@ namespace Melmevo.VBox.Setup
     using Melmevo.Comms.Serial.ComPort.ApiProtocol;
     using Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi;
     using Melmevo.DataSource;
-    using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
     using Melmevo.VBox.Setup.Eeprom;
     using Melmevo.VBox.Setup.SupportedRobot.Types;
     using Melmevo.VBox.Setup.SupportedRobot.Types.AbdAebs;
@@ -90,8 +90,8 @@ namespace Melmevo.VBox.Setup
                     {
                         // Bit 0 of ActiveTermination drives CAN1 termination and bit 1 drives VCI1
                         // termination; a value of 3 enables both, 0 disables both.
-                        this._model.eeprom.CanBusSettings.Can1Settings.TerminationEnabled = 0 != (vboxCan.ActiveTermination & 1);
-                        this._model.eeprom.CanBusSettings.Vci1Settings.TerminationEnabled = 0 != (vboxCan.ActiveTermination & 2);
+                        this._model.eeprom.CanBusSettings.Can1Settings.TerminationEnabled = 0 != ((int)vboxCan.ActiveTermination & 1);
+                        this._model.eeprom.CanBusSettings.Vci1Settings.TerminationEnabled = 0 != ((int)vboxCan.ActiveTermination & 2);
                         AreRobotModeSettingsStillOk(RobotSettingToCheck.CanTermination);
                         break;
                     }
@@ -409,7 +409,7 @@ namespace Melmevo.VBox.Setup
                     // the final configuration.
                     if (((IVBoxApi)this).ReloadEepromRequired)
                     {
-                        ((IVBoxApi)this).CheckSendOverCanChannels(dispatcher: null);
+                        this.CheckSendOverCanChannels(dispatcher: null);
                     }
 
                     this.Port.ReloadEEPROM_StandardProtocol(string.Empty);
@@ -634,7 +634,7 @@ namespace Melmevo.VBox.Setup
             // The Kalman filter check is requested only when the IMU is in use.
             base.OnUpdateSuccess(message, onRcfSaveComplete, checkKalmanFilterInitialised && this.KalmanFilter.IsImuInUse);
             this.CreateBackUpSettingsFile(this.BackUpFolder, this.SerialNumber);
-            this.RaisePropertyChanged(nameof(IVehicleDataBase.BackupFileName));
+            this.RaisePropertyChanged(nameof(BackupFileName));
             this.CreateOldKalmanFilterSettings();
             // The robot settings snapshot is refreshed after a successful write so later checks
             // compare with what the unit now holds.

@@ -13,11 +13,12 @@ namespace Melmevo.VBox.Setup
     using Core;
     using DataSource;
     using DataTypes;
-    using Eeprom.VBox4;
+    using static Eeprom.VBox4;
     using Entities;
     using FileRoutines;
     using FileRoutines.MelmevoDataFile;
-    using FileRoutines.MelmevoSettingsFiles;
+    using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
+    using static FileRoutines.MelmevoSettingsFiles;
     using Libraries.Adas;
     using ModulesContract;
     using ModulesBase;

@@ -12,13 +12,14 @@ using Melmevo.Core;
 using Melmevo.Core.Dialogs;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Behaviours;
-using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
 using Melmevo.VBox.Setup.Eeprom;
 using Melmevo.VBox.Setup.Messaging;
 using Melmevo.VBox.Setup.Properties;
+using static Melmevo.VBox.Setup.Eeprom.VBox4;
 
 namespace Melmevo.VBox.Setup
 {
@@ -113,22 +114,22 @@ namespace Melmevo.VBox.Setup
                     case "BaudRate":
                         if (canPort.PortType == CanPortType.CanOneFD)
                         {
-                            this._model.eeprom.CanFdSettings.CanFd1BaudRate = canPort.BaudRate;
+                            this._model.eeprom.CanFdSettings.CanFd1BaudRate = (int)canPort.BaudRate;
                         }
                         else
                         {
-                            this._model.eeprom.CanFdSettings.CanFd2BaudRate = canPort.BaudRate;
+                            this._model.eeprom.CanFdSettings.CanFd2BaudRate = (int)canPort.BaudRate;
                         }
 
                         break;
                     case "DataRate":
                         if (canPort.PortType == CanPortType.CanOneFD)
                         {
-                            this._model.eeprom.CanFdSettings.CanFd1DataRate = canPort.DataRate;
+                            this._model.eeprom.CanFdSettings.CanFd1DataRate = (int)canPort.DataRate;
                         }
                         else
                         {
-                            this._model.eeprom.CanFdSettings.CanFd2DataRate = canPort.DataRate;
+                            this._model.eeprom.CanFdSettings.CanFd2DataRate = (int)canPort.DataRate;
                         }
 
                         break;
@@ -738,7 +739,7 @@ namespace Melmevo.VBox.Setup
         /// Sets the mode.
         /// </summary>
         /// <param name="mode">The mode.</param>
-        void IEthernet.SetMode(EthernetMode mode)
+        void SetMode(EthernetMode mode)
         {
             if (((IEthernet)this).HasEthernet)
             {
@@ -750,7 +751,7 @@ namespace Melmevo.VBox.Setup
         /// Gets the mode.
         /// </summary>
         /// <returns>The current mode, or Off if the unit has no Ethernet.</returns>
-        EthernetMode IEthernet.GetMode()
+        EthernetMode GetMode()
         {
             if (((IEthernet)this).HasEthernet)
             {

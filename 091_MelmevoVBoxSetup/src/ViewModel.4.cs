@@ -14,9 +14,10 @@ namespace Melmevo.VBox.Setup
     using Melmevo.FileRoutines.MelmevoDataFile;
     using Melmevo.FileRoutines.Win;
     using Melmevo.Geodetics;
+    using Geodetic = Melmevo.Geodetics.Geodetic;
     using Melmevo.Libraries.CanPackage;
     using Melmevo.Setup.Eeprom;
-    using Melmevo.VBox.Setup.DataTypes.ByteSwapped;
+    using static Melmevo.VBox.Setup.DataTypes.ByteSwapped;
     using Melmevo.VBox.Setup.Properties;
     using Melmevo.Utilities;
     using Melmevo.Utilities.Win;
@@ -94,7 +95,7 @@ namespace Melmevo.VBox.Setup
         {
             if (CanSaveLocalDatum(param))
             {
-                var FileName = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Resources.VbcFilter);
+                var FileName = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
                 if (!string.IsNullOrWhiteSpace(FileName))
                 {
                     Melmevo.FileRoutines.VBoxConfigurationFiles.SaveReferenceHeading(FileName, _model.eeprom.RobotConfig.TrackPt1.ToGeodetic(), Geodetic());

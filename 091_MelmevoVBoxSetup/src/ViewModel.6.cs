@@ -13,27 +13,20 @@ using Melmevo.FileRoutines;
 using Melmevo.FileRoutines.Win;
 using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Eeprom;
-using Melmevo.VBox.Setup.Eeprom.VBox4;
+using static Melmevo.VBox.Setup.Eeprom.VBox4;
 using Melmevo.VBox.Setup.Properties;
 using static Melmevo.FileRoutines.MelmevoSettingsFiles;
 using EepromDefinition = Melmevo.VBox.Setup.Eeprom.VBox4.EepromDefinition;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 using Melmevo.Comms.SerialCommands.V2;
 using Melmevo.Comms.SerialCommands.V2.Cass;
-using static Melmevo.Comms.SerialCommands.V2.Cass.Constants;
 using Melmevo.Comms.SerialCommands.V2.Cass.Augmentation;
 using Melmevo.Comms.SerialCommands.V2.Cass.BaseModuleSettings;
 using Melmevo.Comms.SerialCommands.V2.Cass.Common;
 using Melmevo.Comms.SerialCommands.V2.Cass.LoggerSettings;
 using Melmevo.Comms.SerialCommands.V2.Cass.TelemetrySettings;
-using Melmevo.VBox.Setup.Eeprom.VBox4.Formatters.Telemetry;
-using Melmevo.VBox.Setup.Eeprom.VBox4.SettingsFormatters;
 using Melmevo.VBox.Setup.Formatters;
-using Channels = Melmevo.VBox.Setup.Properties.OspResources.Channels;
-using CommsResources = Melmevo.VBox.Setup.Properties.CommsResources;
 using Melmevo.Comms.SerialCommands.V2.Cass.NonVolatileMemory;
-using Virtual = Melmevo.VBox.Setup.Properties.OspResources.Virtual;
-using UnitSettings = Melmevo.VBox.Setup.Properties.OspResources.UnitSettings;
 using Melmevo.Utilities.Win;
 using Melmevo.Comms.SerialCommands.V2.Modbus;
 using Melmevo.Comms.SerialCommands.V2.Cass.RealtimeClock;
@@ -368,9 +361,9 @@ namespace Melmevo.VBox.Setup
             CreateWheelSpeedInputs(_model.eeprom.ImuWheelSpeed1, "WheelSpd 1", ref wheelSpeedInputs[0]);
             // Each input is built from the stored wheel-speed block and then written back into the
             // same model field through ref. That keeps the model and the input in agreement.
-            UpdateImuWheelSpeed(wheelSpeedInputs[0], ref _model.eeprom.ImuWheelSpeed1);
+            UpdateImuWheelSpeed((VciChannel)wheelSpeedInputs[0], ref _model.eeprom.ImuWheelSpeed1);
             CreateWheelSpeedInputs(_model.eeprom.ImuWheelSpeed2, "WheelSpd 2", ref wheelSpeedInputs[1]);
-            UpdateImuWheelSpeed(wheelSpeedInputs[1], ref _model.eeprom.ImuWheelSpeed2);
+            UpdateImuWheelSpeed((VciChannel)wheelSpeedInputs[1], ref _model.eeprom.ImuWheelSpeed2);
             AntennaToWheelSpeedOffset.SetOffsetValue((float)_model.eeprom.ImuIntegrationSettings.Ant2Wss.Y,
                                                      (float)_model.eeprom.ImuIntegrationSettings.Ant2Wss.X, (float)_model.eeprom.ImuIntegrationSettings.Ant2Wss.Z);
             WheelSpeedModuleChannels[0] = _model.eeprom.Imu_WheelSpeedModuleChannel1;

@@ -19,9 +19,9 @@ using Melmevo.CanPackage;
 using Melmevo.Core.Win.Logging;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.LaneDefinition;
+using static Melmevo.FileRoutines.LaneDefinition;
 using Melmevo.FileRoutines.MelmevoDataFile;
-using Melmevo.FileRoutines.MelmevoSettingsFiles;
+using static Melmevo.FileRoutines.MelmevoSettingsFiles;
 using Melmevo.Geodetics;
 using Melmevo.MVVM.Invariant;
 using Melmevo.Setup.ModulesBase;
@@ -29,9 +29,9 @@ using Melmevo.Setup.ModulesContract;
 using Melmevo.Utilities;
 using Melmevo.VBox.Setup.Common.VBox4.Common;
 using Melmevo.VBox.Setup.Eeprom;
-using Melmevo.VBox.Setup.Eeprom.VBox4;
+using static Melmevo.VBox.Setup.Eeprom.VBox4;
 using GalaSoft.MvvmLight.Messaging;
-using CanTermination = Melmevo.Core.CanPorts.CanTermination;
+using CanTermination = Melmevo.VBox.Setup.CanTermination;
 using RecordId = Melmevo.FileRoutines.MelmevoDataFile.VbbFile.RecordId;
 
 namespace Melmevo.VBox.Setup
@@ -137,14 +137,14 @@ namespace Melmevo.VBox.Setup
                         {
                             case CanPortType.CanFd1:
                                 UpdateCanFdPort(canFd, _model.eeprom.CanFdSettings.CanFd1BusName,
-                                                _model.eeprom.CanFdSettings.CanFd1BaudRate,
-                                                _model.eeprom.CanFdSettings.CanFd1DataRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd1BaudRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd1DataRate,
                                                 _model.eeprom.CanFdSettings.CanFd1Settings);
                                 break;
                             case CanPortType.CanFd2:
                                 UpdateCanFdPort(canFd, _model.eeprom.CanFdSettings.CanFd2BusName,
-                                                _model.eeprom.CanFdSettings.CanFd2BaudRate,
-                                                _model.eeprom.CanFdSettings.CanFd2DataRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd2BaudRate,
+                                                (DefaultBaudRate)_model.eeprom.CanFdSettings.CanFd2DataRate,
                                                 _model.eeprom.CanFdSettings.CanFd2Settings);
                                 break;
                         }

@@ -16,7 +16,7 @@ using Melmevo.Comms.Serial.ComPort.ApiProtocol.MediaApi;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.FileRoutines.Win.Dialogs;
 using Melmevo.FileRoutines.Win.Models.VehiclesDataBase;
 using Melmevo.FileRoutines.Win.ProcessInformation;
@@ -280,7 +280,7 @@ namespace Melmevo.VBox.Setup
             return (builder.Length == 0, builder.ToString());
         }
 
-        bool IAdasV2.LineReferencePointsOK()
+        bool LineReferencePointsOK()
         {
             (bool isOk, string warningMessage) = this.LineReferencePointsOk();
 
@@ -298,7 +298,7 @@ namespace Melmevo.VBox.Setup
         {
             // Declining the warning returns true without writing anything, so callers treat the
             // cancel as success rather than as a failed write.
-            if (!((IAdasV2)this).LineReferencePointsOK())
+            if (!this.LineReferencePointsOK())
             {
                 return true;
             }
@@ -771,16 +771,16 @@ namespace Melmevo.VBox.Setup
                             this._model.eeprom.CanFdSettings.CanFd1Settings.IsEnabled,
                             this._model.eeprom.CanFdSettings.CanFd1Settings.IsLoggingEnabled,
                             this._model.eeprom.CanFdSettings.CanFd1Settings.IsTerminationEnabled,
-                            this._model.eeprom.CanFdSettings.CanFd1BaudRate,
-                            this._model.eeprom.CanFdSettings.CanFd1DataRate),
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd1BaudRate,
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd1DataRate),
                         new CanFdPort(
                             CanPortType.CanFd2,
                             this._model.eeprom.CanFdSettings.CanFd2BusName,
                             this._model.eeprom.CanFdSettings.CanFd2Settings.IsEnabled,
                             this._model.eeprom.CanFdSettings.CanFd2Settings.IsLoggingEnabled,
                             this._model.eeprom.CanFdSettings.CanFd2Settings.IsTerminationEnabled,
-                            this._model.eeprom.CanFdSettings.CanFd2BaudRate,
-                            this._model.eeprom.CanFdSettings.CanFd2DataRate)
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd2BaudRate,
+                            (DefaultBaudRate)this._model.eeprom.CanFdSettings.CanFd2DataRate)
                     };
                     this.canPorts = new ReadOnlyCollection<ICanPortSettings>(allPorts);
                     foreach (ICanPortSettings canPortSetting in this.canPorts)
