@@ -185,8 +185,8 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                     var minMax = vm.ValidationStageResults[Run - 1].GetMinMaxValueFromStartOfTest(channelName);
                     if (minMax != null)
                     {
-                        double min = minMax.Value.Item1;
-                        double max = minMax.Value.Item2;
+                        double min = minMax.Value.Item2;
+                        double max = minMax.Value.Item1;
 
                         // Passes only if the whole rate range from the start of the test lies
                         // within 6000 to 12000 N, both ends inclusive.

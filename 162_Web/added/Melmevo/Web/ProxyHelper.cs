@@ -25,13 +25,13 @@ namespace Melmevo.Web
             public bool IsConnected { get; set; }
         }
 
+        /// <summary>The password as GetProxy takes it (StringEncryption's form), for a credentials dialog.</summary>
+        public static string EncryptPassword(string password) => StringEncryption.Encrypt(password);
+
         /// <summary>
         /// The system proxy, with the user's credentials when given (the password as StringEncryption made it),
         /// else the default network credentials.
         /// </summary>
-        /// <summary>The password as GetProxy takes it (StringEncryption's form), for a credentials dialog.</summary>
-        public static string EncryptPassword(string password) => StringEncryption.Encrypt(password);
-
         public static ProxyInfo GetProxy(string username = null, string encryptedPassword = null)
         {
             IWebProxy proxy = WebRequest.GetSystemWebProxy();
