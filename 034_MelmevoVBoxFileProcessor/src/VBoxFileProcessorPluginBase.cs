@@ -63,7 +63,7 @@ namespace Melmevo.VBoxFileProcessor
         private readonly Dispatcher uidispatcher = UiDispatcher();
 
         /// <summary>
-        /// Application lives in PresentationFramework; where that assembly is missing (under Mono)
+        /// Application lives in PresentationFramework; where that assembly or the class is missing (under Mono)
         /// there is no Application either, and the constructing thread's dispatcher is taken.
         /// </summary>
         private static Dispatcher UiDispatcher()
@@ -72,7 +72,7 @@ namespace Melmevo.VBoxFileProcessor
             {
                 return ApplicationDispatcher();
             }
-            catch (System.IO.FileNotFoundException)
+            catch (Exception e) when (e is System.IO.FileNotFoundException || e is TypeLoadException)
             {
                 return Dispatcher.CurrentDispatcher;
             }
