@@ -627,7 +627,7 @@ namespace Melmevo.TestConditions
                 {
                     MelmevoChannel sourceAsChannel = (MelmevoChannel)this.Source;
 
-                    if (sourceAsChannel.StandardChannel == VBoxChannel.CANChannel)
+                    if (sourceAsChannel.StandardChannel is VBoxChannel.CANChannel or VBoxChannel.None)
                     {
                         eventTriggered = this.EvaluateCanData(data, oldData, (MelmevoChannel)this.Source, utcTime, oldUtcTime, maximumEventTime);
                     }
@@ -1836,7 +1836,7 @@ namespace Melmevo.TestConditions
         {
             double dataReading = double.NaN;
 
-            if (source.StandardChannel == VBoxChannel.CANChannel)
+            if (source.StandardChannel is VBoxChannel.CANChannel or VBoxChannel.None)
             {
                 //Select from active channels
                 if (data.CanChannels != null)
@@ -2024,7 +2024,7 @@ namespace Melmevo.TestConditions
 
                 if (channel != null)
                 {
-                    if (channel.StandardChannel == VBoxChannel.CANChannel)
+                    if (channel.StandardChannel is VBoxChannel.CANChannel or VBoxChannel.None)
                     {
                         this.SourceDescription = channel.Name;
                     }

@@ -28,8 +28,8 @@ public class IIHSFCPTestCondition : TestConditionBase<IIHSFCPSettings, IIHSFCPSe
                     {
                         this.GetTTCCondition(TriggerCondition.ValueLessThanOrEqualAndDecreasing, ApproachTTC),
                         new TestCondition(new MelmevoChannel("Speed", 0.0, VBoxChannel.Speed), TriggerCondition.ValueGreaterThanAndIncreasing, MinimumStartSpeedKmh),
-                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.ValueGreaterThanAndIncreasing, -10.0),
-                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.ValueLessThanAndDecreasing, 10.0)
+                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.GreaterThan, -10.0),
+                        new TestCondition(new MelmevoChannel("Yawdif-st1"), TriggerCondition.LessThan, 10.0)
                     });
         }
     }

@@ -21,8 +21,8 @@ namespace Melmevo.Tests.TestSuitePlugins.FrictionTest
     {
         private const double StartTime = 36000.0;
 
-        private static readonly MelmevoChannel FrontLeftSlip = new MelmevoChannel("WheelSlip_FL", 0, VBoxChannel.CANChannel, "%");
-        private static readonly MelmevoChannel FrontRightSlip = new MelmevoChannel("WheelSlip_FR", 0, VBoxChannel.CANChannel, "%");
+        private static readonly MelmevoChannel FrontLeftSlip = new MelmevoChannel("WheelSlip_FL", 0, "%");
+        private static readonly MelmevoChannel FrontRightSlip = new MelmevoChannel("WheelSlip_FR", 0, "%");
 
         private static Sample MakeSample(double time, double speedKmh, double frontLeftSlip, double frontRightSlip)
         {
@@ -32,8 +32,8 @@ namespace Melmevo.Tests.TestSuitePlugins.FrictionTest
             standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
             standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
             var can = new CanChannels();
-            can.Channels.Add(new MelmevoChannel(FrontLeftSlip.Name, frontLeftSlip, VBoxChannel.CANChannel, FrontLeftSlip.Units));
-            can.Channels.Add(new MelmevoChannel(FrontRightSlip.Name, frontRightSlip, VBoxChannel.CANChannel, FrontRightSlip.Units));
+            can.Channels.Add(new MelmevoChannel(FrontLeftSlip.Name, frontLeftSlip, FrontLeftSlip.Units));
+            can.Channels.Add(new MelmevoChannel(FrontRightSlip.Name, frontRightSlip, FrontRightSlip.Units));
             return new Sample(standard, new CalculatedChannels(), can);
         }
 

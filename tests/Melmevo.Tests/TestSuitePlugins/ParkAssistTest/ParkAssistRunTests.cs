@@ -16,9 +16,8 @@ namespace Melmevo.Tests.TestSuitePlugins.ParkAssistTest
     /// takes its time and distance columns from the test setup's result. ParkAssistSettiings
     /// (SurveySettingsBase's colour), the session data (SessionDataBase's brush) and the view
     /// model hold WPF types, so the start (a gate line in the plug-in) is a speed crossing here.
-    /// The condition's channel is marked as a CAN channel here: made as the plug-in makes it
-    /// (name and units only, standard channel None) 036's TestCondition reads it as a VBOX
-    /// standard channel, finds none and never ends the run.
+    /// The condition's channel is made as the plug-in makes it (name and units, no standard
+    /// channel); the session gives the sample the channel the view model declares (name and "s").
     /// </summary>
     public class ParkAssistRunTests
     {
@@ -32,7 +31,7 @@ namespace Melmevo.Tests.TestSuitePlugins.ParkAssistTest
             standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
             standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
             var can = new CanChannels();
-            can.Channels.Add(new MelmevoChannel("TimeSinceStationary", timeSinceStationary, VBoxChannel.CANChannel, "s"));
+            can.Channels.Add(new MelmevoChannel("TimeSinceStationary", timeSinceStationary, "s"));
             return new Sample(standard, new CalculatedChannels(), can);
         }
 
@@ -46,7 +45,7 @@ namespace Melmevo.Tests.TestSuitePlugins.ParkAssistTest
             });
             var end = new OrCondition(new Collection<IEvaluatesToBoolean>
             {
-                new TestCondition(new MelmevoChannel("TimeSinceStationary", 0, VBoxChannel.CANChannel, "s"), TriggerCondition.GreaterThan, Math.Max(EndOnVal, 0.0001), true)
+                new TestCondition(new MelmevoChannel("TimeSinceStationary", 0, "s"), TriggerCondition.GreaterThan, Math.Max(EndOnVal, 0.0001), true)
             });
             var setup = new TestSetup(start, end, null, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
 
