@@ -228,6 +228,10 @@ namespace VBoxUnit
                 case (byte)VBoxSubCommand.CalibrationMode:
                     return AnswerDacCalibration(body);
 
+                case ComPort.InternalA2DCalibrationQueryCommand:
+                case ComPort.SaveA2DCalibrationCommand:
+                    return AnswerA2DCalibration(body);
+
                 case (byte)VBoxSubCommand.ResetInternalRAMPointer:
                     InternalRamClearCount++;
                     return StandardProtocol.Reply(true);

@@ -1,6 +1,7 @@
 // Stand-in for a VBOX unit (a device): the channels of the modules behind it, as the API's channel
 // requests (Melmevo.Comms.Serial.ComPort.ApiProtocol.ApiFrames) read and set them for the VBOX
-// Test Suite's online connection.
+// Test Suite's online connection and the VBOX 3i v3 and VBOX 4 set-up modules: the modules it
+// reaches, their channels' fields and live values.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,8 +52,8 @@ namespace VBoxUnit
                         sections.Add(field == ChannelRequests.Name ? Encoding.UTF8.GetBytes(channel.Name)
                             : field == ChannelRequests.Units ? Encoding.UTF8.GetBytes(channel.Units)
                             : field == ChannelRequests.Status ? new[] { (byte)channel.Status }
-                            : field == ChannelRequests.ExtraConfigInfo ? new byte[0]
-                            : BigEndian(BitConverter.ToInt32(BitConverter.GetBytes(field == ChannelRequests.Scale ? 1f : 0f), 0)));
+                            : field == ChannelRequests.ExtraConfigInfo ? channel.ExtraConfig
+                            : BigEndian(BitConverter.ToInt32(BitConverter.GetBytes(field == ChannelRequests.Scale ? channel.Scale : channel.Offset), 0)));
                     }
                     break;
 
@@ -65,12 +66,100 @@ namespace VBoxUnit
                     sections.Add(new byte[] { 1 });
                     break;
 
+                case ApiFrames.SetChannelInformation:
+                    if (body.Length < 3)
+                    {
+                        return ApiFrames.Reply((byte)ResponseCode.Fail);
+                    }
+                    SetChannels(body, module, sections);
+                    break;
+
                 default:
                     return null;
             }
 
             return ApiFrames.Reply(new[] { (byte)ResponseCode.RspOK }.Concat(sections.SelectMany(s => new[] { (byte)s.Length }.Concat(s))).ToArray());
         }
+
+        /// <summary>
+        /// Answers the requests that name no module: the modules the unit reaches (those it has
+        /// channels or memory for), and the live values of the modules' channels asked; null for
+        /// the others.
+        /// </summary>
+        private byte[] AnswerModules(byte[] body)
+        {
+            switch (body[0])
+            {
+                case ApiFrames.GetAvailableModules:
+                    return ApiFrames.Reply(new[] { (byte)ResponseCode.RspOK }
+                        .Concat(LoggedModules.Keys.Union(ModuleMemory.Keys).SelectMany(m => new byte[] { 2, (byte)m, (byte)ResponseCode.RspOK })).ToArray());
+
+                case ApiFrames.GetLiveChannelData:
+                    var reply = new List<byte> { (byte)ResponseCode.RspOK };
+                    foreach (RecordId id in body.Skip(2))
+                    {
+                        if (LoggedModules.TryGetValue(id, out LoggedModule module))
+                        {
+                            reply.Add((byte)id);
+                            reply.Add((byte)module.Channels.Count);
+                            reply.AddRange(module.Channels.SelectMany(c => BigEndian(BitConverter.ToInt32(BitConverter.GetBytes(c.Value), 0))));
+                        }
+                    }
+                    return ApiFrames.Reply(reply.ToArray());
+
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Takes the fields given for each channel ([requests, then index and one section a field
+        /// for each channel]); with no field requested, every channel of the module takes the
+        /// status given.
+        /// </summary>
+        private static void SetChannels(byte[] body, LoggedModule module, List<byte[]> sections)
+        {
+            var fields = ((ChannelRequests)body[2]).ToFlags().Cast<ChannelRequests>().ToList();
+            if (fields.Count == 0)
+            {
+                var status = body.Length > 5 ? (ChannelStatusBits)body[5] : ChannelStatusBits.None;
+                module.Channels.ForEach(c => c.Status = status);
+                return;
+            }
+
+            for (int i = 3; i < body.Length;)
+            {
+                byte index = body[i++];
+                foreach (var field in fields)
+                {
+                    if (i >= body.Length || i + 1 + body[i] > body.Length)
+                    {
+                        sections.Add(new byte[] { 0 });
+                        continue;
+                    }
+                    byte[] value = body.Skip(i + 1).Take(body[i]).ToArray();
+                    i += 1 + value.Length;
+                    bool taken = index < module.Channels.Count;
+                    if (taken)
+                    {
+                        var channel = module.Channels[index];
+                        switch (field)
+                        {
+                            case ChannelRequests.Name: channel.Name = Encoding.UTF8.GetString(value); break;
+                            case ChannelRequests.Units: channel.Units = Encoding.UTF8.GetString(value); break;
+                            case ChannelRequests.Scale: channel.Scale = Single(value); break;
+                            case ChannelRequests.Offset: channel.Offset = Single(value); break;
+                            case ChannelRequests.Status: channel.Status = (ChannelStatusBits)value[0]; break;
+                            case ChannelRequests.ExtraConfigInfo: channel.ExtraConfig = value; break;
+                        }
+                    }
+                    sections.Add(new[] { taken ? (byte)1 : (byte)0 });
+                }
+            }
+        }
+
+        private static float Single(byte[] value) =>
+            BitConverter.ToSingle(BitConverter.GetBytes((value[0] << 24) | (value[1] << 16) | (value[2] << 8) | value[3]), 0);
 
         private static byte[] BigEndian(int value) => new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
 
@@ -104,11 +193,20 @@ namespace VBoxUnit
                 Status = status;
             }
 
-            public string Name { get; }
+            public string Name { get; set; }
 
-            public string Units { get; }
+            public string Units { get; set; }
 
             public ChannelStatusBits Status { get; set; }
+
+            public float Scale { get; set; } = 1f;
+
+            public float Offset { get; set; }
+
+            public byte[] ExtraConfig { get; set; } = new byte[0];
+
+            /// <summary>The channel's live value.</summary>
+            public float Value { get; set; }
         }
     }
 }

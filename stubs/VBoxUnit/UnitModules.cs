@@ -29,6 +29,10 @@ namespace VBoxUnit
         private byte[] AnswerApi(byte[] request)
         {
             byte[] body = request.Skip(ApiFrames.RequestHeaderLength).Take(request.Length - ApiFrames.RequestHeaderLength - 2).ToArray();
+            if (body.Length >= 2 && AnswerModules(body) is byte[] modules)
+            {
+                return modules;
+            }
             if (body.Length >= 2 && LoggedModules.TryGetValue((RecordId)body[1], out LoggedModule module))
             {
                 byte[] answer = AnswerChannels(body, module);
