@@ -26,6 +26,9 @@ namespace Melmevo.VBox.Setup
             Target_2of3 = 9,
             Target_3of3 = 10,
             None = -1,
+
+            // the VBOX 3i v3 module's (050) name: the number of 053's AdasMode of the same name
+            GradeTracking = 21,
         }
 
         public override string ToString() => Value.ToString();

@@ -336,7 +336,7 @@ namespace Melmevo.VBox.Setup
                 {
                     // The save runs asynchronously, and completion is reported through
                     // SaveCanOutputToDbcComplete.
-                    CanDataBase.SaveToDbcAsync(signals, SaveCanOutputToDbcComplete);
+                    Melmevo.FileRoutines.Win.CanDataBase.SaveToDbcAsync(signals, SaveCanOutputToDbcComplete);
                 }
             }
         }

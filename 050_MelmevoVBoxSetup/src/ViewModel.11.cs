@@ -316,7 +316,7 @@ namespace Melmevo.VBox.Setup
                 }
 
                 _model.eeprom.LoggerSettings.Filter[pos].Channel = AvailableChannel.GetChannel_tFromAvailableChannel(logOption.Channel);
-                _model.eeprom.LoggerSettings.Filter[pos].Condition = (ushort)logOption.Condition;
+                _model.eeprom.LoggerSettings.Filter[pos].Condition = (byte)logOption.Condition;
                 _model.eeprom.LoggerSettings.Filter[pos].Value = (float)logOption.Value;
 
                 if (logOption.Channel?.Channel is StandardChannel sc && sc.Name == VBox.Setup.Properties.BaseModulesResources.Speed)

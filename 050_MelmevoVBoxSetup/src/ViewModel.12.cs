@@ -153,7 +153,7 @@ namespace Melmevo.VBox.Setup
                     break;
 
                 case "SerialOutputRate":
-                    this._model.eeprom.TelemetrySettings.Rs232.OutputRate = this.LogOptions.SerialOutputRate;
+                    this._model.eeprom.TelemetrySettings.Rs232.OutputRate = (byte)this.LogOptions.SerialOutputRate;
                     break;
 
                 case "LogCondition":
@@ -178,7 +178,7 @@ namespace Melmevo.VBox.Setup
                             {
                                 // Only the channel with record Adas0 and index 4 is used. If no
                                 // channel matches, entry 0 keeps the reset values from above.
-                                if (channel.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> valueTuple && valueTuple.Item1 == RecordId.Adas0 && valueTuple.Item2.Index == 4)
+                                if (channel.Channel is ValueTuple<VbbFile.RecordId, VBoxApiChannelBase, ushort> valueTuple && valueTuple.Item1 == VbbFile.RecordId.Adas0 && valueTuple.Item2.Index == 4)
                                 {
                                     this.LogOptions.AdvancedLogOptions[0].Channel = channel;
                                     this.LogOptions.AdvancedLogOptions[0].Condition = AdvancedLogCondition.GreaterOrEqual;
@@ -738,7 +738,7 @@ namespace Melmevo.VBox.Setup
 
         private void CreateWheelSpeed()
         {
-            this.WheelSpeedVehicleDataBase = new VehicleEcuDataBase(false, SpeedSensorModule.WheelSpeedChannelFilter, unitsRequired: ObdUnitTypes.kmPerHour);
+            this.WheelSpeedVehicleDataBase = new VehicleEcuDataBase(false, SpeedSensorModule.WheelSpeedChannelFilter, requiredUnitType: ObdUnitTypes.kmPerHour);
 
             this.WheelSpeedVehicleDataBase.PropertyChanged += (s, e) =>
             {

@@ -42,9 +42,9 @@ namespace Melmevo.VBox.Setup
             var vciChannel = (VciChannelLongName)wheelSpeedInput;
 
             // identifier
-            vciChannel.Identifier = (int)wheelSpeed.Settings.Id > 0x1FFFFFFF ?
-                Convert.ToInt32((int)wheelSpeed.Settings.Id) :
-                (int)wheelSpeed.Settings.Id;
+            vciChannel.Identifier = (int)(uint)wheelSpeed.Settings.Id > 0x1FFFFFFF ?
+                Convert.ToInt32((int)(uint)wheelSpeed.Settings.Id) :
+                (int)(uint)wheelSpeed.Settings.Id;
 
             // data length code
             vciChannel.SetSupportsDataLengthCode(true);
@@ -124,12 +124,12 @@ namespace Melmevo.VBox.Setup
             // is cleared and both module channels are reset and written to the eeprom.
             if (param is VciChannel vciChannel)
             {
-                ClearVciInputChannel(vciChannel);
+                UpdateHelperChannel(vciChannel);
             }
             else
             {
                 foreach (VciChannel wheelSpeedInput in WheelSpeedInputs)
-                    ClearVciInputChannel(wheelSpeedInput);
+                    UpdateHelperChannel(wheelSpeedInput);
 
                 for (int i = 0; i < WheelSpeedModuleChannels.Length; ++i)
                 {
@@ -236,7 +236,7 @@ namespace Melmevo.VBox.Setup
 
         private void UpdateImuWheelSpeed(VciChannel wheelSpeed, ref Can02Data_t imu_WheelSpeed)
         {
-            imu_WheelSpeed.Settings.Id = wheelSpeed.Identifier;
+            imu_WheelSpeed.Settings.Id = (uint)wheelSpeed.Identifier;
             imu_WheelSpeed.Settings.DLC = wheelSpeed.DataLengthCode;
 
             // Bit 0x80 of the stored DLC flags an extended identifier, so the DLC value itself
@@ -354,7 +354,7 @@ namespace Melmevo.VBox.Setup
             {
                 var geo = _model.eeprom.RobotConfig.TrackPt1.ToGeodetic();
                 var geoTemp = geo.SurfaceTravel((LocalDatumHeading - 180)
-                .ToRadians(), 20, null);
+                .ToRadians(), 20);
                 return new Geodetic(geoTemp.Latitude, geoTemp.Longitude, geoTemp.Altitude); // a point 20 metres behind the first track point
             }
         }
@@ -589,7 +589,7 @@ namespace Melmevo.VBox.Setup
             {
                 // First throws when modules exist but none is the Evo_Adas_Target module.
                 var adasModule = vm.Modules.First(m => m.VbbId == RecordId.Evo_Adas_Target);
-                return adasModule.Channels.Any(c => IsAdasModuleChannelAvailable(c, "RefX_pos")) && adasModule.Channels.Any(c => IsAdasModuleChannelAvailable(c, "RefY_pos"));
+                return adasModule.Channels.Any(c => RecommendBetterIdentifier(c, "RefX_pos")) && adasModule.Channels.Any(c => RecommendBetterIdentifier(c, "RefY_pos"));
             }
 
             return false;

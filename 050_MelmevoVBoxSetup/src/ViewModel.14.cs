@@ -606,7 +606,7 @@ namespace Melmevo.VBox.Setup
                         // The slowest port in Port mode sets the limit: each port's baud rate in
                         // kHz times 1000, divided by PreviewTimerUpdate.
                         fastestUsableCanRate = CanHub.Ports.Where(p => p.Mode == CanBusSettings_t.CanHubPortSettings_t.CanHubPortMode.Port)
-                            .Min(p => p.BaudRate * 1000 / PreviewTimerUpdate);
+                            .Min(p => (int)p.BaudRate * 1000 / PreviewTimerUpdate);
                     }
                 }
                 else

@@ -216,7 +216,7 @@ namespace Melmevo.VBox.Setup
                     // because the break leaves the foreach after one allocation.
                     foreach (VBoxApiCan02Channel c in canModule.Channels.Where(c => !c.IsConfiguredOk).Cast<VBoxApiCan02Channel>())
                     {
-                      ConfigureRefGpsPos(c, j);
+                      ConfigureKalmanFilterXandY(c, j);
                       i = canModule.Channels.IndexOf(c);
                       allocationChanged = true;
                       break;
@@ -230,7 +230,7 @@ namespace Melmevo.VBox.Setup
                       // comparison uses Count and not Count - 1, so an i that is already the last
                       // index still goes up by one.
                       i = i < canModule.Channels.Count ? ++i : 0;
-                      ConfigureRefGpsPos((VBoxApiCan02Channel)canModule.Channels[i], j);
+                      ConfigureKalmanFilterXandY((VBoxApiCan02Channel)canModule.Channels[i], j);
                     }
                   }
                 }
@@ -412,7 +412,7 @@ namespace Melmevo.VBox.Setup
                   // Every pass-through entry with that identifier must match the wanted channel.
                   // Channel1 counts as a match even when the entry is not in use, while Channel0
                   // counts only when it is in use.
-                  result = (c.IsInUse && DoesChannelMatch(c.Channel0.Channel, channel)) || DoesChannelMatch(c.Channel1.Channel, channel);
+                  result = (c.IsInUse && HasReceivedModuleAndChannelFlags(c.Channel0.Channel, channel)) || HasReceivedModuleAndChannelFlags(c.Channel1.Channel, channel);
                   if (!result)
                     break;
                 }

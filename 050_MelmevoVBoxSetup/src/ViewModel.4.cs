@@ -69,7 +69,7 @@ namespace Melmevo.VBox.Setup
 
 			// Transmit identifiers are enabled after the port settings in every branch, whether or
 			// not a CAN Hub is present.
-			requiredTxIdentifiers.ForEach((uint txId) => EnableTxIdentifier(txId));
+			requiredTxIdentifiers.ForEach((uint txId) => ResetCanInterface(txId));
 		}
 
 		private void SetImuAndCanPassThrough(bool serialImuOnly, List<(uint CanPassThroughIdentifier, bool IsExtended, List<(RecordId id, byte sourceIndex)> signals)> data)
@@ -107,8 +107,8 @@ namespace Melmevo.VBox.Setup
 						{
 							canPassthrough.CanPassThrough.Channels[nextChannelToUse].Identifier = CanPassThroughIdentifier;
 							canPassthrough.CanPassThrough.Channels[nextChannelToUse].IsExtended = IsExtended;
-							canPassthrough.CanPassThrough.Channels[nextChannelToUse].Channel0 = GetAvailableChannel(signals, 0);
-							canPassthrough.CanPassThrough.Channels[nextChannelToUse].Channel1 = GetAvailableChannel(signals, 1);
+							canPassthrough.CanPassThrough.Channels[nextChannelToUse].Channel0 = GetChannelOrFirstChannel(signals, 0);
+							canPassthrough.CanPassThrough.Channels[nextChannelToUse].Channel1 = GetChannelOrFirstChannel(signals, 1);
 							canPassthrough.CanPassThrough.Channels[nextChannelToUse].IsInUse = true;
 
 							// Wraps back to slot 0 after the last slot, so when data holds more
@@ -131,7 +131,7 @@ namespace Melmevo.VBox.Setup
 
 		private void UpdateRobotSummary()
 		{
-			RobotSummary.Content = GetRobotSummaryContent();
+			RobotSummary.Content = GetBaseModuleSummary();
 		}
 
 		public Summary ExternalModuleSummary
@@ -212,12 +212,12 @@ namespace Melmevo.VBox.Setup
 						// the requested id is kept in SuspendedId so that resuming previews it.
 						if (LivePreviewIsSuspended)
 						{
-							SetApiPreviewMode(RecordId.Null);
+							SetupPreviewCan(RecordId.Null);
 							SuspendedId = value;
 						}
 						else
 						{
-							SetApiPreviewMode(value);
+							SetupPreviewCan(value);
 						}
 					}
 				}

@@ -166,7 +166,7 @@ namespace Melmevo.VBox.Setup
                 }
 
                 // After a hub error, external modules are left out of the list completely.
-                foreach (var apiModule in apiModules.Where(m => (!canHubError || !m.Key.IsExternalModule()) && IsModuleToBeListed(m, canHubModule.HasValue)))
+                foreach (var apiModule in apiModules.Where(m => (!canHubError || !m.Key.IsExternalModule()) && ModuleSerialNumberIsForCanHub(m, canHubModule.HasValue)))
                 {
                     if (this.IsDsp03(apiModule))
                     {

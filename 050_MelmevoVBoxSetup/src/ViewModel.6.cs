@@ -417,7 +417,7 @@ namespace Melmevo.VBox.Setup
             // The channel list is changed on the UI thread because bound views enumerate it.
             Application.Current.Dispatcher.Invoke(() =>
              {
-                 List<VBoxApiChannelBase> channels = module.channel.Module.Channels;
+                 var channels = Modules.First(m => m.VbbId == module.RecordId).Channels;
                  if (channels.Count == 1)
                  {
                      if (module.RecordId == RecordId.FrontPanel)

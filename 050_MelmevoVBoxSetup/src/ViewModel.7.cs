@@ -186,8 +186,8 @@ namespace Melmevo.VBox.Setup
                                 if (kalmanFilter.IsImuInUse == false)
                                 {
                                     kalmanFilter.RoofMountOptions.IsInUse = false;
-                                    AutoSetRoofMountPropertiesBasedOnVehicleBeingUsed();
-                                    AutoSetLowDynamicsPropertiesBasedOnVehicleBeingUsed();
+                                    ChangeAccelerometerSettings();
+                                    SetImuIntegrationStatusBitsForAdas();
                                     kalmanFilter.UpdateSummary();
 
                                     foreach (var module in ((IVBoxApi)this).Modules.Where(m => m.VbbId == (RecordId)VBoxApi.AttitudeSensorVbbId))
@@ -273,13 +273,13 @@ namespace Melmevo.VBox.Setup
                         switch (e.PropertyName)
                         {
                             case nameof(kalmanFilter.RoofMountOptions.IsInUse):
-                                AutoSetRoofMountPropertiesBasedOnVehicleBeingUsed();
+                                ChangeAccelerometerSettings();
                                 kalmanFilter.UpdateSummary();
                                 AreRobotModeSettingsStillOk(RobotSettingToCheck.ImuRoofMount);
                                 ShowCalibrationLossWarning(e.PropertyName);
                                 break;
                             case nameof(kalmanFilter.RoofMountOptions.IsAdasLowDynamicsMode):
-                                AutoSetLowDynamicsPropertiesBasedOnVehicleBeingUsed();
+                                SetImuIntegrationStatusBitsForAdas();
                                 kalmanFilter.UpdateSummary();
                                 AreRobotModeSettingsStillOk(RobotSettingToCheck.ImuAdasMode);
                                 ShowCalibrationLossWarning(e.PropertyName);
@@ -369,7 +369,7 @@ namespace Melmevo.VBox.Setup
                         UnitType,
                         LogRate.Hz100,
                         encoderRate,
-                        _model.eeprom.TelemetrySettings.Rs232.OutputRate,
+                        (SerialOutputRate)_model.eeprom.TelemetrySettings.Rs232.OutputRate,
                         (byte)(_model.eeprom.LoggerSettings.PostTriggerDelay / 5),
                         (ushort)(float)_model.eeprom.GnssSettings.MinimumSpeed_ms,
                         advancedLogOptions,
@@ -508,7 +508,7 @@ namespace Melmevo.VBox.Setup
             get
             {
                 //Any of the modules support 0x334
-                var imu04ModuleDetected = CanModules?.Modules?.Any(m => DoesThisModuleSupport0x334Imu04Data(m)) ?? false;
+                var imu04ModuleDetected = CanModules?.Modules?.Any(m => IsCanModuleWithKnownSubType(m)) ?? false;
                 // This is always true because translation without roof mount is always supported;
                 // the module scan is still run.
                 return IsTranslationOfImuWhenRoofMountNotEnabledSupported || imu04ModuleDetected;

@@ -79,7 +79,7 @@ namespace Melmevo.VBox.Setup
                     if (totalBits < 64)
                         vboxAdasChannels.Add(new ChannelNameAndLength(DefaultAdasChannelsDisplayNames.Unused, 64 - totalBits, VBox.Setup.Properties.VBoxCan.Unused));
 
-                    adasCan.Add(new StandardCanOutputChannel(UnitType, Version, can.Identifier, canId.IdIncludingXtd, canId.Enabled, IsVciCanUseEnabled,
+                    adasCan.Add(new StandardCanOutputChannel(UnitType, Version, (uint)can.Identifier, canId.IdIncludingXtd, canId.Enabled, IsVciCanUseEnabled,
                             CanBusType.CAN1, vboxAdasChannels.ToArray(), ByteOrder.UsesWindowsNaturalByteOrder));
                     // This list is rebuilt on every read, so each access subscribes new channel
                     // objects. Edits are written back through AdasCanPropertyChanged.
@@ -305,7 +305,7 @@ namespace Melmevo.VBox.Setup
             // The message is filled in even when validation passes. Callers should read it only
             // when the result is false.
             msg = BaseModulesResources.AdasSettingsError;
-            return Adas.V2Mode != AdasMode.GradeTracking;
+            return (AdasMode)Adas.V2Mode != AdasMode.GradeTracking;
         }
 
         private Melmevo.VBox.Setup.GEODETICpoint_t GetLocalDatum()
@@ -626,8 +626,8 @@ namespace Melmevo.VBox.Setup
             base.OnSettingsSaved(args);
             if (args.Status == RcfFileStatus.FileSaved && !args.SaveAdasSettingsOnly)
             {
-                Messenger.Default.Send(new UpdateRecentFileListMessage(args.TheFile.FullName, saveSuccessful: true,
-                    recentFileAction: RecentFileAction.Saving));
+                Messenger.Default.Send(new UpdateRecentFileListMessage(args.TheFile.FullName, true,
+                    RecentFileAction.Saving));
             }
         }
 
@@ -682,7 +682,7 @@ namespace Melmevo.VBox.Setup
                                   + CanPassThrough.Channels.Sum(c => c.IsInUse ? (c.IsExtended ? bitSizeOfExtendedCanMessageInVbbFile : bitSizeOfStandardCanMessageInVbbFile) : 0)
                                   + Adas.CanOutputV2.Sum(adasCan => adasCan.Messages.Sum(msg => msg.IsInUse ? (msg.IsExtended ? bitSizeOfExtendedCanMessageInVbbFile : bitSizeOfStandardCanMessageInVbbFile) : 0));
 
-            double minimumAllowedFrequency = GetMinimumAllowedFrequency();
+            double minimumAllowedFrequency = FastestUsableCanRate();
 
             // The bit total is scaled by PreviewTimerUpdate and divided by the minimum allowed
             // frequency.

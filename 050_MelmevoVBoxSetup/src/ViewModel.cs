@@ -339,12 +339,12 @@ namespace Melmevo.VBox.Setup
 
                         else
                         {
-                            ReportInvalidLocalDatumFile();
+                            ShowNoValidDataMessage();
                         }
                     }
                     else
                     {
-                        ReportInvalidLocalDatumFile();
+                        ShowNoValidDataMessage();
                     }
                 }
             });
@@ -362,7 +362,7 @@ namespace Melmevo.VBox.Setup
             {
                 // The file stores the origin and the derived heading, not TrackPt2 itself. On
                 // load, TrackPt2 is read back from the lane's raw point.
-                Melmevo.FileRoutines.VBoxConfigurationFiles.SaveReferenceHeading(suggestedFilename, _model.eeprom.RobotConfig.TrackPt1.ToGeodetic(), LocalDatumHeading);
+                Melmevo.FileRoutines.VBoxConfigurationFiles.SaveReferenceHeading(suggestedFilename, _model.eeprom.RobotConfig.TrackPt1.ToGeodetic(), GetSecondTrackPoint());
             }
         }
 

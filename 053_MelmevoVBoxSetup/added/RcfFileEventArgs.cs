@@ -17,5 +17,8 @@ namespace Melmevo.VBox.Setup
         public RcfFileStatus Status { get; }
 
         public FileInfo TheFile { get; }
+
+        /// <summary>True when only the ADAS settings were written (the ADAS settings file).</summary>
+        public bool SaveAdasSettingsOnly { get; internal set; }
     }
 }

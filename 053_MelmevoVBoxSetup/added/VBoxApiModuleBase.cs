@@ -56,9 +56,9 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// An API module that the user can calibrate through the unit's port.
     /// </summary>
-    public abstract class VboxApiModuleWithCalibration : VBoxApiModuleBase
+    public class VboxApiModuleWithCalibration : VBoxApiModuleBase
     {
-        protected VboxApiModuleWithCalibration(ComPort port, IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
+        public VboxApiModuleWithCalibration(ComPort port, IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
             : base(vboxApi, id, unitType, serialNumber, version, code)
         {
             Port = port;

@@ -23,5 +23,6 @@ namespace Melmevo.VBox.Setup
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         None = NotUsed,
         GreaterOrEqual = GreaterThanOrEqual,
+        Ignore = NotUsed,
     }
 }

@@ -13,7 +13,7 @@ namespace Melmevo.VBox.Setup
 	/// <summary>
 	/// Settings for the Kalman filter.
 	/// </summary>
-	public class KalmanFilter : BasePropertyChanged, ISummary
+	public partial class KalmanFilter : BasePropertyChanged, ISummary
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="KalmanFilter"/> class.

@@ -186,6 +186,8 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             vmRoadHeaderIDCAN = 139,
             vmRoadHeaderIDCoV = 140,
             NotRequired = 141,
+            // the VBOX 3i v3 module's (050) name of the ADAS subject's record
+            Adas0 = AdasSubject,
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Melmevo.VBox.Setup.Eeprom
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
         public LoggerFilter_t[] Filter;
 
-        public ByteSwapped.Int32 PostTriggerDelay;
+        public ByteSwapped.UInt32 PostTriggerDelay;
 
         public override string ToString() => "Rate: " + (int)Rate;
     }

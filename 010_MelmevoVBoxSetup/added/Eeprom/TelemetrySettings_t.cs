@@ -6,14 +6,27 @@ using System.Runtime.InteropServices;
 namespace Melmevo.VBox.Setup.Eeprom
 {
     /// <summary>
-    /// The serial telemetry settings (16 bytes).
+    /// The serial telemetry settings (16 bytes): the RS232 port's settings first, the rest
+    /// reserved.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct TelemetrySettings_t
     {
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        public Rs232Settings_t Rs232;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 15)]
         private byte[] reserved;
 
         public override string ToString() => string.Empty;
+
+        /// <summary>
+        /// The RS232 port's settings: its output rate (the set-up core's SerialOutputRate value;
+        /// the set-up modules cast, as the core is built above these layouts).
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct Rs232Settings_t
+        {
+            public byte OutputRate;
+        }
     }
 }

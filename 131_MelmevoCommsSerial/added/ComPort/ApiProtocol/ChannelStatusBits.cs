@@ -29,5 +29,9 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         SERIAL = SendComPort2Required,
         EXTERNAL = ExternalCanBus,
         NOTUSABLE = NotInUse,
+        // the bit the VBOX 4 module (091) checks and flips in the same pairing of channels
+        MsbOrLsb = ValueIsSentOverCAN2,
+        // the bit the VBOX 4 module (091) tests there as (ChannelStatusBits)128
+        Unknown = NotInUse,
     }
 }
