@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.VBox.Setup;
 
 namespace Melmevo.SetupUI.VBOX3iv2

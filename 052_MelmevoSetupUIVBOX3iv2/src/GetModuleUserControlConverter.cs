@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.VBox.Setup;
 
 namespace Melmevo.SetupUI.VBOX3iv2

@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Melmevo.MVVM;
 using Melmevo.FileRoutines;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.SetupUI.VBOX3iv2
 {

@@ -7,7 +7,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
     using System.Windows.Controls;
     using GalaSoft.MvvmLight.Messaging;
     using Melmevo.VBox.Setup;
-    using Melmevo.VBox.Setup.Adas;
+    using static Melmevo.VBox.Setup.Adas;
 
     /// <summary>
     /// Interaction logic for SignPostsOverviewControl.xaml

@@ -5,7 +5,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
     using System.Windows;
     using System.Windows.Controls;
     using Melmevo.VBox.Setup;
-    using Melmevo.VBox.Setup.Adas;
+    using static Melmevo.VBox.Setup.Adas;
 
     /// <summary>
     /// Interaction logic for TargetModeOverviewControl.xaml
