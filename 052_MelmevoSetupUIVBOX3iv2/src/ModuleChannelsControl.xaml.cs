@@ -32,8 +32,8 @@ namespace Melmevo.SetupUI.VBOX3iv2
         }
 
         #region properties
-        private VboxApiModuleBase editedModule = null;
-        public VboxApiModuleBase EditedModule
+        private VBoxApiModuleBase editedModule = null;
+        public VBoxApiModuleBase EditedModule
         {
             get { return this.editedModule; }
             set

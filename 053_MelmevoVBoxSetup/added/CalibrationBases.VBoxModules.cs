@@ -138,3 +138,17 @@ namespace Melmevo.VBox.Setup
         }
     }
 }
+
+namespace Melmevo.VBox.Setup
+{
+    public abstract partial class InternalAnalogueToDigitalCalibrationBase
+    {
+        /// <summary>The reference voltage being measured in the calibration (the VBOX 3i v2 setup UI's steps).</summary>
+        public enum VoltageValue
+        {
+            None,
+            FiveVolts,
+            TwelveVolts,
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Windows.Controls;
+
+namespace Melmevo.SetupUI.VBOX3iv2
+{
+    // Views the UI's files create or place and the tree lacks, in their plainest form: the files set
+    // no member of them but their data context (and dispose of the survey views).
+
+    /// <summary>The dual antenna settings shown on the GPS page.</summary>
+    public class DualAntennaSettingsControl : UserControl
+    {
+    }
+
+    /// <summary>The GPS settings shown on the GPS page.</summary>
+    public class GpsControl : UserControl
+    {
+    }
+
+    /// <summary>The editor of a display module (DSP03), over the display's settings.</summary>
+    public class MfdControl : UserControl
+    {
+    }
+
+    /// <summary>A surveyed point of a line.</summary>
+    public class LineSurveyPointControl : UserControl
+    {
+    }
+
+    /// <summary>The preview of a surveyed line.</summary>
+    public class LinePreviewControl : UserControl, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>The surveyed points of a vehicle, as surveyed or reordered.</summary>
+    public class PointsViewerControl : UserControl, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The number of inputs the internal A/D calibration covers (the value is the count; 0 not
+    /// yet known), as the VBOX 4 setup UI (098) numbers them.
+    /// </summary>
+    public enum A2dCalibrationChannelsCount
+    {
+        Unknown = 0,
+        One = 1,
+        Two = 2,
+        Three = 3,
+        Four = 4,
+    }
+}
+
+namespace Melmevo.Utilities
+{
+    /// <summary>The log file availability kinds the general control names (no value of them is read).</summary>
+    internal enum LogFileAvailabilityTypes
+    {
+    }
+}
