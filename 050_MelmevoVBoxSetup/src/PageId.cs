@@ -73,6 +73,21 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// The advanced settings window - wheel speeds configuration
         /// </summary>
-        AdvancedWheelSpeeds
+        AdvancedWheelSpeeds,
+
+        // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones
+        // otherwise (README); all bits set for every page
+        ADAS = Adas,
+        CAN = Can,
+        GPS = Gps,
+        IMU = Imu,
+        ChannelConfig = Channels,
+        LoggingHome = Logging,
+        Robot = AdvancedRobotConfig,
+        AdvancedImu = 14,
+        Gyro = 15,
+        LogSummary = 16,
+        ModuleChannels = 17,
+        AllPages = -1,
     }
 }

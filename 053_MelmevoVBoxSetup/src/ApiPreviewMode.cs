@@ -25,5 +25,10 @@ namespace Melmevo.VBox.Setup
         RealTime = Enabled,
         ApiPlotter = 3,
         PlotterOnly = 4,
+
+        // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones otherwise (README)
+        None = Disabled,
+        VBOXII = 5,
+        WriteCalibration = 6,
     }
 }

@@ -64,5 +64,11 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         CalibrationCompleteNotSaved,
+
+        // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones otherwise (README)
+        Calibrated = Complete,
+        Calibrating = Running,
+        NoCalibration = NotInitialised,
+        Pass = Complete,
     };
 }

@@ -42,5 +42,10 @@ namespace Melmevo.VBox.Setup
         Off = None,
         TrueHeading = TrueHeadingAlignment,
         Survey = 32,
+
+        // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones otherwise (README)
+        BiasCalibration = 64,
+        PitchRollGyroCalibration = 128,
+        SpinRateTest = 256,
     };
 }

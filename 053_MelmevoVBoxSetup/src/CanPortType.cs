@@ -64,5 +64,9 @@ namespace Melmevo.VBox.Setup
         Dsp03 = 12,
         Dsp03Humminbird = 13,
         LogToy = 14,
+
+        // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones otherwise (README)
+        Cx = 17,
+        Cy = 18,
     }
 }

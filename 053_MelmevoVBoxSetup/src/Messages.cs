@@ -37,6 +37,16 @@ namespace Melmevo.VBox.Setup
         MediaApiDirectorySelectionDialogClosed,
         ApiError,
         FlashStatus,
+
+        // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones otherwise (README)
+        Enabled,
+        DisableSetupScreenMenu,
+        GotMediaCardList,
+        MediaApiRefreshDone,
+        RefreshMediaApi,
+        RefreshMediaCardList,
+        SaveVBox,
+        UpdateCalDateProperty,
     }
 
 }

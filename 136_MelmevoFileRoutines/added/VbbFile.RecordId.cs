@@ -188,6 +188,38 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             NotRequired = 141,
             // the VBOX 3i v3 module's (050) name of the ADAS subject's record
             Adas0 = AdasSubject,
+            // the VBOX 3i v2 setup UI's (052) names: the records above where they are the same, free numbers
+            // from 175 otherwise (README)
+            Dsp03 = DSP03,
+            CanHub = VBoxCanHub,
+            AdasTarget_1 = AdasTarget1,
+            AdasTarget_2 = AdasTarget2,
+            AdasTarget_3 = AdasTarget3,
+            AdasStaticTarget_1 = AdasStaticTarget1,
+            AdasStaticTarget_2 = AdasStaticTarget2,
+            AdasStaticTarget_3 = AdasStaticTarget3,
+            AdasLineSubjectTargetA = AdasLineSubjectP1,
+            AdasLineSubjectTargetB = AdasLineSubjectP2,
+            AdasLineSubjectTargetC = AdasLineSubjectP3,
+            AdasLineTargetA_1 = AdasLineTarget1P1,
+            AdasLineTargetB_1 = AdasLineTarget2P1,
+            AdasLineTargetC_1 = AdasLineTarget3P1,
+            AdasSignPostTarget = AdasSignPosts,
+            DVD = 175,
+            Eeprom = 176,
+            LogConfig = 177,
+            RS232 = 178,
+            PowerLoggers = 179,
+            OBD2 = 180,
+            LogStatus = 181,
+            Inet = 182,
+            DVLink = 183,
+            DAQ2 = 184,
+            DAQ3 = 185,
+            Console = 186,
+            CanMatrix = 187,
+            CO16DriverControl = 188,
+            AutopilotOrPdm = 189,
         }
     }
 }

@@ -25,5 +25,8 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         NotForThisHardware = 3,
         UnknownModule = 4,
         ExtensionModuleGoodCrc = 5,
+
+        // the VBOX 3i v2 setup UI's (052) name: a new value (README)
+        RT_GPS_REC = 11,
     }
 }
