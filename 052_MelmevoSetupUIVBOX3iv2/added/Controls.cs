@@ -16,6 +16,11 @@ namespace Melmevo.SetupUI.VBOX3iv2
     {
     }
 
+    /// <summary>The CAN page's control (the page the view opens by its name).</summary>
+    public class CanControl : UserControl
+    {
+    }
+
     /// <summary>The editor of a display module (DSP03), over the display's settings.</summary>
     public class MfdControl : UserControl
     {

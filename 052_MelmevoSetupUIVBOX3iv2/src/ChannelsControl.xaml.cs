@@ -19,7 +19,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
         /// control.
         /// </summary>
         static (RecordId, int) selectedExpander = (default(RecordId), 0);
-        internal static (RecordId, int) SelectedExpander { get => selectedExpander; set => selectedExpander = (value.Item1, value.Item2); }
+        internal static (RecordId ecuId, int moduleSerialNumber) SelectedExpander { get => selectedExpander; set => selectedExpander = (value.Item1, value.Item2); }
 
         private (RecordId, int) SelectOnLoad { get; set; } = (default(RecordId), 0);
 

@@ -20,7 +20,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
         /// <summary>
         /// Static, so one selection is shared by every instance; it starts as (None, 0).
         /// </summary>
-        internal static (RecordId vbbId, int serialNumber) SelectedExpander
+        internal static (RecordId ecuId, int moduleSerialNumber) SelectedExpander
         {
             get => selectedExpander;
             set => selectedExpander = value;

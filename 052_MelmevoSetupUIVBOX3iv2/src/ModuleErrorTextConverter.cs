@@ -1,3 +1,4 @@
+using MelmevoDataFile = Melmevo.FileRoutines.MelmevoDataFile;
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -1,3 +1,4 @@
+using MelmevoDataFile = Melmevo.FileRoutines.MelmevoDataFile;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Melmevo.VBox.Setup;

@@ -16,6 +16,8 @@ namespace Melmevo.VBox.Setup
         Rtcm2Moving = 64,
         Rtcm2SingleAxis = 65,
         Rtk_450_450 = 66,
+        // the VBOX 3i v2 setup UI's (052) name: a new value (README)
+        Uhf = 67,
         /// <summary>
         /// DGPS is not in use.
         /// </summary>

@@ -51,6 +51,8 @@ namespace Melmevo.VBox.Setup
         // the VBOX 3i robot module's names
         Open = Load,
         Remove = RemoveFromList,
+        // the VBOX 3i v2 setup UI's (052) name
+        Delete = RemoveFromList,
 
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         OpenFile = Load,

@@ -54,6 +54,9 @@ namespace Melmevo.VBox.Setup
         /// Remote VBox Heading
         /// </summary>
         [LocalizableDescription("SurveyMode_RemoteVBoxHeadingReference", typeof(BaseModulesResources))]
-        RemoteVBoxHeadingReference = 7
+        RemoteVBoxHeadingReference = 7,
+
+        // the VBOX 3i v2 setup UI's (052) name: a new value (README)
+        SiteSurvey = 8,
     }
 }

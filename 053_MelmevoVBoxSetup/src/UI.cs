@@ -45,6 +45,8 @@ namespace Melmevo.VBox.Setup
             Cancel = 8,
             YesNo = Yes | No,
             OkCancel = OK | Cancel,
+            // the VBOX 3i v2 setup UI's (052) name
+            OKCancel = OkCancel,
 
             // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
             Ok = OK,

@@ -220,6 +220,8 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             CanMatrix = 187,
             CO16DriverControl = 188,
             AutopilotOrPdm = 189,
+            LIN_MODULE = 190,
+            VIDEO_MODULE = 191,
         }
     }
 }
