@@ -16,7 +16,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
         /// </summary>
         private static (VbbFile.RecordId, int) selectedExpander = (VbbFile.RecordId.Console, 0);
 
-        internal static (VbbFile.RecordId, int) SelectedExpander
+        internal static (VbbFile.RecordId ecuId, int moduleSerialNumber) SelectedExpander
         {
             get => selectedExpander;
             set

@@ -459,7 +459,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
                         // the robot sub-page is not handled inside this setter.
                         if (currentPage == PageId.AdvancedLocalCoordinates && VBox is IRobotSetup robotSetupModule && robotSetupModule.HasChanged)
                         {
-                            if (!robotSetupModule.UpdateModeSettings(true, LocalDatumSurveyRequired))
+                            if (!robotSetupModule.UpdateModeSettings(true, LocalDatumSurveyRequired, false))
                             {
                                 if (!robotSetupModule.ContinueWhenSelectionIncomplete())
                                 {
