@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Melmevo.Comms.Serial;
 
@@ -149,6 +150,50 @@ namespace Melmevo.VBox.Setup
             None,
             FiveVolts,
             TwelveVolts,
+        }
+    }
+}
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// The raw readings the internal A/D calibration takes (the VBOX 3i v2 setup UI's calibration
+    /// window): the inputs read through the unit's port, and the range each reading must lie in
+    /// at the two reference voltages (chosen, README: the reference voltage ±10 %).
+    /// </summary>
+    public abstract partial class InternalAnalogueToDigitalCalibrationBase
+    {
+        public double _5Max => 5.5;
+
+        public double _5Min => 4.5;
+
+        public double _12Max => 13.2;
+
+        public double _12Min => 10.8;
+
+        /// <summary>The inputs' present readings; false when the unit did not answer.</summary>
+        public bool GetRawReadings(out double[] data)
+        {
+            var readings = Port?.WatchInternalADC_StandardProtocol();
+            data = readings?.Select(r => (double)r).ToArray() ?? new double[0];
+            return readings != null;
+        }
+
+        /// <summary>
+        /// For each of the first inputs: whether both readings lie in their ranges, and whether the
+        /// unit gave no reading at all (both zero), which its firmware does when it is too old to
+        /// take the calibration.
+        /// </summary>
+        public (bool dataIsValid, bool deemsFirmwareIsTooOld)[] CheckRawValues(double[] fiveVoltsRaw, double[] twelveVoltsRaw, int numberOfChannels)
+        {
+            var result = new (bool dataIsValid, bool deemsFirmwareIsTooOld)[numberOfChannels];
+            for (var i = 0; i < numberOfChannels; i++)
+            {
+                result[i] = (fiveVoltsRaw[i] >= _5Min && fiveVoltsRaw[i] <= _5Max && twelveVoltsRaw[i] >= _12Min && twelveVoltsRaw[i] <= _12Max,
+                             fiveVoltsRaw[i] == 0 && twelveVoltsRaw[i] == 0);
+            }
+
+            return result;
         }
     }
 }
