@@ -19,6 +19,9 @@ namespace Melmevo.VBox.Setup
         /// <summary>True while settings are being written to the unit.</summary>
         bool IsWritingToUnit { get; }
 
+        /// <summary>True while the module is busy with the unit (the setup UIs' disconnect waits for it).</summary>
+        bool IsBusy { get; }
+
         /// <summary>Sets the unit type and sub type of a module created without a unit.</summary>
         void SetUnitInformation(short unitType, byte subType);
 

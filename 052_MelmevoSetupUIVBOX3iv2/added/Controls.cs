@@ -68,3 +68,30 @@ namespace Melmevo.Utilities
     {
     }
 }
+
+namespace Melmevo.SetupUI.VBOX3iv2
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Melmevo.FileRoutines;
+    using Melmevo.VBox.Setup;
+    using Melmevo.VBox.Setup.Eeprom;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+
+    internal static class RecordIdUnitTypeExtensions
+    {
+        /// <summary>True for an external module's record (ids 80 to 95), whatever its unit type.</summary>
+        public static bool IsExternalModule(this RecordId id, ushort unitType) => id.IsExternalModule();
+    }
+
+    /// <summary>The wheel speed inputs' state as the summaries show it.</summary>
+    internal static class WheelSpeed
+    {
+        /// <summary>
+        /// True when a wheel speed comes from a module channel slot in use (not the unused marker:
+        /// NotRequired, index 255) or from a CAN input with an identifier.
+        /// </summary>
+        public static bool AreWheelSpeedsConfigured(IEnumerable<CanModuleChannel> configuredChannels, IEnumerable<ChannelInfo_t> channelInfo) =>
+            channelInfo.Any(c => c.ModuleId != RecordId.NotRequired && c.Index != 255) || configuredChannels.Any(c => c.Identifier > 0);
+    }
+}

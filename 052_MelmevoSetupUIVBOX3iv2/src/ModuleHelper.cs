@@ -14,7 +14,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
         /// logged usable names are unique; an IMU needs no calibration; and it is not a VCI2
         /// answering with another code than RT_GPS_REC.
         /// </summary>
-        internal static bool ModuleHasError(IVBoxApiModule module, Collection<VBoxApiChannelBase> channels, bool isImu)
+        internal static bool ModuleHasError(IVBoxApiModule module, Collection<VBoxApiChannelBase> channels, bool isImu = false)
         {
             return !(((!module.VbbId.IsExternalModule() && module.VbbId != MelmevoDataFile.VbbFile.RecordId.LIN_MODULE && module.VbbId != MelmevoDataFile.VbbFile.RecordId.VIDEO_MODULE) ||
                     (!module.NotFound && ChannelsAreBeingLogged(channels))) &&

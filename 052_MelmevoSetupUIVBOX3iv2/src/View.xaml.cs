@@ -322,7 +322,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
 
         private void OnMessageReceived(Action<DialogResult> reply)
         {
-            DialogResult result = DialogResult.OK;
+            DialogResult result = System.Windows.Forms.DialogResult.OK;
             // Runs synchronously on the UI thread, so result is final before reply is called. It
             // stays OK unless IMU integration is in use and the user answers No, which gives
             // Abort.
@@ -337,7 +337,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
                                                     MessageBoxButton.YesNo,
                                                     MessageBoxImage.Exclamation) ==
                         MessageBoxResult.No)
-                        result = DialogResult.Abort;
+                        result = System.Windows.Forms.DialogResult.Abort;
                 }                
             });
             reply?.Invoke(result);

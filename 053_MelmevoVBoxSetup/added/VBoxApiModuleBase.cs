@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Melmevo.Utilities;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
@@ -65,5 +66,12 @@ namespace Melmevo.VBox.Setup
         }
 
         protected ComPort Port { get; }
+
+        /// <summary>
+        /// The module's gyro rate channels that are logged (the calibration needs all three; the
+        /// channels whose names tell a rate, chosen).
+        /// </summary>
+        public int CalibrationChannelsEnabledCount =>
+            Channels.Count(c => c.IsBeingLogged && (c.Name ?? string.Empty).IndexOf("rate", StringComparison.OrdinalIgnoreCase) >= 0);
     }
 }
