@@ -92,6 +92,6 @@ namespace Melmevo.SetupUI.VBOX3iv2
         /// NotRequired, index 255) or from a CAN input with an identifier.
         /// </summary>
         public static bool AreWheelSpeedsConfigured(IEnumerable<CanModuleChannel> configuredChannels, IEnumerable<ChannelInfo_t> channelInfo) =>
-            channelInfo.Any(c => c.ModuleId != RecordId.NotRequired && c.Index != 255) || configuredChannels.Any(c => c.Identifier > 0);
+            channelInfo.Any(c => c.ModuleId != RecordId.NotRequired && c.Index != 255) || configuredChannels.Any(c => c is VciChannel input && input.Identifier > 0);
     }
 }
