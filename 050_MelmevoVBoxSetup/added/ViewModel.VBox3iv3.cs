@@ -21,6 +21,12 @@ namespace Melmevo.VBox.Setup
             public static string GetRobotSettingToCheckDescription(RobotSettingToCheck setting) => Melmevo.Core.Extensions.LocalisedString(setting);
         }
 
+        /// <summary>
+        /// The unit's CAN output messages that carry the IMU's data: those with the IMU output
+        /// identifiers 0x600 to 0x603 by default (as the VBOX 4 image's; chosen, README).
+        /// </summary>
+        public IEnumerable<StandardCanOutputChannel> ImuCanOutput => VBoxCan?.Output.Where(c => c.DefaultIdentifier >= 0x600 && c.DefaultIdentifier <= 0x603);
+
         /// <summary>True when the unit's API lists the attitude sensor's record.</summary>
         public bool ImuAttitudeAvailable => modules?.Any(m => m.VbbId == VBoxApi.AttitudeSensorVbbId) ?? false;
 

@@ -16,6 +16,17 @@ namespace Melmevo.SetupUI.VBOX3iv2
     {
     }
 
+    /// <summary>
+    /// The diagram of the unit's two CAN buses and what each carries; swapping shows the buses'
+    /// roles exchanged (the old CAN settings' swap).
+    /// </summary>
+    public class CanRoutingDiagram : UserControl
+    {
+        public bool IsSwapped { get; private set; }
+
+        public void Swap() => IsSwapped = !IsSwapped;
+    }
+
     /// <summary>The CAN page's control (the page the view opens by its name).</summary>
     public class CanControl : UserControl
     {

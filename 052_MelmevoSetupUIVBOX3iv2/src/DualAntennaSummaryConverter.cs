@@ -28,17 +28,17 @@ namespace Melmevo.SetupUI.VBOX3iv2
             var dualAntennaEnabled = (bool)values[0];
             var isSeparationDepthControl = (bool)values[3];
 
-            sentences.Add(dualAntennaEnabled ? Properties.Resources.DualAntenna_Enabled.FirstLetterToUpperCase() : Properties.Resources.DualAntenna_Disabled.FirstLetterToUpperCase());
+            sentences.Add(dualAntennaEnabled ? StringExtensions.FirstLetterToUpperCase(Properties.Resources.DualAntenna_Enabled) : StringExtensions.FirstLetterToUpperCase(Properties.Resources.DualAntenna_Disabled));
             if (dualAntennaEnabled)
             {
                 if (!isSeparationDepthControl)
                 {
                     // Separation stays in metres with three decimals, for example 1.2 gives
                     // "1.200m". It is left out when depth control handles separation.
-                    sentences.Add($"{Properties.Resources.Separation.ToLower().FirstLetterToUpperCase()} {((float)values[1]).ToString("0.000")}m");
+                    sentences.Add($"{StringExtensions.FirstLetterToUpperCase(Properties.Resources.Separation.ToLower())} {((float)values[1]).ToString("0.000")}m");
                 }
 
-                sentences.Add($"{((OrientationMode)values[2]).LocalisedString(false).FirstLetterToUpperCase()} {Properties.Resources.Mode.ToLower()}");
+                sentences.Add($"{StringExtensions.FirstLetterToUpperCase(((OrientationMode)values[2]).LocalisedString(false))} {Properties.Resources.Mode.ToLower()}");
             }
 
             // Sentences are joined with ", " and end with a full stop. When disabled there is only
