@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Melmevo.Utilities;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
@@ -56,14 +57,21 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// An API module that the user can calibrate through the unit's port.
     /// </summary>
-    public abstract class VboxApiModuleWithCalibration : VBoxApiModuleBase
+    public class VboxApiModuleWithCalibration : VBoxApiModuleBase
     {
-        protected VboxApiModuleWithCalibration(ComPort port, IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
+        public VboxApiModuleWithCalibration(ComPort port, IVBoxApi vboxApi, RecordId id, ushort unitType, int serialNumber, Version version, ApiProtocol.ResponseCode code)
             : base(vboxApi, id, unitType, serialNumber, version, code)
         {
             Port = port;
         }
 
         protected ComPort Port { get; }
+
+        /// <summary>
+        /// The module's gyro rate channels that are logged (the calibration needs all three; the
+        /// channels whose names tell a rate, chosen).
+        /// </summary>
+        public int CalibrationChannelsEnabledCount =>
+            Channels.Count(c => c.IsBeingLogged && (c.Name ?? string.Empty).IndexOf("rate", StringComparison.OrdinalIgnoreCase) >= 0);
     }
 }
