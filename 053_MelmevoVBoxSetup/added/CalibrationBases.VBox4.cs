@@ -27,4 +27,37 @@ namespace Melmevo.VBox.Setup
 
         protected virtual VoltageRange GetVoltageRange(string hardwareCode) => VB3iHardWare_1_3;
     }
+
+    /// <summary>
+    /// The VBOX 4 module's (091) calibration state while it writes a calibration's result to the
+    /// unit: the status shown meanwhile and the flag its settings code sets around the write.
+    /// </summary>
+    public abstract partial class DualAntennaCalibrationBase
+    {
+        /// <summary>Set while the module writes the calibration's settings to the unit.</summary>
+        public bool IsUpdatingSettings { get; set; }
+
+        public void SetCalibrationStatus(CalibrationStatusType status) => CalibrationStatus = status;
+    }
+
+    /// <summary>
+    /// The lowest speed at which the VBOX 4's true heading alignment calibration runs (091): the
+    /// unit reports it from eeprom layout 9.0 on; else it is 25 km/h and not configurable.
+    /// </summary>
+    public abstract partial class DualAntennaSettingsBase
+    {
+        protected float trueHeadingAlignmentMinimumCalibrationSpeedKmh;
+
+        public float TrueHeadingAlignmentMinimumCalibrationSpeedKmh
+        {
+            get => trueHeadingAlignmentMinimumCalibrationSpeedKmh;
+            set
+            {
+                trueHeadingAlignmentMinimumCalibrationSpeedKmh = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        public bool IsTrueHeadingAlignmentMinimumCalibrationSpeedKmhConfigurable { get; protected set; }
+    }
 }

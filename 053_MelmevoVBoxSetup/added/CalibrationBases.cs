@@ -13,7 +13,7 @@ namespace Melmevo.VBox.Setup
     /// which gathers its samples, and at the end it reports the result (complete) or its initial
     /// value (cancelled).
     /// </summary>
-    public abstract class DualAntennaCalibrationBase : BasePropertyChanged, IDualAntennaCalibration
+    public abstract partial class DualAntennaCalibrationBase : BasePropertyChanged, IDualAntennaCalibration
     {
         private readonly Stopwatch runTime = new Stopwatch();
         private CalibrationStatusType calibrationStatus = CalibrationStatusType.Ready;

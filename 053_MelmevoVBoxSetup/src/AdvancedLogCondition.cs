@@ -6,6 +6,9 @@ namespace Melmevo.VBox.Setup
 {
     public enum AdvancedLogCondition
     {
+        // the VBOX 4 module's (091) names: the same values as below where they mean the same, new values otherwise (README)
+        GreaterThan = 4,
+
         /// <summary>
         /// NotUsed is -1 so the comparison conditions keep their implicit values 0 to 3.
         /// </summary>

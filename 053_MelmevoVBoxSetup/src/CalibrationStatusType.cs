@@ -64,5 +64,9 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         CalibrationCompleteNotSaved,
+
+        // the VBOX 4 module's (091) names: writing the dual antenna settings, and no calibration known (README)
+        Writing = UpdatingDualAntennaSettings,
+        Unknown = -1,
     };
 }

@@ -5,6 +5,9 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum CanBusConfiguration : byte
     {
+        // the VBOX 4 module's (091) names: the same values as below where they mean the same, new values otherwise (README)
+        WithAntenna2Forwards = 4,
+
         /// <summary>
         /// CAN only.
         /// </summary>

@@ -9,6 +9,10 @@ namespace Melmevo.VBox.Setup
     [System.Flags]
     public enum CanTermination
     {
+        // the VBOX 4 module's (091) names: the same values as below where they mean the same, new values otherwise (README)
+        _120Ω = On,
+        _60Ω = 0xFE,
+
         /// <summary>
         /// Off
         /// </summary>

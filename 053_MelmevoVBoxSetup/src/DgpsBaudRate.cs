@@ -7,6 +7,10 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum DgpsBaudRate
     {
+        // the VBOX 4 module's (091) names: the same values as below where they mean the same, new values otherwise (README)
+        Baud460800 = 460800,
+        Baud921600 = 921600,
+
         /// <summary>
         /// 1200 baud rate.
         /// </summary>

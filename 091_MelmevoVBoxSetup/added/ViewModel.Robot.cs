@@ -153,7 +153,7 @@ namespace Melmevo.VBox.Setup
             this.SaveSetupForAbdPedestrianTargetCommand = new MelmevoCommand(p => { }, p => false);
             this.SendSetupToAbdPedestrianTargetCommand = new MelmevoCommand(p => { }, p => false);
             this.LoadSetupForAbdPedestrianTargetCommand = new MelmevoCommand(p => { }, p => false);
-            this.CheckInitialRobotSettings();
+            this.CheckInitalRobotSettings();
         }
 
         bool IRobotSetup.ContinueWhenSelectionIncomplete()
@@ -193,7 +193,7 @@ namespace Melmevo.VBox.Setup
                 (DataTypes.ByteSwapped.Int32)((int)this._model.eeprom.ImuIntegrationSettings.StatusBits | 2) :
                 (DataTypes.ByteSwapped.Int32)((int)this._model.eeprom.ImuIntegrationSettings.StatusBits & ~2);
 
-            this.CheckInitialRobotSettings();
+            this.CheckInitalRobotSettings();
         }
 
         void IRobotSetup.UpdateAvailableModes() => this.RaisePropertyChanged(nameof(IRobotSetup.AvailableModes));
@@ -212,7 +212,7 @@ namespace Melmevo.VBox.Setup
         /// Reads the robot mode from the image (its RobotMode value) and takes the read state as
         /// the baseline that later changes are compared against.
         /// </summary>
-        private void CheckInitialRobotSettings()
+        private void CheckInitalRobotSettings()
         {
             var stored = (RobotMode)(int)(float)this._model.eeprom.RobotConfig.Mode;
             this.robotMode = this.Robot.AvailableModes.Contains(stored) ? stored : RobotMode.Disabled;
