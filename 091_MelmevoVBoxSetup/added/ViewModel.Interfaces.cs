@@ -8,6 +8,8 @@ using Melmevo.Comms.Serial.ComPort.ApiProtocol;
 using Melmevo.Core;
 using Melmevo.Core.Windows;
 using Melmevo.VBox.Setup.Eeprom;
+using Melmevo.WPF.Utilities;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 
 namespace Melmevo.VBox.Setup
 {

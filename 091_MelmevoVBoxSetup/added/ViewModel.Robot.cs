@@ -220,7 +220,7 @@ namespace Melmevo.VBox.Setup
             this.vehicleType = RobotVehicleType.RobotAttachedToVBox;
             this.RaisePropertyChanged(nameof(IRobotSetup.Mode));
 
-            this.Robot.AbdPedestrianCollisionPoint = this.PointSet(this._model.eeprom.RobotConfig.PedestrianOffset) ?
+            this.Robot.AbdPedestrianCollisionPoint = (float)this._model.eeprom.RobotConfig.PedestrianOffset.xLng != ENUpoint_t.NotSet ?
                 new AdasPoint((float)this._model.eeprom.RobotConfig.PedestrianOffset.xLng, (float)this._model.eeprom.RobotConfig.PedestrianOffset.yLat, (float)this._model.eeprom.RobotConfig.PedestrianOffset.zUp) :
                 AdasPoint.PointNotSet;
 
@@ -241,7 +241,7 @@ namespace Melmevo.VBox.Setup
             this._model.eeprom.RobotConfig.Mode = (DataTypes.ByteSwapped.Single)(float)(int)robot.Mode;
             this._model.eeprom.RobotConfig.PedestrianOffset = robot.AbdPedestrianCollisionPoint.X == AdasPoint.PointNotSet.X && robot.AbdPedestrianCollisionPoint.Y == AdasPoint.PointNotSet.Y ?
                 ENUpoint_t.PointNotSet :
-                new ENUpoint_t { xLng = robot.AbdPedestrianCollisionPoint.X, yLat = robot.AbdPedestrianCollisionPoint.Y, zUp = robot.AbdPedestrianCollisionPoint.Z };
+                new ENUpoint_t { xLng = (float)robot.AbdPedestrianCollisionPoint.X, yLat = (float)robot.AbdPedestrianCollisionPoint.Y, zUp = (float)robot.AbdPedestrianCollisionPoint.Z };
             updateRequired |= robot.HasChanged;
 
             if (updateRequired)

@@ -26,6 +26,7 @@ using Melmevo.VBox.Setup.Win.UserControls;
 using Melmevo.Geodetics;
 using Melmevo.DataSource.Win;
 using Melmevo.FileRoutines.MelmevoDataFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.Setup.Win;
 using Melmevo.Setup.Win.UserControls;
 using Melmevo.Setup.Eeprom;

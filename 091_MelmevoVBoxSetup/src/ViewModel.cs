@@ -116,7 +116,7 @@ namespace Melmevo.VBox.Setup
         private const int PreviewTimerUpdate = 100;
         private const int A2DCalibrationPreviewTimerUpdate = 500;
 
-        IDictionary<RecordId, (ResponseCode responseCode, ushort unitType, int unitSerialNumber, Version firmwareVersion, byte moduleType)> apiModules;
+        IDictionary<RecordId, (ResponseCode ApiCode, ushort UnitType, int SerialNumber, Version Version, byte SubType)> apiModules;
 
         ObservableCollection<IVBoxApiModule> modules;
         private MediaEntry? selectedMedia;

@@ -16,5 +16,16 @@ namespace Melmevo.VBox.Setup.Properties
         internal static string Information => ResourceManager.GetString("Information", Culture);
 
         internal static string Error => ResourceManager.GetString("Error", Culture);
+
+        internal static string Dsp03Detected => ResourceManager.GetString("Dsp03Detected", Culture);
+    }
+
+    /// <summary>
+    /// The strings the module shares with the set-up program's other modules, read from the
+    /// module's Resources.resx.
+    /// </summary>
+    internal static class CommonResources
+    {
+        internal static string FailedToSendDataToUnit => Resources.ResourceManager.GetString("FailedToSendDataToUnit", Resources.Culture);
     }
 }
