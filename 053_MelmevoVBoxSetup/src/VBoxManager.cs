@@ -12,7 +12,7 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// Class VBoxManager.
     /// </summary>
-    public class VBoxManager : CanBaseModule
+    public partial class VBoxManager : CanBaseModule
     {
         #region Fields
         

@@ -6,7 +6,7 @@ namespace Melmevo.Comms.Serial
     /// What a port logs when a request fails: the request last sent and the lines its caller
     /// added about it.
     /// </summary>
-    public class LogOnError
+    public partial class LogOnError
     {
         /// <summary>The name of the request last sent.</summary>
         public string TxCmd { get; set; }
