@@ -11,7 +11,7 @@ namespace Melmevo.VBox.Setup
     /// One moving target: up to 24 outline points and one line-reference point, plus a snapshot
     /// used to detect edits.
     /// </summary>
-    public class VBoxTarget : BasePropertyChanged, IVehicle, IForceItemIndexUpdate
+    public partial class VBoxTarget : BasePropertyChanged, IVehicle, IForceItemIndexUpdate
     {
         public ObservableCollection<AdasPoint> VehiclePoints { get; set; } = new ObservableCollection<AdasPoint>();
 

@@ -359,7 +359,7 @@ namespace Melmevo.VBox.Setup
 
                 // Bit i of AdvancedLoggingUsage marks that this channel is used by advanced log
                 // slot i, so slot 0 is bit 1 and slot 3 is bit 8.
-                if (item.Channel.Channel is (RecordId, VBoxApiChannelBase, ushort) channelInfo)
+                if (item.Channel.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> channelInfo)
                 {
                     //Setting the advanced logging
                     channelInfo.Item2.AdvancedLoggingUsage =
@@ -371,7 +371,7 @@ namespace Melmevo.VBox.Setup
                 else if (item.Channel.Channel is string)
                 {
                     //remove 'old' channel
-                    if (item.OldChannel?.Channel is (RecordId, VBoxApiChannelBase, ushort) oldChannelInfo)
+                    if (item.OldChannel?.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> oldChannelInfo)
                     {
                         oldChannelInfo.Item2.AdvancedLoggingUsage &= ~(AdvancedLoggingUsage)(1 << i);
                     }
@@ -386,7 +386,7 @@ namespace Melmevo.VBox.Setup
                 // this same CAN module channel.
                 for (int j = 0; j < 2; j++)
                 {
-                    if (item.OldChannel?.Channel is (RecordId, VBoxApiChannelBase, ushort) anItem &&
+                    if (item.OldChannel?.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> anItem &&
                         anItem.Item2.AdvancedLoggingUsage != 0)
                     {
                         // Starts at 1 because the first enum value is taken to be the empty flag;
@@ -516,7 +516,7 @@ namespace Melmevo.VBox.Setup
                                     // at index 4 and puts a greater-than minimum GPS speed
                                     // condition in slot 0; if no such channel exists slot 0 stays
                                     // cleared.
-                                    if (channel.Channel is (RecordId Key, VBoxApiChannelBase Data, ushort Mask) channelInfo
+                                    if (channel.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> channelInfo
                                         && channelInfo.Item1 == RecordId.VBoxMeasurements
                                         && channelInfo.Item2.Index == 4)
                                     {

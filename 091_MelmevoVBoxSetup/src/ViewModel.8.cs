@@ -35,7 +35,6 @@ namespace Melmevo.VBox.Setup
     using VBoxFileSettings;
 
     using MelmevoModuleAttribute = Melmevo.VBox.Setup.MelmevoModuleAttribute;
-    using MelmevoModuleUIAttribute = Melmevo.VBox.Setup.MelmevoModuleUIAttribute;
     using FileRoutines = Melmevo.FileRoutines.FileRoutines;
     using MelmevoSettingsFiles = Melmevo.FileRoutines.MelmevoSettingsFiles;
 

@@ -20,6 +20,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             ExternalCH3 = 154,
             ExternalGnssCan02 = 155,
             ImuOutput = 156,
+            KalmanFilter = Kalmanfilter1,
             IndicatorLights = 157,
             MFD = 158,
             MFDUnit = 159,
