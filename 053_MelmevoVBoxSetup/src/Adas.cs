@@ -31,7 +31,7 @@ using Melmevo.WPF.Utilities;
 using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
 namespace Melmevo.VBox.Setup {
-  public class Adas : Melmevo.Utilities.Win.BasePropertyChanged, ISummary {
+  public partial class Adas : Melmevo.Utilities.Win.BasePropertyChanged, ISummary {
 
     /// <summary>
     /// The total number of VBOX and Static targets allowed in any one configuration.

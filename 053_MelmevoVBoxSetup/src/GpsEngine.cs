@@ -27,7 +27,7 @@ using Melmevo.WPF.Utilities;
 
 namespace Melmevo.VBox.Setup
 {
-    public class GpsEngine : Melmevo.Utilities.Win.BasePropertyChanged
+    public partial class GpsEngine : Melmevo.Utilities.Win.BasePropertyChanged
     {
         private ObservableCollection<string> availableMessages;
 
