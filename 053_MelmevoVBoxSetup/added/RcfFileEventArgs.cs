@@ -6,7 +6,7 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// Result of saving the settings to an RCF file: how it went and the file written.
     /// </summary>
-    public class RcfFileEventArgs : EventArgs
+    public partial class RcfFileEventArgs : EventArgs
     {
         public RcfFileEventArgs(RcfFileStatus status, FileInfo theFile)
         {

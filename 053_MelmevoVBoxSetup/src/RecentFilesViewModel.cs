@@ -17,7 +17,7 @@ namespace Melmevo.VBox.Setup
   /// Sent through the default Messenger so that any open RecentFilesViewModel can move, add or drop
   /// a file in its list.
   /// </summary>
-  public struct UpdateRecentFileListMessage
+  public partial struct UpdateRecentFileListMessage
   {
     public UpdateRecentFileListMessage(string filename, bool updateLastAccessedInformation, RecentFileAction action = RecentFileAction.Load)
     {

@@ -244,7 +244,7 @@ namespace Melmevo.VBox.Setup
 
                 File.WriteAllLines(fileName, lines);
                 CurrentFilePath = fileName;
-                return new RcfFileEventArgs(RcfFileStatus.Success, new FileInfo(fileName));
+                return new RcfFileEventArgs(RcfFileStatus.Success, new FileInfo(fileName)) { SaveAdasSettingsOnly = adasOnly };
             }
             catch (IOException)
             {
