@@ -27,6 +27,7 @@ using Melmevo.Geodetics;
 using Melmevo.DataSource.Win;
 using Melmevo.FileRoutines.MelmevoDataFile;
 using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using Melmevo.FileRoutines;
 using Melmevo.Setup.Win;
 using Melmevo.Setup.Win.UserControls;
 using Melmevo.Setup.Eeprom;
