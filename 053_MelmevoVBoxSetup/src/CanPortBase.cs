@@ -104,8 +104,8 @@ namespace Melmevo.VBox.Setup
 
 		protected internal string IsTerminatedString => IsTerminationEnabled ? BaseModulesResources.Terminated : BaseModulesResources.Unterminated;
 
-		protected readonly CanChipType CanChip;
-		protected readonly double ClockRateMHz;
+		public readonly CanChipType CanChip;
+		public readonly double ClockRateMHz;
 		public CanPortType PortType { get; private set; }
 		public virtual string Summary => "";
 

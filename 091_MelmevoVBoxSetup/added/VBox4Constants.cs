@@ -75,3 +75,15 @@ namespace Melmevo.VBox.Setup
         private void DisableCanId(uint identifier, bool isExtended, DataSource.ByteOrder byteOrder) => this.DisableCanId((int)identifier, isExtended, byteOrder);
     }
 }
+
+namespace Melmevo.VBox.Setup
+{
+    /// <summary>
+    /// The level output's status flags: bit 0 marks a channel chosen for it (as OutputConfigure
+    /// sets it when the channel number is not 255).
+    /// </summary>
+    internal static class OutputConfigureStatus
+    {
+        public const byte ChannelRequired = 0x01;
+    }
+}

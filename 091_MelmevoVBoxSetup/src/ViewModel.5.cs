@@ -300,7 +300,7 @@ namespace Melmevo.VBox.Setup
 				// Scale and offset are copied only when either differs by more than 0.00001, so
 				// float round-trips through the editor do not rewrite stored values that are
 				// effectively unchanged.
-				if (Maths.Compare(_model.eeprom.DigitalOutput.Analogue[i].Scale, analogue[i].Scale, 0.00001f) != ValueIs.Equal || Maths.Compare(_model.eeprom.DigitalOutput.Analogue[i].Offset, analogue[i].Offset, 0.00001f) != ValueIs.Equal)
+				if (Melmevo.Core.Maths.Compare(_model.eeprom.DigitalOutput.Analogue[i].Scale, analogue[i].Scale, 0.00001f) != ValueIs.Equal || Melmevo.Core.Maths.Compare(_model.eeprom.DigitalOutput.Analogue[i].Offset, analogue[i].Offset, 0.00001f) != ValueIs.Equal)
 				{
 					_model.eeprom.DigitalOutput.Analogue[i].Scale = analogue[i].Scale;
 					_model.eeprom.DigitalOutput.Analogue[i].Offset = analogue[i].Offset;

@@ -56,7 +56,7 @@ namespace Melmevo.VBox.Setup
 
             // The bit timing is built from the Vci1 BTR register pair, with 500 passed as the
             // third argument.
-            VBoxCan.BitTimingSetting = new Core.CanPorts.BitTimingSetting(_model.eeprom.CanBusSettings.Vci1BaudRate.Btr0,
+            VBoxCan.BitTimingSetting = new BitTimingSetting(_model.eeprom.CanBusSettings.Vci1BaudRate.Btr0,
                 _model.eeprom.CanBusSettings.Vci1BaudRate.Btr1, 500);
             if (!IsAdasUnit)
             {

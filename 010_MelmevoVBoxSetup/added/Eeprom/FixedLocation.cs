@@ -15,5 +15,8 @@ namespace Melmevo.VBox.Setup.Eeprom
         public int Address { get; }
 
         public int Size { get; }
+
+        /// <summary>The location's size in bytes, as the VBOX 4 module (091) names it.</summary>
+        public int Length => Size;
     }
 }
