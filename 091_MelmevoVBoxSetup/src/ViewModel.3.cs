@@ -134,7 +134,7 @@ namespace Melmevo.VBox.Setup
                     dgpsMode = DgpsMode.RtkDualIMU_Default;
                     break;
                 default:
-                    dgpsMode = (DgpsMode)_model.eeprom.GnssSettings.DgnssMode;
+                    dgpsMode = (DgpsMode)(float)_model.eeprom.GnssSettings.DgnssMode;
                     break;
             }
             return dgpsMode;

@@ -416,7 +416,7 @@ namespace Melmevo.VBox.Setup
                 // same order and length.
                 _model.eeprom.LoggerSettings.Filter[i].Channel =
                     AvailableChannel.GetChannel_tFromAvailableChannel(item.Channel);
-                _model.eeprom.LoggerSettings.Filter[i].Condition = (DataTypes.ByteSwapped.UInt16)(ushort)item.Condition;
+                _model.eeprom.LoggerSettings.Filter[i].Condition = (byte)(DataTypes.ByteSwapped.UInt16)(ushort)item.Condition;
 
                 _model.eeprom.LoggerSettings.Filter[i].Value = item.Value;
 
@@ -425,7 +425,7 @@ namespace Melmevo.VBox.Setup
                 {
                     // The UI value for the speed channel is in km/h while the stored filter value
                     // is in knots, so 100 km/h is stored as about 54 knots.
-                    _model.eeprom.LoggerSettings.Filter[i].Value *= SpeedConstants.KilometresPerHourToKnots;
+                    _model.eeprom.LoggerSettings.Filter[i].Value *= (float)SpeedConstants.KilometresPerHourToKnots;
                 }
 
                 this.LogOptions.SetIsModified();
@@ -487,7 +487,7 @@ namespace Melmevo.VBox.Setup
                     break;
 
                 case nameof(this.LogOptions.SerialOutputRate):
-                    _model.eeprom.TelemetrySettings.Rs232.OutputRate = this.LogOptions.SerialOutputRate;
+                    _model.eeprom.TelemetrySettings.Rs232.OutputRate = (byte)this.LogOptions.SerialOutputRate;
                     break;
 
                 case nameof(this.LogOptions.LogCondition):

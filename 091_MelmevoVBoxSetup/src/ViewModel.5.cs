@@ -165,7 +165,7 @@ namespace Melmevo.VBox.Setup
 							: byte.MaxValue;
 					var status = new DigitalPulseOutputDefinition
 						{
-							StatusFlags = _model.eeprom.DigitalOutput.Pulse.StatusFlags,
+							StatusFlags = (byte)_model.eeprom.DigitalOutput.Pulse.StatusFlags,
 							Hysteresis = _model.eeprom.DigitalOutput.Pulse.Hysteresis,
 							TriggerValue = _model.eeprom.DigitalOutput.Pulse.TriggerValue,
 							ChannelNumber = statusChannel

@@ -321,7 +321,7 @@ namespace Melmevo.VBox.Setup
         private void RecreateLogging()
         {
             LogOptions.LogRate = GetLogRate();
-            LogOptions.SerialOutputRate = _model.eeprom.TelemetrySettings.Rs232.OutputRate;
+            LogOptions.SerialOutputRate = (SerialOutputRate)_model.eeprom.TelemetrySettings.Rs232.OutputRate;
             // The stored delay is in units of 5, so a value of 15 maps to enum value 3. Any value
             // that does not map to a defined member falls back to Seconds3.
             LogOptions.StopLogDelay = Enum.IsDefined(typeof(StopLogDelay), (int)(_model.eeprom.LoggerSettings.PostTriggerDelay / 5))
