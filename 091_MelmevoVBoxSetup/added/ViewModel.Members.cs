@@ -289,3 +289,14 @@ namespace Melmevo.VBox.Setup
         public static int GetSerialNumberFromModuleInfo(this byte[] moduleInfo) => MelmevoSettingsFiles.GetSerialNumberFromModuleInfo(moduleInfo);
     }
 }
+
+namespace Melmevo.VBox.Setup
+{
+    using System.Windows.Input;
+
+    /// <summary>The command that restores the unit's settings from its backup file.</summary>
+    public partial class ViewModel
+    {
+        public ICommand RestoreFromBackUp { get; private set; }
+    }
+}

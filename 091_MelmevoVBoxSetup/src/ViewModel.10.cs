@@ -165,7 +165,7 @@ namespace Melmevo.VBox.Setup
             // Modules are calibrated one at a time, awaiting each, so calibrations never overlap.
             foreach (var gyro in Modules.Where(m => m is IGyroCalibration && m.VbbId != RecordId.ExternalGnssCan02 && ((IGyroCalibration)m).Calibrate.CanExecute(null)))
             {
-                var (success, message) = await ((IGyroCalibration)gyro).PerformCalibration();
+                var (success, message) = await ((IGyroCalibration)gyro).PerformCalibration(true);
                 // A failure without a message is not listed as failed.
                 if (!success && !string.IsNullOrWhiteSpace(message))
                 {

@@ -53,7 +53,7 @@ namespace Melmevo.VBox.Setup
                     // pause follows each attempt whose length is wrong, including the last one.
                     while (retryCount-- >= 0)
                     {
-                        eepromData = this.Port.DownloadEEPROM()
+                        eepromData = this.Port.DownloadEEPROM(ProtocolTypes.StandardProtocol, 0, eepromSize)
                             .ToArray();
 
                         if (eepromData.Length == eepromSize)

@@ -11,7 +11,7 @@ namespace Melmevo.VBox.Setup
     /// (README): identifier (4 bytes, high byte first), start bit, length in bits, data length
     /// code, byte order, data format and flags (bit 0: extended identifier).
     /// </summary>
-    public class VBoxApiCan02Channel : VBoxApiChannelBase
+    public partial class VBoxApiCan02Channel : VBoxApiChannelBase
     {
         private const int SignalLength = 10;
 
