@@ -103,7 +103,7 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         /// <param name="rsfModule">The RSF module.</param>
         /// <param name="contenders">The contenders.</param>
-        protected async Task<DeviceConfigurationResults?> ConfigureRsfModule((byte[]? Module, List<byte[]?> Channels) rsfModule, List<(RecordId Id, ushort UnitType, int SerialNumber)> contenders, List<byte[]>? undeployedSlotCache, Dictionary<RecordId, (byte[]? Module, List<byte[]?> Channels)> modulesToConfigure)
+        protected override async Task<DeviceConfigurationResults?> ConfigureRsfModule((byte[]? Module, List<byte[]?> Channels) rsfModule, List<(RecordId Id, ushort UnitType, int SerialNumber)> contenders, List<byte[]>? undeployedSlotCache, Dictionary<RecordId, (byte[]? Module, List<byte[]?> Channels)> modulesToConfigure)
         {
             DeviceConfigurationResults? result = await base.ConfigureRsfModule(rsfModule, contenders, undeployedSlotCache, modulesToConfigure);
 
