@@ -18,7 +18,7 @@ namespace Melmevo.VBox.Setup
     /// One channel of a module's API settings: name, units, scale and offset plus log, CAN and
     /// serial flags, with edit/undo through IEditableObject and packing to and from settings bytes.
     /// </summary>
-    public class VBoxApiChannelBase : BasePropertyChanged, IVBoxApiChannel, IApiChannel, ILiveData, IEditableObject
+    public partial class VBoxApiChannelBase : BasePropertyChanged, IVBoxApiChannel, IApiChannel, ILiveData, IEditableObject
     {
         /// <summary>
         /// Bit masks over channel indices: bit n set means channel n of the GNSS module belongs to

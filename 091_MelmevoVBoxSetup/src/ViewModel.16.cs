@@ -115,7 +115,7 @@ namespace Melmevo.VBox.Setup
                 {
                     UnitNotFoundDescription = ((RecordId)rsfModule.Module[0]).GetDescription(MelmevoSettingsFiles.GetUnitTypeFromModuleInfo(rsfModule.Module, true)),
                     UnitNotFoundSerialNumber = MelmevoSettingsFiles.GetSerialNumberFromModuleInfo(rsfModule.Module),
-                    UnitNotFoundChannels = rsfModule.Channels.Select(c => VBoxApiChannelBase.FromRsfSettingsObject((RecordId)rsfModule.Module[0], c, offset: 0)).Select(VBoxApiChannelBase.GetChannelName).ToList(),
+                    UnitNotFoundChannels = rsfModule.Channels.Select(c => VBoxApiChannelBase.FromRsfSettingsObject((RecordId)rsfModule.Module[0], c, 0)).Select(VBoxApiChannelBase.GetChannelName).ToList(),
                     UnitsAvailableForSelection = contenders.Select(c => c.SerialNumber.ToString()).ToList()
                 };
 
@@ -143,7 +143,7 @@ namespace Melmevo.VBox.Setup
         private async Task<bool> SetLeadingModule((byte[]? Module, List<byte[]?> Channels) rsfSetting)
         {
             // Change the channel of the leading module
-            var channel = VBoxApiChannelBase.FromRsfSettingsObject((RecordId)rsfSetting.Module[0], rsfSetting.Channels[0], offset: 0);
+            var channel = VBoxApiChannelBase.FromRsfSettingsObject((RecordId)rsfSetting.Module[0], rsfSetting.Channels[0], 0);
             // This starts as a failure code, so if the callback never sets it the method reports
             // failure.
             ResponseCode channelResult = ResponseCode.ParameterOutOfRange;
