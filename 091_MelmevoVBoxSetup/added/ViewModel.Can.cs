@@ -34,3 +34,26 @@ namespace Melmevo.VBox.Setup
         }
     }
 }
+
+namespace Melmevo.VBox.Setup
+{
+    using Melmevo.FileRoutines;
+
+    /// <summary>The ADAS settings rebuilt with no lane data from a settings file (after the unit's defaults are restored).</summary>
+    public partial class ViewModel
+    {
+        private void RecreateAdas() => this.RecreateAdas(null);
+    }
+
+    /// <summary>
+    /// A line of the ADAS line settings (its file and definition) read by its lane details: the
+    /// definition's lane type and expected start point.
+    /// </summary>
+    internal static class AdasLineExtensions
+    {
+        extension((string FilePath, LaneDefinition Line) line)
+        {
+            public LaneDefinition LaneDetails => line.Line;
+        }
+    }
+}

@@ -190,7 +190,7 @@ namespace Melmevo.VBox.Setup
                 // the callback, not through a return value.
                 if (signals != null && signals.Count > 0)
                 {
-                    CanDataBase.SaveToDbcAsync(signals, this.SaveCanOutputToDbcComplete);
+                    Melmevo.FileRoutines.Win.CanDataBase.SaveToDbcAsync(signals, this.SaveCanOutputToDbcComplete);
                 }
             }
         }
