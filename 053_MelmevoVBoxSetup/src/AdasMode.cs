@@ -9,7 +9,6 @@ namespace Melmevo.VBox.Setup
     public enum AdasMode
     {
         // the VBOX 4 module's (091) names: the same values as below where they mean the same, new values otherwise (README)
-        Invalid = -1,
         v3Pointx = 6,
 
         /// <summary>
