@@ -8,6 +8,9 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     public enum AdasMode
     {
+        // the VBOX 4 module's (091) names: the same values as below where they mean the same, new values otherwise (README)
+        v3Pointx = 6,
+
         /// <summary>
         /// Disabled setting for the ADAS mode.
         /// </summary>

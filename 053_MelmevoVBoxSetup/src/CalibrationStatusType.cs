@@ -70,5 +70,9 @@ namespace Melmevo.VBox.Setup
         Calibrating = Running,
         NoCalibration = NotInitialised,
         Pass = Complete,
+
+        // the VBOX 4 module's (091) names: writing the dual antenna settings, and no calibration known (README)
+        Writing = UpdatingDualAntennaSettings,
+        Unknown = -1,
     };
 }

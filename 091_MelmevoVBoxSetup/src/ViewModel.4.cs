@@ -359,7 +359,7 @@ namespace Melmevo.VBox.Setup
 
                 // Bit i of AdvancedLoggingUsage marks that this channel is used by advanced log
                 // slot i, so slot 0 is bit 1 and slot 3 is bit 8.
-                if (item.Channel.Channel is (RecordId, VBoxApiChannelBase, ushort) channelInfo)
+                if (item.Channel.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> channelInfo)
                 {
                     //Setting the advanced logging
                     channelInfo.Item2.AdvancedLoggingUsage =
@@ -371,7 +371,7 @@ namespace Melmevo.VBox.Setup
                 else if (item.Channel.Channel is string)
                 {
                     //remove 'old' channel
-                    if (item.OldChannel?.Channel is (RecordId, VBoxApiChannelBase, ushort) oldChannelInfo)
+                    if (item.OldChannel?.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> oldChannelInfo)
                     {
                         oldChannelInfo.Item2.AdvancedLoggingUsage &= ~(AdvancedLoggingUsage)(1 << i);
                     }
@@ -386,7 +386,7 @@ namespace Melmevo.VBox.Setup
                 // this same CAN module channel.
                 for (int j = 0; j < 2; j++)
                 {
-                    if (item.OldChannel?.Channel is (RecordId, VBoxApiChannelBase, ushort) anItem &&
+                    if (item.OldChannel?.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> anItem &&
                         anItem.Item2.AdvancedLoggingUsage != 0)
                     {
                         // Starts at 1 because the first enum value is taken to be the empty flag;
@@ -416,7 +416,7 @@ namespace Melmevo.VBox.Setup
                 // same order and length.
                 _model.eeprom.LoggerSettings.Filter[i].Channel =
                     AvailableChannel.GetChannel_tFromAvailableChannel(item.Channel);
-                _model.eeprom.LoggerSettings.Filter[i].Condition = (DataTypes.ByteSwapped.UInt16)(ushort)item.Condition;
+                _model.eeprom.LoggerSettings.Filter[i].Condition = (byte)(DataTypes.ByteSwapped.UInt16)(ushort)item.Condition;
 
                 _model.eeprom.LoggerSettings.Filter[i].Value = item.Value;
 
@@ -425,7 +425,7 @@ namespace Melmevo.VBox.Setup
                 {
                     // The UI value for the speed channel is in km/h while the stored filter value
                     // is in knots, so 100 km/h is stored as about 54 knots.
-                    _model.eeprom.LoggerSettings.Filter[i].Value *= SpeedConstants.KilometresPerHourToKnots;
+                    _model.eeprom.LoggerSettings.Filter[i].Value *= (float)SpeedConstants.KilometresPerHourToKnots;
                 }
 
                 this.LogOptions.SetIsModified();
@@ -487,7 +487,7 @@ namespace Melmevo.VBox.Setup
                     break;
 
                 case nameof(this.LogOptions.SerialOutputRate):
-                    _model.eeprom.TelemetrySettings.Rs232.OutputRate = this.LogOptions.SerialOutputRate;
+                    _model.eeprom.TelemetrySettings.Rs232.OutputRate = (byte)this.LogOptions.SerialOutputRate;
                     break;
 
                 case nameof(this.LogOptions.LogCondition):
@@ -516,7 +516,7 @@ namespace Melmevo.VBox.Setup
                                     // at index 4 and puts a greater-than minimum GPS speed
                                     // condition in slot 0; if no such channel exists slot 0 stays
                                     // cleared.
-                                    if (channel.Channel is (RecordId Key, VBoxApiChannelBase Data, ushort Mask) channelInfo
+                                    if (channel.Channel is ValueTuple<RecordId, VBoxApiChannelBase, ushort> channelInfo
                                         && channelInfo.Item1 == RecordId.VBoxMeasurements
                                         && channelInfo.Item2.Index == 4)
                                     {

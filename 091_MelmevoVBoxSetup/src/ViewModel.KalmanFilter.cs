@@ -26,6 +26,8 @@ using Melmevo.VBox.Setup.Win.UserControls;
 using Melmevo.Geodetics;
 using Melmevo.DataSource.Win;
 using Melmevo.FileRoutines.MelmevoDataFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using Melmevo.FileRoutines;
 using Melmevo.Setup.Win;
 using Melmevo.Setup.Win.UserControls;
 using Melmevo.Setup.Eeprom;
