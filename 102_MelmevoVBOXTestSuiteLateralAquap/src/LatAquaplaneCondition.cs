@@ -33,7 +33,7 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
             get
             {
                 // The end condition is chosen by this flag: either the end-of-bath gate or a
-                // trigger on the running-time channel against TestEndsAtDistance.
+                // trigger on the distance since the start against TestEndsAtDistance.
                 if (MySettings.TestEndsAtEndOfWaterBath == true)
                 {
                     GateSettings gateSettings4 = MySettings.Gates.FirstOrDefault(c => c.Key == LatAquaplaneSettings.Gate3Key);
@@ -46,9 +46,8 @@ namespace Melmevo.VBOXTestSuite.LateralAquaplaneTest
 
                     return new OrCondition(new Collection<IEvaluatesToBoolean> { gateSettings4.SplitCondition });
                 }
-                // The trigger compares the running-time channel with TestEndsAtDistance, so both
-                // values must be in the same units for the run to end where the settings intend.
-                return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Timer), TriggerCondition.GreaterThan, MySettings.TestEndsAtDistance) });
+                // The trigger compares the distance since the start with TestEndsAtDistance (m).
+                return new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.GreaterThan, MySettings.TestEndsAtDistance) });
             }
         }
 
