@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Melmevo.DataSource;
+using Melmevo.FileRoutines;
+using Melmevo.TestConditions;
+using Melmevo.VBOXTestSuite.CustomTest;
+using Melmevo.VBOXTestSuite.PluginBase;
+using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
+using Xunit;
+
+namespace Melmevo.Tests.TestSuitePlugins.CustomTest
+{
+    /// <summary>
+    /// A custom test run between the user's start and end conditions (speed at or over 20 km/h,
+    /// then at or over 80 km/h), found by the test setup that CustomTestCondition builds from the
+    /// settings; the run result, in its plug-in's grid area, takes its time and distance as its
+    /// OnResultRecieved does (neither condition is a gate or time event, so the distance is the
+    /// test setup's).
+    /// </summary>
+    public class CustomTestRunTests
+    {
+        private const double StartTime = 36000.0;
+
+        private static Sample MakeSample(double time, double speedKmh)
+        {
+            var standard = new StandardChannels();
+            standard.Channels.Add(new MelmevoChannel("time", time, VBoxChannel.Time));
+            standard.Channels.Add(new MelmevoChannel("velocity kmh", speedKmh, VBoxChannel.Speed));
+            standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
+            standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
+            return new Sample(standard, new CalculatedChannels(), new CanChannels());
+        }
+
+        private static void SpeedAtOrOver(CustomChannelSettingCollection group, double kmh)
+        {
+            var speed = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
+            var item = group.Items.Single();
+            item.SelectedItem = new CustomChannelItem(false, false, null, null, null, speed);
+            item.ChannelConditionType = Melmevo.VBOXTestSuite.CustomTest.ConditionType.GreaterThanOrEqualTo;
+            item.Value = kmh;
+        }
+
+        [Fact]
+        public void RunBetweenTheUsersSpeedConditionsGivesItsTimeAndDistance()
+        {
+            var settings = new CustomTestSettings();
+            SpeedAtOrOver(settings.StartConditions.Single(), 20);
+            SpeedAtOrOver(settings.EndConditions.Single(), 80);
+            TestConditionBase condition = new CustomTestCondition(settings, null);
+            var setup = new TestSetup(condition.StartCondition, condition.EndCondition, condition.ResetCondition, null, null, null, null, condition.AllowRestartOnSampleSampleAsEnding, new Collection<MelmevoChannel>(), null, null, true, false);
+
+            // 10 Hz, 10 km/h rising by 2 km/h a sample: 20 km/h at 0.5 s, 80 km/h at 3.5 s.
+            var samples = new Collection<Sample>();
+            for (int i = 0; i < 50; i++)
+            {
+                samples.Add(MakeSample(StartTime + (0.1 * i), 10 + (2 * i)));
+            }
+
+            for (int i = 0; i < samples.Count; i++)
+            {
+                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
+            }
+
+            // After the end the speed stays over both values, so runs restart and end on the next
+            // sample; the test service keeps only runs longer than a sample period.
+            var plugin = new CustomTestViewModel { LogRate = 10 };
+            plugin.OverWriteSettings(settings);
+            ITestService service = new CustomTestService();
+            var kept = Assert.Single(setup.Results, r => service.IsTestRunResultFitToBeIncluded(plugin, setup, r));
+            var run = new CustomTestResult { Parent = new ResultGridAreaViewModel<CustomTestResult, CustomTestLineResult>(plugin, null) };
+            run.GotResult(setup, kept, new List<GridColumnInfo>());
+
+            // 3.0 s from 20 to 80 km/h; at a mean 50 km/h (13.89 m/s) for 3 s the car covers 41.67 m.
+            Assert.Equal(3.0, (double)run.Time.Value, 2);
+            Assert.Equal(41.67, (double)run.Distance.Value, 1);
+        }
+    }
+}
