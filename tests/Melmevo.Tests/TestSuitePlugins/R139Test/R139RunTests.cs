@@ -1,0 +1,68 @@
+using System;
+using System.Collections.ObjectModel;
+using Melmevo.DataSource;
+using Melmevo.FileRoutines;
+using Melmevo.TestConditions;
+using Melmevo.VBOXTestSuite.PluginBase;
+using Melmevo.VBOXTestSuite.R139Test.CategoryA;
+using Xunit;
+
+namespace Melmevo.Tests.TestSuitePlugins.R139Test
+{
+    /// <summary>
+    /// A brake assist stop found by the conditions R139TestCondition builds from the settings (over
+    /// the minimum trigger speed with the pedal force at its start value, until under the end
+    /// speed); the run result takes its time, distance and start speed from the test setup's
+    /// result. The run's category and aABS read the session's records through its grid area,
+    /// whose session info needs the WPF application, so they are not reached here. The pedal force
+    /// channel is marked as a CAN channel, as a logged force channel is.
+    /// </summary>
+    public class R139RunTests
+    {
+        private const double StartTime = 36000.0;
+
+        private static Sample MakeSample(double time, double speedKmh, double force)
+        {
+            var standard = new StandardChannels();
+            standard.Channels.Add(new MelmevoChannel("time", time, VBoxChannel.Time));
+            standard.Channels.Add(new MelmevoChannel("velocity kmh", speedKmh, VBoxChannel.Speed));
+            standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
+            standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
+            var can = new CanChannels();
+            can.Channels.Add(new MelmevoChannel("PedalForce", force, VBoxChannel.CANChannel, "N"));
+            return new Sample(standard, new CalculatedChannels(), can);
+        }
+
+        [Fact]
+        public void StopFromThePedalApplicationToTheEndSpeedGivesItsTimeDistanceAndStartSpeed()
+        {
+            // Defaults: over 100 km/h, pedal force from 20 N, until under 15 km/h.
+            var settings = new R139CategoryASettings { StartOn = new ChannelInfo(new MelmevoChannel("PedalForce", 0, VBoxChannel.CANChannel, "N")) };
+            TestConditionBase condition = new R139CategoryATestCondition(settings, null);
+            var setup = new TestSetup(condition.StartCondition, condition.EndCondition, condition.ResetCondition, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+
+            // 10 Hz at 101 km/h; from 0.5 s the pedal force is 20 N rising 100 N a sample and the car
+            // slows at 8 m/s2 (2.88 km/h a sample), under 100 km/h from the next sample (the start
+            // is also the reset, so a run restarts while the pedal is held over 100 km/h).
+            var samples = new Collection<Sample>();
+            for (int i = 0; i < 50; i++)
+            {
+                samples.Add(MakeSample(StartTime + (0.1 * i), Math.Max(0, 101 - (2.88 * Math.Max(0, i - 5))), i < 5 ? 0 : Math.Min(500, 20 + (100 * (i - 5)))));
+            }
+
+            for (int i = 0; i < samples.Count; i++)
+            {
+                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
+            }
+
+            var run = new R139CategoryATestResult();
+            run.SetResultContentColumns(Assert.Single(setup.Results));
+
+            // 101 km/h = 28.056 m/s at 8 m/s2: 17.48 km/h at 3.4 s, 14.6 km/h at 3.5 s, the first
+            // sample under 15 km/h, so 3.0 s over 28.056 x 3 - 8 x 3^2 / 2 = 48.17 m.
+            Assert.Equal(101.0, (double)run.StartSpeed.Value, 2);
+            Assert.Equal(3.0, (double)run.Time.Value, 3);
+            Assert.Equal(48.17, (double)run.Distance.Value, 2);
+        }
+    }
+}
