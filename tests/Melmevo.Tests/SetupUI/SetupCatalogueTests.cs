@@ -1,17 +1,19 @@
 using System;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using Melmevo.Comms.Serial.ComPort;
 using Melmevo.SetupUI;
+using Melmevo.VBox.Setup;
 using Xunit;
 
 namespace Melmevo.Tests.SetupUI
 {
     /// <summary>
     /// The set-up program's (124) catalogue: the folders its start composes ModuleSetup, the
-    /// modules and the UIs from. Reading the parts themselves needs WPF (ModuleSetup, the module
-    /// base and the views hold WPF types; under Mono the catalogue's Parts throws
-    /// ReflectionTypeLoadException for PresentationFramework), so the tests stop at the files the
-    /// catalogue takes.
+    /// modules and the UIs from, and the exports its container finds there (the test-run WPF
+    /// stand-ins let the modules' and UIs' parts be read; no view is made).
     /// </summary>
     public class SetupCatalogueTests : IDisposable
     {
@@ -42,6 +44,30 @@ namespace Melmevo.Tests.SetupUI
                 var files = catalogue.Catalogs.OfType<System.ComponentModel.Composition.Hosting.DirectoryCatalog>().Single().LoadedFiles;
                 Assert.Equal(new[] { "Melmevo.SetupUI.ADC03.dll", "Melmevo.VBox.Setup.ADC03.dll", "Melmevo.VBox.Setup.dll" },
                              files.Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void FindsTheModuleAndTheViewOfAUnitType()
+        {
+            // ModuleSetup's own assembly (Melmevo.VBox.Setup.dll) holds windows, which do not load
+            // under Mono: its parts are not read here, and the ModuleSetup the modules import is
+            // handed to the container as the program's port is
+            foreach (string file in new[] { "Melmevo.VBox.Setup.ADC03.dll", "Melmevo.SetupUI.ADC03.dll" })
+            {
+                File.Copy(Built(file), Path.Combine(folder, file));
+            }
+
+            using (var container = new CompositionContainer(SetupCatalogue.Create(folder, null)))
+            {
+                container.ComposeExportedValue("ModuleSetup", new ModuleSetup(new ComPort(string.Empty)));
+
+                // ModuleSetup's imports: the modules, and the views exported as WPF Controls
+                var module = Assert.Single(container.GetExports<IMelmevoModule, IMelmevoModuleAttribute>());
+                Assert.Equal(new short[] { 3888 }, module.Metadata.UnitType);
+                Type control = new MelmevoModuleUIAttribute().ContractType;
+                var view = Assert.Single(container.GetExports(control, typeof(IMelmevoModuleUIAttribute), null));
+                Assert.Contains((short)3888, ((IMelmevoModuleUIAttribute)view.Metadata).UnitType);
             }
         }
 
