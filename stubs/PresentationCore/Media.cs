@@ -11,6 +11,14 @@ namespace System.Windows.Media
         public static Color FromArgb(byte a, byte r, byte g, byte b) => new Color { A = a, R = r, G = g, B = b };
 
         public static Color FromRgb(byte r, byte g, byte b) => FromArgb(255, r, g, b);
+
+        public static bool operator ==(Color left, Color right) => left.A == right.A && left.R == right.R && left.G == right.G && left.B == right.B;
+
+        public static bool operator !=(Color left, Color right) => !(left == right);
+
+        public override bool Equals(object obj) => obj is Color other && this == other;
+
+        public override int GetHashCode() => (A << 24) | (R << 16) | (G << 8) | B;
     }
 
     public abstract class Brush
