@@ -232,14 +232,15 @@ namespace Melmevo.VBoxFileProcessor
             }
 
             // Every plug-in and the export see the details the one before gave out; any problem
-            // stops the run before a file is written.
+            // stops the run before a file is written. A plug-in adds its channels to the details
+            // it is given, so it checks a copy of the file's own.
             var checkedRuns = new List<(ParsedData Data, Details Details, string Output)>();
             foreach (var run in runs)
             {
                 Details outgoing = run.Details;
                 if (this.plugin != null)
                 {
-                    outgoing = this.plugin.CheckIncomingData(run.Details, false, this.inputs.Count > 1 ? this.inputs.Count : 0);
+                    outgoing = this.plugin.CheckIncomingData((Details)run.Details.Clone(), false, this.inputs.Count > 1 ? this.inputs.Count : 0);
                     if (this.plugin.HasError)
                     {
                         this.Message = !string.IsNullOrEmpty(this.plugin.BaseLevelValidationMessage) ? this.plugin.BaseLevelValidationMessage : this.plugin.Validate(string.Empty);
@@ -359,7 +360,7 @@ namespace Melmevo.VBoxFileProcessor
             {
                 foreach (var input in this.inputs)
                 {
-                    this.plugin.CheckIncomingData(input.Details, false, this.inputs.Count > 1 ? this.inputs.Count : 0);
+                    this.plugin.CheckIncomingData((Details)input.Details.Clone(), false, this.inputs.Count > 1 ? this.inputs.Count : 0);
                 }
 
                 this.Message = this.plugin.BaseLevelValidationMessage;
