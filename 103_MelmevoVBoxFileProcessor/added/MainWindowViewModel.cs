@@ -278,7 +278,9 @@ namespace Melmevo.VBoxFileProcessor
                     IEnumerable<Sample> samples = run.Data.Samples;
                     if (this.plugin != null)
                     {
-                        samples = this.plugin.DoWork(run.Details, samples, new AdditionalFileInformations());
+                        // A copy too: plug-ins that run others inside themselves check them
+                        // against these details, which adds the same channels again.
+                        samples = this.plugin.DoWork((Details)run.Details.Clone(), samples, new AdditionalFileInformations());
                     }
 
                     this.Save(export, new SaveAsynchParameter(run.Data, run.Output, run.Details, samples));
