@@ -3,6 +3,8 @@ namespace System.Windows.Media
 {
     public sealed class Colors
     {
+        public static Color Black => Color.FromRgb(0x00, 0x00, 0x00);
+
         public static Color Blue => Color.FromRgb(0x00, 0x00, 0xFF);
 
         public static Color Brown => Color.FromRgb(0xA5, 0x2A, 0x2A);
@@ -10,6 +12,8 @@ namespace System.Windows.Media
         public static Color DarkCyan => Color.FromRgb(0x00, 0x8B, 0x8B);
 
         public static Color DeepPink => Color.FromRgb(0xFF, 0x14, 0x93);
+
+        public static Color DeepSkyBlue => Color.FromRgb(0x00, 0xBF, 0xFF);
 
         public static Color Green => Color.FromRgb(0x00, 0x80, 0x00);
 
