@@ -1,8 +1,10 @@
+extern alias ADC03Module;
+
 using System;
 using System.Runtime.InteropServices;
 using Melmevo.Tests.VBoxSetup;
 using Xunit;
-using ViewModel = Melmevo.VBox.Setup.ViewModel;
+using ViewModel = ADC03Module::Melmevo.VBox.Setup.ViewModel;
 
 namespace Melmevo.Tests.SetupModules.ADC03
 {

@@ -1,4 +1,4 @@
-extern alias CAN02Module;
+extern alias Can02;
 
 using System;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Reflection;
 using Melmevo.VBox.Setup;
 using Xunit;
 using CAN02View = Melmevo.SetupUI.CAN02.View;
-using ViewModel = CAN02Module::Melmevo.VBox.Setup.ViewModel;
+using ViewModel = Can02::Melmevo.VBox.Setup.ViewModel;
 
 namespace Melmevo.Tests.SetupUI.CAN02
 {

@@ -1,11 +1,11 @@
-extern alias Dac02Module;
+extern alias Dac02;
 
 using System.Linq;
 using System.Reflection;
 using Melmevo.VBox.Setup;
 using Xunit;
 using DacView = Melmevo.SetupUI.DAC.View;
-using ViewModel = Dac02Module::Melmevo.VBox.Setup.Dac02ViewModel;
+using ViewModel = Dac02::Melmevo.VBox.Setup.Dac02ViewModel;
 
 namespace Melmevo.Tests.SetupUI.DAC
 {

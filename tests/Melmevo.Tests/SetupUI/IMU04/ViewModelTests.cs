@@ -1,4 +1,4 @@
-extern alias IMU04Module;
+extern alias Imu04;
 
 using System;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Reflection;
 using Melmevo.VBox.Setup;
 using Xunit;
 using IMU04View = Melmevo.SetupUI.IMU04.View;
-using ViewModel = IMU04Module::Melmevo.VBox.Setup.ViewModel;
+using ViewModel = Imu04::Melmevo.VBox.Setup.ViewModel;
 
 namespace Melmevo.Tests.SetupUI.IMU04
 {

@@ -1,4 +1,4 @@
-extern alias MIM01Module;
+extern alias Mim01;
 
 using System;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Reflection;
 using Melmevo.VBox.Setup;
 using Xunit;
 using MIM01View = Melmevo.SetupUI.MIM01.View;
-using ViewModel = MIM01Module::Melmevo.VBox.Setup.ViewModel;
+using ViewModel = Mim01::Melmevo.VBox.Setup.ViewModel;
 
 namespace Melmevo.Tests.SetupUI.MIM01
 {
