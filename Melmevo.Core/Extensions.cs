@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Reflection;
 
 namespace Melmevo.Core
 {
@@ -19,10 +20,14 @@ namespace Melmevo.Core
                 return string.Empty;
             }
 
-            var field = value.GetType().GetField(value.ToString());
-            if (field != null && Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute)) is DescriptionAttribute description)
+            // A value can have several names (another generation's names share its value), and
+            // ToString gives any one of them: the description is looked for on each.
+            foreach (var field in value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static))
             {
-                return description.Description;
+                if (Equals(field.GetValue(null), value) && Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute)) is DescriptionAttribute description)
+                {
+                    return description.Description;
+                }
             }
 
             return value.ToString();

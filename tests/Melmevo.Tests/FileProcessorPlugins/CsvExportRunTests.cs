@@ -49,10 +49,11 @@ namespace Melmevo.Tests.FileProcessorPlugins
             }
 
             // Time 10:15:30.1 is 36930.1 s; satellites 8 (no flag bits set); speed and heading as
-            // logged; latitude in minutes, longitude in minutes negative west; the flags of the
+            // logged (each column named as the channel is named in files, with its units); latitude in minutes, longitude in minutes negative west; the flags of the
             // satellites byte (brake trigger, DGPS, sound file, dual antenna) 0; height in metres.
             string[] lines = File.ReadAllLines(output);
             Assert.Equal(new[] { "[File]", "run.vbo", "[Information]", "File created on 13/12/2026 @ 10:15:00", "[Column name]" }, lines.Take(5));
+            Assert.Equal("time,satellites,velocity kmh (km/h),heading (°),latitude,longitude,brake trigger,dgps,wavfileindex,dual antenna,height (m)", lines[5]);
             Assert.Equal(8, lines.Length);
             Assert.Equal("36930.1,8,72.00,10,3119.10027,-58.49637,0,0,0,0,100.00", lines[7]);
         }
