@@ -196,10 +196,15 @@ namespace Melmevo.TestConditions
 
             if (double.IsNaN(startDistance) && distance >= startLine.DistanceTravelled + DistanceFromStartConditionToStartOfTest)
             {
-                // The start condition is met and the offset is covered: the test starts here.
+                // The start condition is met and the offset is covered: the test starts here, and
+                // its distances are measured from here.
+                double atStart = (double)startLine.DistanceTravelled + DistanceFromStartConditionToStartOfTest;
+                distance -= atStart;
+                step.Distance -= atStart;
+                step.OldDistance -= atStart;
                 startDistance = 0;
                 lastLine = null;
-                lastLine = startLine = MakeLine(step, TimeAtDistance(step, (double)startLine.DistanceTravelled + DistanceFromStartConditionToStartOfTest), startLine.Description);
+                lastLine = startLine = MakeLine(step, TimeAtDistance(step, 0), startLine.Description);
             }
 
             if (double.IsNaN(startDistance))

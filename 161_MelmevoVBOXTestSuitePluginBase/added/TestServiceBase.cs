@@ -757,6 +757,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     Id = condition.Id,
                     SupplementaryTest = condition.SupplementaryTestCondition,
                     ValidationRegion = condition.ValidationRegion,
+                    DistanceFromStartConditionToStartOfTest = condition.DistanceFromStartConditionToStartOfTest,
                 };
                 setups.Add(setup);
                 conditionsUsed?.Add(condition);

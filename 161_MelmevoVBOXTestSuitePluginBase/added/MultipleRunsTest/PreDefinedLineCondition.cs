@@ -14,6 +14,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             Caption = caption;
             LineCondition = lineCondition;
             HideFromLineResultsGrid = hideFromLineResultsGrid;
+            // The run finds its lines by the caption (their description): a test condition's own
+            // description would be its channel's name.
+            if (caption != null && lineCondition is TestCondition testCondition)
+            {
+                testCondition.SourceDescription = caption;
+            }
         }
 
         public string Caption { get; }
