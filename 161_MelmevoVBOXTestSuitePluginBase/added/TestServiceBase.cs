@@ -841,15 +841,26 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             return GetRequiredChannelsForTest((PluginType)plugin, session);
         }
 
-        /// <summary>The channels the test conditions read: speed, distance and time unless the plug-in needs more.</summary>
+        /// <summary>
+        /// The channels the test conditions read (speed, distance and time) and the channels the
+        /// plug-in's settings name (its microphones, RPM, temperatures, ...), which its results look
+        /// for among the run's channels.
+        /// </summary>
         protected virtual List<MelmevoChannel> GetRequiredChannelsForTest(PluginType plugin, SessionBase session)
         {
-            return new List<MelmevoChannel>
+            var channels = new List<MelmevoChannel>
             {
                 new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                 new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance),
                 new MelmevoChannel(string.Empty, 0, VBoxChannel.Time),
             };
+            var setting = plugin.MySetting;
+            var named = setting?.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.PropertyType == typeof(ChannelInfo) && p.GetIndexParameters().Length == 0)
+                .Select(p => p.GetValue(setting) as ChannelInfo)
+                .Where(c => c?.Channel != null && !c.IsEmpty).Select(c => c.Channel);
+            channels.AddRange((named ?? Enumerable.Empty<MelmevoChannel>()).Where(c => !channels.Any(d => d.Equals(c))).ToList());
+            return channels;
         }
 
         #endregion

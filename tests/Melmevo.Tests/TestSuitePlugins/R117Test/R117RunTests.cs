@@ -31,7 +31,7 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
             public override SessionDataBase SessionData => data;
         }
 
-        private static Sample MakeSample(double time, double speedKmh, double trigger)
+        private static Sample MakeSample(double time, double speedKmh, double trigger, double microphone)
         {
             var standard = new StandardChannels();
             standard.Channels.Add(new MelmevoChannel("time", time, VBoxChannel.Time));
@@ -41,22 +41,27 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
             var can = new CanChannels();
             can.Channels.Add(new MelmevoChannel("Trigger", trigger));
             can.Channels.Add(new MelmevoChannel(string.Empty, 1, VBoxChannel2.WindSpeed));
+            can.Channels.Add(new MelmevoChannel("Mic1", microphone, "dB"));
             return new Sample(standard, new CalculatedChannels(), can);
         }
 
-        private static R117TestResult Run(double speedKmh)
+        private static R117TestResult Run(double speedKmh, bool microphone = false)
         {
             var settings = new R117Settings { StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0))) };
+            if (microphone)
+            {
+                settings.MicrophoneChannel1 = new ChannelInfo(new MelmevoChannel("Mic1", 0, "dB"));
+            }
             var sessionData = new R117SessionData { FrontOffset = 1, RearOffset = 3 };
             var plugin = new R117TestViewModel();
             plugin.OverWriteSettings(settings);
             var setup = (TestSetup)Assert.Single(((ITestService)plugin.GetService()).AllTestSetups(plugin, null, sessionData, new List<TestConditionBase>()));
 
-            // 10 Hz at a steady speed; the trigger steps up at 1.0 s.
+            // 10 Hz at a steady speed; the trigger steps up at 1.0 s; the microphone peaks at 3.0 s.
             var samples = new Collection<Sample>();
             for (int i = 0; i < 60; i++)
             {
-                samples.Add(MakeSample(StartTime + (0.1 * i), speedKmh, i >= 10 ? 1 : 0));
+                samples.Add(MakeSample(StartTime + (0.1 * i), speedKmh, i >= 10 ? 1 : 0, i == 30 ? 78.5 : 60));
             }
 
             for (int i = 0; i < samples.Count; i++)
@@ -83,6 +88,16 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
             Assert.Equal(80.0, (double)(SpeedKilometresPerHour)row.GetLateBindingPropertyValue("Column_SpeedAtStart"), 6);
             Assert.Equal(80.0, (double)(SpeedKilometresPerHour)row.GetLateBindingPropertyValue("Column_SpeedAtEnd"), 6);
             Assert.True(run.IsValid);
+        }
+
+        [Fact]
+        public void MicrophoneChannelOfTheSettingsGivesTheRunsMaximumSoundLevel()
+        {
+            // The microphone named in the settings reaches the run's channels: its peak of
+            // 78.5 dB at 3.0 s lies between the start line (2.305 s) and the end (3.385 s).
+            TestRunResultBase row = Run(80, true);
+
+            Assert.Equal(78.5, (double)(SoundDb)row.GetLateBindingPropertyValue("Column_Microphone1Maximum"), 6);
         }
 
         [Fact]
