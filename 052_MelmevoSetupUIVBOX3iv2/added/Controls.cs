@@ -106,3 +106,25 @@ namespace Melmevo.SetupUI.VBOX3iv2
             channelInfo.Any(c => c.ModuleId != RecordId.NotRequired && c.Index != 255) || configuredChannels.Any(c => c is VciChannel input && input.Identifier > 0);
     }
 }
+
+namespace Melmevo.SetupUI.VBOX3iv2
+{
+    using System.Collections.Generic;
+    using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+
+    /// <summary>
+    /// An available channel as the channel organiser lists it (the wheel speed input's choice):
+    /// its master group and group captions, its search texts (the name first) and the module
+    /// channel it is.
+    /// </summary>
+    public class AvailableChannel_IChannelOrganiserItem
+    {
+        public string MasterGroupCaption { get; set; }
+
+        public string GroupCaption { get; set; }
+
+        public IList<string> SearchTexts { get; set; } = new List<string>();
+
+        public (RecordId ModuleId, byte Index) ApiChannel { get; set; }
+    }
+}
