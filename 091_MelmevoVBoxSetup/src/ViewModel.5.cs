@@ -94,7 +94,7 @@ namespace Melmevo.VBox.Setup
 			return (workingDirectory, responseCode);
 		}
 
-		private (bool, ResponseCode) ChangeWorkingDirectory(string directory)
+		private (bool Success, ResponseCode Response) ChangeWorkingDirectory(string directory)
 		{
 			return Port.Api.Media.ChangeDirectory(directory);
 		}
