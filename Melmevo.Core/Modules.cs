@@ -28,12 +28,6 @@ namespace Melmevo.Core
 
         private const byte AnySubType = 0xAA;
 
-        /// <summary>
-        /// The IMU units' settings memory: the IMU module's layout (154's Model) is one byte longer
-        /// than the 4 KB, and it reads no more itself.
-        /// </summary>
-        private const int ImuSizeOfEeprom = 4097;
-
         private static readonly List<ModuleDefinition> modules = new List<ModuleDefinition>
         {
             Unit(0x02, "VBoxII", "VBOX II", ModuleFunctions.Gps, (byte)'0'),
@@ -43,9 +37,9 @@ namespace Melmevo.Core
             Unit(0x0F, "ADC03", "ADC03", ModuleFunctions.None, (byte)'0'),
             Unit(0x13, "FIM", "FIM", ModuleFunctions.None, AnySubType),
             Unit(0x16, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType),
-            Unit((byte)UnitType.Imu04, "IMU04", "IMU04", ModuleFunctions.IMU, (byte)'0', ImuSizeOfEeprom),
+            Unit((byte)UnitType.Imu04, "IMU04", "IMU04", ModuleFunctions.IMU, (byte)'0'),
             Unit(0x18, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType),
-            Unit(0x19, "IMU", "IMU", ModuleFunctions.IMU, AnySubType, ImuSizeOfEeprom),
+            Unit(0x19, "IMU", "IMU", ModuleFunctions.IMU, AnySubType),
             Unit(0x20, "FIM", "FIM", ModuleFunctions.None, AnySubType),
             Unit(0x23, "CAN02", "CAN02", ModuleFunctions.None, (byte)'0'),
             Unit(0x26, "DAC02", "DAC02", ModuleFunctions.None, (byte)'0'),
@@ -62,7 +56,7 @@ namespace Melmevo.Core
             Unit(0x42, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
             Unit(0x49, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, AnySubType),
             Unit(0x53, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, AnySubType),
-            Unit(0x55, "IMU", "IMU", ModuleFunctions.IMU, AnySubType, ImuSizeOfEeprom),
+            Unit(0x55, "IMU", "IMU", ModuleFunctions.IMU, AnySubType),
             Unit(0x5D, "GalviVan_Japan", "GalviVan", ModuleFunctions.Gps, 0x00),
             Unit((byte)UnitType.VBOX4, "VBox4", "VBOX 4", ModuleFunctions.Gps, (byte)'a'),
         };
@@ -114,7 +108,7 @@ namespace Melmevo.Core
             return (subType.HasValue ? module?.GetDescription(subType.Value) : null) ?? module?.UserFriendlyName;
         }
 
-        private static ModuleDefinition Unit(byte unitType, string melmevoName, string userFriendlyName, ModuleFunctions functions, byte defaultSubType, int sizeOfEeprom = DefaultSizeOfEeprom) =>
-            new ModuleDefinition(unitType, melmevoName, userFriendlyName, sizeOfEeprom, functions, defaultSubType);
+        private static ModuleDefinition Unit(byte unitType, string melmevoName, string userFriendlyName, ModuleFunctions functions, byte defaultSubType) =>
+            new ModuleDefinition(unitType, melmevoName, userFriendlyName, DefaultSizeOfEeprom, functions, defaultSubType);
     }
 }

@@ -10,7 +10,9 @@ namespace Melmevo.Core
     public static class StructureFunctions
     {
         /// <summary>
-        /// Builds a structure of the given type from the start of the bytes.
+        /// Builds a structure of the given type from the start of the bytes; fields past the end of
+        /// shorter bytes are zero (the modules make blank models from no bytes, and models of the
+        /// first part of a unit's memory before they read the rest).
         /// </summary>
         public static object Create(this byte[] data, Type type)
         {
@@ -18,7 +20,8 @@ namespace Melmevo.Core
             IntPtr buffer = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.Copy(data, 0, buffer, size);
+                Marshal.Copy(new byte[size], 0, buffer, size);
+                Marshal.Copy(data, 0, buffer, Math.Min(data.Length, size));
                 return Marshal.PtrToStructure(buffer, type);
             }
             finally

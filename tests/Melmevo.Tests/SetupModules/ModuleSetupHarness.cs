@@ -133,10 +133,10 @@ namespace Melmevo.Tests.SetupModules
         }
 
         /// <summary>
-        /// Identifies the unit and downloads its settings memory over the protocol, hands both to
-        /// ModuleSetup, and lets ModuleSetup make the module for the unit's type and sub type.
+        /// Identifies the unit and downloads its settings memory over the protocol, and hands both
+        /// to ModuleSetup, as its connect path does.
         /// </summary>
-        public IMelmevoModule Connect()
+        public void Identify()
         {
             byte[] identity = Send(StandardProtocol.VBoxRequest(VBoxSubCommand.GetSerialNumber), StandardProtocol.SerialNumberReplyLength);
             if (!StandardProtocol.IsAck(identity))
@@ -152,7 +152,54 @@ namespace Melmevo.Tests.SetupModules
             };
             ModuleDefinition definition = Modules.List.First(m => m.UnitType == identity[2]);
             typeof(ModuleSetup).GetProperty(nameof(ModuleSetup.Data)).SetValue(ModuleSetup, ReadSettings(definition.SizeOfEeprom));
+        }
 
+        /// <summary>
+        /// For a module with a GPS engine, which cannot be made under Mono: the unit identified and
+        /// its settings read as <see cref="Connect"/> does, and the module's Model made from what
+        /// ModuleSetup holds, as the module's CreateModel makes it; gives the Model's settings
+        /// structure.
+        /// </summary>
+        public object ReadModel(Type module)
+        {
+            Identify();
+            object model = Activator.CreateInstance(module.Assembly.GetType("Melmevo.VBox.Setup.Model", true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { ModuleSetup.Data }, null);
+            return model.GetType().GetField("eeprom", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(model);
+        }
+
+        /// <summary>A field of a settings structure, nested fields named with dots.</summary>
+        public static object Get(object structure, string path)
+        {
+            foreach (string name in path.Split('.'))
+            {
+                structure = structure.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(structure);
+            }
+
+            return structure;
+        }
+
+        /// <summary>Sets a field of a (boxed) settings structure, nested fields named with dots.</summary>
+        public static void Set(object structure, string path, object value)
+        {
+            int dot = path.IndexOf('.');
+            FieldInfo field = structure.GetType().GetField(dot < 0 ? path : path.Substring(0, dot), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (dot >= 0)
+            {
+                object inner = field.GetValue(structure);
+                Set(inner, path.Substring(dot + 1), value);
+                value = inner;
+            }
+
+            field.SetValue(structure, value);
+        }
+
+        /// <summary>
+        /// Identifies the unit and downloads its settings memory over the protocol, hands both to
+        /// ModuleSetup, and lets ModuleSetup make the module for the unit's type and sub type.
+        /// </summary>
+        public IMelmevoModule Connect()
+        {
+            Identify();
             short code = (short)(ModuleSetup.UnitInfo.UnitType.Value << 8 | (short)ModuleSetup.UnitInfo.SubType.Value);
             try
             {

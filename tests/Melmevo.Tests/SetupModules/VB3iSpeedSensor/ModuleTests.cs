@@ -1,0 +1,47 @@
+extern alias Vb3iSpeedSensor;
+
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Melmevo.Core;
+using Melmevo.Tests.VBoxSetup;
+using Xunit;
+using Module = Vb3iSpeedSensor::Melmevo.VBox.Setup.SpeedSensorWithKalmanFilter;
+
+namespace Melmevo.Tests.SetupModules.VB3iSpeedSensor
+{
+    /// <summary>
+    /// The VB3i speed sensor module (105) for a unit of type 0x3C, sub type 'S'. The module itself cannot be made
+    /// under Mono (its GPS engine raises its busy flag through the WPF Application's dispatcher
+    /// while the module is made), so the test goes as far as the module's Model: made from the
+    /// settings read from the unit, a setting changed in it and its layout written back.
+    /// </summary>
+    [Collection(VBoxUnitCollection.Name)]
+    public class ModuleTests
+    {
+        private static readonly Type Eeprom = ModuleSetupHarness.Layout(typeof(Module));
+
+        // The dual antenna separation (m), a float held most significant byte first.
+        private static readonly int Separation = ModuleSetupHarness.Offset(Eeprom, "DANT_separation");
+
+        private static byte[] BigEndian(float value) => BitConverter.GetBytes(value).Reverse().ToArray();
+
+        [Fact]
+        public void SettingsReadFromTheUnit_MakeTheModulesModel_AndASettingChangedIsWrittenToTheUnit()
+        {
+            using (var setup = new ModuleSetupHarness(0x3C, 'S', Marshal.SizeOf(Eeprom), m =>
+            {
+                BigEndian(1.5f).CopyTo(m, Separation);
+            }))
+            {
+                object eeprom = setup.ReadModel(typeof(Module));
+                Assert.Equal(1.5f, ((float)ModuleSetupHarness.Get(eeprom, "DANT_separation")).ByteSwap());
+
+                ModuleSetupHarness.Set(eeprom, "DANT_separation", 2.25f.ByteSwap());
+                setup.WriteSettings(StructureFunctions.StructureToByteArray(eeprom));
+
+                Assert.Equal(BigEndian(2.25f), setup.Unit.Memory.Skip(Separation).Take(4).ToArray());
+            }
+        }
+    }
+}
