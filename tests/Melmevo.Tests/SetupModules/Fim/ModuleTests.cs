@@ -22,10 +22,13 @@ namespace Melmevo.Tests.SetupModules.Fim
         // The CAN baud rate (kbit/s) in the module's CAN settings, low byte first.
         private static readonly int BaudOffset = (int)Marshal.OffsetOf(Eeprom, "VBoxCanSettings") + 1;
 
+        private static ModuleSetupHarness Unit() =>
+            new ModuleSetupHarness(0x20, '0', Marshal.SizeOf(Eeprom), m => BitConverter.GetBytes((ushort)250).CopyTo(m, BaudOffset));
+
         [Fact]
         public void ModuleSetup_LoadsTheModuleForTheUnit_AndASettingChangedIsWrittenToTheUnit()
         {
-            using (var setup = new ModuleSetupHarness(0x20, '0', Marshal.SizeOf(Eeprom), m => BitConverter.GetBytes((ushort)250).CopyTo(m, BaudOffset)))
+            using (var setup = Unit())
             {
                 var module = Assert.IsType<ViewModel>(setup.Connect());
                 Assert.Equal(DefaultBaudRate.TwoHundredFiftyKHz, module.BaudRate);
@@ -34,6 +37,25 @@ namespace Melmevo.Tests.SetupModules.Fim
                 setup.WriteSettings(module.GetEepromDataAsByteList());
 
                 Assert.Equal(1000, BitConverter.ToUInt16(setup.Unit.Memory, BaudOffset));
+            }
+        }
+
+        [Fact]
+        public void AnEditCancelled_RestoresTheSetting_AndAnEditEnded_KeepsIt()
+        {
+            using (var setup = Unit())
+            {
+                var module = (ViewModel)setup.Connect();
+
+                module.BeginEdit();
+                module.BaudRate = DefaultBaudRate.OneMHz;
+                module.CancelEdit();
+                Assert.Equal(DefaultBaudRate.TwoHundredFiftyKHz, module.BaudRate);
+
+                module.BeginEdit();
+                module.BaudRate = DefaultBaudRate.OneHundredTwentyFiveKHz;
+                module.EndEdit();
+                Assert.Equal(125, BitConverter.ToUInt16(module.GetEepromDataAsByteList().ToArray(), BaudOffset));
             }
         }
     }
