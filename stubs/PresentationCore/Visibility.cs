@@ -3,8 +3,8 @@ namespace System.Windows
 {
     public enum Visibility : byte
     {
-        Visible = 0,
-        Hidden = 1,
-        Collapsed = 2,
+        Visible,
+        Hidden,
+        Collapsed
     }
 }
