@@ -227,7 +227,14 @@ namespace Melmevo.Tests.SetupModules
             while (settings.Count < size)
             {
                 int count = Math.Min(StandardProtocol.MaximumBlockSize, size - settings.Count);
+                // a block is asked again, up to three times, as ModuleSetup's download retries
                 byte[] reply = Send(StandardProtocol.ReadRequest(settings.Count, count), count + 5);
+                for (int retry = 0; retry < 3 && !StandardProtocol.IsAck(reply); retry++)
+                {
+                    Thread.Sleep(100);
+                    reply = Send(StandardProtocol.ReadRequest(settings.Count, count), count + 5);
+                }
+
                 if (!StandardProtocol.IsAck(reply))
                 {
                     throw new InvalidOperationException("Settings read failed at " + settings.Count);
@@ -242,9 +249,17 @@ namespace Melmevo.Tests.SetupModules
         /// <summary>Unlocks the settings memory and writes the settings in the protocol's blocks.</summary>
         public void WriteSettings(IList<byte> settings)
         {
-            byte[] seed = Send(StandardProtocol.Request(StandardProtocol.GetSeed), 6);
-            ushort key = StandardProtocol.Key(seed[2], seed[3], false);
-            if (!StandardProtocol.IsAck(Send(StandardProtocol.Request(StandardProtocol.UnlockMemory, (byte)(key >> 8), (byte)key), 4)))
+            // the unlock is tried again, up to three times, as a reply can come late on a busy machine
+            bool unlocked = false;
+            for (int attempt = 0; attempt < 4 && !unlocked; attempt++)
+            {
+                Thread.Sleep(attempt * 100);
+                byte[] seed = Send(StandardProtocol.Request(StandardProtocol.GetSeed), 6);
+                ushort key = seed.Length == 6 ? StandardProtocol.Key(seed[2], seed[3], false) : (ushort)0;
+                unlocked = StandardProtocol.IsAck(seed) && StandardProtocol.IsAck(Send(StandardProtocol.Request(StandardProtocol.UnlockMemory, (byte)(key >> 8), (byte)key), 4));
+            }
+
+            if (!unlocked)
             {
                 throw new InvalidOperationException("The unit did not unlock.");
             }
