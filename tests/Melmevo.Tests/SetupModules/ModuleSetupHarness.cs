@@ -133,10 +133,10 @@ namespace Melmevo.Tests.SetupModules
         }
 
         /// <summary>
-        /// Identifies the unit and downloads its settings memory over the protocol, hands both to
-        /// ModuleSetup, and lets ModuleSetup make the module for the unit's type and sub type.
+        /// Identifies the unit and downloads its settings memory over the protocol, and hands both
+        /// to ModuleSetup, as its connect path does.
         /// </summary>
-        public IMelmevoModule Connect()
+        public void Identify()
         {
             byte[] identity = Send(StandardProtocol.VBoxRequest(VBoxSubCommand.GetSerialNumber), StandardProtocol.SerialNumberReplyLength);
             if (!StandardProtocol.IsAck(identity))
@@ -152,7 +152,54 @@ namespace Melmevo.Tests.SetupModules
             };
             ModuleDefinition definition = Modules.List.First(m => m.UnitType == identity[2]);
             typeof(ModuleSetup).GetProperty(nameof(ModuleSetup.Data)).SetValue(ModuleSetup, ReadSettings(definition.SizeOfEeprom));
+        }
 
+        /// <summary>
+        /// For a module with a GPS engine, which cannot be made under Mono: the unit identified and
+        /// its settings read as <see cref="Connect"/> does, and the module's Model made from what
+        /// ModuleSetup holds, as the module's CreateModel makes it; gives the Model's settings
+        /// structure.
+        /// </summary>
+        public object ReadModel(Type module)
+        {
+            Identify();
+            object model = Activator.CreateInstance(module.Assembly.GetType("Melmevo.VBox.Setup.Model", true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { ModuleSetup.Data }, null);
+            return model.GetType().GetField("eeprom", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(model);
+        }
+
+        /// <summary>A field of a settings structure, nested fields named with dots.</summary>
+        public static object Get(object structure, string path)
+        {
+            foreach (string name in path.Split('.'))
+            {
+                structure = structure.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(structure);
+            }
+
+            return structure;
+        }
+
+        /// <summary>Sets a field of a (boxed) settings structure, nested fields named with dots.</summary>
+        public static void Set(object structure, string path, object value)
+        {
+            int dot = path.IndexOf('.');
+            FieldInfo field = structure.GetType().GetField(dot < 0 ? path : path.Substring(0, dot), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (dot >= 0)
+            {
+                object inner = field.GetValue(structure);
+                Set(inner, path.Substring(dot + 1), value);
+                value = inner;
+            }
+
+            field.SetValue(structure, value);
+        }
+
+        /// <summary>
+        /// Identifies the unit and downloads its settings memory over the protocol, hands both to
+        /// ModuleSetup, and lets ModuleSetup make the module for the unit's type and sub type.
+        /// </summary>
+        public IMelmevoModule Connect()
+        {
+            Identify();
             short code = (short)(ModuleSetup.UnitInfo.UnitType.Value << 8 | (short)ModuleSetup.UnitInfo.SubType.Value);
             try
             {
@@ -180,7 +227,14 @@ namespace Melmevo.Tests.SetupModules
             while (settings.Count < size)
             {
                 int count = Math.Min(StandardProtocol.MaximumBlockSize, size - settings.Count);
+                // a block is asked again, up to three times, as ModuleSetup's download retries
                 byte[] reply = Send(StandardProtocol.ReadRequest(settings.Count, count), count + 5);
+                for (int retry = 0; retry < 3 && !StandardProtocol.IsAck(reply); retry++)
+                {
+                    Thread.Sleep(100);
+                    reply = Send(StandardProtocol.ReadRequest(settings.Count, count), count + 5);
+                }
+
                 if (!StandardProtocol.IsAck(reply))
                 {
                     throw new InvalidOperationException("Settings read failed at " + settings.Count);
@@ -195,9 +249,17 @@ namespace Melmevo.Tests.SetupModules
         /// <summary>Unlocks the settings memory and writes the settings in the protocol's blocks.</summary>
         public void WriteSettings(IList<byte> settings)
         {
-            byte[] seed = Send(StandardProtocol.Request(StandardProtocol.GetSeed), 6);
-            ushort key = StandardProtocol.Key(seed[2], seed[3], false);
-            if (!StandardProtocol.IsAck(Send(StandardProtocol.Request(StandardProtocol.UnlockMemory, (byte)(key >> 8), (byte)key), 4)))
+            // the unlock is tried again, up to three times, as a reply can come late on a busy machine
+            bool unlocked = false;
+            for (int attempt = 0; attempt < 4 && !unlocked; attempt++)
+            {
+                Thread.Sleep(attempt * 100);
+                byte[] seed = Send(StandardProtocol.Request(StandardProtocol.GetSeed), 6);
+                ushort key = seed.Length == 6 ? StandardProtocol.Key(seed[2], seed[3], false) : (ushort)0;
+                unlocked = StandardProtocol.IsAck(seed) && StandardProtocol.IsAck(Send(StandardProtocol.Request(StandardProtocol.UnlockMemory, (byte)(key >> 8), (byte)key), 4));
+            }
+
+            if (!unlocked)
             {
                 throw new InvalidOperationException("The unit did not unlock.");
             }
