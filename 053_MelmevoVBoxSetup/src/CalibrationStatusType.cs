@@ -68,5 +68,10 @@ namespace Melmevo.VBox.Setup
         // the VBOX 4 module's (091) names: writing the dual antenna settings, and no calibration known (README)
         Writing = UpdatingDualAntennaSettings,
         Unknown = -1,
+        // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones otherwise (README)
+        Calibrated = Complete,
+        Calibrating = Running,
+        NoCalibration = NotInitialised,
+        Pass = Complete,
     };
 }
