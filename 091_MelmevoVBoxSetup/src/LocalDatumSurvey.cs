@@ -152,7 +152,7 @@ namespace Melmevo.VBox.Setup
                 // Only a file holding a reference-heading lane with exactly one raw point and a
                 // new reference is accepted. A missing file gives no message; any other file
                 // reports that no valid data was found.
-                FileRoutines.Win.VBoxConfigurationFiles.Load(args =>
+                Melmevo.FileRoutines.Win.VBoxConfigurationFiles.Load(args =>
                     {
                         if (File.Exists(args.TheFile?.FullName))
                         {
@@ -220,7 +220,7 @@ namespace Melmevo.VBox.Setup
 
                 if (!string.IsNullOrWhiteSpace(fileName))
                 {
-                    FileRoutines.VBoxConfigurationFiles.SaveReferenceHeading(fileName, this.Datum.Value, this.ReferenceHeading.Value);
+                    Melmevo.FileRoutines.VBoxConfigurationFiles.SaveReferenceHeading(fileName, this.Datum.Value, this.ReferenceHeading.Value);
                 }
             }
         }
