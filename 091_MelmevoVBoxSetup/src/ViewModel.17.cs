@@ -222,7 +222,7 @@ namespace Melmevo.VBox.Setup
                 // Channels whose reply failed are left out, so fewer items than channelCount can
                 // come back. This is an iterator, so nothing is requested until the caller
                 // enumerates it.
-                foreach (var channelInfo in Port.Api.GetChannelInformation(moduleId, channelId, ComPort.ApiProtocol.ChannelRequests.Label | ComPort.ApiProtocol.ChannelRequests.UnitsLabel | ComPort.ApiProtocol.ChannelRequests.Range | ComPort.ApiProtocol.ChannelRequests.MaxRange | ComPort.ApiProtocol.ChannelRequests.Status | ComPort.ApiProtocol.ChannelRequests.Value).Where(x => x.Success))
+                foreach (var channelInfo in Port.Api.GetChannelInformation(moduleId, channelId, ApiProtocol.ChannelRequests.Label | ApiProtocol.ChannelRequests.UnitsLabel | ApiProtocol.ChannelRequests.Range | ApiProtocol.ChannelRequests.MaxRange | ApiProtocol.ChannelRequests.Status | ApiProtocol.ChannelRequests.Value).Where(x => x.Success))
                 {
                     yield return channelInfo.Item2;
                 }
