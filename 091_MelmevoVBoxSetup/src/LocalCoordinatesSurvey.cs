@@ -204,7 +204,7 @@ namespace Melmevo.VBox.Setup
         {
             if (this.CanSaveSettings(param))
             {
-                var saveFileName = this.SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
+                var saveFileName = SaveFile.GetSaveFileName(Melmevo.FileRoutines.Properties.Resources.VbcFilter);
 
                 if (!string.IsNullOrWhiteSpace(saveFileName))
                 {
