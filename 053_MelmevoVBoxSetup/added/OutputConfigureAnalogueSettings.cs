@@ -8,7 +8,7 @@ namespace Melmevo.VBox.Setup
     /// offset), from which the two values follow; older units store the speed range of the output
     /// in hundredths of a knot.
     /// </summary>
-    public class OutputConfigureAnalogueSettings : BasePropertyChanged
+    public partial class OutputConfigureAnalogueSettings : BasePropertyChanged
     {
         /// <summary>The voltage at the top of the output's range.</summary>
         public const double FullScaleVolts = 5.0;

@@ -209,7 +209,7 @@ namespace Melmevo.VBox.Setup
             // the saved array must have at least as many entries.
             for (var i = 0; i < OutputConfigure.AnalogueSettings.Length; i++)
             {
-                var settings = new Eeprom.VBox3AnalogueOutputDefinition
+                var settings = new VBox3AnalogueOutputDefinition
                 {
                     Scale = _model.eeprom.DigitalOutput.Analogue[i].Scale,
                     Offset = _model.eeprom.DigitalOutput.Analogue[i].Offset,
