@@ -662,7 +662,7 @@ namespace Melmevo.VBox.Setup
 
             if (this.SupportsMediaApi)
             {
-                this.RefreshDirectoryList(updateSelectedMedia: false, listMediaContents: false);
+                this.RefreshDirectoryList(showError: false, fromRefreshMessage: false);
             }
         }
 
@@ -676,7 +676,7 @@ namespace Melmevo.VBox.Setup
                 case Messages.MediaApiOnDirectorySelectionDialogOpened:
                     if (this.CanListDirectories(null))
                     {
-                        await Task.Run(() => this.RefreshDirectoryList(updateSelectedMedia: false, listMediaContents: true));
+                        await Task.Run(() => this.RefreshDirectoryList(showError: false, fromRefreshMessage: true));
                     }
 
                     break;
@@ -752,7 +752,7 @@ namespace Melmevo.VBox.Setup
                         if (Success)
                         {
                             (Success, Response) = await this.Port.Api.Media.ChangeDirectoryAsync(dir);
-                            await Task.Run(() => this.RefreshDirectoryList(updateSelectedMedia: true, listMediaContents: false));
+                            await Task.Run(() => this.RefreshDirectoryList(showError: true, fromRefreshMessage: false));
                         }
                         else
                         {
@@ -777,7 +777,7 @@ namespace Melmevo.VBox.Setup
             if (this.CanListDirectories(param))
             {
                 this.IsBusy = true;
-                await Task.Run(() => this.RefreshDirectoryList(updateSelectedMedia: true, listMediaContents: false));
+                await Task.Run(() => this.RefreshDirectoryList(showError: true, fromRefreshMessage: false));
                 this.IsBusy = false;
             }
         }
