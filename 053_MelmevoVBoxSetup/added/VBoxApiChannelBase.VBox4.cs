@@ -9,6 +9,9 @@ namespace Melmevo.VBox.Setup
     public partial class VBoxApiChannelBase
     {
         public static string GetChannelName(IApiChannel channel) => channel.Name;
+
+        /// <summary>The channel as the choice of a settings file's module shows it: "name (units)".</summary>
+        public string GetDescription() => Name + " (" + Units + ")";
     }
 
     public static class ApiChannelOutputExtensions
