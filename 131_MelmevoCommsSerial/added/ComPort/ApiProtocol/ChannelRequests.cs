@@ -10,6 +10,8 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
     {
         // the VBOX 4 module's (091) names: the same values as the names above where they mean the same, new values otherwise (README)
         ChannelName = Name,
+        Label = Name,
+        UnitsLabel = Units,
         ChannelFlags = Status,
         IsBeingSentOverSerial = Status,
         ChannelType = ExtraConfigInfo,
