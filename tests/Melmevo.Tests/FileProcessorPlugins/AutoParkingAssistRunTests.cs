@@ -1,8 +1,6 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
 using Melmevo.VBoxFileProcessor;
 using Xunit;
@@ -15,55 +13,24 @@ namespace Melmevo.Tests.FileProcessorPlugins
     /// lane file (the name the file dialog would give), a measurement point added, the output saved
     /// as VBO and read back.
     /// </summary>
-    public class AutoParkingAssistRunTests : IDisposable
+    public class AutoParkingAssistRunTests : LaneLineRun
     {
-        private static readonly string[] PluginFiles =
-        {
-            "Melmevo.VBoxFileProcessor.Persistence.VBOExport.dll",
-            "Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin.dll",
-            "Melmevo.VBoxFileProcessor.WindowSmoothPlugin.dll",
-            "Melmevo.VBoxFileProcessor.AutoParkingAssistPlugin.dll",
-        };
-
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "fppark-" + Guid.NewGuid().ToString("N"));
-
         public AutoParkingAssistRunTests()
+            : base(
+                "Melmevo.VBoxFileProcessor.Persistence.VBOExport.dll",
+                "Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin.dll",
+                "Melmevo.VBoxFileProcessor.WindowSmoothPlugin.dll",
+                "Melmevo.VBoxFileProcessor.AutoParkingAssistPlugin.dll")
         {
-            Directory.CreateDirectory(Path.Combine(this.folder, "Plugins"));
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(this.folder, true);
-        }
-
-        /// <summary>
-        /// A run due north at 36 km/h, 10 Hz from 10:15:30: about 1 m (0.00054') a sample; longitude
-        /// minutes positive west. The true heading (the plug-in requires one) is north too.
-        /// </summary>
-        private string Drive(string name, double startLatitudeMinutes, double longitudeMinutes, int samples)
-        {
-            string path = Path.Combine(this.folder, name + ".vbo");
-            var rows = Enumerable.Range(0, samples).Select(i => string.Format(CultureInfo.InvariantCulture,
-                "008 {0:000000.00} {1:+00000.000000} {2:+00000.00000} 036.000 000.00 +00100.00 000.00", 101530.0 + (i / 10.0), startLatitudeMinutes + (i * 0.00054), longitudeMinutes));
-            File.WriteAllText(path,
-                "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nheading\r\nheight\r\nTrue_Head\r\n\r\n" +
-                "[column names]\r\nsats time lat long velocity heading height True_Head\r\n\r\n[data]\r\n" + string.Join("\r\n", rows) + "\r\n", Encoding.ASCII);
-            return path;
         }
 
         [Fact]
         public async Task AutoParkingAssist_PointBesideASideOfTheBay_GivesItsDistanceFromThatSide()
         {
-            foreach (string file in PluginFiles)
-            {
-                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(AutoParkingAssistRunTests).Assembly.Location), file), Path.Combine(this.folder, "Plugins", file));
-            }
-
             // The lane line surveyed over 60 m; the subject drives 20 m along it from 10 m in,
             // 0.00175' of longitude further east.
-            string lane = this.Drive("lane", 3119.09973, 58.49637, 60);
-            string subject = this.Drive("subject", 3119.09973 + (10 * 0.00054), 58.49637 - 0.00175, 20);
+            string lane = this.Drive("lane", 3119.09973, 58.49637, 60, true);
+            string subject = this.Drive("subject", 3119.09973 + (10 * 0.00054), 58.49637 - 0.00175, 20, true);
             string output = Path.Combine(this.folder, "out.vbo");
 
             using (var catalogue = new PluginCatalogue(Path.Combine(this.folder, "Plugins")))

@@ -1,8 +1,6 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
 using Melmevo.VBoxFileProcessor;
 using Xunit;
@@ -14,48 +12,20 @@ namespace Melmevo.Tests.FileProcessorPlugins
     /// runs inside itself, the subject's file opened, the lane file loaded (the name the file dialog
     /// would give), the output saved as VBO and read back.
     /// </summary>
-    public class LaneDepartureRunTests : IDisposable
+    public class LaneDepartureRunTests : LaneLineRun
     {
-        private static readonly string[] PluginFiles =
-        {
-            "Melmevo.VBoxFileProcessor.Persistence.VBOExport.dll",
-            "Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin.dll",
-            "Melmevo.VBoxFileProcessor.WindowSmoothPlugin.dll",
-            "Melmevo.VBoxFileProcessor.LaneDeparturePlugin.dll",
-        };
-
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "fplane-" + Guid.NewGuid().ToString("N"));
-
         public LaneDepartureRunTests()
+            : base(
+                "Melmevo.VBoxFileProcessor.Persistence.VBOExport.dll",
+                "Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin.dll",
+                "Melmevo.VBoxFileProcessor.WindowSmoothPlugin.dll",
+                "Melmevo.VBoxFileProcessor.LaneDeparturePlugin.dll")
         {
-            Directory.CreateDirectory(Path.Combine(this.folder, "Plugins"));
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(this.folder, true);
-        }
-
-        /// <summary>A run due north at 36 km/h, 10 Hz from 10:15:30: about 1 m (0.00054') a sample; longitude minutes positive west.</summary>
-        private string Drive(string name, double startLatitudeMinutes, double longitudeMinutes, int samples)
-        {
-            string path = Path.Combine(this.folder, name + ".vbo");
-            var rows = Enumerable.Range(0, samples).Select(i => string.Format(CultureInfo.InvariantCulture,
-                "008 {0:000000.00} {1:+00000.000000} {2:+00000.00000} 036.000 000.00 +00100.00", 101530.0 + (i / 10.0), startLatitudeMinutes + (i * 0.00054), longitudeMinutes));
-            File.WriteAllText(path,
-                "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nheading\r\nheight\r\n\r\n" +
-                "[column names]\r\nsats time lat long velocity heading height\r\n\r\n[data]\r\n" + string.Join("\r\n", rows) + "\r\n", Encoding.ASCII);
-            return path;
         }
 
         [Fact]
         public async Task LaneDeparture_SubjectBesideTheLaneLine_GivesItsDistanceOnTheLeft()
         {
-            foreach (string file in PluginFiles)
-            {
-                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(LaneDepartureRunTests).Assembly.Location), file), Path.Combine(this.folder, "Plugins", file));
-            }
-
             // The lane line surveyed over 60 m; the subject drives 20 m along it from 10 m in,
             // 0.00175' of longitude further east.
             string lane = this.Drive("lane", 3119.09973, 58.49637, 60);
