@@ -81,7 +81,8 @@ namespace Melmevo.VBox.Setup
 
         private readonly string BackUpFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Melmevo", "VBOX Setup", "Backup");
 
-        private Dispatcher dispatcher = Application.Current != null && Application.Current.Dispatcher != null ? Application.Current.Dispatcher : null;
+        // The application's dispatcher, read where it is used (not while the view model is made).
+        private Dispatcher dispatcher => Application.Current != null && Application.Current.Dispatcher != null ? Application.Current.Dispatcher : null;
 
         /// <summary>
         /// The wheel speed inputs' handler: a change is written into its place in the settings (the

@@ -16,9 +16,9 @@ namespace Melmevo.Tests.SetupUI.VBOX3iv2
     /// The VBOX 3i setup UI (052) is the view ModuleSetup shows for the VBOX 3i module (050): the
     /// module's export, as a container finds it, and the view's export cover the same unit types.
     /// The view's assembly is not put in the container (its windows and multi-value converters do
-    /// not load under Mono), and the module's view model is not made: its field initialiser reads
-    /// Application.Current (050's added/ViewModel.Fields.cs, the dispatcher), which stays out of
-    /// the test run.
+    /// not load under Mono), and the module's view model is not made: the settings model its
+    /// constructor makes (CreateModel) warns of an unsupported layout through a message box, and
+    /// the MessageBox enums stay out of the test run.
     /// </summary>
     public class UnitTypeTests
     {
