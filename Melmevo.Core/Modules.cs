@@ -28,6 +28,10 @@ namespace Melmevo.Core
 
         private const byte AnySubType = 0xAA;
 
+        // The default sub type of the units whose set-up views are exported for sub type 0xFF (069
+        // and 072): ModuleSetup's GetView falls back on it, so that a unit of any sub type gets the view.
+        private const byte ViewSubType = 0xFF;
+
         private static readonly List<ModuleDefinition> modules = new List<ModuleDefinition>
         {
             Unit(0x02, "VBoxII", "VBOX II", ModuleFunctions.Gps, (byte)'0'),
@@ -49,13 +53,13 @@ namespace Melmevo.Core
             Unit(0x30, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
             Unit(0x3A, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
             Unit((byte)UnitType.VBOX3i, "VBox3i", "VBOX 3i", ModuleFunctions.Gps, (byte)'0'),
-            Unit(0x3D, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
+            Unit(0x3D, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
             Unit(0x3E, "VBoxII_SX_SL", "VBOX II SL", ModuleFunctions.Gps, (byte)'0'),
-            Unit(0x40, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
-            Unit(0x41, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
-            Unit(0x42, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
-            Unit(0x49, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, AnySubType),
-            Unit(0x53, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, AnySubType),
+            Unit(0x40, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
+            Unit(0x41, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
+            Unit(0x42, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
+            Unit(0x49, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, ViewSubType),
+            Unit(0x53, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, ViewSubType),
             Unit(0x55, "IMU", "IMU", ModuleFunctions.IMU, AnySubType),
             Unit(0x5D, "GalviVan_Japan", "GalviVan", ModuleFunctions.Gps, 0x00),
             Unit((byte)UnitType.VBOX4, "VBox4", "VBOX 4", ModuleFunctions.Gps, (byte)'a'),
