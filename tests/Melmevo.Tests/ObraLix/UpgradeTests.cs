@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Compression;
@@ -31,8 +29,7 @@ namespace Melmevo.Tests.ObraLix
         private readonly string folder = Path.Combine(Path.GetTempPath(), "ObraLixTests" + Guid.NewGuid().ToString("N"));
         private readonly byte[] image = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
         private Unit unit;
-        private FileStream line;
-        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+        private StandInLine line;
 
         public UpgradeTests()
         {
@@ -117,27 +114,7 @@ namespace Melmevo.Tests.ObraLix
         private void Connect(byte unitType, char subType, int serialNumber)
         {
             unit = new Unit(unitType, subType, serialNumber);
-            // Mono's SerialPort sets modem lines that a pseudo-terminal does not have, so the line
-            // is opened as a plain file, raw already.
-            line = new FileStream(unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            new Thread(() =>
-            {
-                var buffer = new byte[2048];
-                try
-                {
-                    int count;
-                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        for (int i = 0; i < count; i++)
-                        {
-                            received.Add(buffer[i]);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            line = new StandInLine(unit.PortName, 2048);
         }
 
         /// <summary>
@@ -145,19 +122,7 @@ namespace Melmevo.Tests.ObraLix
         /// </summary>
         private byte[] Send(StrCommandDefinition command, IList<byte> body)
         {
-            while (received.TryTake(out _))
-            {
-            }
-            byte[] request = StrProtocol.Request(command, body);
-            line.Write(request, 0, request.Length);
-            line.Flush();
-            var reply = new List<byte>();
-            var end = DateTime.Now.AddMilliseconds(10000);
-            while ((reply.Count < StrProtocol.ReplyHeaderLength || reply.Count < StrProtocol.ReplyBodyLength(reply) + StrProtocol.ReplyHeaderLength + 2)
-                && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-            {
-                reply.Add(b);
-            }
+            var reply = line.Exchange(StrProtocol.Request(command, body), StrProtocol.ReplyHeaderLength, StrProtocol.ReplyBodyLength);
             Assert.True(StandardProtocol.IsValid(reply));
             return reply.ToArray();
         }
@@ -229,29 +194,10 @@ namespace Melmevo.Tests.ObraLix
         private List<string> SendLine(string text, int lines)
         {
             // A reply that came after its wait ended is not taken for the next one's.
-            while (received.TryTake(out _))
-            {
-            }
-
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
-            line.Write(bytes, 0, bytes.Length);
-            line.Flush();
-            var answers = new List<string>();
-            var current = new StringBuilder();
-            var end = DateTime.Now.AddMilliseconds(10000);
-            while (answers.Count < lines && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-            {
-                if (b == CanBootloaderProtocol.Ok)
-                {
-                    answers.Add(current.ToString());
-                    current.Clear();
-                }
-                else
-                {
-                    current.Append((char)b);
-                }
-            }
-            return answers;
+            line.Write(Encoding.ASCII.GetBytes(text));
+            string[] answers = new string(line.Receive(bytes => bytes.Count(b => b == CanBootloaderProtocol.Ok) < lines).Select(b => (char)b).ToArray())
+                .Split(CanBootloaderProtocol.Ok);
+            return answers.Take(answers.Length - 1).ToList();
         }
 
         [Fact]

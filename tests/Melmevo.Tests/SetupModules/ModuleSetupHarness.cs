@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
@@ -12,6 +11,7 @@ using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Core;
 using Melmevo.DataSource;
+using Melmevo.Tests.VBoxSetup;
 using Melmevo.VBox.Setup;
 using Unit = VBoxUnit.Unit;
 
@@ -33,8 +33,7 @@ namespace Melmevo.Tests.SetupModules
         private static readonly object CatalogueLock = new object();
         private static AggregateCatalog catalogue;
 
-        private readonly FileStream line;
-        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+        private readonly StandInLine line;
         private readonly CompositionContainer container;
 
         public ModuleSetupHarness(byte unitType, char subType, int settingsSize, Action<byte[]> fillSettings = null)
@@ -42,25 +41,7 @@ namespace Melmevo.Tests.SetupModules
             var memory = new byte[Math.Max(Unit.DefaultMemorySize, settingsSize)];
             fillSettings?.Invoke(memory);
             Unit = new Unit(unitType, subType, 123456, memory);
-            line = new FileStream(Unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            new Thread(() =>
-            {
-                var buffer = new byte[512];
-                try
-                {
-                    int count;
-                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        for (int i = 0; i < count; i++)
-                        {
-                            received.Add(buffer[i]);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            line = new StandInLine(Unit.PortName);
 
             // ModuleSetup is made through the constructor the composition calls, with the port it
             // imports, and exported to the modules, which import it by name. Its own part cannot be
@@ -274,23 +255,7 @@ namespace Melmevo.Tests.SetupModules
             }
         }
 
-        private byte[] Send(byte[] request, int replyLength)
-        {
-            while (received.TryTake(out _))
-            {
-            }
-
-            line.Write(request, 0, request.Length);
-            line.Flush();
-            var reply = new List<byte>();
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (reply.Count < replyLength && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-            {
-                reply.Add(b);
-            }
-
-            return reply.ToArray();
-        }
+        private byte[] Send(byte[] request, int replyLength) => line.Send(request, replyLength);
 
         public void Dispose()
         {

@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
@@ -25,8 +22,7 @@ namespace Melmevo.Tests.VBOXTestSuite
     public class LoggedChannelsReadWriteTests : IDisposable
     {
         private readonly Unit unit = new Unit((byte)UnitType.VBOX3i, '0', 123456);
-        private readonly FileStream line;
-        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+        private readonly StandInLine line;
 
         public LoggedChannelsReadWriteTests()
         {
@@ -35,25 +31,7 @@ namespace Melmevo.Tests.VBOXTestSuite
                 new Unit.LoggedChannel("Brake", "bar", ChannelStatusBits.LogRequired),
                 new Unit.LoggedChannel("Spare", "V", ChannelStatusBits.NotInUse),
             });
-            line = new FileStream(unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            new Thread(() =>
-            {
-                var buffer = new byte[512];
-                try
-                {
-                    int count;
-                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        for (int i = 0; i < count; i++)
-                        {
-                            received.Add(buffer[i]);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            line = new StandInLine(unit.PortName);
         }
 
         public void Dispose()
@@ -63,25 +41,8 @@ namespace Melmevo.Tests.VBOXTestSuite
         }
 
         /// <summary>Sends the API request and gives the reply's body as the port's API reads it (not ok when none came).</summary>
-        private (bool ok, List<byte> data) Send(byte requestType, params byte[] arguments)
-        {
-            while (received.TryTake(out _))
-            {
-            }
-            byte[] request = ApiFrames.Request(requestType, RecordId.Analogues, arguments);
-            line.Write(request, 0, request.Length);
-            line.Flush();
-            var reply = new List<byte>();
-            var end = DateTime.Now.AddSeconds(10);
-            while ((reply.Count < StrProtocol.ReplyHeaderLength || reply.Count < StrProtocol.ReplyHeaderLength + StrProtocol.ReplyBodyLength(reply) + 2)
-                && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-            {
-                reply.Add(b);
-            }
-            return reply.Count >= StrProtocol.ReplyHeaderLength && StandardProtocol.IsAck(reply)
-                ? (true, reply.Skip(StrProtocol.ReplyHeaderLength).Take(reply.Count - StrProtocol.ReplyHeaderLength - 2).ToList())
-                : (false, new List<byte>());
-        }
+        private (bool ok, List<byte> data) Send(byte requestType, params byte[] arguments) =>
+            StandInLine.ApiReply(line.Exchange(ApiFrames.Request(requestType, RecordId.Analogues, arguments), StrProtocol.ReplyHeaderLength, StrProtocol.ReplyBodyLength));
 
         [Fact]
         public void ChannelRequests_GiveTheModuleAndItsChannelsInUse()

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -38,8 +36,7 @@ namespace Melmevo.Tests.VBOXTestSuite
             | ChannelStatusBits.SendComPort3Required | ChannelStatusBits.SendComPort4Required;
 
         private readonly Unit unit = new Unit((byte)UnitType.VBOX3i, '0', 123456);
-        private readonly FileStream line;
-        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+        private readonly StandInLine line;
 
         public OnlineConnectionTests()
         {
@@ -55,25 +52,7 @@ namespace Melmevo.Tests.VBOXTestSuite
             {
                 new Unit.LoggedChannel("Brake", "bar", ChannelStatusBits.LogRequired),
             });
-            line = new FileStream(unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            new Thread(() =>
-            {
-                var buffer = new byte[512];
-                try
-                {
-                    int count;
-                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        for (int i = 0; i < count; i++)
-                        {
-                            received.Add(buffer[i]);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            line = new StandInLine(unit.PortName);
         }
 
         public void Dispose()
@@ -82,41 +61,16 @@ namespace Melmevo.Tests.VBOXTestSuite
             line.Dispose();
         }
 
-        /// <summary>The bytes that came within 10 s, up to the count given.</summary>
-        private List<byte> Receive(int count)
-        {
-            var bytes = new List<byte>();
-            var end = DateTime.Now.AddSeconds(10);
-            while (bytes.Count < count && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-            {
-                bytes.Add(b);
-            }
-            return bytes;
-        }
-
-        /// <summary>Forgets the bytes received and not read.</summary>
-        private void Drain()
-        {
-            while (received.TryTake(out _))
-            {
-            }
-        }
-
         /// <summary>Sends the API request to the module and gives the reply's body as the port's API reads it.</summary>
         private (bool ok, List<byte> data) Send(byte requestType, RecordId module, params byte[] arguments)
         {
-            Drain();
-            byte[] request = ApiFrames.Request(requestType, module, arguments);
-            line.Write(request, 0, request.Length);
-            line.Flush();
-            var reply = Receive(StrProtocol.ReplyHeaderLength);
+            line.Write(ApiFrames.Request(requestType, module, arguments));
+            var reply = line.Receive(StrProtocol.ReplyHeaderLength);
             if (reply.Count == StrProtocol.ReplyHeaderLength)
             {
-                reply.AddRange(Receive(StrProtocol.ReplyBodyLength(reply) + 2));
+                reply.AddRange(line.Receive(StrProtocol.ReplyBodyLength(reply) + 2));
             }
-            return reply.Count >= StrProtocol.ReplyHeaderLength && StandardProtocol.IsAck(reply)
-                ? (true, reply.Skip(StrProtocol.ReplyHeaderLength).Take(reply.Count - StrProtocol.ReplyHeaderLength - 2).ToList())
-                : (false, new List<byte>());
+            return StandInLine.ApiReply(reply);
         }
 
         [Fact]
@@ -125,10 +79,10 @@ namespace Melmevo.Tests.VBOXTestSuite
             var manager = new LoggedChannelsManager(null, new UnitChannels(this), null, null);
             var sessions = new OnlineUnitSessions("OnlineConnectionTests", manager, unit.PortName);
 
-            Drain();
+            line.Drain();
             // time 1234.56 s (bit 1), speed 50 knots (bit 4), heading 180.00 degrees (bit 5)
             unit.SendVBoxMessage(0x32, 123456, 5000, 18000);
-            sessions.Add(Receive(VBoxSerialStream.MessageLength(0x32)));
+            sessions.Add(line.Receive(VBoxSerialStream.MessageLength(0x32)));
 
             var channels = sessions.Session.AllAvailableChannels;
             Assert.Contains(channels, c => c.ChannelName == "Brake" && c.GroupId == (int)RecordId.Analogues && c.SentOverSerial == false);
@@ -148,11 +102,11 @@ namespace Melmevo.Tests.VBOXTestSuite
             var manager = new LoggedChannelsManager(null, new UnitChannels(this), null, null);
             var sessions = new OnlineUnitSessions("OnlineConnectionTests", manager, unit.PortName);
 
-            Drain();
+            line.Drain();
             // time and speed (bits 1 and 4): 1234.56 s at 50 knots, then 1234.50 s at 60 knots
             unit.SendVBoxMessage(0x12, 123456, 5000);
             unit.SendVBoxMessage(0x12, 123450, 6000);
-            var bytes = Receive(2 * VBoxSerialStream.MessageLength(0x12));
+            var bytes = line.Receive(2 * VBoxSerialStream.MessageLength(0x12));
             sessions.Add(bytes);
 
             Assert.Equal(2 * VBoxSerialStream.MessageLength(0x12), bytes.Count);

@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Comms.Serial.ComPort.ApiProtocol;
@@ -25,8 +22,7 @@ namespace Melmevo.Tests.VBoxSetup
     public class ApiModuleRequestsTests : IDisposable
     {
         private readonly Unit unit = new Unit((byte)UnitType.VBOX3i, '0', 123456);
-        private readonly FileStream line;
-        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+        private readonly StandInLine line;
 
         public ApiModuleRequestsTests()
         {
@@ -35,25 +31,7 @@ namespace Melmevo.Tests.VBoxSetup
                 new Unit.LoggedChannel("Analogue 1", "V", ChannelStatusBits.LogRequired) { Value = 2.5f },
                 new Unit.LoggedChannel("Analogue 2", "V", ChannelStatusBits.LogRequired) { Value = -1f },
             });
-            line = new FileStream(unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            new Thread(() =>
-            {
-                var buffer = new byte[512];
-                try
-                {
-                    int count;
-                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        for (int i = 0; i < count; i++)
-                        {
-                            received.Add(buffer[i]);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            line = new StandInLine(unit.PortName);
         }
 
         public void Dispose()
@@ -62,31 +40,9 @@ namespace Melmevo.Tests.VBoxSetup
             line.Dispose();
         }
 
-        private List<byte> Exchange(byte[] request, int headerLength, Func<List<byte>, int> bodyLength)
-        {
-            while (received.TryTake(out _))
-            {
-            }
-            line.Write(request, 0, request.Length);
-            line.Flush();
-            var reply = new List<byte>();
-            var end = DateTime.Now.AddSeconds(10);
-            while ((reply.Count < headerLength || reply.Count < headerLength + bodyLength(reply) + 2)
-                && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-            {
-                reply.Add(b);
-            }
-            return reply;
-        }
-
         /// <summary>Sends the API request and gives the reply's body as the port's API reads it.</summary>
-        private (bool ok, List<byte> data) Send(byte requestType, RecordId module, IEnumerable<byte> arguments)
-        {
-            var reply = Exchange(ApiFrames.Request(requestType, module, arguments), StrProtocol.ReplyHeaderLength, StrProtocol.ReplyBodyLength);
-            return reply.Count >= StrProtocol.ReplyHeaderLength && StandardProtocol.IsAck(reply)
-                ? (true, reply.Skip(StrProtocol.ReplyHeaderLength).Take(reply.Count - StrProtocol.ReplyHeaderLength - 2).ToList())
-                : (false, new List<byte>());
-        }
+        private (bool ok, List<byte> data) Send(byte requestType, RecordId module, IEnumerable<byte> arguments) =>
+            StandInLine.ApiReply(line.Exchange(ApiFrames.Request(requestType, module, arguments), StrProtocol.ReplyHeaderLength, StrProtocol.ReplyBodyLength));
 
         [Fact]
         public void ModuleRequests_ListTheModule_SetItsChannels_AndGiveTheirLiveValues()
@@ -118,8 +74,8 @@ namespace Melmevo.Tests.VBoxSetup
         [Fact]
         public void A2DCalibration_IsSavedInTheUnit_ScaleAndOffsetOfEachInput()
         {
-            var enabled = Exchange(StandardProtocol.VBoxRequest((VBoxSubCommand)ComPort.InternalA2DCalibrationQueryCommand), 3, r => r[2]);
-            var saved = Exchange(ComPort.SaveA2DCalibrationRequest(new[] { (1.25, -0.5), (1.0, 0.0) }), 2, r => 0);
+            var enabled = line.Exchange(StandardProtocol.VBoxRequest((VBoxSubCommand)ComPort.InternalA2DCalibrationQueryCommand), 3, r => r[2]);
+            var saved = line.Exchange(ComPort.SaveA2DCalibrationRequest(new[] { (1.25, -0.5), (1.0, 0.0) }), 2, r => 0);
 
             Assert.Equal(new byte[] { StandardProtocol.ReplyStart, StandardProtocol.Ack, 1, 1 }, enabled.Take(4));
             Assert.True(StandardProtocol.IsAck(saved));

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Melmevo.Comms.Serial;
 using Melmevo.Comms.Serial.ComPort;
 using Melmevo.Core;
@@ -22,33 +19,12 @@ namespace Melmevo.Tests.VBoxSetup
     public class StandardProtocolTests : IDisposable
     {
         private readonly Unit unit;
-        private readonly FileStream line;
-        private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
+        private readonly StandInLine line;
 
         public StandardProtocolTests()
         {
             unit = new Unit((byte)UnitType.VBOX3i, '0', 123456);
-            // Mono's SerialPort sets modem lines that a pseudo-terminal does not have, so the line
-            // is opened as a plain file, raw already.
-            line = new FileStream(unit.PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            new Thread(() =>
-            {
-                var buffer = new byte[512];
-                try
-                {
-                    int count;
-                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        for (int i = 0; i < count; i++)
-                        {
-                            received.Add(buffer[i]);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            line = new StandInLine(unit.PortName);
         }
 
         public void Dispose()
@@ -57,21 +33,7 @@ namespace Melmevo.Tests.VBoxSetup
             line.Dispose();
         }
 
-        private byte[] Send(byte[] request, int replyLength, int timeOut = 10000)
-        {
-            while (received.TryTake(out _))
-            {
-            }
-            line.Write(request, 0, request.Length);
-            line.Flush();
-            var reply = new List<byte>();
-            var end = DateTime.Now.AddMilliseconds(timeOut);
-            while (reply.Count < replyLength && received.TryTake(out byte b, Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds)))
-            {
-                reply.Add(b);
-            }
-            return reply.ToArray();
-        }
+        private byte[] Send(byte[] request, int replyLength, int timeOut = 10000) => line.Send(request, replyLength, timeOut);
 
         [Fact]
         public void IdentifyRequest_GivesUnitTypeSubTypeAndSerial_OfACatalogueUnit()
