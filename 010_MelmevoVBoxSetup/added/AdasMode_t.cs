@@ -27,6 +27,9 @@ namespace Melmevo.VBox.Setup
             Target_3of3 = 10,
             None = -1,
 
+            // the VBOX 4 module's (091) name for "no valid mode"
+            Invalid = None,
+
             // the VBOX 3i v3 module's (050) name: the number of 053's AdasMode of the same name
             GradeTracking = 21,
         }

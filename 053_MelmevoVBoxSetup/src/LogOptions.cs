@@ -19,7 +19,7 @@ namespace Melmevo.VBox.Setup
 
     using MelmevoCommand = Melmevo.Core.Win.MelmevoCommand;
 
-    public class LogOptions : BasePropertyChanged, ISummary
+    public partial class LogOptions : BasePropertyChanged, ISummary
     {
         #region fields
 

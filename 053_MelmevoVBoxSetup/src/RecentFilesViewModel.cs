@@ -159,7 +159,7 @@ namespace Melmevo.VBox.Setup
     }
   }
 
-  public class RecentFilesViewModel : BasePropertyChanged
+  public partial class RecentFilesViewModel : BasePropertyChanged
   {
     /// <summary>
     /// The list cap is applied when the list is loaded and again in AddFile each time a file is

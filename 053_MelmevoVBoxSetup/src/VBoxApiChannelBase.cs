@@ -128,6 +128,7 @@ namespace Melmevo.VBox.Setup
             }
 
             this.Index = channelIndex;
+            this.ModuleId = id;
             // Copied so that later edits here do not change the caller's array. A null extraInfo
             // throws.
             extraInformation = new byte[channel.extraInfo.Length];

@@ -16,6 +16,16 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         public string BackupFileName => Path.Combine(this.BackUpFolder, string.Format("{0}.RCF", this.SerialNumber));
 
+        /// <summary>The unit's API requests, made to be sent on the port (<see cref="ComPort.SendRequest"/>).</summary>
+        private VBoxApiRequests Api { get; } = new VBoxApiRequests();
+
+        /// <summary>
+        /// A settings file's volume restriction state, taken in place of the image's layout check:
+        /// no VBOX 4 layout in the tree holds such a state, so none is taken and the file's image
+        /// goes through the layout check.
+        /// </summary>
+        private bool TryAssignVolumeRestrictionState(byte[] fileData) => false;
+
         /// <summary>The robot settings are the view model's own.</summary>
         private IRobotSetup Robot => this;
 

@@ -673,7 +673,7 @@ namespace Melmevo.VBox.Setup
             // The message is assigned even when the result is true. Callers should read it only on
             // false.
             msg = Properties.BaseModulesResources.AdasSettingsError;
-            return this.Adas.V2Mode != AdasMode.Invalid;
+            return this.Adas.V2Mode != AdasMode_t.Modes.Invalid;
         }
 
         /// <summary>

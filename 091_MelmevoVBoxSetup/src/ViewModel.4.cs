@@ -155,7 +155,7 @@ namespace Melmevo.VBox.Setup
                         //Robot as not changed - continue as before.
                         if (!IsSurveyingLocalDatum)
                         {
-                            LocalDatumSurveyData = new LocalDatumSurvey { Controller = this };
+                            LocalDatumSurveyData = new LocalDatumSurvey(VBox4Resources.AbdPedestrianTarget, CancelSurveyMode, Port, this, true, LocalDatumSurveyType.Robot, LocalDatumHeading, KalmanFilter?.IsImuInUse ?? false, IsRtk.GetValueOrDefault());
                             SetCurrentCalibrationType(CalibrationType.Survey);
                             Message.Send(this, Messages.CalibrationStateChanged, CalibrationType.Survey);
                             IsSurveyingLocalDatum = true;

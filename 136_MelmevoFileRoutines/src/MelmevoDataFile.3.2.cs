@@ -53,6 +53,10 @@ namespace Melmevo.FileRoutines
                 GnssSpeed = 260,
                 GnssGlonassSatellites = 272,
                 GnssGPSSatellites = 273,
+
+                // the VBOX 4 module's (091) key of the first channel of the module whose id the dual
+                // antenna calibrations send on completion (RecordId.VboxTrueHeading, 201): chosen
+                RawImuAccelerationX = 201 << 8,
             }
 
             /// <summary>

@@ -42,13 +42,16 @@ namespace VBoxUnit
                     break;
 
                 case ApiFrames.GetChannelInformation:
-                    if (body.Length < 4 || body[2] >= module.Channels.Count)
+                    // [module, the channel indices, the requests]: the sections channel by channel
+                    var indices = body.Skip(2).Take(body.Length - 3).ToList();
+                    if (body.Length < 4 || indices.Any(i => i >= module.Channels.Count))
                     {
                         return ApiFrames.Reply((byte)ResponseCode.Fail);
                     }
-                    foreach (ChannelRequests field in ((ChannelRequests)body[3]).ToFlags())
+                    foreach (var index in indices)
+                    foreach (ChannelRequests field in ((ChannelRequests)body[body.Length - 1]).ToFlags())
                     {
-                        var channel = module.Channels[body[2]];
+                        var channel = module.Channels[index];
                         sections.Add(field == ChannelRequests.Name ? Encoding.UTF8.GetBytes(channel.Name)
                             : field == ChannelRequests.Units ? Encoding.UTF8.GetBytes(channel.Units)
                             : field == ChannelRequests.Status ? new[] { (byte)channel.Status }

@@ -75,8 +75,8 @@ namespace Melmevo.VBox.Setup.Eeprom
 
         /// <summary>
         /// The VBOX 4 EEPROM image: the VBOX 3i v3 layout 0x8003 with the Ethernet settings at 640
-        /// (in the v3's first spare words) and the CAN FD bus settings at the start of the space the
-        /// v3 leaves after its CAN pass-through settings.
+        /// (in the v3's first spare words), the CAN FD bus settings and then its own CAN bus
+        /// settings at the start of the space the v3 leaves after its CAN pass-through settings.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1, Size = 8192)]
         public class EepromDefinition
@@ -113,12 +113,14 @@ namespace Melmevo.VBox.Setup.Eeprom
             public ChannelInfo_t Imu_WheelSpeedModuleChannel2;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 89)]
             private readonly System.UInt32[] spare2;
-            public CanBusSettings_t CanBusSettings;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
+            private readonly byte[] spareCanBusSettings;
             public DantConfig_t DantConfig;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public CanPassThrough_t[] CanPassThrough;
             public CanFdSettings_t CanFdSettings;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 640 - 22)]
+            public DualCanBusSettings_t CanBusSettings;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 640 - 22 - 8)]
             private readonly System.UInt32[] spare3;
             public RobotConfig_t RobotConfig;
 
@@ -269,6 +271,36 @@ namespace Melmevo.VBox.Setup.Eeprom
             private readonly System.UInt16 Checksum;
 
             public override string ToString() => Helper.GetObjectAsString(this);
+        }
+
+        /// <summary>
+        /// The VBOX 4's CAN bus settings (32 bytes at 1520, after the CAN FD settings; the v3's
+        /// place 1280-1303 is spare in the VBOX 4 image): the fields of the v3's
+        /// <see cref="Eeprom.CanBusSettings_t"/> in its order and sizes (bytes 0-20), then those of
+        /// the second CAN bus and the second VCI, which its 24 bytes have no room for: the second
+        /// CAN bus's settings byte (21) and timing (22), the second VCI's timing (24).
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct DualCanBusSettings_t
+        {
+            public Eeprom.CanBusSettings_t.Vci_t Vci1BaudRate;
+            public byte OldTerminationFormat;
+            private byte reserved3;
+            public ByteSwapped.Int32 Orientation;
+            public ByteSwapped.Int32 StablilisedOutput;
+            public ByteSwapped.Single UpdateRateHz;
+            public Eeprom.CanBusSettings_t.Vci_t Can1BaudRate;
+            public Eeprom.CanBusSettings_t.CanHubPortSettings_t Can1Settings;
+            public Eeprom.CanBusSettings_t.CanHubPortSettings_t Vci1Settings;
+            public Eeprom.CanBusSettings_t.CanHubPortSettings_t Vci2Settings;
+            public Eeprom.CanBusSettings_t.CanHubPortSettings_t Can2Settings;
+            public Eeprom.CanBusSettings_t.Vci_t Can2BaudRate;
+            public Eeprom.CanBusSettings_t.Vci_t Vci2BaudRate;
+
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6)]
+            private byte[] reserved;
+
+            public override string ToString() => string.Empty;
         }
 
         /// <summary>

@@ -96,6 +96,12 @@ namespace Melmevo.VBox.Setup
 
         public string SelectedUnit => units.SelectedItem as string;
 
+        /// <summary>
+        /// True (the default) when the choices are connected units; false when they are the saved
+        /// settings of the file for the one unit, each headed by its serial number.
+        /// </summary>
+        public bool IsUnitSelection { get; set; } = true;
+
         private void Describe()
         {
             description.Text = $"{unitNotFoundDescription} ({unitNotFoundSerialNumber})"

@@ -23,6 +23,15 @@ namespace Melmevo.Comms.Serial.ComPort
             GetChannelInformation(RecordId moduleId, byte channelIndex, ChannelRequests requests) =>
             Send(ApiFrames.GetChannelInformation, moduleId, new[] { channelIndex, (byte)requests }, DefaultTimeout).ChannelInformation(requests);
 
+        /// <summary>
+        /// The fields requested of each of the module's channels, in the order asked, in one
+        /// request (the indices, then the requests); a single entry not successful when the unit
+        /// did not answer for them all.
+        /// </summary>
+        public List<(bool Success, (string name, string units, float scale, float offset, ChannelStatusBits channelStatus, byte[] extraConfigData) information)>
+            GetChannelInformation(RecordId moduleId, List<byte> channelIndices, ChannelRequests requests) =>
+            Send(ApiFrames.GetChannelInformation, moduleId, channelIndices.Concat(new[] { (byte)requests }), DefaultTimeout).ChannelInformation(requests, channelIndices.Count);
+
         /// <summary>Sets where the module's channel goes (logged, CAN, serial); true when the unit took it.</summary>
         public bool SetChannelStatus(RecordId moduleId, byte channelIndex, ChannelStatusBits status)
         {

@@ -13,7 +13,8 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         public const byte GetActiveChannels = 0x03;
 
         /// <summary>[module, channel index, <see cref="ChannelRequests"/>]; answered with [RspOK, one
-        /// length-prefixed section a requested field, lowest bit first].</summary>
+        /// length-prefixed section a requested field, lowest bit first]. With several indices before
+        /// the requests, the sections run channel by channel in the order asked.</summary>
         public const byte GetChannelInformation = 0x04;
 
         /// <summary>[module, channel index, <see cref="ChannelRequests.Status"/>, status]; answered

@@ -12,6 +12,11 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         ChannelName = Name,
         Label = Name,
         UnitsLabel = Units,
+        // its channel read asks range, maximum range and value: all eight bits are taken, so they
+        // are asked as the fields in their places of the reply (scale, offset, the extra bytes)
+        Range = Scale,
+        MaxRange = Offset,
+        Value = ExtraConfigInfo,
         ChannelFlags = Status,
         IsBeingSentOverSerial = Status,
         ChannelType = ExtraConfigInfo,
