@@ -107,6 +107,23 @@ namespace Melmevo.Tests.VBoxSetup
         }
 
         [Fact]
+        public void ChannelInformationOfSeveralChannels_IsReadChannelByChannel_InTheOrderAsked()
+        {
+            // the VBOX 4 module's read of label, units, range, maximum range, status and value, in
+            // one request: the indices, then the requests
+            var requests = ChannelRequests.Label | ChannelRequests.UnitsLabel | ChannelRequests.Range | ChannelRequests.MaxRange | ChannelRequests.Status | ChannelRequests.Value;
+            var channels = unit.LoggedModules[RecordId.Analogues].Channels;
+            channels[0].Scale = 0.5f;
+            channels[1].Offset = 3f;
+
+            var information = Send(ApiFrames.GetChannelInformation, RecordId.Analogues, new byte[] { 1, 0, (byte)requests }).ChannelInformation(requests, 2);
+
+            Assert.All(information, i => Assert.True(i.ok));
+            Assert.Equal(new[] { ("Analogue 2", "V", 1f, 3f), ("Analogue 1", "V", 0.5f, 0f) },
+                information.Select(i => (i.Item2.name, i.Item2.units, i.Item2.scale, i.Item2.offset)));
+        }
+
+        [Fact]
         public void ChannelRequestsCleared_TakeTheStatusGivenForEveryChannel()
         {
             var reply = Send(ApiFrames.SetChannelInformation, RecordId.Analogues, ApiFrames.ChannelInformationArguments(0, ChannelRequests.None, new object[] { ChannelStatusBits.None }));
