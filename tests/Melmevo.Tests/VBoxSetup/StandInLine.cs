@@ -11,23 +11,27 @@ namespace Melmevo.Tests.VBoxSetup
     /// <summary>
     /// The VBOX unit stand-in's pseudo-terminal, spoken over by the tests where the program's port
     /// would. Mono's SerialPort sets modem lines that a pseudo-terminal does not have, so the line
-    /// is opened as a plain file, raw already, and a thread queues the bytes that come.
+    /// is opened as a plain file, raw already, and a thread queues the bytes that come. The thread
+    /// reads through a stream of its own: a FileStream is not safe across threads, and Mono's read
+    /// flushes the write buffer, where a request of up to 8 bytes waits, so it could go out twice.
     /// </summary>
     public sealed class StandInLine : IDisposable
     {
         private readonly FileStream line;
+        private readonly FileStream input;
         private readonly BlockingCollection<byte> received = new BlockingCollection<byte>();
 
         public StandInLine(string portName, int bufferSize = 512)
         {
-            line = new FileStream(portName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            line = new FileStream(portName, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+            input = new FileStream(portName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
             new Thread(() =>
             {
                 var buffer = new byte[bufferSize];
                 try
                 {
                     int count;
-                    while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
+                    while ((count = input.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         for (int i = 0; i < count; i++)
                         {
@@ -95,6 +99,7 @@ namespace Melmevo.Tests.VBoxSetup
         public void Dispose()
         {
             line.Dispose();
+            input.Dispose();
         }
     }
 }
