@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Melmevo.WPF.Controls;
 using System;
 using System.Windows;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using System.Windows.Controls;
 using Melmevo.VBox.Setup;
 

@@ -12,7 +12,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.DataSource.CanFd;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.SetupUI.VBOX4.Properties;
 using Melmevo.VBox.Setup;
 using Melmevo.WPF.Controls.CAN;

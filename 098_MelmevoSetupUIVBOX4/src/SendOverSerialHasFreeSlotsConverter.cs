@@ -1,4 +1,4 @@
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using System;
 using System.Globalization;
 using System.Windows.Data;

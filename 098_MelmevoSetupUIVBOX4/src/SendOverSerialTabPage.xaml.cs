@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Melmevo.Core;
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.SetupUI.VBOX4.Properties;
 using Melmevo.Utilities;
 using Melmevo.VBox.Setup;

@@ -1,4 +1,4 @@
-using Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 using Melmevo.MVVM;
 using Melmevo.VBox.Setup;
 using Melmevo.WPF.Utilities;
