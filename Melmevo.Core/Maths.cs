@@ -25,7 +25,7 @@ namespace Melmevo.Core
         /// </summary>
         public static double Round(double value, int decimals) => Math.Round(value, decimals, MidpointRounding.AwayFromZero);
 
-        public static double DegreeToRadian(this double degrees) => degrees * Math.PI / 180.0;
+        public static double DegreeToRadian(double degrees) => degrees * Math.PI / 180.0;
 
         public static double RadianToDegree(double radians) => radians * 180.0 / Math.PI;
 

@@ -12,7 +12,7 @@ namespace Melmevo.WPF.Utilities
         /// Reads a bound value (number, or text such as a Tag of "15") as a double; null when it is
         /// missing or not a number.
         /// </summary>
-        public static double? ConvertToDouble(object value)
+        public static double? ConvertToDouble(this object value)
         {
             switch (value)
             {

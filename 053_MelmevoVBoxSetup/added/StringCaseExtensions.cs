@@ -3,7 +3,7 @@ namespace Melmevo.VBox.Setup
     /// <summary>
     /// Text case helpers for the messages the module pages build.
     /// </summary>
-    public static class StringCaseExtensions
+    internal static class StringCaseExtensions
     {
         /// <summary>
         /// The text with its first letter in upper case; empty or null text is returned as it is.

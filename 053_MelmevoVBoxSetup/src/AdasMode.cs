@@ -95,5 +95,10 @@ namespace Melmevo.VBox.Setup
         AdasAvt = 20,
         GradeTracking = 21,
         MachineGuidance = 22,
+        // the VBOX 4 setup UI's (098) names: new values (README)
+        TargetSettings = 23,
+        VirtualObjects = 24,
+        ObjectsOverview = 25,
+        Adas808 = 26,
     }
 }

@@ -28,5 +28,8 @@ namespace Melmevo.VBox.Setup
         /// bit means the live link is not fully ready.
         /// </summary>
         AllOk = LinkTimeEstablished + SubjectHasRtkFix + TargetHasRtkFix,
+        // the VBOX 4 setup UI's (098) names: the same flags
+        SubjectFixed = SubjectHasRtkFix,
+        TargetFixed = TargetHasRtkFix,
     }
 }

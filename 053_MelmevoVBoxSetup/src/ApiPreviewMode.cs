@@ -30,5 +30,9 @@ namespace Melmevo.VBox.Setup
         None = Disabled,
         VBOXII = 5,
         WriteCalibration = 6,
+
+        // the VBOX 4 setup UI's (098) names: one preview sample, and previews until turned off (README)
+        Single = 7,
+        Continuous = 8,
     }
 }

@@ -47,5 +47,10 @@ namespace Melmevo.VBox.Setup
         BiasCalibration = 64,
         PitchRollGyroCalibration = 128,
         SpinRateTest = 256,
+        // the VBOX 4 setup UI's (098) names: the same values where they mean the same, new flags otherwise (README)
+        NotCalibrating = None,
+        AngularRateBias = BiasCalibration,
+        LeverArm = 512,
+        RoofMount = 1024,
     };
 }

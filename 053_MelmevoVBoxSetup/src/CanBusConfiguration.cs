@@ -31,6 +31,9 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         Normal = Can,
+        // the VBOX 4 setup UI's (098) names: the same values
+        CAN = Can,
+        RS232 = Rs232,
 
     }
 }

@@ -68,5 +68,13 @@ namespace Melmevo.VBox.Setup
         // the VBOX 3i v2 setup UI's (052) names: the same values as above where they mean the same, new ones otherwise (README)
         Cx = 17,
         Cy = 18,
+        // the VBOX 4 setup UI's (098) names: the same values where they mean the same, new values otherwise (README)
+        CanFD1 = CanFd1,
+        CanFD2 = CanFd2,
+        Rs232 = 19,
+        Internal = 20,
+        External = 21,
+        CanFd = 22,
+        MelmevoCanFdPort = 23,
     }
 }

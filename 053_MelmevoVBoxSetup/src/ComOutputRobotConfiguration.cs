@@ -144,6 +144,8 @@ namespace Melmevo.VBox.Setup
         RobotFixedTarget_RobotCentreRearAntennaImuBlend = 21,
         RobotMode = 22,
         SimpleServerMode = 23,
+        // the VBOX 4 setup UI's (098) names: new values (README)
+        PedestrianSubject = 26,
     }
 
     /// <summary>
@@ -180,6 +182,9 @@ namespace Melmevo.VBox.Setup
         LocationSurvey = 9,
         WaypointSurvey = 10,
         Unknown = 11,
+        // the VBOX 4 setup UI's (098) names: new values (README)
+        Adas = 16,
+        RobotVehicle = 17,
     }
 
     /// <summary>
@@ -213,6 +218,8 @@ namespace Melmevo.VBox.Setup
         Passenger = 11,
         Sled = 12,
         Truck = 13,
+        // the VBOX 4 setup UI's (098) names: new values (README)
+        GlobalTarget = 16,
     }
 }
 #pragma warning restore 1591

@@ -60,6 +60,11 @@ namespace Melmevo.VBox.Setup
         int NumberOfChannelPairsBeingSentToDsp03 { get; }
 
         /// <summary>
+        /// The channels sent to the DSP03 (a pair counts two), against twice the pairs' maximum.
+        /// </summary>
+        int NumberOfChannelsBeingSentToDsp03 { get; }
+
+        /// <summary>
         /// Compared against the serial channel maximum above.
         /// </summary>
         int NumberOfChannelsBeingSentInNewCanSerialMessage { get; }

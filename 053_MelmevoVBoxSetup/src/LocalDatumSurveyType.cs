@@ -14,5 +14,7 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i v3 module's (050) names: the same values as above, or new ones where none matches (README)
         LocalCoordinates = LocalCoordinate,
+        // the VBOX 4 setup UI's (098) names: the survey of the target's origin in local co-ordinates
+        SurveyTargetOrigin = LocalCoordinate,
     }
 }

@@ -47,6 +47,10 @@ namespace Melmevo.VBox.Setup
         RefreshMediaCardList,
         SaveVBox,
         UpdateCalDateProperty,
+        // the VBOX 4 setup UI's (098) names: new values (README)
+        RefreshSetupScreenData,
+        RefreshCanView,
+        NewSignPostEntryPoint,
     }
 
 }

@@ -58,5 +58,9 @@ namespace Melmevo.VBox.Setup
 
         // the VBOX 3i v2 setup UI's (052) name: a new value (README)
         SiteSurvey = 8,
+        // the VBOX 4 setup UI's (098) names: the same values
+        Subject = SubjectVehicle,
+        StaticTargets = StaticTarget,
+        SignPosts = SignPost,
     }
 }

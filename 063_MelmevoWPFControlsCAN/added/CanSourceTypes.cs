@@ -9,6 +9,10 @@ namespace Melmevo.WPF.Controls.CAN
         Dbc,
         Ref,
         User,
-        VehicleDb
+        VehicleDb,
+
+        // the VBOX 4 setup UI's (098) names: the same values
+        VehicleDB = VehicleDb,
+        DBCOrReferenceSignal = Dbc
     }
 }

@@ -4,7 +4,6 @@ namespace Melmevo.Setup.VBox4 { }
 namespace Melmevo.Setup.ModulesBase { }
 namespace Melmevo.DataManger { }
 namespace Melmevo.UserControls { }
-namespace WPF.Utilities { }
 namespace Melmevo.WPF.Controls.Pages { }
 namespace Melmevo.VBox.Setup.Controls { }
 namespace Melmevo.WPF.Controls.CAN.Controls.Message { }

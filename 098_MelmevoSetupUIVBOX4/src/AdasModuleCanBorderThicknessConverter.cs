@@ -20,7 +20,7 @@ namespace Melmevo.SetupUI.VBOX4
             // keeps the default thickness.
             if (values[0] is AdasV2CanGroup && values[1] is Collection<AdasV2CanGroup> collection)
             {
-                if (collection.Contains(values[0]))
+                if (collection.Contains((AdasV2CanGroup)values[0]))
                 {
                     if (collection.IndexOf((AdasV2CanGroup)values[0]) == 0)
                         thickness.Top = 2;

@@ -17,6 +17,8 @@ namespace Melmevo.DataSource
         Standard = Multiplexer,
         MultiplexedSignal = Multiplexed,
         Extended = Multiplexed,
-        Mux = Multiplexed
+        Mux = Multiplexed,
+        // the VBOX 4 setup UI's (098) names: I (independent), a signal that is not multiplexed
+        I = None
     }
 }

@@ -29,7 +29,11 @@ namespace Melmevo.FileRoutines
             /// <summary>
             /// Circuit can only be used for contact point optimization.
             /// </summary>
-            Circuit = 2
+            Circuit = 2,
+
+            // the VBOX 4 setup UI's (098) names: a road line is drawn solid, a circuit line dashed
+            DummyLaneTypeIndicatorIsSolidLine = Lane,
+            DummyLaneTypeIndicatorIsDashedLine = Circuit
         }
 
         /// <summary>

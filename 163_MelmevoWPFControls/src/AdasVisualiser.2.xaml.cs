@@ -6,6 +6,13 @@ namespace Melmevo.WPF.Controls
     public enum AdasVisualiserTabItem
     {
         Diagram,
-        LiveData
+        LiveData,
+
+        // the VBOX 4 setup UI's (098) names: new tabs
+        Configuration,
+        Visualiser,
+        PlotAdas,
+        AdasViewer,
+        TargetSettings
     }
 }

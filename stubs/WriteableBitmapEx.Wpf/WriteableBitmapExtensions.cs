@@ -1,4 +1,4 @@
-// Stand-in for WriteableBitmapEx (not served): lines, polylines and ellipse outlines drawn into a
+// Stand-in for WriteableBitmapEx (not served): lines, polylines, ellipse outlines and filled ellipses drawn into a
 // 32-bit WriteableBitmap; pixels outside the bitmap are left out.
 using System.Windows.Media.Imaging;
 
@@ -40,6 +40,24 @@ namespace System.Windows.Media
                 {
                     double angle = 2 * Math.PI * i / steps;
                     Plot(pixels, bitmap.PixelWidth, bitmap.PixelHeight, (int)Math.Round(cx + rx * Math.Cos(angle)), (int)Math.Round(cy + ry * Math.Sin(angle)), ToPixel(color), 1);
+                }
+            });
+        }
+
+        /// <summary>The filled ellipse of radii (xr, yr) centred on (xc, yc).</summary>
+        public static void FillEllipseCentered(this WriteableBitmap bitmap, int xc, int yc, int xr, int yr, Color color)
+        {
+            Draw(bitmap, pixels =>
+            {
+                for (int y = -yr; y <= yr; y++)
+                {
+                    for (int x = -xr; x <= xr; x++)
+                    {
+                        if ((double)x * x * yr * yr + (double)y * y * xr * xr <= (double)xr * xr * yr * yr)
+                        {
+                            Plot(pixels, bitmap.PixelWidth, bitmap.PixelHeight, xc + x, yc + y, ToPixel(color), 1);
+                        }
+                    }
                 }
             });
         }

@@ -85,6 +85,8 @@ namespace Melmevo.VBox.Setup.Eeprom
                 EnabledForAll = 9,
                 CanBus_hub = 10,
                 can2_out = 11,
+                // the VBOX 4 setup UI's (098) names: a new value (README)
+                MODE_OUTPUT = 12,
             }
 
             public override string ToString() => "Mode : " + Mode + ", Termination : " + TerminationEnabled;
