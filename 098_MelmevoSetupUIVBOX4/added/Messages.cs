@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using Melmevo.DataSource.CanFd;
 using Melmevo.VBox.Setup;
+using Melmevo.WPF.Controls.CAN;
 using Melmevo.WPF.Controls.CAN.Messages;
 
 namespace Melmevo.SetupUI.VBOX4
@@ -59,5 +60,79 @@ namespace Melmevo.SetupUI.VBOX4
         }
 
         public VBoxApiChannelBase Channel { get; }
+    }
+
+    /// <summary>
+    /// Asks the CAN signal editor whether it holds a pending (edited, not yet applied) signal, and
+    /// for the signal.
+    /// </summary>
+    public sealed class RequestPendingSignalMessage : RequestMessage<(bool Exists, CanFdFullSignal Signal)>
+    {
+    }
+
+    /// <summary>
+    /// Tells the channel editor that a new channel is being added to the module (a new user signal).
+    /// </summary>
+    public sealed class SelectedModuleNewChannelAddedMessage
+    {
+        private SelectedModuleNewChannelAddedMessage(VBoxApiModuleBase module)
+        {
+            this.Module = module;
+        }
+
+        public VBoxApiModuleBase Module { get; }
+
+        public static SelectedModuleNewChannelAddedMessage Create(VBoxApiModuleBase module) => new SelectedModuleNewChannelAddedMessage(module);
+    }
+
+    /// <summary>
+    /// Tells the channel editor which channel of the module is selected (null: none).
+    /// </summary>
+    public sealed class SelectedChannelChangedMessage
+    {
+        private SelectedChannelChangedMessage(VBoxApiModuleBase module, VBoxApiChannelBase channel)
+        {
+            this.Module = module;
+            this.Channel = channel;
+        }
+
+        public VBoxApiModuleBase Module { get; }
+
+        public VBoxApiChannelBase Channel { get; }
+
+        public static SelectedChannelChangedMessage Create(VBoxApiModuleBase module, VBoxApiChannelBase channel) => new SelectedChannelChangedMessage(module, channel);
+    }
+
+    /// <summary>
+    /// A CAN signal to add to the module as a channel (or whose channel to remove), sent to the
+    /// module with its record id as the token: the signal, its name, its source and path there, and
+    /// whether it was chosen from a source (rather than made by the user).
+    /// </summary>
+    public sealed class VBoxApiChannelAddedOrRemovedMessage
+    {
+        private VBoxApiChannelAddedOrRemovedMessage(CanFdFullSignal signal, string name, CanSourceTypes source, string[] signalPath, bool isAdded, bool isFromSource)
+        {
+            this.Signal = signal;
+            this.Name = name;
+            this.Source = source;
+            this.SignalPath = signalPath;
+            this.IsAdded = isAdded;
+            this.IsFromSource = isFromSource;
+        }
+
+        public CanFdFullSignal Signal { get; }
+
+        public string Name { get; }
+
+        public CanSourceTypes Source { get; }
+
+        public string[] SignalPath { get; }
+
+        public bool IsAdded { get; }
+
+        public bool IsFromSource { get; }
+
+        public static VBoxApiChannelAddedOrRemovedMessage Create(CanFdFullSignal signal, string name, CanSourceTypes source, string[] signalPath, bool isAdded, bool isFromSource)
+            => new VBoxApiChannelAddedOrRemovedMessage(signal, name, source, signalPath, isAdded, isFromSource);
     }
 }

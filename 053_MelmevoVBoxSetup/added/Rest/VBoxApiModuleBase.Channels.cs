@@ -44,9 +44,11 @@ namespace Melmevo.VBox.Setup
             {
                 var c = channels[i];
                 var description = (c.Name, c.Unit, c.Scale, c.Offset, c.ChannelStatus, c.Data);
-                yield return c.ChannelStatus.HasFlag(ChannelStatusBits.ExternalCanBus)
-                    ? new VBoxApiCan02Channel(id, (byte)i, description)
-                    : new VBoxApiChannelBase(id, (byte)i, description);
+                yield return !c.ChannelStatus.HasFlag(ChannelStatusBits.ExternalCanBus)
+                    ? new VBoxApiChannelBase(id, (byte)i, description)
+                    : id == RecordId.CAN3_FD || id == RecordId.CAN3_FD_ECM
+                        ? new VBoxApiCanFDChannel(id, (byte)i, description)
+                        : new VBoxApiCan02Channel(id, (byte)i, description);
             }
         }
 

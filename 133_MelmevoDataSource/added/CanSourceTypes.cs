@@ -1,7 +1,9 @@
 namespace Melmevo.WPF.Controls.CAN
 {
     /// <summary>
-    /// Where a selected CAN signal comes from.
+    /// Where a selected CAN signal comes from. The CAN controls (063) name it, and the set-up core's
+    /// CAN input channels (053) keep it: it stands here, in the library both reference, under the
+    /// controls' namespace.
     /// </summary>
     public enum CanSourceTypes
     {
