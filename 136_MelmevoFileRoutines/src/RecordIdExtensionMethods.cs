@@ -325,12 +325,12 @@ namespace Melmevo.FileRoutines
         private static RecordIdAttribute GetAttributes(this RecordId @this)
         {
             var enumType = typeof(RecordId);
-            // Looks up the enum member by name; a value with no named member gives an empty array,
-            // and null is returned.
-            var memInfo = enumType.GetMember(@this.ToString());
-            if (memInfo.Length > 0)
+            // Looks the attribute up on every member of the value: a record also has the names the
+            // modules and set-up UIs give it, and ToString may give one of those. A value with no
+            // named member gives null.
+            foreach (var field in enumType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
             {
-                if (Attribute.GetCustomAttribute(memInfo[0], typeof(RecordIdAttribute)) is RecordIdAttribute attribute)
+                if ((RecordId)field.GetValue(null) == @this && Attribute.GetCustomAttribute(field, typeof(RecordIdAttribute)) is RecordIdAttribute attribute)
                 {
                     return attribute;
                 }
