@@ -5,8 +5,8 @@ namespace Melmevo.VBox.Setup
 {
     /// <summary>
     /// The VBOX 4 module's (091) form of the log options: as the full form, with the serial output
-    /// rate as the settings image holds it (a <see cref="SerialOutputRate"/> value in a byte), and
-    /// whether its view sets the values with up-down controls rather than from lists.
+    /// rate as the settings image holds it (a <see cref="SerialOutputRate"/> value in a byte); whether
+    /// its view sets the values with up-down controls (isUpDown) is read by nothing here.
     /// </summary>
     public partial class LogOptions
     {
@@ -24,10 +24,6 @@ namespace Melmevo.VBox.Setup
             bool isUpDown)
             : this(unitType, defaultLogRate, logRateHz, (SerialOutputRate)serialUpdateRate, stopLoggingdelay, gpsMinimumSpeed, advancedLoggingSettings, standardChannels, checkLogEnabledStatus, calculateSerialUsage)
         {
-            IsUpDown = isUpDown;
         }
-
-        /// <summary>True when the view sets the values with up-down controls.</summary>
-        public bool IsUpDown { get; }
     }
 }

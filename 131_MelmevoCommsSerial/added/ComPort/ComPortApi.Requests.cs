@@ -36,7 +36,7 @@ namespace Melmevo.Comms.Serial.ComPort
         internal ApiResponse Send(ApiRequest request)
         {
             var reply = Send(request.RequestType, request.ModuleId, request.Arguments, DefaultTimeout);
-            return reply.ok ? new ApiResponse(request.ResponseCodeOf(reply), reply.data) : null;
+            return reply.ok ? new ApiResponse(request.ResponseCodeOf(reply)) : null;
         }
     }
 }

@@ -28,17 +28,14 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         internal Func<(bool ok, List<byte> data), ResponseCode> ResponseCodeOf { get; }
     }
 
-    /// <summary>The unit's reply to an <see cref="ApiRequest"/>: its response code and body.</summary>
+    /// <summary>The unit's reply to an <see cref="ApiRequest"/>: its response code.</summary>
     public sealed class ApiResponse
     {
-        internal ApiResponse(ResponseCode responseCode, IReadOnlyList<byte> data)
+        internal ApiResponse(ResponseCode responseCode)
         {
             ResponseCode = responseCode;
-            Data = data;
         }
 
         public ResponseCode ResponseCode { get; }
-
-        public IReadOnlyList<byte> Data { get; }
     }
 }
