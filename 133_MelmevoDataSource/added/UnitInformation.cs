@@ -2,8 +2,10 @@ namespace Melmevo.DataSource
 {
     /// <summary>
     /// The identity a unit reports: its type code, sub-type character and serial number. A null
-    /// value means the unit has not reported it.
+    /// value means the unit has not reported it. Serializable: the VBox Setup host's add-ins hand it
+    /// from one application domain to another in an ObjectHandle.
     /// </summary>
+    [System.Serializable]
     public class UnitInformation
     {
         public byte? UnitType { get; set; }
