@@ -116,13 +116,15 @@ namespace AlmanacServer
             return null;
         }
 
-        /// <summary>Fills {DATE}, {YEAR}, {DOY}, {WEEK} (GPS week mod 1024), {FULLWEEK} and {TOA} (start of the day in the week, a multiple of 4096 s).</summary>
+        /// <summary>Fills {DATE}, {DAY}, {MONTH}, {YEAR}, {DOY}, {WEEK} (GPS week mod 1024), {FULLWEEK} and {TOA} (start of the day in the week, a multiple of 4096 s).</summary>
         private static string Fill(string template, DateTime date)
         {
             int days = (int)(date.Date - GpsEpoch).TotalDays;
             int toa = ((days % 7) * 86400) / 4096 * 4096;
             return template
                 .Replace("{DATE}", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))
+                .Replace("{DAY}", date.Day.ToString(CultureInfo.InvariantCulture))
+                .Replace("{MONTH}", date.Month.ToString(CultureInfo.InvariantCulture))
                 .Replace("{YEAR}", date.Year.ToString(CultureInfo.InvariantCulture))
                 .Replace("{DOY}", date.DayOfYear.ToString("000", CultureInfo.InvariantCulture))
                 .Replace("{FULLWEEK}", (days / 7).ToString(CultureInfo.InvariantCulture))

@@ -68,43 +68,29 @@ namespace Melmevo.Tests.SatGen
 
         private static string DataFolder => Path.Combine(Path.GetDirectoryName(typeof(SatGenAPIClientTests).Assembly.Location), "data");
 
-        private static ulong Bits(params Melmevo.Gnss.SignalType[] signals)
-        {
-            ulong bits = 0;
-            foreach (var signal in signals)
-            {
-                bits |= (ulong)signal;
-            }
-
-            return bits;
-        }
-
-        [Fact]
-        public void VerifyWideBandSignalCombination_GoodCombination_IsAnsweredWithItsBitsPerSample()
-        {
-            using (var server = new Server(FreePort()))
-            {
-                var api = new SatGenAPIClient();
-                api.Initialise(server.Port);
-
-                // GPS L1 C/A and Galileo E1 share the L1 band: one channel at three bits.
-                ulong flags = Bits(Melmevo.Gnss.SignalType.GpsL1CA, Melmevo.Gnss.SignalType.MT_GAL_E1);
-                Assert.Equal(3, api.VerifyWideBandSignalCombination(flags.ToString()));
-            }
-        }
-
-        [Fact]
-        public void VerifyWideBandSignalCombination_RefusedCombination_IsAnsweredWithZero()
+        /// <summary>
+        /// The first commit's own cases (150's IPCTest): the answer is the bits per sample of the LabSat 3
+        /// Wideband plan, 0 when refused. 983041 (GPS L1 C/A, Galileo E5a and E5b) takes three channels at three
+        /// bits; GPS L2 P, M and C (983153) add a fourth channel as wide as the M code's main lobes, and the
+        /// shared sample rate of four channels exceeds the data rate at three bits; 1020541 adds L1 M, L1C,
+        /// Galileo E1 C, GLONASS G1 and G2 (G1 beyond the fourth channel is left out); Galileo E5 AltBOC
+        /// (5214845) spans more than one channel.
+        /// </summary>
+        [Theory]
+        [InlineData(0ul, 3)]
+        [InlineData(1ul, 3)]
+        [InlineData(983041ul, 3)]
+        [InlineData(983153ul, 2)]
+        [InlineData(1020541ul, 2)]
+        [InlineData(5214845ul, 0)]
+        public void VerifyWideBandSignalCombination_IsAnsweredWithTheBitsPerSampleOfThePlan(ulong flags, int expected)
         {
             using (var server = new Server(FreePort()))
             {
                 var api = new SatGenAPIClient();
                 api.Initialise(server.Port);
 
-                // L5, L2, E6, L1 and GLONASS G1 are too far apart to share channels: five channels, one too many.
-                ulong flags = Bits(Melmevo.Gnss.SignalType.GpsL5, Melmevo.Gnss.SignalType.GpsL2C, Melmevo.Gnss.SignalType.GalE6BC,
-                    Melmevo.Gnss.SignalType.GpsL1CA, Melmevo.Gnss.SignalType.G1_CA);
-                Assert.Equal(0, api.VerifyWideBandSignalCombination(flags.ToString()));
+                Assert.Equal(expected, api.VerifyWideBandSignalCombination(flags.ToString()));
             }
         }
 
