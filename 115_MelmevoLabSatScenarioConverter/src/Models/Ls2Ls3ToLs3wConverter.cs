@@ -323,7 +323,7 @@ namespace Melmevo.LabSatScenarioConverter.Models
         /// <param name="constellations">Output value: list of constellations in the file.</param>
         /// <param name="quantization">Output value: quantization level, 1-bit or 2-bit.</param>
         /// <param name="oscillatorType">Output value: oscillator type.</param>
-        private void GetFileProperties(string sourcePath, ScenarioType sourceType,
+        internal static void GetFileProperties(string sourcePath, ScenarioType sourceType,
             out Constellation[] constellations, out int quantization, out OscillatorType oscillatorType)
         {
             // The header is read completely into memory so that its sections can be searched by

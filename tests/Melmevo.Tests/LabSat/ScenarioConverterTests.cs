@@ -102,6 +102,20 @@ namespace Melmevo.Tests.LabSat
         }
 
         [Fact]
+        public void Ls2ToLs3AndBack_GivesTheSameFile()
+        {
+            var ls2 = Path.Combine(source, "loop.LS2");
+            var original = Header(1, 4, 0, 255).Concat(Enumerable.Range(0, 64).Select(i => (byte)(i * 37))).ToArray();
+            File.WriteAllBytes(ls2, original);
+            var ls3Folder = Directory.CreateDirectory(Path.Combine(destination, "ls3")).FullName;
+
+            new Ls2ToLs3Converter(ScenarioType.LabSat2, ls2, ScenarioType.LabSat3, ls3Folder, null, new DoWorkEventArgs(null)).Convert();
+            new Ls2ToLs3Converter(ScenarioType.LabSat3, Path.Combine(ls3Folder, "loop_0000.LS3"), ScenarioType.LabSat2, destination, null, new DoWorkEventArgs(null)).Convert();
+
+            Assert.Equal(original, File.ReadAllBytes(Path.Combine(destination, "loop.LS2")));
+        }
+
+        [Fact]
         public void Ls4ToLs3w_TwoChannels_InterleavesSamples()
         {
             var ls4 = Ls4Ini("two", 2, 1, 1);
