@@ -3,11 +3,11 @@ using Melmevo.WPF.Controls;
 
 namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
 {
-  [VBoxFileProcessorPluginUI(ProductIdentifier = "LANNEVEX")]
+  [VBoxFileProcessorPluginUI(ProductIdentifier = "AAI")]
   public sealed partial class CustomMathsChannelPluginView : UserControl
   {
     /// <summary>
-    /// Registered through the attribute as the plug-in UI for product code LANNEVEX only.
+    /// Registered through the attribute as the plug-in UI for product code AAI only.
     /// </summary>
     public CustomMathsChannelPluginView()
     {
