@@ -228,7 +228,11 @@ namespace Melmevo.VBoxFileProcessor
                     return false;
                 }
 
-                runs.Add((this.inputs[i], this.inputs[i].Details, output));
+                // Each run starts from the file as it was opened: the export writes the run's
+                // channels into the file data it is handed, so it is handed a copy of the details.
+                ParsedData opened = this.inputs[i];
+                var data = new ParsedData { Data = opened.Data, CalculatedData = opened.CalculatedData, Details = (Details)opened.Details.Clone(), VbbFile = opened.VbbFile };
+                runs.Add((data, data.Details, output));
             }
 
             // Every plug-in and the export see the details the one before gave out; any problem

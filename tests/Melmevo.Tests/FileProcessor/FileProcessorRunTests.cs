@@ -7,25 +7,36 @@ using System.Threading.Tasks;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.VBoxFileProcessor;
+using VBOXFileProcessor;
 using Xunit;
 
 namespace Melmevo.Tests.FileProcessor
 {
     /// <summary>
     /// The run as the main window drives it: VBO input opened, the export picked from those the
-    /// program finds in its Plugins folder, the output written and read back. (The plug-in view
-    /// models need WPF, so the run here has no plug-in: the input goes to the export as read.)
+    /// program finds in its Plugins folder (taken from the program's own), the output written and read
+    /// back. (Most plug-in view models need WPF, so most runs here have no plug-in: the input goes to
+    /// the export as read.)
     /// </summary>
     public class FileProcessorRunTests : IDisposable
     {
-        private static readonly string[] ExportFiles =
+        private static readonly string[] PluginFiles =
         {
             "Melmevo.VBoxFileProcessor.Persistence.VBOExport.dll",
             "Melmevo.VBoxFileProcessor.Persistence.VBCExport.dll",
             "Melmevo.VBoxFileProcessor.CSVExport.dll",
             "Melmevo.VBoxFileProcessor.KMLExport.dll",
             "Melmevo.VBoxFileProcessor.MultiVboExport.dll",
+            "Melmevo.VBoxFileProcessor.YawRateRotPlugin.dll",
         };
+
+        /// <summary>
+        /// The Plugins folder of the program's own output folder as its build leaves it (103's bin,
+        /// in the tests' own configuration).
+        /// </summary>
+        internal static readonly string ProgramPlugins = Path.GetFullPath(Path.Combine(
+            Path.GetDirectoryName(typeof(FileProcessorRunTests).Assembly.Location), "..", "..", "..", "..", "..",
+            "103_MelmevoVBoxFileProcessor", "bin", new DirectoryInfo(Path.GetDirectoryName(typeof(FileProcessorRunTests).Assembly.Location)).Parent.Name, "net48", App.PluginFolderName));
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), "fprun-" + Guid.NewGuid().ToString("N"));
         private readonly PluginCatalogue catalogue;
@@ -36,9 +47,9 @@ namespace Melmevo.Tests.FileProcessor
             string plugins = Path.Combine(this.folder, "Plugins");
             Directory.CreateDirectory(plugins);
             Directory.CreateDirectory(Path.Combine(this.folder, "out"));
-            foreach (string file in ExportFiles)
+            foreach (string file in PluginFiles)
             {
-                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(FileProcessorRunTests).Assembly.Location), file), Path.Combine(plugins, file));
+                File.Copy(Path.Combine(ProgramPlugins, file), Path.Combine(plugins, file));
             }
 
             this.catalogue = new PluginCatalogue(plugins);
@@ -181,7 +192,7 @@ namespace Melmevo.Tests.FileProcessor
             const string Plugin = "Melmevo.VBoxFileProcessor.YawRateRotPlugin.dll";
             string plugins = Path.Combine(this.folder, "YawRate");
             Directory.CreateDirectory(plugins);
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(FileProcessorRunTests).Assembly.Location), Plugin), Path.Combine(plugins, Plugin));
+            File.Copy(Path.Combine(ProgramPlugins, Plugin), Path.Combine(plugins, Plugin));
             string input = Path.Combine(this.folder, "nospeed.vbo");
             File.WriteAllText(input,
                 "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\n\r\n" +
@@ -198,6 +209,24 @@ namespace Melmevo.Tests.FileProcessor
 
             Assert.Contains(VBoxChannel.Speed.LocalisedString(), this.run.Message);
             Assert.False(File.Exists(this.Out("run.vbo")));
+        }
+
+        [Fact]
+        public async Task SecondRun_OnTheSameFile_StartsFromTheFileAsOpened()
+        {
+            string input = this.WriteVbo("run.vbo",
+                "008 101530.00 +03119.09973 +00058.49637 036.000 010.00 +00100.00",
+                "008 101530.10 +03119.10027 +00058.49637 072.000 010.00 +00100.00");
+            this.run.Plugin = this.catalogue.ViewModels.Single(c => c.Metadata.ProductIdentifier == "AAB").Value;
+            await this.Process("vbo", this.Out("rot.vbo"), input);
+
+            // The same open file saved again without the plug-in: its own channels, not the last run's.
+            this.run.Plugin = null;
+            this.run.SelectedExport = this.run.Exports.Single(c => c.FileExtension == "vbo");
+            Assert.True(await Task.Run(() => this.run.ProcessAsync(this.Out("plain.vbo"))), this.run.Message);
+
+            Assert.Equal("ROT", Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile.LoadSynchronously(this.Out("rot.vbo")).Details.AvailableCanChannels.Single().Name);
+            Assert.Empty(Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile.LoadSynchronously(this.Out("plain.vbo")).Details.AvailableCanChannels);
         }
 
         [Fact]

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Licensing;
 using Melmevo.VBoxFileProcessor;
+using VBOXFileProcessor;
 using Xunit;
 
 namespace Melmevo.Tests.FileProcessor
@@ -90,10 +93,13 @@ namespace Melmevo.Tests.FileProcessor
         }
 
         [Fact]
-        public void PluginFolder_GivesPluginsWithTheirProductCodes()
+        public void ProgramFolder_GivesPluginsWithTheirProductCodesAndWhatTheyLoad()
         {
+            // The plug-in as the program's build leaves it in its Plugins folder.
             const string Plugin = "Melmevo.VBoxFileProcessor.YawRateRotPlugin.dll";
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(FileProcessorTests).Assembly.Location), Plugin), Path.Combine(this.folder, Plugin));
+            string plugins = FileProcessorRunTests.ProgramPlugins;
+            string program = Path.GetDirectoryName(plugins);
+            File.Copy(Path.Combine(plugins, Plugin), Path.Combine(this.folder, Plugin));
 
             using (var catalogue = new PluginCatalogue(this.folder))
             {
@@ -102,6 +108,39 @@ namespace Melmevo.Tests.FileProcessor
                 Assert.Equal("Radius of Turn From Yaw Rate", plugin.ProductName);
                 Assert.False(plugin.RequiresRegistration);
             }
+
+            // Every assembly that a plug-in or export of that folder loads, and those load in turn, is
+            // beside the program or in its Plugins folder: those of the solution and the packages, which
+            // the build puts beside the tests (the framework's come from the GAC; WPF's stand-ins beside
+            // the tests are not WPF's own, whose key differs).
+            string tests = Path.GetDirectoryName(typeof(FileProcessorTests).Assembly.Location);
+            var seen = new HashSet<string>(Directory.GetFiles(plugins, "*.dll"), StringComparer.OrdinalIgnoreCase);
+            var walk = new Queue<string>(seen);
+            var missing = new List<string>();
+            while (walk.Count > 0)
+            {
+                string file = walk.Dequeue();
+                foreach (AssemblyName reference in Assembly.LoadFrom(file).GetReferencedAssemblies())
+                {
+                    string built = Path.Combine(tests, reference.Name + ".dll");
+                    if (!File.Exists(built) || !(AssemblyName.GetAssemblyName(built).GetPublicKeyToken() ?? new byte[0]).SequenceEqual(reference.GetPublicKeyToken() ?? new byte[0]))
+                    {
+                        continue;
+                    }
+
+                    string found = new[] { program, plugins }.Select(c => Path.Combine(c, reference.Name + ".dll")).FirstOrDefault(File.Exists);
+                    if (found == null)
+                    {
+                        missing.Add(Path.GetFileName(file) + " -> " + reference.Name);
+                    }
+                    else if (seen.Add(found))
+                    {
+                        walk.Enqueue(found);
+                    }
+                }
+            }
+
+            Assert.Empty(missing);
         }
     }
 }
