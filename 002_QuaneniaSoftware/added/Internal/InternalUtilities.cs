@@ -1,4 +1,4 @@
-// The obfuscator's start-up of its hidden string table (the code calls it before it reads StringTable). Neither is in the tree: the member throws (RULINGS 4).
+// The obfuscator's start-up of its hidden string table (the code calls it before it reads StringTable). Neither is in the tree: the member throws.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// The obfuscator's string table that the add-on reads its literal strings from. The table is not in the tree: each member throws (RULINGS 4).
+// The obfuscator's string table that the add-on reads its literal strings from. The table is not in the tree: each member throws.
 using System;
 using System.Collections.Generic;
 

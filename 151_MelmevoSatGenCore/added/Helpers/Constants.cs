@@ -31,7 +31,7 @@ namespace Melmevo.SatGen.Core
 
     /// <summary>
     /// The obfuscator's hidden numeric table that the script parser reads. The table is not in the tree:
-    /// every look-up throws (RULINGS 4).
+    /// every look-up throws.
     /// </summary>
     internal static class NumericConstants
     {
