@@ -28,7 +28,6 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Properties
         internal static string K_EFF_RAD_RRHT => ResourceManager.GetString("K_EFF_RAD_RRHT", resourceCulture);
         internal static string LoadSettingsFromA => ResourceManager.GetString("LoadSettingsFromA", resourceCulture);
         internal static string LoadSettingsFromB => ResourceManager.GetString("LoadSettingsFromB", resourceCulture);
-        internal static string Ok => ResourceManager.GetString("Ok", resourceCulture);
         internal static string OptionsTitle => ResourceManager.GetString("OptionsTitle", resourceCulture);
         internal static string P_BRK_INFLTN_CORR => ResourceManager.GetString("P_BRK_INFLTN_CORR", resourceCulture);
         internal static string P_CC_INIT_TEMP => ResourceManager.GetString("P_CC_INIT_TEMP", resourceCulture);
