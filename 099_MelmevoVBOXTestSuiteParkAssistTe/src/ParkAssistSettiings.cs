@@ -242,7 +242,7 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
         /// <summary>
         /// A stationary end reads as "for" a duration and every other end reads as "at" a value.
         /// </summary>
-        public string EndOnValueText => this.EndOnStationary ? Properties.Resources.For : Melmevo.VBOXTestSuite.PluginBase.Properties.Resources.At;
+        public string EndOnValueText => this.EndOnStationary ? Properties.Resources.For : Melmevo.VBOXTestSuite.PluginBase.Properties.Resources.AtValue;
 
         public bool MeasureToAllSides
         {
