@@ -98,7 +98,7 @@ namespace VBoxUnit
             request = null;
             while (received.Count >= 3)
             {
-                int length = StrProtocol.IsCommand(received[0]) ? StrProtocol.RequestLength(received[1], received[2])
+                int length = IsBootloaderCommand(received[0]) ? StrProtocol.RequestLength(received[1], received[2])
                     : received[0] == ApiFrames.Command ? ApiFrames.RequestLength(received[1], received[2])
                     : StandardProtocol.RequestLength(received[0], received[1]);
                 if (length < 4)
@@ -170,7 +170,7 @@ namespace VBoxUnit
                     {
                         return AnswerApi(request);
                     }
-                    return StrProtocol.IsCommand(request[0]) ? AnswerBootloader(request) : StandardProtocol.Reply(false);
+                    return IsBootloaderCommand(request[0]) ? AnswerBootloader(request) : StandardProtocol.Reply(false);
             }
         }
 
@@ -252,6 +252,10 @@ namespace VBoxUnit
                     return StandardProtocol.Reply(false);
             }
         }
+
+        /// <summary>True when the byte starts a bootloader request (either form of a command).</summary>
+        private static bool IsBootloaderCommand(byte command) =>
+            (command & ~StrProtocol.Encrypted) >= StrProtocol.Awake.Command && (command & ~StrProtocol.Encrypted) <= StrProtocol.MassErase.Command;
 
         private static int Address(byte[] body) => (body[0] << 16) | (body[1] << 8) | body[2];
 

@@ -61,7 +61,7 @@ namespace VBoxUnit
             if (command == StrProtocol.Unlock.Command)
             {
                 IsFlashUnlocked = body.Length == 2 && ((body[0] << 8) | body[1]) == StandardProtocol.Key(bootloaderSeed[0], bootloaderSeed[1], false);
-                return IsFlashUnlocked ? StrProtocol.Reply(true) : StrProtocol.ErrorReply(StrProtocol.FailUnlock);
+                return IsFlashUnlocked ? StrProtocol.Reply(true) : ErrorReply(StrProtocol.FailUnlock);
             }
             if (command == StrProtocol.GetHardwareVersion.Command)
             {
@@ -79,7 +79,7 @@ namespace VBoxUnit
             {
                 int address = Address(body.Skip(1).ToArray());
                 int count = (body[4] << 8) | body[5];
-                return address + count > FlashSize ? StrProtocol.ErrorReply(StrProtocol.InvalidAddress) : StrProtocol.Reply(true, Flash.Skip(address).Take(count).ToArray());
+                return address + count > FlashSize ? ErrorReply(StrProtocol.InvalidAddress) : StrProtocol.Reply(true, Flash.Skip(address).Take(count).ToArray());
             }
             if (command == StrProtocol.GetChecksum.Command)
             {
@@ -107,7 +107,7 @@ namespace VBoxUnit
             // The rest change the flash or the identity.
             if (!IsFlashUnlocked)
             {
-                return StrProtocol.ErrorReply(StrProtocol.MemoryLocked);
+                return ErrorReply(StrProtocol.MemoryLocked);
             }
             if (command == StrProtocol.Erase.Command || command == StrProtocol.EraseSectorNumber.Command
                 || command == StrProtocol.EraseApplication.Command || command == StrProtocol.MassErase.Command)
@@ -121,7 +121,7 @@ namespace VBoxUnit
                 int count = body.Length - 4;
                 if (address + count > FlashSize)
                 {
-                    return StrProtocol.ErrorReply(StrProtocol.InvalidAddress);
+                    return ErrorReply(StrProtocol.InvalidAddress);
                 }
                 Array.Copy(body, 4, Flash, address, count);
                 ProgrammedBytes += count;
@@ -139,8 +139,10 @@ namespace VBoxUnit
                 HardwareVersion = StrProtocol.ToUInt32(body, 0);
                 return StrProtocol.Reply(true);
             }
-            return StrProtocol.ErrorReply(StrProtocol.UnknownCommand);
+            return ErrorReply(StrProtocol.UnknownCommand);
         }
+
+        private static byte[] ErrorReply(byte errorCode) => StrProtocol.Reply(false, errorCode);
 
         private static byte[] Erased()
         {

@@ -26,9 +26,12 @@ namespace VBoxUnit
         /// <summary>The velocity last sent for debug velocity mode, in hundredths.</summary>
         public ushort DebugVelocity { get; private set; }
 
+        /// <summary>Bytes of an API request before its request type.</summary>
+        private const int ApiRequestHeaderLength = 3;
+
         private byte[] AnswerApi(byte[] request)
         {
-            byte[] body = request.Skip(ApiFrames.RequestHeaderLength).Take(request.Length - ApiFrames.RequestHeaderLength - 2).ToArray();
+            byte[] body = request.Skip(ApiRequestHeaderLength).Take(request.Length - ApiRequestHeaderLength - 2).ToArray();
             if (body.Length >= 2 && AnswerModules(body) is byte[] modules)
             {
                 return modules;
@@ -97,7 +100,7 @@ namespace VBoxUnit
                         int count = arguments[2];
                         return address + count > Dsp03.Memory.Length
                             ? StandardProtocol.Reply(false)
-                            : MfdProtocol.DataReply(Dsp03.Memory.Skip(address).Take(count).ToList());
+                            : DataReply(Dsp03.Memory.Skip(address).Take(count).ToList());
                     }
 
                 case MfdProtocol.WriteMemory:
@@ -113,14 +116,18 @@ namespace VBoxUnit
                     }
 
                 case MfdProtocol.ReadParameterName:
-                    return MfdProtocol.DataReply(arguments[0] < Dsp03.Parameters.Count
+                    return DataReply(arguments[0] < Dsp03.Parameters.Count
                         ? Encoding.ASCII.GetBytes(Dsp03.Parameters[arguments[0]])
                         : new byte[0]);
 
                 default:
-                    return MfdProtocol.DataReply(new[] { Dsp03.EepromVersion });
+                    return DataReply(new[] { Dsp03.EepromVersion });
             }
         }
+
+        /// <summary>A display's reply carrying data: [FF, 01, n, data, CRC].</summary>
+        private static byte[] DataReply(IList<byte> data) =>
+            StandardProtocol.Reply(true, new[] { (byte)data.Count }.Concat(data).ToArray());
 
         /// <summary>
         /// A multi-function display (DSP03) on the unit's CAN bus: its serial number, memory image,

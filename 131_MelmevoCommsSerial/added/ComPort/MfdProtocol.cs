@@ -39,9 +39,5 @@ namespace Melmevo.Comms.Serial.ComPort
 
         public static byte[] WriteRequest(int serialNumber, int address, IList<byte> data) =>
             Request(WriteMemory, serialNumber, new[] { (byte)(address >> 8), (byte)address, (byte)data.Count }.Concat(data).ToArray());
-
-        /// <summary>A reply carrying data: [FF, 01, n, data, CRC].</summary>
-        public static byte[] DataReply(IList<byte> data) =>
-            StandardProtocol.Reply(true, new[] { (byte)data.Count }.Concat(data).ToArray());
     }
 }

@@ -100,16 +100,11 @@ namespace Melmevo.Comms.Serial.ComPort
         public static byte[] Request(StrCommandDefinition command, IList<byte> body, bool encrypted = false) =>
             WithChecksum(new[] { (byte)(command.Command | (encrypted ? Encrypted : 0)), (byte)(body.Count >> 8), (byte)body.Count }.Concat(body));
 
-        /// <summary>True when the byte starts a request of this protocol (either form of a command).</summary>
-        public static bool IsCommand(byte command) => (command & ~Encrypted) >= Awake.Command && (command & ~Encrypted) <= MassErase.Command;
-
         /// <summary>The length of the whole request frame from its length bytes.</summary>
         public static int RequestLength(byte lengthHigh, byte lengthLow) => ((lengthHigh << 8) | lengthLow) + 5;
 
         public static byte[] Reply(bool ack, params byte[] body) =>
             WithChecksum(new[] { StandardProtocol.ReplyStart, ack ? StandardProtocol.Ack : StandardProtocol.Nack, (byte)(body.Length >> 8), (byte)body.Length }.Concat(body));
-
-        public static byte[] ErrorReply(byte errorCode) => Reply(false, errorCode);
 
         /// <summary>The body length a reply's header gives.</summary>
         public static int ReplyBodyLength(IList<byte> header) => (header[2] << 8) | header[3];

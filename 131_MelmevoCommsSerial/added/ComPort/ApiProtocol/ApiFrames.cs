@@ -34,9 +34,6 @@ namespace Melmevo.Comms.Serial.ComPort.ApiProtocol
         /// <summary>Bytes of a module's memory read or written with one request.</summary>
         public const int MaximumEepromBlock = 200;
 
-        /// <summary>Bytes of a request before its request type.</summary>
-        public const int RequestHeaderLength = 3;
-
         public static byte[] Request(byte requestType, RecordId module, IEnumerable<byte> arguments)
         {
             var body = new[] { requestType, (byte)module }.Concat(arguments).ToList();
