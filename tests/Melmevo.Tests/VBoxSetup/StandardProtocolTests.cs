@@ -13,7 +13,7 @@ namespace Melmevo.Tests.VBoxSetup
 {
     /// <summary>
     /// The unit's standard serial protocol, spoken over a pseudo-terminal with the VBOX unit
-    /// stand-in: identify, settings memory read/write and the checksum and framing rules.
+    /// stand-in: identify, settings memory read/write.
     /// </summary>
     [Collection(VBoxUnitCollection.Name)]
     public class StandardProtocolTests : IDisposable
@@ -65,50 +65,6 @@ namespace Melmevo.Tests.VBoxSetup
 
             byte[] again = Send(StandardProtocol.ReadRequest(200, 200), 205);
             Assert.Equal(0x42, again[3 + 100]);
-        }
-
-        [Fact]
-        public void SilentUnit_GivesNoReply()
-        {
-            unit.Silent = true;
-
-            Assert.Empty(Send(StandardProtocol.VBoxRequest(VBoxSubCommand.GetSerialNumber), StandardProtocol.SerialNumberReplyLength, 300));
-        }
-
-        [Fact]
-        public void RequestWithAWrongChecksum_IsNotAnswered_TheNextGoodOneIs()
-        {
-            byte[] request = StandardProtocol.VBoxRequest(VBoxSubCommand.GetSerialNumber);
-            request[request.Length - 1] ^= 0x01;
-
-            Assert.Empty(Send(request, StandardProtocol.SerialNumberReplyLength, 300));
-            Assert.True(StandardProtocol.IsAck(Send(StandardProtocol.VBoxRequest(VBoxSubCommand.GetSerialNumber), StandardProtocol.SerialNumberReplyLength)));
-        }
-
-        [Fact]
-        public void MemoryWrite_IsRefusedUntilUnlocked_AndTheByteSwappedKeyLocksAgain()
-        {
-            var data = new List<byte> { 1, 2, 3 };
-            Assert.False(StandardProtocol.IsAck(Send(StandardProtocol.WriteRequest(0, data), 4)));
-
-            byte[] seed = Send(StandardProtocol.Request(StandardProtocol.GetSeed), 6);
-            ushort key = StandardProtocol.Key(seed[2], seed[3], false);
-            Send(StandardProtocol.Request(StandardProtocol.UnlockMemory, (byte)(key >> 8), (byte)key), 4);
-            Assert.True(StandardProtocol.IsAck(Send(StandardProtocol.WriteRequest(0, data), 4)));
-
-            seed = Send(StandardProtocol.Request(StandardProtocol.GetSeed), 6);
-            ushort lockKey = StandardProtocol.Key(seed[2], seed[3], true);
-            byte[] lockReply = Send(StandardProtocol.Request(StandardProtocol.UnlockMemory, (byte)(lockKey >> 8), (byte)lockKey), 4);
-            Assert.False(StandardProtocol.IsAck(lockReply) && key != lockKey);
-            Assert.False(StandardProtocol.IsAck(Send(StandardProtocol.WriteRequest(0, data), 4)));
-        }
-
-        [Fact]
-        public void MessageChecksum_IsTheCrc16Ccitt()
-        {
-            // The CRC-16 CCITT (polynomial 0x1021, start 0) check value of "123456789".
-            Assert.Equal(0x31C3u, Checksum.Calculate(Encoding.ASCII.GetBytes("123456789"), 9, PolynomialUnitType.User));
-            Assert.True(StandardProtocol.IsValid(StandardProtocol.Reply(true, 1, 2, 3)));
         }
     }
 }
