@@ -15,8 +15,10 @@ namespace Melmevo.Core
     public static class Modules
     {
         /// <summary>
-        /// Bytes of settings memory read when a unit connects: the 4 KB that every unit holds (a
-        /// VBOX 3i with later firmware reads the rest itself). The sources give no size per unit.
+        /// Bytes of settings memory read when a unit connects, where the list gives no size: the
+        /// 4 KB that every unit holds (a VBOX 3i with later firmware reads the rest itself). The
+        /// other sizes are those of the unit's module's settings image (its GetEepromSize), which
+        /// the module keeps as the original that it compares its changes with.
         /// </summary>
         public const int DefaultSizeOfEeprom = 4096;
 
@@ -34,35 +36,35 @@ namespace Melmevo.Core
 
         private static readonly List<ModuleDefinition> modules = new List<ModuleDefinition>
         {
-            Unit(0x02, "VBoxII", "VBOX II", ModuleFunctions.Gps, (byte)'0'),
-            Unit(0x04, "ADC02", "ADC02", ModuleFunctions.None, AnySubType),
-            Unit(0x05, "TC8", "TC8", ModuleFunctions.None, AnySubType),
-            Unit(0x0E, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType),
-            Unit(0x0F, "ADC03", "ADC03", ModuleFunctions.None, (byte)'0'),
-            Unit(0x13, "FIM", "FIM", ModuleFunctions.None, AnySubType),
-            Unit(0x16, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType),
+            Unit(0x02, "VBoxII", "VBOX II", ModuleFunctions.Gps, (byte)'0', 4160),
+            Unit(0x04, "ADC02", "ADC02", ModuleFunctions.None, AnySubType, 1168),
+            Unit(0x05, "TC8", "TC8", ModuleFunctions.None, AnySubType, 1168),
+            Unit(0x0E, "GPS", "GPS module", ModuleFunctions.Gps, AnySubType, 3328),
+            Unit(0x0F, "ADC03", "ADC03", ModuleFunctions.None, (byte)'0', 864),
+            Unit(0x13, "FIM", "FIM", ModuleFunctions.None, AnySubType, 630),
+            Unit(0x16, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType, 4224),
             Unit((byte)UnitType.Imu04, "IMU04", "IMU04", ModuleFunctions.IMU, (byte)'0'),
-            Unit(0x18, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType),
-            Unit(0x19, "IMU", "IMU", ModuleFunctions.IMU, AnySubType),
-            Unit(0x20, "FIM", "FIM", ModuleFunctions.None, AnySubType),
+            Unit(0x18, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType, 4224),
+            Unit(0x19, "IMU", "IMU", ModuleFunctions.IMU, AnySubType, 4097),
+            Unit(0x20, "FIM", "FIM", ModuleFunctions.None, AnySubType, 630),
             Unit(0x23, "CAN02", "CAN02", ModuleFunctions.None, (byte)'0'),
-            Unit(0x26, "DAC02", "DAC02", ModuleFunctions.None, (byte)'0'),
-            Unit(0x27, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
-            Unit(0x28, "MIM01", "MIM01", ModuleFunctions.None, AnySubType),
-            Unit(0x29, "VBoxII_SX_SL", "VBOX II SL", ModuleFunctions.Gps, (byte)'0'),
-            Unit(0x30, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
+            Unit(0x26, "DAC02", "DAC02", ModuleFunctions.None, (byte)'0', 2653),
+            Unit(0x27, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0', 4160),
+            Unit(0x28, "MIM01", "MIM01", ModuleFunctions.None, AnySubType, 4094),
+            Unit(0x29, "VBoxII_SX_SL", "VBOX II SL", ModuleFunctions.Gps, (byte)'0', 4160),
+            Unit(0x30, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0', 4160),
             Unit(0x3A, "VBoxII_SX_SL", "VBOX II SX", ModuleFunctions.Gps, (byte)'0'),
             Unit((byte)UnitType.VBOX3i, "VBox3i", "VBOX 3i", ModuleFunctions.Gps, (byte)'0'),
-            Unit(0x3D, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
-            Unit(0x3E, "VBoxII_SX_SL", "VBOX II SL", ModuleFunctions.Gps, (byte)'0'),
-            Unit(0x40, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
-            Unit(0x41, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
-            Unit(0x42, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType),
+            Unit(0x3D, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType, 4160),
+            Unit(0x3E, "VBoxII_SX_SL", "VBOX II SL", ModuleFunctions.Gps, (byte)'0', 4160),
+            Unit(0x40, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType, 4160),
+            Unit(0x41, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType, 4160),
+            Unit(0x42, "GPS", "GPS module", ModuleFunctions.Gps, ViewSubType, 4160),
             Unit(0x49, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, ViewSubType),
             Unit(0x53, "VBox05_100HzSpeedSensor", "Speed sensor 5-100 Hz", ModuleFunctions.Gps, ViewSubType),
-            Unit(0x55, "IMU", "IMU", ModuleFunctions.IMU, AnySubType),
-            Unit(0x5D, "GalviVan_Japan", "GalviVan", ModuleFunctions.Gps, 0x00),
-            Unit((byte)UnitType.VBOX4, "VBox4", "VBOX 4", ModuleFunctions.Gps, (byte)'a'),
+            Unit(0x55, "IMU", "IMU", ModuleFunctions.IMU, AnySubType, 4097),
+            Unit(0x5D, "GalviVan_Japan", "GalviVan", ModuleFunctions.Gps, 0x00, 16384),
+            Unit((byte)UnitType.VBOX4, "VBox4", "VBOX 4", ModuleFunctions.Gps, (byte)'a', 8192),
         };
 
         private static string moduleDefinitionXmlFile;
@@ -112,7 +114,7 @@ namespace Melmevo.Core
             return (subType.HasValue ? module?.GetDescription(subType.Value) : null) ?? module?.UserFriendlyName;
         }
 
-        private static ModuleDefinition Unit(byte unitType, string melmevoName, string userFriendlyName, ModuleFunctions functions, byte defaultSubType) =>
-            new ModuleDefinition(unitType, melmevoName, userFriendlyName, DefaultSizeOfEeprom, functions, defaultSubType);
+        private static ModuleDefinition Unit(byte unitType, string melmevoName, string userFriendlyName, ModuleFunctions functions, byte defaultSubType, int sizeOfEeprom = DefaultSizeOfEeprom) =>
+            new ModuleDefinition(unitType, melmevoName, userFriendlyName, sizeOfEeprom, functions, defaultSubType);
     }
 }

@@ -138,7 +138,7 @@ namespace Melmevo.VBox.Setup
         #region DLL Imports
 
         [ImportMany(AllowRecomposition = true, RequiredCreationPolicy = CreationPolicy.NonShared)]
-        private IEnumerable<Lazy<IMelmevoModule, IMelmevoModuleAttribute>> ModulesDll { get; set; }
+        private IEnumerable<ExportFactory<IMelmevoModule, IMelmevoModuleAttribute>> ModulesDll { get; set; }
 
         [ImportMany(AllowRecomposition = true, RequiredCreationPolicy = CreationPolicy.NonShared)]
         private IEnumerable<Lazy<Control, IMelmevoModuleUIAttribute>> ViewsDll { get; set; }
@@ -1104,7 +1104,7 @@ namespace Melmevo.VBox.Setup
         private IMelmevoModule RetrieveModule(short requiredUnitType)
         {
             IMelmevoModule module = null;
-            Lazy<IMelmevoModule, IMelmevoModuleAttribute> defaultModule = null;
+            ExportFactory<IMelmevoModule, IMelmevoModuleAttribute> defaultModule = null;
             byte _unitType = (byte)(requiredUnitType >> 8);
             byte _subType = (byte)requiredUnitType;
             byte _defaultSubType = 0;
@@ -1116,7 +1116,7 @@ namespace Melmevo.VBox.Setup
                 _defaultSubType = def.DefaultSubType.Value;
             }
 
-            foreach (Lazy<IMelmevoModule, IMelmevoModuleAttribute> item in ModulesDll)
+            foreach (ExportFactory<IMelmevoModule, IMelmevoModuleAttribute> item in ModulesDll)
             {
                 if (module != null)
                 {
@@ -1130,7 +1130,7 @@ namespace Melmevo.VBox.Setup
                         if ((byte)s == _subType)
                         {
                             Logger.Debug("Creating new instance of unit viewmodel.");
-                            module = item.Value;
+                            module = item.CreateExport().Value;
                             Logger.Debug("viewmodel created");
                             break;
                         }
@@ -1146,7 +1146,7 @@ namespace Melmevo.VBox.Setup
 
             // The fallback is created only here, so a plug-in that is passed over is never
             // instantiated.
-            return module == null && defaultModule != null ? defaultModule.Value : module;
+            return module == null && defaultModule != null ? defaultModule.CreateExport().Value : module;
         }
 
         /// <summary>
@@ -1156,7 +1156,7 @@ namespace Melmevo.VBox.Setup
         private List<byte> GetSupportedUnitTypes()
         {
             List<byte> unitTypes = new List<byte>();
-            foreach (Lazy<IMelmevoModule, IMelmevoModuleAttribute> item in ModulesDll)
+            foreach (ExportFactory<IMelmevoModule, IMelmevoModuleAttribute> item in ModulesDll)
             {
                 foreach (short s in item.Metadata.UnitType)
                 {

@@ -17,8 +17,8 @@ namespace VBoxUnit
 {
     public sealed partial class Unit : IDisposable
     {
-        /// <summary>Settings memory of a unit whose size is not given: the 8 KB of a VBOX 3i layout.</summary>
-        public const int DefaultMemorySize = 8192;
+        /// <summary>Settings memory of a unit whose size is not given: the 16 KB of the largest module's settings image (GalviVan's).</summary>
+        public const int DefaultMemorySize = 16384;
 
         private readonly PseudoTerminal line;
         private readonly Thread thread;

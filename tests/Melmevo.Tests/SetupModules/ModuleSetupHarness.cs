@@ -46,13 +46,22 @@ namespace Melmevo.Tests.SetupModules
             // ModuleSetup is made through the constructor the composition calls, with the port it
             // imports, and exported to the modules, which import it by name. Its own part cannot be
             // read under Mono (its message box callbacks take MessageBoxResult, which the tests do
-            // not stand in since the licence checks read it), so its import of the modules is
-            // given the container's exports as the composition would give them.
+            // not stand in since the licence checks read it), so its import of the modules (a part
+            // factory of each) is composed on a part that declares the same import, and handed to it.
             ModuleSetup = new ModuleSetup(new ComPort(Unit.PortName));
             container = new CompositionContainer(Catalogue);
             container.ComposeExportedValue<ModuleSetup>("ModuleSetup", ModuleSetup);
+            var imports = new ModuleImports();
+            container.SatisfyImportsOnce(imports);
             typeof(ModuleSetup).GetProperty("ModulesDll", BindingFlags.Instance | BindingFlags.NonPublic)
-                               .SetValue(ModuleSetup, container.GetExports<IMelmevoModule, IMelmevoModuleAttribute>());
+                               .SetValue(ModuleSetup, imports.ModulesDll);
+        }
+
+        /// <summary>ModuleSetup's import of the modules, as it declares it.</summary>
+        private sealed class ModuleImports
+        {
+            [ImportMany(AllowRecomposition = true, RequiredCreationPolicy = CreationPolicy.NonShared)]
+            public IEnumerable<ExportFactory<IMelmevoModule, IMelmevoModuleAttribute>> ModulesDll { get; set; }
         }
 
         /// <summary>A module's settings layout (its Model's EepromDefinition by default).</summary>
