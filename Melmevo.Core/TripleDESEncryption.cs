@@ -7,13 +7,17 @@ using System.Security.Cryptography;
 namespace Melmevo.Core
 {
     /// <summary>
-    /// Triple DES encryption of settings and data files. The device key is not part of this source:
-    /// until <see cref="Key"/> is set, every call fails with a <see cref="CryptographicException"/>.
+    /// Triple DES encryption of settings and data files. The callers make it and use it at once, so
+    /// it holds its key itself: <see cref="DefaultKey"/>, a value chosen here (the device key is not
+    /// part of this source).
     /// </summary>
     public class TripleDESEncryption
     {
+        /// <summary>The key every instance starts with: the bytes 0x01 to 0x18 (chosen).</summary>
+        private static readonly byte[] DefaultKey = Enumerable.Range(1, 24).Select(b => (byte)b).ToArray();
+
         /// <summary>The 16 or 24 byte key.</summary>
-        public byte[] Key { get; set; }
+        public byte[] Key { get; set; } = DefaultKey;
 
         /// <summary>The 8 byte initialisation vector (all zero when not set).</summary>
         public byte[] IV { get; set; } = new byte[8];
