@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
@@ -47,15 +48,35 @@ namespace Melmevo.Tests.SetupUI
             }
         }
 
-        [Fact]
-        public void FindsTheModuleAndTheViewOfAUnitType()
+        /// <summary>The set-up program's own output folder (124's bin, of the tests' configuration and framework).</summary>
+        private static string ProgramFolder()
         {
-            // ModuleSetup's own assembly (Melmevo.VBox.Setup.dll) holds windows, which do not load
-            // under Mono: its parts are not read here, and the ModuleSetup the modules import is
+            var tests = new DirectoryInfo(Path.GetDirectoryName(typeof(SetupCatalogueTests).Assembly.Location));
+            return Path.Combine(tests.Parent.Parent.Parent.Parent.Parent.FullName, "124_MelmevoSetupUI", "bin", tests.Parent.Name, tests.Name);
+        }
+
+        [Fact]
+        public void TheProgramsFolderHoldsEachDeviceModule_AndFindsTheModuleAndTheViewOfAUnitType()
+        {
+            // the program's catalogue of its own folder takes each device module (the README's
+            // VBox Setup rows)
+            using (var catalogue = SetupCatalogue.Create(ProgramFolder()))
+            {
+                var files = catalogue.Catalogs.OfType<DirectoryCatalog>().Single().LoadedFiles.Select(Path.GetFileName);
+                Assert.Subset(new HashSet<string>(files), new HashSet<string>(new[]
+                {
+                    "ADC02_TC8", "ADC03", "CAN02", "Dac02", "Fim", "GalviVan_Japan", "GPS", "Imu", "IMU04", "MIM01", "VB3iSpeedSensor",
+                    "VBox05_100HzSpeedSensor", "VBox3", "VBox3i", "VBox3iRobot", "VBox4", "VBoxII", "VBoxII_SX_SL", "VBoxMicro",
+                }.Select(module => "Melmevo.VBox.Setup." + module + ".dll")));
+            }
+
+            // ModuleSetup's own assembly (Melmevo.VBox.Setup.dll) holds windows, and most modules
+            // and views dialogs or converters, which do not load under Mono: ADC03's module and
+            // view are read from the program's folder, and the ModuleSetup the module imports is
             // handed to the container as the program's port is
             foreach (string file in new[] { "Melmevo.VBox.Setup.ADC03.dll", "Melmevo.SetupUI.ADC03.dll" })
             {
-                File.Copy(Built(file), Path.Combine(folder, file));
+                File.Copy(Path.Combine(ProgramFolder(), file), Path.Combine(folder, file));
             }
 
             using (var container = new CompositionContainer(SetupCatalogue.Create(folder, null)))

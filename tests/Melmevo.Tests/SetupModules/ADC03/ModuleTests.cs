@@ -1,7 +1,12 @@
 extern alias ADC03Module;
 
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using Melmevo.FileRoutines;
 using Melmevo.Tests.VBoxSetup;
 using Xunit;
 using ViewModel = ADC03Module::Melmevo.VBox.Setup.ViewModel;
@@ -20,18 +25,51 @@ namespace Melmevo.Tests.SetupModules.ADC03
         private static readonly int Timer = ModuleSetupHarness.Offset(Eeprom, "VBoxCanSettings.Timer");
 
         [Fact]
-        public void ModuleSetup_LoadsTheModuleForTheUnit_AndASettingChangedIsWrittenToTheUnit()
+        public void ModuleSetup_LoadsTheModuleForTheUnit_ASettingChangedIsWrittenToTheUnit_AndTheNextConnectReadsItAfresh()
         {
             using (var setup = new ModuleSetupHarness(0x0F, '0', Marshal.SizeOf(Eeprom), m => BitConverter.GetBytes((ushort)100).CopyTo(m, Timer)))
             {
                 var module = Assert.IsType<ViewModel>(setup.Connect());
                 Assert.Equal(100, module.TimerMilliSeconds);
 
+                // the write command writes only a changed module (its IsChanged); Mono's port stops
+                // the command, so the harness writes the image as the unit update does
                 module.TimerMilliSeconds = 250;
+                Assert.True(module.IsChanged);
                 setup.WriteSettings(module.GetEepromDataAsByteList());
-
                 Assert.Equal(250, BitConverter.ToUInt16(setup.Unit.Memory, Timer));
+
+                // disconnected, the unit's settings changed, and connected again
+                setup.ModuleSetup.DisconnectFromUnit(true);
+                BitConverter.GetBytes((ushort)400).CopyTo(setup.Unit.Memory, Timer);
+                var again = Assert.IsType<ViewModel>(setup.Connect());
+                Assert.NotSame(module, again);
+                Assert.Equal(400, again.TimerMilliSeconds);
             }
+        }
+
+        [Fact]
+        public void ASettingSavedToASettingsFile_LoadsBackIntoTheModule()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ADC03_" + Guid.NewGuid().ToString("N") + ".rsf");
+            using (var setup = new ModuleSetupHarness(0x0F, '0', Marshal.SizeOf(Eeprom), m => BitConverter.GetBytes((ushort)100).CopyTo(m, Timer)))
+            {
+                var module = Assert.IsType<ViewModel>(setup.Connect());
+                module.TimerMilliSeconds = 250;
+
+                // the save and load commands ask for the file name through WPF's dialogs, which
+                // Mono has not: the file routines are given what the module's save gives them, and
+                // the module its model from what the load reads, as its load makes it
+                Assert.True(MelmevoSettingsFiles.Save(file, module.UnitType, module.SubType, module.Version, module.SerialNumber, module.GetEepromDataAsByteList().ToArray()).Item1);
+                module.TimerMilliSeconds = 500;
+                byte[] data = null;
+                var extraData = new List<(MelmevoSettingsFiles.RsfExtraData, object)>();
+                Assert.True(MelmevoSettingsFiles.Load(file, module.UnitType, 0xAA, new Version(0, 0, 0), null, ref data, ref extraData, out string error, out _), error);
+                typeof(ViewModel).GetMethod("CreateModel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(module, new object[] { data });
+
+                Assert.Equal(250, module.TimerMilliSeconds);
+            }
+            File.Delete(file);
         }
     }
 }
