@@ -36,6 +36,7 @@ namespace Melmevo.Tests.SetupUI.VBox
                 Assert.Equal(2, viewModel.UnitTimeOffsetInHours);
 
                 viewModel.UnitTimeOffsetInHours = -5;
+                Assert.True(viewModel.IsChanged);
                 setup.WriteSettings(viewModel.GetEepromDataAsByteList());
 
                 Assert.Equal(-5 * 3600, BitConverter.ToInt32(setup.Unit.Memory, TimeZone));
