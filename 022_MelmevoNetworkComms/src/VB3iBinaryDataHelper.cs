@@ -270,7 +270,7 @@ namespace Melmevo.NetworkComms
                 if ((tempInt & 0x800000) == 0x800000)
                 {
                     vbData.HeightMetres = 0x1000000 - (double)tempInt;
-                    vbData.HeightMetres = vbData.HeightMetres * 0;
+                    vbData.HeightMetres = vbData.HeightMetres / -100;
                 }
                 else
                 {

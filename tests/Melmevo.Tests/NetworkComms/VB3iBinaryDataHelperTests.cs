@@ -12,7 +12,7 @@ namespace Melmevo.Tests.NetworkComms
         private static byte[] Message()
         {
             var bytes = new List<byte>(Encoding.ASCII.GetBytes("$VBOX3i,"));
-            ulong channels = (ulong)(VBoxChannel.Status | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Velocity | VBoxChannel.Heading);
+            ulong channels = (ulong)(VBoxChannel.Status | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Velocity | VBoxChannel.Heading | VBoxChannel.Height);
             bytes.AddRange(new byte[] { 0, 0, 0, (byte)channels, 0, 0, 0, 0, (byte)',' });
             bytes.Add(0x87);                                  // DGPS, 7 satellites
             bytes.AddRange(new byte[] { 0x45, 0x1F, 0x50 });  // 4530000 hundredths of a second
@@ -20,6 +20,7 @@ namespace Melmevo.Tests.NetworkComms
             bytes.AddRange(new byte[] { 0x00, 0x5B, 0xEF, 0x28 }); // 6025000 = 60.25 minutes west
             bytes.AddRange(new byte[] { 0x15, 0x18 });        // 5400 = 54 knots
             bytes.AddRange(new byte[] { 0x23, 0x28 });        // 9000 = 90 degrees
+            bytes.AddRange(new byte[] { 0xFF, 0xFB, 0x2E });  // 24-bit two's complement -1234 = -12.34 m
             bytes.AddRange(new byte[] { 0x00, 0x00 });        // checksum
             return bytes.ToArray();
         }
@@ -38,6 +39,7 @@ namespace Melmevo.Tests.NetworkComms
             Assert.Equal(-60.25, sample.LongitudeXMinutes, 6);
             Assert.Equal(100.0, sample.SpeedKilometresPerHour, 1);
             Assert.Equal(90.0, sample.Heading, 6);
+            Assert.Equal(-12.34, sample.HeightMetres, 6);
             Assert.Equal("$VB", Encoding.ASCII.GetString(rest));
         }
 
