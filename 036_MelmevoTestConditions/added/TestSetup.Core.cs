@@ -12,6 +12,9 @@ namespace Melmevo.TestConditions
         private readonly Dictionary<Condition, double> conditionTrueSince = new Dictionary<Condition, double>();
         private readonly HashSet<Condition> conditionsRaised = new HashSet<Condition>();
         private ValidationResult? primedValidationFailure;
+
+        /// <summary>The start condition was met when the last run started, ended or was reset, and has not been seen unmet since.</summary>
+        private bool startStillMet;
         private string gnssSpeedChannelName, gnssHeadingChannelName;
 
         /// <summary>Met while a run is in progress: the run is dropped without a result and the setup waits for its start again.</summary>
@@ -69,6 +72,7 @@ namespace Melmevo.TestConditions
             startDistance = endDistance = double.NaN;
             lastLine = null;
             Status = TestStatus.None;
+            startStillMet = true;
         }
 
         /// <summary>
@@ -104,16 +108,16 @@ namespace Melmevo.TestConditions
 
         /// <summary>
         /// The time (seconds of the step's day) at which a condition was raised: for a condition
-        /// held for a delay, the time it became true plus the delay, else its own event time.
+        /// held for a delay, the time it became true plus the delay, else its own event time;
+        /// either within the step evaluated (a condition met before it keeps its first time).
         /// </summary>
         private double EventTimeOf(Condition condition, Step step)
         {
             double delay = (double)condition.DelayBeforeRaisingCondition;
-            if (!double.IsNaN(delay) && delay > 0 && conditionTrueSince.TryGetValue(condition, out double since))
-            {
-                return since + delay - (step.Day * SecondsInADay);
-            }
-            return (double)condition.EventTime;
+            double eventTime = !double.IsNaN(delay) && delay > 0 && conditionTrueSince.TryGetValue(condition, out double since)
+                ? since + delay - (step.Day * SecondsInADay)
+                : (double)condition.EventTime;
+            return step.OldTime <= step.Time ? Math.Max(step.OldTime, Math.Min(step.Time, eventTime)) : eventTime;
         }
 
         private double? GetHeading(Sample sample)

@@ -154,12 +154,22 @@ namespace Melmevo.TestConditions
                     Status |= TestStatus.PreStartConditionMet;
                 }
 
-                if ((status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet && Evaluate(startCondition, step))
+                // After a run ends or is reset, its start condition has to be met afresh: it is
+                // watched until it is no longer met.
+                bool primed = (status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet;
+                bool startMet = (primed || startStillMet) && Evaluate(startCondition, step);
+                if (startStillMet)
+                {
+                    startStillMet = startMet;
+                    startMet = false;
+                }
+
+                if (primed && startMet)
                 {
                     StartConditionMet(step, EventTimeOf(startCondition, step));
                     CheckValidation(TestStartValidationCondition, step);
                 }
-                else if ((status & TestStatus.PreStartConditionMet) == TestStatus.PreStartConditionMet && TestPrimedNotRunningValidationCondition != null
+                else if (primed && TestPrimedNotRunningValidationCondition != null
                     && Evaluate(TestPrimedNotRunningValidationCondition, step))
                 {
                     // Primed but not yet running: the failure counts against the run that starts next.
@@ -179,6 +189,16 @@ namespace Melmevo.TestConditions
             {
                 CentrelineDeviation.CalculateCentreLineAndDeviation(step.Speed, GetHeading(sample) ?? 0d, distance, sampleRateHz);
                 Status = (status & ~(TestStatus.CentrelineDeviationNotEnoughData | TestStatus.CentrelineDeviationThresholdExceeded | TestStatus.CentrelineDeviationOutsideTolerance)) | CentrelineDeviation.Status;
+            }
+
+            // Where a run may restart on the sample that ends it, its start condition is watched
+            // through the run: only a start met afresh (not met on the sample before) restarts it.
+            bool startMetAfresh = false;
+            if (allowRestartOnEndCondition)
+            {
+                bool startMetNow = Evaluate(startCondition, step);
+                startMetAfresh = startMetNow && !startStillMet;
+                startStillMet = startMetNow;
             }
 
             if (resetCondition != null && Evaluate(resetCondition, step))
@@ -255,16 +275,17 @@ namespace Melmevo.TestConditions
 
                 CheckValidation(TestEndValidationCondition, step);
                 FinishTest(TestStatus.None);
-                if (allowRestartOnEndCondition)
+                if (startMetAfresh)
                 {
-                    // The end of this run is the start of the next.
-                    StartConditionMet(step, (double)endLine.UtcTimeIncludingDayCount - (step.Day * SecondsInADay));
+                    // The sample that ends this run starts the next.
+                    StartConditionMet(step, EventTimeOf(startCondition, step));
                 }
             }
         }
 
         private void StartConditionMet(Step step, double eventTime)
         {
+            startStillMet = true;
             lineResults.Clear();
             validationErrors.Clear();
             foreach (MelmevoChannelResult channel in RequiredChannels)
@@ -313,6 +334,7 @@ namespace Melmevo.TestConditions
 
             Status = resultStatus;
             startDistance = endDistance = double.NaN;
+            startStillMet = true;
         }
 
         private bool Evaluate(Condition condition, Step step) => HeldForDelay(condition, step, condition.Evaluate(step.VBoxType, step.Sample, step.OldSample, step.Time, step.OldTime, step.Distance, step.OldDistance, step.SampleRateHz, step.Day, step.OldDay));

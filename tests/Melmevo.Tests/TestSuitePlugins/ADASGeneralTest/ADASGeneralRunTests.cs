@@ -1,67 +1,72 @@
-using System.Collections.ObjectModel;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
 using Melmevo.VBOXTestSuite.ADASGeneralTest;
+using Melmevo.VBOXTestSuite.PluginBase;
+using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Xunit;
 
 namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
 {
     /// <summary>
-    /// An ADAS run between a rising and a falling trigger, the start also waiting for the minimum
-    /// speed, with the conditions made as ADASGeneralTestCondition makes them (its settings hold WPF
-    /// types); the plug-in's run result takes its columns from the result as the grid's GotResult
-    /// has it do.
+    /// ADAS runs from a start trigger level to an end trigger level, found by the test setup the
+    /// plug-in's own service makes from its settings (given as a user gives them), on a VBO file
+    /// opened as the program opens it; each run result takes its columns from the setup's result
+    /// as the grid's GotResult has it do.
     /// </summary>
-    public class ADASGeneralRunTests
+    public class ADASGeneralRunTests : IDisposable
     {
-        private const double StartTime = 36000.0;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "adas-run-" + Guid.NewGuid().ToString("N"));
 
-        private static Sample MakeSample(double time, double speedKmh, double trigger)
-        {
-            var standard = new StandardChannels();
-            standard.Channels.Add(new MelmevoChannel("time", time, VBoxChannel.Time));
-            standard.Channels.Add(new MelmevoChannel("velocity kmh", speedKmh, VBoxChannel.Speed));
-            standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
-            standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
-            standard.Channels.Add(new MelmevoChannel("trigger", trigger, VBoxChannel.BrakeTrigger));
-            return new Sample(standard, new CalculatedChannels(), new CanChannels());
-        }
+        public ADASGeneralRunTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
 
         [Fact]
-        public void RunStartsOnlyOnceTheTriggerIsOnAndTheMinimumSpeedIsReached()
+        public async Task EachRunFrom50To80KmhStartsOnlyWhenTheSpeedComesUpThrough50Again()
         {
-            var trigger = new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger);
-            var start = new AndCondition(new Collection<IEvaluatesToBoolean>
-            {
-                new TestCondition(trigger, TriggerCondition.GreaterThanOrEqual, 1, true),
-                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.GreaterThanOrEqual, 30, true)
-            });
-            var end = new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(trigger, TriggerCondition.LessThanOrEqual, 0, true) });
-            var setup = new TestSetup(start, end, null, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+            // 30 km/h, up at 4 m/s2 (14.4 km/h a second) to 94.8, down to 22.8; then twice up at
+            // 5 m/s2 (18 km/h a second) and down again.
+            string path = Path.Combine(folder, "three runs.vbo");
+            VboRun.WriteVbo(path, VboRun.Speeds(30, (1, 0), (4.5, 14.4), (4, -18), (1, 0), (4, 18), (4, -18), (1, 0), (4, 18), (1, 0)));
+            var session = await VboRun.OpenAsync(path);
 
-            // 10 Hz, 10 km/h rising by 2 km/h a sample; the trigger is on from sample 5 (20 km/h) to
-            // sample 29 and off from sample 30.
-            var samples = new Collection<Sample>();
-            for (int i = 0; i < 40; i++)
+            var settings = new ADASGeneralSettings
             {
-                samples.Add(MakeSample(StartTime + (0.1 * i), 10 + (2 * i), i >= 5 && i < 30 ? 1 : 0));
+                StartConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null),
+                EndConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null),
+                EndConditionIncreasingTriggerMode = true,
+            };
+            settings.StartConditionTriggerValue = 50;
+            settings.EndConditionTriggerValue = 80;
+            var plugin = new ADASGeneralTestViewModel();
+            plugin.OverWriteSettings(settings);
+            var setups = ((ITestService)plugin.GetService()).AllTestSetups(plugin, session, null, new List<TestConditionBase>());
+            VboRun.Feed(session, setups);
+
+            var runs = setups.Cast<TestSetup>().Single().Results.Select(r =>
+            {
+                var run = new ADASTestResult();
+                run.SetResultContentColumns(r);
+                return run;
+            }).ToList();
+
+            // 50 to 80 km/h (13.89 to 22.22 m/s): at 4 m/s2 2.083 s and (22.22^2 - 13.89^2) / 8 =
+            // 37.61 m, 0.408 g; at 5 m/s2 1.667 s and 30.09 m.
+            Assert.Equal(3, runs.Count);
+            Assert.Equal(2.083, (double)runs[0].Time.Value, 3);
+            Assert.Equal(37.61, (double)runs[0].Distance.Value, 1);
+            Assert.Equal(0.408, (double)runs[0].AvgAccel.Value, 3);
+            foreach (var run in runs.Skip(1))
+            {
+                Assert.Equal(1.667, (double)run.Time.Value, 3);
+                Assert.Equal(30.09, (double)run.Distance.Value, 1);
+                Assert.Equal(80.0, (double)run.EndSpeed.Value, 2);
             }
-
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
-
-            var run = new ADASTestResult();
-            run.SetResultContentColumns(Assert.Single(setup.Results));
-
-            // The trigger alone would start at sample 5; with 30 km/h also needed the run starts at
-            // sample 10 and ends at sample 30: 2.0 s, ending at 70 km/h, 27.78 m at a mean 50 km/h.
-            Assert.Equal(StartTime + 1.0, (double)setup.Results[0].StartTime, 2);
-            Assert.Equal(2.0, (double)run.Time.Value, 2);
-            Assert.Equal(70.0, (double)run.EndSpeed.Value, 2);
-            Assert.Equal(27.78, (double)run.Distance.Value, 1);
         }
     }
 }
