@@ -107,7 +107,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     return new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
                     new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, Core.Maths.Compare(MySettings.StartValueInBaseUnit, 0, 1e-11)
-                != ValueIs.LessThan ? TriggerCondition.GreaterThan : TriggerCondition.LessThan, MySettings.StartValueInBaseUnit, true)
+                != ValueIs.LessThan ? TriggerCondition.ValueGreaterThanAndIncreasing : TriggerCondition.ValueLessThanAndDecreasing, MySettings.StartValueInBaseUnit, true)
                 });
                 }
 
@@ -115,7 +115,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                 // at rest first.
                 return new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.LessThan, 0, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueLessThanAndDecreasing, 0, true)
                 });
             }
         }
@@ -133,7 +133,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.LessThan, 0, true),
+                            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueLessThanAndDecreasing, 0, true),
                         });
                     }
 
@@ -144,7 +144,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.LessThan, 0, true),
+                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.ValueLessThanAndDecreasing, 0, true),
                         });
                     }
 
@@ -153,7 +153,7 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
                     {
                         return new OrCondition(new Collection<IEvaluatesToBoolean>
                         {
-                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.GreaterThan, MySettings.StartValueInBaseUnit, true),
+                            new TestCondition(MySettings.StartChannelOrGate.Channel.Channel, TriggerCondition.ValueGreaterThanAndIncreasing, MySettings.StartValueInBaseUnit, true),
                         });
                     }
 

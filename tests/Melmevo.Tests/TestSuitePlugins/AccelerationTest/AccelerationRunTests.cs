@@ -1,64 +1,83 @@
-using System.Collections.ObjectModel;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
 using Melmevo.VBOXTestSuite.AccelerationTest;
+using Melmevo.VBOXTestSuite.PluginBase;
+using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Xunit;
 
 namespace Melmevo.Tests.TestSuitePlugins.AccelerationTest
 {
     /// <summary>
-    /// An acceleration run from a start speed to an end speed, found by the test conditions the
-    /// plug-in builds for a speed start and a speed end (speed passing each value); the plug-in's run
-    /// result takes its columns from the test setup's result as the grid's GotResult has it do
-    /// (AccelSettings, the view model and the grid's columns hold WPF types, so the conditions are
-    /// made here as AccelTestCondition makes them).
+    /// Acceleration runs from a start speed to an end speed, found by the test setup the plug-in's
+    /// own service makes from its settings (given as a user gives them), on VBO files opened as the
+    /// program opens them; each run result takes its columns from the setup's result as the grid's
+    /// GotResult has it do. The run is reset only when the speed comes up through the start speed
+    /// again, not while it stays above it.
     /// </summary>
-    public class AccelerationRunTests
+    public class AccelerationRunTests : IDisposable
     {
-        private const double StartTime = 36000.0;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "accel-run-" + Guid.NewGuid().ToString("N"));
 
-        private static Sample MakeSample(double time, double speedKmh)
+        public AccelerationRunTests() => Directory.CreateDirectory(folder);
+
+        public void Dispose() => Directory.Delete(folder, true);
+
+        private async Task<List<AccelTestResult>> RunsAsync(string name, List<double> speedsKmh, double startKmh)
         {
-            var standard = new StandardChannels();
-            standard.Channels.Add(new MelmevoChannel("time", time, VBoxChannel.Time));
-            standard.Channels.Add(new MelmevoChannel("velocity kmh", speedKmh, VBoxChannel.Speed));
-            standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
-            standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
-            return new Sample(standard, new CalculatedChannels(), new CanChannels());
+            string path = Path.Combine(folder, name);
+            VboRun.WriteVbo(path, speedsKmh);
+            var session = await VboRun.OpenAsync(path);
+
+            var settings = new AccelSettings { StartChannelOrGate = new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed))), EndSpeed = 100 };
+            settings.StartValue = startKmh;
+            var plugin = new AccelerationTestViewModel();
+            plugin.OverWriteSettings(settings);
+            var setups = ((ITestService)plugin.GetService()).AllTestSetups(plugin, session, null, new List<TestConditionBase>());
+            VboRun.Feed(session, setups);
+
+            return setups.Cast<TestSetup>().Single().Results.Select(r =>
+            {
+                Assert.Equal(TestStatus.None, r.Status & TestStatus.Reset);
+                var run = new AccelTestResult();
+                run.SetResultContentColumns(r);
+                return run;
+            }).ToList();
         }
 
-        private static OrCondition SpeedPasses(double kmh) => new OrCondition(new Collection<IEvaluatesToBoolean>
+        [Theory]
+        [InlineData(0, 9.95, 138.9, 0.2833)]
+        [InlineData(20, 8.0, 133.3, 0.2833)]
+        public async Task RunTo100KmhGivesItsTimeDistanceEndSpeedAndMeanAcceleration(double startKmh, double seconds, double metres, double g)
         {
-            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, kmh, true)
-        });
+            // Standing 1 s, then 10 km/h a second to 110 km/h. From 0 (a zero start speed is taken
+            // as the 0.5 km/h minimum GPS speed, passed 0.05 s after the launch): 9.95 s, 138.9 m
+            // at a mean 50 km/h; from 20 km/h: 8 s at a mean 60 km/h (16.67 m/s); both 0.2833 g
+            // (27.78 m/s in 10 s).
+            var run = Assert.Single(await RunsAsync("0 to 100.vbo", VboRun.Speeds(0, (1, 0), (11, 10), (1, 0)), startKmh));
+
+            Assert.Equal(seconds, (double)run.Time.Value, 2);
+            Assert.Equal(metres, (double)run.Distance.Value, 1);
+            Assert.Equal(100.0, (double)run.EndSpeed.Value, 2);
+            Assert.Equal(g, (double)run.AvgAccel.Value, 4);
+        }
 
         [Fact]
-        public void RunFrom20To100KmhGivesItsTimeDistanceEndSpeedAndMeanAcceleration()
+        public async Task TwoRunsFromStandstillAreTwoResults()
         {
-            var setup = new TestSetup(SpeedPasses(20), SpeedPasses(100), null, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+            // 0 to 100 km/h in 8 s (on to 112.5), down to a stop, then 0 to 100 km/h in 12 s; each
+            // timed from 0.5 km/h, 0.04 s and 0.06 s after its launch.
+            var runs = await RunsAsync("two runs.vbo", VboRun.Speeds(0, (1, 0), (9, 12.5), (9, -12.5), (1, 0), (13, 100 / 12d), (1, 0)), 0);
 
-            // 10 Hz, 10 km/h rising by 2 km/h a sample: 20 km/h at sample 5, 100 km/h at sample 45.
-            var samples = new Collection<Sample>();
-            for (int i = 0; i < 60; i++)
-            {
-                samples.Add(MakeSample(StartTime + (0.1 * i), 10 + (2 * i)));
-            }
-
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
-
-            var run = new AccelTestResult();
-            run.SetResultContentColumns(Assert.Single(setup.Results));
-
-            // 4.0 s from 20 to 100 km/h; 80 km/h = 22.22 m/s in 4 s = 5.556 m/s2 = 0.5665 g; at a mean
-            // 60 km/h (16.67 m/s) for 4 s the car covers 66.67 m.
-            Assert.Equal(4.0, (double)run.Time.Value, 2);
-            Assert.Equal(100.0, (double)run.EndSpeed.Value, 2);
-            Assert.Equal(0.5665, (double)run.AvgAccel.Value, 4);
-            Assert.Equal(66.67, (double)run.Distance.Value, 0);
+            Assert.Equal(2, runs.Count);
+            Assert.Equal(7.96, (double)runs[0].Time.Value, 2);
+            Assert.Equal(0.354, (double)runs[0].AvgAccel.Value, 3);
+            Assert.Equal(11.94, (double)runs[1].Time.Value, 2);
+            Assert.Equal(0.236, (double)runs[1].AvgAccel.Value, 3);
         }
     }
 }
