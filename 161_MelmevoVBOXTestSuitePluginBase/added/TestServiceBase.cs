@@ -495,8 +495,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         /// <summary>
         /// Buffers the record and passes the buffer to the session's grid area, which processes
-        /// the record five places into the buffer (so that five earlier and the later records are
-        /// at hand); the records before those five are dropped.
+        /// the record five places before the newest (so that up to five earlier and the five later
+        /// records are at hand); the records before those five earlier ones are dropped.
         /// </summary>
         private void ProcessTestRecord(PluginType plugin, SessionBase session, GNSSGroupChannelsRecord record, bool lastSampleInSession)
         {
@@ -511,16 +511,20 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 bufferedRecords[session] = buffer;
             }
             buffer.Add(record);
-            if (buffer.Count <= RecordsKeptBeforeProcessed * 2)
+            int index = buffer.Count - 1 - RecordsKeptBeforeProcessed;
+            if (index < 0)
             {
                 return;
             }
-            grid.Process(buffer, session, out var processed, out _, -1, lastSampleInSession);
+            grid.Process(buffer, session, out var processed, out _, index, lastSampleInSession);
             plugin.lastSampleProcessed = processed;
-            buffer.RemoveAt(0);
+            if (buffer.Count > RecordsKeptBeforeProcessed * 2)
+            {
+                buffer.RemoveAt(0);
+            }
         }
 
-        /// <summary>At the end of a session, the records still in the buffer are processed in turn; the last is the end of the session.</summary>
+        /// <summary>At the end of a session, the buffered records not yet processed (the last five, or all of a shorter session) are processed in turn; the last is the end of the session.</summary>
         private void FlushTestRecords(PluginType plugin, SessionBase session)
         {
             if (!bufferedRecords.TryGetValue(session, out var buffer))
@@ -533,8 +537,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 return;
             }
-            int first = buffer.Count <= RecordsKeptBeforeProcessed * 2 ? 0 : RecordsKeptBeforeProcessed + 1;
-            for (int index = first; index < buffer.Count; index++)
+            for (int index = Math.Max(0, buffer.Count - RecordsKeptBeforeProcessed); index < buffer.Count; index++)
             {
                 grid.Process(buffer, session, out var processed, out _, index, index == buffer.Count - 1);
                 plugin.lastSampleProcessed = processed;
