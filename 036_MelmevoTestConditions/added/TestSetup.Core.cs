@@ -116,7 +116,7 @@ namespace Melmevo.TestConditions
             double delay = (double)condition.DelayBeforeRaisingCondition;
             double eventTime = !double.IsNaN(delay) && delay > 0 && conditionTrueSince.TryGetValue(condition, out double since)
                 ? since + delay - (step.Day * SecondsInADay)
-                : (double)condition.EventTime;
+                : step.Vbb == null ? (double)condition.EventTime : ((double)condition.EventTime / 10000d) - (step.Day * SecondsInADay);
             return step.OldTime <= step.Time ? Math.Max(step.OldTime, Math.Min(step.Time, eventTime)) : eventTime;
         }
 

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO.MemoryMappedFiles;
 using System.Linq;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
+using Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.Utilities;
 
 namespace Melmevo.TestConditions
@@ -140,7 +142,29 @@ namespace Melmevo.TestConditions
             }
 
             int day = GetDay(sample), oldDay = GetDay(oldSample);
-            var step = new Step(vboxType, sample, oldSample, time, oldTime, day, oldDay, sampleRateHz, gnssSpeedChannelName);
+            var step = new Step(vboxType, sample, oldSample, time, oldTime, day, oldDay, sampleRateHz, gnssSpeedChannelName) { Heading = GetHeading(sample) };
+            Process(step, () => mfdd?.CheckConditions(vboxType, gpsLatency, data, index, previous, time, step.OldTime, step.Speed, step.OldSpeed, distance, step.OldDistance, sampleRateHz));
+        }
+
+        /// <summary>
+        /// Processes the record at index of a VBB file: its conditions are evaluated on the file's
+        /// records (their VBB form), as the samples of ProcessData's other form are.
+        /// </summary>
+        public void ProcessData(VbbFile Vbb, MemoryMappedViewAccessor accessor, List<(int Count, VbbFile.GroupRecord GpsGroup, List<(int Position, List<VbbFile.GroupRecord> CanGroup)> CanGroupList)> data, int index, double sampleRateHz)
+        {
+            if (index < 1 || index >= data.Count)
+            {
+                return;
+            }
+
+            var step = new Step(Vbb, accessor, data, index, sampleRateHz);
+            Process(step, () => mfdd?.CheckConditions(step.VBoxType, Vbb, accessor, Vbb.GpsGroup, data, step.SpeedChannel, index, sampleRateHz, null, step.Time, step.OldTime, distance, step.OldDistance));
+        }
+
+        /// <summary>One step of the run from the step's previous record to its record.</summary>
+        private void Process(Step step, Action checkMfdd)
+        {
+            double time = step.Time, oldTime = step.OldTime, sampleRateHz = step.SampleRateHz;
             double oldDistance = distance;
             distance = GetDistance(distance, step.Speed, step.OldSpeed, time, oldTime);
             step.Distance = distance;
@@ -148,7 +172,7 @@ namespace Melmevo.TestConditions
 
             if (!Running)
             {
-                CentrelineDeviation?.CalculateCentreLineAndDeviation(step.Speed, GetHeading(sample) ?? 0d, distance, sampleRateHz);
+                CentrelineDeviation?.CalculateCentreLineAndDeviation(step.Speed, step.Heading ?? 0d, distance, sampleRateHz);
                 if (preStartCondition == null || Evaluate(preStartCondition, step))
                 {
                     Status |= TestStatus.PreStartConditionMet;
@@ -182,12 +206,19 @@ namespace Melmevo.TestConditions
 
             foreach (MelmevoChannelResult channel in RequiredChannels)
             {
-                channel.Update(sample, time);
+                if (step.Vbb == null)
+                {
+                    channel.Update(step.Sample, time);
+                }
+                else
+                {
+                    channel.Update(step.Vbb, step.Vbb.GpsGroup, step.CanGroups, step.Records[step.Index]);
+                }
             }
 
             if (CentrelineDeviation != null)
             {
-                CentrelineDeviation.CalculateCentreLineAndDeviation(step.Speed, GetHeading(sample) ?? 0d, distance, sampleRateHz);
+                CentrelineDeviation.CalculateCentreLineAndDeviation(step.Speed, step.Heading ?? 0d, distance, sampleRateHz);
                 Status = (status & ~(TestStatus.CentrelineDeviationNotEnoughData | TestStatus.CentrelineDeviationThresholdExceeded | TestStatus.CentrelineDeviationOutsideTolerance)) | CentrelineDeviation.Status;
             }
 
@@ -232,7 +263,7 @@ namespace Melmevo.TestConditions
                 return;
             }
 
-            mfdd?.CheckConditions(vboxType, gpsLatency, data, index, previous, time, step.OldTime, step.Speed, step.OldSpeed, distance, step.OldDistance, sampleRateHz);
+            checkMfdd();
 
             if (validationCondition != null && Evaluate(validationCondition, step))
             {
@@ -309,7 +340,7 @@ namespace Melmevo.TestConditions
 
             foreach (Condition condition in new[] { startCondition, endCondition, resetCondition, lineCondition, preEndCondition, validationCondition, SoftResetCondition, TestStartValidationCondition, TestEndValidationCondition }.Where(c => c != null))
             {
-                condition.SetTestStartTime(eventTime, step.Day);
+                condition.SetTestStartTime(step.Vbb == null ? eventTime : eventTime * 10000d, step.Day);
             }
 
             // Distances of the run are measured from where the start condition was met.
@@ -337,7 +368,9 @@ namespace Melmevo.TestConditions
             startStillMet = true;
         }
 
-        private bool Evaluate(Condition condition, Step step) => HeldForDelay(condition, step, condition.Evaluate(step.VBoxType, step.Sample, step.OldSample, step.Time, step.OldTime, step.Distance, step.OldDistance, step.SampleRateHz, step.Day, step.OldDay));
+        private bool Evaluate(Condition condition, Step step) => HeldForDelay(condition, step, step.Vbb == null
+            ? condition.Evaluate(step.VBoxType, step.Sample, step.OldSample, step.Time, step.OldTime, step.Distance, step.OldDistance, step.SampleRateHz, step.Day, step.OldDay)
+            : condition.Evaluate(step.VBoxType, step.Vbb, step.Accessor, step.Vbb.GpsGroup, step.CanGroups, step.Records, step.Index, step.SampleRateHz, null, double.NaN, step.Distance, step.OldDistance));
 
         /// <summary>A line at eventTime (seconds of the day), its values interpolated between the two samples.</summary>
         private LineResult MakeLine(Step step, double eventTime, string description)
@@ -350,7 +383,16 @@ namespace Melmevo.TestConditions
             var channels = new Collection<MelmevoChannelResult>();
             foreach (MelmevoChannelResult channel in RequiredChannels)
             {
-                channel.Update(step.Sample, step.OldSample, step.Time, step.OldTime, eventTime);
+                if (step.Vbb == null)
+                {
+                    channel.Update(step.Sample, step.OldSample, step.Time, step.OldTime, eventTime);
+                }
+                else
+                {
+                    // A VBB file's record times are in ten-thousandths of a second.
+                    channel.Update(step.Vbb, step.Vbb.GpsGroup, step.CanGroups, step.Records[step.Index], step.Records[step.Index - 1], step.Time * 10000d, step.OldTime * 10000d, eventTime * 10000d);
+                }
+
                 channels.Add((MelmevoChannelResult)channel.Clone());
             }
 
@@ -386,6 +428,35 @@ namespace Melmevo.TestConditions
                 OldSpeed = (speedChannelName == null ? (double?)oldSample.GetSpeed() : GetNamedValue(oldSample, speedChannelName)) ?? Speed;
             }
 
+            /// <summary>The step to the record at index of a VBB file: times in seconds of the record's day, the speed from the satellite group's speed channel.</summary>
+            public Step(VbbFile vbb, MemoryMappedViewAccessor accessor, List<(int Count, VbbFile.GroupRecord GpsGroup, List<(int Position, List<VbbFile.GroupRecord> CanGroup)> CanGroupList)> records, int index, double sampleRateHz)
+            {
+                Vbb = vbb;
+                Accessor = accessor;
+                Records = records;
+                Index = index;
+                CanGroups = vbb.ChannelGroups.Where(g => g != vbb.GpsGroup).ToList();
+                VBoxType = vbb.Details?.VBoxType ?? default(VBoxType);
+                SpeedChannel = vbb.GpsGroup.Channels.First(c => c.Channel.Id == VbbFile.GnssKey.Speed).Channel;
+                VbbFile.ChannelDefinition heading = vbb.GpsGroup.Channels.FirstOrDefault(c => c.Channel.Id == VbbFile.GnssKey.Heading)?.Channel;
+                Time = vbb.GetRecordTimeInMilliseconds(records[index].GpsGroup) / 10000d;
+                double oldTime = vbb.GetRecordTimeInMilliseconds(records[index - 1].GpsGroup) / 10000d;
+                Day = records[index].Count;
+                OldDay = records[index - 1].Count;
+                OldTime = oldTime < Time || Day != OldDay ? oldTime : Time - (1d / sampleRateHz);
+                SampleRateHz = sampleRateHz;
+                Speed = vbb.GpsGroup.GetChannelValueAsDouble(vbb, records[index].GpsGroup, SpeedChannel);
+                OldSpeed = vbb.GpsGroup.GetChannelValueAsDouble(vbb, records[index - 1].GpsGroup, SpeedChannel);
+                Heading = heading == null ? (double?)null : vbb.GpsGroup.GetChannelValueAsDouble(vbb, records[index].GpsGroup, heading);
+            }
+
+            public VbbFile Vbb { get; }
+            public MemoryMappedViewAccessor Accessor { get; }
+            public List<(int Count, VbbFile.GroupRecord GpsGroup, List<(int Position, List<VbbFile.GroupRecord> CanGroup)> CanGroupList)> Records { get; }
+            public int Index { get; }
+            public List<VbbFile.ChannelGroupDefinition> CanGroups { get; }
+            public VbbFile.ChannelDefinition SpeedChannel { get; }
+            public double? Heading { get; set; }
             public VBoxType VBoxType { get; }
             public Sample Sample { get; }
             public Sample OldSample { get; }

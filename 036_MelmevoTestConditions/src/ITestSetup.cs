@@ -21,6 +21,10 @@ namespace Melmevo.TestConditions
         /// correct for GPS delay.
         /// </summary>
         void ProcessData(DataSource.VBoxType vboxType, double gpsLatency, Collection<Sample> data, double sampleRateHz, int index);
+        /// <summary>
+        /// Processes the record at index straight from a memory-mapped data file.
+        /// </summary>
+        void ProcessData(VbbFile Vbb, MemoryMappedViewAccessor accessor, System.Collections.Generic.List<(int Count, VbbFile.GroupRecord GpsGroup, System.Collections.Generic.List<(int Position, System.Collections.Generic.List<VbbFile.GroupRecord> CanGroup)> CanGroupList)> data, int index, double sampleRateHz);
 
         string Id { get; set; }
 

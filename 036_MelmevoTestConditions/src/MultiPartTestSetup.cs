@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace Melmevo.TestConditions
 {
-	public abstract class MultiPartTestSetup : BasePropertyChanged, ITestSetup, IMultiPart
+	public abstract partial class MultiPartTestSetup : BasePropertyChanged, ITestSetup, IMultiPart
 	{
 		#region Public instance properties
 		/// <summary>
@@ -96,6 +96,9 @@ namespace Melmevo.TestConditions
 		/// <param name="sampleRateHz">The sample rate the VBO is in, in Hz.</param>
 		/// <param name="index">The index of the VBO file that the samples are from.</param>
 		public void ProcessData(VBoxType vboxType, double gpsLatency, Collection<Sample> data, double sampleRateHz, int index)
+			=> ProcessData(index, (part, at) => part.ProcessData(vboxType, gpsLatency, data, sampleRateHz, at));
+
+		private void ProcessData(int index, Action<TestSetup, int> processPart)
 		{
 			// Set the current part of the test we're validating
 			var oldNum = 0;
@@ -113,7 +116,7 @@ namespace Melmevo.TestConditions
 				// from this batch lands. Only the entry at oldNum is read, so a batch that adds
 				// several results leaves the later ones unread.
 				oldNum = theTests[0].Results.Count;
-				theTests[0].ProcessData(vboxType, gpsLatency, data, sampleRateHz, index);
+				processPart(theTests[0], index);
 
 				// If it has had new results added to it
 				if (oldNum != theTests[0].Results.Count)
@@ -147,7 +150,7 @@ namespace Melmevo.TestConditions
 							// Replaying the true test one sample earlier lets it detect its
 							// pre-start on the sample that ended calibration. At index 0 there is
 							// no earlier sample, so this step is skipped.
-							theTests[1].ProcessData(vboxType, gpsLatency, data, sampleRateHz, index - 1);
+							processPart(theTests[1], index - 1);
 						}
 						proceedWithTest = true;
 					}
@@ -163,7 +166,7 @@ namespace Melmevo.TestConditions
 			{
 				CurrentPart = 1; // we're now in the second, true test part.
 				oldNum = theTests[1].Results.Count;
-				theTests[1].ProcessData(vboxType, gpsLatency, data, sampleRateHz, index);
+				processPart(theTests[1], index);
 
 				// If it has had new results added to it
 				if (oldNum != theTests[1].Results.Count)

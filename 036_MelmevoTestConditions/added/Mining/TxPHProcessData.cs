@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO.MemoryMappedFiles;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
+using Melmevo.FileRoutines.MelmevoDataFile;
 
 namespace Melmevo.TestConditions.Mining
 {
@@ -13,6 +17,12 @@ namespace Melmevo.TestConditions.Mining
         {
             ProcessData(vboxType, gpsLatency, data, sampleRateHz, index, out _);
         }
+
+        /// <summary>The cycles are found on samples only: a VBB file's records are not taken.</summary>
+        public void ProcessData(VbbFile Vbb, MemoryMappedViewAccessor accessor, List<(int Count, VbbFile.GroupRecord GpsGroup, List<(int Position, List<VbbFile.GroupRecord> CanGroup)> CanGroupList)> data, int index, double sampleRateHz)
+        {
+            throw new NotSupportedException("MovingAverageTxPH processes samples, not VBB records.");
+        }
     }
 
     /// <inheritdoc cref="MovingAverageTxPH"/>
@@ -21,6 +31,12 @@ namespace Melmevo.TestConditions.Mining
         public void ProcessData(VBoxType vboxType, double gpsLatency, Collection<Sample> data, double sampleRateHz, int index)
         {
             ProcessData(vboxType, gpsLatency, data, sampleRateHz, index, out _);
+        }
+
+        /// <summary>The cycles are found on samples only: a VBB file's records are not taken.</summary>
+        public void ProcessData(VbbFile Vbb, MemoryMappedViewAccessor accessor, List<(int Count, VbbFile.GroupRecord GpsGroup, List<(int Position, List<VbbFile.GroupRecord> CanGroup)> CanGroupList)> data, int index, double sampleRateHz)
+        {
+            throw new NotSupportedException("TxPHGetCycles processes samples, not VBB records.");
         }
     }
 }

@@ -11,14 +11,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
     public static partial class Extensions
     {
         /// <summary>
-        /// Feeds the records of a file session to a test setup: the records (read from the file's
-        /// view) become samples as those of an in-memory session do, and the setup processes the
-        /// one at index at the file's log rate.
+        /// Feeds the records of a VBB file session to a test setup: each record's file records
+        /// (its VBB test data) go to the setup's VBB form, which processes the one at index at the
+        /// file's log rate.
         /// </summary>
         public static void ProcessData(this ITestSetup setup, MelmevoDataFile.VbbFile vbbFile, MemoryMappedViewAccessor accessor, SessionBase session, List<SessionManager.GNSSGroupChannelsRecord> data, int index, double logRate)
         {
-            var samples = new Collection<Sample>(data.Select(c => c.ToSample(session)).ToList());
-            setup.ProcessData(session.Type, session.GpsLatency ?? 0, samples, logRate, index);
+            setup.ProcessData(vbbFile, accessor, data.Select(c => c.VbbTestProcessingData.VbbTestSample).ToList(), index, logRate);
         }
     }
 }
