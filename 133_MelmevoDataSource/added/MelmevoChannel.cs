@@ -5,7 +5,7 @@ namespace Melmevo.DataSource
 {
     /// <summary>
     /// One named value of a sample with its units; standard VBOX channels also carry which one they are.
-    /// Two channels are the same channel when name, units and standard channel match, whatever their values.
+    /// Two channels are the same channel when name and standard channels match, whatever their units and values.
     /// </summary>
     public class MelmevoChannel : IEquatable<MelmevoChannel>
     {
@@ -74,7 +74,7 @@ namespace Melmevo.DataSource
         public static implicit operator double(MelmevoChannel channel) => channel.Value;
 
         public virtual bool Equals(MelmevoChannel other) =>
-            !(other is null) && string.Equals(this.Name, other.Name) && string.Equals(this.Units, other.Units)
+            !(other is null) && string.Equals(this.Name, other.Name)
             && this.StandardChannel == other.StandardChannel && this.StandardChannel2 == other.StandardChannel2;
 
         public override bool Equals(object obj) => obj is MelmevoChannel other && this.Equals(other);
