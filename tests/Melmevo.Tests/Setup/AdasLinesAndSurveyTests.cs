@@ -5,6 +5,7 @@ using Melmevo.Comms.Serial.ComPort;
 using Melmevo.FileRoutines;
 using Melmevo.Geodetics;
 using Melmevo.VBox.Setup;
+using Melmevo.VBox.Setup.Eeprom;
 using Xunit;
 using static Melmevo.FileRoutines.LaneDefinition;
 

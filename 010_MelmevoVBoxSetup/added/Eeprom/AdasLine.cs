@@ -3,16 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Melmevo.FileRoutines;
+using Melmevo.Geodetics;
 using static Melmevo.FileRoutines.LaneDefinition;
 
-namespace Melmevo.VBox.Setup
+namespace Melmevo.VBox.Setup.Eeprom
 {
     /// <summary>
     /// An ADAS line as the unit's flash holds it: the slot's header (line type, expected start
-    /// point, data length; <see cref="Melmevo.Comms.Serial.ComPort.SetupProtocol.LaneHeaderLength"/>)
-    /// and the line's bytes as <see cref="LineSettings.GetLineAsBytes"/> writes them: a 64-byte
+    /// point, data length; the set-up protocol's LaneHeaderLength) and the line's bytes as the
+    /// set-up core's LineSettings.GetLineAsBytes writes them: a 64-byte
     /// ASCII name, the point count and, for each point, east, north, down, heading and curvature
-    /// (4-byte floats, high byte first).
+    /// (4-byte floats, high byte first). The set-up core reads the unit's flash with it, and the
+    /// session manager the lines of a data file's calibration blocks.
     /// </summary>
     public static class AdasLine
     {
