@@ -72,10 +72,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The category of the pane's plug-in (General for the host's own panes).</summary>
         public PluginViewModelBase.Category PluginCategory => this.ViewModel?.PluginCategory ?? PluginViewModelBase.Category.General;
 
-        /// <summary>A new test of the same plug-in: a new view model of its type, in a new pane.</summary>
+        /// <summary>A new test of the same plug-in: a new view model of its type, initialised by its service, in a new pane.</summary>
         public object Clone()
         {
             var viewModel = this.ViewModel == null ? null : (PluginViewModelBase)Activator.CreateInstance(this.ViewModel.GetType());
+            viewModel?.GetService()?.PluginInitialisedMain(viewModel);
             return new Dockable(this.ViewType, viewModel) { Caption = this.Caption };
         }
 

@@ -16,8 +16,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public List<GraphPersistence> GraphSettings { get; set; }
 
         /// <summary>
-        /// Readies the plug-in before its service initialises it: the graph list exists and the
-        /// settings know their plug-in.
+        /// Readies the plug-in before its service initialises it: the graph list exists,
+        /// a new test has new settings of the class its test conditions take, and the settings
+        /// know their plug-in.
         /// </summary>
         internal void Initialise()
         {
@@ -25,10 +26,42 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 GraphVMCollection = new ObservableCollection<GraphAreaViewModel>();
             }
+            if (mySetting == null)
+            {
+                Type settingsType = SettingsTypeOfTestConditions();
+                if (settingsType != null)
+                {
+                    mySetting = (SettingsBase)Activator.CreateInstance(settingsType);
+                }
+            }
             if (mySetting != null)
             {
                 mySetting.Parent = this;
             }
+        }
+
+        /// <summary>
+        /// The settings class that the plug-in's test conditions take (the Settings of
+        /// TestConditionBase&lt;Settings&gt; that the condition classes of the plug-in's namespace
+        /// derive from, found as Extensions.GetConditions finds the conditions); none when no
+        /// condition names one.
+        /// </summary>
+        private Type SettingsTypeOfTestConditions()
+        {
+            var conditionTypes = GetType().Assembly.GetTypes()
+                .Where(c => c.Namespace == GetType().Namespace && c.IsSubclassOf(typeof(TestConditionBase)) && !c.IsGenericType && !c.IsAbstract);
+            foreach (Type conditionType in conditionTypes)
+            {
+                for (Type type = conditionType.BaseType; type != null; type = type.BaseType)
+                {
+                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(TestConditionBase<>))
+                    {
+                        Type settingsType = type.GetGenericArguments()[0];
+                        return settingsType.IsAbstract ? null : settingsType;
+                    }
+                }
+            }
+            return null;
         }
 
         /// <summary>The state of the live position comparison of a session for the scan in progress.</summary>
