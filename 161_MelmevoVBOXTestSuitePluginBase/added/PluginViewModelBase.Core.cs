@@ -22,10 +22,19 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         internal void Initialise()
         {
+            InitialiseSettings();
             if (GraphVMCollection == null)
             {
                 GraphVMCollection = new ObservableCollection<GraphAreaViewModel>();
             }
+        }
+
+        /// <summary>
+        /// A new test gets new settings of the class its test conditions take; the settings know
+        /// their plug-in.
+        /// </summary>
+        internal void InitialiseSettings()
+        {
             if (mySetting == null)
             {
                 Type settingsType = SettingsTypeOfTestConditions();

@@ -8,11 +8,10 @@ using Xunit;
 namespace Melmevo.Tests.TestSuitePlugins.AccelerationTest
 {
     /// <summary>
-    /// An acceleration run from a start speed to an end speed, found by the test conditions the
-    /// plug-in builds for a speed start and a speed end (speed passing each value); the plug-in's run
-    /// result takes its columns from the test setup's result as the grid's GotResult has it do
-    /// (AccelSettings, the view model and the grid's columns hold WPF types, so the conditions are
-    /// made here as AccelTestCondition makes them).
+    /// An acceleration run as a user sets one up: a new Acceleration test (its settings made by the
+    /// plug-in base), the start speed and end speed set, the run found by the test setups of the
+    /// plug-in's own service, and its columns read by the plug-in's run result as the grid's
+    /// GotResult has it do (see VboRun for where the host's path stops under Mono).
     /// </summary>
     public class AccelerationRunTests
     {
@@ -28,37 +27,33 @@ namespace Melmevo.Tests.TestSuitePlugins.AccelerationTest
             return new Sample(standard, new CalculatedChannels(), new CanChannels());
         }
 
-        private static OrCondition SpeedPasses(double kmh) => new OrCondition(new Collection<IEvaluatesToBoolean>
-        {
-            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, kmh, true)
-        });
-
         [Fact]
         public void RunFrom20To100KmhGivesItsTimeDistanceEndSpeedAndMeanAcceleration()
         {
-            var setup = new TestSetup(SpeedPasses(20), SpeedPasses(100), null, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+            var plugin = VboRun.NewTest(new AccelerationTestViewModel());
+            var settings = VboRun.Settings<AccelSettings>(plugin);
+            settings.StartValue = 20;
+            settings.EndSpeed = 100;
 
-            // 10 Hz, 10 km/h rising by 2 km/h a sample: 20 km/h at sample 5, 100 km/h at sample 45.
+            // 10 Hz: standing for 1 s, then 0 to 100 km/h in 10 s (1 km/h a sample), then 100 km/h.
             var samples = new Collection<Sample>();
-            for (int i = 0; i < 60; i++)
+            for (int i = 0; i < 130; i++)
             {
-                samples.Add(MakeSample(StartTime + (0.1 * i), 10 + (2 * i)));
+                samples.Add(MakeSample(StartTime + (0.1 * i), i < 10 ? 0 : i < 110 ? i - 10 : 100));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
+            VboRun.Feed(new[] { setup }, samples);
 
             var run = new AccelTestResult();
             run.SetResultContentColumns(Assert.Single(setup.Results));
 
-            // 4.0 s from 20 to 100 km/h; 80 km/h = 22.22 m/s in 4 s = 5.556 m/s2 = 0.5665 g; at a mean
-            // 60 km/h (16.67 m/s) for 4 s the car covers 66.67 m.
-            Assert.Equal(4.0, (double)run.Time.Value, 2);
+            // 20 km/h at 3.0 s, 100 km/h at 11.0 s: 8.0 s; 80 km/h = 22.22 m/s in 8 s = 2.778 m/s2 =
+            // 0.2833 g; (27.78^2 - 5.556^2) / (2 x 2.778) = 133.3 m.
+            Assert.Equal(8.0, (double)run.Time.Value, 2);
             Assert.Equal(100.0, (double)run.EndSpeed.Value, 2);
-            Assert.Equal(0.5665, (double)run.AvgAccel.Value, 4);
-            Assert.Equal(66.67, (double)run.Distance.Value, 0);
+            Assert.Equal(0.2833, (double)run.AvgAccel.Value, 4);
+            Assert.Equal(133.3, (double)run.Distance.Value, 1);
         }
     }
 }

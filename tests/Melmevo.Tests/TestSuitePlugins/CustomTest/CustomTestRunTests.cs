@@ -12,9 +12,9 @@ using Xunit;
 namespace Melmevo.Tests.TestSuitePlugins.CustomTest
 {
     /// <summary>
-    /// A custom test run between the user's start and end conditions (speed at or over 20 km/h,
-    /// then at or over 80 km/h), found by the test setup that CustomTestCondition builds from the
-    /// settings; the run result, in its plug-in's grid area, takes its time and distance as its
+    /// A custom test run as a user sets one up: a new Custom test (its settings made by the plug-in
+    /// base) with the start and end conditions set (speed at or over 20 km/h, then at or over
+    /// 80 km/h), found by the test setups of the plug-in's own service; the run result, in its plug-in's grid area, takes its time and distance as its
     /// OnResultRecieved does (neither condition is a gate or time event, so the distance is the
     /// test setup's).
     /// </summary>
@@ -44,11 +44,11 @@ namespace Melmevo.Tests.TestSuitePlugins.CustomTest
         [Fact]
         public void RunBetweenTheUsersSpeedConditionsGivesItsTimeAndDistance()
         {
-            var settings = new CustomTestSettings();
+            var plugin = VboRun.NewTest(new CustomTestViewModel());
+            plugin.LogRate = 10;
+            var settings = VboRun.Settings<CustomTestSettings>(plugin);
             SpeedAtOrOver(settings.StartConditions.Single(), 20);
             SpeedAtOrOver(settings.EndConditions.Single(), 80);
-            TestConditionBase condition = new CustomTestCondition(settings, null);
-            var setup = new TestSetup(condition.StartCondition, condition.EndCondition, condition.ResetCondition, null, null, null, null, condition.AllowRestartOnSampleSampleAsEnding, new Collection<MelmevoChannel>(), null, null, true, false);
 
             // 10 Hz, 10 km/h rising by 2 km/h a sample: 20 km/h at 0.5 s, 80 km/h at 3.5 s.
             var samples = new Collection<Sample>();
@@ -57,16 +57,11 @@ namespace Melmevo.Tests.TestSuitePlugins.CustomTest
                 samples.Add(MakeSample(StartTime + (0.1 * i), 10 + (2 * i)));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
+            VboRun.Feed(new[] { setup }, samples);
 
-            // After the end the speed stays over both values, so runs restart and end on the next
-            // sample; the test service keeps only runs longer than a sample period.
-            var plugin = new CustomTestViewModel { LogRate = 10 };
-            plugin.OverWriteSettings(settings);
-            ITestService service = new CustomTestService();
+            // The test service keeps only runs longer than a sample period.
+            ITestService service = (ITestService)plugin.GetService();
             var kept = Assert.Single(setup.Results, r => service.IsTestRunResultFitToBeIncluded(plugin, setup, r));
             var run = new CustomTestResult { Parent = new ResultGridAreaViewModel<CustomTestResult, CustomTestLineResult>(plugin, null) };
             run.GotResult(setup, kept, new List<GridColumnInfo>());

@@ -8,11 +8,9 @@ using Xunit;
 namespace Melmevo.Tests.TestSuitePlugins.DecelerationTest
 {
     /// <summary>
-    /// A braking run from a start speed down to an end speed, found by the test conditions the
-    /// plug-in builds (speed falling to the start speed or below, then to the end speed or below); the
-    /// plug-in's run result takes its columns from the test setup's result. DecelSettings derives from
-    /// SettingsBase, which holds GateSettings (WPF brushes), so the conditions are made here as
-    /// DecelTestCondition makes them.
+    /// A braking run as a user sets one up: a new Deceleration test (its settings made by the
+    /// plug-in base), the start and end speeds set, the run found by the test setups of the
+    /// plug-in's own service and read by its run result as the grid's GotResult has it do.
     /// </summary>
     public class DecelerationRunTests
     {
@@ -28,16 +26,13 @@ namespace Melmevo.Tests.TestSuitePlugins.DecelerationTest
             return new Sample(standard, new CalculatedChannels(), new CanChannels());
         }
 
-        private static OrCondition Speed(TriggerCondition condition, double kmh) => new OrCondition(new Collection<IEvaluatesToBoolean>
-        {
-            new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), condition, kmh)
-        });
-
         [Fact]
         public void StopFrom100To10KmhGivesItsTimeDistanceAndMeanDeceleration()
         {
-            var setup = new TestSetup(Speed(TriggerCondition.ValueLessThanOrEqualAndDecreasing, 100), Speed(TriggerCondition.ValueLessThanOrEqualAndDecreasing, 10),
-                Speed(TriggerCondition.Equal, 100), null, Speed(TriggerCondition.Equal, 100), null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+            var plugin = VboRun.NewTest(new DecelerationTestViewModel());
+            var settings = VboRun.Settings<DecelSettings>(plugin);
+            settings.StartSpeed = 100;
+            settings.EndSpeed = 10;
 
             // 10 Hz, 120 km/h falling by 2 km/h a sample: 100 km/h at sample 10, 10 km/h at sample 55.
             var samples = new Collection<Sample>();
@@ -46,10 +41,8 @@ namespace Melmevo.Tests.TestSuitePlugins.DecelerationTest
                 samples.Add(MakeSample(StartTime + (0.1 * i), 120 - (2 * i)));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
+            VboRun.Feed(new[] { setup }, samples);
 
             var run = new DecelTestResult();
             run.SetResultContentColumns(Assert.Single(setup.Results));

@@ -10,8 +10,11 @@ using Xunit;
 namespace Melmevo.Tests.TestSuitePlugins.DooringTest
 {
     /// <summary>
-    /// A dooring run as DooringCondition finds it on the time to collision of the target passing
-    /// the door (from the start offset, 4 s, to the end offset, -0.4 s, both falling); then the
+    /// A dooring run as a user sets one up: a new Dooring test (its settings made by the plug-in
+    /// base), the channels of the file (with their units) picked for the time to collision, the
+    /// target and the visual warning, the run found by the test setups of the plug-in's own service
+    /// on the time to collision of the target passing the door (from the start offset, 4 s, to the
+    /// end offset, -0.4 s, both falling), with the visual warning's marker on the run. Then the
     /// rules by which the run result, in its plug-in's grid area, passes or fails a retention run.
     /// The result's own values are read from the session's records through its grid area, whose
     /// session info needs the WPF application, so they are given here as OnResultRecieved would
@@ -21,9 +24,9 @@ namespace Melmevo.Tests.TestSuitePlugins.DooringTest
     {
         private const double StartTime = 36000.0;
 
-        private static ChannelInfo Can(string name, string units) => new ChannelInfo(new MelmevoChannel(name, 0, VBoxChannel.CANChannel, units));
+        private static ChannelInfo Logged(string name, string units) => new ChannelInfo(new MelmevoChannel(name, 0, units));
 
-        private static Sample MakeSample(double time, double timeToCollision)
+        private static Sample MakeSample(double time, double timeToCollision, double visual)
         {
             var standard = new StandardChannels();
             standard.Channels.Add(new MelmevoChannel("time", time, VBoxChannel.Time));
@@ -31,40 +34,51 @@ namespace Melmevo.Tests.TestSuitePlugins.DooringTest
             standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
             standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
             var can = new CanChannels();
-            can.Channels.Add(new MelmevoChannel("TTC", timeToCollision, VBoxChannel.CANChannel, "s"));
+            can.Channels.Add(new MelmevoChannel("TTC", timeToCollision, "s"));
+            can.Channels.Add(new MelmevoChannel("TargetSpeed", 15, "km/h"));
+            can.Channels.Add(new MelmevoChannel("LongRange", timeToCollision * 15 / 3.6, "m"));
+            can.Channels.Add(new MelmevoChannel("Visual", visual, "on"));
             return new Sample(standard, new CalculatedChannels(), can);
         }
 
-        private static DooringSettings Settings() => new DooringSettings
+        private static DooringTestViewModel NewTest()
         {
-            TimeToCollisionChannel = Can("TTC", "s"),
-            TargetSpeedChannel = Can("TargetSpeed", "km/h"),
-            TargetLongitudinalRangeChannel = Can("LongRange", "m"),
-        };
+            var plugin = VboRun.NewTest(new DooringTestViewModel());
+            var settings = VboRun.Settings<DooringSettings>(plugin);
+            settings.TimeToCollisionChannel = Logged("TTC", "s");
+            settings.TargetSpeedChannel = Logged("TargetSpeed", "km/h");
+            settings.TargetLongitudinalRangeChannel = Logged("LongRange", "m");
+            return plugin;
+        }
 
         [Fact]
-        public void RunLastsFromTheStartOffsetToTheEndOffsetOfTheTimeToCollision()
+        public void RunLastsFromTheStartOffsetToTheEndOffsetOfTheTimeToCollisionWithItsVisualWarning()
         {
-            TestConditionBase condition = new DooringCondition(Settings(), null);
-            var setup = new TestSetup(condition.StartCondition, condition.EndCondition, null, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+            var plugin = NewTest();
+            var settings = VboRun.Settings<DooringSettings>(plugin);
+            settings.VisualWarningChannel = Logged("Visual", "on");
+            settings.VisualWarningChannelLowerBound = 0.5;
 
             // 10 Hz, the time to collision falling from 6 s by 0.1 s a sample (the target comes on
-            // at a steady speed): 4 s at 2.0 s, -0.4 s at 6.4 s.
+            // at a steady speed): 4 s at 2.0 s, -0.4 s at 6.4 s; the visual warning on at 4.0 s.
             var samples = new Collection<Sample>();
             for (int i = 0; i < 80; i++)
             {
-                samples.Add(MakeSample(StartTime + (i / 10.0), (60 - i) / 10.0));
+                samples.Add(MakeSample(StartTime + (i / 10.0), (60 - i) / 10.0, i >= 40 ? 1 : 0));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
+            VboRun.Feed(new[] { setup }, samples);
 
             var run = Assert.Single(setup.Results);
             Assert.Equal(StartTime + 2.0, (double)run.StartTime, 3);
             Assert.Equal(4.4, (double)run.TestTime, 3);
+
+            // The warning's marker: half way from 3.9 s (off) to 4.0 s (on).
+            var warning = Assert.Single(run.LineResults, c => c.Description.Contains("Condition_VisualWarning"));
+            Assert.Equal(StartTime + 3.95, (double)warning.UtcTime, 3);
         }
+
         // A retention run (the handle closed throughout) whose alerts and target pass every limit:
         // operate range -8 m, audio, haptic and visual alerts 1.7 s before collision, the visual
         // alert flashed, the target 0.14 m off its line at 14 to 16 km/h (15 +/- 1 km/h).
@@ -85,8 +99,7 @@ namespace Melmevo.Tests.TestSuitePlugins.DooringTest
         [Fact]
         public void RetentionRunFailsOnALateAlertAnOperateRangeOutOfBoundsOrTheTargetAtItsLateralTolerance()
         {
-            var plugin = new DooringTestViewModel();
-            plugin.OverWriteSettings(Settings());
+            var plugin = NewTest();
             var passing = RetentionRun(plugin);
             var lateAudio = RetentionRun(plugin);
             lateAudio.AudioTime = (TimeAlwaysInSeconds)1.69;

@@ -45,17 +45,14 @@ namespace Melmevo.Tests.TestSuitePlugins.DriverStatusMonitoringTest
         public void RunsStartOnTheGazeEventAndOnTheTriggerOnlyWhileItsTimeoutRuns()
         {
             var greaterThan = new KeyValuePair<ChannelTriggerConditions, string>(ChannelTriggerConditions.GreaterThan, string.Empty);
-            var settings = new LongSettings
-            {
-                TriggerChannel = new ChannelInfo(new MelmevoChannel("Trigger", 0)),
-                TriggerStartValue = 0.5,
-                SelectedTriggerCondition = greaterThan,
-                VisualWarningChannel = new ChannelInfo(new MelmevoChannel("Visual", 0)),
-                VisualWarningTriggerValue = 0.5,
-                SelectedVisualCondition = greaterThan,
-            }; // trigger timeout 2 s
-            var plugin = new LongViewModel();
-            plugin.OverWriteSettings(settings);
+            var plugin = VboRun.NewTest(new LongViewModel());
+            var settings = VboRun.Settings<LongSettings>(plugin); // trigger timeout 2 s
+            settings.TriggerChannel = new ChannelInfo(new MelmevoChannel("Trigger", 0));
+            settings.TriggerStartValue = 0.5;
+            settings.SelectedTriggerCondition = greaterThan;
+            settings.VisualWarningChannel = new ChannelInfo(new MelmevoChannel("Visual", 0));
+            settings.VisualWarningTriggerValue = 0.5;
+            settings.SelectedVisualCondition = greaterThan;
             var setup = (TestSetup)Assert.Single(((ITestService)plugin.GetService()).AllTestSetups(plugin, null, new LongSessionData(), new List<TestConditionBase>()));
             AllConditions(setup.StartCondition).OfType<TimeEventTypeCondition>().Single(c => c.TimeEventTypeId == "tGazeKey").AddTimeEventTime(StartTime + 1.05);
 

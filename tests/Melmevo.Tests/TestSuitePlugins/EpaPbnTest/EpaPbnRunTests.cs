@@ -37,15 +37,12 @@ namespace Melmevo.Tests.TestSuitePlugins.EpaPbnTest
         [Fact]
         public void RunEndsWhereTheEngineReachesTheExitSpeedOfItsCapacity()
         {
-            var settings = new EpaPbnTestSettings
-            {
-                StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0))),
-                StartOnValue = 0.5,
-                RpmChannel = new ChannelInfo(new MelmevoChannel("Rpm", 0)),
-            };
+            var plugin = VboRun.NewTest(new EpaPbnTestViewModel());
+            var settings = VboRun.Settings<EpaPbnTestSettings>(plugin);
+            settings.StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0)));
+            settings.StartOnValue = 0.5;
+            settings.RpmChannel = new ChannelInfo(new MelmevoChannel("Rpm", 0));
             var sessionData = new EpaPbnTestSessionData { EngineCapacity = "400", RatedEngineRpm = 6000, FrontOffset = 1 };
-            var plugin = new EpaPbnTestViewModel();
-            plugin.OverWriteSettings(settings);
             var setup = (TestSetup)Assert.Single(((ITestService)plugin.GetService()).AllTestSetups(plugin, null, sessionData, new List<TestConditionBase>()));
 
             // 10 Hz at 36 km/h (10 m/s, 1 m a sample); the trigger steps up at 1.0 s, passing 0.5

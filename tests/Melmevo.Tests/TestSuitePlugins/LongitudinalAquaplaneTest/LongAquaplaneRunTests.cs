@@ -46,9 +46,8 @@ namespace Melmevo.Tests.TestSuitePlugins.LongitudinalAquaplaneTest
         [Fact]
         public void PassGoesFromTheStartOfTestLineToTheBathAndOverTheBathToItsEndLine()
         {
-            var settings = new LongAquaplaneSettings();
-            var plugin = new LongitudinalAquaplaneViewModel();
-            plugin.OverWriteSettings(settings);
+            var plugin = VboRun.NewTest(new LongitudinalAquaplaneViewModel());
+            var settings = VboRun.Settings<LongAquaplaneSettings>(plugin);
             settings.Gates.Add(Gate("StartOfTest", 3120.0105));
             settings.Gates.Add(Gate("StartOfBath", 3120.0305));
             settings.Gates.Add(Gate("EndOfBath", 3120.0605));

@@ -47,14 +47,14 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
 
         private static R117TestResult Run(double speedKmh, bool microphone = false)
         {
-            var settings = new R117Settings { StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0))) };
+            var plugin = VboRun.NewTest(new R117TestViewModel());
+            var settings = VboRun.Settings<R117Settings>(plugin);
+            settings.StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0)));
             if (microphone)
             {
                 settings.MicrophoneChannel1 = new ChannelInfo(new MelmevoChannel("Mic1", 0, "dB"));
             }
             var sessionData = new R117SessionData { FrontOffset = 1, RearOffset = 3 };
-            var plugin = new R117TestViewModel();
-            plugin.OverWriteSettings(settings);
             var setup = (TestSetup)Assert.Single(((ITestService)plugin.GetService()).AllTestSetups(plugin, null, sessionData, new List<TestConditionBase>()));
 
             // 10 Hz at a steady speed; the trigger steps up at 1.0 s; the microphone peaks at 3.0 s.

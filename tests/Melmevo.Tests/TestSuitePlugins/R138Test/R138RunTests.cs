@@ -39,10 +39,11 @@ namespace Melmevo.Tests.TestSuitePlugins.R138Test
         [Fact]
         public void ForwardsRunAt20KmhIsFoundByTheForwardsSetupFromItsStartLine()
         {
-            var settings = new R138Settings { StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0))), StartOnVal = 0.5 };
+            var plugin = VboRun.NewTest(new R138TestViewModel());
+            var settings = VboRun.Settings<R138Settings>(plugin);
+            settings.StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0)));
+            settings.StartOnVal = 0.5;
             var sessionData = new R138SessionData { FrontOffset = 1, RearOffset = 3 };
-            var plugin = new R138TestViewModel();
-            plugin.OverWriteSettings(settings);
             var conditions = new List<TestConditionBase>();
             var setups = ((ITestService)plugin.GetService()).AllTestSetups(plugin, null, sessionData, conditions).Cast<TestSetup>().ToList();
 

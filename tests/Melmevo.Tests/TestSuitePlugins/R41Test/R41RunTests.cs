@@ -37,10 +37,11 @@ namespace Melmevo.Tests.TestSuitePlugins.R41Test
         [Fact]
         public void RunAt50KmhGoesFromItsStartLinePastTheMicrophoneOverTheVehiclesLength()
         {
-            var settings = new R41Settings { StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0))), StartOnVal = 0.5 };
+            var plugin = VboRun.NewTest(new R41TestViewModel());
+            var settings = VboRun.Settings<R41Settings>(plugin);
+            settings.StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel("Trigger", 0)));
+            settings.StartOnVal = 0.5;
             var sessionData = new R41SessionData { FrontOffset = 1, RearOffset = 3 };
-            var plugin = new R41TestViewModel();
-            plugin.OverWriteSettings(settings);
             var setup = (TestSetup)Assert.Single(((ITestService)plugin.GetService()).AllTestSetups(plugin, null, sessionData, new List<TestConditionBase>()));
 
             // 10 Hz at 50 km/h (13.89 m/s); the trigger steps up at 1.0 s.
