@@ -16,7 +16,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         public List<GraphPersistence> GraphSettings { get; set; }
 
         /// <summary>
-        /// Readies the plug-in before its service initialises it: the graph list exists,
+        /// Readies the plug-in before its service initialises it: the graph list and the map exist,
         /// a new test has new settings of the class its test conditions take, and the settings
         /// know their plug-in.
         /// </summary>
@@ -26,6 +26,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             if (GraphVMCollection == null)
             {
                 GraphVMCollection = new ObservableCollection<GraphAreaViewModel>();
+            }
+            if (MapVM == null)
+            {
+                MapVM = new MapAreaViewModel(SessionInfos, this);
             }
         }
 
