@@ -51,6 +51,7 @@ namespace VBOXTestSuite
                 {
                     this.selectedPlugin = value;
                     this.PropertyChanged.Raise(this, nameof(this.SelectedPlugin));
+                    this.SelectedPluginChanged?.Invoke(value?.ViewModel, false);
                 }
             }
         }

@@ -29,7 +29,7 @@ namespace VBOXTestSuite
                         assemblyCatalog.Parts.GetEnumerator().MoveNext();
                         catalog.Catalogs.Add(assemblyCatalog);
                     }
-                    catch (Exception ex) when (ex is ReflectionTypeLoadException || ex is BadImageFormatException || ex is FileLoadException)
+                    catch (Exception ex) when (ex is ReflectionTypeLoadException || ex is TypeLoadException || ex is BadImageFormatException || ex is FileLoadException)
                     {
                         System.Diagnostics.Debug.WriteLine("Plug-in assembly not loaded: " + file + ": " + ex.Message);
                     }

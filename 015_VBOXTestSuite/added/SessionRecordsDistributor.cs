@@ -51,6 +51,18 @@ namespace VBOXTestSuite
                     continue;
                 }
 
+                // The session's own scan stores its records and marks it loaded before the plug-ins see them.
+                var forData = plugins.SelectMany(p => p.GetService().GetRequiredChannelsForData(p, session, true).Select(c => c.Chnl)).ToList();
+                var forTest = plugins.SelectMany(p => p.GetService().GetRequiredChannelsForTest(p, session)).ToList();
+                if (session is VbbSession vbbSession)
+                {
+                    await vbbSession.ScanAsync(forData, forTest, cancellationToken: cancellationToken);
+                }
+                else if (session is InMemorySessionBase inMemorySession)
+                {
+                    await inMemorySession.ScanAsync(forData, forTest, cancellationToken: cancellationToken);
+                }
+
                 SessionsMaster.Instance.AddSession(session);
                 opened.Add(session);
                 sessionInitiated?.Invoke(session);

@@ -543,6 +543,7 @@ namespace VBOXTestSuite
 				// The replacing flag stops dockable_Closed from being hooked a second time on the
 				// tab that already exists.
 				PrepareDockableToHandleSamples(selectedPlugin, false, true);
+				selectedPlugin.ViewModel?.GetService().PluginLoadedMain(selectedPlugin.ViewModel);
 				PropertyChanged.Raise(this, "HasLayout");
 				AwakeOnlineConnectionAfterReloading();
 				return true;
@@ -637,6 +638,7 @@ namespace VBOXTestSuite
 				ActivePlugins.Insert(index, dockable);
 			}
 			SelectedPlugin = dockable;
+			dockable.ViewModel.GetService().PluginLoadedMain(dockable.ViewModel);
 			}
 			if (dockable?.ViewModel != null)
 			{
@@ -662,6 +664,7 @@ namespace VBOXTestSuite
 				}
 			}
 			dockable.Counter = maxCount + 1;
+			dockable.ViewModel.ParentWindowViewModel = this;
 			dockable.ViewModel.CutSessions = new Action<List<MarkedRegion>>(CutSessions);
 			dockable.ViewModel.IsInOnlineMode = IsOnline;
 			if (!replaceingExistingPlugin)

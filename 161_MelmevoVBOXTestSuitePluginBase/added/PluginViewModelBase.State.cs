@@ -101,7 +101,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>
         /// The service of the plug-in: the service class of the plug-in's assembly that is made
         /// for this view model (a TestServiceBase or PluginServiceBase whose first type argument
-        /// is the view model's type or a base of it), created once.
+        /// is the view model's type or a base of it), created once; a plug-in whose assembly has
+        /// none (the Workspace) is served by the base service.
         /// </summary>
         public PluginServiceBase GetService()
         {
@@ -115,7 +116,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     .OrderBy(c => c.Distance)
                     .Select(c => c.Type)
                     .FirstOrDefault();
-                service = serviceType == null ? null : (PluginServiceBase)Activator.CreateInstance(serviceType);
+                service = serviceType == null ? new PluginServiceBase() : (PluginServiceBase)Activator.CreateInstance(serviceType);
             }
             return service;
         }
