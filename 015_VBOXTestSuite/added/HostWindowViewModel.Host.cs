@@ -166,7 +166,6 @@ namespace VBOXTestSuite
 
                 Settings.Default.Culture = value;
                 this.PropertyChanged.Raise(this, nameof(this.SelectedCulture));
-                GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new UICultureChangedMessage());
                 WeakReferenceMessenger.Default.Send(new UICultureChangedMessage());
             }
         }

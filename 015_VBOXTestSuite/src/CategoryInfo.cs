@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using GalaSoft.MvvmLight.Messaging;
 using Melmevo.Core;
 using Melmevo.Utilities;
@@ -16,7 +17,7 @@ namespace VBOXTestSuite
         {
             // Lets the cached Text be dropped whenever a UICultureChangedMessage is sent via
             // Messenger.Default.
-            Messenger.Default.Register<UICultureChangedMessage>(this, CultureManager_UICultureChanged);
+            WeakReferenceMessenger.Default.Register<UICultureChangedMessage>(this, (r, m) => CultureManager_UICultureChanged(m));
         }
 
         private string text;

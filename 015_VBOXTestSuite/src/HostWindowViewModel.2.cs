@@ -17,6 +17,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Xml;
 using GalaSoft.MvvmLight;
+using CommunityToolkit.Mvvm.Messaging;
 using GalaSoft.MvvmLight.Messaging;
 
 
@@ -642,7 +643,7 @@ namespace VBOXTestSuite
 			}
 			if (dockable?.ViewModel != null)
 			{
-				Messenger.Default.Send<ActivePluginsChangedMessage>(new ActivePluginsChangedMessage { PluginsClosed = null, PluginsAdded = new List<PluginViewModelBase> { dockable.ViewModel } });
+				WeakReferenceMessenger.Default.Send(new ActivePluginsChangedMessage { HostID = hostId, PluginsClosed = null, PluginsAdded = new List<PluginViewModelBase> { dockable.ViewModel } });
 			}
 		}
 

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.Core;
 using Melmevo.Core.Win;
 using Melmevo.DataSource;
@@ -590,7 +591,7 @@ namespace VBOXTestSuite
             {
                 // The handler is registered before the plugins are opened so that a
                 // ConfigurationChangedMessage sent while they load is not missed.
-                GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.ConfigurationChangedMessage>(waitTillPluginLoad, (message) =>
+                WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.ConfigurationChangedMessage>(waitTillPluginLoad, (recipient, message) =>
                 {
                     if (message.HostID == hostId)
                     {
@@ -600,7 +601,7 @@ namespace VBOXTestSuite
                         if (activePlugins.Any((c) => c.ViewModel?.IsPluginLoaded ?? false))
                         {
                             waitTillPluginLoad.Set();
-                            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(waitTillPluginLoad);
+                            WeakReferenceMessenger.Default.Unregister<Melmevo.VBOXTestSuite.PluginBase.Messages.ConfigurationChangedMessage>(waitTillPluginLoad);
                         }
                     }
                 });

@@ -315,22 +315,22 @@ namespace VBOXTestSuite
             }
 
             // Register for change of culture messages
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<UICultureChangedMessage>(this, this.CultureManager_UICultureChanged);
+            WeakReferenceMessenger.Default.Register<UICultureChangedMessage>(this, (r, m) => this.CultureManager_UICultureChanged(m));
 
             // Register for color change message
             WeakReferenceMessenger.Default.Register<SessionColourChangeMessage>(this, (r, m) => this.OnColourChanged(m));
 
             // Register for messages
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<FileNameChangedMessage>(this, this.ViewModel_FileRenamed);
+            WeakReferenceMessenger.Default.Register<FileNameChangedMessage>(this, (r, m) => this.ViewModel_FileRenamed(m));
             // Messages are registered with this instance as the recipient, so they can later be
             // unregistered per window.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<ConfigurationChangedMessage>(this, this.Dockable_ConfigurationChanged);
+            WeakReferenceMessenger.Default.Register<ConfigurationChangedMessage>(this, (r, m) => this.Dockable_ConfigurationChanged(m));
             WeakReferenceMessenger.Default.Register<SaveSettingsMessage>(this, (r, m) => this.Plugin_SaveSettings(m));
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<StatusBarProgressChangedMessage>(this, this.ViewModel_StatusBarProgressChanged);
+            WeakReferenceMessenger.Default.Register<StatusBarProgressChangedMessage>(this, (r, m) => this.ViewModel_StatusBarProgressChanged(m));
 
             /// User has requested a reload of sessions - normal button click
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<ReloadSessionsMessage>(this, this.ViewModel_ReloadSessionsHandler);
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<SessionScanCancelMessage>(this, this.ViewModel_SessionScanCancelled);
+            WeakReferenceMessenger.Default.Register<ReloadSessionsMessage>(this, (r, m) => this.ViewModel_ReloadSessionsHandler(m));
+            WeakReferenceMessenger.Default.Register<SessionScanCancelMessage>(this, (r, m) => this.ViewModel_SessionScanCancelled(m));
         }
 
         private void ViewModel_SessionScanCancelled(SessionScanCancelMessage obj)

@@ -118,7 +118,7 @@ namespace VBOXTestSuite
             this.RefreshLanguageSpecificStyles();
             // Each culture change rebuilds the style with the button captions from the current
             // resources.
-            Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(this, (o) => { this.RefreshLanguageSpecificStyles(); });
+            WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(this, (r, o) => { this.RefreshLanguageSpecificStyles(); });
             ((HostWindowViewModel)this.DataContext).WindowLoaded(this);
             if (Helper.IsTouchDevice) //Workaround for render bug for Slate PC's when running touch only
             {
@@ -437,7 +437,7 @@ namespace VBOXTestSuite
                     txtText2.Text = PluginBase.Properties.Resources.NewTest;
                     // This row's caption is re-read from resources whenever the culture changes.
                     // The registration is tied to the TextBlock as recipient.
-                    Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(txtText2, (o) => txtText2.Text = PluginBase.Properties.Resources.NewTest);
+                    WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(txtText2, (r, o) => txtText2.Text = PluginBase.Properties.Resources.NewTest);
                 }
                 else
                 {
@@ -708,7 +708,7 @@ namespace VBOXTestSuite
 
                 layoutGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 Button resetButton = new Button { Content = PluginBase.Properties.Resources.Reset, FontStyle = FontStyles.Italic };
-                Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(resetButton, (o) => { resetButton.Content = PluginBase.Properties.Resources.Reset; });
+                WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(resetButton, (r, o) => { resetButton.Content = PluginBase.Properties.Resources.Reset; });
                 Grid.SetRow(resetButton, layoutGrid.RowDefinitions.Count - 1);
                 // The Reset button takes a row added after the layout rows and spans all layout
                 // columns.
@@ -1088,7 +1088,7 @@ namespace VBOXTestSuite
         private RibbonTab CreateTestSetupTab(PluginViewModelBase plugin)
         {
             RibbonTab testSetuptab = new RibbonTab() { Header = Properties.Resources.TestSetup };
-            Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(testSetuptab, (o) => { testSetuptab.Header = Properties.Resources.TestSetup; });
+            WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.UICultureChangedMessage>(testSetuptab, (r, o) => { testSetuptab.Header = Properties.Resources.TestSetup; });
             testSetuptab.Tag = LayoutContext.TestSetup;
             testSetuptab.DataContext = plugin;
 

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CommunityToolkit.Mvvm.Messaging;
 using Melmevo.Core;
 using Melmevo.DataSource;
+using Melmevo.VBOXTestSuite.PluginBase.Messages;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Melmevo.WPF.Utilities;
 
@@ -56,12 +58,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             mySetting?.TakeSnapShot();
         }
 
-        /// <summary>The configuration changed: the service refreshes the channels, the marks and the validation.</summary>
+        /// <summary>
+        /// The configuration changed: the service refreshes the channels, the marks and the
+        /// validation, and the host scans the sessions (the one named, else all) again through it.
+        /// </summary>
         public void RaiseConfigurationChanged(object sender = null, EventArgs e = null, bool channelSmoothingLevelChanged = false)
         {
             GetService()?.OnConfigurationChangedMain(this, channelSmoothingLevelChanged);
             RefreshDataValidationMessage();
             RaisePropertyChanged(nameof(HeadingWithParametersToDisplay));
+            WeakReferenceMessenger.Default.Send(new ConfigurationChangedMessage { Sender = this, HostID = HostId, EventArgs = new ConfigurationChangedEventArgs(sender as string) });
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace VBOXTestSuite.Online
             // telemetry mode leaves the manager passive.
             if (loggedchannels != null)
             {
-                Messenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.ConfigurationChangedMessage>(this, ConfigurationChanged);
+                WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.ConfigurationChangedMessage>(this, (r, m) => ConfigurationChanged(m));
                 WeakReferenceMessenger.Default.Register<Melmevo.VBOXTestSuite.PluginBase.Messages.OnlineChannelRequirementChangedMessage>(this, (r, m) => ChannelRequirementChanged(m));
             }
         }
