@@ -169,6 +169,7 @@ namespace VBOXTestSuite.Online
             }
 
             this.ActivePort = port;
+            this.host.IsOnline = true;
             this.JustConnectedOnline = true;
             this.connectionBroken = false;
             if (!string.IsNullOrEmpty(this.TargetCommsLogFile))
