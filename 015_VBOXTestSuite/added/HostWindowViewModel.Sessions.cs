@@ -16,11 +16,17 @@ namespace VBOXTestSuite
     /// </summary>
     public partial class HostWindowViewModel
     {
-        /// <summary>Asks for a data file (VBO, VBB or ASC) and opens it; offline, and while no file is loading.</summary>
+        /// <summary>Opens the data file given (a recent file, the test API's), else asks for one (VBO, VBB or ASC); offline, and while no file is loading.</summary>
         public MelmevoCommand OpenDataFileCommand => this.openDataFileCommand
             ?? (this.openDataFileCommand = new MelmevoCommand(
                 p =>
                 {
+                    if (p is FileView given)
+                    {
+                        this.OpenDataFile(given);
+                        return;
+                    }
+
                     var dialog = new Microsoft.Win32.OpenFileDialog { Filter = "VBOX data files (*.vbo;*.vbb;*.asc)|*.vbo;*.vbb;*.asc|All files (*.*)|*.*" };
                     if (dialog.ShowDialog() == true)
                     {
