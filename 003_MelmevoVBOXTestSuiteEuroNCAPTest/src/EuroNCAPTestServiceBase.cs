@@ -59,7 +59,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                 case "sv-tg1-SpeedDiff":
                     {
                         var mySpeedChannel = session.GetSessionChannelInfo("Spd-tg1", plugin);
-                        var targetSpeedChannel = session.GetSessionChannelInfo(VBoxChannel.GpsSpeed, plugin);
+                        var targetSpeedChannel = session.GetSessionChannelInfo(VBoxChannel.Speed, plugin);
                         // Both sources are required; if either is absent, no dependency is
                         // declared and the speed difference is not produced.
                         if (targetSpeedChannel != null && mySpeedChannel != null)
@@ -177,7 +177,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
         {
             base.OnRecordReceivedPreProcess(plugin, session, record);
             if (record is GNSSGroupChannelsRecord gnssGroupChannelsRecord)
-                plugin.SourceSpeedChnlValue = gnssGroupChannelsRecord.GetChannelValue(VBoxChannel.GpsSpeed, plugin);
+                plugin.SourceSpeedChnlValue = gnssGroupChannelsRecord.GetChannelValue(VBoxChannel.Speed, plugin);
 
             if (record.IsInSameGroupAsPluginDefinedChannel("TargetSpd", plugin, session))
             {

@@ -66,7 +66,7 @@ namespace Melmevo.VBOXTestSuite.LaneChangeTest
             {
                 // The point sets the gauge position as fractions of the dashboard size. Speed is
                 // placed at 0.1 across and range at 0.6 across, both at 0.3 down.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPS_Speed), new System.Windows.Point(0.1, 0.3), DashboardDataMode.AngularMeter);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new System.Windows.Point(0.1, 0.3), DashboardDataMode.AngularMeter);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Gps_Range_N), new System.Windows.Point(0.6, 0.3), DashboardDataMode.AngularMeter);
             }
         }

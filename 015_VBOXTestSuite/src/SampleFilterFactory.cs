@@ -79,9 +79,9 @@ namespace VBOXTestSuite
                 if (!fitForStoring)
                 {
                     // Check this sample has non-zero channel values and a positive speed, then count this as one valid sample
-                    var nsa = sample.GetChannelValue(VBoxChannel.GnssNsa);
-                    var ewa = sample.GetChannelValue(VBoxChannel.GnssEwa);
-                    var s3d = sample.GetChannelValue(VBoxChannel.GPSSpeed3D);
+                    var nsa = sample.GetChannelValue("GnssNsa");
+                    var ewa = sample.GetChannelValue("GnssEwa");
+                    var s3d = sample.GetChannelValue("GPSSpeed3D");
                     // Zero or missing values on any of these channels do not count as a valid
                     // sample.
                     if (nsa.HasValue && nsa.Value != 0 && ewa.HasValue && ewa.Value != 0 && s3d.HasValue && s3d.Value > 0)

@@ -160,7 +160,7 @@ namespace Melmevo.VBOXTestSuite.R79Test
             get
             {
                 // An empty name with the SPEED id selects the built-in speed channel.
-                yield return new DefaultYAxisChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.SPEED));
+                yield return new DefaultYAxisChannel(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
 
                 yield return new DefaultYAxisChannel(new MelmevoChannel(AbsoluteLateralAccelerationChannelName, 0, VBoxChannel.None));
                 yield return new DefaultYAxisChannel(new MelmevoChannel(LateralJerkChannelName, 0, VBoxChannel.None));

@@ -639,7 +639,7 @@ namespace Melmevo.VBoxFileProcessor.IntersectionPlugin
 			{
 				return
 					VBoxChannel.Satellites
-					 | VBoxChannel.GpsTime
+					 | VBoxChannel.Time
 					 | VBoxChannel.Latitude
 					 | VBoxChannel.Longitude
 					 | VBoxChannel.Speed
@@ -1274,7 +1274,7 @@ namespace Melmevo.VBoxFileProcessor.IntersectionPlugin
 						this.AddIntersectionChannel(results, lateralTargetRangeChannel, "m");
 						// The target heading channel is offered only when the target vehicle's
 						// file has a true heading channel.
-						if ((vehicle.VehicleDetails.AvailableChannels & VBoxChannel.TrueHeading) != 0)
+						if ((vehicle.VehicleDetails.AvailableChannels & VBoxChannel.Heading) != 0)
 						{
 							string targetHeadingChannel = string.Format(TargetHeadingChannel, VehicleSeperationSourceNotation, VehicleSeperationTargetNotation, vehicleIndex);
 							channelsCurrentlyValidForIntersection.Add(targetHeadingChannel);

@@ -177,7 +177,7 @@ namespace Melmevo.NetworkComms
             // Fields are read strictly in flag order, each advancing startIndex. Every flag that
             // is set must consume exactly its byte width, even when the value is discarded, or all
             // later fields are misaligned.
-            if ((availableChannels & VBoxChannel.Status) == VBoxChannel.Status)
+            if ((availableChannels & VBoxChannel.Satellites) == VBoxChannel.Satellites)
             {
                 // The status byte holds flag bits in the top three bits. What remains after
                 // masking them off is the satellite count. For example, 0xA7 gives Dgps set,
@@ -250,7 +250,7 @@ namespace Melmevo.NetworkComms
             // Longitude is always stored with its sign inverted, whichever branch produced it.
             vbData.LongitudeXMinutes = vbData.LongitudeXMinutes * -1;
 
-            if ((availableChannels & VBoxChannel.Velocity) == VBoxChannel.Velocity)
+            if ((availableChannels & VBoxChannel.Speed) == VBoxChannel.Speed)
             {
                 tempInt = (uint)this.ReadFromMessage(data, ref startIndex, 2);
                 // Speed is sent in hundredths of a knot and converted with the shared constant.
@@ -289,13 +289,13 @@ namespace Melmevo.NetworkComms
                 vbData.VerticalVelocityKilometresPerHour = vbData.VerticalVelocityKilometresPerHour / SpeedConstants.KilometresPerHourToMetresPerSecond;
             }
 
-            if ((availableChannels & VBoxChannel.LongitudinalAcceleration) == VBoxChannel.LongitudinalAcceleration)
+            if ((availableChannels & VBoxChannel.LongAccelerationG) == VBoxChannel.LongAccelerationG)
             {
                 ss = (short)this.ReadFromMessage(data, ref startIndex, 2);
                 vbData.LongitudinalAccelerationG = ss / 100.0;
             }
 
-            if ((availableChannels & VBoxChannel.LateralAcceleration) == VBoxChannel.LateralAcceleration)
+            if ((availableChannels & VBoxChannel.LatAccelerationG) == VBoxChannel.LatAccelerationG)
             {
                     ss = (short)this.ReadFromMessage(data, ref startIndex, 2);
                     vbData.LateralAccelerationG = ss / 100.0;
@@ -312,7 +312,7 @@ namespace Melmevo.NetworkComms
                 }
 
                 //  TRACK DISTANCE
-                if ((availableChannels & VBoxChannel.TrackDistanceMetres) == VBoxChannel.TrackDistanceMetres) //// TrackDistanceMetres
+                if ((availableChannels & VBoxChannel.Distance) == VBoxChannel.Distance) //// TrackDistanceMetres
                 {
                         this.ReadFromMessage(data, ref startIndex, 4);
                 }
@@ -375,12 +375,12 @@ namespace Melmevo.NetworkComms
                     vbData.InternalA2D[3].IsBeingSentOverSerial = true;
                 }
 
-                if ((availableChannels & VBoxChannel.SatellitesUsedInGLONASS) == VBoxChannel.SatellitesUsedInGLONASS)
+                if ((availableChannels & VBoxChannel.GlonassSatellites) == VBoxChannel.GlonassSatellites)
                 {
                     vbData.GlonassSatellites = (byte)this.ReadFromMessage(data, ref startIndex, 1);
                 }
 
-                if ((availableChannels & VBoxChannel.SatellitesUsedInGPS) == VBoxChannel.SatellitesUsedInGPS)
+                if ((availableChannels & VBoxChannel.GpsSatellites) == VBoxChannel.GpsSatellites)
                 {
                     vbData.GpsSatellites = (byte)this.ReadFromMessage(data, ref startIndex, 1);
                 }
@@ -804,7 +804,7 @@ namespace Melmevo.NetworkComms
             // they differ, AnalyseData cuts the packet at the wrong place, and every field after
             // the mismatch is read from the wrong bytes.
             int length = 0;
-            if ((availableChannels & VBoxChannel.Status) == VBoxChannel.Status) //// if Status
+            if ((availableChannels & VBoxChannel.Satellites) == VBoxChannel.Satellites) //// if Status
             {
                 length += 1;
             }
@@ -824,7 +824,7 @@ namespace Melmevo.NetworkComms
                 length += 4;
             }
 
-            if ((availableChannels & VBoxChannel.Velocity) == VBoxChannel.Velocity) //// if Velocity
+            if ((availableChannels & VBoxChannel.Speed) == VBoxChannel.Speed) //// if Velocity
             {
                 length += 2;
             }
@@ -844,12 +844,12 @@ namespace Melmevo.NetworkComms
                 length += 2;
             }
 
-            if ((availableChannels & VBoxChannel.LongitudinalAcceleration) == VBoxChannel.LongitudinalAcceleration) //// if LongitudinalAcceleration
+            if ((availableChannels & VBoxChannel.LongAccelerationG) == VBoxChannel.LongAccelerationG) //// if LongitudinalAcceleration
             {
                 length += 2;
             }
 
-            if ((availableChannels & VBoxChannel.LateralAcceleration) == VBoxChannel.LateralAcceleration) //// if LateralAcceleration
+            if ((availableChannels & VBoxChannel.LatAccelerationG) == VBoxChannel.LatAccelerationG) //// if LateralAcceleration
             {
                 length += 2;
             }
@@ -863,7 +863,7 @@ namespace Melmevo.NetworkComms
                     length += 4;
                 }
 
-                if ((availableChannels & VBoxChannel.TrackDistanceMetres) == VBoxChannel.TrackDistanceMetres) //// if TrackDistanceMetres
+                if ((availableChannels & VBoxChannel.Distance) == VBoxChannel.Distance) //// if TrackDistanceMetres
                 {
                     length += 4;
                 }
@@ -908,12 +908,12 @@ namespace Melmevo.NetworkComms
                     length += vbA2DSize;
                 }
 
-                if ((availableChannels & VBoxChannel.SatellitesUsedInGLONASS) == VBoxChannel.SatellitesUsedInGLONASS) //// if SatellitesUsedInGLONASS
+                if ((availableChannels & VBoxChannel.GlonassSatellites) == VBoxChannel.GlonassSatellites) //// if SatellitesUsedInGLONASS
                 {
                     length += 1;
                 }
 
-                if ((availableChannels & VBoxChannel.SatellitesUsedInGPS) == VBoxChannel.SatellitesUsedInGPS) //// if SatellitesUsedInGPS
+                if ((availableChannels & VBoxChannel.GpsSatellites) == VBoxChannel.GpsSatellites) //// if SatellitesUsedInGPS
                 {
                     length += 1;
                 }

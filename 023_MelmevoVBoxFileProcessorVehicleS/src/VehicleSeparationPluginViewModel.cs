@@ -394,7 +394,7 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
         /// <summary>
         ///     Gets the standard channels that are required as inputs for this plugin.
         /// </summary>
-        public override VBoxChannel RequiredStandardChannel => VBoxChannel.EpochTime | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Height;
+        public override VBoxChannel RequiredStandardChannel => VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Height;
 
         public Action SelectionsChanged
         {
@@ -1261,7 +1261,7 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
             foreach (var sample in data)
             {
                 var utcTimeChannel =
-                    sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.EpochTime);
+                    sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
                 var xAccChannel = sample.CanChannels.Channels.First(c => c.Name == "X_Accel");
                 // FirstOrDefault can yield null here. The pitch list then holds null, and the next
                 // sample below -0.2 that reads it will throw.
@@ -1335,7 +1335,7 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
             foreach (var sample in data)
             {
                 var utcTimeChannel =
-                    sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.EpochTime);
+                    sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
                 var speedChannel = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Speed);
 
                 double accelerationResult;

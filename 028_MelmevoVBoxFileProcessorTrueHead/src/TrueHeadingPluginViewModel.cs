@@ -67,7 +67,7 @@ namespace Melmevo.VBoxFileProcessor.TrueHeadingPlugin
             // With no second file, or one that is missing, every sample gets a heading of 0.
             if (!string.IsNullOrEmpty(SecondFile) && File.Exists(SecondFile))
             {
-                VBOFile vboFile = new VBOFile(SecondFile, VBoxChannel.All);
+                VBOFile vboFile = new VBOFile(SecondFile, (VBoxChannel)ulong.MaxValue);
 
                 otherFile = vboFile.Samples.GetEnumerator();
             }
@@ -219,7 +219,7 @@ namespace Melmevo.VBoxFileProcessor.TrueHeadingPlugin
             if (fileDialog.ShowDialog() == true)
             {
                 // Opened only to read its time range. DoWork reopens it with all channels.
-                VBOFile vboFile = new VBOFile(fileDialog.FileName, VBoxChannel.LatLonInDeg | VBoxChannel.Sats);
+                VBOFile vboFile = new VBOFile(fileDialog.FileName, VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Satellites);
                 otherFileStartUtcTime = vboFile.StartUtcTime;
                 otherFileEndUtcTime = vboFile.EndUtcTime;
 

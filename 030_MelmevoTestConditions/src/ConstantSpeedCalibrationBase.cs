@@ -175,7 +175,7 @@ namespace Melmevo.TestConditions
 
             TestStatus returnTestStatus = TestStatus.Initialising;
             // Samples without UTC time are ignored and report Initialising rather than failing.
-            var time = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.UtcTime);
+            var time = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Time);
 
             if (time == null)
             {

@@ -1070,7 +1070,7 @@ namespace Melmevo.VBoxFileProcessor.InterruptionPlugin
 
                     // The cutting-in heading channel is only offered when the cutting-in log
                     // itself carries true heading.
-                    if ((interruptionVehicle.VehicleDetails.AvailableChannels & VBoxChannel.TrueHeading) != 0)
+                    if ((interruptionVehicle.VehicleDetails.AvailableChannels & VBoxChannel.Heading) != 0)
                     {
                         interruptionHeadingChannel = string.Format(HeadingChannel, InterruptionNotation);
                         AddChannel(newSelection, interruptionHeadingChannel, "degree");

@@ -109,7 +109,7 @@ namespace Melmevo.VBoxFileProcessor
                                                 channelMatch = true;
                                                 this.availableChannels.Add(new MelmevoChannel(string.Empty, 0, channelType));
 
-                                                if (channelType == VBoxChannel.UtcTime)
+                                                if (channelType == VBoxChannel.Time)
                                                 {
                                                     this.utcTimeColIndex = colIndex;
                                                 }
@@ -398,7 +398,7 @@ namespace Melmevo.VBoxFileProcessor
 
                             if (this.availableChannels[columnId].StandardChannel != VBoxChannel.None)
                             {
-                                if (this.availableChannels[columnId].StandardChannel == VBoxChannel.UtcTime)
+                                if (this.availableChannels[columnId].StandardChannel == VBoxChannel.Time)
                                 {
                                     // The time field was parsed as a plain number above, so it is
                                     // converted again from hhmmss to seconds of the day.

@@ -253,7 +253,7 @@ namespace Melmevo.VBoxFileProcessor
             if (!string.IsNullOrEmpty(missingChannelsString))
             {
                 // Tidy the string up a bit
-                missingChannelsString = missingChannelsString.Replace("\r\n", ", ");
+                missingChannelsString = missingChannelsString.Replace(Environment.NewLine, ", ");
 
                 // Trim last comma and space
                 missingChannelsString = missingChannelsString.Substring(0, missingChannelsString.Length - 2);

@@ -112,7 +112,7 @@ namespace Melmevo.TestConditions
             {
                 if (data[sampleIndexBackwards1].StandardChannels != null)
                 {
-                    MelmevoChannel channel = data[sampleIndexBackwards1].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.GpsSpeedKmH);
+                    MelmevoChannel channel = data[sampleIndexBackwards1].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
                     if (channel != null)
                     {
                         speedA = channel.Value;
@@ -121,7 +121,7 @@ namespace Melmevo.TestConditions
                         {
                             if (data[sampleIndexBackwards2].StandardChannels != null)
                             {
-                                channel = data[sampleIndexBackwards2].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.GpsSpeedKmH);
+                                channel = data[sampleIndexBackwards2].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
                                 // Find returns null when the older sample has no GPS speed
                                 // channel, and unlike speedA this result is read without a check.
                                 speedB = channel.Value;

@@ -785,7 +785,7 @@ namespace Melmevo.TestConditions
             }
             else
             {
-                if (StandardChannel == VBoxChannel.GPSVelocityKMH && value < (double)SpeedConstants.MinimumGpsSpeedKilometresPerHour)
+                if (StandardChannel == VBoxChannel.Speed && value < (double)SpeedConstants.MinimumGpsSpeedKilometresPerHour)
                 {
                     value = 0;
                 }

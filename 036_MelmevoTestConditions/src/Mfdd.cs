@@ -260,7 +260,7 @@ namespace Melmevo.TestConditions
             // startSpeedKmh.Value throws if the type was neither km/h nor percent, because the
             // speed is then still null.
             Conditions = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>() {
-                new TestCondition(new MelmevoChannel("Speed", 0, VBoxChannel.GpsSpeedInCMS), TriggerCondition.Equal, startSpeedKmh.Value, InterpolateValues)
+                new TestCondition(new MelmevoChannel("Speed", 0, VBoxChannel.Speed), TriggerCondition.Equal, startSpeedKmh.Value, InterpolateValues)
             });
         }
         #endregion
@@ -301,7 +301,7 @@ namespace Melmevo.TestConditions
                     // Switches to watching for the end speed; this trigger is never re-armed for
                     // the start speed.
                     Conditions = new OrCondition(new System.Collections.ObjectModel.Collection<IEvaluatesToBoolean>() {
-                        new TestCondition(new MelmevoChannel("Speed", 0, VBoxChannel.GpsSpeedInCMS), TriggerCondition.Equal, endSpeedKmh.Value, InterpolateValues)
+                        new TestCondition(new MelmevoChannel("Speed", 0, VBoxChannel.Speed), TriggerCondition.Equal, endSpeedKmh.Value, InterpolateValues)
                     });
                 }
                 else

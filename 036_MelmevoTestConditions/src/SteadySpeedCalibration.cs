@@ -149,7 +149,7 @@ namespace Melmevo.TestConditions
                 try
                 {
                     // Get gps speed
-                    double gpsSpeed = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.SPEED).Value;
+                    double gpsSpeed = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed).Value;
 
                     // Add gps speed to total if we have just started calibration or are performing calibration.
                     if ((status & TestStatus.CalibrationStarted) == TestStatus.CalibrationStarted)

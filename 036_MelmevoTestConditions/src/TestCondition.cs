@@ -989,9 +989,9 @@ namespace Melmevo.TestConditions
             {
                 switch (channel.StandardChannel)
                 {
-                    case VBoxChannel.LateralAcceleration:
+                    case VBoxChannel.LatAccelerationG:
                         return new MelmevoChannel(Resources.LateralAcceleration, 0, VBoxChannel.CANChannel, Resources.AccelerationUnit_G);
-                    case VBoxChannel.LongitudinalAcceleration:
+                    case VBoxChannel.LongAccelerationG:
                         return new MelmevoChannel(Resources.LongitudinalAcceleration, 0, VBoxChannel.CANChannel, Resources.AccelerationUnit_G);
                     default:
                         return channel;
@@ -1479,7 +1479,7 @@ namespace Melmevo.TestConditions
             {
                 MelmevoChannel latitude = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Latitude);
                 MelmevoChannel longitude = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Longitude);
-                MelmevoChannel altitude = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Altitude);
+                MelmevoChannel altitude = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Height);
 
                 // time == time rejects a NaN time.
                 if (latitude != null && longitude != null && time == time)
@@ -1488,7 +1488,7 @@ namespace Melmevo.TestConditions
                     {
                         MelmevoChannel oldLatitude = oldData.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Latitude);
                         MelmevoChannel oldLongitude = oldData.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Longitude);
-                        MelmevoChannel oldAltitude = oldData.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Altitude);
+                        MelmevoChannel oldAltitude = oldData.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Height);
 
                         if (oldLatitude != null && oldLongitude != null)
                         {
@@ -1670,9 +1670,9 @@ namespace Melmevo.TestConditions
                             break;
                         }
 
-                    case VBoxChannel.Altitude:
+                    case VBoxChannel.Height:
                         {
-                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Altitude);
+                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Height);
                             break;
                         }
 
@@ -1682,15 +1682,15 @@ namespace Melmevo.TestConditions
                             break;
                         }
 
-                    case VBoxChannel.LongitudinalAcceleration:
+                    case VBoxChannel.LongAccelerationG:
                         {
-                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.LongitudinalAcceleration);
+                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.LongAccelerationG);
                             break;
                         }
 
-                    case VBoxChannel.LateralAcceleration:
+                    case VBoxChannel.LatAccelerationG:
                         {
-                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.LateralAcceleration);
+                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.LatAccelerationG);
                             break;
                         }
 
@@ -1712,9 +1712,9 @@ namespace Melmevo.TestConditions
                             break;
                         }
 
-                    case VBoxChannel.TriggerEventTime:
+                    case VBoxChannel.TriggerTimeSec:
                         {
-                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.TriggerEventTime);
+                            channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.TriggerTimeSec);
                             break;
                         }
 
@@ -1724,15 +1724,15 @@ namespace Melmevo.TestConditions
                             break;
                         }
 
-                    case VBoxChannel.BrakeTriggerFlag:
+                    case VBoxChannel.BrakeTrigger:
                         {
                             if (vboxType == VBoxType.VBoxSto)
                             {
-                                channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.TriggerEventTime);
+                                channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.TriggerTimeSec);
                             }
                             else
                             {
-                                channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.BrakeTriggerFlag);
+                                channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.BrakeTrigger);
                             }
 
                             break;
@@ -1801,11 +1801,11 @@ namespace Melmevo.TestConditions
                             if (this.EndSpeedOverridden)
                                 this.eventTime = (TimeSeconds) (valueInput < this.Value ? oldTime : time);
                         }
-                        else if (channel.StandardChannel == VBoxChannel.TriggerEventTime)
+                        else if (channel.StandardChannel == VBoxChannel.TriggerTimeSec)
                         {
                             this.BrakeTriggerEvent = BrakeTriggerEventType.TriggerEventTime;
                         }
-                        else if (channel.StandardChannel == VBoxChannel.BrakeTriggerFlag)
+                        else if (channel.StandardChannel == VBoxChannel.BrakeTrigger)
                         {
                             this.BrakeTriggerEvent = BrakeTriggerEventType.BrakeTriggerFlag;
                         }
@@ -2143,7 +2143,7 @@ namespace Melmevo.TestConditions
                             (oldTime - (TestStartTime + TestStartDayCount * 864000000.0)) / 10000.0,
                             time, oldTime, maximumEventTime);
                         break;
-                    case VBoxChannel.BrakeTriggerFlag:
+                    case VBoxChannel.BrakeTrigger:
                         MelmevoDataFile.VbbFile.ChannelDefinition brakeTriggerFlagChannel = canGroups.FirstOrDefault(cg => cg.Id == 40)?.Channels?.FirstOrDefault(c => c.Channel.Id == 0x2800)?.Channel;
                         if (brakeTriggerFlagChannel != null) eventTriggered = EvaluateVbbData(vboxType, vbb, accessor, gpsGroup, canGroups, sampleRecords, currentIndex, gpsSampleRateHz, brakeTriggerFlagChannel, time, oldTime, maximumEventTime, isFirstPass);
                         break;

@@ -66,7 +66,7 @@ namespace Melmevo.VBoxFileProcessor.LocalTimePlugin
         /// <summary>
         /// Gets the standard channel that the plugin needs to run.
         /// </summary>
-        public override VBoxChannel RequiredStandardChannel => VBoxChannel.TLT;
+        public override VBoxChannel RequiredStandardChannel => VBoxChannel.Time;
 
         /// <summary>
         /// Gets the category where the plugin should be displayed in.
@@ -183,7 +183,7 @@ namespace Melmevo.VBoxFileProcessor.LocalTimePlugin
             foreach (var sample in data)
             {                
                 // Trying to find the time in GMT.
-                var timeInGMT = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.TLT);
+                var timeInGMT = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time);
                 // A sample without a TLT channel is never yielded, so it is dropped from the
                 // output.
                 if (timeInGMT != null)

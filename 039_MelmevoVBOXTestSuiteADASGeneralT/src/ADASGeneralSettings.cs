@@ -63,7 +63,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
             this.startConditionIncreasingTriggerMode = true;
             this.startConditionDecreasingTriggerMode = false;
             this.startConditionTriggerValue = 1;
-            this.endConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), null);
+            this.endConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null);
             this.endConditionIncreasingTriggerMode = false;
             this.endConditionDecreasingTriggerMode = true;
             this.endConditionTriggerValue = 0;

@@ -114,7 +114,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                 {
                     // Both the trigger and the minimum speed must hold. A minimum speed of 0
                     // leaves only the trigger in effect, unless speed over ground can be negative.
-                    return new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.StartConditionTriggerChannel.Channel, this.MySettings.StartConditionIncreasingTriggerMode ? TriggerCondition.GreaterThanOrEqual : TriggerCondition.LessThanOrEqual, this.MySettings.startConditionTriggerValue, true), new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumSpeed, true) });
+                    return new AndCondition(new Collection<IEvaluatesToBoolean>() { new TestCondition(this.MySettings.StartConditionTriggerChannel.Channel, this.MySettings.StartConditionIncreasingTriggerMode ? TriggerCondition.GreaterThanOrEqual : TriggerCondition.LessThanOrEqual, this.MySettings.startConditionTriggerValue, true), new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual, this.MySettings.MinimumSpeed, true) });
                 }
 
                 return new OrCondition(new Collection<IEvaluatesToBoolean>());
@@ -145,7 +145,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                                 {
                                     // For speed over ground, a low threshold of 0 adds no lower
                                     // bound. The high bound is still added.
-                                    if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.SpeedOverGround || passCondition.thresholdLow != 0)
+                                    if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.Speed || passCondition.thresholdLow != 0)
                                     {
                                         collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
                                     }

@@ -106,7 +106,7 @@ namespace Melmevo.VBOXTestSuite.DecelerationTest
             {
                 // The two default gauges sit side by side. Positions are fractions of the
                 // dashboard area.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0D, VBoxChannel.UtcTime), new Point(0.1, 0.3), DashboardDataMode.Numeric);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0D, VBoxChannel.Time), new Point(0.1, 0.3), DashboardDataMode.Numeric);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0D, VBoxChannel.Speed), new Point(0.6, 0.3), DashboardDataMode.Numeric);
             }
         }

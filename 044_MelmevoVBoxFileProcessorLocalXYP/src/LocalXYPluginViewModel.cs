@@ -69,7 +69,7 @@ namespace Melmevo.VBoxFileProcessor.LocalXYPlugin
 
         protected override bool PluginRequiresMainSoftwareRegistration => false;
 
-        public override VBoxChannel RequiredStandardChannel => VBoxChannel.WGS84PositionLatitude | VBoxChannel.WGS84PositionLongitude;
+        public override VBoxChannel RequiredStandardChannel => VBoxChannel.Latitude | VBoxChannel.Longitude;
 
         public override Category Category => Category.Calculations;
 
@@ -88,14 +88,14 @@ namespace Melmevo.VBoxFileProcessor.LocalXYPlugin
                     // First throws if this sample lacks either channel, even though the check
                     // below tolerates missing channels.
                     BasePoint.Calculate(
-                        sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.WGS84PositionLatitude)
+                        sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Latitude)
                             .Value,
-                        sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.WGS84PositionLongitude)
+                        sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Longitude)
                             .Value);
                 }
 
-                var latChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.WGS84PositionLatitude);
-                var longChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.WGS84PositionLongitude);
+                var latChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Latitude);
+                var longChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Longitude);
                 // Samples without both position channels are dropped from the output rather than
                 // passed through.
                 if (latChannel != null && longChannel != null)

@@ -336,9 +336,9 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
                 // nothing is looked up.
                 if (aquaSpeed == null && (double)maxslipTime !=0)
                 {//Get deceleration speed/ distance because slip threshold didnt trigger
-                    ChannelsRecord iuntestResultRecord = this.Session.GetRecordAt((double)maxslipTime, VBoxChannel.Velocity, new List<string>() { ChannelNames.Distance });
+                    ChannelsRecord iuntestResultRecord = this.Session.GetRecordAt((double)maxslipTime, VBoxChannel.Speed, new List<string>() { ChannelNames.Distance });
                     
-                    double? velocity = iuntestResultRecord.GetChannelValue(VBoxChannel.Velocity, (PluginViewModelBase)Plugin);
+                    double? velocity = iuntestResultRecord.GetChannelValue(VBoxChannel.Speed, (PluginViewModelBase)Plugin);
                     double? aquaDist = iuntestResultRecord.GetChannelValue(ChannelNames.Distance, (PluginViewModelBase)Plugin);
                     if (velocity != null)
                         aquaSpeed = (SpeedKilometresPerHour)(velocity.Value);

@@ -113,7 +113,7 @@ namespace Melmevo.VBOXTestSuite.LongitudinalAquaplaneTest
         {
             get
             {
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed), new Point(0.1, 0.3), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Point(0.1, 0.3), DashboardDataMode.DisplayValue);
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.User_Defined), new Point(0.6, 0.3), DashboardDataMode.DisplayValue);
             }
         }

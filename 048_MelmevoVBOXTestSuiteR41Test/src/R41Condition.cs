@@ -112,7 +112,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                     // Whatever the trigger, a run only starts once velocity moves above 2.
                     return new AndCondition(new Collection<IEvaluatesToBoolean>
                                                     {
-                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.GreaterThan, 2, true),
+                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, 2, true),
                                                         andCondition
                                                     });
                 }

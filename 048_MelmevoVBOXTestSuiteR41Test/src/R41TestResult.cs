@@ -85,7 +85,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 
             // Speed always comes from the standard GPS speed channel, not from a configured
             // channel.
-            var vel = line.TestConditionLineResult.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GPSSpeed);
+            var vel = line.TestConditionLineResult.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
             if (vel != null)
             {
                 velAtLine = vel.Value;
@@ -216,8 +216,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
             var settings = (R41Settings)parent.Parent.MySetting;
             var sd = (R41SessionData)parent.SessionData;
 
-            var totalDistance = result.EndOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.GPSSpeed).MinimumFromStartOfTest;
-            var totalDistance2 = result.EndOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.GPSSpeed).MaximumFromStartOfTest;
+            var totalDistance = result.EndOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.Speed).MinimumFromStartOfTest;
+            var totalDistance2 = result.EndOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.Speed).MaximumFromStartOfTest;
             // A run counts as steady speed only when it starts between 48 and 52 km/h inclusive
             // and the GPS speed range over the run (maximum minus minimum) is at most 5 km/h.
             // Despite their names, totalDistance and totalDistance2 hold speed minimum and
@@ -297,8 +297,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 }
             }
 
-            velAtStart = result.StartOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.GPSSpeed).Value;
-            velAtEnd = result.EndOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.GPSSpeed).Value;
+            velAtStart = result.StartOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.Speed).Value;
+            velAtEnd = result.EndOfTest.RequiredChannels.First(c => c.StandardChannel == VBoxChannel.Speed).Value;
 
             // Kinematic average acceleration over the measured length, a = (v_end² − v_start²) /
             // (2·d), where d is 20 m plus the front and rear offsets and speeds are converted from
@@ -341,7 +341,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
                 var lineResult =
                     testAsalResult.LineResults.FirstOrDefault(r => r.Description.EndsWith("LineAtMicrophone"));
                 rpmAtLine = lineResult.GetChannelValue(settings.RPMChannel?.ChannelName);
-                velAtLine = lineResult.GetChannelValue(VBoxChannel.GPSSpeed);
+                velAtLine = lineResult.GetChannelValue(VBoxChannel.Speed);
             }
 
             // Noise is left unset for any category other than these three, so OnValidateResult

@@ -560,7 +560,7 @@ namespace Melmevo.VBox.Setup
             var index = 0;
             foreach (var s in samples)
             {
-                if (GetChannelValue(s.StandardChannels.Channels, VBoxChannel.GpsSpeed) >= SpeedConstants.MinimumSpeedKilometresPerHour)
+                if (GetChannelValue(s.StandardChannels.Channels, VBoxChannel.Speed) >= SpeedConstants.MinimumSpeedKilometresPerHour)
                 {
                     var lat = GetChannelValue(s.StandardChannels.Channels, VBoxChannel.Latitude);
                     var lon = GetChannelValue(s.StandardChannels.Channels, VBoxChannel.Longitude);

@@ -689,7 +689,7 @@ namespace Melmevo.VBox.Setup
             case VBoxChannel.Speed:
               units = FormatOptions.Instance.Speed.Units.LocalisedString();
               break;
-            case VBoxChannel.GpsHeading:
+            case VBoxChannel.Heading:
               units = BaseModulesResources.Degrees;
               break;
             case (VBoxChannel)(1UL << (int)vehChan.Distance1):

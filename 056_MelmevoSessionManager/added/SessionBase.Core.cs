@@ -39,7 +39,7 @@ namespace Melmevo.SessionManager
             {
                 yield return heading;
             }
-            var distance = this.AvailableSessionLevelChannels.Find(c => c.StandardChannel == VBoxChannel.TrackDistanceMetres);
+            var distance = this.AvailableSessionLevelChannels.Find(c => c.StandardChannel == VBoxChannel.Distance);
             if (distance != null)
             {
                 yield return distance;

@@ -121,7 +121,7 @@ namespace Melmevo.SessionManager
                 return null;
             }
 
-            var latlong = new Melmevo.Geodetics.Geodetic((double)latitude * AngleConstants.DegreeToRadians / 60, (double)longitude * AngleConstants.DegreeToRadians / 60, record.GetChannelValue(VBoxChannel.Altitude).GetValueOrDefault());
+            var latlong = new Melmevo.Geodetics.Geodetic((double)latitude * AngleConstants.DegreeToRadians / 60, (double)longitude * AngleConstants.DegreeToRadians / 60, record.GetChannelValue(VBoxChannel.Height).GetValueOrDefault());
             return new Position(latlong, null, session.GetBestHeadingChannelValue(record));
         }
 

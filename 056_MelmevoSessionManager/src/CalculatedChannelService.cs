@@ -293,7 +293,7 @@ namespace Melmevo.SessionManager
             // This is the expected sample interval, for example 0.05 s at 20 Hz. For Vbb sessions
             // it is replaced below by the interval actually observed.
             var lograterateExact = Math.Round(1 / lograte, 3);
-            var utcTime = currentRecord.GetChannelValue(VBoxChannel.UtcTime);
+            var utcTime = currentRecord.GetChannelValue(VBoxChannel.Time);
             var gpsSpeedKmh = currentRecord.GetChannelValue(VBoxChannel.Speed);
             if (gpsSpeedKmh != null) gpsSpeedKmh = Math.Round(gpsSpeedKmh.Value, 3);
             var heading = currentRecord.GetChannelValue(VBoxChannel.Heading);
@@ -301,7 +301,7 @@ namespace Melmevo.SessionManager
             double? prevHeading = null, prevUtcTime = null;
             if (previousRecord != null)
             {
-                prevUtcTime = previousRecord.GetChannelValue(VBoxChannel.UtcTime);
+                prevUtcTime = previousRecord.GetChannelValue(VBoxChannel.Time);
                 var prevVelocity = previousRecord.GetChannelValue(VBoxChannel.Speed);
                 if (prevVelocity != null) prevVelocity = Math.Round(prevVelocity.Value, 3);
                 var prevElapsed = previousRecord.GetChannelValue(Melmevo.FileRoutines.ChannelNames.ElapsedTime);
@@ -501,8 +501,8 @@ namespace Melmevo.SessionManager
             {
                 if (firstRecord == null)
                 {
-                    var firstAviIndexChannel = session.AllAvailableChannels.Find(c => c.StandardChannel == VBoxChannel.AVIIndex_1);
-                    var firstAviSyncTimeChannel = session.AllAvailableChannels.Find(c => c.StandardChannel == VBoxChannel.AVIVideoTime_1);
+                    var firstAviIndexChannel = session.AllAvailableChannels.Find(c => c.StandardChannel == VBoxChannel.VideoFileName);
+                    var firstAviSyncTimeChannel = session.AllAvailableChannels.Find(c => c.StandardChannel == VBoxChannel.VideoSyncTime);
                     if (firstAviIndexChannel != null && firstAviSyncTimeChannel != null)
                     {
                         aviIndexChannels = new List<SessionChannelInfo>();
@@ -514,10 +514,10 @@ namespace Melmevo.SessionManager
                         // at each list position is one index channel and its matching sync
                         // channel.
                         aviIndexChannels.AddRange(session.AllAvailableChannels.Where(c => c.StandardChannel == VBoxChannel.None &&
-                            c.ChannelKey.StartsWith((VBoxChannel.AVIIndex_1).ToString())).OrderBy(d => d.ChannelKey));
+                            c.ChannelKey.StartsWith((VBoxChannel.VideoFileName).ToString())).OrderBy(d => d.ChannelKey));
 
                         aviSyncChannels.AddRange(session.AllAvailableChannels.Where(c => c.StandardChannel == VBoxChannel.None &&
-                            c.ChannelKey.StartsWith((VBoxChannel.AVIVideoTime_1).ToString())).OrderBy(d => d.ChannelKey));
+                            c.ChannelKey.StartsWith((VBoxChannel.VideoSyncTime).ToString())).OrderBy(d => d.ChannelKey));
                     }
                     firstRecord = record;
                 }

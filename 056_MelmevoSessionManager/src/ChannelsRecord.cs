@@ -97,7 +97,7 @@ namespace Melmevo.SessionManager
             ChannelValues = new Dictionary<string, double>();
             // The stored UTC value is the target time shifted by the session offset. For example,
             // 100.0 plus an offset of 3600 is stored as 3700.0.
-            ChannelValues.Add(VBoxChannel.UTCTimeOfSecond.GetVbbChannelKey(), val.Item2 + session.UtcTimeOffsetInSeconds);
+            ChannelValues.Add(VBoxChannel.Time.GetVbbChannelKey(), val.Item2 + session.UtcTimeOffsetInSeconds);
             for (int i = 0; i < val.Item3.Count; i++)
             {
                 SessionChannelInfo info = val.Item3[i];

@@ -31,7 +31,7 @@ namespace Melmevo.SessionManager
             {
                 // UTC time is always returned with the day included, and it bypasses the key
                 // lookup.
-                if (channel.StandardChannel == VBoxChannel.UtcTime) return GetUtcTimeIncludingDay(record);
+                if (channel.StandardChannel == VBoxChannel.Time) return GetUtcTimeIncludingDay(record);
 
                 // The channel key from the session info is used to find the correct value in the channel values.
                 var channelKey = record.MixedGroupRecord ? channel.ChannelKeyIncludingGroupId : channel.ChannelKey;
@@ -330,7 +330,7 @@ namespace Melmevo.SessionManager
             var calculatedChannelsBlock = new CalculatedChannels();
             var canChannelsBlock = new CanChannels();
 
-            standardChannelsBlock.Channels.Add(new Melmevo.DataSource.MelmevoChannel(string.Empty, record.GetUtcTime(), VBoxChannel.UtcTime));
+            standardChannelsBlock.Channels.Add(new Melmevo.DataSource.MelmevoChannel(string.Empty, record.GetUtcTime(), VBoxChannel.Time));
             // The day channel is added only on a plain export. When a calculated list is given,
             // the day is not written to the CAN block.
             if (listOfCalculatedAndContextBasedChannelsToIncludeInExport == null) canChannelsBlock.Channels.Add(new Melmevo.DataSource.MelmevoChannel(ChannelNames.DayChannelName, record.GetDay()));
@@ -345,14 +345,14 @@ namespace Melmevo.SessionManager
                 if (record.ChannelValues.ContainsKey(channel.ChannelKey))
                 {
                     var channelAndValue = channel.ToMelmevoChannel();
-                    if (channelAndValue.StandardChannel == VBoxChannel.UtcTime)
+                    if (channelAndValue.StandardChannel == VBoxChannel.Time)
                     {
                         continue; // UTC Time is automatically added already in the method call above.
                     }
                     // A missing value is written as 0 rather than NaN here, unlike in the
                     // other-group branches.
                     channelAndValue.Value = record.GetChannelValue(channel).GetValueOrDefault();
-                    if (channelAndValue.StandardChannel == VBoxChannel.SpeedsSolutionType || channelAndValue.Name == "Solution Type")
+                    if (channelAndValue.StandardChannel == VBoxChannel.SolutionType || channelAndValue.Name == "Solution Type")
                     {
                         // A solution type strictly between 1 and 2^32 - 1 adds 128 to the GPS
                         // speed channel already in the standard block. This can only happen if the
@@ -361,7 +361,7 @@ namespace Melmevo.SessionManager
                         bool skipNMEAParse = channelAndValue.Value < (Math.Pow(2, 32) - 1) && channelAndValue.Value > 1;
                         if (skipNMEAParse)
                         {
-                            var gpsSpeed = standardChannelsBlock.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedsGpsSpeedKmh);
+                            var gpsSpeed = standardChannelsBlock.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
                             if (gpsSpeed != null)
                             {
                                 // The flag is added on top of the speed value, so running this
@@ -376,7 +376,7 @@ namespace Melmevo.SessionManager
                         double correctedSpeedStatus = record.GetChannelValue(VBoxChannel.CorrectedGpsSpeedMph) ?? 0;
                         if (correctedSpeedStatus != 0)
                         {
-                            var gpsSpeed = standardChannelsBlock.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedsGpsSpeedKmh);
+                            var gpsSpeed = standardChannelsBlock.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
                             if (gpsSpeed != null)
                             {
                                 // The correction flag adds 256 to GPS speed. Like the other flags,
@@ -434,7 +434,7 @@ namespace Melmevo.SessionManager
                                 var bitState1 = otherGroupRecord.GetChannelValue(channel) ?? 0;
                                 if (bitState1 != 0)
                                 {
-                                    var lonBoxSpeed = standardChannelsBlock.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedsGpsSpeedKmh);
+                                    var lonBoxSpeed = standardChannelsBlock.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
                                     if (lonBoxSpeed != null)
                                     {
                                         lonBoxSpeed.Value += 64;
@@ -803,7 +803,7 @@ namespace Melmevo.SessionManager
             // Without a sample, the day is the whole number of days in the stored UTC-with-day
             // seconds. For example, 172800.5 / 86400 truncates to 2. The UTC key is required to be
             // present.
-            return (int)(record.Sample != null ? record.Sample.GetChannelValue(ChannelNames.DayChannelName).Value : record.ChannelValues[VBoxChannel.UtcTime.GetVbbChannelKey()] / 86400);
+            return (int)(record.Sample != null ? record.Sample.GetChannelValue(ChannelNames.DayChannelName).Value : record.ChannelValues[VBoxChannel.Time.GetVbbChannelKey()] / 86400);
         }
 
         /// <summary>
@@ -813,7 +813,7 @@ namespace Melmevo.SessionManager
         {
             // Without a sample, the stored UTC value already includes the day. Reading it throws
             // if the key is missing.
-            return record.Sample != null ? (double)record.Sample.GetUtcTimeIncludingDay().Value : record.ChannelValues[VBoxChannel.UtcTime.GetVbbChannelKey()];
+            return record.Sample != null ? (double)record.Sample.GetUtcTimeIncludingDay().Value : record.ChannelValues[VBoxChannel.Time.GetVbbChannelKey()];
         }
 
         /// <summary>
@@ -843,7 +843,7 @@ namespace Melmevo.SessionManager
         /// </summary>
         public static AngleDegrees? GetGpsHeading(this GNSSGroupChannelsRecord gpsrecord, string contextId)
         {
-            var heading = gpsrecord.GetChannelValue(VBoxChannel.VelocityGpsHeadingDegrees, contextId);
+            var heading = gpsrecord.GetChannelValue(VBoxChannel.Heading, contextId);
             // Null is kept when the heading is missing.
             return heading.HasValue ? (AngleDegrees?)heading : null;
         }
@@ -863,7 +863,7 @@ namespace Melmevo.SessionManager
             var lon = record.GetChannelValueFromAnyGroup(session.LongitudeChannel, null);
             // A null longitude stays null after negation.
             if (session.InvertLongitude) lon = -lon;
-            var alt = record.GetChannelValue(VBoxChannel.PositionAltitude);
+            var alt = record.GetChannelValue(VBoxChannel.Height);
 
             if (!lat.HasValue || !lon.HasValue)
             {
@@ -906,7 +906,7 @@ namespace Melmevo.SessionManager
         {
             // Without a sample, the time of day is the full UTC value minus whole days. For
             // example, 172800.5 - 2 * 86400 = 0.5.
-            return record.Sample == null ? record.ChannelValues[VBoxChannel.UtcTime.GetVbbChannelKey()] - (record.GetDay() * 86400) : (double)record.Sample.GetUtcTime().GetValueOrDefault();
+            return record.Sample == null ? record.ChannelValues[VBoxChannel.Time.GetVbbChannelKey()] - (record.GetDay() * 86400) : (double)record.Sample.GetUtcTime().GetValueOrDefault();
         }
 
         /// <summary>

@@ -201,12 +201,12 @@ namespace Melmevo.SessionManager
         public IEnumerable<Dictionary<string, double>> GetChannelValuesInRange( SessionDataStorage storage, double? startTimeIncludingDay, double? endTimeIncludingDay, List<MelmevoChannel> channelsrequired)
         {
             List<(string ChannelKey, int Index)> chnlInfos = new List<(string ChannelKey, int Index)>();
-            chnlInfos.Add((ChannelDefinitionExtension.GetVbbChannelKey(VBoxChannel.UTCTimeSeconds), -1));
+            chnlInfos.Add((ChannelDefinitionExtension.GetVbbChannelKey(VBoxChannel.Time), -1));
             foreach (MelmevoChannel chnl in channelsrequired)
             {
                 if (chnl.StandardChannel != 0)
                 {
-                    if (chnl.StandardChannel == VBoxChannel.UTCTimeSeconds)
+                    if (chnl.StandardChannel == VBoxChannel.Time)
                     {
                         continue;
                     }
@@ -353,9 +353,9 @@ namespace Melmevo.SessionManager
             {
                 // When a channel list is given, the time and day channels are added to it,
                 // changing the caller's list.
-                if (!channelsRequired.Any(c => c.StandardChannel == VBoxChannel.UTCTimeSeconds))
+                if (!channelsRequired.Any(c => c.StandardChannel == VBoxChannel.Time))
                 {
-                    channelsRequired.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.UTCTimeSeconds));
+                    channelsRequired.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time));
                 }
                 if (!channelsRequired.Any(c => c.Name == ChannelNames.DayChannelName))
                 {
@@ -645,7 +645,7 @@ namespace Melmevo.SessionManager
             {
                 // The bound check needs both the UTC and day channels to exist, or the lookup
                 // throws.
-                var utctime = data[storage.StandardChannelKeys[VBoxChannel.UTCTimeSeconds]];
+                var utctime = data[storage.StandardChannelKeys[VBoxChannel.Time]];
                 var dayChannel = storage.CanChannelKeys[ChannelNames.DayChannelName];
                 var daytime = data[dayChannel];
                 var utctimewithday = utctime + daytime * 86400;
@@ -664,7 +664,7 @@ namespace Melmevo.SessionManager
             for (int sdx = 0; sdx < storage.StandardChannelList.Count; sdx++)
             {
                 var standardChannel = storage.StandardChannelList[sdx];
-                if (!includeTriggerEventTimeChannel && standardChannel == VBoxChannel.TriggerEventTimeCO_PRON_VBOXII)
+                if (!includeTriggerEventTimeChannel && standardChannel == VBoxChannel.TriggerTimeSec)
                 {
                     continue;
                 }
@@ -814,7 +814,7 @@ namespace Melmevo.SessionManager
                 {
                     storage.NoOfMidnightCrosses = 0;
                     // FirstOrDefault falls back to key 0 when no such channel is listed.
-                    int utctimeindex = storage.ChannelList.FirstOrDefault(pr => pr.Value.Channel == VBoxChannel.UTCTimeSeconds).Key;
+                    int utctimeindex = storage.ChannelList.FirstOrDefault(pr => pr.Value.Channel == VBoxChannel.Time).Key;
                     int daychannelindex = storage.ChannelList.FirstOrDefault(pr => pr.Value.ChannelName == ChannelNames.DayChannelName).Key;
                     Dictionary<double, List<double>> updatenewlist = new Dictionary<double, List<double>>();
                     double? prevUtcTime = null;

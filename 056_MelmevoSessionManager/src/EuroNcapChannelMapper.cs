@@ -111,7 +111,7 @@ namespace Melmevo.SessionManager
         private void AddGnssSpeedChannel(List<MappedChannel> mapped, string channelCode)
         {
             var channel = availableChannels?.FirstOrDefault(c =>
-                c.StandardChannel == VBoxChannel.GPSSpeed);
+                c.StandardChannel == VBoxChannel.Speed);
 
             if (channel != null)
             {

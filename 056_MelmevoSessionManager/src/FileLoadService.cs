@@ -321,7 +321,7 @@ namespace Melmevo.SessionManager
                 output = new AscSession(hostid, ascfile, Path.GetFileNameWithoutExtension(ascfile), this.GetSessionChannelInfo(first.StandardChannels.Channels, first.CalculatedChannels.Channels, first.CanChannels.Channels), asc.CreationDateTime, first.GetUtcTimeIncludingDay(), sampleLines, asc);
                 // Sessions without a UTC channel are flagged so that consumers know time values do
                 // not come from UTC.
-                if (!first.StandardChannels.Channels.Any(c => c.StandardChannel == VBoxChannel.UTC))
+                if (!first.StandardChannels.Channels.Any(c => c.StandardChannel == VBoxChannel.Time))
                 {
                     output.UtcTimeChannelMissing = true;
                 }

@@ -14,7 +14,7 @@ namespace Melmevo.SessionManager {
         public bool IsValidToStart(SessionBase sesion, GNSSGroupChannelsRecord record, out bool fitfordashboard) {
             fitfordashboard = false;
             //Strip invalid records based on an invalid Utc Time. 
-            double? utcTime = record.GetChannelValue(VBoxChannel.Utc);
+            double? utcTime = record.GetChannelValue(VBoxChannel.Time);
             if (!utcTime.HasValue) return false;
             bool isValid = false;
             fitfordashboard = true;
@@ -47,7 +47,7 @@ namespace Melmevo.SessionManager {
                     // Otherwise accept any record with a non-zero position or a positive height
                     double? lat = record.GetChannelValueFromAnyGroup(sesion.LatitudeChannel);
                     double? lon = record.GetChannelValueFromAnyGroup(sesion.LongitudeChannel);
-                    double? alt = record.GetChannelValue(VBoxChannel.AbsoluteHeight);
+                    double? alt = record.GetChannelValue(VBoxChannel.Height);
                     if ((lat.HasValue && lat.Value != 0) || (lon.HasValue && lon.Value != 0) || (alt.HasValue && alt.Value > 0)) {
                         isValid = true;
                     }

@@ -275,11 +275,11 @@ namespace Melmevo.SessionManager
 
         internal SessionChannelInfo(bool addUtcTimeChannelForVbb)
         {
-            ChannelKey = VBoxChannel.UTCTimeOfSecond.GetVbbChannelKey();
+            ChannelKey = VBoxChannel.Time.GetVbbChannelKey();
 
-            StandardChannel = VBoxChannel.UTCTimeOfSecond;
+            StandardChannel = VBoxChannel.Time;
 
-            ChannelName = VBoxChannel.UTCTimeOfSecond.ToString();
+            ChannelName = VBoxChannel.Time.ToString();
 
             GroupId = MelmevoDataFile.VbbFile.GpsGroupIdentifier;
         }

@@ -271,7 +271,7 @@ namespace Melmevo.SessionManager
                 // ignored.
                 if (utcTimeIncludingDay != null && !currPositions.ContainsKey((Melmevo.DataSource.TimeSeconds)utcTimeIncludingDay.Value))
                 {
-                    var altitude = @record.GetChannelValue(Melmevo.DataSource.VBoxChannel.Altitude);
+                    var altitude = @record.GetChannelValue(Melmevo.DataSource.VBoxChannel.Height);
                     var heading = session.GetBestHeadingChannelValue(channelRecord);
                     // Latitude and longitude are in minutes. Dividing by 60 gives degrees, which
                     // are then converted to radians: 3000 minutes is 50 degrees, about 0.8727 rad.

@@ -30,8 +30,8 @@ namespace Melmevo.SessionManager
 				session.AviFileExtension == aviFileExtension)
 			{
 				// This is the primary AVI.
-				aviIndexChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.AVI_Index);
-                aviSyncTimeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.AVI_Sync_Time);
+				aviIndexChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoFileName);
+                aviSyncTimeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoSyncTime);
 			}
 			else if (session.AdditionalAviFileBases != null &&
 				session.AdditionalAviFileBases.Count != 0)
@@ -52,8 +52,8 @@ namespace Melmevo.SessionManager
 				{
 					// Additional AVI channels are numbered from 2.
 					string channelNumber = (index + 2).ToString();
-					aviIndexChannel = new MelmevoChannel(VBoxChannel.AVI_Index.ToString() + channelNumber, 0, string.Empty);
-					aviSyncTimeChannel = new MelmevoChannel(VBoxChannel.AVI_Sync_Time.ToString() + channelNumber, 0, string.Empty);
+					aviIndexChannel = new MelmevoChannel(VBoxChannel.VideoFileName.ToString() + channelNumber, 0, string.Empty);
+					aviSyncTimeChannel = new MelmevoChannel(VBoxChannel.VideoSyncTime.ToString() + channelNumber, 0, string.Empty);
 				}
 			}
 		}
@@ -102,7 +102,7 @@ namespace Melmevo.SessionManager
 				do
 				{
 					string name;
-					if (aviIndexChannel.StandardChannel == VBoxChannel.AVI_Index)
+					if (aviIndexChannel.StandardChannel == VBoxChannel.VideoFileName)
 					{
 						if (session.AviFileBase == null)
 							break;
@@ -113,7 +113,7 @@ namespace Melmevo.SessionManager
 					{
 						// Recovers the additional position from the channel name, so "AVI_Index3"
 						// gives position 1.
-						int additionalIndex = Convert.ToInt32(aviIndexChannel.Name.Replace(VBoxChannel.AVI_Index.ToString(), string.Empty)) - 2;
+						int additionalIndex = Convert.ToInt32(aviIndexChannel.Name.Replace(VBoxChannel.VideoFileName.ToString(), string.Empty)) - 2;
 						if (session.AdditionalAviFileBases[additionalIndex] == null)
 							break;
 						name = session.AdditionalAviFileBases[additionalIndex] + aviIndex.ToString(indexFormat) +
@@ -151,8 +151,8 @@ namespace Melmevo.SessionManager
 		private void VideoMergeHeaders(IVideoSupportingSession mainSession, List<IVideoSupportingSession> mergingSessionsWithVideo)
 		{
 			SessionBase mainSessionBase = mainSession as SessionBase;
-			mainSessionBase.AddChannelInGpsGroup(new MelmevoChannel(string.Empty, 0, VBoxChannel.AVI_Sync_Time), null);
-			mainSessionBase.AddChannelInGpsGroup(new MelmevoChannel(string.Empty, 0, VBoxChannel.AVI_Index), null);
+			mainSessionBase.AddChannelInGpsGroup(new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoSyncTime), null);
+			mainSessionBase.AddChannelInGpsGroup(new MelmevoChannel(string.Empty, 0, VBoxChannel.VideoFileName), null);
 			foreach (IVideoSupportingSession mergingSession in mergingSessionsWithVideo)
 			{
 				foreach (var aviBaseExtension in GetAllAviFileBasesAndExtension(mergingSession))
@@ -231,9 +231,9 @@ namespace Melmevo.SessionManager
 								{
 									vboFile.Session.GetAVIIndexChannel(aviBaseExtension.Item1, aviBaseExtension.Item2, out MelmevoChannel aviIndexChannel, out MelmevoChannel aviSyncTimeChannel);
 									double aviTimeToBeMergedWithSource = -1;
-									double? aviFileIndexOfMergeSample = vboFile.CurrentRecord.GetChannelValue(VBoxChannel.AVI_Index);
-									double? aviFileIndexChannelOfPrevMergeSample = vboFile.PreviousRecord.GetChannelValue(VBoxChannel.AVI_Index);
-									double? aviTimeChannelOfMergeSample = vboFile.CurrentRecord.GetChannelValue(VBoxChannel.AVI_Sync_Time);
+									double? aviFileIndexOfMergeSample = vboFile.CurrentRecord.GetChannelValue(VBoxChannel.VideoFileName);
+									double? aviFileIndexChannelOfPrevMergeSample = vboFile.PreviousRecord.GetChannelValue(VBoxChannel.VideoFileName);
+									double? aviTimeChannelOfMergeSample = vboFile.CurrentRecord.GetChannelValue(VBoxChannel.VideoSyncTime);
 									if (utcTimeCorrectedValueOfMergeSample == currentUtcTimeOfSourceSample)
 									{
 										aviTimeToBeMergedWithSource = aviTimeChannelOfMergeSample.Value;
@@ -241,7 +241,7 @@ namespace Melmevo.SessionManager
 									else if (aviTimeChannelOfMergeSample.Value != -1 &&
 										aviFileIndexOfMergeSample == aviFileIndexChannelOfPrevMergeSample)
 									{
-										double? prevAviTimeChannel = vboFile.PreviousRecord.GetChannelValue(VBoxChannel.AVI_Sync_Time);
+										double? prevAviTimeChannel = vboFile.PreviousRecord.GetChannelValue(VBoxChannel.VideoSyncTime);
 										aviTimeToBeMergedWithSource = Maths.FindExactValue(
 											utcTimeCorrectedValueOfMergeSample,
 											prevUtcTimeCorrectedValueOfMergeSample,

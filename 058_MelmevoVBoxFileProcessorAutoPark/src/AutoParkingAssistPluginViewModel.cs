@@ -681,7 +681,7 @@ namespace Melmevo.VBoxFileProcessor.AutoParkingAssistPlugin
         /// </value>
         public override VBoxChannel RequiredStandardChannel
         {
-            get { return VBoxChannel.UtcTime | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Height; }
+            get { return VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Height; }
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                 {
                     // A non-time channel starts the run when it crosses StartOnValue in either
                     // direction, so the direction of travel past the trigger does not matter.
-                    if (this.MySettings.StartOn.Channel.StandardChannel != VBoxChannel.Seconds)
+                    if (this.MySettings.StartOn.Channel.StandardChannel != VBoxChannel.Time)
                     {
                         condition = new OrCondition(new Collection<IEvaluatesToBoolean>()
                         {
@@ -75,7 +75,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                         // starts on any change of the time channel or when ChannelA equals 0.
                         condition = new OrCondition(new Collection<IEvaluatesToBoolean>()
                         {
-                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Seconds), TriggerCondition.ValueIncreasing, true),
+                                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), TriggerCondition.ValueIncreasing, true),
                                 new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.ChannelA), TriggerCondition.Equal, 0, true)
                         });
                     }

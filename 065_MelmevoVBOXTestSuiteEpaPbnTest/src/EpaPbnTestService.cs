@@ -222,7 +222,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             // the run.
             var beginCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.UtcTime), TriggerCondition.Immediately, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Time), TriggerCondition.Immediately, true)
                 });
 
             var NearEngineRpm = new OrCondition(new Collection<IEvaluatesToBoolean>

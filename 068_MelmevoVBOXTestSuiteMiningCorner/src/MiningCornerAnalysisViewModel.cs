@@ -533,7 +533,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                     double sum = 0.0;
                     for (var q = 1; q < count; q++)
                     {
-                        sum += Math.Round(selectedTurnSamples[q].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.UtcTime).Value - selectedTurnSamples[q - 1].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.UtcTime).Value, 3);
+                        sum += Math.Round(selectedTurnSamples[q].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Time).Value - selectedTurnSamples[q - 1].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Time).Value, 3);
                     }
                     double gridDistance = sum / (count - 1);
 

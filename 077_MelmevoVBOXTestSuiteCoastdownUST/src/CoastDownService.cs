@@ -38,7 +38,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 case "DirectionDeviation":
                 case "DirectionDifferenceFromFirstRun":
                     {
-                        yield return session.GetSessionChannelInfo(VBoxChannel.GpsHeading, plugin);
+                        yield return session.GetSessionChannelInfo(VBoxChannel.Heading, plugin);
                         break;
                     }
                 case "Force":
@@ -633,8 +633,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                     // results and cleared once a span is flushed. Records for a VBB session are
                     // read with an explicit channel list; other sessions pass null.
                     var records = results[0].Session.GetRecordsInRange(startTime, endTime, ((results[0].Session is Melmevo.SessionManager.VbbSession) ? new List<MelmevoChannel> {
-                        new MelmevoChannel(string.Empty, 0, VBoxChannel.UtcTime),
-                        new MelmevoChannel(string.Empty, 0, VBoxChannel.GpsHeading),
+                        new MelmevoChannel(string.Empty, 0, VBoxChannel.Time),
+                        new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading),
                         new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                         ((CoastDownSettings)plugin.MySetting).RelativeWindSpeedChannel.Channel,
                         ((CoastDownSettings)plugin.MySetting).RelativeWindDirectionChannel.Channel,
@@ -689,8 +689,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                         {
                             var records = plugin.SelectedGridArea.Session.Session.GetRecordsInRange((double)item.StartTime.Value, (double)item.EndTime.Value,
                                 ((plugin.SelectedGridArea.Session.Session is Melmevo.SessionManager.VbbSession) ? new List<MelmevoChannel> {
-                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.UtcTime),
-                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.GpsHeading),
+                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Time),
+                                    new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading),
                                     new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                                     ((CoastDownSettings)plugin.MySetting).RelativeWindSpeedChannel.Channel,
                                     ((CoastDownSettings)plugin.MySetting).RelativeWindDirectionChannel.Channel,

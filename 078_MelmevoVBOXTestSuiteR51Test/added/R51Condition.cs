@@ -64,7 +64,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
                 // engine ANDs the conditions of one sample step).
                 return new AndCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.GreaterThan, 2, true),
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, 2, true),
                     trigger
                 });
             }

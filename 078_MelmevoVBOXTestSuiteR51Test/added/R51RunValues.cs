@@ -79,7 +79,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
 
             // A run that starts at 48 to 52 km/h and keeps within 5 km/h is a steady speed run; a
             // full throttle run after a steady speed run is an ASEP run, before it a WOT run.
-            MelmevoChannelResult speed = end.RequiredChannels?.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed || c.StandardChannel == VBoxChannel.GPSSpeed);
+            MelmevoChannelResult speed = end.RequiredChannels?.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed || c.StandardChannel == VBoxChannel.Speed);
             // Without the speed channel among the run's channels, the speeds at AA', PP' and BB' give the range.
             double[] speeds = new[] { velocityAtStart, velocityAtLine, velocityAtEnd }.Where(v => v.HasValue).Select(v => v.Value).ToArray();
             double speedRange = speed != null ? speed.MaximumFromStartOfTest - speed.MinimumFromStartOfTest : speeds.Max() - speeds.Min();

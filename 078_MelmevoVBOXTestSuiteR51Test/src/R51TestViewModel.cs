@@ -147,7 +147,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
             {
                 // The empty name with a VBOX channel type picks the gauge by type, so the layout
                 // does not depend on channel names; the points place the gauges side by side.
-                yield return new DashBoard.DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Velocity), new Point(0.1, 0.3));
+                yield return new DashBoard.DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Speed), new Point(0.1, 0.3));
                 yield return new DashBoard.DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0.0, VBoxChannel2.EngineRpm), new Point(0.6, 0.3));
             }
         }

@@ -333,7 +333,7 @@ namespace Melmevo.VBoxFileProcessor.FileCombinationPlugin
         {
             get
             {
-                return VBoxChannel.Seconds;
+                return VBoxChannel.Time;
             }
         }
 
@@ -413,7 +413,7 @@ namespace Melmevo.VBoxFileProcessor.FileCombinationPlugin
                 {
                     // Every input sample must carry a Seconds channel, because First throws
                     // otherwise. RequiredStandardChannel asks the host for it.
-                    MelmevoChannel sample = i.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Seconds);
+                    MelmevoChannel sample = i.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
                     bool finishedMerging = false;
                     foreach (MergeableFileBase mergeFile in filesInOrder.Skip(fileSkipCount))
                     {
@@ -443,8 +443,8 @@ namespace Melmevo.VBoxFileProcessor.FileCombinationPlugin
                                 previousSample = mergeSampleToUse;
                             }
 
-                            MelmevoChannel previousSampleUtcTime = previousSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Seconds);
-                            MelmevoChannel utcTimeUsedInMerge = mergeSampleToUse.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Seconds);
+                            MelmevoChannel previousSampleUtcTime = previousSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
+                            MelmevoChannel utcTimeUsedInMerge = mergeSampleToUse.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
 
                             if (advanceMergeToUtcTime.HasValue)
                             {
@@ -1007,7 +1007,7 @@ namespace Melmevo.VBoxFileProcessor.FileCombinationPlugin
                     // CSV.
                     if (f.EndsWith(".vbo", StringComparison.InvariantCultureIgnoreCase) || f.EndsWith(".vbb", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        vboFile = new VBOFile(f, VBoxChannel.Seconds);
+                        vboFile = new VBOFile(f, VBoxChannel.Time);
                     }
                     else
                     {

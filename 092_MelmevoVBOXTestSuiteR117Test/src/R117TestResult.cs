@@ -57,7 +57,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
         /// </summary>
         internal void MicrophoneLineResultReceived(LineResult line)
         {
-            var speed = line.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsSpeed);
+            var speed = line.RequiredChannels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
             if (speed != null)
             {
                 SpeedAtMicrophone = speed.Value;
@@ -192,9 +192,9 @@ namespace Melmevo.VBOXTestSuite.R117Test
             // Start and end speeds are rounded to two decimals, e.g. 70.12567 becomes 70.13.
             // First() throws if the GPS speed channel is absent from either snapshot.
             SpeedAtStart = Math.Round(iTestResult.StartOfTest.RequiredChannels
-                .First(c => c.StandardChannel == VBoxChannel.GpsSpeed).Value, 2);
+                .First(c => c.StandardChannel == VBoxChannel.Speed).Value, 2);
             SpeedAtEnd = Math.Round(iTestResult.EndOfTest.RequiredChannels
-                .First(c => c.StandardChannel == VBoxChannel.GpsSpeed).Value, 2);
+                .First(c => c.StandardChannel == VBoxChannel.Speed).Value, 2);
 
             if ((settings.MicrophoneChannel1 != null) && (!settings.MicrophoneChannel1.IsEmpty))
             {

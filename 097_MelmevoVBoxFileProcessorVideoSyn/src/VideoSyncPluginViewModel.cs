@@ -143,7 +143,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
         {
             get
             {
-                return VBoxChannel.Time_AviIndex | VBoxChannel.Time_AviOffset;
+                return VBoxChannel.VideoFileName | VBoxChannel.VideoSyncTime;
             }
         }
 
@@ -151,7 +151,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
         {
             get
             {
-                return VBoxChannel.GPS_Time | VBoxChannel.GPS_Speed;
+                return VBoxChannel.Time | VBoxChannel.Speed;
             }
         }
 
@@ -188,7 +188,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
             // because First throws otherwise. That value is the index used until a match replaces
             // it.
             var defaultAviFileIndex = files.Count != 0 ? filesInOrder.First().Samples.First().StandardChannels.
-                Channels.First(c => c.StandardChannel == VBoxChannel.Time_AviIndex).Value : 0;
+                Channels.First(c => c.StandardChannel == VBoxChannel.VideoFileName).Value : 0;
             // Counts the files that were read to the end without a match; later input samples
             // never revisit them.
             int fileSkipCount = 0;
@@ -201,7 +201,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
             {
                 if (this.files.Count != 0)
                 {
-                    var gpsTimeChannel = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.GPS_Time);
+                    var gpsTimeChannel = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
                     var procesingFileVboIndex = defaultAviFileIndex;
                     // -1 is the offset written when no video position applies.
                     var procesingFileVboTime = -1.0;
@@ -229,7 +229,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
                             if (previoussample == null)
                                 previoussample = mergeSampleToUse;
 
-                            var prevtime = previoussample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.GPS_Time).Value + LeapSecondsToUse;
+                            var prevtime = previoussample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time).Value + LeapSecondsToUse;
                             // The predecessor is already later than this input sample, so the
                             // input falls before the pending position. It keeps the default index
                             // and offset -1 without consuming logger samples.
@@ -240,7 +240,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
                             }
 
                             var procesingtime = mergeSampleToUse.StandardChannels.
-                                  Channels.First(c => c.StandardChannel == VBoxChannel.GPS_Time).Value + LeapSecondsToUse;
+                                  Channels.First(c => c.StandardChannel == VBoxChannel.Time).Value + LeapSecondsToUse;
 
                             // The first logger sample at or after the input time. Together with
                             // previoussample it brackets the input time.
@@ -250,11 +250,11 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
                                     AddAdditionalFileInfo(ref additionalFilesUsed, vboFile.FileName);
 
                                 var procesingVboTime = mergeSampleToUse.StandardChannels.
-                                    Channels.First(c => c.StandardChannel == VBoxChannel.Time_AviIndex).Value;
+                                    Channels.First(c => c.StandardChannel == VBoxChannel.VideoFileName).Value;
                                 var prevVboTime = previoussample.StandardChannels.
-                                    Channels.First(c => c.StandardChannel == VBoxChannel.Time_AviIndex).Value;
+                                    Channels.First(c => c.StandardChannel == VBoxChannel.VideoFileName).Value;
                                 var procesingPortA9Time = mergeSampleToUse.StandardChannels.
-                                    Channels.First(c => c.StandardChannel == VBoxChannel.Time_AviOffset).Value;
+                                    Channels.First(c => c.StandardChannel == VBoxChannel.VideoSyncTime).Value;
                                 procesingFileVboIndex = procesingVboTime;
 
                                 // An exact match within 1e-11 takes the logger's offset directly
@@ -272,7 +272,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
                                     if (Maths.Compare(procesingVboTime, prevVboTime, 0.00000000001) == ValueIs.EqualTo)
                                     {
                                         var prevPortA9Time = previoussample.StandardChannels.
-                                            Channels.First(c => c.StandardChannel == VBoxChannel.Time_AviOffset).Value;
+                                            Channels.First(c => c.StandardChannel == VBoxChannel.VideoSyncTime).Value;
                                         procesingFileVboTime = Maths.FindExactValue(procesingtime, prevtime,
                                              gpsTimeChannel.Value, procesingPortA9Time,
                                              Maths.Compare(prevPortA9Time, -1, 0.00000000001) == ValueIs.EqualTo ? procesingPortA9Time : prevPortA9Time);
@@ -309,10 +309,10 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
 
                     // Both channels are overwritten if present and added if not, so every output
                     // sample carries them whenever files are loaded.
-                    var portA24Channel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time_AviIndex);
+                    var portA24Channel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.VideoFileName);
                     if (portA24Channel == null)
                     {
-                        portA24Channel = new MelmevoChannel(string.Empty, procesingFileVboIndex, VBoxChannel.Time_AviIndex);
+                        portA24Channel = new MelmevoChannel(string.Empty, procesingFileVboIndex, VBoxChannel.VideoFileName);
                         sample.StandardChannels.Channels.Add(portA24Channel);
                     }
                     else
@@ -323,10 +323,10 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
                     // recent AVI index.
                     defaultAviFileIndex = procesingFileVboIndex;
 
-                    var timeOffsetChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time_AviOffset);
+                    var timeOffsetChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.VideoSyncTime);
                     if (timeOffsetChannel == null)
                     {
-                        timeOffsetChannel = new MelmevoChannel(string.Empty, procesingFileVboTime, VBoxChannel.Time_AviOffset);
+                        timeOffsetChannel = new MelmevoChannel(string.Empty, procesingFileVboTime, VBoxChannel.VideoSyncTime);
                         sample.StandardChannels.Channels.Add(timeOffsetChannel);
                     }
                     else
@@ -486,10 +486,10 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
                 // matches DoWork writing them only in that case.
                 if (files.Count != 0)
                 {
-                    if ((incomingData.AvailableChannels & VBoxChannel.Time_AviIndex) == 0)
-                        incomingData.AvailableChannels |= VBoxChannel.Time_AviIndex;
-                    if ((incomingData.AvailableChannels & VBoxChannel.Time_AviOffset) == 0)
-                        incomingData.AvailableChannels |= VBoxChannel.Time_AviOffset;
+                    if ((incomingData.AvailableChannels & VBoxChannel.VideoFileName) == 0)
+                        incomingData.AvailableChannels |= VBoxChannel.VideoFileName;
+                    if ((incomingData.AvailableChannels & VBoxChannel.VideoSyncTime) == 0)
+                        incomingData.AvailableChannels |= VBoxChannel.VideoSyncTime;
                 }
             }
 
@@ -512,7 +512,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
             {
                 foreach (var f in filenames)
                 {
-                    VBOFile file = new VBOFile(f, VBoxChannel.Time_GPS | VBoxChannel.GPS_Time | VBoxChannel.Time_AviOffset | VBoxChannel.Time_AviIndex);
+                    VBOFile file = new VBOFile(f, VBoxChannel.Time | VBoxChannel.Time | VBoxChannel.VideoSyncTime | VBoxChannel.VideoFileName);
                     this.files.Add(file);
                 }
 

@@ -51,7 +51,7 @@ namespace Melmevo.Libraries.Adas
         {
             var lat = sample.StandardChannels.Channels.Find(c => c.StandardChannel == FromDataSource.VBoxChannel.Latitude);
             var lon = sample.StandardChannels.Channels.Find(c => c.StandardChannel == FromDataSource.VBoxChannel.Longitude);
-            var alt = sample.StandardChannels.Channels.Find(c => c.StandardChannel == FromDataSource.VBoxChannel.GPSAltitude);
+            var alt = sample.StandardChannels.Channels.Find(c => c.StandardChannel == FromDataSource.VBoxChannel.Height);
 
             if (lat == null || lon == null)
             {

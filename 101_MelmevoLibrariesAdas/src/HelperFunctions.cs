@@ -171,10 +171,10 @@ namespace Melmevo.Libraries.Adas
                 for (int j = 0; j < samples.Count; j++)
                 {
                     var sample = samples[j];
-                    var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLatitudeMinutes);
-                    var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLongitudeMinutes);
-                    var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsAltitude);
-                    var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.SpeedMilesPerHour);
+                    var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Latitude);
+                    var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Longitude);
+                    var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Height);
+                    var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
 
                     // Only samples with latitude and longitude can serve as the reference. The
                     // speed check skips slow samples, so the reference is the first fast enough
@@ -199,10 +199,10 @@ namespace Melmevo.Libraries.Adas
                 for (int j = samples.Count - 1; j >= 0; j--)
                 {
                     var sample = samples[j];
-                    var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLatitudeMinutes);
-                    var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLongitudeMinutes);
-                    var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsAltitude);
-                    var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.SpeedMilesPerHour);
+                    var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Latitude);
+                    var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Longitude);
+                    var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Height);
+                    var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
 
                     if (!reference.HasValue && latitudeChannel != null && longitudeChannel != null)
                     {
@@ -224,10 +224,10 @@ namespace Melmevo.Libraries.Adas
                 for (int j = Math.Max(0, (samples.Count / 2) - 1); j <= samples.Count - 1; j++)
                 {
                     var sample = samples[j];
-                    var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLatitudeMinutes);
-                    var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLongitudeMinutes);
-                    var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsAltitude);
-                    var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.SpeedMilesPerHour);
+                    var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Latitude);
+                    var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Longitude);
+                    var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Height);
+                    var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
                    
                     if (!reference.HasValue && latitudeChannel != null && longitudeChannel != null)
                     {
@@ -246,10 +246,10 @@ namespace Melmevo.Libraries.Adas
             {
                 allSamples.Add(sample);
 
-                var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLatitudeMinutes);
-                var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLongitudeMinutes);
-                var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsAltitude);
-                var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.SpeedMilesPerHour);
+                var latitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Latitude);
+                var longitudeChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Longitude);
+                var heightChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Height);
+                var speedChannel = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
 
                 // Setup reference if it's not been done already
                 if (!reference.HasValue && latitudeChannel != null && longitudeChannel != null)
@@ -416,10 +416,10 @@ namespace Melmevo.Libraries.Adas
             GetLaneDataWGS84(
                 data.Select(d =>
                 {
-                    var latitudeChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLatitudeMinutes);
-                    var longitudeChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLongitudeMinutes);
-                    var heightChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsAltitude);
-                    var speedChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.SpeedMilesPerHour);
+                    var latitudeChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Latitude);
+                    var longitudeChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Longitude);
+                    var heightChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Height);
+                    var speedChannel = d.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Speed);
 
                     return (
                         speedChannel?.Value, latitudeChannel?.Value, longitudeChannel?.Value, heightChannel?.Value
@@ -654,9 +654,9 @@ namespace Melmevo.Libraries.Adas
 
         public static LocalTangentPlane? GetPoint(Sample sample, Geodetic reference, Ecef referenceEcef)
         {
-            var latitude = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLatitudeMinutes);
-            var longitude = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsLongitudeMinutes);
-            var height = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.GpsAltitude);
+            var latitude = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Latitude);
+            var longitude = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Longitude);
+            var height = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Height);
 
             if (latitude != null && longitude != null && height != null)
             {
@@ -688,7 +688,7 @@ namespace Melmevo.Libraries.Adas
             foreach (var subjectSample in subject)
             {
                 var subjectAbsolute =
-                    subjectSample.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.AbsoluteTime)
+                    subjectSample.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Time)
                         .FirstOrDefault();
 
                 if (subjectAbsolute == null)
@@ -707,7 +707,7 @@ namespace Melmevo.Libraries.Adas
                     var targetSample = targetEnumnerator.Current;
 
                     var targetAbsolute =
-                        targetSample.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.AbsoluteTime)
+                        targetSample.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Time)
                             .FirstOrDefault();
 
                     if (targetAbsolute == null)
@@ -2010,7 +2010,7 @@ namespace Melmevo.Libraries.Adas
             foreach (var subjectSample in subject)
             {
                 var subjectAbsolute =
-                    subjectSample.Subject.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.AbsoluteTime)
+                    subjectSample.Subject.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Time)
                         .FirstOrDefault();
 
                 if (subjectAbsolute == null)
@@ -2025,7 +2025,7 @@ namespace Melmevo.Libraries.Adas
                     var targetSample = targetEnumnerator.Current;
 
                     var targetAbsolute =
-                        targetSample.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.AbsoluteTime)
+                        targetSample.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Time)
                             .FirstOrDefault();
 
                     if (targetAbsolute == null)

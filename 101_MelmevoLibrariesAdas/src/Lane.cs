@@ -957,8 +957,8 @@ namespace Melmevo.Libraries.Adas
                 if (this.definition == null
                     && (parsedData.Details.AvailableChannels & AvailableChannelsEnum.Latitude) != 0
                     && (parsedData.Details.AvailableChannels & AvailableChannelsEnum.Longitude) != 0
-                    && (parsedData.Details.AvailableChannels & AvailableChannelsEnum.GPSHeight) != 0
-                    && (parsedData.Details.AvailableChannels & AvailableChannelsEnum.UtcTime) != 0)
+                    && (parsedData.Details.AvailableChannels & AvailableChannelsEnum.Height) != 0
+                    && (parsedData.Details.AvailableChannels & AvailableChannelsEnum.Time) != 0)
                 {
                     // Smoothing applies only when the filter is on, the file is not VBC, and there
                     // are strictly more than MinimumSamplesToSmooth samples.

@@ -556,9 +556,9 @@ namespace Melmevo.Libraries.Adas
         {
             if (currentSample != null && oldSample != null)
             {
-                var currentSubjectSpeedChannel = currentSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Ptime);
+                var currentSubjectSpeedChannel = currentSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
                 var currentSubjectSpeedChannel1 = currentSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Speed);
-                var oldSubjectSpeedChannel = oldSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Ptime);
+                var oldSubjectSpeedChannel = oldSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Time);
                 var oldSubjectSpeedChannel1 = oldSample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Speed);
                 if (currentSubjectSpeedChannel != null && currentSubjectSpeedChannel1 != null && oldSubjectSpeedChannel != null && oldSubjectSpeedChannel1 != null)
                 {
@@ -768,10 +768,10 @@ namespace Melmevo.Libraries.Adas
         /// </summary>
         private static void CreateVehicleReference(Sample vehicleData, ref Geodetic? vehicleReference, ref Ecef vehicleReferenceEcef)
         {
-            MelmevoChannel sats = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.NumberOfSvs).FirstOrDefault();
+            MelmevoChannel sats = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Satellites).FirstOrDefault();
             MelmevoChannel lat = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Latitude).FirstOrDefault();
             MelmevoChannel lon = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Longitude).FirstOrDefault();
-            MelmevoChannel alt = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.HeightAboveMsl).FirstOrDefault();
+            MelmevoChannel alt = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Height).FirstOrDefault();
 
             if (sats.Value >= 4)
             {
@@ -840,7 +840,7 @@ namespace Melmevo.Libraries.Adas
         private static VehicleSeparationData GetVehicleSeparationData(Sample vehicleData, LocalTangentPlane position, ref double oldDistance)
         {
             MelmevoChannel distanceChannel = vehicleData.CalculatedChannels?.Channels.FirstOrDefault(c => c.Name == DistanceChannelName) ?? vehicleData.CanChannels.Channels.Where(c => c.Name == DistanceChannelName).FirstOrDefault();
-            MelmevoChannel timeChannel = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Ptime).FirstOrDefault();
+            MelmevoChannel timeChannel = vehicleData.StandardChannels.Channels.Where(c => c.StandardChannel == VBoxChannel.Time).FirstOrDefault();
 
             VehicleSeparationData vehicleSeparationData = new VehicleSeparationData(position, (distanceChannel.Value - oldDistance), timeChannel.Value);
             oldDistance = distanceChannel.Value;

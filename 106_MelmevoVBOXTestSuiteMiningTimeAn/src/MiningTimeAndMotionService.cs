@@ -216,7 +216,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             MiningTimeAndMotionSettings mySettings = plugin.MySetting as MiningTimeAndMotionSettings;
             var sessionData = plugin.SelectedGridArea.SessionData as MiningTimeAndMotionSessionData;
 
-            const VBoxChannel ArmTracToEnable = VBoxChannel.Velocity;
+            const VBoxChannel ArmTracToEnable = VBoxChannel.Speed;
             string Distance = ChannelNames.Distance;
             var loadAreaApproachSpeed = mySettings?.LoadAreaApproachSpeed ?? 8.0;
             // Approach speed is set in km/h and converted to m/s, e.g. the default 8 km/h gives 8
@@ -349,7 +349,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
         /// </summary>
         private static void QueueEvent(MiningTimeAndMotionViewModel plugin, List<GNSSGroupChannelsRecord> records, double minimumSpeed, out GNSSGroupChannelsRecord queueStart, ref GNSSGroupChannelsRecord queueEnd)
         {
-            const VBoxChannel MotionMode = VBoxChannel.Velocity;
+            const VBoxChannel MotionMode = VBoxChannel.Speed;
 
             if (queueEnd != null)
             {
@@ -373,7 +373,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
         /// </summary>
         private DistanceTime CalculateDistanceTime(List<GNSSGroupChannelsRecord> records, MiningTimeAndMotionViewModel plugin, double speedLimit, double samplesPerSecond)
         {
-            const VBoxChannel MotionMode = VBoxChannel.Velocity;
+            const VBoxChannel MotionMode = VBoxChannel.Speed;
 
             double consideredMetres = 0.0;
             double consideredSeconds = 0.0;

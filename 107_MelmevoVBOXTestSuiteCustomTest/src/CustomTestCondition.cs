@@ -94,7 +94,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                     else if (endCond.SelectedItem.IsOnOffChannel)
                                     {
                                         // Only process the brake channel here
-                                        if (endCond.SelectedItem.Channel.StandardChannel == VBoxChannel.Brake)
+                                        if (endCond.SelectedItem.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                                         {
                                             // Brake on ends the test either on the raw brake bits
                                             // or on the speed falling to the GNSS minimum, so
@@ -105,7 +105,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                                 // This creates a new condition which can be satisfied by brake being on or speed going from 1+ to 0
                                                 OrCondition brakeOnCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                                                 {
-                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), TriggerCondition.True, true),
+                                                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger), TriggerCondition.True, true),
                                                     new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueLessThanOrEqualAndDecreasing, SpeedConstants.MinimumGpsSpeedKilometresPerHour, true)
                                                 });
                                                 orConditions.Add(brakeOnCondition);
@@ -265,7 +265,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                     else if (startCond.SelectedItem.IsOnOffChannel)
                                     {
                                         // Only process the brake channel here
-                                        if (startCond.SelectedItem.Channel.StandardChannel == VBoxChannel.Brake)
+                                        if (startCond.SelectedItem.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                                         {
                                             // These brake conditions are the inverse of the
                                             // matching start conditions: with a continuous brake
@@ -357,7 +357,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                 if ((endCondGroup.Items.Count == 1)
                                     && (endCondGroup.Items[0].SelectedItem != null)
                                     && (endCondGroup.Items[0].SelectedItem.Channel != null)
-                                    && (endCondGroup.Items[0].SelectedItem.Channel.StandardChannel == VBoxChannel.Brake)
+                                    && (endCondGroup.Items[0].SelectedItem.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                                     && (endCondGroup.Items[0].Off == true))
                                 {
                                     existingResetConditionFound = true;
@@ -450,7 +450,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                     else if (startCond.SelectedItem.IsOnOffChannel)
                                     {
                                         // Only process the brake channel here
-                                        if (startCond.SelectedItem.Channel.StandardChannel == VBoxChannel.Brake)
+                                        if (startCond.SelectedItem.Channel.StandardChannel == VBoxChannel.BrakeTrigger)
                                         {
                                             // With a continuous brake, start waits for the
                                             // computed trigger to be set; otherwise raw brake bits
@@ -469,7 +469,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                                                     // This creates a new condition which can be satisfied by brake being on or speed going from 1+ to 0
                                                     OrCondition brakeOnCondition = new OrCondition(new Collection<IEvaluatesToBoolean>
                                                     {
-                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), TriggerCondition.True, true),
+                                                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger), TriggerCondition.True, true),
                                                         new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueLessThanOrEqualAndDecreasing, SpeedConstants.MinimumGpsSpeedKilometresPerHour, true)
                                                     });
                                                     orConditions.Add(brakeOnCondition);

@@ -393,7 +393,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                     // The brake trigger is ambiguous when any start line uses the standard brake
                     // channel with On selected. Both channels are compared as long values, so
                     // channels from two enum types can be matched by their numeric value.
-                    return this.startConditions.Any(c => c.Items != null && c.Items.Any(d => d.SelectedItem != null && d.SelectedItem.Channel != null && (long)d.SelectedItem.Channel.StandardChannel == (long)VBoxChannel.Brake && d.On));
+                    return this.startConditions.Any(c => c.Items != null && c.Items.Any(d => d.SelectedItem != null && d.SelectedItem.Channel != null && (long)d.SelectedItem.Channel.StandardChannel == (long)VBoxChannel.BrakeTrigger && d.On));
                 }
                 return false;
             }

@@ -120,7 +120,7 @@ namespace Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin
             {
                 MelmevoChannel l_speedChannel = sample.StandardChannels != null ?
                     sample.StandardChannels.Channels.
-                    Where(c => c.StandardChannel == VBoxChannel.SpeedKilometresPerHour).
+                    Where(c => c.StandardChannel == VBoxChannel.Speed).
                     FirstOrDefault() : null;
                 MelmevoChannel l_satellitesChannel = sample.StandardChannels != null ?
                     sample.StandardChannels.Channels.
@@ -128,7 +128,7 @@ namespace Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin
                     FirstOrDefault() : null;
                 MelmevoChannel l_utcTimeChannel = sample.StandardChannels != null ?
                     sample.StandardChannels.Channels.
-                    Where(c => c.StandardChannel == VBoxChannel.UtcTime).
+                    Where(c => c.StandardChannel == VBoxChannel.Time).
                     FirstOrDefault() : null;
                 MelmevoChannel l_headingChannel = sample.StandardChannels != null ?
                     sample.StandardChannels.Channels.
@@ -459,9 +459,9 @@ namespace Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin
                 var l_calculatedChannelHandler = this.CalculatedChannels == null ? new ChannelSelections() : new ChannelSelections(this.CalculatedChannels);
                 // Distance and longitudinal acceleration need speed. Lateral acceleration needs
                 // speed and heading. Elapsed time needs UTC time.
-                bool hasSpeedChannel = (incomingData.AvailableChannels & VBoxChannel.SpeedKilometresPerHour) == VBoxChannel.SpeedKilometresPerHour;
+                bool hasSpeedChannel = (incomingData.AvailableChannels & VBoxChannel.Speed) == VBoxChannel.Speed;
                 bool hasSpeedAndHeadingChannels = hasSpeedChannel && (incomingData.AvailableChannels & VBoxChannel.Heading) == VBoxChannel.Heading;
-                bool hasOnlySatellitesChannel = (incomingData.AvailableChannels & VBoxChannel.UtcTime) == VBoxChannel.UtcTime;
+                bool hasOnlySatellitesChannel = (incomingData.AvailableChannels & VBoxChannel.Time) == VBoxChannel.Time;
                 // This uses the selection state copied before this call's adds and removes. It
                 // offers Combined only when the log rate is non-zero and both Lateral and
                 // Longitudinal are already selected.

@@ -5,7 +5,7 @@ namespace Melmevo.DataSource
 {
     /// <summary>
     /// The standard channels of a VBOX, one bit each, so that a set of channels fits one value.
-    /// Names that mean the same channel share its bit. The description is the channel's name in files.
+    /// The description is the channel's name in files.
     /// </summary>
     [Flags]
     public enum VBoxChannel : ulong
@@ -91,134 +91,7 @@ namespace Melmevo.DataSource
         // the R79 corrective steering test's (016) lap channel, which a run's start or end may name, and
         // the custom VBOX's I16 channel, checked at 0 beside its trigger
         lap = (1UL << 60) | (1UL << 62),
-        CustomVBOX_I16 = (1UL << 58) | (1UL << 59),
-        Status = Satellites,
-        TrackDistanceMetres = Distance,
-        SatellitesUsedInGPS = GpsSatellites,
-        SatellitesUsedInGLONASS = GlonassSatellites,
-
-        UtcTime = Time,
-        LatitudeMinutes = Latitude,
-        LongitudeMinutes = Longitude,
-        SpeedKmh = Speed,
-        SpeedKilometresPerHour = Speed,
-        GpsSpeed = Speed,
-        HeadingDegrees = Heading,
-        GpsHeading = Heading,
-        HeightMetres = Height,
-        Altitude = Height,
-        VerticalVelocityKmh = VerticalVelocity,
-        VerticalVelocityKilometresPerHour = VerticalVelocity,
-        GpsVerticalVelocity = VerticalVelocity,
-        GpsLongitudinalAcceleration = LongAccelerationG,
-        GpsLateralAcceleration = LatAccelerationG,
-        BrakeTriggers = BrakeTrigger,
-        Brake = BrakeTrigger,
-        TriggerEventTimeSeconds = TriggerTimeSec,
-        BrakeTriggerTime = TriggerTimeSec,
-        Event1Time = TriggerTimeSec,
-        GPSDataQualityEnum = SolutionType,
-        DifferentialGps = Dgps,
-        SpeedQualityKmh = SpeedQuality,
-        SpeedQualityKilometresPerHour = SpeedQuality,
-        SpeedQualityKmPerHour = SpeedQuality,
-        SpeedAccuracyEstimate = SpeedQuality,
-        GPSSatellites = GpsSatellites,
-        AviSyncTime = VideoSyncTime,
-        AviSyncTimeSeconds = VideoSyncTime,
-        AviFileIndex = VideoFileName,
-        WavFile = WavFileIndex,
-        WAVFile = WavFileIndex,
-        Velocity = Speed,
-        GPSSpeed = Speed,
-        SpeedOverGround = Speed,
-        GpsAltitude = Height,
-        LongitudinalAcceleration = LongAccelerationG,
-        LateralAcceleration = LatAccelerationG,
-        TriggerEventTime = TriggerTimeSec,
-        GpsLatitudeMinutes = Latitude,
-        GpsLongitudeMinutes = Longitude,
-        GPSAltitude = Height,
-        GPSHeight = Height,
-        HeightAboveMsl = Height,
-        NumberOfSvs = Satellites,
-        SpeedMilesPerHour = Speed,
-        Ptime = Time,
-        AbsoluteTime = Time,
-        BrakeTriggerFlag = BrakeTrigger,
-        SPEED = Speed,
-        GpsSpeedKmH = Speed,
-        GpsSpeedInCMS = Speed,
-        GPSVelocityKMH = Speed,
-        OutSpeed = Speed,
-        OutLat = Latitude,
-        OutLong = Longitude,
-        UTCTimeSeconds = Time,
-        UTCTimeOfSecond = Time,
-        Utc = Time,
-        UTC = Time,
-        AVI_Index = VideoFileName,
-        AVIIndex_1 = VideoFileName,
-        AVI_Sync_Time = VideoSyncTime,
-        AVIVideoTime_1 = VideoSyncTime,
-        SpeedsGpsSpeedKmh = Speed,
-        SpeedsSolutionType = SolutionType,
-        VelocityGpsHeadingDegrees = Heading,
-        PositionAltitude = Height,
-        AbsoluteHeight = Height,
-        TriggerEventTimeCO_PRON_VBOXII = TriggerTimeSec,
-        WGS84PositionLatitude = Latitude,
-        WGS84PositionLongitude = Longitude,
-        // The channels the File Processor's exports require (110 KMLExport, 158 MultiVboExport);
-        // the older copy of the multi-file export gives the value 15 for the second.
-        VehicleSpeed = Speed,
-        // The video channels under the names the VBO export (040) gives them.
-        AVIFileTitle = VideoFileName,
-        AVIFileSync = VideoSyncTime,
-        LatG_LongVelocitySmooth = Satellites | Time | Latitude | Longitude,
-        // The newer file processor plug-ins' names.
-        Seconds = Time,
-        TLT = Time,
-        GPS_Time = Time,
-        Time_GPS = Time,
-        GPS_Speed = Speed,
-        Sats = Satellites,
-        Time_AviIndex = VideoFileName,
-        Time_AviOffset = VideoSyncTime,
-        LatLonInDeg = Latitude | Longitude,
-        // The names the File Processor's separation, intersection and interruption plug-ins give
-        // the UTC time and the heading (the course over ground, as 023 reads it).
-        EpochTime = Time,
-        GpsTime = Time,
-        TrueHeading = Heading,
-        // The online unit's channels that 015 maps (group 1 pitch, roll, velocity, temperature,
-        // pressure, IMU temperature, Z acceleration, Z gyro rate; group 40 time since state 3) and
-        // the VBOX Touch's GNSS channels its sample filter reads: the condition-source bit 63 with
-        // one or two of the bits 21-25, which no mask tests, so that no channel mask (the essential
-        // online channels, SampleInfo's video and dual-antenna checks) takes them for another channel.
-        Pitch = ADCTriggerFlag | WebcamFileIndex,
-        Roll = ADCTriggerFlag | WebcamSyncTime,
-        VBoxVelocity = ADCTriggerFlag | GalileoSatellites,
-        Temperature = ADCTriggerFlag | BeiDouSatellites,
-        Pressure = ADCTriggerFlag | User_Defined,
-        IMUTemp = ADCTriggerFlag | WebcamFileIndex | WebcamSyncTime,
-        RootZAccel = ADCTriggerFlag | WebcamFileIndex | GalileoSatellites,
-        GyroZRate = ADCTriggerFlag | WebcamFileIndex | BeiDouSatellites,
-        TimeSinceState3 = ADCTriggerFlag | WebcamFileIndex | User_Defined,
-        GnssNsa = ADCTriggerFlag | WebcamSyncTime | GalileoSatellites,
-        GnssEwa = ADCTriggerFlag | WebcamSyncTime | BeiDouSatellites,
-        GPSSpeed3D = ADCTriggerFlag | WebcamSyncTime | User_Defined,
-
-        // The brake test's second digital input (the J2909 test's line input for point 2), which has
-        // no bit of its own: the condition-source bit 63 with bits 23 and 24, which no mask tests.
-        Dig02Status = ADCTriggerFlag | GalileoSatellites | BeiDouSatellites,
-        // Channels that only 015's mask of essential online channels names, never a logged
-        // channel's standard channel: pairs of that mask's own channels, so that the mask matches
-        // exactly satellites, time, latitude, longitude, speed and heading.
-        CanRxData = Satellites | Speed,
-        NmeaAccuracy = Satellites | Heading,
-        SampleCount = Time | Speed,
-        All = ulong.MaxValue
+        CustomVBOX_I16 = (1UL << 58) | (1UL << 59)
     }
 
     /// <summary>Standard channels named by their extended set; each has the bit of its <see cref="VBoxChannel"/>.</summary>

@@ -35,7 +35,7 @@ public partial class MelmevoDataFile
             AppendString(unitList, "state", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.DifferentialGps) == VBoxChannel.DifferentialGps)
+        if ((standardChannels & VBoxChannel.Dgps) == VBoxChannel.Dgps)
         {
             AppendString(columnList, prefix + "DGPS", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, "state", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
@@ -47,7 +47,7 @@ public partial class MelmevoDataFile
             AppendString(unitList, "state", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.WavFile) == VBoxChannel.WavFile)
+        if ((standardChannels & VBoxChannel.WavFileIndex) == VBoxChannel.WavFileIndex)
         {
             AppendString(columnList, prefix + "WavFile", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, "state", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
@@ -59,19 +59,19 @@ public partial class MelmevoDataFile
             AppendString(unitList, FormatOptions.Instance.Time.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.LatitudeMinutes) == VBoxChannel.LatitudeMinutes)
+        if ((standardChannels & VBoxChannel.Latitude) == VBoxChannel.Latitude)
         {
             AppendString(columnList, prefix + "Latitude", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.LatLong.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.LongitudeMinutes) == VBoxChannel.LongitudeMinutes)
+        if ((standardChannels & VBoxChannel.Longitude) == VBoxChannel.Longitude)
         {
             AppendString(columnList, prefix + "Longitude", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.LatLong.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.SpeedKilometresPerHour) == VBoxChannel.SpeedKilometresPerHour)
+        if ((standardChannels & VBoxChannel.Speed) == VBoxChannel.Speed)
         {
             AppendString(columnList, prefix + "Velocity", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Speed.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
@@ -83,13 +83,13 @@ public partial class MelmevoDataFile
             AppendString(unitList, "deg", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.HeightMetres) == VBoxChannel.HeightMetres)
+        if ((standardChannels & VBoxChannel.Height) == VBoxChannel.Height)
         {
             AppendString(columnList, prefix + "Height", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Distance.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.VerticalVelocityKilometresPerHour) == VBoxChannel.VerticalVelocityKilometresPerHour)
+        if ((standardChannels & VBoxChannel.VerticalVelocity) == VBoxChannel.VerticalVelocity)
         {
             AppendString(columnList, prefix + "Vertical_velocity", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Speed.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
@@ -103,13 +103,13 @@ public partial class MelmevoDataFile
             AppendString(unitList, string.Empty, Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.SpeedQualityKilometresPerHour) == VBoxChannel.SpeedQualityKilometresPerHour)
+        if ((standardChannels & VBoxChannel.SpeedQuality) == VBoxChannel.SpeedQuality)
         {
             AppendString(columnList, prefix + "Velocity_Quality", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Speed.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.TriggerEventTimeSeconds) == VBoxChannel.TriggerEventTimeSeconds)
+        if ((standardChannels & VBoxChannel.TriggerTimeSec) == VBoxChannel.TriggerTimeSec)
         {
             AppendString(columnList, prefix + "Event_1_Time", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Time.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
@@ -127,25 +127,25 @@ public partial class MelmevoDataFile
             AppendString(unitList, "num", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.GpsLongitudinalAcceleration) == VBoxChannel.GpsLongitudinalAcceleration)
+        if ((standardChannels & VBoxChannel.LongAccelerationG) == VBoxChannel.LongAccelerationG)
         {
             AppendString(columnList, prefix + "LongAccel", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Acceleration.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.GpsLateralAcceleration) == VBoxChannel.GpsLateralAcceleration)
+        if ((standardChannels & VBoxChannel.LatAccelerationG) == VBoxChannel.LatAccelerationG)
         {
             AppendString(columnList, prefix + "LatAccel", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Acceleration.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.AviFileIndex) == VBoxChannel.AviFileIndex)
+        if ((standardChannels & VBoxChannel.VideoFileName) == VBoxChannel.VideoFileName)
         {
             AppendString(columnList, prefix + "AviFileIndex", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, "num", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
         }
 
-        if ((standardChannels & VBoxChannel.AviSyncTime) == VBoxChannel.AviSyncTime)
+        if ((standardChannels & VBoxChannel.VideoSyncTime) == VBoxChannel.VideoSyncTime)
         {
             AppendString(columnList, prefix + "AviSyncTime", Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             AppendString(unitList, FormatOptions.Instance.Time.Units.LocalisedString(false), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);

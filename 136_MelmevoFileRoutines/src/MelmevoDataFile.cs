@@ -319,9 +319,9 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         {
             StringBuilder str = new StringBuilder(string.Empty);
 
-            if (sample.StandardChannels.Channels.Any(c => c.StandardChannel == VBoxChannel.UtcTime))
+            if (sample.StandardChannels.Channels.Any(c => c.StandardChannel == VBoxChannel.Time))
             {
-                str.Append(VBoxChannel.UtcTime.LocalisedString());
+                str.Append(VBoxChannel.Time.LocalisedString());
             }
             if (sample.StandardChannels.Channels.Any(c => c.StandardChannel == VBoxChannel.Satellites))
             {
@@ -355,7 +355,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
 
             // The mask excludes channels already written above. A channel is skipped if its flag
             // shares any bit with the mask.
-            const VBoxChannel ignoreMask = VBoxChannel.Satellites | VBoxChannel.UtcTime | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Heading;
+            const VBoxChannel ignoreMask = VBoxChannel.Satellites | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Heading;
             foreach (MelmevoChannel channel in sample.StandardChannels.Channels)
             {
                 if ((channel.StandardChannel & ignoreMask) == 0)
@@ -390,7 +390,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
         {
             StringBuilder str = new StringBuilder(string.Empty);
 
-            MelmevoChannel channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.UtcTime);
+            MelmevoChannel channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Time);
             if (channel != null) AppendValueInUserUnit(str, channel, culture);
             channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Satellites);
             if (channel != null) AppendValueInUserUnit(str, channel, culture);
@@ -403,7 +403,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Longitude);
             if (channel != null) AppendValueInUserUnit(str, channel, culture);
 
-            const VBoxChannel ignoreMask = VBoxChannel.Satellites | VBoxChannel.UtcTime | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Heading;
+            const VBoxChannel ignoreMask = VBoxChannel.Satellites | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Heading;
 
             foreach (MelmevoChannel c in sample.StandardChannels.Channels)
             {
@@ -585,12 +585,12 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                 if (file.Data.BrakeTrigger != null) channelsToInclude |= VBoxChannel.BrakeTrigger;
                 if (file.Data.Dgps != null) channelsToInclude |= VBoxChannel.Dgps;
                 if (file.Data.DualAntenna != null) channelsToInclude |= VBoxChannel.DualAntenna;
-                if (file.Data.WavFile != null) channelsToInclude |= VBoxChannel.WavFile;
+                if (file.Data.WavFile != null) channelsToInclude |= VBoxChannel.WavFileIndex;
             }
 
             //Rest of the channels
             //------------------------------
-            if (file.Data.UtcTime != null) channelsToInclude |= VBoxChannel.UtcTime;
+            if (file.Data.UtcTime != null) channelsToInclude |= VBoxChannel.Time;
             if (file.Data.LatitudeMinutes != null) channelsToInclude |= VBoxChannel.Latitude;
             if (file.Data.LongitudeMinutes != null) channelsToInclude |= VBoxChannel.Longitude;
             if (file.Data.SpeedKilometresPerHour != null) channelsToInclude |= VBoxChannel.Speed;
@@ -598,21 +598,21 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             if (file.Data.HeightMetres != null) channelsToInclude |= VBoxChannel.Height;
             if (file.Data.VerticalVelocityKilometresPerHour != null) channelsToInclude |= VBoxChannel.VerticalVelocity;
             if (file.Data.SolutionType != null) channelsToInclude |= VBoxChannel.SolutionType;
-            if (file.Data.SpeedQualityKilometresPerHour != null) channelsToInclude |= VBoxChannel.SpeedQualityKmPerHour;
-            if (file.Data.TriggerEventTimeSeconds != null) channelsToInclude |= VBoxChannel.TriggerEventTimeSeconds;
+            if (file.Data.SpeedQualityKilometresPerHour != null) channelsToInclude |= VBoxChannel.SpeedQuality;
+            if (file.Data.TriggerEventTimeSeconds != null) channelsToInclude |= VBoxChannel.TriggerTimeSec;
             if (file.Data.GpsSatellites != null) channelsToInclude |= VBoxChannel.GpsSatellites;
             if (file.Data.GlonassSatellites != null) channelsToInclude |= VBoxChannel.GlonassSatellites;
-            if (file.Data.GpsLongitudinalAcceleration != null) channelsToInclude |= VBoxChannel.GpsLongitudinalAcceleration;
-            if (file.Data.GpsLateralAcceleration != null) channelsToInclude |= VBoxChannel.GpsLateralAcceleration;
+            if (file.Data.GpsLongitudinalAcceleration != null) channelsToInclude |= VBoxChannel.LongAccelerationG;
+            if (file.Data.GpsLateralAcceleration != null) channelsToInclude |= VBoxChannel.LatAccelerationG;
 
             // The video file index and sync time are checked separately, so either can be present
             // without the other.
             if (file.Data.AviFiles != null)
             {
                 if (file.Data.AviFiles.FileIndex != null)
-                    channelsToInclude |= VBoxChannel.AviFileIndex;
+                    channelsToInclude |= VBoxChannel.VideoFileName;
                 if (file.Data.AviFiles.SyncTime != null)
-                    channelsToInclude |= VBoxChannel.AviSyncTimeSeconds;
+                    channelsToInclude |= VBoxChannel.VideoSyncTime;
             }
 
             GetStandardChannelsHeader(channelsToInclude, columnList, unitList, prefix);

@@ -75,7 +75,7 @@ namespace Melmevo.FileRoutines
             {
                 // Brake trigger, DGPS, wav index, dual antenna, solution type and video values are
                 // cast to int before storing, so any fractional part is truncated.
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.BrakeTriggers), (int)data.Data.BrakeTrigger[index], VBoxChannel.BrakeTriggers));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.BrakeTrigger), (int)data.Data.BrakeTrigger[index], VBoxChannel.BrakeTrigger));
                 if (removeDataAfterReading)
                 {
                     data.Data.BrakeTrigger.RemoveAt(index);
@@ -120,7 +120,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.LatitudeMinutes != null && data.Data.LatitudeMinutes.Count > index)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.LatitudeMinutes), data.Data.LatitudeMinutes[index], VBoxChannel.LatitudeMinutes));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Latitude), data.Data.LatitudeMinutes[index], VBoxChannel.Latitude));
                 if (removeDataAfterReading)
                 {
                     data.Data.LatitudeMinutes.RemoveAt(index);
@@ -129,7 +129,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.LongitudeMinutes != null && data.Data.LongitudeMinutes.Count > index)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.LongitudeMinutes), data.Data.LongitudeMinutes[index], VBoxChannel.LongitudeMinutes));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Longitude), data.Data.LongitudeMinutes[index], VBoxChannel.Longitude));
                 if (removeDataAfterReading)
                 {
                     data.Data.LongitudeMinutes.RemoveAt(index);
@@ -138,7 +138,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.SpeedKilometresPerHour != null && data.Data.SpeedKilometresPerHour.Count > index)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.SpeedKmh), data.Data.SpeedKilometresPerHour[index], VBoxChannel.SpeedKmh));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Speed), data.Data.SpeedKilometresPerHour[index], VBoxChannel.Speed));
                 if (removeDataAfterReading)
                 {
                     data.Data.SpeedKilometresPerHour.RemoveAt(index);
@@ -147,7 +147,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.Heading != null && data.Data.Heading.Count > index)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.HeadingDegrees), data.Data.Heading[index], VBoxChannel.HeadingDegrees));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Heading), data.Data.Heading[index], VBoxChannel.Heading));
                 if (removeDataAfterReading)
                 {
                     data.Data.Heading.RemoveAt(index);
@@ -156,7 +156,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.HeightMetres != null && data.Data.HeightMetres.Count > index)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.HeightMetres), data.Data.HeightMetres[index], VBoxChannel.HeightMetres));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Height), data.Data.HeightMetres[index], VBoxChannel.Height));
                 if (removeDataAfterReading)
                 {
                     data.Data.HeightMetres.RemoveAt(index);
@@ -165,7 +165,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.SpeedQualityKilometresPerHour != null && data.Data.SpeedQualityKilometresPerHour.Count > index)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.SpeedQualityKmh), data.Data.SpeedQualityKilometresPerHour[index], VBoxChannel.SpeedQualityKmh));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.SpeedQuality), data.Data.SpeedQualityKilometresPerHour[index], VBoxChannel.SpeedQuality));
                 if (removeDataAfterReading)
                 {
                     data.Data.SpeedQualityKilometresPerHour.RemoveAt(index);
@@ -174,7 +174,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.VerticalVelocityKilometresPerHour != null && data.Data.VerticalVelocityKilometresPerHour.Count > index)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.VerticalVelocityKmh), data.Data.VerticalVelocityKilometresPerHour[index], VBoxChannel.VerticalVelocityKmh));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.VerticalVelocity), data.Data.VerticalVelocityKilometresPerHour[index], VBoxChannel.VerticalVelocity));
                 if (removeDataAfterReading)
                 {
                     data.Data.VerticalVelocityKilometresPerHour.RemoveAt(index);
@@ -340,10 +340,10 @@ namespace Melmevo.FileRoutines
                 this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.GlonassSatellites), vboxData.GlonassSatellites, VBoxChannel.GlonassSatellites));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.BrakeTriggers) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.BrakeTrigger) != 0)
             {
                 // Boolean flags are stored as 1 or 0 so they can be averaged like other channels.
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.BrakeTriggers), vboxData.BrakeTrigger ? 1 : 0, VBoxChannel.BrakeTriggers));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.BrakeTrigger), vboxData.BrakeTrigger ? 1 : 0, VBoxChannel.BrakeTrigger));
             }
 
             if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.Dgps) != 0)
@@ -361,39 +361,39 @@ namespace Melmevo.FileRoutines
                 this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Time), vboxData.UtcTime, VBoxChannel.Time));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.LatitudeMinutes) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.Latitude) != 0)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.LatitudeMinutes), vboxData.LatitudeYMinutes, VBoxChannel.LatitudeMinutes));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Latitude), vboxData.LatitudeYMinutes, VBoxChannel.Latitude));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.LongitudeMinutes) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.Longitude) != 0)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.LongitudeMinutes), vboxData.LongitudeXMinutes, VBoxChannel.LongitudeMinutes));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Longitude), vboxData.LongitudeXMinutes, VBoxChannel.Longitude));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.SpeedKmh) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.Speed) != 0)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.SpeedKmh), vboxData.SpeedKilometresPerHour, VBoxChannel.SpeedKmh));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Speed), vboxData.SpeedKilometresPerHour, VBoxChannel.Speed));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.HeadingDegrees) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.Heading) != 0)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.HeadingDegrees), vboxData.Heading, VBoxChannel.HeadingDegrees));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Heading), vboxData.Heading, VBoxChannel.Heading));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.HeightMetres) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.Height) != 0)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.HeightMetres), vboxData.HeightMetres, VBoxChannel.HeightMetres));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.Height), vboxData.HeightMetres, VBoxChannel.Height));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.SpeedQualityKmh) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.SpeedQuality) != 0)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.SpeedQualityKmh), vboxData.SpeedQualityKilometersPerHour, VBoxChannel.SpeedQualityKmh));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.SpeedQuality), vboxData.SpeedQualityKilometersPerHour, VBoxChannel.SpeedQuality));
             }
 
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.VerticalVelocityKmh) != 0)
+            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.VerticalVelocity) != 0)
             {
-                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.VerticalVelocityKmh), vboxData.VerticalVelocityKilometresPerHour, VBoxChannel.VerticalVelocityKmh));
+                this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.VerticalVelocity), vboxData.VerticalVelocityKilometresPerHour, VBoxChannel.VerticalVelocity));
             }
 
             if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.TriggerTimeSec) != 0)
@@ -794,7 +794,7 @@ namespace Melmevo.FileRoutines
 
                 foreach (var channel in standardChannels.Channels)
                 {
-                    if (channel.StandardChannel == VBoxChannel.HeadingDegrees)
+                    if (channel.StandardChannel == VBoxChannel.Heading)
                     {
                         // Without averaging and without a heading list, the heading keeps the last
                         // raw value.
@@ -908,7 +908,7 @@ namespace Melmevo.FileRoutines
                 return false;
             }
 
-            return NoSignal(sample, VBoxChannel.Satellites) && NoSignal(sample, VBoxChannel.LatitudeMinutes) && NoSignal(sample, VBoxChannel.LongitudeMinutes);
+            return NoSignal(sample, VBoxChannel.Satellites) && NoSignal(sample, VBoxChannel.Latitude) && NoSignal(sample, VBoxChannel.Longitude);
         }
 
         /// <summary>
@@ -1022,7 +1022,7 @@ namespace Melmevo.FileRoutines
 
                             switch (channel.StandardChannel)
                             {
-                                case VBoxChannel.HeadingDegrees:
+                                case VBoxChannel.Heading:
                                     if (headingValues != null)
                                     {
                                         // Unlike the real-time path, this uses the library StdDev
@@ -1156,7 +1156,7 @@ namespace Melmevo.FileRoutines
             standardChannels.Channels = new List<MelmevoChannel>(sample.StandardChannels!.Channels.Count);
             foreach (var item in sample.StandardChannels.Channels)
             {
-                if (item.StandardChannel == VBoxChannel.HeadingDegrees)
+                if (item.StandardChannel == VBoxChannel.Heading)
                 {
                     // All later headings are stored as offsets from this value; the zero added to
                     // the list stands for the seed sample's own offset.
@@ -1206,7 +1206,7 @@ namespace Melmevo.FileRoutines
                     {
                         switch (channel.StandardChannel)
                         {
-                            case VBoxChannel.HeadingDegrees:
+                            case VBoxChannel.Heading:
                             {
                                 if (averagingType != AveragingType.None || headingValues != null)
                                 {
@@ -1640,7 +1640,7 @@ namespace Melmevo.FileRoutines
             // The direction flag flips the sign of vehicle speed in the head wind and the sign of
             // the cross wind.
             var mult = isDirectionOne ? 1 : -1;
-            var nChannel = this.StandardChannels!.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedKmh);
+            var nChannel = this.StandardChannels!.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
 
             if (nChannel == null)
             {
@@ -1716,7 +1716,7 @@ namespace Melmevo.FileRoutines
         /// <param name="channelPostFix">Post Fix to add to new CAN channels. (default is _slip).</param>
         public void AddWheelSlipPercentageChannels(MelmevoChannel[] wheelSpeeds, SpeedUnit wheelSpeedUnits = SpeedUnit.Kmh, string channelPostFix = "_slip")
         {
-            var nChannel = this.StandardChannels!.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedKmh);
+            var nChannel = this.StandardChannels!.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
 
             if (nChannel == null)
             {
@@ -1801,7 +1801,7 @@ namespace Melmevo.FileRoutines
         /// <param name="maximumTurnRadiusMetres">Maximum Turn Radius in metres</param>
         public void AddRadiusOfTurnChannel(MelmevoChannel? yawRateChannel = null, double? smoothedCalculatedYawRateInDegreePerSecond = null, string channelName = "Radius of turn", double maximumTurnRadiusMetres = 1000.0)
         {
-            var gpsSpeedChannel = this.StandardChannels!.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedKmh);
+            var gpsSpeedChannel = this.StandardChannels!.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
             double radiusOfTurn = 0;
             if (gpsSpeedChannel == null)
             {
@@ -1816,7 +1816,7 @@ namespace Melmevo.FileRoutines
                 }
                 else
                 {
-                    var gpsSpeed = this.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedKmh).Value;
+                    var gpsSpeed = this.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed).Value;
                     var gpsSpeedms = gpsSpeed * SpeedConstants.KilometresPerHourToMetresPerSecond;
                     // Radius = v / ω with ω in rad/s, written as (360/rate)·v/2π. Example: 10 m/s
                     // at 10 °/s gives 57.3 m. A yaw rate of 0 gives infinity, which the cap below
@@ -1993,7 +1993,7 @@ namespace Melmevo.FileRoutines
                     {
                         // Assumes every sample has the heading at the same index as the first; if
                         // the first has none, the index is −1 and the read throws.
-                        headingChannelIndex = s.StandardChannels!.Channels.FindIndex(c => c.StandardChannel == VBoxChannel.HeadingDegrees);
+                        headingChannelIndex = s.StandardChannels!.Channels.FindIndex(c => c.StandardChannel == VBoxChannel.Heading);
                         previousHeading = s.StandardChannels.Channels[headingChannelIndex].Value;
                         result = new List<double>();
                         // The output is a cumulative, unwrapped heading starting at 0, so it can
@@ -2116,7 +2116,7 @@ namespace Melmevo.FileRoutines
                     satellites = (byte)channel.Value;
                 }
 
-                channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.SpeedKmh);
+                channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
                 if (channel != null)
                 {
                     speed = channel.Value;
@@ -2128,7 +2128,7 @@ namespace Melmevo.FileRoutines
                     }
                 }
 
-                channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.VerticalVelocityKmh);
+                channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.VerticalVelocity);
                 if (channel != null)
                     vertVelocity = channel.Value;
 
@@ -2138,7 +2138,7 @@ namespace Melmevo.FileRoutines
                     utcTime = channel.Value;
                 }
 
-                channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.HeadingDegrees);
+                channel = sample.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Heading);
                 if (channel != null)
                 {
                     heading = channel.Value;
@@ -2191,6 +2191,6 @@ namespace Melmevo.FileRoutines
         /// Channels that hold counts, flags, indexes or time, which are carried over from the last
         /// sample and never averaged.
         /// </summary>
-        private static bool IsSpecialChannel(MelmevoChannel channel) => channel.StandardChannel == VBoxChannel.Time || channel.StandardChannel == VBoxChannel.Satellites || channel.StandardChannel == VBoxChannel.GpsSatellites || channel.StandardChannel == VBoxChannel.GlonassSatellites || channel.StandardChannel == VBoxChannel.SolutionType || channel.StandardChannel == VBoxChannel.VideoFileName || channel.StandardChannel == VBoxChannel.BrakeTriggers || channel.StandardChannel == VBoxChannel.WavFileIndex;
+        private static bool IsSpecialChannel(MelmevoChannel channel) => channel.StandardChannel == VBoxChannel.Time || channel.StandardChannel == VBoxChannel.Satellites || channel.StandardChannel == VBoxChannel.GpsSatellites || channel.StandardChannel == VBoxChannel.GlonassSatellites || channel.StandardChannel == VBoxChannel.SolutionType || channel.StandardChannel == VBoxChannel.VideoFileName || channel.StandardChannel == VBoxChannel.BrakeTrigger || channel.StandardChannel == VBoxChannel.WavFileIndex;
     }
 }

@@ -63,7 +63,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.GpsSatellites != null && data.Data.GpsSatellites.Count > index)
             {
-                StandardChannels.Add(VBoxChannel.GPSSatellites, (byte)data.Data.GpsSatellites[index]);
+                StandardChannels.Add(VBoxChannel.GpsSatellites, (byte)data.Data.GpsSatellites[index]);
                 if (removeDataAfterReading)
                 {
                     data.Data.GpsSatellites.RemoveAt(index);
@@ -99,7 +99,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.WavFile != null && data.Data.WavFile.Count > index)
             {
-                StandardChannels.Add(VBoxChannel.WAVFile, (int)data.Data.WavFile[index]);
+                StandardChannels.Add(VBoxChannel.WavFileIndex, (int)data.Data.WavFile[index]);
                 if (removeDataAfterReading)
                 {
                     data.Data.WavFile.RemoveAt(index);
@@ -117,7 +117,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.UtcTime != null && data.Data.UtcTime.Count > index)
             {
-                StandardChannels.Add(VBoxChannel.UtcTime, data.Data.UtcTime[index]);
+                StandardChannels.Add(VBoxChannel.Time, data.Data.UtcTime[index]);
                 if (removeDataAfterReading)
                 {
                     data.Data.UtcTime.RemoveAt(index);
@@ -189,7 +189,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.TriggerEventTimeSeconds != null && data.Data.TriggerEventTimeSeconds.Count > index)
             {
-                StandardChannels.Add(VBoxChannel.BrakeTriggerTime, data.Data.TriggerEventTimeSeconds[index]);
+                StandardChannels.Add(VBoxChannel.TriggerTimeSec, data.Data.TriggerEventTimeSeconds[index]);
                 if (removeDataAfterReading)
                 {
                     data.Data.TriggerEventTimeSeconds.RemoveAt(index);
@@ -198,7 +198,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.GpsLongitudinalAcceleration != null && data.Data.GpsLongitudinalAcceleration.Count > index)
             {
-                StandardChannels.Add(VBoxChannel.GpsLongitudinalAcceleration, (double)data.Data.GpsLongitudinalAcceleration[index]);
+                StandardChannels.Add(VBoxChannel.LongAccelerationG, (double)data.Data.GpsLongitudinalAcceleration[index]);
                 if (removeDataAfterReading)
                 {
                     data.Data.GpsLongitudinalAcceleration.RemoveAt(index);
@@ -207,7 +207,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.GpsLateralAcceleration != null && data.Data.GpsLateralAcceleration.Count > index)
             {
-                StandardChannels.Add(VBoxChannel.GpsLateralAcceleration, (double)data.Data.GpsLateralAcceleration[index]);
+                StandardChannels.Add(VBoxChannel.LatAccelerationG, (double)data.Data.GpsLateralAcceleration[index]);
                 if (removeDataAfterReading)
                 {
                     data.Data.GpsLateralAcceleration.RemoveAt(index);
@@ -216,7 +216,7 @@ namespace Melmevo.FileRoutines
 
             if (data.Data.SolutionType != null && data.Data.SolutionType.Count > index)
             {
-                StandardChannels.Add(VBoxChannel.GPSDataQualityEnum, (int)data.Data.SolutionType[index]);
+                StandardChannels.Add(VBoxChannel.SolutionType, (int)data.Data.SolutionType[index]);
                 if (removeDataAfterReading)
                 {
                     data.Data.SolutionType.RemoveAt(index);
@@ -396,7 +396,7 @@ namespace Melmevo.FileRoutines
             }
 
             // Every sample must carry UTC time, because period boundaries depend on it.
-            if (!sample.StandardChannels.TryGetValue(VBoxChannel.UtcTime, out double utcValue))
+            if (!sample.StandardChannels.TryGetValue(VBoxChannel.Time, out double utcValue))
             {
                 throw new ArgumentException("data does not contain UTC time.");
             }
@@ -599,7 +599,7 @@ namespace Melmevo.FileRoutines
                     previousSample = sample;
                 }
 
-                if (!sample.StandardChannels.TryGetValue(VBoxChannel.UtcTime, out var utcValue))
+                if (!sample.StandardChannels.TryGetValue(VBoxChannel.Time, out var utcValue))
                 {
                     throw new ArgumentException("data does not contain UTC time.");
                 }
@@ -697,7 +697,7 @@ namespace Melmevo.FileRoutines
                                     standardChannels[key] = AngleDegrees.ToCompass(initialHeading + (standardChannels[key] / count));
                                 }
                             }
-                            else if (isNoSignalSample && key == VBoxChannel.UtcTime)
+                            else if (isNoSignalSample && key == VBoxChannel.Time)
                             {
                                 //don't average the UTC time on a "no signal" sample, we want to leave it as is
                                 standardChannels[key] = utcValue;
@@ -962,14 +962,14 @@ namespace Melmevo.FileRoutines
         private static bool IsSpecialChannel(VBoxChannel channel)
         {
             // Counts, flags, enums and time are carried from the latest sample, not averaged.
-            var result = channel == VBoxChannel.UtcTime ||
+            var result = channel == VBoxChannel.Time ||
                 channel == VBoxChannel.Satellites ||
-                channel == VBoxChannel.GPSSatellites ||
+                channel == VBoxChannel.GpsSatellites ||
                 channel == VBoxChannel.GlonassSatellites ||
-                channel == VBoxChannel.GPSDataQualityEnum ||
+                channel == VBoxChannel.SolutionType ||
                 channel == VBoxChannel.WebcamFileIndex ||
                 channel == VBoxChannel.BrakeTrigger ||
-                channel == VBoxChannel.WAVFile;
+                channel == VBoxChannel.WavFileIndex;
             return result;
         }
         #endregion
@@ -984,12 +984,12 @@ namespace Melmevo.FileRoutines
         public SampleAsDictionary GetInterpolatedSample(SampleAsDictionary endingSample, double interpolateAt)
         {
             //check if both samples have utc time recorded
-            if (!StandardChannels.TryGetValue(VBoxChannel.UtcTime, out var startUtcTime))
+            if (!StandardChannels.TryGetValue(VBoxChannel.Time, out var startUtcTime))
             {
                 return null;
             }
 
-            if (!endingSample.StandardChannels.TryGetValue(VBoxChannel.UtcTime, out var endUtcTime))
+            if (!endingSample.StandardChannels.TryGetValue(VBoxChannel.Time, out var endUtcTime))
             {
                 return null;
             }
@@ -1109,12 +1109,12 @@ namespace Melmevo.FileRoutines
             // These channels are rounded after interpolation so counts and enum values stay whole
             // numbers.
             var result = channel == VBoxChannel.Satellites ||
-                channel == VBoxChannel.GPSSatellites ||
+                channel == VBoxChannel.GpsSatellites ||
                 channel == VBoxChannel.GlonassSatellites ||
-                channel == VBoxChannel.GPSDataQualityEnum ||
+                channel == VBoxChannel.SolutionType ||
                 channel == VBoxChannel.WebcamFileIndex ||
                 channel == VBoxChannel.BrakeTrigger ||
-                channel == VBoxChannel.WAVFile;
+                channel == VBoxChannel.WavFileIndex;
             return result;
         }
 

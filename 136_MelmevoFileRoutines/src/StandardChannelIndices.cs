@@ -65,7 +65,7 @@ namespace Melmevo.FileRoutines
 
                     // UtcTime is always flagged as available, even when the group has no time
                     // channel.
-                    details.AvailableChannels |= VBoxChannel.UtcTime;
+                    details.AvailableChannels |= VBoxChannel.Time;
 
                     for (int idx = 0; idx < gpsGroup.Channels.Length; idx++)
                     {
@@ -88,7 +88,7 @@ namespace Melmevo.FileRoutines
                             case "utc time":
                             case "time":
                                 utcTime = utcTime == -1 ? idx : utcTime;
-                                details.AvailableChannels |= VBoxChannel.UtcTime;
+                                details.AvailableChannels |= VBoxChannel.Time;
                                 break;
                             case "imu   `   ````````````````````````````````````````````````````````` kalman filter status":
                                 ImuKalmanFilterStatus = ImuKalmanFilterStatus == -1 ? idx : ImuKalmanFilterStatus;
@@ -113,7 +113,7 @@ namespace Melmevo.FileRoutines
                             case "gnss_heading":
                             case "heading":
                                 heading = heading == -1 ? idx : heading;
-                                details.AvailableChannels |= VBoxChannel.GpsHeading;
+                                details.AvailableChannels |= VBoxChannel.Heading;
                                 break;
                             case "gnss_alt":
                             case "height":
@@ -125,25 +125,25 @@ namespace Melmevo.FileRoutines
                             case "lat accel g":
                             case "lateral acceleration":
                                 gpsLatAcc = gpsLatAcc == -1 ? idx : gpsLatAcc;
-                                details.AvailableChannels |= VBoxChannel.GpsLateralAcceleration;
+                                details.AvailableChannels |= VBoxChannel.LatAccelerationG;
                                 // Accelerations are brought to g using the channel's own units.
                                 LatAccMultiplier = GetAccelMultiplier(gpsGroup.Channels[idx].Channel.Units);
                                 break;
                             case "long accel g":
                             case "longitudinal acceleration":
                                 gpsLongAcc = gpsLongAcc == -1 ? idx : gpsLongAcc;
-                                details.AvailableChannels |= VBoxChannel.GpsLongitudinalAcceleration;
+                                details.AvailableChannels |= VBoxChannel.LongAccelerationG;
                                 LongAccMultiplier = GetAccelMultiplier(gpsGroup.Channels[idx].Channel.Units);
                                 break;
                             case "event 1 time":
                             case "trigger event time":
                                 event1time = event1time == -1 ? idx : event1time;
-                                details.AvailableChannels |= VBoxChannel.Event1Time;
+                                details.AvailableChannels |= VBoxChannel.TriggerTimeSec;
                                 break;
                             case "vertical velocity kmh":
                             case "vertical velocity":
                                 verticalVelocity = verticalVelocity == -1 ? idx : verticalVelocity;
-                                details.AvailableChannels |= VBoxChannel.GpsVerticalVelocity;
+                                details.AvailableChannels |= VBoxChannel.VerticalVelocity;
                                 verticalVelocityMultiplier = GetSpeedMultiplier(gpsGroup.Channels[idx].Channel.Units);
                                 break;
                             case "glosats":
@@ -161,7 +161,7 @@ namespace Melmevo.FileRoutines
                                 break;
                             case "velocity quality":
                                 speedQuality = speedQuality == -1 ? idx : speedQuality;
-                                details.AvailableChannels |= VBoxChannel.SpeedAccuracyEstimate;
+                                details.AvailableChannels |= VBoxChannel.SpeedQuality;
                                 speedQualityMultiplier = GetSpeedMultiplier(gpsGroup.Channels[idx].Channel.Units);
                                 break;
                             // These keys are known but not mapped, and they are also kept out of

@@ -110,7 +110,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                         // Turning the trigger on picks an empty-named placeholder on the Sats
                         // channel. For that channel TriggerChannelValRequired is false, so no
                         // threshold is needed until a different channel is chosen.
-                        TriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Sats), null);
+                        TriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Satellites), null);
                     }
                     else TriggerChannel = null;
                 }
@@ -152,7 +152,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
         public bool TriggerChannelValRequired
         {
             // A Sats trigger needs no threshold value. Any other channel does.
-            get { return triggerChannel != null && triggerChannel.StandardChannel != VBoxChannel.Sats; }
+            get { return triggerChannel != null && triggerChannel.StandardChannel != VBoxChannel.Satellites; }
         }
 
         public double TriggerChannelVal

@@ -678,7 +678,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                         results[0].Session is VbbSession
                             ? new List<MelmevoChannel>()
                             {
-                                new MelmevoChannel(string.Empty, 0, VBoxChannel.UtcTime),
+                                new MelmevoChannel(string.Empty, 0, VBoxChannel.Time),
                                 new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading),
                                 new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                                 ((CoastDownWLTPSettings)plugin.MySetting).RelativeWindSpeedChannel.Channel,
@@ -742,7 +742,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                                 plugin.SelectedGridArea.Session.Session is VbbSession
                                     ? new List<MelmevoChannel>()
                                     {
-                                        new MelmevoChannel(string.Empty, 0, VBoxChannel.UtcTime),
+                                        new MelmevoChannel(string.Empty, 0, VBoxChannel.Time),
                                         new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading),
                                         new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed),
                                         ((CoastDownWLTPSettings)plugin.MySetting).RelativeWindSpeedChannel.Channel,

@@ -1094,7 +1094,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 return 0;
             }
 
-            int cmpValue = CompareChannel(VBoxChannel.Velocity, other);
+            int cmpValue = CompareChannel(VBoxChannel.Speed, other);
             if (cmpValue != 0)
             {
                 return cmpValue;

@@ -55,7 +55,7 @@ public static partial class Extensions
 					// whatever its own source is. The original condition keeps its operator and
 					// value.
 					var sessionChannelInfo = tc.Condition == TriggerCondition.ValueGreaterThanOrEqualAndIncreasing
-						? GetSessionChannelInfo(session, new MelmevoChannel(string.Empty, 0, VBoxChannel.Brake), plugin)
+						? GetSessionChannelInfo(session, new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger), plugin)
 						: GetSessionChannelInfo(session, (MelmevoChannel)tc.Source, plugin);
 
 					// A condition whose channel exists neither as a VBB nor as an ASC definition

@@ -124,7 +124,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     testSetup.SetGnssSpeedChannelOverride(vbb.VbbFileAccess, gpsSpeedReplacedChannel.VbbChannelDefinition);
                 }
 
-                var gpsHeadingReplacedChannel = vbb.GetReplacedChannel(plugin.ContentID, new MelmevoChannel(string.Empty, 0, VBoxChannel.GpsHeading));
+                var gpsHeadingReplacedChannel = vbb.GetReplacedChannel(plugin.ContentID, new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading));
                 if (gpsHeadingReplacedChannel != null)
                 {
                     testSetup.SetGnssHeadingChannelOverride(vbb.VbbFileAccess, gpsHeadingReplacedChannel.VbbChannelDefinition);

@@ -120,7 +120,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             }
 
             return new TestConditions.LineResult(utcTime, null, testStartTime,
-                (distance ?? 0) - testStartDistance, null, record.GetChannelValue(VBoxChannel.GpsSpeed) ?? 0,
+                (distance ?? 0) - testStartDistance, null, record.GetChannelValue(VBoxChannel.Speed) ?? 0,
                 null, null, new System.Collections.ObjectModel.Collection<MelmevoChannelResult>(melmevoChannelResultsFromRecord));
         }
 
@@ -414,7 +414,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     }
                     else if (evaluatesToBoolean is TestCondition testCondition)
                     {
-                        if (testCondition.Source is MelmevoChannel melmevoChannel && melmevoChannel.StandardChannel != VBoxChannel.GpsSpeed)
+                        if (testCondition.Source is MelmevoChannel melmevoChannel && melmevoChannel.StandardChannel != VBoxChannel.Speed)
                         {
                             var correctChannel = GetContextBasedChannel(melmevoChannel, plugin, session);
                             if (correctChannel != null)

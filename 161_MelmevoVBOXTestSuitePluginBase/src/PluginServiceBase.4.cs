@@ -234,8 +234,8 @@ public partial class PluginServiceBase
 
 		var headerChannels = new List<MelmevoChannel>
 		{
-			new(string.Empty, 0.0, VBoxChannel.Brake),
-			new(string.Empty, 0.0, VBoxChannel.UtcTime)
+			new(string.Empty, 0.0, VBoxChannel.BrakeTrigger),
+			new(string.Empty, 0.0, VBoxChannel.Time)
 		};
 
 		var brakeTriggerPositions = new List<(double Latitude, double Longitude)>();
@@ -244,9 +244,9 @@ public partial class PluginServiceBase
 
 		foreach (ChannelsRecord record in session.GetAllRecords(headerChannels))
 		{
-			double brakeValue = record.GetChannelValue(VBoxChannel.Brake) ?? 0.0;
+			double brakeValue = record.GetChannelValue(VBoxChannel.BrakeTrigger) ?? 0.0;
 			// This value is read from the UtcTime channel even though it is named speed.
-			double speedValue = record.GetChannelValue(VBoxChannel.UtcTime) ?? 0.0;
+			double speedValue = record.GetChannelValue(VBoxChannel.Time) ?? 0.0;
 
 			// A trigger is the rising edge where brake goes from zero to non-zero. Records whose
 			// UtcTime-channel value is zero are ignored. A brake already non-zero on the first

@@ -421,7 +421,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 				// Dashboard-only records bypass smoothing, maths channels and gates entirely.
 				if (record.DashboardOnlyData && passToDashboard && plugin.HasDashboard)
 				{
-					plugin.DashBoardVM.SampleReceived(session, record, (TimeSeconds)record.GetUtcTimeIncludingDay(), (SpeedKilometresPerHour)record.GetChannelValue(VBoxChannel.GPSSpeed, plugin, false).GetValueOrDefault(), (DistanceMetres)record.GetChannelValue("Distance", plugin, false).GetValueOrDefault(), false);
+					plugin.DashBoardVM.SampleReceived(session, record, (TimeSeconds)record.GetUtcTimeIncludingDay(), (SpeedKilometresPerHour)record.GetChannelValue(VBoxChannel.Speed, plugin, false).GetValueOrDefault(), (DistanceMetres)record.GetChannelValue("Distance", plugin, false).GetValueOrDefault(), false);
 					return;
 				}
 

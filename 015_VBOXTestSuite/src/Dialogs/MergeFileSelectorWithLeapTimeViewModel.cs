@@ -394,7 +394,7 @@ namespace VBOXTestSuite.Dialogs
                 {
                     // A file is rejected if it lacks GPS speed or GPS time channels. For a video
                     // merge, it is also rejected if it has no AviFileBase.
-                    if ((isVideoMerge && string.IsNullOrEmpty(((IVideoSupportingSession)session).AviFileBase)) || !session.AvailableSessionLevelChannels.Any(c => c.StandardChannel == VBoxChannel.GpsSpeed)
+                    if ((isVideoMerge && string.IsNullOrEmpty(((IVideoSupportingSession)session).AviFileBase)) || !session.AvailableSessionLevelChannels.Any(c => c.StandardChannel == VBoxChannel.Speed)
                         || !session.AvailableSessionLevelChannels.Any(c => c.StandardChannel == VBoxChannel.Time))
                     {
                         if (isVideoMerge)
@@ -415,10 +415,10 @@ namespace VBOXTestSuite.Dialogs
 
                     //We need to take into account merging different length files
                     double? startingTime = null; //We assume there will only be 1 day in the files being merged
-                    foreach (ChannelsRecord record in session.GetAllRecords(VBoxChannel.Time | VBoxChannel.GpsSpeed))
+                    foreach (ChannelsRecord record in session.GetAllRecords(VBoxChannel.Time | VBoxChannel.Speed))
                     {
                         var time = record.GetUtcTimeIncludingDay();
-                        var gpsSpeed = record.GetChannelValue(VBoxChannel.GpsSpeed).Value;
+                        var gpsSpeed = record.GetChannelValue(VBoxChannel.Speed).Value;
                         if (!startingTime.HasValue)
                             startingTime = time;
                         mergeFileDataPoints.Add(new Melmevo.VBOXTestSuite.PluginBase.Graph.GraphDataPoint(time, gpsSpeed));

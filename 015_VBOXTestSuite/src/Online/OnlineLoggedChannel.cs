@@ -206,34 +206,34 @@ namespace VBOXTestSuite.Online
                     case 2:
                         return VBoxChannel.Longitude;
                     case 3:
-                        return VBoxChannel.Altitude;
+                        return VBoxChannel.Height;
                     case 4:
                         return VBoxChannel.Heading;
                     case 5:
-                        return VBoxChannel.Pitch;
+                        return VBoxChannel.None;
                     case 6:
-                        return VBoxChannel.Roll;
+                        return VBoxChannel.None;
 
                     case 7:
-                        return VBoxChannel.VBoxVelocity;
+                        return VBoxChannel.None;
                     case 16:
-                        return VBoxChannel.Temperature;
+                        return VBoxChannel.None;
                     case 17:
-                        return VBoxChannel.Pressure;
+                        return VBoxChannel.None;
                     case 23:
-                        return VBoxChannel.IMUTemp;
+                        return VBoxChannel.None;
                     case 24:
-                        return VBoxChannel.RootZAccel;
+                        return VBoxChannel.None;
 
                     case 28:
-                        return VBoxChannel.GyroZRate;
+                        return VBoxChannel.None;
                 }
 
             }
             else if (groupId == 40)
             {
                 if (channelIndex == 0)
-                    return VBoxChannel.TimeSinceState3;
+                    return VBoxChannel.None;
 
             }
 

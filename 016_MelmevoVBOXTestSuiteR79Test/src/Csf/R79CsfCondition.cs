@@ -123,7 +123,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                 // null collection stays as it is.
                 if ((startConditions != null) && startConditions.Any())
                 {
-                    startConditions.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.NotEqual, 2, false));
+                    startConditions.Add(new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.NotEqual, 2, false));
                 }
 
                 // Reached with a null collection when no branch matched, for example a trigger

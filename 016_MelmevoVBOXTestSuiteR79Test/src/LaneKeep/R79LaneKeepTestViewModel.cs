@@ -47,7 +47,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
                 // Both gauges use an empty channel name, so they are identified by the standard
                 // channel alone.
                 yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Time), new Point(0.1, 0.3), DashboardDataMode.Numeric);
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Velocity), new Point(0.6, 0.3), DashboardDataMode.Numeric);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0d, VBoxChannel.Speed), new Point(0.6, 0.3), DashboardDataMode.Numeric);
             }
         }
 

@@ -655,7 +655,7 @@ namespace Melmevo.TestConditions.Mining
             LatitudeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Latitude);
             LongitudeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Longitude);
             SpeedIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Speed);
-            UtcTimeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.UTC);
+            UtcTimeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Time);
         }
 
         /// <summary>

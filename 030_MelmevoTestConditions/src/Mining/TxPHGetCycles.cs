@@ -302,7 +302,7 @@ namespace Melmevo.TestConditions.Mining
                     // An existing channel with this name and unit is reused and overwritten.
                     // Otherwise a new channel is appended to each sample.
                     weightChannelIndex = s.CanChannels.Channels.FindIndex(c => c.Equals(new MelmevoChannel(channelName, 0, weightUnit)));
-                    utcIndex = s.StandardChannels.Channels.FindIndex(c => c.StandardChannel == VBoxChannel.UtcTime);
+                    utcIndex = s.StandardChannels.Channels.FindIndex(c => c.StandardChannel == VBoxChannel.Time);
                     if (utcIndex == -1)
                     {
                         // Every timing comparison depends on UTC, so without it no weight can be

@@ -568,9 +568,9 @@ namespace Melmevo.TestConditions.Mining
         /// <param name="sample">The sample.</param>
         internal void SetChannelIndices(Sample sample)
         {
-            LatitudeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.OutLat);
-            LongitudeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.OutLong);
-            SpeedIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.OutSpeed);
+            LatitudeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Latitude);
+            LongitudeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Longitude);
+            SpeedIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Speed);
             UtcTimeIndex = sample.StandardChannels.Channels.FindIndex(p => p.StandardChannel == VBoxChannel.Time);
         }
 

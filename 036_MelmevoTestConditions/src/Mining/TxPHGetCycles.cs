@@ -273,7 +273,7 @@ namespace Melmevo.TestConditions.Mining
                     // new channel is added to each sample.
                     weightChannelIndex = sample.CanChannels.Channels.FindIndex(c => c.Equals(new MelmevoChannel(channelName, 0.0, weightUnit)));
 
-                    utcIndex = sample.StandardChannels.Channels.FindIndex(c => c.StandardChannel == VBoxChannel.UtcTime);
+                    utcIndex = sample.StandardChannels.Channels.FindIndex(c => c.StandardChannel == VBoxChannel.Time);
 
                     if (utcIndex == -1)
                     {

@@ -246,7 +246,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                 if (!this.MySettings.IsBrakeTriggerChannel)
                 {
                     yield return new PreDefinedLineCondition("LineAtPointTwo", new TestCondition(
-                            new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Dig02Status),
+                            new MelmevoChannel("Dig02Status", 0.0),
                             0.2,
                             false,
                             true), true);

@@ -56,7 +56,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
                         {                            
                             // Line n for Point 2
                             new TestCondition(
-                                new MelmevoChannel(string.Empty, 0.0, VBoxChannel.Dig02Status),
+                                new MelmevoChannel("Dig02Status", 0.0),
                                 TriggerCondition.ValueGreaterThanAndIncreasing,
                                 0.1,
                                 true)

@@ -29,7 +29,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
                 return new OrCondition(
                     new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.GreaterThan, MySettings.StartSpeed, true)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, MySettings.StartSpeed, true)
                     }
                     );
             }
@@ -42,7 +42,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
                 return new OrCondition(
                     new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.LessThanOrEqual, MySettings.StartSpeed, true)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.LessThanOrEqual, MySettings.StartSpeed, true)
                     }
                     );
             }
@@ -58,7 +58,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.SpeedRange
                 return new OrCondition(
                     new Collection<IEvaluatesToBoolean>()
                     {
-                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.GreaterThan, MySettings.StartSpeed, true)
+                        new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, MySettings.StartSpeed, true)
                     }
                     );
             }

@@ -94,7 +94,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
                 // Rect values are fractions of the dashboard area. The left column holds speed and
                 // distance; the right column holds trigger, time and distance since the end of the
                 // test.
-                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), new Rect(0.03, 0.01, 0.35, 0.4), DashboardDataMode.DisplayValue);
+                yield return new DefaultGaugeLayout(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), new Rect(0.03, 0.01, 0.35, 0.4), DashboardDataMode.DisplayValue);
                 yield return new DefaultGaugeLayout("DistSinceTestStart", new Rect(0.03, 0.6, 0.35, 0.4), DashboardDataMode.DisplayValue);
                 yield return new DefaultGaugeLayout(TriggerGaugeKey, new Rect(0.53, 0.01, 0.35, 0.3), DashboardDataMode.DisplayValue);
                 yield return new DefaultGaugeLayout("TimeSinceTestEnd", new Rect(0.53, 0.34, 0.35, 0.3), DashboardDataMode.DisplayValue);

@@ -68,7 +68,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
             // sample at the start of the test is used instead, if one is available.
             if (this.StartSpeed == 0)
             {
-                double? speed = this.GetValueAtStartOfTest(VBoxChannel.SpeedOverGround);
+                double? speed = this.GetValueAtStartOfTest(VBoxChannel.Speed);
                 if (speed != null)
                 {
                     this.StartSpeed = (SpeedKilometresPerHour)speed.Value;

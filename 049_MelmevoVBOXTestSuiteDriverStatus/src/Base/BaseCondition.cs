@@ -27,7 +27,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
                 return null;
             }
 
-            if (triggerChannelInfo.Channel.StandardChannel != VBoxChannel.TriggerEventTime)
+            if (triggerChannelInfo.Channel.StandardChannel != VBoxChannel.TriggerTimeSec)
             {
                 // This uses MySettings.TriggerChannel, not the triggerChannelInfo argument; the
                 // two match only when callers pass the settings' own channel.

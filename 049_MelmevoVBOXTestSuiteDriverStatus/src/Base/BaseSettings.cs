@@ -139,7 +139,7 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
         /// The trigger visibility.
         /// </summary>
         public Visibility TriggerVisibility => this.TriggerChannel != null &&
-                                               this.TriggerChannel?.Channel.StandardChannel != VBoxChannel.TriggerEventTime
+                                               this.TriggerChannel?.Channel.StandardChannel != VBoxChannel.TriggerTimeSec
                                                    ? Visibility.Visible
                                                    : Visibility.Collapsed;
 

@@ -207,7 +207,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                     case "time":
                         if (!Wants(RequiredChannel.UtcTime)) break;
                         data.UtcTime = new List<TimeSeconds>();
-                        details.AvailableChannels |= VBoxChannel.UtcTime;
+                        details.AvailableChannels |= VBoxChannel.Time;
                         readers.Add(ColumnReader.For(idx, data.UtcTime, s => ParseTime(s)));
                         break;
                     case "lat":
@@ -254,13 +254,13 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                     case "velocity quality":
                         if (!Wants(RequiredChannel.SpeedQuality)) break;
                         data.SpeedQualityKilometresPerHour = new List<SpeedKilometresPerHour>();
-                        details.AvailableChannels |= VBoxChannel.SpeedQualityKmPerHour;
+                        details.AvailableChannels |= VBoxChannel.SpeedQuality;
                         readers.Add(ColumnReader.For(idx, data.SpeedQualityKilometresPerHour, s => ParseValue(s)));
                         break;
                     case "event 1 time":
                         if (!Wants(RequiredChannel.TriggerEventTime)) break;
                         data.TriggerEventTimeSeconds = new List<TimeSeconds>();
-                        details.AvailableChannels |= VBoxChannel.TriggerEventTimeSeconds;
+                        details.AvailableChannels |= VBoxChannel.TriggerTimeSec;
                         readers.Add(ColumnReader.For(idx, data.TriggerEventTimeSeconds, s => ParseValue(s)));
                         break;
                     case "gps_sats":
@@ -279,14 +279,14 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                     case "gps_longacc":
                         if (!Wants(RequiredChannel.GpsLongitudinalAcceleration)) break;
                         data.GpsLongitudinalAcceleration = new List<AccelerationG>();
-                        details.AvailableChannels |= VBoxChannel.GpsLongitudinalAcceleration;
+                        details.AvailableChannels |= VBoxChannel.LongAccelerationG;
                         readers.Add(ColumnReader.For(idx, data.GpsLongitudinalAcceleration, s => ParseValue(s)));
                         break;
                     case "lat accel g":
                     case "gps_latacc":
                         if (!Wants(RequiredChannel.GpsLateralAcceleration)) break;
                         data.GpsLateralAcceleration = new List<AccelerationG>();
-                        details.AvailableChannels |= VBoxChannel.GpsLateralAcceleration;
+                        details.AvailableChannels |= VBoxChannel.LatAccelerationG;
                         readers.Add(ColumnReader.For(idx, data.GpsLateralAcceleration, s => ParseValue(s)));
                         break;
                     case "solution type":
@@ -300,8 +300,8 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                         if (!Wants(RequiredChannel.AviFiles)) break;
                         if (data.AviFiles == null) data.AviFiles = new ParsedData.AviFileData { BaseName = details.AVIFileBase, FileExtension = details.AVIFileExtension ?? "avi" };
                         var list = new List<int>();
-                        if (headerName.ToLowerInvariant() == "avifileindex") { data.AviFiles.FileIndex = list; details.AvailableChannels |= VBoxChannel.AviFileIndex; }
-                        else { data.AviFiles.SyncTime = list; details.AvailableChannels |= VBoxChannel.AviSyncTimeSeconds; }
+                        if (headerName.ToLowerInvariant() == "avifileindex") { data.AviFiles.FileIndex = list; details.AvailableChannels |= VBoxChannel.VideoFileName; }
+                        else { data.AviFiles.SyncTime = list; details.AvailableChannels |= VBoxChannel.VideoSyncTime; }
                         readers.Add(ColumnReader.For(idx, list, s => (int)ParseValue(s)));
                         break;
                     default:

@@ -18,7 +18,7 @@ public partial class GraphAreaViewModel
             return eXAxixPositioningMode.None;
         }
 
-        if (axis.StandardChannel == VBoxChannel.UTC)
+        if (axis.StandardChannel == VBoxChannel.Time)
         {
             return eXAxixPositioningMode.UtcTime;
         }

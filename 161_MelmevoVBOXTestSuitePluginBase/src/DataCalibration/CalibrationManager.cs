@@ -593,18 +593,18 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
             // nothing.
             if (calibration is CoastdownSaeJ2263WindSpeedCalibration || calibration is CoastdownWLTPWindSpeedAndDirectionCalibration)
             {
-                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed);
+                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
                 yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Heading);
                 yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
             }
             else if (calibration is ConstantSpeedOffsetAverageValueCalibration || (calibration is SteadySpeedCalibration))
             {
-                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed);
+                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
                 yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
             }
             else if (calibration is ContinuousAccelOffsetAverageValueCalibration)
             {
-                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed);
+                yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
                 yield return new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed);
             }
         }
@@ -724,7 +724,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
                                 {
                                     // Without a GPS speed value no gauge is updated, because every
                                     // gauge value is paired with the speed.
-                                    var speed = record.GetChannelValue(VBoxChannel.GPSSpeed, null, false);
+                                    var speed = record.GetChannelValue(VBoxChannel.Speed, null, false);
                                     if (speed != null)
                                     {
                                         // Every VBoxChannel value is tried, but only channels with
@@ -815,7 +815,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
                     if (item.Calibration.GetType() == typeof(SteadySpeedCalibration))
                     {
 
-                        var calchannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed), null);
+                        var calchannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null);
                         var dashdatatype = new DashboardDataType(calchannel.UniqueChannelKeyIncludingGroupId,
                             calchannel.CaptionWithoutUnits,
                             false,
@@ -845,7 +845,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
                     if (item.Calibration.GetType() == typeof(ContinuousAccelOffsetAverageValueCalibration))
                     {
 
-                        var calchannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed), null);
+                        var calchannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null);
                         var vmchannel = new ChannelInfo(new MelmevoChannel("Longitudinal acceleration", 0, VBoxChannel.None), null);
                         var dashdatatype = new DashboardDataType(calchannel.UniqueChannelKeyIncludingGroupId,
                             calchannel.CaptionWithoutUnits,
@@ -861,7 +861,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
 
                     if (item.Calibration.GetType() == typeof(CoastdownSaeJ2263WindSpeedCalibration) || item.Calibration.GetType() == typeof(CoastdownWLTPWindSpeedAndDirectionCalibration))
                     {
-                        var calchannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.GPSSpeed), null);
+                        var calchannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null);
 
                         var dashdatatype = new DashboardDataType(calchannel.UniqueChannelKeyIncludingGroupId,
                             calchannel.CaptionWithoutUnits,

@@ -34,7 +34,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
         ref bool lograteAndSampleRateMatching, ref double minXVal, ref double maxXVal, ref double minYVal, ref double maxYVal)
     {
         double xVal;
-        if (xAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+        if (xAxisChannel.Channel.StandardChannel == VBoxChannel.Time)
         {
             xVal = sample.GetUtcTimeIncludingDay();
         }
@@ -82,7 +82,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
         // stays false for the rest of the series.
         if (lograteAndSampleRateMatching && prevXVal != double.MinValue)
         {
-            if (xAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime || xAxisChannel.Channel.ChannelName == "Elapsed time")
+            if (xAxisChannel.Channel.StandardChannel == VBoxChannel.Time || xAxisChannel.Channel.ChannelName == "Elapsed time")
             {
                 // Ratio of this step to the session's smallest sample interval, rounded to three
                 // decimals so float noise does not count. For example, a step of 0.2 s against a
@@ -114,7 +114,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
         if (!double.IsNaN(xVal))
         {
             double yVal;
-            if (yAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+            if (yAxisChannel.Channel.StandardChannel == VBoxChannel.Time)
             {
                 yVal = sample.GetUtcTimeIncludingDay();
             }
@@ -241,9 +241,9 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
                                 XAxisKey = dataseries.XAxisKey,
                                 YAxisName = dataseries.YAxisName,
                                 YAxisKey = dataseries.YAxisKey,
-                                XAxisMode = dataseries.XAxis.Channel.StandardChannel == VBoxChannel.UtcTime || dataseries.XAxis.Channel.ChannelName == "Elapsed time" ?
+                                XAxisMode = dataseries.XAxis.Channel.StandardChannel == VBoxChannel.Time || dataseries.XAxis.Channel.ChannelName == "Elapsed time" ?
                                     AxisMode.TimeDateAxis : AxisMode.DoubleAxis,
-                                YAxisMode = dataseries.YAxis.Channel.StandardChannel == VBoxChannel.UtcTime || dataseries.YAxis.Channel.ChannelName == "Elapsed time" ?
+                                YAxisMode = dataseries.YAxis.Channel.StandardChannel == VBoxChannel.Time || dataseries.YAxis.Channel.ChannelName == "Elapsed time" ?
                                     AxisMode.TimeDateAxis : AxisMode.DoubleAxis,
                                 GraphIndex = dataseries.GraphIndex,
                                 OriginalGraphIndex = dataseries.OriginalGraphIndex,
@@ -363,7 +363,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
             if (graphDataUsed != null || dataseriesAdded != null)
             {
                 //Drawing Audio Marker
-                if (xAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime ||
+                if (xAxisChannel.Channel.StandardChannel == VBoxChannel.Time ||
                     xAxisChannel.Channel.ChannelName == "Elapsed time" ||
                     xAxisChannel.Channel.ChannelName == "Distance" ||
                     parent.IsPluginDefinedLinearChannel(xAxisChannel.Channel.ChannelName, out ParameterUnitType parameterUnitType))
@@ -438,7 +438,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
                                     if (currentDataseries != null)
                                     {
                                         double? markerVal = null;
-                                        if (xAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+                                        if (xAxisChannel.Channel.StandardChannel == VBoxChannel.Time)
                                         {
                                             markerVal = timeForMarker.Item2;
                                         }

@@ -120,7 +120,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 return null;
             }
             double? xCoordinate = null;
-            if (xAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+            if (xAxisChannel.Channel.StandardChannel == VBoxChannel.Time)
             {
                 xCoordinate = tmEvt.UtcTime;
             }

@@ -73,7 +73,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 			MelmevoChannel race = selectedXAxis;
 
 			//UTC axis
-			if (race != null && race.StandardChannel == VBoxChannel.UTC)
+			if (race != null && race.StandardChannel == VBoxChannel.Time)
 			{
 				return CursorValue; // CursorValue is already in UTC seconds
 			}

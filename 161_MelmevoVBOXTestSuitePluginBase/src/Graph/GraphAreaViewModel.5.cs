@@ -39,7 +39,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             }
             var cursorChannel = ChannelsAvailableList.FirstOrDefault(c => c.SelectedForXAxis);
             List<PositionChangedEventArgs> args = null;
-            if (cursorChannel != null && cursorChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+            if (cursorChannel != null && cursorChannel.Channel.StandardChannel == VBoxChannel.Time)
             {
                 args = new List<PositionChangedEventArgs>();
                 foreach (SessionBase session in SessionsMaster.Instance.GetSessions(parent?.HostId))
@@ -486,7 +486,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             }
 
             var curGraphChannel = ChannelsAvailableList.FirstOrDefault(c => c.SelectedForXAxis);
-            if (curGraphChannel != null && curGraphChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+            if (curGraphChannel != null && curGraphChannel.Channel.StandardChannel == VBoxChannel.Time)
             {
                 CursorValue = args.Time;
             }

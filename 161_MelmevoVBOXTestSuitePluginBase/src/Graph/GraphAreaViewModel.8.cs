@@ -271,7 +271,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                         var channelRecord = xAxisChannel.Channel.GetChannelValue(record, xAxisChannel.Channel.DefinedByPlugin ? parent : null);
                                         markPosition = channelRecord;
                                     }
-                                    else if (xAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+                                    else if (xAxisChannel.Channel.StandardChannel == VBoxChannel.Time)
                                     {
                                         // GPS time
                                         markPosition = eventMark.EventTime;
@@ -326,7 +326,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                 markPosition = endValue - xAxisChannel.Channel.GetChannelValue(regionStartRecord, this.parent);
                                                 markPosition = CommonFunctions.Instance.ConvertToUserUnit(markPosition, unitType);
                                             }
-                                            else if (xAxisChannel.Channel.StandardChannel == VBoxChannel.UtcTime)
+                                            else if (xAxisChannel.Channel.StandardChannel == VBoxChannel.Time)
                                             {
                                                 // GPS time; no need to transform channelvalue
                                                 markPosition = eventMark.EventTime;

@@ -76,7 +76,7 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
         {
             // Averaging needs other plotted series to average over; in whole-session mode or
             // against UTC time, results stays null.
-            if (graphDataUsed.Where(c => !c.UsedJustForlegend).Count() != 0 && !wholeSessionMode && xAxisChannel.Channel.StandardChannel != VBoxChannel.UtcTime)
+            if (graphDataUsed.Where(c => !c.UsedJustForlegend).Count() != 0 && !wholeSessionMode && xAxisChannel.Channel.StandardChannel != VBoxChannel.Time)
             {
                 if (regionToUse.AggregateMode.Value == RegionAggregate.Average)
                 {

@@ -306,7 +306,7 @@ public class PathOrOutlineDialogViewModel : INotifyPropertyChanged
             {
                 // Channel values are divided by 60 to give degrees, so 3120 becomes 52. Altitude
                 // falls back to 0 when that channel is missing.
-                Geodetic general = Geodetic.FromDegrees(item.StandardChannels.Channels.Find(c1 => c1.StandardChannel == VBoxChannel.Latitude).Value / 60, item.StandardChannels.Channels.Find(c1 => c1.StandardChannel == VBoxChannel.Longitude).Value / 60, item.StandardChannels.Channels.Find(c1 => c1.StandardChannel == VBoxChannel.Altitude)?.Value ?? 0);
+                Geodetic general = Geodetic.FromDegrees(item.StandardChannels.Channels.Find(c1 => c1.StandardChannel == VBoxChannel.Latitude).Value / 60, item.StandardChannels.Channels.Find(c1 => c1.StandardChannel == VBoxChannel.Longitude).Value / 60, item.StandardChannels.Channels.Find(c1 => c1.StandardChannel == VBoxChannel.Height)?.Value ?? 0);
                 // The first sample with a location becomes the origin. Every position is stored as
                 // a NED offset from it.
                 if (!ecef.HasValue)

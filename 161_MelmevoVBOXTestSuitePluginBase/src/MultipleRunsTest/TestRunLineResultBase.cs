@@ -719,7 +719,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                                 {
                                     // UTC, speed, distance and test time come from the line result
                                     // itself rather than from its RequiredChannels.
-                                    case VBoxChannel.UTC:
+                                    case VBoxChannel.Time:
                                         theResult = new MelmevoChannelResult(string.Empty, this.GetUtcTimeIncludingDay(), standardChannel);
                                         break;
                                     case VBoxChannel.Speed:

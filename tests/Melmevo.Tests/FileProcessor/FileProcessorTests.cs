@@ -33,11 +33,11 @@ namespace Melmevo.Tests.FileProcessor
         [Fact]
         public void CsvInput_GivesChannelsUnitsTimesAndLogRate()
         {
-            string time = VBoxChannel.UtcTime.ToString();
+            string time = VBoxChannel.Time.ToString();
             var file = new CsvFile(this.WriteCsv(time + ",PedalX1,WheelX2", "s,N,deg", "093015.00,5,1", "093015.05,6,2", "093015.10,7,3"));
 
             Assert.True(file.HasData);
-            Assert.Equal(VBoxChannel.UtcTime, file.AvailableChannels);
+            Assert.Equal(VBoxChannel.Time, file.AvailableChannels);
             Assert.Equal(new[] { "PedalX1 N", "WheelX2 deg" }, file.AvailableCanChannels.Select(c => c.Name + " " + c.Units));
             Assert.Equal(34215.0, (double)file.StartUtcTime.Value, 6);
             Assert.Equal(34215.1, (double)file.EndUtcTime.Value, 6);
@@ -47,7 +47,7 @@ namespace Melmevo.Tests.FileProcessor
         [Fact]
         public void CsvInput_WithoutUnitsRow_TakesSecondLineAsData()
         {
-            string time = VBoxChannel.UtcTime.ToString();
+            string time = VBoxChannel.Time.ToString();
             var file = new CsvFile(this.WriteCsv(time + ",PedalX1", "093015.00,5", "093015.10,6"));
 
             Assert.Equal(string.Empty, file.AvailableCanChannels.Single().Units);

@@ -66,7 +66,7 @@ namespace Melmevo.Tests.FileProcessorPlugins
                 var run = await Task.Run(() => new MainWindowViewModel(catalogue.Exports) { GetOtherPlugin = catalogue.GetOtherPlugin });
                 var plugin = (Melmevo.VBoxFileProcessor.FileCombinationPlugin.FileCombinationPluginViewModel)catalogue.ViewModels.Single(c => c.Metadata.ProductIdentifier == "AAH").Value;
                 run.Plugin = plugin;
-                plugin.OtherVboFiles.Add(new VBOFile(other, Melmevo.DataSource.VBoxChannel.Seconds));
+                plugin.OtherVboFiles.Add(new VBOFile(other, Melmevo.DataSource.VBoxChannel.Time));
                 Assert.True(await Task.Run(() => run.OpenFilesAsync(new[] { input })), run.Message);
                 plugin.OtherCanChannels.Single(c => c.Name == "pedal").Selected = true;
                 plugin.Interpolate = true;

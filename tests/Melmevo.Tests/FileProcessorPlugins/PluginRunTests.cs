@@ -168,8 +168,8 @@ namespace Melmevo.Tests.FileProcessorPlugins
 
             // 10:15:30.5 is half way between the video times 1000 and 2000 of file 3.
             Assert.Equal("3 1000, 3 1500", string.Join(", ", output.Select(s =>
-                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Time_AviIndex).Value + " " +
-                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.Time_AviOffset).Value)));
+                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.VideoFileName).Value + " " +
+                s.StandardChannels.Channels.Single(c => c.StandardChannel == Melmevo.DataSource.VBoxChannel.VideoSyncTime).Value)));
         }
     }
 }

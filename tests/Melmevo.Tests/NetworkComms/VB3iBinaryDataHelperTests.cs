@@ -12,7 +12,7 @@ namespace Melmevo.Tests.NetworkComms
         private static byte[] Message()
         {
             var bytes = new List<byte>(Encoding.ASCII.GetBytes("$VBOX3i,"));
-            ulong channels = (ulong)(VBoxChannel.Status | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Velocity | VBoxChannel.Heading);
+            ulong channels = (ulong)(VBoxChannel.Satellites | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Heading);
             bytes.AddRange(new byte[] { 0, 0, 0, (byte)channels, 0, 0, 0, 0, (byte)',' });
             bytes.Add(0x87);                                  // DGPS, 7 satellites
             bytes.AddRange(new byte[] { 0x45, 0x1F, 0x50 });  // 4530000 hundredths of a second

@@ -6,29 +6,28 @@ using Xunit;
 namespace Melmevo.Tests.VBOXTestSuite
 {
     /// <summary>
-    /// The unit's logged channels as the program (015) takes them online: group 1's and group 40's
-    /// indices map to standard channels, and the channels whose standard channel shares a bit with
-    /// the logged channels manager's essential set are switched on for the serial stream.
+    /// The unit's logged channels as the program (015) takes them online: group 1's GNSS indices
+    /// map to standard channels (the others are channels by name), and the channels whose standard
+    /// channel shares a bit with the logged channels manager's essential set are switched on for the serial stream.
     /// </summary>
     public class OnlineLoggedChannelTests
     {
         /// <summary>The essential set as LoggedChannelsManager.SetEssentialChannelsOnSerialIfNotAlready builds it.</summary>
         private const VBoxChannel EssentialChannels =
-            VBoxChannel.CanRxData | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed |
-            VBoxChannel.Heading | VBoxChannel.NmeaAccuracy | VBoxChannel.Satellites | VBoxChannel.SampleCount;
+            VBoxChannel.Satellites | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude | VBoxChannel.Speed | VBoxChannel.Heading;
 
         private static VBoxChannel Mapped(byte group, int index) =>
             new global::VBOXTestSuite.Online.OnlineLoggedChannel(group, 1, index, "channel", "units", true, false, false, 0).StandardChannel;
 
         [Fact]
-        public void EachMappedChannelHasItsOwnStandardChannel()
+        public void GroupOnesGnssChannelsMapToTheirStandardChannelsAndTheOthersToNone()
         {
-            var indices = new[] { 0, 1, 2, 3, 4, 5, 6, 7, 16, 17, 23, 24, 28 };
-            var mapped = indices.Select(i => Mapped(1, i)).Concat(new[] { Mapped(40, 0) }).ToList();
+            var indices = new[] { 0, 1, 2, 3, 4 };
+            var mapped = indices.Select(i => Mapped(1, i)).ToList();
 
-            Assert.DoesNotContain(VBoxChannel.None, mapped);
-            Assert.Equal(mapped.Count, mapped.Distinct().Count());
-            Assert.Equal(VBoxChannel.None, Mapped(1, 8));
+            Assert.Equal(new List<VBoxChannel> { VBoxChannel.Speed, VBoxChannel.Latitude, VBoxChannel.Longitude, VBoxChannel.Height, VBoxChannel.Heading }, mapped);
+            Assert.All(new[] { 5, 6, 7, 8, 16, 17, 23, 24, 28 }, i => Assert.Equal(VBoxChannel.None, Mapped(1, i)));
+            Assert.Equal(VBoxChannel.None, Mapped(40, 0));
             Assert.Equal(VBoxChannel.None, Mapped(2, 0));
         }
 

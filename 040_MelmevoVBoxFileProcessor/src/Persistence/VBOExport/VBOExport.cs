@@ -77,8 +77,8 @@ namespace Melmevo.VBoxFileProcessor.Persistence.VBOExport
             }
 
             // Check for AVI video file
-            if ((modifiedFileDetails.AvailableChannels & ChannelFlags.AVIFileTitle) != 0 &&
-                (modifiedFileDetails.AvailableChannels & ChannelFlags.AVIFileSync) != 0 &&
+            if ((modifiedFileDetails.AvailableChannels & ChannelFlags.VideoFileName) != 0 &&
+                (modifiedFileDetails.AvailableChannels & ChannelFlags.VideoSyncTime) != 0 &&
                 !string.IsNullOrEmpty(aviFileBase))
             {
                 // Add the new section

@@ -17,7 +17,7 @@ namespace Melmevo.VBoxFileProcessor.Persistence.KMLExport
 
         public override string FileTypeDescription => Resources.Description;
 
-        public override VBoxChannel RequiredStandardChannel => VBoxChannel.VehicleSpeed | VBoxChannel.Latitude | VBoxChannel.Longitude;
+        public override VBoxChannel RequiredStandardChannel => VBoxChannel.Speed | VBoxChannel.Latitude | VBoxChannel.Longitude;
 
         protected override string DefaultSoftware => "Google Earth";
 
@@ -83,11 +83,11 @@ namespace Melmevo.VBoxFileProcessor.Persistence.KMLExport
             int sampleNum = 0;
             foreach (var sample in modifiedFileSamples)
             {
-                if (sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.VehicleSpeed).Value >= 4)
+                if (sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Speed).Value >= 4)
                 {
                     var lat = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Latitude);
                     var lon = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Longitude);
-                    var alt = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Altitude);
+                    var alt = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Height);
 
                     var line = ((double)lon.Value / 60).ToString(CultureInfo.InvariantCulture) + "," + ((double)lat.Value / 60).ToString(CultureInfo.InvariantCulture) + (alt != null ? ("," + alt.Value.ToString(CultureInfo.InvariantCulture)) : string.Empty) + "\r\n";
                     writer.WriteString(line);

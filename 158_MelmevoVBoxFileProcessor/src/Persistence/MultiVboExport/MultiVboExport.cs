@@ -107,7 +107,7 @@ namespace Melmevo.VBoxFileProcessor.Persistence.MultiVboExport
         public override bool IsPublic => false;
 
         /// <inheritdoc />
-        public override VBoxChannel RequiredStandardChannel => VBoxChannel.LatG_LongVelocitySmooth;
+        public override VBoxChannel RequiredStandardChannel => VBoxChannel.Satellites | VBoxChannel.Time | VBoxChannel.Latitude | VBoxChannel.Longitude;
 
         /// <inheritdoc />
         protected override string DefaultSoftware => string.Empty;

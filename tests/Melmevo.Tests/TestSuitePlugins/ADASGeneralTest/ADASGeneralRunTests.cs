@@ -35,7 +35,7 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
             var start = new AndCondition(new Collection<IEvaluatesToBoolean>
             {
                 new TestCondition(trigger, TriggerCondition.GreaterThanOrEqual, 1, true),
-                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.SpeedOverGround), TriggerCondition.GreaterThanOrEqual, 30, true)
+                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThanOrEqual, 30, true)
             });
             var end = new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(trigger, TriggerCondition.LessThanOrEqual, 0, true) });
             var setup = new TestSetup(start, end, null, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);

@@ -36,7 +36,7 @@ namespace Melmevo.Tests.TestSuitePlugins.R51Test
             const double ReferenceLength = 4; // front engine: front offset 1 m + rear offset 3 m
             var start = new AndCondition(new Collection<IEvaluatesToBoolean>
             {
-                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Velocity), TriggerCondition.GreaterThan, 2, true),
+                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, 2, true),
                 new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, 50, true),
             });
             var end = new OrCondition(new Collection<IEvaluatesToBoolean>

@@ -278,7 +278,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                     break;
                 case "DirectionDeviation":
                 case "DirectionDifferenceFromFirstRun":
-                    yield return session.GetSessionChannelInfo(VBoxChannel.GpsHeading, plugin);
+                    yield return session.GetSessionChannelInfo(VBoxChannel.Heading, plugin);
                     break;
                 case "TriggerChannelOnOff":
                     CoastDownABNT_NBRSettings coastDownABNT_NBRSettings = (CoastDownABNT_NBRSettings)plugin.MySetting;

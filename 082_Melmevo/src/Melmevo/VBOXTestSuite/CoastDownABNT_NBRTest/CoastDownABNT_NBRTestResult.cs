@@ -445,7 +445,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                         // (whole km/h) and ended at its end speed (two decimals).
                         if (result != null)
                         {
-                            if (Math.Round(this.GetValueAtStartOfTest(VBoxChannel.SpeedKmh).Value) == Math.Round(speedRange.StartSpeed))
+                            if (Math.Round(this.GetValueAtStartOfTest(VBoxChannel.Speed).Value) == Math.Round(speedRange.StartSpeed))
                             {
                                 if (Math.Round((double)result.EndOfTest.SpeedKmh, 2) == Math.Round(speedRange.EndSpeed, 2))
                                 {

@@ -28,7 +28,7 @@ public static class ChannelsRecordADASExtensions
     {
         var lat = record.GetChannelValue(VBoxChannel.Latitude);
         var lon = record.GetChannelValue(VBoxChannel.Longitude);
-        var alt = record.GetChannelValue(VBoxChannel.Altitude);
+        var alt = record.GetChannelValue(VBoxChannel.Height);
         // Returns null only when latitude or longitude is missing; a missing altitude alone never
         // yields null.
         return lat == null || lon == null ? null : new Geodetic(lat.Value * AngleConstants.DegreeToRadians / 60.0, lon.Value * AngleConstants.DegreeToRadians / 60, alt ?? 0);
@@ -71,7 +71,7 @@ public static class ChannelsRecordADASExtensions
             return null;
         }
 
-        var speedKph = (SpeedKilometresPerHour)record.GetChannelValue(VBoxChannel.GPSSpeed).GetValueOrDefault();
+        var speedKph = (SpeedKilometresPerHour)record.GetChannelValue(VBoxChannel.Speed).GetValueOrDefault();
         var heading = record.GetBestHeadingValue(session).GetValueOrDefault();
         // The overall minimum starts at the maximum range and only decreases across corners, so
         // the closest channel holds the smallest distance seen so far for the sample.
