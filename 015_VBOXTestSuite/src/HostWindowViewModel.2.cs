@@ -17,6 +17,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Xml;
 using GalaSoft.MvvmLight;
+using CommunityToolkit.Mvvm.Messaging;
 using GalaSoft.MvvmLight.Messaging;
 
 
@@ -543,6 +544,7 @@ namespace VBOXTestSuite
 				// The replacing flag stops dockable_Closed from being hooked a second time on the
 				// tab that already exists.
 				PrepareDockableToHandleSamples(selectedPlugin, false, true);
+				selectedPlugin.ViewModel?.GetService().PluginLoadedMain(selectedPlugin.ViewModel);
 				PropertyChanged.Raise(this, "HasLayout");
 				AwakeOnlineConnectionAfterReloading();
 				return true;
@@ -637,10 +639,11 @@ namespace VBOXTestSuite
 				ActivePlugins.Insert(index, dockable);
 			}
 			SelectedPlugin = dockable;
+			dockable.ViewModel.GetService().PluginLoadedMain(dockable.ViewModel);
 			}
 			if (dockable?.ViewModel != null)
 			{
-				Messenger.Default.Send<ActivePluginsChangedMessage>(new ActivePluginsChangedMessage { PluginsClosed = null, PluginsAdded = new List<PluginViewModelBase> { dockable.ViewModel } });
+				WeakReferenceMessenger.Default.Send(new ActivePluginsChangedMessage { HostID = hostId, PluginsClosed = null, PluginsAdded = new List<PluginViewModelBase> { dockable.ViewModel } });
 			}
 		}
 
@@ -662,6 +665,7 @@ namespace VBOXTestSuite
 				}
 			}
 			dockable.Counter = maxCount + 1;
+			dockable.ViewModel.ParentWindowViewModel = this;
 			dockable.ViewModel.CutSessions = new Action<List<MarkedRegion>>(CutSessions);
 			dockable.ViewModel.IsInOnlineMode = IsOnline;
 			if (!replaceingExistingPlugin)
