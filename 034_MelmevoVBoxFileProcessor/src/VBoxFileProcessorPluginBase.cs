@@ -516,7 +516,7 @@ namespace Melmevo.VBoxFileProcessor
                     {
                         // Lines end in "\r\n". "A\r\nB\r\n" (length 6) becomes "A, B, " and then
                         // "A, B"; the cut by two keeps the length from before the replace.
-                        string channelNames = this.MissingChannels.Replace("\r\n", ", ").Substring(0, this.MissingChannels.Length - 2);
+                        string channelNames = this.MissingChannels.Replace(Environment.NewLine, ", ").TrimEnd(',', ' ');
                         baseLevelValidationMessage = string.Format(CultureInfo.CurrentCulture, Resources.MissingChannelsMessage, channelNames);
                     }
 
@@ -527,7 +527,7 @@ namespace Melmevo.VBoxFileProcessor
                             baseLevelValidationMessage += "\r\n";
                         }
 
-                        string channelNames = this.NotRequiredChannels.Replace("\r\n", ", ").Substring(0, this.NotRequiredChannels.Length - 2);
+                        string channelNames = this.NotRequiredChannels.Replace(Environment.NewLine, ", ").TrimEnd(',', ' ');
                         baseLevelValidationMessage += string.Format(CultureInfo.CurrentCulture, Resources.NotRequiredChannelsMessage, channelNames);
                     }
 
