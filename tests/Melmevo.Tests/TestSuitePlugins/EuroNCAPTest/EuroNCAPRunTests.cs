@@ -9,8 +9,10 @@ using Xunit;
 namespace Melmevo.Tests.TestSuitePlugins.EuroNCAPTest
 {
     /// <summary>
-    /// A Euro NCAP car-to-car rear stationary run, found by the start, pre-start, reset and end
-    /// conditions EuroNCAPCCRsTestCondition builds: armed with the time to collision over the start
+    /// A Euro NCAP car-to-car rear stationary run as a user runs one: a new CCRs test (its settings
+    /// made by the plug-in base), the run found by the test setups of the plug-in's own service for
+    /// the session's data (its conditions take the plug-in's session data, which the session's
+    /// grid gives them): armed with the time to collision over the start
     /// time to collision and the speed at least the minimum start speed, started as the time to
     /// collision falls through the start time to collision, ended as the range to the target falls
     /// through zero. TimeToCollision, SourceTargetRange and sv-tg1-SpeedDiff are the channels the
@@ -40,9 +42,8 @@ namespace Melmevo.Tests.TestSuitePlugins.EuroNCAPTest
         [Fact]
         public void ApproachAt36KmhRunsFromTheStartTimeToCollisionToTheTarget()
         {
-            TestConditionBase condition = new EuroNCAPCCRsTestCondition(new EuroNCAPCCRsSettings(), null);
-            var setup = new TestSetup(condition.StartCondition, condition.EndCondition, condition.ResetCondition, null, condition.PreStartCondition, condition.PreEndCondition, null,
-                false, new Collection<MelmevoChannel>(), null, null, true, false);
+            var plugin = VboRun.NewTest(new EuroNCAPCCRsTestViewModel());
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin, new EuroNCAPCCRsSessionData()));
 
             // 10 Hz at 36 km/h (10 m/s) towards a standing target 49.5 m ahead at 0 s: 1 m a sample.
             var samples = new Collection<Sample>();
@@ -51,10 +52,7 @@ namespace Melmevo.Tests.TestSuitePlugins.EuroNCAPTest
                 samples.Add(MakeSample(StartTime + (0.1 * i), 36, 49.5 - i));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            VboRun.Feed(new[] { setup }, samples);
 
             ITestResult run = Assert.Single(setup.Results);
 

@@ -9,8 +9,10 @@ using Xunit;
 namespace Melmevo.Tests.TestSuitePlugins.IIHSFCPTest
 {
     /// <summary>
-    /// An IIHS FCP approach to a standing target, found by the start, pre-start and end conditions
-    /// IIHSFCPTestCondition builds from the default settings (automatic braking): armed while standing with
+    /// An IIHS FCP approach to a standing target as a user runs one: a new IIHS FCP test (its
+    /// settings made by the plug-in base, left at their defaults: automatic braking), the run found
+    /// by the test setups of the plug-in's own service for the session's data (the service's
+    /// conditions take the plug-in's session data, which the session's grid gives them): armed while standing with
     /// a time to collision under 5.4 s, started as the speed rises through 20 km/h while the time
     /// to collision falls through 5.4 s with the yaw difference inside -10..10, ended as the range
     /// to the target falls through zero. The file's target channels (T2Csv-st1, LngRtg-st1,
@@ -42,10 +44,8 @@ namespace Melmevo.Tests.TestSuitePlugins.IIHSFCPTest
         // over speed: 5.69 s at sample 5 (29.06 m at 5.11 m/s), 4.75 s at sample 6.
         private static TestSetup Run(double yawDifference)
         {
-            var settings = new IIHSFCPSettings();
-            TestConditionBase condition = new IIHSFCPTestCondition(settings, null);
-            var setup = new TestSetup(condition.StartCondition, condition.EndCondition, condition.ResetCondition, null, condition.PreStartCondition, condition.PreEndCondition, null,
-                false, new Collection<MelmevoChannel>(), null, null, true, false);
+            var plugin = VboRun.NewTest(new IIHSFCPTestViewModel());
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin, new IIHSFCPSessionData()));
 
             var speeds = new double[56];
             var travelled = new double[56];
@@ -62,11 +62,7 @@ namespace Melmevo.Tests.TestSuitePlugins.IIHSFCPTest
                 samples.Add(MakeSample(StartTime + (0.1 * i), speeds[i], speeds[i] == 0 ? 0 : range / (speeds[i] / 3.6), range, yawDifference));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
-
+            VboRun.Feed(new[] { setup }, samples);
             return setup;
         }
 

@@ -1,19 +1,18 @@
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
 using Melmevo.VBOXTestSuite.LaneChangeTest;
+using Melmevo.VBOXTestSuite.PluginBase.Settings;
 using Xunit;
 
 namespace Melmevo.Tests.TestSuitePlugins.LaneChangeTest
 {
     /// <summary>
-    /// A lane change run from the start gate to the end gate, found by the test conditions the
-    /// plug-in builds (the start gate's split starts and resets a run, the end gate's ends it); the
-    /// plug-in's run result takes its columns from the test setup's result. LineChangeTestSettings
-    /// derives from SettingsBase and its gates are GateSettings (a WPF Color), so the gates' split
-    /// conditions are made here as GateSettings.SplitCondition makes them.
+    /// A lane change run as a user sets one up: a new Lane Change test (its settings made by the
+    /// plug-in base), its start and end gates set, the run found by the test setups of the
+    /// plug-in's own service (the start gate's split starts and resets a run, the end gate's ends
+    /// it); the plug-in's run result takes its columns from the test setup's result.
     /// </summary>
     public class LaneChangeRunTests
     {
@@ -30,16 +29,16 @@ namespace Melmevo.Tests.TestSuitePlugins.LaneChangeTest
             return new Sample(standard, new CalculatedChannels(), new CanChannels());
         }
 
-        private static OrCondition Gate(string caption, double latitude) => new OrCondition(new Collection<IEvaluatesToBoolean>
-        {
-            new TestCondition(SplitType.Split, 20, new List<SplitPoint> { new SplitPoint(SplitType.Split, caption, Longitude, latitude, Longitude, latitude - 0.001) })
-        });
+        private static GateSettings Gate(string caption, double latitude) => new GateSettings(20, new SplitPoint(SplitType.Split, caption, Longitude, latitude, Longitude, latitude - 0.001));
 
         [Fact]
         public void RunFromTheStartGateToTheEndGateGivesItsTimeAndDistance()
         {
-            Condition startGate = Gate("Start", 3120.0105);
-            var setup = new TestSetup(startGate, Gate("End", 3120.0305), startGate, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+            var plugin = VboRun.NewTest(new LaneChangeTestViewModel());
+            var settings = VboRun.Settings<LineChangeTestSettings>(plugin);
+            settings.StartGate = Gate("Start", 3120.0105);
+            settings.EndGate = Gate("End", 3120.0305);
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
 
             // 10 Hz northwards at 66.672 km/h (18.52 m/s), 0.001 minute of latitude (1.852 m) a
             // sample: the start gate lies halfway between samples 10 and 11, the end gate halfway
@@ -50,10 +49,7 @@ namespace Melmevo.Tests.TestSuitePlugins.LaneChangeTest
                 samples.Add(MakeSample(StartTime + (0.1 * i), 66.672, 3120.0 + (0.001 * i)));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            VboRun.Feed(new[] { setup }, samples);
 
             var run = new LaneChangeTestResult();
             run.SetResultContentColumns(Assert.Single(setup.Results));

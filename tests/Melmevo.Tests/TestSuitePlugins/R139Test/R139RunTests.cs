@@ -10,7 +10,9 @@ using Xunit;
 namespace Melmevo.Tests.TestSuitePlugins.R139Test
 {
     /// <summary>
-    /// A brake assist stop found by the conditions R139TestCondition builds from the settings (over
+    /// A brake assist stop as a user sets one up: a new Category A test (its settings made by the
+    /// plug-in base), its pedal force channel chosen, found by the test setups of the plug-in's own
+    /// service from R139TestCondition (over
     /// the minimum trigger speed with the pedal force at its start value, until under the end
     /// speed); the run result takes its time, distance and start speed from the test setup's
     /// result. The run's category and aABS read the session's records through its grid area,
@@ -37,9 +39,9 @@ namespace Melmevo.Tests.TestSuitePlugins.R139Test
         public void StopFromThePedalApplicationToTheEndSpeedGivesItsTimeDistanceAndStartSpeed()
         {
             // Defaults: over 100 km/h, pedal force from 20 N, until under 15 km/h.
-            var settings = new R139CategoryASettings { StartOn = new ChannelInfo(new MelmevoChannel("PedalForce", 0, VBoxChannel.CANChannel, "N")) };
-            TestConditionBase condition = new R139CategoryATestCondition(settings, null);
-            var setup = new TestSetup(condition.StartCondition, condition.EndCondition, condition.ResetCondition, null, null, null, null, false, new Collection<MelmevoChannel>(), null, null, true, false);
+            var plugin = VboRun.NewTest(new R139CategoryATestViewModel());
+            VboRun.Settings<R139CategoryASettings>(plugin).StartOn = new ChannelInfo(new MelmevoChannel("PedalForce", 0, VBoxChannel.CANChannel, "N"));
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
 
             // 10 Hz at 101 km/h; from 0.5 s the pedal force is 20 N rising 100 N a sample and the car
             // slows at 8 m/s2 (2.88 km/h a sample), under 100 km/h from the next sample (the start
@@ -50,10 +52,7 @@ namespace Melmevo.Tests.TestSuitePlugins.R139Test
                 samples.Add(MakeSample(StartTime + (0.1 * i), Math.Max(0, 101 - (2.88 * Math.Max(0, i - 5))), i < 5 ? 0 : Math.Min(500, 20 + (100 * (i - 5)))));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            VboRun.Feed(new[] { setup }, samples);
 
             var run = new R139CategoryATestResult();
             run.SetResultContentColumns(Assert.Single(setup.Results));

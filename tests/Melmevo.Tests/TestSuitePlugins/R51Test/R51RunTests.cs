@@ -2,17 +2,20 @@ using System.Collections.ObjectModel;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
+using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.R51Test;
 using Xunit;
 
 namespace Melmevo.Tests.TestSuitePlugins.R51Test
 {
     /// <summary>
-    /// A full throttle pass-by run found by the conditions R51Condition builds (a start channel
-    /// crossing, the end 20 m plus the reference length on, the microphone line PP' 10 m on); the
-    /// run result takes its values from the test setup's result as its OnResultRecieved does
-    /// (R51Settings, R51SessionData and the view model hold WPF types, so the conditions, channel
-    /// names and reference length are given here as they would give them).
+    /// A full throttle pass-by run as a user sets one up: a new R51 test (its settings made by the
+    /// plug-in base), the start on the speed crossing 50 km/h, the start line offset, microphone
+    /// and noise limit set, the vehicle's offsets entered in the session's data; the run found by
+    /// the test setup the plug-in's own service makes from R51Condition (the end 20 m plus the
+    /// reference length on, the microphone line PP' 10 m on). The run's values are taken as
+    /// R51TestResult's OnResultRecieved takes them, from the settings and the session's data (its
+    /// grid area's session info needs the WPF application).
     /// </summary>
     public class R51RunTests
     {
@@ -33,21 +36,16 @@ namespace Melmevo.Tests.TestSuitePlugins.R51Test
         [Fact]
         public void FullThrottleRunGivesTheAccelerationFromAAToBBAndTheLoudestLevel()
         {
-            const double ReferenceLength = 4; // front engine: front offset 1 m + rear offset 3 m
-            var start = new AndCondition(new Collection<IEvaluatesToBoolean>
-            {
-                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.GreaterThan, 2, true),
-                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), TriggerCondition.ValueCrossed, 50, true),
-            });
-            var end = new OrCondition(new Collection<IEvaluatesToBoolean>
-            {
-                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), TriggerCondition.ValueGreaterThanAndIncreasing, 20 + ReferenceLength, true),
-            });
-            var microphoneLine = new OrCondition(new Collection<IEvaluatesToBoolean>
-            {
-                new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance), 10, false, true) { SourceDescription = "LineAtMicrophone" },
-            });
-            var setup = new TestSetup(start, end, null, microphoneLine, null, null, null, false, new Collection<MelmevoChannel> { new MelmevoChannel("Mic1", 0) }, null, null, true, false);
+            var plugin = VboRun.NewTest(new R51TestViewModel());
+            var settings = VboRun.Settings<R51Settings>(plugin);
+            settings.StartOn = new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed)));
+            settings.StartOnVal = 50;
+            settings.StartLineOffset = 1; // the front, 1 m ahead of the antenna, at AA' as the speed crosses 50 km/h
+            settings.MicrophoneChannel1 = new ChannelInfo(new MelmevoChannel("Mic1", 0));
+            settings.WotMaxNoise = 72;
+            settings.SteadySpeedMaxNoise = 72;
+            var sessionData = new R51SessionData { FrontOffset = 1, RearOffset = 3 }; // reference length 4 m
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin, sessionData));
 
             // 10 Hz, 40 km/h rising at 2 m/s2 (0.72 km/h a sample); the microphone reads 70 dB
             // with one peak of 74 dB at 2.0 s.
@@ -57,13 +55,10 @@ namespace Melmevo.Tests.TestSuitePlugins.R51Test
                 samples.Add(MakeSample(StartTime + (0.1 * i), 40 + (0.72 * i), i == 20 ? 74 : 70));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            VboRun.Feed(new[] { setup }, samples);
 
             var run = new R51RunValues();
-            run.TakeRunValues(Assert.Single(setup.Results), "Mic1", null, null, null, null, ReferenceLength, 72, 72, false);
+            run.TakeRunValues(Assert.Single(setup.Results), settings.MicrophoneChannel1.ChannelName, null, null, null, null, sessionData.ReferenceLength, settings.WotMaxNoise, settings.SteadySpeedMaxNoise, false);
 
             // vAA' = 50 km/h = 13.889 m/s; over 24 m at 2 m/s2, vBB'^2 = 192.90 + 96 = 288.90, so
             // vBB' = 17.00 m/s = 61.19 km/h, and (288.90 - 192.90) / (2 x 24) = 2.00 m/s2 = 0.2039 g;
