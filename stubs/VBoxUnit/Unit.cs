@@ -52,9 +52,6 @@ namespace VBoxUnit
         /// <summary>The port name to open.</summary>
         public string PortName => line.PortName;
 
-        /// <summary>When set the unit answers nothing, like a unit that is off.</summary>
-        public bool Silent { get; set; }
-
         /// <summary>True while the settings memory may be written.</summary>
         public bool IsUnlocked { get; private set; }
 
@@ -69,7 +66,7 @@ namespace VBoxUnit
             while (!stopping)
             {
                 byte[] data = line.Read(50);
-                if (data.Length == 0 || Silent)
+                if (data.Length == 0)
                 {
                     continue;
                 }

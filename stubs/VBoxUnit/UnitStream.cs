@@ -44,10 +44,7 @@ namespace VBoxUnit
         /// <summary>Sends one message of the channels the mask names with the raw fields given.</summary>
         public void SendVBoxMessage(uint channels, params int[] fields)
         {
-            if (!Silent)
-            {
-                line.Write(VBoxMessage(channels, fields));
-            }
+            line.Write(VBoxMessage(channels, fields));
         }
     }
 }
