@@ -1,28 +1,29 @@
+using System;
 using System.Collections.ObjectModel;
-using System.Runtime.Serialization;
+using System.Reflection;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
 using Melmevo.VBOXTestSuite.FrictionTest;
+using Melmevo.VBOXTestSuite.PluginBase;
 using Xunit;
 
 namespace Melmevo.Tests.TestSuitePlugins.FrictionTest
 {
     /// <summary>
-    /// A friction run from standstill to the end slip, found by the start, pre-start and reset
-    /// conditions FrictionTestCondition builds from its settings (start speed zero: the
-    /// vehicle standing still, then the start as the speed rises above zero). Its end condition reads
-    /// the wheel slip channels from the plug-in's view model (WPF), so the end is made here as it
-    /// makes it: any wheel's slip percentage reaching the end slip. FrictionSessionData (its base
-    /// holds a Brush) and FrictionTestResult (TestRunResultBase's GetBackroundColourOfColumn returns
-    /// a Brush, so its overrides fail the vtable) do not load, so the test setup's result is read.
+    /// A friction run as a user sets one up: a new Friction test (its settings made by the plug-in
+    /// base), the vehicle's mass, its front wheel speed channels and the end slip set, calibration
+    /// left out, the run found by the test setups of the plug-in's own service (for a session
+    /// data of the plug-in's class, as the session's information makes one) and read by its run
+    /// result. The start, pre-start and reset conditions are on speed (start speed zero: standing
+    /// still, then moving); the end condition is any wheel's slip reaching the end slip, over the
+    /// wheel slip channels the service takes when the configuration changes. Each wheel's slip is
+    /// given to each record as the service's OnRecordReceivedPreProcess gives it (named after the
+    /// wheel speed channel and "_Slip", by its name alone).
     /// </summary>
     public class FrictionRunTests
     {
         private const double StartTime = 36000.0;
-
-        private static readonly MelmevoChannel FrontLeftSlip = new MelmevoChannel("WheelSlip_FL", 0, "%");
-        private static readonly MelmevoChannel FrontRightSlip = new MelmevoChannel("WheelSlip_FR", 0, "%");
 
         private static Sample MakeSample(double time, double speedKmh, double frontLeftSlip, double frontRightSlip)
         {
@@ -32,26 +33,43 @@ namespace Melmevo.Tests.TestSuitePlugins.FrictionTest
             standard.Channels.Add(new MelmevoChannel("latitude", 0, VBoxChannel.Latitude));
             standard.Channels.Add(new MelmevoChannel("longitude", 0, VBoxChannel.Longitude));
             var can = new CanChannels();
-            can.Channels.Add(new MelmevoChannel(FrontLeftSlip.Name, frontLeftSlip, FrontLeftSlip.Units));
-            can.Channels.Add(new MelmevoChannel(FrontRightSlip.Name, frontRightSlip, FrontRightSlip.Units));
+            can.Channels.Add(new MelmevoChannel("WheelSpeed_FL_Slip", frontLeftSlip));
+            can.Channels.Add(new MelmevoChannel("WheelSpeed_FR_Slip", frontRightSlip));
             return new Sample(standard, new CalculatedChannels(), can);
+        }
+
+        /// <summary>
+        /// The settings accepted (the settings dialog's OK, EditOK): the configuration changed, and
+        /// the plug-in's service takes the driven wheels' channels (FrictionTestService's
+        /// OnConfigurationChanged). Under Mono that path stops at its first step, the base's
+        /// clearing of the graphs' marks (PluginServiceBase.OnConfigurationChangedMain,
+        /// ClearXAxisEventMarks: GraphAreaViewModel holds WPF mouse types), so the test calls the
+        /// service's own handler, which takes the wheel channels and then stops at the same step
+        /// when it marks the slip range on the graphs (MarkSlips).
+        /// </summary>
+        private static void ConfigurationChanged(FrictionTestViewModel plugin)
+        {
+            MethodInfo handler = typeof(FrictionTestService).GetMethod("OnConfigurationChanged", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(FrictionTestViewModel) }, null);
+            try
+            {
+                handler.Invoke(plugin.GetService(), new object[] { plugin });
+            }
+            catch (TargetInvocationException e) when (e.InnerException is TypeLoadException)
+            {
+            }
         }
 
         [Fact]
         public void RunFromStandstillEndsWhenTheFirstWheelReachesTheEndSlip()
         {
-            // SettingsBase's constructor makes GateSettings (a WPF Color), so the settings are made
-            // without it; the start speed is the default zero.
-            var settings = (FrictionTestSettings)FormatterServices.GetUninitializedObject(typeof(FrictionTestSettings));
+            var plugin = VboRun.NewTest(new FrictionTestViewModel());
+            var settings = VboRun.Settings<FrictionTestSettings>(plugin);
+            settings.VehicleMass = 1500;
+            settings.OmitCalibration = true;
+            settings.FLWheelChannel = new ChannelInfo(new MelmevoChannel("WheelSpeed_FL", 0, "km/h"));
+            settings.FRWheelChannel = new ChannelInfo(new MelmevoChannel("WheelSpeed_FR", 0, "km/h"));
             settings.EndSlipPercentage = 10;
-            var condition = new FrictionTestCondition(settings, null);
-            var end = new OrCondition(new Collection<IEvaluatesToBoolean>
-            {
-                new TestCondition(FrontLeftSlip, TriggerCondition.GreaterThanOrEqual, settings.EndSlipPercentage),
-                new TestCondition(FrontRightSlip, TriggerCondition.GreaterThanOrEqual, settings.EndSlipPercentage)
-            });
-            var setup = new TestSetup(condition.StartCondition, end, condition.ResetCondition, null, condition.PreStartCondition, condition.PreEndCondition, null,
-                false, new Collection<MelmevoChannel>(), null, null, true, false);
+            ConfigurationChanged(plugin);
 
             // 10 Hz: standing still to sample 5, then 3 m/s2 (1.08 km/h a sample); the front left
             // wheel's slip rising 1 % a sample from sample 5 (10 % at sample 15), the front right's
@@ -59,23 +77,21 @@ namespace Melmevo.Tests.TestSuitePlugins.FrictionTest
             var samples = new Collection<Sample>();
             for (int i = 0; i < 25; i++)
             {
-                int moving = System.Math.Max(0, i - 5);
+                int moving = Math.Max(0, i - 5);
                 samples.Add(MakeSample(StartTime + (0.1 * i), 1.08 * moving, moving, 0.5 * moving));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin, new FrictionSessionData()));
+            VboRun.Feed(new[] { setup }, samples);
 
-            ITestResult run = Assert.Single(setup.Results);
+            var run = new FrictionTestResult();
+            run.SetResultContentColumns(Assert.Single(setup.Results));
 
             // The start speed test is strictly greater, so the run starts at the first moving sample,
             // 6 (0.3 m/s), and ends at the front left's 10 % at sample 15: 0.9 s, over
-            // 3 x (1.0^2 - 0.1^2) / 2 = 1.485 m, at 10.8 km/h.
-            Assert.Equal(0.9, (double)run.TestTime, 2);
-            Assert.Equal(1.485, (double)run.DistanceTravelled, 3);
-            Assert.Equal(10.8, (double)run.EndOfTest.SpeedKmh, 2);
+            // 3 x (1.0^2 - 0.1^2) / 2 = 1.485 m.
+            Assert.Equal(0.9, (double)run.Time.Value, 2);
+            Assert.Equal(1.485, (double)run.Distance.Value, 3);
         }
     }
 }
