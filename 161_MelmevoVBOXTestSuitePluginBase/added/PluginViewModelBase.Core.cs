@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using Melmevo.VBOXTestSuite.PluginBase.Graph;
 using Melmevo.VBOXTestSuite.PluginBase.Map;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
@@ -57,12 +58,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// The settings class that the plug-in's test conditions take (the Settings of
         /// TestConditionBase&lt;Settings&gt; that the condition classes of the plug-in's namespace
         /// derive from, found as Extensions.GetConditions finds the conditions); none when no
-        /// condition names one.
+        /// condition names one. A plug-in with no test conditions (its service makes its test
+        /// setups, as the mining tests' do) takes the settings class of its namespace, beside its
+        /// Setting view, where the settings dialog finds the view of its settings.
         /// </summary>
         private Type SettingsTypeOfTestConditions()
         {
-            var conditionTypes = GetType().Assembly.GetTypes()
-                .Where(c => c.Namespace == GetType().Namespace && c.IsSubclassOf(typeof(TestConditionBase)) && !c.IsGenericType && !c.IsAbstract);
+            var pluginTypes = TypesOfPluginAssembly().Where(c => c.Namespace == GetType().Namespace).ToList();
+            var conditionTypes = pluginTypes.Where(c => c.IsSubclassOf(typeof(TestConditionBase)) && !c.IsGenericType && !c.IsAbstract).ToList();
             foreach (Type conditionType in conditionTypes)
             {
                 for (Type type = conditionType.BaseType; type != null; type = type.BaseType)
@@ -74,7 +77,23 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     }
                 }
             }
-            return null;
+            return conditionTypes.Count == 0 ? pluginTypes.FirstOrDefault(c => c.IsSubclassOf(typeof(SettingsBase)) && !c.IsAbstract) : null;
+        }
+
+        /// <summary>
+        /// The classes of the plug-in's assembly; where some of them can't be loaded (a WPF window
+        /// where WPF is absent), the others.
+        /// </summary>
+        internal IEnumerable<Type> TypesOfPluginAssembly()
+        {
+            try
+            {
+                return GetType().Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(c => c != null);
+            }
         }
 
         /// <summary>The state of the live position comparison of a session for the scan in progress.</summary>

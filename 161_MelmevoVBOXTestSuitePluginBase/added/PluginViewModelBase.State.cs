@@ -109,7 +109,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             if (service == null)
             {
                 Type viewModelType = GetType();
-                Type serviceType = viewModelType.Assembly.GetTypes()
+                Type serviceType = TypesOfPluginAssembly()
                     .Where(t => typeof(PluginServiceBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
                     .Select(t => (Type: t, Distance: DistanceOfServedType(t, viewModelType)))
                     .Where(c => c.Distance >= 0)

@@ -13,6 +13,10 @@ namespace System.Windows.Media
 
         public static Color DarkGray => Color.FromRgb(0xA9, 0xA9, 0xA9);
 
+        public static Color DarkGreen => Color.FromRgb(0x00, 0x64, 0x00);
+
+        public static Color DarkRed => Color.FromRgb(0x8B, 0x00, 0x00);
+
         public static Color DeepPink => Color.FromRgb(0xFF, 0x14, 0x93);
 
         public static Color DeepSkyBlue => Color.FromRgb(0x00, 0xBF, 0xFF);

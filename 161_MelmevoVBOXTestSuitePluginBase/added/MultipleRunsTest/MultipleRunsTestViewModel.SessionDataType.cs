@@ -9,14 +9,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// The type of the plug-in's session data: the session data class its test conditions take
         /// (the SessionData of TestConditionBase&lt;Settings, SessionData&gt; that the condition
         /// classes of the plug-in's namespace derive from, found as Extensions.GetConditions finds
-        /// the conditions); none when no condition names one.
+        /// the conditions); none when no condition names one. A plug-in with no test conditions
+        /// takes the session data class of its namespace, as it takes its settings class.
         /// </summary>
         public override Type SessionDataType
         {
             get
             {
-                var conditionTypes = GetType().Assembly.GetTypes()
-                    .Where(c => c.Namespace == GetType().Namespace && c.IsSubclassOf(typeof(TestConditionBase)) && !c.IsGenericType && !c.IsAbstract);
+                var pluginTypes = TypesOfPluginAssembly().Where(c => c.Namespace == GetType().Namespace).ToList();
+                var conditionTypes = pluginTypes.Where(c => c.IsSubclassOf(typeof(TestConditionBase)) && !c.IsGenericType && !c.IsAbstract).ToList();
                 foreach (Type conditionType in conditionTypes)
                 {
                     for (Type type = conditionType.BaseType; type != null; type = type.BaseType)
@@ -27,7 +28,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                         }
                     }
                 }
-                return null;
+                return conditionTypes.Count == 0 ? pluginTypes.FirstOrDefault(c => c.IsSubclassOf(typeof(SessionDataBase)) && !c.IsAbstract) : null;
             }
         }
     }
