@@ -188,7 +188,7 @@ namespace VBOXTestSuite
         public ICommand RefreshOnlineChannelsCommand => this.refreshOnlineChannelsCommand
             ?? (this.refreshOnlineChannelsCommand = new MelmevoCommand(p => this.onlineManager?.OnRefreshOnlineChannels(p), p => this.CanRefreshOnlineChannels));
 
-        /// <summary>Opens the save data options for the loaded sessions.</summary>
+        /// <summary>Saves the session chosen in the save data options, with the channels chosen there, as a VBO file the user names.</summary>
         public Melmevo.Core.MelmevoCommand SaveDataAsCommand => this.saveDataAsCommand
             ?? (this.saveDataAsCommand = new MelmevoCommand(p => this.SaveDataAs(), p => SessionsMaster.Instance.GetSessions(this.hostId).Any()));
 
@@ -231,7 +231,23 @@ namespace VBOXTestSuite
         {
             var sessions = SessionsMaster.Instance.GetSessions(this.hostId);
             var options = new Dialogs.SaveDataOptionsViewModel(sessions, this.LastSessionInfo ?? sessions.FirstOrDefault(), new List<SessionChannelInfo>());
-            DialogService.MyInstance.ShowDialog(this, options);
+            if (DialogService.MyInstance.ShowDialog(this, options) != true)
+            {
+                return;
+            }
+
+            var saveFile = new Microsoft.Win32.SaveFileDialog { Filter = "(*.vbo)|*.vbo" };
+            if (saveFile.ShowDialog() == true)
+            {
+                options.SelectedSession.SaveAsVbo(saveFile.FileName, null, null, CultureInfo.CurrentCulture, result =>
+                {
+                    if (result.error != null)
+                    {
+                        Melmevo.Core.Win.Helper.ApplicationCurrentDispatcher.Invoke(() => MessageBoxHelper.ShowMessage(this.mainWindow, result.error.Message, Resources.Title,
+                            System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, System.Windows.MessageBoxResult.OK));
+                    }
+                }, options.SelectedChannelsToExport);
+            }
         }
     }
 }

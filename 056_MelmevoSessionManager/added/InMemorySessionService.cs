@@ -48,6 +48,7 @@ namespace Melmevo.SessionManager
                         session.RequiresInitialScan = false;
                     }
 
+                    MergeVideoChannels(session as IVideoSupportingSession, videoSyncSessions, leapSeconds, cancellationToken);
                     CountRecordsWithCalculatedChannels(this.calculatedChannelService, session, this.GetAllRecordsOneTime(session).ToList(), cancellationToken);
                     completed = true;
                 }
@@ -60,6 +61,23 @@ namespace Melmevo.SessionManager
                     ScanFinished?.Invoke(completed);
                 }
             });
+        }
+
+        /// <summary>
+        /// The video channels of the sessions logged beside the session (a video sync), their times
+        /// moved by <paramref name="leapSeconds"/>, written into the session's records.
+        /// </summary>
+        internal static void MergeVideoChannels(IVideoSupportingSession session, List<IVideoSupportingSession> videoSyncSessions, double leapSeconds, CancellationToken? cancellationToken)
+        {
+            if (session == null || videoSyncSessions == null || videoSyncSessions.Count == 0)
+            {
+                return;
+            }
+
+            foreach (var merged in new VideoSupportingSessionService().VideoMerge(session, videoSyncSessions, leapSeconds))
+            {
+                cancellationToken?.ThrowIfCancellationRequested();
+            }
         }
 
         internal IEnumerable<ChannelsRecord> GetAllRecordsOneTime(InMemorySessionBase session)

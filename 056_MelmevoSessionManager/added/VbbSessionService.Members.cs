@@ -33,6 +33,7 @@ namespace Melmevo.SessionManager
                 bool completed = false;
                 try
                 {
+                    InMemorySessionService.MergeVideoChannels(session, videoSyncSessions, leapSeconds, cancellationToken);
                     CountRecordsWithCalculatedChannels(this.calculatedChannelService, session, this.GetAllRecordsOneTime(session), cancellationToken);
                     completed = true;
                 }

@@ -166,5 +166,32 @@ namespace VBOXTestSuite.Properties
         public static string VideoSyncFile_FileHasNoVideoValidation => ResourceManager.GetString("VideoSyncFile_FileHasNoVideoValidation", Culture);
 
         public static string vbbAscFileLoadingProgressText => ResourceManager.GetString("vbbAscFileLoadingProgressText", Culture);
+    
+
+        public static string About => ResourceManager.GetString("About", Culture);
+
+        public static string AddTest => ResourceManager.GetString("AddTest", Culture);
+
+        public static string AddWorkspace => ResourceManager.GetString("AddWorkspace", Culture);
+
+        public static string Connect => ResourceManager.GetString("Connect", Culture);
+
+        public static string Help => ResourceManager.GetString("Help", Culture);
+
+        public static string Offline => ResourceManager.GetString("Offline", Culture);
+
+        public static string OpenDataFile => ResourceManager.GetString("OpenDataFile", Culture);
+
+        public static string OpenSettings => ResourceManager.GetString("OpenSettings", Culture);
+
+        public static string Pause => ResourceManager.GetString("Pause", Culture);
+
+        public static string SaveSettings => ResourceManager.GetString("SaveSettings", Culture);
+
+        public static string SaveSettingsAs => ResourceManager.GetString("SaveSettingsAs", Culture);
+
+        public static string Start => ResourceManager.GetString("Start", Culture);
+
+        public static string Stop => ResourceManager.GetString("Stop", Culture);
     }
 }

@@ -30,5 +30,18 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Properties
         public static string ChannelRequiredReason_UsedInTest => ResourceManager.GetString("ChannelRequiredReason_UsedInTest", Culture);
 
         public static string ChannelRequiredReason_UsedInADASMap => ResourceManager.GetString("ChannelRequiredReason_UsedInADASMap", Culture);
+    
+
+        public static string CanChannels => ResourceManager.GetString("CanChannels", Culture);
+
+        public static string CheckForUpdates => ResourceManager.GetString("CheckForUpdates", Culture);
+
+        public static string FileInformation => ResourceManager.GetString("FileInformation", Culture);
+
+        public static string Help => ResourceManager.GetString("Help", Culture);
+
+        public static string ReleaseNotes => ResourceManager.GetString("ReleaseNotes", Culture);
+
+        public static string SaveDataAs => ResourceManager.GetString("SaveDataAs", Culture);
     }
 }
