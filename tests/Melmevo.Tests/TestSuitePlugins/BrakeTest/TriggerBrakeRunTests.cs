@@ -1,22 +1,35 @@
+using System;
 using System.Collections.ObjectModel;
+using System.IO;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
+using Melmevo.VBOXTestSuite.BrakeTest.Trigger;
 using Xunit;
 
 namespace Melmevo.Tests.TestSuitePlugins.BrakeTest
 {
     /// <summary>
-    /// A brake trigger run found by the test conditions the trigger brake test builds with its
-    /// default settings (speed at or above the minimum trigger speed and the brake trigger on, or
-    /// the digital input off; the end where the speed falls below the end speed; the MFDD between 80 %
-    /// and 10 % of the start speed), run by the test setup on made samples. The plug-in's settings,
-    /// session data and run results hold WPF types (colours, brushes), so the conditions are made
-    /// here as TriggerBrakeTestCondition and BrakeTestConditionBase make them.
+    /// A brake trigger run as a user sets one up: the trigger brake test composed by the host from
+    /// its Plugins folder (exported as "BAH"), a new test made of it with the settings the plug-in
+    /// base gives it (a minimum trigger speed of 100 km/h, started by the brake trigger, the MFDD
+    /// between 80 % and 10 % of the start speed), its end speed set; the run found by the test
+    /// setup of the plug-in's own service (with the plug-in's session data) and read by its run
+    /// result's fixed columns as the grid's GotResult has it do. The run result's own columns (start
+    /// speed, MFDD, corrected distance) are worked out after it reads the centre-line deviation
+    /// through the run's session information, which is made on WPF's dispatcher; so under Mono the
+    /// MFDD is read from the setup's result.
     /// </summary>
-    public class TriggerBrakeRunTests
+    public class TriggerBrakeRunTests : IDisposable
     {
         private const double StartTime = 36000.0;
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "TriggerBrakeRun_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            try { Directory.Delete(this.folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
 
         private static Sample MakeSample(double time, double speedKmh, bool brake)
         {
@@ -29,54 +42,42 @@ namespace Melmevo.Tests.TestSuitePlugins.BrakeTest
             return new Sample(standard, new CalculatedChannels(), new CanChannels());
         }
 
-        private static TestCondition Test(VBoxChannel channel, TriggerCondition condition, double value) =>
-            new TestCondition(new MelmevoChannel(string.Empty, 0, channel), condition, value, true);
-
         [Fact]
         public void BrakingFrom108KmhAt7Point5MetresPerSecondSquaredGivesItsStoppingDistanceAndDeceleration()
         {
-            var start = new AndCondition(new Collection<IEvaluatesToBoolean>
-            {
-                new OrCondition(new Collection<IEvaluatesToBoolean> { Test(VBoxChannel.Speed, TriggerCondition.GreaterThanOrEqual, 100) }),
-                new OrCondition(new Collection<IEvaluatesToBoolean>
-                {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel.BrakeTrigger), TriggerCondition.True, true),
-                    Test(VBoxChannel.Shx1DigitalInputState, TriggerCondition.False, 0)
-                })
-            });
-            var end = new OrCondition(new Collection<IEvaluatesToBoolean> { Test(VBoxChannel.Speed, TriggerCondition.LessThan, 5) });
-            var reset = new AndCondition(new Collection<IEvaluatesToBoolean>
-            {
-                new OrCondition(new Collection<IEvaluatesToBoolean> { Test(VBoxChannel.Speed, TriggerCondition.GreaterThanOrEqual, 100) }),
-                new OrCondition(new Collection<IEvaluatesToBoolean> { Test(VBoxChannel.Shx1DigitalInputState, TriggerCondition.False, 0) })
-            });
-            var setup = new TestSetup(start, end, reset, null, null, null, null, false, new Collection<MelmevoChannel>(),
-                new Mfdd(MfddStartEndType.Percent, 80, 10), null, null, true, false);
+            var plugin = VboRun.NewTest((TriggerBrakeTestViewModel)VboRun.Compose(this.folder, "Melmevo.VBOXTestSuite.BrakeTest.dll", "BAH"));
+
+            // The end speed goes in through the settings' setter, which stores it and then checks
+            // the MFDD range; under Mono the check stops at the MFDD warning's text (its unit text is
+            // made on WPF's dispatcher: Mono's WindowsBase lacks Dispatcher.Invoke(Action)).
+            var stop = Record.Exception(() => VboRun.Settings<TriggerBrakeTestSettings>(plugin).EndSpeed = 5);
+            Assert.True(stop == null || stop is MissingMethodException, stop?.ToString());
 
             // 10 Hz: 108 km/h (30 m/s) for 1 s, the brake trigger on from sample 10 and the speed
             // falling 2.7 km/h (0.75 m/s) a sample, 7.5 m/s2, to a stop at sample 50.
             var samples = new Collection<Sample>();
             for (int i = 0; i < 55; i++)
             {
-                double speed = i <= 10 ? 108 : System.Math.Max(0, 108 - (2.7 * (i - 10)));
+                double speed = i <= 10 ? 108 : Math.Max(0, 108 - (2.7 * (i - 10)));
                 samples.Add(MakeSample(StartTime + (0.1 * i), speed, i >= 10));
             }
 
-            for (int i = 0; i < samples.Count; i++)
-            {
-                setup.ProcessData(VBoxType.VBox3i, 0, samples, 10, i);
-            }
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin, new TriggerBrakeTestSessionData()));
+            VboRun.Feed(new[] { setup }, samples);
 
             ITestResult result = Assert.Single(setup.Results);
+            var run = new TriggerTestResult();
+            run.SetResultContentColumns(result);
 
             // The run starts at the trigger (108 km/h, 30 m/s) and ends at the first sample under 5
             // km/h: 2.7 km/h (0.75 m/s) at sample 49, 3.9 s later, over (30^2 - 0.75^2) / (2 x 7.5)
-            // = 59.96 m. The MFDD, from 86.4 to 10.8 km/h, is the 7.5 m/s2 itself.
+            // = 59.96 m, at a mean 7.5 m/s2 (0.7648 g). The MFDD, from 86.4 to 10.8 km/h, is the
+            // 7.5 m/s2 itself.
             Assert.Equal(StartTime + 1.0, (double)result.StartTime, 3);
             Assert.Equal(108.0, (double)result.StartOfTest.SpeedKmh, 2);
-            Assert.Equal(3.9, (double)result.TestTime, 3);
-            Assert.Equal(2.7, (double)result.EndOfTest.SpeedKmh, 2);
-            Assert.Equal(59.96, (double)result.DistanceTravelled, 2);
+            Assert.Equal(3.9, (double)run.Time.Value, 3);
+            Assert.Equal(59.96, (double)run.Distance.Value, 2);
+            Assert.Equal(0.7648, Math.Abs((double)run.AvgAccel.Value), 4);
             Assert.Equal(7.5, ((TestResult)result).Mfdd.Result.Value, 2);
         }
     }
