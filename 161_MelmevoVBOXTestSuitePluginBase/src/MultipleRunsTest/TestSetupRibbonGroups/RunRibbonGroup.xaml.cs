@@ -15,7 +15,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.TestSetupRibbonGroup
         {
             // Loads the view by pack URI instead of InitializeComponent; the path must match the
             // XAML's compiled resource location.
-            this.LoadViewFromUri("/Melmevo.VBOXTestSuite.PluginBase;component/src/multiplerunstest/testsetupribbongroups/runribbongroup.xaml");
+            this.LoadViewFromUri("/Melmevo.VBOXTestSuite.PluginBase;component/multiplerunstest/testsetupribbongroups/runribbongroup.xaml");
         }
     }
 }
