@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Resources;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Licensing;
@@ -138,6 +139,47 @@ namespace Melmevo.Tests.FileProcessor
                         walk.Enqueue(found);
                     }
                 }
+            }
+
+            Assert.Empty(missing);
+        }
+
+        [Fact]
+        public void ProgramFolder_HoldsTheMarkupOfEachPluginView()
+        {
+            // A view that the program finds in its Plugins folder loads its markup from its own assembly
+            // ("/<assembly>;component/<view>.xaml"), the BAML resource "<view>.baml" of "<assembly>.g.resources";
+            // without it the view throws when the main window shows it.
+            var missing = new List<string>();
+            foreach (string file in Directory.GetFiles(FileProcessorRunTests.ProgramPlugins, "*.dll"))
+            {
+                Assembly assembly = Assembly.LoadFrom(file);
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    types = ex.Types.Where(c => c != null).ToArray();
+                }
+
+                var baml = new HashSet<string>();
+                Stream resources = assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources");
+                if (resources != null)
+                {
+                    using (var reader = new ResourceReader(resources))
+                    {
+                        var entry = reader.GetEnumerator();
+                        while (entry.MoveNext())
+                        {
+                            baml.Add((string)entry.Key);
+                        }
+                    }
+                }
+
+                missing.AddRange(types.Where(c => c.IsDefined(typeof(VBoxFileProcessorPluginUIAttribute), false) && !baml.Contains(c.Name.ToLowerInvariant() + ".baml"))
+                    .Select(c => Path.GetFileName(file) + ": " + c.Name));
             }
 
             Assert.Empty(missing);
