@@ -45,8 +45,14 @@ namespace VBOXTestSuite
         /// </summary>
         internal async void OpenDataFile(FileView file)
         {
-            if (file == null || !File.Exists(file.FullFilePath))
+            if (file == null)
             {
+                return;
+            }
+
+            if (!File.Exists(file.FullFilePath))
+            {
+                this.mainWindow.ShowMessage(string.Format(Properties.Resources.FileNotExists, file.FullFilePath), Properties.Resources.Title);
                 return;
             }
 
@@ -54,7 +60,11 @@ namespace VBOXTestSuite
             this.fileLoadCancellationToken = this.fileLoadCancellationTokenSource.Token;
             this.SessionLoading = true;
             this.FileLoadingCancellable = true;
-            await this.LoadOfflineSessions(new SessionRecordsDistributor(), new List<string> { file.FullFilePath }, null, null, false);
+            var distributor = new SessionRecordsDistributor
+            {
+                FileLoadFailed = error => this.mainWindow.ShowMessage(error.Message, Properties.Resources.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation),
+            };
+            await this.LoadOfflineSessions(distributor, new List<string> { file.FullFilePath }, null, null, false);
         }
 
         private bool CanClearAll(object parameter)

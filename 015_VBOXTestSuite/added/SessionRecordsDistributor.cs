@@ -19,6 +19,9 @@ namespace VBOXTestSuite
     /// </summary>
     public class SessionRecordsDistributor
     {
+        /// <summary>Told of each file that the loader refuses, with the loader's exception (the host tells the user).</summary>
+        public Action<Exception> FileLoadFailed { get; set; }
+
         /// <summary>
         /// Opens the files one after the other into sessions of the host and scans each through
         /// the plug-ins; reports each session opened, the records passed, and at the end the
@@ -45,22 +48,32 @@ namespace VBOXTestSuite
                 object[] prms = file.EndsWith(".asc", StringComparison.InvariantCultureIgnoreCase) ? new object[] { signals }
                     : vbbFileAscFileMapping != null && vbbFileAscFileMapping.TryGetValue(file, out var mapping) ? new object[] { mapping }
                     : new object[0];
-                SessionBase session = await loader.OpenFileSessionAsync(hostId, file, null, cancellationToken, disableFilters, null, prms);
-                if (session == null)
+                SessionBase session;
+                try
                 {
-                    continue;
-                }
+                    session = await loader.OpenFileSessionAsync(hostId, file, null, cancellationToken, disableFilters, null, prms);
+                    if (session == null)
+                    {
+                        continue;
+                    }
 
-                // The session's own scan stores its records and marks it loaded before the plug-ins see them.
-                var forData = plugins.SelectMany(p => p.GetService().GetRequiredChannelsForData(p, session, true).Select(c => c.Chnl)).ToList();
-                var forTest = plugins.SelectMany(p => p.GetService().GetRequiredChannelsForTest(p, session)).ToList();
-                if (session is VbbSession vbbSession)
-                {
-                    await vbbSession.ScanAsync(forData, forTest, cancellationToken: cancellationToken);
+                    // The session's own scan stores its records and marks it loaded before the plug-ins see them.
+                    var forData = plugins.SelectMany(p => p.GetService().GetRequiredChannelsForData(p, session, true).Select(c => c.Chnl)).ToList();
+                    var forTest = plugins.SelectMany(p => p.GetService().GetRequiredChannelsForTest(p, session)).ToList();
+                    if (session is VbbSession vbbSession)
+                    {
+                        await vbbSession.ScanAsync(forData, forTest, cancellationToken: cancellationToken);
+                    }
+                    else if (session is InMemorySessionBase inMemorySession)
+                    {
+                        await inMemorySession.ScanAsync(forData, forTest, cancellationToken: cancellationToken);
+                    }
                 }
-                else if (session is InMemorySessionBase inMemorySession)
+                catch (Exception error) when (!(error is OperationCanceledException))
                 {
-                    await inMemorySession.ScanAsync(forData, forTest, cancellationToken: cancellationToken);
+                    // A file that the loader refuses (no data, rows that are not numbers) is left out; the other files load.
+                    this.FileLoadFailed?.Invoke(error);
+                    continue;
                 }
 
                 SessionsMaster.Instance.AddSession(session);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Melmevo.DataSource;
 using Melmevo.SessionManager;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Xunit;
@@ -68,6 +69,31 @@ namespace Melmevo.Tests.VBOXTestSuite
                 Assert.Equal(4, records.Count);
                 Assert.All(records, r => Assert.True(r.FitForTest, "fit for test"));
             }
+        }
+
+        [Fact]
+        public async Task AnEmptyVboAmongTwoGoodOnesIsLeftOutAndTheGoodOnesLoad()
+        {
+            string header = "File created on 14/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nheading\r\n\r\n" +
+                "[column names]\r\nsats time lat long velocity heading\r\n\r\n[data]\r\n";
+            string rows = "008 101530.00 +03119.09973 +00058.49637 036.000 090.00\r\n008 101530.10 +03119.09973 +00058.49600 036.500 090.00\r\n";
+            var files = new[] { "first.vbo", "empty.vbo", "last.vbo" }.Select(n => Path.Combine(this.folder, n)).ToList();
+            File.WriteAllText(files[0], header + rows);
+            File.WriteAllText(files[1], header);
+            File.WriteAllText(files[2], header + rows);
+            string hostId = "HostDataFileTests_" + Guid.NewGuid().ToString("N");
+            var refused = new List<Exception>();
+            (List<SessionBase> Sessions, bool Finished, VBoxChannel) loaded = default;
+
+            // The window with no test docked yet (its empty tab) passes no plug-in.
+            await new global::VBOXTestSuite.SessionRecordsDistributor { FileLoadFailed = refused.Add }.LoadOfflineFiles(hostId, files,
+                new List<PluginViewModelBase>(), s => { }, p => { }, new CancellationTokenSource(60000).Token, false, f => loaded = f, null, null);
+
+            Assert.Equal(files[1], Assert.IsType<NoDataInFileException>(Assert.Single(refused)).FilePath);
+            Assert.True(loaded.Finished, "loading ends");
+            Assert.Equal(new[] { "first", "last" }, loaded.Sessions.Select(c => Path.GetFileNameWithoutExtension(c.CurrentFileName)));
+            Assert.Equal(loaded.Sessions, SessionsMaster.Instance.GetSessions(hostId));
+            Assert.All(loaded.Sessions, c => Assert.True(c.IsLoaded, "loaded"));
         }
     }
 }
