@@ -261,7 +261,7 @@ namespace Melmevo.SessionManager
         internal override InMemorySessionBase AddChannelValue(InMemorySessionBase session, ChannelsRecord channelRecord, MelmevoChannel channelAndValue, bool isLinearChannel, string contextId)
         {
             var key = channelAndValue.GetKey() + (!string.IsNullOrEmpty(contextId) ? SessionChannelInfo.ContextSpecificChannelKeyPart + contextId : string.Empty);
-            this.StoreValue(session, channelRecord, new MelmevoChannel(key, channelAndValue.Value, channelAndValue.Units));
+            this.StoreValue(session, channelRecord, new MelmevoChannel(key, channelAndValue.Value, channelAndValue.Units), channelAndValue.GetKey());
             return base.AddChannelValue(session, channelRecord, channelAndValue, isLinearChannel, contextId);
         }
 
@@ -287,12 +287,15 @@ namespace Melmevo.SessionManager
         }
 
         /// <summary>
-        /// Puts the value in the record's sample and in the stored sample of the same time.
+        /// Puts the value in the stored sample of the same time and in the record's sample, there
+        /// under <paramref name="sampleName"/> when given (an added channel under its own name, as
+        /// a VBB record gives it).
         /// </summary>
-        private void StoreValue(InMemorySessionBase session, ChannelsRecord channelRecord, MelmevoChannel channel)
+        private void StoreValue(InMemorySessionBase session, ChannelsRecord channelRecord, MelmevoChannel channel, string sampleName = null)
         {
-            channelRecord.Sample?.CanChannels.Channels.RemoveAll(c => c.Name == channel.Name);
-            channelRecord.Sample?.CanChannels.Channels.Add(channel);
+            var inSample = new MelmevoChannel(sampleName ?? channel.Name, channel.Value, channel.Units);
+            channelRecord.Sample?.CanChannels.Channels.RemoveAll(c => c.Name == inSample.Name);
+            channelRecord.Sample?.CanChannels.Channels.Add(inSample);
             this.datastorageservice.Add(session.Storage, channelRecord.GetUtcTimeIncludingDay(), channel, false, false);
             session.IsModified = true;
         }

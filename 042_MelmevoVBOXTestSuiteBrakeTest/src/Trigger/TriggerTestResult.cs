@@ -45,7 +45,6 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
             get { return amsDistance; }
             set { if (amsDistance != value) { amsDistance = value; OnPropertyChanged(nameof(AMSDistance)); } }
         }
-        private DistanceMetres? amsDistance;
 
 
         protected override void InitialiseTest(LineResult? startLine)
