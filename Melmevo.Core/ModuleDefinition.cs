@@ -36,6 +36,16 @@ namespace Melmevo.Core
         /// <summary>Bytes of settings memory (EEPROM) read from the unit when it connects; 0 when it has none to read.</summary>
         public int SizeOfEeprom { get; }
 
+        /// <summary>
+        /// The sub-types whose module's settings image is of another size than <see cref="SizeOfEeprom"/>
+        /// (that of the default sub-type's module), with that size; null when the unit type has one size.
+        /// </summary>
+        public Dictionary<byte, int> SizesOfEepromBySubType { get; set; }
+
+        /// <summary>Bytes of settings memory read from a unit of the sub-type: its module's image size.</summary>
+        public int GetSizeOfEeprom(byte subType) =>
+            SizesOfEepromBySubType != null && SizesOfEepromBySubType.TryGetValue(subType, out int size) ? size : SizeOfEeprom;
+
         /// <summary>The <see cref="Core.ModuleFunctions"/> flags of the module.</summary>
         public ModuleFunctions ModuleFunctions { get; }
 

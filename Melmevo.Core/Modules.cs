@@ -18,7 +18,9 @@ namespace Melmevo.Core
         /// Bytes of settings memory read when a unit connects, where the list gives no size: the
         /// 4 KB that every unit holds (a VBOX 3i with later firmware reads the rest itself). The
         /// other sizes are those of the unit's module's settings image (its GetEepromSize), which
-        /// the module keeps as the original that it compares its changes with.
+        /// the module keeps as the original that it compares its changes with; where the modules of
+        /// a unit type's sub-types differ in size (the VBOX IMU's 4097 bytes and IMU04's 4096 of
+        /// type 0x17), the size of the module chosen for the sub-type.
         /// </summary>
         public const int DefaultSizeOfEeprom = 4096;
 
@@ -43,7 +45,7 @@ namespace Melmevo.Core
             Unit(0x0F, "ADC03", "ADC03", ModuleFunctions.None, (byte)'0', 864),
             Unit(0x13, "FIM", "FIM", ModuleFunctions.None, AnySubType, 630),
             Unit(0x16, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType, 4224),
-            Unit((byte)UnitType.Imu04, "IMU04", "IMU04", ModuleFunctions.IMU, (byte)'0'),
+            new ModuleDefinition((byte)UnitType.Imu04, "IMU04", "IMU04", 4097, ModuleFunctions.IMU, (byte)'0') { SizesOfEepromBySubType = new Dictionary<byte, int> { [(byte)'4'] = 4096 } },
             Unit(0x18, "VBox3", "VBOX III", ModuleFunctions.Gps, AnySubType, 4224),
             Unit(0x19, "IMU", "IMU", ModuleFunctions.IMU, AnySubType, 4097),
             Unit(0x20, "FIM", "FIM", ModuleFunctions.None, AnySubType, 630),

@@ -756,21 +756,22 @@ namespace Melmevo.VBox.Setup
                                     // most four attempts. The post-decrement lets the loop body
                                     // run three times.
                                     byte retryCount = 3;
+                                    int sizeOfEeprom = def.GetSizeOfEeprom((byte)UnitInfo.SubType.Value);
                                     Logger.Debug("Downloading EEPROM");
-                                    Data = port.DownloadEEPROM(protocolType, 0, def.SizeOfEeprom).ToArray();
-                                    while (retryCount-- != 0 && (Data.Length != def.SizeOfEeprom))
+                                    Data = port.DownloadEEPROM(protocolType, 0, sizeOfEeprom).ToArray();
+                                    while (retryCount-- != 0 && (Data.Length != sizeOfEeprom))
                                     {
                                         //Check the length of returned data.  If no data, then resend, as FIRMWARE will be streaming
                                         //(As of FAST API Version 4.0.x should not happen)
                                         System.Threading.Thread.Sleep(500);
-                                        Data = port.DownloadEEPROM(protocolType, 0, def.SizeOfEeprom).ToArray();
+                                        Data = port.DownloadEEPROM(protocolType, 0, sizeOfEeprom).ToArray();
                                     }
 
                                     Logger.Debug("EEPROM download complete");
 
                                     // A short read, including an empty one, is never handed to a
                                     // module and is reported as a download error.
-                                    if (Data.Length == def.SizeOfEeprom)
+                                    if (Data.Length == sizeOfEeprom)
                                     {
                                         if (((ModuleFunctions)def.ModuleFunctions & ModuleFunctions.IMU) == ModuleFunctions.IMU)
                                         {

@@ -30,13 +30,13 @@ namespace Melmevo.Tests.SetupModules
     /// </summary>
     public sealed class ModuleSetupHarness : IDisposable
     {
-        private static readonly object CatalogueLock = new object();
-        private static AggregateCatalog catalogue;
+        private static readonly Dictionary<string, AggregateCatalog> Catalogues = new Dictionary<string, AggregateCatalog>();
 
         private readonly StandInLine line;
         private readonly CompositionContainer container;
 
-        public ModuleSetupHarness(byte unitType, char subType, int settingsSize, Action<byte[]> fillSettings = null)
+        /// <param name="folder">The folder whose modules are composed (the tests' folder by default).</param>
+        public ModuleSetupHarness(byte unitType, char subType, int settingsSize, Action<byte[]> fillSettings = null, string folder = null)
         {
             var memory = new byte[Math.Max(Unit.DefaultMemorySize, settingsSize)];
             fillSettings?.Invoke(memory);
@@ -49,7 +49,7 @@ namespace Melmevo.Tests.SetupModules
             // not stand in since the licence checks read it), so its import of the modules (a part
             // factory of each) is composed on a part that declares the same import, and handed to it.
             ModuleSetup = new ModuleSetup(new ComPort(Unit.PortName));
-            container = new CompositionContainer(Catalogue);
+            container = new CompositionContainer(Catalogue(folder ?? Path.GetDirectoryName(typeof(ModuleSetupHarness).Assembly.Location)));
             container.ComposeExportedValue<ModuleSetup>("ModuleSetup", ModuleSetup);
             var imports = new ModuleImports();
             container.SatisfyImportsOnce(imports);
@@ -86,39 +86,36 @@ namespace Melmevo.Tests.SetupModules
         public ModuleSetup ModuleSetup { get; }
 
         /// <summary>
-        /// The catalogue of the device modules in the program's folder (here the tests' folder,
-        /// where the build copies them), made once. The program's own catalogue (124's
+        /// The catalogue of the device modules in the program's folder (124's output folder, or the
+        /// tests' folder, where the build copies them too), made once. The program's own catalogue (124's
         /// SetupCatalogue of Melmevo.*.dll) cannot be read under Mono: the set-up core's assembly
         /// holds windows, and reading its parts fails. A module assembly whose parts need WPF
         /// types the tests do not stand in (the message box results) is left out.
         /// </summary>
-        private static AggregateCatalog Catalogue
+        private static AggregateCatalog Catalogue(string folder)
         {
-            get
+            lock (Catalogues)
             {
-                lock (CatalogueLock)
+                if (!Catalogues.TryGetValue(folder, out AggregateCatalog catalogue))
                 {
-                    if (catalogue == null)
+                    Catalogues[folder] = catalogue = new AggregateCatalog();
+                    foreach (string file in Directory.GetFiles(folder, "Melmevo.VBox.Setup.*.dll"))
                     {
-                        catalogue = new AggregateCatalog();
-                        foreach (string file in Directory.GetFiles(Path.GetDirectoryName(typeof(ModuleSetupHarness).Assembly.Location), "Melmevo.VBox.Setup.*.dll"))
+                        var assembly = new AssemblyCatalog(file);
+                        try
                         {
-                            var assembly = new AssemblyCatalog(file);
-                            try
+                            if (assembly.Parts.Any())
                             {
-                                if (assembly.Parts.Any())
-                                {
-                                    catalogue.Catalogs.Add(assembly);
-                                }
-                            }
-                            catch (Exception e) when (e is TypeLoadException || e is ReflectionTypeLoadException)
-                            {
+                                catalogue.Catalogs.Add(assembly);
                             }
                         }
+                        catch (Exception e) when (e is TypeLoadException || e is ReflectionTypeLoadException)
+                        {
+                        }
                     }
-
-                    return catalogue;
                 }
+
+                return catalogue;
             }
         }
 
@@ -141,7 +138,7 @@ namespace Melmevo.Tests.SetupModules
                 SerialNumber = int.Parse(System.Text.Encoding.ASCII.GetString(identity, 4, 6)),
             };
             ModuleDefinition definition = Modules.List.First(m => m.UnitType == identity[2]);
-            typeof(ModuleSetup).GetProperty(nameof(ModuleSetup.Data)).SetValue(ModuleSetup, ReadSettings(definition.SizeOfEeprom));
+            typeof(ModuleSetup).GetProperty(nameof(ModuleSetup.Data)).SetValue(ModuleSetup, ReadSettings(definition.GetSizeOfEeprom(identity[3])));
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Melmevo.Tests.SetupUI
         }
 
         /// <summary>The set-up program's own output folder (124's bin, of the tests' configuration and framework).</summary>
-        private static string ProgramFolder()
+        internal static string ProgramFolder()
         {
             var tests = new DirectoryInfo(Path.GetDirectoryName(typeof(SetupCatalogueTests).Assembly.Location));
             return Path.Combine(tests.Parent.Parent.Parent.Parent.Parent.FullName, "124_MelmevoSetupUI", "bin", tests.Parent.Name, tests.Name);
