@@ -514,8 +514,8 @@ namespace Melmevo.VBoxFileProcessor
                 {
                     if (!string.IsNullOrEmpty(this.MissingChannels))
                     {
-                        // Lines end in "\r\n". "A\r\nB\r\n" (length 6) becomes "A, B, " and then
-                        // "A, B"; the cut by two keeps the length from before the replace.
+                        // Each line ends in Environment.NewLine, which becomes ", ": "A", "B" give
+                        // "A, B, ", and the trim of trailing commas and spaces leaves "A, B".
                         string channelNames = this.MissingChannels.Replace(Environment.NewLine, ", ").TrimEnd(',', ' ');
                         baseLevelValidationMessage = string.Format(CultureInfo.CurrentCulture, Resources.MissingChannelsMessage, channelNames);
                     }

@@ -267,13 +267,12 @@ namespace Melmevo.VBoxFileProcessor
             this.Progress = 0;
             try
             {
-                if (this.plugin != null)
-                {
-                    this.plugin.OnBeforeDoWork();
-                    export.VbcExportWithNoSmoothing = this.plugin.VbcNoSmoothing;
-                    export.ReferencePointPosition = this.plugin.VbcReferencePosition;
-                    export.SecondaryFileData = this.plugin.SecondaryFileDataForOutput;
-                }
+                this.plugin?.OnBeforeDoWork();
+
+                // The export's lane settings are this run's: the plug-in's, or the defaults without one.
+                export.VbcExportWithNoSmoothing = this.plugin?.VbcNoSmoothing ?? false;
+                export.ReferencePointPosition = this.plugin?.VbcReferencePosition ?? default;
+                export.SecondaryFileData = this.plugin?.SecondaryFileDataForOutput;
 
                 // Each file is written on a thread of its own: the multi-file export takes its
                 // turn by the thread's name, which it sets from the file's name.

@@ -26,6 +26,7 @@ namespace Melmevo.DataSource
 
         public static explicit operator Geodetics.Ecef(Ecef value) => new Geodetics.Ecef(value.X, value.Y, value.Z);
 
-        public static explicit operator Ecef(Geodetics.Ecef value) => new Ecef(value.X, value.Y, value.Z);
+        // Implicit, so that the newer form that Geodetic.ToEcef gives is held where the older is kept.
+        public static implicit operator Ecef(Geodetics.Ecef value) => new Ecef(value.X, value.Y, value.Z);
     }
 }

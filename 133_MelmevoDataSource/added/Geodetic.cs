@@ -21,10 +21,13 @@ namespace Melmevo.DataSource
 
         public static Geodetic FromDegrees(double latitude, double longitude, double altitude) => (Geodetic)Geodetics.Geodetic.FromDegrees(latitude, longitude, altitude);
 
-        /// <summary>The position in the older <see cref="Ecef"/> form (its ToNed gives the older LocalTangentPlane).</summary>
-        public Ecef ToEcef() => (Ecef)((Geodetics.Geodetic)this).ToEcef();
+        /// <summary>
+        /// The position in the newer form, which a caller may hold as the older <see cref="Ecef"/>; its
+        /// ToNed of an older reference gives this position seen from that reference, in the older LocalTangentPlane.
+        /// </summary>
+        public Geodetics.Ecef ToEcef() => ((Geodetics.Geodetic)this).ToEcef();
 
-        /// <summary>The position in the older <see cref="Ecef"/> form.</summary>
+        /// <summary>The position in the older <see cref="Ecef"/> form, whose ToNed gives its argument seen from it.</summary>
         public Ecef ToEcef2() => this.ToEcef();
 
         // Implicit, so that a caller holding the older form hands it where the newer is taken (the

@@ -28,6 +28,7 @@ namespace Melmevo.Tests.FileProcessor
             "Melmevo.VBoxFileProcessor.KMLExport.dll",
             "Melmevo.VBoxFileProcessor.MultiVboExport.dll",
             "Melmevo.VBoxFileProcessor.YawRateRotPlugin.dll",
+            "Melmevo.VBoxFileProcessor.LaneDataGenerationPlugin.dll",
         };
 
         /// <summary>
@@ -135,14 +136,15 @@ namespace Melmevo.Tests.FileProcessor
             Assert.StartsWith("008 101531.00 ", rows[1]);
         }
 
+        /// <summary>Due north at 36 km/h, 10 Hz: 1 m a sample.</summary>
+        private static readonly string[] NorthRows = Enumerable.Range(0, 60).Select(i => string.Format(CultureInfo.InvariantCulture, "008 {0:000000.00} {1:+00000.000000} +00058.49637 036.000 000.00 +00100.00",
+            101530.0 + i / 10.0, 3119.09973 + i / 1852.0)).ToArray();
+
         [Fact]
         public async Task VbcExport_WritesTheLaneFromItsFirstPoint()
         {
-            // Due north at 36 km/h, 10 Hz: 1 m a sample.
-            string[] rows = Enumerable.Range(0, 60).Select(i => string.Format(CultureInfo.InvariantCulture, "008 {0:000000.00} {1:+00000.000000} +00058.49637 036.000 000.00 +00100.00",
-                101530.0 + i / 10.0, 3119.09973 + i / 1852.0)).ToArray();
-            string first = this.WriteVbo("a.vbo", rows);
-            string second = this.WriteVbo("b.vbo", rows);
+            string first = this.WriteVbo("a.vbo", NorthRows);
+            string second = this.WriteVbo("b.vbo", NorthRows);
 
             await this.Process("vbc", this.Out("lane.vbc"), first, second);
 
@@ -157,6 +159,33 @@ namespace Melmevo.Tests.FileProcessor
             Assert.Equal(0.9073093, BitConverter.ToDouble(vbc, marker + 8), 7);
             Assert.Equal(-0.0170159, BitConverter.ToDouble(vbc, marker + 16), 7);
             Assert.Equal(100.0, BitConverter.ToDouble(vbc, marker + 24), 6);
+            // The last point (east, north, down, heading, curvature as floats) lies north of the origin, heading north.
+            int last = marker + 32 + (20 * 59);
+            Assert.Equal(0.0, BitConverter.ToSingle(vbc, last), 3);
+            Assert.Equal(56.6, BitConverter.ToSingle(vbc, last + 4), 1);
+            Assert.Equal(1.0, Math.Cos(BitConverter.ToSingle(vbc, last + 12) * Math.PI / 180), 6);
+        }
+
+        [Fact]
+        public async Task VbcSave_AfterALaneDataRunAtTheMiddle_TakesTheOriginAtTheFirstPoint()
+        {
+            string first = this.WriteVbo("a.vbo", NorthRows);
+            string second = this.WriteVbo("b.vbo", NorthRows);
+            var lane = (Melmevo.VBoxFileProcessor.LaneDataGenerationPlugin.LaneDataGenerationPluginViewModel)this.catalogue.ViewModels.Single(c => c.Metadata.ProductIdentifier == "AAO").Value;
+            lane.AtStart = false;
+            lane.AtMiddle = true;
+            this.run.Plugin = lane;
+            await this.Process("vbc", this.Out("middle.vbc"), first);
+
+            // Without a plug-in the VBC export is offered for several files.
+            this.run.Plugin = null;
+            await this.Process("vbc", this.Out("plain.vbc"), first, second);
+
+            // The origin's latitude: sample 29 (3119.09973' + 29 m) for the middle, then the first sample.
+            byte[] middle = await ReadWhenWritten(this.Out("middle.vbc"));
+            byte[] plain = await ReadWhenWritten(this.Out("a.vbc"));
+            Assert.Equal(0.9073139, BitConverter.ToDouble(middle, Enumerable.Range(0, middle.Length - 4).First(i => BitConverter.ToUInt32(middle, i) == 0xAAAAAAAAu) + 8), 7);
+            Assert.Equal(0.9073093, BitConverter.ToDouble(plain, Enumerable.Range(0, plain.Length - 4).First(i => BitConverter.ToUInt32(plain, i) == 0xAAAAAAAAu) + 8), 7);
         }
 
         private static async Task<byte[]> ReadWhenWritten(string path)
