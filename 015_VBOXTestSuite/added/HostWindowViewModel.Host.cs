@@ -200,6 +200,11 @@ namespace VBOXTestSuite
             }
 
             this.isOnline = online;
+            foreach (var dockable in this.ActivePlugins.Where(d => d.ViewModel != null))
+            {
+                dockable.ViewModel.IsInOnlineMode = online;
+            }
+
             if (!online)
             {
                 this.onlineManager?.CloseActivePort();

@@ -197,7 +197,7 @@ namespace Melmevo.SessionManager
 
                     // This message is sent as soon as the state change is detected, even though a
                     // reconnect reload may still be running in the background.
-                    Messenger.Default.Send(new SessionEnableChangedMessage() { Session = this, SessionKey = this.SessionKey, Disabled = curDisabled, FilePath = this.CurrentFileName });
+                    WeakReferenceMessenger.Default.Send(new SessionEnableChangedMessage() { Session = this, SessionKey = this.SessionKey, Disabled = curDisabled, FilePath = this.CurrentFileName });
                 }
 
                 return this.isDisabled;

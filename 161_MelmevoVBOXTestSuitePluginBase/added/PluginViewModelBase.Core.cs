@@ -16,6 +16,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The saved settings of the plug-in's graphs, one per graph, applied when the plug-in is loaded.</summary>
         public List<GraphPersistence> GraphSettings { get; set; }
 
+        /// <summary>Each plug-in has its replay driver, which plays its sessions back.</summary>
+        protected PluginViewModelBase()
+        {
+            TheReplayDriver = new ReplayDriver(this);
+        }
+
         /// <summary>
         /// Readies the plug-in before its service initialises it: the graph list and the map exist,
         /// a new test has new settings of the class its test conditions take, and the settings

@@ -329,14 +329,11 @@ namespace VBOXTestSuite.Online
         private void SetEssentialChannelsOnSerialIfNotAlready()
         {
             var essentialChannels =
-                 VBoxChannel.Satellites | VBoxChannel.Speed |
                  VBoxChannel.Time |
                  VBoxChannel.Latitude | VBoxChannel.Longitude |
                  VBoxChannel.Speed |
                  VBoxChannel.Heading |
-                 VBoxChannel.Satellites | VBoxChannel.Heading |
-                 VBoxChannel.Satellites |
-                 VBoxChannel.Time | VBoxChannel.Speed;
+                 VBoxChannel.Satellites;
             // The combined value is used as a bit mask, so any flag it shares counts as essential.
             // Each match is marked right after its request is sent, so the lookup moves to the
             // next unmarked channel and the loop ends.

@@ -69,5 +69,33 @@ namespace Melmevo.Tests.VBOXTestSuite
                 Assert.All(records, r => Assert.True(r.FitForTest, "fit for test"));
             }
         }
+
+        [Fact]
+        public async Task ASessionClosedThroughTheHostLeavesTheOther()
+        {
+            string hostId = "HostDataFileTests_" + Guid.NewGuid().ToString("N");
+            using (var container = new CompositionContainer(global::VBOXTestSuite.PluginCatalog.Create(Path.Combine(ProgramFolder(), global::VBOXTestSuite.App.PluginFolderName))))
+            {
+                // A Workspace docked as the window adds it (Dockable.Clone, as far as Mono goes: see VboRun.NewTest).
+                var workspace = Melmevo.Tests.TestSuitePlugins.VboRun.NewTest(container.GetExports<PluginViewModelBase, IPluginParameter>().Single(e => e.Metadata.ProductIdentifier == "BAA").Value);
+                // Two files opened as the window opens a file (each stops at the Workspace's scan under Mono, as above).
+                foreach (string name in new[] { "first.vbo", "second.vbo" })
+                {
+                    string path = Path.Combine(this.folder, name);
+                    File.WriteAllText(path, "[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\n\r\n[column names]\r\nsats time lat long velocity\r\n\r\n[data]\r\n" +
+                        "008 101530.00 +03119.09973 +00058.49637 036.000\r\n008 101530.10 +03119.09973 +00058.49600 036.500\r\n");
+                    await Record.ExceptionAsync(() => new global::VBOXTestSuite.SessionRecordsDistributor().LoadOfflineFiles(hostId, new List<string> { path },
+                        new List<PluginViewModelBase> { workspace }, s => { }, p => { }, CancellationToken.None, false, null, null, null));
+                }
+
+                // The host's RemoveSession: its plug-ins are told before and after the session leaves the host.
+                var sessions = SessionsMaster.Instance.GetSessions(hostId);
+                workspace.GetService().SessionBeforeRemoveMain(workspace, sessions[0], false);
+                SessionsMaster.Instance.RemoveSession(sessions[0]);
+                workspace.GetService().SessionRemovedMain(workspace, sessions[0], false);
+
+                Assert.Same(sessions[1], Assert.Single(SessionsMaster.Instance.GetSessions(hostId)));
+            }
+        }
     }
 }
