@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
+using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase.Graph;
 using Melmevo.VBOXTestSuite.PluginBase.Map;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
@@ -16,10 +17,28 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>The saved settings of the plug-in's graphs, one per graph, applied when the plug-in is loaded.</summary>
         public List<GraphPersistence> GraphSettings { get; set; }
 
-        /// <summary>Each plug-in has its replay driver, which plays its sessions back.</summary>
+        /// <summary>
+        /// Each plug-in has its replay driver, which plays its sessions back and moves the plug-in's
+        /// graphs, map and video as they are at each of its events.
+        /// </summary>
         protected PluginViewModelBase()
         {
             TheReplayDriver = new ReplayDriver(this);
+            TheReplayDriver.PositionChangedByTimer += (sender, args) =>
+            {
+                GraphVMCollection?.ForEach(c => c.SetPositionAt(args, true));
+                if (HasMap)
+                {
+                    MapVM.SetPositionsAt(args);
+                }
+                if (HasVideo)
+                {
+                    VideoVM.SetPositionAt(args);
+                }
+            };
+            TheReplayDriver.Played += (sender, e) => GraphVMCollection?.ForEach(c => c.Played());
+            TheReplayDriver.Paused += (sender, e) => VideoVM?.Paused();
+            TheReplayDriver.Stopped += (sender, e) => VideoVM?.Stopped();
         }
 
         /// <summary>
