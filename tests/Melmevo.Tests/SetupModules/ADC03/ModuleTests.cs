@@ -71,5 +71,25 @@ namespace Melmevo.Tests.SetupModules.ADC03
             }
             File.Delete(file);
         }
+
+        [Fact]
+        public void AModuleSettingsFileMadeForAnotherUnitType_IsRefusedNamingBothUnits()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "DAC02_" + Guid.NewGuid().ToString("N") + ".rms");
+            File.WriteAllBytes(file, System.Text.Encoding.ASCII.GetBytes("DAC02 - $26 - 123456\n").Concat(new byte[16]).ToArray());
+            using (var setup = new ModuleSetupHarness(0x0F, '0', Marshal.SizeOf(Eeprom), null, SetupUI.SetupCatalogueTests.ProgramFolder()))
+            {
+                var module = Assert.IsType<ViewModel>(setup.Connect());
+
+                // the load command asks for the file through WPF's dialog, which Mono has not: the
+                // file is read as the command reads an .rms file
+                var arguments = new object[] { file, (short)module.UnitType, null, null, null };
+                Assert.False((bool)typeof(Melmevo.VBox.Setup.MelmevoModule).GetMethod("LoadRmsFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(module, arguments));
+
+                string nl = Environment.NewLine;
+                Assert.Equal("Melmevo Subtype File for incorrect unit" + nl + nl + "Melmevo Subtype File for DAC02" + nl + "Unit connected is ADC03", arguments[4]);
+            }
+            File.Delete(file);
+        }
     }
 }
