@@ -27,6 +27,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         private readonly Dictionary<string, PluginLevelSessionInfo> sessionInfos = new Dictionary<string, PluginLevelSessionInfo>();
         private PluginServiceBase service;
+        private bool isInOnlineMode;
 
         #region What the plug-in says about itself (overridden by each plug-in)
 
@@ -216,7 +217,19 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         #region The state of the data being read
 
-        public bool IsInOnlineMode { get; set; }
+        /// <summary>Online (connected to a unit) or offline; a change is passed to the plug-in's service.</summary>
+        public bool IsInOnlineMode
+        {
+            get => isInOnlineMode;
+            set
+            {
+                if (isInOnlineMode != value)
+                {
+                    isInOnlineMode = value;
+                    GetService().OnlineOfflineModeChanged(this, value);
+                }
+            }
+        }
 
         public bool IsActive { get; set; }
 
