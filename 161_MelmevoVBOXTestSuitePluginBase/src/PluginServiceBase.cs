@@ -80,7 +80,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 		/// <param name = "visible"></param>
 		protected void ShowOrHideContextIfExists(PluginViewModelBase plugin, LayoutContext context, bool visible)
 		{
-			plugin.Layout.ShowOrHideElementWithContextIfExists(context, visible);
+			plugin.Layout?.ShowOrHideElementWithContextIfExists(context, visible);
 		}
 		#endregion
 

@@ -33,7 +33,7 @@ namespace Melmevo.Tests.VBOXTestSuite
         }
 
         /// <summary>015's build output (tests/Melmevo.Tests/bin/{configuration}/net48 is five folders below the root).</summary>
-        private static string ProgramFolder()
+        internal static string ProgramFolder()
         {
             var tests = new DirectoryInfo(Path.GetDirectoryName(typeof(HostDataFileTests).Assembly.Location));
             return Path.Combine(tests.Parent.Parent.Parent.Parent.Parent.FullName, "015_VBOXTestSuite", "bin", tests.Parent.Name, "net48");
