@@ -7,6 +7,7 @@ using Melmevo.Utilities;
 using Melmevo.VBOXTestSuite.PluginBase.Graph;
 using Melmevo.VBOXTestSuite.PluginBase.Map;
 using Melmevo.VBOXTestSuite.PluginBase.Settings;
+using Melmevo.VBOXTestSuite.PluginBase.Video;
 
 namespace Melmevo.VBOXTestSuite.PluginBase
 {
@@ -42,9 +43,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         }
 
         /// <summary>
-        /// Readies the plug-in before its service initialises it: the graph list and the map exist,
-        /// a new test has new settings of the class its test conditions take, and the settings
-        /// know their plug-in.
+        /// Readies the plug-in before its service initialises it: the graph list, the map and the
+        /// video exist, a new test has new settings of the class its test conditions take, and the
+        /// settings know their plug-in.
         /// </summary>
         internal void Initialise()
         {
@@ -56,6 +57,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             if (MapVM == null)
             {
                 MapVM = new MapAreaViewModel(SessionInfos, this);
+            }
+            if (VideoVM == null)
+            {
+                VideoVM = new VideoAreaViewmodel(this);
             }
         }
 
