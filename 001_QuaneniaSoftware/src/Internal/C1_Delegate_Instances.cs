@@ -210,12 +210,12 @@ namespace QuaneniaSoftware.Internal
             // below gets a closing tag.
             builder.Append(@"<font color=""" + Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation.HtmlContentProvider.GetKeywordForegroundColor(this.GetStyleRegistry()).ToWebColor() + "\">");
             builder.Append(@"<font color=""" + Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation.HtmlContentProvider.GetTypeNameForegroundColor(this.GetStyleRegistry()).ToWebColor() + @""">");
-            // Type is read here without a null check, whereas the label above checks it, so a
-            // result with a null Type throws at this point when slots are off.
-            builder.Append(Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation.HtmlContentProvider.Escape(this.typeResult.Type.Name));
+            // Type is checked here as in the label above, so a result with a null Type writes an
+            // empty name and no docstring or module path.
+            builder.Append(Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation.HtmlContentProvider.Escape((this.typeResult.Type != null) ? this.typeResult.Type.Name : string.Empty));
             builder.Append("</font>");
-            base.AppendDocstring(builder, this.typeResult.Type.Docstring, this.docstringDisplayMode);
-            base.AppendModulePath(builder, this.typeResult.Type.DeclaringModule);
+            base.AppendDocstring(builder, (this.typeResult.Type != null) ? this.typeResult.Type.Docstring : null, this.docstringDisplayMode);
+            base.AppendModulePath(builder, (this.typeResult.Type != null) ? this.typeResult.Type.DeclaringModule : null);
             return builder.ToString();
         }
     }
