@@ -44,6 +44,15 @@ namespace Melmevo.Tests.PythonLanguage
         }
 
         [Fact]
+        public void IndentProvider_AfterYield_KeepsTheLevel()
+        {
+            ITextSnapshot afterYield = CreateDocument("def g():\n    yield 1\n").CurrentSnapshot;
+
+            // A yield does not end the generator's body, so the next line stays inside it.
+            Assert.Equal(4, new PythonIndentProvider().GetIndentAmount(new TextSnapshotOffset(afterYield, afterYield.Length), 4));
+        }
+
+        [Fact]
         public void IndentProvider_AfterReturnOrColon_MovesOneLevel()
         {
             PythonIndentProvider provider = new PythonIndentProvider();

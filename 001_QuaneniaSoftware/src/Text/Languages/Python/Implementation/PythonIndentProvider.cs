@@ -124,7 +124,6 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
 				case (Int32)PythonTokenId.Pass:
 				case (Int32)PythonTokenId.Raise:
 				case (Int32)PythonTokenId.Return:
-				case (Int32)PythonTokenId.Yield:
 					return true;
 			}
 			
