@@ -51,6 +51,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
 							// Names that start with a double underscore get the special style key.
 							StringBuilder htmlBuilder = new StringBuilder(String.Format(CultureInfo.InvariantCulture, "<span class=\"{0}\">", (classDeclaration.Name.Text.StartsWith("__", StringComparison.Ordinal) ? ProtectedNavigableSymbolColorizer.ElementKeySpecial : ProtectedNavigableSymbolColorizer.ElementKey)));
 							htmlBuilder.Append(HtmlContentProvider.Escape(classDeclaration.Name.Text));
+							htmlBuilder.Append("</span>");
 							
 							NavigableSymbol navigableSymbol = new NavigableSymbol() {
 								ContentProvider = new HtmlContentProvider(htmlBuilder.ToString()),
