@@ -502,24 +502,22 @@ namespace QuaneniaSoftware.Internal {
 		}
 		
 		/// <summary>
-		/// A non-negative index is looked up at once, not deferred, so it only finds types already
-		/// placed. With index -1, built-in names go to the built-in table and everything else
-		/// becomes a by-name reference.
+		/// A non-negative index is looked up only when the returned function runs, so it finds
+		/// types placed later. With index -1, built-in names go to the built-in table and
+		/// everything else becomes a by-name reference.
 		/// </summary>
-		private static ITypeReference LoadTypeReference(BinaryReader br, SerializationContext context) {
+		private static Func<ITypeReference> LoadTypeReference(BinaryReader br, SerializationContext context) {
 			int index = br.ReadInt32();
 			IModuleReference module = LoadModuleReference(br);
 			string name = context.InternString(br.ReadString());
 			if (index != -1)
-				return context.GetTypeAt(index);
+				return () => context.GetTypeAt(index);
 			
-			if ((module != null) && module.IsBuiltin)
-				return ModuleLoader.GetBuiltinTypes().GetAllTypes()[name];
-			
-			return new TypeReference() {
+			ITypeReference reference = ((module != null) && module.IsBuiltin) ? (ITypeReference)ModuleLoader.GetBuiltinTypes().GetAllTypes()[name] : new TypeReference() {
 				declaringModule = module,
 				typeName = name
 			};
+			return () => reference;
 		}
 		
 		private static TypeReferenceCollection LoadTypeReferences(BinaryReader br, SerializationContext context) {
@@ -527,12 +525,18 @@ namespace QuaneniaSoftware.Internal {
 			TypeReferenceCollection items = null;
 			if (count > 0) {
 				items = new TypeReferenceCollection();
-				while (count-- > 0) {
-					ITypeReference item = LoadTypeReference(br, context);
-					if (item != null)
-						items.Add(item);
-				}
-				items.SetReadOnly(true);
+				List<Func<ITypeReference>> resolvers = new List<Func<ITypeReference>>();
+				while (count-- > 0)
+					resolvers.Add(LoadTypeReference(br, context));
+				// Filled later because indices may refer to types not read yet.
+				context.DeferAction(() => {
+					foreach (Func<ITypeReference> resolver in resolvers) {
+						ITypeReference item = resolver();
+						if (item != null)
+							items.Add(item);
+					}
+					items.SetReadOnly(true);
+				});
 			}
 			
 			return items;
