@@ -181,8 +181,8 @@ namespace QuaneniaSoftware.Internal
 		}
 
 		/// <summary>
-		/// Equality looks only at the initialization range: two contexts with no range are equal
-		/// whatever their offsets or kinds.
+		/// Equality looks at the initialization range; two contexts with no range are equal
+		/// only when their offsets and kinds match.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -199,13 +199,13 @@ namespace QuaneniaSoftware.Internal
 			}
 			if (!initializationSnapshotRange.HasValue)
 			{
-				return true;
+				return this.SnapshotOffset.Equals(other.SnapshotOffset) && this.Kind == other.Kind;
 			}
 			return initializationSnapshotRange.GetValueOrDefault() == nullable.GetValueOrDefault();
 		}
 
 		/// <summary>
-		/// Hashes the offset, which Equals does not compare.
+		/// Hashes the offset.
 		/// </summary>
 		public override int GetHashCode()
 		{
