@@ -271,7 +271,7 @@ namespace QuaneniaSoftware.Internal { [SuppressMessage("Microsoft.Maintainabilit
 											// Get and handle the SimpleName
 											SimpleName intrinsicNameNode = attributeRef.Name;
 											if (intrinsicNameNode != null) {
-												intrinsicName = intrinsicNameNode.Text.Trim();
+												intrinsicName = intrinsicNameNode.Text?.Trim();
 												// The first definition recorded under a name wins.
 												// For methods, intrinsics is the class's field
 												// dictionary. A class-level "x = 1" in the body
@@ -306,7 +306,7 @@ namespace QuaneniaSoftware.Internal { [SuppressMessage("Microsoft.Maintainabilit
 
 								// Handle left side declarations as variable declarations of form: <name> = <expression>
 								if (leftExpression is SimpleName simpleName) {
-									intrinsicName = simpleName.Text.Trim();
+									intrinsicName = simpleName.Text?.Trim();
 									// Outside methods every plain-name assignment becomes a
 									// variable. Inside module-level functions these land in a
 									// throwaway dictionary, but they still enter the shared
@@ -1038,7 +1038,7 @@ namespace QuaneniaSoftware.Internal { [SuppressMessage("Microsoft.Maintainabilit
 											foreach (Expression leftExpression in leftExpressions) {
 												if (leftExpression.Id == PythonSyntaxNodeConstants.SimpleName) {
 													if (leftExpression is SimpleName simpleName) {
-														string name = simpleName.Text.Trim();
+														string name = simpleName.Text?.Trim();
 														// The first assignment to a name wins, and later
 														// reassignments in the class body are ignored.
 														if (!string.IsNullOrEmpty(name) && !varDefinitions.ContainsKey(name) && (assignment.RightExpression != null)) {

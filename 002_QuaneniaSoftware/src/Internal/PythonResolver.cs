@@ -211,7 +211,7 @@ internal class PythonResolver:
       return false;
     // The text is trimmed before comparing, so surrounding whitespace in the name node does not
     // stop a match.
-    string text = simpleName.Text.Trim();
+    string text = simpleName.Text?.Trim();
     if (string.IsNullOrEmpty(text))
       return false;
     if (name != null && text != name)
