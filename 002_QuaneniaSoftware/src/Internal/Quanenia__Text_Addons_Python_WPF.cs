@@ -236,7 +236,13 @@ namespace QuaneniaSoftware.Text.Languages.Python.Reflection.Implementation
         /// This is created on first access and bound to this project.
         /// </summary>
         public IResolver Resolver
-            => this.resolver ?? (this.resolver = new QuaneniaSoftware.Internal.PythonResolver((Project)this));
+        {
+            get
+            {
+                lock (this.resolverLock)
+                    return this.resolver ?? (this.resolver = new QuaneniaSoftware.Internal.PythonResolver((Project)this));
+            }
+        }
 
         public System.Collections.Generic.IList<string> SearchPaths
         {
