@@ -50,8 +50,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         protected override IEnumerator<IAstNode> GetChildrenEnumerator()
         {
-            foreach (IAstNode childNode in base.GetChildrenEnumerator())
-                yield return childNode;
+            using (IEnumerator<IAstNode> baseEnumerator = base.GetChildrenEnumerator())
+                while (baseEnumerator.MoveNext())
+                    yield return baseEnumerator.Current;
 
             if (LowerBoundExpression != null)
                 yield return LowerBoundExpression;
