@@ -22,8 +22,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         protected override IEnumerator<IAstNode> GetChildrenEnumerator()
         {
-            foreach (IAstNode childNode in base.GetChildrenEnumerator())
-                yield return childNode;
+            IEnumerator<IAstNode> baseEnumerator = base.GetChildrenEnumerator();
+            while (baseEnumerator.MoveNext())
+                yield return baseEnumerator.Current;
 
             if (Expression != null)
                 yield return Expression;
