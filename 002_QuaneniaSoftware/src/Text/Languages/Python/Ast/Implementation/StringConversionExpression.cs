@@ -22,8 +22,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         protected override IEnumerator<IAstNode> GetChildrenEnumerator()
         {
-            foreach (IAstNode childNode in base.GetChildrenEnumerator())
-                yield return childNode;
+            IEnumerator<IAstNode> baseChildren = base.GetChildrenEnumerator();
+            while (baseChildren.MoveNext())
+                yield return baseChildren.Current;
 
             if (ChildExpression != null)
                 yield return ChildExpression;
