@@ -44,6 +44,16 @@ namespace Melmevo.Tests.PythonLanguage
         }
 
         [Fact]
+        public void Lexer_LowerCaseHexNumber_IsOneToken()
+        {
+            ITextSnapshotReader reader = CreateDocument("x = 0xff\n").CurrentSnapshot.GetReader(4);
+            string text = reader.TokenText;
+            IToken token = reader.ReadToken();
+
+            Assert.Equal(PythonTokenId.NumberHexadecimal + ":0xff", token.Id + ":" + text);
+        }
+
+        [Fact]
         public void IndentProvider_AfterYield_KeepsTheLevel()
         {
             ITextSnapshot afterYield = CreateDocument("def g():\n    yield 1\n").CurrentSnapshot;

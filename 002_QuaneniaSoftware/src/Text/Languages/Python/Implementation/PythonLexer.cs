@@ -387,11 +387,11 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 
 					case 'X':
 						reader.Read();		// Consume 'X'
-						while ("1234567890ABCDEF_".IndexOf(reader.Peek()) != -1)
+						while ("1234567890ABCDEFabcdef_".IndexOf(reader.Peek()) != -1)
 						{
 							// If the '_' is the last digit, back up
 							if ((nextChar = reader.Read()) == '_')
-								if ("1234567890ABCDEF".IndexOf(reader.Peek()) == -1)
+								if ("1234567890ABCDEFabcdef".IndexOf(reader.Peek()) == -1)
 								{
 									reader.ReadReverse();
 									break;
