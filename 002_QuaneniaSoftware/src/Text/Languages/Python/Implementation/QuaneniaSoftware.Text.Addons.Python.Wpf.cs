@@ -655,10 +655,11 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
 												bool onlyIndexes = true;
 												int itemsWithIndexCount = 0;
 												foreach (QuaneniaSoftware.Text.Languages.Python.Ast.Implementation.SliceItem item in sliceExpression.Items) {
-													// One item with a first colon and a lower bound
-													// whose id is not 14021 keeps this a slicing. Every
-													// other item with a lower bound counts as an index.
-													if ((item != null) && item.HasFirstColon && (item.LowerBoundExpression != null) && (item.LowerBoundExpression.Id != 14021)) {
+													// One item with a first colon and either no lower bound
+													// or a lower bound whose id is not 14021 keeps this a
+													// slicing. Every other item with a lower bound counts
+													// as an index.
+													if ((item != null) && item.HasFirstColon && ((item.LowerBoundExpression == null) || (item.LowerBoundExpression.Id != 14021))) {
 														onlyIndexes = false;
 														break;
 													} else if (item.LowerBoundExpression != null)
