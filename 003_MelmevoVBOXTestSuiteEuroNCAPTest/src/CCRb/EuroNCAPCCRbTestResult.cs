@@ -134,9 +134,8 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRb
             var aMinMaxValue = lineResult.GetMinMaxValueFromStartOfTest("Accel-tg1").Value;
             double maxValue = aMinMaxValue.Item2;
             double minValue = aMinMaxValue.Item1;
-            // This writes the backing field directly, so no change notification is raised. A bound
-            // view keeps its old value until another property change.
-            this.evtDecelMaxMin = (AccelerationG)(Math.Abs(minValue) > Math.Abs(maxValue) ? minValue : maxValue);
+            // This goes through the property, so a change notification is raised for bound views.
+            this.EVTDecelMaxMin = (AccelerationG)(Math.Abs(minValue) > Math.Abs(maxValue) ? minValue : maxValue);
         }
 
         /// <summary>
