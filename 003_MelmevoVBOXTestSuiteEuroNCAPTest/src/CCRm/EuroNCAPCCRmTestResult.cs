@@ -16,7 +16,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRm
     private const double TargetVehicleConstantSpeedInKmh = 20;
     
     /// <summary>
-    /// This backs the result column and is also written directly from the FCW handler.
+    /// This backs the result column; the FCW handler and TAEB end write it through the property.
     /// </summary>
     private SpeedKilometresPerHour? evtSpeedVar;
 
@@ -73,7 +73,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRm
     {
       base.RecievedFCWSignal(lineResult);
       // This is the same deviation calculation as at TAEB start, but it is taken at the FCW signal
-      // and stored straight into the backing field.
+      // and stored through the property so that change notification fires.
       var (min, max) = lineResult.GetMinMaxValueFromStartOfTest("TargetSpd").Value;
 
       var maxDistance = Math.Abs(TargetVehicleConstantSpeedInKmh - max);
@@ -81,11 +81,11 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest.CCRm
 
       if (minDistance > maxDistance)
       {
-        this.evtSpeedVar = minDistance;
+        this.EVTSpeedVar = minDistance;
       }
       else
       {
-        this.evtSpeedVar = maxDistance;
+        this.EVTSpeedVar = maxDistance;
       }
     }
 
