@@ -306,7 +306,7 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
                 }
                 else
                 {
-                    speedVarTemp = (SpeedKilometresPerHour)(MinMax.Value.Min - MinMax.Value.Max);
+                    speedVarTemp = (SpeedKilometresPerHour?)((double?)StartSpeed - MinMax.Value.Max);
                 }
             }
         }
