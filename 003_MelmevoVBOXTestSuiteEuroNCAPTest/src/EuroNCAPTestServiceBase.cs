@@ -259,10 +259,13 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
             if (setting.XAccelChannel != null && !string.IsNullOrEmpty(setting.XAccelChannel.Name) && record.IsInSameGroupAsChannel(setting.XAccelChannel, plugin, session))
             {
                 var accelValue = record.GetChannelValue(setting.XAccelChannel.Name, plugin);
-                // Unlike the yaw rate branch, there is no null check here, so a record in this
-                // group must carry a value for the X acceleration channel.
-                var filteredValue = plugin.AccelFilter.GetNextValue(accelValue.Value);
-                record.AddOrModifyChannelValue(session, new MelmevoChannel("FilteredLngAccel", filteredValue), plugin, false);
+                // As in the yaw rate branch, a record in this group without a value for the X
+                // acceleration channel is skipped.
+                if (accelValue != null)
+                {
+                    var filteredValue = plugin.AccelFilter.GetNextValue(accelValue.Value);
+                    record.AddOrModifyChannelValue(session, new MelmevoChannel("FilteredLngAccel", filteredValue), plugin, false);
+                }
             }
 
             if (setting.YawRateChannel != null && !string.IsNullOrEmpty(setting.YawRateChannel.Name) && record.IsInSameGroupAsChannel(setting.YawRateChannel, plugin, session))
