@@ -163,8 +163,8 @@ namespace Melmevo.FileRoutines.Win
                             pr.StartInfo.FileName = Path.Combine(tempPath, "VciToRef.exe");
                             // The "DLC:" prefix goes directly in front of the VCI path, with no
                             // space between them.
-                            pr.StartInfo.Arguments = (saveDlc ? "DLC:" : "");
-                            pr.StartInfo.Arguments += vciFile;
+                            pr.StartInfo.Arguments = "\"" + (saveDlc ? "DLC:" : "");
+                            pr.StartInfo.Arguments += vciFile + "\"";
                             pr.Start();
                             pr.WaitForExit();
                             // The converter names its REF output after the VCI file in the same
