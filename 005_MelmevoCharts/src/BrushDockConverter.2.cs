@@ -23,6 +23,11 @@ namespace Melmevo.Charts
 
             var inputBrush = values[0] as Brush;
 
+            if (inputBrush == null)
+            {
+                return Binding.DoNothing;
+            }
+
             if (inputBrush is SolidColorBrush)
             {
                 return inputBrush;
@@ -45,8 +50,8 @@ namespace Melmevo.Charts
                 dock = Dock.Bottom;
             }
 
-            // A null or non-brush first value fails here, since the solid check returns only a
-            // real brush.
+            // A null or non-brush first value has already returned DoNothing above, so only a
+            // real brush reaches here.
             var returnBrush = inputBrush.Clone();
             returnBrush.RelativeTransform = GetDockTransform(dock);
             returnBrush.Freeze();
