@@ -791,7 +791,9 @@ namespace Melmevo.Charts
         private void CommandMoveToViewCenter_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             Graph graph = GetGraph(e);
-            // Unlike the handlers above, this one has no null check on the graph. The centre pixel
+            if (graph == null)
+                return;
+            // As in the handlers above, a missing graph leaves CanExecute false. The centre pixel
             // is floor((width-1)/2). Example: a width of 400 gives 199.
             e.CanExecute = graph.CursorLocalPosition != Math.Floor((graph.ActualWidth - 1) / 2);
         }
