@@ -114,7 +114,7 @@ namespace Melmevo.Charts
             }
             else if (newDataSource is IEnumerable<IEnumerable<IDataPoint>>)
             {
-                foreach (IList<IDataPoint> dataSeries in (IEnumerable<IList<IDataPoint>>)newDataSource)
+                foreach (IEnumerable<IDataPoint> dataSeries in (IEnumerable<IEnumerable<IDataPoint>>)newDataSource)
                 {
                     this.DataSeriesCollection.Add(new DataSeries<DataPoint>((IList<DataPoint>)dataSeries, true));
                 }
@@ -334,12 +334,15 @@ namespace Melmevo.Charts
                     {
                         foreach (var o in e.OldItems)
                         {
-                            // Series objects are removed by reference and disposed whether or not
+                            // Series objects are removed by reference and disposed only when
                             // they are Local.
                             if (o is IDataSeries)
                             {
                                 this.DataSeriesCollection.Remove((IDataSeries)o);
-                                ((IDataSeries)o).Dispose();
+                                if (((ChartData)o).Local)
+                                {
+                                    ((IDataSeries)o).Dispose();
+                                }
                             }
                             else
                             {
@@ -548,11 +551,10 @@ namespace Melmevo.Charts
             foreach (var group in fullGroups)
             {
                 var currentIndex = group.First().GraphIndex;
-                // The group is looked up by position, not by GraphIndex, so this relies on
-                // DataSeriesGroups being sorted and gap-free, with the group at position n holding
-                // GraphIndex n. CleanGraphIndex compacts and sorts the indices towards that
-                // layout.
-                var seriesCollection = DataSeriesGroups.ElementAtOrDefault(currentIndex);
+                // The group is looked up by its GraphIndex, so gaps or ordering in
+                // DataSeriesGroups do not place series in the wrong group. CleanGraphIndex
+                // compacts and sorts the indices.
+                var seriesCollection = DataSeriesGroups.FirstOrDefault(g => g.GraphIndex == currentIndex);
                 if (seriesCollection == null)
                 {
                     seriesCollection = new DataSeriesCollection();

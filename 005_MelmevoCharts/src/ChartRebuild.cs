@@ -269,12 +269,14 @@ namespace Melmevo.Charts
                 {
                     foreach (var dataSeries in e.OldItems)
                     {
-                        // A series removed from the source is disposed even when the caller
-                        // supplied it.
+                        // A series removed from the source is disposed only when it is Local.
                         if (dataSeries is IDataSeries)
                         {
                             DataSeriesCollection.Remove(dataSeries as IDataSeries);
-                            ((IDataSeries)dataSeries).Dispose();
+                            if (((ChartData)dataSeries).Local)
+                            {
+                                ((IDataSeries)dataSeries).Dispose();
+                            }
                         }
                         else
                         {
