@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -93,8 +94,8 @@ namespace Melmevo.Charts
                     // The number of decimals in the step's text sets the precision for comparing X
                     // values. For example, a step of 0.25 gives "0.25" and 2 digits, so values
                     // that differ only by floating-point noise compare equal. The text comes from
-                    // the current culture. If that culture writes no '.', the digit count stays 0.
-                    string subsampledStepString = subsampleOutput.Step.ToString();
+                    // the invariant culture, so the decimal separator is always '.'.
+                    string subsampledStepString = subsampleOutput.Step.ToString(CultureInfo.InvariantCulture);
                     int integralPartLength = subsampledStepString.IndexOf('.');
                     int decimalDigits = 0;
                     if (integralPartLength != -1 && subsampledStepString.Length > integralPartLength + 1)
@@ -115,10 +116,10 @@ namespace Melmevo.Charts
 
 
                     // The first scan walks right past invalid points and points still before the
-                    // cursor. It leaves i at the first valid point at or after the cursor, or past
+                    // cursor. It leaves i at the first valid point at or after the cursor, or at
                     // the last index.
                     for (minimum = subsampleOutput.GetDataPointAtIndex(i);
-                        i <= subsampledDataIndexRange.Max && (!minimum.IsValid || Math.Round(minimum.X, decimalDigits) < cursorTime);
+                        i < subsampledDataIndexRange.Max && (!minimum.IsValid || Math.Round(minimum.X, decimalDigits) < cursorTime);
                         minimum = subsampleOutput.GetDataPointAtIndex(++i))
                     {
                     }
@@ -258,7 +259,7 @@ namespace Melmevo.Charts
                     // after the cursor. For example, index 4 with step 0.5 gives ceil(4.005) = 5.
                     int subsampledDataIndexToStartFrom = subsampledDataIndexRange.Cap((int)Math.Ceiling(subsampledDataIndex + 0.01 * subsampleOutput.Step));
 
-                    string subSampledStepString = subsampleOutput.Step.ToString();
+                    string subSampledStepString = subsampleOutput.Step.ToString(CultureInfo.InvariantCulture);
                     int integralPartLength = subSampledStepString.IndexOf('.');
                     int decimalDigits = 0;
                     if (integralPartLength != -1 && subSampledStepString.Length > integralPartLength + 1)
