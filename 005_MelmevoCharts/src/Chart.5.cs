@@ -274,7 +274,7 @@ namespace Melmevo.Charts
          if (this.ActiveDataSeriesInfo == null)
          {
             // Set the ActiveDataSeriesInfo to the last one
-            this.ActiveDataSeriesInfo = this.Decks.Last().Graph.DataSeriesInfos.Where(
+            this.ActiveDataSeriesInfo = this.Decks.SelectMany(d => d.Graph.DataSeriesInfos).Where(
                dsi => !dsi.DataSeries.IsHiddenFromLegend).Last();
          }
          else
@@ -309,7 +309,7 @@ namespace Melmevo.Charts
          if (this.ActiveDataSeriesInfo == null)
          {
             // Set the ActiveDataSeriesInfo to the first one
-            this.ActiveDataSeriesInfo = this.Decks.First().Graph.DataSeriesInfos.Where(
+            this.ActiveDataSeriesInfo = this.Decks.SelectMany(d => d.Graph.DataSeriesInfos).Where(
                dsi => !dsi.DataSeries.IsHiddenFromLegend).First();
          }
          else
