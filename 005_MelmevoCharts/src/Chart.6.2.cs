@@ -943,7 +943,7 @@ namespace Melmevo.Charts
                 SetValue(DisplayedElementsProperty, chartElements);
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    Melmevo.WPF.Utilities.Extensions.ExportToImage(this, fileName, format);
+                    Melmevo.WPF.Utilities.Extensions.ExportToImage(this, fileName, format, jpegQuality, tiffCompression);
                     SetValue(DisplayedElementsProperty, originalChartElements);
                 }), System.Windows.Threading.DispatcherPriority.Render);
             }
