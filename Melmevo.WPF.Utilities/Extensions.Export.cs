@@ -28,9 +28,10 @@ namespace Melmevo.WPF.Utilities
         }
 
         /// <summary>
-        /// Saves the element's picture to <paramref name="fileName"/> (overwritten) in the given format.
+        /// Saves the element's picture to <paramref name="fileName"/> (overwritten) in the given format,
+        /// with the given JPEG quality (1 to 100) and TIFF compression.
         /// </summary>
-        public static void ExportToImage(this UIElement element, string fileName, GraphicsFileFormat format)
+        public static void ExportToImage(this UIElement element, string fileName, GraphicsFileFormat format, int jpegQuality = 75, TiffCompressOption tiffCompression = TiffCompressOption.Default)
         {
             BitmapEncoder encoder;
             switch (format)
@@ -42,10 +43,10 @@ namespace Melmevo.WPF.Utilities
                     encoder = new GifBitmapEncoder();
                     break;
                 case GraphicsFileFormat.JPG:
-                    encoder = new JpegBitmapEncoder();
+                    encoder = new JpegBitmapEncoder { QualityLevel = jpegQuality };
                     break;
                 case GraphicsFileFormat.TIF:
-                    encoder = new TiffBitmapEncoder();
+                    encoder = new TiffBitmapEncoder { Compression = tiffCompression };
                     break;
                 default:
                     encoder = new PngBitmapEncoder();

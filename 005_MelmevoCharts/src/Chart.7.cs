@@ -124,7 +124,7 @@ namespace Melmevo.Charts
 
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    Melmevo.WPF.Utilities.Extensions.ExportToImage(this, fileName, format);
+                    Melmevo.WPF.Utilities.Extensions.ExportToImage(this, fileName, format, jpegQuality, tiffCompression);
                     SetValue(DisplayedElementsProperty, originalChartElements);
                 }), DispatcherPriority.Render);
             }
