@@ -629,6 +629,8 @@ public partial class Chart : Control
         // for each instance so that charts never share threshold lines.
         SetValue(VerticalThresholdLinesPropertyKey,
             new FastBindingList<ThresholdLine>(new List<ThresholdLine>()));
+        // Each chart gets its own regions collection so that charts never share regions.
+        SetCurrentValue(RegionsProperty, new ObservableRangeCollection<Region>());
         // The groups and series collections are created before any handlers are attached, so later
         // code can assume they are not null.
         DataSeriesGroups = new ObservableRangeCollection<DataSeriesCollection>();
