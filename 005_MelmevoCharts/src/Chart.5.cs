@@ -731,6 +731,7 @@ namespace Melmevo.Charts
                this.moveCursorGraph = null;
                this.moveCursorStartValue = double.NaN;
                this.scrollTimer.Stop();
+               if (graph != null)
                {
                   var position = graph.ActiveAxisX.PointFromScreen(this.PointToScreen(navCommandArgs.Position.Value));
                   // On release the cursor is moved only when the pointer is inside the graph
@@ -885,10 +886,13 @@ namespace Melmevo.Charts
                   this.moveVerticalThresholdGraph = null;
                   this.moveVerticalThresholdStartValue = double.NaN;
                   this.scrollTimer.Stop();
-                  var position = graph.ActiveAxisX.PointFromScreen(this.PointToScreen(navCommandArgs.Position.Value));
-                  if (position.X >= 0 && position.X < graph.ActualWidth)
+                  if (graph != null)
                   {
-                     this.MoveVerticalThresholdLine(graph, position);
+                     var position = graph.ActiveAxisX.PointFromScreen(this.PointToScreen(navCommandArgs.Position.Value));
+                     if (position.X >= 0 && position.X < graph.ActualWidth)
+                     {
+                        this.MoveVerticalThresholdLine(graph, position);
+                     }
                   }
 
                   // Runs with the line chosen at Begin, which may be null. CanExecute decides

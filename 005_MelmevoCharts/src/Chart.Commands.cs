@@ -134,9 +134,9 @@ namespace Melmevo.Charts {
 
         private void CommandSwitchToPreviousDataSeries_Executed(object sender, ExecutedRoutedEventArgs e) {
             if (ActiveDataSeriesInfo == null) {
-                // With nothing active, stepping backwards starts at the last visible series of the
-                // last deck.
-                ActiveDataSeriesInfo = Decks.Last().Graph.DataSeriesInfos.Where(dsi => dsi.DataSeries.IsHiddenFromLegend == false).Last();
+                // With nothing active, stepping backwards starts at the last visible series of all
+                // decks.
+                ActiveDataSeriesInfo = Decks.SelectMany(d => d.Graph.DataSeriesInfos).Where(dsi => dsi.DataSeries.IsHiddenFromLegend == false).Last();
             }
             else {
                 // All series of all decks are walked as one flat list, so stepping crosses from
@@ -155,7 +155,7 @@ namespace Melmevo.Charts {
 
         private void CommandSwitchToNextDataSeries_Executed(object sender, ExecutedRoutedEventArgs e) {
             if (ActiveDataSeriesInfo == null) {
-                ActiveDataSeriesInfo = Decks.First().Graph.DataSeriesInfos.Where(dsi => dsi.DataSeries.IsHiddenFromLegend == false).First();
+                ActiveDataSeriesInfo = Decks.SelectMany(d => d.Graph.DataSeriesInfos).Where(dsi => dsi.DataSeries.IsHiddenFromLegend == false).First();
             }
             else {
                 var nextDataSeriesInfo = Decks.SelectMany(d => d.Graph.DataSeriesInfos).ToList();
@@ -465,11 +465,13 @@ namespace Melmevo.Charts {
                     moveCursorGraph = null;
                     moveCursorStartValue = double.NaN;
                     scrollTimer.Stop();
-                    var finalPosition = graph.ActiveAxisX.PointFromScreen(PointToScreen(args.Position.Value));
-                    // Only a release inside the graph's width moves the cursor. A release outside
-                    // leaves the position set by auto-scroll.
-                    if (finalPosition.X >= 0 && finalPosition.X < graph.ActualWidth) {
-                        MoveCursor(graph, finalPosition);
+                    if (graph != null) {
+                        var finalPosition = graph.ActiveAxisX.PointFromScreen(PointToScreen(args.Position.Value));
+                        // Only a release inside the graph's width moves the cursor. A release outside
+                        // leaves the position set by auto-scroll.
+                        if (finalPosition.X >= 0 && finalPosition.X < graph.ActualWidth) {
+                            MoveCursor(graph, finalPosition);
+                        }
                     }
                     CursorDragFinishedCommand?.Execute(null);
                     break;
@@ -572,9 +574,11 @@ namespace Melmevo.Charts {
                     moveVerticalThresholdGraph = null;
                     moveVerticalThresholdStartValue = double.NaN;
                     scrollTimer.Stop();
-                    var finalPosition = graph.ActiveAxisX.PointFromScreen(PointToScreen(args.Position.Value));
-                    if (finalPosition.X >= 0 && finalPosition.X < graph.ActualWidth) {
-                        MoveVerticalThresholdLine(graph, finalPosition);
+                    if (graph != null) {
+                        var finalPosition = graph.ActiveAxisX.PointFromScreen(PointToScreen(args.Position.Value));
+                        if (finalPosition.X >= 0 && finalPosition.X < graph.ActualWidth) {
+                            MoveVerticalThresholdLine(graph, finalPosition);
+                        }
                     }
 
                     // The drag is reported once, on release, with the line chosen at Start. This
