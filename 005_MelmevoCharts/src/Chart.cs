@@ -790,6 +790,7 @@ namespace Melmevo.Charts
             // Each list and collection is created per instance here rather than as a metadata
             // default. A default object in metadata would be one instance shared by every Chart.
             this.SetValue(VerticalThresholdLinesPropertyKey, new FastBindingList<ThresholdLine>(new List<ThresholdLine>()));
+            this.SetCurrentValue(RegionsProperty, new ObservableRangeCollection<Region>());
             this.DataSeriesGroups = new ObservableRangeCollection<DataSeriesCollection>();
             // This runs after DataSeriesGroups is assigned. The change callback on this property
             // therefore already sees a non-null groups collection.
