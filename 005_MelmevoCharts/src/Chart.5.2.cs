@@ -132,9 +132,9 @@ namespace Melmevo.Charts
 
                     if (minimum != null)
                     {
-                        // If the search lands on the cursor's own X, nothing moved. The series
-                        // lookup is repeated and the loop tries again with whatever series it
-                        // returns.
+                        // If the search lands on the cursor's own X, nothing moved. Unless that
+                        // is the first point, the series lookup is repeated and the loop tries
+                        // again with whatever series it returns.
                         if (graph.CursorValue != minimum.X)
                         {
                             graph.CursorValue = minimum.X;
@@ -149,7 +149,7 @@ namespace Melmevo.Charts
                         }
                         else
                         {
-                            repeatStep = true;
+                            repeatStep = i > 0;
                             dataSeriesInfo = GetNonEmptyDataSeriesToStepToMoveLeft();
 
                             if (dataSeriesInfo == null || dataSeriesInfo.Step <= 0d)
@@ -307,7 +307,7 @@ namespace Melmevo.Charts
                         }
                         else
                         {
-                            repeatStep = true;
+                            repeatStep = i < subsampledDataIndexRange.Max;
                             dataSeriesInfo = GetNonEmptyDataSeriesToStepToMoveRight();
 
                             if (dataSeriesInfo == null || dataSeriesInfo.Step <= 0d)

@@ -187,7 +187,7 @@ namespace Melmevo.Charts
                     // gives "0.25", which is 2 places, so a pos of 12.2500000001 rounds to 12.25.
                     // An integral Step has no '.' and gives 0 places. A trailing '.' also counts
                     // as 0.
-                    string sampleStr = subsampledData.Step.ToString();
+                    string sampleStr = subsampledData.Step.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     int dotIndex = sampleStr.IndexOf('.');
                     int decimalPlacesSamplePeriod = 0;
                     if ((dotIndex != -1) && (dotIndex < sampleStr.Length - 1))
@@ -214,7 +214,7 @@ namespace Melmevo.Charts
                     // after pos. Invalid (blank) samples are skipped, so a gap does not stop the
                     // walk early.
                     while (
-                        (index <= indexRange.Max) && (!dataPoint.IsValid ||
+                        (index < indexRange.Max) && (!dataPoint.IsValid ||
                         (Math.Round(dataPoint.X, decimalPlacesSamplePeriod) < pos)))
                     {
                         dataPoint = subsampledData.GetDataPointAtIndex(++index);
@@ -247,9 +247,9 @@ namespace Melmevo.Charts
                         }
                         else
                         {
-                            // Only the series is fetched again here. The loop repeats for as long
-                            // as the sample it finds equals the current cursor value.
-                            sameSample = true;
+                            // Only the series is fetched again here. The loop repeats while the
+                            // sample it finds equals the current cursor value and is not the first.
+                            sameSample = index > 0;
                             dataSeriesInfo = GetNonEmptyDataSeriesToStepToMoveLeft();
                             if ((null == dataSeriesInfo) || (dataSeriesInfo.Step <= 0))
                             {
@@ -367,7 +367,7 @@ namespace Melmevo.Charts
                     // more than the current position.
                     int index = indexRange.Cap((int)Math.Ceiling(exactIndex + 0.01 * subsampledData.Step));
 
-                    string sampleStr = subsampledData.Step.ToString();
+                    string sampleStr = subsampledData.Step.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     int dotIndex = sampleStr.IndexOf('.');
                     int decimalPlacesSamplePeriod = 0;
                     if ((dotIndex != -1) && (dotIndex < sampleStr.Length - 1))
@@ -420,7 +420,8 @@ namespace Melmevo.Charts
                         }
                         else
                         {
-                            sameSample = true;
+                            // The loop repeats only while the sample found is not the last.
+                            sameSample = index < indexRange.Max;
                             dataSeriesInfo = GetNonEmptyDataSeriesToStepToMoveRight();
                             if ((null == dataSeriesInfo) || (dataSeriesInfo.Step <= 0))
                             {
@@ -990,7 +991,7 @@ namespace Melmevo.Charts
             foreach (Graph g in Decks.Select(d => d.Graph))
             {
                 //Check if there is a graph at that location
-                HitTestResult hit = VisualTreeHelper.HitTest(this, Mouse.PrimaryDevice.GetPosition(this));
+                HitTestResult hit = VisualTreeHelper.HitTest(g, Mouse.PrimaryDevice.GetPosition(g));
                 if (hit != null)
                 {
                     return g;
