@@ -58,9 +58,8 @@ namespace Melmevo.Charts
             }
             else if (newDataSource is IEnumerable<IEnumerable<IDataPoint>>)
             {
-                // This requires each inner sequence to be an IList<IDataPoint> and each series to
-                // be an IList<DataPoint>.
-                foreach (var series in newDataSource as IEnumerable<IList<IDataPoint>>)
+                // This requires each series to be an IList<DataPoint>.
+                foreach (var series in newDataSource as IEnumerable<IEnumerable<IDataPoint>>)
                 {
                     DataSeriesCollection.Add(new DataSeries<DataPoint>(series as IList<DataPoint>, true));
                 }
@@ -447,9 +446,8 @@ namespace Melmevo.Charts
 
             // Process each line to determine where to plot the point
             var newThresholdLines = new List<ThresholdLine>();
-            // This SelectMany does not skip a null VerticalThresholdLines, unlike the loops above
-            // and below it.
-            foreach (var line in DataSeriesCollection.SelectMany(ds => ds.VerticalThresholdLines))
+            // A null VerticalThresholdLines is skipped, as in the loops above and below it.
+            foreach (var line in DataSeriesCollection.Select(ds => ds.VerticalThresholdLines).Where(tls => tls != null).SelectMany(tls => tls))
             {
                 // Filter out identical lines
                 if (newThresholdLines.All(c => c.Key != line.Key || c.Value != line.Value))
@@ -491,10 +489,9 @@ namespace Melmevo.Charts
             foreach (var group in seriesToAdd.GroupBy(s => s.GraphIndex).OrderBy(g => g.Key))
             {
                 int groupIndex = group.First().GraphIndex;
-                // The group is looked up by list position, not by its GraphIndex property. This
-                // relies on the group at position N having GraphIndex N, which CleanGraphIndex
-                // maintains. An index past the end creates a new group.
-                var existingGroup = DataSeriesGroups.ElementAtOrDefault(groupIndex);
+                // The group is looked up by its GraphIndex property. When no group has that
+                // index, a new group is created.
+                var existingGroup = DataSeriesGroups.FirstOrDefault(g => g.GraphIndex == groupIndex);
 
                 if (existingGroup == null)
                 {
