@@ -603,6 +603,11 @@ namespace Melmevo.Charts
         /// </summary>
         private static void ZoomAxis(Graph graph, Axis axis, ZoomArgs args)
         {
+            if (axis == null)
+            {
+                return;
+            }
+
             // A full zoom-out with no zoom point, on an axis bound to a DataSeriesCollection,
             // restores the first series' DefaultRangeY on every series instead of zooming the
             // axis. This only happens when that default is not the default struct value.

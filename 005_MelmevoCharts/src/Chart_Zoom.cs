@@ -184,6 +184,11 @@ public partial class Chart
 
     private static void ZoomAxis(Graph graph, Axis axis, ZoomArgs args)
     {
+        if (axis == null)
+        {
+            return;
+        }
+
         // Specified double.MaxValue to be a special ratio, such that an axis which is bound to a property of DataSeriesCollection, will be
         // defaulted to its parent DataSeriesCollection.DefaultRangeY. See CR #24342.
         if (axis.DataContext as DataSeriesCollection != null
