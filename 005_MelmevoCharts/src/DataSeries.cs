@@ -950,6 +950,8 @@ namespace Melmevo.Charts
                 return;
 
             DataLock.EnterWriteLock();
+            try
+            {
 
             // An ObservableRangeCollection raises its own Add event, which reaches listeners
             // through the forwarded subscription. A List raises nothing, so the event is raised by
@@ -960,24 +962,30 @@ namespace Melmevo.Charts
             }
             else if (dataPointList != null)
             {
-                dataPointList.AddRange(newData);
+                var added = newData.ToList();
+                dataPointList.AddRange(added);
 
                 // Listeners are called while the write lock is still held. With
                 // ReaderWriterLockSlim's default no-recursion policy, a handler on this thread
                 // that enters DataLock throws LockRecursionException.
-                OnDataCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newData));
+                OnDataCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added));
             }
             else if (dataPoints != null)
             {
-                foreach (var d in newData)
+                var added = newData.ToList();
+                foreach (var d in added)
                 {
                     dataPoints.Add(d);
                 }
 
-                OnDataCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newData));
+                OnDataCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added));
             }
 
-            DataLock.ExitWriteLock();
+            }
+            finally
+            {
+                DataLock.ExitWriteLock();
+            }
         }
 
         
@@ -1026,6 +1034,8 @@ namespace Melmevo.Charts
                 return;
 
             DataLock.EnterWriteLock();
+            try
+            {
 
             dataPoints.Add(dataPoint);
 
@@ -1036,7 +1046,11 @@ namespace Melmevo.Charts
                 OnDataCollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new[] { dataPoint }));
             }
 
-            DataLock.ExitWriteLock();
+            }
+            finally
+            {
+                DataLock.ExitWriteLock();
+            }
         }
 
         /// <summary>
