@@ -211,7 +211,7 @@ namespace Melmevo.Charts
                 
                 // Each distinct original graph index is a slot to reopen; series without an
                 // original index keep their current one.
-                var groupUsed = this.OrderBy(c => c.OriginalGraphIndex ?? c.GraphIndex).Select(d => d.OriginalGraphIndex ?? d.GraphIndex).ToList();
+                var groupUsed = this.OrderBy(c => c.OriginalGraphIndex ?? c.GraphIndex).Select(d => d.OriginalGraphIndex ?? d.GraphIndex).Distinct().ToList();
                 foreach (var item in groupUsed)
                 {
                     if (item != this.GraphIndex)

@@ -220,7 +220,7 @@ namespace Melmevo.Charts
                 }).Select(d =>
                 {
                     return d.OriginalGraphIndex ?? d.GraphIndex;
-                }).ToList())
+                }).Distinct().ToList())
                 {
                     if (i != this.GraphIndex)
                     {
