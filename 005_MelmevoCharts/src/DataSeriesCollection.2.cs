@@ -138,8 +138,8 @@ namespace Melmevo.Charts
                             maxMergeOrder++;
                         }
                         // Closes the gap left by the removed graph: every graph after the source
-                        // moves down by one index.
-                        if (sourceData.GraphIndex > this.GraphIndex)
+                        // moves down by one index. A graph dropped on itself leaves no gap.
+                        if (this.GraphIndex != targetds.GraphIndex && sourceData.GraphIndex > this.GraphIndex)
                         {
                             sourceData.GraphIndex--;
                         }

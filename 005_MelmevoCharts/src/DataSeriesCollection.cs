@@ -145,7 +145,7 @@ namespace Melmevo.Charts
                         }
                         // Closes the gap left by the emptied index. The target and moved series
                         // shift too, so they stay together.
-                        if (sr.GraphIndex > GraphIndex)
+                        if (GraphIndex != targetds.GraphIndex && sr.GraphIndex > GraphIndex)
                         {
                             sr.GraphIndex--;
                         }
