@@ -164,10 +164,10 @@ namespace Melmevo.Charts
             else if (e.Action == NotifyCollectionChangedAction.Remove)
             {
                 // After a removal, the merged state and the main graph of the remaining series
-                // must be recomputed. This cast assumes the collection is a DataSeriesCollection.
+                // must be recomputed. Only a DataSeriesCollection can recompute them.
                 RemoveDataSeries(e.OldItems.Cast<IDataSeries>());
-                ((DataSeriesCollection)DataSeriesCollection).RefreshHasMerged();
-                ((DataSeriesCollection)DataSeriesCollection).RefreshMainGraph();
+                (DataSeriesCollection as DataSeriesCollection)?.RefreshHasMerged();
+                (DataSeriesCollection as DataSeriesCollection)?.RefreshMainGraph();
             }
             else if (e.Action == NotifyCollectionChangedAction.Reset)
             {
@@ -191,7 +191,7 @@ namespace Melmevo.Charts
             // Removes the handlers before adding them again below, so each list is subscribed only
             // once no matter how often this runs. Weak handlers keep the series' lists from
             // holding this Deck alive.
-            foreach (ObservableRangeCollection<ThresholdLine> tls in DataSeriesCollection.Select(ds => ds.ThresholdLines).Where(tls => tls != null))
+            foreach (ObservableRangeCollection<ThresholdLine> tls in (DataSeriesCollection ?? Enumerable.Empty<IDataSeries>()).Select(ds => ds.ThresholdLines).Where(tls => tls != null))
             {
                 WeakEventManager<ObservableRangeCollection<ThresholdLine>, NotifyCollectionChangedEventArgs>.RemoveHandler(tls, nameof(tls.CollectionChanged), OnDataSeriesThresholdLinesCollectionChanged);
             }
@@ -200,12 +200,12 @@ namespace Melmevo.Charts
             // of all the series' lines.
             ThresholdLines.Clear();
 
-            foreach (ThresholdLine tl in DataSeriesCollection.Select(ds => ds.ThresholdLines).Where(tls => tls != null).SelectMany(tls => tls))
+            foreach (ThresholdLine tl in (DataSeriesCollection ?? Enumerable.Empty<IDataSeries>()).Select(ds => ds.ThresholdLines).Where(tls => tls != null).SelectMany(tls => tls))
             {
                 ThresholdLines.Add(tl);
             }
 
-            foreach (ObservableRangeCollection<ThresholdLine> tls in DataSeriesCollection.Select(ds => ds.ThresholdLines).Where(tls => tls != null))
+            foreach (ObservableRangeCollection<ThresholdLine> tls in (DataSeriesCollection ?? Enumerable.Empty<IDataSeries>()).Select(ds => ds.ThresholdLines).Where(tls => tls != null))
             {
                 WeakEventManager<ObservableRangeCollection<ThresholdLine>, NotifyCollectionChangedEventArgs>.AddHandler(tls, nameof(tls.CollectionChanged), OnDataSeriesThresholdLinesCollectionChanged);
             }
@@ -411,8 +411,8 @@ namespace Melmevo.Charts
         }
 
         /// <summary>
-        /// The default is one collection instance held in metadata, so every Deck that does not set
-        /// Regions shares that same collection.
+        /// The metadata default is one shared collection instance, so each Deck sets its own
+        /// collection in the constructor.
         /// </summary>
         public static readonly DependencyProperty RegionsProperty =
             DependencyProperty.Register(nameof(Regions), typeof(ObservableRangeCollection<Region>),
@@ -460,7 +460,7 @@ namespace Melmevo.Charts
         public BindingList<ThresholdLine> ThresholdLines
         {
             get => (BindingList<ThresholdLine>)GetValue(ThresholdLinesProperty);
-            set => SetValue(ThresholdLinesProperty, value);
+            set => SetValue(ThresholdLinesPropertyKey, value);
         }
 
         public static readonly DependencyProperty VerticalThresholdLinesProperty =
@@ -656,6 +656,7 @@ namespace Melmevo.Charts
             // Set per instance so Decks never share one threshold list. RebuildThresholdLineList
             // depends on this list being non-null.
             SetValue(ThresholdLinesPropertyKey, new BindingList<ThresholdLine>());
+            SetCurrentValue(RegionsProperty, new ObservableRangeCollection<Region>());
         }
 
         #endregion
