@@ -34,6 +34,9 @@ namespace Melmevo.Charts
         private Axis leftAxis;
         private Axis rightAxis;
         private IEnumerable<IDataSeries> seriesToAddOnApplyTemplate;
+        // Series whose infos are still being built; RemoveDataSeries takes series out, so their
+        // infos are dropped when they arrive.
+        private readonly HashSet<IDataSeries> pendingSeries = new HashSet<IDataSeries>();
 
         /// <summary>
         /// Grid pens use the system dark colors with a low alpha (40 of 255 for minor, 64 for
@@ -725,6 +728,7 @@ namespace Melmevo.Charts
             // still reach the handler.
             seriesToAdd.ToList().ForEach(c =>
                 c.PropertyChanged += DataSeries_PropertyChanged);
+            pendingSeries.UnionWith(seriesToAdd);
 
             // Suspend all DataSeriesInfo line generation updates.
             graph.SuspendLineUpdates();
@@ -775,6 +779,16 @@ namespace Melmevo.Charts
                 // collection.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    // Series removed while their infos were being built are dropped here.
+                    foreach (DataSeriesInfo info in newDataSeriesInfos.ToArray())
+                    {
+                        if (!pendingSeries.Remove(info.DataSeries))
+                        {
+                            newDataSeriesInfos.Remove(info);
+                            info.Dispose();
+                        }
+                    }
+
                     ObservableRangeCollection<DataSeriesInfo> dataSeriesInfosCollection = DataSeriesInfos;
                     // Can be null if the Deck unloaded while the task was running. In that case
                     // the new infos are dropped, but line updates are still resumed.
@@ -820,6 +834,7 @@ namespace Melmevo.Charts
         {
             seriesToRemove.ToList().ForEach(c =>
                 c.PropertyChanged -= DataSeries_PropertyChanged);
+            pendingSeries.ExceptWith(seriesToRemove);
 
             // Suspend all DataSeriesInfo line generation updates.
             graph.SuspendLineUpdates();

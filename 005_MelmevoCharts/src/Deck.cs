@@ -45,6 +45,12 @@ namespace Melmevo.Charts
         private IEnumerable<IDataSeries> seriesToAddOnApplyTemplate;
 
         /// <summary>
+        /// Series handed to AddDataSeries whose infos have not been inserted yet. RemoveDataSeries
+        /// takes series out, so their infos are dropped when they arrive.
+        /// </summary>
+        private readonly HashSet<IDataSeries> pendingSeries = new();
+
+        /// <summary>
         /// Minor grid lines use alpha 40 and major ones alpha 64 over the system dark colours, so
         /// major lines draw more strongly than minor ones.
         /// </summary>
@@ -262,6 +268,8 @@ namespace Melmevo.Charts
             // Each instance gets its own list, set through the key because the property is
             // read-only. A list given as metadata default would be shared by every Deck.
             SetValue(ThresholdLinesPropertyKey, new BindingList<ThresholdLine>());
+            // Each instance gets its own regions collection as well.
+            SetCurrentValue(RegionsProperty, new ObservableRangeCollection<Region>());
         }
 
         /// <summary>
@@ -392,13 +400,12 @@ namespace Melmevo.Charts
                     RemoveDataSeries(e.OldItems.Cast<IDataSeries>());
                     AddDataSeries(e.NewItems.Cast<IDataSeries>());
                     break;
-                // This branch requires the bound collection to be a DataSeriesCollection; any
-                // other ObservableRangeCollection throws InvalidCastException here. Merge state
-                // and the main graph are refreshed only for removals.
+                // Merge state and the main graph are refreshed only for removals, and only when
+                // the bound collection is a DataSeriesCollection.
                 case NotifyCollectionChangedAction.Remove:
                     RemoveDataSeries(e.OldItems.Cast<IDataSeries>());
-                    ((DataSeriesCollection)DataSeriesCollection).RefreshHasMerged();
-                    ((DataSeriesCollection)DataSeriesCollection).RefreshMainGraph();
+                    (DataSeriesCollection as DataSeriesCollection)?.RefreshHasMerged();
+                    (DataSeriesCollection as DataSeriesCollection)?.RefreshMainGraph();
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     // The ToArray copy is needed because RemoveDataSeries removes entries from
@@ -419,6 +426,11 @@ namespace Melmevo.Charts
         /// </summary>
         private void RebuildThresholdLineList()
         {
+            if (DataSeriesCollection == null)
+            {
+                ThresholdLines.Clear();
+                return;
+            }
             // This query is lazy. Both loops below evaluate it again against the current
             // DataSeriesCollection, so handlers are removed from and added to the same set of
             // lists.
@@ -433,7 +445,7 @@ namespace Melmevo.Charts
             // The flattened list is rebuilt from scratch on every change. Each Add raises its own
             // ListChanged on the BindingList.
             ThresholdLines.Clear();
-            foreach (var tl in DataSeriesCollection.SelectMany(ds => ds.ThresholdLines))
+            foreach (var tl in thresholdLineCollections.SelectMany(tls => tls))
             {
                 ThresholdLines.Add(tl);
             }
@@ -667,7 +679,7 @@ namespace Melmevo.Charts
         public BindingList<ThresholdLine> ThresholdLines
         {
             get { return (BindingList<ThresholdLine>)GetValue(ThresholdLinesProperty); }
-            set { SetValue(ThresholdLinesProperty, value); }
+            set { SetValue(ThresholdLinesPropertyKey, value); }
         }
 
         /// <summary>
@@ -931,6 +943,7 @@ namespace Melmevo.Charts
 
             // React to data changes of the added series
             seriesToAdd.ToList().ForEach(c => c.PropertyChanged += DataSeries_PropertyChanged);
+            pendingSeries.UnionWith(seriesToAdd);
 
             // Suspend updates while adding the series, so that we don't attempt to reposition/redraw the legend and various axes unnecessarily
             graph.SuspendLineUpdates();
@@ -987,6 +1000,16 @@ namespace Melmevo.Charts
                 // is the graph's collection and its change notifications reach UI bindings.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    // Series removed while their infos were being built are dropped here.
+                    foreach (var info in newDataSeriesInfos.ToArray())
+                    {
+                        if (!pendingSeries.Remove(info.DataSeries))
+                        {
+                            newDataSeriesInfos.Remove(info);
+                            info.Dispose();
+                        }
+                    }
+
                     // If first series added update DataSeriesInfos.
                     // Direct add won't be animated
                     if (DataSeriesInfos is not null)
@@ -1041,6 +1064,7 @@ namespace Melmevo.Charts
         {
             // Stop reacting to events from DataSeries which are being removed
             seriesToRemove.ToList().ForEach(c => c.PropertyChanged -= DataSeries_PropertyChanged);
+            pendingSeries.ExceptWith(seriesToRemove);
 
             // We are removing this Series from the Graph.
             graph.SuspendLineUpdates();
