@@ -101,6 +101,7 @@ namespace Melmevo.Charts
             SizeChanged += OnSizeChanged;
             IsVisibleChanged += OnIsVisibleChanged;
             DataSeriesInfos = new ObservableRangeCollection<DataSeriesInfo>();
+            SetCurrentValue(RegionsProperty, new ObservableRangeCollection<Region>());
         }
 
         #endregion
@@ -1415,9 +1416,13 @@ namespace Melmevo.Charts
             }
             else if (e.Action == NotifyCollectionChangedAction.Reset)
             {
+                if (oldDataSeriesInfos == null)
+                {
+                    oldDataSeriesInfos = lines.Select(l => l.SeriesInfo).Where(s => s != null).Distinct().ToArray();
+                }
                 if (oldDataSeriesInfos != null)
                 {
-                    foreach (DataSeriesInfo dataSeriesInfo in e.OldItems)
+                    foreach (DataSeriesInfo dataSeriesInfo in oldDataSeriesInfos)
                     {
                         dataSeriesInfo.CollectionChanged -= OnDataSeriesInfoCollectionChanged;
                         dataSeriesInfo.PropertyChanged -= OnDataSeriesInfoPropertyChanged;
@@ -1481,7 +1486,7 @@ namespace Melmevo.Charts
                     Axis axisX = seriesInfo.Axes.FirstOrDefault(a => a != null && a.Orientation == Orientation.Horizontal);
                     if (axisX == null)
                     {
-                        axisX = (from c in this.FindVisualParent<Chart>().FindVisualChildren<Axis>() where c.Orientation == Orientation.Horizontal select c).First();
+                        axisX = (from c in this.FindVisualParent<Chart>().FindVisualChildren<Axis>() where c.Orientation == Orientation.Horizontal select c).FirstOrDefault();
                     }
                     if (axisX != null)
                     {
@@ -1493,7 +1498,7 @@ namespace Melmevo.Charts
                     Axis axisY = seriesInfo.Axes.FirstOrDefault(a => a != null && a.Orientation == Orientation.Vertical);
                     if (axisY == null)
                     {
-                        axisY = (from c in this.FindVisualParent<Deck>().FindVisualChildren<Axis>() where c.Orientation == Orientation.Vertical select c).First();
+                        axisY = (from c in this.FindVisualParent<Deck>().FindVisualChildren<Axis>() where c.Orientation == Orientation.Vertical select c).FirstOrDefault();
                     }
                     if (axisY != null)
                     {
@@ -1578,7 +1583,7 @@ namespace Melmevo.Charts
                 }
                 else
                 {
-                    if (!dataRange.IsEmpty && (!axis.AbsoluteRange.Contains(dataRange) || !(dataRange != axis.AbsoluteRange)))
+                    if (!dataRange.IsEmpty && (axis.AbsoluteRange.Contains(dataRange) && !(dataRange != axis.AbsoluteRange)))
                     {
                         continue;
                     }

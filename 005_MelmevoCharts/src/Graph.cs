@@ -1801,7 +1801,7 @@ namespace Melmevo.Charts
                     if (horizontalAxis == null)
                     {
                         horizontalAxis = this.FindVisualParent<Chart>()
-                            .FindVisualChildren<Axis>().First(a => a.Orientation == Orientation.Horizontal);
+                            .FindVisualChildren<Axis>().FirstOrDefault(a => a.Orientation == Orientation.Horizontal);
                     }
                     if (horizontalAxis != null)
                     {
@@ -1815,7 +1815,7 @@ namespace Melmevo.Charts
                     if (verticalAxis == null)
                     {
                         verticalAxis = this.FindVisualParent<Deck>()
-                            .FindVisualChildren<Axis>().First(a => a.Orientation == Orientation.Vertical);
+                            .FindVisualChildren<Axis>().FirstOrDefault(a => a.Orientation == Orientation.Vertical);
                     }
                     if (verticalAxis != null)
                     {
@@ -1901,7 +1901,7 @@ namespace Melmevo.Charts
                 {
                     if (!minMax.IsEmpty)
                     {
-                        if (!axis.AbsoluteRange.Contains(minMax) || !(minMax != axis.AbsoluteRange))
+                        if (axis.AbsoluteRange.Contains(minMax) && !(minMax != axis.AbsoluteRange))
                         {
                             continue;
                         }
