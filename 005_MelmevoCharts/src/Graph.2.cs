@@ -1076,14 +1076,14 @@ namespace Melmevo.Charts
 
         private void RemoveAxes(IEnumerable<Axis> axes)
         {
-            gridLayer.SuspendRendering();
+            gridLayer?.SuspendRendering();
             // ToArray is needed because RemoveAxis changes the axis list, which may be the very
             // collection being enumerated.
             foreach (Axis a in axes.ToArray())
             {
                 RemoveAxis(a);
             }
-            gridLayer.ResumeRendering();
+            gridLayer?.ResumeRendering();
         }
 
         /// <summary>
@@ -1100,7 +1100,7 @@ namespace Melmevo.Charts
                 return;
             }
 
-            gridLayer.SuspendRendering();
+            gridLayer?.SuspendRendering();
 
             if (!DataSeriesInfos.SelectMany(d => d.Axes).Where(a => a == axis).Any())
             {
@@ -1129,11 +1129,11 @@ namespace Melmevo.Charts
                 }
                 else
                 {
-                    gridLayer.FollowAxis(axis);
+                    gridLayer?.FollowAxis(axis);
                 }
             }
 
-            gridLayer.ResumeRendering();
+            gridLayer?.ResumeRendering();
         }
 
         /// <summary>
@@ -1980,8 +1980,8 @@ namespace Melmevo.Charts
             // started.
             var linesAndAxes = lines.Select(line => 
             {
-                Axis xAxis = line.SeriesInfo.Axes.First(a => a.Orientation == Orientation.Horizontal);
-                Axis yAxis = line.SeriesInfo.Axes.First(a => a.Orientation == Orientation.Vertical);
+                Axis xAxis = line.SeriesInfo.Axes.FirstOrDefault(a => a != null && a.Orientation == Orientation.Horizontal) ?? ActiveAxisX;
+                Axis yAxis = line.SeriesInfo.Axes.FirstOrDefault(a => a != null && a.Orientation == Orientation.Vertical) ?? ActiveAxisY;
 
                 bool xAxisIsRightToLeft = xAxis.IsRightToLeft;
                 bool yAxisIsRightToLeft = yAxis.IsRightToLeft;
@@ -2120,6 +2120,8 @@ namespace Melmevo.Charts
 
             dataSeries.DataLock.EnterReadLock();
             seriesInfo.SubsampledDataLock.EnterReadLock();
+            try
+            {
 
             double halfPixelValue = 0.5 * ActiveAxisX.PixelValue;
             // Picks the subsample level: the last library entry whose Step is at most half an X
@@ -2170,9 +2172,13 @@ namespace Melmevo.Charts
                 }
             }
 
-            // The locks are released in reverse order of acquisition.
-            seriesInfo.SubsampledDataLock.ExitReadLock();
-            dataSeries.DataLock.ExitReadLock();
+            }
+            finally
+            {
+                // The locks are released in reverse order of acquisition.
+                seriesInfo.SubsampledDataLock.ExitReadLock();
+                dataSeries.DataLock.ExitReadLock();
+            }
         }
                         
         private System.Collections.Generic.IEnumerable<IDataPoint> GetArbitraryLinePoints(ISubsampledDataInfo dataInfo)
@@ -2429,6 +2435,12 @@ namespace Melmevo.Charts
         private static IEnumerable<IDataPoint> GetSubsampledPoints(IEnumerable<MinMaxDataPoint> subsampledMinMaxDisplayData)
         {
             double prevYValue;
+            // Data whose Y values are all NaN gives no points.
+            if (!subsampledMinMaxDisplayData.Any(p => p.Y == p.Y))
+            {
+                yield break;
+            }
+
             MinMaxDataPoint firstWithY = subsampledMinMaxDisplayData.First(p => p.Y == p.Y);
             if (firstWithY.MissingDataInfo != null && firstWithY.MissingDataInfo.IsLeadingDataMissing)
             {

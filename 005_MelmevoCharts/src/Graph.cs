@@ -1420,12 +1420,12 @@ namespace Melmevo.Charts
         {
             // The whole batch is bracketed by one Suspend/Resume pair. The list is copied first
             // because RemoveAxis removes from this.axes.
-            gridLayer.SuspendRendering();
+            gridLayer?.SuspendRendering();
             foreach (var axis in axes.ToArray())
             {
                 RemoveAxis(axis);
             }
-            gridLayer.ResumeRendering();
+            gridLayer?.ResumeRendering();
         }
 
         private void RemoveAxis(Axis axis)
@@ -1435,7 +1435,7 @@ namespace Melmevo.Charts
                 return;
             }
 
-            gridLayer.SuspendRendering();
+            gridLayer?.SuspendRendering();
 
             // An axis is detached only when no remaining series uses it. Its range is cleared
             // unless zoom is preserved. A range of exactly width 1 centred at 0.5 is cleared even
@@ -1470,11 +1470,11 @@ namespace Melmevo.Charts
                 }
                 else
                 {
-                    gridLayer.FollowAxis(axis);
+                    gridLayer?.FollowAxis(axis);
                 }
             }
 
-            gridLayer.ResumeRendering();
+            gridLayer?.ResumeRendering();
         }
 
         private void OnAxisDisplayedRangeChanged(object sender, RoutedEventArgs e)
@@ -1736,9 +1736,14 @@ namespace Melmevo.Charts
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
+                if (oldSeriesInfos == null)
+                {
+                    oldSeriesInfos = this.lines.Select(l => l.SeriesInfo).Where(s => s != null && !this.DataSeriesInfos.Contains(s)).Distinct().ToArray();
+                }
+
                 if (oldSeriesInfos != null)
                 {
-                    foreach (var oldSeriesInfo in e.OldItems.Cast<DataSeriesInfo>())
+                    foreach (var oldSeriesInfo in oldSeriesInfos)
                     {
                         oldSeriesInfo.CollectionChanged -= this.OnDataSeriesInfoCollectionChanged;
                         oldSeriesInfo.PropertyChanged -= this.OnDataSeriesInfoPropertyChanged;
@@ -2294,8 +2299,8 @@ namespace Melmevo.Charts
             // built below never touch the axes, which lets them run on the background task.
             var linesAndAxes = lines.Select(line =>
             {
-                var xAxis = line.SeriesInfo.Axes.First(a => a.Orientation == Orientation.Horizontal);
-                var yAxis = line.SeriesInfo.Axes.First(a => a.Orientation == Orientation.Vertical);
+                var xAxis = line.SeriesInfo.Axes.FirstOrDefault(a => a != null && a.Orientation == Orientation.Horizontal) ?? this.ActiveAxisX;
+                var yAxis = line.SeriesInfo.Axes.FirstOrDefault(a => a != null && a.Orientation == Orientation.Vertical) ?? this.ActiveAxisY;
                 var xAxisIsRightToLeft = xAxis.IsRightToLeft;
                 var yAxisIsRightToLeft = yAxis.IsRightToLeft;
                 // Find 1/p: the scale factor from physical to logical coordinates.
@@ -2447,6 +2452,8 @@ namespace Melmevo.Charts
             // must do the same.
             dataSeries.DataLock.EnterReadLock();
             info.SubsampledDataLock.EnterReadLock();
+            try
+            {
 
             var halfPixelValue = 0.5 * this.ActiveAxisX.PixelValue;
 
@@ -2508,6 +2515,13 @@ namespace Melmevo.Charts
 
             info.SubsampledDataLock.ExitReadLock();
             dataSeries.DataLock.ExitReadLock();
+            }
+            catch
+            {
+                info.SubsampledDataLock.ExitReadLock();
+                dataSeries.DataLock.ExitReadLock();
+                throw;
+            }
         }
 
         private IEnumerable<IDataPoint> GetArbitraryLinePoints(ISubsampledDataInfo dataInfo)
@@ -2749,9 +2763,13 @@ namespace Melmevo.Charts
         private static IEnumerable<IDataPoint> GetSubsampledPoints(IEnumerable<MinMaxDataPoint> subsampledMinMaxDisplayData)
         {
             double previousY;
-            // Callers must pass at least one point whose Y is not NaN, because First is used. The
+            // When no point has a Y that is not NaN, nothing is emitted. The
             // first good value seeds previousY, so the first emitted point is compared against a
             // real value.
+            if (!subsampledMinMaxDisplayData.Any(p => !double.IsNaN(p.Y)))
+            {
+                yield break;
+            }
             var firstGoodPoint = subsampledMinMaxDisplayData.First(p => !double.IsNaN(p.Y));
             if (firstGoodPoint.MissingDataInfo != null && firstGoodPoint.MissingDataInfo.IsLeadingDataMissing)
             {
