@@ -19,13 +19,13 @@ namespace Melmevo.Charts
 
         public static readonly DependencyProperty DataSeriesInfosProperty = DependencyProperty.Register("DataSeriesInfos", typeof(ObservableRangeCollection<DataSeriesInfo>), typeof(GridLayer), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None));
         public static readonly DependencyProperty ActiveDataSeriesInfoProperty = DependencyProperty.Register("ActiveDataSeriesInfo", typeof(DataSeriesInfo), typeof(GridLayer), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None, OnActiveDataSeriesInfoChanged));
-        public static readonly DependencyProperty IsVerticalGridVisibleProperty = DependencyProperty.Register("IsVerticalGridVisible", typeof(bool), typeof(GridLayer), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty MinorVerticalGridPenProperty = DependencyProperty.Register("MinorVerticalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMinorGridPen, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty MajorVerticalGridPenProperty = DependencyProperty.Register("MajorVerticalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMajorGridPen, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty IsHorizontalGridVisibleProperty = DependencyProperty.Register("IsHorizontalGridVisible", typeof(bool), typeof(GridLayer), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty MinorHorizontalGridPenProperty = DependencyProperty.Register("MinorHorizontalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMinorGridPen, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty MajorHorizontalGridPenProperty = DependencyProperty.Register("MajorHorizontalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMajorGridPen, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty MinMaxPenProperty = DependencyProperty.Register("MinMaxPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty IsVerticalGridVisibleProperty = DependencyProperty.Register("IsVerticalGridVisible", typeof(bool), typeof(GridLayer), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, OnRenderPropertyChanged));
+        public static readonly DependencyProperty MinorVerticalGridPenProperty = DependencyProperty.Register("MinorVerticalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMinorGridPen, FrameworkPropertyMetadataOptions.AffectsRender, OnRenderPropertyChanged));
+        public static readonly DependencyProperty MajorVerticalGridPenProperty = DependencyProperty.Register("MajorVerticalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMajorGridPen, FrameworkPropertyMetadataOptions.AffectsRender, OnRenderPropertyChanged));
+        public static readonly DependencyProperty IsHorizontalGridVisibleProperty = DependencyProperty.Register("IsHorizontalGridVisible", typeof(bool), typeof(GridLayer), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, OnRenderPropertyChanged));
+        public static readonly DependencyProperty MinorHorizontalGridPenProperty = DependencyProperty.Register("MinorHorizontalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMinorGridPen, FrameworkPropertyMetadataOptions.AffectsRender, OnRenderPropertyChanged));
+        public static readonly DependencyProperty MajorHorizontalGridPenProperty = DependencyProperty.Register("MajorHorizontalGridPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(defaultMajorGridPen, FrameworkPropertyMetadataOptions.AffectsRender, OnRenderPropertyChanged));
+        public static readonly DependencyProperty MinMaxPenProperty = DependencyProperty.Register("MinMaxPen", typeof(Pen), typeof(GridLayer), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, OnRenderPropertyChanged));
         public static readonly DependencyProperty ThresholdLinesProperty = DependencyProperty.Register("ThresholdLines", typeof(BindingList<ThresholdLine>), typeof(GridLayer), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None, OnThresholdLinesPropertyChanged));
         public static readonly DependencyProperty VerticalThresholdLinesProperty = DependencyProperty.Register("VerticalThresholdLines", typeof(BindingList<ThresholdLine>), typeof(GridLayer), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None, OnVerticalThresholdLinesPropertyChanged));
 
@@ -353,6 +353,11 @@ namespace Melmevo.Charts
             return new Point(physicalX, physicalY);
         }
 
+        private static void OnRenderPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
+        {
+            (dependencyObject as GridLayer)?.Render();
+        }
+
         private void OnAxisInfoChanged(object sender, System.EventArgs e)
         {
             Render();
@@ -423,7 +428,7 @@ namespace Melmevo.Charts
                     }
                 }
 
-                foreach (var thresholdLine in ThresholdLines)
+                foreach (var thresholdLine in ThresholdLines ?? Enumerable.Empty<ThresholdLine>())
                 {
                     var pen = new Pen(new SolidColorBrush(thresholdLine.Color), thresholdLine.Thickness);
                     if (thresholdLine.DashStyle != null)

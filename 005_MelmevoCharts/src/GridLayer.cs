@@ -69,7 +69,8 @@ namespace Melmevo.Charts
                                           new FrameworkPropertyMetadata
                                           {
                                               DefaultValue = true,
-                                              Options = FrameworkPropertyMetadataOptions.AffectsRender
+                                              Options = FrameworkPropertyMetadataOptions.AffectsRender,
+                                              PropertyChangedCallback = OnRenderPropertyChanged
                                           });
 
         public static readonly DependencyProperty MinorVerticalGridPenProperty 
@@ -77,7 +78,8 @@ namespace Melmevo.Charts
                                      new FrameworkPropertyMetadata
                                      {
                                          DefaultValue = defaultMinorGridPen,
-                                         Options = FrameworkPropertyMetadataOptions.AffectsRender
+                                         Options = FrameworkPropertyMetadataOptions.AffectsRender,
+                                         PropertyChangedCallback = OnRenderPropertyChanged
                                      });
 
         public static readonly DependencyProperty MajorVerticalGridPenProperty 
@@ -85,7 +87,8 @@ namespace Melmevo.Charts
                                      new FrameworkPropertyMetadata
                                      {
                                         DefaultValue = defaultMajorGridPen,
-                                        Options = FrameworkPropertyMetadataOptions.AffectsRender
+                                        Options = FrameworkPropertyMetadataOptions.AffectsRender,
+                                        PropertyChangedCallback = OnRenderPropertyChanged
                                      });
 
         public static readonly DependencyProperty IsHorizontalGridVisibleProperty
@@ -93,7 +96,8 @@ namespace Melmevo.Charts
                                           new FrameworkPropertyMetadata
                                           {
                                               DefaultValue = true,
-                                              Options = FrameworkPropertyMetadataOptions.AffectsRender
+                                              Options = FrameworkPropertyMetadataOptions.AffectsRender,
+                                              PropertyChangedCallback = OnRenderPropertyChanged
                                           });
 
         public static readonly DependencyProperty MinorHorizontalGridPenProperty 
@@ -101,7 +105,8 @@ namespace Melmevo.Charts
                                      new FrameworkPropertyMetadata
                                      {
                                          DefaultValue = defaultMinorGridPen,
-                                         Options = FrameworkPropertyMetadataOptions.AffectsRender
+                                         Options = FrameworkPropertyMetadataOptions.AffectsRender,
+                                         PropertyChangedCallback = OnRenderPropertyChanged
                                      });
 
         public static readonly DependencyProperty MajorHorizontalGridPenProperty 
@@ -109,7 +114,8 @@ namespace Melmevo.Charts
                                      new FrameworkPropertyMetadata
                                      {
                                         DefaultValue = defaultMajorGridPen,
-                                        Options = FrameworkPropertyMetadataOptions.AffectsRender
+                                        Options = FrameworkPropertyMetadataOptions.AffectsRender,
+                                        PropertyChangedCallback = OnRenderPropertyChanged
                                      });
 
         /// <summary>
@@ -119,7 +125,8 @@ namespace Melmevo.Charts
             = DependencyProperty.Register("MinMaxPen", typeof(Pen), typeof(GridLayer),
                                      new FrameworkPropertyMetadata
                                      {
-                                         Options = FrameworkPropertyMetadataOptions.AffectsRender
+                                         Options = FrameworkPropertyMetadataOptions.AffectsRender,
+                                         PropertyChangedCallback = OnRenderPropertyChanged
                                      });
 
         public static readonly DependencyProperty ThresholdLinesProperty
@@ -416,6 +423,11 @@ namespace Melmevo.Charts
             }
 
             return new Point(px, py);
+        }
+
+        private static void OnRenderPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
+        {
+            (dependencyObject as GridLayer)?.Render();
         }
 
         private void OnAxisInfoChanged(object sender, EventArgs e) => Render();
