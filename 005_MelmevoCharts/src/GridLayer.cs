@@ -506,7 +506,7 @@ namespace Melmevo.Charts
                 }
 
                 // Draw threshold lines
-                foreach (var thresholdLine in this.ThresholdLines)
+                foreach (var thresholdLine in this.ThresholdLines ?? Enumerable.Empty<ThresholdLine>())
                 {
                     var pen = new Pen(new SolidColorBrush(thresholdLine.Color), thresholdLine.Thickness);
 
