@@ -203,6 +203,24 @@ namespace Melmevo.Charts
                 // The span is built from the magnitude and the sign added separately, so -90.5
                 // gives "-1m30.5s" with the current symbols.
                 TimeSpan span = new TimeSpan((long)((decimal)Math.Abs(labelValue) * ticksPerSecond));
+
+                // The precision here is limited by the resolution of the message, i.e. 0.0000001 seconds
+                var fraction = Math.Abs(labelValue) - Math.Floor(span.TotalSeconds);
+
+                if (roundingFactor > 0)
+                {
+                    // With a rounding factor of 1000, a fraction of 0.12345 becomes 0.123; zero or
+                    // a negative factor leaves it unrounded.
+                    fraction = Math.Round(fraction * roundingFactor) / roundingFactor;
+                }
+
+                // A fraction that rounds up to a whole second is carried into the larger components.
+                if (fraction >= 1)
+                {
+                    span = span.Add(TimeSpan.FromSeconds(1));
+                    fraction = 0;
+                }
+
                 StringBuilder sb = new StringBuilder(22);
 
                 if (labelValue < 0)
@@ -225,21 +243,10 @@ namespace Melmevo.Charts
                     sb.Append(span.Minutes.ToString(CultureInfo.CurrentCulture) + Resources.MinuteSymbol);
                 }
 
-                // The precision here is limited by the resolution of the message, i.e. 0.0000001 seconds
-                var fraction = Math.Abs(labelValue) - Math.Floor(span.TotalSeconds);
-
-                if (roundingFactor > 0)
-                {
-                    // With a rounding factor of 1000, a fraction of 0.12345 becomes 0.123; zero or
-                    // a negative factor leaves it unrounded.
-                    fraction = Math.Round(fraction * roundingFactor) / roundingFactor;
-                }
-
                 double seconds = span.Seconds + fraction;
 
                 if (seconds > 0)
                 {
-                    // If the fraction rounds up to 1, seconds can read as 60.
                     string timeFormat = digits >= 0 ? "F" + digits.ToString() : "F17";
 
                     string secondsString = seconds.ToString(timeFormat, CultureInfo.CurrentCulture);

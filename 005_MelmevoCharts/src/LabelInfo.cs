@@ -240,6 +240,24 @@ internal class LabelInfo
             // whole 100 ns ticks, and a tick count beyond the long range throws OverflowException.
             // The sign is taken off here and written separately.
             var t = new TimeSpan((long)((decimal)Math.Abs(labelValue) * ticksPerSecond));
+
+            // Subtract from t.TotalSeconds to see if there is a fractional part of a second left over after seconds
+            var fractionalSeconds = Math.Abs(labelValue) - Math.Floor(t.TotalSeconds);
+            // The fraction is taken from the double rather than from t, so precision finer than
+            // one tick is kept. For example 1.25 s gives 0.25, which with roundingFactor 100 stays
+            // 0.25, while 0.256 would round to 0.26.
+            if (roundingFactor > 0)
+            {
+                fractionalSeconds = Math.Round(fractionalSeconds * roundingFactor) / roundingFactor;
+            }
+
+            // A fraction that rounds up to a whole second is carried into the larger components.
+            if (fractionalSeconds >= 1)
+            {
+                t = t.Add(TimeSpan.FromSeconds(1));
+                fractionalSeconds = 0;
+            }
+
             var timeString = new StringBuilder(22);
 
             if (labelValue < 0)
@@ -262,16 +280,6 @@ internal class LabelInfo
             if (t.Minutes > 0)
             {
                 timeString.Append(t.Minutes.ToString(CultureInfo.CurrentCulture) + Resources.MinuteSymbol);
-            }
-
-            // Subtract from t.TotalSeconds to see if there is a fractional part of a second left over after seconds
-            var fractionalSeconds = Math.Abs(labelValue) - Math.Floor(t.TotalSeconds);
-            // The fraction is taken from the double rather than from t, so precision finer than
-            // one tick is kept. For example 1.25 s gives 0.25, which with roundingFactor 100 stays
-            // 0.25, while 0.256 would round to 0.26.
-            if (roundingFactor > 0)
-            {
-                fractionalSeconds = Math.Round(fractionalSeconds * roundingFactor) / roundingFactor;
             }
 
             var seconds = t.Seconds + fractionalSeconds;
