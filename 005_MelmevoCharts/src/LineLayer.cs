@@ -155,6 +155,11 @@ internal partial class LineLayer : Grid, IDisposable
         // ActiveDataSeriesInfo, not the values at request time.
         this.renderingWorker.RunWorkerCompleted += (s, e) =>
         {
+            // A failed pass leaves the previous picture on screen; the error is reported here.
+            if (e.Error != null)
+            {
+                System.Diagnostics.Trace.TraceError("LineLayer drawing failed: {0}", e.Error);
+            }
             // Task completed after new data was received
             if (this.drawBitmapRequired)
             {

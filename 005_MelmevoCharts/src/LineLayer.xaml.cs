@@ -110,6 +110,11 @@ namespace Melmevo.Charts
             // reads the dependency properties there.
             this.renderingWorker.RunWorkerCompleted += (s, e) =>
             {
+                // A failed pass leaves the previous picture on screen; the error is reported here.
+                if (e.Error != null)
+                {
+                    System.Diagnostics.Trace.TraceError("LineLayer drawing failed: {0}", e.Error);
+                }
                 // A request arrived while the worker was busy; redraw once with the latest lines
                 // instead of queuing one pass per change.
                 if (this.drawBitmapRequired)
