@@ -248,7 +248,7 @@ namespace Melmevo.Charts
 
                
                 animatedLabelId = null;
-                Thread.Sleep(600); 
+                await Task.Delay(600);
             }
             animatedLabelId = args.EventMarkerId;
 
@@ -263,12 +263,12 @@ namespace Melmevo.Charts
                 }
             });
 
-            // Toggles the icon size every 500 ms until the id is cleared, then redraws once at
-            // normal size. DrawScale is marshalled to the dispatcher because it touches the
+            // Toggles the icon size every 500 ms until the id is cleared or replaced, then redraws
+            // once at normal size. DrawScale is marshalled to the dispatcher because it touches the
             // visual.
             await Task.Run(() =>
             {
-                while(animatedLabelId != null)
+                while(animatedLabelId != null && animatedLabelId == args.EventMarkerId)
                 {
                     animatedLabelSizeBig = !animatedLabelSizeBig;
                     Helper.ApplicationCurrentDispatcher.Invoke(() => DrawScale());
@@ -2511,7 +2511,7 @@ namespace Melmevo.Charts
 			// re-zoomed around the center. Otherwise only the labels are rebuilt for the new
 			// offset.
 			if (LimitPixelValue(pixelValue) != pixelValue && !IsZoomedOut)
-				Zoom(double.PositiveInfinity, displayedRange.Center);
+				Zoom(0, displayedRange.Center);
 			else
 			{
 				TickSize minLabelledTickSize;

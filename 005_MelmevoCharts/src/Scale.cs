@@ -172,7 +172,7 @@ namespace Melmevo.Charts
                     return;
                 }
                 this.animatedLabelId = null;
-                System.Threading.Thread.Sleep(600);
+                await Task.Delay(600);
             }
             this.animatedLabelId = args.EventMarkerId;
             // The callback runs on a thread pool thread, so it must not touch UI objects directly.
@@ -186,11 +186,12 @@ namespace Melmevo.Charts
                     this.animatedLabelId = null;
                 }
             });
-            // Toggles the size every 500 ms and redraws through the application dispatcher, since
-            // DrawScale opens the visual's drawing context.
+            // Toggles the size every 500 ms, until the id is cleared or replaced, and redraws
+            // through the application dispatcher, since DrawScale opens the visual's drawing
+            // context.
             await Task.Run(() =>
             {
-                while (this.animatedLabelId != null)
+                while (this.animatedLabelId != null && this.animatedLabelId == args.EventMarkerId)
                 {
                     this.animatedLabelSizeBig = !this.animatedLabelSizeBig;
                     Melmevo.Core.Win.Helper.ApplicationCurrentDispatcher.Invoke(() => this.DrawScale());
