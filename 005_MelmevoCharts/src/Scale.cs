@@ -2740,7 +2740,7 @@ namespace Melmevo.Charts
             this.actualRange = this.displayedRange;
             if ((LimitPixelValue(this.pixelValue) != pixelValue) && !this.IsZoomedOut)
             {
-                this.Zoom(double.PositiveInfinity, this.displayedRange.Center, forceZoomOut: false);
+                this.Zoom(1d, this.displayedRange.Center, forceZoomOut: false);
             }
             else
             {
