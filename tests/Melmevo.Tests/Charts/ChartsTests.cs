@@ -24,6 +24,16 @@ namespace Melmevo.Tests.Charts
         }
 
         [Fact]
+        public void SamplesAtOneTimeGiveNoStep()
+        {
+            var data = new List<KeyValuePair<double, double>> { new KeyValuePair<double, double>(5, 1), new KeyValuePair<double, double>(5, 2) };
+
+            var info = new SubsampledDataInfoKeyValuePair(null, data, new Range<double>(1, 2), 2, 2, null);
+
+            Assert.Equal(double.Epsilon, info.Step);
+        }
+
+        [Fact]
         public void SingleSampleGivesNoStep()
         {
             var data = new List<KeyValuePair<double, double>> { new KeyValuePair<double, double>(5, 1) };
