@@ -74,7 +74,7 @@ namespace Melmevo.Charts
                 var steps = data.Cast<object>().SelectPair((prev, curr) => this.GetX(curr) - this.GetX(prev));
 
                 // and get lower limit off reported min step (minStep seems to be slightly different than step in data due to floating point arithmetics)
-                var minStep = steps.Where(d => d > double.Epsilon).Take(5).Min();
+                var minStep = steps.Where(d => d > double.Epsilon).Take(5).DefaultIfEmpty(double.Epsilon).Min();
 
                 // Steps within ten percent of the minimum count as the regular step, for a minimum
                 // of 2 that is 1.8 to 2.2.
@@ -82,7 +82,7 @@ namespace Melmevo.Charts
                 var stepUpperLimit = 1.1 * minStep;
 
                 // get average of the first few steps (bigger than 0)
-                this.step = steps.Where(d => d > 0 && d >= stepLowerLimit && d <= stepUpperLimit).Take(5).Average();
+                this.step = steps.Where(d => d > 0 && d >= stepLowerLimit && d <= stepUpperLimit).Take(5).DefaultIfEmpty(double.Epsilon).Average();
             }
             else
             {
