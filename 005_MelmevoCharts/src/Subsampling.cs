@@ -80,6 +80,7 @@ namespace Melmevo.Charts
             {
                 ISubsampledDataInfo secondSubsampleInfo = oldSubsampledDataInfos.ElementAtOrDefault(1);
                 ISubsampledDataInfo subsampledIntervalInfo;
+                bool rebuiltFully = false;
                 // Incremental work needs an earlier level 1 with a recorded position and a
                 // MinMaxDataPoint list that can be extended; otherwise level 1 is rebuilt in full.
                 if (secondSubsampleInfo != null && secondSubsampleInfo.LastSubsampleIndex > 0.0 && secondSubsampleInfo.Data is List<MinMaxDataPoint>)
@@ -88,7 +89,15 @@ namespace Melmevo.Charts
                 }
                 else
                 {
-                    subsampledIntervalInfo = SubsampleData(originalIntervalInfo, ref minMaxY);
+                    Range<double> subsampledMinMaxY = Range<double>.Empty;
+                    subsampledIntervalInfo = SubsampleData(originalIntervalInfo, ref subsampledMinMaxY);
+                    if (!subsampledMinMaxY.IsEmpty)
+                    {
+                        minMaxY = minMaxY.Merge(subsampledMinMaxY);
+                        originalIntervalInfo.MinMaxY = minMaxY;
+                    }
+
+                    rebuiltFully = true;
                 }
 
                 if (subsampledIntervalInfo != null)
@@ -98,15 +107,16 @@ namespace Melmevo.Charts
                     while (subsampledIntervalInfo != null && subsampledIntervalInfo.Data.Count > subsampleThreshold)
                     {
                         // May be null when the new pyramid is deeper than the old one;
-                        // SubsampleDataIncrementally then returns null and the loop ends.
+                        // the level is then rebuilt in full.
                         ISubsampledDataInfo iSubsampleInfo = oldSubsampledDataInfos.ElementAtOrDefault(iSubsample);
-                        if (subsampledIntervalInfo != null && subsampledIntervalInfo.LastSubsampleIndex > 0.0 && subsampledIntervalInfo.Data is List<MinMaxDataPoint>)
+                        if (!rebuiltFully && iSubsampleInfo != null && iSubsampleInfo.LastSubsampleIndex > 0.0 && iSubsampleInfo.Data is List<MinMaxDataPoint>)
                         {
                             subsampledIntervalInfo = SubsampleDataIncrementally(subsampledIntervalInfo, iSubsampleInfo, ref minMaxY);
                         }
                         else
                         {
                             subsampledIntervalInfo = SubsampleData(subsampledIntervalInfo, ref minMaxY);
+                            rebuiltFully = true;
                         }
 
                         if (subsampledIntervalInfo != null)
@@ -560,11 +570,10 @@ namespace Melmevo.Charts
                 return Range<double>.Empty;
             }
 
-            double yMin = dataInfo.GetYAtIndex(0);
-            double yMax = yMin;
-            // NaN values never win a comparison, so they are skipped unless the first value is
-            // NaN.
-            for (int i = 1; i < dataCount; i++)
+            double yMin = double.PositiveInfinity;
+            double yMax = double.NegativeInfinity;
+            // NaN values never win a comparison, so they are skipped.
+            for (int i = 0; i < dataCount; i++)
             {
                 double value = dataInfo.GetYAtIndex(i);
                 if (value < yMin)
@@ -576,6 +585,11 @@ namespace Melmevo.Charts
                 {
                     yMax = value;
                 }
+            }
+
+            if (yMin > yMax)
+            {
+                return Range<double>.Empty;
             }
 
             return new Range<double>(yMin, yMax);
