@@ -302,7 +302,11 @@ namespace Melmevo.SetupUI.VBOX3i
             }
 
             var boundErrors = new System.Text.StringBuilder();
-            AddLinesRecurse(boundErrors, value as System.Collections.IEnumerable);
+            if (value is System.Collections.IEnumerable valueList)
+            {
+                AddLinesRecurse(boundErrors, valueList);
+            }
+
             return boundErrors.ToString();
         }
 
