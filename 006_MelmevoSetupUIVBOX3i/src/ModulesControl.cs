@@ -131,13 +131,13 @@ namespace Melmevo.SetupUI.VBOX3i
             StandardVBoxChannels oldChannels = e.OldValue as StandardVBoxChannels;
             if (oldChannels != null && oldChannels.Channels != null)
             {
-                oldChannels.Channels.CollectionChanged -= OnStandardChannelsCollectionChanged;
+                oldChannels.Channels.CollectionChanged -= ((ModulesControl)dependencyObject).OnStandardChannelsCollectionChanged;
             }
 
             StandardVBoxChannels newChannels = e.NewValue as StandardVBoxChannels;
             if (newChannels != null)
             {
-                newChannels.Channels.CollectionChanged += OnStandardChannelsCollectionChanged;
+                newChannels.Channels.CollectionChanged += ((ModulesControl)dependencyObject).OnStandardChannelsCollectionChanged;
             }
 
             ModulesControl modulesControl = dependencyObject as ModulesControl;
@@ -150,15 +150,11 @@ namespace Melmevo.SetupUI.VBOX3i
         /// <summary>
         /// Event handler for standard channel collection changed.
         /// </summary>
-        /// <param name="sender">Control requesting change.</param>
+        /// <param name="sender">Channel collection that changed.</param>
         /// <param name="e">Event arguments.</param>
-        private static void OnStandardChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnStandardChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ModulesControl modulesControl = sender as ModulesControl;
-            if (modulesControl != null)
-            {
-                modulesControl.CreateStandardChannelsTab();
-            }
+            this.CreateStandardChannelsTab();
         }
         #endregion
 
@@ -193,12 +189,12 @@ namespace Melmevo.SetupUI.VBOX3i
         {
             if (e.OldValue is InternalAnalogueToDigital oldUnit && oldUnit.Channels != null)
             {
-                oldUnit.Channels.CollectionChanged -= OnInternalADCollectionChanged;
+                oldUnit.Channels.CollectionChanged -= ((ModulesControl)dependencyObject).OnInternalADCollectionChanged;
             }
 
             if (e.NewValue is InternalAnalogueToDigital newUnit && newUnit.Channels != null)
             {
-                newUnit.Channels.CollectionChanged += OnInternalADCollectionChanged;
+                newUnit.Channels.CollectionChanged += ((ModulesControl)dependencyObject).OnInternalADCollectionChanged;
             }
 
             if (dependencyObject is ModulesControl modulesControl)
@@ -210,15 +206,11 @@ namespace Melmevo.SetupUI.VBOX3i
         /// <summary>
         /// Event handler for internal A/D channel collection changed.
         /// </summary>
-        /// <param name="sender">Control requesting change.</param>
+        /// <param name="sender">Channel collection that changed.</param>
         /// <param name="e">Event arguments.</param>
-        private static void OnInternalADCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnInternalADCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ModulesControl modulesControl = sender as ModulesControl;
-            if (modulesControl != null)
-            {
-                modulesControl.CreateInternalADTab();
-            }
+            this.CreateInternalADTab();
         }
         #endregion
         #region VBoxMicro VCI Property
@@ -252,12 +244,12 @@ namespace Melmevo.SetupUI.VBOX3i
         {
             if (e.OldValue is VbMicroVci oldUnit && oldUnit.Channels != null)
             {
-                oldUnit.Channels.CollectionChanged -= OnInternalADCollectionChanged;
+                oldUnit.Channels.CollectionChanged -= ((ModulesControl)dependencyObject).OnVciChannelsCollectionChanged;
             }
 
             if (e.NewValue is VbMicroVci newUnit && newUnit.Channels != null)
             {
-                newUnit.Channels.CollectionChanged += OnInternalADCollectionChanged;
+                newUnit.Channels.CollectionChanged += ((ModulesControl)dependencyObject).OnVciChannelsCollectionChanged;
             }
 
             if (dependencyObject is ModulesControl modulesControl)
@@ -269,15 +261,11 @@ namespace Melmevo.SetupUI.VBOX3i
         /// <summary>
         /// Event handler for VCI channel collection changed.
         /// </summary>
-        /// <param name="sender">Control requesting change.</param>
+        /// <param name="sender">Channel collection that changed.</param>
         /// <param name="e">Event arguments.</param>
-        private static void OnVciChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnVciChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ModulesControl modulesControl = sender as ModulesControl;
-            if (modulesControl != null)
-            {
-                modulesControl.CreateVciTab();
-            }
+            this.CreateVciTab();
         }
 
         #endregion
@@ -394,6 +382,7 @@ namespace Melmevo.SetupUI.VBOX3i
 
             this.CreateStandardChannelsTab();
             this.CreateInternalADTab();
+            this.CreateVciTab();
 
             // If no external modules then return
             if (this.Modules == null)
@@ -497,7 +486,7 @@ namespace Melmevo.SetupUI.VBOX3i
                                 break;
                             default:
                                 show = modudleAdded.FirstOrDefault(m => m.UnitType == moduleGroup.UnitType) == null;
-                                groupName = $"{Properties.Resources.Internal} {moduleDef.MelmevoName}";
+                                groupName = $"{Properties.Resources.Internal} {moduleDef?.MelmevoName}";
                                 shortHeader = groupName;
                                 longHeader = groupName;
                                 break;
