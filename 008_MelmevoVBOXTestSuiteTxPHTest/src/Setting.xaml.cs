@@ -44,7 +44,8 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                 controlKeyPressedTime = DateTime.UtcNow;
             }
 
-            if (e.Key == Key.LeftAlt || e.Key == Key.RightAlt)
+            if (e.Key == Key.LeftAlt || e.Key == Key.RightAlt
+                || (e.Key == Key.System && (e.SystemKey == Key.LeftAlt || e.SystemKey == Key.RightAlt)))
             {
                 altKeyPressedTime = DateTime.UtcNow;
             }
