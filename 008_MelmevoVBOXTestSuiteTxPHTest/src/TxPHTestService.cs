@@ -98,7 +98,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
             // offset. Without full settings, the defaults are a day shift at 25200 s (07:00) at 38
             // degrees C and a night shift at 68400 s (19:00) at 20 degrees C.
             var ambientTemperature = settings.DayShiftStartTimeInSeconds != null && settings.DayShiftMaxTemp != null && sessionData.DayShiftAmbTemp != null && settings.NightShiftStartTimeInSeconds != null && settings.NightShiftMaxTemp != null && sessionData.NightShiftAmbTemp != null
-                                     ? new AmbientTemperature((double)settings.DayShiftStartTimeInSeconds - (sessionData.TimeZoneOffSetInSeconds ?? 0), (double)settings.DayShiftMaxTemp, (double)sessionData.DayShiftAmbTemp, (double)sessionData.DayShiftAmbTemp, (double)settings.NightShiftStartTimeInSeconds - (sessionData.TimeZoneOffSetInSeconds ?? 0), (double)settings.NightShiftMaxTemp, (double)sessionData.NightShiftAmbTemp, (double)sessionData.NightShiftAmbTemp)
+                                     ? new AmbientTemperature(WrapToOneDay((double)settings.DayShiftStartTimeInSeconds - (sessionData.TimeZoneOffSetInSeconds ?? 0)), (double)settings.DayShiftMaxTemp, (double)sessionData.DayShiftAmbTemp, (double)sessionData.DayShiftAmbTemp, WrapToOneDay((double)settings.NightShiftStartTimeInSeconds - (sessionData.TimeZoneOffSetInSeconds ?? 0)), (double)settings.NightShiftMaxTemp, (double)sessionData.NightShiftAmbTemp, (double)sessionData.NightShiftAmbTemp)
                                      : new AmbientTemperature(25200, 38, 38, 38, 68400, 20, 20, 20);
             WeightDistribution axleWeights = new WeightDistribution(emptyVehicleWeightTonne, loadedWeightTonnage, frontAxle, rearAxle, []);
             string weightUnit = TxPHTestViewModel.HasImperialUnit ? MassUnit.UsTonne.LocalisedString() : MassUnit.Kilogram.LocalisedString();
@@ -176,7 +176,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 
                     double? movingAveragevalue = null;
                     double? michelinMovingAveragevalue = record.GetChannelValue((plugin.MovingAverageChannelName), plugin);
-                    if (result != null && !double.IsNaN((double)michelinMovingAveragevalue))
+                    if (result != null && michelinMovingAveragevalue != null && !double.IsNaN((double)michelinMovingAveragevalue))
                     {
                         movingAveragevalue = michelinMovingAveragevalue;
                         if (hasMichelin)
@@ -363,8 +363,8 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                 List<TxPhFrequencyReportData> frequencyReportData = [];
                 // Rows with no front TxPH count as 0 when the range is found, so the buckets then
                 // start at 0.
-                double min = plugin.SelectedGridArea.Results.Where(d => !d.IsAggregateRow).Min(c => c.txPhFront != null ? (double)c.txPhFront : 0);
-                double max = plugin.SelectedGridArea.Results.Where(d => !d.IsAggregateRow).Max(c => c.txPhFront != null ? (double)c.txPhFront : 0);
+                double min = plugin.SelectedGridArea.Results.Where(d => !d.IsAggregateRow).Select(c => c.txPhFront != null ? (double)c.txPhFront : 0).DefaultIfEmpty(0).Min();
+                double max = plugin.SelectedGridArea.Results.Where(d => !d.IsAggregateRow).Select(c => c.txPhFront != null ? (double)c.txPhFront : 0).DefaultIfEmpty(0).Max();
                 var circuits = plugin.SelectedGridArea.Results.Where(d => !d.IsAggregateRow).Select(c => c.Info).Distinct();
 
                 // Buckets are 100 wide and start at the floor of the minimum, and the loop runs
@@ -378,7 +378,7 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                     foreach (string cirCuit in circuits)
                     {
                         // Rows with no front TxPH are counted in the bucket that starts at 0.
-                        int occurrences = plugin.SelectedGridArea.Results.Count(c => c.Info == cirCuit && (((c.txPhFront == null) && (lowVal == 0)) || (((int)c.txPhFront >= lowVal) && ((int)c.txPhFront < highVal))));
+                        int occurrences = plugin.SelectedGridArea.Results.Count(c => c.Info == cirCuit && (((c.txPhFront == null) && (lowVal == 0)) || ((c.txPhFront != null) && ((int)c.txPhFront >= lowVal) && ((int)c.txPhFront < highVal))));
                         string color;
                         // Each circuit keeps the same colour across all buckets. A colour is taken
                         // from the provider only the first time a circuit is seen.
@@ -400,6 +400,24 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
             }
 
             return base.GetReportDataSet(plugin, ReportDatabaseType, header);
+        }
+
+        /// <summary>
+        /// Wraps a shift start in seconds back into one day.
+        /// </summary>
+        private static double WrapToOneDay(double seconds)
+        {
+            if (seconds < 0)
+            {
+                seconds = 86400 + seconds;
+            }
+
+            if (seconds > 86400)
+            {
+                seconds -= 86400;
+            }
+
+            return seconds;
         }
 
         /// <summary>
