@@ -348,10 +348,10 @@ namespace Melmevo.VBox.Setup.Eeprom
                     return string.Format("Latitude : {0}, Longitude : {1}, Altitude : {2}   Reference Lat : {3}, Long : {4}, Alt : {5}",
                         new LatitudeMinutes(Maths.RadiansToMinutes(Maths.ByteSwap(LatitudeRadians))),
                         new LongitudeMinutes(Maths.RadiansToMinutes(Maths.ByteSwap(LongitudeRadians))),
-                        new DistanceMetres(Altitude),
+                        new DistanceMetres(Maths.ByteSwap(Altitude)),
                         new LatitudeMinutes(Maths.RadiansToMinutes(Maths.ByteSwap(LatitudeRadiansReference))),
                         new LongitudeMinutes(Maths.RadiansToMinutes(Maths.ByteSwap(LongitudeRadiansReference))),
-                        new DistanceMetres(AltitudeReference));
+                        new DistanceMetres(Maths.ByteSwap(AltitudeReference)));
                 }
 
                 return "Not set";
