@@ -128,24 +128,22 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       DependencyObject dependencyObject,
       DependencyPropertyChangedEventArgs e)
     {
-      StandardVBoxChannels oldValue = e.OldValue as StandardVBoxChannels;
-      if (oldValue != null && oldValue.Channels != null)
-        oldValue.Channels.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(ModulesControl.OnStandardChannelsCollectionChanged);
-      StandardVBoxChannels newValue = e.NewValue as StandardVBoxChannels;
-      if (newValue != null && newValue.Channels != null)
-        newValue.Channels.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(ModulesControl.OnStandardChannelsCollectionChanged);
       if (!(dependencyObject is ModulesControl modulesControl))
         return;
+      StandardVBoxChannels oldValue = e.OldValue as StandardVBoxChannels;
+      if (oldValue != null && oldValue.Channels != null)
+        oldValue.Channels.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(modulesControl.OnStandardChannelsCollectionChanged);
+      StandardVBoxChannels newValue = e.NewValue as StandardVBoxChannels;
+      if (newValue != null && newValue.Channels != null)
+        newValue.Channels.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(modulesControl.OnStandardChannelsCollectionChanged);
       modulesControl.CreateStandardChannelsTab();
     }
 
-    private static void OnStandardChannelsCollectionChanged(
+    private void OnStandardChannelsCollectionChanged(
       object sender,
       System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
     {
-      if (!(sender is ModulesControl modulesControl))
-        return;
-      modulesControl.CreateStandardChannelsTab();
+      this.CreateStandardChannelsTab();
     }
 
     [Description("Internal A/D channels")]
@@ -168,23 +166,21 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       DependencyObject dependencyObject,
       DependencyPropertyChangedEventArgs e)
     {
-      InternalAnalogueToDigital oldValue = e.OldValue as InternalAnalogueToDigital;
-      if (oldValue != null && oldValue.Channels != null)
-        oldValue.Channels.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(ModulesControl.OnInternalADCollectionChanged);
-      if (e.NewValue is InternalAnalogueToDigital newValue && newValue.Channels != null)
-        newValue.Channels.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(ModulesControl.OnInternalADCollectionChanged);
       if (!(dependencyObject is ModulesControl modulesControl))
         return;
+      InternalAnalogueToDigital oldValue = e.OldValue as InternalAnalogueToDigital;
+      if (oldValue != null && oldValue.Channels != null)
+        oldValue.Channels.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(modulesControl.OnInternalADCollectionChanged);
+      if (e.NewValue is InternalAnalogueToDigital newValue && newValue.Channels != null)
+        newValue.Channels.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(modulesControl.OnInternalADCollectionChanged);
       modulesControl.CreateInternalADTab();
     }
 
-    private static void OnInternalADCollectionChanged(
+    private void OnInternalADCollectionChanged(
       object sender,
       System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
     {
-      if (!(sender is ModulesControl modulesControl))
-        return;
-      modulesControl.CreateInternalADTab();
+      this.CreateInternalADTab();
     }
 
     [Description("VCI channels for VBOX Micro")]
@@ -207,23 +203,21 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       DependencyObject dependencyObject,
       DependencyPropertyChangedEventArgs e)
     {
-      VbMicroVci oldValue = e.OldValue as VbMicroVci;
-      if (oldValue != null && oldValue.Channels != null)
-        oldValue.Channels.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(ModulesControl.OnInternalADCollectionChanged);
-      if (e.NewValue is VbMicroVci newValue && newValue.Channels != null)
-        newValue.Channels.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(ModulesControl.OnInternalADCollectionChanged);
       if (!(dependencyObject is ModulesControl modulesControl))
         return;
+      VbMicroVci oldValue = e.OldValue as VbMicroVci;
+      if (oldValue != null && oldValue.Channels != null)
+        oldValue.Channels.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(modulesControl.OnVciChannelsCollectionChanged);
+      if (e.NewValue is VbMicroVci newValue && newValue.Channels != null)
+        newValue.Channels.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(modulesControl.OnVciChannelsCollectionChanged);
       modulesControl.CreateVciTab();
     }
 
-    private static void OnVciChannelsCollectionChanged(
+    private void OnVciChannelsCollectionChanged(
       object sender,
       System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
     {
-      if (!(sender is ModulesControl modulesControl))
-        return;
-      modulesControl.CreateVciTab();
+      this.CreateVciTab();
     }
 
     private void CreateStandardChannelsTab()
@@ -385,7 +379,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
                 break;
               default:
                 isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType)) == null;
-                internalTag = string.Format("{0} {1}", (object) Properties.Resources.Internal, (object) moduleDefinition.MelmevoName);
+                internalTag = string.Format("{0} {1}", (object) Properties.Resources.Internal, (object) moduleDefinition?.MelmevoName);
                 internalHeader = (object) internalTag;
                 internalTitle = internalTag;
                 break;
@@ -467,9 +461,9 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
     }
 
     /// <summary>
-    /// Rebuilds every tab from scratch. The order is Standard first, then internal AD, then
-    /// internal groups, external groups and ADAS, each sorted by tag, with the not-found tab always
-    /// last.
+    /// Rebuilds every tab from scratch. The order is Standard first, then internal AD, then VCI,
+    /// then internal groups, external groups and ADAS, each sorted by tag, with the not-found tab
+    /// always last.
     /// </summary>
     private void GenerateTabs()
     {
@@ -481,6 +475,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       // inserts land at fixed positions in an empty control.
       this.TabControl.Items.Clear();
       this.CreateStandardChannelsTab();
+      this.CreateVciTab();
       this.CreateInternalADTab();
       this.CreateModuleTabs(out List<TabItem> internalModuleTabs, out List<TabItem> externalModuleTabs, out TabItem notFoundTab);
       this.CreateAdasTab(out List<TabItem> adasTabs);
