@@ -56,9 +56,9 @@ namespace Melmevo.DataSource
                 returnValue = new Tuple<ObdUnitTypes, double>(ObdUnitTypes.KiloPascal, 1.0);
             if (displayUnits == Core.Extensions.LocalisedString(ObdUnitTypes.Degrees))
                 returnValue = new Tuple<ObdUnitTypes, double>(ObdUnitTypes.Degrees, 1.0);
-            // This factor is 1000 times the bar factor.
+            // One inch of mercury (conventional, 0 degrees Celsius) is 3.386389 kPa.
             if (displayUnits == Core.Extensions.LocalisedString(ObdUnitTypes.InHg))
-                returnValue = new Tuple<ObdUnitTypes, double>(ObdUnitTypes.InHg, 1000.0 * PressureConstants.DefaultPsiToBar / PressureConstants.DefaultPsiToKiloPascal);
+                returnValue = new Tuple<ObdUnitTypes, double>(ObdUnitTypes.InHg, 1.0 / 3.386389);
             if (displayUnits == Core.Extensions.LocalisedString(ObdUnitTypes.KilometresPerHourUnit))
                 returnValue = new Tuple<ObdUnitTypes, double>(ObdUnitTypes.KilometresPerHourUnit, SpeedConstants.DefaultKilometresPerHourToMilesPerHour);
             if (displayUnits == Core.Extensions.LocalisedString(ObdUnitTypes.Percentage))
