@@ -2,6 +2,7 @@ namespace Melmevo.DataSource
 {
     using System;
     using System.Globalization;
+    using System.Windows;
     using System.Windows.Data;
 
     /// <summary>
@@ -66,7 +67,7 @@ namespace Melmevo.DataSource
         /// <param name="targetType">The type of the original value</param>
         /// <param name="parameter">Extra parameter</param>
         /// <param name="culture">The culture to convert the double to a string with</param>
-        /// <returns>The original converted value on success, null on failure</returns>
+        /// <returns>The original converted value on success, null for null input, DependencyProperty.UnsetValue when the value cannot be converted</returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
           if (value == null)
@@ -78,12 +79,12 @@ namespace Melmevo.DataSource
           try
           {
             // Non-double input is converted where possible. A value that cannot be converted
-            // becomes 0 instead of failing the binding.
+            // fails the binding so the source keeps its value.
             convertedValue = value is double ? (double)value : System.Convert.ToDouble(value);
           }
           catch
           {
-            convertedValue = 0;
+            return DependencyProperty.UnsetValue;
           }
 
           double result = SpeedConstants.ConvertToDefaultSpeedUnit(convertedValue, UnitsCache.SpeedUnits);
