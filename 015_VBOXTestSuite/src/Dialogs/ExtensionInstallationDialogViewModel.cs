@@ -146,7 +146,7 @@ namespace VBOXTestSuite.Dialogs
 
             // The update check runs in the background. Until it completes, Result is null and the
             // available status stays Unknown.
-            new Task(
+            Task.Run(
                 async () =>
                     {
                         // The assembly-based overload is used only when an extension assembly was
@@ -156,7 +156,7 @@ namespace VBOXTestSuite.Dialogs
                             (assembly != null
                                  ? new CheckForUpdates(product, assembly, title)
                                  : new CheckForUpdates(product, title)).GetAsync();
-                    }).Start();
+                    });
         }
 
         #endregion
