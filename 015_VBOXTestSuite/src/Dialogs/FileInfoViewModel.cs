@@ -104,6 +104,7 @@ namespace VBOXTestSuite.Dialogs
 				if (selectedSession != value)
 				{
 					selectedSession = value;
+					vbox4firmwareVersions = null;
 
 					// Rebuilt on every change of session. The Time channel and channels with no
 					// key are excluded; OK matches the remaining ones back to the session by group
