@@ -400,7 +400,12 @@ namespace VBOXTestSuite.Dialogs
 
         private void OnDeleteSetting(object parameter)
         {
-            PluginSettingPersistence pp = VBOXTestSuite.Properties.Settings.Default.PluginSettings.FirstOrDefault(c => c.Name == SelectedPluginSetting.Key);
+            if (SelectedPlugin == null)
+            {
+                return;
+            }
+
+            PluginSettingPersistence pp = VBOXTestSuite.Properties.Settings.Default.PluginSettings.FirstOrDefault(c => c.Name == SelectedPluginSetting.Key && c.PluginType == SelectedPlugin.ViewModel.GetType().FullName);
             int currentIndex = 0;
             if (pp != null)
             {
