@@ -620,7 +620,10 @@ namespace VBOXTestSuite
 			// plugin takes over that tab instead of being added beside it.
 			if (activePlugins.Count == 2 && activePlugins[0].NonRemovable)
 			{
-				ReplaceActiveDockable(dockable);
+				if (!ReplaceActiveDockable(dockable))
+				{
+					return;
+				}
 			((HostWindow)mainWindow).SelectedPluginChanged(dockable.ViewModel, false);
 			}
 			else
