@@ -142,7 +142,7 @@ namespace VBOXTestSuite
 
         private void DownloadWebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 DownloadAndInstallSettingsSilently();
             }
