@@ -57,7 +57,7 @@ namespace VBOXTestSuite.Online
                     // Each logged channel becomes one entry, keyed by its module or group id and
                     // its index within that group.
                     loggedchannels = loggedChannelsReader?.GetAllLoggedChannels()
-                        .SelectMany(c => c.Value.ch.Select(d => new OnlineLoggedChannel((byte)c.Key, c.Value.id, d.chindex, d.chName, d.stndChName, d.sentOverSrl, d.sntOnCan, d.srlCon, c.Value.pdfid))).ToList();
+                        ?.SelectMany(c => c.Value.ch.Select(d => new OnlineLoggedChannel((byte)c.Key, c.Value.id, d.chindex, d.chName, d.stndChName, d.sentOverSrl, d.sntOnCan, d.srlCon, c.Value.pdfid))).ToList();
                     if (loggedchannels == null)
                     {
                         Thread.Sleep(1000);
@@ -100,6 +100,7 @@ namespace VBOXTestSuite.Online
 
             if (lc == null) return;
             SetSendOverSerialTo(lc.GroupId, lc.ChannelIndex, false, lc.SentOnCan);
+            lc.SentOverSerial = false;
         }
 
         private void ChannelRequirementChanged(OnlineChannelRequirementChangedMessage obj)
@@ -369,7 +370,7 @@ namespace VBOXTestSuite.Online
                 while (ll == null && !disposed)
                 {
                     ll = loggedChannelsReader?.GetAllLoggedChannels()
-                            .SelectMany(c => c.Value.ch.Select(d => new OnlineLoggedChannel((byte)c.Key, c.Value.id, d.chindex, d.chName, d.stndChName, d.sentOverSrl, d.sntOnCan, d.srlCon, c.Value.pdfid))).ToList();
+                            ?.SelectMany(c => c.Value.ch.Select(d => new OnlineLoggedChannel((byte)c.Key, c.Value.id, d.chindex, d.chName, d.stndChName, d.sentOverSrl, d.sntOnCan, d.srlCon, c.Value.pdfid))).ToList();
                     if (ll == null)
                     {
                         Thread.Sleep(1000);
