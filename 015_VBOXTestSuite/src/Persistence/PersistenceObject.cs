@@ -55,9 +55,8 @@ namespace VBOXTestSuite.Persistence
 
             while (iIndex != -1)
             {
-                // The opening "<" is looked for a few characters before the colon. 7 leaves room
-                // for a short prefix; 10 allows for the three extra characters of "&lt;".
-                int iStartOpenTag = pluginSerilisationString.IndexOf(bUseEncodedIndex ? "&lt;" : "<", iIndex - (bUseEncodedIndex ? 10 : 7));
+                // The opening "<" is the nearest one before the colon, in raw form or as "&lt;".
+                int iStartOpenTag = pluginSerilisationString.LastIndexOf(bUseEncodedIndex ? "&lt;" : "<", iIndex);
 
                 // A result of 0 also ends the loop, so an element starting the string is kept.
                 if (iStartOpenTag <= 0)
@@ -79,7 +78,7 @@ namespace VBOXTestSuite.Persistence
                 // Every identical copy of the element is removed, not only this one.
                 pluginSerilisationString = pluginSerilisationString.Replace(sFind, string.Empty);
 
-                iStart = iEnd + sEndTag.Length;
+                iStart = iStartOpenTag;
                 iFirstIndex = pluginSerilisationString.IndexOf(":assemblyPath>", iStart);
                 iFirstEncodedIndex = pluginSerilisationString.IndexOf(":assemblyPath&gt;", iStart);
                 bUseEncodedIndex = (iFirstEncodedIndex != -1 && iFirstIndex == -1) || (iFirstEncodedIndex != -1 && iFirstEncodedIndex < iFirstIndex);
