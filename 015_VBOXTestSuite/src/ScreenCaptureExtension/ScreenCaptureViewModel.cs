@@ -608,7 +608,7 @@ namespace VBOXTestSuite.ScreenCaptureExtension
         private void MonitorRecordingStateAndNotifyOnUnexpectedEnd()
         {
             // Wait for recording to start.
-            while (screenCaptureProvider.CurrentState != ScreenRecorderState.Recording && screenCaptureProvider.CurrentState != ScreenRecorderState.Paused)
+            while (!expectedRecordingToStop && screenCaptureProvider.CurrentState != ScreenRecorderState.Recording && screenCaptureProvider.CurrentState != ScreenRecorderState.Paused && screenCaptureProvider.CurrentState != ScreenRecorderState.Failed)
             {
                 Thread.Sleep(1000);
             }
