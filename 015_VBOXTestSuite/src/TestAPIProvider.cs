@@ -113,8 +113,8 @@ namespace VBOXTestSuite
                 }
 
                 // The stopwatch starts the first time the remaining time fails to shrink and is
-                // never stopped or reset. After 60 s it throws if any later poll is also not
-                // closer. Since lastSeconds starts at 0, the first poll only counts when it reads
+                // reset whenever a poll gets closer. After 60 s without getting closer it throws.
+                // Since lastSeconds starts at 0, the first poll only counts when it reads
                 // 0 or less remaining.
                 if (secondsRemaining >= lastSeconds)
                 {
@@ -127,6 +127,10 @@ namespace VBOXTestSuite
                     {
                         throw new System.TimeoutException(string.Format("Waiting for {0} but time not getting closer. Seconds remaining {1} last seconds remaining: {2:0.0} ", UtcTime, secondsRemaining, lastSeconds));
                     }
+                }
+                else
+                {
+                    sw.Reset();
                 }
 
                 lastSeconds = secondsRemaining;
