@@ -67,7 +67,8 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
                 // matching channel, FirstOrDefault gives a null name and 0.000.
                 var rangeWithLeastValue = Session
                     .GetPluginDefinedChannels(Plugin)
-                    .Where(v => v.ChannelName.StartsWith("RangeP") && v.ChannelName.EndsWith(laneName))
+                    .Where(v => v.ChannelName.StartsWith("RangeP") && v.ChannelName.EndsWith(laneName)
+                        && this.GetChannelValue(v).HasValue)
                     .Select(x => (Name: x.ChannelName
                             .Replace("RangeP", string.Empty)
                             .Replace($"_{laneName}", string.Empty),
