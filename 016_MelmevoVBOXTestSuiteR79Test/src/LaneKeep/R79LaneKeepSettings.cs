@@ -158,9 +158,8 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
 			}
 			set
 			{
-				// The setter compares the incoming value against the stored km/h figure, while the
-				// getter converts to the display unit. If the display unit is not km/h, a value
-				// read and then written back is stored as km/h without conversion.
+				// The getter converts to km/h itself, so a value read and then written back stays
+				// in km/h, the unit it is stored in.
 				if (Maths.Compare((double)(vsmin ?? (SpeedKilometresPerHour)DefaultVsmin), value) == ValueIs.Equal)
 				{
 					return;
@@ -235,12 +234,12 @@ namespace Melmevo.VBOXTestSuite.R79Test.LaneKeep
 
 		private void UpdateAYsmaxValues()
 		{
-			// If aysmax is null, the factor is applied to 1 rather than to the default 3. With
+			// If aysmax is null, the factor is applied to the default 3. With
 			// aysmax 3 the results are 2.34, 2.4, 2.7 and 2.76, each rounded to 3 decimals.
-			aysmax78 = Math.Round((aysmax ?? 1) * 0.78, 3, MidpointRounding.AwayFromZero);
-			aysmax80 = Math.Round((aysmax ?? 1) * 0.8, 3, MidpointRounding.AwayFromZero);
-			aysmax90 = Math.Round((aysmax ?? 1) * 0.9, 3, MidpointRounding.AwayFromZero);
-			aysmax92 = Math.Round((aysmax ?? 1) * 0.92, 3, MidpointRounding.AwayFromZero);
+			aysmax78 = Math.Round((aysmax ?? DefaultAysmax) * 0.78, 3, MidpointRounding.AwayFromZero);
+			aysmax80 = Math.Round((aysmax ?? DefaultAysmax) * 0.8, 3, MidpointRounding.AwayFromZero);
+			aysmax90 = Math.Round((aysmax ?? DefaultAysmax) * 0.9, 3, MidpointRounding.AwayFromZero);
+			aysmax92 = Math.Round((aysmax ?? DefaultAysmax) * 0.92, 3, MidpointRounding.AwayFromZero);
 		}
 
 		#endregion
