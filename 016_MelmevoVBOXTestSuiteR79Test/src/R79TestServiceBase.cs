@@ -183,8 +183,8 @@ namespace Melmevo.VBOXTestSuite.R79Test
                 {
                     // Quarter of a second of samples, with 5 Hz assumed when the log rate is
                     // unknown. At 100 Hz this gives 25, and the window holds 50 samples (0.5 s).
-                    // Any rate below 4 Hz floors to 0.
-                    int filterSize = Convert.ToInt32(Math.Floor((session.LogRate != 0 ? session.LogRate : 5) * 0.25));
+                    // Any rate below 4 Hz floors to 0 and is raised to 1.
+                    int filterSize = Math.Max(1, Convert.ToInt32(Math.Floor((session.LogRate != 0 ? session.LogRate : 5) * 0.25)));
                     plugin.LateralJerkSmoother = new MovingAverageFilter(filterSize);
                 }
 
