@@ -463,7 +463,7 @@ namespace Melmevo.MathsChannel
                     if (hexString.Length > 2)
                     {
                         int num = int.Parse(hexString.Substring(2), NumberStyles.HexNumber);
-                        text = text.Replace(hexString, num.ToString(CultureInfo.InvariantCulture));
+                        text = text.Substring(0, hexStart) + num.ToString(CultureInfo.InvariantCulture) + text.Substring(hexStart + hexString.Length);
                     }
                 }
 

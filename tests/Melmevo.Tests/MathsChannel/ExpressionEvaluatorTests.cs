@@ -24,6 +24,13 @@ namespace Melmevo.Tests.MathsChannel
         }
 
         [Fact]
+        public void Evaluate_HexLiteralThatStartsALongerOne()
+        {
+            // 0x1 is also the start of 0x10: each literal is read on its own, 1 + 16.
+            Assert.Equal(17, new ExpressionEvaluator("0x1 + 0x10").Evaluate(new Dictionary<string, double>()));
+        }
+
+        [Fact]
         public void FromMathematicalExpressionFriendlyString_DecodesUncachedName()
         {
             Assert.Equal("Lap (B) 1.5", "Lap_space__openbracket_B_closebracket__space_1_dot_5".FromMathematicalExpressionFriendlyString());
