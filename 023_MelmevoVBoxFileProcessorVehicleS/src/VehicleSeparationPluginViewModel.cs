@@ -799,7 +799,7 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
         /// </summary>
         protected override Details UpdateOutgoingData(Details incomingData, bool changedBySelf)
         {
-            if (!changedBySelf)
+            if (!changedBySelf && incomingData != null)
             {
                 // This only refreshes the incoming-channel lists when the change came from
                 // upstream, not from this plugin's own selections.
@@ -1280,8 +1280,11 @@ namespace Melmevo.VBoxFileProcessor.VehicleSeparationPlugin
                         // X_Accel minus sin(0), which is X_Accel unchanged.
                         for (var i = 0; i < previousUtcTimeChannelsTillPoint3Seconds.Count; i++)
                         {
+                            var nextTime = i + 1 < previousUtcTimeChannelsTillPoint3Seconds.Count
+                                               ? previousUtcTimeChannelsTillPoint3Seconds[i + 1].Value
+                                               : utcTimeChannel.Value;
                             sumMultiplicationResult += previousPitchRateChannelsTillPoint3Seconds[i].Value
-                                                       * previousUtcTimeChannelsTillPoint3Seconds[i].Value;
+                                                       * (nextTime - previousUtcTimeChannelsTillPoint3Seconds[i].Value);
                         }
 
                         return xAccChannel.Value - Math.Sin(Maths.DegreeToRadian(sumMultiplicationResult));
