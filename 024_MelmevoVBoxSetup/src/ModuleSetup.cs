@@ -523,9 +523,9 @@ namespace Melmevo.VBox.Setup
                     }
 
                     // RetrieveModule returns null when no plug-in matches, and the
-                    // SetUnitInformation call that follows would then throw.
+                    // SetUnitInformation call that follows is then skipped.
                     IMelmevoModule module = RetrieveModule(requiredUnitType);                    
-                    module.SetUnitInformation((short)(requiredUnitType >> 8), (byte)requiredUnitType);
+                    module?.SetUnitInformation((short)(requiredUnitType >> 8), (byte)requiredUnitType);
                     this.Module = module;
 
                     this.FailedToConnectToUnit = (this.Module == null);
@@ -702,7 +702,7 @@ namespace Melmevo.VBox.Setup
                 if ((protocolType != 0 && UnitInfo != null) || (protocolType == 0 && GetProtocolType(Port, UnitInfo, out protocolType)))
                 {
                     DetectedProtocolType = 0;
-                    Logger.Debug("Unit detected type = {0} subtype= {1}", UnitInfo.UnitType.Value, UnitInfo.SubType.Value);
+                    Logger.Debug("Unit detected type = {0} subtype= {1}", UnitInfo.UnitType, UnitInfo.SubType);
                     if (UnitInfo.UnitType != null)
                     {
                         // When a discovery listener is attached, connection stops at reporting the
@@ -845,7 +845,7 @@ namespace Melmevo.VBox.Setup
                     else
                     {
                         DisplayConnectionErrorMessageCalled = DisplayConnectionErrorMessage(Melmevo.VBox.Setup.Properties.Resources.LibraryNotFound);
-                        Logger.Debug("Unable to locate a corresponding library for the unit found Unit type = {0} sub type = {1}.", UnitInfo.UnitType.Value, UnitInfo.SubType.Value);
+                        Logger.Debug("Unable to locate a corresponding library for the unit found Unit type = {0} sub type = {1}.", UnitInfo.UnitType, UnitInfo.SubType);
                     }                    
                 }
                 else
