@@ -180,13 +180,13 @@ namespace Melmevo.VBOX.CANReader
                         {
                             Name = "Slip_Angle",
                             Units = "°",
-                            Value = (double)GetUIntFromMotorola(data, 4, 2) / 100
+                            Value = (double)GetIntFromMotorola(data, 4, 2) / 100
                         });
                         _currentSample.CANData.Channels.Add(new CanChannel
                         {
                             Name = "Pitch_Angle",
                             Units = "°",
-                            Value = (double)GetUIntFromMotorola(data, 6, 2) / 100
+                            Value = (double)GetIntFromMotorola(data, 6, 2) / 100
                         });
                         break;
                     case "307":
@@ -194,13 +194,13 @@ namespace Melmevo.VBOX.CANReader
                         {
                             Name = "Yaw_Rate",
                             Units = "°/s",
-                            Value = (double)GetUIntFromMotorola(data, 2, 2) / 100
+                            Value = (double)GetIntFromMotorola(data, 2, 2) / 100
                         });
                         _currentSample.CANData.Channels.Add(new CanChannel
                         {
                             Name = "Roll_Angle",
                             Units = "°",
-                            Value = (double)GetUIntFromMotorola(data, 4, 2) / 100
+                            Value = (double)GetIntFromMotorola(data, 4, 2) / 100
                         });
                         _currentSample.CANData.Channels.Add(new CanChannel
                         {

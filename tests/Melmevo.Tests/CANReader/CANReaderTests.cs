@@ -59,5 +59,15 @@ namespace Melmevo.Tests.CANReader
             Assert.Equal(-1.0, sample.HeightMetres, 6);
             Assert.DoesNotContain("305", reader.UniqueCANIdsReceived);
         }
+
+        [Fact]
+        public void NegativeYawRateAndRollAngleKeepTheirSign()
+        {
+            // 307: yaw rate 0xff9c (-1.00 °/s) and roll angle 0xff38 (-2.00 °), both signed hundredths.
+            var sample = Decode(FirstFrame + "\rt30780000ff9cff380000" + NextSample, new List<CanFullSignal>(), out _);
+
+            Assert.Equal(-1.0, sample.CANData.Channels.Single(c => c.Name == "Yaw_Rate").Value, 6);
+            Assert.Equal(-2.0, sample.CANData.Channels.Single(c => c.Name == "Roll_Angle").Value, 6);
+        }
     }
 }
