@@ -72,8 +72,8 @@ namespace Melmevo.VBOX.CANReader
                 }
                 else
                 {
-                    i = 0;
-                    if (currentMsg != null)
+                    i = c == msgdelim[0] ? 1 : 0;
+                    if (currentMsg != null && i == 0)
                         currentMsg.Add(c);
                 }
             }
