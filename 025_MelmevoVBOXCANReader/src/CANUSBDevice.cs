@@ -47,8 +47,8 @@ namespace Melmevo.VBOX.CANReader
                     // carriage return.
                     serialport.Write($"S{(int)CANBitRate}\r");
                     serialport.Write("O\r");
-                    // Events are subscribed only when the port is open, and a second call adds a
-                    // second handler.
+                    // Events are subscribed only when the port is open, and a second call adds no
+                    // further handler.
                     SubscribeSerialEvents();
                 }
 
@@ -69,6 +69,8 @@ namespace Melmevo.VBOX.CANReader
 
         private void SubscribeSerialEvents()
         {
+            if (serialIsSubscribed)
+                return;
             serialport.DataReceived += Serialport_DataReceived;
             serialIsSubscribed = true;
         }
