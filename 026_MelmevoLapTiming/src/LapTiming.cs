@@ -72,7 +72,7 @@ namespace Melmevo.LapTiming
             {
                 // Rebuilds the gates from a snapshot of the global splits, so later edits to that
                 // collection do not change the array built here.
-                VirtualGates.Info = CalculateVirtualGateInformation(Global.Instance.Splits.ToList());
+                VirtualGates.Info = CalculateVirtualGateInformation(Global.Instance.Splits?.ToList());
             }
 
             return calculated;
@@ -386,7 +386,7 @@ namespace Melmevo.LapTiming
                 // A gate is tested on its first pass, or once the debounce interval has gone by.
                 // The third clause covers time-of-day wrapping past midnight: a gate last passed
                 // after 23:00 (82800 s) is measured against timeNow plus 86400.
-                if (gates[i].FirstTimeRound || (double)timeNow - gates[i].LastGateTime >= (double)minimumTimeSinceLastPassedSplit || (gates[i].LastGateTime > 82800 && (double)timeNow + 86400 - gates[i].LastGateTime >= (double)minimumTimeSinceLastPassedSplit))
+                if (gates[i].FirstTimeRound || (double)timeNow - gates[i].LastGateTime >= (double)minimumTimeSinceLastPassedSplit || (gates[i].LastGateTime > 82800 && (double)timeNow < gates[i].LastGateTime && (double)timeNow + 86400 - gates[i].LastGateTime >= (double)minimumTimeSinceLastPassedSplit))
                 {
                     // Signed horizontal offsets of the previous and current points from the gate
                     // line x = (y - C2) / M2. A change of sign means the segment crossed the
@@ -607,13 +607,13 @@ namespace Melmevo.LapTiming
                 DataSource.Ecef vehiclePrevPointEcef;
                 DataSource.Ecef vehicleNextPointEcef;
 
-                // The cache is looked up by the EGM96 geodetic fields but the ECEF is read from
-                // the *Old fields, which only this method writes.
-                if (lastVehiclePrevPointCache.HasValue && vehiclePrevPoint.Latitude == lastVehiclePrevPointCache.Value.Latitude && vehiclePrevPoint.Longitude == lastVehiclePrevPointCache.Value.Longitude && vehiclePrevPoint.Altitude == lastVehiclePrevPointCache.Value.Altitude)
+                // The cache is looked up and read from the *Old fields, which only this method
+                // writes.
+                if (lastVehiclePrevPointCacheOld is object && vehiclePrevPoint.Latitude == lastVehiclePrevPointCacheOld.Latitude && vehiclePrevPoint.Longitude == lastVehiclePrevPointCacheOld.Longitude && vehiclePrevPoint.Altitude == lastVehiclePrevPointCacheOld.Altitude)
                 {
                     vehiclePrevPointEcef = lastVehiclePrevPointEcefCacheOld;
                 }
-                else if (lastVehicleNextPointCache.HasValue && vehiclePrevPoint.Latitude == lastVehicleNextPointCache.Value.Latitude && vehiclePrevPoint.Longitude == lastVehicleNextPointCache.Value.Longitude && vehiclePrevPoint.Altitude == lastVehicleNextPointCache.Value.Altitude)
+                else if (lastVehicleNextPointCacheOld is object && vehiclePrevPoint.Latitude == lastVehicleNextPointCacheOld.Latitude && vehiclePrevPoint.Longitude == lastVehicleNextPointCacheOld.Longitude && vehiclePrevPoint.Altitude == lastVehicleNextPointCacheOld.Altitude)
                 {
                     vehiclePrevPointEcef = lastVehicleNextPointEcefCacheOld;
                 }
@@ -622,11 +622,11 @@ namespace Melmevo.LapTiming
                     vehiclePrevPointEcef = vehiclePrevPoint.ToEcef2();
                 }
 
-                if (lastVehiclePrevPointCache.HasValue && vehicleNextPoint.Latitude == lastVehiclePrevPointCache.Value.Latitude && vehicleNextPoint.Longitude == lastVehiclePrevPointCache.Value.Longitude && vehicleNextPoint.Altitude == lastVehiclePrevPointCache.Value.Altitude)
+                if (lastVehiclePrevPointCacheOld is object && vehicleNextPoint.Latitude == lastVehiclePrevPointCacheOld.Latitude && vehicleNextPoint.Longitude == lastVehiclePrevPointCacheOld.Longitude && vehicleNextPoint.Altitude == lastVehiclePrevPointCacheOld.Altitude)
                 {
                     vehicleNextPointEcef = lastVehiclePrevPointEcefCacheOld;
                 }
-                else if (lastVehicleNextPointCache.HasValue && vehicleNextPoint.Latitude == lastVehicleNextPointCache.Value.Latitude && vehicleNextPoint.Longitude == lastVehicleNextPointCache.Value.Longitude && vehicleNextPoint.Altitude == lastVehicleNextPointCache.Value.Altitude)
+                else if (lastVehicleNextPointCacheOld is object && vehicleNextPoint.Latitude == lastVehicleNextPointCacheOld.Latitude && vehicleNextPoint.Longitude == lastVehicleNextPointCacheOld.Longitude && vehicleNextPoint.Altitude == lastVehicleNextPointCacheOld.Altitude)
                 {
                     vehicleNextPointEcef = lastVehicleNextPointEcefCacheOld;
                 }
