@@ -1,4 +1,5 @@
 using System.IO;
+using System.Globalization;
 using Melmevo.DataSource;
 using System;
 using System.Linq;
@@ -192,8 +193,8 @@ namespace Melmevo.LapTiming
                 double? speedKph = null;
                 // Lines whose first three fields do not parse leave a null entry but still advance
                 // the index, keeping later points at their line position.
-                if (double.TryParse(split[0], out var xOffset)
-                    && double.TryParse(split[1], out var yOffset)
+                if (double.TryParse(split[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var xOffset)
+                    && double.TryParse(split[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var yOffset)
                     && uint.TryParse(split[2], out var time))
                 {
                     // Sample number and speed are optional trailing fields; speed is only looked
@@ -203,7 +204,7 @@ namespace Melmevo.LapTiming
                         sampleNumber = numberValue;
                     }
 
-                    if (split.Length >= 5 && double.TryParse(split[4], out var speedKphResult))
+                    if (split.Length >= 5 && double.TryParse(split[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var speedKphResult))
                     {
                         speedKph = speedKphResult;
                     }
@@ -278,7 +279,7 @@ namespace Melmevo.LapTiming
                 return;
             }
 
-            if (!double.TryParse(split[2], out double height))
+            if (!double.TryParse(split[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double height))
             {
                 return;
             }

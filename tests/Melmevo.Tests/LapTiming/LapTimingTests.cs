@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Melmevo.Core;
@@ -67,6 +68,31 @@ namespace Melmevo.Tests.LapTiming
             }
             finally
             {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void RefFileSavedAndLoadedWithACommaDecimalSeparatorKeepsItsNumbers()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            string path = Path.GetTempFileName();
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var refFile = new RefFile { BasePoint = (312000000, -6000000, 85.5), DataPointCount = 1, DataPoints = new[] { new RefFileDataPoint(12.5, -3.25, 100, 1, 36.5) } };
+                refFile.Splits.Add(new SplitPoint(SplitType.SplitFinish, "Line", -60.0, 3120.0, -60.0, 3119.99));
+                Assert.True(refFile.Save(path));
+
+                // The file is written with a dot as its decimal separator whatever the culture.
+                RefFile loaded = path.LoadRefFile();
+                Assert.Equal(85.5, loaded.BasePoint.Altitude);
+                RefFileDataPoint point = Assert.Single(loaded.DataPoints);
+                Assert.Equal((12.5, -3.25, 36.5), (point.XOffset, point.YOffset, point.SpeedKph.Value));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
                 File.Delete(path);
             }
         }
