@@ -145,7 +145,7 @@ namespace Melmevo.LapTiming
                 double degreesRadians = Core.Maths.DegreeToRadian(this.Heading);
                 double dY1 = -offsetMetres.Y * Math.Cos(degreesRadians);
                 double dX1 = -offsetMetres.Y * Math.Sin(degreesRadians);
-                double dY2 = offsetMetres.X * Math.Sin(degreesRadians);
+                double dY2 = -offsetMetres.X * Math.Sin(degreesRadians);
                 double dX2 = offsetMetres.X * Math.Cos(degreesRadians);
 
                 this.Northing += dY1 + dY2;
