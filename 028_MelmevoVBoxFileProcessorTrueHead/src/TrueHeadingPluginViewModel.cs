@@ -97,6 +97,10 @@ namespace Melmevo.VBoxFileProcessor.TrueHeadingPlugin
                             // Calculate the bearing.
                             Geodetic? lastGeodetic = sample.GetGeodetic();
                             Geodetic? currentGeodetic = otherFile.Current.GetGeodetic();
+                            if (!lastGeodetic.HasValue || !currentGeodetic.HasValue)
+                            {
+                                continue;
+                            }
                             Geodetic lastPosition = lastGeodetic.Value;
                             // North and east offsets of the other antenna, relative to this
                             // sample's position.
