@@ -357,7 +357,7 @@ namespace Melmevo.VBoxFileProcessor.ButterworthFilterPlugin
             {
                 // Changes smaller than 0.01 are ignored, so repeated loads at the same log rate
                 // don't re-raise the message.
-                if (Math.Abs(this.maxCuttOffRate - value) >= 0.01)
+                if (Math.Abs(this.maxCuttOffRate - value) >= 0.01 || this.cutoffMaximumValidationMessage == null)
                 {
                     // Stores just under the limit, e.g. a 100 Hz log rate gives 50 passed in,
                     // 49.99 stored, and a message quoting 50.00.
@@ -610,6 +610,15 @@ namespace Melmevo.VBoxFileProcessor.ButterworthFilterPlugin
                 for (int i = lst.Count - 1; i >= 0; i--)
                 {
                     Sample sample = lst[i];
+
+                    // Samples lacking the source channel were not filtered forwards, so they are skipped.
+                    MelmevoChannel sourceChannel = this.FilterChannel.IsStandard
+                        ? sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == this.FilterChannel.StandardChannel)
+                        : sample.CanChannels.Channels.FirstOrDefault(c => c.Name == this.FilterChannel.Name);
+                    if (sourceChannel == null)
+                    {
+                        continue;
+                    }
 
                     // outputChannel
                     MelmevoChannel outputChannel;
@@ -866,7 +875,7 @@ namespace Melmevo.VBoxFileProcessor.ButterworthFilterPlugin
         {
             // Default name comes from the resource pattern, e.g. "Speed" gives "Speed_Filtered".
             // Overwrite reuses the source name; no selection clears it.
-            if (this.FilterChannel.Name != ChannelSelection.None.Name)
+            if (this.FilterChannel != null && this.FilterChannel.Name != ChannelSelection.None.Name)
             {
                 if (!this.overwrite)
                 {
