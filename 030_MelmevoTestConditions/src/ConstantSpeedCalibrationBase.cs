@@ -243,7 +243,11 @@ namespace Melmevo.TestConditions
                             }
                             else
                             {
-                                this.ClearCalibration();
+                                base.ClearCalibration();
+                                this.StartTime = null;
+                                this.EndTime = null;
+                                this.channelAverageValues = null;
+                                this.ChannelValues = null;
                             }
                         }
                         else
