@@ -151,7 +151,7 @@ namespace Melmevo.TestConditions.Mining
                         if (EmptyData.Count > 0)
                             EmptyData.Dequeue();
                     }
-                    intervalEndTime += TimeIntervalSeconds;
+                    intervalEndTime += averagingPeriodSeconds;
                 }
             }
         }
@@ -388,7 +388,7 @@ namespace Melmevo.TestConditions.Mining
                         AddAxleTxPHChannel(sample, -1, "Michelin" + RearAxleChannelName, TxPhResults.Average(i => i.MichelinCorrections[1]));
 
                         for (int i = 0; i < numberOfExtraAxles; i++)
-                            AddAxleTxPHChannel(sample, ExtraAxlesTxPHIndex[i], string.Format("Michelin{0}_{1}", ExtraAxlesChannelName, i + 1), TxPhResults.Average(j => j.MichelinCorrections[i + 2]));
+                            AddAxleTxPHChannel(sample, -1, string.Format("Michelin{0}_{1}", ExtraAxlesChannelName, i + 1), TxPhResults.Average(j => j.MichelinCorrections[i + 2]));
                     }
 
                     // Bridgestone values are taken from the oldest period in the window, not
