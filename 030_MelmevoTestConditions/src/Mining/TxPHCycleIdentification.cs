@@ -27,8 +27,8 @@ namespace Melmevo.TestConditions.Mining
             DayCount = 0;
 
             CurrentDistance = 0;
-            CurrentSpeedKmh = 0;
-            CurrentUtcTime = 0;
+            CurrentSpeedKmh = double.NaN;
+            CurrentUtcTime = double.NaN;
 
             OldSpeedKmh = double.NaN;
             OldUtcTime = double.NaN;
@@ -760,10 +760,9 @@ namespace Melmevo.TestConditions.Mining
                     {
                         if (TimerConfiguration.DumpTimer.IsRunning)
                         {
-                            // CurrentUtcTime is seconds within the day and excludes DayCount, so
-                            // the milliseconds passed to the timer restart at each midnight.
-                            // 86,399.5 s gives 86,399,500 ms, then 0.5 s gives 500 ms.
-                            if (TimerConfiguration.DumpTimer.HasExpired((uint)(CurrentUtcTime * 1000)))
+                            // CurrentUtcTime is seconds within the day, so DayCount is added to
+                            // keep the milliseconds passed to the timer rising across midnight.
+                            if (TimerConfiguration.DumpTimer.HasExpired((uint)((CurrentUtcTime + (DayCount * 86400)) * 1000)))
                             {
                                 //The vehicle has stopped at the dump site for long enough so we can flag
                                 //that as dumping so the cycle is completed once the vehicle starts moving again
@@ -789,7 +788,7 @@ namespace Melmevo.TestConditions.Mining
                         {
                             //At this point in the test, the vehicle has arrived at the dump site with sufficient
                             //speed so we start the timeout.
-                            TimerConfiguration.DumpTimer.Start((uint)(CurrentUtcTime * 1000), TimerConfiguration.DumpTimerIntervalmS);
+                            TimerConfiguration.DumpTimer.Start((uint)((CurrentUtcTime + (DayCount * 86400)) * 1000), TimerConfiguration.DumpTimerIntervalmS);
                             // IsDumping is cleared whenever a new dwell timing starts.
                             cycleStatus &= ~MiningStatus.IsDumping;
                         }
@@ -891,7 +890,7 @@ namespace Melmevo.TestConditions.Mining
                 {
                     if (TimerConfiguration.LoadTimer.IsRunning)
                     {
-                        if (TimerConfiguration.LoadTimer.HasExpired((uint)(CurrentUtcTime * 1000)))
+                        if (TimerConfiguration.LoadTimer.HasExpired((uint)((CurrentUtcTime + (DayCount * 86400)) * 1000)))
                         {
                             // The vehicle has stopped at the load site for long enough so we can flag
                             // that as loading so the cycle is started once the vehicle leaves the site
@@ -901,7 +900,7 @@ namespace Melmevo.TestConditions.Mining
                     else
                     {
                         // The dwell timer starts on the first stationary sample at the site.
-                        TimerConfiguration.LoadTimer.Start((uint)(CurrentUtcTime * 1000), TimerConfiguration.LoadTimerIntervalmS);
+                        TimerConfiguration.LoadTimer.Start((uint)((CurrentUtcTime + (DayCount * 86400)) * 1000), TimerConfiguration.LoadTimerIntervalmS);
                     }
                 }
             }
