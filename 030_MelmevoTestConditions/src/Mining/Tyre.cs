@@ -451,7 +451,7 @@ namespace Melmevo.TestConditions.Mining
                     // the two digits after the slash.
                     if (size.Contains('/'))
                     {
-                        SectionWidth = Convert.ToDouble(size.Substring(0, size.IndexOf('/')));
+                        SectionWidth = Convert.ToDouble(size.Substring(0, size.IndexOf('/')), System.Globalization.CultureInfo.InvariantCulture);
                         AspectRatio = Convert.ToUInt32(size.Substring(size.IndexOf('/') + 1, 2));
                     }
                     else
@@ -460,7 +460,8 @@ namespace Melmevo.TestConditions.Mining
                         // dash (bias). For example, 27.00R49 gives width 27.00, and 33.00-51 gives
                         // width 33.00.
                         SectionWidth = Convert.ToDouble(
-                            size.Contains('R') ? size.Substring(0, size.IndexOf('R')) : size.Substring(0, size.IndexOf('-')));
+                            size.Contains('R') ? size.Substring(0, size.IndexOf('R')) : size.Substring(0, size.IndexOf('-')),
+                            System.Globalization.CultureInfo.InvariantCulture);
                         AspectRatio = null;
                     }
 
@@ -645,6 +646,9 @@ namespace Melmevo.TestConditions.Mining
             // value.
             TkPH = tyre.tkPH;
             TreadPattern = tyre.treadPattern;
+            CustomLabel = tyre.customLabel;
+            MaxDistancePerHour = tyre.maxDistancePerHour;
+            MaxSpeedPerHour = tyre.maxSpeedPerHour;
         }
         /// <summary>
         /// Checks equality against a tyre 
@@ -684,9 +688,7 @@ namespace Melmevo.TestConditions.Mining
         /// <returns>A hash code.</returns>
         public override int GetHashCode()
         {
-            // The hash is reference-based while equality is label-based, so two equal tyres can
-            // hash differently in hashed collections.
-            return base.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(CustomLabel);
         }
         #endregion Public Methods
     }
