@@ -120,7 +120,7 @@ namespace Melmevo.MapsLibrary.Model
 			SearchProvider = mapModel.SearchProvider;
 			SearchString = mapModel.SearchString;
 			ShowWaypointLabels = mapModel.ShowWaypointLabels;
-			// TileAccessCacheLocation is not copied and stays null in this copy.
+			TileAccessCacheLocation = mapModel.TileAccessCacheLocation;
 			TileAccessMode = mapModel.TileAccessMode;
 			TrajectoryMode = mapModel.TrajectoryMode;
 			Zoom = mapModel.Zoom;
