@@ -60,10 +60,12 @@ namespace Melmevo.MapsLibrary.Service
             // throwing.
             if (string.Equals(queryResult["status"].ToString(), "1"))
             {
-                // Takes only the first POI; an empty list makes the next line throw on a null
-                // token.
+                // Takes only the first POI; an empty list leaves the result null.
                 JToken searchResult = queryResult["pois"].FirstOrDefault();
-                result = new SearchResult(id, searchResult["name"].ToString(), ParseLocation(searchResult["location"].ToString()));
+                if (searchResult != null)
+                {
+                    result = new SearchResult(id, searchResult["name"].ToString(), ParseLocation(searchResult["location"].ToString()));
+                }
             }
 
             // Task.FromResult just wraps a value that is already computed, so awaiting it adds
@@ -91,8 +93,8 @@ namespace Melmevo.MapsLibrary.Service
             string requestContent = string.Empty;
             using (var client = _networkService.GetHttpClient())
             {
-                // The query goes into the URL unencoded, and locationBias is not used here.
-                string requestUrl = $"https://restapi.amap.com/v5/place/text?keywords={query}&key={APIKeyHelper.AMapAPIKey}";
+                // The query is URL encoded, and locationBias is not used here.
+                string requestUrl = $"https://restapi.amap.com/v5/place/text?keywords={Uri.EscapeDataString(query)}&key={APIKeyHelper.AMapAPIKey}";
                 requestContent = await client.GetStringAsync(string.Format(requestUrl));
             }
 
