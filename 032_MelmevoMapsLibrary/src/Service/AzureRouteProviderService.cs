@@ -59,9 +59,9 @@ namespace Melmevo.MapsLibrary.Service
             string responseText = string.Empty;
             using (HttpClient httpClient = _networkService.GetHttpClient())
             {
-                // This query is latitude-first and uses the current culture, so a comma decimal
-                // separator would corrupt the coordinates.
-                string request = $"https://atlas.microsoft.com/route/directions/json?api-version=1.0&subscription-key={APIKeyHelper.AzureAPIKey}&query={origin.Latitude.ToDegrees()},{origin.Longitude.ToDegrees()}:{destination.Latitude.ToDegrees()},{destination.Longitude.ToDegrees()}&travelMode={travelMode}&RouteRepresentationForBestOrder=polyline&routeType=fastest&routedInstructionsType=tagged";
+                // This query is latitude-first and uses the invariant culture, so the coordinates
+                // always use a dot decimal separator.
+                string request = FormattableString.Invariant($"https://atlas.microsoft.com/route/directions/json?api-version=1.0&subscription-key={APIKeyHelper.AzureAPIKey}&query={origin.Latitude.ToDegrees()},{origin.Longitude.ToDegrees()}:{destination.Latitude.ToDegrees()},{destination.Longitude.ToDegrees()}&travelMode={travelMode}&RouteRepresentationForBestOrder=polyline&routeType=fastest&routedInstructionsType=tagged");
                 // No timeout is set, so the HttpClient default applies.
                 responseText = await httpClient.GetStringAsync(request);
             }
