@@ -57,7 +57,11 @@ namespace Melmevo.MapsLibrary.Service
             // Deserialize response
             JToken result = ((JObject)JsonConvert.DeserializeObject(requestContent))["results"]?.FirstOrDefault();
             // The position object's values are joined in JSON order (lat, then lon); with no
-            // results, result is null and this throws.
+            // results, no location is returned.
+            if (result == null)
+            {
+                return null;
+            }
             return await Task.FromResult(new SearchResult(id, id, Geodetic.Parse(string.Join(",", result["position"].Values()))));
         }
 
@@ -82,8 +86,8 @@ namespace Melmevo.MapsLibrary.Service
             using (var client = _networkService.GetHttpClient())
             {
                 // Only this call turns the bias coordinates into degrees with ToDegrees; the query
-                // goes in unencoded and at most 10 results come back.
-                string requestUrl = $"https://atlas.microsoft.com/search/fuzzy/json?api-version=1.0&subscription-key={APIKeyHelper.AzureAPIKey}&query={query}&lat={locationBias.Latitude.ToDegrees()}&lon={locationBias.Longitude.ToDegrees()}&limit=10";
+                // is URL-encoded and at most 10 results come back.
+                string requestUrl = FormattableString.Invariant($"https://atlas.microsoft.com/search/fuzzy/json?api-version=1.0&subscription-key={APIKeyHelper.AzureAPIKey}&query={HttpUtility.UrlEncode(query)}&lat={locationBias.Latitude.ToDegrees()}&lon={locationBias.Longitude.ToDegrees()}&limit=10");
                 requestContent = await client.GetStringAsync(string.Format(requestUrl));
             }
 
