@@ -86,8 +86,8 @@ namespace Melmevo.MapsLibrary.Service
             using (var client = _networkService.GetHttpClient())
             {
                 // The radius is fixed at 10000 and the bias is converted from radians to degrees;
-                // the query goes in unencoded.
-                string requestUrl = $"https://api.map.baidu.com/place/v2/search?query={query}&location={locationBias.Latitude.RadiansToDegrees()},{locationBias.Longitude.RadiansToDegrees()}&radius={10000}&output=json&ak={APIKeyHelper.BaiduAPIKey}";
+                // the query is URL-encoded.
+                string requestUrl = FormattableString.Invariant($"https://api.map.baidu.com/place/v2/search?query={Uri.EscapeDataString(query)}&location={locationBias.Latitude.RadiansToDegrees()},{locationBias.Longitude.RadiansToDegrees()}&radius={10000}&output=json&ak={APIKeyHelper.BaiduAPIKey}");
                 requestContent = await client.GetStringAsync(string.Format(requestUrl));
             }
 
