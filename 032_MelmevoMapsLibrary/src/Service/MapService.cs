@@ -206,13 +206,16 @@ namespace Melmevo.MapsLibrary.Service
                     }
                 }
 
-                // RoutingMode, RouteUpdated and CanEditMap are set on the background thread, after
+                // RoutingMode, RouteUpdated and CanEditMap are set on the UI thread, after
                 // all route lookups are queued.
-                _mapModel.RoutingMode = RoutingMode.StraightLine;
+                _applicationService.Invoke(() =>
+                {
+                    _mapModel.RoutingMode = RoutingMode.StraightLine;
 
-                RouteUpdated?.Invoke(this, new RouteUpdatedEventArgs(routesAdded: newRoutes));
+                    RouteUpdated?.Invoke(this, new RouteUpdatedEventArgs(routesAdded: newRoutes));
 
-                _mapModel.CanEditMap = currentCanEditMap;
+                    _mapModel.CanEditMap = currentCanEditMap;
+                });
             });
         }
 
@@ -380,10 +383,11 @@ namespace Melmevo.MapsLibrary.Service
 
             var markerIndex = Math.Max(0, marker.MarkerID - 1);
             // Arrow waypoints skip elevation and route lookup. The existing route positions are
-            // simply redrawn. CanEditMap is not restored on this path.
+            // simply redrawn. CanEditMap is restored once the location is set.
             if (_mapModel.MapWaypointType == MapWaypointType.Arrow)
             {
                 marker.Location = location;
+                _mapModel.CanEditMap = currentCanEditMap;
                 _applicationService.Invoke(() =>
                 {
                     DrawRoutes(_mapModel);
