@@ -279,7 +279,7 @@ namespace Melmevo.MapsLibrary.Service
             }
 
             // Set altitude to approximate profile on up/down direction
-            if (routeInfo.Positions.Count > 2)
+            if (routeInfo.Positions.Count > 1)
             {
                 // Spreads the height difference evenly across the points, e.g. 100 m to 160 m over
                 // 4 points gives a 20 m step: 100, 120, 140, 160. UserAltitude overrides the
