@@ -894,7 +894,7 @@ namespace Melmevo.VBoxFileProcessor.InterruptionPlugin
 
                 // Indexing a vehicle with an empty name asks for its overall error text. A
                 // non-empty result blocks processing.
-                if (targetVehicle != null && !string.IsNullOrEmpty(targetVehicle[string.Empty]))
+                if (targetVehicle == null || !string.IsNullOrEmpty(targetVehicle[string.Empty]))
                 {
                     return "NonDisplayedError";
                 }
@@ -932,7 +932,7 @@ namespace Melmevo.VBoxFileProcessor.InterruptionPlugin
         {
             // The incoming channel lists are only rebuilt when the change came from outside this
             // plugin. A change made here leaves the lists offered to the user as they were.
-            if (!changedBySelf)
+            if (!changedBySelf && incomingData != null)
             {
                 Array enumValues = Enum.GetValues(typeof(VBoxChannel));
                 // With several subject files, unions of their channels are offered instead of the
