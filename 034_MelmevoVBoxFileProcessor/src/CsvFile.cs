@@ -26,6 +26,7 @@ namespace Melmevo.VBoxFileProcessor
         /// </summary>
         private static string numberDecimalSeparator = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator;
         private List<MelmevoChannel> availableChannels;
+        private List<int> channelColumns;
         /// <summary>
         /// Stays -1 until a header named UtcTime is found. Data rows throw CsvWrongFileFormat while
         /// it is -1.
@@ -58,6 +59,7 @@ namespace Melmevo.VBoxFileProcessor
         {
             // The file is read in one pass: header, then units, then data rows for the time range
             // and log rate. Every format problem is reported as CsvWrongFileFormat.
+            this.channelColumns = new List<int>();
             using (var sampleReader = new StreamReader(this.FileName))
             {
                 var nextLine = sampleReader.ReadLine();
@@ -108,6 +110,7 @@ namespace Melmevo.VBoxFileProcessor
                                                 headerRowLoaded = true;
                                                 channelMatch = true;
                                                 this.availableChannels.Add(new MelmevoChannel(string.Empty, 0, channelType));
+                                                this.channelColumns.Add(colIndex);
 
                                                 if (channelType == VBoxChannel.Time)
                                                 {
@@ -123,6 +126,7 @@ namespace Melmevo.VBoxFileProcessor
                                     if (headerRowLoaded && !channelMatch)
                                     {
                                         this.availableChannels.Add(new MelmevoChannel(item, 0, VBoxChannel.None));
+                                        this.channelColumns.Add(colIndex);
                                     }
                                 }
                             }
@@ -138,17 +142,12 @@ namespace Melmevo.VBoxFileProcessor
                         if (nextLine.Contains(","))
                         {
                             string[] unitsRow = nextLine.Split(new[] { ',' });
-                            int index = 0;
+                            int rawColumn = 0;
                             foreach (var item in unitsRow)
                             {
-                                // Unit fields beyond the number of header channels are ignored.
-                                if (index == this.availableChannels.Count)
-                                {
-                                    break;
-                                }
-
-                                // Empty unit fields do not advance the index, so units line up
-                                // with the non-empty fields only.
+                                // Each unit field belongs to the channel of its header column;
+                                // fields under no channel are ignored.
+                                int index = this.channelColumns.IndexOf(rawColumn++);
                                 if (!string.IsNullOrEmpty(item))
                                 {
                                     double parsedVal = 0.0;
@@ -160,12 +159,10 @@ namespace Melmevo.VBoxFileProcessor
                                     }
 
                                     // Units are kept only for custom channels.
-                                    if (this.availableChannels[index].StandardChannel == VBoxChannel.None)
+                                    if (index != -1 && this.availableChannels[index].StandardChannel == VBoxChannel.None)
                                     {
                                         this.availableChannels[index].Units = item;
                                     }
-
-                                    index++;
                                 }
                             }
                         }
@@ -233,7 +230,10 @@ namespace Melmevo.VBoxFileProcessor
             }
 
             // Setting the time range
-            this.timeRange = this.StartUtcTime.Value.ToString(TimeUnit.Long) + "-" + this.EndUtcTime.Value.ToString(TimeUnit.Long);
+            if (this.StartUtcTime.HasValue)
+            {
+                this.timeRange = this.StartUtcTime.Value.ToString(TimeUnit.Long) + "-" + this.EndUtcTime.Value.ToString(TimeUnit.Long);
+            }
         }
 
         /// <summary>
@@ -245,10 +245,10 @@ namespace Melmevo.VBoxFileProcessor
         {
             string hhmmss = timeVal;
 
-            // Ensure there is a "." in the file - were added when converted by pad_left below due to the char count
+            // Ensure there is a decimal separator in the file - were added when converted by pad_left below due to the char count
             if (hhmmss.IndexOf(numberDecimalSeparator) == -1)
             {
-                hhmmss += ".00";
+                hhmmss += numberDecimalSeparator + "00";
             }
 
             while (hhmmss.IndexOf(numberDecimalSeparator) < 6)
@@ -385,6 +385,7 @@ namespace Melmevo.VBoxFileProcessor
                     {
                         var sampleValue = nextLine.Split(new[] { ',' });
                         var columnId = 0;
+                        var rawColumn = 0;
                         double parsedVal = 0;
 
                         foreach (string sampleVal in sampleValue)
@@ -394,6 +395,12 @@ namespace Melmevo.VBoxFileProcessor
                             if (!double.TryParse(sampleVal, out parsedVal))
                             {
                                 break;
+                            }
+
+                            columnId = this.channelColumns.IndexOf(rawColumn++);
+                            if (columnId == -1)
+                            {
+                                continue;
                             }
 
                             if (this.availableChannels[columnId].StandardChannel != VBoxChannel.None)
@@ -411,8 +418,6 @@ namespace Melmevo.VBoxFileProcessor
                             {
                                 eachSampleCanChannels.Channels.Add(new MelmevoChannel(this.availableChannels[columnId].Name, parsedVal, this.availableChannels[columnId].Units));
                             }
-
-                            columnId++;
                         }
                     }
 

@@ -60,6 +60,18 @@ namespace Melmevo.Tests.FileProcessor
         }
 
         [Fact]
+        public void CsvInput_WithUnnamedColumn_GivesEachChannelItsOwnColumn()
+        {
+            string time = VBoxChannel.Time.ToString();
+            var file = new CsvFile(this.WriteCsv(time + ",,PedalX1", "s,,N", "093015.00,3,5", "093015.05,4,6"));
+
+            var samples = file.Samples.ToList();
+
+            Assert.Equal(new[] { 34215.0, 34215.05 }, samples.Select(s => Math.Round(s.StandardChannels.Channels.Single().Value, 6)));
+            Assert.Equal(new[] { "PedalX1 N 5", "PedalX1 N 6" }, samples.Select(s => s.CanChannels.Channels.Single()).Select(c => c.Name + " " + c.Units + " " + c.Value));
+        }
+
+        [Fact]
         public void CsvInput_WithoutTimeColumn_IsRejected()
         {
             string latitude = VBoxChannel.Latitude.ToString();
