@@ -23,7 +23,7 @@ namespace Melmevo.VBoxFileProcessor
         protected string displayFieldValidationError = string.Empty;
 
         // Files have to have unique ID, because identical files can be on the project file list.
-        private readonly Guid id = Guid.NewGuid();
+        private Guid id = Guid.NewGuid();
         private string timeRangeFieldValidationError = string.Empty;
         /// <summary>
         /// Only the file name is serialised. Derived classes reload everything else from the file
@@ -38,6 +38,12 @@ namespace Melmevo.VBoxFileProcessor
         public MergeableFileBase(string fileName)
         {
             this.fileName = fileName;
+        }
+
+        [OnDeserializing]
+        private void OnDeserializingSetId(StreamingContext context)
+        {
+            this.id = Guid.NewGuid();
         }
 
         // Used to invalidate a set of dummy files when a real file is added
