@@ -57,9 +57,9 @@ namespace Melmevo.VBOXTestSuite.AccelerationTest
         {
             base.Initialise();
 
-            // A settings object with no start channel gets the default km/h speed channel as its
-            // start, so StartChannelOrGate is never null after initialisation.
-            if (this.startChannel == null)
+            // A settings object with no start channel and no start channel-or-gate gets the
+            // default km/h speed channel as its start; a loaded one keeps its own.
+            if (this.startChannel == null && this.startChannelOrGate == null)
             {
                 this.startChannelOrGate = new ChannelOrGate(new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed)));
             }
@@ -324,10 +324,12 @@ this.endConditionTypes.Add(TestConditionType.RollingStop, TestConditionType.Roll
 
         protected override void OnDeserialized(StreamingContext context)
         {
+            // A missing start channel and start channel-or-gate in the loaded data is treated as
+            // the older format, where only a start speed was saved. It is read before the base
+            // initialisation gives such settings the default start channel.
+            bool olderFormat = this.startChannel == null && this.startChannelOrGate == null;
             base.OnDeserialized(context);
-            // A missing start channel after loading is treated as the older format, where only a
-            // start speed was saved.
-            if (this.startChannel == null)
+            if (olderFormat)
             {
                 this.SetStartSpeedFromPersistance(this.startSpeed);
             }
