@@ -91,8 +91,7 @@ namespace Melmevo.TestConditions
         }
 
         /// <summary>
-        /// Unlike the overload above, this one does not track previous-day events and does not
-        /// publish InitialDelayConditionTriggerTime.
+        /// Unlike the overload above, this one does not track previous-day events.
         /// </summary>
         public override bool Evaluate(VBoxType vboxType, VbbFile vbb, MemoryMappedViewAccessor accessor, VbbFile.ChannelGroupDefinition gpsGroup, List<VbbFile.ChannelGroupDefinition> canGroups, List<(int gpsIndex, VbbFile.GroupRecord gpsGroupRecord, List<(int group, List<VbbFile.GroupRecord> canGroupRecord)> canGroupRecords)> sampleRecords
             , int currentIndex
@@ -137,6 +136,7 @@ namespace Melmevo.TestConditions
                 EventTime = double.NaN;
             }
 
+            InitialDelayConditionTriggerTime = testInitialDelayTriggerTime;
             return isValidEvent;
         }
     }
