@@ -83,9 +83,8 @@ namespace Melmevo.TestConditions
 
             if (endOfWaterBath != null)
             {
-                // The end gate reuses the type of startOfValidation rather than the type of
-                // endOfWaterBath.
-                testEndCondition = new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(startOfValidation.Type, gateWidthMetres, new List<SplitPoint> { endOfWaterBath }, interpolateValues) });
+                // The end gate uses the type of endOfWaterBath.
+                testEndCondition = new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(endOfWaterBath.Type, gateWidthMetres, new List<SplitPoint> { endOfWaterBath }, interpolateValues) });
             }
 
             if (testEndCondition != null)
