@@ -49,6 +49,7 @@ namespace Melmevo.TestConditions
                 // does not change.
                 this.ClearCalibration();
                 this.RaisePropertyChanged("BypassCalibration");
+                this.RaisePropertyChanged("Status");
 
                 if (!value)
                 {
