@@ -415,12 +415,13 @@ namespace Melmevo.TestConditions
             double integralHead = 0.0;
 
             int index = (int)(duration * this.SampleRate);
+            int start = this.Data.Count - index;
 
-            for (int i = index - 1; i >= 0; i--)
+            for (int i = this.Data.Count - 1; i >= start; i--)
             {
                 // Headings are taken relative to the newest sample in the window and wrapped to
                 // ±180°, so that a crossing of north does not distort the average.
-                deltaHead = this.Data[i].Item2 - this.Data[index - 1].Item2;
+                deltaHead = this.Data[i].Item2 - this.Data[this.Data.Count - 1].Item2;
 
                 deltaHead = CorrectHeading(deltaHead, -180, 180);
 
@@ -429,10 +430,10 @@ namespace Melmevo.TestConditions
                 integralHead += deltaHead * this.Data[i].Item1 / this.SampleRate;
             }
 
-            double tempAvg = this.Data[this.Data.Count - 1].Item3 - this.Data[0].Item3;
+            double tempAvg = this.Data[this.Data.Count - 1].Item3 - this.Data[start].Item3;
 
             // A zero distance span, as when the car is stationary, yields an average of 0.
-            double headAverage = tempAvg == 0 ? 0.0 : this.Data[index - 1].Item2 + (integralHead / tempAvg);
+            double headAverage = tempAvg == 0 ? 0.0 : this.Data[this.Data.Count - 1].Item2 + (integralHead / tempAvg);
 
             return CorrectHeading(headAverage, 0, 360);
         }
@@ -453,7 +454,7 @@ namespace Melmevo.TestConditions
 
             if (index != 0)
             {
-                for (int i = index - 1; i >= 0; i--)
+                for (int i = this.Data.Count - 1; i >= this.Data.Count - index; i--)
                 {
                     deltaHead = this.Data[i].Item2 - average;
 
