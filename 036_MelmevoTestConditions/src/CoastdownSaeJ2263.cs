@@ -629,9 +629,6 @@ namespace Melmevo.TestConditions
                 if (temp > big)
                 {
                     big = temp;
-                }
-                else
-                {
                     p = i;
                 }
             }
