@@ -222,7 +222,7 @@ namespace Melmevo.TestConditions
                     // Same model as WindError, so the output matches the fitted constants; speed
                     // is converted back to km/h at the end.
                     newWindDirectionChannel.Value = Ky * (wind_direction_channel.Value - YOffset);
-                    newWindSpeedChannel.Value = Ka * ((wind_speed_channel.Value * SpeedConstants.KilometresPerHourToMetresPerSecond) + K4) * (1 - K3 * Math.Pow(newWindDirectionChannel.Value, 2)) / SpeedConstants.KilometresPerHourToMetresPerSecond;
+                    newWindSpeedChannel.Value = Ka * ((wind_speed_channel.Value * SpeedConstants.KilometresPerHourToMetresPerSecond) + K4) * (1 - K3 * Math.Pow(wind_direction_channel.Value, 2)) / SpeedConstants.KilometresPerHourToMetresPerSecond;
                 }
             }
 
