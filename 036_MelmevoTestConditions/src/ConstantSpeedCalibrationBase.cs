@@ -204,9 +204,13 @@ namespace Melmevo.TestConditions
                                     }
                                     else
                                     {
-                                        // This clear runs while the lock is held, so it times out
-                                        // and the collected data is not reset.
-                                        ClearCalibration();
+                                        // This clear runs while the lock is held, so the state is
+                                        // reset here directly.
+                                        base.ClearCalibration();
+                                        StartTime = null;
+                                        EndTime = null;
+                                        channelAverageValues = null;
+                                        ChannelValues = null;
                                     }
                                 }
                                 else
