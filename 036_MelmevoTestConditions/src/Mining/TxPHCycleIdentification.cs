@@ -23,8 +23,8 @@ namespace Melmevo.TestConditions.Mining
             // time.
             DayCount = 0;
             CurrentDistance = 0;
-            CurrentSpeedKmh = 0;
-            CurrentUtcTime = 0;
+            CurrentSpeedKmh = double.NaN;
+            CurrentUtcTime = double.NaN;
             OldSpeedKmh = double.NaN;
             OldUtcTime = double.NaN;
             IsMoving = false;
