@@ -200,6 +200,10 @@ namespace Melmevo.TestConditions.Mining
                 // We may have left a load site before having fully stopped.
                 // In that case we may start a previous cycle here, so make sure if we've had a star line we set up the cycle first.
                 cycleStatus = CheckForLoading(cycleStatus);
+                if (TempStartLine != null)
+                {
+                    cycleStatus = SetLoaded(cycleStatus);
+                }
                 // Loading is always cleared once the truck is outside a load site.
                 cycleStatus &= ~MiningStatus.IsLoading;
             }

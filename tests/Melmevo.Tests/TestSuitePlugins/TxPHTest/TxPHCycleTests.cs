@@ -83,6 +83,53 @@ namespace Melmevo.Tests.TestSuitePlugins.TxPHTest
             sessionData.RearLoadedVehicleDistribution = 60;
             var setup = Assert.IsType<TxPHGetCycles>(Assert.Single(VboRun.Setups(plugin, sessionData)));
 
+            await FeedHaulAsync(setup);
+
+            var run = new TxPHTestResult { Parent = new Grid(plugin, sessionData) };
+            run.GotResult(setup, Assert.Single(setup.Results), new List<GridColumnInfo>());
+
+            // Loaded from moving off in the load area (25 s) to moving off after the dump (135 s):
+            // 110 s, 100 samples at 36 km/h and 10 stopped, 32.73 km/h; empty from there to moving
+            // off in the load area again (260 s): 125 s, 100 samples at 36 km/h and 25 stopped,
+            // 28.8 km/h. Front tyre load loaded 500 t x 40 % / 2 = 100 t, empty 200 t x 50 % / 2 =
+            // 50 t; time weighted (100 x 32.73 x 110 + 50 x 28.8 x 125) / 235 = 540000 / 235 =
+            // 2297.87 tkm/h.
+            Assert.Equal(235, (double)run.Time.Value, 6);
+            Assert.Equal(110, (double)run.TimeLoaded.Value, 6);
+            Assert.Equal(125, (double)run.TimeEmpty.Value, 6);
+            Assert.Equal(3600.0 / 110, (double)run.AverageLoadedSpeedKmh.Value, 6);
+            Assert.Equal(28.8, (double)run.AverageEmptySpeedKmh.Value, 6);
+            TestRunResultBase row = run;
+            Assert.Equal(2297.87, (double)(IntegerDataWithoutUnit)row.GetLateBindingPropertyValue("TxPHFrontAxle"), 2);
+        }
+
+        [Fact]
+        public async Task ATruckThatLeavesTheLoadAreaAsItMovesOffIsLoaded()
+        {
+            var plugin = VboRun.NewTest(new TxPHTestViewModel());
+            var settings = VboRun.Settings<TxPHTestSettings>(plugin);
+            settings.MinimumLoadTime = 20;
+            // The load area ends 5 m east of where the truck stops, so its first step off takes it out.
+            DrawArea(settings, -50, "Load");
+            DrawArea(settings, 1000, "Dump");
+            var sessionData = (TxPHSessionData)Activator.CreateInstance(plugin.SessionDataType);
+            sessionData.PopulateSessionValues(null, plugin);
+            sessionData.EmptyVehicleWeight = 200;
+            sessionData.Payload = 300;
+            var setup = Assert.IsType<TxPHGetCycles>(Assert.Single(VboRun.Setups(plugin, sessionData)));
+
+            await FeedHaulAsync(setup);
+
+            var run = new TxPHTestResult { Parent = new Grid(plugin, sessionData) };
+            run.GotResult(setup, Assert.Single(setup.Results), new List<GridColumnInfo>());
+
+            // Loaded from moving off at 25 s to moving off after the dump at 135 s, empty to 260 s.
+            Assert.Equal(110, (double)run.TimeLoaded.Value, 6);
+            Assert.Equal(125, (double)run.TimeEmpty.Value, 6);
+        }
+
+        private static async Task FeedHaulAsync(TxPHGetCycles setup)
+        {
             // 1 Hz: 25 s stopped in the load area, 36 km/h east to the dump area 1 km away, 10 s
             // stopped there, 36 km/h back, 25 s stopped in the load area, then off again.
             var haul = new List<(double Kmh, double East)>();
@@ -108,23 +155,6 @@ namespace Melmevo.Tests.TestSuitePlugins.TxPHTest
             {
                 File.Delete(path);
             }
-
-            var run = new TxPHTestResult { Parent = new Grid(plugin, sessionData) };
-            run.GotResult(setup, Assert.Single(setup.Results), new List<GridColumnInfo>());
-
-            // Loaded from moving off in the load area (25 s) to moving off after the dump (135 s):
-            // 110 s, 100 samples at 36 km/h and 10 stopped, 32.73 km/h; empty from there to moving
-            // off in the load area again (260 s): 125 s, 100 samples at 36 km/h and 25 stopped,
-            // 28.8 km/h. Front tyre load loaded 500 t x 40 % / 2 = 100 t, empty 200 t x 50 % / 2 =
-            // 50 t; time weighted (100 x 32.73 x 110 + 50 x 28.8 x 125) / 235 = 540000 / 235 =
-            // 2297.87 tkm/h.
-            Assert.Equal(235, (double)run.Time.Value, 6);
-            Assert.Equal(110, (double)run.TimeLoaded.Value, 6);
-            Assert.Equal(125, (double)run.TimeEmpty.Value, 6);
-            Assert.Equal(3600.0 / 110, (double)run.AverageLoadedSpeedKmh.Value, 6);
-            Assert.Equal(28.8, (double)run.AverageEmptySpeedKmh.Value, 6);
-            TestRunResultBase row = run;
-            Assert.Equal(2297.87, (double)(IntegerDataWithoutUnit)row.GetLateBindingPropertyValue("TxPHFrontAxle"), 2);
         }
     }
 }
