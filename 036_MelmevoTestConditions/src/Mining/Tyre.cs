@@ -613,7 +613,7 @@ namespace Melmevo.TestConditions.Mining
         /// </returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.CustomLabel);
         }
 
         /// <summary>
@@ -670,6 +670,9 @@ namespace Melmevo.TestConditions.Mining
             this.SpeedSymbol = tyre.speedSymbol;
             this.TkPH = tyre.tkPH;
             this.TreadPattern = tyre.treadPattern;
+            this.CustomLabel = tyre.customLabel;
+            this.MaxDistancePerHour = tyre.maxDistancePerHour;
+            this.MaxSpeedPerHour = tyre.maxSpeedPerHour;
         }
 
         #endregion
