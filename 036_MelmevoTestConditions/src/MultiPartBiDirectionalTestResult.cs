@@ -138,9 +138,9 @@ namespace Melmevo.TestConditions
                 maximumBetweenLines = Math.Max(maximumBetweenLines, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumBetweenLines);
                 maximumEndValueAllTests = Math.Max(maximumEndValueAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumEndValueAllTests);
                 maximumFromStartOfTest = Math.Max(maximumFromStartOfTest, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumFromStartOfTest);
-                // The UTC times of the extremes are combined with Max and Min like the values
-                // themselves, not taken from the direction that produced the chosen extreme.
-                maximumFromStartOfTestUtcTime = Math.Max(maximumFromStartOfTestUtcTime, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumFromStartOfTestUtcTime);
+                // The UTC times of the extremes are taken from the direction that produced the
+                // chosen extreme; on a tie direction one's time is kept.
+                maximumFromStartOfTestUtcTime = multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumFromStartOfTest > multiPartBiDirectionalResult.directionOneResult.EndOfTest.RequiredChannels[j].MaximumFromStartOfTest ? multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumFromStartOfTestUtcTime : maximumFromStartOfTestUtcTime;
                 maximumMaximumBetweenLinesAllTests = Math.Max(maximumMaximumBetweenLinesAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumMaximumBetweenLinesAllTests);
                 maximumMinimumBetweenLinesAllTests = Math.Max(maximumMinimumBetweenLinesAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumMinimumBetweenLinesAllTests);
                 maximumStandardDeviationAllTests = Math.Max(maximumStandardDeviationAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MaximumStandardDeviationAllTests);
@@ -148,7 +148,7 @@ namespace Melmevo.TestConditions
                 minimumBetweenLines = Math.Min(minimumBetweenLines, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumBetweenLines);
                 minimumEndValueAllTests = Math.Min(minimumEndValueAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumEndValueAllTests);
                 minimumFromStartOfTest = Math.Min(minimumFromStartOfTest, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumFromStartOfTest);
-                minimumFromStartOfTestUtcTime = Math.Min(minimumFromStartOfTestUtcTime, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumFromStartOfTestUtcTime);
+                minimumFromStartOfTestUtcTime = multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumFromStartOfTest < multiPartBiDirectionalResult.directionOneResult.EndOfTest.RequiredChannels[j].MinimumFromStartOfTest ? multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumFromStartOfTestUtcTime : minimumFromStartOfTestUtcTime;
                 minimumMaximumBetweenLinesAllTests = Math.Min(minimumMaximumBetweenLinesAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumMaximumBetweenLinesAllTests);
                 minimumMinimumBetweenLinesAllTests = Math.Min(minimumMinimumBetweenLinesAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumMinimumBetweenLinesAllTests);
                 minimumStandardDeviationAllTests = Math.Min(minimumStandardDeviationAllTests, multiPartBiDirectionalResult.directionTwoResult.EndOfTest.RequiredChannels[j].MinimumStandardDeviationAllTests);
