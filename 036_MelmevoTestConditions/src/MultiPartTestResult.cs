@@ -111,7 +111,7 @@ namespace Melmevo.TestConditions
         /// <summary>
         /// Replaces the parts with newResults. A merged end line is built only when exactly
         /// numberOfTests parts are present; otherwise EndOfTest is left blank. StartTime, EndTime,
-        /// TestTime, DistanceTravelled and TestWasReset are not assigned here.
+        /// TestTime, DistanceTravelled and TestWasReset are taken from the parts when any are given.
         /// </summary>
         internal void UpdateResults(TestResult[] newResults, double heading, int numberOfTests)
         {
@@ -124,6 +124,11 @@ namespace Melmevo.TestConditions
                 this.Heading = heading;
                 // The start line is a copy of the first part's start line.
                 this.StartOfTest = new LineResult(newResults[0].StartOfTest);
+                this.StartTime = newResults[0].StartTime;
+                this.EndTime = newResults[newResults.Length - 1].EndTime;
+                this.TestTime = (TimeSeconds)newResults.Sum(t => (double)t.TestTime);
+                this.DistanceTravelled = (DistanceMetres)newResults.Sum(t => (double)t.DistanceTravelled);
+                this.TestWasReset = newResults.FirstOrDefault(t => t.TestWasReset) != null;
 
                 // Only a complete set of parts gets a merged end line. A partial run gets an empty
                 // LineResult, so partial statistics are never shown as final.
