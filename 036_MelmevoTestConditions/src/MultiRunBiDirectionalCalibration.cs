@@ -97,7 +97,7 @@ namespace Melmevo.TestConditions
 
                             // A run with a different channel count discards all averages and
                             // stored values instead of mixing them.
-                            if (channelAverageValues.Length == RequiredCalibration.ChannelAverageValues.Length)
+                            if (channelAverageValues != null && channelAverageValues.Length == RequiredCalibration.ChannelAverageValues.Length)
                             {
                                 // Item1 and Item2 of the inner start and end times are read with
                                 // .Value, so both must be set when a run reports calibrated.
