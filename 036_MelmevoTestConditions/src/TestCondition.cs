@@ -30,6 +30,9 @@ namespace Melmevo.TestConditions
 
         internal TestCondition()
         {
+            this.InterpolateValues = true;
+            this.InitialTrueTime = (TimeSeconds)double.NaN;
+            this.DelayConditionTriggerTime = (TimeSeconds)double.NaN;
         }
 
         /// <summary>
@@ -1124,9 +1127,8 @@ namespace Melmevo.TestConditions
                 case TriggerCondition.NotEqual:
                     if (!double.IsNaN(maximumEventTime))
                     {
-                        // Unlike the branches below, this interpolates to the current EventTime,
-                        // not to maximumEventTime.
-                        dataNow = this.InterpolateValues ? Maths.FindExactValue(time, oldTime, this.EventTime, dataNow, oldData) : dataNow;
+                        // As in the branches below, this interpolates to maximumEventTime.
+                        dataNow = this.InterpolateValues ? Maths.FindExactValue(time, oldTime, maximumEventTime, dataNow, oldData) : dataNow;
 
                         dataNow = Math.Round(dataNow, NumberOfDecimalPlaces);
                     }
@@ -2427,9 +2429,9 @@ namespace Melmevo.TestConditions
                         if (canGroups[i].Id == channel.GroupId)
                         {
                             // Readings are paired by index with the previous record. Only the last
-                            // pair's value is kept.
+                            // pair's value is kept. A reading with no partner is used as it is.
                             for (int j = 0; j < data.Item3[i].Item2.Count; j++)
-                                exactValue = InterpolateValues ? Maths.FindExactValue(vbb.GetRecordTimeInMilliseconds(data.Item3[i].Item2[j]), vbb.GetRecordTimeInMilliseconds(oldData.Item3[i].Item2[j]), eventTime, canGroups[i].GetChannelValueAsDouble(vbb, data.Item3[i].Item2[j], channel), canGroups[i].GetChannelValueAsDouble(vbb, oldData.Item3[i].Item2[j], channel)) : canGroups[i].GetChannelValueAsDouble(vbb, data.Item3[i].Item2[j], channel);
+                                exactValue = InterpolateValues && j < oldData.Item3[i].Item2.Count ? Maths.FindExactValue(vbb.GetRecordTimeInMilliseconds(data.Item3[i].Item2[j]), vbb.GetRecordTimeInMilliseconds(oldData.Item3[i].Item2[j]), eventTime, canGroups[i].GetChannelValueAsDouble(vbb, data.Item3[i].Item2[j], channel), canGroups[i].GetChannelValueAsDouble(vbb, oldData.Item3[i].Item2[j], channel)) : canGroups[i].GetChannelValueAsDouble(vbb, data.Item3[i].Item2[j], channel);
                             break;
                         }
                     }
