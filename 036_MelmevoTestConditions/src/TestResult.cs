@@ -122,7 +122,7 @@ namespace Melmevo.TestConditions
                 endLine.DistanceTravelled,
                 endLine.DistanceTravelled - endLine.DistanceBetweenLines,
                 endLine.SpeedKmh,
-                endLine.SpeedKmh - startLine.SpeedKmhBetweenLines,
+                endLine.SpeedKmh - endLine.SpeedKmhBetweenLines,
                 endLine.Description,
                 endLine.RequiredChannels == null ? new Collection<MelmevoChannelResult>() : new Collection<MelmevoChannelResult>(endLine.RequiredChannels),
                 0);
