@@ -179,6 +179,13 @@ namespace Melmevo.VBoxFileProcessor.LocalTimePlugin
         /// </returns>
         public override IEnumerable<Sample> DoWork(MelmevoDataFile.File.Details details, IEnumerable<Sample> data, AdditionalFileInformations additionalFilesUsed)
         {
+            // Daylight saving follows the day the file was logged, from its creation line; today when it has none.
+            DateTime fileDay;
+            if (!DateTime.TryParseExact(details?.CreationDateTime?.Replace("File created on", string.Empty).Trim(), "dd/MM/yyyy @ HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out fileDay))
+            {
+                fileDay = DateTime.Today;
+            }
+
             // Essentially fake the current time based on the selected time zone and optional user time correction.
             foreach (var sample in data)
             {                
@@ -208,7 +215,7 @@ namespace Melmevo.VBoxFileProcessor.LocalTimePlugin
                     }
                     
                     // Convert to the selected time zone.
-                    DateTime tltInSelectedTimeZone = DateTime.Today.AddSeconds(timeInGMT.Value) + this.SelectedTimeZone.BaseUtcOffset;
+                    DateTime tltInSelectedTimeZone = TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(fileDay.Date.AddSeconds(timeInGMT.Value), DateTimeKind.Utc), this.SelectedTimeZone);
 
                     // If the result is different from T - add a channel.
                     if (Maths.Compare(tltInSelectedTimeZone.TimeOfDay.TotalSeconds, timeInGMT.Value, 1e-11) != ValueIs.Equal)

@@ -71,6 +71,25 @@ namespace Melmevo.Tests.FileProcessorPlugins
         }
 
         [Fact]
+        public void LocalTime_TakesTheSummerTimeOfTheDayTheFileWasLogged()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.LocalTimePlugin.LocalTimeViewModel();
+            // Central European time: UTC+1, and UTC+2 from the last Sunday of March to the last Sunday of October.
+            var summer = TimeZoneInfo.AdjustmentRule.CreateAdjustmentRule(DateTime.MinValue.Date, DateTime.MaxValue.Date, TimeSpan.FromHours(1),
+                TimeZoneInfo.TransitionTime.CreateFloatingDateRule(new DateTime(1, 1, 1, 2, 0, 0), 3, 5, DayOfWeek.Sunday),
+                TimeZoneInfo.TransitionTime.CreateFloatingDateRule(new DateTime(1, 1, 1, 3, 0, 0), 10, 5, DayOfWeek.Sunday));
+            plugin.SelectedTimeZone = TimeZoneInfo.CreateCustomTimeZone("CET", TimeSpan.FromHours(1), "CET", "CET", "CEST", new[] { summer });
+            this.Vbo("summer", new string[0], "008 101530.00 +03119.09973 +00058.49637 036.000 090.00");
+            string path = Path.Combine(this.folder, "summer.vbo");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("13/12/2026", "13/07/2026"));
+
+            var output = Run(plugin, new VBOFile(path, Melmevo.DataSource.VBoxChannel.None));
+
+            // The file was logged on 13 July: 10:15:30 UTC is 12:15:30 in summer time.
+            Assert.Equal(121530.0, Channel(output.Single(), "Local Time"), 3);
+        }
+
+        [Fact]
         public void SlipAngle_FrontLeftWheel_FromBodySlipYawRateAndWheelbase()
         {
             var plugin = new Melmevo.VBoxFileProcessor.SlipAnglePlugin.SlipAnglePluginViewModel();
