@@ -330,9 +330,8 @@ namespace Melmevo.VBOXTestSuite.R138Test
 
             set
             {
-                // This compares the stored base-unit value with the incoming user-unit value, so
-                // the early return only fits when both units coincide.
-                if (Maths.Compare(this.startOnVal, value, 0.00000000001) == ValueIs.Equal)
+                // This compares the current value in user units with the incoming user-unit value.
+                if (Maths.Compare(this.StartOnVal, value, 0.00000000001) == ValueIs.Equal)
                 {
                     return;
                 }
