@@ -55,7 +55,7 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
         [DataMember]
         private ObservableCollection<PassCondition> passConditions;
 
-        public double EndConditionDelay { get; internal set; }
+        public double EndConditionDelay { get { return endConditionDelay; } internal set { endConditionDelay = value; } }
 
         public ADASGeneralTestViewModel()
         {
