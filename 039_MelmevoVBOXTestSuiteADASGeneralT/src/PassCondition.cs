@@ -47,6 +47,8 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                     PropertyChanged.Raise(this, MyHelper.GetPropertyName<PassCondition>(passCnd => passCnd.Channel));
                     this.minValue = 0;
                     this.maxValue = 0;
+                    this.minValueSetDirectly = 0;
+                    this.maxValueSetDirectly = 0;
                     this.thresholdLow = 0;
                     this.thresholdHigh = 0;
                     PropertyChanged.Raise(this, MyHelper.GetPropertyName<PassCondition>(passCnd => passCnd.MinValue));
