@@ -29,8 +29,8 @@ namespace Melmevo.VBox.Setup
             this.AvailableModes = new ReadOnlyCollection<AnalogueDigitalIOMode>(availableModes);
             this.mode = digitalInput.Mode;
             this.UpdateDescription();
-            // Only this constructor subscribes to unit changes, so that bound views re-read
-            // VoltsPerKmh in the new units.
+            // This constructor and the analogue output one subscribe to unit changes, so that
+            // bound views re-read VoltsPerKmh in the new units.
             FormatOptions.Instance.Speed.PropertyChanged += (s, e) =>
             {
                 // User changed units
@@ -79,6 +79,14 @@ namespace Melmevo.VBox.Setup
             // A computed value that is not a defined AccelerationRange member falls back to 10, so
             // the enum never holds an undefined number.
             this.accelerationRange = (AccelerationRange)(Enum.IsDefined(typeof(AccelerationRange), accelerationRange) ? accelerationRange : 10);
+            FormatOptions.Instance.Speed.PropertyChanged += (s, e) =>
+            {
+                // User changed units
+                if (e.PropertyName == "Units")
+                {
+                    this.RaisePropertyChanged("VoltsPerKmh");
+                }
+            };
 
             this.UpdateDescription();
         }
