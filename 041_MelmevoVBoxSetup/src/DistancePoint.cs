@@ -104,7 +104,7 @@ namespace Melmevo.VBox.Setup
                     this.PropertyChangedEventHandler.Invoke(this, new EventArgs());
                     // The clamp runs after the unclamped value is stored and notified, so
                     // listeners can briefly see a value outside ±99.999.
-                    this.X = CheckValue(value, -MaximumOffset, MaximumOffset);
+                    this.X = CheckValue(value, this.MinimumOffsetValue, this.MaximumOffsetValue);
                 }
             }
         }
@@ -127,7 +127,7 @@ namespace Melmevo.VBox.Setup
                     this.y = y;
                     this.RaisePropertyChanged("Y");
                     this.PropertyChangedEventHandler.Invoke(this, new EventArgs());
-                    this.Y = CheckValue(value, -MaximumOffset, MaximumOffset);
+                    this.Y = CheckValue(value, this.MinimumOffsetValue, this.MaximumOffsetValue);
                 }
             }
         }
