@@ -196,7 +196,7 @@ namespace Melmevo.VBox.Setup
                     // the converted metres match the stored field and the nested call returns at
                     // once. Listeners are notified before the clamp is applied, so they can
                     // briefly see the unclamped value.
-                    this.AntennaSeparation = CheckValue(value, 0, MaximumSeparation);
+                    this.AntennaSeparation = CheckValue(value, 0, this.MaximumSeparationValue);
                 }
             }
         }
@@ -210,6 +210,8 @@ namespace Melmevo.VBox.Setup
             set
             {
                 this.centreOfGravityOffset = value;
+                if (value != null)
+                    value.PropertyChanged += (s, e) => RaisePropertyHasChangedEvent();
                 this.RaisePropertyChanged(nameof(this.CentreOfGravityOffset));
                 this.RaisePropertyHasChangedEvent();
             }
@@ -229,6 +231,8 @@ namespace Melmevo.VBox.Setup
             set
             {
                 this.frontLeftOffset = value;
+                if (value != null)
+                    value.PropertyChanged += (s, e) => RaisePropertyHasChangedEvent();
                 this.RaisePropertyChanged(nameof(this.FrontLeftOffset));
                 this.RaisePropertyHasChangedEvent();
             }
@@ -243,6 +247,8 @@ namespace Melmevo.VBox.Setup
             set
             {
                 this.frontRightOffset = value;
+                if (value != null)
+                    value.PropertyChanged += (s, e) => RaisePropertyHasChangedEvent();
                 this.RaisePropertyChanged(nameof(this.FrontRightOffset));
                 this.RaisePropertyHasChangedEvent();
             }
@@ -257,6 +263,8 @@ namespace Melmevo.VBox.Setup
             set
             {
                 this.rearLeftOffset = value;
+                if (value != null)
+                    value.PropertyChanged += (s, e) => RaisePropertyHasChangedEvent();
                 this.RaisePropertyChanged(nameof(this.RearLeftOffset));
                 this.RaisePropertyHasChangedEvent();
             }
@@ -271,6 +279,8 @@ namespace Melmevo.VBox.Setup
             set
             {
                 this.rearRightOffset = value;
+                if (value != null)
+                    value.PropertyChanged += (s, e) => RaisePropertyHasChangedEvent();
                 this.RaisePropertyChanged(nameof(this.RearRightOffset));
                 this.RaisePropertyHasChangedEvent();
             }
