@@ -1784,7 +1784,7 @@ namespace Melmevo.VBox.Setup
         {
             var serialModes = new List<SerialMode> { SerialMode.Off, SerialMode.Log };
 
-            if (engine != GpsEngineType.NEO_M8T || engine != GpsEngineType.UBloxM9 || this.SubType != 49)
+            if ((engine != GpsEngineType.NEO_M8T && engine != GpsEngineType.UBloxM9) || this.SubType != 49)
             {
                 serialModes.Add(SerialMode.NMEA);
 
