@@ -148,7 +148,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.J2909
             StartSpeed = result.StartOfTest.SpeedKmh;
             CorrectedDistance = (DistanceMetres)GetCorrectedDistance();
 
-            var settings = (J2909BrakeTestSettings)parent.Parent.MySetting;
+            var settings = (J2909BrakeTestSettings)parent?.Parent.MySetting;
             if (parent != null && !settings.IsBrakeTriggerChannel)
             {
                 // If number of runs is higher than validation rows then add row
