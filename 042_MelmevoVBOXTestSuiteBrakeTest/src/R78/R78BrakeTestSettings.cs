@@ -418,7 +418,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
 
         public double StartOnMinVal2
         {
-            get => ConvertToUserUnit(startOnMinVal2, StartOn, 1);
+            get => ConvertToUserUnit(startOnMinVal2, StartOn2, 1);
             set
             {
                 if (startOnMinVal2 != value)
