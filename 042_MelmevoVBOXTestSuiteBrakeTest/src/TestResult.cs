@@ -259,18 +259,6 @@ namespace Melmevo.VBOXTestSuite.BrakeTest
                         AddFailedColumn(nameof(AvgAccel));
                     }
                 }
-
-                foreach (var temp in brakeTestSettings.TemperatureChannels)
-                {
-                    if (temp.Channel != null)
-                    {
-                        var startValue = this.GetValueAtStartOfTest(temp.Channel.ChannelName);
-                        if (startValue != null && (startValue < temp.ThresholdLow || startValue > temp.ThresholdHigh))
-                        {
-                            AddFailedColumn(temp.Channel);
-                        }
-                    }
-                }
             }
         }
     }
