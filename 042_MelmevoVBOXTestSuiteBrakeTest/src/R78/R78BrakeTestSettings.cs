@@ -403,10 +403,9 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
             get => ConvertToUserUnit(startOnMinVal, StartOn, 1);
             set
             {
-                if (startOnMinVal != value)
+                // The user value is compared with the stored value in user units.
+                if (StartOnMinVal != value)
                 {
-                    // The check compares the stored base value with the user value, so the same
-                    // user value in other units is stored again.
                     startOnMinVal = ConvertToBaseUnit(value, StartOn, 1);
                     OnPropertyChanged(nameof(StartOnMinVal));
                 }
@@ -421,7 +420,7 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.R78
             get => ConvertToUserUnit(startOnMinVal2, StartOn2, 1);
             set
             {
-                if (startOnMinVal2 != value)
+                if (StartOnMinVal2 != value)
                 {
                     startOnMinVal2 = ConvertToBaseUnit(value, StartOn2, 1);
                     OnPropertyChanged(nameof(StartOnMinVal2));

@@ -157,10 +157,9 @@ namespace Melmevo.VBOXTestSuite.BrakeTest.Trigger
             get { return ConvertToUserUnit(startOnMinVal, StartOn); }
             set
             {
-                // The incoming value is in user units but is compared with the stored base-unit
-                // value. This can cause a redundant store, which is harmless because the write is
-                // idempotent.
-                if (startOnMinVal != value)
+                // The incoming value is in user units and is compared with the stored value
+                // converted to user units.
+                if (StartOnMinVal != value)
                 {
                     startOnMinVal = ConvertToBaseUnit(value, StartOn);
                     OnPropertyChanged(nameof(StartOnMinVal));
