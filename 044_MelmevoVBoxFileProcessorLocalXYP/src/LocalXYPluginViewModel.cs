@@ -83,10 +83,11 @@ namespace Melmevo.VBoxFileProcessor.LocalXYPlugin
             {
                 // The first sample with a position fixes the base point, so every later X/Y is
                 // measured from that spot.
-                if (!BasePoint.Calculated)
+                if (!BasePoint.Calculated
+                    && sample.StandardChannels.Channels.Any(c => c.StandardChannel == VBoxChannel.Latitude)
+                    && sample.StandardChannels.Channels.Any(c => c.StandardChannel == VBoxChannel.Longitude))
                 {
-                    // First throws if this sample lacks either channel, even though the check
-                    // below tolerates missing channels.
+                    // Both channels are present here, so First finds each of them.
                     BasePoint.Calculate(
                         sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Latitude)
                             .Value,
