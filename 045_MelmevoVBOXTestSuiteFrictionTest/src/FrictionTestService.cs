@@ -168,12 +168,13 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                             // record, the previous rate is carried forward, or 0 if the previous
                             // record has none, so no rate is worked out from a zero or negative
                             // interval.
-                            if (record.GetUtcTimeIncludingDay() - plugin.OldRecord.GetUtcTimeIncludingDay() > 0)
+                            var timeGap = record.GetUtcTimeIncludingDay() - plugin.OldRecord.GetUtcTimeIncludingDay();
+                            if (timeGap > 0)
                             {
-                                // The difference is divided by 10 and scaled by 1000 rather than
-                                // by the measured gap between the two record times. Example:
-                                // throttle going from 20 to 25 gives 5 / 10 * 1000 = 500.
-                                output = (currentValue.Value - oldValue.Value) / 10 * 1000;
+                                // The difference is divided by the measured gap between the two
+                                // record times. Example: throttle going from 20 to 25 over 0.01 s
+                                // gives 5 / 0.01 = 500.
+                                output = (currentValue.Value - oldValue.Value) / timeGap;
                             }
                             else
                             {

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
@@ -92,6 +95,41 @@ namespace Melmevo.Tests.TestSuitePlugins.FrictionTest
             // 3 x (1.0^2 - 0.1^2) / 2 = 1.485 m.
             Assert.Equal(0.9, (double)run.Time.Value, 2);
             Assert.Equal(1.485, (double)run.Distance.Value, 3);
+        }
+
+        [Fact]
+        public async Task ThrottleRisingOnePercentASampleAt10HzGivesARateOf10PercentASecond()
+        {
+            // 10 Hz, standing still, the throttle rising from 20 % by 1 % a sample.
+            string path = Path.Combine(Path.GetTempPath(), "FrictionThrottle_" + Guid.NewGuid().ToString("N") + ".vbo");
+            var text = "File created on 14/12/2026 @ 10:00:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nthrottle\r\n\r\n" +
+                "[channel units]\r\n\r\n\r\n\r\n\r\n\r\n%\r\n\r\n[column names]\r\nsats time lat long velocity throttle\r\n\r\n[data]\r\n" +
+                string.Concat(Enumerable.Range(0, 10).Select(i => $"008 100000.{i}0 +03119.09973 +00058.49637 000.000 {20 + i}.0\r\n"));
+            File.WriteAllText(path, text);
+            try
+            {
+                var session = await VboRun.OpenAsync(path);
+                var plugin = VboRun.NewTest(new FrictionTestViewModel());
+                var settings = VboRun.Settings<FrictionTestSettings>(plugin);
+                settings.OmitCalibration = true;
+                settings.ThrottlePositionChannel = new ChannelInfo(new MelmevoChannel("throttle", 0, "%"));
+
+                // Each record through the pre-processing of the plug-in's service, as the host's
+                // RecordsReceivedMain passes it.
+                MethodInfo preProcess = typeof(PluginServiceBase).GetMethod("OnRecordReceivedPreProcess", BindingFlags.NonPublic | BindingFlags.Instance);
+                var records = session.GetAllRecords().ToList();
+                foreach (var record in records)
+                {
+                    preProcess.Invoke(plugin.GetService(), new object[] { plugin, session, record });
+                }
+
+                // 1 % over 0.1 s: 10 %/s from the second record on.
+                Assert.Equal(10.0, records[5].GetChannelValue("throttle_Rate", plugin).Value, 6);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
