@@ -549,9 +549,9 @@ namespace Melmevo.VBOXTestSuite.FrictionTest
                     {
                         try
                         {
-                            // The standard deviation is taken over every sample between the run's
-                            // start and end times, using the rate channel found above.
-                            var list = SessionSamples[LastInitiatedSessionKey].GetSamplesInRange((double)testRun.StartTimeIncludingDay, (double)testRun.EndTimeIncludingDay).Select(d => d.CanChannels.Channels.FirstOrDefault(e => e.Name == chnlRes.Name).Value).ToList();
+                            // The standard deviation is taken over the samples between the run's
+                            // start and end times that carry the rate channel found above.
+                            var list = SessionSamples[LastInitiatedSessionKey].GetSamplesInRange((double)testRun.StartTimeIncludingDay, (double)testRun.EndTimeIncludingDay).Select(d => d.CanChannels.Channels.FirstOrDefault(e => e.Name == chnlRes.Name)).Where(e => e != null).Select(e => e.Value).ToList();
                             chnlRes.GetStandardDeviation(list);
                             testRun.ThrottleRateStdDev = chnlRes.StandardDeviationFromStartOfTest;
                         }
