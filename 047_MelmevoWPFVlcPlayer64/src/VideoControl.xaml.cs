@@ -454,7 +454,7 @@ namespace Melmevo.WPF.VlcPlayer64
             {
                 endReached = false;
 
-                if (FileList != null && FileList.Any())
+                if (FileList != null && FileList.Any() && File != FileList[0])
                 {
                     File = FileList[0];
                     return;
@@ -776,19 +776,18 @@ namespace Melmevo.WPF.VlcPlayer64
 
         private void MediaPlayer_TimeChanged(object sender, VlcMediaPlayerTimeChangedEventArgs e)
         {
-            if (this.PositionChanged != null)
             {
                 Application.Current.Dispatcher.BeginInvoke(
                  new Action(
                          () =>
                              {
-                                 this.PositionChanged(this, File, e.NewTime, false);
+                                 this.PositionChanged?.Invoke(this, File, e.NewTime, false);
 
                                  // A time within 500 ms of the length counts as the end. Playback
                                  // is paused first with endReachedPending set, so the end-of-video
                                  // handling runs from MediaPlayer_Paused. For example, with Length
                                  // 60000 a tick at 59600 triggers it, but one at 59400 does not.
-                                 if (player.MediaPlayer.Length - e.NewTime < 500)
+                                 if (!this.endReachedPending && player.MediaPlayer.IsPlaying && player.MediaPlayer.Length - e.NewTime < 500)
                                  {
                                      this.endReachedPending = true;
                                      this.player.MediaPlayer.Pause();
