@@ -864,8 +864,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
 		{
 			get
 			{
-				// Concatenating the nullable uses its default text form, not the formatting the
-				// other acceleration figures use.
+				// Concatenating the nullable formats it as AccelerationG does, in the user's unit like
+				// the other acceleration figures.
 				return (Session.ReferenceAcceleration != null)? Session.ReferenceAcceleration + " (" + FormatOptions.Instance.Acceleration.Units.LocalisedString() + ")":string.Empty;
 			}
 		}
@@ -1185,9 +1185,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
 		{
 			get
 			{
-				// Reads Value without a null check, unlike VelAtStartValueInUserUnit, so a missing
-				// start speed throws here.
-				return ((SpeedKilometresPerHour)TestResult.velAtStart.Value).ToString();
+				// A missing start speed gives an empty string.
+				return (TestResult.velAtStart != null) ? ((SpeedKilometresPerHour)TestResult.velAtStart.Value).ToString() : string.Empty;
 			}
 		}
 
@@ -1201,7 +1200,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 		{
 			get
 			{
-				return ((AccelerationG)TestResult.accel.Value).ToString();
+				return (TestResult.accel != null) ? ((AccelerationG)TestResult.accel.Value).ToString() : string.Empty;
 			}
 		}
 
@@ -1294,7 +1293,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 		{
 			get
 			{
-				return ((SpeedKilometresPerHour)TestResult.velAtEnd.Value).ToString();
+				return (TestResult.velAtEnd != null) ? ((SpeedKilometresPerHour)TestResult.velAtEnd.Value).ToString() : string.Empty;
 			}
 		}
 
@@ -1302,7 +1301,7 @@ namespace Melmevo.VBOXTestSuite.R41Test
 		{
 			get
 			{				
-				// A missing end speed stays null here, although VelAtEnd throws on the same case.
+				// A missing end speed stays null here, while VelAtEnd gives an empty string.
 				return (TestResult.velAtEnd != null) ? SpeedConstants.ConvertFromDefaultSpeedUnit(TestResult.velAtEnd.Value, FormatOptions.Instance.Speed.Units) : (double?)null;
 			}
 		}
