@@ -80,8 +80,8 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
                 ShowOrHideContextIfExists(plugin, LayoutContext.NonRunState);
                 ShowOrHideContextIfExists(plugin, LayoutContext.PreparingState);
                 ShowOrHideContextIfExists(plugin, LayoutContext.RunningState);
-                ShowOrHideContextIfExists(plugin, LayoutContext.RunCompleteState, false);
-                ShowOrHideContextIfExists(plugin, LayoutContext.Offline);
+                ShowOrHideContextIfExists(plugin, LayoutContext.RunCompleteState);
+                ShowOrHideContextIfExists(plugin, LayoutContext.Offline, false);
             }
             else
             {
