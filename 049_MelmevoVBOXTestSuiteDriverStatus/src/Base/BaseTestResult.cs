@@ -43,11 +43,12 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Base
 
             if (testResult.LineResults is {} && testResult.LineResults.Any())
             {
-                // The line results are matched by description against the condition keys. The
-                // null-forgiving operator does not guard anything, so a run that has line results
-                // but no audible line throws here.
-                this.Audible = testResult.LineResults.FirstOrDefault(r => r.Description.Contains(BaseViewModel<BaseTestResult, BaseLineResult>.CONDITION_AUDIO))!.TestTime;
-                this.Visual = testResult.LineResults.FirstOrDefault(r => r.Description.Contains(BaseViewModel<BaseTestResult, BaseLineResult>.CONDITION_VISUAL))!.TestTime;
+                // The line results are matched by description against the condition keys. A time
+                // is only set when its line is present in the run.
+                var audibleLine = testResult.LineResults.FirstOrDefault(r => r.Description.Contains(BaseViewModel<BaseTestResult, BaseLineResult>.CONDITION_AUDIO));
+                if (audibleLine is {}) this.Audible = audibleLine.TestTime;
+                var visualLine = testResult.LineResults.FirstOrDefault(r => r.Description.Contains(BaseViewModel<BaseTestResult, BaseLineResult>.CONDITION_VISUAL));
+                if (visualLine is {}) this.Visual = visualLine.TestTime;
             }
         }
         
