@@ -21,12 +21,14 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Long
         {
             get
             {
-                // With no usable trigger channel the whole start condition is null, so the tGaze
-                // branch below is dropped as well.
+                // With no usable trigger channel the start condition is the tGaze event type alone.
                 var triggerChannelCondition = TriggerStartCondition(MySettings.TriggerChannel, MySettings.SelectedTriggerCondition.ToTriggerCondition());
                 if (triggerChannelCondition == null)
                 {
-                    return null;
+                    return new OrCondition(new Collection<IEvaluatesToBoolean>
+                    {
+                        new TimeEventTypeCondition("tGazeKey")
+                    });
                 }
 
                 // The channel written by LongService.SetTriggerTimeoutChannel. It is above 0 while
