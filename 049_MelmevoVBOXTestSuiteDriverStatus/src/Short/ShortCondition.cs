@@ -77,10 +77,10 @@ namespace Melmevo.VBOXTestSuite.DriverStatusMonitoringTest.Short
                 }
                 else
                 {
-                    // Away fires at or above the start value and Road at or below it, so a sample
-                    // equal to the start value matches both.
+                    // Away fires at or above the start value and Road below it, so a sample
+                    // equal to the start value matches only Away.
                     yield return this.GenerateLineCondition(this.MySettings.TriggerChannel, this.MySettings.TriggerStartValue, "Condition_Away", TriggerCondition.GreaterThanOrEqual);
-                    yield return this.GenerateLineCondition(this.MySettings.TriggerChannel, this.MySettings.TriggerStartValue, "Condition_Road", TriggerCondition.LessThanOrEqual);
+                    yield return this.GenerateLineCondition(this.MySettings.TriggerChannel, this.MySettings.TriggerStartValue, "Condition_Road", TriggerCondition.LessThan);
                 }
 
                 // Inactivity is a special case which we want to record only once if deemed to be active
