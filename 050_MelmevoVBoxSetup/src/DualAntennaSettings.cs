@@ -156,9 +156,8 @@ namespace Melmevo.VBox.Setup
                 }
             }
 
-            // If SetCalibrationData is null, the null-conditional yields a null task, and awaiting
-            // it throws.
-            await SetCalibrationData?.Invoke(obj.calibrationMode, obj.newValue, Calibration);
+            if (SetCalibrationData != null)
+                await SetCalibrationData(obj.calibrationMode, obj.newValue, Calibration);
             CalibrationMode = CalibrationType.None;
             Calibration = null;
         }
@@ -473,11 +472,13 @@ namespace Melmevo.VBox.Setup
                 {
                     case CalibrationType.PitchRollLevel:
                         PitchRollLevel = 0;
-                        await SetCalibrationData?.Invoke(CalibrationType.PitchRollLevel, 0, Calibration);
+                        if (SetCalibrationData != null)
+                            await SetCalibrationData(CalibrationType.PitchRollLevel, 0, Calibration);
                         break;
                     case CalibrationType.TrueHeadingAlignment:
                         TrueHeadingAlignment = 0;
-                        await SetCalibrationData?.Invoke(CalibrationType.TrueHeadingAlignment, 0, Calibration);
+                        if (SetCalibrationData != null)
+                            await SetCalibrationData(CalibrationType.TrueHeadingAlignment, 0, Calibration);
                         break;
                 }
             }
