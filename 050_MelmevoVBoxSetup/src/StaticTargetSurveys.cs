@@ -23,6 +23,7 @@ namespace Melmevo.VBox.Setup
         {
             VBox = vbox;
             RobotConfig = robotConfig;
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<(Geodetic datum, Geodetic referenceHeading, System.Type type)>(this, OnDatumSet);
         }
 
         /// <summary>
