@@ -160,11 +160,12 @@ namespace Melmevo.VBox.Setup
                 bool reloadSuccessful = Port.ReloadEEPROM_StandardProtocol(VBox3iResources.WritingCanSettingsToUnit + 
                                                                            Environment.NewLine + 
                                                                            VBox3iResources.ChannelConfigurationWillBeUpdatedUponCompletion);
-                // The original EEPROM copy is updated only after a successful reload. On failure
-                // the old copy is kept, so the CAN settings still differ from it.
-                if (reloadSuccessful)
+                // The original EEPROM copy is updated only after a successful upload and reload. On
+                // failure the old copy is kept, so the CAN settings still differ from it.
+                if (uploaded && reloadSuccessful)
                 {
                     SetOriginalEeprom(1280, settings);
+                    returnValue = true;
                 }
                 else
                 {
