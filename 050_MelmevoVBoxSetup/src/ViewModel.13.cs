@@ -48,7 +48,8 @@ namespace Melmevo.VBox.Setup
 
             // data length code
             vciChannel.SetSupportsDataLengthCode(true);
-            vciChannel.DataLengthCode = wheelSpeed.Settings.DLC;
+            vciChannel.IsExtended = (wheelSpeed.Settings.DLC & 0x80) == 0x80;
+            vciChannel.DataLengthCode = (byte)(wheelSpeed.Settings.DLC & 0x7F);
 
             // length
             vciChannel.Length = wheelSpeed.Settings.Length;
@@ -587,8 +588,10 @@ namespace Melmevo.VBox.Setup
             var vm = this as IVBoxApi;
             if (vm?.Modules?.Count > 0)
             {
-                // First throws when modules exist but none is the Evo_Adas_Target module.
-                var adasModule = vm.Modules.First(m => m.VbbId == RecordId.Evo_Adas_Target);
+                // With modules present but none the Evo_Adas_Target module, the sender is not placed.
+                var adasModule = vm.Modules.FirstOrDefault(m => m.VbbId == RecordId.Evo_Adas_Target);
+                if (adasModule == null)
+                    return false;
                 return adasModule.Channels.Any(c => RecommendBetterIdentifier(c, "RefX_pos")) && adasModule.Channels.Any(c => RecommendBetterIdentifier(c, "RefY_pos"));
             }
 
