@@ -380,10 +380,8 @@ namespace Melmevo.VBox.Setup
             {
                 for (int channel = 0; channel < previewData.Count; channel++)
                 {
-                    // Every copy is sized from the first entry's data length, so all entries are
-                    // assumed to be at least that long; a shorter one throws, and a longer one is
-                    // cut short.
-                    var bytesCopy = new byte[previewData[0].data.Length];
+                    // Every copy is sized from its own entry's data length.
+                    var bytesCopy = new byte[previewData[channel].data.Length];
 
                     for (int b = 0; b < bytesCopy.Length; b++)
                     {
