@@ -88,12 +88,12 @@ namespace Melmevo.VBox.Setup
                     if (Port.Api.SetChannelInformation(((VBoxApiCanHubModule)module).CanHubVci2, secondPageOfChannels, ChannelRequests.All).Item1)
                     {
                         secondPageOfChannels.ForEach(c => UpdateChannelCache(((VBoxApiCanHubModule)module).CanHubVci2, c.Index, (IVBoxApiChannel)c));
-                        // Restores the original indices, but only on success. If the write fails,
-                        // the caller's channels keep the reduced values.
+                        // Restores the original indices.
                         secondPageOfChannels.ForEach(c => c.Index += 16);
                     }
                     else
                     {
+                        secondPageOfChannels.ForEach(c => c.Index += 16);
                         operationSuccessful = false;
                     }
                 }
