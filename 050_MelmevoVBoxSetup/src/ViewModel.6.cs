@@ -424,7 +424,7 @@ namespace Melmevo.VBox.Setup
                      {
                          // The last character of the single channel's name gives the front panel
                          // type. Type 1 replaces that channel with one channel per switch type.
-                         var frontPanelType = Convert.ToByte(channels[0].Name[channels[0].Name.Length - 1]);
+                         var frontPanelType = channels[0].Name[channels[0].Name.Length - 1] - '0';
                          if (frontPanelType == 1)
                          {
                              channels.Clear();
