@@ -295,8 +295,13 @@ namespace Melmevo.WPF.VlcPlayer
         {
             VideoControl vlcControl = (VideoControl)d;
 
-            // Unlike File, this is not deferred before loading. LoadPlaybackProperties applies the
+            // Like File, this is deferred before loading. LoadPlaybackProperties applies the
             // value later in that case.
+            if (!vlcControl.initialised)
+            {
+                vlcControl.fileChangePending = true;
+                return;
+            }
             if (vlcControl.player != null)
             {
                 vlcControl.player.FileList = vlcControl.FileList;
