@@ -37,10 +37,10 @@ namespace Melmevo.SetupUI.VBOX3iv2
         {
             if (value != DependencyProperty.UnsetValue)
             {
-                if (value is float convertedValue)
+                if (targetType == typeof(float) || value is float)
                 {
                     // A float source gets a float back so the stored type matches.
-                    return System.Convert.ToSingle(GpsUnitsConverter.DistanceUserUnitsToMetres(convertedValue, FormatOptions.Instance.Distance.Units));
+                    return System.Convert.ToSingle(GpsUnitsConverter.DistanceUserUnitsToMetres(System.Convert.ToDouble(value), FormatOptions.Instance.Distance.Units));
                 }
                 else
                 {
