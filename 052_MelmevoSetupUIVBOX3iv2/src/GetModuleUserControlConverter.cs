@@ -43,9 +43,10 @@ namespace Melmevo.SetupUI.VBOX3iv2
                     {
                         if (channelExpander.DataContext is VBoxApiDsp03 mfdModule)
                         {
-                            // Built once from the first DSP03 module and returned on later calls.
+                            // Built once, pointed at the current DSP03 module and returned on later calls.
                             if (CurrentMfdControl == null)
-                                CurrentMfdControl = new MfdControl {DataContext = mfdModule.Dsp03};
+                                CurrentMfdControl = new MfdControl();
+                            CurrentMfdControl.DataContext = mfdModule.Dsp03;
 
                             return CurrentMfdControl;
                         }
