@@ -101,12 +101,12 @@ namespace Melmevo.SetupUI.VBox
         {
             if (e.OldValue is ObservableCollection<CanBaseModule> modules)
             {
-                modules.CollectionChanged -= OnModulesCollectionChanged;
+                modules.CollectionChanged -= ((ModulesControl)dependencyObject).OnModulesCollectionChanged;
             }
 
             if (e.NewValue is ObservableCollection<CanBaseModule> updatedModules)
             {
-                updatedModules.CollectionChanged += OnModulesCollectionChanged;
+                updatedModules.CollectionChanged += ((ModulesControl)dependencyObject).OnModulesCollectionChanged;
             }
 
             if (dependencyObject is ModulesControl modulesControl)
@@ -115,16 +115,9 @@ namespace Melmevo.SetupUI.VBox
             }
         }
 
-        /// <summary>
-        /// The sender here is the collection itself, never the control, so this check fails and
-        /// item changes alone trigger no rebuild.
-        /// </summary>
-        private static void OnModulesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnModulesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (sender is ModulesControl modulesControl)
-            {
-                modulesControl.GenerateModuleTabs();
-            }
+            GenerateModuleTabs();
         }
 
         /// <summary>
@@ -146,7 +139,7 @@ namespace Melmevo.SetupUI.VBox
             {
                 if (standardVBoxChannels.Channels != null)
                 {
-                    standardVBoxChannels.Channels.CollectionChanged -= OnStandardChannelsCollectionChanged;
+                    standardVBoxChannels.Channels.CollectionChanged -= ((ModulesControl)dependencyObject).OnStandardChannelsCollectionChanged;
                 }
             }
 
@@ -154,7 +147,7 @@ namespace Melmevo.SetupUI.VBox
             {
                 // Channels is not null-checked here, unlike the removal above, so a new
                 // StandardVBoxChannels with null Channels throws.
-                updatedStandardVBoxChannels.Channels.CollectionChanged += OnStandardChannelsCollectionChanged;
+                updatedStandardVBoxChannels.Channels.CollectionChanged += ((ModulesControl)dependencyObject).OnStandardChannelsCollectionChanged;
             }
 
             if (dependencyObject is ModulesControl modulesControl)
@@ -163,16 +156,9 @@ namespace Melmevo.SetupUI.VBox
             }
         }
 
-        /// <summary>
-        /// The sender is the channel collection, not the control, so this handler never recreates
-        /// the tab.
-        /// </summary>
-        private static void OnStandardChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnStandardChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (sender is ModulesControl modulesControl)
-            {
-                modulesControl.CreateStandardChannelsTab();
-            }
+            CreateStandardChannelsTab();
         }
 
         /// <summary>
@@ -194,7 +180,7 @@ namespace Melmevo.SetupUI.VBox
             {
                 if (internalAnalogueToDigital.Channels != null)
                 {
-                    internalAnalogueToDigital.Channels.CollectionChanged -= OnInternalADCollectionChanged;
+                    internalAnalogueToDigital.Channels.CollectionChanged -= ((ModulesControl)dependencyObject).OnInternalADCollectionChanged;
                 }
             }
 
@@ -202,7 +188,7 @@ namespace Melmevo.SetupUI.VBox
             {
                 if (updatedInternalAnalogueToDigital.Channels != null)
                 {
-                    updatedInternalAnalogueToDigital.Channels.CollectionChanged += OnInternalADCollectionChanged;
+                    updatedInternalAnalogueToDigital.Channels.CollectionChanged += ((ModulesControl)dependencyObject).OnInternalADCollectionChanged;
                 }
             }
 
@@ -212,12 +198,9 @@ namespace Melmevo.SetupUI.VBox
             }
         }
 
-        private static void OnInternalADCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnInternalADCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (sender is ModulesControl modulesControl)
-            {
-                modulesControl.CreateInternalADTab();
-            }
+            CreateInternalADTab();
         }
 
         /// <summary>
@@ -239,10 +222,7 @@ namespace Melmevo.SetupUI.VBox
             {
                 if (vciChannelsList.Channels != null)
                 {
-                    // Subscribes the internal A/D handler rather than
-                    // OnVciChannelsCollectionChanged. Add and remove stay paired, so the detach
-                    // matches.
-                    vciChannelsList.Channels.CollectionChanged -= OnInternalADCollectionChanged;
+                    vciChannelsList.Channels.CollectionChanged -= ((ModulesControl)dependencyObject).OnVciChannelsCollectionChanged;
                 }
             }
 
@@ -250,7 +230,7 @@ namespace Melmevo.SetupUI.VBox
             {
                 if (updateVciChannelsList.Channels != null)
                 {
-                    updateVciChannelsList.Channels.CollectionChanged += OnInternalADCollectionChanged;
+                    updateVciChannelsList.Channels.CollectionChanged += ((ModulesControl)dependencyObject).OnVciChannelsCollectionChanged;
                 }
             }
 
@@ -260,12 +240,9 @@ namespace Melmevo.SetupUI.VBox
             }
         }
 
-        private static void OnVciChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnVciChannelsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (sender is ModulesControl modulesControl)
-            {
-                modulesControl.CreateVciTab();
-            }
+            CreateVciTab();
         }
 
         private void CreateStandardChannelsTab()
@@ -363,6 +340,7 @@ namespace Melmevo.SetupUI.VBox
             TabControl.Items.Clear();
             CreateStandardChannelsTab();
             CreateInternalADTab();
+            CreateVciTab();
             if (Modules == null)
             {
                 return;
