@@ -70,8 +70,8 @@ namespace Melmevo.DataSource
                 return null;
             }
 
-            // Input that cannot be parsed, such as an empty or non-numeric edit, falls back to 0
-            // instead of raising a binding error.
+            // Input that cannot be parsed, such as an empty or non-numeric edit, fails the binding
+            // so the source keeps its value.
             var convertedValue = 0.0;
             try
             {
@@ -79,7 +79,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = PressureConstants.ConvertToDefaultPressureUnit(convertedValue, UnitsCache.PressureUnits);
@@ -168,7 +168,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = SpeedConstants.ConvertToDefaultSpeedUnit(convertedValue, UnitsCache.SpeedUnits);
@@ -253,7 +253,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = SoundConstants.ConvertToDefaultSoundUnit(convertedValue, UnitsCache.SoundUnits);
@@ -338,7 +338,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = MassConstants.ConvertToDefaultMassUnit(convertedValue, UnitsCache.MassUnits);
@@ -425,7 +425,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = TemperatureConstants.ConvertToDefaultTemperatureUnit(convertedValue, UnitsCache.TempUnits);
@@ -511,7 +511,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = DistanceConstants.ConvertToDefaultDistanceUnit(convertedValue, UnitsCache.DistanceUnits);
@@ -597,7 +597,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = AccelerationConstants.ConvertToDefaultAccelerationUnit(convertedValue, UnitsCache.AccelUnits);
@@ -683,7 +683,7 @@ namespace Melmevo.DataSource
             }
             catch
             {
-                convertedValue = 0.0;
+                return DependencyProperty.UnsetValue;
             }
 
             var returnValue = AngleConstants.ConvertToDefaultAngleUnit(convertedValue, UnitsCache.AngleUnits);
