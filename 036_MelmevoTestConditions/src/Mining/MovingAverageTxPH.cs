@@ -207,8 +207,8 @@ namespace Melmevo.TestConditions.Mining
                 }
                 requiredEndTime += averagingPeriodSeconds;
                 // Crossing the interval end drops the oldest entry, so the window holds at most
-                // one interval of periods. The local interval end then moves on by one full
-                // interval.
+                // one interval of periods. The local interval end then moves on by one averaging
+                // period.
                 if (requiredEndTime >= intervalEndTime)
                 {
                     TxPhResults.Dequeue();
@@ -223,7 +223,7 @@ namespace Melmevo.TestConditions.Mining
                             EmptyData.Dequeue();
                         }
                     }
-                    intervalEndTime += TimeIntervalSeconds;
+                    intervalEndTime += averagingPeriodSeconds;
                 }
             }
         }
