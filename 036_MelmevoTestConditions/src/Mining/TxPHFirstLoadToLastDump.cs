@@ -79,7 +79,7 @@ namespace Melmevo.TestConditions.Mining
                     {
                         // Times are turned into whole milliseconds as uint, so times must be
                         // non-negative and under about 49.7 days.
-                        if (TimerConfiguration.DumpTimer.HasExpired((uint)(CurrentUtcTime * 1000)))
+                        if (TimerConfiguration.DumpTimer.HasExpired((uint)((CurrentUtcTime + (DayCount * Constants.SecondsPerDay)) * 1000)))
                         {
                             // We dump because we've stopped in the dump site.
                             cycleStatus |= MiningStatus.IsDumping;
@@ -98,7 +98,7 @@ namespace Melmevo.TestConditions.Mining
                         }
                         else
                         {
-                            TimerConfiguration.DumpTimer.Start((uint)(CurrentUtcTime * 1000), TimerConfiguration.DumpTimerIntervalmS);
+                            TimerConfiguration.DumpTimer.Start((uint)((CurrentUtcTime + (DayCount * Constants.SecondsPerDay)) * 1000), TimerConfiguration.DumpTimerIntervalmS);
                             cycleStatus &= ~MiningStatus.IsDumping;
                         }
                     }
@@ -171,7 +171,7 @@ namespace Melmevo.TestConditions.Mining
                 {
                     if (TimerConfiguration.LoadTimer.IsRunning)
                     {
-                        if (TimerConfiguration.LoadTimer.HasExpired((uint)(CurrentUtcTime * 1000)))
+                        if (TimerConfiguration.LoadTimer.HasExpired((uint)((CurrentUtcTime + (DayCount * Constants.SecondsPerDay)) * 1000)))
                         {
                             // We load because we've stopped in the load site.
                             cycleStatus |= MiningStatus.IsLoading;
@@ -179,7 +179,7 @@ namespace Melmevo.TestConditions.Mining
                     }
                     else
                     {
-                        TimerConfiguration.LoadTimer.Start((uint)(CurrentUtcTime * 1000), TimerConfiguration.LoadTimerIntervalmS);
+                        TimerConfiguration.LoadTimer.Start((uint)((CurrentUtcTime + (DayCount * Constants.SecondsPerDay)) * 1000), TimerConfiguration.LoadTimerIntervalmS);
                     }
                 }
             }
