@@ -921,6 +921,10 @@ namespace Melmevo.TestConditions.Mining
                 }
 
                 cycleStatus = CheckForLoading(cycleStatus);
+                if (TempStartLine != null)
+                {
+                    cycleStatus = SetLoaded(cycleStatus);
+                }
                 // IsLoading is cleared after the checks above, which still need it set.
                 cycleStatus &= ~MiningStatus.IsLoading;
             }
