@@ -468,14 +468,14 @@ namespace Melmevo.TestConditions.Mining
 
                     if (size.Contains('/'))
                     {
-                        this.SectionWidth = Convert.ToDouble(size.Substring(0, size.IndexOf('/')));
+                        this.SectionWidth = Convert.ToDouble(size.Substring(0, size.IndexOf('/')), System.Globalization.CultureInfo.InvariantCulture);
                         // Takes only two characters after "/" for the aspect ratio, e.g.
                         // "46/90R57" gives 90.
                         this.AspectRatio = Convert.ToUInt32(size.Substring(size.IndexOf('/') + 1, 2));
                     }
                     else
                     {
-                        this.SectionWidth = Convert.ToDouble(size.Contains('R') ? size.Substring(0, size.IndexOf('R')) : size.Substring(0, size.IndexOf('-')));
+                        this.SectionWidth = Convert.ToDouble(size.Contains('R') ? size.Substring(0, size.IndexOf('R')) : size.Substring(0, size.IndexOf('-')), System.Globalization.CultureInfo.InvariantCulture);
                         this.AspectRatio = null;
                     }
 
