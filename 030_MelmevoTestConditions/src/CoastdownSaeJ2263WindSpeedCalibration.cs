@@ -404,10 +404,9 @@ namespace Melmevo.TestConditions
             {
                 if (!this.BypassCalibration)
                 {
-                    // Direction is corrected first because the speed formula uses the corrected
-                    // direction squared.
+                    // The speed formula uses the measured direction squared, as WindError does.
                     newWindDirectionChannel.Value = this.Ky * (windDirectionChannel.Value - this.YOffset);
-                    newWindSpeedChannel.Value = this.Ka * (vehicleSpeedChannel.Value * SpeedConstants.KilometresPerHourToMetresPerSecond + this.K4) * (1 - this.K3 * Math.Pow(newWindDirectionChannel.Value, 2)) / SpeedConstants.KilometresPerHourToMetresPerSecond;
+                    newWindSpeedChannel.Value = this.Ka * (vehicleSpeedChannel.Value * SpeedConstants.KilometresPerHourToMetresPerSecond + this.K4) * (1 - this.K3 * Math.Pow(windDirectionChannel.Value, 2)) / SpeedConstants.KilometresPerHourToMetresPerSecond;
                 }
             }
 
