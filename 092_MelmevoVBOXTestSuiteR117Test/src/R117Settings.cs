@@ -245,9 +245,8 @@ namespace Melmevo.VBOXTestSuite.R117Test
             }
             set
             {
-                // Compares the stored base-unit value with the user-unit input. When the two units
-                // differ, an unchanged value can still be converted and written back.
-                if (Maths.Compare(this.startOnVal, value, 1e-11) == ValueIs.Equal)
+                // Compares the current value in user units with the user-unit input.
+                if (Maths.Compare(this.StartOnVal, value, 1e-11) == ValueIs.Equal)
                 {
                     return;
                 }
