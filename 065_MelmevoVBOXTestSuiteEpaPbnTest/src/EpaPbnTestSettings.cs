@@ -381,7 +381,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             {
                 // Values within 1e-11 of each other count as unchanged, so rounding noise from the
                 // binding does not raise notifications.
-                if (Maths.Compare(this.startOnValue, value, 0.00000000001) == 0)
+                if (Maths.Compare(this.StartOnValue, value, 0.00000000001) == 0)
                 {
                     return;
                 }
