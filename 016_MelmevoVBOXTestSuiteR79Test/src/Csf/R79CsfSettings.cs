@@ -601,9 +601,8 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
 
             set
             {
-                // The incoming user-unit value is compared with the stored base-unit value before
-                // conversion, so when the units differ the check can match or miss incorrectly.
-                if (Maths.Compare(this.startOnVal, value) == Core.ValueIs.EqualTo)
+                // The incoming user-unit value is compared with the current value in user units.
+                if (Maths.Compare(this.StartOnVal, value) == Core.ValueIs.EqualTo)
                 {
                     return;
                 }
@@ -627,7 +626,7 @@ namespace Melmevo.VBOXTestSuite.R79Test.Csf
 
             set
             {
-                if (Maths.Compare(this.endOnVal, value) == Core.ValueIs.EqualTo)
+                if (Maths.Compare(this.EndOnVal, value) == Core.ValueIs.EqualTo)
                 {
                     return;
                 }
