@@ -190,7 +190,7 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
             {
                 // The stored value is in base units while the value given is in user units, and
                 // the setter converts it before storing.
-                if (this.startOnVal != value)
+                if (this.StartOnVal != value)
                 {
                     this.startOnVal = this.ConvertToBaseUnit(value, StartOn?.Channel);
                     OnPropertyChanged(nameof(StartOnVal));
@@ -225,7 +225,7 @@ namespace Melmevo.VBOXTestSuite.ParkAssistTest
             get { return this.ConvertToUserUnit(this.endOnVal, EndOn?.Channel); }
             set
             {
-                if (this.endOnVal != value)
+                if (this.EndOnVal != value)
                 {
                     this.endOnVal = ConvertToBaseUnit(value, EndOn?.Channel);
                     OnPropertyChanged(nameof(EndOnVal));
