@@ -71,10 +71,11 @@ namespace Melmevo.VBOXTestSuite.CustomTest
                     channel = value;
                     PropertyChanged.Raise(this, nameof(Channel));
                     // These fields are written directly rather than through the setters, so no
-                    // unit conversion happens and the directly-set copies keep their earlier
-                    // values.
+                    // unit conversion happens.
                     minValue = 0;
                     maxValue = 0;
+                    minValueSetDirectly = 0;
+                    maxValueSetDirectly = 0;
                     thresholdLow = 0;
                     thresholdHigh = 0;
                     PropertyChanged.Raise(this, nameof(MinValue));
