@@ -247,9 +247,8 @@ namespace Melmevo.VBOXTestSuite.R41Test
             }
             set
             {
-                // The comparison is made between the stored base value and the incoming user-unit
-                // value, so a setter call with an equal display value may still convert and store.
-                if (startOnVal != value)
+                // The user value is compared with the stored value in user units.
+                if (StartOnVal != value)
                 {
                     startOnVal = base.ConvertToBaseUnit(value, StartOn?.Channel, 1);
                     OnPropertyChanged("StartOnVal");
