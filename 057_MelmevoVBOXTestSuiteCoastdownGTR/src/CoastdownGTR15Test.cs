@@ -477,9 +477,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             get { return ConvertToUserUnit(triggerChannelVal, TriggerChannel, 1); }
             set
             {
-                // Compares the user-unit input with the stored base-unit value, so a change notice
-                // can fire even when the converted value is the same.
-                if (triggerChannelVal != value)
+                // The user value is compared with the stored value in user units.
+                if (TriggerChannelVal != value)
                 {
                     triggerChannelVal = ConvertToBaseUnit(value, TriggerChannel, 1);
                     OnPropertyChanged(nameof(TriggerChannelVal));
