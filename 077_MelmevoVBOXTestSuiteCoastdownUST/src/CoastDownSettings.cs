@@ -124,9 +124,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             get => ConvertToUserUnit(triggerChannelVal, TriggerChannel, (int)ConversionFactorUsages.TestSpeedValue);
             set
             {
-                // This compares the incoming user-unit value with the stored base-unit value, so
-                // when the units differ a re-entry of the same figure still converts and notifies.
-                if (triggerChannelVal != value)
+                // The user value is compared with the stored value in user units.
+                if (TriggerChannelVal != value)
                 {
                     triggerChannelVal = ConvertToBaseUnit(value, TriggerChannel, (int)ConversionFactorUsages.TestSpeedValue);
                     OnPropertyChanged(nameof(TriggerChannelVal));
