@@ -115,7 +115,7 @@ namespace Melmevo.VBOXTestSuite.R51Test
             get { return ConvertToUserUnit(startOnVal, StartOn?.Channel, 1); }
             set
             {
-                if (startOnVal != value)
+                if (StartOnVal != value)
                 {
                     startOnVal = ConvertToBaseUnit(value, StartOn?.Channel, 1);
                     OnPropertyChanged("StartOnVal");
