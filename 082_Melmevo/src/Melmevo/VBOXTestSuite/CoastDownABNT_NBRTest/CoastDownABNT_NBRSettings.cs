@@ -102,9 +102,8 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             get { return ConvertToUserUnit(triggerChannelVal, TriggerChannel, 1); }
             set
             {
-                // This compares the user-unit input with the stored base-unit value, so the check
-                // only skips a write when both units give the same number.
-                if (triggerChannelVal != value)
+                // The user value is compared with the stored value in user units.
+                if (TriggerChannelVal != value)
                 {
                     triggerChannelVal = ConvertToBaseUnit(value, TriggerChannel, 1);
                     OnPropertyChanged(nameof(TriggerChannelVal));
