@@ -139,9 +139,8 @@ namespace Melmevo.VBOXTestSuite.R139Test
 
             set
             {
-                // This compares the incoming user-unit value with the stored base-unit value, so
-                // the check only skips work when both units agree.
-                if (startOnMinVal != value)
+                // The user value is compared with the stored value in user units.
+                if (StartOnMinVal != value)
                 {
                     startOnMinVal = ConvertToBaseUnit(value, StartOn, 1);
                     OnPropertyChanged(nameof(this.StartOnMinVal), false);
