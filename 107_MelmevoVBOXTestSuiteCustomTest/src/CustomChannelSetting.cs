@@ -272,7 +272,7 @@ namespace Melmevo.VBOXTestSuite.CustomTest
 
 			set
 			{
-				if (this.value != value)
+				if (this.Value != value)
 				{
 					if (SelectedItem != null)
 					{
