@@ -160,10 +160,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
             get { return ConvertToUserUnit(triggerChannelVal, TriggerChannel, 1); }
             set
             {
-                // The incoming value is in user units but is compared with the base-unit field. A
-                // conversion therefore runs whenever the two differ numerically, even if they
-                // describe the same quantity.
-                if (triggerChannelVal != value)
+                // The user value is compared with the stored value in user units.
+                if (TriggerChannelVal != value)
                 {
                     // The value is stored in base units so it stays correct when display units
                     // change. The getter converts it back.
