@@ -134,7 +134,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 // The value is stored in base units and the getter converts it back to user units.
                 // NaN never compares equal, so assigning NaN always records a pending value and
                 // raises Min.
-                if ((this.unCommitedMin && this.uncommitedMin != value) || (!this.unCommitedMin && this.min != value))
+                if (this.Min != value)
                 {
                     this.uncommitedMin = CommonFunctions.Instance.ConvertToBaseUnit(value, this.channel);
                     this.unCommitedMin = true;
@@ -166,7 +166,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             set
             {
                 // Follows the same pending-edit rules as Min.
-                if ((this.unCommitedMax && this.uncommitedMax != value) || (!this.unCommitedMax && this.max != value))
+                if (this.Max != value)
                 {
                     this.uncommitedMax = CommonFunctions.Instance.ConvertToBaseUnit(value, this.channel);
                     this.unCommitedMax = true;
