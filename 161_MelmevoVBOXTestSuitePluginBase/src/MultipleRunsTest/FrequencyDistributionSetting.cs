@@ -181,7 +181,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }
             set
             {
-                if (this.conditionChannel != null && this.conditionChannel.Channel != null && this.offset != value)
+                if (this.conditionChannel != null && this.conditionChannel.Channel != null && this.Offset != value)
                 {
                     this.offset = CommonFunctions.Instance.ConvertToBaseUnit(value, this.ConditionChannel);
                     this.PropertyChanged.Raise(this, nameof(this.Offset));
