@@ -198,7 +198,7 @@ namespace Melmevo.WPF.VlcPlayer32
             {
                 endReached = false;
                 
-                if (FileList != null && FileList.Count > 0)
+                if (FileList != null && FileList.Count > 0 && File != FileList.First())
                 {
                     File = FileList.First();
                     return;
@@ -647,16 +647,16 @@ namespace Melmevo.WPF.VlcPlayer32
 
         private void MediaPlayer_TimeChanged(object sender, VlcMediaPlayerTimeChangedEventArgs e)
         {
-            if ((PositionChanged != null) && !positionSetPending && !pausing && playedIntentionally)
+            if (!positionSetPending && !pausing && playedIntentionally)
             {
                 Application.Current?.Dispatcher?.BeginInvoke(() =>
                 {
-                    PositionChanged(this, File, e.NewTime, false);
+                    PositionChanged?.Invoke(this, File, e.NewTime, false);
 
                     // Fix for issue with VLC 2.x where it may not VLC may not give an End Reached if it can't
                     // find exact last frame
 
-                    if (player.MediaPlayer.Length - e.NewTime < 500)
+                    if (!endReachedPending && player.MediaPlayer.IsPlaying && player.MediaPlayer.Length - e.NewTime < 500)
                     {
                         endReachedPending = true;
                         player.MediaPlayer.Pause();
