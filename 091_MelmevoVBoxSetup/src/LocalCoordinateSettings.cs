@@ -40,6 +40,7 @@ namespace Melmevo.VBox.Setup
         {
             this.VBox = vbox;
             this.RobotConfig = robotConfig;
+            Messenger.Default.Register<(Geodetic First, Geodetic Second, Type TargetType)>(this, this.OnDatumSet);
         }
 
         /// <summary>
