@@ -43,7 +43,8 @@ namespace Melmevo.VBox.Setup
 
             // data length code
             vciChannel.SetSupportsDataLengthCode(true);
-            vciChannel.DataLengthCode = wheelSpeed.Settings.DLC;
+            vciChannel.IsExtended = (wheelSpeed.Settings.DLC & 0x80) == 0x80;
+            vciChannel.DataLengthCode = (byte)(wheelSpeed.Settings.DLC & 0x7F);
 
             // length
             vciChannel.Length = wheelSpeed.Settings.Length;
