@@ -3215,7 +3215,8 @@ namespace Melmevo.VBox.Setup
 
             ((VciChannel)wheelSpeedInput).Identifier = id;
             ((VciChannel)wheelSpeedInput).SetSupportsDataLengthCode(true);
-            ((VciChannel)wheelSpeedInput).DataLengthCode = wheelSpeed.DLC;
+            ((VciChannel)wheelSpeedInput).IsExtended = (wheelSpeed.DLC & 0x80) == 0x80;
+            ((VciChannel)wheelSpeedInput).DataLengthCode = (byte)(wheelSpeed.DLC & 0x7F);
             ((VciChannel)wheelSpeedInput).Length = wheelSpeed.RequestLength;
             ((VciChannel)wheelSpeedInput).ByteOrder = (wheelSpeed.RequestDirection & 0x80) == 0x80 ? ByteOrder.Motorola : ByteOrder.Intel;
 
