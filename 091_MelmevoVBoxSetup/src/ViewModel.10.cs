@@ -269,17 +269,15 @@ namespace Melmevo.VBox.Setup
                     {
                         var vciModuleChannels = channels.Where(c => c.Index >= 16).ToList();
                         // The VCI channels are renumbered in place into the second module's own
-                        // range before sending; 20 becomes 4, and is restored to 20 only on
-                        // success, so after a failure the caller's channels keep their shifted
-                        // indices.
+                        // range before sending; 20 becomes 4, and is restored to 20 afterwards.
                         vciModuleChannels.ForEach(c => c.Index -= 16);
                         if(Port.Api.SetChannelInformation(canHubModule.CanHubVci2, vciModuleChannels).Item1)
                         {
                             vciModuleChannels.ForEach(c => UpdateChannelCache(canHubModule.CanHubVci2, c.Index, (IVBoxApiChannel)c));
-                            vciModuleChannels.ForEach(c => c.Index += 16);
                         }
                         else
                             success = false;
+                        vciModuleChannels.ForEach(c => c.Index += 16);
                     }
                 }
             }
