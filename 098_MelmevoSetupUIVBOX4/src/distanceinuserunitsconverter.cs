@@ -35,11 +35,10 @@ namespace Melmevo.SetupUI.VBOX4
         {
             if (value != DependencyProperty.UnsetValue)
             {
-                // Float input is returned as float, so a float source property keeps its type on
-                // the way back.
-                if (value is float)
+                // A float source property gets a float back, so it keeps its type on the way back.
+                if (targetType == typeof(float) || value is float)
                 {
-                    return System.Convert.ToSingle(DataSource.GpsUnitsConverter.DistanceUserUnitsToMetres((float)value, DataSource.FormatOptions.Instance.Distance.Units));
+                    return System.Convert.ToSingle(DataSource.GpsUnitsConverter.DistanceUserUnitsToMetres(System.Convert.ToDouble(value), DataSource.FormatOptions.Instance.Distance.Units));
                 }
                 else
                 {
