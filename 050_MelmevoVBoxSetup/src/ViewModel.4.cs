@@ -277,9 +277,9 @@ namespace Melmevo.VBox.Setup
 					{
 						if (!channels[i - 1].ChannelStatusBits.HasFlag(ChannelStatusBits.Unknown))
 						{
-							// The second channel of a pair must have the opposite MsbOrLsb setting
-							// from the first; when both match, the second is flipped and written
-							// back to the module so the cached list and the device agree.
+							// The second channel of a pair must have the same MsbOrLsb setting as
+							// the first; when they differ, the second is flipped and written back
+							// to the module so the cached list and the device agree.
 							if ((channels[i].ChannelStatusBits & ChannelStatusBits.MsbOrLsb) != (channels[i-1].ChannelStatusBits & ChannelStatusBits.MsbOrLsb))
 							{
 								//Flip the status bits and commit it back to the underlying module
