@@ -82,11 +82,11 @@ namespace Melmevo.SetupUI.VBOX3iv2
             // For example, ImageSource "Save" loads Images/Save.png, Images/Hot/Save.png and
             // Images/Disabled/Save.png from this assembly. Only the default image has no fallback,
             // so a failure there propagates.
-            ctl.DefaultImage = BitmapFrame.Create(new Uri($"pack://application:,,,/Melmevo.SetupUI.VBOX3iv3;Component/Images/{ctl.ImageSource}.png"));
+            ctl.DefaultImage = BitmapFrame.Create(new Uri($"pack://application:,,,/{typeof(ImageButton).Assembly.GetName().Name};Component/Images/{ctl.ImageSource}.png"));
 
             try
             {
-                ctl.HotImage = BitmapFrame.Create(new Uri($"pack://application:,,,/Melmevo.SetupUI.VBOX3iv3;Component/Images/Hot/{ctl.ImageSource}.png"));
+                ctl.HotImage = BitmapFrame.Create(new Uri($"pack://application:,,,/{typeof(ImageButton).Assembly.GetName().Name};Component/Images/Hot/{ctl.ImageSource}.png"));
             }
             catch
             {
@@ -96,7 +96,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
 
             try
             {
-                ctl.DisabledImage = BitmapFrame.Create(new Uri($"pack://application:,,,/Melmevo.SetupUI.VBOX3iv3;Component/Images/Disabled/{ctl.ImageSource}.png"));
+                ctl.DisabledImage = BitmapFrame.Create(new Uri($"pack://application:,,,/{typeof(ImageButton).Assembly.GetName().Name};Component/Images/Disabled/{ctl.ImageSource}.png"));
             }
             catch
             {
