@@ -23,9 +23,9 @@ namespace Melmevo.SetupUI.VBOX3iv2
                 return category && rate ? Visibility.Hidden : Visibility.Collapsed; 
             }
 
-            // A missing or wrongly typed value throws, so all three bindings must resolve to byte,
-            // bool and bool.
-            throw new ArgumentException();
+            // A missing or wrongly typed value collapses the header until all three bindings resolve
+            // to byte, bool and bool.
+            return Visibility.Collapsed;
         }
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
