@@ -15,8 +15,8 @@ namespace Melmevo.SetupUI.VBOX3iv2
 
         private void TabItem_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool oldValue = e.NewValue is bool ? (bool)e.NewValue : false;
-            bool newValue = e.OldValue is bool ? (bool)e.OldValue : false;
+            bool oldValue = e.OldValue is bool ? (bool)e.OldValue : false;
+            bool newValue = e.NewValue is bool ? (bool)e.NewValue : false;
             if(!oldValue && newValue)
             {
                 SettingsTabItem.IsSelected = true;
