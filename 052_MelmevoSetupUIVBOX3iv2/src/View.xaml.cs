@@ -455,7 +455,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
 
                         // Robot settings are pushed only when leaving the local coordinates
                         // sub-page with changes. If the update fails and the user chooses not to
-                        // continue, "advancedrobot" is sent from a worker task, so the redirect to
+                        // continue, "advancedrobot" is posted to the UI dispatcher, so the redirect to
                         // the robot sub-page is not handled inside this setter.
                         if (currentPage == PageId.AdvancedLocalCoordinates && VBox is IRobotSetup robotSetupModule && robotSetupModule.HasChanged)
                         {
@@ -463,10 +463,10 @@ namespace Melmevo.SetupUI.VBOX3iv2
                             {
                                 if (!robotSetupModule.ContinueWhenSelectionIncomplete())
                                 {
-                                    Task.Factory.StartNew(() =>
+                                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                     {
                                         Messenger.Default.Send("advancedrobot");
-                                    });
+                                    }));
                                 }
                             }
                         }
