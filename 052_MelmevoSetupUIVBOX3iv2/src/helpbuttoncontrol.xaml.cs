@@ -97,7 +97,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
                 // An ADAS unit gets the "ADAS" suffix and never the D/R flags. Otherwise "D" marks
                 // dual antenna and "R" marks RTK, in that order, and either or both may be absent.
                 return string.Format("{0}{1}_V{2}", helpPageForId,
-                    VBox.IsVBox3iAdas() == true ? "ADAS" : ((VBox.IsDualAntenna.Value == true ? "D" : "") + (VBox.IsRtk.HasValue && VBox.IsRtk.Value == true ? "R" : "")),
+                    VBox.IsVBox3iAdas() == true ? "ADAS" : ((VBox.IsDualAntenna.HasValue && VBox.IsDualAntenna.Value == true ? "D" : "") + (VBox.IsRtk.HasValue && VBox.IsRtk.Value == true ? "R" : "")),
                     ((BaseModule)VBox).Version.Major);
             }
         }
