@@ -399,8 +399,8 @@ namespace Melmevo.VBox.Setup {
     public bool UpdateEeprom(ref ADAS_EEprom_t adasSettings, bool unlockRequired) {
       bool success = true;
 
-      // Nothing below is written when the mode cannot be derived. The method still returns its
-      // initial true in that case.
+      // Nothing below is written when the mode cannot be derived. The method returns false in
+      // that case.
       if (UpdateEepromAdasMode(CurrentAdasModeNewFormat, VBoxTargets.Targets.Count, StaticTargets.Targets.Count, LineSettings.Lines.Count,
         SignPosts.SignPosts.Count, TargetModeSettings, ref adasSettings.Mode, out string msg)) {
 
@@ -421,6 +421,8 @@ namespace Melmevo.VBox.Setup {
         SignPosts.UpdateEeprom(ref reference, localDatum, ref adasSettings.SignpostSettings, ref adasSettings.Signposts);
         adasSettings.Reference = reference;
         ((IAdasV2)vbox).UpdateAdasModel(adasSettings);
+      } else {
+        success = false;
       }
 
       return success;
@@ -1941,9 +1943,9 @@ namespace Melmevo.VBox.Setup {
               }
 
               if (Application.Current != null) {
-                Application.Current.Dispatcher.Invoke(() => error = EnableAdasModuleLogAndSerial(vbox.CanModules));
+                Application.Current.Dispatcher.Invoke(() => error |= EnableAdasModuleLogAndSerial(vbox.CanModules));
               } else {
-                error = EnableAdasModuleLogAndSerial(vbox.CanModules);
+                error |= EnableAdasModuleLogAndSerial(vbox.CanModules);
               }
 
               foreach (CanBaseModule module in vbox.CanModules.Modules.Where(m => m.UnitType == 63 || m.UnitType == 85 || m.UnitType == 87)) {
@@ -1991,7 +1993,7 @@ namespace Melmevo.VBox.Setup {
             }
           } else {
             // Update Serial and CAN bandwidth.
-            VBoxModule.CheckSerialAndCanBusBandWidthUsage(vbox.UnitType, vbox.VBoxCan, this as IAdas, vbox.CanModules, this as ICanPassThrough, this as IInternalAnalogueToDigital, vbox.LogOptions, CanBusType.Melmevo);
+            VBoxModule.CheckSerialAndCanBusBandWidthUsage(vbox.UnitType, vbox.VBoxCan, vbox as IAdas, vbox.CanModules, vbox as ICanPassThrough, vbox as IInternalAnalogueToDigital, vbox.LogOptions, CanBusType.Melmevo);
           }
 
         } else {
