@@ -28,11 +28,11 @@ namespace Melmevo.VBox.Setup
 				// Round to 5 decimal places to avoid checking for tiny floating point errors.
 				var x = Math.Round((double)(float)point.xLng, 5);
 				var y = Math.Round((double)(float)point.yLat, 5);
-				// A point passes if it is not (0, 0), unless allowed, and at least one axis lies
-				// strictly inside ±maxDistance; e.g. (60, 10) with limit 50 passes on Y alone.
+				// A point passes if it is not (0, 0), unless allowed, and both axes lie
+				// strictly inside ±maxDistance; e.g. (60, 10) with limit 50 fails on X.
 				result = (allowZeroZero ||
 					(x != 0 || y != 0)) &&   // (undefined points are transmitted with Y = 0, X = Undefined)
-					((x > -maxDistance && x < maxDistance) || (y > -maxDistance && y < maxDistance));
+					((x > -maxDistance && x < maxDistance) && (y > -maxDistance && y < maxDistance));
 			}
 
 			return result;
