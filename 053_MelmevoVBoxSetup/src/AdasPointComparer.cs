@@ -14,12 +14,12 @@ namespace Melmevo.VBox.Setup
     }
 
     /// <summary>
-    /// The hash comes from the object, so two points this comparer calls equal can hash differently
-    /// in hashed collections.
+    /// The hash is constant because equality uses a tolerance, so two points this comparer calls equal
+    /// always hash alike in hashed collections.
     /// </summary>
     public int GetHashCode(AdasPoint obj)
     {
-      return obj.GetHashCode();
+      return 0;
     }
   }
 }
