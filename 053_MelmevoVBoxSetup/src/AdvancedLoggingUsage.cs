@@ -24,43 +24,43 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Use for Advanced Logging for this slot.
         /// </summary>
-        [LocalizableDescription("AdvancedLoggingUsage_Slot1", typeof(Properties.BaseModulesResources))]
+        [LocalizableDescription("AdvancedLoggingUsage_Slot2", typeof(Properties.BaseModulesResources))]
         Slot2 = 2,
 
         /// <summary>
         /// Use for Advanced Logging for this slot.
         /// </summary>
-        [LocalizableDescription("AdvancedLoggingUsage_Slot1", typeof(Properties.BaseModulesResources))]
+        [LocalizableDescription("AdvancedLoggingUsage_Slot3", typeof(Properties.BaseModulesResources))]
         Slot3 = 4,
 
         /// <summary>
         /// Use for Advanced Logging for this slot.
         /// </summary>
-        [LocalizableDescription("AdvancedLoggingUsage_Slot1", typeof(Properties.BaseModulesResources))]
+        [LocalizableDescription("AdvancedLoggingUsage_Slot4", typeof(Properties.BaseModulesResources))]
         Slot4 = 8,
 
         /// <summary>
         /// Use for Advanced Logging for this slot.
         /// </summary>
-        [LocalizableDescription("AdvancedLoggingUsage_Slot1", typeof(Properties.BaseModulesResources))]
+        [LocalizableDescription("AdvancedLoggingUsage_Slot5", typeof(Properties.BaseModulesResources))]
         Slot5 = 16,
 
         /// <summary>
         /// Use for Advanced Logging for this slot.
         /// </summary>
-        [LocalizableDescription("AdvancedLoggingUsage_Slot1", typeof(Properties.BaseModulesResources))]
+        [LocalizableDescription("AdvancedLoggingUsage_Slot6", typeof(Properties.BaseModulesResources))]
         Slot6 = 32,
 
         /// <summary>
         /// Use for Advanced Logging for this slot.
         /// </summary>
-        [LocalizableDescription("AdvancedLoggingUsage_Slot1", typeof(Properties.BaseModulesResources))]
+        [LocalizableDescription("AdvancedLoggingUsage_Slot7", typeof(Properties.BaseModulesResources))]
         Slot7 = 64,
 
         /// <summary>
         /// Use for Advanced Logging for this slot.
         /// </summary>
-        [LocalizableDescription("AdvancedLoggingUsage_Slot1", typeof(Properties.BaseModulesResources))]
+        [LocalizableDescription("AdvancedLoggingUsage_Slot8", typeof(Properties.BaseModulesResources))]
         Slot8 = 128,
 
         // the VBOX setup UI's name (072) for an unset usage, which counts as not in use
