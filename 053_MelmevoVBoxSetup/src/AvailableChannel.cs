@@ -201,10 +201,10 @@ namespace Melmevo.VBox.Setup
             // returns on its first pass.
             foreach (var cm in channelMapping.Where(i => i.Item1 == (channel >> 8)))
             {
-                // A target with a zero low byte yields index 0 rather than keeping the original
-                // index, e.g. target 0x0100 gives 0x10000; otherwise the old index is kept, e.g.
-                // 0x0305 with target 4 gives 0x0405.
-                return (byte)cm.Item2 == 0 ? cm.Item2 << 8 : (cm.Item2 << 8) | (byte)channel;
+                // A target with a zero low byte or above 0xFF is a full channel value and is
+                // returned as-is, e.g. target 0x0100 gives 0x0100; otherwise the old index is kept,
+                // e.g. 0x0305 with target 4 gives 0x0405.
+                return (byte)cm.Item2 == 0 || cm.Item2 > 0xFF ? cm.Item2 : (cm.Item2 << 8) | (byte)channel;
             }
 
             return channel;
