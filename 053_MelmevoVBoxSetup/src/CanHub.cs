@@ -52,8 +52,8 @@ namespace Melmevo.VBox.Setup
       var vci1 = new CanBaudRate(canChipType, clockRateMhz, vci1BaudRate.BTR0, vci1BaudRate.BTR1, numberOfSamples, true);
       var vci2 = new CanBaudRate(canChipType, clockRateMhz, vci2BaudRate.BTR0, vci2BaudRate.BTR1, numberOfSamples, true);
 
-      // The port-list constructor leaves canIn and canOut null, so IsModified, which reads both,
-      // would throw on an object built this way.
+      // The port-list constructor leaves canIn and canOut null, so IsModified treats them as
+      // unmodified on an object built this way.
       Ports = new ReadOnlyCollection<CanHubPort>(new List<CanHubPort>
       {
         new CanHubPort(CanPortType.Can1, can1Settings.Mode, can1Settings.TerminationEnabled, can1.BaudRate),
@@ -196,7 +196,7 @@ namespace Melmevo.VBox.Setup
     {
       get
       {
-        return CanIn.IsModified || CanOut.IsModified;
+        return (CanIn?.IsModified ?? false) || (CanOut?.IsModified ?? false);
       }
     }
 
