@@ -65,8 +65,8 @@ namespace Melmevo.VBox.Setup
         {
             this.OldGroupPollIdentifier = null;
             this.ExtraData = new ObservableCollection<byte>(extraInfo);
-            // The handler is attached only to the channels present when the module is built.
-            // Channels added later by CancelEdit are never subscribed.
+            // The handler is attached to the channels present when the module is built.
+            // CancelEdit attaches it to the channels it restores.
             foreach (CanModuleChannel channel in this.Channels)
             {
                 channel.PropertyChanged += this.Channels_PropertyChanged;
@@ -383,6 +383,12 @@ namespace Melmevo.VBox.Setup
                         default:
                             throw new ArgumentException("Unhandled unit type in Melmevo.VBox.Setup.CanModule.CancelEdit - 0x" + this.UnitType.ToString("X2", CultureInfo.CurrentCulture));
                     }
+                }
+
+                foreach (CanModuleChannel channel in this.Channels)
+                {
+                    channel.PropertyChanged -= this.Channels_PropertyChanged;
+                    channel.PropertyChanged += this.Channels_PropertyChanged;
                 }
 
                 this.oldChannels = null;
