@@ -364,10 +364,10 @@ namespace Melmevo.VBox.Setup
                         {
                             // A slot's bit is kept only if that slot still uses the old channel as
                             // its first or second source.
-                            if ((Channels[j - 1].Channel0.Channel == null) || (!(Channels[j - 1].Channel0.Channel is CanModuleChannel)) ||
+                            if ((j - 1 >= Channels.Count) || (Channels[j - 1].Channel0?.Channel == null) || (!(Channels[j - 1].Channel0.Channel is CanModuleChannel)) ||
                                 (((CanModuleChannel)Channels[j - 1].Channel0.Channel) != chan))
                             {
-                                if ((Channels[j - 1].Channel1.Channel == null) || (!(Channels[j - 1].Channel1.Channel is CanModuleChannel)) ||
+                                if ((j - 1 >= Channels.Count) || (Channels[j - 1].Channel1?.Channel == null) || (!(Channels[j - 1].Channel1.Channel is CanModuleChannel)) ||
                                     (((CanModuleChannel)Channels[j - 1].Channel1.Channel) != chan))
                                 {
                                     chan.CanPassThroughUsage = chan.CanPassThroughUsage & ~values[j];

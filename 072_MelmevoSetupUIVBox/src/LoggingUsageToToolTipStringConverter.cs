@@ -31,9 +31,9 @@ namespace Melmevo.SetupUI.VBox
             }
 
             var sendOverSerial = (values[1] as bool?) ?? false;
-            // An unset usage reads as Unknown, which counts as not in use.
-            var logCondition = ((values[2] as AdvancedLoggingUsage?) ?? AdvancedLoggingUsage.Unknown) != AdvancedLoggingUsage.Unknown;
-            var canPassThrough = ((values[3] as CanPassThroughUsage?) ?? CanPassThroughUsage.Unknown) != CanPassThroughUsage.Unknown;
+            // An unset usage reads as None, which counts as not in use.
+            var logCondition = ((values[2] as AdvancedLoggingUsage?) ?? AdvancedLoggingUsage.None) != AdvancedLoggingUsage.None;
+            var canPassThrough = ((values[3] as CanPassThroughUsage?) ?? CanPassThroughUsage.None) != CanPassThroughUsage.None;
 
             // Items are added in a fixed order (serial, log condition, pass-through), which the
             // format strings fill as {0}, {1}, {2}.
