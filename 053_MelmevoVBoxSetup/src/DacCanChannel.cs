@@ -250,11 +250,21 @@ namespace Melmevo.VBox.Setup
                     Maximum = AbsoluteMaximum;
                 }
 
+                if (Minimum > AbsoluteMaximum)
+                {
+                    Minimum = AbsoluteMaximum;
+                }
+
                 // Values are only pulled inward to fit the new limits and never widened, so a
                 // switch back from Analogue does not restore the earlier Frequency range.
                 if (Minimum < AbsoluteMinimum)
                 {
                     Minimum = AbsoluteMinimum;
+                }
+
+                if (Maximum < AbsoluteMinimum)
+                {
+                    Maximum = AbsoluteMinimum;
                 }
             }
         }
