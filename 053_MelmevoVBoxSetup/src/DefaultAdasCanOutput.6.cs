@@ -404,7 +404,7 @@ namespace Melmevo.VBox.Setup
                 {
                     Name = "LngRsv_tg3",
                     Units = "Metres",
-                    Identifier = 789,
+                    Identifier = 790,
                     DataLengthCode = 8,
                     IsExtended = false,
                     DataFormat = DataFormat.FloatLittleEndian,
@@ -421,7 +421,7 @@ namespace Melmevo.VBox.Setup
                 {
                     Name = "LatRsv_tg3",
                     Units = "Metres",
-                    Identifier = 789,
+                    Identifier = 790,
                     DataLengthCode = 8,
                     IsExtended = false,
                     DataFormat = DataFormat.FloatLittleEndian,
