@@ -177,7 +177,7 @@ namespace Melmevo.VBox.Setup
                     {
                         Name = "Angle_tg3",
                         Units = "°",
-                        Identifier = (uint)786,
+                        Identifier = (uint)0x318,
                         DataLengthCode = 8,
                         IsExtended = false,
                         DataFormat = DataFormat.Unsigned32BitInteger,
@@ -195,7 +195,7 @@ namespace Melmevo.VBox.Setup
                     {
                         Name = "Status_tg3",
                         Units = "RTK",
-                        Identifier = (uint)781,
+                        Identifier = (uint)0x318,
                         DataLengthCode = 8,
                         IsExtended = false,
                         DataFormat = DataFormat.Unsigned1ByteInteger,
@@ -213,7 +213,7 @@ namespace Melmevo.VBox.Setup
                     {
                         Name = "LKTime_tg3",
                         Units = "Seconds",
-                        Identifier = (uint)781,
+                        Identifier = (uint)0x318,
                         DataLengthCode = 8,
                         IsExtended = false,
                         DataFormat = DataFormat.Unsigned1ByteInteger,
@@ -422,7 +422,7 @@ namespace Melmevo.VBox.Setup
                     {
                         Name = "Spd_tg1",
                         Units = "km/h",
-                        Identifier = (uint)0x319,
+                        Identifier = (uint)0x31A,
                         DataLengthCode = 8,
                         IsExtended = false,
                         DataFormat = DataFormat.Unsigned32BitInteger,
@@ -440,7 +440,7 @@ namespace Melmevo.VBox.Setup
                     {
                         Name = "Spd_tg2",
                         Units = "km/h",
-                        Identifier = (uint)0x319,
+                        Identifier = (uint)0x31A,
                         DataLengthCode = 8,
                         IsExtended = false,
                         DataFormat = DataFormat.Unsigned32BitInteger,
