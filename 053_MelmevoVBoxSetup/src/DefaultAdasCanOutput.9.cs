@@ -297,8 +297,7 @@ namespace Melmevo.VBox.Setup
         }
 
         /// <summary>
-        /// Start bit 72 with 24 bits goes past the 64 bits of an 8-byte frame as the bits are
-        /// counted here.
+        /// Start bit 56 with 24 bits, the same timestamp layout as the other sources.
         /// </summary>
         private static VBoxCanChannel Adas0x316
         {
@@ -316,7 +315,7 @@ namespace Melmevo.VBox.Setup
                 signals[0].Offset = 0;
                 signals[0].Maximum = 0;
                 signals[0].Minimum = 0;
-                signals[0].StartBit = 72;
+                signals[0].StartBit = 56;
                 signals[0].Length = 24;
 
                 return new VBoxCanChannel(0x316, new VBoxCanInformation(signals[0], string.Empty, false));
@@ -403,7 +402,7 @@ namespace Melmevo.VBox.Setup
                 signals[0].Offset = 0;
                 signals[0].Maximum = 0;
                 signals[0].Minimum = 0;
-                signals[0].StartBit = 72;
+                signals[0].StartBit = 56;
                 signals[0].Length = 24;
 
                 return new VBoxCanChannel(0x319, new VBoxCanInformation(signals[0], string.Empty, false));
