@@ -274,13 +274,13 @@ namespace Melmevo.VBox.Setup
                     case 3:
                         if (line == 1)
                         {
-                            // With three points, start + 4 already holds point C's angle and
-                            // curvature. The status therefore goes into line 1's start identifier,
-                            // and an unused 24-bit field pads start + 1.
+                            // With three points, the first half of start + 4 already holds point
+                            // C's angle and curvature. The status and an unused 24-bit field
+                            // therefore fill the second half of start + 4.
                             AddExtraSignals(channels, new List<(CanFullSignal signal, string description)>
                             {
-                                (Status(startIdentifier), AdasCanOutput.LinesStatusSv),
-                                (Unused(startIdentifier + 1, 56, 24), VBoxCan.Unused),
+                                (Status(startIdentifier + 4), AdasCanOutput.LinesStatusSv),
+                                (Unused(startIdentifier + 4, 56, 24), VBoxCan.Unused),
                             });
                         }
                         else if (line == 2)

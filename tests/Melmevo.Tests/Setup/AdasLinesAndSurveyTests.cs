@@ -74,5 +74,15 @@ namespace Melmevo.Tests.Setup
             Assert.Equal(-10, point.Point.X, 2);
             Assert.Equal(0, point.Point.Y, 2);
         }
+
+        // The names of the signals that the lines' CAN output puts in a message other than their own.
+        private static IEnumerable<string> SignalsOutsideTheirMessage(VBoxCanChannel[] output) =>
+            output.SelectMany(m => m.Signals.Where(s => s.Signal.Identifier != m.Identifier).Select(s => $"{s.Signal.Name} ({s.Signal.Identifier:X} in {m.Identifier:X})"));
+
+        [Fact]
+        public void LinesCanOutput_OfTheSubjectsThreePointLine_PutsTheStatusInItsOwnMessage()
+        {
+            Assert.Empty(SignalsOutsideTheirMessage(DefaultAdasV2CanOutput.Lines(1, 3, 0)));
+        }
     }
 }
