@@ -85,7 +85,7 @@ namespace Melmevo.VBox.Setup
             CanFullSignal Ttc(int line)
             {
                 // Line 1 TTC is at bit 40 of the base message, line 2 at bit 24 of base+1, line 3
-                // at bit 8 of base+2.
+                // at bit 8 of base+3.
                 var id = baseId;
                 var startBit = (byte)40;
                 if (line == 2)
@@ -96,7 +96,7 @@ namespace Melmevo.VBox.Setup
                 else if (line == 3)
                 {
                     startBit = (byte)8;
-                    id += 2;
+                    id += 3;
                 }
                 return new CanFullSignal
                 {
@@ -118,18 +118,18 @@ namespace Melmevo.VBox.Setup
             CanFullSignal LatSpd(int line)
             {
                 // Line 1 lateral speed fills bits 56-71 of the base message; line 2 starts at bit
-                // 8 of base+1 and line 3 at bit 24 of base+2.
+                // 8 of base+2 and line 3 at bit 24 of base+3.
                 var id = baseId;
                 var startBit = (byte)56;
                 if (line == 2)
                 {
                     startBit = 8;
-                    id += 1;
+                    id += 2;
                 }
                 else if (line == 3)
                 {
                     startBit = 24;
-                    id += 2;
+                    id += 3;
                 }
                 return new CanFullSignal
                 {
@@ -278,7 +278,7 @@ namespace Melmevo.VBox.Setup
                         new VBoxCanChannel(
                             Status(32).Identifier,
                             new VBoxCanInformation(VBoxCan.Unused, Unused(Status(32).Identifier, 40, 48), ""),
-                            new VBoxCanInformation(Status(32).Name, Status(32).Clone() as CanFullSignal, StatusDescription()),
+                            new VBoxCanInformation(Status(48).Name, Status(48).Clone() as CanFullSignal, StatusDescription()),
                             new VBoxCanInformation(VBoxCan.Unused, Unused(Status(32).Identifier, 56, 8), "")
                         ));
                 }

@@ -84,5 +84,11 @@ namespace Melmevo.Tests.Setup
         {
             Assert.Empty(SignalsOutsideTheirMessage(DefaultAdasV2CanOutput.Lines(1, 3, 0)));
         }
+
+        [Fact]
+        public void LinesCanOutput_OfATargetsThreeLines_PutsEachSignalInItsOwnMessage()
+        {
+            Assert.Empty(SignalsOutsideTheirMessage(DefaultAdasV2CanOutput.LinesTargetMode(3, 1)));
+        }
     }
 }
