@@ -46,6 +46,7 @@ namespace Melmevo.VBox.Setup
 		public void UpdateAvailableModes(IList<DgpsMode> availableModes)
 		{
 			this.AvailableModes = new ReadOnlyCollection<DgpsMode>(availableModes);
+			base.RaisePropertyChanged("AvailableModes");
 		}
 
 		public DgpsBaudRate? BaudRate
