@@ -177,6 +177,8 @@ namespace Melmevo.VBox.Setup
 			{
 				BtrData[0] = e.BitTimingSetting.Btr[0];
 				BtrData[1] = e.BitTimingSetting.Btr[1];
+				vehicleCanBaudRate = VehicleCanBaudDateFromBtr(BtrData[0], BtrData[1]);
+				RaisePropertyChangedOnUI(nameof(VehicleCanBaudRate));
 				VehicleCanBaudRateKhz = e.BitTimingSetting.BaudRateKHz;
 				VBoxApi.SetModuleEeprom(VbbId, 0, BtrData.ToList(), 1000);
 			}
