@@ -1212,9 +1212,9 @@ namespace Melmevo.VBox.Setup
                         //DFV2C-27:  if this is the Dual Antenna with Rtk variant then it cannot switch to any other modes
                         if (MelmevoModuleExtensionMethods.IsVBox3iAdas(this.vbox, Vb3iFirmware.Standard))
                         {
-                            // This relies on Dgps already being set; on this path nothing here
-                            // creates it.
-                            this.Dgps.UpdateAvailableModes(new List<DgpsMode>() { DgpsMode.RTK, DgpsMode.OmnistarHP });
+                            // Nothing here creates Dgps, so the modes are restricted only when
+                            // it is already set.
+                            this.Dgps?.UpdateAvailableModes(new List<DgpsMode>() { DgpsMode.RTK, DgpsMode.OmnistarHP });
                         }
 
                         break;
@@ -1433,6 +1433,8 @@ namespace Melmevo.VBox.Setup
                 case "DgpsMode":
                     break;
                 case "IsBusy":
+                    break;
+                case "Information":
                     break;
                 default:
                     properyChanged = false;
