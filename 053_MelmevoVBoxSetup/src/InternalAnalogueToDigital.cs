@@ -54,8 +54,8 @@ namespace Melmevo.VBox.Setup
 
                 // A flag is set only when that channel's bit is set in the mask. For index 13 the
                 // bit is 1 << 13, which is 8192.
-                internalChannel.IsBeingLogged = ((logChannels1 & (1 << internalChannel.ChannelIndex)) == (1 << internalChannel.ChannelIndex));
-                internalChannel.IsBeingSentOverSerial = ((telemetryChannels1 & (1 << internalChannel.ChannelIndex)) == (1 << internalChannel.ChannelIndex));
+                internalChannel.IsBeingLogged = ((logChannels1 & (1u << internalChannel.ChannelIndex)) == (1u << internalChannel.ChannelIndex));
+                internalChannel.IsBeingSentOverSerial = ((telemetryChannels1 & (1u << internalChannel.ChannelIndex)) == (1u << internalChannel.ChannelIndex));
 
                 Channels.Add(internalChannel);
 
