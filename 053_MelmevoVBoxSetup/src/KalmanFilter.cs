@@ -333,11 +333,10 @@ namespace Melmevo.VBox.Setup
 				else
 				{
 					// When a VBOX API is present, availability comes only from the detected
-					// roof-mount IMU modules and the stored flag is ignored. DefaultIfEmpty means
-					// an empty module list yields a null element, so the lambda must run on null
-					// and the member access on m is reached for that element.
-					return VBoxApi.Modules.DefaultIfEmpty().FirstOrDefault(m => m.VbbId == VbbFile.RecordId.CanModuleRoofMountImu_Internal) != null ||
-						VBoxApi.Modules.DefaultIfEmpty().FirstOrDefault(m => m.VbbId == VbbFile.RecordId.CanModuleRoofMountImu04_Internal) != null;
+					// roof-mount IMU modules and the stored flag is ignored. An empty module list
+					// yields no match.
+					return VBoxApi.Modules.FirstOrDefault(m => m != null && m.VbbId == VbbFile.RecordId.CanModuleRoofMountImu_Internal) != null ||
+						VBoxApi.Modules.FirstOrDefault(m => m != null && m.VbbId == VbbFile.RecordId.CanModuleRoofMountImu04_Internal) != null;
 				}
 			}
 
@@ -631,6 +630,11 @@ namespace Melmevo.VBox.Setup
 				imuXOffset = imuLeverArmCorrection.AheadBehind == LeverArmBehindAhead.Ahead ? (float)imuLeverArmCorrection.AheadBehindValue : -(float)imuLeverArmCorrection.AheadBehindValue;
 				imuYOffset = imuLeverArmCorrection.RightLeft == LeverArmRightLeft.Right ? (float)imuLeverArmCorrection.RightLeftValue : -(float)imuLeverArmCorrection.RightLeftValue;
 				imuZOffset = imuLeverArmCorrection.AboveBelow == LeverArmAboveBelow.Below ? (float)imuLeverArmCorrection.AboveBelowValue : -(float)imuLeverArmCorrection.AboveBelowValue;
+				break;
+
+				case "UwbToImuOffset":
+				case "VipsExternalImuEnabled":
+				case "DisableStaticInitialisation":
 				break;
 
 				default:
