@@ -424,7 +424,7 @@ namespace Melmevo.VBox.Setup
                         }
                         // Each line goes to slot i + 1, and the comparison uses the snapshot of
                         // the same slot.
-                        result = UploadLineData(port, Lines[i], OldLineData[i],
+                        result &= UploadLineData(port, Lines[i], OldLineData[i],
                             i, newReference.Value.ToNed(newReference.Value),needToResetReference,flashInfoData);
                     }
                 }
@@ -551,8 +551,8 @@ namespace Melmevo.VBox.Setup
             var result = true;
             var data = GetLineAsBytes(line);
             // The bytes are built every time, but the slot is only written when the reference
-            // moved, the path changed or the point count changed.
-            if (referenceHasMoved || !string.Equals(line.FilePath, oldData.FilePath) || line.Line.NewData.Count != oldData.LineCount)
+            // moved, the path changed, the point count changed or the lane type changed.
+            if (referenceHasMoved || !string.Equals(line.FilePath, oldData.FilePath) || line.Line.NewData.Count != oldData.LineCount || line.Line.LaneType != oldData.LaneType)
             {
                 result = port.UploadLaneDataToFlash(lineNumber + 1, data,line.Line.LaneType,line.Line.ExpectedStartPoint, null,flashInfoData);
             }
