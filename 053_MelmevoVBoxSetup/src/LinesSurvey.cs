@@ -250,6 +250,8 @@ namespace Melmevo.VBox.Setup
                 if (value != SurveyModeDataEntryType.EnterManually)
                 {
                     this.CurrentLine.Clear();
+                    this.LiveSurveyData.Clear();
+                    this.HasLiveDataBeenReduced = false;
 
                     this.OnPointsChanged(default, new List<(SurveyModeDataEntryType CreationType, LocalTangentPlane Value)>());
 
@@ -662,6 +664,7 @@ namespace Melmevo.VBox.Setup
                         this.CreateLineFromFileData("", geoRef, data.Select(p => this.CreateGeodetic(p).ToNed(geoRef)).ToList());
 
                         this.IsCurrentLineDownsampled = false;
+                        this.HasLiveDataBeenReduced = false;
                         this.RaisePropertyChanged(nameof(this.IsCurrentLineDownsampled));
                     }
                 }
@@ -792,6 +795,7 @@ namespace Melmevo.VBox.Setup
             {
                 this.CurrentLine.Clear();
                 LiveSurveyData.Clear();
+                this.HasLiveDataBeenReduced = false;
 
                 this.OnPointsChanged(this.Reference, this.CurrentLine);
                 
@@ -819,6 +823,7 @@ namespace Melmevo.VBox.Setup
             {
                 this.CurrentLine.Clear();
                 LiveSurveyData.Clear();
+                this.HasLiveDataBeenReduced = false;
 
                 this.OnPointsChanged(this.Reference, this.CurrentLine);
                 
