@@ -542,9 +542,20 @@ namespace Melmevo.VBox.Setup
                         case LogRate.OneHz:
                             if (this.LogRateIndependantOfSerialRate)
                             {
-                                available.Add(SerialOutputRate.OneHundredHertz);
-                                available.Add(SerialOutputRate.FiftyHertz);
-                                available.Add(SerialOutputRate.TwentyHertz);
+                                if (this.SupportsOneHundredHzSerial)
+                                {
+                                    available.Add(SerialOutputRate.OneHundredHertz);
+                                }
+
+                                if (this.SupportsFiftyHzSerial)
+                                {
+                                    available.Add(SerialOutputRate.FiftyHertz);
+                                }
+
+                                if (this.SupportsTwentyHzSerial)
+                                {
+                                    available.Add(SerialOutputRate.TwentyHertz);
+                                }
 
                                 if (this.SupportsTenHzSerial)
                                 {
@@ -1237,6 +1248,9 @@ namespace Melmevo.VBox.Setup
                 // names still reach the plain break.
                 default:
                     throw new ArgumentException("Unrecognised property name in class LogOptions - " + e.PropertyName);
+                case "Summary":
+                case "HighSpeedLogging":
+                case "SerialRateWarningMessage":
                 case "AdvancedLogOptions":
                 case "AdvancedLoggingEnabled":
                 case "LogChannelUsagePercent":
@@ -1314,11 +1328,11 @@ namespace Melmevo.VBox.Setup
                         if ((logChannel.AdvancedLoggingUsage & usagesAllowed[advancedLoggingUsage]) == usagesAllowed[advancedLoggingUsage])
                         {
                             // A usage bit is dropped only when the slot it points to now holds a
-                            // different CAN channel. Bits for slots that still hold this channel
+                            // different channel. Bits for slots that still hold this channel
                             // are kept.
                             if (this.AdvancedLogOptions[advancedLoggingUsage - 1].Channel.Channel != null &&
-                                this.AdvancedLogOptions[advancedLoggingUsage - 1].Channel.Channel is CanModuleChannel canModuleChannel &&
-                                canModuleChannel != logChannel)
+                                !(this.AdvancedLogOptions[advancedLoggingUsage - 1].Channel.Channel is CanModuleChannel canModuleChannel &&
+                                canModuleChannel == logChannel))
                             {
                                 logChannel.AdvancedLoggingUsage = (AdvancedLoggingUsage)((int)logChannel.AdvancedLoggingUsage & ~(int)channelsToClean[advancedLoggingUsage]);
                             }
