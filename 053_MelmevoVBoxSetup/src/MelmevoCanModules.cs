@@ -264,7 +264,11 @@ namespace Melmevo.VBox.Setup
                                 module.Channels.Add(new UnknownModuleChannel(canModulesConfiguration[i].ChannelNumber, isLoggingEnabled));
                                 module.Channels[module.Channels.Count - 1].EepromIndex = 32 + i;
                                 module.Channels[module.Channels.Count - 1].IsBeingLogged = true;
-                                module.Channels[module.Channels.Count - 1].IsBeingSentOverSerial = ((telemetryChannels2 & (1 << i)) != 0);
+                                if (i < 32)
+                                {
+                                    module.Channels[module.Channels.Count - 1].IsBeingSentOverSerial = ((telemetryChannels2 & (1 << i)) != 0);
+                                }
+
                                 module.Channels[module.Channels.Count - 1].ForceEdit = true;
                                 module.Channels[module.Channels.Count - 1].Name = canModulesConfiguration[i].Name.Data;
                                 module.Channels[module.Channels.Count - 1].ForceEdit = false;
@@ -281,7 +285,11 @@ namespace Melmevo.VBox.Setup
                             this.Modules[this.Modules.Count - 1].Channels.Add(new UnknownModuleChannel(canModulesConfiguration[i].ChannelNumber, isLoggingEnabled));
                             this.Modules[this.Modules.Count - 1].Channels[this.Modules[modules.Count - 1].Channels.Count - 1].EepromIndex = 32 + i;
                             this.Modules[this.Modules.Count - 1].Channels[this.Modules[modules.Count - 1].Channels.Count - 1].IsBeingLogged = true;
-                            this.Modules[this.Modules.Count - 1].Channels[this.Modules[modules.Count - 1].Channels.Count - 1].IsBeingSentOverSerial = ((telemetryChannels2 & (1 << i)) != 0);
+                            if (i < 32)
+                            {
+                                this.Modules[this.Modules.Count - 1].Channels[this.Modules[modules.Count - 1].Channels.Count - 1].IsBeingSentOverSerial = ((telemetryChannels2 & (1 << i)) != 0);
+                            }
+
                             this.Modules[this.Modules.Count - 1].Channels[this.Modules[modules.Count - 1].Channels.Count - 1].ForceEdit = true;
                             this.Modules[this.Modules.Count - 1].Channels[this.Modules[modules.Count - 1].Channels.Count - 1].Name = canModulesConfiguration[i].Name.Data;
                             this.Modules[this.Modules.Count - 1].Channels[this.Modules[modules.Count - 1].Channels.Count - 1].ForceEdit = false;
