@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -316,9 +317,9 @@ namespace Melmevo.VBox.Setup
                     if (value == false)
                         this.BeepAtSpeedDisabled = this.BeepAtSpeed;
 
-                    // When enabled, the model gets the remembered value, which is 0 if the beep
-                    // was never disabled in this session.
-                    this.BeepAtSpeed = value ? this.BeepAtSpeedDisabled : 0;
+                    // When enabled, the model gets the remembered value, or keeps its current
+                    // value when the remembered one is 0.
+                    this.BeepAtSpeed = value ? (this.BeepAtSpeedDisabled != 0 ? this.BeepAtSpeedDisabled : this.BeepAtSpeed) : 0;
                 }
             }
 
@@ -814,10 +815,10 @@ namespace Melmevo.VBox.Setup
 
             internal static string GetRcfString(float value, int length)
             {
-                // The float is formatted with the current culture, so 12.5 at length 5 gives "0 1
-                // 2 . 5" only where the decimal separator is '.'. SetTargetData joins these tokens
+                // The float is formatted with the invariant culture, so 12.5 at length 5 gives "0 1
+                // 2 . 5". SetTargetData joins these tokens
                 // back together.
-                return string.Join(" ", value.ToString().PadLeft(length, '0').ToCharArray());
+                return string.Join(" ", value.ToString(CultureInfo.InvariantCulture).PadLeft(length, '0').ToCharArray());
             }
 
             /// <summary>
@@ -1040,11 +1041,17 @@ namespace Melmevo.VBox.Setup
             internal void SetModel(MultiFunctionDisplayModel model)
             {
                 this._Model = model;
+                this.Units = null;
+                this.Display = null;
+                this.Miscellaneous = null;
             }
 
             internal void SetModel(Dsp03ApiModel model)
             {
                 this.ApiModel = model;
+                this.Units = null;
+                this.Display = null;
+                this.Miscellaneous = null;
             }
 
             #endregion // Public Methods
@@ -1064,11 +1071,13 @@ namespace Melmevo.VBox.Setup
             internal MfdDisplaySetup(MultiFunctionDisplayModel model)
             {
                 _Model = model;
+                this.ResetOnSave();
             }
 
             internal MfdDisplaySetup(Dsp03ApiModel model)
             {
                 ApiModel = model;
+                this.ResetOnSave();
             }
 
             #endregion // Constructors
@@ -1080,7 +1089,7 @@ namespace Melmevo.VBox.Setup
             /// </summary>
             public bool IsModified
             {
-                // Modified means the current value differs from the first value set since
+                // Modified means the current value differs from the value at
                 // construction or the last ResetOnSave.
                 get { return this.Contrast != this.OldContrast || this.Brightness != this.OldBrightness; }
             }
@@ -1102,8 +1111,8 @@ namespace Melmevo.VBox.Setup
                     else
                         ApiModel.Eeprom.BrightnessPosition = (byte)MelmevoModule.CheckValueInRange(0.0, 19.0, (float)value);
 
-                    // The baseline is the first value requested, not the stored value after the
-                    // range check, and it is only replaced by ResetOnSave.
+                    // The baseline is taken from the model at construction, and it is only
+                    // replaced by ResetOnSave.
                     if (this.OldBrightness.HasValue == false)
                     {
                         this.OldBrightness = value;
@@ -1446,11 +1455,13 @@ namespace Melmevo.VBox.Setup
             internal MfdUnits(MultiFunctionDisplayModel model)
             {
                 _Model = model;
+                this.ResetOnSave();
             }
 
             internal MfdUnits(Dsp03ApiModel model)
             {
                 ApiModel = model;
+                this.ResetOnSave();
             }
 
             #endregion // Constructors
@@ -1498,7 +1509,7 @@ namespace Melmevo.VBox.Setup
                     else
                         ApiModel.Eeprom.VelocityIsMph = (byte)value;
 
-                    // The baseline is the first value set; reading alone never sets it.
+                    // The baseline is taken from the model at construction and replaced by ResetOnSave.
                     if (this.OldSpeed.HasValue == false)
                     {
                         this.OldSpeed = value;

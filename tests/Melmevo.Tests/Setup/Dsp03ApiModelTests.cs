@@ -49,6 +49,33 @@ namespace Melmevo.Tests.Setup
         }
 
         [Fact]
+        public void SettingsEditedAfterTheDisplayIsReboundGoToTheNewImage()
+        {
+            var data = Wrap(NewImage());
+            Assert.Equal(0, data.Configuration.Display.Brightness);
+
+            // a later read of the display's memory rebinds the wrappers to the image read
+            var reread = new Dsp03ApiModel(NewImage(), null, RecordId.None);
+            data.Initialise(reread);
+            data.Configuration.Display.Brightness = 12;
+
+            Assert.Equal(12, reread.EepromAsByteArray[22]);
+        }
+
+        [Fact]
+        public void BeepAtSpeedStoredOffIsTurnedOnAt100()
+        {
+            byte[] image = NewImage();
+            Encoding.ASCII.GetBytes("000").CopyTo(image, 492);
+            var data = Wrap(image);
+            data.Initialise(data.ApiModel);
+
+            data.BeepAtSpeedIsEnabled = true;
+
+            Assert.Equal(100u, data.BeepAtSpeed);
+        }
+
+        [Fact]
         public void PresetLineOfAnRcfFileHasTheTokensItsReaderTakes()
         {
             var data = Wrap(NewImage());
