@@ -354,7 +354,7 @@ namespace Melmevo.VBox.Setup
                     // and 8 slots, only the first 8 are uploaded.
                     for (int i = 0; i < DataSource.Global.Instance.Splits.Count; i++)
                     {
-                        if (i < _Model.Eeprom.Splits.Length)
+                        if (i < (_Model != null ? _Model.Eeprom.Splits.Length : ApiModel.Eeprom.Splits.Length))
                             this.Data.LapTiming.Splits.Add(new SplitPoint(DataSource.Global.Instance.Splits[i]));
                     }
 
@@ -577,7 +577,7 @@ namespace Melmevo.VBox.Setup
             if (value[0] == '-')
             {
                 fixedLengthString += "-";
-                for (int i = 0; i < value.Length; i++)
+                for (int i = 1; i < value.Length; i++)
                 {
                     if (isDecimalPoint || value[i] == '.')
                     {
@@ -599,6 +599,7 @@ namespace Melmevo.VBox.Setup
                 throw new Exception("Melmevo.VBox.Setup.MultiFunctionDisplay.GetSingleFromFixedLengthString() Unhandled string format - " + value);
             }
 
+            returnValue = float.Parse(fixedLengthString, CultureInfo.InvariantCulture);
             return returnValue;
         }
 
@@ -699,6 +700,8 @@ namespace Melmevo.VBox.Setup
             // IsSettingsFileBusy disables both file commands until the dialog closes and the load
             // finishes.
             this.IsSettingsFileBusy = true;
+            try
+            {
 
             OpenFileDialog openFileDialog = new OpenFileDialog
             {
@@ -733,8 +736,11 @@ namespace Melmevo.VBox.Setup
                         break;
                 }
             }
-
-            this.IsSettingsFileBusy = false;
+            }
+            finally
+            {
+                this.IsSettingsFileBusy = false;
+            }
         }
 
         #endregion
@@ -899,9 +905,9 @@ namespace Melmevo.VBox.Setup
                     build.Append(s[i]);
                 }
 
-                // float.Parse uses the current thread culture, so a file written with '.' can fail
-                // to parse where the decimal separator is ','.
-                this.Data.Target.Minimum = float.Parse(build.ToString());
+                // The file is written with '.', so the values are parsed with the invariant
+                // culture.
+                this.Data.Target.Minimum = float.Parse(build.ToString(), CultureInfo.InvariantCulture);
 
                 build.Clear();
 
@@ -910,7 +916,7 @@ namespace Melmevo.VBox.Setup
                     build.Append(s[i]);
                 }
 
-                this.Data.Target.Value = float.Parse(build.ToString());
+                this.Data.Target.Value = float.Parse(build.ToString(), CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -1423,8 +1429,7 @@ namespace Melmevo.VBox.Setup
             if (successfulExtractionOfEeprom)
             {
                 // The image is accepted only when its length equals the current Eeprom struct
-                // size. On a mismatch the model is not touched, but the extraction result is still
-                // returned.
+                // size. On a mismatch the model is not touched and false is returned.
                 if (StructureFunctions.StructureToByteArray(_Model.Eeprom).Length == data.Length)
                 {
                     // The parameter name list is kept from the current model, because the file
@@ -1435,6 +1440,10 @@ namespace Melmevo.VBox.Setup
                     this.Data = null;
                     return successfulExtractionOfEeprom;
                 }
+
+                if (showError)
+                    Messenger.Default.Send(new InformationMessage(Resources.ProblemOccurredLoadingFile, BaseModulesResources.Information), "SlidingInformationMessage");
+                return false;
             }
             else if (itemNotForThisModule == false)
             {
