@@ -767,7 +767,7 @@ namespace Melmevo.VBox.Setup
                 // slot and raises IsCan on its own.
                 this.IsCan = (found || isCan2);
 
-                if (this.IsCan)
+                if (this.IsCan && found)
                 {
                     // Names in CanChannels are matched first and stored at their own position.
                     for (byte i = 0; i < _Model.Eeprom.CanChannels.Length; i++)
