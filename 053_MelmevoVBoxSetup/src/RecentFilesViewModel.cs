@@ -301,7 +301,17 @@ namespace Melmevo.VBox.Setup
 
       // The whole file is read into memory first, so the file handle is closed before any line is
       // parsed.
-      using (var stream = new MemoryStream(File.ReadAllBytes(file.FileName)))
+      byte[] content;
+      try
+      {
+        content = File.ReadAllBytes(file.FileName);
+      }
+      catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+      {
+        return false;
+      }
+
+      using (var stream = new MemoryStream(content))
       using (TextReader textStream = new StreamReader(stream))
       {
         string rcfLine = "";
