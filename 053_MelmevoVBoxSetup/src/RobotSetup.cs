@@ -398,9 +398,9 @@ namespace Melmevo.VBox.Setup
                 }
                 else if (imuIntegrationEnabledRequestedValue.Value)
                 {
-                    answer.mode = RobotMode.Abd;
-                    answer.subMode = RobotSubMode.AbdPedestrian;
-                    answer.vehicleType = RobotVehicleType.Target;
+                    answer.mode = RobotMode.NotSet;
+                    answer.subMode = RobotSubMode.NotSet;
+                    answer.vehicleType = RobotVehicleType.NotSet;
                 }
                 else if ((!(vbox is IDualAntenna) || ((IDualAntenna)vbox).DualAntenna == null || !((IDualAntenna)vbox).DualAntenna.IsEnabled) &&
                     AreCanOptionsCorrect(
