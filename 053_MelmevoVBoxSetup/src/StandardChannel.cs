@@ -81,10 +81,10 @@ namespace Melmevo.VBox.Setup
             this.IsLoggingEnabled = isLoggingConfigurable == IsConfigurable.Yes;
             // A non-configurable channel ignores the mask and takes its default. Index must be
             // 0–31, because the shift count wraps at 32.
-            this.IsBeingLogged = IsLoggingEnabled ? (logChannels1 & (1 << index)) == (1 << index) : this.defaultLogState;
+            this.IsBeingLogged = IsLoggingEnabled ? (logChannels1 & (1u << index)) == (1u << index) : this.defaultLogState;
 
             this.IsSerialEnabled = isSerialConfigurable == IsConfigurable.Yes;
-            this.IsBeingSentOverSerial = IsSerialEnabled ? (telemetryChannels1 & (1 << index)) == (1 << index) : this.defaultSerialState;
+            this.IsBeingSentOverSerial = IsSerialEnabled ? (telemetryChannels1 & (1u << index)) == (1u << index) : this.defaultSerialState;
         }
 
         #endregion
