@@ -159,8 +159,8 @@ namespace Melmevo.VBox.Setup
 		internal bool IsModified { get; set; }
 
 		/// <summary>
-		/// Forces the same default bits as the constructors, but only the caller's value changes
-		/// here: the list sent to the unit is left empty, and there is no zero-address check.
+		/// Forces the same default bits as the constructors and sends the new value to the unit;
+		/// there is no zero-address check here.
 		/// </summary>
 		public static void CheckLogChannelsDefaultValues(ref uint logChannels1, int logChannels1Address, ComPort port)
 		{
@@ -169,6 +169,11 @@ namespace Melmevo.VBox.Setup
 				logChannels1 = logChannels1 | 0x100000FF;
 
 				List<byte> data1 = new List<byte>();
+
+				for (int j = 0; j < 4; j++)
+				{
+					data1.Add((byte)(logChannels1 >> (8 * j)));
+				}
 
 				port.UploadToUnit_StandardProtocol (logChannels1Address, data1, false);		// Don't need to circular save here as it will overwrite the default memory settings which is bad in any circumstance
 			}
@@ -384,9 +389,9 @@ namespace Melmevo.VBox.Setup
 						{
 							if (log)
 							{
-								// Unlike the serial branch, this does not check IsLoggingEnabled,
-								// so fixed channels can be cleared too.
-								if (channel.IsBeingLogged != selectDeSelect)
+								// Like the serial branch, this checks IsLoggingEnabled, so fixed
+								// channels are left as they are.
+								if (channel.IsLoggingEnabled && channel.IsBeingLogged != selectDeSelect)
 									channel.IsBeingLogged = selectDeSelect;
 							}
 							else
