@@ -68,10 +68,10 @@ namespace Melmevo.VBox.Setup
         public enum UserPromptResult
         {
             None,
-            OK = UserPromptButtons.OK,
-            Yes = UserPromptButtons.Yes,
-            No = UserPromptButtons.No,
-            Cancel = UserPromptButtons.Cancel
+            OK = (int)UserPromptButtons.OK,
+            Yes = (int)UserPromptButtons.Yes,
+            No = (int)UserPromptButtons.No,
+            Cancel = (int)UserPromptButtons.Cancel
         }
 
         // Properties
