@@ -34,7 +34,7 @@ namespace Melmevo.VBox.Setup
                 channel.Scale = 1.79927599430084228515625;
                 channel.Offset = 32.072357177734375;
             }
-            else if (string.Equals(units, kelvinName.Length > MaxLengthUnits ? kelvinName.Substring(0, MaxLengthUnits - 1) : kelvinName, System.StringComparison.OrdinalIgnoreCase)
+            else if (string.Equals(units, kelvinName.Length > MaxLengthUnits ? kelvinName.Substring(0, MaxLengthUnits) : kelvinName, System.StringComparison.OrdinalIgnoreCase)
                 || string.Equals(units, "Kelvin", System.StringComparison.OrdinalIgnoreCase))
             {
                 channel.Scale = 1;
