@@ -95,8 +95,8 @@ namespace Melmevo.VBox.Setup
             get
             {
                 // The wrapper is created lazily over the model that is current at that moment.
-                // Once created, it keeps that reference even if the model is replaced by a later
-                // read.
+                // Once created, it keeps that reference until a later read replaces the model and
+                // discards the wrapper.
                 if (this.data == null)
                 {
                     this.data = new VBoxManagerData(this._model);
@@ -135,6 +135,7 @@ namespace Melmevo.VBox.Setup
             {
                 //device has responded
                 this._model = new VBoxManagerModel(rawData.ToArray());
+                this.data = null;
                 this.RaiseAllPropertiesChanged();
             }
 
