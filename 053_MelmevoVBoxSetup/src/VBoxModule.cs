@@ -576,18 +576,17 @@ namespace Melmevo.VBox.Setup
                     }
                 }
 
-                // Any VCI overflow fails the result, whichever bus was asked for.
+                // A VCI overflow only fails the result when the VCI bus was asked for.
                 if (totalUsageVCI < Math.Floor(vciUsage))
                 {
-                    if ((canBus & CanBusType.Vci) == CanBusType.Melmevo)
-                    {
-                        returnValue = false;
-                    }
                     vBoxCan.VciBusBandWidthError = false;
                 }
                 else
                 {
-                    returnValue = false;
+                    if ((canBus & CanBusType.Vci) == CanBusType.Vci)
+                    {
+                        returnValue = false;
+                    }
                     if (vBoxCan.VciBusBandWidthError == false)
                     {
                         vBoxCan.VciBusBandWidthError = true;
