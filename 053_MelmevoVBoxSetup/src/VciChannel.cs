@@ -339,7 +339,7 @@ namespace Melmevo.VBox.Setup
 					dataLength = DataFormat == DataFormat.Integer ? (byte)4 : (byte)8; // 8 bytes is the default, CAN 2.0B
 					if (SupportsDataLengthCode)
 					{
-						ExtraInformation[DataIndex] &= 0x00FF;
+						ExtraInformation[DataIndex] &= unchecked((short)(0x00FF | ExtendedMask));
 						ExtraInformation[DataIndex] |= (short)(dataLength << canOffset_Dlc);
 					}
 
