@@ -371,7 +371,12 @@ namespace Melmevo.VBox.Setup
         protected internal override bool CanSaveSettings(object param)
         {
             // Shouldn't be able save a file with swapped points
-            return CanExecuteOk(param) && LineOrderError == false;
+            if (!CanExecuteOk(param))
+            {
+                return false;
+            }
+            LineOrderError = CheckForLineOrderError();
+            return LineOrderError == false;
         }
 
         private (bool CheckPointsAreInOrder, List<AdasPoint>) CheckPointsAreInOrder(List<AdasPoint> points)
@@ -404,8 +409,8 @@ namespace Melmevo.VBox.Setup
             // the last surveyed point and runs in hull order.
             return (isEqual, orderedList);
 
-            // Throws when the hull has dropped the given point, for example a point left out by
-            // the concave hull, so callers get an exception rather than a false result.
+            // When the hull has dropped the given point, for example a point left out by the
+            // concave hull, index 0 is used so the comparison fails and the hull order is offered.
             int GetFirstIndex(AdasPoint firstPoint, List<AdasPoint> list, AdasPointComparer comparer)
             {
                 try
@@ -414,7 +419,7 @@ namespace Melmevo.VBox.Setup
                 }
                 catch (Exception)
                 {
-                    throw new Exception("Vehicle survey - re-ordered list does not contain original values.");
+                    return 0;
                 }
             }
 
