@@ -40,8 +40,8 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
         {
             // Among the 20 nearest compare points, the first within 19 indices of the previous
             // match wins; if none qualifies, the default (0, 0) is returned, pointing back at the
-            // first sample. Every compare location must have a value, or reading Value throws.
-            return compareLocations.Select((l, i) => (distance: location.DistanceTo(l.Value), index: i)).OrderBy(k => k.distance).Take(20).FirstOrDefault(k => System.Math.Abs(previousIndex - k.index) < 20);
+            // first sample. Compare locations with no value are skipped.
+            return compareLocations.Select((l, i) => (loc: l, idx: i)).Where(p => p.loc.HasValue).Select(p => (distance: location.DistanceTo(p.loc.Value), index: p.idx)).OrderBy(k => k.distance).Take(20).FirstOrDefault(k => System.Math.Abs(previousIndex - k.index) < 20);
         }
 
 
