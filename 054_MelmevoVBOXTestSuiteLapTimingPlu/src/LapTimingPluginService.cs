@@ -201,8 +201,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
         }
 
         /// <summary>
-        /// fastestLap is dereferenced for every lap, so it must be non-null whenever any results
-        /// exist.
+        /// With no fastest lap (no circuit determined yet), every lap's delta is NaN.
         /// </summary>
         private void SetLapDatumAndDeltaProperties(LapTimingPluginViewModel plugin, LapTimingRunResult fastestLap)
         {
@@ -211,7 +210,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
                 foreach (var lap in plugin.ResultGridAreas.AllResults().ToList())
                 {
                     lap.SetReferenceLapProperty(lap == fastestLap);
-                    lap.Delta = (NegatingTimeSeconds)((double)lap.Time - (double)fastestLap.Time);
+                    lap.Delta = (NegatingTimeSeconds)(fastestLap != null ? (double)lap.Time - (double)fastestLap.Time : double.NaN);
                 }
             });
         }
@@ -229,7 +228,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
 
             /* Make sure latitude, longitude and converge are appropriate, circuit database is available within plugin. */
             if (Maths.Compare(latitude, 0, 0.00000000001) == ValueIs.Equal
-                || Maths.Compare(longitude, 0, 0.00000000001) == ValueIs.Equal || Maths.Compare(converge, 4, 0.00000000001) == ValueIs.GreaterThan)
+                || Maths.Compare(longitude, 0, 0.00000000001) == ValueIs.Equal || Maths.Compare(converge, 4, 0.00000000001) == ValueIs.LessThan)
             {
                 return false;
             }
@@ -373,6 +372,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
                                                        .Where(r => r.Run > 0)
                                                        .OrderBy(r => r.Time)
                                                        .First();
+                SetReferenceLap(plugin, closestTime);
                 SetLapDatumAndDeltaProperties(plugin, closestTime);
                 return;
             }
