@@ -166,7 +166,7 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
             {
                 // Start times fall back to 0 when the elapsed time channel has no value.
                 var compareStart = compareLap.result.StartOfTest.GetChannelValue(this.Session, this.Plugin, ChannelNames.ElapsedTime) ?? 0;
-                var referenceStart = referenceLap.result.StartOfTest.GetChannelValue(this.Session, this.Plugin, ChannelNames.ElapsedTime) ?? 0;
+                var referenceStart = referenceLap.result.StartOfTest.GetChannelValue(referenceLap.Session, this.Plugin, ChannelNames.ElapsedTime) ?? 0;
 
                 var compareRecords = compareLap.GetRecordsInTestRange(referenceChannels).Where(c => c is GNSSGroupChannelsRecord).Cast<GNSSGroupChannelsRecord>().ToList();
 
