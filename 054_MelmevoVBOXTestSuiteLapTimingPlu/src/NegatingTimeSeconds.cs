@@ -452,9 +452,9 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
         /// <returns>The converted value.</returns>
         public double ToUtc()
         {
-            // The null-coalescing applies to the whole subtraction, so with no offset the result
+            // The null-coalescing applies to the offset only, so with no offset the result
             // is the stored value unchanged.
-            return this.data - this.timeZoneOffsetInSeconds ?? default(double);
+            return this.data - (this.timeZoneOffsetInSeconds ?? default(double));
         }
 
         /// <summary>
