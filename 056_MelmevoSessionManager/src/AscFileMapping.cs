@@ -133,6 +133,8 @@ namespace Melmevo.SessionManager
                     WeakReferenceMessenger.Default.Register<AscFile2.FilePerctageReadUpdateMessage>(this, FileLoadProgressHandler);
                     WeakReferenceMessenger.Default.Register<AscFile2.BusesInUseMessage>(this, BusesInUseMessageHandler);
 
+                    filesLoadCompleteCount = 0;
+                    filesLoadOrCancelCompleteCount = 0;
                     ascFiles = new List<AscFile2>();
                     if (ascFileNames.Count > 0)
                     {
@@ -142,7 +144,12 @@ namespace Melmevo.SessionManager
                     }
                     foreach (string ascfile in ascFileNames)
                     {
-                        AscFile2 asf = new AscFile2();
+                        ascFiles.Add(new AscFile2());
+                    }
+                    for (int i = 0; i < ascFileNames.Count; i++)
+                    {
+                        string ascfile = ascFileNames[i];
+                        AscFile2 asf = ascFiles[i];
 
                         Task.Run(async () =>
                         {
@@ -154,7 +161,6 @@ namespace Melmevo.SessionManager
                                 syncTime = asf.SyncTime / 10000d;
                             }
                         });
-                        ascFiles.Add(asf);
                     }
                 }
             }
@@ -198,7 +204,7 @@ namespace Melmevo.SessionManager
             {
                 // Cancelled files count here but not in filesLoadCompleteCount, so loading can
                 // stop without IsFilesLoaded becoming true.
-                filesLoadOrCancelCompleteCount++;
+                Interlocked.Increment(ref filesLoadOrCancelCompleteCount);
             }
 
             //Refresh statistics only every 5%, or while an applicable bus has no signals yet
@@ -221,11 +227,11 @@ namespace Melmevo.SessionManager
 
             if (message.Status == AscFile2.FilePerctageReadUpdateMessage.LoadStatus.Complete)
             {
-                filesLoadCompleteCount++;
+                int loadedCount = Interlocked.Increment(ref filesLoadCompleteCount);
                 // This extra refresh makes sure the list reflects each fully read file, even if
                 // the percentage check above skipped it.
                 Refresh();
-                if (IsFilesLoaded)
+                if (loadedCount == ascFiles.Count)
                 {
                     HasLoadException = ascFiles.Any(c => c.LoadException != null);
 
