@@ -350,7 +350,7 @@ namespace Melmevo.SessionManager
                         // rounded to 0.01 s.
                         if (double.IsNaN(lograte))
                         {
-                            elapsedTimeSeconds = prevElapsed.Value;
+                            elapsedTimeSeconds = prevElapsed.GetValueOrDefault();
                             //ELAPSED TIME CROSSOVER CODE
                             if (utcTime.Value > prevUtcTime.Value)
                             {
