@@ -159,7 +159,7 @@ namespace Melmevo.SessionManager
         {
             // Result reflects the position before skipping, so a skip that jumps past the end can
             // still return true.
-            bool returnValue = ++definition.CurrentPosition < definition.RecordCount;
+            bool returnValue = ++definition.CurrentPosition < definition.RecordCount - definition.ErroneousDataStartIndex;
 
             // Skip over dummy points in the GPS group, i.e. where the fix type or satellite count is 0.
             if (definition.IsGpsGroup())
