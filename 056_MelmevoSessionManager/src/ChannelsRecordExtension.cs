@@ -495,11 +495,11 @@ namespace Melmevo.SessionManager
                                         // Linear interpolation of the other group's value back to
                                         // this record's time. For example, earlier 10 at t=100.0
                                         // and later 20 at t=100.4 with this record at t=100.1
-                                        // gives 10 + 10 * (0.3 / 0.4) = 17.5. This formula weights
-                                        // by the distance to the later record. So a record time
+                                        // gives 10 + 10 * (0.1 / 0.4) = 12.5. This formula weights
+                                        // by the distance from the earlier record. So a record time
                                         // close to the later record moves the result toward the
-                                        // earlier value.
-                                        var interpValue = earlierValue + (laterValue - earlierValue) * (otherGroupRecord.GetUtcTimeIncludingDay() - record.GetUtcTimeIncludingDay()) / (otherGroupRecord.GetUtcTimeIncludingDay() - previousOtherGroupRecord.GetUtcTimeIncludingDay());
+                                        // later value.
+                                        var interpValue = earlierValue + (laterValue - earlierValue) * (record.GetUtcTimeIncludingDay() - previousOtherGroupRecord.GetUtcTimeIncludingDay()) / (otherGroupRecord.GetUtcTimeIncludingDay() - previousOtherGroupRecord.GetUtcTimeIncludingDay());
                                         laterValue = interpValue;
                                     }
                                 }
@@ -713,8 +713,8 @@ namespace Melmevo.SessionManager
         {
             Melmevo.DataSource.MelmevoChannel channelAndValue = null;
             // VBB sessions and sample-less records take the definition from the session channel
-            // list, and others take it from the sample. The result is a new object or the sample's
-            // own channel, and its value is then overwritten.
+            // list, and others take a copy of the sample's channel. The result is always a new
+            // object, and its value is then overwritten.
             if (session is VbbSession vbbSess || record.Sample == null)
             {
                 var vbbChannel = session.AvailableSessionLevelChannels.Find(c => c.StandardChannel == channel && (!channelGroupId.HasValue || c.GroupId == channelGroupId.Value));
@@ -725,7 +725,7 @@ namespace Melmevo.SessionManager
             }
             else
             {
-                channelAndValue = record.Sample.StandardChannels.Channels.Find(c => c.StandardChannel == channel);
+                channelAndValue = record.Sample.StandardChannels.Channels.Find(c => c.StandardChannel == channel)?.Clone();
             }
 
             if (channelAndValue != null)
@@ -767,10 +767,10 @@ namespace Melmevo.SessionManager
             }
             else
             {
-                channelAndValue = record.Sample.CanChannels.Channels.Find(c => c.Name == additionalChannelName);
+                channelAndValue = record.Sample.CanChannels.Channels.Find(c => c.Name == additionalChannelName)?.Clone();
                 if (channelAndValue == null)
                 {
-                    channelAndValue = record.Sample.CalculatedChannels.Channels.Find(c => c.Name == additionalChannelName);
+                    channelAndValue = record.Sample.CalculatedChannels.Channels.Find(c => c.Name == additionalChannelName)?.Clone();
                 }
             }
 
