@@ -18,12 +18,29 @@ namespace Melmevo.SessionManager
         /// </summary>
         public IEnumerable<Sample> GetRawSamples(SessionDataStorage storage, List<SessionChannelInfo> listOfCalculatedChannelsToIncludeInExport = null, bool includeDayChannel = false, bool applyPrefixToExportedChannels = false, double? startUtcTimeIncludingDay = null, double? endUtcTimeIncludingDay = null, bool includeTriggerEventTimeChannel = true)
         {
-            foreach (var sampleData in storage.Samples.Values)
+            bool locked = false;
+            if (storage.IsOnline)
             {
-                var sm = this.ConvertToSample(storage, sampleData, true, !includeDayChannel, listOfCalculatedChannelsToIncludeInExport, applyPrefixToExportedChannels, startUtcTimeIncludingDay, endUtcTimeIncludingDay, includeTriggerEventTimeChannel);
-                if (sm != null)
+                locked = Monitor.TryEnter(storage.SampleCollectionLocker, 5000);
+            }
+            if (!storage.IsOnline || locked)
+            {
+                List<List<double>> valuesList;
+                try
                 {
-                    yield return sm;
+                    valuesList = storage.Samples.Values.ToList();
+                }
+                finally
+                {
+                    if (locked) Monitor.Exit(storage.SampleCollectionLocker);
+                }
+                foreach (var sampleData in valuesList)
+                {
+                    var sm = this.ConvertToSample(storage, sampleData, true, !includeDayChannel, listOfCalculatedChannelsToIncludeInExport, applyPrefixToExportedChannels, startUtcTimeIncludingDay, endUtcTimeIncludingDay, includeTriggerEventTimeChannel);
+                    if (sm != null)
+                    {
+                        yield return sm;
+                    }
                 }
             }
         }
@@ -84,11 +101,11 @@ namespace Melmevo.SessionManager
                     var lngdiffchnl = session.AvailableSessionLevelChannels.FirstOrDefault(c => c.ChannelKey.StartsWith("Lngdiff-" + vehicleKey, StringComparison.InvariantCultureIgnoreCase) || c.ChannelKey.StartsWith("Lngdif-" + vehicleKey, StringComparison.InvariantCultureIgnoreCase));
                     var yawdiffchnl = session.AvailableSessionLevelChannels.FirstOrDefault(c => c.ChannelKey.StartsWith("Yawdiff-" + vehicleKey, StringComparison.InvariantCultureIgnoreCase)|| c.ChannelKey.StartsWith("Yawdif-" + vehicleKey, StringComparison.InvariantCultureIgnoreCase));
 
-                    // These calls assume a matching diff channel exists for each listed vehicle. A
-                    // yaw channel is optional (-1), but lat and lng are both required.
-                    int latdiffindex = storage.CanChannelKeys.ContainsKey(latdiffchnl.ChannelKey) ? storage.CanChannelKeys[latdiffchnl.ChannelKey] : -1;
-                    int lngdiffindex = storage.CanChannelKeys.ContainsKey(lngdiffchnl.ChannelKey) ? storage.CanChannelKeys[lngdiffchnl.ChannelKey] : -1;
-                    int yawdiffindex = storage.CanChannelKeys.ContainsKey(yawdiffchnl.ChannelKey) ? storage.CanChannelKeys[yawdiffchnl.ChannelKey] : -1;
+                    // A missing diff channel gives -1. A yaw channel is optional (-1), but lat and
+                    // lng are both required.
+                    int latdiffindex = latdiffchnl != null && storage.CanChannelKeys.ContainsKey(latdiffchnl.ChannelKey) ? storage.CanChannelKeys[latdiffchnl.ChannelKey] : -1;
+                    int lngdiffindex = lngdiffchnl != null && storage.CanChannelKeys.ContainsKey(lngdiffchnl.ChannelKey) ? storage.CanChannelKeys[lngdiffchnl.ChannelKey] : -1;
+                    int yawdiffindex = yawdiffchnl != null && storage.CanChannelKeys.ContainsKey(yawdiffchnl.ChannelKey) ? storage.CanChannelKeys[yawdiffchnl.ChannelKey] : -1;
                     if (latdiffindex != -1 && lngdiffindex != -1)
                     {
                    
@@ -115,12 +132,20 @@ namespace Melmevo.SessionManager
                     {
                         hdata.headingChannelIndexes.Add(storage.CanChannelKeys[headingChannel.ChannelKey]);
                     }
+                    else
+                    {
+                        hdata.headingChannelIndexes.Add(-1);
+                    }
                 }
                 else
                 {
                     if (storage.StandardChannelKeys.ContainsKey(headingChannel.StandardChannel))
                     {
                         hdata.headingChannelIndexes.Add(storage.StandardChannelKeys[headingChannel.StandardChannel]);
+                    }
+                    else
+                    {
+                        hdata.headingChannelIndexes.Add(-1);
                     }
                 }
             }
@@ -374,9 +399,9 @@ namespace Melmevo.SessionManager
                     GetNearestSampleUtcTime(storage, time, out lowertime, out uppertime);
                 }
 
-                // When a neighbour is missing, the search leaves MinValue or MaxValue, which can't
-                // be looked up.
-                if (uppertime.Value == double.MaxValue || lowertime.Value == double.MinValue)
+                // When a neighbour is missing, the search leaves null, MinValue or MaxValue, which
+                // can't be looked up.
+                if (!uppertime.HasValue || !lowertime.HasValue || uppertime.Value == double.MaxValue || lowertime.Value == double.MinValue)
                 {
                     return null;
                 }
@@ -619,6 +644,7 @@ namespace Melmevo.SessionManager
         {
             for (int i = 0; i < hdata.headingChannels.Count; i++)
             {
+                if (hdata.headingChannelIndexes[i] < 0) continue;
                 if (!hdata.headingChannels[i].ChannelHasNonZerovalue)
                     if (hdata.headingChannelIndexes[i] >= sample.Count || sample[hdata.headingChannelIndexes[i]] == 0)
                     {
@@ -893,8 +919,7 @@ namespace Melmevo.SessionManager
 
                     storage.ChannelList.Remove(index);
 
-                    // Only the CAN key map is shifted here; calculated and standard key maps that
-                    // point above the removed slot keep their old indexes.
+                    // Every key map that points above the removed slot is shifted down by one.
                     var storageKeys = storage.CanChannelKeys.Keys.ToList();
                     foreach (var key in storageKeys)
                     {
@@ -902,6 +927,18 @@ namespace Melmevo.SessionManager
                         {
                             storage.CanChannelKeys[key]--;
                         }
+                    }
+                    foreach (var key in storage.CalcChannelKeys.Keys.ToList())
+                    {
+                        if (storage.CalcChannelKeys[key] > index) storage.CalcChannelKeys[key]--;
+                    }
+                    foreach (var key in storage.StandardChannelKeys.Keys.ToList())
+                    {
+                        if (storage.StandardChannelKeys[key] > index) storage.StandardChannelKeys[key]--;
+                    }
+                    foreach (var key in storage.StandardChannel2Keys.Keys.ToList())
+                    {
+                        if (storage.StandardChannel2Keys[key] > index) storage.StandardChannel2Keys[key]--;
                     }
 
                     var channelListKeys = storage.ChannelList.Keys.ToList();
@@ -1122,10 +1159,10 @@ namespace Melmevo.SessionManager
                 while (sdx < sample.StandardChannels.Channels.Count)
                 {
                     MelmevoChannel chnl = sample.StandardChannels.Channels[sdx];
-                    if (chnl.StandardChannel == 0)
+                    if (chnl.StandardChannel == 0 && chnl.StandardChannel2 == 0)
                     {
-                        // Entries with no standard channel id are moved to the CAN list and stored
-                        // by name later.
+                        // Entries with no standard or second standard channel id are moved to the
+                        // CAN list and stored by name later.
                         sample.StandardChannels.Channels.RemoveAt(sdx);
                         sample.CanChannels.Channels.Add(chnl);
                         sdx--;

@@ -68,6 +68,20 @@ namespace Melmevo.Tests.SessionManager
         }
 
         [Fact]
+        public async Task RemovingAChannelKeepsTheCalculatedChannelsAfterItOnTheirOwnValues()
+        {
+            var session = (InMemorySessionBase)await Open(Write(string.Empty,
+                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
+                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
+                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            await session.ScanAsync();
+
+            session.RemoveChannel("brake pressure");
+
+            Assert.Equal(new[] { 0.0, 1.0, 2.0 }, session.GetAllRecords().Select(r => r.GetChannelValue(Melmevo.FileRoutines.ChannelNames.ElapsedTime).Value));
+        }
+
+        [Fact]
         public async Task RecordsInARangeCanTakeTheFirstRecordPastItsEnd()
         {
             var session = (InMemorySessionBase)await Open(Write(string.Empty,
