@@ -85,8 +85,8 @@ namespace Melmevo.SessionManager
             AddTargetChannel(mapped, "X_pos-", "20VEHC000000DSXP");
             AddTargetChannel(mapped, "Y_pos-", "20VEHC000000DSYP");
             AddTargetChannel(mapped, "Angle-", "20VEHC000000ANZP");
-            AddTargetChannel(mapped, "LatSsv-", "20VEHC000000VEXP");
-            AddTargetChannel(mapped, "LngSsv-", "20VEHC000000VEYP");
+            AddTargetChannel(mapped, "LatSsv-", "20VEHC000000VEYP");
+            AddTargetChannel(mapped, "LngSsv-", "20VEHC000000VEXP");
             AddTargetChannel(mapped, "Spd-", "20VEHC000000VE0P");
             AddTargetChannel(mapped, "YawRat-", "20VEHC000000AVZP");
             AddTargetChannel(mapped, "Range-", "10VEHC00DI00DSXP");
