@@ -130,7 +130,7 @@ namespace Melmevo.SessionManager
         private static readonly string[] AebAes = new[] { "AEB", "AES" };
         private static readonly string[] AebFcwEssAcc = new[] { "AEB", "FCW", "ESS", "ACC" };
         private static readonly string[] AebOnly = new[] { "AEB" };
-        private static readonly string[] AebAesNov = new[] { "AEB", "AES" };
+        private static readonly string[] AebAesNov = new[] { "AEB", "AES", "NOVALUE" };
         private static readonly string[] EmptyType = new[] { "NOVALUE" };
 
         /// <summary>
