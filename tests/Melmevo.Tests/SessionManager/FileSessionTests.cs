@@ -82,6 +82,16 @@ namespace Melmevo.Tests.SessionManager
         }
 
         [Fact]
+        public async Task CepOfAOneRecordFileIsZero()
+        {
+            var session = (InMemorySessionBase)await Open(Write(string.Empty,
+                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5"));
+            await session.ScanAsync();
+
+            Assert.Equal(0, session.CalculateCEP(50));
+        }
+
+        [Fact]
         public async Task RecordsInARangeCanTakeTheFirstRecordPastItsEnd()
         {
             var session = (InMemorySessionBase)await Open(Write(string.Empty,
