@@ -78,7 +78,7 @@ namespace Melmevo.SessionManager
                                 }
                                 else
                                 {
-                                    (j, i, loc, e, prev) = (j + 1, j, prev, item.UtcTime, item.UtcTime);
+                                    (j, i, loc, e, prev) = (j + 1, j1, prev, item.UtcTime, item.UtcTime);
                                 }
                             }
                             else
@@ -193,7 +193,7 @@ namespace Melmevo.SessionManager
 
             var lastIndex = vbbValues != null ? vbbValues.Count - 1 : ascValues.Count - 1;
             if (index == lastIndex)
-                return GetExtraPolatedListBeyondLastItem(interpolateAtUtcTime);
+                return lastIndex == 0 ? first.Values : GetExtraPolatedListBeyondLastItem(interpolateAtUtcTime);
 
             var second = vbbValues != null ? vbbValues[index + 1] : (UtcTime: ascValues[index + 1].UtcTime, Values: new List<double> { ascValues[index + 1].Value });
             // Fraction between the two records, for example time 15 between 10 and 20 gives 0.5,
