@@ -512,8 +512,8 @@ namespace Melmevo.SessionManager
                 if (binBlocks != null)
                 {
                     var customDataBlock = binBlocks.Find(c => c.BlockType == BinaryDataBlock.BinaryDataBlockType.DataBlockForCustomData);
-                    // Find returns null when there is no custom-data block, so this line assumes
-                    // such a block exists whenever binBlocks is not null.
+                    // BinaryDataBlock is a struct: with no custom-data block, Find gives a default
+                    // block with DataLength 0, and then no ADAS information is read.
                     if (customDataBlock.DataLength != 0)
                     {
                         var (_, data) = session.VbbFileAccess.GetBinaryBlockData(customDataBlock);
