@@ -71,6 +71,8 @@ namespace Melmevo.SessionManager
             {
                 waitTillCopiedFileLoad.Set();
             };
+            try
+            {
             copiedFileReader.Load();
             waitTillCopiedFileLoad.WaitOne();
             // Dictionary values, offsets and scales are edited in the session but not yet saved,
@@ -156,8 +158,12 @@ namespace Melmevo.SessionManager
 
             // The temp file can only be deleted after the reader and the file are disposed. A
             // failed delete is ignored, and the file is cleared on the next save.
+            }
+            finally
+            {
             copiedFileReader.Dispose();
-            copiedFileReader.FileData.VbbFile.Dispose();
+            copiedFileReader.FileData?.VbbFile?.Dispose();
+            }
             try
             {
                 File.Delete(tempFilePath);
@@ -246,6 +252,8 @@ namespace Melmevo.SessionManager
                 }
             }
 
+            copiedFileReader.Dispose();
+            copiedFileReader.FileData.VbbFile.Dispose();
             File.Delete(copyFilePath);
 
             List<ValueTuple<double?, double?>> RangesOfTimeToIgnoreWithoutMetafileOffset = session.RangesOfTimeToIgnore?
@@ -260,8 +268,6 @@ namespace Melmevo.SessionManager
 
             SaveCompletedCallBack?.Invoke((null, false));
 
-            copiedFileReader.Dispose();
-            copiedFileReader.FileData.VbbFile.Dispose();
             // The write lock is tried with a zero timeout. If any reader holds the lock, this
             // throws at once and does not wait, and the saved temp file is left in place.
             if (session.VbbDataReadWriteLock?.TryEnterWriteLock(0) == true)
