@@ -124,6 +124,8 @@ namespace Melmevo.SessionManager
 					fileName = Path.Combine(directory, name);
 					if (indexFormat.Length > 3)
 						indexFormat = indexFormat.Substring(0, indexFormat.Length - 1);
+					else if (indexFormat.Length == 3)
+						indexFormat = "0";
 					else
 						indexFormat = null;
 				}
@@ -164,15 +166,15 @@ namespace Melmevo.SessionManager
 					}
 					else
 					{
-						// Checks bases and extensions separately with Contains rather than as
-						// pairs, so a new base can be treated as present when its base and
-						// extension each appear in different entries.
+						// Checks bases and extensions as pairs at the same position, so a base
+						// counts as present only when its base and extension share one entry.
 						bool alreadyPresent =
 							(mainSession.AviFileBase == aviBaseExtension.Item1 && mainSession.AviFileExtension == aviBaseExtension.Item2) ||
 							(mainSession.AdditionalAviFileBases != null &&
 							 mainSession.AdditionalAviFileExtensions != null &&
-							 mainSession.AdditionalAviFileBases.Contains(aviBaseExtension.Item1) &&
-							 mainSession.AdditionalAviFileExtensions.Contains(aviBaseExtension.Item2));
+							 Enumerable.Range(0, mainSession.AdditionalAviFileBases.Count).Any(i =>
+								mainSession.AdditionalAviFileBases[i] == aviBaseExtension.Item1 &&
+								mainSession.AdditionalAviFileExtensions[i] == aviBaseExtension.Item2));
 						if (!alreadyPresent)
 						{
 							if (mainSession.AdditionalAviFileBases == null)
