@@ -773,6 +773,11 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             {
                 // Asks from the high-speed side, so the selected category is compared with the
                 // range before it in the settings list.
+                if (string.IsNullOrEmpty(plugin.SelectedGridArea?.SelectedCategory))
+                {
+                    return "--";
+                }
+
                 var result = this.ValidateOverlappingRegion(plugin, plugin.SelectedGridArea?.SelectedCategory, false, plugin.SelectedGridArea, out double forceValueDifference, out double forcePercentageDifference);
                 valueCategory = DashBoardDataEventArgs.ValueCategory.Default;
                 if (result == null)
