@@ -81,7 +81,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
 
                         if (Convert.ToDouble(GetPropertyValueForDynamicColumn(averageGridColumnInfo.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
                         {
-                            AddFailedColumn(averageGridColumnInfo.PropertyName);
+                            AddFailedDynamicColumn(averageGridColumnInfo.PropertyName);
                         }
                     }
                 }
