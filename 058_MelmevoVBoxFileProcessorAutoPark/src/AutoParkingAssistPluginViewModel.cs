@@ -1152,10 +1152,11 @@ namespace Melmevo.VBoxFileProcessor.AutoParkingAssistPlugin
                     // point on this sample.
                     if (this.AutoParkingChannels.Any(delegate(ChannelSelection c) { return c.Name == targetChannelNameForAnySideAnyPoint && c.Selected; }))
                     {
-                        var newChannel = sample.CanChannels.Channels.Find(delegate (MelmevoChannel c) { return c.Name == targetChannelNameForAnySideAnyPoint; });
+                        var minimumSelection = this.AutoParkingChannels.First(delegate(ChannelSelection c) { return c.Name == targetChannelNameForAnySideAnyPoint && c.Selected; });
+                        var newChannel = sample.CanChannels.Channels.Find(delegate (MelmevoChannel c) { return c.Name == minimumSelection.EffectiveName; });
                         if (newChannel == null)
                         {
-                            newChannel = new MelmevoChannel(targetChannelNameForAnySideAnyPoint, minimumDistance, "m");
+                            newChannel = new MelmevoChannel(minimumSelection.EffectiveName, minimumDistance, "m");
                             sample.CanChannels.Channels.Add(newChannel);
                         }
                         else
