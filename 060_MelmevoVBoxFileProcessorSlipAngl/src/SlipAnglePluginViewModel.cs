@@ -550,9 +550,13 @@ namespace Melmevo.VBoxFileProcessor.SlipAnglePlugin
                     return string.Format(VBoxFileProcessor.Properties.Resources.FieldMandatoryMessage, Properties.Resources.YawRateChannel);
                 }
                 
-                return string.Empty;
+                if (!string.IsNullOrEmpty(propertyName))
+                {
+                    return string.Empty;
+                }
             }
-            else if (string.IsNullOrEmpty(propertyName) || propertyName == "SlipAngleChannel")
+
+            if (string.IsNullOrEmpty(propertyName) || propertyName == "SlipAngleChannel")
             {
                 if (this.incomingDataExists && this.SlipAngleChannel != null && this.SlipAngleChannel.IsComingFromPersistence)
                 {
@@ -633,10 +637,18 @@ namespace Melmevo.VBoxFileProcessor.SlipAnglePlugin
                     // None is used when no match is found.
                     this.SlipAngleChannel = slipAngleChannelLabels.FirstOrDefault(c => c.DisplayName.ToLower() == DefaultSlipAngleChannel.ToLower()) ?? ChannelSelection.None;
                 }
+                else if (slipAngleChannelLabels.Any(c => c.Name == this.SlipAngleChannel.Name))
+                {
+                    this.SlipAngleChannel.IsComingFromPersistence = false;
+                }
 
                 if (this.YawRateChannel == null || this.yawRateChannel.Name == ChannelSelection.None.Name)
                 {
                      this.YawRateChannel = slipAngleChannelLabels.FirstOrDefault(c => c.DisplayName.ToLower() == DefaultYawRateChannel.ToLower()) ?? ChannelSelection.None;
+                }
+                else if (slipAngleChannelLabels.Any(c => c.Name == this.YawRateChannel.Name))
+                {
+                    this.YawRateChannel.IsComingFromPersistence = false;
                 }
 
                 // Saved slip channels are reused so their selection state survives; an empty or

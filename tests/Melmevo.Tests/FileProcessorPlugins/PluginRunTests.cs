@@ -104,6 +104,20 @@ namespace Melmevo.Tests.FileProcessorPlugins
         }
 
         [Fact]
+        public void SlipAngle_FileWithoutABodySlipChannel_IsReportedBeforeTheRun()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.SlipAnglePlugin.SlipAnglePluginViewModel();
+            var input = this.Vbo("noslip", new[] { "Yaw_Rate" },
+                "008 101530.00 +03119.09973 +00058.49637 072.000 090.00 11.459156",
+                "008 101530.10 +03119.09975 +00058.49637 072.000 090.00 11.459156");
+
+            plugin.CheckIncomingData(input.Details, false);
+
+            // The yaw rate is found, the body slip channel is not: the plug-in must not be run.
+            Assert.True(plugin.HasError);
+        }
+
+        [Fact]
         public void ChannelsFilter_LeavesOnlyTheTickedChannels()
         {
             var plugin = new Melmevo.VBoxFileProcessor.ChannelsFilterPlugin.ChannelsFilterPluginViewModel();
