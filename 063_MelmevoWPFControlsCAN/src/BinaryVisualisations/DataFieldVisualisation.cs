@@ -74,6 +74,9 @@ namespace Melmevo.WPF.Controls.CAN.BinaryVisualisations
                 }
             }
 
+            datafieldVisualisation.UpdateActiveSignalDisplayedValues();
+            datafieldVisualisation.UpdateReservedSignalDisplayedValues();
+
             // Row labels depend on the byte count, so they are rebuilt after the list changes.
             datafieldVisualisation.GenerateLeftByteLabelValues(newValue, datafieldVisualisation.ByteColumns);
         }
@@ -430,10 +433,10 @@ namespace Melmevo.WPF.Controls.CAN.BinaryVisualisations
             }
 
             // One label per row, as the first byte's bit offset. Example: 12 bytes in 8 columns
-            // gives 2 rows labelled 0 and 64, because each row number is multiplied by 8.
+            // gives 2 rows labelled 0 and 64, because each row number is multiplied by the bits in a row.
             LeftByteNumbers = Enumerable.Range(0, dataLengthCode / byteColumns +
                                                   (dataLengthCode % byteColumns == 0 ? 0 : 1))
-                .Select(x => x * 8).ToList();
+                .Select(x => x * byteColumns * 8).ToList();
         }
 
         protected override bool AreAllLogicalChildrenValid()
