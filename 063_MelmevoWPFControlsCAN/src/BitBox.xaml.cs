@@ -149,24 +149,25 @@ namespace Melmevo.WPF.Controls.CAN
             // All children are added after it.
             InitializeComponent();
 
-            // SideSeparatorsVisible is read only here, at construction. Setting it later,
-            // including from XAML attributes, leaves the already built separators unchanged.
-            if (SideSeparatorsVisible)
-            {
-                BitStackPanel.Children.Add(CreateSeparator());
-            }
+            // The side separators are always built; their visibility follows SideSeparatorsVisible,
+            // so setting it later, including from XAML attributes, takes effect.
+            BitStackPanel.Children.Add(CreateSideSeparator());
 
             for (int i = 0; i < bits.Length; ++i)
             {
                 Rectangle rectBinaryBit = CreateBit(i);
                 BitStackPanel.Children.Add(rectBinaryBit);
                 bits[i] = rectBinaryBit;
-                // Separators go between bits and, if side separators are enabled, after the last
-                // one. That gives 9 rectangles with side separators and 7 without, which is 17 or
-                // 15 children in total.
-                if (i < bits.Length - 1 || SideSeparatorsVisible)
+                // Separators go between bits and a side separator goes after the last one. That
+                // gives 17 children in total, with 9 separators visible with side separators and 7
+                // without.
+                if (i < bits.Length - 1)
                 {
                     BitStackPanel.Children.Add(CreateSeparator());
+                }
+                else
+                {
+                    BitStackPanel.Children.Add(CreateSideSeparator());
                 }
             }
         }
@@ -450,6 +451,14 @@ namespace Melmevo.WPF.Controls.CAN
             rectangle.SetBinding(Rectangle.WidthProperty, b8);
 
             return rectangle;
+        }
+
+        private Rectangle CreateSideSeparator()
+        {
+            Rectangle rect = CreateSeparator();
+            Binding visible = new Binding("SideSeparatorsVisible") { Source = this, Converter = new BooleanToVisibilityConverter() };
+            rect.SetBinding(Rectangle.VisibilityProperty, visible);
+            return rect;
         }
 
         private Rectangle CreateSeparator()
