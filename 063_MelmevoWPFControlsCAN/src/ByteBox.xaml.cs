@@ -229,6 +229,7 @@ namespace Melmevo.WPF.Controls.CAN
                 if (string.Equals(e.PropertyName, "DataLengthCode"))
                 {
                     this.DLC = this.CanSignal.DataLengthCode;
+                    this.UpdateByteBoxEnabledStates();
                 }
                 else if (string.Equals(e.PropertyName, "DataFormat"))
                 {
@@ -290,6 +291,7 @@ namespace Melmevo.WPF.Controls.CAN
             if (signal != null)
             {
                 this.DLC = signal.DataLengthCode;
+                this.UpdateByteBoxEnabledStates();
                 this.DataFormat = signal.DataFormat;
                 this.ByteOrder = signal.ByteOrder;
                 this.StartBit = signal.StartBit;
@@ -374,11 +376,15 @@ namespace Melmevo.WPF.Controls.CAN
                 if (this.ReservedSignal != null)
                 {
                     // Only the layout-related properties are mirrored from the reserved signal.
-                    // Its start bit and length take effect through the recompute below only when
-                    // one of these fires.
+                    // Its start bit and length take effect through the recompute below.
                     if (string.Equals(e.PropertyName, "DataLengthCode"))
                     {
                         this.DLC = this.ReservedSignal.DataLengthCode;
+                        this.UpdateByteBoxEnabledStates();
+                    }
+                    else if (string.Equals(e.PropertyName, "StartBit") || string.Equals(e.PropertyName, "Length"))
+                    {
+                        update = true;
                     }
                     else if (string.Equals(e.PropertyName, "DataFormat"))
                     {
@@ -1134,6 +1140,18 @@ namespace Melmevo.WPF.Controls.CAN
         private ulong ComputeValue()
         {
             return ComputeValue((ushort)this.StartBit, (ushort)this.DataLength, this.ByteOrder);
+        }
+
+        // Enables the first DLC byte boxes and disables the rest.
+        private void UpdateByteBoxEnabledStates()
+        {
+            for (int index = 0; index < this.bitBoxes.Length; index++)
+            {
+                if (this.bitBoxes[index] != null)
+                {
+                    this.bitBoxes[index].IsEnabled = index < this.DLC;
+                }
+            }
         }
 
         /// <summary>
