@@ -52,6 +52,7 @@ namespace Melmevo.WPF.Controls.CAN.Composite
             if (newSignal != null)
             {
                 newSignal.PropertyChanged += signalPanel.SignalPropertyChanged;
+                signalPanel.IsLengthReadOnly = newSignal.DataFormat == DataFormat.LongLong || newSignal.DataFormat == DataFormat.Long;
             }
         }
 
@@ -159,9 +160,8 @@ namespace Melmevo.WPF.Controls.CAN.Composite
             }
 
             dataSignalControlBase.CoerceValue(SignalDataFormatsProperty);
-            // MaximumSignalLength takes the DataLengthCode value unchanged, with no conversion
-            // from bytes to bits.
-            dataSignalControlBase.MaximumSignalLength = (int) e.NewValue;
+            // MaximumSignalLength is the DataLengthCode value converted from bytes to bits.
+            dataSignalControlBase.MaximumSignalLength = (int) e.NewValue * 8;
         }
 
 
