@@ -44,11 +44,11 @@ namespace Melmevo.WPF.Controls.CAN.Composite.LegacyCanSignal
 
         private static void SelectedSignalChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // The callback runs for any new value, including null, and
-            // InitialiseEditableFieldValues reads SelectedSignal without a null check.
+            // A null new value is skipped, because InitialiseEditableFieldValues reads
+            // SelectedSignal without a null check.
             LegacyCanSignalControlBase control = d as LegacyCanSignalControlBase;
 
-            if (control != null)
+            if (control != null && e.NewValue != null)
             {
                 //We want to copy all of the properties in the canSignal
                 //onto our local copy of it that we will edit and make changes to
@@ -131,11 +131,11 @@ namespace Melmevo.WPF.Controls.CAN.Composite.LegacyCanSignal
 
         private bool AreAllBytesInSignalEnabled()
         {
-            // For big-endian the start bit plus length must stay below the payload bit count. For
+            // For big-endian the start bit plus length must not exceed the payload bit count. For
             // example, a DLC of 8 gives 64 bits, so start 10 with length 16 gives 26 and passes.
             if (PendingByteOrder == ByteOrder.BigEndian)
             {
-                return (PendingStartBit + pendingSignalLength) < (PendingDataLengthCode * 8);
+                return (PendingStartBit + pendingSignalLength) <= (PendingDataLengthCode * 8);
             }
             else
             {
@@ -262,7 +262,7 @@ namespace Melmevo.WPF.Controls.CAN.Composite.LegacyCanSignal
                 OnPropertyChanged(nameof(PendingIsExtended));
                 // Updates the identifier limit shown to the editor whenever the identifier width
                 // changes.
-                MaximumMessageIdentifier = value ? 268435456 : 1024;
+                MaximumMessageIdentifier = value ? 536870911 : 2047;
             }
         }
 
