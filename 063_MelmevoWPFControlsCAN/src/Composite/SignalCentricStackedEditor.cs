@@ -166,11 +166,13 @@ namespace Melmevo.WPF.Controls.CAN.Composite
             if (d is SignalCentricStackedEditor baseComponent && e.NewValue is DataSignal newValue)
             {
                 // The handler is detached during Copy so that copying a DataFormat does not run
-                // SignalDataFormatChanged and force a length onto the pending copy; because of
-                // that, IsLengthReadOnly is not recomputed when a new signal is selected.
+                // SignalDataFormatChanged and force a length onto the pending copy; IsLengthReadOnly
+                // is recomputed from the new signal's format afterwards instead.
                 baseComponent.PendingSignal.PropertyChanged -= baseComponent.SignalPropertyChanged;
                 baseComponent.PendingSignal.Copy(newValue);
                 baseComponent.PendingSignal.PropertyChanged += baseComponent.SignalPropertyChanged;
+                baseComponent.IsLengthReadOnly = newValue.DataFormat == DataFormat.Float || newValue.DataFormat == DataFormat.UInt64;
+                baseComponent.UpdateReservedSignalValues();
             }
         }
 
@@ -310,8 +312,7 @@ namespace Melmevo.WPF.Controls.CAN.Composite
                     pendingSignal.PropertyChanged -= SignalPropertyChanged;
                 }
                 // Setting the field does not copy anything, so the pending signal becomes the same
-                // instance as the value given; after a save, edits act on SelectedSignal directly
-                // until the next selection change copies into the pending signal again.
+                // instance as the value given.
                 pendingSignal = value;
                 OnPropertyChanged("PendingSignal");
                 if (pendingSignal != null)
@@ -377,10 +378,20 @@ namespace Melmevo.WPF.Controls.CAN.Composite
             // also copies PendingFrame into itself before the pending references are moved to the
             // selected objects.
             OutputDataFrame = PendingFrame;
-            // Because the pending objects are set to the selected instances rather than copies,
+            // Because the pending objects are replaced with fresh copies of the selected instances,
             // the old pending frame, now held in OutputDataFrame, stays separate from them.
-            PendingSignal = SelectedSignal;
-            PendingFrame = SelectedDataFrame;
+            var signal = new DataSignal();
+            if (SelectedSignal != null)
+            {
+                signal.Copy(SelectedSignal);
+            }
+            PendingSignal = signal;
+            var frame = new DataFrame();
+            if (SelectedDataFrame != null)
+            {
+                frame.Copy(SelectedDataFrame);
+            }
+            PendingFrame = frame;
         }
 
         private void UpdateReservedSignalValues()
