@@ -50,7 +50,8 @@ namespace Melmevo.WPF.Controls.CAN.Composite
 
             //Clone the original
             editor.PendingFrame.Copy(originalMessage);
-            editor.SignalEditor.SetBinding(DataSignalControlBase.KnownSignalsProperty, new Binding("newMessage.ContainedSignals"));
+            editor.UpdateReservedSignalValues();
+            editor.SignalEditor.SetBinding(DataSignalControlBase.KnownSignalsProperty, new Binding("PendingFrame.ContainedSignals") { Source = editor });
         }
 
         public DataSignal SelectedSignal
@@ -66,6 +67,7 @@ namespace Melmevo.WPF.Controls.CAN.Composite
 
             //Clone the original
             editor.PendingSignal.Copy(originalSignal);
+            editor.UpdateReservedSignalValues();
         }
 
         public ObservableCollection<DataFormat> AllowedDataFormats
