@@ -436,6 +436,11 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Composite.BinaryVisualisations
                         ByteOrder = ReservedSignal.ByteOrder;
                         reservedValueChange = true;
                     }
+                    else if (string.Equals(e.PropertyName, nameof(ReservedSignal.StartBit), StringComparison.Ordinal) ||
+                             string.Equals(e.PropertyName, nameof(ReservedSignal.Length), StringComparison.Ordinal))
+                    {
+                        reservedValueChange = true;
+                    }
                 }
                 else
                 {
@@ -639,7 +644,7 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Composite.BinaryVisualisations
         // Public DLC Property Changed Event Handler
         private static void OnDLCPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            if (!(dependencyObject is ByteBox byteBox && e.NewValue is int value) || byteBox.suppressCoercion)
+            if (!(dependencyObject is ByteBox byteBox && e.NewValue is int value))
             {
                 return;
             }
@@ -654,7 +659,10 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Composite.BinaryVisualisations
                     bb.IsEnabled = i < value;
                 }
             }
-            byteBox.BeginInvokeWriteSignalProperties();
+            if (!byteBox.suppressCoercion)
+            {
+                byteBox.BeginInvokeWriteSignalProperties();
+            }
         }
 
         /// <summary>
@@ -1101,7 +1109,7 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Composite.BinaryVisualisations
             // Automatically resize all bitboxes within a bytebox to fit the control boundaries in multi's of 8
             var bitBoxArrangeWidth = (arrangeBounds.Width - 44D) / 64D;//worked out by hand
             // Calculate number of 8-bit bit boxes that will fit in the bounds
-            var maxByteBoxes = Math.Floor(bitBoxArrangeWidth - 1.0D);
+            var maxByteBoxes = Math.Max(0.0D, Math.Floor(bitBoxArrangeWidth - 1.0D));
             // Calculate the exact width that the 8 bit bit boxes will need to be
             var maxByteBoxesWidth = (maxByteBoxes + 1.0D) * 64D + 44.0D;
             // Give the found width to the bit boxes
