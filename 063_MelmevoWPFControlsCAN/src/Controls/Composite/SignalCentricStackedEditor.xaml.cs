@@ -719,11 +719,13 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Composite
                 if (pendingSignal is not null)
                 {
                     pendingSignal.PropertyChanged -= SignalPropertyChanged;
+                    pendingFrame?.ContainedSignals.Remove(pendingSignal);
                 }
                 pendingSignal = value;
                 if (pendingSignal is not null)
                 {
                     pendingSignal.PropertyChanged += SignalPropertyChanged;
+                    pendingFrame?.ContainedSignals.Add(pendingSignal);
                 }
                 OnPropertyChanged();
             }
