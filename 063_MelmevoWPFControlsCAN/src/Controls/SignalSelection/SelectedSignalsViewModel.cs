@@ -98,10 +98,9 @@ namespace Melmevo.WPF.Controls.CAN.Controls.SignalSelection
             
             var signalToProcess = new SelectedSignalViewModel(message.Value, signalPath);
             
-            // Non-multiplexed signals (type None) go to SelectedMultiplexors with
-            // MaximumMultiplexers; any multiplexor type goes to SelectedSignals, matching how
-            // limits are stored in the UpdateMaximumSignalsAllowedMessage handler.
-            var (targetCollection, maximumAllowed) = signalToProcess.SourceSignal.MultiplexorType != MultiplexorType.None
+            // Non-multiplexed signals (type None) go to SelectedSignals with MaximumSignals; any
+            // multiplexor type goes to SelectedMultiplexors with MaximumMultiplexers.
+            var (targetCollection, maximumAllowed) = signalToProcess.SourceSignal.MultiplexorType == MultiplexorType.None
                 ? (SelectedSignals, MaximumSignals)
                 : (SelectedMultiplexors, MaximumMultiplexers);
 
@@ -152,9 +151,9 @@ namespace Melmevo.WPF.Controls.CAN.Controls.SignalSelection
             if (message.Token is MultiplexorType canMuxerType)
             {
                 if (canMuxerType == MultiplexorType.None)
-                    MaximumMultiplexers = message.Value;
-                else
                     MaximumSignals = message.Value;
+                else
+                    MaximumMultiplexers = message.Value;
             }
         }
 
