@@ -268,7 +268,7 @@ public partial class VehiclePickerViewModel : ObservableRecipient,
         }
 
         //Open progID shell command exe location
-        var openCmd = Registry.ClassesRoot.OpenSubKey($@"{progId}\shell\open\command")?.GetValue(null).ToString().Replace("\"", "");
+        var openCmd = Registry.ClassesRoot.OpenSubKey($@"{progId}\shell\open\command")?.GetValue(null)?.ToString().Replace("\"", "");
 
         if (openCmd == null)
         {
