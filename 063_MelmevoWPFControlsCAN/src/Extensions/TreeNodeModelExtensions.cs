@@ -151,7 +151,7 @@ namespace Melmevo.WPF.Controls.CAN.Extensions
 
             if (fileModel.Children.OfType<SignalModel>().Any())
             {
-                signalModels = fileModel.Children.OfType<SignalModel>().Where(x => x.Signal.MultiplexorType == MultiplexorType.Standard && x.Signal.Identifier == signalModel.Signal.Identifier).ToList();
+                signalModels = fileModel.Children.OfType<SignalModel>().Where(x => x.Signal.Identifier == signalModel.Signal.Identifier).ToList();
                 multiplexorSignalModel = signalModels.FirstOrDefault(x => x.Signal.MultiplexorType == MultiplexorType.Standard);
             }
 

@@ -77,5 +77,18 @@ namespace Melmevo.Tests.CanControls
             file.UpdateAssociatedMultiplexor(aModel);
             Assert.False(muxModel.IsSelected);
         }
+
+        [Fact]
+        public void MultiplexorUnderTheFileStaysSelectedWhileAMultiplexedSignalIs()
+        {
+            var mux = new SignalModel(Signal("Mode", 0x300, "Status", MultiplexorType.Multiplexer)) { IsSelected = true };
+            var a = new SignalModel(Signal("A", 0x300, "Status", MultiplexorType.Multiplexed)) { IsSelected = true };
+            var b = new SignalModel(Signal("B", 0x300, "Status", MultiplexorType.Multiplexed));
+            var file = new FileModel { Name = "car", Children = new ObservableCollection<TreeNodeModel> { mux, a, b } };
+
+            file.UpdateAssociatedMultiplexor(b);
+
+            Assert.True(mux.IsSelected);
+        }
     }
 }
