@@ -60,6 +60,8 @@ namespace Melmevo.WPF.Controls.CAN.Signal
         public DataFieldRegion()
         {
             dataFieldValidator = new DataFieldValidator();
+            // Each control gets its own allowed byte order collection instead of the shared default.
+            SetCurrentValue(AllowedByteOrdersProperty, new ObservableCollection<ByteOrder>(Enum.GetValues(typeof(ByteOrder)).Cast<ByteOrder>().ToList()));
             // The default data length code is 8 bytes, so the initial maximum length is 8 * 8 = 64
             // bits. This runs before InitializeComponent so that XAML bindings see the value.
             maximumLength = DataLengthCode * 8;
