@@ -49,10 +49,10 @@ namespace Melmevo.WPF.Controls.CAN.Signal
             // Reset the multiplexor value and the selected multiplexor if the signal is a multiplexed type.
             if (signalType == MultiplexorType.Multiplexed)
             {
-                // First throws if MultiplexorFrames is empty; Multiplexed is only offered while it
-                // holds at least one pair.
+                // No multiplexor is selected while MultiplexorFrames is empty; Multiplexed is only
+                // offered while it holds at least one pair.
                 properties.MultiplexorValue = 0;
-                properties.SelectedMultiplexor = properties.MultiplexorFrames.First();
+                properties.SelectedMultiplexor = properties.MultiplexorFrames.FirstOrDefault();
             }
             else
             {
