@@ -72,7 +72,7 @@ namespace Melmevo.WPF.Controls.CAN.Signal
                 // raises CollectionChanged and so refreshes the available signal types.
                 ctl.Multiplexors.Clear();
 
-                (e.NewValue as ObservableCollection<ICanSignal>).Where((signal) => (signal.MultiplexorType == MultiplexorType.Multiplexor)).ToList().ForEach((signal) =>
+                (e.NewValue as ObservableCollection<ICanSignal>)?.Where((signal) => (signal.MultiplexorType == MultiplexorType.Multiplexor)).ToList().ForEach((signal) =>
                 {
                     ctl.Multiplexors.Add(signal);
                 });
