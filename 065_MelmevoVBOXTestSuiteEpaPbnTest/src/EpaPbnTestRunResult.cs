@@ -157,9 +157,8 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                 case "Column_ThrottleAfterExit":
                     return Math.Round(this.throttleAfterExit, 1);
                 case "Column_Microphone2":
-                    // Microphone 2 is rounded to whole decibels here, but validation compares the
-                    // unrounded field, so 85.4 against a limit of 85 fails although it shows as
-                    // 85.
+                    // Microphone 2 is rounded to whole decibels here, and validation compares the
+                    // same rounded value, so 85.4 against a limit of 85 passes as it shows as 85.
                     return Math.Round(this.microphone2);
                 case "Column_WindSpeed":
                     // Wind speed keeps two decimal places, unlike the other conditions, which keep
@@ -209,7 +208,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             }
 
             // Check if the second microphone dba level is under the limit.
-            if (testSettings.Microphone2Channel?.IsEmpty == false && this.microphone2 > testSettings.MaximumSoundPressureLevel)
+            if (testSettings.Microphone2Channel?.IsEmpty == false && Math.Round(this.microphone2) > testSettings.MaximumSoundPressureLevel)
             {
                 // The second microphone is only checked when its channel is configured, so an
                 // unset channel never fails on its zero default.
