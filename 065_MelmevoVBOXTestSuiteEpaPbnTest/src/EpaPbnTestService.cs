@@ -141,9 +141,9 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
             // Takes the newest kept sample more than 1 m before the end distance, so rpm and
             // throttle describe the approach rather than the moment the line is crossed. A missing
             // rpm or throttle value reads as 0.
-            var gNSSGroupChannelsRecord = plugin.GNSSRecordsQueue.Last(s => s.GetChannelValue(ChannelNames.Distance, plugin) < (distance - 1));
-            var rpmValue = gNSSGroupChannelsRecord.GetChannelValueFromAnyGroup(settings.RpmChannel?.ChannelName, plugin) ?? 0;
-            var throttleValue = gNSSGroupChannelsRecord.GetChannelValueFromAnyGroup(settings.ThrottleChannel?.ChannelName, plugin) ?? 0;
+            var gNSSGroupChannelsRecord = plugin.GNSSRecordsQueue.LastOrDefault(s => s.GetChannelValue(ChannelNames.Distance, plugin) < (distance - 1));
+            var rpmValue = gNSSGroupChannelsRecord?.GetChannelValueFromAnyGroup(settings.RpmChannel?.ChannelName, plugin) ?? 0;
+            var throttleValue = gNSSGroupChannelsRecord?.GetChannelValueFromAnyGroup(settings.ThrottleChannel?.ChannelName, plugin) ?? 0;
             plugin.CurrentTestResult?.TestResultReceived(rpmValue, throttleValue);
         }
 
