@@ -742,7 +742,10 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
                 return value;
             }
 
-            var engineCapacity = Convert.ToDouble(this.EngineCapacity.ToLowerInvariant().Replace("c", string.Empty).Trim());
+            if (!double.TryParse(this.EngineCapacity.ToLowerInvariant().Replace("c", string.Empty).Trim(), out var engineCapacity))
+            {
+                return value;
+            }
 
             // Passing car exit RPM formations on page 38
             if (engineCapacity < 176)

@@ -67,5 +67,16 @@ namespace Melmevo.Tests.TestSuitePlugins.EpaPbnTest
             Assert.Equal(StartTime + 4.05, (double)run.EndTime, 3);
             Assert.Equal(2.0, (double)run.DistanceTravelled, 3);
         }
+
+        [Fact]
+        public void CapacityTypedInLitresLeavesNoExitSpeedAsAnEmptyField()
+        {
+            var sessionData = new EpaPbnTestSessionData { RatedEngineRpm = 6000 };
+
+            // The field is read as cubic centimetres; "1.6 l" is no number of them.
+            sessionData.EngineCapacity = "1.6 l";
+
+            Assert.Equal(0.0, sessionData.ExitRpm.Value, 6);
+        }
     }
 }
