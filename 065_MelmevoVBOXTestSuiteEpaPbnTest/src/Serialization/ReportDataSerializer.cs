@@ -256,7 +256,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest.Serialization
                 .Where(e => e.Name.LocalName == DatasetElementName && e.Attribute(NameAttributeName)?.Value == typeName)
                 .First();
 
-            // A Fields element is matched by local name, so it can be the rd:Fields placeholder
+            // A Fields element is matched by local name, so it can be the Fields placeholder
             // added by WriteDatasourcesToRdl. The new Field elements then go into that element.
             if (fieldsReport.HasElements)
             {
@@ -336,7 +336,9 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest.Serialization
                 string dataSourceName = $"{typeName}_datasource";
                 // An XML provider with an empty connect string takes its data from the query text.
                 // Each reset gives the data source a new lowercase GUID.
-                if (resetDataSources)
+                if (resetDataSources || !datasources.Elements()
+                    .Any(e => string.Equals(e.Name.LocalName, DatasourceElementName) &&
+                              e.Attribute(NameAttributeName)?.Value == dataSourceName))
                 {
                     // add connection strings
                     XElement datasource = new XElement(XName.Get($"{{{defaultNamespace}}}{DatasourceElementName}"),
@@ -365,7 +367,7 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest.Serialization
                         new XElement(XName.Get($"{{{defaultNamespace}}}{DatasourceNameElementName}"), dataSourceName),
                         new XElement(XName.Get($"{{{defaultNamespace}}}{CommandTextElementName}"), "placeholder")
                     ),
-                    new XElement(XName.Get($"{{{reportDesignerNamespace}}}{FieldsElementName}"), "placeholder")
+                    new XElement(XName.Get($"{{{defaultNamespace}}}{FieldsElementName}"), "placeholder")
                 );
                     datasets.Add(dataset);
                 }
@@ -396,16 +398,22 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest.Serialization
                 // buffered type name gets one, not just this type. Each step loads and saves the
                 // file again.
                 WriteDatasourcesToRdl(serializedData.Keys.ToArray(), reportFilename);
-                WriteFieldsToRdl(adaptedCollection.First().AdaptedTypeName, reportFilename);
-                WriteDataToRdl(adaptedCollection.First().AdaptedTypeName, reportFilename);
+                foreach (string typeName in serializedData.Keys)
+                {
+                    WriteFieldsToRdl(typeName, reportFilename);
+                    WriteDataToRdl(typeName, reportFilename);
+                }
             }
             else
             {
                 // The buffer key is the items' runtime type name, the same name read again below.
                 Serialize(collection.Cast<IXmlSerializable>());
                 WriteDatasourcesToRdl(serializedData.Keys.ToArray(), reportFilename);
-                WriteFieldsToRdl(collection.First().GetType().Name, reportFilename);
-                WriteDataToRdl(collection.First().GetType().Name, reportFilename);
+                foreach (string typeName in serializedData.Keys)
+                {
+                    WriteFieldsToRdl(typeName, reportFilename);
+                    WriteDataToRdl(typeName, reportFilename);
+                }
             }
         }
     }
