@@ -11,7 +11,7 @@ namespace Melmevo.VBoxSetup.AddIn.HostSideAdapter
     /// IMelmevoModuleContract as MelmevoModuleHostView.
     /// </summary>
     [HostAdapter]
-    public class MelmevoModuleContractToViewAdapter : MelmevoModuleHostView
+    public partial class MelmevoModuleContractToViewAdapter : MelmevoModuleHostView
     {
         private IMelmevoModuleContract contract;
 
