@@ -53,12 +53,15 @@ namespace Melmevo.MVVM
             liveDataWindow.ShowActivated = false;
             // Picks the monitor holding the owner so the fit test uses that screen's working area,
             // not the primary screen.
-            System.Drawing.Rectangle screenDimensions = System.Windows.Forms.Screen.FromRectangle(new System.Drawing.Rectangle(new System.Drawing.Point((int)liveDataWindow.Owner.Left, (int)liveDataWindow.Owner.Top), new System.Drawing.Size((int)liveDataWindow.Owner.ActualWidth, (int)liveDataWindow.Owner.ActualHeight))).WorkingArea;
+            // Window coordinates are device-independent while the screen works in pixels, so they
+            // are scaled to device pixels for the monitor lookup.
+            System.Windows.Media.Matrix toDevice = PresentationSource.FromVisual(liveDataWindow.Owner).CompositionTarget.TransformToDevice;
+            System.Drawing.Rectangle screenDimensions = System.Windows.Forms.Screen.FromRectangle(new System.Drawing.Rectangle(new System.Drawing.Point((int)(liveDataWindow.Owner.Left * toDevice.M11), (int)(liveDataWindow.Owner.Top * toDevice.M22)), new System.Drawing.Size((int)(liveDataWindow.Owner.ActualWidth * toDevice.M11), (int)(liveDataWindow.Owner.ActualHeight * toDevice.M22)))).WorkingArea;
             liveDataWindow.Left = liveDataWindow.Owner.Left - borderWidth;
             double canIdealOnBottom = liveDataWindow.Owner.Top + liveDataWindow.Owner.ActualHeight + borderWidth;
             // Docks below the owner when it fits above the working-area bottom, else flips above
             // the owner.
-            if(canIdealOnBottom + liveDataWindow.Height <= screenDimensions.Bottom)
+            if(canIdealOnBottom + liveDataWindow.Height <= screenDimensions.Bottom / toDevice.M22)
             {
                 liveDataWindow.Top = canIdealOnBottom;
             }
