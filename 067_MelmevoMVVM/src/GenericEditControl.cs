@@ -807,10 +807,9 @@ namespace Melmevo.MVVM
                             {
                                 case MessageBoxResult.Yes:
                                     Dispatcher.Invoke(() => CancelChanges());
-                                    // Discarding still sets DialogResult to true at the end of
-                                    // this method, while the ref result reports false to the
-                                    // caller.
-                                    dialogResult = true;
+                                    // Discarding sets DialogResult to false at the end of this
+                                    // method, matching the ref result reported to the caller.
+                                    dialogResult = false;
                                     result = false;
                                     returnValue = true;
                                     break;
