@@ -163,7 +163,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
 
             var grid = plugin.ResultGridAreas.FirstOrDefault(c => c.SessionKey == session.SessionKey);
             var previousPlugin = plugin.GetPreviousPluginInHost();
-            var sessionData = plugin.ResultGridAreas[plugin.ResultGridAreas.Count - 1].SessionData as MiningCornerAnalysisSessionData;
+            var sessionData = grid?.SessionData as MiningCornerAnalysisSessionData;
 
             // Null when there is no earlier plugin or no weight channel. In that case the search
             // loop below does not run.
@@ -504,7 +504,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                 groupReport.ForEach(x => mapImages[x.Key] = x.Distinct().First().RunImage);
 
                 groupedSecondaryReportData.ForEach(secondaryReportData.AddRange);
-                secondaryReportData.ForEach(x => x.RunImage = mapImages[x.GroupingKey]);
+                secondaryReportData.ForEach(x => x.RunImage = mapImages.TryGetValue(x.GroupingKey, out var image) ? image : string.Empty);
             }
 
             this.SendToExternalReport(secondaryReportData.AsEnumerable(), false, append: true);
