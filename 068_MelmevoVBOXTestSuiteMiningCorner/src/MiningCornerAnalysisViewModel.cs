@@ -537,15 +537,18 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                     }
                     double gridDistance = sum / (count - 1);
 
-                    // Only positive smoothed radii are kept. If none are positive, Average, Min
-                    // and Max below throw on the empty sequence.
+                    // Only positive smoothed radii are kept. If none are positive, the radius
+                    // values are left unset.
                     var radius = selectedTurnSamples
                         .Select(s => s.CanChannels.Channels
                             .Find(c => string.Equals(c.Name, SmoothedRadiusOfTurnChannelName))).Where(x => x.Value > 0);
 
-                    testRunToBePopulated.AverageRadiusOfTurn = radius.Average(x => x.Value);
-                    testRunToBePopulated.MinimumRadiusOfTurn = radius.Min(x => x.Value);
-                    testRunToBePopulated.MaximumRadiusOfTurn = radius.Max(x => x.Value);
+                    if (radius.Any())
+                    {
+                        testRunToBePopulated.AverageRadiusOfTurn = radius.Average(x => x.Value);
+                        testRunToBePopulated.MinimumRadiusOfTurn = radius.Min(x => x.Value);
+                        testRunToBePopulated.MaximumRadiusOfTurn = radius.Max(x => x.Value);
+                    }
 
                     Sample sampleOfMaxLateralAcceleration = null;
                     // Seeded with Double.MinValue, so the first sample that has the channel always
@@ -799,9 +802,9 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                 // Each grouping key uses the run image of the first summary row for that key.
                 reportDataByKey.ForEach(x => mapImages[x.Key] = x.Distinct().First().RunImage);
                 groupedCustomReportItems.ForEach(customReportItems.AddRange);
-                // This throws if an item's grouping key has no summary row, for example when that
-                // corner was filtered out of the summary.
-                customReportItems.ForEach(x => x.RunImage =  mapImages[x.GroupingKey]);
+                // Items whose grouping key has no summary row, for example when that corner was
+                // filtered out of the summary, get no image.
+                customReportItems.ForEach(x => x.RunImage = mapImages.TryGetValue(x.GroupingKey, out var image) ? image : string.Empty);
             }
 
             SendToExternalReport(customReportItems, SEND_REPORT_TO_EXTERNAL_RDL, append: true);
