@@ -222,16 +222,16 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             // 0: 4.95 s shows as "5.0".
             if (hundredths > 9)
             {
-                months++;
+                months += _data < 0 ? -1 : 1;
                 hundredths %= 10;
             }
 	        // With no larger unit the seconds are not padded, so 7.2 shows as "7.2".
 	        var str2 = str1 + ((fleet || Math.Abs(months) != 0)
 	            ? (fleet ? string.Format("{0:00}", Math.Abs(months)) : string.Format("{0:0}", Math.Abs(months))) + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator
 	            : string.Empty);
-	        // Positive values under one second get a leading "0", so 0.3 shows as "0.3". A value
+	        // Values under one second get a leading "0", so 0.3 shows as "0.3" and -0.3 as "-0.3". A value
 	        // of 0 gives an empty string.
-	        var str3 = str2 + ((string.IsNullOrEmpty(str2) && Math.Abs(hundredths) != 0) ? "0" + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator : string.Empty);
+	        var str3 = str2 + ((str2 == sign && Math.Abs(hundredths) != 0) ? "0" + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator : string.Empty);
 	        return str3 + (string.IsNullOrEmpty(str3) ? string.Empty : string.Format("{0:0}", hundredths));
         }
 
