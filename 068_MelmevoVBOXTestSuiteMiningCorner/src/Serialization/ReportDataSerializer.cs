@@ -382,7 +382,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis.Serialization
                             new XElement(XName.Get($"{{{defaultNamespace}}}{DatasourceNameElementName}"), datasourceName),
                             new XElement(XName.Get($"{{{defaultNamespace}}}{CommandTextElementName}"), "placeholder")
                         ),
-                        new XElement(XName.Get($"{{{reportDesignerNamespace}}}{FieldsElementName}"), "placeholder")
+                        new XElement(XName.Get($"{{{defaultNamespace}}}{FieldsElementName}"), "placeholder")
                     });
 
                     datasets.Add(ds);
