@@ -81,9 +81,8 @@ namespace Melmevo.WebData.DataAccess
                     // in the using block releases it.
                     var reader = command.ExecuteReader();
 
-                    // The KeyNotFoundException is caught just below, so a missing ID returns null,
-                    // as does any read or conversion error. Callers cannot tell a missing row from
-                    // a failure.
+                    // The KeyNotFoundException is caught just below, so a missing ID returns null.
+                    // Read and conversion errors propagate to the caller.
                     if (!reader.Read())
                         throw new KeyNotFoundException("Reg id not found");
 
@@ -97,8 +96,7 @@ namespace Melmevo.WebData.DataAccess
                     usage.ComponentCode = reader.SafeGetString(reader.GetOrdinal("ComponentCode"));
                     usage.City = reader.SafeGetString(reader.GetOrdinal("City"));
                     usage.Country = reader.SafeGetString(reader.GetOrdinal("Country"));
-                    // Count and SessionCount are read with GetInt32. A NULL in either throws and
-                    // the method returns null.
+                    // Count and SessionCount are read with GetInt32. A NULL in either throws.
                     usage.Count = reader.GetInt32(reader.GetOrdinal("Count"));
                     usage.Language = reader.SafeGetString(reader.GetOrdinal("Language"));
                     usage.Mode = reader.SafeGetString(reader.GetOrdinal("Mode"));
@@ -108,7 +106,7 @@ namespace Melmevo.WebData.DataAccess
 
                     return usage;
                 }
-                catch
+                catch (KeyNotFoundException)
                 {
                     return null;
                 }
