@@ -181,7 +181,8 @@ namespace Melmevo.VBox.Setup.Host
         protected override void OnInitialized(EventArgs e)
         {
             LoadFinderAddIn();
-            Container.Content = FinderAddIn.ConnectView;
+            if (FinderAddIn != null)
+                Container.Content = FinderAddIn.ConnectView;
             base.OnInitialized(e);
         }
 
