@@ -26,7 +26,7 @@ namespace Melmevo.VBox.Setup.Host
 
 		private string clientCataloguePath;
 
-		private const string CatalogueUrl = "http://updates.example/Updates/VBOXSetup/VBoxSetupCatalogue.xml";
+		private const string CatalogueUrl = "https://updates.example/Updates/VBOXSetup/VBoxSetupCatalogue.xml";
 
 		/// <summary>
 		/// The full path to the main application data folder for the software
