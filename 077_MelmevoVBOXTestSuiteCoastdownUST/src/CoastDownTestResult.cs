@@ -239,7 +239,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
 
             // Direction comes from the angle between this run's start heading and the first run's
             // start heading.
-            var directionDifferenceStart = this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun").Value;
+            var directionDifferenceStart = this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun");
             // An angle of 0 to 15 degrees means the same way as the first run. An angle of 165 to
             // 180 degrees means the opposite way. Any other angle leaves Direction as it was.
             if (0 <= directionDifferenceStart && directionDifferenceStart <= MaxMaxCrossWindSpeedInKmh)
@@ -254,7 +254,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             this.directionToDisplay = this.Direction.ToString();
             // The raw angle is kept so that runs with no direction assigned can still be
             // inspected.
-            this.deviationAngle = (AngleDegrees)directionDifferenceStart;
+            this.deviationAngle = (AngleDegrees?)directionDifferenceStart;
 
             // Update selected category based on test conditions
             CoastdownCondition tc = ((CoastDownSettings)parent.Parent.MySetting).CoastDownConditions.FirstOrDefault(c => c.Id.Equals(setup.Id));
@@ -303,7 +303,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                             }
                             if (Convert.ToDouble(GetPropertyValueForDynamicColumn(max.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
                             {
-                                AddFailedColumn(max.PropertyName);
+                                AddFailedDynamicColumn(max.PropertyName);
                             }
                         }
                     }
