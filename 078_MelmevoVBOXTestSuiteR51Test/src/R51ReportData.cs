@@ -280,7 +280,7 @@ namespace Melmevo.VBOXTestSuite.R51Test {
     /// <summary>
     /// Partial power factor for the session, from the urban target acceleration and the mean
     /// full-throttle acceleration. Example: target 1.00 m/s² and mean 2.00 m/s² give 1 - 1.00 /
-    /// 2.00 = 0.50. It is null when no target acceleration is set.
+    /// 2.00 = 0.50. It is null when no target acceleration is set or there is no WOT run.
     /// </summary>
     public double? PartialPowerFactor {
       get {
@@ -293,8 +293,12 @@ namespace Melmevo.VBOXTestSuite.R51Test {
             .Where(c => c.ResultCategory == "WOT" && !c.IsAggregate)
             .Select(r => new { id = r.TestResult.Id, acceleration = new AccelerationG(r.TestResult.acceleration ?? 0d) })
             .Distinct().ToList();
-          // The mean is truncated, not rounded, before the ratio is taken; 1.987 becomes 1.98. At
-          // least one WOT row is needed, because Average throws on an empty sequence.
+          // The mean is truncated, not rounded, before the ratio is taken; 1.987 becomes 1.98.
+          // With no WOT row there is no factor.
+          if (wOTRows.Count == 0) {
+            return null;
+          }
+
           var W = TruncateToDp(wOTRows.Average(x => x.acceleration.ToSiUnits()), 2);
 
           // When the runs averaged less than the target, the factor is clamped to 0 instead of
@@ -320,6 +324,10 @@ namespace Melmevo.VBOXTestSuite.R51Test {
           .Select(r => new { id = r.TestResult.Id, mic1 = r.TestResult.Mic1Max, mic2 = r.TestResult.Mic2Max })
           .Distinct().ToList();
 
+        if (wOTRows.Count == 0) {
+          return null;
+        }
+
         // The two averages are rounded separately before Max, so the comparison is made on the
         // one-decimal values.
         return Math.Max(
@@ -330,7 +338,7 @@ namespace Melmevo.VBOXTestSuite.R51Test {
 
     /// <summary>
     /// Cruise (SteadySpeed) noise level, worked out the same way as LWOT but over the steady-speed
-    /// runs. At least one such run must exist for Average not to throw.
+    /// runs. It is null when there is no such run.
     /// </summary>
     public double? LCRS {
       get {
@@ -338,6 +346,10 @@ namespace Melmevo.VBOXTestSuite.R51Test {
           .Where(c => c.ResultCategory == "SteadySpeed" && !c.IsAggregate)
           .Select(r => new { id = r.TestResult.Id, mic1 = r.TestResult.Mic1Max, mic2 = r.TestResult.Mic2Max })
           .Distinct().ToList();
+
+        if (cRSRows.Count == 0) {
+          return null;
+        }
 
         return Math.Max(
           Math.Round(cRSRows.Average(x => (double)(x.mic1 ?? (SoundDb)0d)), 1, MidpointRounding.AwayFromZero),
