@@ -250,7 +250,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                     .Where(c => c.OrderUsedToSort < noteColumn.OrderUsedToSort && !c.TestConfigBasedColumn).Max(d => d.OrderUsedToSort);
                 var step = 0.01;
                 var maxOrderStart = startOrder + step;
-                for (var i = 0; i < settings.SpeedRanges.Count; i++)
+                for (var i = 0; i < (settings.SpeedRanges?.Count ?? 0); i++)
                 {
                     var speedRange = settings.SpeedRanges[i];
                     // Speed breaks are rebuilt on every read, so columns follow the current
