@@ -153,10 +153,10 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                         toSpeed = fromSpeed - BreakDownIntervalInBaseUnit;
                         // The search includes the list being built when this range is in
                         // allSpeedRanges. A null allSpeedRanges just means nothing is reused.
-                        SpeedBreak existingBreak = allSpeedRanges?.Where(j => j.SpeedBreaks != null).SelectMany(c => c.SpeedBreaks).FirstOrDefault(brk => brk.Speed == toSpeed);
+                        string display = System.Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(fromSpeed, FormatOptions.Instance.Speed.Units), (int)FormatOptions.Instance.Speed.DecimalPlaces) + " - " + System.Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(toSpeed, FormatOptions.Instance.Speed.Units), (int)FormatOptions.Instance.Speed.DecimalPlaces);
+                        SpeedBreak existingBreak = allSpeedRanges?.Where(j => j.SpeedBreaks != null).SelectMany(c => c.SpeedBreaks).FirstOrDefault(brk => brk.Speed == toSpeed && brk.Caption == display);
                         if (existingBreak == null)
                         {
-                            string display = System.Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(fromSpeed, FormatOptions.Instance.Speed.Units), (int)FormatOptions.Instance.Speed.DecimalPlaces) + " - " + System.Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(toSpeed, FormatOptions.Instance.Speed.Units), (int)FormatOptions.Instance.Speed.DecimalPlaces);
                             this.SpeedBreaks.Add(new SpeedBreak() { Caption = display, Speed = toSpeed });
                         }
                         else
