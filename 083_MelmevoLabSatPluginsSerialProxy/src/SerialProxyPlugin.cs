@@ -4,6 +4,7 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
 
     using System.ComponentModel.Composition;
     using System.IO.Ports;
+    using System.Runtime.CompilerServices;
     using System.Text;
     using System.Threading;
     using Caliburn.Micro;
@@ -134,6 +135,7 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
             ThreadPool.QueueUserWorkItem(state => this.DoCloseComPort());
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected virtual void DoCloseComPort()
         {
             try
@@ -177,6 +179,7 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
             ThreadPool.QueueUserWorkItem(state => this.DoOpenComPort());
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected virtual void DoOpenComPort()
         {
             try
