@@ -269,8 +269,17 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
         private async Task RefreshAutoCompleteResults()
         {
             // The timer raises this on a thread-pool thread, so this code runs off the UI thread.
-            var searchResults = await this._searchService.GetSearchResults(MapModel.SearchProvider, SearchString, MapModel.CurrentLocation.GetValueOrDefault());
-            AutoCompleteResults = searchResults.ToList();
+            try
+            {
+                var searchResults = await this._searchService.GetSearchResults(MapModel.SearchProvider, SearchString, MapModel.CurrentLocation.GetValueOrDefault());
+                AutoCompleteResults = searchResults.ToList();
+            }
+            catch (Exception)
+            {
+                // A failed search leaves no suggestions; the next edit searches again.
+                return;
+            }
+
             // A fresh result list starts with no highlight, and assigning null does not apply
             // anything.
             SelectedAutoCompleteResult = null;
