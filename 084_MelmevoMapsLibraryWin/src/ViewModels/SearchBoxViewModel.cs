@@ -254,12 +254,13 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
 
             // Runs off the UI thread. When SetMapPosition reports true, a result with no location
             // takes the map's current location.
+            var selectedResult = SelectedAutoCompleteResult;
             Task.Run(async () =>
             {
                 // Update the map so the results are in view
-                if (await _mapService.SetMapPosition(SelectedAutoCompleteResult))
+                if (await _mapService.SetMapPosition(selectedResult))
                 {
-                    SelectedAutoCompleteResult.Location ??= MapModel.CurrentLocation;
+                    selectedResult.Location ??= MapModel.CurrentLocation;
                 }
 
                 // Request that the changes are propagated to the main thread
@@ -267,15 +268,15 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
                 {
                     // This check runs on the UI thread through Invoke, so a result still without a
                     // location throws there.
-                    if (!SelectedAutoCompleteResult.Location.HasValue)
+                    if (!selectedResult.Location.HasValue)
                     {
                         throw new NullReferenceException("A location could not be determined for the selected search result");
                     }
 
                     // Don't set the search string to the name of the road, or it will look odd when rerouting and the user wants to search again
-                    MapModel.SearchString = SelectedAutoCompleteResult.Id == "8256980C-C115-43D8-9686-D9E1B40F5672" ?
-                        SelectedAutoCompleteResult.Location.Value.ToCoordinateString(5) :
-                        SelectedAutoCompleteResult.Name;
+                    MapModel.SearchString = selectedResult.Id == "8256980C-C115-43D8-9686-D9E1B40F5672" ?
+                        selectedResult.Location.Value.ToCoordinateString(5) :
+                        selectedResult.Name;
                     // The model is written directly, not through the SearchString setter, so the
                     // auto-complete timer is not restarted and results are not cleared by this
                     // change.
@@ -283,7 +284,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
 
                     // Raised before EndSearch clears the selection, so handlers still get the
                     // chosen result.
-                    SearchResultSelected?.Invoke(this, SelectedAutoCompleteResult);
+                    SearchResultSelected?.Invoke(this, selectedResult);
 
                     // Cancel the search and automatically load the route to the destination
                     EndSearch(false, false);
@@ -472,7 +473,14 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
         /// </summary>
         private async void OnAutoCompleteDelayTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            await RefreshAutoCompleteResults().ConfigureAwait(false);
+            try
+            {
+                await RefreshAutoCompleteResults().ConfigureAwait(false);
+            }
+            catch (Exception)
+            {
+                // The query failed; results stay empty until the next edit of SearchString.
+            }
         }
 
         /// <inheritdoc/>
