@@ -376,6 +376,26 @@ namespace Melmevo.MapsLibrary.Win.Views.Controls
             base.OnMouseRightButtonUp(e);
         }
 
+        protected override void OnMouseUp(MouseButtonEventArgs e)
+        {
+            // Middle and extra buttons have no dedicated release handler, so finish here
+            if (e.ChangedButton == this.ZoomButton && this.ZoomButton != MouseButton.Left && this.ZoomButton != MouseButton.Right)
+            {
+                if (this._isPotentialDrag && !this._isDragging)
+                {
+                    this.CancelSelection();
+                }
+                else if (this._isDragging)
+                {
+                    // Pass the release position so the zoom is applied to the area the user dragged
+                    this.TryEndSelection(e.GetPosition(this));
+                    e.Handled = true;
+                }
+            }
+
+            base.OnMouseUp(e);
+        }
+
         protected override void OnMouseLeave(MouseEventArgs e)
         {
             // Cancel selection if mouse leaves while dragging or potential dragging
