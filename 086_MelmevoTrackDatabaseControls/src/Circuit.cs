@@ -42,7 +42,10 @@ namespace Melmevo.TrackDatabaseControls
 
         public int GetHashCode(Circuit obj)
         {
-            return obj.GetHashCode();
+            unchecked
+            {
+                return ((obj.Name?.GetHashCode() ?? 0) * 397) ^ (obj.Country?.GetHashCode() ?? 0);
+            }
         }
     }
 }
