@@ -21,6 +21,8 @@ namespace Melmevo.TrackDatabaseControls
     using Maths = Melmevo.Core.Maths;
     public static class TrackUtilities
     {
+        private static readonly object basePointLock = new object();
+
         private class CircuitData
         {
             public Point TrackSizeMetres { get; }
@@ -204,7 +206,7 @@ namespace Melmevo.TrackDatabaseControls
         /// </summary>
         public static void GetPreview(this Circuit circuit)
         {
-            SplitPoint start = circuit.Splits.FirstOrDefault(s => s.Type == SplitType.StartFinish);
+            SplitPoint start = circuit.Splits.FirstOrDefault(s => s.Type == SplitType.StartFinish) ?? circuit.Splits.FirstOrDefault(s => s.Type == SplitType.Start);
             SplitPoint finish = circuit.Splits.FirstOrDefault(s => s.Type == SplitType.Finish);
             CircuitData circuitData = GetTrackData(LoadCirFile(circuit.Country, circuit.Name), start, finish);
             circuit.Preview = CreatePreviewImage(circuitData);
@@ -216,7 +218,7 @@ namespace Melmevo.TrackDatabaseControls
         /// </summary>
         public static void BackgroundGetPreview(this Circuit circuit, Dispatcher dispatcher)
         {
-            SplitPoint start = circuit.Splits.FirstOrDefault(s => s.Type == SplitType.StartFinish);
+            SplitPoint start = circuit.Splits.FirstOrDefault(s => s.Type == SplitType.StartFinish) ?? circuit.Splits.FirstOrDefault(s => s.Type == SplitType.Start);
             SplitPoint finish = circuit.Splits.FirstOrDefault(s => s.Type == SplitType.Finish);
             CircuitData circuitData = GetTrackData(LoadCirFile(circuit.Country, circuit.Name), start, finish);
 
@@ -440,6 +442,8 @@ namespace Melmevo.TrackDatabaseControls
             // BasePoint is shared global state. The current origin is saved here, replaced with
             // this track's origin for the conversions below, and restored at the end, so other
             // users of BasePoint see no change once this returns.
+            lock (basePointLock)
+            {
             Point basePointCurrent = new Point(BasePoint.Longitude, BasePoint.Latitude);
             BasePoint.Clear();
             // The origin is the track's south-west corner. minimum.Y holds a negated latitude, so
@@ -488,6 +492,7 @@ namespace Melmevo.TrackDatabaseControls
             BasePoint.Calculate(basePointCurrent.Y, basePointCurrent.X);
 
             return new CircuitData(trackSizeMetres, startPosition, finishPosition, trackPosition);
+            }
         }
 
         private static (Point trackSizeMetres, Func<SplitPoint, Point>? splitPointToPoints, Point[] trackPosition) GetDrawnPoints(ParsedData? circuitData)
@@ -506,6 +511,8 @@ namespace Melmevo.TrackDatabaseControls
             }
 
             // This is the same save, replace and restore of the global origin as in GetTrackData.
+            lock (basePointLock)
+            {
             Point basePointCurrent = new Point(BasePoint.Longitude, BasePoint.Latitude);
             BasePoint.Clear();
             BasePoint.Calculate(-minimum.Y, minimum.X);
@@ -527,6 +534,7 @@ namespace Melmevo.TrackDatabaseControls
             BasePoint.Calculate(basePointCurrent.Y, basePointCurrent.X);
 
             return (trackSizeMetres, splitPointToPoints, trackPosition);
+            }
         }
 
         private static Point[] CalculateTrackPositions(MelmevoDataFile.File.Data circuitData, int totalSampleCount, int validSampleCount)
