@@ -90,6 +90,7 @@ namespace Melmevo.VBox.Setup
             set
             {
                 this.brakeTriggerIdentifier = value;
+                this.CheckValue();
                 // Any listener, such as the owning view model's brake trigger handler, copies
                 // every brake trigger field on this notification, so all fields must be set before
                 // it is raised.
