@@ -391,7 +391,10 @@ namespace Melmevo.VBox.Setup
             if (VersionString.StartsWith("DAC0", StringComparison.OrdinalIgnoreCase))
             {
                 // Parse the version number in the EEPROM VersionString.
-                Version.TryParse(VersionString.Substring(VersionString.IndexOf(' ')).TrimEnd('\0'), out version);
+                if (!Version.TryParse(VersionString.Substring(VersionString.IndexOf(' ')).TrimEnd('\0'), out version))
+                {
+                    version = new Version();
+                }
             }
 
             return version;
@@ -427,7 +430,7 @@ namespace Melmevo.VBox.Setup
 
                 // The channel view objects hold copies of the data, so they must be rebuilt after
                 // the model is swapped back.
-                this.CreateChannels();
+                this.CreateChannels(true);
             }
         }
 
@@ -840,6 +843,7 @@ namespace Melmevo.VBox.Setup
         {
             // This runs on a worker thread so that serial waits do not block the UI. Property
             // changes are raised from that thread.
+            IsCalibrationAwaitingResponseFromVBox = true;
             Task.Factory.StartNew(() => this.CalibrateAnalogueChannels());
         }
         
@@ -1097,7 +1101,7 @@ namespace Melmevo.VBox.Setup
                 // takes precedence.
                 ClearCurrentCanChannel(i);
 
-                if (this.channels[i].IsEncrypted)
+                if (this.channels[i].IsEncrypted && this.SupportsEncryptedData)
                 {
                     UpdateEncryptedCanChannels(i);
                 }
