@@ -154,8 +154,8 @@ namespace Melmevo.VBoxFileProcessor.YawRateRotPlugin
         /// <returns>The <see cref="string"/></returns>
         public override string Validate(string propertyName)
         {
-            // An empty property name validates all properties. This branch returns in every case,
-            // so in that case the output name check below is never reached.
+            // An empty property name validates all properties. In that case this branch returns
+            // only on an error, so the output name check below is still reached.
             if (string.IsNullOrEmpty(propertyName) || propertyName == "YawRateChannel")
             {
                 // The error is returned only when data is loaded and the yaw selection came from
@@ -166,7 +166,10 @@ namespace Melmevo.VBoxFileProcessor.YawRateRotPlugin
                     return global::Melmevo.VBoxFileProcessor.Properties.Resources.SelectedChannelNotAvailable;
                 }
 
-                return string.Empty;
+                if (!string.IsNullOrEmpty(propertyName))
+                {
+                    return string.Empty;
+                }
             }
 
             if (string.IsNullOrEmpty(propertyName) || propertyName == "RotChannelName")
@@ -249,7 +252,7 @@ namespace Melmevo.VBoxFileProcessor.YawRateRotPlugin
             // Update the available CAN channels
             ChannelSelections channels = new ChannelSelections();
 
-            foreach (CanChannel canChannel in incomingData.AvailableCanChannels)
+            foreach (CanChannel canChannel in incomingData.AvailableCanChannels ?? Enumerable.Empty<CanChannel>())
             {
                 channels.Add(new ChannelSelection(canChannel.Name, canChannel.Units));
             }
