@@ -624,9 +624,11 @@ namespace Melmevo.VBox.Setup
                     case CalibrationType.PitchRollLevel:
                         {
                             this.PitchRollLevel = 0;
-                            // With no handler set, the conditional invoke yields a null task, and
-                            // awaiting it throws a NullReferenceException.
-                            await this.SetCalibrationData?.Invoke(CalibrationType.PitchRollLevel, 0, this.Calibration);
+                            // With no handler set, only the local value is reset.
+                            if (this.SetCalibrationData != null)
+                            {
+                                await this.SetCalibrationData(CalibrationType.PitchRollLevel, 0, this.Calibration);
+                            }
 
                             break;
                         }
@@ -634,7 +636,10 @@ namespace Melmevo.VBox.Setup
                     case CalibrationType.TrueHeadingAlignment:
                         {
                             this.TrueHeadingAlignment = 0;
-                            await this.SetCalibrationData?.Invoke(CalibrationType.TrueHeadingAlignment, 0, this.Calibration);
+                            if (this.SetCalibrationData != null)
+                            {
+                                await this.SetCalibrationData(CalibrationType.TrueHeadingAlignment, 0, this.Calibration);
+                            }
 
                             break;
                         }
@@ -648,8 +653,8 @@ namespace Melmevo.VBox.Setup
         /// <param name="obj">The obj<see cref="(CalibrationType Calibration, RecordId ModuleId, float CalibrationValue)"/></param>
         private async void OnCalibrationComplete((CalibrationType Calibration, RecordId ModuleId, float CalibrationValue) obj)
         {
-            // The value is stored only for the IMU module's message that matches the running mode,
-            // but the data is sent and the state is reset for every message received.
+            // The value is stored, the data is sent and the state is reset only for the IMU
+            // module's message that matches the running mode.
             if (obj.ModuleId == ChannelKey.RawImuAccelerationX.ModuleId() && obj.Calibration == this.CalibrationMode)
             {
                 switch (this.CalibrationMode)
@@ -666,14 +671,17 @@ namespace Melmevo.VBox.Setup
                             break;
                         }
                 }
+
+                if (this.SetCalibrationData != null)
+                {
+                    await this.SetCalibrationData(obj.Calibration, obj.CalibrationValue, this.Calibration);
+                }
+
+                // The mode is reset before the calibration is cleared, and clearing it disposes the
+                // calibration instance.
+                this.CalibrationMode = CalibrationType.None;
+                this.Calibration = null;
             }
-
-            await this.SetCalibrationData?.Invoke(obj.Calibration, obj.CalibrationValue, this.Calibration);
-
-            // The mode is reset before the calibration is cleared, and clearing it disposes the
-            // calibration instance.
-            this.CalibrationMode = CalibrationType.None;
-            this.Calibration = null;
         }
 
         /// <summary>
