@@ -28,10 +28,10 @@ namespace Melmevo.VBox.Setup
                 }
             }
 
-            // The check runs before isActive is assigned, so the active value from the constructor
-            // is kept even when logging is not allowed.
+            // The check runs before IsActive is assigned, so the active value from the constructor
+            // is applied only when logging is allowed.
             this.CheckIsEnabled();
-            this.isActive = active;
+            this.IsActive = active;
         }
 
         public bool IsActive
