@@ -565,11 +565,11 @@ namespace Melmevo.VBox.Setup
         /// <returns>VIPS External Imu Enabled value.</returns>
         private bool GetVipsExternalImuEnabled()
         {
-            // All three axes must match the built-in values exactly. Any difference in one axis
-            // gives false.
-            return this._model.eeprom.ImuIntegrationSettings.Uwb2Imu.X == VBox4.InternalVipsUwb2Imu.X
+            // All three axes must match the built-in values exactly for the internal IMU. Any
+            // difference in one axis gives true.
+            return !(this._model.eeprom.ImuIntegrationSettings.Uwb2Imu.X == VBox4.InternalVipsUwb2Imu.X
                 && this._model.eeprom.ImuIntegrationSettings.Uwb2Imu.Y == VBox4.InternalVipsUwb2Imu.Y
-                && this._model.eeprom.ImuIntegrationSettings.Uwb2Imu.Z == VBox4.InternalVipsUwb2Imu.Z;
+                && this._model.eeprom.ImuIntegrationSettings.Uwb2Imu.Z == VBox4.InternalVipsUwb2Imu.Z);
         }
 
         private void Modules_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
