@@ -395,7 +395,7 @@ namespace Melmevo.VBox.Setup
             // DefaultIfEmpty stops FirstOrDefault from failing on an empty list; the first byte of
             // the module info holds the record ID. When nothing matches, Item1 is null and the
             // method returns false.
-            var requiredModule = modulesSaved.DefaultIfEmpty((null, null)).FirstOrDefault(m => m.Item1[0] == (int)requiredId);
+            var requiredModule = modulesSaved.DefaultIfEmpty((null, null)).FirstOrDefault(m => m.Item1 != null && m.Item1[0] == (int)requiredId);
             if (requiredModule.Item1 != null)
             {
                 // A saved module with no channels returns false and sets no error.
