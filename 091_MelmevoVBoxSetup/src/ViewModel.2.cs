@@ -410,7 +410,7 @@ namespace Melmevo.VBox.Setup
                         this.DisableCanId(recordId: 787, byteSwap: false);
                     }
 
-                    this.VBoxCan.ShowHideOutput(new List<uint> { 0x313 }, this.ShowCanTxId313, true);
+                    this.VBoxCan?.ShowHideOutput(new List<uint> { 0x313 }, this.ShowCanTxId313, true);
 
                     // The eeprom write runs off the UI thread so the window does not freeze. It
                     // still runs when update holds only the DantConfig block.
