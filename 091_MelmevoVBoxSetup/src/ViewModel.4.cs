@@ -144,10 +144,10 @@ namespace Melmevo.VBox.Setup
                                 
                             });
                     }
-                    else if (PageOpenedFrom == "localcoordinates")
+                    else if (PageOpenedFrom == "localcoordinates" && IsSurveyingLocalDatum)
                     {
-                        // Opening from the local coordinates page always ends a survey, so
-                        // LocalDatumSurveyData must be set here or Dispose will fail.
+                        // Opening from the local coordinates page ends a running survey; when none
+                        // is running, the branch below starts one.
                         CancelSurveyMode();
                     }
                     else
@@ -193,7 +193,8 @@ namespace Melmevo.VBox.Setup
 
         private void OnCalibrationModeChanged((CalibrationType from, CalibrationType to) mode)
         {
-            // Stores the mode being left, not the mode entered.
+            // Stores the mode being entered: the sender (DualAntennaSettings) puts the new mode
+            // first, so it arrives in the first item.
             CalibrationMode = mode.from;
         }
 
