@@ -412,7 +412,7 @@ namespace Melmevo.VBox.Setup
 		{
 			OldKalmanFilterSettings = new KalmanFilterAlignSettings(_model.eeprom.ImuIntegrationSettings.RoofMount != 0,
 				_model.eeprom.ImuIntegrationSettings.AbdSmoothing != 0,
-				true, KalmanFilter.ImuLeverArmCorrection, KalmanFilter.RoofMountOptions.LeverArmOffset);
+				IsAdasUnit || KalmanFilter.RoofMountOptions.IsAdasLowDynamicsMode, KalmanFilter.ImuLeverArmCorrection, KalmanFilter.RoofMountOptions.LeverArmOffset);
 		}
 
 		private bool LeverArmOffsetsChanged(ImuLeverArmOffsets value1, ImuLeverArmOffsets value2)
