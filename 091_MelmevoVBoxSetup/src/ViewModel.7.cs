@@ -289,7 +289,7 @@ namespace Melmevo.VBox.Setup
         {
             // External channels are switched off first so any channel absent from the file ends up
             // neither logged nor sent.
-            Modules.Where(m => m.VbbId.IsExternalModule() && m.Channels?.Count != 0)
+            Modules.Where(m => m.VbbId.IsExternalModule() && m.Channels?.Count > 0)
                    .ForEach(m =>
                     {
                         m.Channels.ForEach(c =>
@@ -326,8 +326,9 @@ namespace Melmevo.VBox.Setup
                     case RecordId.SensorInputModule:
                         var foundModule = Modules.FirstOrDefault(m => (int)m.VbbId == module.moduleId[0]);
                         // An IMU or sensor input entry is restored only when the matching module
-                        // exists, is an IMU and was found; otherwise it is skipped without error.
-                        if (foundModule == null || foundModule.VbbId != RecordId.Imu || foundModule.NotFound) continue;
+                        // exists, is an IMU or sensor input module and was found; otherwise it is
+                        // skipped without error.
+                        if (foundModule == null || (foundModule.VbbId != RecordId.Imu && foundModule.VbbId != RecordId.SensorInputModule) || foundModule.NotFound) continue;
                         mayContinue = SetChannelInformation(rsfModules, (RecordId)module.moduleId[0], ChannelRequests.Reset, ref errorMsg);
                         break;
                     default:
