@@ -226,13 +226,23 @@ namespace Melmevo.VBox.Setup
                             // finishes.
                             Task.Factory.StartNew(() =>
                             {
-                                UpdateEepromAndRefreshCanModules(update);
-                                Gps.CheckForChanges();
-                                if (isKalmanFilterInitialised && KalmanFilter.IsImuInUse && !IsImuKalmanFilterInitialised())
+                                try
                                 {
-                                    InformUserKalmanFilterHasBeenReset();
+                                    UpdateEepromAndRefreshCanModules(update);
+                                    Gps.CheckForChanges();
+                                    if (isKalmanFilterInitialised && KalmanFilter.IsImuInUse && !IsImuKalmanFilterInitialised())
+                                    {
+                                        InformUserKalmanFilterHasBeenReset();
+                                    }
                                 }
-                                IsBusy = false;
+                                catch (Exception ex)
+                                {
+                                    ShowMessageBoxAlwaysOnTop(ex.Message, Properties.BaseModulesResources.Warning, MessageBoxButton.OK, MessageBoxImage.Error);
+                                }
+                                finally
+                                {
+                                    IsBusy = false;
+                                }
                             });
                         }
                         else if (string.Equals(e.PropertyName, nameof(KalmanFilter.ImuLeverArmCorrection)))
