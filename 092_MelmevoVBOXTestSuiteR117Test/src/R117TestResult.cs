@@ -183,9 +183,12 @@ namespace Melmevo.VBOXTestSuite.R117Test
             if (iTestResult is TestResult result && (result.LineResults != null) && (result.LineResults.Any()))
             {
                 // Only the line result whose description ends in "LineAtMicrophone" is used. If
-                // none matches, null is passed on, and the null line is then dereferenced in
-                // MicrophoneLineResultReceived.
-                MicrophoneLineResultReceived(result.LineResults.FirstOrDefault(r => r.Description.EndsWith("LineAtMicrophone")));
+                // none matches, the microphone-line values are left unset.
+                var microphoneLine = result.LineResults.FirstOrDefault(r => r.Description.EndsWith("LineAtMicrophone"));
+                if (microphoneLine.RequiredChannels != null)
+                {
+                    MicrophoneLineResultReceived(microphoneLine);
+                }
             }
 
             if (!(parent.Parent.MySetting is R117Settings settings)) { return; }
