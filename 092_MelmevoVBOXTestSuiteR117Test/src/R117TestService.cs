@@ -144,8 +144,8 @@ namespace Melmevo.VBOXTestSuite.R117Test
             var vbar = items.Average(x => Math.Log10(x.Item3 / referenceSpeed));
 
             // Slope of level against speed, as sum((v - vbar)(L - lbar)) / sum((v - vbar)^2). The
-            // speeds here are raw km/h values, not their logarithms.
-            var a = items.Sum(x => (x.Item3 - vbar) * (x.Item4 - lbar)) / items.Sum(x => Math.Pow(x.Item3 - vbar, 2));
+            // speeds here are log10(v / referenceSpeed), matching vbar.
+            var a = items.Sum(x => (Math.Log10(x.Item3 / referenceSpeed) - vbar) * (x.Item4 - lbar)) / items.Sum(x => Math.Pow(Math.Log10(x.Item3 / referenceSpeed) - vbar, 2));
 
             // Level at the reference speed, where the log speed term is zero. For example lbar =
             // 72.0, a = 0.5 and vbar = 0.02 give lr = 71.99.
@@ -166,15 +166,16 @@ namespace Melmevo.VBOXTestSuite.R117Test
                 for (var index = 0; index < items.Count; index++)
                 {
                     var x = items[index];
-                    // A missing surface temperature gives a delta equal to the reference
-                    // temperature itself, not zero.
-                    var deltaTemperature = referenceTemperature - x.Item5 ?? referenceTemperature;
+                    // A missing surface temperature gives a delta of zero.
+                    var deltaTemperature = referenceTemperature - (x.Item5 ?? referenceTemperature);
                     x.Item4 = x.Item4 + tyreClass.TemperatureCorrectionCoefficient(deltaTemperature) * deltaTemperature;
                     items[index] = x;
                 }
-                // In this branch the result is the mean of the corrected levels, so lr is not used
-                // and CorrectionCoefficient stays 0.
-                temperatureCorrectedValue = items.Average(x => x.Item4);
+                // In this branch the result is the regression of the corrected levels at the
+                // reference speed, and CorrectionCoefficient stays 0.
+                var correctedLbar = items.Average(x => x.Item4);
+                var correctedA = items.Sum(x => (Math.Log10(x.Item3 / referenceSpeed) - vbar) * (x.Item4 - correctedLbar)) / items.Sum(x => Math.Pow(Math.Log10(x.Item3 / referenceSpeed) - vbar, 2));
+                temperatureCorrectedValue = correctedLbar - correctedA * vbar;
             }
             else
             {
