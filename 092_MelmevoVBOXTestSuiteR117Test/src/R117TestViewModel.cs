@@ -333,6 +333,10 @@ namespace Melmevo.VBOXTestSuite.R117Test
                                 .Where(x => x.Microphone2MaximumSoundPressureLevel.HasValue && x.Microphone2MaximumSoundPressureLevel.Value > 0)
                                 .Select(x => (x.Run, 2, Math.Round(x.SpeedAtMicrophone ?? 0, 1), Math.Round((double)(x.Microphone2MaximumSoundPressureLevel ?? 0), 1), x.TestSurfaceTemperature))
                                 .ToList());
+            if (!items.Any())
+            {
+                return null;
+            }
 
             // These lines fit L = lr + a * log10(v / vref) by least squares over every microphone
             // reading. Vbar is the mean of log10(v / vref), and a is the slope, the covariance
@@ -356,7 +360,7 @@ namespace Melmevo.VBOXTestSuite.R117Test
             double temperatureCorrectedValue = 0;
 
             // When surface temperatures across the selected runs spread more than 5 degrees, each
-            // reading is corrected on its own and the results averaged. Otherwise one correction
+            // reading is corrected on its own and the speed fit is repeated on them. Otherwise one correction
             // from the mean temperature is applied to lr. A run with no surface temperature counts
             // as 0 in this spread test.
             if (maxtemp - mintemp > 5)
@@ -374,7 +378,9 @@ namespace Melmevo.VBOXTestSuite.R117Test
                 }
                 // In this branch the correction coefficient stays 0 in the report, because each
                 // reading used its own coefficient.
-                temperatureCorrectedValue = items.Average(x => x.NoiseLevel);
+                double correctedLbar = items.Average(x => x.NoiseLevel);
+                double correctedA = items.Sum(x => (Math.Log10(x.VehicleSpeed / referenceSpeed) - vbar) * (x.NoiseLevel - correctedLbar)) / items.Sum(x => Math.Pow(Math.Log10(x.VehicleSpeed / referenceSpeed) - vbar, 2));
+                temperatureCorrectedValue = correctedLbar - correctedA * vbar;
             }
             else
             {
