@@ -388,7 +388,7 @@ namespace Melmevo.VBOXTestSuite.R117Test.Serialization
 						new XElement(XName.Get($"{{{defaultNamespace}}}{QueryElementName}"),
 							new XElement(XName.Get($"{{{defaultNamespace}}}{DatasourceNameElementName}"), tempName),
 							new XElement(XName.Get($"{{{defaultNamespace}}}{CommandTextElementName}"), "placeholder")),
-						new XElement(XName.Get($"{{{reportDesignerNamespace}}}{FieldsElementName}"), "placeholder"));
+						new XElement(XName.Get($"{{{defaultNamespace}}}{FieldsElementName}"), "placeholder"));
 
 					targetDatasets.Add(dset);
 				}
