@@ -80,7 +80,7 @@ namespace Melmevo.VBOXTestSuite.R117Test.Serialization
 			// element cannot hold the same attribute twice.
 			foreach (var propertyInfo in _adaptee.GetType().GetProperties().OrderBy(x => x.Name).ToList())
 			{
-				if (attributeNames.Contains(propertyInfo.Name))
+				if (propertyInfo.GetIndexParameters().Length > 0 || attributeNames.Contains(propertyInfo.Name))
 				{
 					continue;
 				}
