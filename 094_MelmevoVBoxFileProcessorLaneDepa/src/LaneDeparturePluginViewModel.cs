@@ -944,7 +944,7 @@ namespace Melmevo.VBoxFileProcessor.LaneDeparturePlugin
                                         if (distanceToStop.Value == 0)
                                         {
                                             MelmevoChannel angleToStop = sample.CanChannels.Channels.FirstOrDefault(c => c.Name == AngleChannelStop);
-                                            if (angleToStop.Value == 0)
+                                            if (angleToStop == null || angleToStop.Value == 0)
                                             {
                                                 channel.Value = value.Value;
                                             }
@@ -1130,7 +1130,7 @@ namespace Melmevo.VBoxFileProcessor.LaneDeparturePlugin
                                             {
                                                 MelmevoChannel angleToNearestLane = sample.CanChannels.Channels.FirstOrDefault(c => c.Name == AngleChannelLeft);
 
-                                                if (angleToNearestLane.Value == 0)
+                                                if (angleToNearestLane == null || angleToNearestLane.Value == 0)
                                                 {
                                                     channel.Value = value.Value;
                                                 }
@@ -1161,7 +1161,7 @@ namespace Melmevo.VBoxFileProcessor.LaneDeparturePlugin
                                             if (distanceToNearestLane.Value == 0)
                                             {
                                                 MelmevoChannel angleToNearestLane = sample.CanChannels.Channels.FirstOrDefault(c => c.Name == AngleChannelRight);
-                                                if (angleToNearestLane.Value == 0)
+                                                if (angleToNearestLane == null || angleToNearestLane.Value == 0)
                                                 {
                                                     channel.Value = value.Value;
                                                 }
