@@ -171,7 +171,7 @@ namespace Melmevo.VBoxFileProcessor.AppendVboPlugin
         // masterIndex on or fewer than MinimumFiles are usable. For example, with 5 logs and
         // masterIndex 4, only 1 log remains, so the error is set.
         isMaster = Okay.Contains(work[masterIndex]);
-        if (!isMaster)
+        if (!isMaster && masterIndex + 1 < work.Count)
         {
           // Try next master.
           masterIndex++;
@@ -234,7 +234,7 @@ namespace Melmevo.VBoxFileProcessor.AppendVboPlugin
       }
 
       string[] videoExtensions = { "avi", "mp4" };
-      StreamReader streamReader = File.OpenText(filename);
+      using StreamReader streamReader = File.OpenText(filename);
       string line = string.Empty;
       int indexIndex = -1;
       int timeIndex = -1;
@@ -266,8 +266,8 @@ namespace Melmevo.VBoxFileProcessor.AppendVboPlugin
         }
       }
 
-      // Without either video column there is nothing to check, so the result stays empty.
-      if (indexIndex == -1 && timeIndex == -1)
+      // Without the video file-index column there is nothing to check, so the result stays empty.
+      if (indexIndex == -1)
       {
         return result;
       }
