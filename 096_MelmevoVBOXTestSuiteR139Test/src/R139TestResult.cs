@@ -126,7 +126,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
             var gnssRecordsInTestRegion = this.GetGNSSRecordsInTestRange(new List<SessionChannelInfo> { forceChannel, decelChannel });
             // Finds the first record, in time order, whose force reaches the maximum found from
             // the start of the test. This is used as the moment the peak force was reached.
-            var maxForceOrBrakeReachedRecord = gnssRecordsInTestRegion.Find(c => c.GetChannelValueFromAnyGroup(forceChannel).Value >= maxpedalForce);
+            var maxForceOrBrakeReachedRecord = gnssRecordsInTestRegion.Find(c => c.GetChannelValueFromAnyGroup(forceChannel) >= maxpedalForce);
 
             if (maxForceOrBrakeReachedRecord != null)
             {
