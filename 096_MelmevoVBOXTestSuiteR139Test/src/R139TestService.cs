@@ -80,11 +80,10 @@ namespace Melmevo.VBOXTestSuite.R139Test
 		protected override string OverallTestSummary(R139VM plugin, string sessionKey, SessionDataBase sessionData, List<TestResult> allCompletedTests)
 		{
 			R139SessionData data = sessionData as R139SessionData;
-			// This runs before the null check on data, so sessionData that is not an
-			// R139SessionData reaches ComputeAssessmentResults as null.
-			ComputeAssessmentResults(plugin, data, allCompletedTests);
 			if (data != null)
 			{
+				// This runs only when sessionData is an R139SessionData.
+				ComputeAssessmentResults(plugin, data, allCompletedTests);
 				var setting = plugin.MySetting as R139Settings;
 				string baeSummary = string.Empty;
 				if (data.aABS != null)
@@ -263,8 +262,12 @@ namespace Melmevo.VBOXTestSuite.R139Test
 					plugin.AvgMafCurve.Add((sessiondata.SessionName , avgatmafArray));
 				}
 				avgatmafArray.AddRange(averagedAtEachSpeedAtStart);
-				// Max throws when no start value had all five runs, which happens when the
-				// selected curves share no common grid points.
+				// When no start value had all five runs, which happens when the selected curves
+				// share no common grid points, the values stay unset.
+				if (averagedAtEachSpeedAtStart.Count == 0)
+				{
+					return;
+				}
 				double aMax = averagedAtEachSpeedAtStart.Max(c=>c._decel);
 				double nintyPercerntofdecel = aMax * 0.90;
 				// Never empty, because the point equal to aMax is always above 90% of it when aMax
