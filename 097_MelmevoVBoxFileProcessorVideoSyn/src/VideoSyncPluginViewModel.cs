@@ -450,7 +450,7 @@ namespace Melmevo.VBoxFileProcessor.VideoSyncPlugin
                     VBOFile file = Files.Cast<VBOFile>().First();
                     if (multipleFile?.FileInfos != null && multipleFile.FileInfos.Any())
                     {
-                        foreach (var fileInfo in multipleFile.FileInfos)
+                        foreach (var fileInfo in multipleFile.FileInfos.Where(c => string.IsNullOrEmpty(c.AviFileBase)))
                         {
                             fileInfo.AviFileBase = file.AviFileBaseName;
                             fileInfo.AviFileExt = file.AviFileExtension;
