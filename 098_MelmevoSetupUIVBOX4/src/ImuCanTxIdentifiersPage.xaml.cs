@@ -33,10 +33,10 @@ namespace Melmevo.SetupUI.VBOX4
                 && (allModules = values[1] as IList<IVBoxApiModule>) is not null
                 && allModules?.Count > 0)
             {
-                // The list must contain a module with this id, because First throws when none
-                // matches.
-                IVBoxApiModule mod = allModules.First(m => m.VbbId == imuId);
-                return $"{imuId.GetDescription(mod.UnitType)}{FormatSerialSuffix(mod)}";
+                // When no module in the list has this id, the result is "N/A".
+                IVBoxApiModule mod = allModules.FirstOrDefault(m => m.VbbId == imuId);
+                if (mod is not null)
+                    return $"{imuId.GetDescription(mod.UnitType)}{FormatSerialSuffix(mod)}";
             }
             return "N/A";
         }
