@@ -117,6 +117,8 @@ namespace Melmevo.SetupUI.VBOX4
 
                 if (e.NewValue is ImuLeverArmOffsets newValue)
                     newValue.PropertyChanged += imuImage.ImuLeverArmOffsetPropertyChanged;
+
+                imuImage.UpdatePoints();
             }
         }
 
@@ -129,6 +131,8 @@ namespace Melmevo.SetupUI.VBOX4
 
                 if (e.NewValue is ImuLeverArmOffsets newValue)
                     newValue.PropertyChanged += imuImage.ImuLeverArmOffsetPropertyChanged;
+
+                imuImage.UpdatePoints();
             }
         }
 
@@ -141,6 +145,8 @@ namespace Melmevo.SetupUI.VBOX4
 
                 if (e.NewValue is ImuLeverArmOffsets newValue)
                     newValue.PropertyChanged += imuImage.ImuLeverArmOffsetPropertyChanged;
+
+                imuImage.UpdatePoints();
             }
         }
 
