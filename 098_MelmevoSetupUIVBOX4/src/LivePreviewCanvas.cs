@@ -156,11 +156,11 @@ namespace Melmevo.SetupUI.VBOX4
 
             // Ensure we have enough buffer space around the points because DrawLine() seems to draw outside of them
             // (handle the case where there is only one point)
-            double bufferX = points.Count < 2 ? 5 : (maxX - minX) / 2;
+            double bufferX = points.Count < 2 || maxX == minX ? 5 : (maxX - minX) / 2;
             maxX += bufferX;
             minX -= bufferX;
 
-            double bufferY = points.Count < 2 ? 5 : (maxY - minY) / 2;
+            double bufferY = points.Count < 2 || maxY == minY ? 5 : (maxY - minY) / 2;
             maxY += bufferY;
             minY -= bufferY;
 
