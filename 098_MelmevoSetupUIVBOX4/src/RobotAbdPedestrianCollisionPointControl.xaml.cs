@@ -72,6 +72,7 @@ namespace Melmevo.SetupUI.VBOX4
                 {
                     newValue.PropertyChanged += control.CollisionPointPropertyChanged;
                 }
+                control.UpdatePoints();
             }
         }
 
