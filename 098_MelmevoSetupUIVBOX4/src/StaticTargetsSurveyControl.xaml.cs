@@ -99,8 +99,8 @@ namespace Melmevo.SetupUI.VBOX4
             GifRepeatTimer.Stop();
             Dispatcher.Invoke(() =>
             {
-                GifController.GotoFrame(0);
-                GifController.Play();
+                GifController?.GotoFrame(0);
+                GifController?.Play();
             });
         }
         #endregion
