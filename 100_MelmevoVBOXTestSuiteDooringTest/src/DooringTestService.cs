@@ -586,9 +586,9 @@ namespace Melmevo.VBOXTestSuite.DooringTest
             {
                 value = RetrieveChannelValue("HapticStatusChannel");
 
-                // Unlike the other alert gauges, this compares the already-thresholded 0 or 1
-                // status against the haptic lower bound rather than against 1.
-                if (value > dooringSettings.HapticLowerBound)
+                // Like the other alert gauges, this compares the already-thresholded 0 or 1
+                // status against 1.
+                if (value.Value.Compare(1) == ValueIs.Equal)
                 {
                     return GetResource("StateOn");
                 }
