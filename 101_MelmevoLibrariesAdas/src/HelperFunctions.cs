@@ -399,7 +399,7 @@ namespace Melmevo.Libraries.Adas
 
                 // Midpoint in all three axes: first-lane point (N 10, E 4) and nearest point (N
                 // 12, E 6) give (N 11, E 5).
-                var avgPoint = new LocalTangentPlane((firstlanept.North + values.nearestpoint.Y) / 2, (firstlanept.East + values.nearestpoint.X) / 2, (firstlanept.Down + values.nearestpoint.Z) / 2);
+                var avgPoint = new LocalTangentPlane((firstlanept.North + nearestpt.Y) / 2, (firstlanept.East + nearestpt.X) / 2, (firstlanept.Down + nearestpt.Z) / 2);
 
                 averagePoints.Add(avgPoint);
             }
@@ -469,7 +469,7 @@ namespace Melmevo.Libraries.Adas
                 vbb.GpsGroup.GetChannelValueAsDouble(vbb, gpsRecord, channel) : (double?)null;
 
             VbbFile.ChannelDefinition getChannelDefinition(VbbFile.GroupRecord gpsRecord, ushort channelId) =>
-                vbb.GpsGroup.Channels.First(c => c.Channel.Id == channelId)?.Channel;
+                vbb.GpsGroup.Channels.FirstOrDefault(c => c.Channel.Id == channelId)?.Channel;
         }
 
         /// <summary>
