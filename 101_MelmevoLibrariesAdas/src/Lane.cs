@@ -928,14 +928,15 @@ namespace Melmevo.Libraries.Adas
             if (args.ParsedData != null && args.ParsedData.Data != null)
             {
                 isvbc = false;
-                samplesCount = args.ParsedData.Data.UtcTime.Count;
+                samplesCount = args.ParsedData.Data.UtcTime?.Count ?? 0;
                 parsedData = args.ParsedData;
                 PropertyChanged.Raise(this, "CanSmooth");
                 this.LoadLaneData();
-                if (waitForFileLoad != null)
-                {
-                    waitForFileLoad.Set();
-                }
+            }
+
+            if (waitForFileLoad != null)
+            {
+                waitForFileLoad.Set();
             }
         }
 
