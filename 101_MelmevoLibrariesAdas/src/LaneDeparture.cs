@@ -38,6 +38,13 @@ namespace Melmevo.Libraries.Adas
         private double? previousTtc;
 
         /// <summary>
+        /// Previous distance and crossing time for the right-side offset of the two-offset
+        /// overload; both are null before the first such call.
+        /// </summary>
+        private double? previousRightDistance;
+        private double? previousRightTtc;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="LaneDeparture"/> class using a specified reference, lane type, Smoothing distance and Minimum speed threshold.
         /// </summary>
         /// <param name="reference">The reference geodetic.</param>
@@ -104,9 +111,17 @@ namespace Melmevo.Libraries.Adas
                     trueHeading = laneDepartureData.VehicleHeading;
                 }
 
-                // This second call also updates the stored previous distance and time, so the
-                // history moves forward twice per sample.
+                // The right side keeps its own previous distance and time, swapped in around this
+                // call.
+                double? leftPreviousDistance = this.previousDistance;
+                double? leftPreviousTtc = this.previousTtc;
+                this.previousDistance = this.previousRightDistance;
+                this.previousTtc = this.previousRightTtc;
                 additionalLane = this.GetData(vehiclePosition, new List<Point>() { VehicleRightOffsetMeters }, speedKilometresPerHour, distanceInMetres, trueHeading, normalHeading, calculationMode, extendLaneIfNecessaryForPerpendicularDistance);
+                this.previousRightDistance = this.previousDistance;
+                this.previousRightTtc = this.previousTtc;
+                this.previousDistance = leftPreviousDistance;
+                this.previousTtc = leftPreviousTtc;
             }
             else
             {

@@ -68,6 +68,23 @@ namespace Melmevo.Tests.Adas
         }
 
         [Fact]
+        public void LaneDepartureOfBothMeasuringPoints_ApproachingTheLine_GivesAPositiveCrossingTimeOnEachSide()
+        {
+            // The lane departure plug-in's left and right measuring points: the vehicle 5 m east of
+            // the line, 0.9 m either side of the antenna, drifting towards the line at 350 degrees.
+            var departure = new LaneDeparture(Reference, NorthLane(), LaneType.Lane);
+            ILaneDepartureResult left = null, right = null;
+            for (int i = 0; i < 3; i++)
+            {
+                var position = new LocalTangentPlane(20 + (i * 0.985), 5 - (i * 0.174), 0);
+                left = departure.GetData(position, new Point(0, -0.9), new Point(0, 0.9), 36, i, 350, 0, LaneSeperationCalculationMode.ShortestDistance, out right);
+            }
+
+            Assert.True(left.TimeToCross > 0, left.TimeToCross.ToString());
+            Assert.True(right.TimeToCross > 0, right.TimeToCross.ToString());
+        }
+
+        [Fact]
         public void AverageLaneLiesBetweenTwoParallelLanes()
         {
             var east = NorthLane().Select(p => new LocalTangentPlane(p.North, 4, 2)).ToList();
