@@ -42,8 +42,8 @@ namespace Melmevo.Libraries.Adas
         /// <param name="heightMetres">Heights in metres.</param>
         public Ldws(Geodetic reference, List<LatitudeMinutes> latitudeMinutes, List<LongitudeMinutes> longitudeMinutes, List<DistanceMetres> heightMetres)
         {
-            // This overload checks that the three lists are non-null and of equal length, but it
-            // has no null check on the reference and no minimum point count.
+            // This overload checks that the three lists are non-null, of equal length and hold at
+            // least two samples, but it has no null check on the reference.
             this.SetTrack(reference, latitudeMinutes, longitudeMinutes, heightMetres);
         }
 
@@ -289,7 +289,7 @@ namespace Melmevo.Libraries.Adas
         /// <returns>The moved position.</returns>
         internal static LocalTangentPlane MoveVehicle(LocalTangentPlane vehiclePosition, Point offsetMetres, double vehicleAngle)
         {
-            // A zero offset returns early; this also avoids the 0/0 inside Atan.
+            // A zero offset returns early.
             if (offsetMetres.X == 0 && offsetMetres.Y == 0)
             {
                 return vehiclePosition;
@@ -298,9 +298,9 @@ namespace Melmevo.Libraries.Adas
             // Y is negated so the offset angle is measured the same way as the heading. The Point
             // is a copy, so the caller's value does not change.
             offsetMetres.Y *= -1;
-            // Atan only covers -90..90 degrees, so offsets with a negative X end up pointing the
-            // same way as the matching positive X.
-            double angle = vehicleAngle - Melmevo.Core.Maths.RadianToDegree(Math.Atan(offsetMetres.Y / offsetMetres.X));
+            // Atan2 covers the full -180..180 degrees, so offsets with a negative X point the
+            // opposite way from the matching positive X.
+            double angle = vehicleAngle - Melmevo.Core.Maths.RadianToDegree(Math.Atan2(offsetMetres.Y, offsetMetres.X));
             if (angle > 360)
             {
                 angle -= 360;
@@ -520,6 +520,7 @@ namespace Melmevo.Libraries.Adas
                 // If the right neighbour also misses, the indices go back to where they were so
                 // the left check starts from the nearest pair.
                 CanShiftLeft(ref point1Index, ref point2Index);
+                intersectionPoint = GetInteresctionPoint(vehiclePosition, this.laneData[point1Index], this.laneData[point2Index]);
             }
 
             // After a failed right shift the indices were restored, so this shift is one place
@@ -533,6 +534,7 @@ namespace Melmevo.Libraries.Adas
                 }
 
                 CanShiftRight(lastIndex, ref point1Index, ref point2Index);
+                intersectionPoint = GetInteresctionPoint(vehiclePosition, this.laneData[point1Index], this.laneData[point2Index]);
             }
 
             // At either end of the lane, the projection onto the end segment is kept even though
@@ -567,6 +569,11 @@ namespace Melmevo.Libraries.Adas
             if (latitudeMinutes.Count != longitudeMinutes.Count || latitudeMinutes.Count != heightMetres.Count)
             {
                 throw new ArgumentException("latitudeMinutes, longitudeMinutes and heightMetres must contain the same number of samples");
+            }
+
+            if (latitudeMinutes.Count < 2)
+            {
+                throw new ArgumentException("LaneData must have two or more points.");
             }
 
             this.referenceAsEcef = reference.ToEcef();
