@@ -57,7 +57,7 @@ namespace Melmevo.Libraries.Adas
 
             // Returns null when every departure list is null or empty, or when there are no
             // defined lanes or corners.
-            if (laneDepartures.TrueForAll(d => d == null) || laneDepartures.TrueForAll(d => !d.Any())
+            if (laneDepartures.TrueForAll(d => d == null || !d.Any())
                 || !lanes.Any() || corners == null || !corners.Any())
             {
                 // Invalid array count - Cannot use this data.
@@ -103,7 +103,7 @@ namespace Melmevo.Libraries.Adas
                     int index = ldI.i;
 
                     var ld = laneDepartures[index];
-                    if (index <= upperBound && ld.Any())
+                    if (index <= upperBound && ld != null && ld.Any())
                     {
                         // corner.i is index of corner in the display so is used to ensure all vehicle corners result in a measurement.
                         tempLanes[index] = ld[corner.i].GetData(position.Value, new List<Point> { corner.c }, speedValue, bestHeading, options.CalculationMode, false);
@@ -114,7 +114,7 @@ namespace Melmevo.Libraries.Adas
                 if (options.MeasureToAllSides)
                 {
                     // This option measures the vehicle to all sides of the lanes
-                    foreach (var res in tempLanes.Where(l => l != null).Select((l, i) => (l, i)))
+                    foreach (var res in tempLanes.Select((l, i) => (l, i)).Where(r => r.l != null))
                     {
                         var result = res.l;
                         var index = res.i;
@@ -179,6 +179,11 @@ namespace Melmevo.Libraries.Adas
                     for (var laneIndex = 0; laneIndex < lanes.Count; laneIndex++)
                     {
                         // Don't loop through tempLanes as this will be a partial load and index may not equal overall index.
+                        if (tempLanes[laneIndex] == null)
+                        {
+                            continue;
+                        }
+
                         var angle = tempLanes[laneIndex].Angle;
                         sample.SetCanChannel(string.Format(options.AngleBetweenVehicleAndLaneChannelNameFormat, lanes[laneIndex].Id), angle, "degrees");
                     }
