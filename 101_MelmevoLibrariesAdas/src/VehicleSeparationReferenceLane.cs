@@ -20,7 +20,7 @@ namespace Melmevo.Libraries.Adas
         { }
 
         /// <summary>
-        /// The heading argument is not stored. Heading stays zero unless set through the property.
+        /// The heading argument is stored as Heading.
         /// </summary>
         public VehicleSeparationReferenceLane(double heading, Geodetic[] lane)
         {
@@ -29,6 +29,7 @@ namespace Melmevo.Libraries.Adas
                 throw new ArgumentException("lane must contain two points.");
             }
             this.IsConfigured = false;
+            this.heading = heading;
             this.lane = lane;
         }
 

@@ -85,6 +85,34 @@ namespace Melmevo.Tests.Adas
         }
 
         [Fact]
+        public void StaticTargetAheadAcrossTheReferenceLane_GivesItsRangeAsTheLateralDifference()
+        {
+            // The subject's file comments give an east-west reference lane (bearing 90); the post
+            // straight ahead to the north is then wholly across the lane from the subject.
+            var comments = new Melmevo.FileRoutines.MelmevoDataFile.File.Section("comments", new List<string>
+            {
+                "ADAS mode : subject",
+                "Reference lane point 1 : {0.9075712 -0.0174533 100}",
+                "Reference lane point 2 : {0.9075712 -0.0174433 100}",
+                "Reference lane bearing : 90",
+            });
+            var separation = new VehicleSeparation(comments, null, false, false, null, 1, 0);
+            var target = new StaticPoint("post");
+            var targetPosition = new LocalTangentPlane(60, 0, 0).ToGeodetic(Reference);
+            target.Latitude = targetPosition.Latitude * 180 / Math.PI;
+            target.Longitude = targetPosition.Longitude * 180 / Math.PI;
+            target.Height = targetPosition.Altitude;
+
+            IVehicleSeparationResult result = null;
+            for (int i = 0; i <= 30; i++)
+            {
+                result = separation.GetData(SampleAt(i, i * 1.0), new List<Point> { new Point(0, 0) }, target);
+            }
+
+            Assert.Equal(30.0, Math.Abs(result.Range.LateralDifference), 1);
+        }
+
+        [Fact]
         public void AverageLaneLiesBetweenTwoParallelLanes()
         {
             var east = NorthLane().Select(p => new LocalTangentPlane(p.North, 4, 2)).ToList();
