@@ -3,6 +3,7 @@ using File = Melmevo.FileRoutines.MelmevoDataFile.File;
 using Melmevo.Geodetics;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 
@@ -60,8 +61,8 @@ namespace Melmevo.Libraries.Adas
 
         /// <summary>
         /// Expects the text between braces as "lat lon alt" separated by single spaces. Returns
-        /// null for "NOT SET", for fewer than three items or for an unparsable number. A line with
-        /// no closing brace makes Substring throw.
+        /// null for "NOT SET", for fewer than three items, for an unparsable number or for a line
+        /// with no closing brace.
         /// </summary>
         private static Geodetic? ExtractReferenceLanePoint(string line)
         {
@@ -70,9 +71,13 @@ namespace Melmevo.Libraries.Adas
             if (!line.Contains("NOT SET"))
             {
                 line = line.Substring(line.IndexOf('{') + 1);
+                if (line.IndexOf('}') < 0)
+                {
+                    return geodetic;
+                }
                 line = line.Substring(0, line.IndexOf('}'));
                 string[] items = line.Split(' ');
-                if (items.Length >= 3 && float.TryParse(items[0], out float lat) && float.TryParse(items[1], out float lon) && float.TryParse(items[2], out float alt))
+                if (items.Length >= 3 && double.TryParse(items[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double lat) && double.TryParse(items[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double lon) && double.TryParse(items[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double alt))
                 {
                     geodetic = new Geodetic(lat, lon, alt);
                 }
@@ -87,9 +92,13 @@ namespace Melmevo.Libraries.Adas
         {
             VehicleSeparationOffset vehicleSeparationOffset = new VehicleSeparationOffset(0, 0);
             line = line.Substring(line.IndexOf('{') + 1);
+            if (line.IndexOf('}') < 0)
+            {
+                return vehicleSeparationOffset;
+            }
             line = line.Substring(0, line.IndexOf('}'));
             string[] items = line.Split(' ');
-            if (items.Length >= 2 && float.TryParse(items[0], out float xOffset) && float.TryParse(items[1], out float yOffset))
+            if (items.Length >= 2 && float.TryParse(items[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float xOffset) && float.TryParse(items[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float yOffset))
             {
                 // A parsed zero is replaced by 1e-15, so a parsed offset is never exactly zero.
                 // Only the failed-parse default stays at exactly zero. Note the swap: y is lateral
@@ -141,7 +150,7 @@ namespace Melmevo.Libraries.Adas
                                 // Takes everything after the first ':' and trims it. If there is
                                 // no ':', IndexOf returns -1 and the whole line is parsed, which
                                 // fails and leaves the value unchanged.
-                                if (float.TryParse((line.Substring(line.IndexOf(':') + 1).Trim()), out float value))
+                                if (float.TryParse((line.Substring(line.IndexOf(':') + 1).Trim()), NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
                                 {
                                     lanePointHeading = value;
                                 }
@@ -156,14 +165,14 @@ namespace Melmevo.Libraries.Adas
                             }
                             else if (line.StartsWith("smoothing distance", StringComparison.OrdinalIgnoreCase))
                             {
-                                if (float.TryParse((line.Substring(line.IndexOf(':') + 1).Trim()), out float value))
+                                if (float.TryParse((line.Substring(line.IndexOf(':') + 1).Trim()), NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
                                 {
                                     smoothingDistance = value;
                                 }
                             }
                             else if (line.StartsWith("smoothing speed threshold", StringComparison.OrdinalIgnoreCase))
                             {
-                                if (float.TryParse((line.Substring(line.IndexOf(':') + 1)).Trim(), out float value))
+                                if (float.TryParse((line.Substring(line.IndexOf(':') + 1)).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
                                 {
                                     minimumSpeedThreshold = value;
                                 }
