@@ -332,10 +332,9 @@ namespace Melmevo.VBox.Setup
                     CanOutput = CanOutput = GetCanOutputOneTarget();
                     break;
 
-                // Three targets with one target status has no channel layout, so it gives the same
-                // empty output as no mode.
+                // Three targets with one target status uses the same three-target channel layout.
                 case AdasMode.ThreeTargets_OneTargetStatus:
-                    CanOutput = new ObservableCollection<StandardCanOutputChannel>();
+                    CanOutput = GetCanOutputThreeTarget(CurrentSubMode);
                     break;
 
                 case AdasMode.ThreeTargets_TwoTargetStatus:
