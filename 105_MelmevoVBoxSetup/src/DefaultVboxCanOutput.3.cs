@@ -277,7 +277,7 @@ namespace Melmevo.VBox.Setup
                 {
                     Name = "Longitude_48bit",
                     Units = "Minutes",
-                    Identifier = 776,
+                    Identifier = 777,
                     DataLengthCode = 8,
                     IsExtended = false,
                     DataFormat = DataFormat.Signed,
