@@ -155,7 +155,7 @@ namespace Melmevo.VBox.Setup
                         new CanFullSignal
                         {
                             Name = "Status_tg1",
-                            Scale = 0.01,
+                            Scale = 1,
                             Units = "RTK",
                             Length = 8,
                             StartBit = 32,
