@@ -96,9 +96,9 @@ namespace Melmevo.VBox.Setup
                         new[]
                         {
                             new VBoxCanInformation(CanChannelDisplayNames.SlipAngle_FL, sensorOutputSlip[0], string.Empty, false),
-                            new VBoxCanInformation(CanChannelDisplayNames.SlipAngle_FL, sensorOutputSlip[1], string.Empty, false),
-                            new VBoxCanInformation(CanChannelDisplayNames.SlipAngle_FL, sensorOutputSlip[2], string.Empty, false),
-                            new VBoxCanInformation(CanChannelDisplayNames.SlipAngle_FL, sensorOutputSlip[3], string.Empty, false)
+                            new VBoxCanInformation(CanChannelDisplayNames.SlipAngle_FR, sensorOutputSlip[1], string.Empty, false),
+                            new VBoxCanInformation(CanChannelDisplayNames.SlipAngle_RL, sensorOutputSlip[2], string.Empty, false),
+                            new VBoxCanInformation(CanChannelDisplayNames.SlipAngle_RR, sensorOutputSlip[3], string.Empty, false)
                         });
             }
         }
