@@ -395,7 +395,7 @@ namespace Melmevo.VBox.Setup
                     {
                         Name = "Z_Accel",
                         Units = "g",
-                        Identifier = 1537,
+                        Identifier = 1539,
                         DataLengthCode = 8,
                         IsExtended = false,
                         DataFormat = DataFormat.IEEE754Float,
