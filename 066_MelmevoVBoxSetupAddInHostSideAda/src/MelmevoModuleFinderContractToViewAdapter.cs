@@ -10,7 +10,7 @@ namespace Melmevo.VBoxSetup.AddIn.HostSideAdapter
     /// an IMelmevoModuleFinderContract as the host view.
     /// </summary>
     [HostAdapter]
-    public class MelmevoModuleFinderContractToViewAdapter : MelmevoModuleFinderHostView
+    public partial class MelmevoModuleFinderContractToViewAdapter : MelmevoModuleFinderHostView
     {
         private IMelmevoModuleFinderContract contract;
 
