@@ -13,7 +13,7 @@ namespace VTSWifiDataCollector
 {
     internal sealed class Update : INotifyPropertyChanged
     {
-        private const string CatalogueUrl = "http://www.vendor.example/Updates/VTS Wifi Data Collector/Catalogue.xml";
+        private const string CatalogueUrl = "https://www.vendor.example/Updates/VTS Wifi Data Collector/Catalogue.xml";
         private const string CustomUpdaterUrlFileName = "CustomUpdateUrl.txt";
 
         // The static readonly instance and private constructor make this class a singleton.
