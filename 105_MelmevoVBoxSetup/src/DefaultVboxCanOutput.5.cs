@@ -108,8 +108,8 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         internal static VBoxCanChannel Default0x314
         {
-            // Each signal here carries the Group "Robot_Nav", which keeps them together apart from
-            // the Identifier each one carries.
+            // Each signal here carries the Group "Robot_Nav" and the identifier 788 of this
+            // message.
             get
             {
                 // The index order of this array is what the information entries below rely on,
@@ -157,7 +157,7 @@ namespace Melmevo.VBox.Setup
                     {
                         Name = "Time since midnight GPS",
                         Units = "Seconds",
-                        Identifier = 769,
+                        Identifier = 788,
                         DataLengthCode = 8,
                         IsExtended = false,
                         DataFormat = DataFormat.Unsigned,
