@@ -62,8 +62,5 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         [LocalizableDescription("AdvancedLoggingUsage_Slot8", typeof(Properties.BaseModulesResources))]
         Slot8 = 128,
-
-        // the VBOX setup UI's name (072) for an unset usage, which counts as not in use
-        Unknown = None,
     }
 }
