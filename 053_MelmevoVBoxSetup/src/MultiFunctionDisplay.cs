@@ -267,6 +267,7 @@ namespace Melmevo.VBox.Setup
                 // The line-by-line text returned with the bytes becomes the parameter name list of
                 // the new model.
                 this._Model = new MultiFunctionDisplayModel(bytes.ToArray(), lineByLines);
+                this.data?.Initialise(this._Model);
                 this.EepromVersion = eepromVersion;
                 this.RaiseAllPropertiesChanged();
             }
@@ -287,6 +288,7 @@ namespace Melmevo.VBox.Setup
             if (bytes.Length == modelSize)
             {
                 this.ApiModel = new Dsp03ApiModel(bytes, this.VBox as IVBoxApi, this.ModuleVbbId);
+                this.data?.Initialise(this.ApiModel);
 
                 result = true;
                 this.RaiseAllPropertiesChanged();
