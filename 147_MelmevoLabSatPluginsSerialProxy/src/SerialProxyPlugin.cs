@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.IO.Ports;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using GalaSoft.MvvmLight.Messaging;
@@ -152,6 +153,7 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
         /// <summary>
         /// Shuts down the COM port.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected virtual void DoCloseComPort()
         {
             try
@@ -202,6 +204,7 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
         /// <summary>
         /// Starts up the COM port.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected virtual void DoOpenComPort()
         {
             try
