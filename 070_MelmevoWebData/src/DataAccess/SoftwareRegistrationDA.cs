@@ -132,8 +132,8 @@ namespace Melmevo.WebData.DataAccess
 
                     var reader = command.ExecuteReader();
 
-                    // The exception is swallowed by the catch below, so an unknown ID, or any
-                    // database or mapping error, returns null.
+                    // The KeyNotFoundException is caught below, so an unknown ID returns null.
+                    // Database and mapping errors propagate to the caller.
                     if (!reader.Read())
                         throw new KeyNotFoundException("Reg id not found");
 
@@ -156,7 +156,7 @@ namespace Melmevo.WebData.DataAccess
 
                     return reg;
                 }
-                catch
+                catch (KeyNotFoundException)
                 {
                     return null;
                 }
