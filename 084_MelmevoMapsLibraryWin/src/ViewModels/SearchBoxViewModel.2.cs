@@ -229,14 +229,15 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
 
             // The map move is awaited off the UI thread, and the result is then finished on the UI
             // thread through the application service.
+            var selectedResult = SelectedAutoCompleteResult;
             Task.Run(async () =>
             {
-                if (await this._mapService.SetMapPosition(SelectedAutoCompleteResult))
+                if (await this._mapService.SetMapPosition(selectedResult))
                 {
                     // If the search result does not have a location then set it to the current map location
-                    if (!SelectedAutoCompleteResult.Location.HasValue)
+                    if (!selectedResult.Location.HasValue)
                     {
-                        SelectedAutoCompleteResult.Location = MapModel.CurrentLocation;
+                        selectedResult.Location = MapModel.CurrentLocation;
                     }
                 }
 
@@ -244,7 +245,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
                 {
                     // This exception is raised inside the application service's Invoke callback,
                     // not in the caller of ApplySearchResult.
-                    if (SelectedAutoCompleteResult.Location == null)
+                    if (selectedResult.Location == null)
                     {
                         throw new NullReferenceException("A location could not be determined for the selected search result");
                     }
@@ -252,9 +253,9 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
                     // A result with this fixed Id shows its coordinates to 5 decimals in the box,
                     // while every other result shows its name. The model is written directly so
                     // the debounce timer is not restarted.
-                    MapModel.SearchString = SelectedAutoCompleteResult.Id == "8256980C-C115-43D8-9686-D9E1B40F5672" ? SelectedAutoCompleteResult.Location.Value.ToCoordinateString(5) : SelectedAutoCompleteResult.Name;
+                    MapModel.SearchString = selectedResult.Id == "8256980C-C115-43D8-9686-D9E1B40F5672" ? selectedResult.Location.Value.ToCoordinateString(5) : selectedResult.Name;
                     RaisePropertyChangedOnUI(nameof(SearchString));
-                    this.SearchResultSelected?.Invoke(this, SelectedAutoCompleteResult);
+                    this.SearchResultSelected?.Invoke(this, selectedResult);
                     // EndSearch is called with false, false, so the chosen text and the new map
                     // view are kept.
                     EndSearch(false, false);
