@@ -64,8 +64,8 @@ namespace Melmevo.WPF.Controls
                     FrameworkPropertyMetadataOptions.None));
 
         /// <summary>
-        /// This is read only in the constructor, so a later change does not add or remove the outer
-        /// separators.
+        /// The outer separators are always built; their visibility follows this, so a later change
+        /// shows or hides them.
         /// </summary>
         public static readonly DependencyProperty SideSeparatorsVisibleProperty =
             DependencyProperty.Register(
@@ -83,12 +83,9 @@ namespace Melmevo.WPF.Controls
         {
             this.InitializeComponent();
 
-            // With side separators the panel holds 17 children (9 separators and 8 cells). Without
-            // them it holds 15, with separators only between cells.
-            if (this.SideSeparatorsVisible)
-            {
-                this.BitStackPanel.Children.Add(this.CreateSeparator());
-            }
+            // The panel holds 17 children (9 separators and 8 cells). Without side separators the
+            // outer two are collapsed, leaving separators only between cells.
+            this.BitStackPanel.Children.Add(this.CreateSideSeparator());
 
             for (int i = 0; i < this.bits.Length; i++)
             {
@@ -96,11 +93,15 @@ namespace Melmevo.WPF.Controls
                 this.BitStackPanel.Children.Add(rect);
                 this.bits[i] = rect;
 
-                // A separator follows every cell except the last. The last one gets a separator
-                // only when side separators are on.
-                if (i < this.bits.Length - 1 || this.SideSeparatorsVisible)
+                // A separator follows every cell except the last. The last one gets a side
+                // separator, shown only when side separators are on.
+                if (i < this.bits.Length - 1)
                 {
                     this.BitStackPanel.Children.Add(this.CreateSeparator());
+                }
+                else
+                {
+                    this.BitStackPanel.Children.Add(this.CreateSideSeparator());
                 }
             }
         }
@@ -300,6 +301,13 @@ namespace Melmevo.WPF.Controls
             rect.SetBinding(FrameworkElement.WidthProperty, new Data.Binding("BitWidth") { Source = this });
 
             return rect;
+        }
+
+        private Rectangle CreateSideSeparator()
+        {
+            Rectangle sep = this.CreateSeparator();
+            sep.SetBinding(UIElement.VisibilityProperty, new Data.Binding("SideSeparatorsVisible") { Source = this, Converter = new BooleanToVisibilityConverter() });
+            return sep;
         }
 
         private Rectangle CreateSeparator()
