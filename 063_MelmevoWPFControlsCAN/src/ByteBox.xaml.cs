@@ -1315,7 +1315,7 @@ namespace Melmevo.WPF.Controls.CAN
             // 44 = 6*7+2.The first bitbox start X pos is +6 for every widening and second is +2 and diff between 
             // start pos for remaining bitboxes are +7
             // 64 = 8*8. 8 bitboxes(one for each bit)
-            double noOfBits = Math.Floor(((arrangeBounds.Width - 44d) / 64d) - 1);
+            double noOfBits = Math.Max(0d, Math.Floor(((arrangeBounds.Width - 44d) / 64d) - 1));
             // The arranged width is rounded down to the width actually used by those bits, so the
             // leftover pixels are not handed to the panel.
             double boundedWidth = ((noOfBits + 1) * 64) + 44;
