@@ -138,8 +138,8 @@ namespace Melmevo.VBox.Setup
 
         /// <summary>
         /// Stores the value only when the record is the slip-angle misalignment and the mode
-        /// matches the one running. The stored value is still forwarded, the mode reset and the
-        /// calibration disposed on every message.
+        /// matches the one running; only then is the value forwarded, the mode reset and the
+        /// calibration disposed.
         /// </summary>
         private async void OnCalibrationComplete((CalibrationType calibrationMode, RecordId value, float newValue) obj)
         {
@@ -154,12 +154,12 @@ namespace Melmevo.VBox.Setup
                         PitchRollLevel = obj.newValue;
                         break;
                 }
-            }
 
-            if (SetCalibrationData != null)
-                await SetCalibrationData(obj.calibrationMode, obj.newValue, Calibration);
-            CalibrationMode = CalibrationType.None;
-            Calibration = null;
+                if (SetCalibrationData != null)
+                    await SetCalibrationData(obj.calibrationMode, obj.newValue, Calibration);
+                CalibrationMode = CalibrationType.None;
+                Calibration = null;
+            }
         }
 
         #endregion
