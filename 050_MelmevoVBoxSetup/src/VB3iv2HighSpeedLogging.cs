@@ -41,10 +41,10 @@ namespace Melmevo.VBox.Setup
             }
 
 
-            // IsEnabled is evaluated first. If it is false, the field is reset to false, and the
-            // active value is then assigned directly without the IsEnabled guard.
+            // IsEnabled is evaluated first, so the active value is then applied only when
+            // high-speed logging is allowed.
             CheckIsEnabled();
-            isActive = active;
+            IsActive = active;
         }
 
         public bool IsActive
