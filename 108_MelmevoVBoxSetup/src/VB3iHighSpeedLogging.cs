@@ -43,11 +43,10 @@ namespace Melmevo.VBox.Setup
                 };
             }
 
-            // This runs before isActive is assigned, so the setter chain cannot overwrite the
-            // stored state. The stored value is taken as read even if the rate is not the default
-            // at this point.
+            // This runs before IsActive is assigned, so the stored value is applied only when the
+            // rate is the default at this point.
             CheckIsEnabled();
-            this.isActive = isActive;
+            this.IsActive = isActive;
         }
 
         public bool IsActive
