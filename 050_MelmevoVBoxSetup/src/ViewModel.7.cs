@@ -242,19 +242,28 @@ namespace Melmevo.VBox.Setup
                                 // spans the whole write.
                                 Task.Factory.StartNew(() =>
                                 {
-                                    UpdateEepromAndRefreshCanModules(update);
-
-                                    Gps.CheckForChanges();
-
-                                    // Only warns when the filter was initialised before the
-                                    // change, the IMU is still in use, and the unit now reports it
-                                    // as not initialised.
-                                    if (isKalmanFilterInitialised && this.KalmanFilter.IsImuInUse && IsImuKalmanFilterInitialised() == false)
+                                    try
                                     {
-                                        InformUserKalmanFilterHasBeenReset();
-                                    }
+                                        UpdateEepromAndRefreshCanModules(update);
 
-                                    IsBusy = false;
+                                        Gps.CheckForChanges();
+
+                                        // Only warns when the filter was initialised before the
+                                        // change, the IMU is still in use, and the unit now reports it
+                                        // as not initialised.
+                                        if (isKalmanFilterInitialised && this.KalmanFilter.IsImuInUse && IsImuKalmanFilterInitialised() == false)
+                                        {
+                                            InformUserKalmanFilterHasBeenReset();
+                                        }
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        ShowMessageBoxAlwaysOnTop(ex.Message, BaseModulesResources.Warning, MessageBoxButton.OK, MessageBoxImage.Error);
+                                    }
+                                    finally
+                                    {
+                                        IsBusy = false;
+                                    }
                                 });
                             }
                         }
