@@ -66,7 +66,7 @@ public static class ChannelsRecordADASExtensions
         // filtered list.
         lanes = lanes.Where(l => l.Definition != null).ToList();
 
-        if (laneDepartures.TrueForAll(d => d == null) || (laneDepartures.TrueForAll(d => !d.Any()) || !lanes.Any() || corners == null || !corners.Any()))
+        if (laneDepartures.TrueForAll(d => d == null || !d.Any()) || (!lanes.Any() || corners == null || !corners.Any()))
         {
             return null;
         }
@@ -110,7 +110,7 @@ public static class ChannelsRecordADASExtensions
                     continue;
                 }
 
-                if (!d.Any())
+                if (d == null || !d.Any())
                 {
                     continue;
                 }
@@ -130,9 +130,8 @@ public static class ChannelsRecordADASExtensions
 
             if (options.MeasureToAllSides)
             {
-                // The index here counts only non-null results, so it matches a lane only when no
-                // earlier lane has a null result.
-                foreach (var (result, index) in results.Where(l => l != null).Select((l, i) => (l, i)))
+                // The index is taken before null results are skipped, so it matches the lane.
+                foreach (var (result, index) in results.Select((l, i) => (l, i)).Where(r => r.l != null))
                 {
                     var distance = result.Distance;
                     if (options.SetNegativeSide != null)
