@@ -464,10 +464,8 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 		/// <returns>Number of seconds</returns>
 		public double ToUtc()
 		{
-			// A null offset makes the difference null, so 0 is returned rather than the stored
-			// seconds.
-			var results = this._data - this._timeZoneOffsetSeconds;
-			return results ?? 0;
+			// A null offset subtracts nothing, so the stored seconds are returned.
+			return this._data - (this._timeZoneOffsetSeconds ?? 0);
 		}
 
 		/// <summary>

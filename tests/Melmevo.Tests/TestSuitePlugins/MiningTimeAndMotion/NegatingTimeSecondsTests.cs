@@ -18,6 +18,15 @@ namespace Melmevo.Tests.TestSuitePlugins.MiningTimeAndMotion
         }
 
         [Fact]
+        public void WithoutSessionDataTheArrivalAtTheLoadSiteKeepsItsUtcTime()
+        {
+            // Arrival at 10:00:00 UTC (36000 s) with no session data, so no time zone offset.
+            var arriveLoad = new NegatingTimeSeconds(36000, null, NegatingTimeSeconds.ClockType.TwentyFour);
+
+            Assert.Equal(36000.0, arriveLoad.ToUtc(), 6);
+        }
+
+        [Fact]
         public void ANegativeQueueTimeKeepsItsSignAndTheColumnSortsByValue()
         {
             // A queue time 90 s shorter than the driving time: -00:01:30.
