@@ -86,7 +86,7 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
                             AddFailedDynamicColumn(lower.PropertyName);
 
                         if (Convert.ToDouble(GetPropertyValueForDynamicColumn(upper.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
-                            AddFailedColumn(upper.PropertyName);
+                            AddFailedDynamicColumn(upper.PropertyName);
                     }
                 }
             }
@@ -113,9 +113,8 @@ namespace Melmevo.VBOXTestSuite.CoastDownABNT_NBRTest
             if (distanceToLine != null)
                 CentrelineDeviationDistance = distanceToLine.Value.Item1;
 
-            // Value is read without a check, so this throws when the channel has no value at the
-            // start of test.
-            double angleDifferenceChannelValue = this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun").Value;
+            // With no value at the start of test, Direction keeps its value and no angle is kept.
+            double? angleDifferenceChannelValue = this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun");
             // Direction is 1 when the heading is within 15 degrees of the first run and 2 when it
             // is within 15 degrees of opposite (165 to 180); between 15 and 165 Direction keeps
             // its previous value.
