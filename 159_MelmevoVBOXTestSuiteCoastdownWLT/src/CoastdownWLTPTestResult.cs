@@ -196,9 +196,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                 CentrelineDeviationDistance = maxDistValue.Value.Item1;
             }
 
-            // Value is read without a null check, so the run must contain this channel at its
-            // start.
-            var dirDiff = this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun").Value;
+            // With no value at the run's start, Direction is left unchanged and no angle is kept.
+            var dirDiff = this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun");
             // Within 15 degrees of the first run counts as the same way, within 15 degrees of the
             // reverse counts as the opposite way; a difference between 15 and 165 degrees leaves
             // Direction unchanged.
@@ -267,7 +266,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
 
                             if (Convert.ToDouble(GetPropertyValueForDynamicColumn(passGcr.BindingPropertyName)) > passCondition.ThresholdHighInBaseUnit)
                             {
-                                AddFailedColumn(passGcr.PropertyName);
+                                AddFailedDynamicColumn(passGcr.PropertyName);
                             }
                         }
                     }
