@@ -150,7 +150,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             }
 
             // Direction.
-            double stcDirChange = (double)this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun");
+            double? stcDirChange = this.GetValueAtStartOfTest("DirectionDifferenceFromFirstRun");
             // The heading difference from the first run puts a run in direction 1 when it lies
             // within 15 degrees and in direction 2 when it lies within 15 degrees of opposite.
             // Values from 15 to 165 leave Direction unchanged.
@@ -164,7 +164,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
             }
 
             directionToDisplay = this.Direction.ToString();
-            deviationAngle = (AngleDegrees)stcDirChange;
+            deviationAngle = (AngleDegrees?)stcDirChange;
 
             this.TestStartTime = this.StartTime;
             // Deceleration shows as a negative longitudinal value, so the minimum is the strongest
