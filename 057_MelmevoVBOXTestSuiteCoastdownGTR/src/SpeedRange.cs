@@ -158,18 +158,17 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
                     for (var speed = StartSpeed; Math.Round(speed - BreakDownIntervalInBaseUnit, FormatOptions.Instance.Speed.DecimalPlaces) > Math.Round(EndSpeed, FormatOptions.Instance.Speed.DecimalPlaces); speed -= BreakDownIntervalInBaseUnit)
                     {
                         toSpeed = speed - BreakDownIntervalInBaseUnit;
+                        // Captions are in the display unit, while Speed stays in the base unit.
+                        var title = Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(speed, FormatOptions.Instance.Speed.Units), FormatOptions.Instance.Speed.DecimalPlaces) + " - " + Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(toSpeed, FormatOptions.Instance.Speed.Units), FormatOptions.Instance.Speed.DecimalPlaces);
                         //if the SpeedBreak has already been used by another speed range, reuse it
                         var SpeedBreak = allSpeedRanges == null ? null :
                             allSpeedRanges.Where(c => c.SpeedBreaks != null).SelectMany(c => c.SpeedBreaks).
-                            FirstOrDefault(brk => brk.Speed == toSpeed);
+                            FirstOrDefault(brk => brk.Speed == toSpeed && brk.Caption == title);
 
-                        // Reuse matches on exact, unrounded Speed. A reused break keeps its own
-                        // caption and Id.
+                        // Reuse matches on exact, unrounded Speed and on the caption, so a reused
+                        // break covers the same interval and keeps its Id.
                         if (SpeedBreak == null)
                         {
-                            // Captions are in the display unit, while Speed stays in the base
-                            // unit.
-                            var title = Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(speed, FormatOptions.Instance.Speed.Units), FormatOptions.Instance.Speed.DecimalPlaces) + " - " + Math.Round(SpeedConstants.ConvertFromDefaultSpeedUnit(toSpeed, FormatOptions.Instance.Speed.Units), FormatOptions.Instance.Speed.DecimalPlaces);
                             this.SpeedBreaks.Add(new SpeedBreak { Caption = title, Speed = toSpeed });
                         }
                         else

@@ -29,5 +29,19 @@ namespace Melmevo.Tests.TestSuitePlugins.CoastdownGTR15
             Assert.Equal(95.0, range.OverlappingHighSpeedKmh.Speed);
             Assert.Null(range.OverlappingLowSpeedKmh);
         }
+
+        [Fact]
+        public void ABandEndingAtAnotherRangesLeftoverEndKeepsItsOwnInterval()
+        {
+            var first = new SpeedRange { StartSpeed = 100, EndSpeed = 82 };
+            var second = new SpeedRange { StartSpeed = 92, EndSpeed = 77 };
+            var all = new[] { first, second };
+
+            first.BuildSpeedBreaks(5, all);
+            second.BuildSpeedBreaks(5, all);
+
+            // The first range ends with the leftover band 85 - 82; the second has its own 87 - 82.
+            Assert.Equal(new[] { "92 - 87", "87 - 82", "82 - 77" }, second.SpeedBreaks.Select(b => b.Caption));
+        }
     }
 }
