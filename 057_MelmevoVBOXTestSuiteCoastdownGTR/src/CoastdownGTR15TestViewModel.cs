@@ -228,7 +228,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownGTR15Test
 
                 var maxOrderStart = startOrder + columnOrderIndex;
 
-                for (int i = 0; i < settings.SpeedRanges.Count; i++)
+                for (int i = 0; i < (settings.SpeedRanges?.Count ?? 0); i++)
                 {
                     var speedRange = settings.SpeedRanges[i];
 
