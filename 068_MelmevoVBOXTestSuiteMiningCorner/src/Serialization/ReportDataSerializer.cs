@@ -350,9 +350,11 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis.Serialization
             {
                 var datasourceName = typeName + "_datasource";
 
-                // DataSource elements are created only on reset, each with a fresh DataSourceID.
-                // Otherwise the DataSet refers to "<type>_datasource" by name only.
-                if (resetDataSources)
+                // A DataSource is created on reset, or when none of that name exists yet, each
+                // with a fresh DataSourceID.
+                if (resetDataSources || !datasources.Elements().Any(e =>
+                    string.Equals(e.Name.LocalName, DatasourceElementName) &&
+                    e.Attribute(NameAttributeName)?.Value == datasourceName))
                 {
                     var ds = new XElement(XName.Get($"{{{defaultNamespace}}}{DatasourceElementName}"), new object[]
                     {
@@ -412,16 +414,22 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis.Serialization
                 // Order matters: DataSets must exist before fields and data are written into them.
                 // All buffered type names are passed, not only this one.
                 WriteDatasourcesToRdl(serializedData.Keys.ToArray(), reportFilename);
-                WriteFieldsToRdl(firstItem.GetType().Name, reportFilename);
-                WriteDataToRdl(firstItem.GetType().Name, reportFilename);
+                foreach (var typeName in serializedData.Keys)
+                {
+                    WriteFieldsToRdl(typeName, reportFilename);
+                    WriteDataToRdl(typeName, reportFilename);
+                }
             }
             else
             {
                 var adaptions = SerializationAdapter.Adapt(collection);
                 Serialize(adaptions);
                 WriteDatasourcesToRdl(serializedData.Keys.ToArray(), reportFilename);
-                WriteFieldsToRdl(adaptions.First().AdaptedTypeName, reportFilename);
-                WriteDataToRdl(adaptions.First().AdaptedTypeName, reportFilename);
+                foreach (var typeName in serializedData.Keys)
+                {
+                    WriteFieldsToRdl(typeName, reportFilename);
+                    WriteDataToRdl(typeName, reportFilename);
+                }
             }
         }
     }
