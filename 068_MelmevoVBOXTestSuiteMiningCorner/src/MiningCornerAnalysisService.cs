@@ -310,12 +310,15 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
                     // With a single selected sample, sampleCount - 1 is zero, so the average
                     // becomes NaN or infinity.
                     double averageTimeDifference = sumOfTimeDifference / (sampleCount - 1);
-                    // Only positive radii are kept. Average, Min and Max on an empty sequence
-                    // throw, so at least one positive radius is required here.
+                    // Only positive radii are kept. If none are positive, the radius values are
+                    // left unset.
                     var roturnValues = selectedTurnSamples.Select(s => s.GetChannelValue("Smoothed Radius of Turn", plugin)).Where(x => x.Value > 0);
-                    testRunToBePopulated.AverageRadiusOfTurn = (DistanceMetres)roturnValues.Average(x => x.Value);
-                    testRunToBePopulated.MinimumRadiusOfTurn = (DistanceMetres)roturnValues.Min(x => x.Value);
-                    testRunToBePopulated.MaximumRadiusOfTurn = (DistanceMetres)roturnValues.Max(x => x.Value);
+                    if (roturnValues.Any())
+                    {
+                        testRunToBePopulated.AverageRadiusOfTurn = (DistanceMetres)roturnValues.Average(x => x.Value);
+                        testRunToBePopulated.MinimumRadiusOfTurn = (DistanceMetres)roturnValues.Min(x => x.Value);
+                        testRunToBePopulated.MaximumRadiusOfTurn = (DistanceMetres)roturnValues.Max(x => x.Value);
+                    }
 
                     GNSSGroupChannelsRecord selectedRecord = null;
                     // The sample with the largest absolute lateral acceleration is chosen, but the
