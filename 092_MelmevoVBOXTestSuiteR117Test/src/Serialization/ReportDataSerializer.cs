@@ -117,17 +117,18 @@ namespace Melmevo.VBOXTestSuite.R117Test.Serialization
 				// Datasources go first because they create the named DataSet that the field and
 				// data writers look up. Every key serialized so far is passed.
 				this.WriteDatasourcesToRdl(this.serializedData.Keys.ToArray(), reportFilename);
-				// Adapt wraps lazily, so each call builds fresh adapters; the name is the runtime
-				// type of the first item.
-				this.WriteFieldsToRdl(SerializationAdapter.Adapt(collectionList).First().AdaptedTypeName, reportFilename);
-				this.WriteDataToRdl(SerializationAdapter.Adapt(collectionList).First().AdaptedTypeName, reportFilename);
 			}
 			else
 			{
 				Serialize(collectionList.Cast<IXmlSerializable>());
 				this.WriteDatasourcesToRdl(this.serializedData.Keys.ToArray(), reportFilename);
-				this.WriteFieldsToRdl(collectionList.First().GetType().Name, reportFilename);
-				this.WriteDataToRdl(collectionList.First().GetType().Name, reportFilename);
+			}
+
+			// Every buffered type gets its fields and data, as the data sets are made for all.
+			foreach (var typeName in this.serializedData.Keys)
+			{
+				this.WriteFieldsToRdl(typeName, reportFilename);
+				this.WriteDataToRdl(typeName, reportFilename);
 			}
 		}
 		#endregion
@@ -354,8 +355,8 @@ namespace Melmevo.VBOXTestSuite.R117Test.Serialization
 			var targetDatasources = doc.Descendants().Single(e => e.Name.LocalName.Equals(DatasourcesElementName));
 			var targetDatasets = doc.Descendants().Single(e => e.Name.LocalName.Equals(DatasetsElementName));
 
-			// A reset empties both sections; datasets for every passed type are rebuilt with
-			// placeholder query text until that type is written again.
+			// A reset empties both sections; datasets for every passed type are rebuilt, and
+			// WriteToRdl then fills each from its buffer.
 			if (this.resetDataSources)
 			{
 				targetDatasources.Nodes().Remove();
@@ -366,9 +367,9 @@ namespace Melmevo.VBOXTestSuite.R117Test.Serialization
 			{
 				var tempName = type + "_datasource";
 
-				// Data sources are added only on a reset, each with an XML provider, empty connect
-				// string and a new lowercase GUID.
-				if (this.resetDataSources)
+				// Data sources are added on a reset or when none of that name exists, each with an
+				// XML provider, empty connect string and a new lowercase GUID.
+				if (this.resetDataSources || !targetDatasources.Elements().Any(e => e.Name.LocalName.Equals(DatasourceElementName) && e.Attribute(NameAttributeName)?.Value == tempName))
 				{
 					var dsource = new XElement(XName.Get($"{{{defaultNamespace}}}{DatasourceElementName}"),
 								new XAttribute(NameAttributeName, tempName),
