@@ -137,6 +137,10 @@ namespace Melmevo.VBOXTestSuite.R117Test
             // Filter for Microphone1/2 channels
             var items = results.Where(x => x.Microphone1MaximumSoundPressureLevel.HasValue && x.Microphone1MaximumSoundPressureLevel.Value > 0).Select(x => (x.Run, 1, Math.Round(x.SpeedAtMicrophone.GetValueOrDefault(), 1), Math.Round(x.Microphone1MaximumSoundPressureLevel ?? 0, 1), x.TestSurfaceTemperature)).ToList();
             items.AddRange(results.Where(x => x.Microphone2MaximumSoundPressureLevel.HasValue && x.Microphone2MaximumSoundPressureLevel.Value > 0).Select(x => (x.Run, 2, Math.Round(x.SpeedAtMicrophone.GetValueOrDefault(), 1), Math.Round(x.Microphone2MaximumSoundPressureLevel ?? 0, 1), x.TestSurfaceTemperature)));
+            if (!items.Any())
+            {
+                return null;
+            }
 
             var lbar = Math.Round(items.Average(x => x.Item4), 1);
             // The speed mean is taken over log10(v / referenceSpeed), while lbar is the plain mean
