@@ -368,9 +368,8 @@ namespace Melmevo.VBOXTestSuite.R117Test
                 for (int index = 0; index < items.Count; index++)
                 {
                     var item = items[index];
-                    // A reading without a surface temperature uses the full reference temperature
-                    // as its delta.
-                    double referenceDelta = (referenceTemperature - item.SurfaceTemperature) ?? referenceTemperature;
+                    // A reading without a surface temperature gets a delta of zero.
+                    double referenceDelta = referenceTemperature - (item.SurfaceTemperature ?? referenceTemperature);
                     item.NoiseLevel += tyreClass.TemperatureCorrectionCoefficient(referenceDelta) * referenceDelta;
                     // The tuple is a value type, so the modified copy has to be written back into
                     // the list.
