@@ -334,14 +334,17 @@ namespace Melmevo.VBOXTestSuite.R41Test
 
             // When line results are present, the values at the microphone line overwrite anything
             // already set by MicroPhoneLineReceieved. If no line result description ends with
-            // "LineAtMicrophone", lineResult is null here.
+            // "LineAtMicrophone", those values are kept.
             if (result is TestResult testAsalResult && testAsalResult.LineResults != null &&
                 testAsalResult.LineResults.Any())
             {
                 var lineResult =
                     testAsalResult.LineResults.FirstOrDefault(r => r.Description.EndsWith("LineAtMicrophone"));
-                rpmAtLine = lineResult.GetChannelValue(settings.RPMChannel?.ChannelName);
-                velAtLine = lineResult.GetChannelValue(VBoxChannel.Speed);
+                if (lineResult.RequiredChannels != null)
+                {
+                    rpmAtLine = lineResult.GetChannelValue(settings.RPMChannel?.ChannelName);
+                    velAtLine = lineResult.GetChannelValue(VBoxChannel.Speed);
+                }
             }
 
             // Noise is left unset for any category other than these three, so OnValidateResult
