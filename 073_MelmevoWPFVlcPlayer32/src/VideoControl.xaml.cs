@@ -292,13 +292,14 @@ namespace Melmevo.WPF.VlcPlayer32
                                                                      // Switching files while playing first pauses;
                                                                      // MediaPlayer_Paused sees fileChangePending and
                                                                      // replays the new File. Returning early for the same
-                                                                     // file keeps the current playback, but it also
-                                                                     // leaves fileChangePending set.
+                                                                     // file keeps the current playback and clears
+                                                                     // fileChangePending.
                                                                      if (playedOnce && player.MediaPlayer.IsPlaying)
                                                                      {
                                                                          if (String.Equals(lastPlayedFile, File,
                                                                              StringComparison.InvariantCultureIgnoreCase))
                                                                          {
+                                                                             fileChangePending = false;
                                                                              return;
                                                                          }
 
@@ -316,6 +317,7 @@ namespace Melmevo.WPF.VlcPlayer32
                                                                  }
                                                                  else
                                                                  {
+                                                                     fileChangePending = false;
                                                                      if (videoLoaded)
                                                                      {
                                                                          player.MediaPlayer.Stop();
