@@ -255,25 +255,8 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
                 double nightShiftStart = (double)settings.NightShiftStartTimeInSeconds - (txPHSessionData.TimeZoneOffSetInSeconds ?? 0);
                 // Wraps the UTC shift start back into one day. For example, a 25200 s local start
                 // with a 28800 s offset gives -3600, which becomes 82800.
-                if (dayShiftStart < 0)
-                {
-                    dayShiftStart = 86400 + dayShiftStart;
-                }
-
-                if (dayShiftStart > 86400)
-                {
-                    dayShiftStart -= 86400;
-                }
-
-                if (nightShiftStart < 0)
-                {
-                    nightShiftStart = 86400 + nightShiftStart;
-                }
-
-                if (nightShiftStart > 86400)
-                {
-                    nightShiftStart -= 86400;
-                }
+                dayShiftStart = WrapToOneDay(dayShiftStart);
+                nightShiftStart = WrapToOneDay(nightShiftStart);
 
                 ambientTemperature = new AmbientTemperature(dayShiftStart, (double)settings.DayShiftMaxTemp, (double)txPHSessionData.DayShiftAmbTemp, (double)txPHSessionData.DayShiftAmbTemp, nightShiftStart, (double)settings.NightShiftMaxTemp, (double)txPHSessionData.NightShiftAmbTemp, (double)txPHSessionData.NightShiftAmbTemp);
             }

@@ -677,20 +677,10 @@ namespace Melmevo.WPF.Controls.CAN
             DependencyPropertyChangedEventArgs e)
         {
             if ((dependencyObject as ByteBox) is ByteBox byteBox
-                && e.NewValue is int value
+                && e.NewValue is int
                 && !((ByteBox)dependencyObject).suppressCoercion)
             {
-                for (int index = 0; index < byteBox.bitBoxes.Length; index++)
-                {
-                    BitBox bitBox = byteBox.bitBoxes[index];
-                    if (bitBox != null)
-                    {
-                        // DLC enables the first DLC byte boxes and disables the rest.
-                        // ByteEnableMask writes the same IsEnabled flags, so whichever changed
-                        // last wins.
-                        bitBox.IsEnabled = index < value ? true : false;
-                    }
-                }
+                byteBox.UpdateByteBoxEnabledStates();
 
                 byteBox.BeginInvokeWriteSignalProperties();
             }
@@ -1142,7 +1132,8 @@ namespace Melmevo.WPF.Controls.CAN
             return ComputeValue((ushort)this.StartBit, (ushort)this.DataLength, this.ByteOrder);
         }
 
-        // Enables the first DLC byte boxes and disables the rest.
+        // DLC enables the first DLC byte boxes and disables the rest. ByteEnableMask writes the
+        // same IsEnabled flags, so whichever changed last wins.
         private void UpdateByteBoxEnabledStates()
         {
             for (int index = 0; index < this.bitBoxes.Length; index++)

@@ -50,19 +50,7 @@ namespace Melmevo.Tests.Adas
         [Fact]
         public void StaticTargetRangeFollowsTheApproachingVehicle()
         {
-            var separation = new VehicleSeparation(null, null, false, false, null, 1, 0);
-            var target = new StaticPoint("post");
-            var targetPosition = new LocalTangentPlane(60, 0, 0).ToGeodetic(Reference);
-            target.Latitude = targetPosition.Latitude * 180 / Math.PI;
-            target.Longitude = targetPosition.Longitude * 180 / Math.PI;
-            target.Height = targetPosition.Altitude;
-
-            IVehicleSeparationResult result = null;
-            for (int i = 0; i <= 30; i++)
-            {
-                // 36 km/h due north at 10 Hz: 1 m a sample.
-                result = separation.GetData(SampleAt(i, i * 1.0), new List<Point> { new Point(0, 0) }, target);
-            }
+            var result = ApproachThePost(new VehicleSeparation(null, null, false, false, null, 1, 0));
 
             Assert.Equal(30.0, result.Range.Range, 1);
         }
@@ -96,18 +84,7 @@ namespace Melmevo.Tests.Adas
                 "Reference lane point 2 : {0.9075712 -0.0174433 100}",
                 "Reference lane bearing : 90",
             });
-            var separation = new VehicleSeparation(comments, null, false, false, null, 1, 0);
-            var target = new StaticPoint("post");
-            var targetPosition = new LocalTangentPlane(60, 0, 0).ToGeodetic(Reference);
-            target.Latitude = targetPosition.Latitude * 180 / Math.PI;
-            target.Longitude = targetPosition.Longitude * 180 / Math.PI;
-            target.Height = targetPosition.Altitude;
-
-            IVehicleSeparationResult result = null;
-            for (int i = 0; i <= 30; i++)
-            {
-                result = separation.GetData(SampleAt(i, i * 1.0), new List<Point> { new Point(0, 0) }, target);
-            }
+            var result = ApproachThePost(new VehicleSeparation(comments, null, false, false, null, 1, 0));
 
             Assert.Equal(30.0, Math.Abs(result.Range.LateralDifference), 1);
         }
@@ -149,6 +126,25 @@ namespace Melmevo.Tests.Adas
             Assert.True(lane.NewData.Count > 10);
             Assert.All(lane.NewData, p => Assert.Equal(0.0, p.East, 2));
             Assert.Equal(58.0, lane.NewData.Last().North - lane.NewData.First().North, 1);
+        }
+
+        // A post 60 m north of the reference, approached from the reference for 30 m.
+        private static IVehicleSeparationResult ApproachThePost(VehicleSeparation separation)
+        {
+            var target = new StaticPoint("post");
+            var targetPosition = new LocalTangentPlane(60, 0, 0).ToGeodetic(Reference);
+            target.Latitude = targetPosition.Latitude * 180 / Math.PI;
+            target.Longitude = targetPosition.Longitude * 180 / Math.PI;
+            target.Height = targetPosition.Altitude;
+
+            IVehicleSeparationResult result = null;
+            for (int i = 0; i <= 30; i++)
+            {
+                // 36 km/h due north at 10 Hz: 1 m a sample.
+                result = separation.GetData(SampleAt(i, i * 1.0), new List<Point> { new Point(0, 0) }, target);
+            }
+
+            return result;
         }
 
         private static Sample SampleAt(int index, double northMetres)

@@ -15,6 +15,14 @@ namespace Melmevo.Tests.SessionManager
 
         public void Dispose() => Directory.Delete(folder, true);
 
+        // Three records a second apart from 10:15:30, brake pressure 1.5, 2.5 and 3.5 bar.
+        private static readonly string[] ThreeSeconds =
+        {
+            "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
+            "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
+            "008 101532.00 +03119.09990 +00058.49500 080.000 3.5",
+        };
+
         private string Write(string extraSections, params string[] rows)
         {
             string path = Path.Combine(folder, "run.vbo");
@@ -30,10 +38,7 @@ namespace Melmevo.Tests.SessionManager
         [Fact]
         public async Task VboFileOpensAsAnInMemorySessionWithItsTimesAndValues()
         {
-            var session = (InMemorySessionBase)await Open(Write(string.Empty,
-                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
-                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
-                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            var session = (InMemorySessionBase)await Open(Write(string.Empty, ThreeSeconds));
             await session.ScanAsync();
 
             Assert.Equal("36930 36932", $"{(double?)session.StartTime} {(double?)session.EndTime}");
@@ -56,10 +61,7 @@ namespace Melmevo.Tests.SessionManager
         [Fact]
         public async Task RemovingATimeRangeDropsItsRecords()
         {
-            var session = (InMemorySessionBase)await Open(Write(string.Empty,
-                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
-                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
-                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            var session = (InMemorySessionBase)await Open(Write(string.Empty, ThreeSeconds));
             await session.ScanAsync();
 
             session.RemoveSamplesInrange(36930.5, 36931.5);
@@ -70,10 +72,7 @@ namespace Melmevo.Tests.SessionManager
         [Fact]
         public async Task RemovingAChannelKeepsTheCalculatedChannelsAfterItOnTheirOwnValues()
         {
-            var session = (InMemorySessionBase)await Open(Write(string.Empty,
-                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
-                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
-                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            var session = (InMemorySessionBase)await Open(Write(string.Empty, ThreeSeconds));
             await session.ScanAsync();
 
             session.RemoveChannel("brake pressure");
@@ -94,10 +93,7 @@ namespace Melmevo.Tests.SessionManager
         [Fact]
         public async Task RecordsInARangeCanTakeTheFirstRecordPastItsEnd()
         {
-            var session = (InMemorySessionBase)await Open(Write(string.Empty,
-                "008 101530.00 +03119.09973 +00058.49637 036.000 1.5",
-                "008 101531.00 +03119.09980 +00058.49600 072.000 2.5",
-                "008 101532.00 +03119.09990 +00058.49500 080.000 3.5"));
+            var session = (InMemorySessionBase)await Open(Write(string.Empty, ThreeSeconds));
             await session.ScanAsync();
 
             Assert.Equal(new[] { 2.5 }, session.GetRecordsInRange(36930.5, 36931.5, null).Select(r => r.GetChannelValue("brake pressure").Value));
