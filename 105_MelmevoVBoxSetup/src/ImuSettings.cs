@@ -249,6 +249,7 @@ namespace Melmevo.VBox.Setup
                 isWheelSpeedInputEnabled = value;
                 RaiseNewPropertyChangedEvent(nameof(IsWheelSpeedInputEnabled), value);
                 RaisePropertyChanged(nameof(IsWheelSpeedInputEnabled));
+                RaisePropertyChanged(nameof(WheelSpeedCanOutput));
             }
         }
 
@@ -699,7 +700,7 @@ namespace Melmevo.VBox.Setup
                             Identifier = 797,
                             DataLengthCode = 8,
                             ByteOrder = ByteOrder.Motorola,
-                            DataFormat = DataFormat.Signed,
+                            DataFormat = DataFormat.Float,
                             StartBit = 24,
                             Length = 32,
                             Group = "WheelSpeed"
@@ -715,7 +716,7 @@ namespace Melmevo.VBox.Setup
                             Identifier = 797,
                             DataLengthCode = 8,
                             ByteOrder = ByteOrder.Motorola,
-                            DataFormat = DataFormat.Signed,
+                            DataFormat = DataFormat.Float,
                             StartBit = 56,
                             Length = 32,
                             Group = "WheelSpeed"
