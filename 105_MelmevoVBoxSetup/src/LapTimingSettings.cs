@@ -487,17 +487,17 @@ namespace Melmevo.VBox.Setup
 
                         if(splitType == SplitType.Start)
                         {
-                            // Unlike values read from the settings block, these are converted
-                            // without a byte swap.
+                            // As with values read from the settings block, these are byte swapped
+                            // before conversion.
                             StartFinishLine = new SplitPoint(SplitType.Start, SplitType.Start.LocalisedString(),
-                                Maths.RadiansToMinutes(gate.LongitudeRadians), Maths.RadiansToMinutes(gate.LatitudeRadians),
-                                Maths.RadiansToMinutes(gate.LongitudeRadiansReference), Maths.RadiansToMinutes(gate.LatitudeRadiansReference), null);
+                                Maths.RadiansToMinutes(Maths.ByteSwap(gate.LongitudeRadians)), Maths.RadiansToMinutes(Maths.ByteSwap(gate.LatitudeRadians)),
+                                Maths.RadiansToMinutes(Maths.ByteSwap(gate.LongitudeRadiansReference)), Maths.RadiansToMinutes(Maths.ByteSwap(gate.LatitudeRadiansReference)), null);
                             return;
                         }
 
                         FinishLine = new SplitPoint(SplitType.Finish, SplitType.Finish.LocalisedString(),
-                                Maths.RadiansToMinutes(gate.LongitudeRadians), Maths.RadiansToMinutes(gate.LatitudeRadians),
-                                Maths.RadiansToMinutes(gate.LongitudeRadiansReference), Maths.RadiansToMinutes(gate.LatitudeRadiansReference), null);
+                                Maths.RadiansToMinutes(Maths.ByteSwap(gate.LongitudeRadians)), Maths.RadiansToMinutes(Maths.ByteSwap(gate.LatitudeRadians)),
+                                Maths.RadiansToMinutes(Maths.ByteSwap(gate.LongitudeRadiansReference)), Maths.RadiansToMinutes(Maths.ByteSwap(gate.LatitudeRadiansReference)), null);
                     }
                 }
             }
