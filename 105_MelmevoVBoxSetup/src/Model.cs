@@ -229,7 +229,7 @@ namespace Melmevo.VBox.Setup
             internal Ethernet_t Ethernet;
 
             // Spare
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6895)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6892)]
             internal byte[] Spare2;
 
             internal UInt32 Constellations;
