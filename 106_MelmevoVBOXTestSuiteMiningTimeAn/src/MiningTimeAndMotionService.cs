@@ -234,7 +234,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
             // are dropped.
             var speedLimits = new List<SpeedItem>(mySettings.SpeedLimits.OrderByDescending(x => x.Speed).Distinct().Select(x => new SpeedItem($"{"QueueIf"}{x.Speed:000}", x.Speed)));
 
-            var epsilon = testRunToBePopulated.Session.LogRate;
+            var epsilon = 0.5 / testRunToBePopulated.Session.LogRate;
             var recordsInTestRange = testRunToBePopulated.GetGNSSRecordsInTestRange(ArmTracToEnable, new List<string> { Distance });
             GNSSGroupChannelsRecord loadAreaEntered = recordsInTestRange.Find(s => s.GetUtcTimeIncludingDay().Compare(testRunToBePopulated.ArriveLoad.ToUtc(), 1e-11) == ValueIs.Equal);
             // Starts at the sample where the truck entered the load area, then skips ahead until
