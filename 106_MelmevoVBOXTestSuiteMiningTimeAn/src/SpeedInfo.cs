@@ -67,6 +67,11 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 				if (Maths.Compare(value, this.speed, 0.00000000001) != ValueIs.Equal)
 				{
 					this.speed = value;
+					PropertyChangedEventHandler handler = this.PropertyChanged;
+					if (handler != null)
+					{
+						handler(this, new PropertyChangedEventArgs("Speed"));
+					}
 				}
 			}
 		}
