@@ -121,8 +121,8 @@ namespace Melmevo.VBox.Setup
                     StartBit = 24,
                     Length = 32
                 };
-                // Scale 0.01852 is 0.01 knot expressed in km/h (0.01 × 1.852). The maximum is
-                // 65535 × 0.01852 ≈ 1213.7082.
+                // Scale 0.01 gives knots, 0.01 knot per count. The maximum is
+                // 65535 × 0.01 = 655.35.
                 signals[1] = new CanFullSignal
                 {
                     Name = BaseModulesResources.Velocity,
@@ -132,9 +132,9 @@ namespace Melmevo.VBox.Setup
                     IsExtended = false,
                     DataFormat = DataFormat.Unsigned,
                     ByteOrder = ByteOrder.LittleEndian,
-                    Scale = 0.01852,
+                    Scale = 0.01,
                     Offset = 0,
-                    Maximum = 1213.7082,
+                    Maximum = 655.35,
                     Minimum = 0,
                     StartBit = 40,
                     Length = 16
@@ -1327,7 +1327,7 @@ namespace Melmevo.VBox.Setup
         /// Default Channel 0x324 (804) - 8 bytes per frame.
         /// Bytes [0]:[1/2/3/4] = Dant Mode (uint 1)
         /// Bytes [1] = MP Type Number (byte)
-        /// Bytes [2:5] = FW version (byte 4)
+        /// Bytes [4:7] = FW version (4 bytes)
         /// </summary>
         internal static VBoxCanChannel Default0x324
         {
