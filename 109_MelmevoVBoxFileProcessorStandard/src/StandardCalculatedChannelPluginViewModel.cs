@@ -148,8 +148,8 @@ namespace Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin
 
                 foreach (ChannelSelection selectedchannel in CalculatedChannels)
                 {
-                    // Only process selected channels.
-                    if (selectedchannel.Selected == true)
+                    // Only process selected channels that the current input supports.
+                    if (selectedchannel.Selected == true && !selectedchannel.IsComingFromPersistence)
                     {
                         double calculatedChannelValue;
                         MelmevoChannel calculatedChannel;
@@ -223,7 +223,6 @@ namespace Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin
                                     l_elapsedTimeChannel.Value = calculatedChannelValue;
                                 }
 
-                                l_previousElapsedTimeChannel = l_elapsedTimeChannel;
                                 break;
 
                             case LongitudinalAcceleration:
@@ -393,6 +392,7 @@ namespace Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin
 
                 // These are advanced for every sample regardless of which channels are selected,
                 // so time, speed and heading deltas always span one sample.
+                l_previousElapsedTimeChannel = l_elapsedTimeChannel;
                 l_previousUtcTimeChannel = l_utcTimeChannel;
                 l_previousSpeedChannel = l_speedChannel;
                 l_previousHeadingChannel = l_headingChannel;
