@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -105,9 +106,9 @@ namespace Melmevo.VBoxFileProcessor.KMLExport
                     // Channel values are divided by 60, so 3000 becomes 50 degrees. KML lists
                     // longitude before latitude, and altitude is added only when the sample has
                     // that channel.
-                    var str = longitude.Value/60 + ","
-                        + latitude.Value/60
-                        + (altitude != null ? ("," + altitude.Value) : string.Empty) + "\r\n";
+                    var str = (Convert.ToDouble(longitude.Value)/60).ToString(CultureInfo.InvariantCulture) + ","
+                        + (Convert.ToDouble(latitude.Value)/60).ToString(CultureInfo.InvariantCulture)
+                        + (altitude != null ? ("," + Convert.ToDouble(altitude.Value).ToString(CultureInfo.InvariantCulture)) : string.Empty) + "\r\n";
                     writer.WriteString(str);
                     // Flushing after each point pushes coordinates to the file as they are
                     // produced, rather than holding them in the writer's buffer.
