@@ -270,6 +270,7 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
             // Samples held back until their window is complete. Output therefore lags input by
             // smoothLevel samples.
             var sampleToReturnInQueue = new List<Sample>();
+            string smoothingChannelName = null;
 
             foreach (var sample in data)
             {
@@ -288,6 +289,7 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
                     : sample.CanChannels.Channels.First(c => c.Name == this.smoothChannel.Name);
 
                 samples.Add(smoothingChannel.Value);
+                smoothingChannelName = smoothingChannel.Name;
 
                 sampleToReturnInQueue.Add(sample);
 
@@ -358,7 +360,7 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
             }
 
             // Samples still queued at the end are flushed, padding the trailing edge by repeating
-            // the last value. This path averages plainly, without bearing wrap.
+            // the last value. Bearing mode is applied here as in the main loop.
             while (sampleToReturnInQueue.Count != 0)
             {
                 // samples is never empty here, because every queued sample added a value to it.
@@ -384,7 +386,26 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
 
                 // The divisor is the full window width, so the window must stay at 2 * smoothLevel
                 // + 1 values for this to be a true mean.
-                writeChannel.Value = samples.Aggregate((c, r) => c + r) / ((2 * this.smoothLevel) + 1);
+                if (this.TrueHeadingCalculationsAsBearing && string.Equals(smoothingChannelName, "true_head", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    double lastValue = samples[samples.Count - 1];
+                    double newValue = lastValue - samples.Select(h => AngleDegrees.DifferenceBetween(lastValue, h, false)).Aggregate((c, r) => c + r) / ((2 * this.smoothLevel) + 1);
+                    while (newValue < 0)
+                    {
+                        newValue += 360;
+                    }
+
+                    while (newValue >= 360)
+                    {
+                        newValue -= 360;
+                    }
+
+                    writeChannel.Value = newValue;
+                }
+                else
+                {
+                    writeChannel.Value = samples.Aggregate((c, r) => c + r) / ((2 * this.smoothLevel) + 1);
+                }
 
                 var sampleToReturn = sampleToReturnInQueue[0];
                 samples.RemoveAt(0);
@@ -537,8 +558,8 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
         /// </summary>
         private void SetDefaultOutputChannel()
         {
-            // SmoothChannel must not be null here, or this throws.
-            if (this.SmoothChannel.Name != ChannelSelection.None.Name)
+            // A null SmoothChannel is treated as no channel chosen.
+            if (this.SmoothChannel != null && this.SmoothChannel.Name != ChannelSelection.None.Name)
             {
                 if (!this.overwrite)
                 {
