@@ -152,17 +152,43 @@ namespace Melmevo.Licensing
                     TextWriter textWriter = new StringWriter();
                     JsonSerializer.Create().Serialize(textWriter, detailsListToPush);
                     HttpContent content = new StringContent(textWriter.ToString(), Encoding.UTF8, "application/json");
-                    string response = (await httpClient.PostAsync("/api/UpdateCheck", content)).Content.ReadAsStringAsync().Result;
+                    HttpResponseMessage httpResponse = await httpClient.PostAsync("/api/UpdateCheck", content);
+                    httpResponse.EnsureSuccessStatusCode();
+                    string response = httpResponse.Content.ReadAsStringAsync().Result;
                 }
 
                 // Once content has been pushed to the web site delete the old data file lock around it so no
                 // more usage is requested
                 lock (this.locker)
                 {
-                    // Once content has been pushed successfully then delete the old Melmevo.data file
-                    if (File.Exists(targetFile))
+                    // Once content has been pushed successfully then remove the pushed records from the old Melmevo.data file
+                    if (usageDetails == null && File.Exists(targetFile))
                     {
-                        File.Delete(targetFile);
+                        List<SoftwarUsageDetails> remaining = this.GetUsageDetails();
+                        foreach (SoftwarUsageDetails pushed in detailsToPush)
+                        {
+                            SoftwarUsageDetails current = remaining.FirstOrDefault(c =>
+                                c.SoftwareCode == pushed.SoftwareCode && c.ComponentCode == pushed.ComponentCode && c.Version == pushed.Version &&
+                                c.Mode == pushed.Mode && c.HardwareUnitType == pushed.HardwareUnitType &&
+                                (c.SessionIDs != null ? c.SessionIDs.Count : 0) == (pushed.SessionIDs != null ? pushed.SessionIDs.Count : 0));
+                            if (current != null)
+                            {
+                                current.Count -= pushed.Count > 0 ? pushed.Count : 1;
+                                if (current.Count <= 0)
+                                {
+                                    remaining.Remove(current);
+                                }
+                            }
+                        }
+
+                        if (remaining.Count == 0)
+                        {
+                            File.Delete(targetFile);
+                        }
+                        else
+                        {
+                            this.WriteUsageDetails(remaining);
+                        }
                     }
                 }
             }
