@@ -182,12 +182,19 @@ namespace Melmevo.LabSatScenarioConverter.Models
                 WriteLs3wIniFile(destinationFilePath, constellations, quantization, oscillatorType);
                 var inputBuffer = new byte[OneHundredMegabytes];
 
-                // Unlike Convert2To3W, the header is not skipped here, so each file is converted
-                // from byte 0.
+                // As in Convert2To3W, the header of the first file is skipped; the other files are
+                // converted from byte 0.
+                string firstFilePath = inputFilePaths.First();
                 foreach (string p in inputFilePaths)
                 {
                     using (var input = new FileStream(p, FileMode.Open, FileAccess.Read))
                     {
+                        if (p == firstFilePath)
+                        {
+                            int headerLength = GetHeaderLength(input);
+                            input.Seek(headerLength, SeekOrigin.Begin);
+                        }
+
                         int bytesRead;
 
                         do

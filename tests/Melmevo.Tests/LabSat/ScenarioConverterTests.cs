@@ -92,8 +92,8 @@ namespace Melmevo.Tests.LabSat
 
             // Every 8 input bytes give one word; zero samples become ones, the top 4 bits stay clear.
             var words = Words(Path.Combine(destination, "walk.LS3W"));
-            // LS3 segments are converted whole, header included: (48 + 8) / 8 + 16 / 8 words.
-            Assert.Equal(9, words.Length);
+            // The first segment's header is skipped, the other segments are converted whole: 8 / 8 + 16 / 8 words.
+            Assert.Equal(3, words.Length);
             Assert.Equal(0x0FFFFFFFFFFFFFFFUL, words.Last());
             var ini = File.ReadAllLines(Path.Combine(destination, "walk.ini"));
             Assert.Contains("CHN=3", ini);
