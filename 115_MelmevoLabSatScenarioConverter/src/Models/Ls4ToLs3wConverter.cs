@@ -461,7 +461,6 @@ namespace Melmevo.LabSatScenarioConverter.Models
 
                 if (offset3 > 0)
                 {
-                    BitConverter.GetBytes(word3).CopyTo(localBuffer2, offset3);
                     outputStream.Write(localBuffer2, 0, offset3);
                     ReportProgress(totalLength, totalLength, ref percentage);
                 }
