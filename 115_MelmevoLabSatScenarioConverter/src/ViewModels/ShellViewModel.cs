@@ -514,7 +514,7 @@ namespace Melmevo.LabSatScenarioConverter.ViewModels
                     NotifyOfPropertyChange(() => Progress);
                     if (!Quiet)
                     {
-                        MessageBox.Show(Application.Current.MainWindow, e.Cancelled ? "Conversion cancelled" : "Conversion complete");
+                        MessageBox.Show(Application.Current.MainWindow, e.Error != null ? $"Conversion failed: {e.Error.Message}" : e.Cancelled ? "Conversion cancelled" : "Conversion complete");
                     }
 
                     Progress = -1;
