@@ -224,6 +224,7 @@ namespace Melmevo.VBox.Setup
                     Defined.Add((BroadcastRequestDefinition)item.Clone());
                     // A change to any restored item marks the whole set as modified.
                     Defined[defined.Count - 1].PropertyChanged += (s, e) => IsModified = true;
+                    Defined[defined.Count - 1].CanSignal.PropertyChanged += (s, e) => IsModified = true;
                 }
 
                 _backup = null;
@@ -321,6 +322,10 @@ namespace Melmevo.VBox.Setup
                         }
 
                         Defined.Add(def);
+                    }
+                    else
+                    {
+                        reader.Skip();
                     }
 
                     // Stop reading once we've reached the end of the XmlNode.
