@@ -204,6 +204,7 @@ namespace Melmevo.VBox.Setup
                     this.DebugFileSizeBytes = 0;
                     // Every start writes the header again, on the first data update that follows.
                     this.HeaderRequired = true;
+                    port.PropertyChanged -= this.port_PropertyChanged;
                     port.PropertyChanged += this.port_PropertyChanged;
                 }
                 else
