@@ -223,10 +223,13 @@ namespace Melmevo.VBox.Setup
                 Defined.Clear();
                 foreach (EcuDefinition item in _backup)
                 {
-                    Defined.Add((EcuDefinition)item.Clone());
+                    Defined.Add(item == null ? null : (EcuDefinition)item.Clone());
                     // Clones are new objects, so the modified handler is attached again to each
                     // one.
-                    Defined[defined.Count - 1].PropertyChanged += (s, e) => IsModified = true;
+                    if (item != null)
+                    {
+                        Defined[defined.Count - 1].PropertyChanged += (s, e) => IsModified = true;
+                    }
                 }
 
                 _backup = null;
@@ -284,7 +287,12 @@ namespace Melmevo.VBox.Setup
                     {
                         def = new EcuDefinition();
                         def.ReadXml(reader, version);
+                        def.PropertyChanged += (s, e) => IsModified = true;
                         Defined.Add(def);
+                    }
+                    else
+                    {
+                        reader.Skip();
                     }
 
                     // Stop reading once we've reached the end of the XmlNode.
