@@ -466,7 +466,7 @@ namespace Melmevo.VBox.Setup
 			reader.ReadStartElement();
 			if (!isEmptyElement)
 			{
-				while (reader.Read())
+				do
 				{
 					if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "ManualSettings")
 					{
@@ -488,6 +488,7 @@ namespace Melmevo.VBox.Setup
 						break;
 					}
 				}
+				while (reader.Read());
 				reader.ReadEndElement();
 			}
 		}
