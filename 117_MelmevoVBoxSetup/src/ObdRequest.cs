@@ -143,6 +143,7 @@ namespace Melmevo.VBox.Setup
                     {
                         item = new ObdRequestDefinition();
                         item.ReadXml(reader);
+                        item.PropertyChanged += (s, e) => IsModified = true;
                         Defined.Add(item);
                     }
 
@@ -188,10 +189,10 @@ namespace Melmevo.VBox.Setup
         {
             if (_IsEditing)
             {
-                // After the restore Defined lacks the blank slot 0, so slot 0 now holds the first
-                // real request. The collection handler that sets IsModified still fires on each
-                // Add.
+                // The blank slot 0 is put back first, so the restored list keeps its shape. The
+                // collection handler that sets IsModified still fires on each Add.
                 Defined.Clear();
+                Defined.Add(new ObdRequestDefinition());
                 foreach (ObdRequestDefinition item in _backup)
                 {
                     Defined.Add((ObdRequestDefinition)item.Clone());
