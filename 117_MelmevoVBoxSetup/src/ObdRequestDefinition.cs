@@ -101,14 +101,14 @@ namespace Melmevo.VBox.Setup
             }
             set
             {
+                value = CheckValue(value, 2, 7);
                 if (value != txPayloadLength)
                 {
                     txPayloadLength = value;
                     RaisePropertyChanged(nameof(TxPayloadLength));
                     RaisePropertyChanged(nameof(TxPayload));
-                    // This recursive call clamps the value to the range 2..7. The first assignment
-                    // and its notifications happen before the clamp, so a value of 9 first raises
-                    // changes for 9 and then settles at 7.
+                    // The value is already clamped to the range 2..7 above, so this recursive
+                    // call has no further effect.
                     TxPayloadLength = CheckValue(value, 2, 7);
                 }
             }
@@ -217,6 +217,7 @@ namespace Melmevo.VBox.Setup
             }
             set
             {
+                value = CheckValue(value, 0, 32);
                 if (value != rxPayloadLength)
                 {
                     rxPayloadLength = value;
@@ -244,7 +245,7 @@ namespace Melmevo.VBox.Setup
                     RaisePropertyChanged(nameof(RxStartBitMaximum));
                     RaisePropertyChanged(nameof(RxBitLengthMaximum));
                     RaisePropertyChanged(nameof(CanSelect32BitRxData));
-                    // This clamps to 0..32 in the same recursive way as TxPayloadLength.
+                    // The value is already clamped to 0..32 above, as in TxPayloadLength.
                     RxPayloadLength = CheckValue(value, 0, 32);
                 }
             }
@@ -578,6 +579,8 @@ namespace Melmevo.VBox.Setup
                 return;
 
             computingBytes = true;
+            try
+            {
 
             #region Compute the unmasked part of the RX payload, i.e. the part where significant (not correct/default) PID values are placed
 
@@ -780,8 +783,11 @@ namespace Melmevo.VBox.Setup
             this.RxBytes = rxBytes;
 
             #endregion
-
-            computingBytes = false;
+            }
+            finally
+            {
+                computingBytes = false;
+            }
         }
         #endregion Private Methods
     }
