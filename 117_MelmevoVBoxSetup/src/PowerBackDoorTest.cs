@@ -50,7 +50,7 @@ namespace Melmevo.VBox.Setup
                     RaisePropertyChanged(nameof(CalibrationTimeout));
                     // This recursive call clamps to at least 2.0 seconds. Values at or above the
                     // minimum end the recursion on the next call.
-                    CalibrationTimeout = CheckForMinimumValue(value, 2.0);
+                    CalibrationTimeout = CheckForMinimumValue(Maths.Round(value, 3), 2.0);
                 }
             }
         }
@@ -68,7 +68,7 @@ namespace Melmevo.VBox.Setup
                 {
                     abortCalibrationTimeout = Maths.Round(value, 3);
                     RaisePropertyChanged(nameof(AbortCalibrationTimeout));
-                    AbortCalibrationTimeout = CheckForMinimumValue(value, 2.0);
+                    AbortCalibrationTimeout = CheckForMinimumValue(Maths.Round(value, 3), 2.0);
                 }
             }
         }
