@@ -88,11 +88,20 @@ namespace Melmevo.VBox.Setup
             //attempt to keep the data consistant
             _units = units;
             // CentrelineTestDistance has no backing field in user units, so a change of distance
-            // units must re-raise it for bindings to reread the converted value.
+            // units must re-raise it for bindings to reread the converted value. The check
+            // distances are held in user units, so they are converted from the previous units.
+            var previousDistanceUnits = _units.DistanceUnits;
             _units.PropertyChanged += new PropertyChangedEventHandler((o, e) =>
             {
                 if (e.PropertyName == "DistanceUnits")
                 {
+                    List<double> convertedCheckDistances = CentrelineTestCheckDistance.Select(d => GpsUnitsConverter.DistanceMetresToUserUnits(GpsUnitsConverter.DistanceUserUnitsToMetres(d, previousDistanceUnits), _units.DistanceUnits)).ToList();
+                    previousDistanceUnits = _units.DistanceUnits;
+                    CentrelineTestCheckDistance.Clear();
+                    foreach (double convertedCheckDistance in convertedCheckDistances)
+                    {
+                        CentrelineTestCheckDistance.Add(convertedCheckDistance);
+                    }
                     RaisePropertyChanged("CentrelineTestDistance");
                 }
             });
