@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.Utilities;
@@ -105,9 +106,8 @@ namespace Melmevo.VBox.Setup
         /// <returns></returns>
         public object Clone()
         {
-            // The clone is built from the scaled values but passes them in as raw values, with the
-            // same scale applied again.
-            return new ToleranceValue(this.Value, this.Tolerance, this.Scale);
+            // The clone is built from the raw values, with the same scale applied.
+            return new ToleranceValue(this.rawValue, this.rawTolerance, this.Scale);
         }
 
         public object Clone(SpeedUnit units)
@@ -126,10 +126,11 @@ namespace Melmevo.VBox.Setup
         {
             reader.MoveToContent();
             bool isEmptyElement = reader.IsEmptyElement;
-            // Both attributes are required and parsed in the current culture. They are applied
-            // through the setters, so they are divided by the scale in effect at read time.
-            Value = double.Parse(reader.GetAttribute("Value"));
-            Tolerance = double.Parse(reader.GetAttribute("Tolerance"));
+            // Both attributes are required and parsed in the invariant culture, falling back to the
+            // current culture. They are applied through the setters, so they are divided by the
+            // scale in effect at read time.
+            Value = ParseDouble(reader.GetAttribute("Value"));
+            Tolerance = ParseDouble(reader.GetAttribute("Tolerance"));
             reader.ReadStartElement();
             if (!isEmptyElement)
             {
@@ -139,8 +140,18 @@ namespace Melmevo.VBox.Setup
 
         public void WriteXml(XmlWriter writer)
         {
-            writer.WriteAttributeString("Value", Value.ToString());
-            writer.WriteAttributeString("Tolerance", Tolerance.ToString());
+            writer.WriteAttributeString("Value", Value.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("Tolerance", Tolerance.ToString(CultureInfo.InvariantCulture));
+        }
+
+        private static double ParseDouble(string text)
+        {
+            double result;
+            if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+            {
+                return result;
+            }
+            return double.Parse(text);
         }
         #endregion
     }
