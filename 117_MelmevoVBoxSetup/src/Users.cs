@@ -307,8 +307,8 @@ namespace Melmevo.VBox.Setup
 
             writer.WriteAttributeString("CurrentOperator", this.SelectedItem != null ? this.SelectedItem.Name : null);
             writer.WriteStartElement("Operators");
-            // The empty entry at position 0 also has an element written when its Name is not null.
-            foreach (UserDefinition d in this.Defined.Where(it => it != null && it.Name != null))
+            // Entries with a null or empty Name, including the empty entry at position 0, are not written.
+            foreach (UserDefinition d in this.Defined.Where(it => it != null && !string.IsNullOrEmpty(it.Name)))
             {
                 // Spaces become underscores because element names cannot contain spaces.
                 writer.WriteStartElement(d.Name.Replace(' ', '_'));
