@@ -1786,6 +1786,13 @@ namespace Melmevo.VBox.Setup
             cloneVehicle.clearVisionSteeringAngleSensorRateOfChangeDetectionTime = this.ClearVisionSteeringAngleSensorRateOfChangeDetectionTime;
             cloneVehicle.clearVisionSteeringAngleSensorRateOfChangeLimit = this.ClearVisionSteeringAngleSensorRateOfChangeLimit;
             cloneVehicle.clearVisionTestEnabled = this.ClearVisionTestEnabled;
+            cloneVehicle.tyrePressureTestEnabled = this.tyrePressureTestEnabled;
+            cloneVehicle.centrelineTestEnabled = this.centrelineTestEnabled;
+            cloneVehicle.speedoTestEnabled = this.speedoTestEnabled;
+            cloneVehicle.brakeTestEnabled = this.brakeTestEnabled;
+            cloneVehicle.powerBackDoorCalibrationEnabled = this.powerBackDoorCalibrationEnabled;
+            cloneVehicle.isRightHandDrive = this.isRightHandDrive;
+            cloneVehicle.vehicleSupportsNonDefaultDrive = this.vehicleSupportsNonDefaultDrive;
 
             cloneVehicle.RequiredBatteryVoltage = this.RequiredBatteryVoltage;
             cloneVehicle.BatteryVoltageMinimum = this.BatteryVoltageMinimum;
@@ -1899,9 +1906,7 @@ namespace Melmevo.VBox.Setup
             {
                 cloneVehicle.IgnitionTest = (ObdRequestDefinition)(this.IgnitionTest as ObdRequestDefinition).Clone();
             }
-            // Only the OBD form of these two back door requests is copied. The clear and
-            // verify-clear calibration requests and the headlight and transit requests are not
-            // copied, so those slots stay null in the clone.
+            // Only the OBD form of the back door requests is copied.
             if ((this.PowerBackDoorOpenClosedState as ObdRequestDefinition) != null)
             {
                 cloneVehicle.PowerBackDoorOpenClosedState = (ObdRequestDefinition)this.PowerBackDoorOpenClosedState.Clone();
@@ -1910,6 +1915,52 @@ namespace Melmevo.VBox.Setup
             if ((this.PowerBackDoorMonitorCalibration as ObdRequestDefinition) != null)
             {
                 cloneVehicle.PowerBackDoorMonitorCalibration = (ObdRequestDefinition)this.PowerBackDoorMonitorCalibration.Clone();
+            }
+
+            if ((this.PowerBackDoorClearCalibration as ObdRequestDefinition) != null)
+            {
+                cloneVehicle.PowerBackDoorClearCalibration = (ObdRequestDefinition)this.PowerBackDoorClearCalibration.Clone();
+            }
+
+            if ((this.PowerBackDoorVerifyClearCalibration as ObdRequestDefinition) != null)
+            {
+                cloneVehicle.PowerBackDoorVerifyClearCalibration = (ObdRequestDefinition)this.PowerBackDoorVerifyClearCalibration.Clone();
+            }
+
+            if ((this.HeadlightsOnTest as BroadcastRequestDefinition) != null)
+            {
+                cloneVehicle.HeadlightsOnTest = (BroadcastRequestDefinition)(this.HeadlightsOnTest as BroadcastRequestDefinition).Clone();
+            }
+            else if ((this.HeadlightsOnTest as ObdRequestDefinition) != null)
+            {
+                cloneVehicle.HeadlightsOnTest = (ObdRequestDefinition)(this.HeadlightsOnTest as ObdRequestDefinition).Clone();
+            }
+
+            if ((this.HeadlightsOffTest as BroadcastRequestDefinition) != null)
+            {
+                cloneVehicle.HeadlightsOffTest = (BroadcastRequestDefinition)(this.HeadlightsOffTest as BroadcastRequestDefinition).Clone();
+            }
+            else if ((this.HeadlightsOffTest as ObdRequestDefinition) != null)
+            {
+                cloneVehicle.HeadlightsOffTest = (ObdRequestDefinition)(this.HeadlightsOffTest as ObdRequestDefinition).Clone();
+            }
+
+            if ((this.TransitModeEnableTest as BroadcastRequestDefinition) != null)
+            {
+                cloneVehicle.TransitModeEnableTest = (BroadcastRequestDefinition)(this.TransitModeEnableTest as BroadcastRequestDefinition).Clone();
+            }
+            else if ((this.TransitModeEnableTest as ObdRequestDefinition) != null)
+            {
+                cloneVehicle.TransitModeEnableTest = (ObdRequestDefinition)(this.TransitModeEnableTest as ObdRequestDefinition).Clone();
+            }
+
+            if ((this.TransitModeDisableTest as BroadcastRequestDefinition) != null)
+            {
+                cloneVehicle.TransitModeDisableTest = (BroadcastRequestDefinition)(this.TransitModeDisableTest as BroadcastRequestDefinition).Clone();
+            }
+            else if ((this.TransitModeDisableTest as ObdRequestDefinition) != null)
+            {
+                cloneVehicle.TransitModeDisableTest = (ObdRequestDefinition)(this.TransitModeDisableTest as ObdRequestDefinition).Clone();
             }
 
             return cloneVehicle;
@@ -2254,7 +2305,7 @@ namespace Melmevo.VBox.Setup
             }
             else
             {
-                this.CentrelineLateralSpeedNegative = GpsUnitsConverter.SpeedKmhToUserUnits(38, this._units.SpeedUnits);
+                this.CentrelineLateralSpeedNegative = this.CentrelineLateralSpeed;
             }
 
             strValue = reader.GetAttribute("CentrelineRightHandLateralSpeed");
@@ -2283,7 +2334,8 @@ namespace Melmevo.VBox.Setup
             strValue = reader.GetAttribute("StandardDeviationTolerance");
             if (!string.IsNullOrEmpty(strValue) && double.TryParse(strValue, out tempValue))
             {
-                this.ClearVisionStandardDeviationTolerance = tempValue;
+                // The file holds this value in metres.
+                this.ClearVisionStandardDeviationTolerance = GpsUnitsConverter.DistanceMetresToUserUnits(tempValue, this._units.DistanceUnits);
             }
 
             strValue = reader.GetAttribute("SensorAngleSensorRateOfChangeLimit");
@@ -2363,7 +2415,7 @@ namespace Melmevo.VBox.Setup
                 // The loop walks every following node until the closing "Vehicle" tag, picking out
                 // known tolerance and gate elements by local name. Unknown elements are stepped
                 // over.
-                while (reader.Read())
+                do
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -2421,7 +2473,7 @@ namespace Melmevo.VBox.Setup
                     {
                         break;
                     }
-                }
+                } while (reader.Read());
 
                 reader.ReadEndElement();
             }
@@ -2669,6 +2721,31 @@ namespace Melmevo.VBox.Setup
                 if (this.SteeringAngleTest == null)
                 {
                     this.SteeringAngleTest = this.SetRequest(requests, request, this._strAng);
+                }
+
+                if (this.BatteryVoltageTest == null)
+                {
+                    this.BatteryVoltageTest = this.SetRequest(requests, request, this._volt);
+                }
+
+                if (this.HeadlightsOnTest == null)
+                {
+                    this.HeadlightsOnTest = this.SetRequest(requests, request, this._lightOn);
+                }
+
+                if (this.HeadlightsOffTest == null)
+                {
+                    this.HeadlightsOffTest = this.SetRequest(requests, request, this._lightOff);
+                }
+
+                if (this.TransitModeEnableTest == null)
+                {
+                    this.TransitModeEnableTest = this.SetRequest(requests, request, this._tranOn);
+                }
+
+                if (this.TransitModeDisableTest == null)
+                {
+                    this.TransitModeDisableTest = this.SetRequest(requests, request, this._tranOff);
                 }
 
                 if (this.PowerBackDoorOpenClosedState == null)
