@@ -141,9 +141,11 @@ namespace Melmevo.VBox.Setup
         {
             if (_IsEditing)
             {
-                // The restore rebuilds the list from the backup, which has no placeholder. After a
-                // cancel, the list therefore no longer starts with a null-named entry.
+                // The restore rebuilds the list from the backup, which has no placeholder, so the
+                // placeholder is added back first and the modified flag is kept as it was.
+                bool wasModified = IsModified;
                 Defined.Clear();
+                Defined.Add(new VehicleDefinition(_units, TestSettings.SubType, ConfigType));
                 foreach (VehicleDefinition vehicle in _backup)
                 {
                     Defined.Add((VehicleDefinition)vehicle.Clone());
@@ -151,6 +153,7 @@ namespace Melmevo.VBox.Setup
                     // again.
                     Defined[defined.Count - 1].PropertyChanged += (s,e)=> IsModified = true;
                 }
+                IsModified = wasModified;
                 _backup = null;
                 _IsEditing = false;
             }
@@ -188,6 +191,7 @@ namespace Melmevo.VBox.Setup
                         {
                             vehicle = new VehicleDefinition(_units, TestSettings.SubType, ConfigType);
                             vehicle.ReadXml(reader);
+                            vehicle.PropertyChanged += (s, e) => { IsModified = true; };
                             Defined.Add(vehicle);
                         }
 
