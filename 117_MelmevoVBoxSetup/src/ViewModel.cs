@@ -1039,7 +1039,7 @@ namespace Melmevo.VBox.Setup
                         if (vehicleDefinition.CentrelineTestEnabled && !testSettings.CentrelineTestRightHandSplit.IsValid)
                         {
                             configuredOK = false;
-                            errorString.AppendLine(Properties.GalviVan_JapanResources.ClearVisionTestRightHandStartGateNotDefined);
+                            errorString.AppendLine(Properties.GalviVan_JapanResources.CentrelineTestRightHandStartGateNotDefined);
                         }
 
                         // Check Speedometer Text
@@ -1538,7 +1538,7 @@ namespace Melmevo.VBox.Setup
                                     case "GalviVan":
                                         // The root element has to be read first, because the ECU
                                         // and broadcast readers below use the version it sets.
-                                        moduleVersion = new Version(reader.GetAttribute("version"));
+                                        moduleVersion = reader.GetAttribute("version") != null ? new Version(reader.GetAttribute("version")) : moduleVersion;
                                         ignitionTestRequestName = reader.GetAttribute("IgnitionTest");
                                         elevationMask = reader.GetAttribute("ElevationMask");
                                         break;
@@ -1628,7 +1628,10 @@ namespace Melmevo.VBox.Setup
                     Vehicles.SetRequests();
                     Ecu.SetObdRequest(ObdRequest.Defined, true);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new WPF.Utilities.InformationMessage(ex.Message, Properties.BaseModulesResources.Information), "SlidingInformationMessage");
+                }
             }
         }
 
