@@ -142,10 +142,8 @@ namespace Melmevo.VBox.Setup
             {
                 this._IsEditing = true;
                 _backup = new List<VinExtractionDefinition>();
-                // Only slots with both a named ECU and a named request are backed up. On cancel,
-                // partially filled slots are dropped and the collection can end up with fewer than
-                // eight entries.
-                foreach (var item in defined.Where(it => it != null && it.Ecu != null && it.Ecu.Name != null && it.ObdRequest != null && it.ObdRequest.Name != null))
+                // Every slot is backed up, so a cancel restores all eight entries.
+                foreach (var item in defined.Where(it => it != null))
                 {
                     _backup.Add((VinExtractionDefinition)item.Clone());
                 }
@@ -197,13 +195,16 @@ namespace Melmevo.VBox.Setup
             if (!isEmptyElement)
             {
                 int index = 0;
-                // Elements after the eighth VinExtraction, or with another name, are not consumed
-                // by this loop.
+                // Elements after the eighth VinExtraction, or with another name, are skipped.
                 while (reader.MoveToContent() == XmlNodeType.Element)
                 {
                     if (reader.LocalName == "VinExtraction" && index < Defined.Length)
                     {
                         Defined[index++].ReadXml(reader);
+                    }
+                    else
+                    {
+                        reader.Skip();
                     }
 
                     if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "VinExtraction_Definitions")
