@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using System.Xml;
@@ -106,13 +107,22 @@ namespace Melmevo.VBox.Setup
             {
                 // The four coordinates are read in the fixed order that WriteXml writes them.
                 // Element names are not checked.
-                this.LongitudeMinutes = (LongitudeMinutes)double.Parse(reader.ReadElementString());
-                this.LongitudeMinutesMinus10 = (LongitudeMinutes)double.Parse(reader.ReadElementString());
-                this.LatitudeMinutes = (LatitudeMinutes)double.Parse(reader.ReadElementString());
-                this.LatitudeMinutesMinus10 = (LatitudeMinutes)double.Parse(reader.ReadElementString());
+                this.LongitudeMinutes = (LongitudeMinutes)ParseCoordinate(reader.ReadElementString());
+                this.LongitudeMinutesMinus10 = (LongitudeMinutes)ParseCoordinate(reader.ReadElementString());
+                this.LatitudeMinutes = (LatitudeMinutes)ParseCoordinate(reader.ReadElementString());
+                this.LatitudeMinutesMinus10 = (LatitudeMinutes)ParseCoordinate(reader.ReadElementString());
                 reader.ReadEndElement();
             }
             this.OnPropertyChanged("IsValid", false);
+        }
+
+        /// <summary>
+        /// Parses a coordinate written with either a dot or a comma as the decimal separator
+        /// </summary>
+        /// <param name="text"></param>
+        private static double ParseCoordinate(string text)
+        {
+            return double.Parse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
