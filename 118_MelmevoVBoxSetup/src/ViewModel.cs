@@ -127,8 +127,7 @@ namespace Melmevo.VBox.Setup
             // Upload unless we are in a group setup
             if (!IsWritingToUnit)
             {
-                // Result stays false unless both uploads succeed, but it is never set back to true
-                // in this branch.
+                // Result stays false unless both uploads succeed.
                 result = false;
 
                 // The frequency block is sent first; the analogue block goes only if that upload
@@ -148,6 +147,7 @@ namespace Melmevo.VBox.Setup
 
                     if (Port.UploadToUnit_StandardProtocol(144, StructureFunctions.StructureToByteArray(model.eeprom.OutputConfigureAnalogueSettings).ToList()))
                     {
+                        result = true;
                         if (backupModel != null)
                         {
                             backupModel.eeprom.OutputConfigureAnalogueSettings.NewFrequencyConstant1 = model.eeprom.OutputConfigureAnalogueSettings.NewFrequencyConstant1;
