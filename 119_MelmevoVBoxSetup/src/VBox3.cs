@@ -357,7 +357,7 @@ namespace Melmevo.VBox.Setup
           {
             this.vBoxCan.Output[6].PropertyChanged += (s, e) =>
             {
-              StandardCanOutputChannel.PropertyHasChanged(s, e, ref this.model.eeprom.CanOutputIdentifierG, ref this.model.eeprom.CanOutputIdentifierAToIdentifierHEnable, 7);
+              StandardCanOutputChannel.PropertyHasChanged(s, e, ref this.model.eeprom.CanOutputIdentifierG, ref this.model.eeprom.CanOutputIdentifierAToIdentifierHEnable, 6);
             };
           }
 
