@@ -52,6 +52,11 @@ namespace Melmevo.VBox.Setup
         private List<Tuple<string, string>> iInternalRamCanChannels;
 
         /// <summary>
+        /// True when the last internal RAM download saved its data, or there was none to save.
+        /// </summary>
+        private bool internalRamSaved;
+
+        /// <summary>
         /// Reference to EEPROM or other model object
         /// </summary>
         private Model _model;
@@ -643,10 +648,19 @@ namespace Melmevo.VBox.Setup
         protected override void OnUpdateSuccess(string message = "", Tuple<string, Action<RcfFileEventArgs>> onRcfSaveComplete = null, bool checkKalmanFilterInitialised = false)
         {
             // After a successful write, the new rate and channel mask become the baseline for the
-            // next clear-RAM check. The CAN channel snapshot and LogChannels2 snapshot are not
-            // rolled over here.
+            // next clear-RAM check, together with the CAN channel snapshot and LogChannels2
+            // snapshot.
             this.iInternalRamLogRate = this.LogOptions.LogRate;
             this.iInternalRamLogChannels1 = this._model.eeprom.LogChannels1;
+            this.iInternalRamLogChannels2 = this._model.eeprom.LogChannels2a;
+            this.iInternalRamCanChannels = new List<Tuple<string, string>>();
+            foreach (CanBaseModule canBaseModule in this.CanModules.Modules)
+            {
+                foreach (CanModuleChannel canModuleChannel in canBaseModule.Channels.Where(c => c.IsBeingLogged))
+                {
+                    this.iInternalRamCanChannels.Add(new Tuple<string, string>(canModuleChannel.Name, canModuleChannel.Units));
+                }
+            }
             base.OnUpdateSuccess(message, onRcfSaveComplete, checkKalmanFilterInitialised);
         }
 
@@ -729,8 +743,20 @@ namespace Melmevo.VBox.Setup
                     if (res == MessageBoxResult.Yes)
                     {
                         // The download must finish before RAM is cleared. ContinueWith also runs
-                        // if the download faults, so the clear and write still happen.
-                        Task.Factory.StartNew(() => this.DownloadInternalRam(false)).ContinueWith(x => this.ClearRamAndWriteEepromSettings(param));
+                        // if the download faults, so RAM is cleared and settings written only when
+                        // the data was saved.
+                        Task.Factory.StartNew(() => this.DownloadInternalRam(false)).ContinueWith(x =>
+                        {
+                            if (!x.IsFaulted && this.internalRamSaved)
+                            {
+                                this.ClearRamAndWriteEepromSettings(param);
+                            }
+                            else
+                            {
+                                base.Port.SetQuiet_StandardProtocol(false, false);
+                                base.IsBusy = false;
+                            }
+                        });
                     }
                     else
                     {
@@ -904,7 +930,9 @@ namespace Melmevo.VBox.Setup
                 base.Port.SetQuiet_StandardProtocol(true, false);
             }
 
+            this.internalRamSaved = false;
             int internalRamUsed = this.GetInternalRamUsed();
+            this.internalRamSaved = internalRamUsed == 0;
             if (internalRamUsed != 0)
             {
                 List<byte> internalRamData = base.Port.DownloadFromUnit_StandardProtocol(
@@ -918,6 +946,7 @@ namespace Melmevo.VBox.Setup
                     // The bytes are decoded with the snapshot settings the data was logged under,
                     // not the settings currently being edited.
                     MelmevoDataFile.SaveToVbo(internalRamData, this.iInternalRamLogChannels1, this.iInternalRamLogChannels2, this.iInternalRamCanChannels);
+                    this.internalRamSaved = true;
                 }
             }
 
