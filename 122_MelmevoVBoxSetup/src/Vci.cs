@@ -17,6 +17,7 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         internal Vci(short unitType, bool isEnabled, PhantomUnitDefinition[] vciChannels)
         {
+            this.isEnabled = isEnabled;
             this.channels = new ObservableCollection<VciChannel>();
             int vciCount;
             switch (unitType)
@@ -102,7 +103,7 @@ namespace Melmevo.VBox.Setup
         {
             get
             {
-                return this.IsEnabled ? null : this.channels;
+                return this.IsEnabled ? this.channels : null;
             }
 
             private set
