@@ -819,10 +819,10 @@ namespace Melmevo.VBox.Setup
             get { return Model.eeprom.LocalTimeZoneOffset / 3600; }
             set
             {
-                // The value is clamped to -12..+13 hours, then the fraction is dropped by the int
-                // cast, so 5.5 is stored as 18000 s (5 h).
+                // The value is clamped to -12..+13 hours, then converted to seconds, so 5.5 is
+                // stored as 19800 s (5.5 h).
                 value = MelmevoModule.CheckValueInRange(-12d, 13d, value);
-                Model.eeprom.LocalTimeZoneOffset = (int)value * 3600;
+                Model.eeprom.LocalTimeZoneOffset = (int)(value * 3600);
             }
         }
 
