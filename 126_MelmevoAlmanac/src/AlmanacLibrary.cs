@@ -237,9 +237,9 @@ namespace Melmevo.Almanac
             string result = null;
             DateTime almanacTimeUsed = GetBeidouAlmanacDate(almanacTime);
 
-            // Searches back no further than 14 days before almanacTime; for fixed pre-2017 dates
-            // the loop may not run, leaving result null.
-            for (; almanacTimeUsed.AddDays(14).CompareTo(almanacTime) > 0; almanacTimeUsed -= TimeSpan.FromDays(1))
+            // Searches back no further than 14 days before the mapped almanac date, which for
+            // pre-2017 requests is the fixed date.
+            for (; almanacTimeUsed.AddDays(14).CompareTo(GetBeidouAlmanacDate(almanacTime)) > 0; almanacTimeUsed -= TimeSpan.FromDays(1))
             {
                 var almanacFolder = GetBeiDouFolder(almanacTimeUsed);
 
