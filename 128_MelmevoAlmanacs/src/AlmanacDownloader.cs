@@ -84,12 +84,21 @@ namespace Melmevo.Almanacs
                 {                    
                     const int timeout = 5000;
                     string msg = $"Network timeout after {timeout} ms for url: {url} ";
-                    // The wait gives up after 5 s but the download task keeps running and may
-                    // still write the file. A timeout here is only logged and leaves
+                    // The wait gives up after 5 s; the download is then cancelled and awaited so
+                    // it no longer writes the file. A timeout here is only logged and leaves
                     // networkTimeout false, so verification below decides the result.
-                    if (!Task.Run(() => webClient.DownloadFile(url, filePath)).Wait(timeout))
+                    Task download = webClient.DownloadFileTaskAsync(url, filePath);
+                    if (!download.Wait(timeout))
                     {
                         Console.WriteLine(msg);
+                        webClient.CancelAsync();
+                        try
+                        {
+                            download.Wait();
+                        }
+                        catch (AggregateException)
+                        {
+                        }
                     }
                 }
                 catch (ArgumentNullException ex)
