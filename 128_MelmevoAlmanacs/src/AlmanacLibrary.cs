@@ -339,10 +339,10 @@ namespace Melmevo.Almanacs
             string localAlmanacFullPath = null;
             DateTime testalmdate = GetBeidouAlmanacDate(almanacTime);
 
-            // Only dates less than 14 days before almanacTime are tried, with no attempt counter.
-            // For a fixed early date, e.g. 2014-09-12 for a 2015 request, the condition is false
-            // at once, so the loop body never runs and localAlmanacFullPath stays null.
-            while (testalmdate.AddDays(14).CompareTo(almanacTime) > 0)
+            // Only dates less than 14 days before the mapped almanac date are tried, with no attempt
+            // counter. For a fixed early date, e.g. 2014-09-12 for a 2015 request, the search starts
+            // at that fixed date.
+            while (testalmdate.AddDays(14).CompareTo(GetBeidouAlmanacDate(almanacTime)) > 0)
             {
                 //Always test for presence of almanac locally following most recent date
                 string folder = this.GetBeiDouFolder(testalmdate);
