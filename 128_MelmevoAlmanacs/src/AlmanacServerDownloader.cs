@@ -24,28 +24,28 @@ public class AlmanacServerDownloader : AlmanacDownloader
     public override string GPSDownloadUrl(DateTime almanacDate)
     {
         // Dates use the invariant pattern yyyy-MM-dd, e.g. date=2024-02-05.
-        return $"{BaseUrl}/gps?date={almanacDate:yyyy-MM-dd}";
+        return FormattableString.Invariant($"{BaseUrl}/gps?date={almanacDate:yyyy-MM-dd}");
     }
     public override string GlonassDownloadUrl(DateTime almanacDate)
     {
-        return $"{BaseUrl}/glo?date={almanacDate:yyyy-MM-dd}";
+        return FormattableString.Invariant($"{BaseUrl}/glo?date={almanacDate:yyyy-MM-dd}");
     }
     public override string GalileoDownloadUrl(DateTime almanacDate)
     {
-        return $"{BaseUrl}/gal?date={almanacDate:yyyy-MM-dd}";
+        return FormattableString.Invariant($"{BaseUrl}/gal?date={almanacDate:yyyy-MM-dd}");
     }
     public override List<string> BeiDouDownloadUrls(DateTime almanacDate)
     {
         // A single url, unlike the third-party BeiDou list.
         List<string> urls= new List<string>()
         {
-        $"{BaseUrl}/bds?date={almanacDate:yyyy-MM-dd}"
+        FormattableString.Invariant($"{BaseUrl}/bds?date={almanacDate:yyyy-MM-dd}")
         };
         return urls;
     }
 
     public override string NavicDownloadUrl(DateTime almanacDate)
     {
-        return $"{BaseUrl}/nav?date={almanacDate:yyyy-MM-dd}";
+        return FormattableString.Invariant($"{BaseUrl}/nav?date={almanacDate:yyyy-MM-dd}");
     }
 }
