@@ -49,13 +49,13 @@ namespace Melmevo.CanPackage
                     continue;
                 }
                 string name = frameAssembly.GetName().Name;
-                // Runtime and System.* frames are skipped, so a caller reached through reflection
+                byte[] callerKey = frameAssembly.GetName().GetPublicKey() ?? Array.Empty<byte>();
+                // Signed runtime and System.* frames are skipped, so a caller reached through reflection
                 // or delegates is judged by the first non-system frame beyond them.
-                if (name == null || name == "System.Private.CoreLib" || name == "mscorlib" || name == "netstandard" || name.StartsWith("System.", StringComparison.Ordinal))
+                if (callerKey.Length != 0 && (name == "System.Private.CoreLib" || name == "mscorlib" || name == "netstandard" || (name != null && name.StartsWith("System.", StringComparison.Ordinal))))
                 {
                     continue;
                 }
-                byte[] callerKey = frameAssembly.GetName().GetPublicKey() ?? Array.Empty<byte>();
                 // Only the first qualifying frame decides; a matching key deeper in the stack
                 // never helps.
                 return callerKey.Length != 0 && callerKey.SequenceEqual(hubKey);
