@@ -65,7 +65,14 @@ namespace Melmevo.Clock
                     };
                     // The elevated copy gets the same arguments, each wrapped in quotes and joined
                     // by spaces, e.g. foo and bar baz become "foo" "bar baz".
-                    Process.Start(startInfo);
+                    try
+                    {
+                        Process.Start(startInfo);
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                        // The elevation prompt was declined, so no elevated copy starts.
+                    }
                     Application.Current.Shutdown();
                     // Returning before InitializeComponent means this instance never builds the
                     // window or starts the clock threads.
@@ -276,10 +283,9 @@ namespace Melmevo.Clock
                 return;
 
             var minutes = (int)BindingHelper.ConvertToDouble(clickedMenuItem.Tag).Value;
-            // The new period only replaces an enabled one. A running wait still uses the old
+            // Zero or less disables periodic sync. A running wait still uses the old
             // period until it ends.
-            if (this.syncPeriod > 0)
-                this.syncPeriod = minutes * 60 * 1000;
+            this.syncPeriod = minutes > 0 ? minutes * 60 * 1000 : -1;
 
             // Deselect every other menu item.
             foreach (var menuItem in ((MenuItem)clickedMenuItem.Parent).Items.Cast<object>().Select(o => o as MenuItem).Where(m => m != null))
@@ -431,12 +437,12 @@ namespace Melmevo.Clock
                 timer.Stop();
                 timer.Dispose();
 
-                Settings.Default.WindowWidth = this.ActualWidth;
-                Settings.Default.WindowHeight = this.ActualHeight;
-                Settings.Default.Save();
-
                 this.Dispatcher.BeginInvoke((Action)delegate
                 {
+                    Settings.Default.WindowWidth = this.ActualWidth;
+                    Settings.Default.WindowHeight = this.ActualHeight;
+                    Settings.Default.Save();
+
                     this.ResizeFrame.Visibility = Visibility.Collapsed;
                     this.ResizeMode = ResizeMode.NoResize;
                 }, System.Windows.Threading.DispatcherPriority.Input);
