@@ -162,7 +162,7 @@ namespace Melmevo.Comms.Serial
             // Layout per module is the module id, then the channel count, then 4 bytes per channel
             // value. Three channels need 2 + 3*4 = 14 bytes from the id onward. The loop ends at
             // the first byte that is not a known RecordId or when too few bytes remain.
-            for (var index = 0; index < @this.Count && Enum.IsDefined(typeof(RecordId), @this[index]) && @this.Count >= index + 2 + (@this[index + 1] * 4);)
+            for (var index = 0; index < @this.Count && Enum.IsDefined(typeof(RecordId), @this[index]) && index + 1 < @this.Count && @this.Count >= index + 2 + (@this[index + 1] * 4);)
             {
                 var moduleId = (RecordId)@this[index++];
                 var channelCount = @this[index++];
