@@ -64,7 +64,7 @@ namespace Melmevo.Comms.Serial
                     {
                         MessageBox.Show("Melmevo.Comms.LowLevel.COMPort.OnDataReceived(): " + Resources.ReceiveBufferFull, Resources.Information, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
-                    _receivedData.Enqueue(receivedDataBuffer[i]);
+                    lock (_receivedData) _receivedData.Enqueue(receivedDataBuffer[i]);
                 }
 
                 {
@@ -164,9 +164,9 @@ namespace Melmevo.Comms.Serial
                     Settings.Port.ErrorReceived -= OnErrorReceived;
 
                     Helper.WaitForPriority();
-                    // Keeps discarding and yielding until the driver reports no pending input, so
-                    // the port is not closed while data is still arriving.
-                    while (BytesToRead > 0)
+                    // Discards any pending input once and yields, so the port still closes while
+                    // data keeps arriving.
+                    if (BytesToRead > 0)
                     {
                         FlushRxTx();
                         Helper.WaitForPriority();
@@ -558,7 +558,7 @@ namespace Melmevo.Comms.Serial
 
                 while (data.Count < bytesToRead)
                 {
-                    data.Enqueue(_receivedData.Dequeue());
+                    lock (_receivedData) data.Enqueue(_receivedData.Dequeue());
                 }
                 success = true;
             }
@@ -569,7 +569,7 @@ namespace Melmevo.Comms.Serial
                 // the next call starts with an empty queue.
                 while (_receivedData.Count > 0)
                 {
-                    reason.Append(String.Format("0x{0:X2} ", _receivedData.Dequeue()));
+                    lock (_receivedData) reason.Append(String.Format("0x{0:X2} ", _receivedData.Dequeue()));
                 }
                 reason.Append(')');
                 MessageBox.Show(reason.ToString(), Resources.Information, MessageBoxButton.OK, MessageBoxImage.Asterisk);
