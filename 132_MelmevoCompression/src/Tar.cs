@@ -56,7 +56,7 @@ namespace Melmevo.Compression
             if (operation == TarOperation.Create)
             {
                 // Check if the ArchiveFile directory exists, if not create it
-                if (!Directory.Exists(Path.GetDirectoryName(ArchiveFile)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(ArchiveFile)) && !Directory.Exists(Path.GetDirectoryName(ArchiveFile)))
                 {
                     // Creates every missing folder on the archive's path.
                     Directory.CreateDirectory(Path.GetDirectoryName(ArchiveFile));
@@ -85,7 +85,7 @@ namespace Melmevo.Compression
                     }
 
                     // Get a list of files that need to be added to the archive (this will also add any subdirectories)
-                    FilesToAdd = GenerateFileList(DirectoryName, ArchiveFile);
+                    FilesToAdd = GenerateFileList(Directory.Exists(DirectoryName) ? Path.GetFullPath(DirectoryName) : DirectoryName, Path.GetFullPath(ArchiveFile));
 
                     // Create the resulting archive of files in the 'file' stream..
                     archive = TarArchive.CreateOutputTarArchive(OutStream, 20);
