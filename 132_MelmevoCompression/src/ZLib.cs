@@ -122,6 +122,7 @@ namespace Melmevo.Compression
                     {
                         // Takes the given stream and copies it into the compressionStream for compressing
                         CopyStream(unCompressedData, compressionStream);
+                        compressionStream.finish();
 
                         // Now we've compressed it, copy it to a byte stream to be assigned to our array passed in for returning
                         byteStream.Position = 0;

@@ -66,18 +66,24 @@ namespace ComponentAce.Compression.Libs.zlib
             output.Flush();
         }
 
+        /// <summary>Ends a deflating stream: writes its final block and checksum into the wrapped stream.</summary>
+        public virtual void finish()
+        {
+            if (deflater != null)
+            {
+                deflater.Finish();
+                while (!deflater.IsFinished && Drain(deflater.Deflate(buffer)) > 0) { }
+            }
+
+            output.Flush();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && !closed)
             {
                 closed = true;
-                if (deflater != null)
-                {
-                    deflater.Finish();
-                    while (!deflater.IsFinished && Drain(deflater.Deflate(buffer)) > 0) { }
-                }
-
-                output.Flush();
+                finish();
                 output.Close();
             }
 
