@@ -78,7 +78,7 @@ namespace Melmevo.Compression
                     // that path.
                     if (File.Exists(firstEntryDirectory))
                     {
-                        Directory.Delete(firstEntryDirectory);
+                        File.Delete(firstEntryDirectory);
                     }
                     ExtractFiles(archiveFile, directoryToExtractTo, numberOfFiles, password);
                 }
