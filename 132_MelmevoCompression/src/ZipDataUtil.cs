@@ -139,7 +139,8 @@ namespace Melmevo.Compression
                     try
                     {
                         CopyStream(UnCompressedData, outZStream);
-                        // Full flush has already pushed all compressed bytes into outStream, so it
+                        outZStream.finish();
+                        // Finishing writes the final block and checksum into outStream, so it
                         // can be read back before the zlib stream is disposed.
                         outStream.Position = 0; // seek back to start
                         compressedByte = new byte[outStream.Length];
