@@ -213,11 +213,11 @@ namespace Melmevo.Compression
             // none.
             if (ShowMessageWhenDone == OnZipComplete.ShowMessage)
             {
-                if (!e.Cancelled)
+                if (!e.Cancelled && e.Error == null)
                 {
                     MessageBox.Show(Resources.ZippedOK, string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
-                else
+                else if (e.Cancelled)
                 {
                     MessageBox.Show(Resources.OperationCancelled, string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     // Delete the partially built file
@@ -500,11 +500,11 @@ namespace Melmevo.Compression
             
             if (ShowMessageWhenDone == OnZipComplete.ShowMessage)
             {
-                if (!e.Cancelled)
+                if (!e.Cancelled && e.Error == null)
                 {
                     MessageBox.Show(Resources.UnZippedOK, string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
-                else
+                else if (e.Cancelled)
                 {
                     MessageBox.Show(Resources.OperationCancelled, string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     // Delete the Extracted folder - if already exists
