@@ -228,6 +228,11 @@ namespace Melmevo.DataSource
         /// </returns>
         public override bool Equals(object obj)
         {
+            if (obj is AccelerationG)
+            {
+                return Equals((AccelerationG)obj);
+            }
+
             return _data.Equals(obj);
         }
 
