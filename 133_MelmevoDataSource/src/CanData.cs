@@ -213,6 +213,7 @@ namespace Melmevo.DataSource
         {
             // A null argument is never equal to a value type.
             if (obj == null) return false;
+            if (obj is CanData) return Equals((CanData)obj);
             return _data.Equals(obj);
         }
 
