@@ -201,7 +201,7 @@ namespace Melmevo.DataSource
         /// <returns><see langword="true" /> if the specified <see cref="Object" /> is equal to the current <see cref="Object" />; otherwise, <see langword="false" />.</returns>
         public override bool Equals(Object obj)
         {
-            return _data.Equals(obj);
+            return obj is LongitudeMinutes ? _data.Equals(((LongitudeMinutes)obj)._data) : _data.Equals(obj);
         }
 
         /// <summary>Indicates whether the current value is equal to another value of the same type.</summary>
