@@ -107,7 +107,7 @@ namespace Melmevo.DataSource
         /// <returns><see langword="true" /> if the specified <see cref="Object" /> is equal to the current <see cref="Object" />; otherwise, <see langword="false" />.</returns>
         public override bool Equals(Object obj)
         {
-            return obj is Int32 && _data == (Int32)obj;
+            return obj is SolutionType && Equals((SolutionType)obj);
         }
 
         /// <summary>Indicates whether the current value is equal to another value of the same type.</summary>
