@@ -156,6 +156,11 @@ namespace Melmevo.DataSource
                 case TimeUnit.HoursMinutes:
                     // Each part is truncated, not rounded, e.g. 3725.5 gives 1 h, 2 min, 5 s and
                     // 500 ms. Hours are not capped, and the "00" pattern widens past 99.
+                    var negative = data < 0;
+                    if (negative)
+                    {
+                        data *= -1;
+                    }
                     var hours = (int)(data / 3600.0);
                     var minutes = (int)((data - (hours * 3600)) / 60.0);
                     var seconds = (int)(data - ((hours * 3600) + (minutes * 60)));
@@ -211,6 +216,10 @@ namespace Melmevo.DataSource
                         data = seconds + rawMilliseconds / 1000.0;
                         timeString = string.Format(provider, "{0}{3}{1}{3}{2}", hours.ToString("00", provider),
                             minutes.ToString("00", provider), data.ToString("0" + format, provider), separator);
+                    }
+                    if (negative)
+                    {
+                        timeString = NumberFormatInfo.GetInstance(provider).NegativeSign + timeString;
                     }
                     break;
 
