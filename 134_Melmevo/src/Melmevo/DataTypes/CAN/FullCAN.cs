@@ -352,9 +352,9 @@ namespace Melmevo.DataTypes.CAN
             Model = string.Empty;
             DataBaseFullName = string.Empty;
             CANTranChannel = CANTranChannels.Brake;
-            // Writes the field directly, so no change notification is raised for CANTranOutputType
+            // Goes through the setter, so a change notification is raised for CANTranOutputType
             // when Clear resets it.
-            canTranOutputType = CANTranOutputTypes.Frequency;
+            CANTranOutputType = CANTranOutputTypes.Frequency;
             CANTranPriority = CANTranPriorities.Level0;
             CANTranOutputLevel = 0;
             BaudRate = 500.0;
