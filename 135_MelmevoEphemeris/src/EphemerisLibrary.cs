@@ -252,9 +252,9 @@ public class EphemerisLibrary : IDisposable
                 // An orbit set from a slot older than the newest one seen is rejected outright,
                 // whatever its time stamp.
                 if (slotIndex >= (currentSlotIndex) &&
-                    (!_ephemerisCache.GpsEphemerides.ContainsKey(currentSlotIndex) ||
-                     _ephemerisCache.GpsEphemerides[currentSlotIndex] == null ||
-                     _ephemerisCache.GpsEphemerides[currentSlotIndex].TimeStamp < e.TimeStamp))
+                    (!_ephemerisCache.GpsEphemerides.ContainsKey(gpsEphemeris.Index) ||
+                     _ephemerisCache.GpsEphemerides[gpsEphemeris.Index] == null ||
+                     _ephemerisCache.GpsEphemerides[gpsEphemeris.Index].TimeStamp < e.TimeStamp))
                 {
                     if (slotIndex > currentSlotIndex)
                     {
