@@ -110,9 +110,8 @@ internal class NovatelOem6
                     catch (Exception exception)
                     {
                         _logger.LogError(exception, "Error trying to reopen receiver port");
-                        // Rethrowing leaves the reader task faulted, so processing ends without
-                        // StoppedProcessing being raised.
-                        throw;
+                        // Ends the read loop so processing stops and StoppedProcessing is raised.
+                        stopping = true;
                     }
                 }
             }
