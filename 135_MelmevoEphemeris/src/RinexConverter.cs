@@ -141,11 +141,11 @@ internal class RinexConverter
 
     private static GnssEphemeris EphemerisFromRinexRecord(NavigationMessageRecord record)
     {
-        // A GPS record that is not a GpsLNavNavigationMessageRecord makes this cast throw instead
-        // of being skipped.
-        return record.SatelliteSystem switch
+        // A null entry (a record kind the parser does not read) or a GPS record that is not a
+        // GpsLNavNavigationMessageRecord maps to null and is skipped.
+        return record?.SatelliteSystem switch
         {
-            SatelliteSystem.GPS_ONLY => GpsEphemerisFromGpsLnavRecord((GpsLNavNavigationMessageRecord)record),
+            SatelliteSystem.GPS_ONLY when record is GpsLNavNavigationMessageRecord lnavRecord => GpsEphemerisFromGpsLnavRecord(lnavRecord),
             _ => null
         };
     }
