@@ -219,10 +219,14 @@ namespace Melmevo.FileRoutines
                     // current line.
                     while (((line = reader.ReadLine()) != null) && !this.CancelLoadRequested)
                     {
-                        // Each line's byte size is its ASCII byte count plus two bytes for the
-                        // line ending. The stored file positions are built from this sum, so they
-                        // only point at line starts when every line ends in exactly two bytes.
-                        dataLength = Encoding.ASCII.GetByteCount(line) + 2;
+                        // Each line's byte size is its ASCII byte count plus the bytes of its line
+                        // ending, one or two, read from the file just after the line. The stored
+                        // file positions are built from this sum.
+                        dataLength = Encoding.ASCII.GetByteCount(line);
+                        if (startByte + dataLength < length && memoryMappedViewAccessor.ReadByte(startByte + dataLength) == '\r')
+                            dataLength++;
+                        if (startByte + dataLength < length && memoryMappedViewAccessor.ReadByte(startByte + dataLength) == '\n')
+                            dataLength++;
                         readPositionInFile += dataLength;
                         // Example: 5,000,000 bytes read of a 20,000,000 byte file gives 0.25,
                         // reported as 25.
@@ -382,7 +386,10 @@ namespace Melmevo.FileRoutines
             // used.
             if (string.Equals(busId, AllBuses))
             {
-                Buses.ForEach(b => requiredBuses.Add(b.Key));
+                lock (MessageIdentifierLock)
+                {
+                    Buses.ForEach(b => requiredBuses.Add(b.Key));
+                }
                 DataBaseSignals.ForEach(db => requiredDataBaseSignals.AddRange(db.Value));
             }
             else
@@ -395,41 +402,44 @@ namespace Melmevo.FileRoutines
             }
 
 
-            foreach (var bus in requiredBuses)
+            lock (MessageIdentifierLock)
             {
-                // The list is reused for each bus. A new ReadOnlyCollection is created over it,
-                // and that collection wraps the list rather than copying it.
-                availableCanSignals.Clear();
-                // The entry for a bus is always removed first. A bus with no matching signal ends
-                // up with no entry rather than an empty one.
-                if (AvailableCanSignals.ContainsKey(bus))
-                    AvailableCanSignals.Remove(bus);
-
-                // The lock keeps the identifier dictionaries from being added to by a load running
-                // on another thread during this scan.
-                lock (MessageIdentifierLock)
+                foreach (var bus in requiredBuses)
                 {
-                    if (MessageIdentifiers.ContainsKey(bus))
+                    // A new list is made for each bus, because the ReadOnlyCollection created over
+                    // it wraps the list rather than copying it.
+                    availableCanSignals = new List<CanFullSignal>();
+                    // The entry for a bus is always removed first. A bus with no matching signal ends
+                    // up with no entry rather than an empty one.
+                    if (AvailableCanSignals.ContainsKey(bus))
+                        AvailableCanSignals.Remove(bus);
+
+                    // The lock keeps the identifier dictionaries from being added to by a load running
+                    // on another thread during this scan.
+                    lock (MessageIdentifierLock)
                     {
-                        if (MessageIdentifiers[bus].Count > 0)
+                        if (MessageIdentifiers.ContainsKey(bus))
                         {
-                            if (requiredDataBaseSignals.Count > 0)
+                            if (MessageIdentifiers[bus].Count > 0)
                             {
-                                foreach (CanFullSignal signal in requiredDataBaseSignals)
+                                if (requiredDataBaseSignals.Count > 0)
                                 {
-                                    var messageIDs = MessageIdentifiers[bus].Select(x => x.Key).ToList();
-                                    // A signal is available on a bus when its identifier key
-                                    // appears there, ignoring case.
-                                    if (messageIDs.Contains(GetAscIdentifier(signal), StringComparer.OrdinalIgnoreCase))
-                                        availableCanSignals.Add(signal);
+                                    foreach (CanFullSignal signal in requiredDataBaseSignals)
+                                    {
+                                        var messageIDs = MessageIdentifiers[bus].Select(x => x.Key).ToList();
+                                        // A signal is available on a bus when its identifier key
+                                        // appears there, ignoring case.
+                                        if (messageIDs.Contains(GetAscIdentifier(signal), StringComparer.OrdinalIgnoreCase))
+                                            availableCanSignals.Add(signal);
+                                    }
                                 }
                             }
                         }
                     }
-                }
-                if (availableCanSignals.Count > 0)
-                {
-                    AvailableCanSignals.Add(bus, new ReadOnlyCollection<CanFullSignal>(availableCanSignals));
+                    if (availableCanSignals.Count > 0)
+                    {
+                        AvailableCanSignals.Add(bus, new ReadOnlyCollection<CanFullSignal>(availableCanSignals));
+                    }
                 }
             }
 
@@ -612,11 +622,11 @@ namespace Melmevo.FileRoutines
             do
             {
                 time = messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] - backCounter].Time;
-                previousTime = messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] - 1 - backCounter].Time;
+                previousTime = messagesToCheck[Math.Max(0, sequentialDataAccessMessageCursor[matchingMessageId] - 1 - backCounter)].Time;
 
                 var currentMessage = messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] - backCounter];
                 var previousMessage = (sequentialDataAccessMessageCursor[matchingMessageId] > 0 ?
-                    messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] - 1 - backCounter] : currentMessage);
+                    messagesToCheck[Math.Max(0, sequentialDataAccessMessageCursor[matchingMessageId] - 1 - backCounter)] : currentMessage);
 
                 var firstRawData = new byte[1024];
                 memoryMappedViewAccessor.ReadArray<byte>(previousMessage.Location, firstRawData, 0, previousMessage.Length);
@@ -652,11 +662,11 @@ namespace Melmevo.FileRoutines
                     }
 
                     time = messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] + forwardCounter].Time;
-                    previousTime = messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] - 1 + forwardCounter].Time;
+                    previousTime = messagesToCheck[Math.Max(0, sequentialDataAccessMessageCursor[matchingMessageId] - 1 + forwardCounter)].Time;
 
                     var currentMessage2 = messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] + forwardCounter];
                     var previousMessage2 = (sequentialDataAccessMessageCursor[matchingMessageId] > 0 ?
-                        messagesToCheck[sequentialDataAccessMessageCursor[matchingMessageId] - 1 + forwardCounter] : currentMessage2);
+                        messagesToCheck[Math.Max(0, sequentialDataAccessMessageCursor[matchingMessageId] - 1 + forwardCounter)] : currentMessage2);
 
                     var firstRawData2 = new byte[1024];
                     memoryMappedViewAccessor.ReadArray<byte>(previousMessage2.Location, firstRawData2, 0, previousMessage2.Length);
@@ -884,7 +894,7 @@ namespace Melmevo.FileRoutines
             {
                 doubleUnion result = new doubleUnion();
 
-                if (canSignal.ByteOrder == ByteOrder.Intel)
+                if (canSignal.ByteOrder != ByteOrder.Intel)
                 {
                     // Array.Reverse reorders the caller's array in place.
                     Array.Reverse(data);
@@ -989,7 +999,7 @@ namespace Melmevo.FileRoutines
                         result.utemp &= ~mask;
                         // Example for length 4 with raw 0b1010: the low bits 0b010 are combined
                         // with the upper ones set, giving -6.
-                        result.temp = (int)((0xffffffff) & mask | (result.utemp));
+                        result.utemp |= mask;
                     }
                     isValid = true;
                     value = result.temp;
@@ -1054,6 +1064,8 @@ namespace Melmevo.FileRoutines
                     if (canSignal.DataFormat == DataFormat.Unsigned2sComp)
                     {
                         // the 32bit signed int has already been loaded: do nothing else to it
+                        isValid = true;
+                        value = result.temp;
                     }
                     else
                     {
@@ -1112,7 +1124,7 @@ namespace Melmevo.FileRoutines
                 {
                     // The identifier must be hex, optionally with a trailing "x" for extended. The
                     // stored key keeps the token exactly as written in the file.
-                    if (double.TryParse(stringArray[0], out double time) &&
+                    if (double.TryParse(stringArray[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double time) &&
                         (int.TryParse(stringArray[IdPosition], NumberStyles.HexNumber, null, out int identifierValue) ||
                          (stringArray[IdPosition].EndsWith("x") && int.TryParse(stringArray[IdPosition].Substring(0, stringArray[IdPosition].Length - 1), NumberStyles.HexNumber, null, out identifierValue))))
                     {
@@ -1134,10 +1146,10 @@ namespace Melmevo.FileRoutines
                             lock (MessageIdentifierLock)
                             {
                                 MessageIdentifiers.Add(bus, new Dictionary<string, List<(double Time, long Location, int Length)>>());
+                                // The bus name comes from "// bus" lines seen earlier in the file. A
+                                // bus whose name line comes later, or never, gets an empty name.
+                                Buses.Add(bus, buses.ContainsKey(bus) ? buses[bus] : "");
                             }
-                            // The bus name comes from "// bus" lines seen earlier in the file. A
-                            // bus whose name line comes later, or never, gets an empty name.
-                            Buses.Add(bus, buses.ContainsKey(bus) ? buses[bus] : "");
                             // Each new bus sends the full bus list. The message copies it.
                             WeakReferenceMessenger.Default.Send(BusesInUseMessage.Create(FileName, Buses));
                         }
