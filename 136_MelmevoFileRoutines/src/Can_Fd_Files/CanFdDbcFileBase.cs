@@ -137,8 +137,8 @@ namespace Melmevo.FileRoutines.Can_Fd_Files
             var cIdentifierWhiteSpaceRemover = new Regex(@"[\s]");
             text = cIdentifierWhiteSpaceRemover.Replace(text, "_");
 
-            // \w covers Unicode letters and digits, so non-ASCII letters survive this step.
-            var cIdentifierRemover = new Regex(@"([^\w]*)");
+            // Only ASCII letters, digits and underscore survive this step.
+            var cIdentifierRemover = new Regex(@"([^A-Za-z0-9_]*)");
             text = cIdentifierRemover.Replace(text, string.Empty);
 
             if (Regex.IsMatch(text, "^[0-9]"))
