@@ -66,9 +66,9 @@ namespace Melmevo.FileRoutines.Can_Fd_Files
             var raw = new List<string>();
             using (var ms = new MemoryStream(filedata))
             {
-               // Byte input is decoded by StreamReader as UTF-8 unless a byte order mark says
-               // otherwise, while file input is read as code page 1252.
-               using (TextReader tr = new StreamReader(ms))
+               // Byte input is decoded as code page 1252, like file input, unless a byte order
+               // mark says otherwise.
+               using (TextReader tr = new StreamReader(ms, Encoding.GetEncoding(1252)))
                {
                   string line;
                   while ((line = tr.ReadLine()) != null)
@@ -387,11 +387,11 @@ namespace Melmevo.FileRoutines.Can_Fd_Files
          i = text.IndexOf('[');
          text = text.Substring(i + 1);
          i = text.IndexOf('|');
-         if (double.TryParse(text.Substring(0, i), out d)) signal.Minimum = d;
+         if (double.TryParse(text.Substring(0, i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) signal.Minimum = d;
          text = text.Substring(i + 1);
 
          i = text.IndexOf(']');
-         if (double.TryParse(text.Substring(0, i), out d)) signal.Maximum = d;
+         if (double.TryParse(text.Substring(0, i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) signal.Maximum = d;
 
          // ' "km/h"'
          text = text.Substring(i + 1).TrimStart(new[] { ' ', '"' });
