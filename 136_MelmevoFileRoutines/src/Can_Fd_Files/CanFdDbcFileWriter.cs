@@ -130,15 +130,15 @@ public class CanFdDbcFileWriter : CanFdDbcFileBase
     }
 
     /// <summary>
-    /// Owners whose attribute list is null are skipped. For a message, its signals are processed
+    /// Owners whose attribute list is null write no values of their own. For a message, its signals are processed
     /// after its own values, with the message id passed as objectParameter so signal lines read
     /// "BA_ "name" SG_ id signal value;".
     /// </summary>
     private void ProcessAttributeValues<T>(ref StringBuilder valuesWriter, string objectType, string objectParameter, params T[] owners) where T : ICanAttributeList
     {
-        foreach (T owner in owners.Where(o => o.Attributes != null))
+        foreach (T owner in owners)
         {
-            foreach (ICanAttribute attrib in owner.Attributes)
+            foreach (ICanAttribute attrib in owner.Attributes ?? Enumerable.Empty<ICanAttribute>())
             {
                 valuesWriter.Append("BA_ \"" + attrib.Name + "\" " + objectType + (!string.Equals(objectType, string.Empty) ? " " : string.Empty));
 
@@ -341,10 +341,9 @@ public class CanFdDbcFileWriter : CanFdDbcFileBase
     public void Save(string filename)
     {
         this.Filename = filename;
-        // A bare file name has an empty directory part; the existence check and create call then
-        // receive an empty path.
+        // A bare file name has an empty directory part, and no directory is created for it.
         string path = Path.GetDirectoryName(filename) ?? string.Empty;
-        if (!Directory.Exists(path))
+        if (!string.IsNullOrEmpty(path) && !Directory.Exists(path))
         {
             _ = Directory.CreateDirectory(path);
         }
@@ -364,9 +363,8 @@ public class CanFdDbcFileWriter : CanFdDbcFileBase
         sw.Write(sb.ToString());
         sw.Flush();
 
-        // Bytes are written as code page 1252 but read back as UTF-8, so characters above 127 will
-        // not round-trip in the returned text.
-        return Encoding.UTF8.GetString(memoryStream.ToArray());
+        // Bytes are written and read back as code page 1252.
+        return Encoding.GetEncoding(1252).GetString(memoryStream.ToArray());
     }
 
     /// <summary>
