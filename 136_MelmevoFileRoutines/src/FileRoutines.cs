@@ -184,8 +184,9 @@ namespace Melmevo.FileRoutines
             if (FileStatusComplete != null)
                 FileStatusComplete(this, e);
 
-            // Cleared after completion so that IsBusy reports false.
-            newFile = null;
+            // Cleared after the current load completes so that IsBusy reports false.
+            if (ReferenceEquals(sender, newFile))
+                newFile = null;
         }
 
         /// <summary>
