@@ -62,7 +62,7 @@ namespace Melmevo.FileRoutines
         /// </summary>
         [Obsolete("This property is obsolete.  Use NewReference instead.")]
         [DataMember]
-        public DSG Reference { get => (DSG)NewReference.Value; set => NewReference = (Geodetic)value; }
+        public DSG Reference { get => NewReference.HasValue ? (DSG)NewReference.Value : null; set => NewReference = value != null ? (Geodetic)value : (Geodetic?)null; }
 
         /// <summary>
         /// The lane data latitude, longitude, altitude relative to <see cref="LaneDefinition.Reference"/>.  if <see cref="LaneDefinition.Reference"/> is null, <see cref="LaneDefinition.Data"/> has no meaning.
@@ -162,7 +162,7 @@ namespace Melmevo.FileRoutines
 
         /// <summary>
         /// Stores the reference as given, null included. While NewReference is null, the obsolete
-        /// Reference getter throws, because it reads Nullable.Value.
+        /// Reference getter returns null.
         /// </summary>
         private void Initialize(VbcStructureType structureId, string description, Geodetic? reference)
         {
