@@ -78,7 +78,7 @@ namespace Melmevo.FileRoutines
             {
                 // A supplied path skips the extension check that the dialog branch does.
                 file = new FileInfo(filename);
-                getWorking(file.Extension.ToUpper());
+                getWorking(file.Extension.ToUpperInvariant());
             }
             else
             {
@@ -140,6 +140,7 @@ namespace Melmevo.FileRoutines
         /// </summary>
         private void getWorking(string dataBaseType)
         {
+            fileLoader = null;
             switch (dataBaseType)
             {
                 case ".DBC":
