@@ -214,7 +214,15 @@ namespace Melmevo.FileRoutines
                                 newSignal.Maximum = Convert.ToDouble(lineValues[10]);
 
                                 //CanTranChannel and CanTranPriority are part of the "Frame" byte in the header but are really parts of different bytes
-                                Byte frame = Convert.ToByte(lineValues[1], 16);
+                                Byte frame = 0;
+                                try
+                                {
+                                    frame = Convert.ToByte(lineValues[1], 16);
+                                }
+                                catch (SystemException)
+                                {
+                                    //The second field holds the units text, so the frame byte keeps its default
+                                }
                                 // Bits 5 to 7 of the frame byte give the channel and bits 0 to 2
                                 // the priority; bits 3 and 4 are read next as the output type.
                                 newSignal.CanTranChannel = (CANTranChannels)((frame >> 5) & 0x07);
@@ -714,9 +722,8 @@ namespace Melmevo.FileRoutines
             try
             {
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
-                // File.Open with FileMode.Open opens the file for read and write access, so a
-                // read-only file or one held by another process fails to open.
-                using (BinaryReader reader = new BinaryReader(File.Open(TheFile.FullName, FileMode.Open)))
+                // The file is opened for reading only and shared for reading with other processes.
+                using (BinaryReader reader = new BinaryReader(File.Open(TheFile.FullName, FileMode.Open, FileAccess.Read, FileShare.Read)))
                 {
                     string errorMessage;
                     List<CanFullSignal> generatedSignals = new List<CanFullSignal>();
