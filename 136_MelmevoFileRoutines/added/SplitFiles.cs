@@ -31,11 +31,6 @@ namespace Melmevo.FileRoutines
                 Result = e.Splits?.Select(SplitFiles.ToSplitPoint).ToList();
             };
             LoadNewSplitFile(fileName, string.Empty);
-            fileLoader.RunWorkerCompleted += (s, e) =>
-            {
-                if (e.Error != null)
-                    Result = null;
-            };
         }
 
         private readonly object completionLock = new object();

@@ -89,12 +89,12 @@ namespace Melmevo.FileRoutines
 
         private void fileLoader_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A cancelled or failed load returns without raising the event, so callers get no
-            // completion notice in that case.
+            // A cancelled or failed load raises the event with null splits, passing the error
+            // message when the load failed.
             if (e.Cancelled || e.Error != null)
             {
-                if (e.Error != null)
-                    return;
+                if (newSplitFileLoaded != null)
+                    newSplitFileLoaded(this, new SplitFileStatusCompleteEventArgs(file, e.Error != null ? FileStatus.ErrorLoadingFile : FileStatus.Aborted, null, e.Error != null ? e.Error.Message : string.Empty));
             }
             else
             {
