@@ -289,7 +289,7 @@ namespace Melmevo.FileRoutines
             /// <param name="creationDate"></param>
             /// <param name="dateTime"></param>
             /// <returns></returns>
-            private static double GetSampleTime(DateTime creationDate, DateTime dateTime) => GetSampleTime(dateTime.TimeOfDay.TotalMilliseconds + ((dateTime.Date - creationDate.Date).TotalDays * (10000 * 60 * 60 * 24)));
+            private static double GetSampleTime(DateTime creationDate, DateTime dateTime) => GetSampleTime(dateTime.TimeOfDay.TotalSeconds * 10000 + ((dateTime.Date - creationDate.Date).TotalDays * (10000 * 60 * 60 * 24)));
 
             /// <summary>
             /// Read the header of an EEPROM, DFL or Lane block
