@@ -444,9 +444,9 @@ namespace Melmevo.FileRoutines
                             if (Y1o is double Y1 && Y1a is double Y2)
                             {
                                 // Linear interpolation between the last earlier record and this
-                                // one. Both sample times use this record's day count.
+                                // one. Each sample time uses its own record's day count.
                                 rtnValue = Maths.FindExactValue(GetSampleTime(record, dayCount), /*X2*/
-                                                                GetSampleTime(IndexBefore, dayCount),  /*X1*/
+                                                                GetSampleTime(IndexBefore, GetDayCount(IndexBefore.Item1)),  /*X1*/
                                                                 GetSampleTime(time),              /*Xr*/
                                                                 Y2,                               /*Y2*/
                                                                 Y1);                              /*Y1*/
