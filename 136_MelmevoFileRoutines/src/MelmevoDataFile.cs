@@ -112,11 +112,11 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
             };
             bw.DoWork += worker;
 
-            // This runs whether or not the work finished without error, so an existing file is the
-            // only success signal passed on.
+            // This runs whether or not the work finished without error, so the path is passed on
+            // only when no error occurred and the file exists.
             RunWorkerCompletedEventHandler completed = (s, e) =>
             {
-                if (saveComplete != null) saveComplete(System.IO.File.Exists(saveFileName) ? saveFileName : string.Empty);
+                if (saveComplete != null) saveComplete(e.Error == null && System.IO.File.Exists(saveFileName) ? saveFileName : string.Empty);
             };
             bw.RunWorkerCompleted += completed;
 
