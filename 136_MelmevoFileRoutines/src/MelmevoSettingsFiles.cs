@@ -377,8 +377,8 @@ namespace Melmevo.FileRoutines
                         }
                         else if (!(fileVersion.CompareTo(RsfFileOldVersion) < 0))
                         {
-                            List<byte> tempEepromData = new List<byte>(new byte[128]);
-                            tempEepromData.AddRange(fileEepromData);
+                            List<byte> tempEepromData = new List<byte>(fileEepromData);
+                            tempEepromData.AddRange(new byte[Math.Max(0, 128 - fileEepromData.Length)]);
 
                             eepromData = tempEepromData.ToArray();
                             success = true;
