@@ -259,9 +259,8 @@ namespace Melmevo.FileRoutines
             int numVehiclePoints = -1;
             int numLinePoints = -1;
 
-            // A negative vehicle count can make the computed index negative; int.TryParse is never
-            // reached with it only when the length check fails first.
-            if (strings.Length >= 2 + startIndex && int.TryParse(strings[startIndex], out int vehiclePoints) &&
+            // A negative vehicle count is rejected before the line count index is computed from it.
+            if (strings.Length >= 2 + startIndex && int.TryParse(strings[startIndex], out int vehiclePoints) && vehiclePoints >= 0 &&
                 strings.Length >= startIndex + 2 + 3 * vehiclePoints && int.TryParse(strings[startIndex + 1 + 3 * vehiclePoints], out int linePoints))
             {
                 numVehiclePoints = vehiclePoints;
