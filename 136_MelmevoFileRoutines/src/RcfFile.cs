@@ -209,12 +209,26 @@ namespace Melmevo.FileRoutines
 
         /// <summary>
         /// Runs the load on a thread-pool task. The result only reaches the caller through
-        /// loadComplete, which runs on that worker thread. Exceptions thrown by the load stay
-        /// inside the unobserved task.
+        /// loadComplete, which runs on that worker thread. If the load throws, loadComplete
+        /// receives a result with status UnknownError and no sections loaded.
         /// </summary>
         public static void LoadAsync(short unitType, byte subType, string fileName, FileSection requiredSettings, Action<RcfLoaded> loadComplete)
             {
-            Task.Factory.StartNew(() => LoadRcfFile(unitType, subType, fileName, requiredSettings, loadComplete));
+            Task.Factory.StartNew(() =>
+                {
+                RcfLoaded result;
+                var culture = Thread.CurrentThread.CurrentCulture;
+                try
+                    {
+                    result = LoadRcfFile(unitType, subType, fileName, requiredSettings, null);
+                    }
+                catch (Exception)
+                    {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    result = new RcfLoaded(null, FileStatus.UnknownError, FileSection.None);
+                    }
+                loadComplete?.Invoke(result);
+                });
             }
 
         /// <summary>
