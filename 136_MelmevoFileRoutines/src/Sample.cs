@@ -416,9 +416,9 @@ namespace Melmevo.FileRoutines
                 this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.SolutionType), (int)vboxData.SolutionType, VBoxChannel.SolutionType));
             }
 
-            // Dual antenna is tested again here; when its bit is set the channel is added a second
-            // time.
-            if (!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.DualAntenna) != 0)
+            // Dual antenna is tested again here; the channel is added only if it is not already
+            // present.
+            if ((!availableStandardChannels.HasValue || (availableStandardChannels.Value & VBoxChannel.DualAntenna) != 0) && !this.StandardChannels.Channels.Exists(c => c.StandardChannel == VBoxChannel.DualAntenna))
             {
                 this.StandardChannels.Channels.Add(new MelmevoChannel(GetStandardChannelName(VBoxChannel.DualAntenna), vboxData.DualAntenna ? 1 : 0, VBoxChannel.DualAntenna));
             }
@@ -640,10 +640,9 @@ namespace Melmevo.FileRoutines
                     Sample.CanChannels!.Channels.Add(AddDeltaChannel(now.Value, previous?.CalculatedChannels!.Channels, channel, channelPostFix));
                 }
 
-                // The CAN list is enumerated while items are added to it; if the new delta channel
-                // also matched channel, the enumeration would throw, so channel must not equal its
-                // own delta name.
-                foreach (var now in Sample.CanChannels!.Channels.Where(c => c.Equals(channel)))
+                // The matching CAN channels are copied before delta channels are added to the CAN
+                // list, so the added channels are not enumerated.
+                foreach (var now in Sample.CanChannels!.Channels.Where(c => c.Equals(channel)).ToList())
                 {
                     Sample.CanChannels!.Channels.Add(AddDeltaChannel(now.Value, previous?.CanChannels!.Channels, channel, channelPostFix));
                 }
