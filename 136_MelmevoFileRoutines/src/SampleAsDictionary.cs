@@ -473,9 +473,8 @@ namespace Melmevo.FileRoutines
                                 // the 0/360 seam before it is wrapped to a compass value.
                                 var averageHeading = Math.Round(newHeadings.Average(), 2);
                                 var diffHeadings = newHeadings.Select(h => AngleDegrees.DifferenceBetween(h, averageHeading)).ToList();
-                                // This uses the mean of the offsets as the base, not
-                                // initialHeading.
-                                standardChannels[key] = diffHeadings.Median() + averageHeading;
+                                // The offset is then added to the period's initial heading.
+                                standardChannels[key] = initialHeading + diffHeadings.Median() + averageHeading;
                                 standardChannels[key] = AngleDegrees.ToCompass(standardChannels[key]);
                                 headingValues.Clear();
                             }
