@@ -42,10 +42,10 @@ namespace Melmevo.FileRoutines
                 {
                     if (saveComplete != null)
                     {
-                        // The callback gets an empty string when no file exists at the path after
-                        // the worker finishes, so callers test for empty rather than catching an
-                        // exception.
-                        saveComplete.Invoke(File.Exists(fileName) ? fileName : string.Empty);
+                        // The callback gets an empty string when the worker fails or no file exists
+                        // at the path after the worker finishes, so callers test for empty rather
+                        // than catching an exception.
+                        saveComplete.Invoke(e.Error == null && File.Exists(fileName) ? fileName : string.Empty);
                     }
                 };
 
