@@ -128,6 +128,7 @@ namespace Melmevo.FileRoutines
             cancelling = false;
             cancelled = false;
             filedata = null;
+            filedetails = null;
             Processed = false;
             if (!System.IO.File.Exists(vboFilename))
             {
@@ -295,7 +296,7 @@ namespace Melmevo.FileRoutines
                     new Events.FileRoutinesUserState(bgWorker.TheFile, bgWorker.Status)));
             }
             //Load complete of requested file
-            else if (e.PropertyName == "Result")
+            else if (e.PropertyName == "Result" && !cancelled)
             {
                 // A pending cancel and a worker error both end as Cancelled with a null result;
                 // Error holds the worker's exception, or null for a plain cancel.
