@@ -147,7 +147,7 @@ namespace Melmevo.FileRoutines.Win
                         {
                             // The saved file is reloaded only if it actually exists on disk, so a
                             // failed save leaves the caller without a completion call.
-                            if (File.Exists(saveArgs.TheFile.FullName))
+                            if (saveArgs.TheFile != null && File.Exists(saveArgs.TheFile.FullName))
                                 Load(onComplete, saveArgs.TheFile.FullName);
                         }, outFile);
                     }

@@ -159,7 +159,7 @@ namespace Melmevo.FileRoutines
 
             var lane = new LaneDefinition();
 
-            using (var fileStream = new FileStream(fileName, FileMode.Open))
+            using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (var reader = new BinaryReader(fileStream, System.Text.Encoding.GetEncoding(1252)))
                 {
@@ -1037,9 +1037,9 @@ namespace Melmevo.FileRoutines
                 {
                     if (e.Error != null)
                     {
-                        // On error or cancellation, e.Result is not set, so FileInfo may be null
+                        // On error, e.Result cannot be read, so FileInfo is null
                         // in the reported args.
-                        saveComplete((new SaveCompleteEventArgs((FileInfo)e.Result, e.Error.Message)));
+                        saveComplete((new SaveCompleteEventArgs(null, e.Error.Message)));
                     }
                     else
                     {
