@@ -63,7 +63,7 @@ namespace Melmevo.FileRoutines
             }
             if (channelsFound > 0)
             {
-                using (BinaryReader reader = new BinaryReader(File.Open(file.FullName, FileMode.Open)))
+                using (BinaryReader reader = new BinaryReader(File.Open(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     readData(reader, channelsFound);
                     LoadMelmevoDataFile.CalculateLogRate(ParsedData);
@@ -120,7 +120,7 @@ namespace Melmevo.FileRoutines
             while ((line = reader.ReadLine()) != null)
             {
                 BytesRead += (line.Length + 2);
-                if (line.Contains("["))
+                if (line.TrimStart().StartsWith("["))
                 {
                     return index;
                 }
@@ -469,13 +469,14 @@ namespace Melmevo.FileRoutines
                         extractedData.Satellites = (satellites)(byte)((byte)extractedData.Satellites | data[1 + dbnChannel.Satellites.position + counter]);
                     }
                     // Bits in the satellite byte: 128 is DGPS, 64 is brake trigger, 32 is RTK.
-                    // When bit 128 is set, bit 32 is instead a WAV marker, is cleared, and no DGPS
-                    // entry is added. The DGPS list can then be shorter than the other lists.
+                    // When bit 128 is set, bit 32 is instead a WAV marker and is cleared.
                     if (((byte)extractedData.Satellites & 128) == 128)
                     {
                         if (((byte)extractedData.Satellites & 32) == 32)
                         {
                             ParsedData.WAVFile.Add(true);
+                            extractedData.statusFlags = (status)true;
+                            ParsedData.DGPS.Add(extractedData.statusFlags);
 
                             extractedData.Satellites = (satellites)(byte)((byte)extractedData.Satellites - 32);
                         }
