@@ -81,7 +81,7 @@ namespace Melmevo.FileRoutines
             String extension = file.Extension.ToUpper();
 
             //Open the file
-            reader = new BinaryReader(File.Open(file.FullName, FileMode.Open));
+            reader = new BinaryReader(File.Open(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read));
 
             // The reader is opened before the using block, so an error before here would leave the
             // stream open.
