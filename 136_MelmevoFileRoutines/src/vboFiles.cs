@@ -885,12 +885,13 @@ namespace Melmevo.FileRoutines
                                         double_value = 0;
                                         strTime = matchResults[index.utcTime].Value;
                                         // Time is HHMMSS with an optional fraction. A value with
-                                        // no decimal separator gets ".00" so the padding loop
-                                        // below has a separator to measure against. For example,
-                                        // "123456" becomes "123456.00".
+                                        // no decimal separator gets the culture's separator and
+                                        // "00" so the padding loop below has a separator to
+                                        // measure against. For example, "123456" becomes
+                                        // "123456.00".
                                         if (strTime.IndexOf(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator) == -1)
                                         {
-                                            strTime += ".00";
+                                            strTime += Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator + "00";
                                         }
                                         // Leading zeros are added until the separator sits at
                                         // position 6, so the hour is always the first two
