@@ -221,8 +221,9 @@ public abstract class MessageClientBase : IDisposable
                 ProcessServerCacheInfoMessage(messageBytes);
                 break;
             default:
-                // Any type without a case here, such as a digit no MessageType names, throws.
-                throw new InvalidOperationException("Message type not known");
+                // Any type without a case here, such as a digit no MessageType names, is logged and skipped.
+                Logger.LogWarning("Message type not known: {MessageType}", messageType);
+                break;
         }
     }
 
