@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -35,7 +34,6 @@ namespace Melmevo.Gnss.Receiver.Client
                 Thread.CurrentThread.Name = $"{GetType()}_QueueMessages";
             IPEndPoint tcpEndPoint = new IPEndPoint(ipAddress, 49151);
             using TcpClient tcpClient = new TcpClient();
-            await tcpClient.ConnectAsync(tcpEndPoint);
 
 
             NetworkStream? stream = null;
@@ -43,12 +41,15 @@ namespace Melmevo.Gnss.Receiver.Client
 
             try
             {
+                await tcpClient.ConnectAsync(tcpEndPoint);
                 stream = tcpClient.GetStream();
                 var buffer = new byte[17520000];
                 int bytesReceived;
                 while (!disposedValue)
                 {
                     bytesReceived = stream.Read(buffer);
+                    if (bytesReceived == 0)
+                        break;
                     totalbytesreceived += bytesReceived;
                     if (SkipProcessingMessages)
                     {
@@ -83,9 +84,9 @@ namespace Melmevo.Gnss.Receiver.Client
                     await stream.DisposeAsync();
                 }
             }
-            // Rethrows only after the stream is disposed, keeping the original stack trace.
+            // Logs only after the stream is disposed, keeping the original exception.
             if (ex != null)
-                ExceptionDispatchInfo.Capture(ex).Throw();
+                Logger.LogError(ex, "TCP message queue for {IpAddress} stopped", ipAddress);
         }
     }
 }
