@@ -76,9 +76,9 @@ namespace Melmevo.Gnss.Receiver.Client
                 // addressed to the group, not the host.
                 IPEndPoint multicastOnAnyAddress = new IPEndPoint(IPAddress.Any, multicastEndPoint.Port);
 
-                // Joining before binding ties group membership to this adapter's local address.
-                client.JoinMulticastGroup(multicastEndPoint.Address, localAddress);
+                // Binding first, then joining ties group membership to this adapter's local address.
                 client.Client.Bind(multicastOnAnyAddress);
+                client.JoinMulticastGroup(multicastEndPoint.Address, localAddress);
                 using Socket socket = client.Client;
 
                 var buffer = new byte[17520000];
@@ -94,17 +94,22 @@ namespace Melmevo.Gnss.Receiver.Client
 
                     // Waits asynchronously until the consumer has freed enough room for the whole
                     // datagram, so the copy never overruns BytesReceivedBuffer.
-                    while (BytesInBuffer + bytesReceived > BytesReceivedBuffer.Length)
-                        await Task.Delay(20);
-
-                    // BytesInBuffer is updated under the shared lock, so concurrent per-adapter
-                    // listeners and the consumer never interleave their offsets.
-                    lock (BytesReceivedBufferLock)
+                    while (true)
                     {
-                        buffer.Take(bytesReceived)
-                                  .ToList()
-                                  .CopyTo(0, BytesReceivedBuffer, BytesInBuffer, bytesReceived);
-                        BytesInBuffer += bytesReceived;
+                        // BytesInBuffer is checked and updated under the shared lock, so concurrent per-adapter
+                        // listeners and the consumer never interleave their offsets.
+                        lock (BytesReceivedBufferLock)
+                        {
+                            if (BytesInBuffer + bytesReceived <= BytesReceivedBuffer.Length)
+                            {
+                                buffer.Take(bytesReceived)
+                                          .ToList()
+                                          .CopyTo(0, BytesReceivedBuffer, BytesInBuffer, bytesReceived);
+                                BytesInBuffer += bytesReceived;
+                                break;
+                            }
+                        }
+                        await Task.Delay(20);
                     }
                 }
                 // Reached only once the client is disposed; an exception skips the drop and is
