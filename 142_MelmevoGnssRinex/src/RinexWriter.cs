@@ -12,13 +12,14 @@ public class RinexWriter
     {
         // Each parent directory level is created in turn before the file is written; the last part
         // is the file name itself.
-        var folderPath = filePath.Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries);
+        var root = Path.GetPathRoot(filePath) ?? string.Empty;
+        var folderPath = filePath[root.Length..].Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries);
         if (folderPath.Length > 1)
         {
             for (var i = 0; i < folderPath.Length - 1; i++)
             {
-                if (!Directory.Exists(Path.Combine(folderPath[..(i + 1)])))
-                    Directory.CreateDirectory(Path.Combine(folderPath[..(i + 1)]));
+                if (!Directory.Exists(Path.Combine(root, Path.Combine(folderPath[..(i + 1)]))))
+                    Directory.CreateDirectory(Path.Combine(root, Path.Combine(folderPath[..(i + 1)])));
             }
         }
 
