@@ -11,6 +11,7 @@ namespace Melmevo.Gnss.Rinex.V2
 
     public class ObservationDataV2Parser : ParsingStrategy
     {
+        private int observationTypeCount;
 
         public override object Parse(StreamReader reader)
         {
@@ -29,6 +30,9 @@ namespace Melmevo.Gnss.Rinex.V2
         internal void ReadHeader(StreamReader reader, ObservationData message)
         {
             var n = 0;
+            var obsTypeIndex = 0;
+            var prnObsIndex = 0;
+            Tuple<ObservationType, int>[] observationTypes = null;
             string line;
             while ((line = reader.ReadLine()) != null)
             {
@@ -88,18 +92,23 @@ namespace Melmevo.Gnss.Rinex.V2
                         break;
 
                     case "# / TYPES OF OBSERV":
-                        _ = int.TryParse(line.AsSpan(0, 6), NumberStyles.Integer, CultureInfo.InvariantCulture, out var numObsTypes);
-                        var observationTypes = new Tuple<ObservationType, int>[numObsTypes];
-                        for (var i = 0; i < numObsTypes; ++i)
+                        if (int.TryParse(line.AsSpan(0, 6), NumberStyles.Integer, CultureInfo.InvariantCulture, out var numObsTypes) || observationTypes == null)
+                        {
+                            observationTypes = new Tuple<ObservationType, int>[numObsTypes];
+                            obsTypeIndex = 0;
+                        }
+
+                        for (var i = 0; i < 9 && obsTypeIndex < observationTypes.Length; ++i, ++obsTypeIndex)
                         {
                             var observationTypeLocation = 10 + i * 6;
                             var typeByte = line.ToUpperInvariant()[observationTypeLocation];
                             var indicatorByte = line.AsSpan(observationTypeLocation + 1, 1);
                             _ = int.TryParse(indicatorByte, NumberStyles.Integer, CultureInfo.InvariantCulture, out var indicator);
-                            observationTypes[i] = new Tuple<ObservationType, int>((ObservationType)typeByte, indicator);
+                            observationTypes[obsTypeIndex] = new Tuple<ObservationType, int>((ObservationType)typeByte, indicator);
                         }
 
                         message.ObservationTypes = observationTypes;
+                        this.observationTypeCount = observationTypes.Length;
                         break;
 
                     case "TIME OF FIRST OBS":
@@ -117,13 +126,26 @@ namespace Melmevo.Gnss.Rinex.V2
                         break;
 
                     case "PRN / # OF OBS":
+                        if (n > 0 && string.IsNullOrWhiteSpace(line.Substring(3, 3)))
+                        {
+                            var prevObsArray = message.Satellites[n - 1].Item3;
+                            for (var i = 0; i < 9 && prnObsIndex < prevObsArray.Length; i++, prnObsIndex++)
+                            {
+                                prevObsArray[prnObsIndex] = ParseInteger(line.Substring((i * 6) + 6, 6));
+                            }
+
+                            break;
+                        }
+
                         var satSystem = (SatelliteSystem)line[3];
                         var sgpNum = ParseInteger(line.Substring(4, 2));
                         var obsArray = new int[message.ObservationTypes.Count()];
-                        for (var i = 0; i < obsArray.Length; i++)
+                        for (var i = 0; i < obsArray.Length && i < 9; i++)
                         {
                             obsArray[i] = ParseInteger(line.Substring((i * 6) + 6, 6));
                         }
+
+                        prnObsIndex = Math.Min(obsArray.Length, 9);
 
                         message.Satellites[n] = new Tuple<SatelliteSystem, int, int[]>(satSystem, sgpNum, obsArray);
 
@@ -156,14 +178,20 @@ namespace Melmevo.Gnss.Rinex.V2
             record.Epoch = epoch;
             record.Flag = ParseInteger(blockHeaderLine.Substring(28, 1));
 
-            _ = double.TryParse(blockHeaderLine.AsSpan(68, 12), NumberStyles.Float, CultureInfo.InvariantCulture, out var clockOffset);
+            _ = double.TryParse(blockHeaderLine.PadRight(80).AsSpan(68, 12), NumberStyles.Float, CultureInfo.InvariantCulture, out var clockOffset);
             record.ClockOffset = clockOffset;
 
             record.Satellites = new Tuple<SatelliteSystem, int>[ParseInteger(blockHeaderLine.Substring(29, 3))];
+            var satelliteLine = blockHeaderLine;
             for (var i = 0; i < record.Satellites.Length; i++)
             {
-                var ch = (ushort)blockHeaderLine[32 + (i * 3)];
-                record.Satellites[i] = new Tuple<SatelliteSystem, int>((SatelliteSystem)ch, ParseInteger(blockHeaderLine.Substring(33 + (i * 3), 2)));
+                if (i > 0 && i % 12 == 0)
+                {
+                    satelliteLine = reader.ReadLine();
+                }
+
+                var ch = (ushort)satelliteLine[32 + ((i % 12) * 3)];
+                record.Satellites[i] = new Tuple<SatelliteSystem, int>((SatelliteSystem)ch, ParseInteger(satelliteLine.Substring(33 + ((i % 12) * 3), 2)));
             }
 
             for (var i = 0; i < record.Satellites.Length; i++)
@@ -173,7 +201,13 @@ namespace Melmevo.Gnss.Rinex.V2
                     break;
                 }
 
-                record.Observables.Add(record.Satellites[i], ParseObservable(blockHeaderLine));
+                var obsLine = blockHeaderLine;
+                for (var k = 1; k < (this.observationTypeCount + 4) / 5 && (blockHeaderLine = reader.ReadLine()) != null; k++)
+                {
+                    obsLine = obsLine.PadRight(k * 80) + blockHeaderLine;
+                }
+
+                record.Observables.Add(record.Satellites[i], ParseObservable(obsLine));
             }
 
             return record;
