@@ -45,7 +45,7 @@ namespace Melmevo.Gnss.Rinex.V2
                 this.streamWriter.Write(Invariant($"    {(char)(byte)observationTypes[i].Item1}{observationTypes[i].Item2}"));
             }
 
-            this.streamWriter.WriteLine(Invariant($"{new string(' ', 54 - ((observationTypes.Length % 9) * 6))}# / TYPES OF OBSERV "));
+            this.streamWriter.WriteLine(Invariant($"{new string(' ', 54 - ((((observationTypes.Length - 1) % 9) + 1) * 6))}# / TYPES OF OBSERV "));
 
             this.streamWriter.WriteLine(Invariant($"{observationData.Interval,10:0.000}{new string(' ', 50)}INTERVAL            "));
 
@@ -58,14 +58,15 @@ namespace Melmevo.Gnss.Rinex.V2
                 this.streamWriter.Write(Invariant($"   {(char)(ushort)observationData.Satellites[i].Item1}{observationData.Satellites[i].Item2,2}"));
                 for (var j = 0; j < observationData.Satellites[i].Item3.Length; j++)
                 {
-                    this.streamWriter.Write(Invariant($"{observationData.Satellites[i].Item3[j],6}"));
                     if (j > 0 && (j % 9) == 0)
                     {
                         this.streamWriter.Write($"PRN / # OF OBS      \r\n      ");
                     }
+
+                    this.streamWriter.Write(Invariant($"{observationData.Satellites[i].Item3[j],6}"));
                 }
 
-                this.streamWriter.WriteLine(Invariant($"{new string(' ', 54 - (observationData.Satellites[i].Item3.Length % 9 * 6))}PRN / # OF OBS      "));
+                this.streamWriter.WriteLine(Invariant($"{new string(' ', 54 - ((((observationData.Satellites[i].Item3.Length - 1) % 9) + 1) * 6))}PRN / # OF OBS      "));
             }
 
             this.streamWriter.WriteLine($"{new string(' ', 60)}END OF HEADER       ");
@@ -91,13 +92,19 @@ namespace Melmevo.Gnss.Rinex.V2
             {
                 if (i > 0 && (i % 12) == 0)
                 {
+                    // The clock offset ends the first line; continuation lines hold satellites only.
+                    if (i == 12)
+                    {
+                        this.streamWriter.Write(Invariant($"{record.ClockOffset,12:0.000000000}"));
+                    }
+
                     this.streamWriter.Write($"\r\n{new string(' ', 32)}");
                 }
 
                 this.streamWriter.Write(Invariant($"{(char)(ushort)record.Satellites[i].Item1}{record.Satellites[i].Item2,2}"));
             }
 
-            this.streamWriter.WriteLine(Invariant($"{new string(' ', 36 - ((record.Satellites.Length % 12) * 3))}{record.ClockOffset,12:0.000000000}"));
+            this.streamWriter.WriteLine(record.Satellites.Length > 12 ? string.Empty : Invariant($"{new string(' ', 36 - ((((record.Satellites.Length - 1) % 12) + 1) * 3))}{record.ClockOffset,12:0.000000000}"));
 
             foreach (var observable in record.Observables.Values)
             {
