@@ -48,7 +48,7 @@ public class GpsNavigationMessageV4Parser : V4Parser
     public NavigationMessageRecord ParseRecord(StreamReader reader, string recordFirstLine)
     {
         // Columns 11 to 14 of the marker line name the message kind, for example "> EPH G05 LNAV".
-        return recordFirstLine.Substring(10, 4) switch
+        return recordFirstLine.Substring(2, 3) != "EPH" ? null : recordFirstLine.Substring(10, 4) switch
         {
             "LNAV" => ParseLnavRecord(reader, recordFirstLine),
             "CNAV" => ParseCnavRecord(reader, recordFirstLine),
@@ -65,9 +65,8 @@ public class GpsNavigationMessageV4Parser : V4Parser
     {
         var record = new GPS.GpsCNv2NavigationMessageRecord();
 
-        // The loop also stops at the end of the stream, so a record whose last line is the final
-        // line of the file gives null.
-        for (var i = 0; i < 11 && !reader.EndOfStream && line is not null; i++, line = reader.ReadLine())
+        // The loop stops when ReadLine returns null at the end of the stream.
+        for (var i = 0; i < 11 && line is not null; i++, line = reader.ReadLine())
         {
             switch (i)
             {
@@ -88,9 +87,8 @@ public class GpsNavigationMessageV4Parser : V4Parser
                     record.SvClockDriftRate = ParseDouble(line.Substring(61, 19).Trim());
                     break;
                 case 2:
-                    // This field is 20 characters wide and overlaps the next field by one column,
-                    // like the other first fields on this line.
-                    record.A_Dot = ParseDouble(line.Substring(4, 20).Trim());
+                    // This field is 19 characters wide, like the other fields on this line.
+                    record.A_Dot = ParseDouble(line.Substring(4, 19).Trim());
                     record.C_rs = ParseDouble(line.Substring(23, 19).Trim());
                     record.Delta_n = ParseDouble(line.Substring(42, 19).Trim());
                     record.M0 = ParseDouble(line.Substring(61, 19).Trim());
@@ -157,9 +155,8 @@ public class GpsNavigationMessageV4Parser : V4Parser
     {
         var record = new GPS.GpsCNavNavigationMessageRecord();
 
-        // The end-of-stream check means a record that ends at the last line of the file gives
-        // null.
-        for (var i = 0; i < 10 && !reader.EndOfStream && line is not null; i++, line = reader.ReadLine())
+        // The loop stops when ReadLine returns null at the end of the stream.
+        for (var i = 0; i < 10 && line is not null; i++, line = reader.ReadLine())
         {
             switch (i)
             {
@@ -177,7 +174,7 @@ public class GpsNavigationMessageV4Parser : V4Parser
                     record.SvClockDriftRate = ParseDouble(line.Substring(61, 19).Trim());
                     break;
                 case 2:
-                    record.A_Dot = ParseDouble(line.Substring(4, 20).Trim());
+                    record.A_Dot = ParseDouble(line.Substring(4, 19).Trim());
                     record.C_rs = ParseDouble(line.Substring(23, 19).Trim());
                     record.Delta_n = ParseDouble(line.Substring(42, 19).Trim());
                     record.M0 = ParseDouble(line.Substring(61, 19).Trim());
@@ -257,7 +254,7 @@ public class GpsNavigationMessageV4Parser : V4Parser
                     record.SvClockDriftRate = ParseDouble(line.Substring(61, 19).Trim());
                     break;
                 case 2:
-                    record.IssueOfDataEphemeris = ParseDouble(line.Substring(4, 20).Trim());
+                    record.IssueOfDataEphemeris = ParseDouble(line.Substring(4, 19).Trim());
                     record.C_rs = ParseDouble(line.Substring(23, 19).Trim());
                     record.Delta_n = ParseDouble(line.Substring(42, 19).Trim());
                     record.M0 = ParseDouble(line.Substring(61, 19).Trim());
@@ -322,7 +319,7 @@ public class GpsNavigationMessageV4Parser : V4Parser
         string line = null;
         while ((line = reader.ReadLine()) != null)
         {
-            if (line.Length >= 80)
+            if (line.Length >= 60)
             {
                 var message2 = line;
                 // The label is trimmed here, unlike in the version search, so trailing spaces do
@@ -334,7 +331,7 @@ public class GpsNavigationMessageV4Parser : V4Parser
                         message.CreatingProgram = line.Substring(0, 20).Trim();
                         message.CreatingOrganisation = line.Substring(20, 20).Trim();
                         // A date that cannot be parsed is stored as DateTime.MinValue, not null.
-                        DateTime.TryParseExact(line.Substring(40, 20), "yyyyMMdd HHmmss", CultureInfo.InvariantCulture,
+                        DateTime.TryParseExact(line.Substring(40, 15), "yyyyMMdd HHmmss", CultureInfo.InvariantCulture,
                             DateTimeStyles.AllowWhiteSpaces, out var time);
                         message.CreationDate = time;
                         break;
