@@ -168,7 +168,7 @@ internal sealed partial class KeplerSatellite3 : Satellite
         var revolutions = FastMath.Floor(elapsed / OrbitalPeriod);
         // Period grows linearly by PeriodRate per revolution, so the current period depends on how
         // many revolutions have passed.
-        var period = OrbitalPeriod + (revolutions + IntConstants.ewm(31)) * PeriodRate;
+        var period = OrbitalPeriod + (revolutions + revolutions + IntConstants.ewm(9)) * PeriodRate;
         var meanMotion = (GeodeticDatum.PI + GeodeticDatum.PI) / period;
 
         var sinInclinationSquared = sinArgumentOfLatitude * sinArgumentOfLatitude;
