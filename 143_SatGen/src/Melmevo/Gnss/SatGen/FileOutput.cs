@@ -62,9 +62,8 @@ public abstract class FileOutput : Output
 
         try
         {
-            // File.OpenWrite does not truncate, so writing over a longer existing file leaves its
-            // old tail bytes in place.
-            OutputStream = File.OpenWrite(filePath);
+            // FileMode.Create truncates any existing file, so no old tail bytes remain.
+            OutputStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
         }
         catch (IOException e)
         {
