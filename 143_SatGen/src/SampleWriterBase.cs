@@ -1,8 +1,11 @@
 using System;
+using System.Buffers;
 
 internal abstract class SampleWriterBase
 {
     private protected readonly nint bufferPointer;
+
+    private readonly MemoryHandle bufferHandle;
 
     internal Action<double, double> SampleSink = static (sx, sy) => { };
 
@@ -11,6 +14,7 @@ internal abstract class SampleWriterBase
     /// </summary>
     private protected unsafe SampleWriterBase(in Memory<byte> buffer)
     {
+        bufferHandle = buffer.Pin();
         fixed (byte* bytePointer = &buffer.Span.GetPinnableReference())
         {
             bufferPointer = (nint)bytePointer;
