@@ -47,7 +47,7 @@ internal sealed unsafe class SignalPacker : SampleWriterBase
                 numberOfNonNullChannels++;
                 if (ReferenceEquals(candidate, channel))
                 {
-                    channelIndex = i;
+                    channelIndex = numberOfNonNullChannels - 1;
                 }
             }
         }
