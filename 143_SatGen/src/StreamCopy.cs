@@ -391,8 +391,13 @@ internal sealed class StreamCopy
 
         internal void ReadRaw(byte[] buffer, int offset, int count)
         {
-            int read = stream.Read(buffer, offset, count);
-            BytesRead += read << 3;
+            int read;
+            while (count > 0 && (read = stream.Read(buffer, offset, count)) > 0)
+            {
+                BytesRead += read << 3;
+                offset += read;
+                count -= read;
+            }
         }
     }
 
