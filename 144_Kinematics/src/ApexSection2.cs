@@ -91,8 +91,8 @@ internal sealed class ApexSection2 : ConnectedSection
                 this.entry.ApexPoint,
                 this.entry.EndPoint,
                 velocity,
-                this.entry.ApexSpeedLimit,
-                this.entry.ExitSpeedLimit,
+                this.Dynamics.LateralAcceleration,
+                this.Dynamics.LateralJerk,
                 this.entry.Delay);
 
             var arc = new ArcSection(
