@@ -226,7 +226,7 @@ internal sealed class BlendSection : ConnectedSection
                     if (this.entry.ExitArcDistance + bend.Distance + this.exit.EntryArcDistance <= this.entry.ExitLegDistance - Constants.GetDouble(6))
                     {
                         var velocity = this.exit.EntryVelocity;
-                        var upper = exitVelocity;
+                        var upper = entryVelocity;
                         var lower = this.exit.EntryVelocity;
                         var target = this.exit.EntryLegDistance - this.exit.EntryArcDistance;
                         var error = this.entry.ExitRunLength - target;
@@ -538,6 +538,7 @@ internal sealed class BlendSection : ConnectedSection
 
         if (this.entry.ExitRunLength + this.exit.EntryRunLength > this.entry.ExitLegDistance + Constants.GetDouble(6))
         {
+            var original = this.entry.ExitVelocity;
             this.entry = new ApexSection(
                 this.entry.StartPoint,
                 this.entry.ApexPoint,
@@ -558,10 +559,10 @@ internal sealed class BlendSection : ConnectedSection
 
             if (this.entry.ExitArcDistance + arc.Distance + this.exit.EntryArcDistance <= this.entry.ExitLegDistance - Constants.GetDouble(6))
             {
-                // All three speeds start at the exit's entry speed, so the bounds begin pinned
-                // together.
+                // The search starts at the exit's entry speed and may raise the entry back toward
+                // the speed it held before the cut.
                 var velocity = this.exit.EntryVelocity;
-                var upper = this.exit.EntryVelocity;
+                var upper = Math.Max(original, this.exit.EntryVelocity);
                 var lower = this.exit.EntryVelocity;
                 var target = this.exit.EntryLegDistance - this.exit.EntryArcDistance;
                 var error = this.entry.ExitRunLength - target;
@@ -575,6 +576,11 @@ internal sealed class BlendSection : ConnectedSection
                         if (velocity < upper)
                         {
                             upper = velocity;
+                        }
+
+                        if (upper == lower)
+                        {
+                            break;
                         }
                     }
                     else
