@@ -210,12 +210,12 @@ internal sealed class CurveSection : Route
                 // The ramp reaches the leg end below maximumVelocity, so it is rebuilt to end at
                 // maximumVelocity.
                 accelerationSection = new ArcSection(in startLocation, in endLocation, in startVelocity, in maximumVelocity,
-                    dynamics.LongitudinalAcceleration, dynamics.LongitudinalAccelerationJerk, (TravelDirection)Constants.GetInt(0));
+                    dynamics.LongitudinalAcceleration, dynamics.LongitudinalAccelerationJerk, (TravelDirection)Constants.GetInt(1));
             }
             else if (type == default && accelerationSection == null && decelerationSection != null && decelerationSection.EntryVelocity > startVelocity + Constants.GetDouble(21))
             {
-                // The ramp starts above startVelocity, so it is rebuilt starting from vel.
-                decelerationSection = new ArcSection(in startLocation, in endLocation, in vel, 
+                // The ramp starts above startVelocity, so it is rebuilt starting from startVelocity.
+                decelerationSection = new ArcSection(in startLocation, in endLocation, in startVelocity, 
                     in maximumVelocity, dynamics.LongitudinalDeceleration, dynamics.LongitudinalDecelerationJerk, (TravelDirection)Constants.GetInt(0));
             }
         }
