@@ -102,7 +102,7 @@ internal static class MatrixMath
         var p1p1Scalar = Math.Sqrt(startMatrix[0, 0] * startMatrix[0, 0] + startMatrix[1, 0] * startMatrix[1, 0]);
         var p2p2Scalar = Math.Sqrt(endMatrix[0, 0] * endMatrix[0, 0] + endMatrix[1, 0] * endMatrix[1, 0]);
         var p1p2Scalar = startMatrix[0, 0] * endMatrix[0, 0] + startMatrix[1, 0] * endMatrix[1, 0];
-        var cosTheta = p1p2Scalar / p1p1Scalar / p2p2Scalar;
+        var cosTheta = Math.Max(-1.0, Math.Min(1.0, p1p2Scalar / p1p1Scalar / p2p2Scalar));
 
         var sinTheta = (startMatrix[0, 0] * endMatrix[1, 0] - startMatrix[1, 0] * endMatrix[0, 0]) / p1p1Scalar / p2p2Scalar;
         var result = Math.Acos(cosTheta);
@@ -157,7 +157,7 @@ internal static class MatrixMath
     public static bool ComputeCross(double[,] matrix1, double[,] matrix2,
         ref double[,] outputMatrix)
     {
-        if (matrix1.GetLength(1) != matrix2.GetLength(1))
+        if (matrix1.GetLength(1) != matrix2.GetLength(1) || matrix1.GetLength(0) < 3 || matrix2.GetLength(0) < 3)
         {
             Console.WriteLine("You cannot cross-multiply 2 row vectors.");
             return false;
