@@ -69,7 +69,7 @@ public static partial class CurveDetectionAlgorithm
         var curveSegment = new List<double[]>();
         var wasCurve = false;
         var wasBreak = false;
-        var lastCurveIndex = 0;
+        var lastCurveIndex = -1;
         const int minWindowSize = 3;
         var start = 0;
         var end = start + minWindowSize;
@@ -83,9 +83,22 @@ public static partial class CurveDetectionAlgorithm
             var pathLength = distances[(start + 1)..(end + 1)].Sum();
             var (circleFit, curveError, angle, areaDiff) = FitCircle(segment);
 
+            var linePathLength = 0.0;
+            var curveVector = new Vector3D(circleFit[0]);
+            for (var j = 1; j < circleFit.Length; j++)
+            {
+                var vector = new Vector3D(circleFit[j]);
+                linePathLength += (vector - curveVector).Magnitude();
+                curveVector = vector;
+            }
+
+            // An arc more than twice as long as the measured path means the circle went the
+            // long way round, so the window fails like any other limit.
+
             // If any limit fails, the window is not a curve, and the last curve that passed (if
             // any) is kept.
-            if (angle > maxAngleThreshold || curveError > curveErrorThreshold || areaDiff > areaDiffThreshold)
+            if (angle > maxAngleThreshold || curveError > curveErrorThreshold || areaDiff > areaDiffThreshold
+                || linePathLength > 2 * pathLength)
             {
                 if (wasCurve)
                 {
@@ -136,34 +149,13 @@ public static partial class CurveDetectionAlgorithm
             }
             else
             {
-                var linePathLength = 0.0;
-                var curveVector = new Vector3D(circleFit[0]);
-                for (var j = 1; j < circleFit.Length; j++)
-                {
-                    var vector = new Vector3D(circleFit[j]);
-                    linePathLength += (vector - curveVector).Magnitude();
-                    curveVector = vector;
-                }
+                // The window keeps growing while it still fits, and only the fit of the
+                // longest accepted window is kept.
+                curveSegment.Clear();
+                curveSegment.AddRange(circleFit);
 
-                // An arc more than twice as long as the measured path means the circle went the
-                // long way round, so the window is rejected and slides on.
-                if (linePathLength > 2 * pathLength)
-                {
-                    wasBreak = false;
-
-                    start++;
-                    end = start + minWindowSize;
-                }
-                else
-                {
-                    // The window keeps growing while it still fits, and only the fit of the
-                    // longest accepted window is kept.
-                    curveSegment.Clear();
-                    curveSegment.AddRange(circleFit);
-
-                    end++;
-                    wasCurve = true;
-                }
+                end++;
+                wasCurve = true;
             }
         }
 
