@@ -279,9 +279,9 @@ namespace Melmevo.Kinematics
 				{
 					var parts = line.Split(",", StringSplitOptions.None);
 
-					// Any line with fewer fields than the threshold is skipped. Fields past index
-					// 3 are still indexed without a further length check.
-					if (parts.Length < Constants.GetInt(4))
+					// Any line with fewer fields than the threshold, or too few to reach every
+					// indexed field, is skipped.
+					if (parts.Length < Constants.GetInt(4) || parts.Length <= Math.Max(Constants.GetInt(7), Math.Max(Constants.GetInt(6), Constants.GetInt(5))))
 						continue;
 
 					if (!(int.TryParse(parts[0], out int id) &&
