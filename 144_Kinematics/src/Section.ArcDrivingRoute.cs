@@ -210,7 +210,7 @@ internal sealed class ArcSection : Section
 				Double ref_vel = entrySpeedOfSoundLessThanExitSpeedOfSound ? __arc.MinVelocity : __arc.MaxVelocity;
 				this.ExitVelocity = ref_vel * ( stepAltitude + stepRadius ) / stepRadius;
 
-				Double stepBearing = finalBearing;
+				entryLocation.SurfaceTravel( bearing, __arc.StepAngle, out Double stepBearing );
 
 				// Recomputes the profile with the target speed measured at the shortened exit
 				// point's altitude, until the exit speed is within 1 mm/s of the request. The loop
@@ -291,7 +291,7 @@ internal sealed class ArcSection : Section
 				Double ref_vel = entrySpeedOfSoundLessThanExitSpeedOfSound ? __arc.MaxVelocity : __arc.MinVelocity;
 				this.EntryVelocity = ref_vel * ( stepAltitude + stepRadius ) / stepRadius;
 
-				Double stepBearing = bearing;
+				entryLocation.SurfaceTravel( bearing, distance - __arc.StepAngle, out Double stepBearing );
 
 				while( ( Math.Abs( this.EntryVelocity - entryVelocity ) > 1E-3 ) && ( __arc.StepAngle > 0.0 && __arc.StepAngle < distance - 2.0 ) )
 				{
@@ -350,9 +350,9 @@ internal sealed class ArcSection : Section
 		Time = __arc.TotalTime;
 		Distance = __arc.StepAngle;
 
-		// The gradient uses the full entry-to-exit altitude difference spread over the possibly
-		// shortened surface distance. Zero distance here gives an infinite or NaN value.
-		__altitudeStep = ( exitLocation.Altitude - entryLocation.Altitude ) / Distance;
+		// The gradient uses the section's own entry-to-exit altitude difference spread over its
+		// surface distance. Zero distance here gives an infinite or NaN value.
+		__altitudeStep = ( this.ExitLocation.Altitude - this.EntryLocation.Altitude ) / Distance;
 
 		Double meanAltitude = Section.Half * ( this.EntryLocation.Altitude + this.ExitLocation.Altitude );
 
