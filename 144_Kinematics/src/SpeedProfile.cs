@@ -155,7 +155,8 @@ internal sealed partial class SpeedProfile {
             // If the two jerk phases alone fit inside the limit, only the constant-acceleration
             // phase is shortened and the peak acceleration is kept. Otherwise the constant phase
             // is dropped entirely and the peak acceleration is lowered below.
-            if (jerkUpDistance + jerkDownDistance < distanceLimit - Constants.GetDouble(6))
+            if ((direction == TravelDirection.Forward ? fromSpeed + fromSpeed + jerkSpeedChange
+                : toSpeed + toSpeed - jerkSpeedChange) * jerkTime < distanceLimit - Constants.GetDouble(6))
             {
                 // Forward keeps the entry speed and solves for a new exit speed. The other
                 // direction keeps the exit speed and solves for a new entry speed.
@@ -403,7 +404,7 @@ internal sealed partial class SpeedProfile {
             return ExitSpeed;
         }
 
-        // Only the constant-acceleration phase is handled, by linear interpolation of speed over
+        // Only the constant-acceleration phase is handled, where speed squared is linear in
         // distance. When the profile has no constant phase, every distance strictly inside it
         // throws.
         if (distance < jerkUpDistance)
@@ -416,8 +417,8 @@ internal sealed partial class SpeedProfile {
             throw new NotImplementedException(StringResources.GetString(16942));
         }
 
-        return jerkUpSpeed + (distance - jerkUpDistance) / (constantEndDistance - jerkUpDistance)
-            * (constantEndSpeed - jerkUpSpeed);
+        return Math.Sqrt(jerkUpSpeed * jerkUpSpeed
+            + (distance - jerkUpDistance) * (peakAcceleration + peakAcceleration));
     }
 
     /// <summary>
