@@ -703,20 +703,25 @@ namespace Melmevo.LabSat.Implementation
             {
                 Abort();
             }
-            AfterStop();
+            else
+            {
+                AfterStop();
+            }
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                // Takes back the permits that DoWork or WaitForSemaphore released on exit, so the
+                // Takes back any permits that Stop, DoWork or WaitForSemaphore released, so the
                 // semaphores are back at their initial counts for the next run.
-                getReadySemaphore.Wait();
-                startSemaphore.Wait();
+                getReadySemaphore.Wait(0);
+                startSemaphore.Wait(0);
+                cancelSemaphore.Wait(0);
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                                           {
-                                                              getReadySemaphore.Wait();
-                                                              startSemaphore.Wait();
+                                                              getReadySemaphore.Wait(0);
+                                                              startSemaphore.Wait(0);
+                                                              cancelSemaphore.Wait(0);
                                                           }), DispatcherPriority.Normal);
             }
             StoppingAction = false;
@@ -783,10 +788,11 @@ namespace Melmevo.LabSat.Implementation
             }
             catch (ThreadAbortException)
             {
-                // ResetAbort lets the thread run on past the catch, so AfterStop below can still
-                // run when no stop is in progress.
+                // ResetAbort lets the thread end normally; Abort runs AfterStop itself, so the
+                // worker returns here.
                 Thread.ResetAbort();
                 Logger.Warn("Thread aborted");
+                return;
             }
             catch (Exception e)
             {
@@ -810,11 +816,13 @@ namespace Melmevo.LabSat.Implementation
             // block.
             if (WaitHandle.WaitAny(new[] {semaphore.AvailableWaitHandle, cancelSemaphore.AvailableWaitHandle}) > 0)
             {
+                cancelSemaphore.Wait();
                 getReadySemaphore.Release();
                 startSemaphore.Release();
                 cancelSemaphore.Release();
                 return false;
             }
+            semaphore.Wait();
             return true;
         }
 
