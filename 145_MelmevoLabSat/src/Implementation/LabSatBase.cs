@@ -344,8 +344,11 @@ namespace Melmevo.LabSat.Implementation
 
                 _hal.DioStreamClose(Index);
 
-                SetAddress(7); // Select fpga address 0x07
-                TxData(0x01); // Write a 0x01 to disable the databus via the fpga logic (FWRev4+)
+                lock (_databus)
+                {
+                    SetAddress(7); // Select fpga address 0x07
+                    TxData(0x01); // Write a 0x01 to disable the databus via the fpga logic (FWRev4+)
+                }
 
                 // Write B0 high - indicates record
                 SetRecordReplayPin(LabSatMode.Record);
@@ -356,8 +359,11 @@ namespace Melmevo.LabSat.Implementation
                 _hal.DioStreamFrame(Index, blockSizeIn16BitWords, ref data, ref bytesTransferred);
                 _hal.DioStreamClose(Index);
 
-                SetAddress(7); // Select fpga address 0x07
-                TxData(0x00); // Write a 0x00
+                lock (_databus)
+                {
+                    SetAddress(7); // Select fpga address 0x07
+                    TxData(0x00); // Write a 0x00
+                }
             }
 
             // Write B0 high - indicates record
@@ -689,8 +695,6 @@ namespace Melmevo.LabSat.Implementation
                 if (Mode != value)
                 {
                     Logger.Debug("Setting Mode to {0}", value);
-                    SetRecordReplayPin(value);
-                    Logger.Debug("Mode set to {0}", Mode);
 
                     if (value == LabSatMode.Record)
                     {
@@ -702,6 +706,9 @@ namespace Melmevo.LabSat.Implementation
                     }
 
                     CloseStream();
+
+                    SetRecordReplayPin(value);
+                    Logger.Debug("Mode set to {0}", Mode);
                 }
             }
         }
