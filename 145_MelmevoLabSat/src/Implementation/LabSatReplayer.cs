@@ -99,9 +99,9 @@ namespace Melmevo.LabSat.Implementation
                     ILabSat2 labSat2 = this.LabSat as ILabSat2;
                     if (labSat2 != null)
                     {
-                        // This saves the device's own user configuration unchanged. The scenario's
-                        // quantization reaches the device only in Setup, and only when the channel
-                        // mode changes.
+                        // This writes the scenario's quantization to the device's user
+                        // configuration.
+                        labSat2.UserConfiguration.Quantization = this.Quantization;
                         labSat2.UserConfiguration.Save(); // To reset quantization
                     }
                 }
