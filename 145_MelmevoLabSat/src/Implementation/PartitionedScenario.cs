@@ -126,6 +126,11 @@ namespace Melmevo.LabSat.Implementation
         private object totalBytesLock = new object();
 
         /// <summary>
+        /// The handle pinning the shorts last returned by pointer.
+        /// </summary>
+        private GCHandle _pinnedShorts;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="PartitionedScenario"/> class.
         /// </summary>
         /// <param name="labSat">The associated LabSat.</param>
@@ -803,9 +808,12 @@ namespace Melmevo.LabSat.Implementation
         {
             var data = this.ReadShorts(count);
             readCount = data.Length;
-            // The address is taken without pinning the array, so the returned pointer is only
-            // valid while the garbage collector leaves the array where it is.
-            return Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+            // The array stays pinned until the next call, so the returned pointer remains valid
+            // until then.
+            if (_pinnedShorts.IsAllocated)
+                _pinnedShorts.Free();
+            _pinnedShorts = GCHandle.Alloc(data, GCHandleType.Pinned);
+            return _pinnedShorts.AddrOfPinnedObject();
         }
 
         /// <summary>
