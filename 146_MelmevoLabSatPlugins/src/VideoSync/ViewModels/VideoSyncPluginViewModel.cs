@@ -109,7 +109,7 @@ namespace Melmevo.LabSat.Plugins.VideoSync.ViewModels
                 && parsedData != null
                 && parsedData.Details.LineCount > 0)
             {
-                _player = new VideoPlayer(true);
+                if (_player == null) _player = new VideoPlayer(true);
                 if (_player.IsPlaying) _player.Stop();
                 var init = parsedData.Data.UtcTime.FirstOrDefault();
                 // UtcTime is in seconds, so a first value of 43200.0 gives a start of 12:00:00.
@@ -125,6 +125,15 @@ namespace Melmevo.LabSat.Plugins.VideoSync.ViewModels
                 {
                     LoadVideo(parsedData, screen);
                     Messenger.Send(new VideoVboxLogFileLoaded(parsedData));
+                }
+                else
+                {
+                    Execute.OnUIThread(() =>
+                    {
+                        LoadVideo(parsedData, screen);
+                        OpacityShuffle();
+                        Messenger.Send(new VideoVboxLogFileLoaded(parsedData));
+                    });
                 }
 
             }
