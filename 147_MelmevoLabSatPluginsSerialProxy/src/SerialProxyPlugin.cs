@@ -23,6 +23,8 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
         private readonly IMessenger messenger;
         private SerialPort serialPort;
         private SerialProxyPluginViewModel viewModel;
+        private readonly object portLock = new object();
+        private int portRequest;
 
         [ImportingConstructor]
         public SerialProxyPlugin(IMessenger messenger, SerialProxyPluginSettingsViewModel settings, SerialProxyPluginViewModel replay)
@@ -89,14 +91,23 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
         /// <param name="message"><see cref="SerialDataReceived"/> instance.</param>
         public virtual void Handle(SerialDataReceived message)
         {
-            if (this.serialPort != null && this.serialPort.IsOpen)
+            SerialPort port = this.serialPort;
+            if (port != null && port.IsOpen)
             {
                 // Text is encoded with the machine's default ANSI code page, so non-ASCII
                 // characters depend on system locale.
                 Byte[] data = Encoding.Default.GetBytes(message.Data);
                 // The write is asynchronous so the messenger thread is not blocked by a slow port;
                 // Callback completes it.
-                serialPort.BaseStream.BeginWrite(data, 0, data.Length, this.Callback, null);
+                try
+                {
+                    port.BaseStream.BeginWrite(data, 0, data.Length, this.Callback, null);
+                }
+                catch (Exception e)
+                {
+                    Logger.DebugException("Writing to COM port for serial proxy", e);
+                    return;
+                }
 
                 // Restarts the 1.5 second activity flag in the view model.
                 viewModel.DataSent();
@@ -146,8 +157,9 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
         protected virtual void CloseComPort()
         {
             // Open and close run on the thread pool so SerialPort calls do not block the caller;
-            // two queued calls can therefore run in any order.
-            ThreadPool.QueueUserWorkItem(state => this.DoCloseComPort());
+            // only the most recently queued request is carried out.
+            int request = Interlocked.Increment(ref this.portRequest);
+            ThreadPool.QueueUserWorkItem(state => { lock (this.portLock) { if (request == Thread.VolatileRead(ref this.portRequest)) this.DoCloseComPort(); } });
         }
 
         /// <summary>
@@ -198,7 +210,8 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
                 return;
             }
 
-            ThreadPool.QueueUserWorkItem(state => this.DoOpenComPort());
+            int request = Interlocked.Increment(ref this.portRequest);
+            ThreadPool.QueueUserWorkItem(state => { lock (this.portLock) { if (request == Thread.VolatileRead(ref this.portRequest)) this.DoOpenComPort(); } });
         }
 
         /// <summary>
