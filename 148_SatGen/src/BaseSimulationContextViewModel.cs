@@ -117,6 +117,7 @@ abstract class ContextItemViewModel : ScenarioEditorViewModel
         if (e.PropertyName == "IsLiveOutput")
         {
             RaisePropertyChangedOnUI(nameof(IsRealTimeSimulationActive));
+            RaisePropertyChangedOnUI(nameof(IsEnabled));
         }
     }
 
