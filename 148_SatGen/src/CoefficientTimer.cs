@@ -179,7 +179,16 @@ internal class CoefficientTimer : IDisposable
             action.Action(_cancellationTokenSource);
             await Task.FromResult(0);
         };
-        await invoke();
+        try
+        {
+            await invoke();
+        }
+        catch
+        {
+            _cancellationTokenSource?.Dispose();
+            _cancellationTokenSource = null;
+            throw;
+        }
 
         CancellationTokenSource cancellationTokenSource = _cancellationTokenSource;
         // A step succeeds only if its token was not cancelled by the time it returned, whether by
