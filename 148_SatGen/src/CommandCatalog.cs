@@ -175,6 +175,7 @@ internal static class CommandCatalog
         string[] htmlSections = new string[]
         {
             $"<div class=\"header\">{functionKind}<strong>{methodText}</strong></div>",
+            "<div style=\"color:",
             HtmlContentProvider.GetCommentForegroundColor(registry).ToWebColor(),
             "\">",
             descriptionText,
