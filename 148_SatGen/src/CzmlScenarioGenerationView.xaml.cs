@@ -200,6 +200,7 @@ internal class ScriptEditorViewModel2 : RealTimeEditorBase
 		if (e.PropertyName == "SelectedScript")
 		{
 			this.OnPropertyChangedUI("SelectedScript", InvokeMode.Invoke);
+			this.UpdateScript();
 		}
 	}
 
@@ -229,7 +230,7 @@ internal class ScriptEditorViewModel2 : RealTimeEditorBase
 			{
 				// Errors with a negative line get no marker. Line is used as a zero-based index
 				// into the current snapshot.
-				if (satGenScriptParsingError.Line >= 0)
+				if (satGenScriptParsingError.Line >= 0 && satGenScriptParsingError.Line < this.Document.CurrentSnapshot.Lines.Count)
 				{
 					ErrorIndicatorManager.AddErrorIndicator(this.Document, this.Document.CurrentSnapshot.Lines[satGenScriptParsingError.Line].SnapshotRange, satGenScriptParsingError.Message);
 				}
