@@ -68,14 +68,25 @@ internal static class ErrorIndicatorManager
     #endregion
     #region Private
 
+    private static IEditorDocument lastSearchedDocument;
+    private static ITextVersionRange lastFoundRange;
+
     private static void ZoomIndicator(IEditorDocument document, ITagSearchOptions<ErrorIndicatorTag> options)
     {
-        // The search starts at the end offset of the current snapshot.
-        TagVersionRange<ErrorIndicatorTag> range = document.IndicatorManager.FindNext<ErrorIndicatorTagger, ErrorIndicatorTag>(new TextSnapshotOffset(document.CurrentSnapshot, document.CurrentSnapshot.SnapshotRange.EndOffset), options);
+        // The search starts after the last indicator found in this document, or at the end offset of the current snapshot.
+        TextSnapshotOffset startOffset = new TextSnapshotOffset(document.CurrentSnapshot, document.CurrentSnapshot.SnapshotRange.EndOffset);
+        if (lastFoundRange != null && lastSearchedDocument == document)
+        {
+            TextSnapshotRange lastRange = lastFoundRange.Translate(document.CurrentSnapshot);
+            startOffset = new TextSnapshotOffset(document.CurrentSnapshot, options.SearchUp ? lastRange.StartOffset : lastRange.EndOffset);
+        }
+        TagVersionRange<ErrorIndicatorTag> range = document.IndicatorManager.FindNext<ErrorIndicatorTagger, ErrorIndicatorTag>(startOffset, options);
 
         // Null means no indicator was found, and then no event is raised.
         if (range != null)
         {
+            lastSearchedDocument = document;
+            lastFoundRange = range.VersionRange;
             // Subscribers receive the range that was found.
             EditorEvents.RaiseErrorIndicatorAdded(range);
         }
