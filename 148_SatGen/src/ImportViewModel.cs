@@ -184,10 +184,14 @@ internal partial class ImportViewModel : ScenarioEditorViewModel
 			string kmlText = File.ReadAllText(filePath);
 			ImportedData kmlData = this.importService.ImportKML(kmlText, this.KmlRepeatCount, this.KmlUseHeightAsStopTime);
 			result = this.ApplyImportedData(filePath, kmlData, confirmReplace);
-			// Set after ApplyImportedData and regardless of its result, so a KML import always
-			// leaves the scenario read-only and linked to the file.
-			EditedScenario.CanEdit = false;
-			EditedScenario.ImportedTrajectoryData = new ImportedTrajectoryData((ImportedTrajectoryData.ImportedDataType)ResourceArrays.GetInt32(27), filePath, this.KmlUseHeightAsStopTime, null);
+			// Set after ApplyImportedData and only when the file gave a route, so a KML import
+			// leaves the scenario read-only and linked to the file. ApplyImportedData returns
+			// false for a route without a trajectory, so its result does not tell this.
+			if (string.IsNullOrEmpty(kmlData.ErrorMessage) && kmlData.Route != null && kmlData.Route.Any())
+			{
+				EditedScenario.CanEdit = false;
+				EditedScenario.ImportedTrajectoryData = new ImportedTrajectoryData((ImportedTrajectoryData.ImportedDataType)ResourceArrays.GetInt32(27), filePath, this.KmlUseHeightAsStopTime, null);
+			}
 			break;
 		case ImportMode.NMEA:
 		{
@@ -216,10 +220,13 @@ internal partial class ImportViewModel : ScenarioEditorViewModel
 			// The service receives the inverse of CsvInDegrees.
 			ImportedData csvData = this.importService.ImportCSV(csvLines, CsvDelimiter, !CsvInDegrees);
 			result = this.ApplyImportedData(filePath, csvData, confirmReplace);
-			// As with KML, the CSV import locks editing and records the file link whatever
-			// ApplyImportedData returned.
-			EditedScenario.CanEdit = false;
-			EditedScenario.ImportedTrajectoryData = new ImportedTrajectoryData((ImportedTrajectoryData.ImportedDataType)ResourceArrays.GetInt32(27), filePath, true, null);
+			// As with KML, the CSV import locks editing and records the file link when the
+			// file gave a route.
+			if (string.IsNullOrEmpty(csvData.ErrorMessage) && csvData.Route != null && csvData.Route.Any())
+			{
+				EditedScenario.CanEdit = false;
+				EditedScenario.ImportedTrajectoryData = new ImportedTrajectoryData((ImportedTrajectoryData.ImportedDataType)ResourceArrays.GetInt32(27), filePath, true, null);
+			}
 			break;
 		}
 		}
@@ -388,7 +395,7 @@ internal partial class ImportViewModel : ScenarioEditorViewModel
 		if (!string.IsNullOrEmpty(dlg.FileName))
 		{
 			// On success Busy is not cleared here. It stays until OnMapChanged sees a map event
-			// with value 0. Only the failure path resets it.
+			// with value 0. Only the failure and decline paths reset it.
 			this.ImportStatus = ImportStatus.Importing;
 			// The import runs off the UI thread. Any UI work goes through ApplyImportedData's
 			// dispatcher call.
@@ -423,11 +430,13 @@ internal partial class ImportViewModel : ScenarioEditorViewModel
 			if (!string.IsNullOrEmpty(importedData.ErrorMessage))
 			{
 				ViewModelLocator.Messenger.ShowError(importedData.ErrorMessage);
+				this.ClearBusyStatus();
 				return false;
 			}
 			if (importedData.Route == null || !importedData.Route.Any())
 			{
 				ViewModelLocator.Messenger.ShowError(Resources.Import_InvalidFile);
+				this.ClearBusyStatus();
 				return false;
 			}
 			// Only trajectory imports replace the scenario. The user is asked only when
@@ -436,6 +445,7 @@ internal partial class ImportViewModel : ScenarioEditorViewModel
 			{
 				if (confirmReplace && (base.EditedScenario.Locations.Any() || base.EditedScenario.SimulationTimeline.Any()) && (int)ViewModelLocator.Messenger.ShowConfirmation(Resources.MessageBox_ImportWarning) != ResourceArrays.GetInt32(16))
 				{
+					this.ClearBusyStatus();
 					return false;
 				}
 				// Reset happens before the new markers are added, so the imported markers survive.
@@ -530,6 +540,14 @@ internal partial class ImportViewModel : ScenarioEditorViewModel
 	private void ResetRouteMap()
 	{
 		this.routeMap.ResetScenario(true);
+	}
+
+	private void ClearBusyStatus()
+	{
+		if (this.ImportStatus == ImportStatus.Importing)
+		{
+			this.ImportStatus = ImportStatus.None;
+		}
 	}
 
 	private void OnMapInitialised(object sender, EventArgs e)
