@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
@@ -160,10 +161,10 @@ internal class KlobucharViewModel : BaseViewModel
                     }
                     else if (modelData[0] is object[] && modelData[1] is object[])
                     {
-                        // OfType drops entries that are not boxed doubles, such as ints, so the
-                        // result can hold fewer than four values.
-                        alphas = ((object[])modelData[0]).OfType<double>().ToArray();
-                        betas = ((object[])modelData[1]).OfType<double>().ToArray();
+                        // Entries that are not boxed numbers are dropped, so the result can hold
+                        // fewer than four values.
+                        alphas = ((object[])modelData[0]).Where(o => o is double or float or decimal or int or long or short or byte).Select(o => Convert.ToDouble(o, CultureInfo.InvariantCulture)).ToArray();
+                        betas = ((object[])modelData[1]).Where(o => o is double or float or decimal or int or long or short or byte).Select(o => Convert.ToDouble(o, CultureInfo.InvariantCulture)).ToArray();
                     }
                     else if (modelData[0] is JArray alphasArray && modelData[1] is JArray betasArray)
                     {
@@ -263,7 +264,7 @@ internal class KlobucharViewModel : BaseViewModel
             // Rounds the mantissa to at most two decimals. For example, 1.1176e-8 formats as
             // "1.12E-8", giving Value 1.12 and Exponent -8, so a later save returns 1.12e-8. On
             // any failed step both parts stay 0, which GetValue turns into 0.
-            System.Text.RegularExpressions.Match match = Regex.Match(value.ToString("0.##E+0"), @"(?<Value>[\-0-9.]+)E(?<Exponent>[\-+0-9]+)");
+            System.Text.RegularExpressions.Match match = Regex.Match(value.ToString("0.##E+0", CultureInfo.InvariantCulture), @"(?<Value>[\-0-9.]+)E(?<Exponent>[\-+0-9]+)");
             if (!match.Success)
             {
                 return;
@@ -281,12 +282,12 @@ internal class KlobucharViewModel : BaseViewModel
 
             double valuePart;
             int exponentPart;
-            if (!double.TryParse(match.Groups["Value"].Value, out valuePart))
+            if (!double.TryParse(match.Groups["Value"].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out valuePart))
             {
                 return;
             }
 
-            if (!int.TryParse(match.Groups["Exponent"].Value, out exponentPart))
+            if (!int.TryParse(match.Groups["Exponent"].Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out exponentPart))
             {
                 return;
             }
