@@ -451,17 +451,27 @@ internal class MainViewModel : ScenarioEditorViewModel
     private void CheckForUpdates(object param)
     {
         this.isUpdateBusy = true;
-        Task.Run(() =>
+        Task.Run(async () =>
         {
-            // The startup call passes false, so that check is automatic. A command invoked with no
-            // bool parameter counts as a manual check.
-            bool isManualCheck = param is bool flag ? flag : true;
-            UpdateChecker updateChecker = new UpdateChecker(isManualCheck);
-            updateChecker.CheckForUpdatesAsync(null);
-            updateChecker.ShowReleaseNotesAsync();
-            // The flag was set before the task started and is cleared here once both calls return.
-            // Until then, CanCheckForUpdates keeps the command disabled.
-            this.isUpdateBusy = false;
+            try
+            {
+                // The startup call passes false, so that check is automatic. A command invoked
+                // with no bool parameter counts as a manual check.
+                bool isManualCheck = param is bool flag ? flag : true;
+                UpdateChecker updateChecker = new UpdateChecker(isManualCheck);
+                await updateChecker.CheckForUpdatesAsync(null);
+                await updateChecker.ShowReleaseNotesAsync();
+            }
+            catch (Exception ex)
+            {
+                RLLogger.GetLogger().LogMessage(ex.ToString());
+            }
+            finally
+            {
+                // The flag was set before the task started and is cleared here once both calls
+                // complete. Until then, CanCheckForUpdates keeps the command disabled.
+                this.isUpdateBusy = false;
+            }
         });
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Melmevo.Core;
@@ -28,10 +29,10 @@ internal sealed class UpdateChecker
     }
 
     /// <summary>
-    /// Callers cannot await this, so completion is reported through onCompleted. It is not called
-    /// on the early return below or when the check throws.
+    /// Completion is also reported through onCompleted. It is not called on the early return
+    /// below or when the check throws.
     /// </summary>
-    public async void CheckForUpdatesAsync(Action onCompleted = null)
+    public async Task CheckForUpdatesAsync(Action onCompleted = null)
     {
         var checkForUpdatesAutomatically = Settings.Default.CheckForUpdatesAutomatically;
         // A manual check, which shows the up-to-date window, still runs when automatic checking is
@@ -103,7 +104,7 @@ internal sealed class UpdateChecker
     /// <summary>
     /// Check if the latest release notes match the last version viewed by the user. If not, open them.
     /// </summary>
-    public async void ShowReleaseNotesAsync()
+    public async Task ShowReleaseNotesAsync()
     {
         var versionString = Assembly.GetExecutingAssembly().GetName().Version?.ToString(3);
 
