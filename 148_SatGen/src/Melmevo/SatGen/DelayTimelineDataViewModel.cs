@@ -11,9 +11,9 @@ namespace Melmevo.SatGen
 
         public DelayTimelineDataViewModel(DelayKind delay, TimeSpan delayTime, ScenarioRouteViewModel2 routeCalculationService, SimulationTimelineViewModel timelineService)
         {
-            // DelayKind.End marks a start delay and DelayKind.Start an end delay.
-            IsStartDelay = (delay == DelayKind.End);
-            IsEndDelay = (delay == DelayKind.Start);
+            // DelayKind.Start marks a start delay and DelayKind.End an end delay.
+            IsStartDelay = (delay == DelayKind.Start);
+            IsEndDelay = (delay == DelayKind.End);
             if (IsStartDelay)
             {
                 // A start delay always sits at elapsed time 0.
