@@ -38,10 +38,11 @@ namespace Melmevo.SatGen
             // Calculate balanced rows
             int[] rowLayout = CalculateBalancedRows(children.Count, MaxItemsPerRow);
 
-            // The panel always claims the full available width; if that width is unbounded, every
-            // cell width is unbounded too.
+            // The panel claims the full available width; if that width is unbounded, every
+            // cell width is unbounded too and the widest row sets the reported width.
             double totalWidth = availableSize.Width;
             double totalHeight = 0;
+            double widestRow = 0;
 
             int currentItemIndex = 0;
 
@@ -52,6 +53,7 @@ namespace Melmevo.SatGen
                 double cellWidth = totalWidth / itemsInRow;
 
                 double rowHeight = 0;
+                double rowCellWidth = 0;
 
                 // Measure each item to determine the tallest one in the row
                 for (int i = 0; i < itemsInRow; i++)
@@ -62,14 +64,16 @@ namespace Melmevo.SatGen
                     child.Measure(new Size(cellWidth, availableSize.Height));
 
                     rowHeight = System.Math.Max(rowHeight, child.DesiredSize.Height);
+                    rowCellWidth = System.Math.Max(rowCellWidth, child.DesiredSize.Width);
                 }
 
                 totalHeight += rowHeight;
+                widestRow = System.Math.Max(widestRow, rowCellWidth * itemsInRow);
                 currentItemIndex += itemsInRow;
             }
 
-            // Return the available width and the calculated height of all rows.
-            return new Size(totalWidth, totalHeight);
+            // Return the available width (or the widest row when unbounded) and the calculated height of all rows.
+            return new Size(double.IsInfinity(totalWidth) ? widestRow : totalWidth, totalHeight);
         }
 
         // 4. Position (Arrange) the children
