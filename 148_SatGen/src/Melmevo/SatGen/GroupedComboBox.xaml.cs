@@ -109,7 +109,7 @@ namespace Melmevo.SatGen
         {
             GroupedComboBox groupedComboBox = (GroupedComboBox)sender;
 
-            // Clearing the selection from outside selects the first entry of the view instead.
+            // Clearing the selection from outside selects the first non-header entry of the view instead.
             // Writing it back re-enters this callback, which then does nothing because the value
             // is no longer null.
             if (e.NewValue == null)
@@ -117,7 +117,7 @@ namespace Melmevo.SatGen
                 ICollectionView view = groupedComboBox.ProcessedItems.View;
                 if (view != null)
                 {
-                    view.MoveCurrentToFirst();
+                    view.MoveCurrentTo(view.Cast<object>().FirstOrDefault(value => value is not GroupHeaderItem));
                     groupedComboBox.SelectedItem = view.CurrentItem;
                 }
             }
