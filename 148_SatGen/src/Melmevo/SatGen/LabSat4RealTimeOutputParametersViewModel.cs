@@ -245,6 +245,8 @@ namespace Melmevo.SatGen
 
             _ = Task.Run(async () =>
             {
+                try
+                {
                 // Update the hardware
                 if (full)
                 {
@@ -287,8 +289,16 @@ namespace Melmevo.SatGen
                 // Update the selected LabSat 4RT
                 await SelectButtonClickAsync();
 
-                // Finished
-                IsRefreshing = false;
+                }
+                catch (Exception ex)
+                {
+                    ErrorMessage = ex.Message;
+                }
+                finally
+                {
+                    // Finished
+                    IsRefreshing = false;
+                }
             });
         }
 
@@ -305,61 +315,65 @@ namespace Melmevo.SatGen
 
             // Update the UI for a selection currently in progress
             IsSelecting = true;
-
-            // Check if the selected device is a manually entered device
-            IsManualIPAddressMode = AvailableLabSat4RTs.Count <= 1 || SelectedLabSat4RT == manuallyEnteredLabSat4RT;
-            // Manual mode is forced when only the placeholder is listed. Setting the mode also
-            // writes and saves the settings on every selection.
-            if (IsManualIPAddressMode)
+            try
             {
-                _ = Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() =>
+                // Check if the selected device is a manually entered device
+                IsManualIPAddressMode = AvailableLabSat4RTs.Count <= 1 || SelectedLabSat4RT == manuallyEnteredLabSat4RT;
+                // Manual mode is forced when only the placeholder is listed. Setting the mode also
+                // writes and saves the settings on every selection.
+                if (IsManualIPAddressMode)
                 {
-                    // This clears the previous result before the address is tried. The Invoke is
-                    // not awaited, so it may run after the select call has started.
-                    ManuallyEnteredLabSat4RT = null;
-                    ErrorMessage = string.Empty;
-                });
-
-                var result = await OutputParameters.SelectLabSat4RT(ManuallyEnteredLabSat4RTIPAddress);
-                await Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() =>
-                {
-                    if (result)
+                    _ = Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() =>
                     {
-                        if (OutputParameters.SelectedLabSat4RT != null)
+                        // This clears the previous result before the address is tried. The Invoke is
+                        // not awaited, so it may run after the select call has started.
+                        ManuallyEnteredLabSat4RT = null;
+                        ErrorMessage = string.Empty;
+                    });
+
+                    var result = await OutputParameters.SelectLabSat4RT(ManuallyEnteredLabSat4RTIPAddress);
+                    await Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() =>
+                    {
+                        if (result)
                         {
-                            // A copy of the device is taken, and only when selection succeeded and
-                            // left a device selected.
-                            ManuallyEnteredLabSat4RT = new LabSat4RTOutputDevice(
-                                OutputParameters.SelectedLabSat4RT.SerialNumber,
-                                OutputParameters.SelectedLabSat4RT.IPAddress,
-                                OutputParameters.SelectedLabSat4RT.IsReady);
+                            if (OutputParameters.SelectedLabSat4RT != null)
+                            {
+                                // A copy of the device is taken, and only when selection succeeded and
+                                // left a device selected.
+                                ManuallyEnteredLabSat4RT = new LabSat4RTOutputDevice(
+                                    OutputParameters.SelectedLabSat4RT.SerialNumber,
+                                    OutputParameters.SelectedLabSat4RT.IPAddress,
+                                    OutputParameters.SelectedLabSat4RT.IsReady);
+                            }
                         }
-                    }
-                    else
-                    {
-                        // A null error becomes empty, which keeps HasError false.
-                        ErrorMessage = OutputParameters.ErrorMessage ?? string.Empty;
-                    }
-                });
-            }
-            else
-            {
-                // Update the list device
-                // This will also update the error message if there is a problem
-                OutputParameters.SelectedLabSat4RT = SelectedLabSat4RT;
-            }
+                        else
+                        {
+                            // A null error becomes empty, which keeps HasError false.
+                            ErrorMessage = OutputParameters.ErrorMessage ?? string.Empty;
+                        }
+                    });
+                }
+                else
+                {
+                    // Update the list device
+                    // This will also update the error message if there is a problem
+                    OutputParameters.SelectedLabSat4RT = SelectedLabSat4RT;
+                }
 
-            // If a device was selected, save the selected device IP address
-            if (OutputParameters.SelectedLabSat4RT != null)
-            {
-                // The address is persisted only when a device ended up selected. A failed
-                // selection leaves the previously saved address in place.
-                ViewModelLocator.Settings.LabSat4RTIPAddress = OutputParameters.SelectedLabSat4RT.IPAddress;
-                ViewModelLocator.Settings.Save();
+                // If a device was selected, save the selected device IP address
+                if (OutputParameters.SelectedLabSat4RT != null)
+                {
+                    // The address is persisted only when a device ended up selected. A failed
+                    // selection leaves the previously saved address in place.
+                    ViewModelLocator.Settings.LabSat4RTIPAddress = OutputParameters.SelectedLabSat4RT.IPAddress;
+                    ViewModelLocator.Settings.Save();
+                }
             }
-
-            // Update the UI for a selection currently in progress
-            await Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() => IsSelecting = false);
+            finally
+            {
+                // Update the UI for a selection currently in progress
+                await Core.ViewModelLocator.Get<IApplicationService>().BeginInvoke(() => IsSelecting = false);
+            }
         }
     }
 }
