@@ -485,7 +485,7 @@ partial class LabSatRTLiveOutputViewModel : ProgressContextViewModel
                 // We don't want to display a useless exception when performance counter cannot be retrieved, just silence the exception and attempt to retrieve again.
             }
 
-            await Task.Delay(ResourceArrays.GetInt32(65));
+            await Task.Delay(ResourceArrays.GetInt32(65)).ConfigureAwait(false);
         }
     }
 
