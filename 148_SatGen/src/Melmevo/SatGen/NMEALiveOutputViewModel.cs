@@ -80,6 +80,7 @@ namespace Melmevo.SatGen
                 // the bound value is always the one the output uses.
                 this.NmeaOutput.OutputParameters.OutputRate = value;
                 this.OnPropertyChangedUI(nameof(this.OutputRate));
+                this.OnPropertyChangedUI(nameof(this.CustomOutputRate));
             }
         }
 
