@@ -52,6 +52,27 @@ namespace Melmevo.SatGen
             DropDownToggleButton.Unchecked += DropDownToggleButton_Unchecked;
             PopupControl.Closed += PopupControl_Closed;
             Unloaded += RibbonDropDownButtonControl_Unloaded;
+            Loaded += RibbonDropDownButtonControl_Loaded;
+        }
+
+        /// <summary>
+        /// Event handler to register the popups and events again when the control is loaded
+        /// </summary>
+        private void RibbonDropDownButtonControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Removing first keeps each handler attached once, including on the first load.
+            timer.Elapsed -= Timer_Elapsed;
+            timer.Elapsed += Timer_Elapsed;
+            MouseEnter -= RibbonDropDownButtonControl_MouseEnter;
+            MouseEnter += RibbonDropDownButtonControl_MouseEnter;
+            DropDownToggleButton.Checked -= DropDownToggleButton_Checked;
+            DropDownToggleButton.Checked += DropDownToggleButton_Checked;
+            DropDownToggleButton.Unchecked -= DropDownToggleButton_Unchecked;
+            DropDownToggleButton.Unchecked += DropDownToggleButton_Unchecked;
+            PopupControl.Closed -= PopupControl_Closed;
+            PopupControl.Closed += PopupControl_Closed;
+            Unloaded -= RibbonDropDownButtonControl_Unloaded;
+            Unloaded += RibbonDropDownButtonControl_Unloaded;
         }
 
         /// <summary>
@@ -194,9 +215,8 @@ namespace Melmevo.SatGen
         /// </summary>
         private void RibbonDropDownButtonControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Handlers are attached only in the constructor. Once an instance is unloaded, it no
-            // longer opens on hover or keeps the toggle and popup in step, even if it is loaded
-            // again.
+            // Handlers are attached in the constructor and again on each load, so an instance
+            // that is loaded again opens on hover and keeps the toggle and popup in step.
             Unloaded -= RibbonDropDownButtonControl_Unloaded;
             PopupControl.Closed -= PopupControl_Closed;
             DropDownToggleButton.Checked -= DropDownToggleButton_Checked;
