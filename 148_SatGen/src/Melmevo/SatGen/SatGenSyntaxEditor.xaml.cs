@@ -13,8 +13,7 @@ namespace Melmevo.SatGen
     {
         public SatGenSyntaxEditor()
         {
-            // These handlers are attached only here and removed on Unloaded, so an instance that
-            // is loaded again no longer reacts to editor events.
+            // These handlers are attached here and again on Loaded, and removed on Unloaded.
             EditorEvents.LanguageLoaded += PromptEventDispatcherGotFocus;
             EditorEvents.StylesChanged += PromptEventDispatcherGotFocusAndSelectAll;
             EditorEvents.ErrorsCleared += PromptEventDispatcherGotFocusAndFocusEnd;
@@ -28,6 +27,11 @@ namespace Melmevo.SatGen
         {
             // Raising ErrorsCleared on load runs the caret-to-end handler, so the editor starts
             // focused with the caret after the last character.
+            SatGenSyntaxEditor_Unloaded(sender, e);
+            EditorEvents.LanguageLoaded += PromptEventDispatcherGotFocus;
+            EditorEvents.StylesChanged += PromptEventDispatcherGotFocusAndSelectAll;
+            EditorEvents.ErrorsCleared += PromptEventDispatcherGotFocusAndFocusEnd;
+            EditorEvents.ErrorIndicatorAdded += PromptEventDispatcherGotFocusAndSelectLine;
             EditorEvents.RaiseErrorsCleared();
         }
 
