@@ -51,7 +51,7 @@ namespace Melmevo.SatGen
             }
             else
             {
-                result = (actualWidth - 4) * (4 + newPosition.Value.Longitude / 180) * 0.5 - verticalMapCenter;
+                result = (actualWidth - 4) * (1 + newPosition.Value.Longitude / 180) * 0.5 - verticalMapCenter;
             }
 
             return result;
