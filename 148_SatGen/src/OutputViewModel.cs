@@ -115,7 +115,7 @@ internal class OutputViewModel : ScenarioEditorViewModel
             // Computed before the old instance is replaced. Listeners get the name
             // "OutputParameters" when the concrete type changes and an empty name when only the
             // instance changes.
-            var typeChanged = _outputParameters?.GetType() != value.GetType();
+            var typeChanged = _outputParameters?.GetType() != value?.GetType();
             if (!(_outputParameters is null))
             {
                 // Unhook before Dispose so the discarded instance can no longer raise
