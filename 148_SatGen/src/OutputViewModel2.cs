@@ -217,7 +217,7 @@ internal class OutputViewModel2 : Melmevo.SatGen.BaseViewModel
             case SimulationState.Paused:
             {
                 // Don't want to show 100% when it hasn't actived fully complete
-                this.Progress = 99;
+                this.Progress = Math.Min(this.Progress, 99);
                 this.ProgressMessage = Melmevo.SatGen.Properties.Resources.Queue_ProgressMessagePaused;
                 break;
             }
