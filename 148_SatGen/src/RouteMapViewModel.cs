@@ -217,16 +217,16 @@ internal class RouteMapViewModel : ScenarioEditorViewModel
         {
             if (positions != null && positions.Any())
             {
-                generatedRoutePositions = (appendRoute ? positions.ToArray() : GeneratedRoutePositions.Concat(positions).ToArray());
+                generatedRoutePositions = (appendRoute ? GeneratedRoutePositions.Concat(positions).ToArray() : positions.ToArray());
             }
             else
             {
                 generatedRoutePositions = simulation.EditedRoutePositions.ToArray();
             }
-            // Thinning runs in two cases. In mode 1 it always runs. In mode 0 it runs only when
+            // Thinning runs in two cases. In mode 1 it runs whenever the route has points. In mode 0 it runs only when
             // there is no imported trajectory and the route has more points than the performance
             // limit. The && binds tighter than the ||, so the mode-1 test stands alone.
-            if (EditedScenario.ImportedTrajectoryData == null && Melmevo.SatGen.ViewModelLocator.Settings.RouteDefinitionMode == 0 && generatedRoutePositions.Length > Melmevo.SatGen.ViewModelLocator.Settings.RouteDefinitionPerformanceLimit || (int)Melmevo.SatGen.ViewModelLocator.Settings.RouteDefinitionMode == 1)
+            if (EditedScenario.ImportedTrajectoryData == null && Melmevo.SatGen.ViewModelLocator.Settings.RouteDefinitionMode == 0 && generatedRoutePositions.Length > Melmevo.SatGen.ViewModelLocator.Settings.RouteDefinitionPerformanceLimit || ((int)Melmevo.SatGen.ViewModelLocator.Settings.RouteDefinitionMode == 1 && generatedRoutePositions.Length > 0))
             {
                 List<PositionAlongRoute> list = new List<PositionAlongRoute>();
                 list.Add(generatedRoutePositions.First());
