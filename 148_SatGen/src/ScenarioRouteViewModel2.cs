@@ -201,10 +201,6 @@ internal partial class ScenarioRouteViewModel2 : ScenarioEditorViewModel
     {
         // A null time counts as zero seconds, which gives the scenario's start time.
         DateTime dateTime = this.EditedScenario.SimulationTime.AddSeconds(time.GetValueOrDefault());
-        if (dateTime.Millisecond % 11 != 0)
-        {
-            dateTime = dateTime.AddTicks(4);
-        }
 
         return dateTime;
     }
