@@ -137,7 +137,7 @@ internal static partial class SignalPlanner
             // This applies only if GPS L1 C/A is the only real signal offered anywhere. It is then
             // forced in as the sole primary, whether requested or not, so the selection is not
             // left empty.
-            if (constellationSupportedSignals.Values.SelectMany(st => st).All(st => st == SignalType.None || st == SignalType.MT_GPS_L1_CA))
+            if (constellationSupportedSignals.Values.SelectMany(st => st).All(st => st == SignalType.None || st == SignalType.MT_GPS_L1_CA) && constellationSupportedSignals.Values.SelectMany(st => st).Any(st => st == SignalType.MT_GPS_L1_CA))
             {
                 // Takes the first constellation, in the dictionary's order, that has a non-None
                 // entry. Given the check above, that entry is GPS L1 C/A.
