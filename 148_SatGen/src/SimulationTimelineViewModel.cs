@@ -747,9 +747,10 @@ internal partial class SimulationTimelineViewModel : ScenarioEditorViewModel
             {
                 if(timeLine.ElapsedTime != null)
                 {
-                    // Times with satellite changes are sampled too, as tenths of a second: 12.34 s
-                    // becomes 123. Sorting keeps duplicates, so a position may be counted twice.
-                    positionOffsets.Add((int)(Math.Round(timeLine.ElapsedTime.Value, 1) * 10));
+                    // Times with satellite changes are sampled too, at the first route position at or
+                    // after that time, else the last one. Sorting keeps duplicates, so a position may be counted twice.
+                    var offset = editedRoutePositionsList.FindIndex(p => Math.Round(p.Time, 1) >= Math.Round(timeLine.ElapsedTime.Value, 1));
+                    positionOffsets.Add(offset < 0 ? editedRoutePositionsList.Count - 1 : offset);
                 }
             }
         }
