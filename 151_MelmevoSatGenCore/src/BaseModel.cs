@@ -27,6 +27,11 @@ namespace Melmevo.SatGen.Core
 		{
 			if (!this.disposed)
 			{
+				if (disposing)
+				{
+					this.DisposeModel();
+				}
+
 				this.disposed = true;
 			}
 		}
