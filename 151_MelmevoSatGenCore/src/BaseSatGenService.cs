@@ -64,8 +64,9 @@ public abstract class BaseSatGenService : BaseService
 
     protected override void DisposeService()
     {
-        // The scenario is used without a null check, so disposal expects a scenario to be present.
-        EditedScenario.PropertyChanged -= OnEditedScenarioPropertyChanged;
+        // The scenario may be absent, so it is only unhooked when present.
+        if (EditedScenario is not null)
+            EditedScenario.PropertyChanged -= OnEditedScenarioPropertyChanged;
         this.SimulationModel.PropertyChanged -= OnSimulationModelPropertyChanged;
         base.DisposeService();
     }
