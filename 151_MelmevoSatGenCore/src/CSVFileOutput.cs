@@ -4,6 +4,7 @@ namespace Melmevo.SatGen.Core
   using Melmevo.Gnss.SatGen;
   using Melmevo.Utilities;
   using System;
+  using System.Globalization;
   using System.IO;
   using System.Text;
   using System.Threading;
@@ -129,6 +130,7 @@ namespace Melmevo.SatGen.Core
     {
       // Fire-and-forget; the token only stops the task if it is cancelled before the task starts
       // running. After that, cancellation is seen only through the check inside the loop.
+      var cancellationToken = this.cancellationTokenSource.Token;
       _ = Task.Run(() =>
         {
           var success = true;
@@ -149,6 +151,7 @@ namespace Melmevo.SatGen.Core
             // two. Example: a sample 12.5 s after the start at 51.5° latitude, -0.1° longitude and
             // 30.25 m gives "12.500,51.5,-0.1,30.25".
             filestr.AppendLine(string.Format(
+              CultureInfo.InvariantCulture,
               "{0:0.000},{1:0.###},{2:0.###},{3:0.##}",
               (sample.Time - trajectory.Interval.Start).ToStringInvariant(),
               positionGeo.Latitude.ToDegrees(),
@@ -157,7 +160,7 @@ namespace Melmevo.SatGen.Core
 
             // Checked after the row is appended, so a cancelled run returns with a partial buffer
             // that is never written to disk.
-            if (this.cancellationTokenSource.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
             {
               return;
             }
@@ -184,7 +187,14 @@ namespace Melmevo.SatGen.Core
           this.OnOutputCompleted(this, new OutputCompletedEventArgs(success ? ClosingReason.Success : ClosingReason.Error, this.OutputFilePath));
           this.OnSimulationStateChanged(success ? SimulationState.Completed : SimulationState.Stopped);
         },
-        this.cancellationTokenSource.Token);
+        cancellationToken).ContinueWith(
+          task =>
+          {
+            this.OnOutputError(this, new OutputErrorEventArgs(task.Exception.GetBaseException().Message));
+            this.OnOutputCompleted(this, new OutputCompletedEventArgs(ClosingReason.Error, this.OutputFilePath));
+            this.OnSimulationStateChanged(SimulationState.Stopped);
+          },
+          TaskContinuationOptions.OnlyOnFaulted);
     }
 
     private void OnSimulationStateChanged(SimulationState simulationState)
