@@ -791,12 +791,12 @@ internal sealed partial class ExecutableSimulation : BaseModel
                         try
                         {
                             // The start is moved earlier by the PPS delay, read here as
-                            // milliseconds, only in buffer accumulation mode. Bulk import uses the
+                            // seconds, only in buffer accumulation mode. Bulk import uses the
                             // scenario's own start.
                             GnssTime adjustedStartTime = StartTime;
                             if (ViewModelLocator.Settings.LabSat4RTUsePPSDelay)
                             {
-                                adjustedStartTime -= new GnssTimeSpan(TimeSpan.FromMilliseconds(ViewModelLocator.Settings.LabSat4RTPPSDelay));
+                                adjustedStartTime -= new GnssTimeSpan(TimeSpan.FromSeconds(ViewModelLocator.Settings.LabSat4RTPPSDelay));
                             }
                             return outputFactory.GetSimulationOutput(scenario, adjustedStartTime);
                         }
@@ -869,13 +869,13 @@ internal sealed partial class ExecutableSimulation : BaseModel
     /// </summary>
     protected override void DisposeModel()
     {
-        // The scenario belongs to this instance, so it is disposed here.
-        Scenario.Dispose();
-
         // The simulation is cleared before the semaphore is disposed, so the running simulation is
         // cancelled and detached first. A pending underrun handler may still hit the disposed
         // semaphore, which it ignores.
         Simulation = null;
+
+        // The scenario belongs to this instance, so it is disposed here.
+        Scenario.Dispose();
 
         BufferMonitorSemaphoreSlim.Dispose();
 
