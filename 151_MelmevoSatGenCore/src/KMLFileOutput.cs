@@ -125,6 +125,7 @@ namespace Melmevo.SatGen.Core
     {
       // The token only prevents a task that has not yet started; once running, the loop check
       // alone ends it.
+      var cancellationToken = this.cancellationTokenSource.Token;
       _ = Task.Run(() =>
         {
           var success = true;
@@ -141,7 +142,7 @@ namespace Melmevo.SatGen.Core
 
             // Checked after adding the position, so a cancelled run discards the collected points
             // and writes nothing.
-            if (this.cancellationTokenSource.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
             {
               return;
             }
@@ -159,8 +160,15 @@ namespace Melmevo.SatGen.Core
           {
             // The track is built only after every sample is collected; the export service is
             // resolved from the locator at that point.
-            string kml = ViewModelLocator.Get<IExportService>().ToKML(geodetics, true);
-            File.WriteAllText(this.OutputFilePath, kml);
+            try
+            {
+              string kml = ViewModelLocator.Get<IExportService>().ToKML(geodetics, true);
+              File.WriteAllText(this.OutputFilePath, kml);
+            }
+            catch (Exception)
+            {
+              success = false;
+            }
           }
 
           // Reports the interval end on both success and failure so listeners reach full progress.
@@ -169,7 +177,7 @@ namespace Melmevo.SatGen.Core
           this.OnOutputCompleted(this, new OutputCompletedEventArgs(success ? ClosingReason.Success : ClosingReason.Error, this.OutputFilePath));
           this.OnSimulationStateChanged(success ? SimulationState.Completed : SimulationState.Stopped);
         },
-        this.cancellationTokenSource.Token);
+        cancellationToken);
     }
 
     private void OnSimulationStateChanged(SimulationState simulationState)
@@ -206,9 +214,9 @@ namespace Melmevo.SatGen.Core
     /// </summary>
     protected override void DisposeModel()
     {
-      this.cancellationTokenSource.Cancel();
-      this.cancellationTokenSource.Dispose();
-      this.ScenarioSimulation.Dispose();
+      this.cancellationTokenSource?.Cancel();
+      this.cancellationTokenSource?.Dispose();
+      this.ScenarioSimulation?.Dispose();
       base.DisposeModel();
     }
   }
