@@ -213,7 +213,7 @@ namespace Melmevo.SatGen.Core
     }
 
     public DateTime SimulationTime
-      => this.ScenarioSimulation.StartTime.UtcTime();
+      => this.ScenarioSimulation?.StartTime.UtcTime() ?? default(DateTime);
 
     public DateTime GetAccurateSimulationTime(GnssTime simulatedTime)
     {
