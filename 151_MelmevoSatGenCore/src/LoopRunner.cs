@@ -15,6 +15,7 @@ internal class LoopRunner
 
     private bool _running;
     private double _interval = 0;
+    private volatile object _owner;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="LoopRunner"/> class.
@@ -68,7 +69,9 @@ internal class LoopRunner
             // A Start while running is ignored and keeps the old interval.
             this.IsRunning = true;
             this.IntervalMS = intervalMs;
-            Task.Run(this.RunLoop);
+            var owner = new object();
+            this._owner = owner;
+            Task.Run(() => this.RunLoop(owner));
         }
     }
 
@@ -87,7 +90,7 @@ internal class LoopRunner
     /// <summary>
     /// The internal logic loop. Do not call directly.
     /// </summary>
-    protected void RunLoop()
+    protected void RunLoop(object owner)
     {
         // Raised on a pool thread, so it is put back to Normal before the thread returns to the
         // pool.
@@ -96,7 +99,7 @@ internal class LoopRunner
         this._sw.Restart();
         var interval = TimeSpan.FromMilliseconds(IntervalMS);
 
-        while (IsRunning)
+        while (IsRunning && ReferenceEquals(this._owner, owner))
         {
             try
             {
@@ -123,13 +126,15 @@ internal class LoopRunner
                     System.Threading.Thread.Sleep(interval);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Errors never end the loop while it is still running.
                 if (!IsRunning)
                 {
                     break; //exit thread gracefully
                 }
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+                System.Threading.Thread.Sleep(interval);
             }
 
             this._sw.Restart();
