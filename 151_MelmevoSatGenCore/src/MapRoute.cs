@@ -239,9 +239,9 @@ public sealed class MapRoute : BaseModel
 		this.distance = distance;
 		this.travelTime = travelTime;
 
-		if (prevTargetSpeed == 0)
+		if (prevTargetSpeed <= 0)
 		{
-			prevTargetSpeed = 0;
+			prevTargetSpeed = Constants.DefaultTargetSpeed;
 		}
 
 		// In TravelTime mode the speed is derived as distance per hour and rounded to 2 decimals.
