@@ -134,6 +134,7 @@ namespace Melmevo.SatGen.Core
         {
             // Passing the token to Task.Run only stops the task from starting if already
             // cancelled; the loop below must poll the token itself.
+            CancellationToken token = this.tokenSource.Token;
             Task.Run(() =>
             {
                 bool isSavingSuccessful = true;
@@ -177,7 +178,7 @@ namespace Melmevo.SatGen.Core
                     // is for the step that has just been written.
                     time += trajectory.SampleSpan;
 
-                    if (this.tokenSource.IsCancellationRequested)
+                    if (token.IsCancellationRequested)
                     {
                         // Returning here skips the file write and the completion events for this
                         // run.
@@ -198,13 +199,21 @@ namespace Melmevo.SatGen.Core
                 {
                     // The whole output is held in memory and written in one call, so nothing
                     // reaches disk until every step is generated.
-                    File.WriteAllText(this.OutputFilePath, outputBuilder.ToString());
+                    try
+                    {
+                        File.WriteAllText(this.OutputFilePath, outputBuilder.ToString());
+                    }
+                    catch (Exception ex)
+                    {
+                        isSavingSuccessful = false;
+                        this.OnOutputError(this, new OutputErrorEventArgs(ex.Message));
+                    }
                 }
 
                 this.UpdateOutputProgress(time);
                 this.OnOutputCompleted(this, new OutputCompletedEventArgs(isSavingSuccessful ? ClosingReason.Success : ClosingReason.Cancelled, this.OutputFilePath));
                 this.UpdateSimulationState(isSavingSuccessful ? SimulationState.Stopped : SimulationState.Error);
-            }, tokenSource.Token);
+            }, token);
         }
 
         private void UpdateSimulationState(SimulationState simulationState)
@@ -234,7 +243,7 @@ namespace Melmevo.SatGen.Core
             // Cancel before Dispose so a running background task stops polling a live token.
             this.tokenSource?.Cancel();
             this.tokenSource?.Dispose();
-            this.ScenarioSimulation.Dispose();
+            this.ScenarioSimulation?.Dispose();
 
             base.DisposeModel();
         }
