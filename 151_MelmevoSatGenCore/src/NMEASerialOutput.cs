@@ -267,6 +267,7 @@ namespace Melmevo.SatGen.Core
                 }
 
                 this.Reset();
+                trajectory = this.trajectory;
             }
 
             GnssTimeSpan rate = new GnssTimeSpan(TimeSpan.FromMilliseconds(this.OutputParameters.OutputSampleRateMs / this.OutputParameters.OutputRateHz));
