@@ -178,7 +178,7 @@ namespace Melmevo.SatGen.Core
                 {
                     //allow play/pause for an output if it hasn't completed
                     if (queuedOutput.SimulationState < SimulationState.Completed)
-                        return queuedOutput.SimulationState != SimulationState.Running;
+                        return true;
                     else
                         return false;
                 }
@@ -191,7 +191,7 @@ namespace Melmevo.SatGen.Core
 
                 //if there are any outputs that have not been completed start the queue from this point
                 if (outputs.Any(ss => ss < SimulationState.Completed))
-                    return outputs.All(s => s == SimulationState.Paused || s == SimulationState.Completed);
+                    return true;
 
                 return false;
             }
