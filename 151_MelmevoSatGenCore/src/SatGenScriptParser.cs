@@ -83,8 +83,9 @@ namespace Melmevo.SatGen.Core
                     if (!string.IsNullOrEmpty(line))
                     {
                         // Commas and spaces are both separators. Any doubled separator, such as ",
-                        // ", yields an empty part and is rejected just below.
-                        string[] parts = line.Split(',', ' ');
+                        // ", yields an empty part and is rejected just below. A satellite line is
+                        // split only at its first separator, so its braced field stays whole.
+                        string[] parts = line.StartsWith("satellite") ? line.Split(new[] { ',', ' ' }, 2) : line.Split(',', ' ');
                         foreach (string part in parts)
                         {
                             if (string.IsNullOrEmpty(part))
@@ -117,9 +118,9 @@ namespace Melmevo.SatGen.Core
                         double value = -1.0;
                         double changeAmount = -1.0;
                         bool isParsed = true;
-                        // Satellite lines carry a braced field that is not a number, so a failed
-                        // parse is tolerated only for them.
-                        bool needsNumbers = parts[0] != "satellite";
+                        // Satellite lines carry a braced field that is not a number, and comment
+                        // lines carry free text, so a failed parse is tolerated only for them.
+                        bool needsNumbers = parts[0] != "satellite" && !parts[0].StartsWith('#');
                         if (parts.Length > 1 && parts[1] != string.Empty)
                         {
                             isParsed = TryParseNumber(parts[1], out value);
@@ -380,8 +381,9 @@ namespace Melmevo.SatGen.Core
                                     break;
                                 }
 
+                                case "end":
                                 case "repeat":
-                                    if (parts[1] != string.Empty && value != 0.0)
+                                    if (parts[0] == "repeat" && parts.Length > 1 && value != 0.0)
                                     {
                                         // "repeat N" stores N − 1 further passes, truncated toward
                                         // zero. For example, "repeat 3" allows 2 jumps back, so
@@ -391,7 +393,7 @@ namespace Melmevo.SatGen.Core
                                         isHandled = true;
                                     }
 
-                                    if (!(parts[1] == string.Empty))
+                                    if (parts.Length > 1)
                                     {
                                         break;
                                     }
@@ -1140,6 +1142,17 @@ namespace Melmevo.SatGen.Core
             {
                 // A distance is turned into a time at the current planar speed.
                 changeOverTime = changeOverDistance / planarSpeed;
+            }
+
+            if (targetAltitude == currentPositionVelocity.Z && !double.IsInfinity(changeOverTime))
+            {
+                for (int i = 0; i < changeOverTime / model.SamplePeriod; i++)
+                {
+                    currentPositionVelocity = StepPosition(currentPositionVelocity, planarSpeed, model);
+                    list.Add(currentPositionVelocity);
+                }
+
+                return list;
             }
 
             if (targetAltitude > currentPositionVelocity.Z)
