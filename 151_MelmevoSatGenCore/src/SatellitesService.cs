@@ -55,13 +55,13 @@ namespace Melmevo.SatGen.Core
         }
 
         /// <summary>
-        /// Altitude falls back to 0 when the scenario has no locations; it is passed by ref, so the
+        /// Uses the scenario altitude, as the satellite positions do; it is passed by ref, so the
         /// constellation may adjust it.
         /// </summary>
         private double GetTrueHorizon(Scenario scenario, ConstellationType constellationType)
         {
             var constellation = scenario.Constellations[constellationType];
-            var altitude = scenario.Locations.FirstOrDefault()?.Location.Altitude ?? 0;
+            double altitude = scenario.Altitude;
             return constellation.GetTrueHorizon(ref altitude);
         }
 
