@@ -68,7 +68,7 @@ public partial class TimelineEntry : BaseModel
 
         if (!satelliteChangeFound)
             this.satelliteChanges.Add(change);
-        OnPropertyChanged();
+        OnPropertyChanged(nameof(SatelliteChanges));
     }
 
     /// <summary>
