@@ -127,9 +127,9 @@ namespace Melmevo.SatGen.Core
                     return EditedScenario.SimulationTimeline[i];
                 }
 
-                // The scan stops at the first later time; waypoint entries have a null
-                // ElapsedTime, which compares false, so a new time goes after all earlier times.
-                if (EditedScenario.SimulationTimeline[i].ElapsedTime > elapsedTime)
+                // The scan stops at the first later time or the first waypoint entry, so a new
+                // time goes after all earlier times and before any waypoint entry.
+                if (EditedScenario.SimulationTimeline[i].ElapsedTime is null || EditedScenario.SimulationTimeline[i].ElapsedTime > elapsedTime)
                 {
                     index = i;
                     break;
