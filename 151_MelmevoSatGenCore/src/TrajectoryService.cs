@@ -124,11 +124,11 @@ namespace Melmevo.SatGen.Core
         {
             var duration = GetTrajectoryDuration();
             TimeSpan outputInterval;
-            if (duration.TotalDays >= 19)
+            if (duration.TotalDays >= 28)
             {
                 outputInterval = TimeSpan.FromHours(6);
             }
-            else if (duration.TotalDays >= 28)
+            else if (duration.TotalDays >= 19)
             {
                 outputInterval = TimeSpan.FromMinutes(33);
             }
