@@ -82,5 +82,27 @@ namespace Melmevo.Tests.SatGen
                 Assert.Equal(new[] { "prepare", "main", "complete" }, steps);
             }
         }
+
+        [Fact]
+        public void ATimerWithOnlyAMainStepRunsAgainAfterTheStepThrew()
+        {
+            // As the route map's image timer is built: a main step only, with a timeout.
+            var runs = 0;
+            using var ran = new SemaphoreSlim(0);
+            var timer = new CoefficientTimer("MapImage", 500, new CoefficientTimer.TimedAction(source =>
+            {
+                ran.Release();
+                if (Interlocked.Increment(ref runs) == 1)
+                {
+                    throw new InvalidOperationException("no map image");
+                }
+            }, TimeSpan.FromSeconds(2)));
+
+            timer.Schedule();
+            Assert.True(ran.Wait(Wait));
+            timer.Schedule();
+
+            Assert.True(ran.Wait(Wait));
+        }
     }
 }
