@@ -232,9 +232,9 @@ namespace Melmevo.SatGen.Core
     /// </summary>
     protected override void DisposeModel()
     {
-      this.cancellationTokenSource.Cancel();
-      this.cancellationTokenSource.Dispose();
-      this.ScenarioSimulation.Dispose();
+      this.cancellationTokenSource?.Cancel();
+      this.cancellationTokenSource?.Dispose();
+      this.ScenarioSimulation?.Dispose();
       base.DisposeModel();
     }
   }
