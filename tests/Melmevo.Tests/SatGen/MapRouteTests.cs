@@ -35,5 +35,15 @@ namespace Melmevo.Tests.SatGen
             Assert.Equal(40, route.TargetSpeed);
             Assert.Equal(TimeSpan.FromMinutes(15), route.TravelTime);
         }
+
+        [Fact]
+        public void ALegLoadedWithNoSpeedTakesItsTravelTimeFromTheDefaultSpeed()
+        {
+            var route = new MapRoute(1, 2, Leg, RoutingMode.StraightLine, null, 0, null, null);
+
+            route.Update(1, 2, RoutingMode.StraightLine, Leg, 10, null);
+
+            Assert.Equal(TimeSpan.FromMinutes(12), route.TravelTime);
+        }
     }
 }
