@@ -43,6 +43,10 @@ namespace Melmevo.LabSat.Implementation
         protected object _streamLock = new object();
         protected Queue<byte[]> _writeBuffer = new Queue<byte[]>(_writeQueueInitialCapacity);
         private long streamposition;
+        /// <summary>
+        /// The handle pinning the shorts last returned by pointer.
+        /// </summary>
+        private GCHandle _pinnedShorts;
 
         public Scenario(ILabSat labSat, string filename)
         {
@@ -172,9 +176,14 @@ namespace Melmevo.LabSat.Implementation
             var shorts = ReadShorts(count);
             readCount = shorts.Length;
 
-            // Returns the address of a managed array that is not pinned here; it is only valid
-            // while the garbage collector does not move the array.
-            return Marshal.UnsafeAddrOfPinnedArrayElement(shorts, 0);
+            // The array stays pinned until the next call, so the returned pointer remains valid
+            // until then.
+            if (_pinnedShorts.IsAllocated)
+            {
+                _pinnedShorts.Free();
+            }
+            _pinnedShorts = GCHandle.Alloc(shorts, GCHandleType.Pinned);
+            return _pinnedShorts.AddrOfPinnedObject();
         }
         public virtual short[] ReadShorts(int count)
         {
