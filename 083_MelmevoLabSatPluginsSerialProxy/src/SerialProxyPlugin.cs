@@ -29,6 +29,8 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
         /// </summary>
         private SerialPort serialPort;
         private SerialProxyPluginViewModel viewModel;
+        private readonly object portLock = new object();
+        private int portRequest;
 
         [ImportingConstructor]
         public SerialProxyPlugin(IMessenger messenger, SerialProxyPluginSettingsViewModel settings, SerialProxyPluginViewModel replay)
@@ -86,13 +88,22 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
         public virtual void Handle(SerialDataReceived message)
         {
             // Data arriving while the port is closed or not yet created is dropped.
-            if (this.serialPort != null && this.serialPort.IsOpen)
+            SerialPort port = this.serialPort;
+            if (port != null && port.IsOpen)
             {
                 // Encoding.Default is the system ANSI code page.
                 byte[] buffer = Encoding.Default.GetBytes(message.Data);
                 // The asynchronous write keeps the message handler from blocking on the serial
                 // line; Callback ends it.
-                this.serialPort.BaseStream.BeginWrite(buffer, 0, buffer.Length, new AsyncCallback(this.Callback), null);
+                try
+                {
+                    port.BaseStream.BeginWrite(buffer, 0, buffer.Length, new AsyncCallback(this.Callback), null);
+                }
+                catch (Exception ex)
+                {
+                    Logger.DebugException("Writing to COM port for serial proxy", ex);
+                    return;
+                }
 
                 this.viewModel.DataSent();
             }
@@ -131,8 +142,10 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
 
         protected virtual void CloseComPort()
         {
-            // The close runs on a pool thread so the message handler returns at once.
-            ThreadPool.QueueUserWorkItem(state => this.DoCloseComPort());
+            // The close runs on a pool thread so the message handler returns at once; only the
+            // most recently queued request is carried out.
+            int request = Interlocked.Increment(ref this.portRequest);
+            ThreadPool.QueueUserWorkItem(state => { lock (this.portLock) { if (request == Thread.VolatileRead(ref this.portRequest)) this.DoCloseComPort(); } });
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -176,7 +189,8 @@ namespace Melmevo.LabSat.Plugins.SerialProxy
                 return;
             }
             
-            ThreadPool.QueueUserWorkItem(state => this.DoOpenComPort());
+            int request = Interlocked.Increment(ref this.portRequest);
+            ThreadPool.QueueUserWorkItem(state => { lock (this.portLock) { if (request == Thread.VolatileRead(ref this.portRequest)) this.DoOpenComPort(); } });
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
