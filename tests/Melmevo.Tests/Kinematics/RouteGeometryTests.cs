@@ -39,6 +39,17 @@ namespace Melmevo.Tests.Kinematics
         }
 
         [Fact]
+        public void CurveDetectionKeepsEveryPointOfATrackTooShortForAWindow()
+        {
+            var points = new[] { At(0, 0), At(100, 0), At(200, 0) };
+
+            var curve = CurveDetectionAlgorithm.Execute(points, GravitationalModel.None);
+
+            Assert.Equal(3, curve.Length);
+            Assert.InRange(curve[0].ToNed(Origin).North, -0.01, 0.01);
+        }
+
+        [Fact]
         public void CurveDetectionPutsTheArcOfABendOnItsFittedCircle()
         {
             // A quarter circle of radius 100 m about the origin, one point every 7.5 degrees.
