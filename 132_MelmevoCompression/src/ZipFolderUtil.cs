@@ -314,7 +314,7 @@ namespace Melmevo.Compression
                 switch (ZipOutputExists)
                 {
                     case OnZipOutputExists.Overwrite:
-                        Directory.Delete(created);
+                        File.Delete(created);
                         break;
                     case OnZipOutputExists.PromptToOverwrite:
                         DialogResult result = MessageBox.Show(Resources.FileAlreadyExistsOverwrite, string.Empty, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
@@ -324,7 +324,7 @@ namespace Melmevo.Compression
                         }
                         else if (result == DialogResult.Yes)
                         {
-                            Directory.Delete(created);
+                            File.Delete(created);
                         }
                         break;
                     case OnZipOutputExists.Exit:
