@@ -36,13 +36,13 @@ internal static class CryptoCallerGate
             var asm = trace.GetFrame(i)?.GetMethod()?.DeclaringType?.Assembly;
             if (asm == null || asm == ours) continue;
             var name = asm.GetName().Name;
-            // Framework assemblies are skipped so that only the first application assembly on the
-            // stack decides.
-            if (name == null || name == "System.Private.CoreLib" || name == "mscorlib"
-                || name == "netstandard" || name.StartsWith("System.", StringComparison.Ordinal))
+            var cKey = asm.GetName().GetPublicKey() ?? Array.Empty<byte>();
+            // Signed framework assemblies are skipped so that only the first application assembly on
+            // the stack decides.
+            if (cKey.Length != 0 && (name == "System.Private.CoreLib" || name == "mscorlib"
+                || name == "netstandard" || (name != null && name.StartsWith("System.", StringComparison.Ordinal))))
                 continue;
 
-            var cKey = asm.GetName().GetPublicKey() ?? Array.Empty<byte>();
             // Only the first non-framework frame is checked; its full public key must equal ours.
             return cKey.Length != 0 && cKey.SequenceEqual(ourKey);
         }
