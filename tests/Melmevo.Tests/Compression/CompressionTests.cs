@@ -29,6 +29,14 @@ namespace Melmevo.Tests.Compression
         }
 
         [Fact]
+        public void ZlibCompress_GivesACompleteStream()
+        {
+            // SharpZipLib's inflater reads to the final block and checksum, so it fails on a stream without them.
+            Assert.Equal(Text, Firmware.DeCompress(ZLib.Compress(Data)));
+            Assert.Equal(Text, Firmware.DeCompress(ZipDataUtil.CompressData(Data)));
+        }
+
+        [Fact]
         public void ZLib_DeCompress_NotZlibData_Throws()
         {
             Assert.ThrowsAny<Exception>(() => ZLib.DeCompress(Encoding.ASCII.GetBytes("not compressed at all")));
@@ -62,6 +70,27 @@ namespace Melmevo.Tests.Compression
             }
             finally
             {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void Tar_Create_BareArchiveNameAndRelativeFolder()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "melmevo-tar-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "source", "sub"));
+            File.WriteAllBytes(Path.Combine(root, "source", "sub", "run1.vbo"), Data);
+            string current = Directory.GetCurrentDirectory();
+            try
+            {
+                Directory.SetCurrentDirectory(root);
+                TarDoWork("logs.tar", "source", TarCompressionMode.Gzip, TarOperation.Create);
+                TarDoWork(Path.Combine(root, "logs.tar"), Path.Combine(root, "out"), TarCompressionMode.Gzip, TarOperation.Extract);
+                Assert.Equal(Data, File.ReadAllBytes(Path.Combine(root, "out", "sub", "run1.vbo")));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
                 Directory.Delete(root, true);
             }
         }
