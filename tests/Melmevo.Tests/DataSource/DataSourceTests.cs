@@ -35,6 +35,22 @@ namespace Melmevo.Tests.DataSource
         }
 
         [Fact]
+        public void TimeSeconds_HoursMinutesSeconds_NegativeTimeHasOneSign()
+        {
+            TimeSeconds time = -3725.5;
+
+            Assert.Equal("-01:02:05.50", time.ToString(CultureInfo.InvariantCulture, TimeUnit.HoursMinutesSeconds, ':', ToStringOptions.None, "0.00"));
+        }
+
+        [Fact]
+        public void BoxedValues_AreFoundInAnObjectList()
+        {
+            var values = new System.Collections.ArrayList { (AccelerationG)0.5, (CanData)12.5, (LongitudeMinutes)(-7385.5), (SolutionType)4 };
+
+            Assert.Equal(new[] { 0, 1, 2, 3 }, new object[] { (AccelerationG)0.5, (CanData)12.5, (LongitudeMinutes)(-7385.5), (SolutionType)4 }.Select(v => values.IndexOf(v)));
+        }
+
+        [Fact]
         public void LongitudeMinutes_DegreesDecimalMinutes_WestOfGreenwich()
         {
             LongitudeMinutes longitude = -7385.5;
