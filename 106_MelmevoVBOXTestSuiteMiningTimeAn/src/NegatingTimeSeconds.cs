@@ -421,10 +421,15 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
 			if (_clockType != ClockType.None)
 			{
 				// TimeSpan.Hours is 0 to 23 in magnitude with whole days dropped, so values over a
-				// day have already wrapped here. The enum value is the modulus: on Twelve, 45296
-				// seconds (12:34:56) prints 00:34:56. None is skipped because a double modulo zero
+				// day have already wrapped here. The enum value is the modulus, and a nonzero hour
+				// that wraps to zero prints as the modulus: on Twelve, 45296 seconds (12:34:56)
+				// prints 12:34:56. None is skipped because a double modulo zero
 				// gives NaN.
 				hours %= (int)_clockType;
+				if (hours == 0 && timeSpan.Hours != 0)
+				{
+					hours = (int)_clockType;
+				}
 			}
 
 			// For negative input every TimeSpan part is negative, so the sign is taken once from
