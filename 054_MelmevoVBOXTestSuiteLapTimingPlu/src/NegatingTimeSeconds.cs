@@ -406,6 +406,10 @@ namespace Melmevo.VBOXTestSuite.LapTimingPlugin
             if (this.clockType != ClockType.None)
             {
                 hours %= (int)this.clockType;
+                if (hours == 0 && timeSpan.Hours != 0)
+                {
+                    hours = (int)this.clockType;
+                }
             }
 
             // Near-zero values print as a bare "0" with no fractional part.
