@@ -815,8 +815,8 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         public double UnitTimeOffsetInHours
         {
-            // Stored in seconds; integer division rounds toward zero, so -5400 s reads as -1 hour.
-            get { return Model.eeprom.LocalTimeZoneOffset / 3600; }
+            // Stored in seconds, so -5400 s reads as -1.5 hours.
+            get { return Model.eeprom.LocalTimeZoneOffset / 3600d; }
             set
             {
                 // The value is clamped to -12..+13 hours, then converted to seconds, so 5.5 is
