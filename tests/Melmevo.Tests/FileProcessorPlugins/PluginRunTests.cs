@@ -118,6 +118,45 @@ namespace Melmevo.Tests.FileProcessorPlugins
         }
 
         [Fact]
+        public void CalculatedChannels_ElapsedTimeListedFirst_DistanceStillAccumulates()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.StandardCalculatedChannelPlugin.StandardCalculatedChannelPluginViewModel();
+            // 36 km/h at 10 Hz: 1 m a sample.
+            var input = this.Vbo("calc", new string[0],
+                "008 101530.00 +03119.09973 +00058.49637 036.000 000.00",
+                "008 101530.10 +03119.10027 +00058.49637 036.000 000.00",
+                "008 101530.20 +03119.10081 +00058.49637 036.000 000.00");
+            // A file without speed first drops distance; with speed back, it follows elapsed time in the list.
+            input.Details.AvailableChannels &= ~Melmevo.DataSource.VBoxChannel.Speed;
+            plugin.CheckIncomingData(input.Details, false);
+            input.Details.AvailableChannels |= Melmevo.DataSource.VBoxChannel.Speed;
+            plugin.CheckIncomingData(input.Details, false);
+            plugin.CalculatedChannels.Single(c => c.Name == "Elapsed Time").Selected = true;
+            plugin.CalculatedChannels.Single(c => c.Name == "Distance").Selected = true;
+
+            var output = Run(plugin, input);
+
+            Assert.Equal(2.0, Channel(output.Last(), "Distance"), 3);
+        }
+
+        [Fact]
+        public void WindowSmooth_HeadingNearNorthAtTheEndOfTheFile_StaysNearNorth()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.WindowSmoothPlugin.WindowSmoothPluginViewModel { SmoothLevel = 1, Overwrite = true, TrueHeadingCalculationsAsBearing = true };
+            var input = this.Vbo("north", new[] { "true_head" },
+                "008 101530.00 +03119.09973 +00058.49637 036.000 000.00 359.0",
+                "008 101530.10 +03119.10027 +00058.49637 036.000 000.00 1.0",
+                "008 101530.20 +03119.10081 +00058.49637 036.000 000.00 359.0");
+            plugin.CheckIncomingData(input.Details, false);
+            plugin.SmoothChannel = plugin.AvailableAdditionalChannels.Single(c => c.Name == "true_head");
+
+            var output = Run(plugin, input);
+
+            // The last window is 1, 359, 359 (the last value repeated): a bearing mean of 359.667, not 239.667.
+            Assert.Equal(359.667, Channel(output.Last(), "true_head"), 3);
+        }
+
+        [Fact]
         public void ChannelsFilter_LeavesOnlyTheTickedChannels()
         {
             var plugin = new Melmevo.VBoxFileProcessor.ChannelsFilterPlugin.ChannelsFilterPluginViewModel();
