@@ -2,6 +2,7 @@ extern alias Vb3iSpeedSensor;
 
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Melmevo.Core;
 using Melmevo.Tests.VBoxSetup;
@@ -42,6 +43,18 @@ namespace Melmevo.Tests.SetupModules.VB3iSpeedSensor
 
                 Assert.Equal(BigEndian(2.25f), setup.Unit.Memory.Skip(Separation).Take(4).ToArray());
             }
+        }
+
+        [Fact]
+        public void TheWholeSettingsBlock_GivesTheConstellationsStoredAt0x1FE8()
+        {
+            // The unit's 0x2000-byte block with GPS, GLONASS and Galileo (0xB) in the constellations word.
+            var block = new byte[0x2000];
+            BitConverter.GetBytes(0xBu).CopyTo(block, 0x1FE8);
+
+            object model = Activator.CreateInstance(typeof(Module).Assembly.GetType("Melmevo.VBox.Setup.Model", true), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { block }, null);
+
+            Assert.Equal(0xBu, (uint)ModuleSetupHarness.Get(ModuleSetupHarness.Get(model, "eeprom"), "Constellations"));
         }
     }
 }
