@@ -42,5 +42,20 @@ namespace Melmevo.Tests.SetupUI.VBox
                 Assert.Equal(-5 * 3600, BitConverter.ToInt32(setup.Unit.Memory, TimeZone));
             }
         }
+
+        [Fact]
+        public void AHalfHourTimeZoneIsWrittenAndShownWithItsHalfHour()
+        {
+            using (var setup = new ModuleSetupHarness(0x3D, (char)0xFF, Marshal.SizeOf(Eeprom)))
+            {
+                var viewModel = Assert.IsType<ViewModel>(setup.Connect());
+
+                viewModel.UnitTimeOffsetInHours = 5.5;
+                setup.WriteSettings(viewModel.GetEepromDataAsByteList());
+
+                Assert.Equal(19800, BitConverter.ToInt32(setup.Unit.Memory, TimeZone));
+                Assert.Equal(5.5, viewModel.UnitTimeOffsetInHours);
+            }
+        }
     }
 }
