@@ -137,14 +137,18 @@ namespace Melmevo.VBox.Setup
             {
                 while (reader.MoveToContent() == XmlNodeType.Element)
                 {
-                    // Child elements with other names are not consumed here. The loop relies on
-                    // ObdRequestDefinition.ReadXml advancing the reader on a matching element.
+                    // Child elements with other names are skipped. ObdRequestDefinition.ReadXml
+                    // advances the reader past a matching element.
                     if (reader.LocalName == "ObdRequest")
                     {
                         item = new ObdRequestDefinition();
                         item.ReadXml(reader);
                         item.PropertyChanged += (s, e) => IsModified = true;
                         Defined.Add(item);
+                    }
+                    else
+                    {
+                        reader.Skip();
                     }
 
                     if (reader.NodeType == XmlNodeType.EndElement && reader.Name == nameof(ObdRequest) + "_Definitions")
