@@ -194,9 +194,13 @@ namespace Melmevo.VBox.Setup
                             vehicle.PropertyChanged += (s, e) => { IsModified = true; };
                             Defined.Add(vehicle);
                         }
+                        else
+                        {
+                            reader.Skip();
+                        }
 
-                        // An empty or unknown child element could stop this loop from advancing.
-                        // Only Vehicle elements are consumed by vehicle.ReadXml.
+                        // Vehicle elements are consumed by vehicle.ReadXml and any other child
+                        // element is skipped, so the loop always advances.
                         if (reader.NodeType == XmlNodeType.EndElement)
                         {
                             if (reader.Name == "Vehicle_Definitions")
