@@ -2289,7 +2289,7 @@ namespace Melmevo.VBox.Setup
             if (!string.IsNullOrEmpty(strValue) && double.TryParse(strValue, out tempValue))
             {
                 // Lateral speeds are stored as absolute values. A missing or bad value falls back
-                // to 38 km/h in user units.
+                // to 38 km/h in user units, and a negative one to its positive value.
                 this.CentrelineLateralSpeed = Math.Abs(tempValue);
             }
             else
@@ -2326,7 +2326,7 @@ namespace Melmevo.VBox.Setup
             }
             else
             {
-                this.CentrelineRightHandLateralSpeedNegative = GpsUnitsConverter.SpeedKmhToUserUnits(38, this._units.SpeedUnits);
+                this.CentrelineRightHandLateralSpeedNegative = this.CentrelineRightHandLateralSpeed;
             }
 
             // The clear-vision values keep their current settings when their attributes are
