@@ -42,7 +42,7 @@ namespace Melmevo.Almanac
         public override string BeiDouDownloadUrl(System.DateTime almanacDate)
         {
             // E.g. ftp://59.252.100.32/almanac/2017/tarc0370.17alc
-            return string.Format(AlmanacSettings.Get("BeiDouAlmanacUrl", @"ftp://59.252.100.32/almanac/{0:0000}/tarc{1:000}0.{2:yy}alc"),
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, AlmanacSettings.Get("BeiDouAlmanacUrl", @"ftp://59.252.100.32/almanac/{0:0000}/tarc{1:000}0.{2:yy}alc"),
                                 almanacDate.Year, almanacDate.DayOfYear, almanacDate);
         }
 
