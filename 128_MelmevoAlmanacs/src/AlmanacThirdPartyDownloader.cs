@@ -35,8 +35,8 @@ namespace Melmevo.Almanacs
         {
             List<string> urls = new List<string>()
             {
-               $"{AlmanacSettings.Get("BeiDouAlmanacUrl", "ftp://ftp2.csno-tarc.cn/almanac")}/{almanacDate.Year:0000}/tarc{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc",
-               $"{AlmanacSettings.Get("BeiDouAlmanacUrl", "ftp://ftp2.csno-tarc.cn/almanac")}/{almanacDate.Year:0000}/conv{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc"
+               FormattableString.Invariant($"{AlmanacSettings.Get("BeiDouAlmanacUrl", "ftp://ftp2.csno-tarc.cn/almanac")}/{almanacDate.Year:0000}/tarc{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc"),
+               FormattableString.Invariant($"{AlmanacSettings.Get("BeiDouAlmanacUrl", "ftp://ftp2.csno-tarc.cn/almanac")}/{almanacDate.Year:0000}/conv{almanacDate.DayOfYear:000}0.{almanacDate:yy}alc")
             };
             return urls;
         }
