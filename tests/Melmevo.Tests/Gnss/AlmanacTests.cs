@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -64,6 +65,47 @@ namespace Melmevo.Tests.Gnss
             }
 
             Directory.Delete(emptyData);
+        }
+
+        // BeiDou almanacs before April 2017 exist for a few fixed dates only: early 2016 maps to 10 June 2015.
+        [Fact]
+        public void EarlyBeiDouAlmanacIsTheFixedDatesAlmanac()
+        {
+            int port = FreePort();
+            var fixedDate = new DateTime(2015, 6, 10);
+            using (AlmanacServer.Program.Start(port, DataFolder))
+            {
+                var library = new AlmanacLibrary(new LocalServerDownloader(port), AlmanacLocalStorageOptions.UserTemp);
+                string path = library.GetAlmanac(ConstellationType.BeiDou, new DateTime(2016, 1, 10), forceDownload: true);
+
+                Assert.Equal(Path.Combine(library.GetBeiDouFolder(fixedDate), "2015-06-10.alm"), path);
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void GpsAlmanacIsDownloadedUnderAThaiCulture()
+        {
+            int port = FreePort();
+            var date = new DateTime(2024, 3, 5);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            using (AlmanacServer.Program.Start(port, DataFolder))
+            {
+                try
+                {
+                    // th-TH counts years in the Buddhist era (2567 for 2024).
+                    CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                    var library = new AlmanacLibrary(new LocalServerDownloader(port), AlmanacLocalStorageOptions.UserTemp);
+                    string path = library.GetAlmanac(ConstellationType.GPS, date, forceDownload: true);
+
+                    Assert.Equal(Path.Combine(library.GetGpsFolder(date), "2024-03-05.alm"), path);
+                    File.Delete(path);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+            }
         }
     }
 }
