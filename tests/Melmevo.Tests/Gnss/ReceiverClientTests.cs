@@ -52,5 +52,32 @@ namespace Melmevo.Tests.Gnss
 
             listener.Stop();
         }
+
+        [Fact]
+        public void FrameOfUnknownTypeIsSkipped()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 49151);
+            listener.Start();
+            var done = new ManualResetEventSlim();
+            var client = new TcpMessageClient(NullLogger.Instance, IPAddress.Loopback);
+            client.GpsSubframeReceived += (s, e) => done.Set();
+            using (TcpClient server = listener.AcceptTcpClient())
+            {
+                byte[] payload = new SubFrameMessage { SatIndex = 4, SubframeIndex = 0, SubframeData = new byte[30], TimeStamp = DateTime.UtcNow }.Serialize();
+                var frames = new MemoryStream();
+                frames.Write(Encoding.ASCII.GetBytes("$T=9"), 0, 4);
+                frames.Write(BitConverter.GetBytes((short)3), 0, 2);
+                frames.Write(new byte[3], 0, 3);
+                frames.Write(Encoding.ASCII.GetBytes("$T=0"), 0, 4);
+                frames.Write(BitConverter.GetBytes((short)payload.Length), 0, 2);
+                frames.Write(payload, 0, payload.Length);
+                server.GetStream().Write(frames.ToArray(), 0, (int)frames.Length);
+
+                Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+                client.Dispose();
+            }
+
+            listener.Stop();
+        }
     }
 }
