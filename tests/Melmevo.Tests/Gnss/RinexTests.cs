@@ -115,6 +115,113 @@ namespace Melmevo.Tests.Gnss
             Assert.Equal(new[] { 23500456.125, 123493111.5 }, readRecord.Observables[gps12]);
         }
 
+        // 18 observation types span two header lines and four data lines a satellite; 24 satellites span two epoch lines.
+        [Fact]
+        public void Version2ObservationFileWithManyTypesAndSatellitesIsReadBack()
+        {
+            ObservationType[] letters = { ObservationType.Pseudorange, ObservationType.Phase, ObservationType.Doppler, ObservationType.SignalStrength, ObservationType.PseudorangeP };
+            var types = Enumerable.Range(0, 18).Select(i => Tuple.Create(letters[i % 5], (i / 5) + 1)).ToArray();
+            var satellites = Enumerable.Range(1, 24).Select(prn => Tuple.Create(SatelliteSystem.GPS, prn)).ToArray();
+            var data = new ObservationData
+            {
+                GeneratingProgram = "test", RunBy = "lab", Observer = "obs", Agency = "agency", MarkerName = "mark", RecorderId = "1", RecorderType = "rx", RecorderVersion = "1.0", AntennaId = "2", AntennaType = "ant",
+                ApproximatePosition = Tuple.Create(0.0, 0.0, 0.0), AntennaDelta = Tuple.Create(0.0, 0.0, 0.0), ObservationTypes = types,
+                Satellites = satellites.Select(s => Tuple.Create(s.Item1, s.Item2, Enumerable.Range(1, 18).ToArray())).ToArray(),
+            };
+            var record = new ObservationDataRecord { Epoch = new DateTime(2024, 3, 5, 12, 0, 1), Satellites = satellites, ClockOffset = 0.000123 };
+            foreach (var satellite in satellites)
+            {
+                record.Observables.Add(satellite, Enumerable.Range(0, 18).Select(i => 21000000.125 + (satellite.Item2 * 1000) + i).ToArray());
+            }
+
+            var stream = new MemoryStream();
+            using (var writer = new ObservationDataV2Writer(stream))
+            {
+                writer.WriteHeader(data);
+                writer.WriteRecord(record);
+            }
+
+            var read = (ObservationData)new RinexParser().Parse(new MemoryStream(stream.ToArray()));
+
+            Assert.Equal(types, read.ObservationTypes);
+            Assert.Equal(Enumerable.Range(1, 18), read.Satellites[23].Item3);
+            ObservationDataRecord readRecord = Assert.Single(read.Records);
+            Assert.Equal(satellites, readRecord.Satellites);
+            Assert.Equal(0.000123, readRecord.ClockOffset, 9);
+            Assert.Equal(record.Observables[satellites[23]], readRecord.Observables[satellites[23]]);
+        }
+
+        [Fact]
+        public void Version2ObservationEpochWithoutClockOffsetIsRead()
+        {
+            var stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(string.Join("\n",
+                Header("     2.11           OBSERVATION DATA    G (GPS)", "RINEX VERSION / TYPE"),
+                Header("     2    C1    L1", "# / TYPES OF OBSERV"),
+                Header(string.Empty, "END OF HEADER"),
+                " 24  3  5 12  0  1.0000000  0  1G05",
+                "  21000123.456 7 110355321.789 7") + "\n"));
+
+            var read = (ObservationData)new RinexParser().Parse(stream);
+
+            ObservationDataRecord record = Assert.Single(read.Records);
+            Assert.Equal(new[] { 21000123.456, 110355321.789 }, record.Observables[Tuple.Create(SatelliteSystem.GPS, 5)]);
+        }
+
+        // A header whose lines stop after their label, an ionosphere record, an LNAV ephemeris whose C_rs is negative,
+        // and a CNAV ephemeris ending the file.
+        [Fact]
+        public void Version4NavigationFileWithSeveralRecordKindsIsRead()
+        {
+            var stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(string.Join("\n",
+                Header("     4.01           N: GNSS NAV DATA    G", "RINEX VERSION / TYPE"),
+                new string(' ', 60) + "END OF HEADER",
+                "> ION G01 LNAV",
+                "    2024 03 05 00 00 00" + D(1.118e-8) + D(7.451e-9) + D(-5.96e-8),
+                "    " + D(-5.96e-8) + D(88064) + D(0) + D(-196608),
+                "    " + D(65536) + D(0),
+                "> EPH G05 LNAV",
+                "G05 2024 03 05 14 00 00" + D(-8.397e-4) + D(-1.66e-11) + D(0),
+                "    " + D(91) + D(-12.5) + D(4.5e-9) + D(0.16),
+                "    " + D(-6.05e-6) + D(0.0063) + D(6.5e-6) + D(5153.65),
+                "    " + D(223200) + D(-2.4e-8) + D(0.33) + D(-6e-8),
+                "    " + D(0.96) + D(326.6) + D(2.07) + D(-6.4e-9),
+                "    " + D(3.1e-10) + D(1) + D(2304) + D(0),
+                "    " + D(2) + D(0) + D(-1.4e-8) + D(91),
+                "    " + D(216000) + D(4),
+                "> EPH G07 CNAV",
+                "G07 2024 03 05 14 00 00" + D(1.5e-4) + D(0) + D(0),
+                "    " + D(0) + D(25.5) + D(4.5e-9) + D(0.2),
+                "    " + D(1e-6) + D(0.01) + D(1e-6) + D(5153.7),
+                "    " + D(223200) + D(0) + D(1.1) + D(0),
+                "    " + D(0.95) + D(300) + D(0.5) + D(-8e-9),
+                "    " + D(0) + D(0) + D(0) + D(0),
+                "    " + D(0) + D(0) + D(0) + D(0),
+                "    " + D(0) + D(0) + D(0) + D(0),
+                "    " + D(216000) + D(2304)) + "\n"));
+
+            var records = ((Melmevo.Gnss.Rinex.V4.NavigationMessage)new RinexParser().Parse(stream)).NavigationMessageRecords.Where(r => r != null).ToList();
+
+            Assert.Equal(2, records.Count);
+            var lnav = Assert.IsType<GpsLNavNavigationMessageRecord>(records[0]);
+            Assert.Equal(5, lnav.SatellitePRN);
+            Assert.Equal(91, lnav.IssueOfDataEphemeris);
+            Assert.Equal(-12.5, lnav.C_rs);
+            var cnav = Assert.IsType<GpsCNavNavigationMessageRecord>(records[1]);
+            Assert.Equal(7, cnav.SatellitePRN);
+            Assert.Equal(2304, cnav.GpsWeekNumberContinuous);
+        }
+
+        [Fact]
+        public void Version4NavigationFileIsWrittenToANewFolderOfAnAbsolutePath()
+        {
+            var message = new Melmevo.Gnss.Rinex.V4.NavigationMessage { FormatVersion = 4.01, FileType = FileType.Navigation, SatelliteSystem = SatelliteSystem.GPS, CreatingProgram = "test" };
+            string folder = Path.Combine(Path.GetTempPath(), "rinex-" + Guid.NewGuid().ToString("N"));
+
+            Assert.True(Melmevo.Gnss.Rinex.RinexWriter.WriteRinexMessageToFile(Path.Combine(folder, "nav.rnx"), message));
+            Assert.True(File.Exists(Path.Combine(folder, "nav.rnx")));
+            Directory.Delete(folder, true);
+        }
+
         [Fact]
         public void UnsupportedVersionGivesNull()
         {
