@@ -103,7 +103,7 @@ namespace Melmevo.FileRoutines
                         bool isValidexten = false;
                         foreach (string ext in extList)
                         {
-                            if (ext.StartsWith("*.") && file.Extension.ToUpper() == ext.Substring(1).ToUpper())
+                            if (ext.StartsWith("*.") && file.Extension.ToUpperInvariant() == ext.Substring(1).ToUpperInvariant())
                             {
                                 isValidexten = true;
                                 break;
@@ -111,7 +111,7 @@ namespace Melmevo.FileRoutines
                         }
                         if (isValidexten)
                         {
-                            getWorking(file.Extension.ToUpper());
+                            getWorking(file.Extension.ToUpperInvariant());
                         }
                         else
                         {
