@@ -658,7 +658,7 @@ namespace Melmevo.FileRoutines
         {
             if (FileStream == null)
             {
-                switch (TheFile.Extension.ToUpper())
+                switch (TheFile.Extension.ToUpperInvariant())
                 {
                     case ".DBC":
                         LoadDbc();
