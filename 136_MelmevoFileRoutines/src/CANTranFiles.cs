@@ -164,7 +164,15 @@ namespace Melmevo.FileRoutines
                                         canSignal.Minimum = Convert.ToDouble(lineParts[9]);
                                         canSignal.Maximum = Convert.ToDouble(lineParts[10]);
                                         //CAN Channel
-                                        tempByte = Convert.ToByte(lineParts[1], 16);
+                                        tempByte = 0;
+                                        try
+                                        {
+                                            tempByte = Convert.ToByte(lineParts[1], 16);
+                                        }
+                                        catch (SystemException)
+                                        {
+                                            //The second field holds the units text, so the frame byte keeps its default
+                                        }
                                         canSignal.CANTranChannel = (CANTranChannels)(byte)((tempByte >> 5) & 0x7);
                                         canSignal.CANTranPriority = (CANTranPriorities)(tempByte & 0x7);
                                         tempByte = (byte)(tempByte >> 3);
