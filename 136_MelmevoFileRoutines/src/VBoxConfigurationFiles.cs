@@ -69,7 +69,7 @@ namespace Melmevo.FileRoutines
         public static VbcStructureType[] GetAvailableStructures(string fileName)
         {
             return Disposable.Using(
-                () => new BinaryReader(new FileStream(fileName, FileMode.Open), System.Text.Encoding.GetEncoding(1252)),
+                () => new BinaryReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read), System.Text.Encoding.GetEncoding(1252)),
                 reader =>
                     {
                         var loadedStructures = new List<VbcStructureType>();
