@@ -626,9 +626,9 @@ public partial class MelmevoDataFile
         {
             if (saveComplete is not null)
             {
-                // The handler passes the path if the file exists and an empty string otherwise; an
-                // exception thrown in DoWork is not reported apart from this.
-                saveComplete(System.IO.File.Exists(saveFileName) ? saveFileName : string.Empty);
+                // The handler passes the path if no error occurred and the file exists, and an
+                // empty string otherwise.
+                saveComplete(e.Error == null && System.IO.File.Exists(saveFileName) ? saveFileName : string.Empty);
             }
         };
 
