@@ -55,5 +55,20 @@ namespace Melmevo.Tests.FileRoutines
             Assert.Equal(58.12346, (double)loaded[0].LongitudeMinutes, 6);
             Assert.Equal(3119.5, (double)loaded[0].LatitudeMinutes, 6);
         }
+
+        [Fact]
+        public void AFailedLoadIsReportedAsAnError()
+        {
+            var routines = new Melmevo.FileRoutines.FileRoutines();
+            SplitFileStatusCompleteEventArgs status = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                routines.SplitFileStatusComplete += (s, e) => { status = e; done.Set(); };
+                routines.LoadSplitFile(Path.Combine(folder, "missing.spl"));
+
+                Assert.True(done.Wait(10000));
+            }
+            Assert.Equal(FileStatus.ErrorLoadingFile, status.Info.Result);
+        }
     }
 }
