@@ -331,19 +331,7 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
                     // not 180.
                     if (this.TrueHeadingCalculationsAsBearing && string.Equals(smoothingChannel.Name, "true_head", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        double newValue = smoothingChannel.Value - samples.Select(h => AngleDegrees.DifferenceBetween(smoothingChannel.Value, h, false)).Aggregate((c, r) => c + r) / ((2 * this.smoothLevel) + 1);
-                        // This brings the result into the range [0, 360).
-                        while (newValue < 0)
-                        {
-                            newValue += 360;
-                        }
-
-                        while (newValue >= 360)
-                        {
-                            newValue -= 360;
-                        }
-
-                        writeChannel.Value = newValue;
+                        writeChannel.Value = this.MeanBearing(samples, smoothingChannel.Value);
                     } 
                     else
                     {
@@ -388,19 +376,7 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
                 // + 1 values for this to be a true mean.
                 if (this.TrueHeadingCalculationsAsBearing && string.Equals(smoothingChannelName, "true_head", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    double lastValue = samples[samples.Count - 1];
-                    double newValue = lastValue - samples.Select(h => AngleDegrees.DifferenceBetween(lastValue, h, false)).Aggregate((c, r) => c + r) / ((2 * this.smoothLevel) + 1);
-                    while (newValue < 0)
-                    {
-                        newValue += 360;
-                    }
-
-                    while (newValue >= 360)
-                    {
-                        newValue -= 360;
-                    }
-
-                    writeChannel.Value = newValue;
+                    writeChannel.Value = this.MeanBearing(samples, samples[samples.Count - 1]);
                 }
                 else
                 {
@@ -550,6 +526,27 @@ namespace Melmevo.VBoxFileProcessor.WindowSmoothPlugin
             }
 
             return incomingData;
+        }
+
+        /// <summary>
+        /// The mean of the window's bearings, taken of their signed differences from the given newest
+        /// value, so 350 and 10 average to 0, not 180.
+        /// </summary>
+        private double MeanBearing(List<double> samples, double newest)
+        {
+            double newValue = newest - samples.Select(h => AngleDegrees.DifferenceBetween(newest, h, false)).Aggregate((c, r) => c + r) / ((2 * this.smoothLevel) + 1);
+            // This brings the result into the range [0, 360).
+            while (newValue < 0)
+            {
+                newValue += 360;
+            }
+
+            while (newValue >= 360)
+            {
+                newValue -= 360;
+            }
+
+            return newValue;
         }
 
         /// <summary>
