@@ -42,7 +42,7 @@ namespace Melmevo.VBox.Setup
 
         private SetCanBaudRateViewModel customBaudRateViewModel;
 
-        private BitTimingSetting customBitTimingSetting;
+        private BitTimingSetting customBitTimingSetting = new BitTimingSetting(0, 118, 500.0f);
 
         private ICommand export;
 
@@ -981,7 +981,7 @@ namespace Melmevo.VBox.Setup
                 _model.eeprom.ChannelInfo[i].Status |= 128;
                 _model.eeprom.ChannelInfo[i].Name.Data = vehicleCAN[i].Name;
                 _model.eeprom.ChannelInfo[i].Units.Data = VehicleCAN[i].Units;
-                _model.eeprom.VehicleSlotConfiguration[i].Identifier = (uint)vehicleCAN[i].Identifier;
+                _model.eeprom.VehicleSlotConfiguration[i].Identifier = (uint)vehicleCAN[i].Identifier | (vehicleCAN[i].IsExtended ? 0x80000000u : 0u);
 
                 start = vehicleCAN[i].StartBit;
 
