@@ -648,10 +648,12 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
 
             List<Sample> allSamples = new List<Sample>();
             var directionXSamples = new List<IEnumerable<Sample>>();
+            var segmentCountPerGroup = new List<int>();
             var sumOfTemperatureMulitipliedByTime = 0.0;
             var sumOfTimes = 0.0;
             foreach (List<CoastdownWLTPTestResult> results in groupedResults)
             {
+                int segmentCountBefore = directionXSamples.Count;
                 TimeSeconds? gapBetweenOverlap = null;
                 for (int i = 0; i < results.Count; i++)
                 {
@@ -690,6 +692,7 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                     directionXSamples.Add(records.ToSamples(results[i].Session).ToList());
                     gapBetweenOverlap = null;
                 }
+                segmentCountPerGroup.Add(directionXSamples.Count - segmentCountBefore);
             }
 
             //Export the SAE J2263
@@ -784,13 +787,12 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                 ((CoastDownWLTPSettings)plugin.MySetting).RelativeWindSpeedChannel.Channel,
                 ((CoastDownWLTPSettings)plugin.MySetting).RelativeWindDirectionChannel.Channel, "DATA");
 
-            // directionXSamples is indexed by group with j1, which holds only while each group
-            // produces exactly one segment. A group with a break between ranges adds more than one
-            // entry and shifts every later index.
+            // directionXSamples holds the segments of each group in order. j1 is the index of the
+            // group's first segment and segmentCountPerGroup gives how many segments it has.
             int j1 = 0;
+            int g1 = 0;
             foreach (var results in groupedResults)
             {
-                var directionSamples = directionXSamples[j1];
 
                 foreach (var result in results)
                 {
@@ -802,15 +804,20 @@ namespace Melmevo.VBOXTestSuite.CoastdownWLTPTest
                     sumOfTimes += result.Time.Value;
                 }
 
-                if (directionSamples != null)
+                for (int k = 0; k < segmentCountPerGroup[g1]; k++)
                 {
-                    //reduce samples.
-                    IEnumerable<Sample> reducedRecords = CoastdownSaeJ2263.ReduceRunData(directionSamples, relativeWindSpeed, relativeWindDirection,
-                        ((CoastDownWLTPSettings)plugin.MySetting).EastWestOrientation);
-                    allSamples.AddRange(reducedRecords);
+                    var directionSamples = directionXSamples[j1 + k];
+                    if (directionSamples != null)
+                    {
+                        //reduce samples.
+                        IEnumerable<Sample> reducedRecords = CoastdownSaeJ2263.ReduceRunData(directionSamples, relativeWindSpeed, relativeWindDirection,
+                            ((CoastDownWLTPSettings)plugin.MySetting).EastWestOrientation);
+                        allSamples.AddRange(reducedRecords);
+                    }
                 }
 
-                ++j1;
+                j1 += segmentCountPerGroup[g1];
+                ++g1;
             }
 
             // The temperature is weighted by run time. When no temperature channel contributes,
