@@ -297,13 +297,12 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 				return;
 			}
 
-			// The time range comes from the acceleration timestamps when there are any, otherwise
-			// from the yaw-rate timestamps. If both lists are empty, indexing the yaw-rate list
-			// throws.
-			var startTime = plugin.AccelRecordUtcTimes.Count > 0
+			// The time range spans both the acceleration and yaw-rate timestamps. If both lists
+			// are empty, indexing the yaw-rate list throws.
+			var startTime = plugin.AccelRecordUtcTimes.Count > 0 && (plugin.YawRateRecordUtcTimes.Count == 0 || plugin.AccelRecordUtcTimes[0] <= plugin.YawRateRecordUtcTimes[0])
 				? plugin.AccelRecordUtcTimes[0]
 				: plugin.YawRateRecordUtcTimes[0];
-			var endTime = plugin.AccelRecordUtcTimes.Count > 0
+			var endTime = plugin.AccelRecordUtcTimes.Count > 0 && (plugin.YawRateRecordUtcTimes.Count == 0 || plugin.AccelRecordUtcTimes[plugin.AccelRecordUtcTimes.Count - 1] >= plugin.YawRateRecordUtcTimes[plugin.YawRateRecordUtcTimes.Count - 1])
 				? plugin.AccelRecordUtcTimes[plugin.AccelRecordUtcTimes.Count - 1]
 				: plugin.YawRateRecordUtcTimes[plugin.YawRateRecordUtcTimes.Count - 1];
 
@@ -326,7 +325,8 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 					}
 				}
 
-				if (setting.YawRateChannel != null && record.IsInSameGroupAsChannel(setting.YawRateChannel, plugin, session))
+				if (setting.YawRateChannel != null && record.IsInSameGroupAsChannel(setting.YawRateChannel, plugin, session) &&
+					record.GetChannelValue(setting.YawRateChannel.Name, plugin).HasValue)
 				{
 					if (yawRateIndex < phaselessYawRate.Count)
 					{
@@ -670,8 +670,12 @@ namespace Melmevo.VBOXTestSuite.IIHSFCPTest
 
 		protected override void OnRestart(IIHSFCPTestViewModel plugin)
 		{
-			// The raw acceleration and yaw-rate buffers are not reset here. They are set again at
+			// The raw acceleration and yaw-rate buffers are released here. They are set again at
 			// the next scan start.
+			plugin.RawAccelValues = null;
+			plugin.AccelRecordUtcTimes = null;
+			plugin.RawYawRateValues = null;
+			plugin.YawRateRecordUtcTimes = null;
 			plugin.HasImu = null;
 			plugin.TestJustCompleted = false;
 			plugin.PreviousTtcValue = null;
