@@ -658,7 +658,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         internal void SetSelectionSilently(bool selected)
         {
             this.isSelected = selected;
-            Raise(this.PropertyChanged, this, "isSelected");
+            Raise(this.PropertyChanged, this, "IsSelected");
         }
 
         public bool IsEmpty => string.IsNullOrEmpty(nonChannelKey) && StandardChannel == VBoxChannel.None && string.IsNullOrEmpty(channelName);
