@@ -171,13 +171,18 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
                                                 // Process uses BypassCalibration to let skipped
                                                 // calibrations see every record without being held
                                                 // back by the Order gating.
-                                                ourCalib.BypassCalibration = false;
+                                                if (!skippedCalibrations.Any(c => c.Calibration == ourCalib))
+                                                {
+                                                    ourCalib.BypassCalibration = false;
+                                                }
                                                 var vmChnl = dockable.ViewModel.GetService().ChannelsToCalibrate(dockable.ViewModel, tp).ToList();
                                                 // A calibration to perform is added only when the
                                                 // plugin gives at least one channel. A skipped
                                                 // calibration is added even with none.
                                                 if (vmChnl.Count != 0)
                                                 {
+                                                    skippedCalibrations.RemoveAll(c => c.Calibration == ourCalib);
+                                                    ourCalib.BypassCalibration = false;
                                                     // Order and title come from the first plugin that
                                                     // adds this calibration. Later plugins only add
                                                     // channels.
@@ -191,7 +196,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DataCalibration
                                         else
                                         {
                                             calibInfo = skippedCalibrations.FirstOrDefault(c => c.Calibration == ourCalib);
-                                            if (calibInfo == null)
+                                            if (calibInfo == null && !tempCalibList.Any(c => c.Calibration == ourCalib))
                                             {
                                                 ourCalib.BypassCalibration = true;
                                                 CalibrationToPerform calibToPerform = new CalibrationToPerform(hostid, ourCalib, dockable.ViewModel.GetService().ChannelsToCalibrate(dockable.ViewModel, tp).Select(c => new CalibrationChannel(c)).ToList(), dockable.ViewModel.GetService().CalibrationOrder(dockable.ViewModel, tp), dockable.ViewModel.GetService().CalibrationTitle(dockable.ViewModel, tp));
