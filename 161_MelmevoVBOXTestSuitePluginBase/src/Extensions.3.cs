@@ -198,9 +198,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 					{
 						foreach (var ch in mathscha.DependantChannels)
 						{
-							// Item2's key is compared with the other channel's Name, not with its
-							// key, so a match depends on the two producing the same string.
-							if (ch.Item1 == anotherPlugin.ContentID && ch.Item2.GetKey() == channelInAnotherPlugin.Name)
+							// Item2's key is compared with the other channel's key.
+							if (ch.Item1 == anotherPlugin.ContentID && ch.Item2.GetKey() == channelInAnotherPlugin.GetKey())
 							{
 								Used = true;
 								break;
