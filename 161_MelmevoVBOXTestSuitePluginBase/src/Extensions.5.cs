@@ -373,7 +373,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                         // Remove last
                         result.RemoveAt(result.Count - 1);
                     }
-                    avg = result.Average(c => c.value);
+                    avg = result.Count > 0 ? result.Average(c => c.value) : double.NaN;
                 }
 
                 // This null check runs after the interpolated points are removed. A run whose only
