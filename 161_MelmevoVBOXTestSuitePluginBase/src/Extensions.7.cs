@@ -73,9 +73,8 @@ public static partial class Extensions
             channels = channels.Union(channelsAssociated, melmevoChannelComparer).ToList();
         }
 
-        // Unlike the other conditions, this one is dereferenced directly, so it must be non-null
-        // or a NullReferenceException is thrown.
-        channelsAssociated = testSetup.TestPrimedNotRunningValidationCondition.GetChannelsAssociated();
+        // Like the other conditions, this one is skipped when it is null.
+        channelsAssociated = testSetup.TestPrimedNotRunningValidationCondition?.GetChannelsAssociated();
         if (channelsAssociated != null)
         {
             channels = channels.Union(channelsAssociated, melmevoChannelComparer).ToList();
