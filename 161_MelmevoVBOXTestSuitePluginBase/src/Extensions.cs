@@ -408,9 +408,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     if (evaluatesToBoolean is TestConditions.Condition subCondition)
                     {
                         subCondition.SetCorrectContextAndUnitsForVboConditionChannels(session, plugin);
-                        // This reads subCondition.TestConditions.Count without a null check. A
-                        // child condition whose TestConditions is null throws here.
-                        if (subCondition.TestConditions.Count == 0) emptyConditions.Add(subCondition);
+                        // A child condition whose TestConditions is null is left in place.
+                        if (subCondition.TestConditions != null && subCondition.TestConditions.Count == 0) emptyConditions.Add(subCondition);
                     }
                     else if (evaluatesToBoolean is TestCondition testCondition)
                     {
