@@ -127,7 +127,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                         }
                     }
                 }
-                session.Regions.ForEach(c =>
+                session.Regions?.ForEach(c =>
                 {
                     Region item = c as Region;
                     item?.RefreshDetailedLegendVisibilities();
@@ -297,7 +297,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 // Row height is the legend height divided by the number of legend entries in this
                 // graph, padded by 10%. Example: a 200-high legend with 10 entries gives 20, then
                 // 22; 5 rows give 110 + 2 + regionWidth.
-                double maxSeriesCount = (legend.ActualHeight / temp.GraphData.Cast<GraphDataSeries>().Where(c => !c.IsHiddenFromLegend).Where(c => c.GraphIndex == activeDataSeriesCollection.GraphIndex).Count());
+                DataSeriesCollection countedCollection = activeDataSeriesCollection ?? ZeroIndexSeriesCollection;
+                int legendEntryCount = countedCollection == null ? 0 : temp.GraphData.Cast<GraphDataSeries>().Where(c => !c.IsHiddenFromLegend).Where(c => c.GraphIndex == countedCollection.GraphIndex).Count();
+                double maxSeriesCount = (legend.ActualHeight / Math.Max(1, legendEntryCount));
                 maxSeriesCount *= 1.1;
                 DetailedLegendHeight = (maxSeriesCount * row) + 2 + regionWidth;
                 DetailedLegendWidth = maxHeaderWidth;
@@ -356,13 +358,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
         private bool CanShowDetailedLegend(object parameter)
         {
-            IDynamicDetailedLegendSupportingChart graphVM = this.DataContext as IDynamicDetailedLegendSupportingChart;
+            IDynamicDetailedLegendSupportingChart graphVM = GraphVM;
             return graphVM?.Sessions != null && graphVM.Sessions.Count != 0;
         }
 
         private void OnShowDetailedLegend(object parameter)
         {
-            IDynamicDetailedLegendSupportingChart graphVM = this.DataContext as IDynamicDetailedLegendSupportingChart;
+            IDynamicDetailedLegendSupportingChart graphVM = GraphVM;
             ShowLegend(null, graphVM.ZeroIndexSeriesCollection);
         }
 
