@@ -71,12 +71,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                         {
                             lock (graphDataUsed)
                             {
-                                GraphData = null;
-                                GraphData = graphData;
-                                if (ReferenceEquals(graphData, graphDataUsed))
-                                {
-                                    graphDataUsed = null;
-                                }
+                                // The chart reads the same collection again; the used series
+                                // stay as they are (the setter would dispose them).
+                                var data = graphData;
+                                graphData = null;
+                                Melmevo.Utilities.Extensions.Raise(this.PropertyChanged, this, nameof(GraphData), false);
+                                graphData = data;
+                                Melmevo.Utilities.Extensions.Raise(this.PropertyChanged, this, nameof(GraphData), false);
                             }
                         }
                     }
