@@ -489,6 +489,10 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
                                             if (ca != null)
                                             {
                                                 var val = ca.GetChannelValue(xAxisChannel.Channel.ChannelName, parent);
+                                                if (val == null)
+                                                {
+                                                    continue;
+                                                }
                                                 var intVal = val.Value;
                                                 if (correspondingregion != null)
                                                 {
