@@ -164,9 +164,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     {
                         xCoordinate = distance;
                     }
-                    // When the record has no distance value, xCoordinate is null at this point and
-                    // .Value throws.
-                    xCoordinate = CommonFunctions.Instance.ConvertToUserUnit(xCoordinate.Value, ParameterUnitType.DistancePerDataUnit);
+                    // When the record has no distance value, xCoordinate stays null and no line is
+                    // made.
+                    if (xCoordinate.HasValue)
+                    {
+                        xCoordinate = CommonFunctions.Instance.ConvertToUserUnit(xCoordinate.Value, ParameterUnitType.DistancePerDataUnit);
+                    }
                 }
             }            
             else if (parent.IsPluginDefinedLinearChannel(xAxisChannel.Channel.ChannelName,out var pluginChannelUnit))
@@ -192,7 +195,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     }
                     // The conversion uses the unit that the plugin reports for its channel, not
                     // the distance unit.
-                    xCoordinate = CommonFunctions.Instance.ConvertToUserUnit(xCoordinate.Value, pluginChannelUnit);
+                    if (xCoordinate.HasValue)
+                    {
+                        xCoordinate = CommonFunctions.Instance.ConvertToUserUnit(xCoordinate.Value, pluginChannelUnit);
+                    }
                 }
             }
             if (xCoordinate.HasValue)
