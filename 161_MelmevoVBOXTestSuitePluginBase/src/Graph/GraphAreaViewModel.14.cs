@@ -54,17 +54,18 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
             if (found)
             {
-                // The drop index is set only for the span of the draw call and is cleared in
-                // finally. That way it can't carry over into a later draw, even when starting the
-                // draw throws.
+                // The drop index is set for the draw and is cleared by the draw callback once the
+                // draw has run. That way it can't carry over into a later draw, and it is also
+                // cleared when starting the draw throws.
                 graphIndexToUseForChannelsDroppedFromOtherChart = index;
                 try
                 {
-                    DrawInSeperateThread(null);
+                    DrawInSeperateThread(() => graphIndexToUseForChannelsDroppedFromOtherChart = null);
                 }
-                finally
+                catch
                 {
                     graphIndexToUseForChannelsDroppedFromOtherChart = null;
+                    throw;
                 }
                 return true;
             }
@@ -302,7 +303,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                                         {
                                                                             x = channelValue;
                                                                         }
-                                                                        x = CommonFunctions.Instance.ConvertToUserUnit(x.Value, unitType);
+                                                                        x = x.HasValue ? CommonFunctions.Instance.ConvertToUserUnit(x.Value, unitType) : null;
                                                                     } 
                                                                 }
                                                             }
