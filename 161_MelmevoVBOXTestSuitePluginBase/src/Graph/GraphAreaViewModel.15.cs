@@ -269,8 +269,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                             //override datapoint calculation...
                                                             if (regionToUse.AggregateMode == RegionAggregate.Average)
                                                             {
-                                                                List<List<GraphDataPoint>> smoothedAverageCandidates = currentDataSer.Cast<GraphDataSeries>().Where(s => s != null && s.Linear).Select(s => s.AllDataPoints).ToList();
-                                                                bool isAllDataSeriesLinear = currentDataSer.Cast<GraphDataSeries>().All(s => s != null && s.Linear);
+                                                                List<List<GraphDataPoint>> smoothedAverageCandidates = currentDataSer.Cast<GraphDataSeries>().Where(s => s != null && s.YAxisKey == yaxiskey && s.Linear).Select(s => s.AllDataPoints).ToList();
+                                                                bool isAllDataSeriesLinear = currentDataSer.Cast<GraphDataSeries>().Where(s => s != null && s.YAxisKey == yaxiskey).All(s => s.Linear);
                                                                 temp = GetAverageGraph(smoothedAverageCandidates, isAllDataSeriesLinear);
                                                                 if (temp.Count > 0)
                                                                 {
@@ -655,8 +655,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                     List<GraphDataSeries> allRegionDataSeries = additionalSeriesForTestRegion.Where(ser => ser != null).ToList(); //Handle average regions..
                                                     if (allRegionDataSeries.Count > 0)
                                                     {
-                                                        double max = allRegionDataSeries.Max(dr => dr.MaxY);
-                                                        double min = allRegionDataSeries.Max(dr => dr.MinY);
+                                                        double max = allRegionDataSeries.Max(dr => dr.Data.Cast<GraphDataPoint>().Select(p => p.X).DefaultIfEmpty(double.MinValue).Max());
+                                                        double min = allRegionDataSeries.Min(dr => dr.Data.Cast<GraphDataPoint>().Select(p => p.X).DefaultIfEmpty(double.MaxValue).Min());
                                                         if (hasTestRegions || min < minX)
                                                         {
                                                             minX = min;
