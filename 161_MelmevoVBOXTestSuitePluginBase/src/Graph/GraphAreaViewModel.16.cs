@@ -267,14 +267,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 {
                     // The trigger series is either this one or the first trigger series in the
                     // collection.
-                    GraphDataSeries brakeTriggerChannelDataSeries = (this.YAxis.Channel.StandardChannel == StandardChannelIndex.BrakeTrigger) ? this : (GraphDataSeries)collectionOfDataseriesinSameGraphIndex.FirstOrDefault(c => ((GraphDataSeries)c).YAxis.Channel.StandardChannel == StandardChannelIndex.BrakeTrigger);
+                    GraphDataSeries brakeTriggerChannelDataSeries = (this.YAxis?.Channel.StandardChannel == StandardChannelIndex.BrakeTrigger) ? this : (GraphDataSeries)collectionOfDataseriesinSameGraphIndex.FirstOrDefault(c => ((GraphDataSeries)c).YAxis.Channel.StandardChannel == StandardChannelIndex.BrakeTrigger);
 
                     if (brakeTriggerChannelDataSeries != null && brakeTriggerChannelDataSeries.Data.Count != 0)
                     {
                         const double trigHeight = 1;
 
                         var allotherDataSeries = collectionOfDataseriesinSameGraphIndex.Cast<GraphDataSeries>().Where(c => c.YAxis.Channel.UniqueChannelKeyIncludingGroupId != brakeTriggerChannelDataSeries.YAxis.Channel.UniqueChannelKeyIncludingGroupId).ToList();
-                        if (this.YAxis.Channel.StandardChannel != StandardChannelIndex.BrakeTrigger)
+                        if (this.YAxis?.Channel.StandardChannel != StandardChannelIndex.BrakeTrigger)
                         {
                             allotherDataSeries.Add(this);
                         }
@@ -347,7 +347,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 }
                 else
                 {
-                    if ((this.YAxis.Channel.StandardChannel == StandardChannelIndex.BrakeTrigger) && originalDataPoints != null)
+                    if ((this.YAxis?.Channel.StandardChannel == StandardChannelIndex.BrakeTrigger) && originalDataPoints != null)
                     {
                         var dc = this.Data as List<GraphDataPoint>;
                         var rescaledSeries = originalDataPoints.Cast<GraphDataPoint>().ToList();
