@@ -60,12 +60,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 TimeSeconds? start = session.StartTime;
                                 TimeSeconds? end = session.EndTime;
 
+                                double lowerMarker = Math.Min((double)markerCursorValue1.Value, (double)markerCursorValue2.Value);
+                                double upperMarker = Math.Max((double)markerCursorValue1.Value, (double)markerCursorValue2.Value);
+
                                 // Check if lower bound of cut range is within valid range
-                                if (markerCursorValue1 <= end)
+                                if (lowerMarker <= end)
                                 {
-                                    if (markerCursorValue1.Value >= start)
+                                    if (lowerMarker >= start)
                                     {
-                                        selectedMarkLowerBound = markerCursorValue1.Value;
+                                        selectedMarkLowerBound = lowerMarker;
                                     }
                                     else
                                     {
@@ -74,11 +77,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 }
 
                                 // Check if upper bound of cut range is within valid range
-                                if (markerCursorValue2.Value >= start)
+                                if (upperMarker >= start)
                                 {
-                                    if (markerCursorValue2 <= end)
+                                    if (upperMarker <= end)
                                     {
-                                        selectedMarkUpperBound = markerCursorValue2.Value;
+                                        selectedMarkUpperBound = upperMarker;
                                     }
                                     else
                                     {
