@@ -412,7 +412,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                             if (regionSelectionChangedEventArgs.RegionKey.Equals(Guid.Empty) && GraphRegions[i].SessionKey == regionSelectionChangedEventArgs.SessionName ||
                                                                 GraphRegions[i].RegionKey == regionSelectionChangedEventArgs.RegionKey.ToString())
                                                             {
+                                                                string removedRegionKey = GraphRegions[i].RegionKey;
                                                                 GraphRegions.RemoveAt(i);
+                                                                var removedRegionSeries = GraphData.FirstOrDefault(c => c.SeriesKey == removedRegionKey);
+                                                                while (removedRegionSeries != null)
+                                                                {
+                                                                    GraphData.Remove(removedRegionSeries);
+                                                                    removedRegionSeries = GraphData.FirstOrDefault(c => c.SeriesKey == removedRegionKey);
+                                                                }
                                                             }
                                                             //Remove datapoints in the region's for the Graph.
                                                             var matchingSeries = GraphData.FirstOrDefault(c => c.SeriesKey == regionSelectionChangedEventArgs.RegionKey.ToString());
