@@ -239,12 +239,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             {
                 Helper.ApplicationCurrentDispatcher.Invoke(() =>
                 {
-                    // Stays at -1 when no mapping rule applies, and it is not reset between
-                    // series, so a series with no match reuses the previous series' position.
-                    double markPosition = -1;
                     AxisChannel xAxisChannel = this.ChannelsAvailableList.FirstOrDefault(c => c.SelectedForXAxis);
                     for (int iter = 0; iter < this.graphData.Count; iter++)
                     {
+                        // Reset for each series; stays NaN when no mapping rule applies, and the
+                        // marker is then skipped for that series.
+                        double markPosition = double.NaN;
                         var dataSeries = (GraphDataSeries)this.graphData[iter];
                         if (string.IsNullOrEmpty(eventMark.SessionKey) || dataSeries.SessionName == eventMark.SessionKey)
                         {
@@ -339,6 +339,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                             // Labels show only when a single session is loaded, unless the mark
                             // asks to always show its label.
                             bool canShowThresholdLabel = this.parent.SessionInfos.Count == 1;
+
+                            if (double.IsNaN(markPosition))
+                            {
+                                continue;
+                            }
 
                             Helper.ApplicationCurrentDispatcher.Invoke(() =>
                             {
