@@ -147,7 +147,10 @@ public partial class GraphAreaViewModel : INotifyPropertyChanged, IChartVM, IDyn
         #endregion
 
         //Add tthis here already as it will be added to the obs collection in an ui safe manner when the plot is generated.
-        silentgraphDataUsedForMeasurementOnly.Add(new GraphDataSeries(uniqueChartId, results) { SeriesKey = srKey, XAxisKey = xaxiskey, YAxisKey = yaxiskey, SessionName = regionToUse.SessionName });
+        if (results != null)
+        {
+            silentgraphDataUsedForMeasurementOnly.Add(new GraphDataSeries(uniqueChartId, results) { SeriesKey = srKey, XAxisKey = xaxiskey, YAxisKey = yaxiskey, SessionName = regionToUse.SessionName });
+        }
 
         return results;
     }
