@@ -68,17 +68,17 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph.Measurement
 
             // Interpolated endpoints are left out of the average only, so it rests on logged
             // samples. This mutates the caller's list.
-            if (startpointInterpolated == true)
+            if (startpointInterpolated == true && pts.Count > 1)
             {
                 pts.RemoveAt(0);
             }
-            if (endpointInterpolated == true)
+            if (endpointInterpolated == true && pts.Count > 1)
             {
                 pts.RemoveAt(pts.Count - 1);
             }
 
-            // If both endpoints were interpolated and only two points were given, the list is now
-            // empty and Average throws InvalidOperationException.
+            // At least one point is always kept, so with too few points an interpolated endpoint
+            // stays in the average.
             var avg = pts.Average(c => c.Y);
             
             startValue = this.channelInfo.GetChannelValueAsStringWithoutUnitConversion(start);
