@@ -541,9 +541,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
         private void chartControl_CursorChangedByLeftRightArrow(object sender, EventArgs e)
         {
-            if (DataContext != null)
+            if (GraphVM != null)
             {
-                var vm = (GraphAreaViewModel)(DataContext);
+                var vm = GraphVM;
                 vm.CursorMovedByLeftOrRightArrow();
             }
         }
@@ -585,7 +585,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
         /// </summary>
         private void PrepareControlForScreenShot(out BindingBase legendBinding, out BindingBase cursorBinding)
         {
-            (DataContext as GraphAreaViewModel).BuildReportLegendSeries();
+            GraphVM.BuildReportLegendSeries();
 
             Legend legend = chartControl.FindVisualChildren<Legend>().FirstOrDefault();
             exportLegendControl.Visibility = Visibility.Visible;
