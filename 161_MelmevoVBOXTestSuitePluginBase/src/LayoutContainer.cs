@@ -670,10 +670,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                                 }
                             }
                             if (doit)
+                            {
                                 el.ProposedColumnSpan++;
+                                continue;
+                            }
                         }
-                        // The gap is counted even after the element has grown into it. A later
-                        // element in the same row can therefore also claim these cells.
+                        // A gap the element has grown into is not counted, so a later element in
+                        // the same row cannot also claim these cells.
                         if (!startSpan.HasValue)
                             startSpan = col;
                         else
@@ -744,13 +747,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                             bool doit = true;
                             // For a multi-column element every other column it spans must also be
                             // empty in this row. Otherwise growing down would cover a visible
-                            // element. This checks the committed ColumnSpan, not the proposed one.
-                            if (el.ColumnSpan > 1)
+                            // element. This checks the proposed span from the horizontal pass.
+                            if (el.ProposedColumnSpan > 1)
                             {
                                 //Check that all other elements contained in extra columns that are spanned also end at the same row.
-                                for (int col = 1; col < el.ColumnSpan; col++)
+                                for (int col = 0; col < el.ProposedColumnSpan; col++)
                                 {
-                                    int xcol = column + col;
+                                    int xcol = el.ProposedGridColumn + col;
                                     LayoutElement xitem = LayoutElements.FirstOrDefault(c => c.Visible && row >= c.ProposedGridRow && row <= c.ProposedGridRow + (c.ProposedRowSpan - 1) &&
                                         xcol >= c.ProposedGridColumn && xcol <= c.ProposedGridColumn + (c.ProposedColumnSpan - 1));
                                     if (xitem != null)
@@ -760,7 +763,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                                 }
                             }
                             if (doit)
+                            {
                                 el.ProposedRowSpan++;
+                                continue;
+                            }
                         }
                         if (!spanStart.HasValue)
                             spanStart = row;
@@ -773,12 +779,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                         if (spanStart.HasValue)
                         {
                             bool doit = true;
-                            if (el.ColumnSpan > 1)
+                            if (el.ProposedColumnSpan > 1)
                             {
                                 //Check that all other elemnts contained in extra columns that are spanned also line up with the same start row and end at the same row.
-                                for (int col = 1; col < el.ColumnSpan; col++)
+                                for (int col = 0; col < el.ProposedColumnSpan; col++)
                                 {
-                                    int xcol = column + col;
+                                    int xcol = el.ProposedGridColumn + col;
                                     for (int ix4 = 0; ix4 < spanLength; ix4++)
                                     {
                                         int xrow = spanStart.Value + ix4;
