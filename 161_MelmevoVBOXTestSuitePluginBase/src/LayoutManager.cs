@@ -24,9 +24,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 // Getting the elements that were swapped in previous application execution
                 var fromElement = GetElementByContext(pair.Item1, topLevelGrid, out var fromElemImmediateParent);
-                // Both lookups return null when no panel carries the context, and the steps below
-                // would then throw, so every saved context must still exist in the grid.
+                // Both lookups return null when no panel carries the context; such a pair is
+                // skipped and Apply then decides whether the saved layout still fits the grid.
                 var toElement = GetElementByContext(pair.Item2, topLevelGrid, out var toElemImmediateParent);
+                if (fromElement == null || toElement == null)
+                    continue;
 
                 // Saving their layout properties in order to apply them later
                 var fromElementRow = Grid.GetRow(fromElement);
