@@ -210,7 +210,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                 // Brush is built from color, so it is notified. There is no equality check, so
                 // setting the same colour still raises it.
                 this.color = value;
+                this.PropertyChanged.Raise(this, "Color");
                 this.PropertyChanged.Raise(this, "Brush");
+                this.dimensions = null;
+                this.PropertyChanged.Raise(this, "Dimensions");
             }
         }
         /// <summary>
