@@ -277,10 +277,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                         // the setter it is written into the block.
                         SelectedHeadingChannel = settings.HeadingChannel ?? GetDefaultHeadingChannel();
                         SelectedRefInversion = settings.InvertLongitude;
+                        double storedLagSeconds = settings.TimeLagSeconds;
                         AutoDetectTimeLagEnabled = settings.AutoDetectTimeLag;
                         // With auto-detect locked, the editable lag is shown as 0 rather than the
                         // stored value.
-                        TimeLagSeconds = settings.AutoDetectTimeLag ? 0.0 : settings.TimeLagSeconds;
+                        TimeLagSeconds = settings.AutoDetectTimeLag ? 0.0 : storedLagSeconds;
                         // The step depends on the session's log rate, so it must be refreshed
                         // whenever the session changes.
                         FirePropertyChanged("TimeLagStepSeconds");
