@@ -68,7 +68,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                 // The point key is the test run id, or the session key when there is no run id,
                 // with the vehicle key appended unless it is "main". Example: session "S1" with
                 // vehicle "v2" gives "S1v2", and the main vehicle gives "S1".
-                realtimePoint = new RealTimePoint(string.Concat((associatedTestRunId != null ? associatedTestRunId.Value.ToString() : currentSession.SessionKey), key == "main" ? string.Empty : key), key, manipulatedLogRate, utcTimeWithoutDay, speedKmh, tempGeo, bestheading, currentSession.Colour, 1, initialHeadingMarkerLength: (currentSession.OnlineModeNoSession ? 2 : 1), dimensions: (VehicleDimensionToggled && trackingDimensions.ContainsKey(key) ? trackingDimensions[key] : null));
+                realtimePoint = new RealTimePoint(string.Concat((associatedTestRunId != null ? associatedTestRunId.Value.ToString() : currentSession.SessionKey), key == "main" ? string.Empty : key), key, manipulatedLogRate, utcTimeWithoutDay, speedKmh, tempGeo, prevBearing.Value, currentSession.Colour, 1, initialHeadingMarkerLength: (currentSession.OnlineModeNoSession ? 2 : 1), dimensions: (VehicleDimensionToggled && trackingDimensions.ContainsKey(key) ? trackingDimensions[key] : null));
                 ExecuteCentreOnSession();
             }
         }
@@ -146,9 +146,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                     if (valuesInRange.Count > 0)
                     {
                         PluginLevelSessionInfo activeSession = Sessions.FirstOrDefault(c => c.IsActive);
-                        // This assumes an active session exists; if none is active, activeSession
-                        // is null and this lookup fails.
-                        if (valuesInRange.Any(c => c.SessionName == activeSession.SessionKey))
+                        // If no session is active, the first in-range session is used instead.
+                        if (activeSession != null && valuesInRange.Any(c => c.SessionName == activeSession.SessionKey))
                         {
                             // The DataRate of the active session is highest, so we can centre to it.                            
                             CentreOnSession = activeSession.SessionKey;
