@@ -27,6 +27,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
             if (this.HeatMapRadius != 0) {
                 foreach (DrawingBoardPolyline pl in this.mapPolyLines) {
                     var session = SessionsMaster.Instance.GetSessions(parent?.HostId).FirstOrDefault(c => c.SessionKey == pl.Description);
+                    if (session == null)
+                        continue;
                     List<MelmevoChannel> lsc = new List<MelmevoChannel>() { this.currentHeatMapSettings.Channel.Channel };
                     bool eitherCorneringOrLatOrLongG = this.currentHeatMapSettings.Channel.Channel.StandardChannel2 == VBoxChannel2.YAccelImu
                                                        || this.currentHeatMapSettings.Channel.Channel.StandardChannel == VBoxChannel.LatAccelerationG
@@ -275,7 +277,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                             if (!mapPolyLines.Any(c => c.Description == sessionName && c.SubDescription == 0)) {
                                                 line = new DrawingBoardPolyline(DrawingMode.Session) { Points = dpts, Description = sessionName, HeatValues = heatedPoints, RedrawPixelTolerance = 1d / CubeImageSettings.DefaultImageSettings.MapImageSettings.SmoothCurvatureLevel };
                                                 mapPolyLines.Add(line);
-                                                if (otherdptsList != null && otherdptsList.Count == dpts.Count) {
+                                                if (otherdptsList != null && otherdptsList.Count > 0) {
                                                     int number = 0;
                                                     foreach (var otherdpts in otherdptsList.Values) {
                                                         // Other-vehicle lines share the main line's heat
