@@ -144,8 +144,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                 foreach (var vehicle in otherdptsList.Keys)
                 {
                     SolidColorBrush overridableBrush = null;
+                    bool hasVehicle = sessions[sessionName].SessionData?.OtherVehiclePoints?.ContainsKey(vehicle) == true;
                     // The session colour is used unless this vehicle has an override colour.
-                    if (sessions[sessionName].SessionData?.OtherVehiclePoints?.ContainsKey(vehicle)==true)
+                    if (hasVehicle)
                     {
                         var item = sessions[sessionName].SessionData.OtherVehiclePoints[vehicle];
                         if(item.OverrideColour.HasValue)
@@ -160,7 +161,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                     }    
                     mapPolyLines.Add(new DrawingBoardPolyline(sessionName+"-"+vehicle,  
                         parent.ShowOnlyTestRunsInMap ? Brushes.Transparent:
-                        overridableBrush, sessions[sessionName].SessionData.OtherVehiclePoints[vehicle].Item4, sessions[sessionName].SessionData.OtherVehiclePoints[vehicle].Item3.ToPolylineDrawingStyle(),
+                        overridableBrush,
+                        hasVehicle ? sessions[sessionName].SessionData.OtherVehiclePoints[vehicle].Item4 : (sessions[sessionName]?.Session?.TraceThickness ?? 1),
+                        hasVehicle ? sessions[sessionName].SessionData.OtherVehiclePoints[vehicle].Item3.ToPolylineDrawingStyle() : sessions[sessionName].MainVehicleTraceStyle.ToPolylineDrawingStyle(),
                                           otherdptsList[vehicle], referenceGeodetics[sessionName], false, !sessions[sessionName].Session.IsLoaded,true, sessions[sessionName].Session.LogRate)
                     { 
                         Hidden = !TargetsVisible,
