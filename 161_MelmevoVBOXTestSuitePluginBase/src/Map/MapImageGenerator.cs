@@ -92,10 +92,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
 
             double width = (xmax - xmin);
             double height = (ymax - ymin);
-            // The longer side of the data fixes the scale and the other side is stretched to the
+            // The side that needs the larger scale fixes it and the other side is stretched to the
             // image's aspect ratio, so the map is not distorted. Example: data 100 by 50 in a 200
             // by 100 image gives totalWidth 100, totalHeight 50.
-            if (width <= height)
+            if (width * imageHeight <= height * imageWidth)
             {
                 totalHeight = height;
                 totalWidth = height * imageWidth / imageHeight;
@@ -187,7 +187,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
 
                     // A default key means no earlier sample was found or the start time was an
                     // exact sample, so no point is inserted.
-                    if (Melmevo.Core.Maths.Compare(kvpRunStart.Key, default(TimeSeconds)) != ValueIs.Equal)
+                    if (MyData.Count != 0 && Melmevo.Core.Maths.Compare(kvpRunStart.Key, default(TimeSeconds)) != ValueIs.Equal)
                     {
                         // Linear interpolation by time. Example: previous sample at 10 s, first
                         // in-run sample at 12 s, start at 10.5 s gives required 0.5, available
@@ -204,7 +204,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
 
                         MyData.Insert(0, new KeyValuePair<TimeSeconds, Position>(myRun.StartTime, new Position(null, new LocalTangentPlane(newNorth, newEast, 0), null)));
                     }
-                    if (kvpRunEnd.Key != default(TimeSeconds))
+                    if (MyData.Count != 0 && kvpRunEnd.Key != default(TimeSeconds))
                     {
                         // Same interpolation toward the first sample after the end. Example: last
                         // in-run sample at 20 s, end at 20.4 s, next at 21 s gives ratio 0.4.
@@ -227,9 +227,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                     if (orientBasedonHeadingOfFirstSample && !rotationAngle.HasValue)
                     {
                         var FirstItem = positions.FirstOrDefault(c => c.Value.Heading != null);
-                        rotationAngle = FirstItem.Value.Heading;
+                        if (FirstItem.Value.Heading != null)
+                        {
+                            rotationAngle = FirstItem.Value.Heading;
 
-                        rotationCentre = new Point(FirstItem.Value.XYPoint.Value.East, FirstItem.Value.XYPoint.Value.North);
+                            rotationCentre = new Point(FirstItem.Value.XYPoint.Value.East, FirstItem.Value.XYPoint.Value.North);
+                        }
                     }
 
                     if (MyData.Count != 0)
