@@ -225,7 +225,7 @@ public class PathOrOutlineDialogViewModel : INotifyPropertyChanged
         vboFilesToOpenYet.RemoveAt(0);
 
         //Check file hasn't previously been opened
-        if (OutlineFiles.Any(c => c.Id == flUsed))
+        if (OutlineFiles.Any(c => c.Id == OutlineFileIDPrefix + flUsed))
         {
             MessageBoxHelper.ShowMessage(Properties.Resources.OutLineAlreadyExists, Properties.Resources.PathOutLine, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.OK);
             // A duplicate is reported and skipped, and loading moves straight on to the next file.
@@ -263,6 +263,7 @@ public class PathOrOutlineDialogViewModel : INotifyPropertyChanged
                 // 100.
                 SampleCount = 100;
                 someThingChanged = true;
+                LoadFilesOneByOne();
             }
             else
             {
