@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -1020,8 +1021,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                     // waits on this event until the callback has filled pts, otherVehPts or
                     // invalidVbcFile.
                     ManualResetEvent waitForVbcFileLoad = new ManualResetEvent(false);
+                    Exception loadException = null;
                     Task.Run(() => Melmevo.FileRoutines.VBoxConfigurationFiles.Load(e =>
                     {
+                      try
+                      {
                         // A .vbc file is accepted only if at least one lane has a target structure
                         // type.
                         if (!e.Lanes.Any(c => c.StructureID == VbcStructureType.TargetVehicle ||
@@ -1087,9 +1091,21 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                                 }
                             }
                         }                        
-                        waitForVbcFileLoad.Set();
+                      }
+                      catch (Exception ex)
+                      {
+                          loadException = ex;
+                      }
+                      finally
+                      {
+                          waitForVbcFileLoad.Set();
+                      }
                     }, openDialog.FileName));
                     waitForVbcFileLoad.WaitOne();
+                    if (loadException != null)
+                    {
+                        ExceptionDispatchInfo.Capture(loadException).Throw();
+                    }
                     if (invalidVbcFile)
                     {
                         MessageBoxHelper.ShowMessage(string.Format(Properties.Resources.InvalidVbcFileWarning, Path.GetFileName(openDialog.FileName)));
@@ -1167,8 +1183,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
             this.PropertyChanged.Raise(this, "FillBrush");
             // The selected vehicle's points are copied into the collection the view is bound to.
             // If none were imported for it, that collection stays empty.
-            vptForSelectedVehicle?.ForEach(c => this.vehiclePoints.Add(c));
+            vptForSelectedVehicle?.ForEach(c => { c.PropertyChanged += Vh_PropertyChanged; this.vehiclePoints.Add(c); });
             this.vehiclePoints.CollectionChanged += VehiclePoints_CollectionChanged;
+            this.VehiclePointsChangedAndReadyToPush = true;
             this.DecideNormalOrAdvancedMode();
         }
 
