@@ -189,7 +189,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                             {
                                 traceSettingForSessions.AddRange(selectedSession.Session.OtherVehiclesAvailable.Select(c =>
                                     new PositionTraceSetting(c,
-                                        (selectedSession.Session.OtherVehiclePoints != null && selectedSession.Session.OtherVehiclePoints.ContainsKey(c)) ?
+                                        (selectedSession.SessionData.OtherVehiclePoints != null && selectedSession.SessionData.OtherVehiclePoints.ContainsKey(c)) ?
                                         selectedSession.SessionData.OtherVehiclePoints[c].Item2?.ToMediaColour() : null,
                                         selectedSession.Colour,
                                         LineStyles.Find(f => f.Style == (selectedSession.SessionData.OtherVehiclePoints != null && selectedSession.SessionData.OtherVehiclePoints.ContainsKey(c) ?
@@ -277,7 +277,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
             if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Get the selected color
-                ((PositionTraceSetting)parameter).VehicleColour = colorDialog.Color.ToMediaColour();
+                (((PositionTraceSetting)parameter) ?? SelectedSessionSubjectVehicleTraceSetting).VehicleColour = colorDialog.Color.ToMediaColour();
                 // SessionBrush is derived from the main setting's DisplayColour, so it has to be
                 // re-read after a colour change.
                 PropertyChanged.Raise(this, "SessionBrush");
