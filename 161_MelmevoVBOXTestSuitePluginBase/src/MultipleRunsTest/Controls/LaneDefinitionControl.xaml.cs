@@ -23,8 +23,8 @@ public partial class LaneDefinitionControl : UserControl
     private static Lane laneAwaitingSurvey;
 
     /// <summary>
-    /// Subscribes to Loaded and Unloaded; the Unloaded handler removes both subscriptions, so a
-    /// control reloaded after unloading no longer rebuilds its page or resets its state.
+    /// Subscribes to Loaded and Unloaded; both subscriptions stay for the control's lifetime, so a
+    /// control reloaded after unloading rebuilds its page and resets its state.
     /// </summary>
     public LaneDefinitionControl()
     {
@@ -198,8 +198,6 @@ public partial class LaneDefinitionControl : UserControl
 
     private void LaneDefinitionControlUnloadedHandler(object sender, RoutedEventArgs e)
     {
-        Unloaded -= LaneDefinitionControlUnloadedHandler;
-        Loaded -= LaneDefinitionControlLoadedHandler;
         HasLoaded = false;
         // Clearing these values resets the static HasLoaded and lane flags, and the delegate, so
         // the next load starts out of survey mode.
@@ -289,11 +287,8 @@ public partial class LaneDefinitionControl : UserControl
     {
         if (PagePresenter.Content is LaneSelectionControl content)
         {
-            // Subscribe to refresh events if not done so already
-            if (RefreshRequest == null)
-            {
-                RefreshRequest += content.LaneDefinitionControl_RefreshRequested;
-            }
+            // Route refresh events to the page now shown
+            RefreshRequest = content.LaneDefinitionControl_RefreshRequested;
             // laneAwaitingSurvey may still be null here if no survey has been started.
             content.RefreshLanes(laneAwaitingSurvey);
         }
