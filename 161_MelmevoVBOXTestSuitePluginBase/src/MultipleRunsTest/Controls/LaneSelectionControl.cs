@@ -26,10 +26,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.Controls
     private const string CompatibleFileFilter = "(*.VBO; *.DBN; *.VBC)|*.VBO;*.DBN;*.VBC";
 
     /// <summary>
-    /// Static, so every instance shares it, and it holds the RefreshCommand of whichever
-    /// DrawingBoard raised Loaded most recently.
+    /// Holds the RefreshCommand of this control's DrawingBoard, set when that board raises
+    /// Loaded.
     /// </summary>
-    private static Melmevo.Core.MelmevoCommand refreshDrawingBoardCommand;
+    private Melmevo.Core.MelmevoCommand refreshDrawingBoardCommand;
 
     public static readonly DependencyProperty TitleProperty =
       DependencyProperty.Register("Title", typeof(string), typeof(LaneSelectionControl), new PropertyMetadata(null));
@@ -74,6 +74,22 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.Controls
     public LaneSelectionControl()
     {
       this.LoadViewFromUri("/Melmevo.VBOXTestSuite.PluginBase;component/multiplerunstest/controls/laneselectioncontrol.xaml");
+      this.Loaded += LoadHandler;
+    }
+
+    private void LoadHandler(object sender, RoutedEventArgs e)
+    {
+      if (Lanes == null)
+      {
+        return;
+      }
+
+      // Reattaches the handlers detached on unload, without subscribing twice.
+      foreach (var lane in Lanes)
+      {
+        lane.PropertyChanged -= Lane_PropertyChanged;
+        lane.PropertyChanged += Lane_PropertyChanged;
+      }
     }
 
     private static void LanesChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
@@ -391,7 +407,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.Controls
     }
 
     /// <summary>
-    /// Does nothing until some DrawingBoard has loaded and supplied its refresh command.
+    /// Does nothing until this control's DrawingBoard has loaded and supplied its refresh command.
     /// </summary>
     public void LaneDefinitionControl_RefreshRequested(object sender, EventArgs e)
     {
