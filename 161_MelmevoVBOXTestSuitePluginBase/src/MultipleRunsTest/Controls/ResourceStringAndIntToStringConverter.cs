@@ -12,7 +12,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest.Controls;
 internal class ResourceStringAndIntToStringConverter : IMultiValueConverter
 {
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
-                   => $"{values[0]} {((int)values[1]) + 1}";
+                   => values[1] is int index ? $"{values[0]} {index + 1}" : DependencyProperty.UnsetValue;
 
     /// <summary>
     /// Returns UnsetValue for two sources, so the combined text is never written back.
