@@ -36,6 +36,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         private MelmevoCommand changeColourCommand;
         private bool customColour;
         private List<GraphDataSeries> graphDataSeriesList;
+        private ChannelInfo captionValueChannel;
 
         public FrequencyDistributionResult(int run, FrequencyDistributionSetting setting, LineResult? startLine, ResultGridAreaViewModel parent)
         {
@@ -186,6 +187,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         /// </summary>
         internal void AddTimeElapsedOrDistanceTravelled(eFrequencyDistributionType frequencyDistributionType, ChannelInfo valueChannel, double channelvalueInbaseUnit, double previousChannelvalueInBaseUnit, double timeElapsedInSecondsOrDistanceTravelledInMetres)
         {
+            this.captionValueChannel = valueChannel;
             channelvalueInbaseUnit += this.setting.OffsetInBaseUnit;
             previousChannelvalueInBaseUnit += this.setting.OffsetInBaseUnit;
 
@@ -283,11 +285,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 // the caption stays null.
                 if (frequencyDistributionType == eFrequencyDistributionType.TimeSpent)
                 {
-                    caption = Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryLowerVal, ParameterUnitType.TimeAlwaysInSeconds), 3) + "-" + Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryUpperVal, ParameterUnitType.TimeAlwaysInSeconds), 3);
+                    caption = Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryLowerVal, this.captionValueChannel), 3) + "-" + Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryUpperVal, this.captionValueChannel), 3);
                 }
                 else if (frequencyDistributionType == eFrequencyDistributionType.DistanceTravelled)
                 {
-                    caption = Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryLowerVal, ParameterUnitType.MetresAlwaysInMetres), 3) + "-" + Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryUpperVal, ParameterUnitType.MetresAlwaysInMetres), 3);
+                    caption = Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryLowerVal, this.captionValueChannel), 3) + "-" + Math.Round(CommonFunctions.Instance.ConvertToUserUnit(categoryUpperVal, this.captionValueChannel), 3);
                 }
 
                 this.frequencyResults.Add(new FrequencyDistributionItem() { Caption = caption, FromValInBaseUnit = categoryLowerVal, ToValInBaseUnit = categoryUpperVal, FrequencyValue = frequency });
