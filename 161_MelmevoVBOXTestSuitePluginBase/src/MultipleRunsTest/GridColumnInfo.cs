@@ -138,7 +138,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         public GridColumnInfo(MultipleRunsTestViewModel parentPlugin, string propertyName, ParameterUnitType unitType, Type propertyType, ResultColumnAttribute resultColumn,
             LocalizableDescriptionAttribute descriptionAttribute, bool testConfigBasedColumn, bool lineResultColumn, ChannelInfo testResultColumnChannelForUserDefinedLineCondition, AggregateMode testResultColumnModeForUserDefinedLineCondition)
         {
-            this.Initialise(parentPlugin, propertyName, unitType, propertyType, resultColumn, null, descriptionAttribute, testConfigBasedColumn, false, null, null, null, null);
+            this.Initialise(parentPlugin, propertyName, unitType, propertyType, resultColumn, null, descriptionAttribute, testConfigBasedColumn, lineResultColumn, testResultColumnChannelForUserDefinedLineCondition, testResultColumnModeForUserDefinedLineCondition, null, null);
         }
 
         /// <summary>
@@ -1833,7 +1833,6 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 {
                     DataTrigger trigger;
                     trigger = new DataTrigger();
-                    style.Triggers.Add(trigger);
                     trigger = new DataTrigger() { };
                     trigger.Binding = new Binding("Id");
                     trigger.Value = (Guid)item;
@@ -2025,12 +2024,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
 
         /// <summary>
         /// Only construction inputs are copied; custom caption, group, selection and sort state
-        /// start fresh. Columns with a property name use the resource mapper constructor, others
-        /// the channel constructor.
+        /// start fresh. Property-based columns use the resource mapper constructor, channel-based
+        /// columns the channel constructor.
         /// </summary>
         public object Clone()
         {
-            if (!string.IsNullOrEmpty(this.propertyname))
+            if (!string.IsNullOrEmpty(this.propertyname) && this.channel == null)
             {
                 return new GridColumnInfo(this.parentPlugin, this.propertyname, this.unitType, this.propertyType, this.resultColumnAttr, this.resourceMapper, this.testConfigBasedColumn, this.lineResultColumn, this.testResultColumnChannelForUserDefinedLineCondition, this.testResultColumnModeForUserDefinedLineCondition, this.correspondingUserDefinedLineCondition, this.mathematicalExpression);
             }
