@@ -539,6 +539,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 conditionMode = this.conditionMode,
                 conditionChannel = this.conditionChannel,
                 value = this.value,
+                value2 = this.value2,
                 resultColumnsList = this.resultColumnsList
             };
         }
