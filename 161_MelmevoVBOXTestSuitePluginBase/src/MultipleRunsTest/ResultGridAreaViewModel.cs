@@ -121,7 +121,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                     // carries no value because the text is typed in a dialog.
                     return new List<GridCellDetailSubItem>
                     {
-                        new GridCellDetailSubItem(GetConditionText(FilterCondition.EqualTo).PadRight(3) + (filterValue).ToString(), FilterByCellCommand, FilterCondition.EqualTo),
+                        new GridCellDetailSubItem(GetConditionText(FilterCondition.EqualTo).PadRight(3) + Convert.ToString(filterValue), FilterByCellCommand, FilterCondition.EqualTo),
                        new GridCellDetailSubItem(GetConditionText(FilterCondition.Contains), FilterByCellCommand, FilterCondition.Contains)
                     };
                 }
