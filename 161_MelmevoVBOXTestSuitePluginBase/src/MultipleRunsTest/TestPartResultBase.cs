@@ -84,7 +84,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
         public List<Sample> GetSamplesInTestRange()
         {
             List<Sample> samples = null;
-            if (this.parent != null && this.parent.Session != null && this.result != null)
+            if (this.parent != null && this.parent.Parent != null && this.parent.Session != null && this.result != null)
             {
                 SamplesInternalStorageOrganiser ss = this.parent.Parent.SessionSamples[this.parent.Session.SessionKey];
                 LockToken lockToken = default(LockToken);
