@@ -160,7 +160,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 if (info.StandardChannel != VBoxChannel.None)
                     standardChannelsEndInfo.Add(info.StandardChannel, info);
                 else
-                    addlChannelsEndInfo.Add(info.UniqueIdIncludingGroup, info);
+                    addlChannelsEndInfo[chnl.Name] = info;
 
                 return info;
             }
