@@ -135,7 +135,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             // and both best distances are within GateSampleDistanceToleranceInMetre; one failing
             // gate blocks all. Fewer than two records leave the dictionary empty, which gives
             // false.
-            var needfix = heightResults.Count > 0 && heightResults.Values.All(c => (c.Item1 != 0 || c.Item3 != 0) && c.Item2 <= GateSampleDistanceToleranceInMetre && c.Item4 <= GateSampleDistanceToleranceInMetre);
+            var needfix = heightResults.Count > 0 && heightResults.Values.All(c => (c.Item1 != 0 || c.Item3 != 0) && c.Item2 <= GateSampleDistanceToleranceInMetre * GateSampleDistanceToleranceInMetre && c.Item4 <= GateSampleDistanceToleranceInMetre * GateSampleDistanceToleranceInMetre);
 
             needtosavesettingsagain = false;
             if (needfix)
