@@ -48,7 +48,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             // The lock is static, so every caller in the process shares this one lock whichever
             // instance or plugin asks.
             onlineSamplesLock.AcquireReaderLock(millisecondsTimeOut);
-            return new LockToken() { Locked = onlineSamplesLock.IsReaderLockHeld, IsWriteLock = false };
+            return new LockToken() { Locked = onlineSamplesLock.IsReaderLockHeld || onlineSamplesLock.IsWriterLockHeld, IsWriteLock = onlineSamplesLock.IsWriterLockHeld };
         }
 
         /// <summary>
