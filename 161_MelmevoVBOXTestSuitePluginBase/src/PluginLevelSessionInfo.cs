@@ -343,7 +343,7 @@ public partial class PluginLevelSessionInfo : INotifyPropertyChanged, IGraphSess
                 sessionColor = (Color)positionTrck.VehicleColour;
                 SetSessionColour((Color)positionTrck.VehicleColour);
             }
-            else if (sessionData.OtherVehiclePoints.ContainsKey(positionTrck.VehicleType))
+            else if (SessionData.OtherVehiclePoints.ContainsKey(positionTrck.VehicleType))
             {
                 // Keeps the first tuple item. A missing colour, or a style left at its default, is
                 // stored as null.
