@@ -180,11 +180,11 @@ public partial class PluginServiceBase
 		return new EuroNcapRun
 		{
 			Description = session.SessionDisplayName,
-			Date = runStart.ToString("yyyy-MM-dd"),
+			Date = runStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
 			StartTimeSecondsOfDay = runStartSeconds,
 			Points = gpsRecords.Count,
 			TestEndSeconds = runEndSeconds - runStartSeconds,
-			Timestamp = runStart.ToString("yyyy/MM/dd HH:mm:ss"),
+			Timestamp = runStart.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture),
 			Channels = exportChannels,
 			Data = data
 		};
