@@ -90,7 +90,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             }
 
             //IF have selected something in the list, don't proceed
-            if (plugin.MySetting?.Areas != null && plugin.MySetting.Areas.Any())
+            if (plugin.MySetting == null || (plugin.MySetting.Areas != null && plugin.MySetting.Areas.Any()))
             {
                 return;
             }
