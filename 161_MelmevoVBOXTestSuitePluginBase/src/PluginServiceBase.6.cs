@@ -205,8 +205,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 			// or one of its multi-selection keys; gauges without a channel are filtered out.
 			List<MelmevoChannel>? usedInDashboardChnls = plugin.DashBoardVM.ChannelItems.Cast<Melmevo.VBOXTestSuite.PluginBase.DashBoard.GaugeItem>()
 				.Where(c => plugin.DashBoardVM.DashBoardDataTypes != null && plugin.DashBoardVM.DashBoardDataTypes.Any(d => (c.DataType != null && c.DataType.Key == d.Key) ||
-				(string.IsNullOrEmpty(d.SecondaryChannelKey) == false && c.DataType.Key == d.SecondaryChannelKey) ||
-				(d.MultiChannelSelection != null && d.MultiChannelSelection.Any(m => m.ChannelKey == c.DataType.Key))))
+				(string.IsNullOrEmpty(d.SecondaryChannelKey) == false && c.DataType != null && c.DataType.Key == d.SecondaryChannelKey) ||
+				(d.MultiChannelSelection != null && c.DataType != null && d.MultiChannelSelection.Any(m => m.ChannelKey == c.DataType.Key))))
 				.Select(c => c.Channel?.Channel).Where(j => j != null).ToList();
 			if (usedInDashboardChnls != null)
 			{
