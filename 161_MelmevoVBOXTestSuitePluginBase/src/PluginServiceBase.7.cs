@@ -626,7 +626,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
             foreach (string device in devices)
             {
-                List<PluginLevelSessionInfo> deviceSessions = plugin.SessionInfoList.Where(d => d.Session.MelmevoName == device).ToList();
+                List<PluginLevelSessionInfo> deviceSessions = plugin.SessionInfoList.Where(d => d.Session?.MelmevoName == device && d.Logged == false).ToList();
                 if (deviceSessions.Count == 0) 
                 {
                     continue;
