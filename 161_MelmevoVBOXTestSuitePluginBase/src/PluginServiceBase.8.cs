@@ -230,11 +230,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     .Where(d => d.SmoothLevel != 0 && d.Channel != null && !d.Channel.NonChannel)
                     .Select(c => new MelmevoChannel(c.Channel.Channel.StandardChannel != VBoxChannel.None ? c.Channel.Channel.StandardChannel.ToString() : c.Channel.Channel.Name, 0, c.Channel.Channel.StandardChannel, c.Channel.Channel.Units)).ToList();
 
-                // This level list filters only on SmoothLevel, while the channel list above also
-                // drops conditions with no channel or a NonChannel, so the two lists line up only
-                // when every smoothed condition has a real channel.
+                // This level list uses the same filter as the channel list above, so the two lists
+                // line up one-to-one.
                 smoothLevelsForChannels = plugin.MySetting.PassConditions
-                    .Where(d => d.SmoothLevel != 0)
+                    .Where(d => d.SmoothLevel != 0 && d.Channel != null && !d.Channel.NonChannel)
                     .Select(c => (ushort)c.SmoothLevel).ToList();
 
                 // ToleranceConditions, PreEntryPassConditions and PreEntryToleranceConditions are
@@ -243,7 +242,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 var toleranceChannelsToSmooth = plugin.MySetting.ToleranceConditions
                     .Where(d => d.SmoothLevel != 0 && d.Channel != null && !d.Channel.NonChannel)
                     .Select(c => new MelmevoChannel(c.Channel.Channel.StandardChannel != VBoxChannel.None ? c.Channel.Channel.StandardChannel.ToString() : c.Channel.Channel.Name, 0, c.Channel.Channel.StandardChannel, c.Channel.Channel.Units)).ToList();
-                var toleranceChannelsSmoothLevel = plugin.MySetting.ToleranceConditions.Where(d => d.SmoothLevel != 0).Select(c => (ushort)c.SmoothLevel).ToList();
+                var toleranceChannelsSmoothLevel = plugin.MySetting.ToleranceConditions.Where(d => d.SmoothLevel != 0 && d.Channel != null && !d.Channel.NonChannel).Select(c => (ushort)c.SmoothLevel).ToList();
 
                 // Channels and levels from each condition list are appended in the same order, so
                 // index i in one list keeps matching index i in the other.
@@ -259,7 +258,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                             : c.Channel.Channel.Name, 0, c.Channel.Channel.StandardChannel,
                             c.Channel.Channel.Units)).ToList();
                 var triggerSmootheLevels = plugin.MySetting.PreEntryPassConditions
-                    .Where(d => d.SmoothLevel != 0).Select(c => (ushort)c.SmoothLevel).ToList();
+                    .Where(d => d.SmoothLevel != 0 && d.Channel != null && !d.Channel.NonChannel).Select(c => (ushort)c.SmoothLevel).ToList();
                 channelsToSmooth.AddRange(triggerChannelsToSmooth);
                 smoothLevelsForChannels.AddRange(triggerSmootheLevels);
 
@@ -271,7 +270,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                             : c.Channel.Channel.Name, 0, c.Channel.Channel.StandardChannel,
                             c.Channel.Channel.Units)).ToList();
                 var triggerToleranceSmootheLevels = plugin.MySetting.PreEntryToleranceConditions
-                    .Where(d => d.SmoothLevel != 0).Select(c => (ushort)c.SmoothLevel).ToList();
+                    .Where(d => d.SmoothLevel != 0 && d.Channel != null && !d.Channel.NonChannel).Select(c => (ushort)c.SmoothLevel).ToList();
                 channelsToSmooth.AddRange(triggerToleranceChannelsToSmooth);
                 smoothLevelsForChannels.AddRange(triggerToleranceSmootheLevels);
             }
