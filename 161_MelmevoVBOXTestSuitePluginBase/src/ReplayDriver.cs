@@ -24,6 +24,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         private PositionsChangedEventArgs currentPositions;
 
         private volatile bool drive;
+        private int driveGeneration;
         private double timeJumped;
         private double startTime;
         private double timeToCatchup;
@@ -153,11 +154,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         private void RunReplayLoop()
         {
+            int generation = Interlocked.Increment(ref driveGeneration);
             ResetPlayer();
-            while (drive)
+            while (drive && generation == Volatile.Read(ref driveGeneration))
             {
                 Helper.ApplicationCurrentDispatcher.Invoke(() =>
                 {
+                    if (generation != Volatile.Read(ref driveGeneration))
+                        return;
                     utcTimeOfSessionPlayed = Math.Round(utcTimeOfSessionPlayed + period, 3);
 
                     if (PositionChangedByTimer != null)
@@ -179,7 +183,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                         }
                     }
                 });
-                if (!drive)
+                if (!drive || generation != Volatile.Read(ref driveGeneration))
                     break;
 
                 SessionBase session = sessionSampleInfo;
@@ -503,8 +507,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                         }
                         else
                         {
-                            var nextPoint = utcTimeByChannelValue.FirstOrDefault(c => c.Key >= linearChannelValue);
-                            var previousPoint = utcTimeByChannelValue.LastOrDefault(c => c.Key <= linearChannelValue);
+                            var otherDictionary = SessionsMaster.Instance.GetSession(graphvm.Parent?.HostId, sessionKey)?.UTCTimeByPluginDefinedLinearChannelValue;
+                            if (otherDictionary == null || !otherDictionary.TryGetValue(graphvm.selectedXAxis.Name, out var otherUtcTimeByChannelValue))
+                                continue;
+                            var nextPoint = otherUtcTimeByChannelValue.FirstOrDefault(c => c.Key >= linearChannelValue);
+                            var previousPoint = otherUtcTimeByChannelValue.LastOrDefault(c => c.Key <= linearChannelValue);
                             double utcTimeForLinearChannel = 0;
                             if (previousPoint.Key != 0 || (double)previousPoint.Value != 0)
                             {
