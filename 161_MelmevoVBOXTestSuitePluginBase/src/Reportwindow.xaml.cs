@@ -216,10 +216,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase {
             }
             Helper.ApplicationCurrentDispatcher.Invoke(() =>
             {
-                // Every graph reuses the same temp file name, so earlier images are deleted and
-                // overwritten. graphImages holds only the path, and each entry points at the same
-                // file.
-                var sourceImage = System.IO.Path.GetTempPath() + "\\ChartImage.png";
+                // Each graph gets its own temp file name, numbered by its position, and a stale
+                // file of that name is deleted first. graphImages holds only the path, and each
+                // entry points at its own file.
+                var sourceImage = System.IO.Path.GetTempPath() + "\\ChartImage" + this.graphImages.Count + ".png";
                 if (File.Exists(sourceImage))
                 {
                     File.Delete(sourceImage);
