@@ -299,7 +299,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         {
             // The early break assumes keys enumerate in ascending time. Samples are added in
             // increasing time, and only removals could disturb that order.
-            List<double> keys = this.samples.Keys.ToList();
+            List<double> keys = this.samples.Keys.OrderBy(k => k).ToList();
             foreach (double key in keys)
             {
                 if (key >= startTimeIncludingDay)
@@ -374,12 +374,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
                 // MaxValue and MinValue are the sentinels left by the fallback search when no
                 // sample lies on one side.
-                if ((double)args.ExactHigherEndTime.Value == double.MaxValue)
+                if ((double)args.ExactHigherEndTime.Value == double.MaxValue || (double)args.ExactLowerEndTime.Value == double.MinValue)
                 {
-                    if ((double)args.ExactLowerEndTime.Value == double.MinValue)
-                    {
-                        return null;
-                    }
+                    return null;
                 }
 
                 List<double> lowerEndData = this.samples[(double)args.ExactLowerEndTime.Value];
@@ -663,9 +660,33 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     }
                 }
 
+                foreach (VBoxChannel stdKey in this.standardChannelKeys.Keys.ToList())
+                {
+                    if (this.standardChannelKeys[stdKey] > key)
+                    {
+                        this.standardChannelKeys[stdKey]--;
+                    }
+                }
+
+                foreach (VBoxChannel2 std2Key in this.standardChannel2Keys.Keys.ToList())
+                {
+                    if (this.standardChannel2Keys[std2Key] > key)
+                    {
+                        this.standardChannel2Keys[std2Key]--;
+                    }
+                }
+
+                foreach (string calcKey in this.calcChannelKeys.Keys.ToList())
+                {
+                    if (this.calcChannelKeys[calcKey] > key)
+                    {
+                        this.calcChannelKeys[calcKey]--;
+                    }
+                }
+
                 // Keys above the removed one are moved down in ascending order, so each target
-                // slot is already free when it is added. Standard and calculated key maps are not
-                // shifted.
+                // slot is already free when it is added. Standard and calculated key maps are
+                // shifted above in the same way.
                 foreach (byte byteKey in this.channelList.Keys.ToList())
                 {
                     if (byteKey > key)
@@ -817,7 +838,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 MelmevoChannel standardChannel = sample.StandardChannels.Channels[i];
                 //// This has been added to handle changes to software that
                 //// allow users to log CAN to CSV flat file using v1.4.0. v1.5.0 onwards this will never occur.
-                if (standardChannel.StandardChannel == VBoxChannel.None)
+                if (standardChannel.StandardChannel == VBoxChannel.None && standardChannel.StandardChannel2 == VBoxChannel2.None)
                 {
                     sample.StandardChannels.Channels.RemoveAt(i);
                     sample.CanChannels.Channels.Add(standardChannel);
@@ -847,9 +868,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     }
                 }
 
-                // A value is written only if its key is at or below the current list length. A
-                // standard channel whose key lies beyond that is dropped for this sample. The
-                // calculated and plugin paths pad with 0.0 instead.
+                // The list is padded with 0.0 up to the key, as in the calculated and plugin
+                // paths, so the value lands at index key.
+                while (key > channelValues.Count)
+                {
+                    channelValues.Add(0.0);
+                }
+
                 if (key == channelValues.Count)
                 {
                     channelValues.Add(standardChannel.Value);
@@ -936,6 +961,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                         this.channelList.Add(key, new ChannelInformation { ChannelName = canChannel.Name, Units = canChannel.Units });
                     }
 
+                    while (key > channelValues.Count)
+                    {
+                        channelValues.Add(0.0);
+                    }
+
                     if (key == channelValues.Count)
                     {
                         channelValues.Add(canChannel.Value);
@@ -1011,7 +1041,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 VBoxChannel2 channel = this.standardChannel2List[i];
                 byte key = this.standardChannel2Keys[channel];
-                standardChannels.Channels.Add(new MelmevoChannel(string.Empty, data[key], channel));
+                standardChannels.Channels.Add(new MelmevoChannel(string.Empty, key < data.Count ? data[key] : 0.0, channel));
             }
 
             calculatedChannels.Channels = new List<MelmevoChannel>();
@@ -1027,7 +1057,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     byte key = this.calcChannelKeys[chnl];
                     ChannelInformation channelInfo = new ChannelInformation();
                     this.channelList.TryGetValue(key, out channelInfo);
-                    double val = data[key];
+                    double val = key < data.Count ? data[key] : 0.0;
                     if (chnlIsPluginDefined)
                     {
                         if (applyPrefixToExportedChannels)
