@@ -1437,7 +1437,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
         /// <summary>
         /// Marks the data empty unless some [SessionData] property other than TestDate or TimeZone
-        /// holds a value: a non-empty string, a non-zero decimal, double or int, or any other
+        /// holds a value: a non-empty string, a non-zero decimal, double or int, a true bool, or any other
         /// non-null object. Those two are skipped because both get defaults (TimeZone from the
         /// local zone, TestDate from now or the creation time) and would otherwise make every
         /// session look filled in.
@@ -1496,7 +1496,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     isEmpty = false;
                     break;
                 }
-                else if (obj != null)
+                else if (obj != null && !(obj is string || obj is decimal || obj is double || obj is int || (obj is bool && !(bool)obj)))
                 {
                     isEmpty = false;
                     break;
