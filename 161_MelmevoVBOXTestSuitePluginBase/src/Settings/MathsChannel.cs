@@ -360,6 +360,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                     //Issue 28748 Sometimes the StorageOut context is not set after deserialization and hence the session channel can't be found -so reset these collections.
                     sameGroupElements = null;
                     differentGroupElements = null;
+                    differentGroupElementChannels = null;
                 }
             }
         }
