@@ -228,6 +228,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
             {
                 this.SelectedChannel = Channels[Channels.Count - 1];
             }
+            else
+            {
+                this.SelectedChannel = null;
+            }
         }
 
         public MelmevoCommand OKCommand
