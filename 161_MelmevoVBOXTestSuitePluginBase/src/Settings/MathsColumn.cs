@@ -183,7 +183,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                     }
 
                     //Convert value to user unit.
-                    ChannelInfo channel = result.Parent.Parent.AvailableChannels.Find(c => c.Channel.ToMathematicalExpressionFriendlyString() == element.ExpressionFriendlyName);
+                    ChannelInfo channel = result?.Parent.Parent.AvailableChannels.Find(c => c.Channel.ToMathematicalExpressionFriendlyString() == element.ExpressionFriendlyName);
                     double v = 0;
                     if (val != null)
                     {
