@@ -124,7 +124,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
            get => isActive;
             set
             {
-                isActive = false;
+                isActive = value;
             }
         }
 
