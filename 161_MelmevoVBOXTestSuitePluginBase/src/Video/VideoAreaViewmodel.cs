@@ -670,7 +670,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
                       string file = (pluginLevelSessionInfo.Session as IVideoSupportingSession).GetFileNameFromAVIIndex(Ch, rhs);
                       // Only active clips are seeked; inactive ones keep their time.
                       VideoItem videoItem = this.FileList.FirstOrDefault<VideoItem>((Func<VideoItem, bool>) (c => c.File == file && c.Active));
-                      if (videoItem != null)
+                      if (videoItem != null && Value.HasValue)
                       {
                         double videoTime = Value.Value;
                         videoItem.TimeInMilliSeconds = videoTime;
