@@ -17,7 +17,7 @@ namespace Melmevo.Web
 
         public async Task UploadFile(string containerName, string fileName)
         {
-            fileName = fileName.ToLower();
+            string blobName = fileName.ToLower();
 
             BlobContainerClient blobContainerClient = blobServiceClient.GetBlobContainerClient(containerName.ToLower());
 
@@ -26,7 +26,7 @@ namespace Melmevo.Web
                 await blobContainerClient.CreateAsync(PublicAccessType.None);
             }
 
-            BlockBlobClient blobClient = blobContainerClient.GetBlockBlobClient(Path.GetFileName(fileName));
+            BlockBlobClient blobClient = blobContainerClient.GetBlockBlobClient(Path.GetFileName(blobName));
 
             using FileStream fileStream = File.OpenRead(fileName);
             await blobClient.UploadAsync(fileStream);
