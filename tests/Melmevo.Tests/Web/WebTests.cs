@@ -20,9 +20,9 @@ namespace Melmevo.Tests.Web
         }
 
         [Fact]
-        public void AnonymizeIP_ShortenedIPv6_Throws()
+        public void AnonymizeIP_ShortenedIPv6_IsWrittenOutAndMasked()
         {
-            Assert.Throws<InvalidCastException>(() => "::1".AnonymizeIP(new List<string>()));
+            Assert.Equal("0:0:0:0:0:0:0:X", "::1".AnonymizeIP(new List<string>()));
         }
 
         [Fact]
