@@ -317,9 +317,9 @@ namespace Melmevo.WPF.Controls
                     if (ctl.SelectedPolygon is DrawingBoardPolygon)
                     {
                         var polygonId = (ctl.SelectedPolygon as DrawingBoardPolygon).ExternalID;
-                        // This dereferences SubjectVehicle and TargetVehicles with no null check,
-                        // so both must be set whenever a polygon can be selected.
-                        if (ctl.SubjectVehicle.Id == polygonId)
+                        // This dereferences TargetVehicles with no null check, so it must be set
+                        // whenever a target polygon can be selected.
+                        if (ctl.SubjectVehicle != null && ctl.SubjectVehicle.Id == polygonId)
                         {
                             ctl.SelectedVehicle = ctl.SubjectVehicle;
                         }
@@ -1018,7 +1018,7 @@ namespace Melmevo.WPF.Controls
             vehiclesBoard.ZoomDefaultCommand?.Execute(null);
 
             List<DrawingBoardPolyline> lines;
-            if (Lanes != null && Lanes.Count() != 0)
+            if (Lanes != null && Lanes.Any(li => li.Item2.Data.Count > 0))
             {
                 lines = new List<DrawingBoardPolyline>();
                 // Lanes with no points are skipped. The bounds below call Max over every line, so
