@@ -147,7 +147,7 @@ namespace Melmevo.WPF.Controls
             var actualElements = InternalChildren.Cast<UIElement>().Where(e => e.Visibility != Visibility.Collapsed).ToArray();
 
             // check whether we have already measured elements based on the same size and number of elements (should save some time)
-            if (availableSize == this.lastGridSize && actualElements.SequenceEqual(this.lastElements))
+            if (availableSize == this.lastGridSize && actualElements.SequenceEqual(this.lastElements) && this.AspectRatio == this.lastAspectRatio)
             {
                 // yes we have - just measure the elements now and return
                 foreach(var element in actualElements)
@@ -156,7 +156,7 @@ namespace Melmevo.WPF.Controls
                     // order. Reordering, adding or collapsing a child forces a full recompute.
                     element.Measure(this.lastElementSize);
                 }
-                return availableSize;
+                return (double.IsPositiveInfinity(availableSize.Width) || double.IsPositiveInfinity(availableSize.Height)) ? new Size(double.MaxValue, double.MaxValue) : availableSize;
             }
 
             // compute element size
@@ -181,6 +181,7 @@ namespace Melmevo.WPF.Controls
             this.lastGridSize = availableSize;
             this.lastElements = actualElements;
             // save computed values
+            this.lastAspectRatio = this.AspectRatio;
             this.lastElementSize = elementSize;
             this.lastColCount = colCount;
             this.lastRowCount = rowCount;
@@ -216,6 +217,7 @@ namespace Melmevo.WPF.Controls
             ArrangeElements(finalSize, actualElements, elementSize, colCount, rowCount);
 
             // keep all computed values
+            this.lastAspectRatio = this.AspectRatio;
             this.lastGridSize = finalSize;
             this.lastElements = actualElements;
             this.lastElementSize = elementSize;
@@ -252,7 +254,7 @@ namespace Melmevo.WPF.Controls
             colCount = elementCount;
 
             // initialise out control variables
-            double blockAspectRatio = gridAspectRatio;
+            double blockAspectRatio = (double)colCount / rowCount * elementAspectRatio;
             double bestFit = Double.MaxValue;
 
             int maxColCount = elementCount / 2;
@@ -428,6 +430,7 @@ namespace Melmevo.WPF.Controls
         private Size lastElementSize;
         private int lastColCount;
         private int lastRowCount;
+        private double lastAspectRatio;
 
         #endregion
     }
