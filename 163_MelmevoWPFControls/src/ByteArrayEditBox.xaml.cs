@@ -114,9 +114,9 @@ namespace Melmevo.WPF.Controls
             // The view is loaded from the component resource before Initialize runs, because
             // Initialize clears and fills HexGrid, which exists only once the view is loaded.
             this.LoadViewFromUri("/Melmevo.WPF.Controls;component/bytearrayeditbox/bytearrayeditbox.xaml");
-            // Builds two cells up front, even though Length defaults to 1; the first change of
-            // Length or ByteArray rebuilds the cells to the matching count.
-            this.Initialize(2);
+            // Builds the cells for the default Length up front; a change of Length or ByteArray
+            // rebuilds the cells to the matching count.
+            this.Initialize(this.Length);
         }
         #endregion
 
