@@ -25,6 +25,7 @@ namespace Melmevo.WPF.Controls
         public ChartPreview()
         {
             this.InitializeComponent();
+            myCanvas.SizeChanged += (s, e) => DrawChart();
         }
 
         public List<Point> Points
@@ -45,17 +46,23 @@ namespace Melmevo.WPF.Controls
                 myImage = new Image();
                 myCanvas.Children.Add(myImage);
             }
-            // Uses the canvas size at draw time; a zero size before layout gives an empty bitmap.
+            // Uses the canvas size at draw time; before layout gives a size, nothing is drawn.
+            if (Points == null || Points.Count == 0 || myCanvas.ActualWidth < 1 || myCanvas.ActualHeight < 1)
+            {
+                myImage.Source = null;
+                return;
+            }
             var writeableBitmap = BitmapFactory.New((int)myCanvas.ActualWidth, (int)myCanvas.ActualHeight);
-            // Min and Max throw on an empty list, and Points is null unless it has been set.
             double minX = Points.Min((c) => c.X);
             double maxX = Points.Max((c) => c.X);
             double minY = Points.Min((c) => c.Y);
             double maxY = Points.Max((c) => c.Y);
-            // Equal X or Y values give a zero range, and the division below then yields NaN or
-            // infinity.
+            // Equal X or Y values give a zero range, which is replaced by 1 so the division below
+            // stays finite.
             double xRange = maxX - minX;
             double yRange = maxY - minY;
+            if (xRange == 0) xRange = 1;
+            if (yRange == 0) yRange = 1;
             for (int i = 1; i < Points.Count; i++)
             {
                 Point previousPoint = Points[i - 1];
