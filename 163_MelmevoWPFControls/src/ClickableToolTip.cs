@@ -322,6 +322,10 @@ namespace Melmevo.WPF.Controls
 
             // The storyboards are static, so they are filled once here rather than per instance.
             InitStoryboards();
+
+            // The final true makes the handler run even for MouseDown events already marked
+            // handled, so clicks on buttons or text boxes still reach OnMouseDown.
+            EventManager.RegisterClassHandler(typeof(UIElement), UIElement.MouseDownEvent, new MouseButtonEventHandler(OnMouseDown), true);
         }
 
         /// <summary>
@@ -344,9 +348,6 @@ namespace Melmevo.WPF.Controls
             MouseEnter += OnPopupMouseEnter;
             MouseLeave += OnPopupMouseLeave;
             MouseDown += OnPopupMouseDown;
-            // The final true makes the handler run even for MouseDown events already marked
-            // handled, so clicks on buttons or text boxes still reach OnMouseDown.
-            EventManager.RegisterClassHandler(typeof(UIElement), UIElement.MouseDownEvent, new MouseButtonEventHandler(OnMouseDown), true);
         }
 
         /// <summary>
@@ -412,7 +413,19 @@ namespace Melmevo.WPF.Controls
             }
             else
             {
-                // Clearing the content only drops the element's reference to its tooltip.
+                // Clearing the content detaches the element's tooltip and drops the reference to it.
+                ClickableToolTip popup = GetPopup(element);
+                if (popup != null)
+                {
+                    popup.UnsubscribePlacementTargetEvents();
+                    popup.UnsubscribeWindowEvents();
+                    FrameworkElement target = element as FrameworkElement;
+                    if (target != null)
+                    {
+                        target.Loaded -= popup.OnPlacementTargetLoaded;
+                    }
+                    popup.Hide();
+                }
                 SetPopup(element, null);
             }
         }
@@ -802,6 +815,14 @@ namespace Melmevo.WPF.Controls
             Hide();
         }
 
+        private void OnPlacementTargetLoaded(object sender, RoutedEventArgs e)
+        {
+            UnsubscribePlacementTargetEvents();
+            UnsubscribeWindowEvents();
+            SubscribePlacementTargetEvents();
+            SubscribeWindowEvents();
+        }
+
         private void OnPlacementTargetUnloaded(object sender, RoutedEventArgs e)
         {
             UnsubscribePlacementTargetEvents();
@@ -820,6 +841,13 @@ namespace Melmevo.WPF.Controls
                 PlacementTarget.MouseEnter += OnPlacementTargetMouseEnter;
                 PlacementTarget.MouseLeave += OnPlacementTargetMouseLeave;
                 PlacementTarget.MouseMove += OnPlacementTargetMouseMove;
+                FrameworkElement target = PlacementTarget as FrameworkElement;
+                if (target != null)
+                {
+                    target.Loaded -= OnPlacementTargetLoaded;
+                    target.Loaded += OnPlacementTargetLoaded;
+                    target.Unloaded += OnPlacementTargetUnloaded;
+                }
             }
         }
 
@@ -829,6 +857,11 @@ namespace Melmevo.WPF.Controls
             {
                 PlacementTarget.MouseEnter -= OnPlacementTargetMouseEnter;
                 PlacementTarget.MouseLeave -= OnPlacementTargetMouseLeave;
+                FrameworkElement target = PlacementTarget as FrameworkElement;
+                if (target != null)
+                {
+                    target.Unloaded -= OnPlacementTargetUnloaded;
+                }
                 PlacementTarget.MouseMove -= OnPlacementTargetMouseMove;
             }
         }
