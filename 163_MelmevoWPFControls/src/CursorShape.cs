@@ -233,6 +233,7 @@ namespace Melmevo.WPF.Controls
                 else
                 {
                     Polyline shape = shapesOfThisCursor.Find(d => (string)d.Tag == dimension.Id) as Polyline;
+                    if (shape == null) { continue; }
                     points = shape.Points;
                     shapeToDraw = shape;
                 }
@@ -347,7 +348,7 @@ namespace Melmevo.WPF.Controls
                         }
                     }
                 }
-                if (labelToDraw != null)
+                if (labelToDraw != null && points.Count > 0)
                 {
                     //https://social.msdn.microsoft.com/Forums/vstudio/en-US/3fc47e5c-ff22-4b3a-b177-e8f32514e5fd/how-to-center-a-wpf-textblock-inside-a-canvas?forum=wpf
                     double averageX = points.Average(c => c.X);
