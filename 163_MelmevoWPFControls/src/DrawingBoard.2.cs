@@ -90,6 +90,7 @@ namespace Melmevo.WPF.Controls
                     npointOnCanvas = null;
                     foreach (var point in trackingPoints)
                     {
+                        npointOnCanvas = null;
                         // Each point that leaves the view closes the current segment, so a path
                         // that goes out and comes back is drawn as separate polylines, not one
                         // line across the gap.
