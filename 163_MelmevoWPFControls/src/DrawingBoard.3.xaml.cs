@@ -225,7 +225,8 @@ namespace Melmevo.WPF.Controls
                     c => c.Description == cursor);
 
                 // When another cursor is asked for, that cursor sets the rotation centre. The
-                // angle still comes from the centred cursor's heading when that cursor is found.
+                // angle still comes from the centred cursor's heading when that cursor is found
+                // and has a heading.
                 DrawingBoardPoint? referencePoint = null;
                 if (cursor != CentreOnCursorNonUI)
                 {
@@ -241,7 +242,7 @@ namespace Melmevo.WPF.Controls
                         RotationCentrePointLatLong = targetPoint.LatLongLocation.Value,
                         RotationCentrePointXY = new LocalTangentPlane(targetPoint.Location.Value.North,
                             targetPoint.Location.Value.East, targetPoint.Location.Value.Down),
-                        MapRotationAngle = (referencePoint ?? targetPoint).HeadingInDegree.Value,
+                        MapRotationAngle = (referencePoint?.HeadingInDegree ?? targetPoint.HeadingInDegree).Value,
                     };
                     // The last offline rotation is remembered.
                     previousOfflineRotationParams = rotationParams;
@@ -654,10 +655,10 @@ namespace Melmevo.WPF.Controls
             {
                 double? cx = null;
                 double? cy = null;
-                if (SelectedPolygon.Points.All(c => c.Location != null))
+                if (SelectedPolygon.Points.Any(c => c.Location != null))
                 {
-                    cx = SelectedPolygon.Points.Average(c => c.Location.Value.East);
-                    cy = SelectedPolygon.Points.Average(c => c.Location.Value.North);
+                    cx = SelectedPolygon.Points.Where(c => c.Location != null).Average(c => c.Location.Value.East);
+                    cy = SelectedPolygon.Points.Where(c => c.Location != null).Average(c => c.Location.Value.North);
                 }
 
                 var newPoints = new List<DrawingBoardPolylinePoint>();
@@ -668,8 +669,8 @@ namespace Melmevo.WPF.Controls
                     LocalTangentPlane? tp = null;
                     if (p.Location != null)
                     {
-                        // When any point lacks a Location, cx and cy stay null, and the loop
-                        // cannot go on for the points that do have one.
+                        // The centre is the average of the points that have a Location, so cx
+                        // and cy are set whenever this point has one.
                         var tx = p.Location.Value.East - cx.Value;
                         var ty = p.Location.Value.North - cy.Value;
 
