@@ -246,6 +246,8 @@ namespace Melmevo.WPF.Controls
                   shapeName = drawingBoardPoint.Description;
                   interpolatedLatLong = drawingBoardPoint.LatLongLocation;
                   higherInterpolatedTime = drawingBoardPoint.OccuredAt;
+                  lowerInterpolatedTime = new InterpolatableTime();
+                  interpolatedHeading = null;
                }
             }
          }
@@ -389,6 +391,10 @@ namespace Melmevo.WPF.Controls
 
       private void ZoomIn(object parameter, bool canIgnoreWhenBusy)
       {
+         if (!AllowZoomAndPan)
+         {
+            return;
+         }
          if (ShowMap && map != null)
          {
             if (IsCenteredOnDymanicallyTrackingPoints)
