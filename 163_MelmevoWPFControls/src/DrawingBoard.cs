@@ -580,7 +580,7 @@ namespace Melmevo.WPF.Controls
                     if (ShowVerticesNonUI && polylineGuidRecognition.Count > 0)
                     {
                         var firstCollection = polylineGuidRecognition[0].Item2;
-                        if (firstCollection.Count > 0)
+                        if (firstCollection.Count > 1)
                         {
                             // This is the pixel length of the first and of the last segment of the
                             // first collection. The shorter one decides arrow density for every
