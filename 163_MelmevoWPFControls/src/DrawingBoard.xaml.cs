@@ -316,7 +316,7 @@ namespace Melmevo.WPF.Controls
                 Task.Run(async () =>
                 {
                     lock (ctl.drawasyncLocker)
-                        Core.Win.Helper.TryInvokeOnOwningDispatcher(ctl, () => { ctl.map = null; });
+                        Core.Win.Helper.TryInvokeOnOwningDispatcher(ctl, () => { if (!ctl.ShowMap) ctl.map = null; });
 
                     Core.Win.Helper.TryInvokeOnOwningDispatcher(ctl, () => { ctl.Draw(false, false, false); });
                 });
