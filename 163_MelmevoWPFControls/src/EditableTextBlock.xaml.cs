@@ -36,7 +36,7 @@ namespace Melmevo.WPF.Controls
             DependencyProperty.Register("ShowAsModified", typeof(bool), typeof(EditableTextBlock), new PropertyMetadata(false));
 
         public static readonly DependencyProperty LeftMouseDownCursorProperty =
-            DependencyProperty.Register("LeftMouseDownCursor", typeof(Cursor), typeof(EditableTextBlock), new PropertyMetadata(Cursors.None));
+            DependencyProperty.Register("LeftMouseDownCursor", typeof(Cursor), typeof(EditableTextBlock), new PropertyMetadata((Cursor)null));
 
         public static readonly DependencyProperty ShowLabelTextAsNoneWhenEmptyProperty =
             DependencyProperty.Register("ShowLabelTextAsNoneWhenEmpty", typeof(bool), typeof(EditableTextBlock), new PropertyMetadata(true));
