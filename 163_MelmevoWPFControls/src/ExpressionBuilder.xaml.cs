@@ -950,7 +950,7 @@ namespace Melmevo.WPF.Controls
                             else if (txtExpression.Selection.Contains(runDetails.ContentStart) && !txtExpression.Selection.Contains(runDetails.ContentEnd))
                             {
                                 var remainderText = txtExpression.Selection.End.GetTextInRun(LogicalDirection.Backward);
-                                txtExpression.Selection.Start.DeleteTextInRun(remainderText.Length);
+                                runDetails.ContentStart.DeleteTextInRun(remainderText.Length);
                             }
                             else if (runDetails.ContentStart.GetOffsetToPosition(txtExpression.Selection.Start) > 0
                               && runDetails.ContentEnd.GetOffsetToPosition(txtExpression.Selection.End) <= 0)
@@ -2243,7 +2243,10 @@ namespace Melmevo.WPF.Controls
                 // Elapsed runs on a pool thread, so the Tag is set through the dispatcher.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    currentArrowControl.Tag = true;
+                    if (currentArrowControl != null)
+                    {
+                        currentArrowControl.Tag = true;
+                    }
                 }), null);
             }
         }
