@@ -1157,7 +1157,7 @@ namespace Melmevo.WPF.Controls
                             else if (txtExpression.Selection.Contains(run.ContentStart) && !txtExpression.Selection.Contains(run.ContentEnd))
                             {
                                 var textToRemove = txtExpression.Selection.End.GetTextInRun(LogicalDirection.Backward);
-                                txtExpression.Selection.Start.DeleteTextInRun(textToRemove.Length);
+                                txtExpression.Selection.End.DeleteTextInRun(-textToRemove.Length);
                             }
                             //The start of the inline is after the selection start
                             //and the end of the run is before or equal to the end of the selection
@@ -1950,7 +1950,7 @@ namespace Melmevo.WPF.Controls
                 {
                     // Otherwise the caret already moved past the insert and is moved back, landing
                     // inside "()" when present.
-                    var lastIndex = textToAdd.Length - 1 - Math.Max(textToAdd.IndexOf("()", StringComparison.Ordinal), 0);
+                    var lastIndex = textToAdd.Contains("()") ? textToAdd.Length - 1 - textToAdd.IndexOf("()", StringComparison.Ordinal) : 0;
                     //Move the caret along to just after the text
                     var newPointer = txtExpression.CaretPosition.GetPositionAtOffset(-lastIndex);
                     if (newPointer != null)
@@ -2075,7 +2075,7 @@ namespace Melmevo.WPF.Controls
             var channelOrganiserControl = (dropDownButton.DropDownContent as DependencyObject).FindVisualChildren<ChannelsOrganiser>().FirstOrDefault();
             if (channelOrganiserControl != null)
             {
-                channelOrganiserControl.ChannelItems = new ObservableCollection<IChannelOrganiserItem>(AvailableChannels);
+                channelOrganiserControl.ChannelItems = AvailableChannels == null ? new ObservableCollection<IChannelOrganiserItem>() : new ObservableCollection<IChannelOrganiserItem>(AvailableChannels);
             }
             var children = (dropDownButton.DropDownContent as DependencyObject).FindVisualChildren<ListBox>();
             if (children != null)
