@@ -397,14 +397,15 @@ namespace Melmevo.WPF.Controls
 		#region Methods
 
 		/// <summary>
-		/// Releasing the same RCW again on Dispose after ShowDialog is possible because the field
-		/// is never cleared.
+		/// Releases the RCW and clears the field, so Dispose after ShowDialog releases nothing
+		/// twice.
 		/// </summary>
 		internal void CleanUpNativeFileDialog()
 		{
 			if (this.openDialogCoClass != null)
 			{
 				Marshal.ReleaseComObject(this.openDialogCoClass);
+				this.openDialogCoClass = null;
 			}
 		}
 
