@@ -53,6 +53,7 @@ namespace Melmevo.WPF.Controls
             CanSelectMultipleItems = false;
             GotFocus += HierarchicalGrid_GotFocus;
             SelectionChanged += HierarchicalGrid_SelectionChanged;
+            Unloaded += HierarchicalGrid_OnUnloaded;
         }
 
         /// <summary>
@@ -164,7 +165,7 @@ namespace Melmevo.WPF.Controls
         private void HierarchicalGrid_OnLoaded(object sender, RoutedEventArgs e)
         {
             // The parent grid is expected in Tag; a Tag of another type throws here. Registration
-            // happens on each Loaded, so a grid that loads again is added to its parent twice.
+            // happens on each Loaded and is undone on Unloaded, so a grid is listed at most once.
             parentDataGrid = (HierarchicalGrid)Tag;
             if (parentDataGrid != null)
             {
@@ -181,9 +182,20 @@ namespace Melmevo.WPF.Controls
             }
         }
 
+        private void HierarchicalGrid_OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (parentDataGrid != null)
+            {
+                parentDataGrid.childDataGrids.Remove(this);
+            }
+        }
+
         private void RegisterAsChild(HierarchicalGrid child)
         {
-            childDataGrids.Add(child);
+            if (!childDataGrids.Contains(child))
+            {
+                childDataGrids.Add(child);
+            }
         }
 
         private void toggleButtonLoaded(object sender, RoutedEventArgs e)
