@@ -60,7 +60,7 @@ namespace Melmevo.WPF.Controls
             int result = 0;
             // On a failed parse the result stays 0. Text such as "2.5" therefore counts as 0, not
             // 2.
-            int.TryParse(value.ToString(), out result);
+            int.TryParse(value?.ToString(), out result);
             return result;
         }
     }
