@@ -41,7 +41,7 @@ namespace Melmevo.WPF.Controls
 
         private static byte ConvertToByte(object value)
         {
-            byte.TryParse(value.ToString(), out var result);
+            byte.TryParse(value?.ToString(), out var result);
             return result;
         }
     }
