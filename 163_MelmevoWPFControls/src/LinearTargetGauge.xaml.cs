@@ -106,14 +106,17 @@ namespace Melmevo.WPF.Controls
         /// <summary>
         /// The value is normalised to a 0–1 track position across TargetValue ± TargetRange/2. For
         /// example, target 10 and range 4 map a value of 9 to 0.25. Values outside the range land
-        /// outside 0–1, and a range of 0 divides by zero.
+        /// outside 0–1, and a range of 0 puts the value at 0 or 1, or at 0.5 when it equals the target.
         /// </summary>
         private static void ValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             LinearTargetGauge targetGauge = (LinearTargetGauge)d;
             double endOfRange = targetGauge.TargetValue + targetGauge.TargetRange / 2;
             double startOfRange = targetGauge.TargetValue - targetGauge.TargetRange / 2;
-            double valueInTermsOfTargetRange = (targetGauge.Value - startOfRange) / (endOfRange - startOfRange);
+            double span = endOfRange - startOfRange;
+            double valueInTermsOfTargetRange = span == 0
+                ? (targetGauge.Value < targetGauge.TargetValue ? 0 : targetGauge.Value > targetGauge.TargetValue ? 1 : 0.5)
+                : (targetGauge.Value - startOfRange) / span;
             targetGauge.myTrack.Value = valueInTermsOfTargetRange;
         }
 
