@@ -84,6 +84,12 @@ namespace Melmevo.WPF.Controls
                 stepChange = Tolerance / 2;
             }
 
+            //Nothing to step through when the ticks have no width
+            if (widthOfTolerance == 0)
+            {
+                return;
+            }
+
             //Set first line value as one step below TargetValue
             double currentValue = TargetValue - stepChange;
             //Set first line position as middle of range - width of tolerance / 2 as the second value in the range (- widthOfTolerance / 2)
@@ -159,8 +165,8 @@ namespace Melmevo.WPF.Controls
             //Check if value is greater than 1dp
             else if (Math.Abs(currentValue - (int)currentValue) >= 0.1)
             {
-                //Show value to 1dp
-                targetValueString = currentValue.ToString("0.0");
+                //Show value to at least 1dp and up to 3dp
+                targetValueString = currentValue.ToString("0.0##");
             }
             //Check if value is greater than 2dp
             else if (Math.Abs(currentValue - (int)currentValue) >= 0.01)
