@@ -21,7 +21,7 @@ namespace Melmevo.WPF.Controls
         {
             this.masterChannelGroupName = masterChannelGroupName;
             this.groups = groups;
-            // Groups may be null here, but BackgroundBrush and Groups assume a list.
+            // Groups may be null here; BackgroundBrush treats that as an empty list.
             this.groups?.ForEach(c => c.Parent = this);
         }
 
@@ -44,7 +44,7 @@ namespace Melmevo.WPF.Controls
             {
                 // Grey when every group is collapsed, including when the list is empty, since All
                 // returns true on an empty sequence.
-                return groups.All(c => !c.Expanded) ? new SolidColorBrush(Color.FromArgb(255, 175, 171, 171)) : Brushes.Transparent;
+                return (groups == null || groups.All(c => !c.Expanded)) ? new SolidColorBrush(Color.FromArgb(255, 175, 171, 171)) : Brushes.Transparent;
             }            
         }
 
