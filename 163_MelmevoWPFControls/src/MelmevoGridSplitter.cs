@@ -199,9 +199,9 @@ namespace Melmevo.WPF.Controls
                     // previous column has disappeared, expand to occupy new space
                     if (e.NewSize.Width < e.PreviousSize.Width)
                     {
-                        // A zero star weight releases the collapsed column's stored size while it
-                        // sits at its minimum.
-                        prevColumnDefinition.Width = new GridLength(0, GridUnitType.Star);
+                        // A zero size releases the collapsed column's stored size while it sits at
+                        // its minimum. A pixel column keeps its unit; any other becomes star.
+                        prevColumnDefinition.Width = new GridLength(0, prevColumnDefinition.Width.IsAbsolute ? GridUnitType.Pixel : GridUnitType.Star);
                     }
                     // previous column has re-appeared, restore size
                     else if (e.NewSize.Width > e.PreviousSize.Width)
@@ -224,7 +224,7 @@ namespace Melmevo.WPF.Controls
                     // next column has disappeared, expand to occupy new space
                     if (e.NewSize.Width < e.PreviousSize.Width)
                     {
-                        nextColumnDefinition.Width = new GridLength(0, GridUnitType.Star);
+                        nextColumnDefinition.Width = new GridLength(0, nextColumnDefinition.Width.IsAbsolute ? GridUnitType.Pixel : GridUnitType.Star);
                     }
                     // next column has re-appeared, restore size
                     else if (e.NewSize.Width > e.PreviousSize.Width)
@@ -250,7 +250,7 @@ namespace Melmevo.WPF.Controls
                     // previous row has disappeared, expand to occupy new space
                     if (e.NewSize.Height < e.PreviousSize.Height)
                     {
-                        prevRowDefinition.Height = new GridLength(0, GridUnitType.Star);
+                        prevRowDefinition.Height = new GridLength(0, prevRowDefinition.Height.IsAbsolute ? GridUnitType.Pixel : GridUnitType.Star);
                     }
                     // previous row has re-appeared, restore size
                     else if (e.NewSize.Height > e.PreviousSize.Height)
@@ -271,7 +271,7 @@ namespace Melmevo.WPF.Controls
                     // next row has disappeared, expand to occupy new space
                     if (e.NewSize.Height < e.PreviousSize.Height)
                     {
-                        nextRowDefinition.Height = new GridLength(0, GridUnitType.Star);
+                        nextRowDefinition.Height = new GridLength(0, nextRowDefinition.Height.IsAbsolute ? GridUnitType.Pixel : GridUnitType.Star);
                     }
                     // next row has re-appeared, restore size
                     else if (e.NewSize.Height > e.PreviousSize.Height)
