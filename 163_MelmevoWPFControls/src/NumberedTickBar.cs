@@ -57,14 +57,10 @@ namespace Melmevo.WPF.Controls
         protected override void OnRender(DrawingContext dc)
         {
             // TickFrequency and range are both used as divisors, so this assumes TickFrequency > 0
-            // and Maximum > Minimum. Example: 0..10 with frequency 2 gives 10/2+1 = 6, less 1 for
-            // an exact fit = 5, and the loop draws 6 labels: 0, 2, 4, 6, 8, 10.
+            // and Maximum > Minimum. Example: 0..10 with frequency 2 gives 10/2 = 5, and the loop
+            // draws 6 labels: 0, 2, 4, 6, 8, 10.
             double range = this.Maximum - this.Minimum;
-            int numValues = (int)(range / this.TickFrequency) + 1;
-            if (range % this.TickFrequency == 0)
-            {
-                numValues--;
-            }
+            int numValues = (int)(range / this.TickFrequency);
             // Labels are spread over the width minus 3 on the left and 8 on the right. Example:
             // width 200 gives 189, so with frequency 2 over range 10 the labels are 37.8 apart.
             double availableWidth = this.ActualWidth - leftOffset - rightOffset;
