@@ -156,7 +156,8 @@ namespace Melmevo.WPF.Controls
                 Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
 
                 // First tick after 100 ms, then every 100 ms until StopTimer disposes it. Starting
-                // again while already running replaces myTimer without disposing the old one.
+                // again while already running disposes the old timer before replacing it.
+                StopTimer();
                 myTimer = new Timer(TimerCallBack, null, 100, 100);
             }
             else
@@ -479,6 +480,11 @@ namespace Melmevo.WPF.Controls
 
         private void Draw()
         {
+            if (writeableBmp == null)
+            {
+                return;
+            }
+
             writeableBmp.Clear();
 
             // NaN in YAxisMinValue or YAxisMaxValue means "scale to the data"; any other value
@@ -521,7 +527,8 @@ namespace Melmevo.WPF.Controls
                         // drops only the 0.
                         while (points.Count > 1 && latestPt.Value.X - firstPoint.X > XMaxRange)
                         {
-                            points.TryDequeue(out firstPoint);
+                            points.TryDequeue(out _);
+                            points.TryPeek(out firstPoint);
                         }
                     }
                 }
