@@ -120,9 +120,9 @@ namespace Melmevo.WPF.Controls
                 return this.minY;
             }
 
-            // Enumerable.Min throws InvalidOperationException on an empty sequence. This happens
-            // after a dequeue has emptied the queue.
-            return this._queue.Min(c => c.y);
+            // An empty queue after a dequeue reports double.MaxValue here and double.MinValue
+            // from MaxY.
+            return this._queue.Select(c => c.y).DefaultIfEmpty(double.MaxValue).Min();
         }
 
         public double MaxY()
@@ -132,7 +132,7 @@ namespace Melmevo.WPF.Controls
                 return this.maxY;
             }
 
-            return this._queue.Max(c => c.y);
+            return this._queue.Select(c => c.y).DefaultIfEmpty(double.MinValue).Max();
         }
 
         public IEnumerator<(double X, double Y, string key)> GetEnumerator()
