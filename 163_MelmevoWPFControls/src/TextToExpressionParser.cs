@@ -111,13 +111,15 @@ namespace Melmevo.WPF.Controls
         /// <returns></returns>
         public ExpressionElement GetFirstElementFromText(string text, out int textStartIndex)
         {
-            // The culture switch below is restored on both return paths; an exception before them
-            // leaves InvariantCulture set on this thread.
+            // The culture switch below is restored on every exit, including when an exception is
+            // thrown.
             text = text.GetTextAsDefaultCulture();
 
             //This ensures when evaluated, any numbers i.e. 123.4 are converted using the '.' deciamal separator.
             System.Globalization.CultureInfo oldCulture = new CultureInfo(CultureInfo.CurrentCulture.Name);
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            try
+            {
             
 
             textStartIndex = text.Length;
@@ -172,8 +174,12 @@ namespace Melmevo.WPF.Controls
 
             result = GetElementFromTextAtGivenIndex(text, textStartIndex, elementMode, elementType);
 
-            System.Globalization.CultureInfo.CurrentCulture = oldCulture;
             return result;
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = oldCulture;
+            }
         }
 
         /// <summary>
