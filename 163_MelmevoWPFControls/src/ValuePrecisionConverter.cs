@@ -103,9 +103,9 @@ namespace Melmevo.WPF.Controls
             }
 
             double doubleValue;
-            // Parsing uses the current culture, matching how Convert formats with the binding
+            // Parsing uses the binding culture, matching how Convert formats with the binding
             // culture.
-            if (!Double.TryParse(stringValue, out doubleValue))
+            if (!Double.TryParse(stringValue, NumberStyles.Float | NumberStyles.AllowThousands, culture, out doubleValue))
             {
                 return new object[] { Double.NaN, precision, numeralSystem, numericSpinner };
             }
