@@ -860,6 +860,10 @@ namespace Melmevo.WPF.Controls
 							shell.Selected -= shell_Selected;
 							shell.UnSelected -= shell_UnSelected;
 							myCanvas.Children.Remove(myCanvas.Children[i]);
+							if (SelectedGauge == dataType)
+							{
+								SetValue(SelectedGaugeProperty, null);
+							}
 						}
 					}
 				}
