@@ -179,8 +179,15 @@ namespace ObraLix.Update
 
             if (!isValid)
             {
-                // With no matching module definition, the message stays empty and a mismatch is
-                // not reported.
+                // With no matching module definition, a shorter message without the found unit's
+                // name is reported.
+                returnedMessage = string.Format("{1}{0}{0}{2} {3} - {4} 0x{5}",
+                    Environment.NewLine,
+                    Resources.IncorrectUnitTypeFound,
+                    Resources.UpdateFileFor,
+                    upgradeFileInfo.Module.UserFriendlyName,
+                    Resources.subtype,
+                    ((byte)upgradeFileInfo.SubType).ToString("X2"));
                 foreach (ModuleDefinition mod in Modules.List.Where(m => m.UnitType == connectedUnit.UnitType))
                 {
                     returnedMessage = string.Format("{1}{0}{0}{2} {3} - {4} 0x{5}{0}{6} {7} - {4} 0x{8}",
