@@ -250,11 +250,17 @@ namespace VTSWifiDataCollector
             LocalDateTime = TimeZone.CurrentTimeZone.ToLocalTime(converted);
             int seconds = 0;
             string fileName = GetFileName(this.LocalDateTime, seconds, drabetixData, filenameFormat, vinNumber);
+            string firstFileName = fileName;
             // The file name is bumped by one second until it is unused, for example 10:15:00 then
-            // 10:15:01. This only changes the name if the pattern contains a time token.
+            // 10:15:01. When the pattern gives the first name again, the second count is appended
+            // to that name instead.
             while (File.Exists(Path.Combine(folder, fileName)))
             {
                 fileName = GetFileName(this.LocalDateTime, ++seconds, drabetixData, filenameFormat, vinNumber);
+                if (string.Equals(fileName, firstFileName))
+                {
+                    fileName = Path.GetFileNameWithoutExtension(firstFileName) + " (" + seconds + ")" + Path.GetExtension(firstFileName);
+                }
             }
 
             return System.IO.Path.Combine(folder, fileName);
