@@ -50,14 +50,16 @@ namespace VTSWifiDataCollector
                 {
                     var index = 0;
                     var tsvFile = GetFileName(index);
+                    var baseFile = tsvFile;
                     var filePath = Path.Combine(outputFolder, tsvFile);
-                    // Each retry feeds index into GetFileName as extra seconds, so a clash only
-                    // resolves if the pattern holds a time placeholder; a pattern with none keeps
-                    // producing the same name.
+                    // Each retry feeds index into GetFileName as extra seconds; when that yields
+                    // the first name again, the index is added to the name to keep it unique.
                     while (File.Exists(filePath))
                     {
                         index++;
                         tsvFile = GetFileName(index);
+                        if (tsvFile == baseFile)
+                            tsvFile = string.Format(FileName, baseFile.Substring(0, baseFile.Length - 4), "_" + index, ".tsv");
                         filePath = Path.Combine(outputFolder, tsvFile);
                     }
                     // FileMode.Create is used only after the existence check, so it does not
@@ -243,10 +245,12 @@ namespace VTSWifiDataCollector
 
         /// <summary>
         /// Converts each comma-separated item ending in "m/s" to km/h with two decimals and three
-        /// integer digits, e.g. "5m/s" gives "018.00km/h". A null argument throws here.
+        /// integer digits, e.g. "5m/s" gives "018.00km/h". A null argument returns null.
         /// </summary>
         internal string ValueFormat(string data)
         {
+            if (data == null)
+                return null;
             var values = data.Split(',');
             for (var i = 0; i < values.Length; i++)
             {
