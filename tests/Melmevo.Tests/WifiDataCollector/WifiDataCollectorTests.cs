@@ -88,6 +88,23 @@ namespace Melmevo.Tests.WifiDataCollector
         }
 
         [Fact]
+        public void ReportsSavedTwiceUnderANameWithoutTime_GetANewNameAndTheSecondNeedsNoCentreline()
+        {
+            var writer = new CsvFileWriter();
+            var saves = System.Threading.Tasks.Task.Run(() =>
+            {
+                writer.Save(Message, folder, "{VIN}", new DrabetixData());
+                writer.Save(Message, folder, "{VIN}", new DrabetixData());
+                new TsvFileWriter(Message, folder, "{VIN}", new DrabetixData()).Save();
+                new TsvFileWriter(Message.Substring(0, Message.IndexOf(":CENTRELINE")), folder, "{VIN}", new DrabetixData()).Save();
+            });
+
+            Assert.True(saves.Wait(10000));
+            Assert.Equal(2, Directory.GetFiles(folder, "*.CSV").Length);
+            Assert.Equal(2, Directory.GetFiles(folder, "*.tsv").Length);
+        }
+
+        [Fact]
         public void CsvFileWriter_GpsSectionsWithoutValues_RefusesWithMessageAndWritesNothing()
         {
             var error = Assert.Throws<ArgumentException>(() => new CsvFileWriter().Save("JT1,x:GPSTIME:GPSDATE:VDMS,2.1", folder, "{VIN}", new DrabetixData()));
