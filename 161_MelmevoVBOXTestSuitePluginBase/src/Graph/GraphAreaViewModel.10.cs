@@ -475,8 +475,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                     {
                                         graphDataUsed.Add(dataSeries);
                                     }
-                                    GraphData = null;
-                                    GraphData = graphData;
+                                    var data = graphData;
+                                    graphData = null;
+                                    Melmevo.Utilities.Extensions.Raise(this.PropertyChanged, this, nameof(GraphData), false);
+                                    graphData = data;
+                                    Melmevo.Utilities.Extensions.Raise(this.PropertyChanged, this, nameof(GraphData), false);
                                 }
                             }
                         }
