@@ -129,8 +129,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 // out flags stay false. For a session starting after 0, the lower
                                 // bound is clamped to start, the upper bound stays null and no
                                 // region is added.
-                                var pTime = elapsedTimeToUTCdict.Count == 0 ? 0 : GetUtcTimeFromElapsedTime(elapsedTimeToUTCdict, markerCursorValue1.Value, out IsPopupTimeMatchWithSessionStart, out IsPopupTimeMatchWithSessionEnd);
-                                var pTime1 = elapsedTimeToUTCdict.Count == 0 ? 0 : GetUtcTimeFromElapsedTime(elapsedTimeToUTCdict, markerCursorValue2.Value, out IsPopupTimeMatchWithSessionStart1, out IsPopupTimeMatchWithSessionEnd1);
+                                var pTime = elapsedTimeToUTCdict.Count == 0 ? 0 : GetUtcTimeFromElapsedTime(elapsedTimeToUTCdict, Math.Min(markerCursorValue1.Value, markerCursorValue2.Value), out IsPopupTimeMatchWithSessionStart, out IsPopupTimeMatchWithSessionEnd);
+                                var pTime1 = elapsedTimeToUTCdict.Count == 0 ? 0 : GetUtcTimeFromElapsedTime(elapsedTimeToUTCdict, Math.Max(markerCursorValue1.Value, markerCursorValue2.Value), out IsPopupTimeMatchWithSessionStart1, out IsPopupTimeMatchWithSessionEnd1);
 
                                 SessionBase session = s;
                                 double? selectedMarkLowerBound = null;
