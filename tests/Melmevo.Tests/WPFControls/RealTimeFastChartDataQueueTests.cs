@@ -28,6 +28,17 @@ namespace Melmevo.Tests.WPFControls
         }
 
         [Fact]
+        public void QueueEmptiedByDequeuesReportsNoValueRange()
+        {
+            // Once dequeued to empty, the range reads as that of a queue never filled.
+            var queue = NewQueue();
+            queue.Enqueue((0, 5, "speed"));
+            queue.TryDequeue(out _);
+            Assert.Equal(double.MaxValue, queue.MinY());
+            Assert.Equal(double.MinValue, queue.MaxY());
+        }
+
+        [Fact]
         public void SampleEarlierThanTheLastStartsTheChartAgain()
         {
             var queue = NewQueue();
