@@ -2409,7 +2409,10 @@ namespace Melmevo.WPF.Controls
                 // dispatcher.
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    currentArrowControl.Tag = true;
+                    if (currentArrowControl != null)
+                    {
+                        currentArrowControl.Tag = true;
+                    }
                 }));
             }
         }
