@@ -173,7 +173,7 @@ public static class ChannelsRecordADASExtensions
 
             // Entrance points also lower the nearest distance, but the nearest-side channel above
             // is written before they are considered.
-            if (entrancePoints != null && entrancePoints.Any())
+            if (entrancePoints != null && entrancePoints.Any() && record.GetLocationGeodetic() != null)
             {
                 foreach (var entrancePoint in entrancePoints.Where(e => !e.Empty))
                 {
