@@ -148,7 +148,7 @@ namespace Melmevo.Libraries.Adas
                     }
                 }
 
-                if (entrancePoints != null && entrancePoints.Any())
+                if (entrancePoints != null && entrancePoints.Any() && sample.GetLocationGeodetic().HasValue)
                 {
                     foreach (SimpleEntrancePoint e in entrancePoints.Where(e => !e.Empty))
                     {
