@@ -38,5 +38,38 @@ namespace Melmevo.Tests.SetupUI.CAN02
             Assert.Equal(0, written[517 + 2]);
             Assert.Equal(40, BitConverter.ToUInt16(written, 260));
         }
+
+        [Fact]
+        public void ChoosingTheCustomRateBeforeAnyCustomTiming_GivesTheDefaultCustomTiming()
+        {
+            // the module data at 517: the 500 kbit/s timing bytes 129 and 50
+            var settings = new byte[4096];
+            settings[517] = 129;
+            settings[517 + 1] = 50;
+            var viewModel = new ViewModel(ConnectedUnit.Read(0x23, (char)0x30, settings));
+            Assert.Equal(DefaultBaudRate.Baud500, viewModel.BaudRate);
+
+            viewModel.BaudRate = DefaultBaudRate.Custom;
+
+            Assert.Equal(DefaultBaudRate.Custom, viewModel.BaudRate);
+            byte[] written = viewModel.GetEepromDataAsByteList().ToArray();
+            Assert.Equal(0, written[517]);
+            Assert.Equal(118, written[517 + 1]);
+        }
+
+        [Fact]
+        public void AnExtendedVehicleSignalKeepsItsExtendedFlagWhenWrittenBack()
+        {
+            // the first vehicle slot's identifier at 272 (bit 31: extended), the first channel's
+            // status at 640 + 22 (bit 128: in use)
+            var settings = new byte[4096];
+            BitConverter.GetBytes(0x80000123u).CopyTo(settings, 272);
+            settings[640 + 22] = 128;
+            var viewModel = new ViewModel(ConnectedUnit.Read(0x23, (char)0x30, settings));
+            Assert.True(Assert.Single(viewModel.VehicleCAN).IsExtended);
+
+            byte[] written = viewModel.GetEepromDataAsByteList().ToArray();
+            Assert.Equal(0x80000123u, BitConverter.ToUInt32(written, 272));
+        }
     }
 }
