@@ -1,6 +1,12 @@
+using System;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
+using Melmevo.SessionManager;
 using Melmevo.TestConditions;
 using Melmevo.VBOXTestSuite.IIHSFCPTest;
 using Melmevo.VBOXTestSuite.PluginBase;
@@ -85,6 +91,41 @@ namespace Melmevo.Tests.TestSuitePlugins.IIHSFCPTest
         public void NoRunStartsWithTheYawDifferenceOutsideTheBand()
         {
             Assert.Empty(Run(12).Results);
+        }
+
+        [Fact]
+        public async Task ARecordAfterARestartIsTakenOnlyOnceTheNextScanStarts()
+        {
+            // 10 Hz, standing, the target's lateral range (LatRtg-st1) logged on each record.
+            string path = Path.Combine(Path.GetTempPath(), "IIHSFCPRestart_" + Guid.NewGuid().ToString("N") + ".vbo");
+            var text = "File created on 14/12/2026 @ 10:00:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nLatRtg-st1\r\n\r\n" +
+                "[channel units]\r\n\r\n\r\n\r\n\r\n\r\nm\r\n\r\n[column names]\r\nsats time lat long velocity LatRtg-st1\r\n\r\n[data]\r\n" +
+                string.Concat(Enumerable.Range(0, 5).Select(i => $"008 100000.{i}0 +03119.09973 +00058.49637 000.000 0.{i}0\r\n"));
+            File.WriteAllText(path, text);
+            try
+            {
+                var session = await VboRun.OpenAsync(path);
+                var plugin = VboRun.NewTest(new IIHSFCPTestViewModel());
+                var service = plugin.GetService();
+                MethodInfo scanInitiated = typeof(PluginServiceBase).GetMethod("OnSessionScanInitiated", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(PluginViewModelBase), typeof(SessionBase) }, null);
+                MethodInfo preProcess = typeof(PluginServiceBase).GetMethod("OnRecordReceivedPreProcess", BindingFlags.NonPublic | BindingFlags.Instance);
+                var records = session.GetAllRecords().ToList();
+
+                // The scan starts and takes a record; the test is restarted (its configuration
+                // changed) and a record arrives before the next scan starts.
+                scanInitiated.Invoke(service, new object[] { plugin, session });
+                preProcess.Invoke(service, new object[] { plugin, session, records[0] });
+                service.OnRestart(plugin);
+                Assert.Null(Record.Exception(() => preProcess.Invoke(service, new object[] { plugin, session, records[1] })));
+
+                // The next scan takes the records again.
+                scanInitiated.Invoke(service, new object[] { plugin, session });
+                Assert.Null(Record.Exception(() => preProcess.Invoke(service, new object[] { plugin, session, records[2] })));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
