@@ -317,7 +317,7 @@ namespace Melmevo.SessionManager
                 List<double> keysList;
                 try
                 {
-                    keysList = storage.Samples.Keys.ToList();
+                    keysList = storage.Samples.Keys.OrderBy(k => k).ToList();
                 }
                 finally
                 {
@@ -704,7 +704,7 @@ namespace Melmevo.SessionManager
             {
                 var standardChannel = storage.StandardChannel2List[schdx];
                 int sckdx = storage.StandardChannel2Keys[standardChannel];
-                value = data[sckdx];
+                value = sckdx < data.Count ? data[sckdx] : 0;
                 standardChannels.Channels.Add(new MelmevoChannel(string.Empty, value, standardChannel));
             }
 
@@ -729,7 +729,7 @@ namespace Melmevo.SessionManager
                     ChannelStorageInformation ci = new ChannelStorageInformation();
                     storage.ChannelList.TryGetValue(index, out ci);
 
-                    value = data[index];
+                    value = index < data.Count ? data[index] : 0;
                     if (isexportedchannel)
                     {
                         if (applyPrefixToExportedChannels)
@@ -1202,9 +1202,12 @@ namespace Melmevo.SessionManager
                             if (chnlval < 0) chnlval = 0;
                             chnl.Value = chnlval;
                         }
-                        // Values are written only when their slot lines up with the list so far. A
-                        // slot beyond the current length is skipped here, unlike the
-                        // calculated-channel loop, which pads with zeros.
+                        // The list is padded with zeros up to the slot, as in the calculated-channel
+                        // loop, so the value lands at its index.
+                        while (index > incomingSample.Count)
+                        {
+                            incomingSample.Add(0);
+                        }
                         if (index == incomingSample.Count)
                         {
                             incomingSample.Add(chnlval);
@@ -1297,6 +1300,10 @@ namespace Melmevo.SessionManager
                         storage.ChannelList.Add(index, new ChannelStorageInformation { ChannelName = chnl.Name, Units = chnl.Units, IsCalculated = chnl.IsCalculatedChannel() });
                     }
 
+                    while (index > incomingSample.Count)
+                    {
+                        incomingSample.Add(0);
+                    }
                     if (index == incomingSample.Count)
                     {
                         incomingSample.Add(chnl.Value);
