@@ -70,5 +70,20 @@ namespace Melmevo.Tests.TestSuitePlugins.CustomTest
             Assert.Equal(3.0, (double)run.Time.Value, 2);
             Assert.Equal(41.67, (double)run.Distance.Value, 1);
         }
+
+        [Fact]
+        public void FilterMenuOfAnEmptyCellOffersEqualToAndContains()
+        {
+            // A run whose time is not known yet: its Time cell in the results grid is empty.
+            var plugin = VboRun.NewTest(new CustomTestViewModel());
+            var area = new ResultGridAreaViewModel<CustomTestResult, CustomTestLineResult>(plugin, null);
+            var run = new CustomTestResult { Parent = area };
+            var time = area.GridColumns.Single(c => c.BindingPropertyName == nameof(CustomTestResult.Time));
+
+            // The cell's menu, as the grid builds it when the cell is right-clicked.
+            var items = new GridCellDetail(area, run, time).Items;
+
+            Assert.Equal(new[] { GridCellDetail.FilterCondition.EqualTo, GridCellDetail.FilterCondition.Contains }, items.Select(i => i.CommandParam).ToArray());
+        }
     }
 }
