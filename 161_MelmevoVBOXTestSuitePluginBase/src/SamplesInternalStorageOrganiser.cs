@@ -297,8 +297,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <returns>sample details at all times in the range requested</returns>
         public IEnumerable<Sample> GetSamplesInRange(double startTimeIncludingDay, double endTimeIncludingDay)
         {
-            // The early break assumes keys enumerate in ascending time. Samples are added in
-            // increasing time, and only removals could disturb that order.
+            // The keys are sorted, so the early break holds even after removals.
             List<double> keys = this.samples.Keys.OrderBy(k => k).ToList();
             foreach (double key in keys)
             {
