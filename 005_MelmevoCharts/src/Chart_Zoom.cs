@@ -190,7 +190,7 @@ public partial class Chart
         }
 
         // Specified double.MaxValue to be a special ratio, such that an axis which is bound to a property of DataSeriesCollection, will be
-        // defaulted to its parent DataSeriesCollection.DefaultRangeY. See CR #24342.
+        // defaulted to its parent DataSeriesCollection.DefaultRangeY.
         if (axis.DataContext as DataSeriesCollection != null
             && args.Ratio == double.MaxValue 
             && double.IsNaN(args.Location.X) 

@@ -248,7 +248,7 @@ namespace VBOXTestSuite
         }
 
 
-        private void RenderBugWorkAroundForTouchDevice(object state)  //Addressing rendering problem for some touch PCs (e.g. Fujitsu) - See Defect 26574
+        private void RenderBugWorkAroundForTouchDevice(object state)  //Addressing rendering problem for some touch PCs (e.g. Fujitsu)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -1280,7 +1280,7 @@ namespace VBOXTestSuite
                 e.Handled = true;   //Used for Keyboard Shortcuts in native Ribbon Controls via the Alt Key (See keytips), We supress the visual for now, as it distracts user (defect 33327).
             }
 
-            //Implement some key handling across the application, making sure for certain keys we are not in "text editing mode" - defect 39566
+            //Implement some key handling across the application, making sure for certain keys we are not in "text editing mode"
             if (e.OriginalSource.GetType() == typeof(System.Windows.Controls.TextBox) ||
                 e.OriginalSource.GetType().IsSubclassOf(typeof(System.Windows.Controls.TextBox)))
             {

@@ -1652,11 +1652,11 @@ namespace Melmevo.TestConditions
                         {
                             channel = data.StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
 
-                            // This check is because of Issue 158 we need to handle the case whereby the vehicle is far away and the channel calculates 0 for the speed
+                            // This check is because we need to handle the case whereby the vehicle is far away and the channel calculates 0 for the speed
                             // incorrectly then when it starts moving the move move is identified wrong and will not trigger. 
                             if (Value == SpeedConstants.MinimumGpsSpeedKilometresPerHour && !double.IsNaN(oldTime) && sampleRateHz != 0)
                             {
-                                // Issue 159 Need to limit the timespan which we get this to prevent it triggering for odd samples
+                                // Need to limit the timespan which we get this to prevent it triggering for odd samples
                                 if (Maths.Compare(time - oldTime, 1 / sampleRateHz) != ValueIs.Equal)
                                 {
                                     oldTime = time;

@@ -11,7 +11,7 @@ namespace Melmevo.FileRoutines
     /// <summary>
     /// Provides functionality for saving a CAN Signals to a Databases File
     /// </summary>
-    /// <remarks>Task 1086: New Class to Save CanSignals to a CAN Database File.</remarks>
+    /// <remarks>New Class to Save CanSignals to a CAN Database File.</remarks>
     internal class SaveCanDataBase : FileBase
     {
         #region Private Methods
@@ -22,7 +22,7 @@ namespace Melmevo.FileRoutines
         /// <param name="signals">Signals for the File</param>
         /// <param name="fileName">File name to save as</param>
         /// <param name="saveComplete">Action called when the file has been saved</param>
-        /// <remarks>Task 1089: Create New SaveCanFile Class for Saving CAN Signal Databases Files</remarks>
+        /// <remarks>Create New SaveCanFile Class for Saving CAN Signal Databases Files</remarks>
         internal void SaveDbcAsync(Collection<CanFullSignal> signals, string fileName, Action<string> saveComplete)
         {
             BackgroundWorker bgw = new BackgroundWorker();

@@ -340,7 +340,7 @@ internal class MainViewModel : ScenarioEditorViewModel
 
     #region Commands
 
-    // Real time simulation mode switch still allow to work with ribbon -> #113
+    // Real time simulation mode switch still allow to work with ribbon
     private bool CanCloseScenario(object param) => this.IsEnabled;
 
     private bool CanOpenScenario(object param) => this.IsEnabled;

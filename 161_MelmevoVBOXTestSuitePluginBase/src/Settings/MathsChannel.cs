@@ -357,7 +357,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                 {
                     elementsUsed = value;
                     PropertyChanged.Raise(this, "ElementsUsed");
-                    //Issue 28748 Sometimes the StorageOut context is not set after deserialization and hence the session channel can't be found -so reset these collections.
+                    //Sometimes the StorageOut context is not set after deserialization and hence the session channel can't be found -so reset these collections.
                     sameGroupElements = null;
                     differentGroupElements = null;
                     differentGroupElementChannels = null;
@@ -366,7 +366,6 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
         }
 
         private bool readyForCalculation;
-        //Issue 33056
         internal bool ReadyForCalculation
         {
             get { return readyForCalculation; }
@@ -453,14 +452,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 
 
         private List<string> calculatedForSessions;
-        //Issue 27816
         internal List<string> CalculatedForSessions
         {
             get { return calculatedForSessions; }
         }
 
         private bool requireChannelRequery;
-        //Issue 33056
         internal bool RequireChannelRequery
         {
             get { return requireChannelRequery; }
@@ -472,7 +469,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                     // Only the change to true empties the session list. Setting false keeps it.
                     if (requireChannelRequery)
                     {
-                        //Issue 27816 When the sessions are swapped, the session channels need to be re-fetched for the session.
+                        //When the sessions are swapped, the session channels need to be re-fetched for the session.
                         calculatedForSessions.Clear();
                     }
                 }
@@ -501,7 +498,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                                                                                                                                                                                               ChannelsRecord integratedRecord,
                                                                                                                                                                                               VbbSession session, PluginViewModelBase plugin)
         {
-            //Issue 28423 Performance improvement - single GetClosestRecord with all element values being retrieved.
+            //Performance improvement - single GetClosestRecord with all element values being retrieved.
             if (elementChannels.Count > 0)
             {
                 // Other groups are sampled at their own times, so their values are looked up at
@@ -661,7 +658,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
             var channelValues = new Dictionary<string, double>();
             if (expressionEval != null)
             {
-                //Issue 28423 Improvement - Single record retrieval for both elements with or without different group ids.
+                //Improvement - Single record retrieval for both elements with or without different group ids.
                 var elementValueList = this.GetChannelValueFromElement(plugin, SameGroupElements, record, previousRecord, accumulatedRecord, integratedRecord);
                 var vbbsession = session as VbbSession;
                 if (vbbsession != null)
@@ -815,7 +812,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
                         sessionChannel = session.AvailableSessionLevelChannels.Find(c => c.ToMelmevoChannel().ToMathematicalExpressionFriendlyString() == element.ExpressionFriendlyName);
                     }
                     // Sessions other than VbbSession always use the GPS group identifier here.
-                    int groupid = session is VbbSession && sessionChannel != null ? sessionChannel.GroupId : MelmevoDataFile.VbbFile.GpsGroupIdentifier;//Issue 31258 cover video session.
+                    int groupid = session is VbbSession && sessionChannel != null ? sessionChannel.GroupId : MelmevoDataFile.VbbFile.GpsGroupIdentifier;//cover video session.
                     MelmevoChannel channel = sessionChannel?.ToMelmevoChannel();
                     string contextid = null;
                     if (channel == null && element.GetChannelInExpression().IsOtherPluginChannel())
