@@ -74,8 +74,7 @@ namespace Melmevo.Maths
         public override double GetY(double X)
         {
             // Coefficients are read in the order of CoEfficientsUsed: c1, c2, c3, c4.
-            double y = FinalCoefficientValues[0] + FinalCoefficientValues[1] * Tanh(FinalCoefficientValues[2] + FinalCoefficientValues[3] * X);
-            return y;
+            return FinalCoefficientValues[0] + FinalCoefficientValues[1] * Tanh(FinalCoefficientValues[2] + FinalCoefficientValues[3] * X);
         }
     }
 }

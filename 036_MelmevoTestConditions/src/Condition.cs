@@ -69,8 +69,7 @@ namespace Melmevo.TestConditions
 
                 // Joins child descriptions with the current culture's list separator, so the
                 // resulting text depends on locale.
-                string description = String.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, descriptions);
-                return description;
+                return String.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, descriptions);
             }
         }
 

@@ -27,8 +27,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
 
             // CRLF is listed first so that it counts as a single break. Empty text gives one empty
             // item.
-            string[] items = Regex.Split(text, "\r\n|\r|\n");
-            return items;
+            return Regex.Split(text, "\r\n|\r|\n");
         }
 
         /// <summary>

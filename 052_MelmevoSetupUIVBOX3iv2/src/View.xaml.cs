@@ -394,8 +394,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
 
             Window owner = null;
                 
-            var result = UserPromptWindow.ShowDialog(userPromptControl, title, owner, initializeAction);
-            return result;
+            return UserPromptWindow.ShowDialog(userPromptControl, title, owner, initializeAction);
         }
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)

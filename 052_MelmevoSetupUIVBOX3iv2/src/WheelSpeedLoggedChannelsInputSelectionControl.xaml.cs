@@ -127,8 +127,7 @@ namespace Melmevo.SetupUI.VBOX3iv2
                     }
                 }
             }
-            ChannelInfo_t info = new Melmevo.VBox.Setup.Eeprom.ChannelInfo_t() { ModuleId = moduleId, Index = index };
-            return info;
+            return new Melmevo.VBox.Setup.Eeprom.ChannelInfo_t() { ModuleId = moduleId, Index = index };
         }
 
         /// <summary>

@@ -169,8 +169,7 @@ namespace Melmevo.VBox.Setup
         protected internal override bool CanLoadSettings(object param)
         {
             // The limit shrinks as more VBox targets are in use, since both kinds share one total.
-            bool result = this.SurveyedTargets.Count < this.MaximumTargetsAllowed;
-            return result;
+            return this.SurveyedTargets.Count < this.MaximumTargetsAllowed;
         }
 
         /// <summary>
@@ -182,8 +181,7 @@ namespace Melmevo.VBox.Setup
         {
             // Only the last target's heading is checked, because a target can be added only after
             // the one before it has a heading.
-            bool result = this.SurveyedTargets.Count > 0 && this.SurveyedTargets[this.SurveyedTargets.Count - 1].HeadingSet;
-            return result;
+            return this.SurveyedTargets.Count > 0 && this.SurveyedTargets[this.SurveyedTargets.Count - 1].HeadingSet;
         }
 
         /// <summary>

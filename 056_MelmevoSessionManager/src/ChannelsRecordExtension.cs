@@ -567,8 +567,7 @@ namespace Melmevo.SessionManager
                 }
             }
 
-            var sample = new Sample(standardChannelsBlock, calculatedChannelsBlock, canChannelsBlock);
-            return sample;
+            return new Sample(standardChannelsBlock, calculatedChannelsBlock, canChannelsBlock);
         }
 
         /// <summary>

@@ -54,8 +54,7 @@ namespace Melmevo.SessionManager
                 utctime = utctime.Substring(0, utctime.Length - 1);
                 utctime = utctime.Replace(":", "");
                 string filename = filenamewithoutExtension + "_" + utctime + ".WAV";
-                string fullpath = Path.Combine(directory, filename);
-                return fullpath;
+                return Path.Combine(directory, filename);
             }
         }
     }

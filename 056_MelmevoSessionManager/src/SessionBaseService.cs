@@ -124,8 +124,7 @@ namespace Melmevo.SessionManager
                 // which rounds to 4, so the 4th smallest distance is returned.
                 int countRequired = (int)Math.Round(orderedDistances.Count * percentage / 100, 0);
                 var inRangeDistances = orderedDistances.Select((c, index) => (c, index)).TakeWhile(d => d.index < countRequired).Select(e => e.c).ToList();
-                var res = inRangeDistances.LastOrDefault();
-                return res;
+                return inRangeDistances.LastOrDefault();
             }
             return 0;
         }

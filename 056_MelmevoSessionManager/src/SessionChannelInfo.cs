@@ -673,8 +673,7 @@ namespace Melmevo.SessionManager
             string fullid = sbgroup.ToString() + sbidinchannel.ToString();
             try
             {
-                UInt16 identifer = UInt16.Parse(fullid, System.Globalization.NumberStyles.HexNumber);
-                return identifer;
+                return UInt16.Parse(fullid, System.Globalization.NumberStyles.HexNumber);
             }
             catch { }
             return 0;

@@ -1221,8 +1221,7 @@ namespace Melmevo.WPF.Controls.CAN
                 }
 
                 // Value will be LSB first so read in a LSB-First order to get proper byte order.
-                ulong value = BitConverter.ToUInt64(bytes, 0);
-                return value;
+                return BitConverter.ToUInt64(bytes, 0);
             }
             catch
             {

@@ -46,8 +46,7 @@ namespace Melmevo.SetupUI.VBOX4
             }
             // Null when there is no GNSS module or none of its channels is always sent; the
             // message above then ends after the line break.
-            var returnString = channelList.Count > 0 ? string.Join(", ", channelList) + "." : null;
-            return returnString;
+            return channelList.Count > 0 ? string.Join(", ", channelList) + "." : null;
         }
     }
 }

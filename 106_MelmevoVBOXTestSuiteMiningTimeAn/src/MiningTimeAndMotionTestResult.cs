@@ -97,8 +97,7 @@ namespace Melmevo.VBOXTestSuite.MiningTimeAndMotion
                 {
                     // The value is wrapped as TimeAlwaysInMinutes so these columns format the same
                     // way as QueueTime. If keys are duplicated, Find returns the first match.
-                    TimeAlwaysInMinutes duration = new TimeAlwaysInMinutes(SpeedLimitValues.Find(k => string.Equals(k.Key, propertyName)).Value);
-                    return duration;
+                    return new TimeAlwaysInMinutes(SpeedLimitValues.Find(k => string.Equals(k.Key, propertyName)).Value);
                 }
             }
 

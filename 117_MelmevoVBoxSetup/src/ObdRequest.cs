@@ -398,8 +398,7 @@ namespace Melmevo.VBox.Setup
                 }
             }
 
-            byte[] temp = returnData.ToArray();
-            return temp;
+            return returnData.ToArray();
         }
     }
 }

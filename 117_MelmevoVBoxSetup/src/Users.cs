@@ -425,8 +425,7 @@ namespace Melmevo.VBox.Setup
                 }
             }
 
-            var userDefinitions = tempData.ToArray();
-            return userDefinitions;
+            return tempData.ToArray();
         }
     }
 }

@@ -553,8 +553,7 @@ namespace Melmevo.VBox.Setup
                     collection.Add(magic);
             }
 
-            var data = collection.ToArray();
-            return data;
+            return collection.ToArray();
         }
 
         private RequestDefinition SetRequestTest(ushort testIndex, ObservableCollection<BroadcastRequestDefinition> broadcastRequests, ObservableCollection<ObdRequestDefinition> obdRequests)

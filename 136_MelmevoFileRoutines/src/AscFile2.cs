@@ -546,8 +546,7 @@ namespace Melmevo.FileRoutines
                 // with atTime 1.05, gives fraction 0.25 and result 12.5. A time outside the pair
                 // gives a fraction outside 0 to 1, which extrapolates.
                 var fraction = (atTime - previousTime) / (time - previousTime);
-                var atResult = firstDataValue.Value + (secondDataValue.Value - firstDataValue.Value) * fraction;
-                return atResult;
+                return firstDataValue.Value + (secondDataValue.Value - firstDataValue.Value) * fraction;
             }
         }
 
@@ -718,8 +717,7 @@ namespace Melmevo.FileRoutines
                 // Example: 10 at 2.0 and 30 at 2.1, with atValue 15, gives fraction 0.25 and time
                 // 2.025.
                 var fractionAtValue = (atValue - firstDataValue.Value) / (secondDataValue.Value - firstDataValue.Value);
-                var timeAtValue = previousTime + ((time - previousTime) * (fractionAtValue));
-                return timeAtValue;
+                return previousTime + ((time - previousTime) * (fractionAtValue));
             }
         }
 

@@ -446,7 +446,6 @@ internal sealed class ApexSection : Section
         var firstSecond = d.CrossProduct(ref b).Magnitude() * this.inverseArea;
         var firstThird = b.CrossProduct(ref c).Magnitude() * this.inverseArea;
 
-        var nextMultiple = firstFirst * from + firstSecond * apex + firstThird * to;
-        return nextMultiple;
+        return firstFirst * from + firstSecond * apex + firstThird * to;
     }
 }

@@ -533,8 +533,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             }
 
             {
-                PositionsChangedEventArgs positions = new PositionsChangedEventArgs(changedPositions, false, false);
-                return positions;
+                return new PositionsChangedEventArgs(changedPositions, false, false);
             }
         }
 

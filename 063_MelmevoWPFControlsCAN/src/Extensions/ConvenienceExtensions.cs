@@ -43,8 +43,7 @@ public static class ConvenienceExtensions
         Signal.GetAvailableUnits(signal);
         // The result is always marked as encrypted and carries the package signal's EncryptedData.
         // Its name is the package signal's Type.
-        var fdFullSignal = new CanFdFullSignal(signal.DataFrame, signal.DataSignal) { Name = signal.Type, EncryptedData = signal.EncryptedData, IsEncrypted = true, AvailableScaledUnits = signal.AvailableUnits, IdFormat = signal.IdFormat };
-        return fdFullSignal;
+        return new CanFdFullSignal(signal.DataFrame, signal.DataSignal) { Name = signal.Type, EncryptedData = signal.EncryptedData, IsEncrypted = true, AvailableScaledUnits = signal.AvailableUnits, IdFormat = signal.IdFormat };
     }
 
     public static bool SignalPathMatches(this PathedCanSignalWrapper currentItem, PathedCanSignalWrapper compareItem)

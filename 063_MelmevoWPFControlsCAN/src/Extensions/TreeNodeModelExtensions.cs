@@ -312,8 +312,7 @@ namespace Melmevo.WPF.Controls.CAN.Extensions
         {
             var files = treeNodeModel.GetFileModels();
             var messages = files.Any() ? files.SelectMany(f => f.Children.OfType<MessageModel>()) : treeNodeModel.Children.OfType<MessageModel>();
-            var signals = messages.SelectMany(m => m.Children.OfType<SignalModel>()).ToList();
-            return signals;
+            return messages.SelectMany(m => m.Children.OfType<SignalModel>()).ToList();
         }
     }
 }

@@ -83,8 +83,7 @@ namespace Melmevo.LabSat.Implementation
                 {
                     // Opens the file for writing on first use, unless a stream (possibly a read
                     // stream) is already open or there is no file.
-                    var stream = _stream != null || _fileInfo == null ? _stream : (_stream = _fileInfo.OpenWrite());
-                    return stream;
+                    return _stream != null || _fileInfo == null ? _stream : (_stream = _fileInfo.OpenWrite());
                 }
             }
         }
@@ -218,8 +217,7 @@ namespace Melmevo.LabSat.Implementation
         {
             var size = _fileLength;
             var current = CurrentBytes;
-            var remaining = (size - current) / 2;
-            return remaining;
+            return (size - current) / 2;
         }
 
         #endregion Reading

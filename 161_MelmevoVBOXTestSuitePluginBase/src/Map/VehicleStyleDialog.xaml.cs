@@ -125,8 +125,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                 if (SelectedSessionSubjectVehicleTraceSetting != null)
                 {
                     var rgb = SelectedSessionSubjectVehicleTraceSetting.DisplayColour;
-                    var brush = new SolidColorBrush(rgb);
-                    return brush;
+                    return new SolidColorBrush(rgb);
                 }
 
                 return null;

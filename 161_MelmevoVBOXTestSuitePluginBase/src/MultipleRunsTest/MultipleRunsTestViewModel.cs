@@ -153,8 +153,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
                 // Average and std dev are formatted as aggregate rows, while min and max are
                 // formatted as ordinary values, because they equal a real run's value. For
                 // example, values 10, 12 and 14 give an average of 12 and a max of 14.
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Average(), floatValueForIntegerChannel: true);
-                return answer;
+                return col.GetValueInCorrectUnitFormat(allValues.Average(), floatValueForIntegerChannel: true);
             }
             return null;
         }
@@ -168,8 +167,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Max(), floatValueForIntegerChannel: false);
-                return answer;
+                return col.GetValueInCorrectUnitFormat(allValues.Max(), floatValueForIntegerChannel: false);
             }
             return null;
         }
@@ -191,8 +189,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.Min(), floatValueForIntegerChannel: false);
-                return answer;
+                return col.GetValueInCorrectUnitFormat(allValues.Min(), floatValueForIntegerChannel: false);
             }
             return null;
         }
@@ -206,8 +203,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest
             }).Select(c => Convert.ToDouble(c.GetLateBindingPropertyValue(col.BindingPropertyName), CultureInfo.InvariantCulture)).ToList();
             if (allValues.Count != 0)
             {
-                var answer = col.GetValueInCorrectUnitFormat(allValues.StdDev(), floatValueForIntegerChannel: true);
-                return answer;
+                return col.GetValueInCorrectUnitFormat(allValues.StdDev(), floatValueForIntegerChannel: true);
             }
             return null;
         }

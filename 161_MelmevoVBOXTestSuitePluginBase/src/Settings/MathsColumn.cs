@@ -229,8 +229,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
             }
             try
             {
-                DataWithoutUnit v = (DataWithoutUnit)evaluator.Evaluate(elementValues);
-                return v;
+                return (DataWithoutUnit)evaluator.Evaluate(elementValues);
             }
             catch
             {

@@ -1080,8 +1080,7 @@ namespace Melmevo.WPF.Controls.CAN.Controls.Composite.BinaryVisualisations
             int byteOffset = startBit % 8; // bit index within the byte
             int byteIndex = startBit / 8; // the array index
             byteIndex = 7 - byteIndex; // the reverse array index
-            int reversedStartBit = (8 * byteIndex) + byteOffset;
-            return reversedStartBit;
+            return (8 * byteIndex) + byteOffset;
         }
 
         /// <summary>
