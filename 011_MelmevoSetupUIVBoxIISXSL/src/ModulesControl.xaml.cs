@@ -300,8 +300,8 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
         return;
       UnitTypeTabPage unitTypeTabPage = new UnitTypeTabPage();
       unitTypeTabPage.Title = "ADAS";
-      string tag = (string)null;
-      object header = (object)null;
+      string tag = null;
+      object header = null;
       // Every item must be an AdasModule for this loop. The tag and header stay "ADAS" regardless
       // of how many modules there are.
       foreach (AdasModule adasModule in this.AdasModules)
@@ -344,7 +344,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
         // for it.
         if (module.UnitType != (byte)30)
         {
-          ModuleDefinition moduleDefinition = Melmevo.Core.Modules.List.FirstOrDefault<ModuleDefinition>((Func<ModuleDefinition, bool>)(md => (int)md.UnitType == (int)module.UnitType));
+          ModuleDefinition moduleDefinition = Melmevo.Core.Modules.List.FirstOrDefault<ModuleDefinition>(md => (int)md.UnitType == (int)module.UnitType);
           if (module.IsInternalModule)
           {
             string internalTag;
@@ -353,32 +353,32 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
             switch (module.UnitType)
             {
               case 27:
-                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType)) == null;
+                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType) == null;
                 internalTag = "Internal " + moduleDefinition.MelmevoName;
                 internalHeader = (object) "Internal Slip Module";
                 internalTitle = "Internal " + moduleDefinition.UserFriendlyName;
                 break;
               case 11:
               case 35:
-                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType)) == null;
+                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType) == null;
                 internalTag = "Internal VCI";
                 internalHeader = (object) "Internal VCI";
                 internalTitle = "Internal Vehicle CAN Interface";
                 break;
               case 85:
-                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType)) == null;
+                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType) == null;
                 internalTag = string.Format("{0} {1}", (object) Properties.Resources.Internal, (object) moduleDefinition.MelmevoName);
                 internalHeader = (object) "ADAS 1";
                 internalTitle = moduleDefinition.UserFriendlyName;
                 break;
               case 87:
-                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType)) == null;
+                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType) == null;
                 internalTag = string.Format("{0} {1}", (object) Properties.Resources.Internal, (object) moduleDefinition.MelmevoName);
                 internalHeader = (object) "ADAS 2";
                 internalTitle = moduleDefinition.UserFriendlyName;
                 break;
               default:
-                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType)) == null;
+                isNewGroup = internalModuleGroups.FirstOrDefault<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType) == null;
                 internalTag = string.Format("{0} {1}", (object) Properties.Resources.Internal, (object) moduleDefinition?.MelmevoName);
                 internalHeader = (object) internalTag;
                 internalTitle = internalTag;
@@ -389,7 +389,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
               internalModuleGroups.Add(module);
               UnitTypeTabPage unitTypeTabPage = new UnitTypeTabPage();
               unitTypeTabPage.Title = internalTitle;
-              foreach (CanModule internalModule in this.Modules.Where<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType && m.IsInternalModule)))
+              foreach (CanModule internalModule in this.Modules.Where<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType && m.IsInternalModule))
               {
                 // For unit type 101, only modules with the same SubType as the module that opened
                 // the group are shown. Every other type shows all modules of the type.
@@ -417,14 +417,14 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
             // with null tag, header and title.
             if (moduleDefinition != null)
             {
-              isNewGroup = externalModuleGroups.FirstOrDefault<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType)) == null;
+              isNewGroup = externalModuleGroups.FirstOrDefault<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType) == null;
               Melmevo.VBox.Setup.MelmevoModule.GetExternalModuleDisplayName(moduleDefinition, out tag, out title);
               header = (object) tag;
             }
             else
             {
               tag = (string) null;
-              header = (object) null;
+              header = null;
               title = (string) null;
             }
             if (isNewGroup)
@@ -432,7 +432,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
               externalModuleGroups.Add(module);
               UnitTypeTabPage unitTypeTabPage = new UnitTypeTabPage();
               unitTypeTabPage.Title = title;
-              foreach (CanBaseModule externalModule in this.Modules.Where<CanBaseModule>((Func<CanBaseModule, bool>) (m => (int) m.UnitType == (int) module.UnitType && !m.IsInternalModule)))
+              foreach (CanBaseModule externalModule in this.Modules.Where<CanBaseModule>(m => (int) m.UnitType == (int) module.UnitType && !m.IsInternalModule))
                 unitTypeTabPage.TabControl.Items.Add((object) new TabItem()
                 {
                   Header = (object) this.GetModuleTabHeader(externalModule),
@@ -479,11 +479,11 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       this.CreateInternalADTab();
       this.CreateModuleTabs(out List<TabItem> internalModuleTabs, out List<TabItem> externalModuleTabs, out TabItem notFoundTab);
       this.CreateAdasTab(out List<TabItem> adasTabs);
-      foreach (TabItem tabItem in internalModuleTabs.OrderBy<TabItem, string>((Func<TabItem, string>)(t => t.Tag as string)))
+      foreach (TabItem tabItem in internalModuleTabs.OrderBy<TabItem, string>(t => t.Tag as string))
         this.TabControl.Items.Add((object)tabItem);
-      foreach (TabItem tabItem in externalModuleTabs.OrderBy<TabItem, string>((Func<TabItem, string>)(t => t.Tag as string)))
+      foreach (TabItem tabItem in externalModuleTabs.OrderBy<TabItem, string>(t => t.Tag as string))
         this.TabControl.Items.Add((object)tabItem);
-      foreach (TabItem tabItem in adasTabs.OrderBy<TabItem, string>((Func<TabItem, string>)(t => t.Tag as string)))
+      foreach (TabItem tabItem in adasTabs.OrderBy<TabItem, string>(t => t.Tag as string))
         this.TabControl.Items.Add((object)tabItem);
       if (notFoundTab != null)
         this.TabControl.Items.Add((object)notFoundTab);
@@ -528,7 +528,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
     /// </summary>
     private static System.Windows.Controls.Control GetModuleEditor(CanBaseModule module)
     {
-      Control control = (Control)null;
+      Control control = null;
       if (module != null && !(module is AdasModule))
       {
         // These unit types get the MFD editor with the module as DataContext, and type 30 gets the
@@ -558,7 +558,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
       // Tags are compared with == on object, which is reference equality. The fixed tags match
       // because identical string literals are interned, so a tag built at run time with the same
       // text would not be found here.
-      TabItem tabItem = this.TabControl.Items.Cast<TabItem>().FirstOrDefault<TabItem>((Func<TabItem, bool>)(t => t.Tag == tabId));
+      TabItem tabItem = this.TabControl.Items.Cast<TabItem>().FirstOrDefault<TabItem>(t => t.Tag == tabId);
       if (tabItem == null)
         return;
       this.TabControl.Items.Remove((object)tabItem);
@@ -568,7 +568,7 @@ namespace Melmevo.SetupUI.VBoxII_SXSL
     {
       // Same reference comparison as RemoveTab. Returns -1 when the tab is absent, so callers
       // inserting at index + 1 then insert at position 0.
-      TabItem tabItem = this.TabControl.Items.Cast<TabItem>().FirstOrDefault<TabItem>((Func<TabItem, bool>)(t => t.Tag == tabId));
+      TabItem tabItem = this.TabControl.Items.Cast<TabItem>().FirstOrDefault<TabItem>(t => t.Tag == tabId);
       return tabItem != null ? this.TabControl.Items.IndexOf((object)tabItem) : -1;
     }
 

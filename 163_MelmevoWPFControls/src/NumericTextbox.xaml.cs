@@ -245,7 +245,7 @@ namespace Melmevo.WPF.Controls
 
         public static readonly DependencyProperty PrecisionProperty =
             DependencyProperty.Register("Precision", typeof(Nullable<int>), typeof(NumericTextbox),
-            new PropertyMetadata((object)null, PrecisionChanged));
+            new PropertyMetadata(null, PrecisionChanged));
 
         public string Error
         {

@@ -1781,7 +1781,7 @@ internal class PythonResolver:
         IResolverResult result = residence.FirstResult;
         if (result != null)
         {
-          IModuleDefinition moduleDefinition = (IModuleDefinition) null;
+          IModuleDefinition moduleDefinition = null;
           switch (result.Kind)
           {
             case ResolverResultKind.Module:
@@ -1835,7 +1835,7 @@ internal class PythonResolver:
     // disabled scope, is returned unchanged.
     if (type != ModuleLoader.GetBuiltinTypes().GetObjectType() || !scope.IsEnabled)
       return type;
-    string str = (string) null;
+    string str = null;
     TextRange textRange = TextRange.Deleted;
     if (definition is IFunctionDefinition functionDefinition)
     {
@@ -2206,8 +2206,8 @@ internal class PythonResolver:
       IModuleDefinition module = tupleLoad.Item1;
       if (module != null)
       {
-        ResolverRequest resolverRequest = (ResolverRequest) null;
-        ResolverScope residence = (ResolverScope) null;
+        ResolverRequest resolverRequest = null;
+        ResolverScope residence = null;
         IDictionary<TypeDefinition, IList<Expression>> baseTypeExpressions = tupleLoad.Item2;
         if (baseTypeExpressions != null)
         {

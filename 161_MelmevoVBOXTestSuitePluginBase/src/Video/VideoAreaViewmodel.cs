@@ -45,7 +45,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     {
       get
       {
-        return this.parent?.SessionInfos == null ? new List<string>() : this.parent.SessionInfos.Where<KeyValuePair<string, PluginLevelSessionInfo>>((Func<KeyValuePair<string, PluginLevelSessionInfo>, bool>) (c => c.Value.Session.HasVideo)).Select<KeyValuePair<string, PluginLevelSessionInfo>, string>((Func<KeyValuePair<string, PluginLevelSessionInfo>, string>) (d => d.Key)).ToList<string>();
+        return this.parent?.SessionInfos == null ? new List<string>() : this.parent.SessionInfos.Where<KeyValuePair<string, PluginLevelSessionInfo>>(c => c.Value.Session.HasVideo).Select<KeyValuePair<string, PluginLevelSessionInfo>, string>(d => d.Key).ToList<string>();
       }
     }
 
@@ -58,17 +58,17 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     {
       if (this.xAxisMode == Graph.eXAxixPositioningMode.UtcTime)
       {
-        double minUtcTime = this.FileList.Min<VideoItem>((Func<VideoItem, double>) (c => c.UtcStartTimeIncludingDay));
-        return new PositionsChangedEventArgs(this.FileList.Where<VideoItem>((Func<VideoItem, bool>) (c => c.UtcStartTimeIncludingDay == minUtcTime)).ToList<VideoItem>().Select<VideoItem, PositionChangedEventArgs>((Func<VideoItem, PositionChangedEventArgs>) (c => new PositionChangedEventArgs(c.SessionKey, c.UtcStartTimeIncludingDay))).ToList<PositionChangedEventArgs>());
+        double minUtcTime = this.FileList.Min<VideoItem>(c => c.UtcStartTimeIncludingDay);
+        return new PositionsChangedEventArgs(this.FileList.Where<VideoItem>(c => c.UtcStartTimeIncludingDay == minUtcTime).ToList<VideoItem>().Select<VideoItem, PositionChangedEventArgs>(c => new PositionChangedEventArgs(c.SessionKey, c.UtcStartTimeIncludingDay)).ToList<PositionChangedEventArgs>());
       }
       List<PositionChangedEventArgs> changedEventArgsList = new List<PositionChangedEventArgs>();
       foreach (string availableVideoSession in this.AvailableVideoSessions)
       {
         string session = availableVideoSession;
-        IEnumerable<VideoItem> source = this.FileList.Where<VideoItem>((Func<VideoItem, bool>) (c => c.SessionKey == session));
+        IEnumerable<VideoItem> source = this.FileList.Where<VideoItem>(c => c.SessionKey == session);
         if (source.Count<VideoItem>() != 0)
         {
-          double utcTime = source.Min<VideoItem>((Func<VideoItem, double>) (c => c.UtcStartTimeIncludingDay));
+          double utcTime = source.Min<VideoItem>(c => c.UtcStartTimeIncludingDay);
           changedEventArgsList.Add(new PositionChangedEventArgs(session, utcTime));
         }
       }
@@ -83,7 +83,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       List<VideoItem> fileList = this.FileList;
       if (fileList == null)
         return new double?();
-      videoItem = fileList.Find((Predicate<VideoItem>) (c => c.File == videoFile));
+      videoItem = fileList.Find(c => c.File == videoFile);
       if (videoItem == null)
         return new double?();
       SessionBase session = SessionsMaster.Instance.GetSession(this.parent?.HostId, videoItem.SessionKey);
@@ -124,7 +124,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       bool flag = false;
       if (this.parent.TheReplayDriver.CurrentPositions != null)
       {
-        PositionChangedEventArgs currentPosition = this.parent.TheReplayDriver.CurrentPositions.Positions.Find((Predicate<PositionChangedEventArgs>) (c => c.SessionName == item.SessionKey));
+        PositionChangedEventArgs currentPosition = this.parent.TheReplayDriver.CurrentPositions.Positions.Find(c => c.SessionName == item.SessionKey);
         // A clip is active while start ≤ time < end. The last item includes its end, so the final
         // frame still shows. A max-time position deactivates every clip.
         if (currentPosition != null && !currentPosition.IsMaxTime)
@@ -153,16 +153,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       bool flag = positioningMode != this.xAxisMode;
       this.xAxisMode = positioningMode;
       this.lastSynchronusedTime = 0.0;
-      VideoItem videoItem = this.FileList?.Find((Predicate<VideoItem>) (c => c.Active));
+      VideoItem videoItem = this.FileList?.Find(c => c.Active);
       if (flag || videoItem == null)
       {
-        this.OnStop((object) null);
-        videoItem = this.FileList?.Find((Predicate<VideoItem>) (c => c.Active));
+        this.OnStop(null);
+        videoItem = this.FileList?.Find(c => c.Active);
       }
       if (videoItem != null)
       {
         this.stopped = false;
-        this.FileList.Where<VideoItem>((Func<VideoItem, bool>) (c => c.Active)).ToList<VideoItem>().ForEach((Action<VideoItem>) (d => d.PlayCommand?.Execute((object) null)));
+        this.FileList.Where<VideoItem>(c => c.Active).ToList<VideoItem>().ForEach(d => d.PlayCommand?.Execute(null));
       }
     }
 
@@ -174,7 +174,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     {
       if (this.parent?.IsSessionLoading ?? false)
         return false;
-      VideoItem videoItem = this.fileList?.Find((Predicate<VideoItem>) (c => c.Active));
+      VideoItem videoItem = this.fileList?.Find(c => c.Active);
       if (videoItem == null)
       {
         List<VideoItem> fileList = this.fileList;
@@ -197,7 +197,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
 
     private bool CanPause(object parameter)
     {
-      VideoItem videoItem = this.fileList?.Find((Predicate<VideoItem>) (c => c.Active));
+      VideoItem videoItem = this.fileList?.Find(c => c.Active);
       if (videoItem != null)
         return videoItem.PauseCommand?.CanExecute(parameter) ?? false;
       return false;
@@ -218,12 +218,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
 
     internal void Paused()
     {
-      this.FileList?.ForEach((Action<VideoItem>) (c =>
+      this.FileList?.ForEach(c =>
       {
-        if (c.PauseCommand == null || !c.PauseCommand.CanExecute((object) null))
+        if (c.PauseCommand == null || !c.PauseCommand.CanExecute(null))
           return;
-        c.PauseCommand.Execute((object) null);
-      }));
+        c.PauseCommand.Execute(null);
+      });
     }
 
     public MelmevoCommand StopCommand
@@ -258,8 +258,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         return;
       foreach (VideoItem file in this.FileList)
       {
-        if (file.PauseCommand != null && file.PauseCommand.CanExecute((object) null))
-          file.PauseCommand.Execute((object) null);
+        if (file.PauseCommand != null && file.PauseCommand.CanExecute(null))
+          file.PauseCommand.Execute(null);
       }
       Task.Run((Action) (() =>
       {
@@ -275,7 +275,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       get
       {
         List<VideoItem> fileList = this.fileList;
-        return fileList != null && fileList.Any<VideoItem>((Func<VideoItem, bool>) (c => c.IsPlaying));
+        return fileList != null && fileList.Any<VideoItem>(c => c.IsPlaying);
       }
     }
 
@@ -287,7 +287,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       get
       {
         List<VideoItem> fileList = this.fileList;
-        return fileList != null && fileList.All<VideoItem>((Func<VideoItem, bool>) (c => !c.IsPlaying));
+        return fileList != null && fileList.All<VideoItem>(c => !c.IsPlaying);
       }
     }
 
@@ -305,10 +305,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         if (value && this.parent.TheReplayDriver.IsPlaying)
           Core.Win.Helper.ApplicationCurrentDispatcher.Invoke((Action) (() =>
           {
-            if (!this.parent.TheReplayDriver.CanStop() || !this.PlayCommand.CanExecute((object) null))
+            if (!this.parent.TheReplayDriver.CanStop() || !this.PlayCommand.CanExecute(null))
               return;
             this.parent.TheReplayDriver.Stop(true);
-            this.PlayCommand.Execute((object) null);
+            this.PlayCommand.Execute(null);
           }));
         this.visible = value;
         PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
@@ -334,8 +334,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         return;
       foreach (VideoItem file in this.FileList)
       {
-        if (file.MoveOneStepForwardCommand != null && file.MoveOneStepForwardCommand.CanExecute((object) null))
-          file.MoveOneStepForwardCommand.Execute((object) null);
+        if (file.MoveOneStepForwardCommand != null && file.MoveOneStepForwardCommand.CanExecute(null))
+          file.MoveOneStepForwardCommand.Execute(null);
       }
     }
 
@@ -345,8 +345,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         return;
       foreach (VideoItem file in this.FileList)
       {
-        if (file.MoveOneStepBackwardCommand != null && file.MoveOneStepBackwardCommand.CanExecute((object) null))
-          file.MoveOneStepBackwardCommand.Execute((object) null);
+        if (file.MoveOneStepBackwardCommand != null && file.MoveOneStepBackwardCommand.CanExecute(null))
+          file.MoveOneStepBackwardCommand.Execute(null);
       }
     }
 
@@ -355,9 +355,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       if (!this.HasVideo)
         return;
       if (this.IsPlaying)
-        this.PauseCommand?.Execute((object) null);
-      else if (this.NotPlaying && this.PlayCommand != null && this.PlayCommand.CanExecute((object) null))
-        this.PlayCommand.Execute((object) null);
+        this.PauseCommand?.Execute(null);
+      else if (this.NotPlaying && this.PlayCommand != null && this.PlayCommand.CanExecute(null))
+        this.PlayCommand.Execute(null);
     }
 
     /// <summary>
@@ -370,7 +370,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         return;
       try
       {
-        VideoItem videoItem = this.FileList.Find((Predicate<VideoItem>) (c => c.File == file));
+        VideoItem videoItem = this.FileList.Find(c => c.File == file);
         if (videoItem != null)
         {
           if (!videoItem.Active)
@@ -423,7 +423,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         // the sync start are ignored.
         if (nullable1.GetValueOrDefault() >= utcEndTimeIncludingDay && nullable1.HasValue)
         {
-          videoItem.PauseCommand?.Execute((object) null);
+          videoItem.PauseCommand?.Execute(null);
           flag = true;
         }
         else if ((double) time < videoItem.VideoSyncTimeStart)
@@ -466,7 +466,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       }
       else
       {
-        playing = fileList.Any<VideoItem>((Func<VideoItem, bool>) (c => c.IsPlaying));
+        playing = fileList.Any<VideoItem>(c => c.IsPlaying);
       }
       // Playback continues when a clip is playing or one has just ended.
       bool flag2 = playing || videoJustEndedPlaying != null;
@@ -498,16 +498,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       List<Tuple<VideoItem, double>> nextItemsToPlayWithStartTime = new List<Tuple<VideoItem, double>>();
       if (source.Count > 0)
       {
-        source.ForEach((Action<VideoItem>) (c =>
+        source.ForEach(c =>
         {
-          c.PauseCommand.Execute((object) null);
+          c.PauseCommand.Execute(null);
           c.IsPlaying = false;
-        }));
+        });
         // If pausing the clips that left their range stopped everything, the earliest active clip
         // is started at the video time for the current replay position.
-        if (this.FileList.All<VideoItem>((Func<VideoItem, bool>) (c => !c.IsPlaying)))
+        if (this.FileList.All<VideoItem>(c => !c.IsPlaying))
         {
-          VideoItem videoItem = this.FileList.Where<VideoItem>((Func<VideoItem, bool>) (c => c.Active)).OrderBy<VideoItem, double>((Func<VideoItem, double>) (c => c.UtcStartTimeIncludingDay)).FirstOrDefault<VideoItem>();
+          VideoItem videoItem = this.FileList.Where<VideoItem>(c => c.Active).OrderBy<VideoItem, double>(c => c.UtcStartTimeIncludingDay).FirstOrDefault<VideoItem>();
           if (videoItem != null)
           {
             double? syncTimeForUtcTime = this.GetSyncTimeForUtcTime(videoItem);
@@ -516,35 +516,35 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         }
       }
       if (videoItemsJustEndedPlaying.Count > 0)
-        videoItemsJustEndedPlaying.ForEach((Action<VideoItem>) (d =>
+        videoItemsJustEndedPlaying.ForEach(d =>
         {
-          if (!d.PauseCommand.CanExecute((object) null))
+          if (!d.PauseCommand.CanExecute(null))
             return;
-          d.PauseCommand.Execute((object) null);
-        }));
+          d.PauseCommand.Execute(null);
+        });
       if (flag2)
       {
-        this.FileList.Where<VideoItem>((Func<VideoItem, bool>) (c => c.Active && !c.IsPlaying && !videoItemsJustEndedPlaying.Contains(c))).ToList<VideoItem>().ForEach((Action<VideoItem>) (c =>
+        this.FileList.Where<VideoItem>(c => c.Active && !c.IsPlaying && !videoItemsJustEndedPlaying.Contains(c)).ToList<VideoItem>().ForEach(c =>
         {
           double? syncTimeForUtcTime = this.GetSyncTimeForUtcTime(c);
           nextItemsToPlayWithStartTime.Add(new Tuple<VideoItem, double>(c, syncTimeForUtcTime.HasValue ? syncTimeForUtcTime.Value : -1.0));
-        }));
-        if (this.FileList.All<VideoItem>((Func<VideoItem, bool>) (c => !c.IsPlaying)))
+        });
+        if (this.FileList.All<VideoItem>(c => !c.IsPlaying))
         {
           if (nextItemsToPlayWithStartTime.Count == 0)
           {
-            VideoItem videoItem = (VideoItem) null;
+            VideoItem videoItem = null;
             // In UTC mode the next clip is the first one starting at or after the first position's
             // time. Otherwise it is the next clip of the same session starting after the ended
             // clip's end. The driver is moved to that clip's start.
             if (this.xAxisMode == Graph.eXAxixPositioningMode.UtcTime)
             {
-              double curUtcTime = this.parent.TheReplayDriver.CurrentPositions.Positions.Select<PositionChangedEventArgs, double>((Func<PositionChangedEventArgs, double>) (c => c.Time)).FirstOrDefault<double>();
-              videoItem = this.FileList.Where<VideoItem>((Func<VideoItem, bool>) (c => c.UtcStartTimeIncludingDay >= curUtcTime && !videoItemsJustEndedPlaying.Contains(c))).OrderBy<VideoItem, double>((Func<VideoItem, double>) (c => c.UtcStartTimeIncludingDay)).FirstOrDefault<VideoItem>();
+              double curUtcTime = this.parent.TheReplayDriver.CurrentPositions.Positions.Select<PositionChangedEventArgs, double>(c => c.Time).FirstOrDefault<double>();
+              videoItem = this.FileList.Where<VideoItem>(c => c.UtcStartTimeIncludingDay >= curUtcTime && !videoItemsJustEndedPlaying.Contains(c)).OrderBy<VideoItem, double>(c => c.UtcStartTimeIncludingDay).FirstOrDefault<VideoItem>();
             }
             else if (videoJustEndedPlaying != null)
             {
-              videoItem = this.FileList.Where<VideoItem>((Func<VideoItem, bool>) (c => c.UtcStartTimeIncludingDay >= videoJustEndedPlaying.UtcEndTimeIncludingDay && c.SessionKey == videoJustEndedPlaying.SessionKey)).OrderBy<VideoItem, double>((Func<VideoItem, double>) (c => c.UtcStartTimeIncludingDay)).FirstOrDefault<VideoItem>();
+              videoItem = this.FileList.Where<VideoItem>(c => c.UtcStartTimeIncludingDay >= videoJustEndedPlaying.UtcEndTimeIncludingDay && c.SessionKey == videoJustEndedPlaying.SessionKey).OrderBy<VideoItem, double>(c => c.UtcStartTimeIncludingDay).FirstOrDefault<VideoItem>();
               if (videoItem == videoJustEndedPlaying)
                 videoItem = (VideoItem) null;
             }
@@ -572,7 +572,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
           tuple.Item1.Active = true;
           if (!active)
             flag1 = true;
-          tuple.Item1.PlayCommand.Execute((object) null);
+          tuple.Item1.PlayCommand.Execute(null);
         }
       }
       CommandManager.InvalidateRequerySuggested();
@@ -617,12 +617,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
                 flag1 = false;
                 pluginLevelSessionInfo = (PluginLevelSessionInfo) null;
               }
-              PositionChangedEventArgs e = (PositionChangedEventArgs) null;
+              PositionChangedEventArgs e = null;
               // A session without video naming falls back to the first video session, at the graph
               // cursor's UTC time. This happens only when more than one session is loaded.
               if (!flag1 && this.parent.SessionInfos.Count > 1)
               {
-                PluginLevelSessionInfo info = this.parent.SessionInfos.FirstOrDefault<KeyValuePair<string, PluginLevelSessionInfo>>((Func<KeyValuePair<string, PluginLevelSessionInfo>, bool>) (c => c.Value.Session is IVideoSupportingSession ses && !string.IsNullOrEmpty(ses.AviFileBase) && !string.IsNullOrEmpty(ses.AviFileExtension))).Value;
+                PluginLevelSessionInfo info = this.parent.SessionInfos.FirstOrDefault<KeyValuePair<string, PluginLevelSessionInfo>>(c => c.Value.Session is IVideoSupportingSession ses && !string.IsNullOrEmpty(ses.AviFileBase) && !string.IsNullOrEmpty(ses.AviFileExtension)).Value;
                 if (info != null)
                 {
                   e = new PositionChangedEventArgs(info.SessionKey, this.parent.GraphVM.GetUtcTimeOfCursor(info.Session));
@@ -669,7 +669,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
                       }
                       string file = (pluginLevelSessionInfo.Session as IVideoSupportingSession).GetFileNameFromAVIIndex(Ch, rhs);
                       // Only active clips are seeked; inactive ones keep their time.
-                      VideoItem videoItem = this.FileList.FirstOrDefault<VideoItem>((Func<VideoItem, bool>) (c => c.File == file && c.Active));
+                      VideoItem videoItem = this.FileList.FirstOrDefault<VideoItem>(c => c.File == file && c.Active);
                       if (videoItem != null && Value.HasValue)
                       {
                         double videoTime = Value.Value;
@@ -706,7 +706,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         {
           this.fileList = new List<VideoItem>();
           List<string> filesInOrder = this.parent.ParentWindowViewModel.FilesInOrder;
-          IEnumerable<PluginLevelSessionInfo> pluginLevelSessionInfos = filesInOrder != null ? filesInOrder.Select<string, PluginLevelSessionInfo>((Func<string, PluginLevelSessionInfo>) (d => this.parent.SessionInfoList.Find((Predicate<PluginLevelSessionInfo>) (c => c.SessionKey == d)))).ToList<PluginLevelSessionInfo>() : (IEnumerable<PluginLevelSessionInfo>) this.parent.SessionInfoList;
+          IEnumerable<PluginLevelSessionInfo> pluginLevelSessionInfos = filesInOrder != null ? filesInOrder.Select<string, PluginLevelSessionInfo>(d => this.parent.SessionInfoList.Find(c => c.SessionKey == d)).ToList<PluginLevelSessionInfo>() : (IEnumerable<PluginLevelSessionInfo>) this.parent.SessionInfoList;
           foreach (PluginLevelSessionInfo pluginLevelSessionInfo in pluginLevelSessionInfos)
           {
             if (pluginLevelSessionInfo?.Session != null && pluginLevelSessionInfo.Session.IsLoaded)
@@ -714,17 +714,17 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
               double maxMaxUtcTime = 0.0;
               foreach (KeyValuePair<string, Dictionary<float, TimeSeconds>> keyValuePair in pluginLevelSessionInfo.Session.UTCTimeByVideoTime)
               {
-                TimeSeconds timeSeconds1 = keyValuePair.Value.Min<KeyValuePair<float, TimeSeconds>, TimeSeconds>((Func<KeyValuePair<float, TimeSeconds>, TimeSeconds>) (c => c.Value));
-                TimeSeconds second = keyValuePair.Value.Max<KeyValuePair<float, TimeSeconds>, TimeSeconds>((Func<KeyValuePair<float, TimeSeconds>, TimeSeconds>) (c => c.Value));
-                float minVideoTime = keyValuePair.Value.Min<KeyValuePair<float, TimeSeconds>>((Func<KeyValuePair<float, TimeSeconds>, float>) (c => c.Key));
-                float maxVideoTime = keyValuePair.Value.Max<KeyValuePair<float, TimeSeconds>>((Func<KeyValuePair<float, TimeSeconds>, float>) (c => c.Key));
+                TimeSeconds timeSeconds1 = keyValuePair.Value.Min<KeyValuePair<float, TimeSeconds>, TimeSeconds>(c => c.Value);
+                TimeSeconds second = keyValuePair.Value.Max<KeyValuePair<float, TimeSeconds>, TimeSeconds>(c => c.Value);
+                float minVideoTime = keyValuePair.Value.Min<KeyValuePair<float, TimeSeconds>>(c => c.Key);
+                float maxVideoTime = keyValuePair.Value.Max<KeyValuePair<float, TimeSeconds>>(c => c.Key);
                 if ((double) second > maxMaxUtcTime)
                   maxMaxUtcTime = (double) second;
                 this.fileList.Add(new VideoItem(pluginLevelSessionInfo, keyValuePair.Key, (double) timeSeconds1, (double) second, minVideoTime, maxVideoTime));
               }
               // LastItem marks items whose end equals the latest clip end of the session just
               // added.
-              this.fileList.ForEach((Action<VideoItem>) (d => d.LastItem = d.UtcEndTimeIncludingDay == maxMaxUtcTime));
+              this.fileList.ForEach(d => d.LastItem = d.UtcEndTimeIncludingDay == maxMaxUtcTime);
             }
           }
           if (this.FileListChanged != null)
@@ -745,9 +745,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     internal void SessionLoadedOrRemoved(bool loaded, bool rescanning)
     {
       if (this.IsPlaying)
-        this.PauseCommand.Execute((object) null);
+        this.PauseCommand.Execute(null);
       this.stopped = true;
-      this.fileList?.ForEach((Action<VideoItem>) (c => c.Dispose()));
+      this.fileList?.ForEach(c => c.Dispose());
       this.fileList = (List<VideoItem>) null;
       this.PropertyChanged.Raise((object) this, nameof (FileList));
       if (this.FileList == null || this.FileList.Count == 0)
@@ -763,7 +763,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private double? GetSyncTimeForUtcTime(VideoItem item)
     {
-      if (this.parent.TheReplayDriver.CurrentPositions.Positions.Find((Predicate<PositionChangedEventArgs>) (c => c.SessionName == item.SessionKey)) is PositionChangedEventArgs changedEventArgs)
+      if (this.parent.TheReplayDriver.CurrentPositions.Positions.Find(c => c.SessionName == item.SessionKey) is PositionChangedEventArgs changedEventArgs)
       {
         double? nullable1 = new double?();
         double? nullable2 = new double?();
@@ -791,7 +791,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         return;
       // Active clips take the sorted plan's cells in FileList order. Listeners get total rows and
       // columns, or 0 and 0 when nothing is active.
-      int videosCount = this.fileList.Count<VideoItem>((Func<VideoItem, bool>) (c => c.Active));
+      int videosCount = this.fileList.Count<VideoItem>(c => c.Active);
       List<GridPlan> plan = videosCount == 0 ? (List<GridPlan>) null : this.BestPlan(videosCount);
       if (plan != null)
       {
@@ -813,7 +813,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       Action<int, int> rowsColumnsChanged = this.GridRowsColumnsChanged;
       if (rowsColumnsChanged == null)
         return;
-      rowsColumnsChanged(plan != null ? plan.Max<GridPlan>((Func<GridPlan, int>) (c => c.Row + c.RowSpan)) : 0, plan != null ? plan.Max<GridPlan>((Func<GridPlan, int>) (c => c.Column + c.ColumnSpan)) : 0);
+      rowsColumnsChanged(plan != null ? plan.Max<GridPlan>(c => c.Row + c.RowSpan) : 0, plan != null ? plan.Max<GridPlan>(c => c.Column + c.ColumnSpan) : 0);
     }
 
     /// <summary>
@@ -838,7 +838,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       {
         double areaeOfBlackSpace = this.GetAreaeOfBlackSpace(source1);
         double num1 = areaeOfBlackSpace;
-        while (!source1.All<GridPlan>((Func<GridPlan, bool>) (c => c.Column == 0)))
+        while (!source1.All<GridPlan>(c => c.Column == 0))
         {
           this.ReArrange(source1);
           areaeOfBlackSpace = this.GetAreaeOfBlackSpace(source1);
@@ -874,24 +874,24 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private void ReArrange(List<GridPlan> currentPlan)
     {
-      int maxColumnIndex = currentPlan.Max<GridPlan>((Func<GridPlan, int>) (c => c.Column));
+      int maxColumnIndex = currentPlan.Max<GridPlan>(c => c.Column);
       foreach (GridPlan gridPlan in currentPlan)
         this.ResetColumnToDefaultColumnSpan(currentPlan, gridPlan.Row, gridPlan.Column);
-      int lastRowWithMaxCol = currentPlan.Where<GridPlan>((Func<GridPlan, bool>) (d => d.Column == maxColumnIndex)).Select<GridPlan, int>((Func<GridPlan, int>) (c => c.Row)).Max<int>();
-      GridPlan gridPlan1 = currentPlan.FirstOrDefault<GridPlan>((Func<GridPlan, bool>) (c => c.Column == maxColumnIndex && c.Row == lastRowWithMaxCol));
+      int lastRowWithMaxCol = currentPlan.Where<GridPlan>(d => d.Column == maxColumnIndex).Select<GridPlan, int>(c => c.Row).Max<int>();
+      GridPlan gridPlan1 = currentPlan.FirstOrDefault<GridPlan>(c => c.Column == maxColumnIndex && c.Row == lastRowWithMaxCol);
       int targetRow = lastRowWithMaxCol + 1;
-      List<GridPlan> list = currentPlan.Where<GridPlan>((Func<GridPlan, bool>) (d => d.Row == targetRow)).ToList<GridPlan>();
-      int num2 = list.Count == 0 ? 0 : list.Max<GridPlan>((Func<GridPlan, int>) (c => c.Column)) + 1;
+      List<GridPlan> list = currentPlan.Where<GridPlan>(d => d.Row == targetRow).ToList<GridPlan>();
+      int num2 = list.Count == 0 ? 0 : list.Max<GridPlan>(c => c.Column) + 1;
       gridPlan1.Row = targetRow;
       gridPlan1.Column = num2;
-      int num3 = currentPlan.Max<GridPlan>((Func<GridPlan, int>) (c => c.Column));
-      int num4 = currentPlan.Max<GridPlan>((Func<GridPlan, int>) (c => c.Row));
+      int num3 = currentPlan.Max<GridPlan>(c => c.Column);
+      int num4 = currentPlan.Max<GridPlan>(c => c.Row);
       if (num3 <= 0 || num4 <= 0)
         return;
       for (int row = 0; row <= num4; ++row)
       {
-        List<GridPlan> currentPlanOfRow = currentPlan.Where<GridPlan>((Func<GridPlan, bool>) (c => c.Row == row)).ToList<GridPlan>();
-        int num5 = currentPlanOfRow.Max<GridPlan>((Func<GridPlan, int>) (c => c.Column));
+        List<GridPlan> currentPlanOfRow = currentPlan.Where<GridPlan>(c => c.Row == row).ToList<GridPlan>();
+        int num5 = currentPlanOfRow.Max<GridPlan>(c => c.Column);
         if (num5 < num3)
         {
           int index = num3 - num5;
@@ -915,11 +915,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private void InsertColumnOneSpace(List<GridPlan> gridPlan, int row, int col)
     {
-      GridPlan gridPlan1 = gridPlan.FirstOrDefault<GridPlan>((Func<GridPlan, bool>) (c => c.Row == row && c.Column == col));
+      GridPlan gridPlan1 = gridPlan.FirstOrDefault<GridPlan>(c => c.Row == row && c.Column == col);
       if (gridPlan1 == null)
         return;
       ++gridPlan1.ColumnSpan;
-      foreach (GridPlan gridPlan2 in gridPlan.Where<GridPlan>((Func<GridPlan, bool>) (c => c.Row == row && c.Column > col)))
+      foreach (GridPlan gridPlan2 in gridPlan.Where<GridPlan>(c => c.Row == row && c.Column > col))
         ++gridPlan2.Column;
     }
 
@@ -928,12 +928,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private void ResetColumnToDefaultColumnSpan(List<GridPlan> gridPlan, int row, int col)
     {
-      GridPlan gridPlan1 = gridPlan.FirstOrDefault<GridPlan>((Func<GridPlan, bool>) (c => c.Row == row && c.Column == col));
+      GridPlan gridPlan1 = gridPlan.FirstOrDefault<GridPlan>(c => c.Row == row && c.Column == col);
       if (gridPlan1 == null)
         return;
       int num = gridPlan1.ColumnSpan - 1;
       gridPlan1.ColumnSpan = 1;
-      foreach (GridPlan gridPlan2 in gridPlan.Where<GridPlan>((Func<GridPlan, bool>) (c => c.Row == row && c.Column > col)))
+      foreach (GridPlan gridPlan2 in gridPlan.Where<GridPlan>(c => c.Row == row && c.Column > col))
         gridPlan2.Column -= num;
     }
 
@@ -944,8 +944,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private double GetAreaeOfBlackSpace(List<GridPlan> items)
     {
-      int widthCells = items.Max<GridPlan>((Func<GridPlan, int>) (c => c.Column + c.ColumnSpan));
-      int heightCells = items.Max<GridPlan>((Func<GridPlan, int>) (c => c.Row + c.RowSpan));
+      int widthCells = items.Max<GridPlan>(c => c.Column + c.ColumnSpan);
+      int heightCells = items.Max<GridPlan>(c => c.Row + c.RowSpan);
       double cellWidth = this.videoAreaWidth / (double) widthCells;
       double cellHeight = this.videoAreaHeight / (double) heightCells;
       double areaOfGridPlans = 0.0;
