@@ -1,6 +1,0 @@
-namespace Melmevo.VBOXTestSuite.PluginBase
-{
-    public partial class PluginServiceBase
-    {
-    }
-}
