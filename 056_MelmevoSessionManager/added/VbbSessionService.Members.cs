@@ -114,7 +114,7 @@ namespace Melmevo.SessionManager
 
         /// <summary>
         /// The records of the primary channel's group between the times, the other channels'
-        /// values interpolated at each (VbbSessionService.3).
+        /// values interpolated at each (VbbSessionService.RecordEnumerator.cs).
         /// </summary>
         internal IEnumerable<ChannelsRecord> GetRecordsInRangeAgainstPrimaryChannel(VbbSession session, double? startTimeIncludingDay, double? endTimeIncludingDay, MelmevoChannel primaryChannel, List<MelmevoChannel> otherChannelsRequired, string contextId)
         {

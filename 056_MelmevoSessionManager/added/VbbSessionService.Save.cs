@@ -5,7 +5,7 @@ using System.Linq;
 namespace Melmevo.SessionManager
 {
     /// <summary>
-    /// What the VBB save layer (VbbSessionService.2) calls in the service itself.
+    /// What the VBB save layer (VbbSessionService.SaveFile.cs) calls in the service itself.
     /// </summary>
     internal partial class VbbSessionService
     {

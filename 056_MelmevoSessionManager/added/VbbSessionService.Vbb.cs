@@ -7,7 +7,7 @@ using System.Linq;
 namespace Melmevo.SessionManager
 {
     /// <summary>
-    /// What the record enumerator against a primary channel (VbbSessionService.3) reads.
+    /// What the record enumerator against a primary channel (VbbSessionService.RecordEnumerator.cs) reads.
     /// </summary>
     internal partial class VbbSessionService
     {

@@ -21,7 +21,7 @@ namespace Melmevo.SessionManager
 {
     internal partial class VbbSessionService : SessionBaseService<VbbSession>
     {
-        // CoundntEnterWriteLockException is declared in VbbSessionService.2, with its message
+        // CoundntEnterWriteLockException is declared in VbbSessionService.SaveFile.cs, with its message
         private class AlreadyWritingVbbFileException : Exception
         {
 
