@@ -1,6 +1,0 @@
-namespace Melmevo.SessionManager
-{
-    internal partial class VbbSessionService : SessionBaseService<VbbSession>
-    {
-    }
-}
