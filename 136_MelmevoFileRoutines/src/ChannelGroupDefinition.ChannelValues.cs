@@ -560,8 +560,7 @@ namespace Melmevo.FileRoutines
                         }
                     }
                 }
-                var rtnValue = (channels, values?.ToList());
-                return rtnValue;
+                return (channels, values?.ToList());
                 }
 
                 public List<double> GetCurrentChannelValuesRaw(VbbFile vbbFile, MemoryMappedViewAccessor accessor)

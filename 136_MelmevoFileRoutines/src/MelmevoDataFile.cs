@@ -378,8 +378,7 @@ namespace Melmevo.FileRoutines.MelmevoDataFile
                 }
             }
 
-            string result = str.ToString();
-            return result;
+            return str.ToString();
         }
 
         /// <summary>

@@ -524,8 +524,7 @@ namespace Melmevo.FileRoutines
                     var ascfile = ascFiles[0];
                     var time = utctime - ascfile.SyncTime / TimeScale; // Offset the sync ago.
 
-                    var val =  ascfile.GetValueAt(busid, signal, time);
-                    return val;
+                    return ascfile.GetValueAt(busid, signal, time);
                 }
 
                 public double? GetAjustedCorrectTime(double approximateTime,double atValue)
