@@ -61,11 +61,10 @@ namespace Melmevo.Gnss.Rinex
             // that the file extension should be a numeric <int>n, plus a single letter,
             // based on the type of data it contains.
             char lastChar = string.IsNullOrEmpty(filename) ? '\0' : char.ToUpper(filename[filename.Length - 1]);
-            var output = Enum.GetValues(typeof(FileType))
+            return Enum.GetValues(typeof(FileType))
                 .Cast<FileType>()
                 .Where(ft => lastChar == (ushort)ft)
                 .FirstOrDefault();
-            return output;
         }
 
 #if RINEX_V2_OWN_LOAD // Load is built from RinexParser.cs (it reads version 2 and 4 files)
