@@ -521,7 +521,7 @@ namespace VBOXTestSuite
         internal void WindowLoaded(Window mainWindow)
         {
             SelectedCulture = Settings.Default.Culture;
-            string toLower = null;
+            string extension = null;
             bool isConfigFile = false;
             bool isDataFile = false;
 
@@ -529,15 +529,15 @@ namespace VBOXTestSuite
             {
                 // The extension is compared in lower case, so ".VBO" and ".vbo" both count as data
                 // files.
-                toLower = Path.GetExtension(configFileNameToLoad);
+                extension = Path.GetExtension(configFileNameToLoad);
 
-                if (!string.IsNullOrEmpty(toLower))
+                if (!string.IsNullOrEmpty(extension))
                 {
-                    toLower = toLower.ToLower(CultureInfo.InvariantCulture);
+                    extension = extension.ToLower(CultureInfo.InvariantCulture);
                 }
 
-                isConfigFile = toLower == SettingsFileExtension;
-                isDataFile = toLower == ".vbo" || toLower == ".dbn" || toLower == ".vbb";
+                isConfigFile = extension == SettingsFileExtension;
+                isDataFile = extension == ".vbo" || extension == ".dbn" || extension == ".vbb";
             }
 
             // Time values are shown with three decimal places, for example 12.345.
