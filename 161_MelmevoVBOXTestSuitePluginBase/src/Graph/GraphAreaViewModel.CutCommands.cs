@@ -60,8 +60,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 TimeSeconds? start = session.StartTime;
                                 TimeSeconds? end = session.EndTime;
 
-                                double lowerMarker = Math.Min((double)markerCursorValue1.Value, (double)markerCursorValue2.Value);
-                                double upperMarker = Math.Max((double)markerCursorValue1.Value, (double)markerCursorValue2.Value);
+                                double lowerMarker = Math.Min(markerCursorValue1.Value, markerCursorValue2.Value);
+                                double upperMarker = Math.Max(markerCursorValue1.Value, markerCursorValue2.Value);
 
                                 // Check if lower bound of cut range is within valid range
                                 if (lowerMarker <= end)

@@ -96,8 +96,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 			if (parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out ParameterUnitType channelParameterType))
 			{
 				// Get UTC time by interpolating based on the channel value
-				var utcTime = GetUtcTimeFromLinearChannelValue(session1, selectedXAxis.Name, CursorValue, channelParameterType, out bool lessThanMinValue, out bool moreThanMaxValue);
-				return utcTime;
+				return GetUtcTimeFromLinearChannelValue(session1, selectedXAxis.Name, CursorValue, channelParameterType, out bool lessThanMinValue, out bool moreThanMaxValue);
 			}
 			return null;
 		}
