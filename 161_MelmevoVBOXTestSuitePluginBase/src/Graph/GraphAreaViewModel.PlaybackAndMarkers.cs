@@ -70,27 +70,27 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 		/// <param name="session">session key</param>
 		private double? GetUtcTimeBasedOnCursor(string session)
 		{
-			MelmevoChannel race = selectedXAxis;
+			MelmevoChannel xAxisChannel = selectedXAxis;
 
 			//UTC axis
-			if (race != null && race.StandardChannel == VBoxChannel.Time)
+			if (xAxisChannel != null && xAxisChannel.StandardChannel == VBoxChannel.Time)
 			{
 				return CursorValue; // CursorValue is already in UTC seconds
 			}
 
 			var session1 = SessionsMaster.Instance.GetSession(parent?.HostId, session);
-			var distanceMetres = CursorValue;
+			var xAxisValue = CursorValue;
 
 			if (session1 == null) { return null; }
 			if (selectedXAxis?.Name == "Elapsed time")
 			{
 				var dict = session1.UTCTimeByElapsedTime;
-				return GetUtcTimeFromElapsedTime(dict, distanceMetres, out bool lessThanMinValue, out bool moreThanMaxValue);
+				return GetUtcTimeFromElapsedTime(dict, xAxisValue, out bool lessThanMinValue, out bool moreThanMaxValue);
 			}
 			if (selectedXAxis?.Name == "Distance")
 			{
 				var dict = session1.UTCTimeByDistance;
-				return GetUTCTimeFromDistance(dict, distanceMetres, out bool lessThanMinValue, out bool moreThanMaxValue);
+				return GetUTCTimeFromDistance(dict, xAxisValue, out bool lessThanMinValue, out bool moreThanMaxValue);
 			}
 			// Check if selectedXAxis is a plugin-defined linear channel
 			if (parent.IsPluginDefinedLinearChannel(selectedXAxis?.Name, out ParameterUnitType channelParameterType))
