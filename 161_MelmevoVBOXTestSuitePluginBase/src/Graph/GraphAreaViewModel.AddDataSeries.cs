@@ -439,17 +439,17 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                 {
                                     xAxiseventPositions = new Dictionary<string, List<XAxisEventPosition>>();
                                 }
-                                List<XAxisEventPosition> lwl;
+                                List<XAxisEventPosition> seriesEventPositions;
                                 if (!xAxiseventPositions.ContainsKey(dataSeries.SeriesKey))
                                 {
-                                    lwl = new List<XAxisEventPosition>();
-                                    xAxiseventPositions.Add(dataSeries.SeriesKey, lwl);
+                                    seriesEventPositions = new List<XAxisEventPosition>();
+                                    xAxiseventPositions.Add(dataSeries.SeriesKey, seriesEventPositions);
                                 }
                                 else
                                 {
-                                    lwl = xAxiseventPositions[dataSeries.SeriesKey];
+                                    seriesEventPositions = xAxiseventPositions[dataSeries.SeriesKey];
                                 }
-                                lwl.Add(new XAxisEventPosition
+                                seriesEventPositions.Add(new XAxisEventPosition
                                 {
                                     EventMarkID = xAxisEvent.Id,
                                     TieWithDataSeriesColour = xAxisEvent.BindItWithSessionOrRegionColour,

@@ -69,11 +69,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 grandMaxX = double.MinValue;
                 grandMinX = double.MaxValue;
 
-                Dictionary<string, double> mxsrv = new Dictionary<string, double>();
-                Dictionary<string, double> mnsrv = new Dictionary<string, double>();
-                Dictionary<string, List<XAxisEventPosition>> srevLine = null;
+                Dictionary<string, double> maxXBySeries = new Dictionary<string, double>();
+                Dictionary<string, double> minXBySeries = new Dictionary<string, double>();
+                Dictionary<string, List<XAxisEventPosition>> eventPositionsBySeries = null;
                 AxisChannel xAxisChannel = ChannelsAvailableList.FirstOrDefault(ax => ax.SelectedForXAxis);
-                ObservableRangeCollection<Melmevo.Charts.Region> tmpgd = new ObservableRangeCollection<Melmevo.Charts.Region>();
+                ObservableRangeCollection<Melmevo.Charts.Region> newGraphRegions = new ObservableRangeCollection<Melmevo.Charts.Region>();
                 string sessionFilter = null;
                 string categoryFilter = null;
                 if (parent is MultipleRunsTestViewModel && (((MultipleRunsTestViewModel)parent).DrawChartAndMapOnlyForSelectedSessionAndCategory || ((MultipleRunsTestViewModel)parent).DrawChartAndMapOnlyForSelectedSession))
@@ -293,7 +293,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                             // In whole-session mode, a region already turned
                                                             // into a shaded band (by an earlier Y channel) needs
                                                             // no samples fetched again.
-                                                            hasTestRegionDataSeries = tmpgd.Any(testRegion => testRegion.RegionKey == regionToUse.Id.ToString());
+                                                            hasTestRegionDataSeries = newGraphRegions.Any(testRegion => testRegion.RegionKey == regionToUse.Id.ToString());
                                                             if (hasTestRegionDataSeries)
                                                             {
                                                                 isLinear = true;
@@ -400,7 +400,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                             double startX = xAxisChannel.Channel.GetChannelValue(recordAtStart, xAxisChannel.Channel.DefinedByPlugin ? parent : null);
                                                             double endX = xAxisChannel.Channel.GetChannelValue(recordAtEnd, xAxisChannel.Channel.DefinedByPlugin ? parent : null);
                                                             Melmevo.Charts.Region testRegion = new Melmevo.Charts.Region(sessionKey, regionToUse.Id.ToString(), startX, endX, regionToUse.ColourForRegion, 0.3);
-                                                            tmpgd.Add(testRegion);
+                                                            newGraphRegions.Add(testRegion);
                                                             temp.Clear(); //don't draw actual graph.. draw this test region instead..
                                                         }
                                                     }
@@ -538,7 +538,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                     // Event positions are worked out once per series
                                                     // key. Later Y channels with the same region reuse
                                                     // them.
-                                                    if (srevLine == null || !srevLine.ContainsKey(dataseries.SeriesKey))
+                                                    if (eventPositionsBySeries == null || !eventPositionsBySeries.ContainsKey(dataseries.SeriesKey))
                                                     {
                                                         //Add events for the graphs..
                                                         foreach (XAxisEventMark events in parent.XAxisEventMarks)
@@ -615,20 +615,20 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                                 }
                                                             }
 
-                                                            if (srevLine == null)
+                                                            if (eventPositionsBySeries == null)
                                                             {
-                                                                srevLine = new Dictionary<string, List<XAxisEventPosition>>();
+                                                                eventPositionsBySeries = new Dictionary<string, List<XAxisEventPosition>>();
                                                             }
 
                                                             List<XAxisEventPosition> data;
-                                                            if (!srevLine.ContainsKey(dataseries.SeriesKey))
+                                                            if (!eventPositionsBySeries.ContainsKey(dataseries.SeriesKey))
                                                             {
                                                                 data = new List<XAxisEventPosition>();
-                                                                srevLine.Add(dataseries.SeriesKey, data);
+                                                                eventPositionsBySeries.Add(dataseries.SeriesKey, data);
                                                             }
                                                             else
                                                             {
-                                                                data = srevLine[dataseries.SeriesKey];
+                                                                data = eventPositionsBySeries[dataseries.SeriesKey];
                                                             }
 
 
@@ -668,27 +668,27 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                                                     }
                                                     // Minimum and maximum X are kept per series key
                                                     // across all Y channels.
-                                                    if (!mnsrv.ContainsKey(dataseries.SeriesKey))
+                                                    if (!minXBySeries.ContainsKey(dataseries.SeriesKey))
                                                     {
-                                                        mnsrv.Add(dataseries.SeriesKey, minX);
+                                                        minXBySeries.Add(dataseries.SeriesKey, minX);
                                                     }
                                                     else
                                                     {
-                                                        if (minX < mnsrv[dataseries.SeriesKey])
+                                                        if (minX < minXBySeries[dataseries.SeriesKey])
                                                         {
-                                                            mnsrv[dataseries.SeriesKey] = minX;
+                                                            minXBySeries[dataseries.SeriesKey] = minX;
                                                         }
                                                     }
 
-                                                    if (!mxsrv.ContainsKey(dataseries.SeriesKey))
+                                                    if (!maxXBySeries.ContainsKey(dataseries.SeriesKey))
                                                     {
-                                                        mxsrv.Add(dataseries.SeriesKey, maxX);
+                                                        maxXBySeries.Add(dataseries.SeriesKey, maxX);
                                                     }
                                                     else
                                                     {
-                                                        if (maxX > mxsrv[dataseries.SeriesKey])
+                                                        if (maxX > maxXBySeries[dataseries.SeriesKey])
                                                         {
-                                                            mxsrv[dataseries.SeriesKey] = maxX;
+                                                            maxXBySeries[dataseries.SeriesKey] = maxX;
                                                         }
                                                     }
 
@@ -751,16 +751,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                             Monitor.Exit(PluginViewModelBase.SampleCollectionLocker);
                         }
                     }
-                    if (srevLine != null)
+                    if (eventPositionsBySeries != null)
                     {
                         // When there is exactly one event position in total, its label is always
                         // shown.
-                        bool onlyOneCombinationOfXYPerGraph = srevLine.Sum(g => g.Value.Count) == 1;
+                        bool onlyOneCombinationOfXYPerGraph = eventPositionsBySeries.Sum(g => g.Value.Count) == 1;
                         foreach (IDataSeries ser in currentDataSer)
                         {
-                            if (srevLine.ContainsKey(((DataSeries<GraphDataPoint>)ser).SeriesKey))
+                            if (eventPositionsBySeries.ContainsKey(((DataSeries<GraphDataPoint>)ser).SeriesKey))
                             {
-                                List<XAxisEventPosition> events = srevLine[((DataSeries<GraphDataPoint>)ser).SeriesKey];
+                                List<XAxisEventPosition> events = eventPositionsBySeries[((DataSeries<GraphDataPoint>)ser).SeriesKey];
                                 List<ThresholdLine> thresholdlines = new List<ThresholdLine>(events.Count);
                                 foreach (XAxisEventPosition element in events)
                                 {
@@ -787,8 +787,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
 
                     //Save for future usage
                     graphDataUsed = currentDataSer;
-                    dataseriesMinValue = mnsrv;
-                    dataseriesMaxValue = mxsrv;
+                    dataseriesMinValue = minXBySeries;
+                    dataseriesMaxValue = maxXBySeries;
                     if (ShowAverageGraphOnly)
                     {
                         // Average-only mode shows just the averaged series, while graphDataUsed
@@ -799,7 +799,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     {
                         graphData = currentDataSer;
                     }
-                    graphRegions = tmpgd;
+                    graphRegions = newGraphRegions;
                     emptyGraph = false;
                     RefreshGateMarkers();
                     DrawAudioMarkers();

@@ -48,7 +48,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             }
             // Y-axis changes keep the current zoom; only the x-axis path above resets it.
             PreserveZoom = true;
-            bool flag = false;
+            bool mergeOrdersRenumbered = false;
             if (!eventArgs.IsSelected && eventArgs.YAxisChanged)
             {
                 // When a merged y-axis is deselected, every channel merged after it moves down one
@@ -57,7 +57,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 {
                     foreach (AxisChannel item in ChannelsAvailableList.Where(c => c.MergeOrder > message.Sender.MergeOrder))
                     {
-                        flag = true;
+                        mergeOrdersRenumbered = true;
                         item.MergeOrder -= 1;
                     }
                 }
@@ -69,7 +69,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             }
             // A renumbering changes which series share an axis, so the graph is fully redrawn
             // instead of only reapplying the transform.
-            if (flag)
+            if (mergeOrdersRenumbered)
             {
                 PreserveZoom = true;
                 DrawInSeperateThread();
@@ -284,9 +284,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
         internal void SessionLoadedOrRemoved(bool loaded, string sessionName, bool rescanning, List<ChannelInfo> smoothLevelChangedChannels, bool reloadingAfterCut, bool calledForEmptyGraphRefresh = false)
         {
             // Waits at most 5000 ms for the semaphore and carries on even when the wait times out,
-            // so the body can run without the lock held; flag records whether it was taken so the
+            // so the body can run without the lock held; lockTaken records whether it was taken so the
             // finally block releases only a lock this call owns.
-            bool flag = sessionLoadedOrRemovedsynclocker.Wait(5000);
+            bool lockTaken = sessionLoadedOrRemovedsynclocker.Wait(5000);
             try
             {
                 if (loaded)
@@ -513,7 +513,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             {
                 // Releasing when the wait timed out would raise the semaphore count above what was
                 // acquired, so release is tied to the result of Wait.
-                if (flag)
+                if (lockTaken)
                 { 
                     sessionLoadedOrRemovedsynclocker.Release();
                 }
