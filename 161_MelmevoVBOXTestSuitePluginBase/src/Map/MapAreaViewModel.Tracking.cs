@@ -438,9 +438,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Map
                             int moveforward = (int)(pathFollowSettings.PredictAhead * manipulatedLogRate);
                             double speed = speedKmh;
                             double headingrad = heading;
-                            double dweel = moveforward / manipulatedLogRate;
+                            double secondsAhead = moveforward / manipulatedLogRate;
                             var centrepoint = Geometry.GetCentrePointOfCurve(currentTrackPos, speed, turn.Value, headingrad, out var radius);
-                            var predictedPos = Geometry.GetNextPointInCurve(currentTrackPos, centrepoint, radius, speed, turn.Value, headingrad, dweel);
+                            var predictedPos = Geometry.GetNextPointInCurve(currentTrackPos, centrepoint, radius, speed, turn.Value, headingrad, secondsAhead);
                             predictPos = predictedPos;
                         }
                         if (outlineFile.Locations.Count > 1)
