@@ -16,10 +16,10 @@ namespace Melmevo.Core.Reactive { }
 namespace Melmevo.Core.ExtensionMethods { }
 namespace Melmevo.Maths.KML { }
 
-// Targets of using aliases that no code of the file reads (DrawingBoard.3.xaml.cs: BitmapExt, Size;
-// MapLayer.xaml.cs: GeoPoint). Declared here as namespaces, in this assembly only: as types in
-// Melmevo.Maths/Melmevo.Core they would make Size/Point ambiguous in the many files that import those
-// namespaces beside System.Windows.
+// Targets of using aliases that no code of the file reads (DrawingBoard.RotationAndCommands.xaml.cs:
+// BitmapExt, Size; MapLayer.xaml.cs: GeoPoint). Declared here as namespaces, in this assembly only: as
+// types in Melmevo.Maths/Melmevo.Core they would make Size/Point ambiguous in the many files that import
+// those namespaces beside System.Windows.
 namespace Melmevo.Maths.BitmapExt { }
 namespace Melmevo.Maths.Size { }
 namespace Melmevo.Core.Point { }
