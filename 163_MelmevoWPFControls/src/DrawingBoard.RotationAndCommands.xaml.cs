@@ -365,8 +365,7 @@ namespace Melmevo.WPF.Controls
                 if (latLong.HasValue)
                 {
                     var ecef = latLong.Value.ToEcefEGM96();
-                    Melmevo.Geodetics.LocalTangentPlane? mapPoint = ecef.ToNed(localReference.Value, localEcef.Value);
-                    return mapPoint;
+                    return ecef.ToNed(localReference.Value, localEcef.Value);
                 }
 
                 return null;

@@ -414,9 +414,7 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
             var y = Math.Sin(dLon) * Math.Cos(currentLat);
             var x = Math.Cos(previousLat) * Math.Sin(currentLat) - Math.Sin(previousLat) * Math.Cos(currentLat) * Math.Cos(dLon);
 
-            var angle = ((Math.Atan2(y, x).ToDegrees() + 360) % 360);
-
-            return angle;
+            return (Math.Atan2(y, x).ToDegrees() + 360) % 360;
         }
     }
 }
