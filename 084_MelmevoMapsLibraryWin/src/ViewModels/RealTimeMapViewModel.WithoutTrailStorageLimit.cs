@@ -166,11 +166,11 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
             // The arrow's current location is the previous point, so the bearing runs from the old
             // position to the new one. On the first call there is no arrow, no bearing is computed
             // and the rotation is left unchanged.
-            var rotation = MapModel.Markers.FirstOrDefault(x => x.MarkerID == this._arrowMarkerId)?.Location;
+            var previousPosition = MapModel.Markers.FirstOrDefault(x => x.MarkerID == this._arrowMarkerId)?.Location;
             double? mapRotation = null;
-            if (rotation != null)
+            if (previousPosition != null)
             {
-                mapRotation = GetBearing(position, (Geodetic)rotation);
+                mapRotation = GetBearing(position, (Geodetic)previousPosition);
             }
 
             UpdatePosition(position, mapRotation);
@@ -330,10 +330,10 @@ namespace Melmevo.MapsLibrary.Win.ViewModels
             var endLatitude = position.Latitude;
             var endLongitude = position.Longitude;
 
-            var latitudeDifference = endLongitude - startLongitude;
-            var x = Math.Sin(latitudeDifference) * Math.Cos(endLatitude);
+            var longitudeDifference = endLongitude - startLongitude;
+            var x = Math.Sin(longitudeDifference) * Math.Cos(endLatitude);
             var y = Math.Cos(startLatitude) * Math.Sin(endLatitude) -
-                Math.Sin(startLatitude) * Math.Cos(endLatitude) * Math.Cos(latitudeDifference);
+                Math.Sin(startLatitude) * Math.Cos(endLatitude) * Math.Cos(longitudeDifference);
 
             // Atan2 gives a result from -180 to 180 degrees, so adding 360 and taking the
             // remainder maps it into 0 up to 360. For example, -90 becomes 270.
