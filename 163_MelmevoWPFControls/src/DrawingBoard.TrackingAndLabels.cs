@@ -245,7 +245,7 @@ namespace Melmevo.WPF.Controls
                                 // accumulated step by step.
                                 for (int i = 0; i < numCurvePoints; i++)
                                 {
-                                    var point = Geometry.GetNextPointInCurve(nextPoint, centrePoint, null, speed, (double)yawRate, angle, index);
+                                    var point = Geometry.GetNextPointInCurve(nextPoint, centrePoint, null, speed, yawRate, angle, index);
                                     var lg = point.X - nextPoint.X;
                                     var lt = point.Y - nextPoint.Y;
                                     var newLongitude = longitude + (lg / groundResolutionInLongDegreePerMetre);
@@ -266,7 +266,7 @@ namespace Melmevo.WPF.Controls
                             {
                                 for (int i = 0; i < numCurvePoints; i++)
                                 {
-                                    var point = Geometry.GetNextPointInCurve(nextPoint, centrePoint, null, speed, (double)yawRate, angle, index);
+                                    var point = Geometry.GetNextPointInCurve(nextPoint, centrePoint, null, speed, yawRate, angle, index);
                                     // LocalTangentPlane takes north first, so Y is passed before
                                     // X.
                                     var mapPoint = new LocalTangentPlane(point.Y, point.X, 0);
