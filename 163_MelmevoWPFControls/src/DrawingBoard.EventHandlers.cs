@@ -108,7 +108,7 @@ namespace Melmevo.WPF.Controls
                             }
                         }
                         // check the nearest point on shape
-                        if (distance < 5 && outputRegion != null)
+                        if (distance < DistanceToleranceForMouseClickSelectionInPixels && outputRegion != null)
                         {
                             // The popup is reopened and its close timer restarted only when it is
                             // closed or is showing a different region, so clicking the same region
@@ -191,7 +191,7 @@ namespace Melmevo.WPF.Controls
                         }
                         // A marker line wins only when it is within 5 units and strictly closer
                         // than the nearest track; on a tie the track is selected.
-                        if (minDist < 5 && minDist < distance)
+                        if (minDist < DistanceToleranceForMouseClickSelectionInPixels && minDist < distance)
                         {
                             SelectedMarkerLine = polyLineSuggestedByMarkerLines;
 
