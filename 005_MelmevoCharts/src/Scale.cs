@@ -1922,7 +1922,7 @@ namespace Melmevo.Charts
                     {
                         // Absolute value: the width scales by the ratio of values. Example: from a
                         // 60-unit, 30 px tick, a 10-unit tick is round(10 / 60 * 30) = 5 px.
-                        double relValue = (double)relTickValue / (double)curTick.Value;
+                        double relValue = relTickValue / curTick.Value;
                         tickValue = relTickValue;
                         tickWidth = Math.Round(relValue * curTick.Width);
                     }
@@ -1957,7 +1957,7 @@ namespace Melmevo.Charts
                     double tickWidth;
                     if (relTickValue > 0)
                     {
-                        double relValue = (double)relTickValue / (double)curTick.Value;
+                        double relValue = relTickValue / curTick.Value;
                         tickValue = relTickValue;
                         tickWidth = Math.Round(relValue * curTick.Width);
                     }
@@ -1993,16 +1993,16 @@ namespace Melmevo.Charts
             TickInfo referenceTick;
             if (stage.BaseTick.Value > 0)
             {
-                double roundedWidth = Math.Round((double)stage.BaseTick.PixelValue / nominalPixValue * (double)stage.BaseTick.Width);
+                double roundedWidth = Math.Round(stage.BaseTick.PixelValue / nominalPixValue * stage.BaseTick.Width);
                 referenceTick = new TickInfo(stage.BaseTick.Size, roundedWidth, stage.BaseTick.Value, stage.BaseTick.NominalValue);
             }
             else
             {
-                double tickValue = Scale.RoundMantissa(nominalPixValue * (double)stage.BaseTick.Width, roundUp, skipCount);
+                double tickValue = Scale.RoundMantissa(nominalPixValue * stage.BaseTick.Width, roundUp, skipCount);
                 double tickWidth = Math.Round(tickValue / nominalPixValue);
                 // Raising the width to MinTickWidth lowers the pixel value the caller derives as
                 // value / width.
-                if (tickWidth < (double)minTickWidth)
+                if (tickWidth < minTickWidth)
                 {
                     tickWidth = minTickWidth;
                 }
