@@ -1454,8 +1454,7 @@ namespace Melmevo.Charts
 
             LabelMode mode = (text != null) ? LabelMode.Text : this.LabelMode;
 
-            LabelInfo lt = new LabelInfo(labelid, this.ValueToLocalPosition(value), value, labelFormat, mode, this.AxisMode, tickDefinition, roundingFactor, image, imageClickCallBack);
-            return lt;
+            return new LabelInfo(labelid, this.ValueToLocalPosition(value), value, labelFormat, mode, this.AxisMode, tickDefinition, roundingFactor, image, imageClickCallBack);
         }
 
 
