@@ -726,7 +726,7 @@ namespace Melmevo.Charts
         /// The elements included in a default screenshot, combined as bit flags. An element is
         /// included in screenshots only if its flag is OR-ed in here.
         /// </summary>
-#if CHART_ELEMENT_PANELS // names of panels that ChartElements does not have; the value below is Chart.8.cs's copy
+#if CHART_ELEMENT_PANELS // names of panels that ChartElements does not have; the value below is Chart.FieldsAndDependencyProperties.cs's copy
         private const ChartElements defaultChartScreenshotElements = ChartElements.DeckGrid | ChartElements.Grid | ChartElements.LeftAxisPanel | 
                                                                 ChartElements.RightAxisPanel | ChartElements.TopAxisPanel | ChartElements.BottomAxisPanel | 
                                                                 ChartElements.XAxisPanel | ChartElements.YAxisPanel | ChartElements.Content;
