@@ -32,7 +32,7 @@ namespace Melmevo.Charts
             if (axes.Any())
             {
                 // Widest label wins, plus 2 for spacing.
-                double newWidth = axes.Select(a => a.DesiredWidth).Max() + 2;
+                double newWidth = axes.Select(a => a.DesiredWidth).Max() + axisMargin;
 
                 if (axes.First().AxisNameLocation == AxisNameLocations.Axis)
                 {
@@ -42,7 +42,7 @@ namespace Melmevo.Charts
                     {
                         // With the +2 above, this adds the axis name height minus 1. For example,
                         // desired width 40 and name height 12 give 42 + 9 = 51.
-                        newWidth += heights.Max() - 2 - 1;
+                        newWidth += heights.Max() - axisMargin - 1;
                     }
                 }
 
@@ -54,11 +54,11 @@ namespace Melmevo.Charts
 
                 if (dock == Dock.Left || dock == Dock.Right)
                 {
-                    if (diff > 0 || diff < -20)
+                    if (diff > 0 || diff < -axisWidthShrinkingThreshold)
                     {
                         // The first sizing (old width 0) adds 6 and later growth adds
                         // axisWidthGrowingMargin. A shrink adds 8, so old 50 and new 25 give 33.
-                        newWidth += diff > 0 ? oldWidth > 0 ? axisWidthGrowingMargin : 6 : 8;
+                        newWidth += diff > 0 ? oldWidth > 0 ? axisWidthGrowingMargin : 6 : axisWidthShrinkingMargin;
 
                         foreach (var a in axes.Where(a => a.ActualWidth != newWidth))
                         {
