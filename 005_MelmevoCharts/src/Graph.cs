@@ -152,7 +152,7 @@ namespace Melmevo.Charts
         public static readonly DependencyProperty GraphIndexProperty =
           DependencyProperty.Register("GraphIndex", typeof(int),
                                       typeof(Graph),
-                                      new FrameworkPropertyMetadata((int)0, FrameworkPropertyMetadataOptions.None));
+                                      new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.None));
 
         #endregion
 
