@@ -14,7 +14,7 @@ namespace Melmevo.VBox.Setup
 
     /// <summary>
     /// The signals of the IMU's CAN output messages for a CAN database file, as the module lays
-    /// the messages out (ViewModel.3.cs, CreateImuCanChannels): two 32-bit big-endian values per
+    /// the messages out (ViewModel.GpsAndImu.cs, CreateImuCanChannels): two 32-bit big-endian values per
     /// message, bytes 0-3 then 4-7 (start bits 24 and 56, as the other default outputs count
     /// them). The values are taken as IEEE floats of the units their names give (chosen; no file
     /// gives their format, README). Each read builds new signals.

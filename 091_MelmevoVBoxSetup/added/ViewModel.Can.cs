@@ -11,7 +11,7 @@ namespace Melmevo.VBox.Setup
     {
         /// <summary>
         /// The CAN bus's bit rate in kbit/s, from the VCI 1 port's timing registers as the module's
-        /// CAN output reads them (ViewModel.11.cs).
+        /// CAN output reads them (ViewModel.VBoxCan.cs).
         /// </summary>
         private double GetCANBitRateForCanUsage() =>
             System.Math.Round((1000000.0 / (4 + (2 * this._model.eeprom.CanBusSettings.Vci1BaudRate.Btr0) + (1 * (8 + this._model.eeprom.CanBusSettings.Vci1BaudRate.Btr1)))) / 1000);

@@ -9,7 +9,7 @@ namespace Melmevo.VBox.Setup
 
     /// <summary>
     /// The summary of the unit's external modules, which the module's files show and none of them
-    /// holds: written after the VBOX 3i module's (050, ViewModel.6.cs) on the VBOX 4's module list.
+    /// holds: written after the VBOX 3i module's (050, ViewModel.ModuleSummaryAndPreview.cs) on the VBOX 4's module list.
     /// </summary>
     public partial class ViewModel
     {

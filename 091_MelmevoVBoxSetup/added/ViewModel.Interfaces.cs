@@ -17,7 +17,7 @@ namespace Melmevo.VBox.Setup
     /// Members of IEthernet, IVBoxApi and IWheelSpeedInput that none of the module's files holds,
     /// written after the VBOX 3i module's (050) and the speed sensor's (105) copies, on the VBOX 4
     /// image: the Ethernet block at 640 (010's VBox4.Addresses), the wheel speed inputs at 800 and
-    /// 816 (as ViewModel.17.cs keeps them) and the antenna to wheel speed offset in the IMU
+    /// 816 (as ViewModel.ResetDefaults.cs keeps them) and the antenna to wheel speed offset in the IMU
     /// integration settings.
     /// </summary>
     public partial class ViewModel
@@ -103,7 +103,7 @@ namespace Melmevo.VBox.Setup
                     else if (address == Ant2WssAddress)
                     {
                         this._model.eeprom.ImuIntegrationSettings.Ant2Wss = (LeverArmOffsets_t)StructureFunctions.Create(data, typeof(LeverArmOffsets_t));
-                        // The offset is shown Y, X, Z, as the module's load does (ViewModel.6.cs).
+                        // The offset is shown Y, X, Z, as the module's load does (ViewModel.SaveAndRestoreSettings.cs).
                         this.AntennaToWheelSpeedOffset.SetOffsetValue((float)this._model.eeprom.ImuIntegrationSettings.Ant2Wss.Y,
                             (float)this._model.eeprom.ImuIntegrationSettings.Ant2Wss.X, (float)this._model.eeprom.ImuIntegrationSettings.Ant2Wss.Z);
                     }

@@ -15,7 +15,7 @@ namespace Melmevo.VBox.Setup
 {
     /// <summary>
     /// Members of the view model that the module's files call and that none of them holds, written
-    /// after the VBOX 3i module's copy of the class (050, ViewModel.6.cs and ViewModel.11.cs) where
+    /// after the VBOX 3i module's copy of the class (050, ViewModel.ModuleSummaryAndPreview.cs and ViewModel.PropertyChangedHandlers.cs) where
     /// it has them, else from the callers.
     /// </summary>
     public partial class ViewModel
@@ -278,7 +278,7 @@ namespace Melmevo.VBox.Setup
     /// </summary>
     internal static class ApiModuleExtensions
     {
-        /// <summary>A CAN Hub: an external module of unit type 100 (as ViewModel.8.cs's IsCanHub reads a saved module).</summary>
+        /// <summary>A CAN Hub: an external module of unit type 100 (as ViewModel.CanInputModules.cs's IsCanHub reads a saved module).</summary>
         public static bool IsCanHub(this KeyValuePair<RecordId, (ResponseCode ApiCode, ushort UnitType, int SerialNumber, Version Version, byte SubType)> module) => module.Key.IsExternalModule(module.Value.UnitType, 100);
 
         /// <summary>A module with a subtype: one the user calibrates.</summary>

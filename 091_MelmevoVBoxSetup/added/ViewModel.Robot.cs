@@ -16,10 +16,10 @@ namespace Melmevo.VBox.Setup
 {
     /// <summary>
     /// The robot set-up of the VBOX 4 (IRobotSetup), which none of the module's files holds: written
-    /// after the VBOX 3i module's copy (050, ViewModel.2.cs and ViewModel.cs) for the modes the
+    /// after the VBOX 3i module's copy (050, ViewModel.RobotSetup.cs and ViewModel.cs) for the modes the
     /// VBOX 4 files name. The mode is kept in the image's RobotConfig.Mode as the RobotMode value
-    /// (the files compare it so, ViewModel.11.cs); an ABD pedestrian active collision set-up runs
-    /// on a dual vehicle and a pedestrian target set-up on the target (ViewModel.15.cs,
+    /// (the files compare it so, ViewModel.VBoxCan.cs); an ABD pedestrian active collision set-up runs
+    /// on a dual vehicle and a pedestrian target set-up on the target (ViewModel.SurveyAndSettingsLoad.cs,
     /// ViewModel.KalmanFilter.cs).
     /// </summary>
     public partial class ViewModel

@@ -7,7 +7,7 @@ namespace Melmevo.VBox.Setup
 
     /// <summary>
     /// The wheel speed inputs' set-up, which the module's files start and none of them holds:
-    /// written after the VBOX 3i module's (050, ViewModel.12.cs and ViewModel.13.cs), on the VBOX 4
+    /// written after the VBOX 3i module's (050, ViewModel.EventsAndWheelSpeed.cs and ViewModel.WheelSpeedInputs.cs), on the VBOX 4
     /// image's fields (ImuWheelSpeed1 and 2, the IMU integration's Ant2Wss, the module channels).
     /// </summary>
     public partial class ViewModel
@@ -26,7 +26,7 @@ namespace Melmevo.VBox.Setup
 
             this.ClearWheelSpeedInput = new Melmevo.Core.Win.MelmevoCommand(this.ExecuteClearWheelSpeedInput, this.CanClearWheelSpeedInput);
 
-            // The offset is shown Y, X, Z, as the module's load does (ViewModel.6.cs).
+            // The offset is shown Y, X, Z, as the module's load does (ViewModel.SaveAndRestoreSettings.cs).
             this.gpsAntennaToWheelSpeedOffset = new ImuLeverArmOffsets((float)this._model.eeprom.ImuIntegrationSettings.Ant2Wss.Y, (float)this._model.eeprom.ImuIntegrationSettings.Ant2Wss.X, (float)this._model.eeprom.ImuIntegrationSettings.Ant2Wss.Z, true, true, true);
             this.gpsAntennaToWheelSpeedOffset.PropertyChanged += (s, e) => this.UpdateLeverArmImuToWheelOffset();
 

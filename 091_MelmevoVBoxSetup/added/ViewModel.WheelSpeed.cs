@@ -7,7 +7,7 @@ namespace Melmevo.VBox.Setup
 
     /// <summary>
     /// The wheel speed inputs' members that the module's files call and that none of them holds,
-    /// written after the VBOX 3i module's copy of the class (050, ViewModel.13.cs): the inputs are
+    /// written after the VBOX 3i module's copy of the class (050, ViewModel.WheelSpeedInputs.cs): the inputs are
     /// kept in the same image fields (ImuWheelSpeed1 and 2, the IMU integration's Ant2Wss and
     /// WheelSpeeds, the module channels); the identifier is read and written as the image's unsigned value.
     /// </summary>
