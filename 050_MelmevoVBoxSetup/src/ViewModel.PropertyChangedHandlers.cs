@@ -317,7 +317,7 @@ namespace Melmevo.VBox.Setup
 
                 _model.eeprom.LoggerSettings.Filter[pos].Channel = AvailableChannel.GetChannel_tFromAvailableChannel(logOption.Channel);
                 _model.eeprom.LoggerSettings.Filter[pos].Condition = (byte)logOption.Condition;
-                _model.eeprom.LoggerSettings.Filter[pos].Value = (float)logOption.Value;
+                _model.eeprom.LoggerSettings.Filter[pos].Value = logOption.Value;
 
                 if (logOption.Channel?.Channel is StandardChannel sc && sc.Name == VBox.Setup.Properties.BaseModulesResources.Speed)
                 {
@@ -391,13 +391,13 @@ namespace Melmevo.VBox.Setup
                 // newly selected one, so a channel that stays selected keeps its flag.
                 if (avc?.Channel is (RecordId, VBoxApiChannelBase, ushort))
                 {
-                    ((VBoxApiChannelBase)(avc.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2).OutputConfigureUsage &= ~usage;
+                    (avc.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2.OutputConfigureUsage &= ~usage;
                 }
 
                 _model.eeprom.DigitalOutput.Analogue[i].Channel = AvailableChannel.GetChannel_tFromAvailableChannel(OutputConfigure.AnalogueSettings[i].Channel);
                 if (OutputConfigure.AnalogueSettings[i].Channel.Channel is (RecordId, VBoxApiChannelBase, ushort))
                 {
-                    ((VBoxApiChannelBase)(OutputConfigure.AnalogueSettings[i].Channel.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2).OutputConfigureUsage |= usage;
+                    (OutputConfigure.AnalogueSettings[i].Channel.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2.OutputConfigureUsage |= usage;
                 }
             }
         }
@@ -425,21 +425,21 @@ namespace Melmevo.VBox.Setup
             }
 
             _model.eeprom.DigitalOutput.Pulse.StatusFlags = (ushort)newLevelSettings.StatusFlags;
-            _model.eeprom.DigitalOutput.Pulse.TriggerValue = (double)newLevelSettings.TriggerValue;
-            _model.eeprom.DigitalOutput.Pulse.Hysteresis = (double)newLevelSettings.Hysteresis;
+            _model.eeprom.DigitalOutput.Pulse.TriggerValue = newLevelSettings.TriggerValue;
+            _model.eeprom.DigitalOutput.Pulse.Hysteresis = newLevelSettings.Hysteresis;
 
             // The DigitalTrigger flag is moved from the previous pulse channel to the newly
             // selected one, in the same order as for the analogue outputs.
             AvailableChannel avc = AvailableChannel.GetAvailableChannelFromChannelInfo_t(AvailableChannels, _model.eeprom.DigitalOutput.Pulse.Channel);
             if (avc?.Channel is (RecordId, VBoxApiChannelBase, ushort))
             {
-                ((VBoxApiChannelBase)(avc.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2).OutputConfigureUsage &= ~OutputConfigureUsage.DigitalTrigger;
+                (avc.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2.OutputConfigureUsage &= ~OutputConfigureUsage.DigitalTrigger;
             }
 
             _model.eeprom.DigitalOutput.Pulse.Channel = AvailableChannel.GetChannel_tFromAvailableChannel(OutputConfigure.LevelSettings[0].Channel);
             if (OutputConfigure.LevelSettings[0].Channel.Channel is (RecordId, VBoxApiChannelBase, ushort))
             {
-                ((VBoxApiChannelBase)(OutputConfigure.LevelSettings[0].Channel.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2).OutputConfigureUsage |= OutputConfigureUsage.DigitalTrigger;
+                (OutputConfigure.LevelSettings[0].Channel.Channel as (RecordId, VBoxApiChannelBase, ushort)?).Value.Item2.OutputConfigureUsage |= OutputConfigureUsage.DigitalTrigger;
             }
         }
     }
