@@ -311,7 +311,7 @@ namespace Melmevo.VBox.Setup
 			Messenger.Default.Register<(string propertyName, bool)>(this, OnSetProperty);
 			Messenger.Default.Register<PageId>(this, OnDisplayPageChanged);
 			// A one-shot timer of 100 ms; it does not repeat until it is started again.
-			PreviewTimer = new System.Timers.Timer(100) { AutoReset = false, Enabled = false };
+			PreviewTimer = new System.Timers.Timer(PreviewTimerUpdate) { AutoReset = false, Enabled = false };
 			PreviewTimer.Elapsed += PreviewTimer_Elapsed;
 			ZeroAllGyroRates = new MelmevoCommand(ExecuteZeroAllGyroRates, CanZeroAllGyroRates);
 			VBoxApiModuleBase.GetCanHubSerialNumber = GetCanHubSerialNumber;
