@@ -211,8 +211,8 @@ namespace Melmevo.VBox.Setup
 
             imu_WheelSpeed.Settings.PositionStart = wheelSpeed.StartBit;
             imu_WheelSpeed.Settings.Length = wheelSpeed.Length;
-            imu_WheelSpeed.Scale = (float)Convert.ToSingle(wheelSpeed.Scale);
-            imu_WheelSpeed.Offset = (float)Convert.ToSingle(wheelSpeed.Offset);
+            imu_WheelSpeed.Scale = Convert.ToSingle(wheelSpeed.Scale);
+            imu_WheelSpeed.Offset = Convert.ToSingle(wheelSpeed.Offset);
 
             if (wheelSpeed.ByteOrder == Melmevo.DataSource.ByteOrder.Intel)
             {

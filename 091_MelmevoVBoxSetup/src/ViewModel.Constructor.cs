@@ -278,7 +278,7 @@ namespace Melmevo.VBox.Setup
             this.RecentConfigurationFiles = new RecentFilesViewModel(new List<string> { "VBOX4", }, (107, this.AllowedSettingsFileSubTypes), this.BackupFileName);
             this.SaveCanOutputToDbc = new MelmevoCommand(ExecuteSaveCanOutputToDbc, CanSaveCanOutputToDbc);
             this.ResetDefaultSettings = new MelmevoCommand(ExecuteResetDefaultSettings, CanResetDefaultSettings);
-            this.vehicleDataBase = new VehicleEcuDataBase((bool)false);
+            this.vehicleDataBase = new VehicleEcuDataBase(false);
             // When the database source changes, the wheel speed database follows it so both use
             // the same source.
             this.vehicleDataBase.PropertyChanged += (s, e) =>

@@ -334,8 +334,8 @@ namespace Melmevo.VBox.Setup
 		{
 			// Update Frequency Settings
 			var frequency = OutputConfigure.UpdateFrequencySetup(new OutputConfigureFrequencyDefinition());
-			_model.eeprom.DigitalOutput.Frequency.Constant1 = (uint)frequency.NewFrequencyConstant1;
-			_model.eeprom.DigitalOutput.Frequency.Constant2 = (uint)frequency.NewFrequencyConstant2;
+			_model.eeprom.DigitalOutput.Frequency.Constant1 = frequency.NewFrequencyConstant1;
+			_model.eeprom.DigitalOutput.Frequency.Constant2 = frequency.NewFrequencyConstant2;
 			// Speeds travel through the editor as ushort hundredths; for example 123.45 is held as
 			// 12345 and restored here as 123.45f.
 			_model.eeprom.DigitalOutput.Frequency.MaxSpeed = frequency.NewFrequencyMaxSpeed / 100f;
