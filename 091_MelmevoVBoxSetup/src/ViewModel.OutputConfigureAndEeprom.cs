@@ -259,8 +259,7 @@ namespace Melmevo.VBox.Setup
 
 		public override bool SetTestValue(double value)
 		{
-			var success = OutputConfigure.SetFrequencyOutputDebugVelocity(Port, value, true);
-			return success;
+			return OutputConfigure.SetFrequencyOutputDebugVelocity(Port, value, true);
 		}
 
 		public override bool StartStopTestMode(bool startTest, bool stopGpsRequired)
