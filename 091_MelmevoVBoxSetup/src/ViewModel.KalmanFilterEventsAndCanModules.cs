@@ -449,25 +449,25 @@ namespace Melmevo.VBox.Setup
 
         internal static List<(string, string, float, float, ChannelStatusBits, byte[])> CopyChannelDefaults(IEnumerable<(string channelName, string channelId, float minimum, float maximum, ChannelStatusBits channelStatusBits, byte[] @default)> data)
         {
-            var temp = data.ToList();
-            var d1 = new List<(string channelName, string channelId, float minimum, float maximum, ChannelStatusBits channelStatusBits, byte[] @default)>(temp.Count);
-            if (temp.Count > 0)
+            var channels = data.ToList();
+            var copies = new List<(string channelName, string channelId, float minimum, float maximum, ChannelStatusBits channelStatusBits, byte[] @default)>(channels.Count);
+            if (channels.Count > 0)
             {
-                for (int i = 0; i < temp.Count; i++)
+                for (int i = 0; i < channels.Count; i++)
                 {
                     // Each default byte array is copied, so changing the result never alters the
                     // source data.
-                    var d2 = new byte[temp[i].@default.Length];
-                    for (int j = 0; j < d2.Length; j++)
+                    var defaultCopy = new byte[channels[i].@default.Length];
+                    for (int j = 0; j < defaultCopy.Length; j++)
                     {
-                        d2[j] = temp[i].@default[j];
+                        defaultCopy[j] = channels[i].@default[j];
                     }
 
-                    d1.Add((temp[i].channelName, temp[i].channelId, temp[i].minimum, temp[i].maximum, temp[i].channelStatusBits, d2));
+                    copies.Add((channels[i].channelName, channels[i].channelId, channels[i].minimum, channels[i].maximum, channels[i].channelStatusBits, defaultCopy));
                 }
             }
 
-            return d1;
+            return copies;
         }
 
         #region CAN modules
