@@ -112,9 +112,9 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 			{
 				// Only a real change of value, including null to a value or back, is stored and
 				// raises the Time notification. Two nulls count as equal.
-				double? num = (double?)time;
-				double? num2 = (double?)value;
-				if (!(((num.GetValueOrDefault() == num2.GetValueOrDefault()) & (num != null == (num2 != null))) != default(bool)))
+				double? oldTime = (double?)time;
+				double? newTime = (double?)value;
+				if (!(((oldTime.GetValueOrDefault() == newTime.GetValueOrDefault()) & (oldTime != null == (newTime != null))) != default(bool)))
 				{
 					time = value;
 					OnPropertyChanged("Time");
@@ -162,9 +162,9 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 			{
 				// Same rule as Time: the Distance notification is raised only when the nullable
 				// value actually changes.
-				double? num = (double?)distance;
-				double? num2 = (double?)value;
-				if (!(((num.GetValueOrDefault() == num2.GetValueOrDefault()) & (num != null == (num2 != null))) != default(bool)))
+				double? oldDistance = (double?)distance;
+				double? newDistance = (double?)value;
+				if (!(((oldDistance.GetValueOrDefault() == newDistance.GetValueOrDefault()) & (oldDistance != null == (newDistance != null))) != default(bool)))
 				{
 					distance = value;
 					OnPropertyChanged("Distance");
@@ -262,18 +262,18 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 		{
 			get
 			{
-				Color lightYellow;
+				Color rowColor;
 				// Only finished runs get a fixed colour; odd run numbers are light grey and even
 				// ones light yellow, giving alternating row shading.
 				if (base.RunComplete)
 				{
 					if (base.Run % 2 == 1)
 					{
-						lightYellow = Colors.LightGray;
-						return lightYellow;
+						rowColor = Colors.LightGray;
+						return rowColor;
 					}
-					lightYellow = Colors.LightYellow;
-					return lightYellow;
+					rowColor = Colors.LightYellow;
+					return rowColor;
 				}
 				// An unfinished run returns no colour.
 				return null;
@@ -316,32 +316,32 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 				// A missing time-zone offset counts as zero, so the stored times are used
 				// unshifted. The same offset goes onto start, end and dump so the three stay in
 				// the same frame.
-				double num = (double)this.result.StartTime + ((!txPHSessionData.TimeZoneOffSetInSeconds.HasValue) ? 0.0 : txPHSessionData.TimeZoneOffSetInSeconds.Value);
-				double num2 = (double)this.result.EndTime + ((!txPHSessionData.TimeZoneOffSetInSeconds.HasValue) ? 0.0 : txPHSessionData.TimeZoneOffSetInSeconds.Value);
-				double num3 = (double)((CycleResult)(object)this.result).DumpTime + ((!txPHSessionData.TimeZoneOffSetInSeconds.HasValue) ? 0.0 : txPHSessionData.TimeZoneOffSetInSeconds.Value);
+				double startTimeSeconds = (double)this.result.StartTime + ((!txPHSessionData.TimeZoneOffSetInSeconds.HasValue) ? 0.0 : txPHSessionData.TimeZoneOffSetInSeconds.Value);
+				double endTimeSeconds = (double)this.result.EndTime + ((!txPHSessionData.TimeZoneOffSetInSeconds.HasValue) ? 0.0 : txPHSessionData.TimeZoneOffSetInSeconds.Value);
+				double dumpTimeSeconds = (double)((CycleResult)(object)this.result).DumpTime + ((!txPHSessionData.TimeZoneOffSetInSeconds.HasValue) ? 0.0 : txPHSessionData.TimeZoneOffSetInSeconds.Value);
 				// A start, end or dump time that the offset pushes below zero is moved forward by
 				// whole days until it is non-negative. Example: -3600 gives ceiling(3600/86400) =
 				// 1 day, so 86400 - 3600 = 82800. A value of exactly -86400 also gives one day and
 				// lands on 0. Times already at or above zero are left as they are, so nothing
 				// above one day is wrapped down.
-				if (num < 0.0)
+				if (startTimeSeconds < 0.0)
 				{
-					double num4 = Math.Ceiling(Math.Abs(num / 86400.0));
-					num = 86400.0 * num4 + num;
+					double startWholeDays = Math.Ceiling(Math.Abs(startTimeSeconds / 86400.0));
+					startTimeSeconds = 86400.0 * startWholeDays + startTimeSeconds;
 				}
-				if (num2 < 0.0)
+				if (endTimeSeconds < 0.0)
 				{
-					double num5 = Math.Ceiling(Math.Abs(num2 / 86400.0));
-					num2 = 86400.0 * num5 + num2;
+					double endWholeDays = Math.Ceiling(Math.Abs(endTimeSeconds / 86400.0));
+					endTimeSeconds = 86400.0 * endWholeDays + endTimeSeconds;
 				}
-				if (num3 < 0.0)
+				if (dumpTimeSeconds < 0.0)
 				{
-					double num6 = Math.Ceiling(Math.Abs(num3 / 86400.0));
-					num3 = 86400.0 * num6 + num3;
+					double dumpWholeDays = Math.Ceiling(Math.Abs(dumpTimeSeconds / 86400.0));
+					dumpTimeSeconds = 86400.0 * dumpWholeDays + dumpTimeSeconds;
 				}
-				RunStartTime = (TimeWithOnePlaceDecimal)num;
-				RunEndTime = (TimeWithOnePlaceDecimal)num2;
-				DumpTime = (TimeWithOnePlaceDecimal)num3;
+				RunStartTime = (TimeWithOnePlaceDecimal)startTimeSeconds;
+				RunEndTime = (TimeWithOnePlaceDecimal)endTimeSeconds;
+				DumpTime = (TimeWithOnePlaceDecimal)dumpTimeSeconds;
 				TimeEmpty = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)(double)((CycleResult)(object)this.result).TimeEmpty);
 				TimeLoaded = new TimeAlwaysInMinutes?((TimeAlwaysInMinutes)(double)((CycleResult)(object)this.result).TimeLoaded);
 				txPhFront = (IntegerDataWithoutUnit)((CycleResult)(object)this.result).TxPH.FrontAxle.TimeWeighted;
@@ -356,26 +356,26 @@ namespace Melmevo.VBOXTestSuite.TxPHTest
 				temperature = (TemperatureDegreeC)((CycleResult)(object)this.result).AmbientTemperatureAtCycleStartDegreesC;
 				// Joins the start, dump and end descriptions with "-", skipping empty ones.
 				// Example: "A", "" and "C" give "A-C".
-				string text = string.Empty;
+				string descriptions = string.Empty;
 				if (!string.IsNullOrEmpty(((CycleResult)(object)this.result).StartOfTest.Description))
 				{
-					text = text + ((CycleResult)(object)this.result).StartOfTest.Description + "-";
+					descriptions = descriptions + ((CycleResult)(object)this.result).StartOfTest.Description + "-";
 				}
 				if (!string.IsNullOrEmpty(((CycleResult)(object)this.result).DumpInformation.Description))
 				{
-					text = text + ((CycleResult)(object)this.result).DumpInformation.Description + "-";
+					descriptions = descriptions + ((CycleResult)(object)this.result).DumpInformation.Description + "-";
 				}
 				if (!string.IsNullOrEmpty(((CycleResult)(object)this.result).EndOfTest.Description))
 				{
-					text = text + ((CycleResult)(object)this.result).EndOfTest.Description + "-";
+					descriptions = descriptions + ((CycleResult)(object)this.result).EndOfTest.Description + "-";
 				}
 				// Drops the trailing "-" left by the last description; when all three are empty
 				// the text stays empty and no character is removed.
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(descriptions))
 				{
-					text = text.Substring(0, text.Length - 1);
+					descriptions = descriptions.Substring(0, descriptions.Length - 1);
 				}
-				Info = text;
+				Info = descriptions;
 			}
 		}
 	}
