@@ -202,37 +202,37 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
 	        sign = sign ?? "";
 
 
-	        var months = ts.Hours;
+	        var unitValue = ts.Hours;
 	        // Once a larger unit is non-zero, every smaller unit is printed two digits wide, so
 	        // 65.2 gives "01:05.2" and 3725.5 gives "01:02:05.5".
-	        var fleet = Math.Abs(months) != 0;
-	        var result = sign + (fleet ? string.Format("{0:00}" + div, Math.Abs(months)) : string.Empty);
+	        var hasLargerUnit = Math.Abs(unitValue) != 0;
+	        var result = sign + (hasLargerUnit ? string.Format("{0:00}" + div, Math.Abs(unitValue)) : string.Empty);
 
-	        months = ts.Minutes;
-	        if (Math.Abs(months) != 0)
+	        unitValue = ts.Minutes;
+	        if (Math.Abs(unitValue) != 0)
 	        {
-	            fleet = true;
+	            hasLargerUnit = true;
 	        }
-	        var str1 = result + (fleet ? string.Format("{0:00}" + div, Math.Abs(months)) : string.Empty);
+	        var upToMinutes = result + (hasLargerUnit ? string.Format("{0:00}" + div, Math.Abs(unitValue)) : string.Empty);
             // Milliseconds are rounded up to one digit despite the name: 230 ms gives 3, so 1.23 s
             // shows as "1.3".
             int hundredths = Convert.ToInt32(Math.Ceiling(Math.Abs(ts.Milliseconds) / 100d));
-	        months = ts.Seconds;
+	        unitValue = ts.Seconds;
             // Above 900 ms the ceiling reaches 10, so one second is carried and the digit becomes
             // 0: 4.95 s shows as "5.0".
             if (hundredths > 9)
             {
-                months += _data < 0 ? -1 : 1;
+                unitValue += _data < 0 ? -1 : 1;
                 hundredths %= 10;
             }
 	        // With no larger unit the seconds are not padded, so 7.2 shows as "7.2".
-	        var str2 = str1 + ((fleet || Math.Abs(months) != 0)
-	            ? (fleet ? string.Format("{0:00}", Math.Abs(months)) : string.Format("{0:0}", Math.Abs(months))) + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator
+	        var upToSeconds = upToMinutes + ((hasLargerUnit || Math.Abs(unitValue) != 0)
+	            ? (hasLargerUnit ? string.Format("{0:00}", Math.Abs(unitValue)) : string.Format("{0:0}", Math.Abs(unitValue))) + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator
 	            : string.Empty);
 	        // Values under one second get a leading "0", so 0.3 shows as "0.3" and -0.3 as "-0.3". A value
 	        // of 0 gives an empty string.
-	        var str3 = str2 + ((str2 == sign && Math.Abs(hundredths) != 0) ? "0" + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator : string.Empty);
-	        return str3 + (string.IsNullOrEmpty(str3) ? string.Empty : string.Format("{0:0}", hundredths));
+	        var upToDecimalPoint = upToSeconds + ((upToSeconds == sign && Math.Abs(hundredths) != 0) ? "0" + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator : string.Empty);
+	        return upToDecimalPoint + (string.IsNullOrEmpty(upToDecimalPoint) ? string.Empty : string.Format("{0:0}", hundredths));
         }
 
 	    public string ToString(string format)
