@@ -13,18 +13,18 @@ namespace Melmevo.VBOXTestSuite.TxPHTest.TyreInfo
         public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
             // Stored values are kilometres. Anything that is not a double returns null.
-            double? num = value as double?;
-            if (num.HasValue)
+            double? distance = value as double?;
+            if (distance.HasValue)
             {
                 // The choice of unit follows the speed unit setting, not a separate distance unit.
                 if (FormatOptions.Instance.Speed.Units == SpeedUnit.MilesPerHour)
                 {   // Convert from kilometres to metres, then from metres to miles.
-                    num = num * 1000 * DistanceConstants.MetresToMiles;
+                    distance = distance * 1000 * DistanceConstants.MetresToMiles;
                 }
 
                 // The format "#.##" drops trailing zeros. It shows 0 as an empty string and 0.5 as
                 // ".5".
-                return num.Value.ToString($"#.{new string('#', (int)FormatOptions.Instance.Distance.DecimalPlaces)}");
+                return distance.Value.ToString($"#.{new string('#', (int)FormatOptions.Instance.Distance.DecimalPlaces)}");
             }
 
             return null;
