@@ -241,7 +241,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
             // to 1.5 s after the start.
             var timeToValidate = (parent.Parent.MySetting as R139Settings).IgnoreDecelAtLastForValidation ? 1.5 : 2;
             var samples = sampleInTestRange.Where(c => c.GetUtcTimeIncludingDay() - (double)testStartTime <= timeToValidate);
-            bool flag = true;
+            bool isInCorridor = true;
             foreach (var sample in samples)
             {
                 var t = sample.GetUtcTimeIncludingDay() - (double)testStartTime;
@@ -252,23 +252,23 @@ namespace Melmevo.VBOXTestSuite.R139Test
                 var x = y1 + ((t - x1) / (x2 - x1)) * (y2 - y1);
                 // A sample must lie on or below the upper edge and on or above the lower edge. The
                 // first sample outside the band ends the loop with false.
-                flag = xaxisValue <= x;
-                if (flag)
+                isInCorridor = xaxisValue <= x;
+                if (isInCorridor)
                 {
 
                     // Lower corridor edge: the same slope shifted 1 s later, from (0.5 s, 0) to
                     // (2.5 s, aABS). At t = 0.5 s the limit is 0, and at t = 1.5 s it is 0.4 g for
                     // aABS = 0.8 g.
                     x = _y1 + ((t - _x1) / (_x2 - _x1)) * (_y2 - _y1);
-                    flag = xaxisValue >= x;
+                    isInCorridor = xaxisValue >= x;
                 }
-                if (!flag)
+                if (!isInCorridor)
                 {
                     break;
                 }
             }
             // With no samples in the window the loop never runs, and the run counts as passed.
-            return flag;
+            return isInCorridor;
 
         }
         internal List<(double elapsedTime, double computedAcceleration)> GetForceDecelCurve()
@@ -282,8 +282,8 @@ namespace Melmevo.VBOXTestSuite.R139Test
             var records = gnssRecordsInTestRegion.OrderBy(f => f.GetChannelValueFromAnyGroup(xaccelchannel).GetValueOrDefault()).Select(c => ( forceValue: c.GetChannelValueFromAnyGroup(forcechannel), decelValue: c.GetChannelValueFromAnyGroup(xaccelchannel) ));
             List<(double forceValue, double decelValue)> valuesToPlot = records.Where(r => r.decelValue != null && r.forceValue != null).Select(t => (t.forceValue.Value, t.decelValue.Value)).ToList();
             // Max and Min throw when no record has both a force and a decel value.
-            var upper = Math.Ceiling((double)valuesToPlot.Max(c => c.forceValue));
-            var lower = Math.Floor((double)valuesToPlot.Min(c => c.forceValue));
+            var upper = Math.Ceiling(valuesToPlot.Max(c => c.forceValue));
+            var lower = Math.Floor(valuesToPlot.Min(c => c.forceValue));
             List<(double x, double y)> values = new List<(double, double)>();
             ButterworthFilter forceFilter = new ButterworthFilter(this.Session.LogRate, 2, 1);
             ButterworthFilter decelFilter = new ButterworthFilter(this.Session.LogRate, 2, 1);
