@@ -68,10 +68,10 @@ namespace Melmevo.VBox.Setup
 		{
 			// Any leading text before the first "RE" reply marker is discarded; a reply without
 			// "RE" is returned unchanged.
-			int num = value.IndexOf("RE");
-			if (num > 0)
+			int markerIndex = value.IndexOf("RE");
+			if (markerIndex > 0)
 			{
-				value = value.Remove(0, num);
+				value = value.Remove(0, markerIndex);
 			}
 			return value;
 		}
@@ -218,8 +218,8 @@ namespace Melmevo.VBox.Setup
 			else
 			{
 				vbox.Gps.IsBusy = true;
-				string str = ((int)vbox.UnitType == 60 || (int)vbox.UnitType == 107) ? "b" : ((vbox.Gps.EngineType == GpsEngineType.JavadG3T || vbox.Gps.EngineType == GpsEngineType.JavadG3 || vbox.Gps.EngineType == GpsEngineType.JavadTriumph2) ? "c" : "b");
-				string text = Javad.ExtractGpsResponse(vbox.Gps.SendGPSMessage(vbox.Port, "print,/par/dev/ser/" + str + "/imode", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6));
+				string portLetter = ((int)vbox.UnitType == 60 || (int)vbox.UnitType == 107) ? "b" : ((vbox.Gps.EngineType == GpsEngineType.JavadG3T || vbox.Gps.EngineType == GpsEngineType.JavadG3 || vbox.Gps.EngineType == GpsEngineType.JavadTriumph2) ? "c" : "b");
+				string text = Javad.ExtractGpsResponse(vbox.Gps.SendGPSMessage(vbox.Port, "print,/par/dev/ser/" + portLetter + "/imode", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6));
 				if (text.StartsWith("RE"))
 				{
 					// The reply value follows the last '%'.
@@ -277,12 +277,12 @@ namespace Melmevo.VBox.Setup
 
 		internal static bool SetDgpsMode(MelmevoGpsModule vbox, DgpsMode requiredMode, DgpsMode currentMode)
 		{
-			bool flag = false;
+			bool succeeded = false;
 			if ((int)vbox.UnitType == 60 || (int)vbox.UnitType == 107)
 			{
 				// Unit types 60 and 107 report success without sending commands; the chosen mode
 				// is applied elsewhere.
-				flag = true;
+				succeeded = true;
 				if (requiredMode == DgpsMode.CMRPlus && !Javad.IsDgpsModeSupported(vbox, "POSM"))
 				{
 					Messenger.Default.Send<InformationMessage>(new InformationMessage(BaseModulesResources.VboxNotOptimisedForMovingBase, BaseModulesResources.Information), "SlidingInformationMessage");
@@ -300,15 +300,15 @@ namespace Melmevo.VBox.Setup
 					System.Threading.Thread.Sleep(250);
 					str = ((vbox.Gps.EngineType == GpsEngineType.JavadTriumphLS || vbox.Gps.EngineType == GpsEngineType.JavadTriumphG3) ? "sbas" : "waas");
 					str = vbox.Gps.SendGPSMessage(vbox.Port, "set,lock/" + str + "/sat,off", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6);
-					flag = str.StartsWith("RE");
+					succeeded = str.StartsWith("RE");
 					break;
 				case DgpsMode.Wide:
 					vbox.Gps.SendGPSMessage(vbox.Port, "set,/par/dev/ser/" + str + "/imode,cmd", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6);
 					str = ((vbox.Gps.EngineType == GpsEngineType.JavadG3T || vbox.Gps.EngineType == GpsEngineType.JavadG3 || vbox.Gps.EngineType == GpsEngineType.JavadTriumph2) ? "waas" : "sbas");
-					flag = vbox.Gps.SendGPSMessage(vbox.Port, "set,lock/" + str + "/sat,on", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE");
-					if (flag && (vbox.Gps.EngineType == GpsEngineType.JavadTriumphLS || vbox.Gps.EngineType == GpsEngineType.JavadTriumphG3))
+					succeeded = vbox.Gps.SendGPSMessage(vbox.Port, "set,lock/" + str + "/sat,on", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE");
+					if (succeeded && (vbox.Gps.EngineType == GpsEngineType.JavadTriumphLS || vbox.Gps.EngineType == GpsEngineType.JavadTriumphG3))
 					{
-						flag = vbox.Gps.SendGPSMessage(vbox.Port, "set,/par/pos/mode,cur,wd", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE");
+						succeeded = vbox.Gps.SendGPSMessage(vbox.Port, "set,/par/pos/mode,cur,wd", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE");
 					}
 					break;
 				case DgpsMode.RTCM:
@@ -316,13 +316,13 @@ namespace Melmevo.VBox.Setup
 					// if both succeed.
 					if (vbox.Gps.SendGPSMessage(vbox.Port, "set,/par/dev/ser/" + str + "/imode,none", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE") && vbox.Gps.SendGPSMessage(vbox.Port, "set,/par/dev/ser/" + str + "/imode,rtcm", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE"))
 					{
-						flag = vbox.Gps.SendGPSMessage(vbox.Port, "set,/par/pos/mode/cur,cd", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE");
+						succeeded = vbox.Gps.SendGPSMessage(vbox.Port, "set,/par/pos/mode/cur,cd", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).StartsWith("RE");
 					}
 					break;
 				}
 				vbox.Gps.IsBusy = false;
 			}
-			return flag;
+			return succeeded;
 		}
 
 		private static bool IsDgpsModeSupported(MelmevoGpsModule vbox, string mode)
