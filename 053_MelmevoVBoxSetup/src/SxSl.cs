@@ -135,7 +135,7 @@ namespace Melmevo.VBox.Setup
 
 		internal static bool SetDgpsMode(MelmevoGpsModule vbox, DgpsMode requiredMode, DgpsMode currentMode)
 		{
-			bool flag = false;
+			bool succeeded = false;
 			vbox.Gps.IsBusy = true;
 			string text = string.Empty;
 			DgpsMode dgpsMode = requiredMode;
@@ -162,42 +162,42 @@ namespace Melmevo.VBox.Setup
 				// Short pause before reading the mode back; success means the readback equals the
 				// requested mode.
 				Thread.Sleep(50);
-				flag = (SxSl.GetDgpsMode(vbox) == requiredMode);
+				succeeded = (SxSl.GetDgpsMode(vbox) == requiredMode);
 			}
 			vbox.Gps.IsBusy = false;
-			return flag;
+			return succeeded;
 		}
 
 		internal static bool SetOptimisation(MelmevoGpsModule vbox, GpsOptimisation requiredOptimisation)
 		{
-			bool flag = false;
+			bool succeeded = false;
 			vbox.Gps.IsBusy = true;
-			string text;
+			string tauValue;
 			if (requiredOptimisation != GpsOptimisation.Low)
 			{
 				if (requiredOptimisation != GpsOptimisation.High)
 				{
 					// Medium, and any other value, is written as 0.15.
-					text = "0.15";
+					tauValue = "0.15";
 				}
 				else
 				{
-					text = "0.00";
+					tauValue = "0.00";
 				}
 			}
 			else
 			{
-				text = "0.20";
+				tauValue = "0.20";
 			}
-			string text2 = vbox.Gps.SendGPSMessage(vbox.Port, "$JTAU,SPEED," + text, vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).Trim();
-			if (!string.IsNullOrEmpty(text2) && text2.Contains("$>"))
+			string reply = vbox.Gps.SendGPSMessage(vbox.Port, "$JTAU,SPEED," + tauValue, vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).Trim();
+			if (!string.IsNullOrEmpty(reply) && reply.Contains("$>"))
 			{
-				text2 = vbox.Gps.SendGPSMessage(vbox.Port, "$JTAU,SPEED", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).Trim();
+				reply = vbox.Gps.SendGPSMessage(vbox.Port, "$JTAU,SPEED", vbox.UnitType, vbox.FirmwareRevision, vbox.Gps.EngineType, false, GpsEngineNumber.Engine6).Trim();
 				// Success is judged by the read-back value containing the value just written.
-				flag = text2.Contains(text);
+				succeeded = reply.Contains(tauValue);
 			}
 			vbox.Gps.IsBusy = false;
-			return flag;
+			return succeeded;
 		}
 	}
 }
