@@ -66,9 +66,9 @@ namespace Melmevo.VBox.Setup
 				{
 					throw new ArgumentException("Unrecognised property name in class CovarianceData - " + e.PropertyName);
 				}
-				ushort num = debugBits;
+				ushort previousDebugBits = debugBits;
 				// Only bit 15 is set or cleared; all other debug bits are kept.
-				debugBits = (ushort)(this.LogRawData ? (num | 32768) : (num & -32769));
+				debugBits = (ushort)(this.LogRawData ? (previousDebugBits | 32768) : (previousDebugBits & -32769));
 			}
 			else
 			{
