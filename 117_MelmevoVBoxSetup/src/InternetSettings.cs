@@ -193,15 +193,15 @@ namespace Melmevo.VBox.Setup
 			IpAddress = eeprom.Ip;
 			Port = eeprom.Port;
 			WifiOptChar = eeprom.WifiOptChar;
-			uint num = 0u;
+			uint signature = 0u;
 			// Signature bytes are combined big-endian. 16777472 is 0x01000100, so four bytes 01 00
 			// 01 00 or higher enable manual settings.
 			for (int i = 0; i < eeprom.Signature.Length; i++)
 			{
-				num <<= 8;
-				num |= eeprom.Signature[i];
+				signature <<= 8;
+				signature |= eeprom.Signature[i];
 			}
-			if (num >= 16777472)
+			if (signature >= 16777472)
 			{
 				ManualSettings = new ManualInternetSettings
 				{
@@ -227,45 +227,45 @@ namespace Melmevo.VBox.Setup
 		/// </summary>
 		private void CheckPhraseSsidForSpaces(List<byte> data, out List<byte> temp)
 		{
-			bool flag = false;
-			byte[] array = StructureFunctions.StringToByteArray(Ssid, 32u, false);
-			byte[] array2 = StructureFunctions.StringToByteArray(Phrase, 64u, false);
-			temp = new List<byte>(array.Length + array2.Length);
-			byte[] array3 = array;
-			foreach (byte b in array3)
+			bool hasNonAsteriskByte = false;
+			byte[] ssidBytes = StructureFunctions.StringToByteArray(Ssid, 32u, false);
+			byte[] phraseBytes = StructureFunctions.StringToByteArray(Phrase, 64u, false);
+			temp = new List<byte>(ssidBytes.Length + phraseBytes.Length);
+			byte[] array3 = ssidBytes;
+			foreach (byte ssidByte in array3)
 			{
-				temp.Add(b);
-				if (b != 42)
+				temp.Add(ssidByte);
+				if (ssidByte != 42)
 				{
-					flag = true;
+					hasNonAsteriskByte = true;
 				}
 			}
-			byte[] array4 = array2;
-			foreach (byte b2 in array4)
+			byte[] array4 = phraseBytes;
+			foreach (byte phraseByte in array4)
 			{
-				temp.Add(b2);
-				if (b2 != 42)
+				temp.Add(phraseByte);
+				if (phraseByte != 42)
 				{
-					flag = true;
+					hasNonAsteriskByte = true;
 				}
 			}
-			if (!flag)
+			if (!hasNonAsteriskByte)
 			{
 				return;
 			}
 			// Searches upward from 'A' (65) for the first character that appears in neither field.
-			byte b3 = 65;
-			while (temp.Contains(b3))
+			byte replacementChar = 65;
+			while (temp.Contains(replacementChar))
 			{
-				b3++;
-				if (b3 > 126)
+				replacementChar++;
+				if (replacementChar > 126)
 				{
 					break;
 				}
 			}
 			// '~' (126) is never picked. If no character is free, a warning is sent, spaces stay
 			// in place and WifiOptChar is unchanged.
-			if (b3 < 126)
+			if (replacementChar < 126)
 			{
 				// Spaces (32) are replaced by the chosen character, and that character is recorded
 				// at WifiOptCharLocation.
@@ -275,11 +275,11 @@ namespace Melmevo.VBox.Setup
 					{
 						if (temp[j] == 32)
 						{
-							temp[j] = b3;
+							temp[j] = replacementChar;
 						}
 					}
 				}
-				WifiOptChar = b3;
+				WifiOptChar = replacementChar;
 				return;
 			}
 			MessageBoxMessage message = new MessageBoxMessage(delegate
@@ -304,38 +304,38 @@ namespace Melmevo.VBox.Setup
 		/// </summary>
 		public override List<byte> AddData(List<byte> data, ref int index)
 		{
-			int num = AddressLocation;
+			int address = AddressLocation;
 			CheckPhraseSsidForSpaces(data, out List<byte> temp);
 			foreach (byte item in temp)
 			{
-				data[num++] = item;
+				data[address++] = item;
 			}
 			for (int i = 0; i <= 3; i++)
 			{
 				// Little-endian: IP 0x0A000001 is written as 01 00 00 0A.
-				data[num++] = (byte)(IpAddress >> 8 * i);
+				data[address++] = (byte)(IpAddress >> 8 * i);
 			}
 			for (int j = 0; j <= 3; j++)
 			{
-				data[num++] = (byte)(Port >> 8 * j);
+				data[address++] = (byte)(Port >> 8 * j);
 			}
 			data[WifiOptCharLocation] = WifiOptChar;
 			data[DhcpAddressLocation] = (IsUsingDhcp ? ((byte)1) : ((byte)0));
-			num = ManualSettingsAddressLocation;
+			address = ManualSettingsAddressLocation;
 			if (ManualSettings != null)
 			{
 				// Order in the image is IP, gateway, then netmask.
 				for (int k = 0; k <= 3; k++)
 				{
-					data[num++] = (byte)(ManualSettings.IpAddress >> 8 * k);
+					data[address++] = (byte)(ManualSettings.IpAddress >> 8 * k);
 				}
 				for (int l = 0; l <= 3; l++)
 				{
-					data[num++] = (byte)(ManualSettings.Gateway >> 8 * l);
+					data[address++] = (byte)(ManualSettings.Gateway >> 8 * l);
 				}
 				for (int m = 0; m <= 3; m++)
 				{
-					data[num++] = (byte)(ManualSettings.NetMask >> 8 * m);
+					data[address++] = (byte)(ManualSettings.NetMask >> 8 * m);
 				}
 			}
 			else
@@ -343,7 +343,7 @@ namespace Melmevo.VBox.Setup
 				// Without manual settings, the 12 bytes from 452 are zeroed.
 				for (int n = 0; n < 12; n++)
 				{
-					data[num++] = 0;
+					data[address++] = 0;
 				}
 			}
 			return data;
@@ -517,7 +517,7 @@ namespace Melmevo.VBox.Setup
 		{
 			string value;
 			// On failure, shows a resource message instead of a version.
-			value = (ComPort.WiFiVersion_StandardProtocol(GalviVan_JapanResources.RequestingWiFiVersion, out string str) ? str : GalviVan_JapanResources.UnableToReadWiFiVersion);
+			value = (ComPort.WiFiVersion_StandardProtocol(GalviVan_JapanResources.RequestingWiFiVersion, out string version) ? version : GalviVan_JapanResources.UnableToReadWiFiVersion);
 			WifiVersion = value;
 		}
 
