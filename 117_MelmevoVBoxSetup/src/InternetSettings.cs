@@ -231,8 +231,7 @@ namespace Melmevo.VBox.Setup
 			byte[] ssidBytes = StructureFunctions.StringToByteArray(Ssid, 32u, false);
 			byte[] phraseBytes = StructureFunctions.StringToByteArray(Phrase, 64u, false);
 			temp = new List<byte>(ssidBytes.Length + phraseBytes.Length);
-			byte[] array3 = ssidBytes;
-			foreach (byte ssidByte in array3)
+			foreach (byte ssidByte in ssidBytes)
 			{
 				temp.Add(ssidByte);
 				if (ssidByte != 42)
@@ -240,8 +239,7 @@ namespace Melmevo.VBox.Setup
 					hasNonAsteriskByte = true;
 				}
 			}
-			byte[] array4 = phraseBytes;
-			foreach (byte phraseByte in array4)
+			foreach (byte phraseByte in phraseBytes)
 			{
 				temp.Add(phraseByte);
 				if (phraseByte != 42)
