@@ -99,10 +99,10 @@ namespace Melmevo.VBox.Setup
         /// </summary>
         public override List<byte> AddData(List<byte> data, ref int index)
         {
-            var index2 = this.AddressLocation;
+            var address = this.AddressLocation;
             foreach(var d in ReturnDataAsByteArray())
             {
-                data[index2++] = d;
+                data[address++] = d;
             }
             return data;
         }
@@ -286,15 +286,15 @@ namespace Melmevo.VBox.Setup
 
            foreach (var item in defined)
             {
-                VinEcuListDefinition obj = new VinEcuListDefinition();
+                VinEcuListDefinition ecuRecord = new VinEcuListDefinition();
 
                 // This reverses the load offset: list position minus one. An unset ECU is written
                 // as 255 and an unset request as 0xFFFF. The request index gets the 0x8000 flag,
                 // so position 3 is written as 0x8002.
-                obj.Ecu = item.Ecu != null && item.Ecu.Name != null ? (byte)(this._availableEcuList.IndexOf(item.Ecu) - 1) : (byte)(255);
-                obj.ObdRequest = item.ObdRequest != null && item.ObdRequest.Name != null ? (ushort)((this._availableObdRequest.IndexOf(item.ObdRequest) - 1) | 0x8000) : (ushort)0xffff;
+                ecuRecord.Ecu = item.Ecu != null && item.Ecu.Name != null ? (byte)(this._availableEcuList.IndexOf(item.Ecu) - 1) : (byte)(255);
+                ecuRecord.ObdRequest = item.ObdRequest != null && item.ObdRequest.Name != null ? (ushort)((this._availableObdRequest.IndexOf(item.ObdRequest) - 1) | 0x8000) : (ushort)0xffff;
 
-                foreach (var b in StructureFunctions.StructureToByteArray(obj))
+                foreach (var b in StructureFunctions.StructureToByteArray(ecuRecord))
                 {
                     bytes.Add(b);
                 }
