@@ -144,12 +144,12 @@ namespace Melmevo.WPF.Controls
         /// <summary>
         /// Gets the grid unit (2, 2.5, 5 or 10 times a power of ten) nearest to the given number
         /// </summary>
-        /// <param name="num">The number</param>
+        /// <param name="interval">The number</param>
         /// <returns>The nearest grid unit, or NaN if none is found</returns>
-        internal static double GetNearestGridUnit(this double num)
+        internal static double GetNearestGridUnit(this double interval)
         {
-            // NaN stays here when no power of ten from 10^-10 to 10^10 is greater than num. This
-            // covers num at or above 10^10, and num that is NaN.
+            // NaN stays here when no power of ten from 10^-10 to 10^10 is greater than interval. This
+            // covers interval at or above 10^10, and interval that is NaN.
             double exponent = double.NaN;
 
             // get the exponential multiple that the diff will fit into.
@@ -158,10 +158,10 @@ namespace Melmevo.WPF.Controls
             // there must always be at least one grid line.
             for (int n = -10; n <= 10; n++)
             {
-                // The first power above num sets the exponent one step lower. For num = 7, 10^1 is
-                // the first, so expNum = 1. For num = 0.3 it is 10^0, so expNum = 0.1. Zero or a
-                // negative num stops at n = -10, which gives 10^-11.
-                if (Math.Pow(10, n) > num)
+                // The first power above interval sets the exponent one step lower. For interval = 7, 10^1 is
+                // the first, so expNum = 1. For interval = 0.3 it is 10^0, so expNum = 0.1. Zero or a
+                // negative interval stops at n = -10, which gives 10^-11.
+                if (Math.Pow(10, n) > interval)
                 {
                     exponent = n - 1;
                     break;
@@ -171,18 +171,18 @@ namespace Melmevo.WPF.Controls
             if (!double.IsNaN(exponent))
             {
                 double expNum = Math.Pow(10, exponent);
-                // These candidates are 2, 2.5, 5 and 10 times expNum. For num = 7 they are 2, 2.5,
-                // 5 and 10, with distances 5, 4.5, 2 and 3, so 5 is chosen. For num = 0.3 they are
+                // These candidates are 2, 2.5, 5 and 10 times expNum. For interval = 7 they are 2, 2.5,
+                // 5 and 10, with distances 5, 4.5, 2 and 3, so 5 is chosen. For interval = 0.3 they are
                 // 0.2, 0.25, 0.5 and 1, so 0.25 is chosen.
                 double first = expNum * 2, second = expNum * 2.5, third = expNum * 5, fourth = expNum * 10;
 
                 // The different multiples of the exponent we check. 
-                var firstDiff = Math.Abs(first - num);
-                var secondDiff = Math.Abs(second - num);
-                var thirdDiff = Math.Abs(third - num);
-                var fourthDiff = Math.Abs(fourth - num);
+                var firstDiff = Math.Abs(first - interval);
+                var secondDiff = Math.Abs(second - interval);
+                var thirdDiff = Math.Abs(third - interval);
+                var fourthDiff = Math.Abs(fourth - interval);
 
-                // Strict comparisons mean a tie goes to the larger candidate. For num = 7.5, 5 and
+                // Strict comparisons mean a tie goes to the larger candidate. For interval = 7.5, 5 and
                 // 10 are equally near, so 10 is returned.
                 if (firstDiff < secondDiff && firstDiff < thirdDiff && firstDiff < fourthDiff)
                 {
