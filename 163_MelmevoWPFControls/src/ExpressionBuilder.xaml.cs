@@ -1391,8 +1391,8 @@ namespace Melmevo.WPF.Controls
 
         private bool IsNumeric(string value)
         {
-            double num;
-            if (double.TryParse(value, out num))
+            double parsedNumber;
+            if (double.TryParse(value, out parsedNumber))
             {
                 return true;
             }
