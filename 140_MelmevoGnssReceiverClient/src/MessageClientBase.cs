@@ -229,11 +229,11 @@ public abstract class MessageClientBase : IDisposable
 
     private void ProcessServerCacheInfoMessage(byte[] messagebytes)
     {
-        ServerCacheInfoMessage obj = MessageBase.Deserialize<ServerCacheInfoMessage>(messagebytes);
+        ServerCacheInfoMessage serverCacheInfo = MessageBase.Deserialize<ServerCacheInfoMessage>(messagebytes);
 
-        if (obj != null)
+        if (serverCacheInfo != null)
         {
-            UpdateLocalCache(obj);
+            UpdateLocalCache(serverCacheInfo);
         }
         else
         {
@@ -243,11 +243,11 @@ public abstract class MessageClientBase : IDisposable
 
     private void ProcessGpsSubframe(byte[] messagebytes)
     {
-        SubFrameMessage obj = SubFrameMessage.Deserialize(messagebytes);
+        SubFrameMessage subframe = SubFrameMessage.Deserialize(messagebytes);
 
-        if (obj != null)
+        if (subframe != null)
         {
-            UpdateLocalCache(obj);
+            UpdateLocalCache(subframe);
         }
         else
         {
@@ -257,29 +257,29 @@ public abstract class MessageClientBase : IDisposable
 
     private void ProcessGpsEphemeris(byte[] messagebytes)
     {
-        GpsEphemerisMessage obj = MessageBase.Deserialize<GpsEphemerisMessage>(messagebytes);
+        GpsEphemerisMessage ephemeris = MessageBase.Deserialize<GpsEphemerisMessage>(messagebytes);
 
         // An ephemeris without EventArgs has nothing to raise, so it is logged like a failed
         // decode.
-        if (obj != null && obj.EventArgs != null)
+        if (ephemeris != null && ephemeris.EventArgs != null)
         {
-            UpdateLocalCache(obj);
+            UpdateLocalCache(ephemeris);
         }
         else
         {
             Utilities.RLLogger.GetLogger().LogMessage("Error de-serializing ephemeris message. " +
-                $"Obj={(obj == null ? "null" : "object")} " +
-                $"event args={(obj?.EventArgs != null ? $"SatIndex={obj.EventArgs.SatIndex}" : "null")}");
+                $"Obj={(ephemeris == null ? "null" : "object")} " +
+                $"event args={(ephemeris?.EventArgs != null ? $"SatIndex={ephemeris.EventArgs.SatIndex}" : "null")}");
         }
     }
 
     private void ProcessGpsIonDataMessage(byte[] messagebytes)
     {
-        GpsIonDataMessage obj = MessageBase.Deserialize<GpsIonDataMessage>(messagebytes);
+        GpsIonDataMessage ionDataMessage = MessageBase.Deserialize<GpsIonDataMessage>(messagebytes);
 
-        if (obj != null)
+        if (ionDataMessage != null)
         {
-            UpdateLocalCache(obj);
+            UpdateLocalCache(ionDataMessage);
         }
         else
         {
@@ -289,11 +289,11 @@ public abstract class MessageClientBase : IDisposable
 
     private void ProcessGpsUtcDataMessage(byte[] messagebytes)
     {
-        GpsUtcDataMessage obj = GpsUtcDataMessage.Deserialize(messagebytes);
+        GpsUtcDataMessage utcDataMessage = GpsUtcDataMessage.Deserialize(messagebytes);
 
-        if (obj != null)
+        if (utcDataMessage != null)
         {
-            UpdateLocalCache(obj.GpsUtcData);
+            UpdateLocalCache(utcDataMessage.GpsUtcData);
         }
         else
         {
