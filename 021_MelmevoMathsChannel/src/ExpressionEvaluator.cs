@@ -175,12 +175,12 @@ namespace Melmevo.MathsChannel
                                     // range. Repeated division truncates toward zero: 13 and 2
                                     // give 13/2=6, then 6/2=3, while -5 and 1 gives -2. A count of
                                     // zero or less returns the rounded first argument.
-                                    int num = Convert.ToInt32(arg1);
+                                    int shifted = Convert.ToInt32(arg1);
                                     for (int i = Convert.ToInt32(arg2); i > 0; i--)
                                     {
-                                        num = num / 2;
+                                        shifted = shifted / 2;
                                     }
-                                    return num;
+                                    return shifted;
                                 }
                             case Operators.LeftShift:
                                 // C# uses only the low five bits of the shift count, so 1 and 33
@@ -462,8 +462,8 @@ namespace Melmevo.MathsChannel
                     // A bare "0x" with no digits is left untouched.
                     if (hexString.Length > 2)
                     {
-                        int num = int.Parse(hexString.Substring(2), NumberStyles.HexNumber);
-                        text = text.Substring(0, hexStart) + num.ToString(CultureInfo.InvariantCulture) + text.Substring(hexStart + hexString.Length);
+                        int hexValue = int.Parse(hexString.Substring(2), NumberStyles.HexNumber);
+                        text = text.Substring(0, hexStart) + hexValue.ToString(CultureInfo.InvariantCulture) + text.Substring(hexStart + hexString.Length);
                     }
                 }
 
