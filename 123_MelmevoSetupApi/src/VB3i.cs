@@ -544,18 +544,18 @@ namespace Melmevo.SetupApi
         private static void SetCanPassThroughData(CanPassThroughChannel canPassThroughChannel, int i, ref byte[] data, int enableAddress, int idAddress, int channelsAddress)
         {
             data[enableAddress] = canPassThroughChannel.TxIdentifier.IsInUse ? (byte)(data[enableAddress] | (1 << i)) : (byte)(data[enableAddress] & ~(1 << i));
-            uint num = canPassThroughChannel.TxIdentifier.Identifier;
+            uint identifier = canPassThroughChannel.TxIdentifier.Identifier;
             if (canPassThroughChannel.TxIdentifier.IsExtended)
             {
                 // Bit 31 marks an extended identifier.
-                num |= 2147483648u;
+                identifier |= 2147483648u;
             }
 
             // This reuses i, so the enable bit above must be set before the loop overwrites it.
             for (i = 0; i < 4; i++)
             {
-                data[idAddress + i] = (byte)num;
-                num >>= 8;
+                data[idAddress + i] = (byte)identifier;
+                identifier >>= 8;
             }
 
             data[channelsAddress] = Convert.ToByte(canPassThroughChannel.Channel0Index);
@@ -566,23 +566,23 @@ namespace Melmevo.SetupApi
         {
             // Every entry with a matching default id is written, so if there are duplicates the
             // last one wins. If there is no match, the slot stays unchanged.
-            foreach (CanTxIdentifier current in from tx in canTxIdentifiers
+            foreach (CanTxIdentifier txIdentifier in from tx in canTxIdentifiers
                                                 where tx.DefaultIdentifier == defaultId
                                                 select tx)
             {
-                uint num = current.Identifier;
-                if (current.IsExtended)
+                uint identifier = txIdentifier.Identifier;
+                if (txIdentifier.IsExtended)
                 {
-                    num |= 2147483648u;
+                    identifier |= 2147483648u;
                 }
 
                 for (int i = 0; i < 4; i++)
                 {
-                    data[idAddress + i] = (byte)num;
-                    num >>= 8;
+                    data[idAddress + i] = (byte)identifier;
+                    identifier >>= 8;
                 }
 
-                data[inUseAddress] = current.IsInUse ? (byte)(data[inUseAddress] | (1 << inUseBitPosition)) : (byte)(data[inUseAddress] & ~(1 << inUseBitPosition));
+                data[inUseAddress] = txIdentifier.IsInUse ? (byte)(data[inUseAddress] | (1 << inUseBitPosition)) : (byte)(data[inUseAddress] & ~(1 << inUseBitPosition));
             }
         }
 
