@@ -66,12 +66,12 @@ namespace Melmevo.FileRoutines
 
 		private static BinaryWriter AppendVbbBinaryDataBlock(this BinaryWriter @this, MemoryMappedViewAccessor accessor, VbbFile.BinaryDataBlock binaryBlock)
 		{
-			byte[] b = new byte[binaryBlock.RecordLength];
+			byte[] blockBytes = new byte[binaryBlock.RecordLength];
 			// Copies RecordLength bytes at Address exactly as stored, with no byte swapping.
-			accessor.ReadArray(binaryBlock.Address, b, 0, binaryBlock.RecordLength);
-			for (int i = 0; i < b.Length; i++)
+			accessor.ReadArray(binaryBlock.Address, blockBytes, 0, binaryBlock.RecordLength);
+			for (int i = 0; i < blockBytes.Length; i++)
 			{
-				@this.Append(b[i]);
+				@this.Append(blockBytes[i]);
 			}
 
 			return @this;
