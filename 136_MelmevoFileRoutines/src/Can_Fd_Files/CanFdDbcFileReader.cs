@@ -257,7 +257,7 @@ namespace Melmevo.FileRoutines.Can_Fd_Files
       {
          // Create a CAN message
          var message = new CanFdMessage();
-         uint num;
+         uint messageSize;
 
          text = text.TrimStart();
 
@@ -279,7 +279,7 @@ namespace Melmevo.FileRoutines.Can_Fd_Files
          // '12'
          i = text.IndexOf(' ');
          // The size stays at its default when it is not a number.
-         if (uint.TryParse(text.Substring(0, i), out num)) message.MessageSize = num;
+         if (uint.TryParse(text.Substring(0, i), out messageSize)) message.MessageSize = messageSize;
          text = text.Substring(i).TrimStart();
 
          // 'Vector_XXX'
