@@ -87,11 +87,11 @@ namespace Melmevo.SessionManager
         {
             if (other as VbbMelmevoChannel != null)
             {
-                VbbMelmevoChannel obj = other as VbbMelmevoChannel;
+                VbbMelmevoChannel otherVbbChannel = other as VbbMelmevoChannel;
                 // Two grouped channels are equal only when their group ids match as well as
                 // everything the base comparison checks, so the same channel in two groups stays
                 // distinct.
-                return obj.GroupId == this.GroupId && base.Equals(obj);
+                return otherVbbChannel.GroupId == this.GroupId && base.Equals(otherVbbChannel);
             }
             else
             {
