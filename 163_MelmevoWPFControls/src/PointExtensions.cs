@@ -15,14 +15,14 @@ namespace Melmevo.WPF.Controls
         /// <summary>
         /// Gets the Id of an object (either the ExternalID, or the Instance Id)
         /// </summary>
-        /// <param name="obj">The object</param>
+        /// <param name="mapObject">The object</param>
         /// <returns>The Id of the object</returns>
-        internal static string GetExternalOrInstanceId(this IMapObject obj)
+        internal static string GetExternalOrInstanceId(this IMapObject mapObject)
         {
             // An ExternalID equal to Guid.Empty counts as unset, and the instance Id is used
             // instead.
             var uninitialized = Guid.Empty;
-            var idToUse = uninitialized.Equals(obj.ExternalID) ? obj.Id : obj.ExternalID;
+            var idToUse = uninitialized.Equals(mapObject.ExternalID) ? mapObject.Id : mapObject.ExternalID;
             return idToUse.ToString();
         }
 
