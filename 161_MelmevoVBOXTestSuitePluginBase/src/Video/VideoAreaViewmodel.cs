@@ -77,7 +77,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
 
     private double? GetUtcTimeByVideoFileAndPosition(string videoFile, double videoPosition, out VideoItem videoItem)
     {
-      videoItem = (VideoItem) null;
+      videoItem = null;
       if (videoFile == null)
         return new double?();
       List<VideoItem> fileList = this.FileList;
@@ -93,44 +93,44 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       // Positions are keyed as float, so the exact lookup compares at float precision.
       if (dictionary.ContainsKey((float) videoPosition))
         return new double?((double) dictionary[(float) videoPosition]);
-      float num1 = float.MaxValue;
-      float num2 = float.MaxValue;
+      float lowerKey = float.MaxValue;
+      float upperKey = float.MaxValue;
       // The scan assumes keys enumerate in ascending order. It finds the nearest keys below and at
       // or above the position. Example: 1000→100.0 and 2000→101.0 with position 1500 give 100.5.
       foreach (float key in dictionary.Keys)
       {
         if ((double) key >= videoPosition)
         {
-          num2 = key;
+          upperKey = key;
           break;
         }
-        num1 = key;
+        lowerKey = key;
       }
-      if ((double) num2 != (double) num1 && dictionary.ContainsKey(num2) && dictionary.ContainsKey(num1))
+      if ((double) upperKey != (double) lowerKey && dictionary.ContainsKey(upperKey) && dictionary.ContainsKey(lowerKey))
       {
-        TimeSeconds timeSeconds1 = dictionary[num2];
-        TimeSeconds timeSeconds2 = dictionary[num1];
-        return new double?((double) timeSeconds2 + ((double) timeSeconds1 - (double) timeSeconds2) * ((videoPosition - (double) num1) / ((double) num2 - (double) num1)));
+        TimeSeconds upperUtcTime = dictionary[upperKey];
+        TimeSeconds lowerUtcTime = dictionary[lowerKey];
+        return new double?((double) lowerUtcTime + ((double) upperUtcTime - (double) lowerUtcTime) * ((videoPosition - (double) lowerKey) / ((double) upperKey - (double) lowerKey)));
       }
       // A position before the first key or after the last one returns that end's UTC time. An
       // empty table leaves both keys at MaxValue and returns null.
-      if (dictionary.ContainsKey(num1))
-        return new double?((double) dictionary[num1]);
-      return dictionary.ContainsKey(num2) ? new double?((double) dictionary[num2]) : new double?();
+      if (dictionary.ContainsKey(lowerKey))
+        return new double?((double) dictionary[lowerKey]);
+      return dictionary.ContainsKey(upperKey) ? new double?((double) dictionary[upperKey]) : new double?();
     }
 
     private void CheckAndSetVideoItemActiveStatus(VideoItem item)
     {
-      bool flag = false;
+      bool isActive = false;
       if (this.parent.TheReplayDriver.CurrentPositions != null)
       {
         PositionChangedEventArgs currentPosition = this.parent.TheReplayDriver.CurrentPositions.Positions.Find(c => c.SessionName == item.SessionKey);
         // A clip is active while start ≤ time < end. The last item includes its end, so the final
         // frame still shows. A max-time position deactivates every clip.
         if (currentPosition != null && !currentPosition.IsMaxTime)
-          flag = item.UtcStartTimeIncludingDay <= currentPosition.Time && (item.UtcEndTimeIncludingDay > currentPosition.Time && !item.LastItem || item.UtcEndTimeIncludingDay >= currentPosition.Time && item.LastItem);
+          isActive = item.UtcStartTimeIncludingDay <= currentPosition.Time && (item.UtcEndTimeIncludingDay > currentPosition.Time && !item.LastItem || item.UtcEndTimeIncludingDay >= currentPosition.Time && item.LastItem);
       }
-      item.Active = flag;
+      item.Active = isActive;
     }
 
     public ICommand PlayCommand
@@ -150,11 +150,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     private void OnPlay(object parameter)
     {
       Graph.eXAxixPositioningMode positioningMode = this.parent.GraphVM.GetXAxisPositioningMode();
-      bool flag = positioningMode != this.xAxisMode;
+      bool xAxisModeChanged = positioningMode != this.xAxisMode;
       this.xAxisMode = positioningMode;
       this.lastSynchronusedTime = 0.0;
       VideoItem videoItem = this.FileList?.Find(c => c.Active);
-      if (flag || videoItem == null)
+      if (xAxisModeChanged || videoItem == null)
       {
         this.OnStop(null);
         videoItem = this.FileList?.Find(c => c.Active);
@@ -403,7 +403,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       // frame.
       if (!isCurrentlyPlaying && !videoPositionManuallyAdjustedFromVideoFrame || this.stopped)
         return;
-      bool flag = false;
+      bool endReached = false;
       // A time of -1 sends the replay back to the first points.
       if (time == -1L)
       {
@@ -417,36 +417,36 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         double? synchronisationTimeByVideoPosition = this.GetUtcTimeByVideoFileAndPosition(file, (double) time, out VideoItem videoItem);
         if (!synchronisationTimeByVideoPosition.HasValue)
           return;
-        double? nullable1 = synchronisationTimeByVideoPosition;
+        double? utcTimeAtPosition = synchronisationTimeByVideoPosition;
         double utcEndTimeIncludingDay = videoItem.UtcEndTimeIncludingDay;
         // Reaching the clip's UTC end pauses it and hands over to the end handling. Times before
         // the sync start are ignored.
-        if (nullable1.GetValueOrDefault() >= utcEndTimeIncludingDay && nullable1.HasValue)
+        if (utcTimeAtPosition.GetValueOrDefault() >= utcEndTimeIncludingDay && utcTimeAtPosition.HasValue)
         {
           videoItem.PauseCommand?.Execute(null);
-          flag = true;
+          endReached = true;
         }
         else if ((double) time < videoItem.VideoSyncTimeStart)
           return;
-        if (flag)
+        if (endReached)
         {
           this.VideoEndReached(file);
         }
         else
         {
           this.CurrentPositionsChanged();
-          double num = synchronisationTimeByVideoPosition.Value;
+          double utcTime = synchronisationTimeByVideoPosition.Value;
           // While the replay driver plays, it is corrected only on the first report after play
           // (last time 0) or when the video's UTC time has moved more than 5 s past the last sync.
           // Example: last sync 100.0, report 104.0 is skipped, 105.5 resyncs. Backward jumps are
           // skipped as well. A paused driver is always adjusted.
-          if (this.parent.TheReplayDriver.IsPlaying && (this.lastSynchronusedTime != 0.0 || num == 0.0) && (num - this.lastSynchronusedTime <= 5.0 || this.lastSynchronusedTime == 0.0))
+          if (this.parent.TheReplayDriver.IsPlaying && (this.lastSynchronusedTime != 0.0 || utcTime == 0.0) && (utcTime - this.lastSynchronusedTime <= 5.0 || this.lastSynchronusedTime == 0.0))
             return;
           this.parent.TheReplayDriver.AdjustPlayBackUtcTime(videoItem.SessionKey, new double?(synchronisationTimeByVideoPosition.Value), videoPositionManuallyAdjustedFromVideoFrame);
           // Only the first sync after OnPlay starts the driver, at the video's UTC time.
           if (this.IsPlaying && this.lastSynchronusedTime == 0.0 && this.parent.TheReplayDriver.CanPlay())
             this.parent.TheReplayDriver.Play(videoItem.SessionKey, new double?(synchronisationTimeByVideoPosition.Value));
-          this.lastSynchronusedTime = num;
+          this.lastSynchronusedTime = utcTime;
         }
       }
     }
@@ -457,7 +457,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private void CurrentPositionsChanged(VideoItem videoJustEndedPlaying = null)
     {
-      bool flag1 = false;
+      bool activeSetChanged = false;
       List<VideoItem> fileList = this.FileList;
       bool playing;
       if (fileList == null)
@@ -469,9 +469,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
         playing = fileList.Any<VideoItem>(c => c.IsPlaying);
       }
       // Playback continues when a clip is playing or one has just ended.
-      bool flag2 = playing || videoJustEndedPlaying != null;
+      bool continuePlaying = playing || videoJustEndedPlaying != null;
       List<VideoItem> videoItemsJustEndedPlaying = new List<VideoItem>();
-      List<VideoItem> source = new List<VideoItem>();
+      List<VideoItem> itemsLeftRangeWhilePlaying = new List<VideoItem>();
       if (this.FileList != null)
       {
         foreach (VideoItem file in this.FileList)
@@ -490,15 +490,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
           else
             this.CheckAndSetVideoItemActiveStatus(file);
           if (active && !file.Active && file.IsPlaying)
-            source.Add(file);
+            itemsLeftRangeWhilePlaying.Add(file);
           if (active != file.Active)
-            flag1 = true;
+            activeSetChanged = true;
         }
       }
       List<Tuple<VideoItem, double>> nextItemsToPlayWithStartTime = new List<Tuple<VideoItem, double>>();
-      if (source.Count > 0)
+      if (itemsLeftRangeWhilePlaying.Count > 0)
       {
-        source.ForEach(c =>
+        itemsLeftRangeWhilePlaying.ForEach(c =>
         {
           c.PauseCommand.Execute(null);
           c.IsPlaying = false;
@@ -522,7 +522,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
             return;
           d.PauseCommand.Execute(null);
         });
-      if (flag2)
+      if (continuePlaying)
       {
         this.FileList.Where<VideoItem>(c => c.Active && !c.IsPlaying && !videoItemsJustEndedPlaying.Contains(c)).ToList<VideoItem>().ForEach(c =>
         {
@@ -546,7 +546,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
             {
               videoItem = this.FileList.Where<VideoItem>(c => c.UtcStartTimeIncludingDay >= videoJustEndedPlaying.UtcEndTimeIncludingDay && c.SessionKey == videoJustEndedPlaying.SessionKey).OrderBy<VideoItem, double>(c => c.UtcStartTimeIncludingDay).FirstOrDefault<VideoItem>();
               if (videoItem == videoJustEndedPlaying)
-                videoItem = (VideoItem) null;
+                videoItem = null;
             }
             if (videoItem != null)
             {
@@ -571,12 +571,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
           bool active = tuple.Item1.Active;
           tuple.Item1.Active = true;
           if (!active)
-            flag1 = true;
+            activeSetChanged = true;
           tuple.Item1.PlayCommand.Execute(null);
         }
       }
       CommandManager.InvalidateRequerySuggested();
-      if (!flag1)
+      if (!activeSetChanged)
         return;
       this.AdjustMatrix();
     }
@@ -607,20 +607,20 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
             if (this.parent.SessionInfos.ContainsKey(position.SessionName))
             {
               PluginLevelSessionInfo pluginLevelSessionInfo = this.parent.SessionInfos[position.SessionName];
-              bool flag1;
+              bool hasVideoNaming;
               if (pluginLevelSessionInfo.Session is IVideoSupportingSession session && !string.IsNullOrEmpty(session.AviFileBase) && !string.IsNullOrEmpty(session.AviFileExtension))
               {
-                flag1 = true;
+                hasVideoNaming = true;
               }
               else
               {
-                flag1 = false;
-                pluginLevelSessionInfo = (PluginLevelSessionInfo) null;
+                hasVideoNaming = false;
+                pluginLevelSessionInfo = null;
               }
               PositionChangedEventArgs e = null;
               // A session without video naming falls back to the first video session, at the graph
               // cursor's UTC time. This happens only when more than one session is loaded.
-              if (!flag1 && this.parent.SessionInfos.Count > 1)
+              if (!hasVideoNaming && this.parent.SessionInfos.Count > 1)
               {
                 PluginLevelSessionInfo info = this.parent.SessionInfos.FirstOrDefault<KeyValuePair<string, PluginLevelSessionInfo>>(c => c.Value.Session is IVideoSupportingSession ses && !string.IsNullOrEmpty(ses.AviFileBase) && !string.IsNullOrEmpty(ses.AviFileExtension)).Value;
                 if (info != null)
@@ -629,7 +629,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
                   pluginLevelSessionInfo = info;
                 }
               }
-              else if (flag1)
+              else if (hasVideoNaming)
                 e = position;
               if (e != null)
               {
@@ -646,15 +646,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
                     };
                     // Extra video channels are numbered from 2 (VideoInfo2, VideoTimeIndex2, …).
                     // They are read until the first missing one.
-                    int num = 2;
-                    string inputChannelName = VBoxChannel.VideoFileName.ToString() + num.ToString();
+                    int videoChannelNumber = 2;
+                    string inputChannelName = VBoxChannel.VideoFileName.ToString() + videoChannelNumber.ToString();
                     videoCh = recordAt.GetMelmevoChannelAndValue(pluginLevelSessionInfo.Session, inputChannelName, this.parent);
                     while (videoCh != null)
                     {
-                      channelValue = recordAt.GetChannelValue(VBoxChannel.VideoSyncTime.ToString() + num.ToString(), this.parent);
+                      channelValue = recordAt.GetChannelValue(VBoxChannel.VideoSyncTime.ToString() + videoChannelNumber.ToString(), this.parent);
                       valueTupleList.Add((videoCh, channelValue));
-                      ++num;
-                      inputChannelName = VBoxChannel.VideoFileName.ToString() + num.ToString();
+                      ++videoChannelNumber;
+                      inputChannelName = VBoxChannel.VideoFileName.ToString() + videoChannelNumber.ToString();
                       videoCh = recordAt.GetMelmevoChannelAndValue(pluginLevelSessionInfo.Session, inputChannelName, this.parent);
                     }
                     foreach ((MelmevoChannel Ch, double? Value) in valueTupleList)
@@ -714,13 +714,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
               double maxMaxUtcTime = 0.0;
               foreach (KeyValuePair<string, Dictionary<float, TimeSeconds>> keyValuePair in pluginLevelSessionInfo.Session.UTCTimeByVideoTime)
               {
-                TimeSeconds timeSeconds1 = keyValuePair.Value.Min<KeyValuePair<float, TimeSeconds>, TimeSeconds>(c => c.Value);
-                TimeSeconds second = keyValuePair.Value.Max<KeyValuePair<float, TimeSeconds>, TimeSeconds>(c => c.Value);
+                TimeSeconds minUtcTime = keyValuePair.Value.Min<KeyValuePair<float, TimeSeconds>, TimeSeconds>(c => c.Value);
+                TimeSeconds maxUtcTime = keyValuePair.Value.Max<KeyValuePair<float, TimeSeconds>, TimeSeconds>(c => c.Value);
                 float minVideoTime = keyValuePair.Value.Min<KeyValuePair<float, TimeSeconds>>(c => c.Key);
                 float maxVideoTime = keyValuePair.Value.Max<KeyValuePair<float, TimeSeconds>>(c => c.Key);
-                if ((double) second > maxMaxUtcTime)
-                  maxMaxUtcTime = (double) second;
-                this.fileList.Add(new VideoItem(pluginLevelSessionInfo, keyValuePair.Key, (double) timeSeconds1, (double) second, minVideoTime, maxVideoTime));
+                if ((double) maxUtcTime > maxMaxUtcTime)
+                  maxMaxUtcTime = (double) maxUtcTime;
+                this.fileList.Add(new VideoItem(pluginLevelSessionInfo, keyValuePair.Key, (double) minUtcTime, (double) maxUtcTime, minVideoTime, maxVideoTime));
               }
               // LastItem marks items whose end equals the latest clip end of the session just
               // added.
@@ -765,21 +765,21 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     {
       if (this.parent.TheReplayDriver.CurrentPositions.Positions.Find(c => c.SessionName == item.SessionKey) is PositionChangedEventArgs changedEventArgs)
       {
-        double? nullable1 = new double?();
-        double? nullable2 = new double?();
+        double? previousUtcTime = new double?();
+        double? previousVideoTime = new double?();
         Dictionary<string, Dictionary<float, TimeSeconds>> dictionary = SessionsMaster.Instance.GetSession(this.parent?.HostId, item.SessionKey).UTCTimeByVideoTime;
         foreach (float key in dictionary[item.File].Keys)
         {
           TimeSeconds timeSeconds = dictionary[item.File][key];
           if ((double) timeSeconds == changedEventArgs.Time)
             return new double?((double) key);
-          if ((double) timeSeconds > changedEventArgs.Time && nullable1.HasValue && nullable2.HasValue)
+          if ((double) timeSeconds > changedEventArgs.Time && previousUtcTime.HasValue && previousVideoTime.HasValue)
           {
-            double num = (changedEventArgs.Time - nullable1.Value) / ((double) timeSeconds - nullable1.Value);
-            return new double?(nullable2.Value + ((double) key - nullable2.Value) * num);
+            double fraction = (changedEventArgs.Time - previousUtcTime.Value) / ((double) timeSeconds - previousUtcTime.Value);
+            return new double?(previousVideoTime.Value + ((double) key - previousVideoTime.Value) * fraction);
           }
-          nullable1 = new double?((double) timeSeconds);
-          nullable2 = new double?((double) key);
+          previousUtcTime = new double?((double) timeSeconds);
+          previousVideoTime = new double?((double) key);
         }
       }
       return new double?();
@@ -792,21 +792,21 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       // Active clips take the sorted plan's cells in FileList order. Listeners get total rows and
       // columns, or 0 and 0 when nothing is active.
       int videosCount = this.fileList.Count<VideoItem>(c => c.Active);
-      List<GridPlan> plan = videosCount == 0 ? (List<GridPlan>) null : this.BestPlan(videosCount);
+      List<GridPlan> plan = videosCount == 0 ? null : this.BestPlan(videosCount);
       if (plan != null)
       {
         plan.Sort();
-        int num = 0;
+        int planIndex = 0;
         foreach (VideoItem file in this.FileList)
         {
           if (file.Active)
           {
-            GridPlan gridPlan = plan[num];
+            GridPlan gridPlan = plan[planIndex];
             file.Row = gridPlan.Row;
             file.Col = gridPlan.Column;
             file.ColSpan = gridPlan.ColumnSpan;
             file.RowSpan = gridPlan.RowSpan;
-            ++num;
+            ++planIndex;
           }
         }
       }
@@ -824,44 +824,44 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private List<GridPlan> BestPlan(int numberOfVideos)
     {
-      List<GridPlan> source1 = new List<GridPlan>();
+      List<GridPlan> currentPlan = new List<GridPlan>();
       for (int index = 0; index < numberOfVideos; ++index)
-        source1.Add(new GridPlan()
+        currentPlan.Add(new GridPlan()
         {
           Column = index,
           Row = 0,
           ColumnSpan = 1,
           RowSpan = 1
         });
-      List<GridPlan> source2 = this.CopyGridPlan(source1);
+      List<GridPlan> bestPlan = this.CopyGridPlan(currentPlan);
       if (numberOfVideos > 1 && this.videoAreaWidth != 0.0)
       {
-        double areaeOfBlackSpace = this.GetAreaeOfBlackSpace(source1);
-        double num1 = areaeOfBlackSpace;
-        while (!source1.All<GridPlan>(c => c.Column == 0))
+        double areaeOfBlackSpace = this.GetAreaeOfBlackSpace(currentPlan);
+        double leastBlackSpace = areaeOfBlackSpace;
+        while (!currentPlan.All<GridPlan>(c => c.Column == 0))
         {
-          this.ReArrange(source1);
-          areaeOfBlackSpace = this.GetAreaeOfBlackSpace(source1);
-          if (areaeOfBlackSpace < num1)
+          this.ReArrange(currentPlan);
+          areaeOfBlackSpace = this.GetAreaeOfBlackSpace(currentPlan);
+          if (areaeOfBlackSpace < leastBlackSpace)
           {
-            num1 = areaeOfBlackSpace;
-            source2 = this.CopyGridPlan(source1);
+            leastBlackSpace = areaeOfBlackSpace;
+            bestPlan = this.CopyGridPlan(currentPlan);
           }
         }
       }
-      return source2;
+      return bestPlan;
     }
 
     private List<GridPlan> CopyGridPlan(List<GridPlan> gridPlan)
     {
       List<GridPlan> gridPlanList = new List<GridPlan>();
-      foreach (GridPlan gridPlan1 in gridPlan)
+      foreach (GridPlan cell in gridPlan)
         gridPlanList.Add(new GridPlan()
         {
-          Row = gridPlan1.Row,
-          Column = gridPlan1.Column,
-          ColumnSpan = gridPlan1.ColumnSpan,
-          RowSpan = gridPlan1.RowSpan
+          Row = cell.Row,
+          Column = cell.Column,
+          ColumnSpan = cell.ColumnSpan,
+          RowSpan = cell.RowSpan
         });
       return gridPlanList;
     }
@@ -878,30 +878,30 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       foreach (GridPlan gridPlan in currentPlan)
         this.ResetColumnToDefaultColumnSpan(currentPlan, gridPlan.Row, gridPlan.Column);
       int lastRowWithMaxCol = currentPlan.Where<GridPlan>(d => d.Column == maxColumnIndex).Select<GridPlan, int>(c => c.Row).Max<int>();
-      GridPlan gridPlan1 = currentPlan.FirstOrDefault<GridPlan>(c => c.Column == maxColumnIndex && c.Row == lastRowWithMaxCol);
+      GridPlan movedCell = currentPlan.FirstOrDefault<GridPlan>(c => c.Column == maxColumnIndex && c.Row == lastRowWithMaxCol);
       int targetRow = lastRowWithMaxCol + 1;
-      List<GridPlan> list = currentPlan.Where<GridPlan>(d => d.Row == targetRow).ToList<GridPlan>();
-      int num2 = list.Count == 0 ? 0 : list.Max<GridPlan>(c => c.Column) + 1;
-      gridPlan1.Row = targetRow;
-      gridPlan1.Column = num2;
-      int num3 = currentPlan.Max<GridPlan>(c => c.Column);
-      int num4 = currentPlan.Max<GridPlan>(c => c.Row);
-      if (num3 <= 0 || num4 <= 0)
+      List<GridPlan> targetRowCells = currentPlan.Where<GridPlan>(d => d.Row == targetRow).ToList<GridPlan>();
+      int newColumn = targetRowCells.Count == 0 ? 0 : targetRowCells.Max<GridPlan>(c => c.Column) + 1;
+      movedCell.Row = targetRow;
+      movedCell.Column = newColumn;
+      int maxColumn = currentPlan.Max<GridPlan>(c => c.Column);
+      int maxRow = currentPlan.Max<GridPlan>(c => c.Row);
+      if (maxColumn <= 0 || maxRow <= 0)
         return;
-      for (int row = 0; row <= num4; ++row)
+      for (int row = 0; row <= maxRow; ++row)
       {
         List<GridPlan> currentPlanOfRow = currentPlan.Where<GridPlan>(c => c.Row == row).ToList<GridPlan>();
-        int num5 = currentPlanOfRow.Max<GridPlan>(c => c.Column);
-        if (num5 < num3)
+        int maxColumnOfRow = currentPlanOfRow.Max<GridPlan>(c => c.Column);
+        if (maxColumnOfRow < maxColumn)
         {
-          int index = num3 - num5;
+          int index = maxColumn - maxColumnOfRow;
           while (index > 0)
           {
-            foreach (GridPlan gridPlan2 in currentPlanOfRow)
+            foreach (GridPlan cell in currentPlanOfRow)
             {
               if (index > 0)
               {
-                this.InsertColumnOneSpace(currentPlan, gridPlan2.Row, gridPlan2.Column);
+                this.InsertColumnOneSpace(currentPlan, cell.Row, cell.Column);
                 --index;
               }
             }
@@ -915,12 +915,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private void InsertColumnOneSpace(List<GridPlan> gridPlan, int row, int col)
     {
-      GridPlan gridPlan1 = gridPlan.FirstOrDefault<GridPlan>(c => c.Row == row && c.Column == col);
-      if (gridPlan1 == null)
+      GridPlan widenedCell = gridPlan.FirstOrDefault<GridPlan>(c => c.Row == row && c.Column == col);
+      if (widenedCell == null)
         return;
-      ++gridPlan1.ColumnSpan;
-      foreach (GridPlan gridPlan2 in gridPlan.Where<GridPlan>(c => c.Row == row && c.Column > col))
-        ++gridPlan2.Column;
+      ++widenedCell.ColumnSpan;
+      foreach (GridPlan laterCell in gridPlan.Where<GridPlan>(c => c.Row == row && c.Column > col))
+        ++laterCell.Column;
     }
 
     /// <summary>
@@ -928,13 +928,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
     /// </summary>
     private void ResetColumnToDefaultColumnSpan(List<GridPlan> gridPlan, int row, int col)
     {
-      GridPlan gridPlan1 = gridPlan.FirstOrDefault<GridPlan>(c => c.Row == row && c.Column == col);
-      if (gridPlan1 == null)
+      GridPlan cell = gridPlan.FirstOrDefault<GridPlan>(c => c.Row == row && c.Column == col);
+      if (cell == null)
         return;
-      int num = gridPlan1.ColumnSpan - 1;
-      gridPlan1.ColumnSpan = 1;
-      foreach (GridPlan gridPlan2 in gridPlan.Where<GridPlan>(c => c.Row == row && c.Column > col))
-        gridPlan2.Column -= num;
+      int extraSpan = cell.ColumnSpan - 1;
+      cell.ColumnSpan = 1;
+      foreach (GridPlan laterCell in gridPlan.Where<GridPlan>(c => c.Row == row && c.Column > col))
+        laterCell.Column -= extraSpan;
     }
 
     /// <summary>
@@ -951,15 +951,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       double areaOfGridPlans = 0.0;
       foreach (GridPlan gridPlan in items)
       {
-        double num1 = (double) gridPlan.ColumnSpan * cellWidth;
-        double num2 = (double) gridPlan.RowSpan * cellHeight;
+        double pictureWidth = (double) gridPlan.ColumnSpan * cellWidth;
+        double spanHeight = (double) gridPlan.RowSpan * cellHeight;
         // The loop shrinks the video width one unit at a time until its 16:9 height (held in
         // width) fits the cell height. Example: a 1600x450 cell gives 1600*9/16 = 900 > 450, so it
         // shrinks to 800, which leaves an 800x450 picture.
-        double width = num1 * 9.0 / 16.0;
-        for (; width > num2; width = num1 * 9.0 / 16.0)
-          --num1;
-        areaOfGridPlans += num1 * width;
+        double width = pictureWidth * 9.0 / 16.0;
+        for (; width > spanHeight; width = pictureWidth * 9.0 / 16.0)
+          --pictureWidth;
+        areaOfGridPlans += pictureWidth * width;
       }
       return this.videoAreaHeight * this.videoAreaWidth - areaOfGridPlans;
     }
