@@ -174,9 +174,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 }
                 // Graph regions are keyed by session key, so changing a session colour also
                 // recolours its region bands.
-                foreach (Melmevo.Charts.Region item2 in GraphRegions.Where(c => c.RegionKey == e.SeriesKey))
+                foreach (Melmevo.Charts.Region graphRegion in GraphRegions.Where(c => c.RegionKey == e.SeriesKey))
                 {
-                    item2.Color = e.NewColorForRegion;
+                    graphRegion.Color = e.NewColorForRegion;
                 }
                 if (e.SessionColourChange)
                 {
@@ -188,9 +188,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                         Region region = keyValuePair.Value.Regions.FirstOrDefault(c => c.AggregateMode == RegionAggregate.Average);
                         if (region != null)
                         {
-                            foreach (IDataSeries item3 in graphDataUsed.Cast<GraphDataSeries>().Where(c => c.SessionName == e.SeriesKey && c.SeriesKey == region.Id.ToString()))
+                            foreach (IDataSeries averageSeries in graphDataUsed.Cast<GraphDataSeries>().Where(c => c.SessionName == e.SeriesKey && c.SeriesKey == region.Id.ToString()))
                             {
-                                ((GraphDataSeries)item3).SetColorIfNotGivenCustomColor(e.NewColor);
+                                ((GraphDataSeries)averageSeries).SetColorIfNotGivenCustomColor(e.NewColor);
                             }
                         }
                     }
@@ -198,10 +198,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
             }
             else if (e.IsDataSeriesColourChange && graphDataUsed != null)
             {
-                IDataSeries dataSeries2 = graphDataUsed.FirstOrDefault(c => c.SeriesKey == e.SeriesKey && c.YAxisKey == e.YAxisChannelKey);
-                if (dataSeries2 != null)
+                IDataSeries dataSeries = graphDataUsed.FirstOrDefault(c => c.SeriesKey == e.SeriesKey && c.YAxisKey == e.YAxisChannelKey);
+                if (dataSeries != null)
                 {
-                    dataSeries2.Color = e.NewColor;
+                    dataSeries.Color = e.NewColor;
                 }
             }
             RefreshMeasurementWindowIfExists();
@@ -327,15 +327,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                 // without a redraw each time, and then one redraw is chosen below.
                 if (loaded & rescanning)
                 {
-                    bool flag2 = ChannelsAvailableList.Any(c => c.SelectedForXAxis);
-                    bool flag3 = graphDataUsed == null || graphDataUsed.Cast<GraphDataSeries>().Any(c => c.UsedJustForlegend) || graphDataUsed.Count((IDataSeries c) => !c.UsedJustForlegend) == 0 || (graphDataUsed.Count((IDataSeries c) => !c.UsedJustForlegend) == 1 && string.IsNullOrEmpty(((GraphDataSeries)graphDataUsed.First((IDataSeries c) => !c.UsedJustForlegend)).SeriesKey));
+                    bool hasXAxisSelected = ChannelsAvailableList.Any(c => c.SelectedForXAxis);
+                    bool graphEmptyOrLegendOnly = graphDataUsed == null || graphDataUsed.Cast<GraphDataSeries>().Any(c => c.UsedJustForlegend) || graphDataUsed.Count((IDataSeries c) => !c.UsedJustForlegend) == 0 || (graphDataUsed.Count((IDataSeries c) => !c.UsedJustForlegend) == 1 && string.IsNullOrEmpty(((GraphDataSeries)graphDataUsed.First((IDataSeries c) => !c.UsedJustForlegend)).SeriesKey));
                     // Default y-axes are not applied when the only default is the
                     // yaw-rate/yaw-angle channel.
-                    bool flag4 = parent.GraphDefaultYAxis.Count() == 1 && parent.GraphDefaultYAxis.First().Channel?.StandardChannel2 == VBoxChannel2.YawRateImu;
+                    bool onlyYawRateDefaultYAxis = parent.GraphDefaultYAxis.Count() == 1 && parent.GraphDefaultYAxis.First().Channel?.StandardChannel2 == VBoxChannel2.YawRateImu;
                     // Default x-axis selection is skipped when the default is "Elapsed time",
                     // matched by name.
-                    bool flag5 = parent.GraphDefaultXAxis.Name == "Elapsed time";
-                    if (!flag5)
+                    bool defaultXAxisIsElapsedTime = parent.GraphDefaultXAxis.Name == "Elapsed time";
+                    if (!defaultXAxisIsElapsedTime)
                     {
                         foreach (AxisChannel channel in ChannelsAvailableList)
                         {
@@ -351,7 +351,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                             }
                         }
                     }
-                    if (!flag4)
+                    if (!onlyYawRateDefaultYAxis)
                     {
                         foreach (DefaultYAxisChannel chnl in parent.GraphDefaultYAxis)
                         {
@@ -359,13 +359,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                             {
                                 AxisChannel axisChannel = ChannelsAvailableList.FirstOrDefault(delegate (AxisChannel c)
                                 {
-                                    MelmevoChannel channel2 = c.Channel.Channel;
-                                    VBoxChannel? vBoxChannel = channel2?.StandardChannel;
-                                    VBoxChannel? vBoxChannel2 = chnl.Channel?.StandardChannel;
+                                    MelmevoChannel melmevoChannel = c.Channel.Channel;
+                                    VBoxChannel? axisStandardChannel = melmevoChannel?.StandardChannel;
+                                    VBoxChannel? defaultStandardChannel = chnl.Channel?.StandardChannel;
                                     // Nullable equality is written out in full: both values must
                                     // be null, or both set and equal. The channel type must match
                                     // as well.
-                                    if (!(vBoxChannel.GetValueOrDefault() == vBoxChannel2.GetValueOrDefault() && vBoxChannel.HasValue == vBoxChannel2.HasValue))
+                                    if (!(axisStandardChannel.GetValueOrDefault() == defaultStandardChannel.GetValueOrDefault() && axisStandardChannel.HasValue == defaultStandardChannel.HasValue))
                                     {
                                         return false;
                                     }
@@ -377,57 +377,57 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                             {
                                 foreach (MelmevoChannel chnlOneByOne in chnl.OneOfTheChannels)
                                 {
-                                    AxisChannel axisChannel2 = ChannelsAvailableList.FirstOrDefault(delegate (AxisChannel c)
+                                    AxisChannel matchingAxisChannel = ChannelsAvailableList.FirstOrDefault(delegate (AxisChannel c)
                                     {
                                         VBoxChannel? standardChannel = chnlOneByOne.StandardChannel;
-                                        VBoxChannel? vBoxChannel3 = c.Channel.Channel?.StandardChannel;
-                                        if (!(standardChannel.GetValueOrDefault() == vBoxChannel3.GetValueOrDefault() && standardChannel.HasValue == vBoxChannel3.HasValue))
+                                        VBoxChannel? axisStandardChannel = c.Channel.Channel?.StandardChannel;
+                                        if (!(standardChannel.GetValueOrDefault() == axisStandardChannel.GetValueOrDefault() && standardChannel.HasValue == axisStandardChannel.HasValue))
                                         {
                                             return false;
                                         }
                                         return chnlOneByOne.IsStandardChannel == c.Channel.Channel?.IsStandardChannel;
                                     });
-                                    if (axisChannel2 != null)
+                                    if (matchingAxisChannel != null)
                                     {
-                                        axisChannel2.SetYAxisSelectedWithoutRedrawing();
+                                        matchingAxisChannel.SetYAxisSelectedWithoutRedrawing();
                                         break;
                                     }
                                 }
                             }
                         }
                     }
-                    bool flag6 = smoothLevelChangedChannels != null && smoothLevelChangedChannels.Count > 0;
+                    bool smoothLevelChanged = smoothLevelChangedChannels != null && smoothLevelChangedChannels.Count > 0;
                     // In whole-session mode, only the series plotted against a channel whose
                     // smoothing changed are added again. The list is copied with ToList because
                     // AddDataSeries changes graphData.
-                    if (flag6 && graphData != null && wholeSessionMode)
+                    if (smoothLevelChanged && graphData != null && wholeSessionMode)
                     {
-                        foreach (ChannelInfo chnl2 in smoothLevelChangedChannels)
+                        foreach (ChannelInfo smoothedChannel in smoothLevelChangedChannels)
                         {
-                            foreach (GraphDataSeries sr in graphData.Cast<GraphDataSeries>().Where((GraphDataSeries c) => c.XAxis.Channel.Channel == chnl2.Channel).ToList())
+                            foreach (GraphDataSeries sr in graphData.Cast<GraphDataSeries>().Where((GraphDataSeries c) => c.XAxis.Channel.Channel == smoothedChannel.Channel).ToList())
                             {
-                                PluginLevelSessionInfo session2 = SessionInfos.Find((PluginLevelSessionInfo c) => c.SessionKey == sr.SessionName);
-                                Region region2;
+                                PluginLevelSessionInfo seriesSessionInfo = SessionInfos.Find((PluginLevelSessionInfo c) => c.SessionKey == sr.SessionName);
+                                Region seriesRegion;
                                 if (sr.RegionID.Equals(Guid.Empty))
                                 {
                                     // A Guid.Empty region id means a whole-session series, so its
                                     // Region is built again from the session info.
-                                    region2 = new Region(Guid.Empty, 0, new ResourceMapper(parent.SessionInfos[sr.SessionName].SessionTitle), null, null, null, null, parent.SessionInfos[sr.SessionName].Colour, false, null, sr.SessionName, parent, null);
+                                    seriesRegion = new Region(Guid.Empty, 0, new ResourceMapper(parent.SessionInfos[sr.SessionName].SessionTitle), null, null, null, null, parent.SessionInfos[sr.SessionName].Colour, false, null, sr.SessionName, parent, null);
                                 }
                                 else
                                 {
-                                    ObservableCollection<Region> obj = session2?.Regions;
+                                    ObservableCollection<Region> sessionRegions = seriesSessionInfo?.Regions;
                                     // Only non-aggregate regions with the same id are matched.
-                                    // region2 may be null when the session or region is gone.
-                                    region2 = ((obj != null) ? obj.FirstOrDefault((Region c) => c.AggregateMode == null && c.Id == sr.RegionID) : null);
+                                    // seriesRegion may be null when the session or region is gone.
+                                    seriesRegion = ((sessionRegions != null) ? sessionRegions.FirstOrDefault((Region c) => c.AggregateMode == null && c.Id == sr.RegionID) : null);
                                 }
-                                AddDataSeries(region2, sr.XAxis, sr.YAxis, true);
+                                AddDataSeries(seriesRegion, sr.XAxis, sr.YAxis, true);
                             }
                         }
                     }
-                    else if (flag2 || flag3 || !flag5 || !flag4 || flag6 || reloadingAfterCut)
+                    else if (hasXAxisSelected || graphEmptyOrLegendOnly || !defaultXAxisIsElapsedTime || !onlyYawRateDefaultYAxis || smoothLevelChanged || reloadingAfterCut)
                     {
-                        PreserveZoom = flag6;
+                        PreserveZoom = smoothLevelChanged;
                         DrawInSeperateThread();
                     }
                     return;
@@ -450,9 +450,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     {
                         RemoveDataSeries(item, true);
                     }
-                    foreach (GraphDataSeries item2 in silentgraphDataUsedForMeasurementOnly.Cast<GraphDataSeries>().Where((GraphDataSeries c) => c.SessionName == sessionName).ToList())
+                    foreach (GraphDataSeries silentSeries in silentgraphDataUsedForMeasurementOnly.Cast<GraphDataSeries>().Where((GraphDataSeries c) => c.SessionName == sessionName).ToList())
                     {
-                        silentgraphDataUsedForMeasurementOnly.Remove(item2);
+                        silentgraphDataUsedForMeasurementOnly.Remove(silentSeries);
                     }
                     if (graphRegions != null)
                     {
@@ -460,9 +460,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                         // must change on the UI thread.
                         Helper.ApplicationCurrentDispatcher.Invoke(delegate
                         {
-                            foreach (Melmevo.Charts.Region item3 in graphRegions.Where((Melmevo.Charts.Region c) => c.RegionKey == sessionName).ToList())
+                            foreach (Melmevo.Charts.Region graphRegion in graphRegions.Where((Melmevo.Charts.Region c) => c.RegionKey == sessionName).ToList())
                             {
-                                graphRegions.Remove(item3);
+                                graphRegions.Remove(graphRegion);
                             }
                         });
                     }
@@ -492,13 +492,13 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Graph
                     PluginLevelSessionInfo pluginLevelSessionInfo = parent.SessionInfos[sessionName];
                     if (pluginLevelSessionInfo != null)
                     {
-                        Region region3 = new Region(Guid.Empty, 0, new ResourceMapper(pluginLevelSessionInfo.SessionTitle), null, null, null, null, pluginLevelSessionInfo.Colour, false, null, sessionName, parent, null);
-                        AxisChannel axisChannel3 = ChannelsAvailableList.FirstOrDefault((AxisChannel c) => c.SelectedForXAxis);
-                        if (axisChannel3 != null)
+                        Region sessionRegion = new Region(Guid.Empty, 0, new ResourceMapper(pluginLevelSessionInfo.SessionTitle), null, null, null, null, pluginLevelSessionInfo.Colour, false, null, sessionName, parent, null);
+                        AxisChannel xAxisChannel = ChannelsAvailableList.FirstOrDefault((AxisChannel c) => c.SelectedForXAxis);
+                        if (xAxisChannel != null)
                         {
-                            foreach (AxisChannel item4 in ChannelsAvailableList.Where((AxisChannel c) => c.SelectedForYAxis))
+                            foreach (AxisChannel yAxisChannel in ChannelsAvailableList.Where((AxisChannel c) => c.SelectedForYAxis))
                             {
-                                AddDataSeries(region3, axisChannel3, item4, false);
+                                AddDataSeries(sessionRegion, xAxisChannel, yAxisChannel, false);
                             }
                         }
                     }
