@@ -81,9 +81,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// Acts only on messages sent by this data's own session. It drops the cached brush so the
         /// next read picks up the new colour.
         /// </summary>
-        private void SessionColourChanged(object o, SessionColourChangedMessage obj)
+        private void SessionColourChanged(object o, SessionColourChangedMessage message)
         {
-            if (Session != obj.Sender)
+            if (Session != message.Sender)
             {
                 return;
             }
@@ -1075,7 +1075,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     continue;
                 }
 
-                object obj;
+                object value;
                 string field = item.Name;
                 field = field.Substring(0, 1).ToLower(CultureInfo.InvariantCulture) + (field.Length > 1 ? field.Substring(1) : string.Empty);
                 FieldInfo fieldInfo = this.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -1086,14 +1086,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
                 if (fieldInfo != null)
                 {
-                    obj = fieldInfo.GetValue(this);
+                    value = fieldInfo.GetValue(this);
                 }
                 else
                 {
-                    obj = item.GetValue(this);
+                    value = item.GetValue(this);
                 }
 
-                string val = GetSessionValueAsString(obj);
+                string val = GetSessionValueAsString(value);
                 if (!dataAsDictionary.ContainsKey(item.Name))
                 {
                     dataAsDictionary.Add(item.Name, val);
@@ -1143,7 +1143,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
             {
                 if (item.IsDefined(typeof(SessionDataAttribute)))
                 {
-                    object obj;
+                    object value;
                     string field = item.Name;
                     field = field.Substring(0, 1).ToLower(CultureInfo.InvariantCulture) + (field.Length > 1 ? field.Substring(1) : string.Empty);
                     FieldInfo fieldInfo = this.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -1154,14 +1154,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
                     if (fieldInfo != null)
                     {
-                        obj = fieldInfo.GetValue(this);
+                        value = fieldInfo.GetValue(this);
                     }
                     else
                     {
-                        obj = item.GetValue(this);
+                        value = item.GetValue(this);
                     }
 
-                    snapShot.Add(item.Name, obj);
+                    snapShot.Add(item.Name, value);
                 }
             }
         }
@@ -1181,7 +1181,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                 PropertyInfo propertyInfo = this.GetType().GetProperty(PropertyName);
                 if (propertyInfo != null)
                 {
-                    object obj;
+                    object value;
                     string field = propertyInfo.Name;
                     field = field.Substring(0, 1).ToLower(CultureInfo.InvariantCulture) + (field.Length > 1 ? field.Substring(1) : string.Empty);
                     FieldInfo fieldInfo = this.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -1192,33 +1192,33 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
                     if (fieldInfo != null)
                     {
-                        obj = fieldInfo.GetValue(this);
+                        value = fieldInfo.GetValue(this);
                     }
                     else
                     {
-                        obj = propertyInfo.GetValue(this);
+                        value = propertyInfo.GetValue(this);
                     }
 
-                    // Covers every null combination before the type-specific comparisons, so obj
+                    // Covers every null combination before the type-specific comparisons, so value
                     // is known to be non-null when the Equals call below is reached.
-                    if (obj == null && snapShot[PropertyName] == null)
+                    if (value == null && snapShot[PropertyName] == null)
                     {
                         return false;
                     }
-                    else if (obj != null && snapShot[PropertyName] == null)
+                    else if (value != null && snapShot[PropertyName] == null)
                     {
                         return true;
                     }
-                    else if (obj == null && snapShot[PropertyName] != null)
+                    else if (value == null && snapShot[PropertyName] != null)
                     {
                         return true;
                     }
-                    else if (obj is double)
+                    else if (value is double)
                     {
-                        return Math.Abs((double)obj - (double)snapShot[PropertyName]) > double.Epsilon;
+                        return Math.Abs((double)value - (double)snapShot[PropertyName]) > double.Epsilon;
                     }
 
-                    return !obj.Equals(snapShot[PropertyName]);
+                    return !value.Equals(snapShot[PropertyName]);
                 }
             }
 
@@ -1458,7 +1458,7 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     continue;
                 }
 
-                object obj;
+                object value;
                 string field = item.Name;
                 field = field.Substring(0, 1).ToLower(CultureInfo.InvariantCulture) + (field.Length > 1 ? field.Substring(1) : string.Empty);
                 FieldInfo fieldInfo = this.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -1469,34 +1469,34 @@ namespace Melmevo.VBOXTestSuite.PluginBase
 
                 if (fieldInfo != null)
                 {
-                    obj = fieldInfo.GetValue(this);
+                    value = fieldInfo.GetValue(this);
                 }
                 else
                 {
-                    obj = item.GetValue(this);
+                    value = item.GetValue(this);
                 }
 
-                if (obj is string && !string.IsNullOrEmpty((string)obj))
+                if (value is string && !string.IsNullOrEmpty((string)value))
                 {
                     isEmpty = false;
                     break;
                 }
-                else if (obj is decimal && (decimal)obj != decimal.Zero)
+                else if (value is decimal && (decimal)value != decimal.Zero)
                 {
                     isEmpty = false;
                     break;
                 }
-                else if (obj is double && (double)obj != 0.0)
+                else if (value is double && (double)value != 0.0)
                 {
                     isEmpty = false;
                     break;
                 }
-                else if (obj is int && (int)obj != 0)
+                else if (value is int && (int)value != 0)
                 {
                     isEmpty = false;
                     break;
                 }
-                else if (obj != null && !(obj is string || obj is decimal || obj is double || obj is int || (obj is bool && !(bool)obj)))
+                else if (value != null && !(value is string || value is decimal || value is double || value is int || (value is bool && !(bool)value)))
                 {
                     isEmpty = false;
                     break;
