@@ -154,20 +154,20 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 								{
 									((PassCondition)copyChildObject).Parent = this;
 								}
-								foreach (PropertyInfo pi1 in childObject.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+								foreach (PropertyInfo childProperty in childObject.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
 								{
-									if (pi1.GetCustomAttribute(typeof(NoSnapShotAttribute)) == null)
+									if (childProperty.GetCustomAttribute(typeof(NoSnapShotAttribute)) == null)
 									{
-										if (pi1.CanRead && pi1.CanWrite)
+										if (childProperty.CanRead && childProperty.CanWrite)
 										{
 											// Child values are copied by reference here, without
 											// DeepCopyIfNecessary, so a dictionary on a
 											// first-level list item is shared with the live item.
-											pi1.SetValue(copyChildObject, pi1.GetValue(childObject));
+											childProperty.SetValue(copyChildObject, childProperty.GetValue(childObject));
 										}
-										else if (pi1.CanRead && typeof(IList).IsAssignableFrom(pi1.PropertyType))
+										else if (childProperty.CanRead && typeof(IList).IsAssignableFrom(childProperty.PropertyType))
 										{
-											TakeSnapShotOfChildListObject(copyChildObject, pi1, pi1.GetValue(childObject) as IList);
+											TakeSnapShotOfChildListObject(copyChildObject, childProperty, childProperty.GetValue(childObject) as IList);
 										}
 									}
 								}
@@ -264,16 +264,16 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 								{
 									for (int i = 0; i < ((IList)val).Count; i++)
 									{
-										object obj = ((IList)val)[i];
+										object currentObject = ((IList)val)[i];
 										object takenSnapShotObject = ((IList)takenSnapShot)[i];
-										if (!Object.Equals(obj, takenSnapShotObject))
+										if (!Object.Equals(currentObject, takenSnapShotObject))
 										{
 											changed = true;
 											// This side effect happens while checking: the first
 											// LineCondition found to differ loses its chosen
 											// result columns. Items that come after the first
 											// difference are not compared and are not cleared.
-											if (obj is LineCondition lineCondition)
+											if (currentObject is LineCondition lineCondition)
 											{
 												// If we're changing the line condition slection, clear the column setting.
 												lineCondition.ResultColumnsList?.Clear();
@@ -1309,11 +1309,11 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 						// Only the first time jump of each file, with groups ordered by key, goes
 						// into the message. Once the accumulator is non-empty, later groups are
 						// passed over.
-						string temp = item.ErroneousData.Where(e => e.Value.StartIndex > 0).OrderBy(y => y.Key).Aggregate(string.Empty, (accum2, erItem) =>
+						string temp = item.ErroneousData.Where(e => e.Value.StartIndex > 0).OrderBy(y => y.Key).Aggregate(string.Empty, (fileMessage, erItem) =>
 							{
-								if (!string.IsNullOrEmpty(accum2))
+								if (!string.IsNullOrEmpty(fileMessage))
 								{
-									return accum2;
+									return fileMessage;
 								}
 								string utcFromDisplay = ((TimeSeconds)erItem.Value.Item2.Value).ToString();
 								string utcToDisplay = ((TimeSeconds)erItem.Value.Item3.Value).ToString();
@@ -1385,12 +1385,12 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
 				}
 				else
 				{
-					foreach (var gateInfo1 in GatesToBeCapturedMain.Where(c => c.Mandatory))
+					foreach (var mandatoryGateInfo in GatesToBeCapturedMain.Where(c => c.Mandatory))
 					{
-						GateSettings gate = gates.FirstOrDefault(c => c.Key == gateInfo1.Key || c.Key.StartsWith(gateInfo1.Key + "_"));
+						GateSettings gate = gates.FirstOrDefault(c => c.Key == mandatoryGateInfo.Key || c.Key.StartsWith(mandatoryGateInfo.Key + "_"));
 						if (gate == null || gate.IsEmpty)
 						{
-							return string.Format(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources.NotDefined, gateInfo1.GetGateCaption(gates));
+							return string.Format(Melmevo.VBOXTestSuite.PluginBase.Properties.Resources.NotDefined, mandatoryGateInfo.GetGateCaption(gates));
 						}
 					}
 				}
