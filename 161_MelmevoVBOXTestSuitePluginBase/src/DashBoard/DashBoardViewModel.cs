@@ -845,9 +845,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 				OnlineConnectionBrokenChanged);
         }
 
-		private void OnlineConnectionBrokenChanged(object o, OnlineConnectionBrokenMessage obj)
+		private void OnlineConnectionBrokenChanged(object o, OnlineConnectionBrokenMessage message)
         {
-			if (!obj.Broken)
+			if (!message.Broken)
 			{
 				InitialiseOnlineProcessingQueueIfRequired();
 			}
@@ -858,9 +858,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 			}
         }
 
-        private void OnlineOfflineModeChanged(object o, OnlineOfflineModeChangedMessage obj)
+        private void OnlineOfflineModeChanged(object o, OnlineOfflineModeChangedMessage message)
         {
-			if (obj.IsOnline)
+			if (message.IsOnline)
             {
 				InitialiseOnlineProcessingQueueIfRequired();
 			}
@@ -1009,81 +1009,81 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 				}
 
 				//Supplementary gauges - PassedRun (how many runs have been successful - used for multiple run) 
-				var suppGauge1 = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{PassedRunGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_OKRuns"), null, true, ParameterUnitType.None);
-				suppGauge1.AvailableModes = DashboardDataMode.Analogue | DashboardDataMode.Numeric;
-				suppGauge1.Mode = DashboardDataMode.Analogue;
-				suppGauge1.Category = eGaugeCategory.OverallTestBased.ToString();
+				var passedRunsGauge = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{PassedRunGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_OKRuns"), null, true, ParameterUnitType.None);
+				passedRunsGauge.AvailableModes = DashboardDataMode.Analogue | DashboardDataMode.Numeric;
+				passedRunsGauge.Mode = DashboardDataMode.Analogue;
+				passedRunsGauge.Category = eGaugeCategory.OverallTestBased.ToString();
 				//Set layout if there
-				DefaultGaugeLayout defaultLayout1 = null;
+				DefaultGaugeLayout passedRunsLayout = null;
 				if (parent.DefaultGaugeLayouts != null)
 				{
-					defaultLayout1 = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == suppGauge1.Key);
+					passedRunsLayout = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == passedRunsGauge.Key);
 				}
-				var gaugeItem1 = new GaugeItem(suppGauge1, defaultLayout1, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
-				itms.Add(gaugeItem1);
-				keys.Add((gaugeItem1.DataType.Key, gaugeItem1.DataType.GroupId, gaugeItem1.DataType.CaptionWithoutUnits, gaugeItem1.DataType.UnitType));
+				var passedRunsGaugeItem = new GaugeItem(passedRunsGauge, passedRunsLayout, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
+				itms.Add(passedRunsGaugeItem);
+				keys.Add((passedRunsGaugeItem.DataType.Key, passedRunsGaugeItem.DataType.GroupId, passedRunsGaugeItem.DataType.CaptionWithoutUnits, passedRunsGaugeItem.DataType.UnitType));
 
 				//Supplementary gauges - RunStatus (whether the run was successful or not) 
-				var suppGauge2 = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{RunStatusGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_RunStatus"), null, true, ParameterUnitType.None) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.OverallTestBased.ToString() };
+				var runStatusGauge = new DashboardDataType($"{PluginSpecificMainResultGaugeKeyPrefix}{RunStatusGaugeKey}", new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_RunStatus"), null, true, ParameterUnitType.None) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.OverallTestBased.ToString() };
 				//Set layout if there
-				DefaultGaugeLayout defaultLayout2 = parent.DefaultGaugeLayouts?.FirstOrDefault(g =>
-					string.Equals(g.Key, suppGauge2.Key, StringComparison.InvariantCultureIgnoreCase));
-				var gaugeItem2 = new GaugeItem(suppGauge2, defaultLayout2, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
-				itms.Add(gaugeItem2);
-				keys.Add((gaugeItem2.DataType.Key, gaugeItem2.DataType.GroupId, gaugeItem2.DataType.CaptionWithoutUnits, gaugeItem2.DataType.UnitType));
+				DefaultGaugeLayout runStatusLayout = parent.DefaultGaugeLayouts?.FirstOrDefault(g =>
+					string.Equals(g.Key, runStatusGauge.Key, StringComparison.InvariantCultureIgnoreCase));
+				var runStatusGaugeItem = new GaugeItem(runStatusGauge, runStatusLayout, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
+				itms.Add(runStatusGaugeItem);
+				keys.Add((runStatusGaugeItem.DataType.Key, runStatusGaugeItem.DataType.GroupId, runStatusGaugeItem.DataType.CaptionWithoutUnits, runStatusGaugeItem.DataType.UnitType));
 
 				//Supplementary gauges - time since test start
-				var suppGauge3 = new DashboardDataType(TimeSinceTestStartGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_TimeSinceTestStart"), null, false, ParameterUnitType.TimeSpanHHMMSS) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
+				var timeSinceStartGauge = new DashboardDataType(TimeSinceTestStartGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_TimeSinceTestStart"), null, false, ParameterUnitType.TimeSpanHHMMSS) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
 				//Set layout if there
-				DefaultGaugeLayout defaultLayout3 = null;
+				DefaultGaugeLayout timeSinceStartLayout = null;
 				if (parent.DefaultGaugeLayouts != null)
 				{
-					defaultLayout3 = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == suppGauge3.Key);
+					timeSinceStartLayout = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == timeSinceStartGauge.Key);
 				}
-				var gaugeItem3 = new GaugeItem(suppGauge3, defaultLayout3, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
-				itms.Add(gaugeItem3);
-				keys.Add((gaugeItem3.DataType.Key, gaugeItem3.DataType.GroupId, gaugeItem3.DataType.CaptionWithoutUnits, gaugeItem3.DataType.UnitType));
+				var timeSinceStartGaugeItem = new GaugeItem(timeSinceStartGauge, timeSinceStartLayout, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
+				itms.Add(timeSinceStartGaugeItem);
+				keys.Add((timeSinceStartGaugeItem.DataType.Key, timeSinceStartGaugeItem.DataType.GroupId, timeSinceStartGaugeItem.DataType.CaptionWithoutUnits, timeSinceStartGaugeItem.DataType.UnitType));
 				// End-based since gauges are offered only when a since mode is set.
 				if (parent.TimeAndDistanceSinceMode != eTimeAndDstanceSinceMode.None)
 				{
 					//Supplementary gauges - time since test end
-					var suppGauge33 = new DashboardDataType(TimeSinceTestEndGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_TimeSinceTestEnd"), null, false, ParameterUnitType.TimeSpanHHMMSS) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
+					var timeSinceEndGauge = new DashboardDataType(TimeSinceTestEndGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_TimeSinceTestEnd"), null, false, ParameterUnitType.TimeSpanHHMMSS) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
 					//Set layout if there
-					DefaultGaugeLayout defaultLayout33 = null;
+					DefaultGaugeLayout timeSinceEndLayout = null;
 					if (parent.DefaultGaugeLayouts != null)
 					{
-						defaultLayout33 = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == suppGauge33.Key);
+						timeSinceEndLayout = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == timeSinceEndGauge.Key);
 					}
-					var gaugeItem33 = new GaugeItem(suppGauge33, defaultLayout33, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
-					itms.Add(gaugeItem33);
-					keys.Add((gaugeItem33.DataType.Key, gaugeItem33.DataType.GroupId, gaugeItem33.DataType.CaptionWithoutUnits, gaugeItem33.DataType.UnitType));
+					var timeSinceEndGaugeItem = new GaugeItem(timeSinceEndGauge, timeSinceEndLayout, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
+					itms.Add(timeSinceEndGaugeItem);
+					keys.Add((timeSinceEndGaugeItem.DataType.Key, timeSinceEndGaugeItem.DataType.GroupId, timeSinceEndGaugeItem.DataType.CaptionWithoutUnits, timeSinceEndGaugeItem.DataType.UnitType));
 				}
 
 				//Supplementary gauges - dist since test start
-				var suppGauge4 = new DashboardDataType(DistSinceTestStartGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_DistanceSinceTestStart"), null, false, ParameterUnitType.Distance) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
+				var distSinceStartGauge = new DashboardDataType(DistSinceTestStartGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_DistanceSinceTestStart"), null, false, ParameterUnitType.Distance) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
 				//Set layout if there
-				DefaultGaugeLayout defaultLayout4 = null;
+				DefaultGaugeLayout distSinceStartLayout = null;
 				if (parent.DefaultGaugeLayouts != null)
 				{
-					defaultLayout4 = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == suppGauge4.Key);
+					distSinceStartLayout = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == distSinceStartGauge.Key);
 				}
-				var gaugeItem4 = new GaugeItem(suppGauge4, defaultLayout4, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
-				itms.Add(gaugeItem4);
-				keys.Add((gaugeItem4.DataType.Key, gaugeItem4.DataType.GroupId, gaugeItem4.DataType.CaptionWithoutUnits, gaugeItem4.DataType.UnitType));
+				var distSinceStartGaugeItem = new GaugeItem(distSinceStartGauge, distSinceStartLayout, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
+				itms.Add(distSinceStartGaugeItem);
+				keys.Add((distSinceStartGaugeItem.DataType.Key, distSinceStartGaugeItem.DataType.GroupId, distSinceStartGaugeItem.DataType.CaptionWithoutUnits, distSinceStartGaugeItem.DataType.UnitType));
 				if (parent.TimeAndDistanceSinceMode != eTimeAndDstanceSinceMode.None)
 				{
 					//Supplementary gauges - dist since test end 
-					var suppGauge44 = new DashboardDataType(DistSinceTestEndGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_DistanceSinceTestEnd"), null, false, ParameterUnitType.Distance) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
+					var distSinceEndGauge = new DashboardDataType(DistSinceTestEndGaugeKey, new ResourceMapper(typeof(Properties.Resources), "GaugeCaption_DistanceSinceTestEnd"), null, false, ParameterUnitType.Distance) { AvailableModes = DashboardDataMode.Analogue, Mode = DashboardDataMode.Analogue, Category = eGaugeCategory.ValueSince.ToString() };
 					//Set layout if there
-					DefaultGaugeLayout defaultLayout44 = null;
+					DefaultGaugeLayout distSinceEndLayout = null;
 					if (parent.DefaultGaugeLayouts != null)
 					{
-						defaultLayout44 = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == suppGauge44.Key);
+						distSinceEndLayout = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == distSinceEndGauge.Key);
 					}
 
-					var gaugeItem44 = new GaugeItem(suppGauge44, defaultLayout44, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
-					itms.Add(gaugeItem44);
-					keys.Add((gaugeItem44.DataType.Key, gaugeItem44.DataType.GroupId, gaugeItem44.DataType.CaptionWithoutUnits, gaugeItem44.DataType.UnitType));
+					var distSinceEndGaugeItem = new GaugeItem(distSinceEndGauge, distSinceEndLayout, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
+					itms.Add(distSinceEndGaugeItem);
+					keys.Add((distSinceEndGaugeItem.DataType.Key, distSinceEndGaugeItem.DataType.GroupId, distSinceEndGaugeItem.DataType.CaptionWithoutUnits, distSinceEndGaugeItem.DataType.UnitType));
 				}
 
 				//Supplementary gauges - custom plugin dev gauges
@@ -1092,15 +1092,15 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 				{
 					foreach (var customGauge in customGauges)
 					{
-						DefaultGaugeLayout defaultLayout5 = null;
+						DefaultGaugeLayout customGaugeLayout = null;
 						if (parent.DefaultGaugeLayouts != null)
 						{
-							defaultLayout5 = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == customGauge.DataType.Key);
+							customGaugeLayout = parent.DefaultGaugeLayouts.FirstOrDefault(c => c.Key == customGauge.DataType.Key);
 						}
 
-						var gaugeItem5 = new GaugeItem(customGauge.DataType, defaultLayout5, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
-						itms.Add(gaugeItem5);
-						keys.Add((gaugeItem5.DataType.Key, gaugeItem5.DataType.GroupId, gaugeItem5.DataType.CaptionWithoutUnits, gaugeItem5.DataType.UnitType));
+						var customGaugeItem = new GaugeItem(customGauge.DataType, customGaugeLayout, ResultBasedGaugeGroupId, ResultBasedGaugeGroupName);
+						itms.Add(customGaugeItem);
+						keys.Add((customGaugeItem.DataType.Key, customGaugeItem.DataType.GroupId, customGaugeItem.DataType.CaptionWithoutUnits, customGaugeItem.DataType.UnitType));
 					}
 				}
 			}
@@ -2258,14 +2258,14 @@ namespace Melmevo.VBOXTestSuite.PluginBase.DashBoard
 
         private void DashBoardDataType_SecondaryChannelChanged(object sender, EventArgs e)
         {
-			var obj = sender as DashboardDataType;
-			if (!string.IsNullOrEmpty(obj?.SecondaryChannelKey))
+			var dataType = sender as DashboardDataType;
+			if (!string.IsNullOrEmpty(dataType?.SecondaryChannelKey))
 			{
 				// The secondary channel is looked up by key alone. The first match in any group is
 				// marked required.
 				var secondaryChannel =
 					AvailableChannelsForGauges.Cast<ChannelInfo>().FirstOrDefault(c =>
-						c.ChannelKeyWithoutGroupId == obj.SecondaryChannelKey);
+						c.ChannelKeyWithoutGroupId == dataType.SecondaryChannelKey);
 				if (secondaryChannel != null)
 				{
 					WeakReferenceMessenger.Default.Send(new OnlineChannelRequirementChangedMessage
