@@ -65,10 +65,10 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Video
       foreach (string availableVideoSession in this.AvailableVideoSessions)
       {
         string session = availableVideoSession;
-        IEnumerable<VideoItem> source = this.FileList.Where<VideoItem>(c => c.SessionKey == session);
-        if (source.Count<VideoItem>() != 0)
+        IEnumerable<VideoItem> sessionVideoItems = this.FileList.Where<VideoItem>(c => c.SessionKey == session);
+        if (sessionVideoItems.Count<VideoItem>() != 0)
         {
-          double utcTime = source.Min<VideoItem>(c => c.UtcStartTimeIncludingDay);
+          double utcTime = sessionVideoItems.Min<VideoItem>(c => c.UtcStartTimeIncludingDay);
           changedEventArgsList.Add(new PositionChangedEventArgs(session, utcTime));
         }
       }
