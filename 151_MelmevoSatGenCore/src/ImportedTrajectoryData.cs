@@ -88,6 +88,7 @@ namespace Melmevo.SatGen.Core
 		/// Gets the additional parameters.
 		/// </summary>
 		[JsonProperty(PropertyName = nameof(AdditionalParameters), TypeNameHandling = TypeNameHandling.All)]
+		[JsonConverter(typeof(AdditionalParametersConverter))]
 		public object? AdditionalParameters { get; private set; }
 
 		/// <summary>
@@ -133,6 +134,23 @@ namespace Melmevo.SatGen.Core
 				default:
 					return null;
 			}
+		}
+
+		/// <summary>
+		/// Reads the additional parameters as <see cref="OrbitalTrajectoryParameters"/>, the only type stored there, so
+		/// a file naming any other type is refused; writing keeps the default form with its type name.
+		/// </summary>
+		private sealed class AdditionalParametersConverter : JsonConverter
+		{
+			public override bool CanWrite => false;
+
+			public override bool CanConvert(Type objectType) => objectType == typeof(object);
+
+			public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer) =>
+				serializer.Deserialize<OrbitalTrajectoryParameters>(reader);
+
+			public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer) =>
+				throw new NotSupportedException();
 		}
 
 		/// <summary>
