@@ -424,7 +424,6 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 case PythonTokenId.GlobalKeyword:
                 case PythonTokenId.IfKeyword:
                 case PythonTokenId.ImportKeyword:
-                case PythonTokenId.NoneKeyword:
                 case PythonTokenId.PassKeyword:
                 case PythonTokenId.RaiseKeyword:
                 case PythonTokenId.ReturnKeyword:
