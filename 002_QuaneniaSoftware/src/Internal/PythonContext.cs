@@ -205,10 +205,15 @@ namespace QuaneniaSoftware.Internal
 		}
 
 		/// <summary>
-		/// Hashes the offset.
+		/// Hashes the initialization range, which Equals compares when there is one; otherwise the offset.
 		/// </summary>
 		public override int GetHashCode()
 		{
+			Nullable<TextSnapshotRange> initializationSnapshotRange = this.InitializationSnapshotRange;
+			if (initializationSnapshotRange.HasValue)
+			{
+				return initializationSnapshotRange.GetValueOrDefault().GetHashCode();
+			}
 			TextSnapshotOffset snapshotOffset = this.SnapshotOffset;
 			return snapshotOffset.GetHashCode();
 		}
