@@ -309,9 +309,10 @@ namespace Melmevo.VBOXTestSuite.EuroNCAPTest
             // This check is case-sensitive, unlike the two above.
             if (LineConditionSourceDescription != null && (LineConditionSourceDescription.Contains("AebStart") || LineConditionSourceDescription.Contains("AebEnd")))
             {
-                // Only the first AEB mark per test is handled; once any mark exists for this test,
-                // later AebStart or AebEnd lines are ignored.
-                if (!plugin.XAxisEventMarks.Any(c => c.TestID.HasValue && c.TestID.Value.Equals(parentTest.Id)))
+                // Only the first AEB mark per test is handled; once an AEB mark exists for this
+                // test, later AebStart or AebEnd lines are ignored. Other marks, such as the FCW
+                // mark, do not count.
+                if (!plugin.XAxisEventMarks.Any(c => c.TestID.HasValue && c.TestID.Value.Equals(parentTest.Id) && c.Label == Resources.AEBGraphLineCaption))
                 {
                     var aebStart = LineConditionSourceDescription.Contains("AebStart");
                     RecievedXAccelSignal(plugin, parentTest, lineResult, aebStart);
