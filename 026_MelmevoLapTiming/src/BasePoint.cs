@@ -206,9 +206,9 @@ namespace Melmevo.LapTiming
       // and gates are left unchanged.
       if ((Core.Maths.Compare(latitudeNow, 0, 0.00000000001) != Core.ValueIs.Equal) || (Core.Maths.Compare(longitudeNow, 0, 0.00000000001) != Core.ValueIs.Equal))
       {
-        Ratio = CalculateRatio(latitudeNow, longitudeNow);
         Latitude = (DataSource.LatitudeMinutes)latitudeNow;
         Longitude = (DataSource.LongitudeMinutes)longitudeNow;
+        Ratio = CalculateRatio(latitudeNow, longitudeNow);
         Altitude = (DataSource.DistanceMetres)altitudeNow;
 
         // The Earth-centred fix must be computed before the east-north-up conversion, which builds
