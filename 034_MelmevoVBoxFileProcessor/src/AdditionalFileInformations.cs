@@ -17,9 +17,9 @@ namespace Melmevo.VBoxFileProcessor
             var retValue = new AdditionalFileInformations();
             foreach (AdditionalFileInformation file in this)
             {
-                // Shallow copy: the new list holds the same AdditionalFileInformation instances,
-                // so editing an item through either list changes both.
-                retValue.Add(file);
+                // Each item is copied, so editing an item through either list leaves the other
+                // unchanged.
+                retValue.Add(new AdditionalFileInformation() { FileName = file.FileName, SourcePluginID = file.SourcePluginID });
             }
 
             return retValue;

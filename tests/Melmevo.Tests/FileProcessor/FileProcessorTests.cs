@@ -100,6 +100,17 @@ namespace Melmevo.Tests.FileProcessor
         }
 
         [Fact]
+        public void AdditionalFilesCopy_WithAFileRenamed_LeavesTheOriginalListAsItWas()
+        {
+            var files = new AdditionalFileInformations { new AdditionalFileInformation { FileName = "left.csv", SourcePluginID = "A" } };
+
+            var copy = (AdditionalFileInformations)files.Clone();
+            copy[0].FileName = "right.csv";
+
+            Assert.Equal("left.csv", files[0].FileName);
+        }
+
+        [Fact]
         public void ProgramStart_WithoutRegistration_LeavesSoftwareUnregistered()
         {
             Assert.False(RegistrationEntryPoint.RegisterTheSoftware(VBoxFileProcessorPluginBase.SoftwareRegistrationCode));
