@@ -123,31 +123,34 @@ namespace Melmevo.TestConditions
                             {
                                 channel = data[sampleIndexBackwards2].StandardChannels.Channels.Find(c => c.StandardChannel == VBoxChannel.Speed);
                                 // Find returns null when the older sample has no GPS speed
-                                // channel, and unlike speedA this result is read without a check.
-                                speedB = channel.Value;
+                                // channel, and the type then stays None.
+                                if (channel != null)
+                                {
+                                    speedB = channel.Value;
 
-                                // Below 5 km/h the deceleration test uses the short look-back,
-                                // with a threshold of 0.36 km/h instead of 0.5.
-                                if (speedKmh < 5)
-                                {
-                                    if (speedKmh - speedA <= -0.36)
+                                    // Below 5 km/h the deceleration test uses the short look-back,
+                                    // with a threshold of 0.36 km/h instead of 0.5.
+                                    if (speedKmh < 5)
                                     {
-                                        protoType = AccelerationType.Decelerating;
+                                        if (speedKmh - speedA <= -0.36)
+                                        {
+                                            protoType = AccelerationType.Decelerating;
+                                        }
+                                        else if (speedB - speedKmh >= 0.25)
+                                        {
+                                            protoType = AccelerationType.Accelerating;
+                                        }
                                     }
-                                    else if (speedB - speedKmh >= 0.25)
+                                    else
                                     {
-                                        protoType = AccelerationType.Accelerating;
-                                    }
-                                }
-                                else
-                                {
-                                    if (speedKmh - speedB <= -0.5)
-                                    {
-                                        protoType = AccelerationType.Decelerating;
-                                    }
-                                    else if (speedKmh - speedB >= 0.25)
-                                    {
-                                        protoType = AccelerationType.Accelerating;
+                                        if (speedKmh - speedB <= -0.5)
+                                        {
+                                            protoType = AccelerationType.Decelerating;
+                                        }
+                                        else if (speedKmh - speedB >= 0.25)
+                                        {
+                                            protoType = AccelerationType.Accelerating;
+                                        }
                                     }
                                 }
                             }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
 using Melmevo.TestConditions;
@@ -161,6 +162,23 @@ namespace Melmevo.Tests.TestConditions
             TestResult result = Assert.Single(setup.Results);
             Assert.Equal(MfddStatus.Calculated, result.Mfdd.Status);
             Assert.Equal(10 / 3.6, result.Mfdd.Result.Value, 6);
+        }
+
+        [Fact]
+        public void AccelerationStaysNoneWhenTheOlderSampleHasNoSpeed()
+        {
+            // At 10 Hz sample 20 looks back to samples 18 and 10; sample 10 has no channels.
+            var samples = new Collection<Sample>();
+            for (int i = 0; i <= 20; i++)
+            {
+                samples.Add(i == 10 ? new Sample(new StandardChannels(), new CalculatedChannels(), new CanChannels()) : MakeSample(StartTime + (0.1 * i), 20 + i));
+            }
+
+            var state = new AccelerationState();
+            typeof(AccelerationState).GetMethod("CheckAcceleration", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(double), typeof(double), typeof(Collection<Sample>), typeof(double), typeof(int), typeof(TestStatus) }, null)
+                .Invoke(state, new object[] { 40.0, 39.0, samples, 10.0, 20, TestStatus.None });
+
+            Assert.Equal(AccelerationType.None, typeof(AccelerationState).GetProperty("AccelerationType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(state));
         }
 
         [Fact]
