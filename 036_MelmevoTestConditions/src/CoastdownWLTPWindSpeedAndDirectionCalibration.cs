@@ -545,9 +545,8 @@ namespace Melmevo.TestConditions
             // 11) and (20, 21) give slope 1 and intercept 1.
             ka_star = (M * Sxy - Sx * Sy) / (M * Sxx - Sx * Sx);  // (5.4.3.1.3.2.3.4)
             kr = (Sy - ka_star * Sx) / M;                         // (5.4.3.1.3.2.3.5)
-            // Intercept is in m/s and dividing by the conversion factor puts it in km/h, although
-            // GetCalibratedData adds kr to a value already in m/s.
-            kr = kr / SpeedConstants.KilometresPerHourToMetresPerSecond;   // Final sign-off line (5.4.3.1.3.2.3.6).
+            // The intercept is kept in m/s, the unit GetCalibratedData and the error sums add kr to
+            // (5.4.3.1.3.2.3.6).
         }
         private static double CalculateLongitudinalError(List<double>[,,] channelValues, double thetaO, double ka,
             double ky, double ku, double kr)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Melmevo.DataSource;
 using Melmevo.FileRoutines;
@@ -50,6 +51,27 @@ namespace Melmevo.Tests.TestConditions
             Assert.Null(CoastdownGtr15.StatisticalAccuracy(speeds, 3));
             // 2.48 × population standard deviation 0.408 × 100 / 20.
             Assert.Equal(5.06, CoastdownGtr15.StatisticalAccuracy(speeds, 3, useOldCoefficient: true).Value, 2);
+        }
+
+        [Fact]
+        public void WltpWindKrIsTheRegressionInterceptInMetresPerSecond()
+        {
+            // Wind along the track: anemometer 10 and 20 m/s with the vehicle at 11 and 21 m/s
+            // give an intercept of 1 m/s.
+            var channelValues = new List<double>[2, 2, 3];
+            for (int pair = 0; pair < 2; pair++)
+            {
+                for (int direction = 0; direction < 2; direction++)
+                {
+                    channelValues[pair, direction, 0] = new List<double> { (11 + (10 * pair)) * 3.6 };
+                    channelValues[pair, direction, 1] = new List<double> { (10 + (10 * pair)) * 3.6 };
+                    channelValues[pair, direction, 2] = new List<double> { 0 };
+                }
+            }
+
+            CoastdownWLTPWindSpeedAndDirectionCalibration.ComputeKrFromVehicleSpeedVaCorrelation(channelValues, out _, out double kr);
+
+            Assert.Equal(1, kr, 6);
         }
 
         [Fact]
