@@ -92,8 +92,8 @@ namespace Melmevo.VBoxFileProcessor.VBOExport
             }
 
             //Creation (or re-creation) of a link to an AVI file shown in VBOXTools
-            if ((modifiedFileDetails.AvailableChannels & Channels.gFiltLatAcc) != 0 &&
-                (modifiedFileDetails.AvailableChannels & Channels.gFiltLongAcc) != 0 &&
+            if ((modifiedFileDetails.AvailableChannels & Channels.VideoFileName) != 0 &&
+                (modifiedFileDetails.AvailableChannels & Channels.VideoSyncTime) != 0 &&
                 !string.IsNullOrEmpty(aviRootName))
             {
                 //pass on any existing extra sections
