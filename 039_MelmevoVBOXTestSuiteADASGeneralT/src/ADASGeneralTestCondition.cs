@@ -184,14 +184,14 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                         {
                             if (passCondition.ThresholdHigh != passCondition.ThresholdLow || passCondition.ThresholdLow != 0)
                             {
-                                MelmevoChannel sanpleChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel2.Sample);
+                                MelmevoChannel distanceChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel.Distance);
                                 MelmevoChannel elapsedTimeChannel = new MelmevoChannel(string.Empty, 0, VBoxChannel2.ElapsedTime);
                                 if (passCondition.Channel.ChannelName == ChannelNames.Distance)
                                 {
-                                    // The distance pass condition is evaluated against the sample
-                                    // channel at the end of the run, using the same thresholds.
-                                    collection.Add(new TestCondition(sanpleChannel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
-                                    collection.Add(new TestCondition(sanpleChannel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
+                                    // The distance pass condition is evaluated against the distance
+                                    // covered by the run at its end, using the same thresholds.
+                                    collection.Add(new TestCondition(distanceChannel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
+                                    collection.Add(new TestCondition(distanceChannel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
                                 }
                                 else if (passCondition.Channel.ChannelName == ChannelNames.ElapsedTime)
                                 {

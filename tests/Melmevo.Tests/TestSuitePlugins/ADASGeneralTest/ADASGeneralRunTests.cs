@@ -68,5 +68,53 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
                 Assert.Equal(80.0, (double)run.EndSpeed.Value, 2);
             }
         }
+
+        [Fact]
+        public async Task ARunLongerThanItsDistancePassBandFailsTheEndCheck()
+        {
+            TestResult run = await RunFrom50To80KmhWith(Band(new MelmevoChannel("Distance", 0, "m"), 10, 20));
+
+            Assert.Equal(TestStatus.ValidationFailed, run.Status & TestStatus.ValidationFailed);
+        }
+
+        private static PassCondition Band(MelmevoChannel channel, double low, double high)
+        {
+            var band = new PassCondition { Channel = new ChannelInfo(channel, null) };
+            band.ThresholdLow = low;
+            band.ThresholdHigh = high;
+            return band;
+        }
+
+        /// <summary>
+        /// The one run, from 50 to 80 km/h (2.083 s, 37.61 m), of a drive at 30 km/h up at 4 m/s2
+        /// to 94.8, with the pass conditions given; the setup's end sample check is set as the
+        /// plug-in base's PrepareBasicTestSetup sets it.
+        /// </summary>
+        private async Task<TestResult> RunFrom50To80KmhWith(params PassCondition[] passConditions)
+        {
+            string path = Path.Combine(folder, "one run.vbo");
+            VboRun.WriteVbo(path, VboRun.Speeds(30, (1, 0), (4.5, 14.4), (1, 0)));
+            var session = await VboRun.OpenAsync(path);
+
+            var settings = new ADASGeneralSettings
+            {
+                StartConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null),
+                EndConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null),
+                EndConditionIncreasingTriggerMode = true,
+            };
+            settings.StartConditionTriggerValue = 50;
+            settings.EndConditionTriggerValue = 80;
+            foreach (var passCondition in passConditions)
+            {
+                settings.ADASPassConditions.Add(passCondition);
+            }
+            var plugin = new ADASGeneralTestViewModel();
+            plugin.OverWriteSettings(settings);
+            var conditions = new List<TestConditionBase>();
+            var setup = (TestSetup)((ITestService)plugin.GetService()).AllTestSetups(plugin, session, null, conditions).Single();
+            setup.TestEndValidationCondition = conditions.Single().TestEndSampleValidationCondition;
+            VboRun.Feed(session, new[] { setup });
+            return setup.Results.Single();
+        }
     }
 }
