@@ -147,19 +147,19 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                                     // bound. The high bound is still added.
                                     if (passCondition.Channel.Channel.StandardChannel != VBoxChannel.Speed || passCondition.thresholdLow != 0)
                                     {
-                                        collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
+                                        collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.LessThan, passCondition.thresholdLow, true));
                                     }
 
 
-                                    collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
+                                    collection.Add(new TestCondition(passCondition.Channel.Channel, TriggerCondition.GreaterThan, passCondition.thresholdHigh, true));
                                 }
 
                             }
                         }
                     }
 
-                    // The OR holds when any channel is outside its band. The band is open, so a
-                    // value equal to a threshold fails the check. An empty collection is still
+                    // The OR holds when any channel is outside its band. The band includes its
+                    // thresholds, so a value equal to one passes. An empty collection is still
                     // returned when every condition is skipped.
                     return new OrCondition(collection);
                 }
@@ -190,15 +190,15 @@ namespace Melmevo.VBOXTestSuite.ADASGeneralTest
                                 {
                                     // The distance pass condition is evaluated against the distance
                                     // covered by the run at its end, using the same thresholds.
-                                    collection.Add(new TestCondition(distanceChannel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
-                                    collection.Add(new TestCondition(distanceChannel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
+                                    collection.Add(new TestCondition(distanceChannel, TriggerCondition.LessThan, passCondition.thresholdLow, true));
+                                    collection.Add(new TestCondition(distanceChannel, TriggerCondition.GreaterThan, passCondition.thresholdHigh, true));
                                 }
                                 else if (passCondition.Channel.ChannelName == ChannelNames.ElapsedTime)
                                 {
                                     // Elapsed time is checked at the end sample against the
                                     // elapsed time channel. Other channels add nothing here.
-                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.GreaterThan, passCondition.thresholdLow, true));
-                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.LessThan, passCondition.thresholdHigh, true));
+                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.LessThan, passCondition.thresholdLow, true));
+                                    collection.Add(new TestCondition(elapsedTimeChannel, TriggerCondition.GreaterThan, passCondition.thresholdHigh, true));
                                 }
                             }
                         }

@@ -77,6 +77,14 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
             Assert.Equal(TestStatus.ValidationFailed, run.Status & TestStatus.ValidationFailed);
         }
 
+        [Fact]
+        public async Task ARunWithinItsSpeedAndDistancePassBandsPassesTheChecks()
+        {
+            TestResult run = await RunFrom50To80KmhWith(Band(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), 10, 200), Band(new MelmevoChannel("Distance", 0, "m"), 30, 40));
+
+            Assert.Empty(run.ValidationErrors);
+        }
+
         private static PassCondition Band(MelmevoChannel channel, double low, double high)
         {
             var band = new PassCondition { Channel = new ChannelInfo(channel, null) };
