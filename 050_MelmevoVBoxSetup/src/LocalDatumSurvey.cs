@@ -272,8 +272,7 @@ namespace Melmevo.VBox.Setup
         {
             if (CanSetDatum(param))
             {
-                // The datum is set to fixed coordinates rather than to a live position fix.
-                Datum = Geodetic.FromDegrees(51.9895446164985d, -0.9913980594387771d, 157.63999938964844d);
+                Datum = new Geodetic(CurrentPosition.Latitude, CurrentPosition.Longitude, CurrentPosition.Altitude);
                 // When a heading is already held, the survey is complete; otherwise the next step
                 // is to set the heading.
                 Mode = ReferenceHeading.HasValue ? LocalDatumSurveyMode.Done : LocalDatumSurveyMode.SetHeading;
@@ -290,7 +289,7 @@ namespace Melmevo.VBox.Setup
         {
             if (CanSetTrackDirection(param))
             {
-                ReferenceHeading = Geodetic.FromDegrees(51.98954464737901d, -0.9913980329306531d, 157.66000366210938d);
+                ReferenceHeading = new Geodetic(CurrentPosition.Latitude, CurrentPosition.Longitude, CurrentPosition.Altitude);
                 // Mirrors ExecuteSetDatum: the survey completes only once both points exist.
                 Mode = Datum.HasValue ? LocalDatumSurveyMode.Done : LocalDatumSurveyMode.SetDatum;
             }
