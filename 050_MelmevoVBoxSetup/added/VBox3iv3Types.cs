@@ -11,8 +11,8 @@ using static Melmevo.FileRoutines.MelmevoDataFile.VbbFile;
 namespace Melmevo.VBox.Setup
 {
     /// <summary>
-    /// Unit types (high byte) of the external modules the module checks for by name: the CAN hub,
-    /// whose records carry a unit type with high byte 100 (the VBOX 4 module's CAN hub check).
+    /// Unit types (high byte) of the external modules the module checks for by name: the CAN
+    /// stream output unit, whose records carry a unit type with high byte 100.
     /// </summary>
     internal enum ExternalModuleType : ushort
     {

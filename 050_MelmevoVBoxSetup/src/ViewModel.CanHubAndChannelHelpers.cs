@@ -39,11 +39,11 @@ namespace Melmevo.VBox.Setup
             return m.VbbId.IsExternalModule(m.UnitType, (ushort)ExternalModuleType.CanStreamOut) && m.SerialNumber == CanHub.SerialNumber.Value && !m.NotFound;
         }
         /// <summary>
-        /// Uses the same external module type and serial number test as the stream check.
+        /// Uses the same serial number test as the stream check, on the CAN hub's unit type.
         /// </summary>
         private bool IsCanHubInModuleConfiguration(IVBoxApiModule m)
         {
-            return m.VbbId.IsExternalModule(m.UnitType, (ushort)ExternalModuleType.CanStreamOut) && m.SerialNumber == CanHub.SerialNumber.Value && !m.NotFound;
+            return m.VbbId.IsExternalModule(m.UnitType, (ushort)ExternalModuleSelector.CanHub) && m.SerialNumber == CanHub.SerialNumber.Value && !m.NotFound;
         }
 
 
