@@ -381,7 +381,9 @@ namespace Melmevo.VBox.Setup
             {
                 if (Modules.Select(m => m.VbbId).Contains(moduleId)) //In case we are dealing with a can hub application and there are two can hub modules.
                 {
-                    result = GetModifiedData(moduleId, channelIndex, currentData).modifyType != 0;
+                    result = Port.Api.SetChannelInformation(moduleId, channelIndex, newInfo.modifyType, newInfo.modifyInfo.ToArray());
+                    if (result)
+                        UpdateChannelCache(moduleId, channelIndex, currentData);
                 }
             }
 
