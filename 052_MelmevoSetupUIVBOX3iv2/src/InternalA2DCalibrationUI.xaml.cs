@@ -257,9 +257,9 @@ $"Twelve volts min = {InternalA2DCalibration._12Min}";
         {
             if (CanExecuteOk(param))
             {
+                IsBusy = true;
                 Task.Factory.StartNew(() => 
                 {
-                    IsBusy = true;
                     if (!AreResultsAvailable)
                     {
                         switch (Voltage)
