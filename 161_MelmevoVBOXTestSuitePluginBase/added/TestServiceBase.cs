@@ -739,8 +739,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// <summary>
         /// The test setups of a session: one per test condition of the plug-in. The conditions are
         /// the classes of the plug-in's assembly that derive from TestConditionBase and are made
-        /// from the plug-in's settings and the session's data; each gives the start, end, reset
-        /// and line conditions of a TestSetup. The conditions used are added to conditionsUsed, in
+        /// from the plug-in's settings and the session's data; each gives the start, end, reset,
+        /// soft reset, line and end sample validation conditions of a TestSetup, as
+        /// PrepareBasicTestSetup takes them. The conditions used are added to conditionsUsed, in
         /// the order of the setups.
         /// </summary>
         protected virtual List<ITestSetup> AllTestSetups(PluginType plugin, SessionBase session, SessionDataBase sessionData, List<TestConditionBase> conditionsUsed)
@@ -758,6 +759,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
                     (ICorrectedDistanceSettings)CorrectedDistanceSettings.Instance, (ICentrelineDeviationSettings)CentrelineDeviationSettings.Instance, true, false)
                 {
                     Id = condition.Id,
+                    SoftResetCondition = condition.SoftResetCondition,
+                    TestEndValidationCondition = condition.TestEndSampleValidationCondition,
                     SupplementaryTest = condition.SupplementaryTestCondition,
                     ValidationRegion = condition.ValidationRegion,
                     DistanceFromStartConditionToStartOfTest = condition.DistanceFromStartConditionToStartOfTest,

@@ -95,8 +95,7 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
 
         /// <summary>
         /// The one run, from 50 to 80 km/h (2.083 s, 37.61 m), of a drive at 30 km/h up at 4 m/s2
-        /// to 94.8, with the pass conditions given; the setup's end sample check is set as the
-        /// plug-in base's PrepareBasicTestSetup sets it.
+        /// to 94.8, with the pass conditions given.
         /// </summary>
         private async Task<TestResult> RunFrom50To80KmhWith(params PassCondition[] passConditions)
         {
@@ -118,9 +117,7 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
             }
             var plugin = new ADASGeneralTestViewModel();
             plugin.OverWriteSettings(settings);
-            var conditions = new List<TestConditionBase>();
-            var setup = (TestSetup)((ITestService)plugin.GetService()).AllTestSetups(plugin, session, null, conditions).Single();
-            setup.TestEndValidationCondition = conditions.Single().TestEndSampleValidationCondition;
+            var setup = (TestSetup)((ITestService)plugin.GetService()).AllTestSetups(plugin, session, null, new List<TestConditionBase>()).Single();
             VboRun.Feed(session, new[] { setup });
             return setup.Results.Single();
         }
