@@ -31,24 +31,9 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
         {
             // 30 km/h, up at 4 m/s2 (14.4 km/h a second) to 94.8, down to 22.8; then twice up at
             // 5 m/s2 (18 km/h a second) and down again.
-            string path = Path.Combine(folder, "three runs.vbo");
-            VboRun.WriteVbo(path, VboRun.Speeds(30, (1, 0), (4.5, 14.4), (4, -18), (1, 0), (4, 18), (4, -18), (1, 0), (4, 18), (1, 0)));
-            var session = await VboRun.OpenAsync(path);
+            TestSetup setup = await RunsFrom50To80Kmh(VboRun.Speeds(30, (1, 0), (4.5, 14.4), (4, -18), (1, 0), (4, 18), (4, -18), (1, 0), (4, 18), (1, 0)));
 
-            var settings = new ADASGeneralSettings
-            {
-                StartConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null),
-                EndConditionTriggerChannel = new ChannelInfo(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), null),
-                EndConditionIncreasingTriggerMode = true,
-            };
-            settings.StartConditionTriggerValue = 50;
-            settings.EndConditionTriggerValue = 80;
-            var plugin = new ADASGeneralTestViewModel();
-            plugin.OverWriteSettings(settings);
-            var setups = ((ITestService)plugin.GetService()).AllTestSetups(plugin, session, null, new List<TestConditionBase>());
-            VboRun.Feed(session, setups);
-
-            var runs = setups.Cast<TestSetup>().Single().Results.Select(r =>
+            var runs = setup.Results.Select(r =>
             {
                 var run = new ADASTestResult();
                 run.SetResultContentColumns(r);
@@ -70,19 +55,17 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
         }
 
         [Fact]
-        public async Task ARunLongerThanItsDistancePassBandFailsTheEndCheck()
+        public async Task PassBands_IncludeTheirThresholds_AndADistanceBandIsJudgedOnTheDistanceCovered()
         {
-            TestResult run = await RunFrom50To80KmhWith(Band(new MelmevoChannel("Distance", 0, "m"), 10, 20));
+            // The one run, from 50 to 80 km/h (2.083 s, 37.61 m), of a drive at 30 km/h up at
+            // 4 m/s2 to 94.8.
+            var oneRun = VboRun.Speeds(30, (1, 0), (4.5, 14.4), (1, 0));
 
-            Assert.Equal(TestStatus.ValidationFailed, run.Status & TestStatus.ValidationFailed);
-        }
+            TestSetup within = await RunsFrom50To80Kmh(oneRun, Band(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), 10, 200), Band(new MelmevoChannel("Distance", 0, "m"), 30, 40));
+            Assert.Empty(within.Results.Single().ValidationErrors);
 
-        [Fact]
-        public async Task ARunWithinItsSpeedAndDistancePassBandsPassesTheChecks()
-        {
-            TestResult run = await RunFrom50To80KmhWith(Band(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed), 10, 200), Band(new MelmevoChannel("Distance", 0, "m"), 30, 40));
-
-            Assert.Empty(run.ValidationErrors);
+            TestSetup longer = await RunsFrom50To80Kmh(oneRun, Band(new MelmevoChannel("Distance", 0, "m"), 10, 20));
+            Assert.Equal(TestStatus.ValidationFailed, longer.Results.Single().Status & TestStatus.ValidationFailed);
         }
 
         private static PassCondition Band(MelmevoChannel channel, double low, double high)
@@ -94,13 +77,13 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
         }
 
         /// <summary>
-        /// The one run, from 50 to 80 km/h (2.083 s, 37.61 m), of a drive at 30 km/h up at 4 m/s2
-        /// to 94.8, with the pass conditions given.
+        /// The setup that the plug-in's service makes for runs from 50 to 80 km/h with the pass
+        /// conditions given, fed the drive's samples.
         /// </summary>
-        private async Task<TestResult> RunFrom50To80KmhWith(params PassCondition[] passConditions)
+        private async Task<TestSetup> RunsFrom50To80Kmh(List<double> speedsKmh, params PassCondition[] passConditions)
         {
-            string path = Path.Combine(folder, "one run.vbo");
-            VboRun.WriteVbo(path, VboRun.Speeds(30, (1, 0), (4.5, 14.4), (1, 0)));
+            string path = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".vbo");
+            VboRun.WriteVbo(path, speedsKmh);
             var session = await VboRun.OpenAsync(path);
 
             var settings = new ADASGeneralSettings
@@ -119,7 +102,7 @@ namespace Melmevo.Tests.TestSuitePlugins.ADASGeneralTest
             plugin.OverWriteSettings(settings);
             var setup = (TestSetup)((ITestService)plugin.GetService()).AllTestSetups(plugin, session, null, new List<TestConditionBase>()).Single();
             VboRun.Feed(session, new[] { setup });
-            return setup.Results.Single();
+            return setup;
         }
     }
 }
