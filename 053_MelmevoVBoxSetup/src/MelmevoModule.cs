@@ -383,10 +383,9 @@ namespace Melmevo.VBox.Setup
 
                 byte[] newEeprom = GetEepromDataAsByteList().ToArray();
 
-                // This exit skips the guard reset below. IsCheckingForChanges then stays true, and
-                // every later read returns the cached OldIsChanged.
                 if (newEeprom.Length != OriginalEeprom.Length)
                 {
+                    IsCheckingForChanges = false;
                     return false;
                 }
 

@@ -1,6 +1,7 @@
 extern alias Imu;
 
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Melmevo.Tests.VBoxSetup;
 using Xunit;
@@ -34,6 +35,23 @@ namespace Melmevo.Tests.SetupModules.Imu
                 setup.WriteSettings(module.GetEepromDataAsByteList());
 
                 Assert.Equal(8, setup.Unit.Memory[Smoothing]);
+            }
+        }
+
+        [Fact]
+        public void AnOriginalImageOfAnotherLengthReadsUnchanged_AndALaterChangeIsStillSeen()
+        {
+            using (var setup = new ModuleSetupHarness(0x17, '0', Marshal.SizeOf(Eeprom), m => m[Smoothing] = 3, SetupUI.SetupCatalogueTests.ProgramFolder()))
+            {
+                var module = Assert.IsType<ViewModel>(setup.Connect());
+                byte[] original = module.GetOriginalEeprom();
+
+                module.SetOriginalEeprom(original.Take(original.Length - 1).ToArray());
+                Assert.False(module.IsChanged);
+
+                module.SetOriginalEeprom(original);
+                module.InertialSmoothing = 8;
+                Assert.True(module.IsChanged);
             }
         }
     }
