@@ -591,7 +591,7 @@ namespace Melmevo.VBox.Setup
                                 break;
 
                             case CanModuleConfigBits.Scale:
-                                modified = module.Channels[channel].CanEditScale || module.Channels[channel].CanEditScale;
+                                modified = module.Channels[channel].CanEditScale || module.Channels[channel].CanEditOffset;
                                 break;
 
                             case CanModuleConfigBits.ExtraInformation:
