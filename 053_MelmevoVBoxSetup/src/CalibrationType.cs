@@ -26,7 +26,7 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Dual antenna.
         /// </summary>
-        DualAntenna = 5,
+        DualAntenna = 2,
 
         /// <summary>
         /// IMU Gyro calibration.
