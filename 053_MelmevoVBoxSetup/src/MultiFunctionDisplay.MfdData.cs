@@ -782,7 +782,7 @@ namespace Melmevo.VBox.Setup
                 this.Configuration.Display.Brightness = 10;
                 this.Configuration.Display.Contrast = 10;
 
-                this.LapTiming.LapTimes.Clear();
+                this.LapTiming.LapTimes = null;
 
                 this.AccelerationTest.StartSpeedKmh = 0;
                 this.AccelerationTest.EndSpeedKmh = 100;

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using Melmevo.VBox.Setup;
@@ -73,6 +75,17 @@ namespace Melmevo.Tests.Setup
             data.BeepAtSpeedIsEnabled = true;
 
             Assert.Equal(100u, data.BeepAtSpeed);
+        }
+
+        [Fact]
+        public void ResetClearsTheLapTimesOfTheImage()
+        {
+            var data = Wrap(NewImage());
+            data.LapTiming.LapTimes = new ObservableCollection<Tuple<int, float>> { Tuple.Create(1, 65.5f) };
+
+            data.Reset();
+
+            Assert.All(data.LapTiming.LapTimes, lap => Assert.Equal(0f, lap.Item2));
         }
 
         [Fact]
