@@ -777,7 +777,7 @@ namespace Melmevo.VBox.Setup
           multiplier = DistanceConstants.MetresToFeet;
           break;
         case DistanceUnit.Kilometres:
-          multiplier = 1000;
+          multiplier = 0.001;
           break;
         case DistanceUnit.Miles:
           multiplier = DistanceConstants.MetresToMiles;
