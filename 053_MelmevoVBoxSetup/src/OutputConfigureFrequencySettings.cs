@@ -120,6 +120,7 @@ namespace Melmevo.VBox.Setup
             this.oldMaximumSpeed = this.MaximumSpeedKilometresPerHour;
             this.oldMinimumValue = this.MinimumValue;
             this.oldPulsesPerMeter = this.PulsesPerMeter;
+            this.oldChannel = this.Channel;
         }
 
         private MelmevoGpsModule VBox { get; set; }
@@ -154,8 +155,6 @@ namespace Melmevo.VBox.Setup
         {
             get
             {
-                // oldChannel is never assigned in this class, so a non-null Channel always reads
-                // as modified.
                 return this.oldPulsesPerMeter != this.PulsesPerMeter || this.oldMaximumFrequencyKHz != this.MaximumFrequencyKHz || this.oldMinimumValue != this.MinimumValue || this.oldMaximumSpeed != this.MaximumSpeedKilometresPerHour || this.oldChannel != this.Channel;
             }
         }
@@ -381,6 +380,7 @@ namespace Melmevo.VBox.Setup
             this.oldMaximumSpeed = this.MaximumSpeedKilometresPerHour;
             this.oldMaximumFrequencyKHz = this.MaximumFrequencyKHz;
             this.oldMinimumValue = this.MinimumValue;
+            this.oldChannel = this.Channel;
         }
 
         // Recalculate Pulses Per Meter / Maximum Frequency - Either Pulses Per Meter or Maximum Frequency has changed

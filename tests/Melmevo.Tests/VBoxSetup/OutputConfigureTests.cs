@@ -1,12 +1,17 @@
+extern alias GpsEngine;
+
+using System.Runtime.Serialization;
 using Melmevo.DataSource;
 using Melmevo.VBox.Setup;
 using Xunit;
+using Module = GpsEngine::Melmevo.VBox.Setup.ViewModel;
 
 namespace Melmevo.Tests.VBoxSetup
 {
     /// <summary>
     /// The unit's output configuration (053's OutputConfigure and its settings): values shown in
-    /// the user's units go to the unit in its own units.
+    /// the user's units go to the unit in its own units, and settings just read from the unit
+    /// count as unchanged.
     /// </summary>
     public class OutputConfigureTests
     {
@@ -25,6 +30,19 @@ namespace Melmevo.Tests.VBoxSetup
             {
                 FormatOptions.Instance.Distance.Units = units;
             }
+        }
+
+        [Fact]
+        public void DigitalOutputReadFromTheUnit_IsNotModified()
+        {
+            // The settings only read the module's unit type; a GPS module cannot be made under
+            // Mono (its engine raises busy through the WPF Application's dispatcher).
+            var vbox = (MelmevoGpsModule)FormatterServices.GetUninitializedObject(typeof(Module));
+            var digital = new OutputConfigureDigitalOutputDefinition { Constant1 = 4283891712, Constant2 = 269, MinimumSpeed = 0.5f, MaximumSpeed = 200, ChannelNumber = ExternalOutputChannel.Speed };
+
+            var settings = new OutputConfigureFrequencySettings(vbox, 40000000, digital);
+
+            Assert.False(settings.IsModified);
         }
     }
 }
