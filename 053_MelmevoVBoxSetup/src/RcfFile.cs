@@ -101,9 +101,8 @@ namespace Melmevo.VBox.Setup
 
                 if (rcfLoaded.Status.HasFlag(FileRoutines.RcfFile.FileStatus.Success))
                 {
-                    // IsLoadingSettings stays set while the settings are applied. It is cleared
-                    // again only on the robot path below, so a module without IRobotSetup keeps it
-                    // set.
+                    // IsLoadingSettings stays set while the settings are applied, and is cleared
+                    // with IsBusy once they are.
                     module.IsLoadingSettings = true;
                     IVBoxApi apiModule = module as IVBoxApi;
                     if (apiModule != null)
@@ -124,9 +123,10 @@ namespace Melmevo.VBox.Setup
                     {
                         StringBuilder robotStringBuilder = new StringBuilder(100);
                         LoadRobotSettings(robotModule, rcfLoaded.RobotSettings, ref robotStringBuilder, fromRobotSetup);
-                        module.IsLoadingSettings = false;
-                        module.IsBusy = false;
                     }
+
+                    module.IsLoadingSettings = false;
+                    module.IsBusy = false;
                 }
                 else
                 {
