@@ -189,9 +189,9 @@ namespace Melmevo.VBox.Setup
                 if (i < Targets.Count && Targets[i].HeadingSet)
                 {
                     // If the device has no reference yet, the local datum is used. Without a
-                    // datum, the first target becomes the reference. This is decided only at slot
-                    // 0.
-                    if (i == 0 & adasReference.Equals(GEODETICpoint_t.PointNotSet))
+                    // datum, the first target becomes the reference. This is decided at the first
+                    // slot written.
+                    if (adasReference.Equals(GEODETICpoint_t.PointNotSet))
                     {
                         adasReference = localDatum != GEODETICpoint_t.PointNotSet ?
                             new GEODETICpoint_t
@@ -212,9 +212,9 @@ namespace Melmevo.VBox.Setup
                     // whatever the device array already held.
                     if (!adasReference.Equals(OriginalReference) || HasChanged)
                     {
-                        // The geodetic reference is built only at slot 0. Later slots use that
-                        // value.
-                        if (i == 0)
+                        // The geodetic reference is built at the first slot written. Later slots
+                        // use that value.
+                        if (adasReferenceGeodetic.Equals(default(Geodetic)))
                         {
                             adasReferenceGeodetic = new Geodetic(adasReference.LatRad, adasReference.LngRad, adasReference.Alt);
                         }
