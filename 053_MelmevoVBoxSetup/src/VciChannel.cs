@@ -157,9 +157,9 @@ namespace Melmevo.VBox.Setup
 						if (IsInternal)
 						{
 							DataLengthCode = 8;
-							ExtraInformation[DataIndex] |= DoubleMask;
 						}
 
+						ExtraInformation[DataIndex] |= DoubleMask;
 						break;
 					case DataFormat.Integer:
 						// The Integer bit is set before Length, so the Length setter forces 32

@@ -49,5 +49,16 @@ namespace Melmevo.Tests.SetupUI
             Assert.Equal(0.01, signal.Scale);
             Assert.Equal(ByteOrder.Motorola, signal.ByteOrder);
         }
+
+        [Fact]
+        public void DoubleFormatOfAnExternalChannel_IsKept()
+        {
+            var channel = new VciChannel(0, _ => false);
+
+            channel.DataFormat = DataFormat.Double;
+
+            Assert.Equal(DataFormat.Double, channel.DataFormat);
+            Assert.Equal(64, channel.Length);
+        }
     }
 }
