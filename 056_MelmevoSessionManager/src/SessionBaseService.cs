@@ -183,8 +183,10 @@ namespace Melmevo.SessionManager
 
         /// <summary>
         /// Map to the session specific service class for to provide the business logic to perform on it.
+        /// The service is returned as an object, as each service is a SessionBaseService of its own
+        /// session type; the caller casts it to the service it expects.
         /// </summary>
-        internal SessionBaseService<SessionBase> Map(SessionBase session) {
+        internal object Map(SessionBase session) {
             var type = session.GetType();
 
             // Base types are walked upward, so a session type that is not registered uses the
@@ -195,7 +197,7 @@ namespace Melmevo.SessionManager
 
             Type serviceClass = _registrations[type] as Type;
             // A new service instance is created on every call.
-            return Activator.CreateInstance(serviceClass) as SessionBaseService<SessionBase>;
+            return Activator.CreateInstance(serviceClass);
         }
 
     }

@@ -107,6 +107,17 @@ namespace Melmevo.Tests.SessionManager
         }
 
         [Fact]
+        public async Task AVbbSessionMapsToTheVbbService()
+        {
+            var session = await Open(WriteVbb((100, 10), (101, 20)));
+            var map = typeof(SessionServiceMapper).GetMethod("Map", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(SessionBase) }, null);
+
+            object service = map.Invoke(SessionServiceMapper.Mapper, new object[] { session });
+
+            Assert.Equal("VbbSessionService", service?.GetType().Name);
+        }
+
+        [Fact]
         public async Task PositionsComeFromTheLatitudeAndLongitudeInMinutes()
         {
             var session = await Open(WriteVbb((100, 10), (101, 20)));
