@@ -12,9 +12,9 @@ namespace Melmevo.WPF.Controls.CAN.Message.ValidationRules
         private const int MAXIMUM_CAN_IDENTIFIER = 2047;
         private const int MAXIMUM_EXTENDED_FRAME_CAN_IDENTIFIER = 536870911;
         /// <summary>
-        /// It has only a private setter and no other writer, so the 2047 limit always applies.
+        /// Set for extended frames, so the 29-bit limit applies; otherwise the 2047 limit applies.
         /// </summary>
-        private bool IsExtendedFrameFormat { get; set; }
+        public bool IsExtendedFrameFormat { get; set; }
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
