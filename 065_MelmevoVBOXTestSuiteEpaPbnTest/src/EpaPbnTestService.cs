@@ -233,8 +233,8 @@ namespace Melmevo.VBOXTestSuite.EpaPbnTest
 
             var NearEngineThrottle = new OrCondition(new Collection<IEvaluatesToBoolean>
                 {
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.EngineRpm), TriggerCondition.ValueGreaterThanAndIncreasing, 40, true),
-                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.EngineRpm), TriggerCondition.ValueLessThanAndDecreasing, 40, true)
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Throttle), TriggerCondition.ValueGreaterThanAndIncreasing, 40, true),
+                    new TestCondition(new MelmevoChannel(string.Empty, 0, VBoxChannel2.Throttle), TriggerCondition.ValueLessThanAndDecreasing, 40, true)
                 });
 
             // Its id is stored before the condition is added, so a result that comes back for it
