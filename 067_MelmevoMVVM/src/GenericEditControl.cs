@@ -829,7 +829,7 @@ namespace Melmevo.MVVM
                 if (!returnValue.HasValue)
                 {
                     // Reached when nothing is changed or confirmation is off: the dialog closes
-                    // with a false result after ending the edit.
+                    // with a false result after cancelling the edit.
                     result = false;
                     Dispatcher.Invoke(() => CancelChanges());
                     returnValue = true;
@@ -993,19 +993,19 @@ namespace Melmevo.MVVM
             }
         }
 
-        /// <summary>Finishes editing of the EditedObject</summary>
+        /// <summary>Discards changes made to EditedObject since the edit began</summary>
         protected virtual void CancelChanges()
         {
-            // Calls EndEdit and not CancelEdit, so what this does to pending edits depends on the
-            // EditedObject implementation.
+            // After OK has ended the edit there is nothing pending, so the cancel on unloading
+            // leaves the applied changes in place.
             if (EditedObject != null)
             {
-                EditedObject.EndEdit();
+                EditedObject.CancelEdit();
             }
         }
 
         /// <summary>
-        /// Unloading always ends the edit, even after OK has already done so.
+        /// Unloading always cancels the edit; after OK has ended it there is nothing left to cancel.
         /// </summary>
         protected virtual void OnUnloaded(object sender, RoutedEventArgs e)
         {
