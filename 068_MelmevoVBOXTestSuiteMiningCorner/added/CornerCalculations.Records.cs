@@ -28,7 +28,7 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
             foreach (var record in records)
             {
                 var lateralAcceleration = record.GetChannelValue(channelName, plugin).Value;
-                var interpolatedAcceleration = InterpolateLateralAcceleration(lateralAcceleration);
+                var interpolatedAcceleration = InterpolateLateralAcceleration(record.GetChannelValue(MiningCornerAnalysisViewModel.SmoothedRadiusOfTurnChannelName, plugin).Value);
                 if (Maths.Compare(interpolatedAcceleration, -1d, 1e-11) == ValueIs.Equal || Math.Abs(lateralAcceleration) > interpolatedAcceleration)
                 {
                     count += logRate;

@@ -83,10 +83,11 @@ namespace Melmevo.VBOXTestSuite.MiningCornerAnalysis
 
             foreach (var sample in samples)
             {
-                // Every sample must carry a channel with exactly this name (case-sensitive ordinal
-                // match). Otherwise Find returns null and reading Value throws.
+                // Every sample must carry a channel with exactly this name, and the smoothed radius
+                // of turn channel (case-sensitive ordinal match). Otherwise Find returns null and
+                // reading Value throws. The limit is interpolated for the sample's radius.
                 var lateralAcceleration = sample.CanChannels.Channels.Find(c => string.Equals(c.Name, channelName)).Value;
-                var interpolatedAcceleration = InterpolateLateralAcceleration(lateralAcceleration);
+                var interpolatedAcceleration = InterpolateLateralAcceleration(sample.CanChannels.Channels.Find(c => string.Equals(c.Name, MiningCornerAnalysisViewModel.SmoothedRadiusOfTurnChannelName)).Value);
 
                 // A limit of -1 means no bracketing pair of table entries was found. Such samples
                 // are counted without comparing. Otherwise the magnitude is compared, so left and
