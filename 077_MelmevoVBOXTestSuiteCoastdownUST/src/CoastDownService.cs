@@ -728,14 +728,8 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
             CoastdownSaeJ2263.ExportToSaeJ2263(saefolderPath, bag, ((CoastDownSettings)plugin.MySetting).RelativeWindSpeedChannel.Channel,
                 ((CoastDownSettings)plugin.MySetting).RelativeWindDirectionChannel.Channel, "DATA");
 
-            int count = 0;
             foreach (var results in orderedSelectedResultSet)
             {
-                // bag was filled once per orderedSelectedResultSet entry, in the same order, so
-                // count indexes it in step only when each group flushed exactly one span. A group
-                // split by non-contiguous categories adds extra bag entries and shifts this
-                // pairing.
-                var samples = bag[count];
                 foreach (var item in results)
                 {
                     if (((CoastDownSettings)plugin.MySetting).TemperatureChannel != null && !((CoastDownSettings)plugin.MySetting).TemperatureChannel.IsEmpty)
@@ -745,12 +739,17 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                     }
                     totalTime += (double)item.Time.Value;
                 }
+            }
+
+            // bag holds one entry per flushed span, so a group split by non-contiguous categories
+            // has more than one; each span is reduced on its own.
+            foreach (var samples in bag)
+            {
                 if (samples != null)
                 {
                     var result = CoastdownSaeJ2263.ReduceRunData(samples, SpeedVoltageChannel, headChannel);
                     finalResultSamples.AddRange(result);
                 }
-                count++;
             }
 
             double temperature = 0;
