@@ -170,16 +170,15 @@ namespace Melmevo.VBOXTestSuite.CoastdownUSTest
                 }
                 if (settings.PassConditions != null && settings.PassConditions.Any())
                 {
-                    // Each pass condition adds a Min column and then a Max column. Post-increment
-                    // is used here, so the first index equals the last one already given: with
-                    // temperature and speed quality enabled, the speed-quality column is 9 and the
-                    // first pass-condition Min column is also 9.
+                    // Each pass condition adds a Min column and then a Max column, after the
+                    // last index already given: with temperature and speed quality enabled, the
+                    // speed-quality column is 9 and the first pass-condition Min column is 10.
                     foreach (PassCondition passCondition in settings.PassConditions)
                     {
                         ChannelInfo channelInfo = passCondition.Channel;
-                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(definedColumnsCount++), eAggregateMode.Minimum);
+                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(++definedColumnsCount), eAggregateMode.Minimum);
                         channelInfo = passCondition.Channel;
-                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(definedColumnsCount++), eAggregateMode.Maximum);
+                        yield return new TestConfigBasedColumnInfo(channelInfo, new ResultColumnAttribute(++definedColumnsCount), eAggregateMode.Maximum);
                     }
                 }
             }

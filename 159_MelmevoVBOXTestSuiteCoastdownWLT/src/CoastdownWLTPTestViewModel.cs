@@ -185,12 +185,12 @@ public class CoastdownWLTPTestViewModel
                 foreach (var passCondition in settings.PassConditions)
                 {
                     yield return new TestConfigBasedColumnInfo(passCondition.Channel,
-                        new ResultColumnAttribute(definedColumnsCount++),
+                        new ResultColumnAttribute(++definedColumnsCount),
                         eAggregateMode.Maximum,
                         false);
 
                     yield return new TestConfigBasedColumnInfo(passCondition.Channel,
-                        new ResultColumnAttribute(definedColumnsCount++),
+                        new ResultColumnAttribute(++definedColumnsCount),
                         eAggregateMode.Minimum,
                         false);
                 }
@@ -200,7 +200,7 @@ public class CoastdownWLTPTestViewModel
             {
                 yield return new TestConfigBasedColumnInfo("Slope",
                     ParameterUnitType.Regular,
-                    new ResultColumnAttribute(definedColumnsCount++),
+                    new ResultColumnAttribute(++definedColumnsCount),
                     new ResourceMapper(new List<ResourceMapper>{ new ResourceMapper(typeof(Properties.Resources), "Slope"),
                             new ResourceMapper(" (degrees)") }));
             }
