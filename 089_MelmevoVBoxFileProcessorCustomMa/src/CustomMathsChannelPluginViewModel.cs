@@ -339,16 +339,10 @@ namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
             {
                 var input = new Dictionary<string, object>();
                 double diffTime = 0;
-                if (sample.StandardChannels != null)
+                // Without an expression no inputs are gathered; the sample still reaches the output
+                // below unchanged.
+                if (sample.StandardChannels != null && expressionEvaluator != null)
                 {
-                    // When there is no expression, samples that carry standard channels are passed
-                    // over without being yielded at all. Samples without standard channels still
-                    // reach the output below.
-                    if (expressionEvaluator == null)
-                    {
-                        continue;
-                    }
-
                     if (requiresStandard)
                     {
                         var currentTime = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time);

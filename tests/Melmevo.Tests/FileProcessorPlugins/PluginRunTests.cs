@@ -210,6 +210,19 @@ namespace Melmevo.Tests.FileProcessorPlugins
         }
 
         [Fact]
+        public void CustomMathsChannel_WithoutAnExpression_PassesEverySampleOn()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin.CustomMathsChannelPluginViewModel();
+            var input = this.Vbo("nomaths", new[] { "pressure" },
+                "008 101530.00 +03119.09973 +00058.49637 036.000 090.00 1.5",
+                "008 101530.10 +03119.10027 +00058.49637 036.000 090.00 2.5");
+
+            var output = Run(plugin, input);
+
+            Assert.Equal(new[] { 1.5, 2.5 }, output.Select(s => Channel(s, "pressure")));
+        }
+
+        [Fact]
         public void PluginFolder_NewerBasePlugin_IsFoundByTheProgramsCatalogue()
         {
             const string Plugin = "Melmevo.VBoxFileProcessor.SaeStandardPlugin.dll";
