@@ -39,11 +39,11 @@ namespace Melmevo.VBOXTestSuite.R117Test
 			=> null;
 
 		/// <summary>
-		/// Resets the run when heading change falls to 0.1 degrees or below.
+		/// Resets the run when heading change rises above 0.1.
 		/// </summary>
 		protected override Condition ResetCondition
 			=> 
-			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel("HeadingChange", 0d, "degrees"), TriggerCondition.LessThanOrEqual, 0.1) }
+			new OrCondition(new Collection<IEvaluatesToBoolean> { new TestCondition(new MelmevoChannel("HeadingChange", 0d, "degrees"), TriggerCondition.ValueGreaterThanAndIncreasing, 0.1) }
 			);
 
 		protected override Condition StartCondition

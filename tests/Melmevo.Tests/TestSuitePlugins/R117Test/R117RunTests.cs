@@ -31,7 +31,7 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
             public override SessionDataBase SessionData => data;
         }
 
-        private static Sample MakeSample(double time, double speedKmh, double trigger, double microphone)
+        private static Sample MakeSample(double time, double speedKmh, double trigger, double microphone, bool headingChange)
         {
             var standard = new StandardChannels();
             standard.Channels.Add(new MelmevoChannel("time", time, VBoxChannel.Time));
@@ -42,10 +42,15 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
             can.Channels.Add(new MelmevoChannel("Trigger", trigger));
             can.Channels.Add(new MelmevoChannel(string.Empty, 1, VBoxChannel2.WindSpeed));
             can.Channels.Add(new MelmevoChannel("Mic1", microphone, "dB"));
+            if (headingChange)
+            {
+                // The service's flag of a run whose direction is not yet known (or turned back): 0.
+                can.Channels.Add(new MelmevoChannel("HeadingChange", 0));
+            }
             return new Sample(standard, new CalculatedChannels(), can);
         }
 
-        private static R117TestResult Run(double speedKmh, bool microphone = false)
+        private static R117TestResult Run(double speedKmh, bool microphone = false, bool headingChange = false)
         {
             var plugin = VboRun.NewTest(new R117TestViewModel());
             var settings = VboRun.Settings<R117Settings>(plugin);
@@ -61,7 +66,7 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
             var samples = new Collection<Sample>();
             for (int i = 0; i < 60; i++)
             {
-                samples.Add(MakeSample(StartTime + (0.1 * i), speedKmh, i >= 10 ? 1 : 0, i == 30 ? 78.5 : 60));
+                samples.Add(MakeSample(StartTime + (0.1 * i), speedKmh, i >= 10 ? 1 : 0, i == 30 ? 78.5 : 60, headingChange));
             }
 
             for (int i = 0; i < samples.Count; i++)
@@ -88,6 +93,16 @@ namespace Melmevo.Tests.TestSuitePlugins.R117Test
             Assert.Equal(80.0, (double)(SpeedKilometresPerHour)row.GetLateBindingPropertyValue("Column_SpeedAtStart"), 6);
             Assert.Equal(80.0, (double)(SpeedKilometresPerHour)row.GetLateBindingPropertyValue("Column_SpeedAtEnd"), 6);
             Assert.True(run.IsValid);
+        }
+
+        [Fact]
+        public void CoastByWithTheServicesHeadingChangeFlagAt0RunsToItsEndWithoutAReset()
+        {
+            // The service writes HeadingChange on each record: 0 on a straight pass (no second heading yet).
+            var run = Run(80, headingChange: true);
+
+            Assert.Equal(StartTime + 2.305, (double)run.StartTime, 3);
+            Assert.Equal(1.08, (double)run.TestTime.Value, 3);
         }
 
         [Fact]
