@@ -836,10 +836,9 @@ namespace Melmevo.VBoxFileProcessor.LaneDeparturePlugin
             foreach (Sample sample in sampleData1)
             {
                 double? heading = sample.GetNonStandardHeadingValue();
-                // Standard Heading is read with First, so every sample must carry a Heading
-                // channel even though RequiredStandardChannel does not list it; a file without one
-                // throws here.
-                double standardHeading = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Heading).Value;
+                // RequiredStandardChannel does not list Heading: a file without one gives NaN here,
+                // and the lane heading comes from the true heading or the positions instead.
+                double standardHeading = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Heading)?.Value ?? double.NaN;
                 MelmevoChannel selectedLatitude = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Latitude);
                 MelmevoChannel selectedLongitudeMinutes = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Longitude);
                 MelmevoChannel selectedHeight = sample.StandardChannels.Channels.First(c => c.StandardChannel == VBoxChannel.Height);
