@@ -58,9 +58,8 @@ namespace Melmevo.VBOXTestSuite.R139Test
                 // reports the missing channel as an error.
                 if (MySettings.StartOn != null)
                 {
-                    // Either a rising edge through the minimum or a value already at or above it
-                    // satisfies the trigger, so a channel already above the threshold when speed
-                    // qualifies still starts a run.
+                    // A rising edge through the minimum, or onto it, satisfies the trigger; a
+                    // channel held at or above it starts no run until it is pressed afresh.
                     OrCondition startOnCondition =
                     new OrCondition(
                         new Collection<IEvaluatesToBoolean>()
@@ -72,7 +71,7 @@ namespace Melmevo.VBOXTestSuite.R139Test
                                     true),
                                   new TestCondition(
                                     MySettings.StartOn.Channel,
-                                    TriggerCondition.GreaterThanOrEqual,
+                                    TriggerCondition.ValueGreaterThanOrEqualAndIncreasing,
                                     MySettings.startOnMinVal,
                                     true)
                             });

@@ -45,7 +45,7 @@ namespace Melmevo.Tests.TestSuitePlugins.R139Test
 
             // 10 Hz at 101 km/h; from 0.5 s the pedal force is 20 N rising 100 N a sample and the car
             // slows at 8 m/s2 (2.88 km/h a sample), under 100 km/h from the next sample (the start
-            // is also the reset, so a run restarts while the pedal is held over 100 km/h).
+            // is also the reset: a fresh press over 100 km/h resets the run).
             var samples = new Collection<Sample>();
             for (int i = 0; i < 50; i++)
             {
@@ -62,6 +62,31 @@ namespace Melmevo.Tests.TestSuitePlugins.R139Test
             Assert.Equal(101.0, (double)run.StartSpeed.Value, 2);
             Assert.Equal(3.0, (double)run.Time.Value, 3);
             Assert.Equal(48.17, (double)run.Distance.Value, 2);
+        }
+
+        [Fact]
+        public void StopFromWellOverTheTriggerSpeedIsNotResetWhileThePedalIsHeld()
+        {
+            var plugin = VboRun.NewTest(new R139CategoryATestViewModel());
+            VboRun.Settings<R139CategoryASettings>(plugin).StartOn = new ChannelInfo(new MelmevoChannel("PedalForce", 0, VBoxChannel.CANChannel, "N"));
+            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
+
+            // As above from 120 km/h, the pedal pressed to 25 N: it is held over 20 N while the car stays over 100 km/h for 0.6 s more.
+            var samples = new Collection<Sample>();
+            for (int i = 0; i < 60; i++)
+            {
+                samples.Add(MakeSample(StartTime + (0.1 * i), Math.Max(0, 120 - (2.88 * Math.Max(0, i - 5))), i < 5 ? 0 : Math.Min(500, 25 + (100 * (i - 5)))));
+            }
+
+            VboRun.Feed(new[] { setup }, samples);
+
+            var run = new R139CategoryATestResult();
+            run.SetResultContentColumns(Assert.Single(setup.Results));
+
+            // The press passes 20 N at 0.48 s; 120 - 2.88 x 37 = 13.44 km/h at 4.2 s, the first sample
+            // under 15 km/h: 3.72 s from the press.
+            Assert.Equal(120.0, (double)run.StartSpeed.Value, 2);
+            Assert.Equal(3.72, (double)run.Time.Value, 3);
         }
     }
 }
