@@ -23,15 +23,15 @@ namespace Melmevo.Libraries.Adas
             var vecEcef = sample.GetLocationGeodetic().Value.ToEcefEGM96();
             // Gives the vehicle position in the North-East-Down frame centred on the entrance
             // reference.
-            var vehicleSM = entrance.ToNed(ref vehicle, ref vecEcef);
+            var vehicleSM = vecEcef.ToNed(entrancePoint.Reference.Value, entrance);
             var origo = new LocalTangentPlane(0, 0, 0);
 
             // Rotates the corner offset by the vehicle heading (0 when missing) from the origin,
-            // then shifts it by the entrance point's local position.
-            var offsetInPlane = HelperFunctions.MoveVehicle(origo, offset, (double)(sample.GetHeading() ?? (DataSource.AngleDegrees)0d)).Add(entrancePoint.Point);
+            // then takes away the entrance point's local position.
+            var offsetInPlane = HelperFunctions.MoveVehicle(origo, offset, (double)(sample.GetHeading() ?? (DataSource.AngleDegrees)0d)).Subtract(entrancePoint.Point);
 
             // Only East and North count here, so height differences do not change the result.
-            return vehicleSM.Subtract(offsetInPlane).Distance2DFrom(new LocalTangentPlane(0, 0, 0));
+            return vehicleSM.Add(offsetInPlane).Distance2DFrom(new LocalTangentPlane(0, 0, 0));
         }
 
         /// <summary>

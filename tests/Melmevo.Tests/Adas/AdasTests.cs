@@ -128,6 +128,16 @@ namespace Melmevo.Tests.Adas
             Assert.Equal(58.0, lane.NewData.Last().North - lane.NewData.First().North, 1);
         }
 
+        [Fact]
+        public void EntrancePointDistanceIsFromTheVehicleCornerToThePoint()
+        {
+            // The entrance point 10 m north of its reference; the vehicle 30 m north of it, heading
+            // north, its corner 2 m ahead of the antenna: the corner is 22 m past the point.
+            var entrancePoint = new Melmevo.Libraries.Adas.Extensions.SimpleEntrancePoint(Reference, new LocalTangentPlane(10, 0, 0), "entrance");
+
+            Assert.Equal(22.0, entrancePoint.DistanceTo(SampleAt(0, 30.0), new Point(2, 0)), 2);
+        }
+
         // A post 60 m north of the reference, approached from the reference for 30 m.
         private static IVehicleSeparationResult ApproachThePost(VehicleSeparation separation)
         {
