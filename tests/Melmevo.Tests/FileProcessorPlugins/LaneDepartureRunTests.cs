@@ -30,19 +30,7 @@ namespace Melmevo.Tests.FileProcessorPlugins
             // 0.00175' of longitude further east.
             string lane = this.Drive("lane", 3119.09973, 58.49637, 60);
             string subject = this.Drive("subject", 3119.09973 + (10 * 0.00054), 58.49637 - 0.00175, 20);
-            string output = Path.Combine(this.folder, "out.vbo");
-
-            using (var catalogue = new PluginCatalogue(Path.Combine(this.folder, "Plugins")))
-            {
-                var run = await Task.Run(() => new MainWindowViewModel(catalogue.Exports) { GetOtherPlugin = catalogue.GetOtherPlugin });
-                var plugin = (Melmevo.VBoxFileProcessor.LaneDeparturePlugin.LaneDeparturePluginViewModel)catalogue.ViewModels.Single(c => c.Metadata.ProductIdentifier == "AAN").Value;
-                run.Plugin = plugin;
-                Assert.True(await Task.Run(() => run.OpenFilesAsync(new[] { subject })), run.Message);
-                plugin.TestLoadLaneFile(lane);
-                run.SelectedExport = run.Exports.Single(c => c.FileExtension == "vbo");
-
-                Assert.True(await Task.Run(() => run.ProcessAsync(output)), run.Message);
-            }
+            string output = await this.Process(lane, subject);
 
             // At 51.985 deg N (prime vertical radius 6391430 m, 100 m up) a minute of longitude is
             // 1145.03 m: 0.00175' is 2.004 m east, so the line is 2.004 m to the subject's left
@@ -58,6 +46,14 @@ namespace Melmevo.Tests.FileProcessorPlugins
             string lane = this.Drive("lane", 3119.09973, 58.49637, 60);
             string subject = this.Drive("subject", 3119.09973 + (10 * 0.00054), 58.49637 - 0.00175, 20, true);
             File.WriteAllText(subject, File.ReadAllText(subject).Replace("heading\r\n", string.Empty).Replace(" heading ", " ").Replace(" 036.000 000.00 ", " 036.000 "));
+            string output = await this.Process(lane, subject);
+
+            var back = Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile.LoadSynchronously(output);
+            Assert.All(back.Samples, s => Assert.Equal(-2.004, s.CanChannels.Channels.Single(c => c.Name == "Range_Lt").Value, 2));
+        }
+
+        private async Task<string> Process(string lane, string subject)
+        {
             string output = Path.Combine(this.folder, "out.vbo");
 
             using (var catalogue = new PluginCatalogue(Path.Combine(this.folder, "Plugins")))
@@ -72,8 +68,7 @@ namespace Melmevo.Tests.FileProcessorPlugins
                 Assert.True(await Task.Run(() => run.ProcessAsync(output)), run.Message);
             }
 
-            var back = Melmevo.FileRoutines.MelmevoDataFile.MelmevoDataFile.LoadSynchronously(output);
-            Assert.All(back.Samples, s => Assert.Equal(-2.004, s.CanChannels.Channels.Single(c => c.Name == "Range_Lt").Value, 2));
+            return output;
         }
     }
 }
