@@ -35,27 +35,34 @@ namespace Melmevo.Tests.TestSuitePlugins.R139Test
             return new Sample(standard, new CalculatedChannels(), can);
         }
 
-        [Fact]
-        public void StopFromThePedalApplicationToTheEndSpeedGivesItsTimeDistanceAndStartSpeed()
+        /// <summary>Feeds a stop from the speed given, the pedal pressed from 0.5 s, and reads its run.</summary>
+        private static R139CategoryATestResult Stop(double fromKmh, double firstForce, int sampleCount)
         {
-            // Defaults: over 100 km/h, pedal force from 20 N, until under 15 km/h.
             var plugin = VboRun.NewTest(new R139CategoryATestViewModel());
             VboRun.Settings<R139CategoryASettings>(plugin).StartOn = new ChannelInfo(new MelmevoChannel("PedalForce", 0, VBoxChannel.CANChannel, "N"));
             var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
 
-            // 10 Hz at 101 km/h; from 0.5 s the pedal force is 20 N rising 100 N a sample and the car
-            // slows at 8 m/s2 (2.88 km/h a sample), under 100 km/h from the next sample (the start
-            // is also the reset: a fresh press over 100 km/h resets the run).
             var samples = new Collection<Sample>();
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < sampleCount; i++)
             {
-                samples.Add(MakeSample(StartTime + (0.1 * i), Math.Max(0, 101 - (2.88 * Math.Max(0, i - 5))), i < 5 ? 0 : Math.Min(500, 20 + (100 * (i - 5)))));
+                samples.Add(MakeSample(StartTime + (0.1 * i), Math.Max(0, fromKmh - (2.88 * Math.Max(0, i - 5))), i < 5 ? 0 : Math.Min(500, firstForce + (100 * (i - 5)))));
             }
 
             VboRun.Feed(new[] { setup }, samples);
 
             var run = new R139CategoryATestResult();
             run.SetResultContentColumns(Assert.Single(setup.Results));
+            return run;
+        }
+
+        [Fact]
+        public void StopFromThePedalApplicationToTheEndSpeedGivesItsTimeDistanceAndStartSpeed()
+        {
+            // Defaults: over 100 km/h, pedal force from 20 N, until under 15 km/h.
+            // 10 Hz at 101 km/h; from 0.5 s the pedal force is 20 N rising 100 N a sample and the car
+            // slows at 8 m/s2 (2.88 km/h a sample), under 100 km/h from the next sample (the start
+            // is also the reset: a fresh press over 100 km/h resets the run).
+            var run = Stop(101, 20, 50);
 
             // 101 km/h = 28.056 m/s at 8 m/s2: 17.48 km/h at 3.4 s, 14.6 km/h at 3.5 s, the first
             // sample under 15 km/h, so 3.0 s over 28.056 x 3 - 8 x 3^2 / 2 = 48.17 m.
@@ -67,21 +74,8 @@ namespace Melmevo.Tests.TestSuitePlugins.R139Test
         [Fact]
         public void StopFromWellOverTheTriggerSpeedIsNotResetWhileThePedalIsHeld()
         {
-            var plugin = VboRun.NewTest(new R139CategoryATestViewModel());
-            VboRun.Settings<R139CategoryASettings>(plugin).StartOn = new ChannelInfo(new MelmevoChannel("PedalForce", 0, VBoxChannel.CANChannel, "N"));
-            var setup = (TestSetup)Assert.Single(VboRun.Setups(plugin));
-
             // As above from 120 km/h, the pedal pressed to 25 N: it is held over 20 N while the car stays over 100 km/h for 0.6 s more.
-            var samples = new Collection<Sample>();
-            for (int i = 0; i < 60; i++)
-            {
-                samples.Add(MakeSample(StartTime + (0.1 * i), Math.Max(0, 120 - (2.88 * Math.Max(0, i - 5))), i < 5 ? 0 : Math.Min(500, 25 + (100 * (i - 5)))));
-            }
-
-            VboRun.Feed(new[] { setup }, samples);
-
-            var run = new R139CategoryATestResult();
-            run.SetResultContentColumns(Assert.Single(setup.Results));
+            var run = Stop(120, 25, 60);
 
             // The press passes 20 N at 0.48 s; 120 - 2.88 x 37 = 13.44 km/h at 4.2 s, the first sample
             // under 15 km/h: 3.72 s from the press.
