@@ -42,7 +42,7 @@ namespace Melmevo.VBox.Setup
         /// <summary>
         /// Field order and every SizeConst fix each byte offset. Inserting, removing or resizing a
         /// field shifts everything after it and corrupts reads and writes. The version strings and
-        /// version byte take offsets 1..65.
+        /// version byte take offsets 1..66.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         internal struct EepromDefinition
