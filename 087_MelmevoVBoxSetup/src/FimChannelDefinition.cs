@@ -330,8 +330,8 @@ namespace Melmevo.VBox.Setup
 
             set
             {
-                // Setting null throws, because the field is not nullable.
-                this.smoothing = value.Value;
+                // A null value (shown while the type is not FuelUsed) keeps the stored smoothing.
+                this.smoothing = value ?? this.smoothing;
                 this.RaisePropertyChanged("Smoothing");
             }
         }

@@ -166,11 +166,11 @@ namespace Melmevo.VBox.Setup
             get { return (OutputMode == CANModes.MultiMessage) ? model.eeprom.VBoxCanSettings.TxCount : (byte?)null; }
             set
             {
-                // Values above 4 are clamped to 4. A null value is not above the maximum, so it
-                // reaches the byte cast below.
+                // Values above 4 are clamped to 4. A null value (shown while the output mode is
+                // not MultiMessage) keeps the stored count.
                 if (value > MaximumTxCount)
                 { value = MaximumTxCount; }
-                model.eeprom.VBoxCanSettings.TxCount = (byte)value;
+                model.eeprom.VBoxCanSettings.TxCount = value ?? model.eeprom.VBoxCanSettings.TxCount;
                 RaisePropertyChanged();
             }
         }

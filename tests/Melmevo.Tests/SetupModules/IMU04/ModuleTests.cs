@@ -54,5 +54,19 @@ namespace Melmevo.Tests.SetupModules.IMU04
                 Assert.Equal(4, module.GetEepromDataAsByteList()[TxCount]);
             }
         }
+
+        [Fact]
+        public void AnEmptyMessagesPerRequest_KeepsTheStoredCount()
+        {
+            using (var setup = Unit())
+            {
+                var module = (ViewModel)setup.Connect();
+                module.TxCount = 3;
+
+                module.TxCount = null;
+
+                Assert.Equal(3, module.GetEepromDataAsByteList()[TxCount]);
+            }
+        }
     }
 }
