@@ -441,7 +441,7 @@ public sealed class TunnelSatReplayer : IDisposable
     private bool CanStreamOpen(SemaphoreSlim semaphore)
     {
         WaitHandle[] waitHandles = new WaitHandle[2] { semaphore.AvailableWaitHandle, stopStreamSemaphore.AvailableWaitHandle };
-        if (WaitHandle.WaitAny(waitHandles) > 0)
+        if (WaitHandle.WaitAny(waitHandles) > 0 || stopStream)
         {
             landSemaphore.Release();
             stopStreamSemaphore.Release();
