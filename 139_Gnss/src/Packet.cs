@@ -52,7 +52,7 @@ internal class Packet {
             return;
         }
         var length = ParseLength(buffer);
-        if(length < GetIntElement(5) || buffer.Length<length){
+        if(length < GetIntElement(12) || buffer.Length<length){
             _packageType = (MessageType)GetIntElement(14);
             return;
         }
