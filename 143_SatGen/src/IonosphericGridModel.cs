@@ -913,7 +913,7 @@ internal class IonosphericGridModel
         if (offsetLatitude)
         {
             var half = latitudeStep >> 1;
-            if (latitude - latitudeIndex >= half)
+            if (Math.Abs(latitude) - latitudeIndex >= half)
             {
                 latitudeIndex += half;
             }
