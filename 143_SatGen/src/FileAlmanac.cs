@@ -72,7 +72,7 @@ internal sealed class FileAlmanac : Almanac
                 // Section heading?
                 if (keyValue.Length == 1)
                 {
-                    if (tryParseConstellation(line) is Opcode constellation)
+                    if (tryParseConstellation(keyValue[0]) is Opcode constellation)
                     {
                         lastAlmanacComment = line;
                         currentConstellation = constellation;
