@@ -128,7 +128,7 @@ internal sealed class FileAlmanac : Almanac
 
                             break;
                         default:
-                            var constellationType = Enum.GetValues<ConstellationType>().FirstOrDefault(c => c.ToShortName() == keyValue[1]);
+                            var constellationType = Enum.GetValues<ConstellationType>().FirstOrDefault(c => c.ToShortName().ToUpperInvariant() == keyValue[1]);
                             var constellation = constellations.FirstOrDefault(c => c.ConstellationType == constellationType);
                             if (constellation != null && int.TryParse(keyValue[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out var constPrnval))
                             {
