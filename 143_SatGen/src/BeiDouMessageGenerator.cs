@@ -281,7 +281,7 @@ internal sealed class BeiDouMessageGenerator : BdsSubframeBuilder
 				buffer.Reserve();
 				bits = field.Slice(IntConstants.GetInt(8));
 				bits.CopyTo(buffer.AdvanceSlice(IntConstants.GetInt(42)));
-				scaled = ephemeris.OrbitRadiusCosineCorrection * IntConstants.GetDouble(436);
+				scaled = ephemeris.OrbitRadiusSineCorrection * IntConstants.GetDouble(436);
 				len = IntConstants.GetInt(46);
 				field = Code.Dec2Bin(ref scaled, ref len);
 				bits = field.Slice(IntConstants.GetInt(2), IntConstants.GetInt(38));
