@@ -128,16 +128,25 @@ internal sealed class AlmanacConstellation : Constellation
 
         if (waitForOtherThread)
         {
-            while ((cachedData[index]?.Length ?? 0) == 0)
+            ReadOnlyMemory<byte>? ready = null;
+            while ((ready?.Length ?? 0) == 0)
             {
                 Thread.Yield();
+                using (myCacheLock.Lock())
+                {
+                    ready = cachedData[index];
+                }
             }
 
-            return cachedData[index].Value;
+            return ready.Value;
         }
 
         ReadOnlyMemory<byte> data = new CodeBuilder(satellite, almanac, in range, parameters).Build();
-        cachedData[index] = data;
+        using (myCacheLock.Lock())
+        {
+            cachedData[index] = data;
+        }
+
         return data;
     }
 
