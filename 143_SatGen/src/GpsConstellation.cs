@@ -176,7 +176,7 @@ internal sealed class GpsConstellation : Constellation
         var waitForAnother = false;
 
         ReadOnlyMemory<byte>?[]? chunks;
-        ReadOnlyMemory<byte>? chunk;
+        ReadOnlyMemory<byte>? chunk = null;
         using (navDataLock.Lock())
         {
             if (simulator.NullableRangeCache.TryGetValue(msRange, out chunks))
@@ -205,16 +205,24 @@ internal sealed class GpsConstellation : Constellation
 
         if (waitForAnother)
         {
-            while ((chunks[satelliteIndex]?.Length ?? 0) == 0)
+            while ((chunk?.Length ?? 0) == 0)
             {
                 Thread.Yield();
+                using (navDataLock.Lock())
+                {
+                    chunk = chunks[satelliteIndex];
+                }
             }
 
-            return chunks[satelliteIndex]!.Value;
+            return chunk!.Value;
         }
 
         var chunk_ = new NavFrameWriter(satellite, almanac, in msRange, simulationParams).GetPayloadMemory();
-        chunks[satelliteIndex] = chunk_;
+        using (navDataLock.Lock())
+        {
+            chunks[satelliteIndex] = chunk_;
+        }
+
         return chunk_;
     }
 
