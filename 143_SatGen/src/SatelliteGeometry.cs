@@ -27,7 +27,7 @@ internal static class SatelliteGeometry
 
         do
         {
-            var tp = signalTime * IntConstants.ewm(4);
+            var tp = range * IntConstants.ewm(4);
             (siniotol, cosiotol) = SinCos(satellite.GeodeticDatum.AngularVelocity * tp);
 
             svEcef = satellite.GetPositionAndTime(in pvt.Time, -tp, out _);
@@ -63,7 +63,7 @@ internal static class SatelliteGeometry
 
         do
         {
-            var tp = signalTime * IntConstants.ewm(4);
+            var tp = range * IntConstants.ewm(4);
             (var siniotol, var cosiotol) = SinCos(satellite.GeodeticDatum.AngularVelocity * tp);
             var svEcef = satellite.GetPosition(in pvt.Time, -tp);
 
