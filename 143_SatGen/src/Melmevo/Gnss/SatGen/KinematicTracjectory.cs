@@ -87,7 +87,7 @@ public sealed class KinematicTracjectory : FixedLengthTrajectory
         // Adjust the final sample to more accurately represent terminal velocity.
         Pvt coords = Samples[^1];
         var finalPosition = coords.Ecef.Position;
-        var oldPosition = Samples[^10].Ecef.Position;
+        var oldPosition = Samples[^2].Ecef.Position;
         var finalVelocity = SampleRate * (finalPosition - oldPosition);
 
         Samples[^1] = new(coords.Time, new Ecef(finalPosition, finalVelocity));
