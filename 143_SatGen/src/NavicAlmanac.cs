@@ -237,57 +237,57 @@ internal sealed class NavicAlmanac : Almanac
                     }
                 }
 
-                if (TryGetDoubleValue("WEEK", data, out doubleValue))
+                if (TryGetDoubleValue("Time", data, out doubleValue))
                 {
                     eph.TimeOfEphemeris = (int)doubleValue;
                 }
 
-                if (TryGetDoubleValue("Eccentricity: ", data, out doubleValue))
+                if (TryGetDoubleValue("Eccentricity", data, out doubleValue))
                 {
                     eph.Eccentricity = doubleValue;
                 }
 
-                if (TryGetDoubleValue("Af1:", data, out doubleValue))
+                if (TryGetDoubleValue("Af1", data, out doubleValue))
                 {
                     eph.ClockDrift = doubleValue;
                 }
 
-                if (TryGetDoubleValue("Af0:", data, out doubleValue))
+                if (TryGetDoubleValue("Af0", data, out doubleValue))
                 {
                     eph.ClockBias = doubleValue;
                 }
 
-                if (TryGetDoubleValue("ArgofPerigee: ", data, out doubleValue))
+                if (TryGetDoubleValue("Argument of Perigee", data, out doubleValue))
                 {
                     eph.ArgumentOffset = doubleValue;
                 }
 
-                if (TryGetDoubleValue("Omega:", data, out doubleValue))
+                if (TryGetDoubleValue("Right Ascen at Week", data, out doubleValue))
                 {
                     eph.RightAscension = doubleValue;
                 }
 
-                if (TryGetDoubleValue("RateofRightAscen:", data, out doubleValue))
+                if (TryGetDoubleValue("Rate of Right Ascen", data, out doubleValue))
                 {
                     eph.RightAscensionRate = doubleValue;
                 }
 
-                if (TryGetDoubleValue("SQRT(A): ", data, out doubleValue))
+                if (TryGetDoubleValue("SQRT(A)", data, out doubleValue))
                 {
                     eph.SemiMajorAxis = doubleValue;
                 }
 
-                if (TryGetDoubleValue("MeanAnom:", data, out doubleValue))
+                if (TryGetDoubleValue("Mean Anom", data, out doubleValue))
                 {
                     eph.MeanAnomalyAtEpoch = doubleValue;
                 }
 
-                if (TryGetDoubleValue("Inclination :", data, out doubleValue))
+                if (TryGetDoubleValue("Orbital Inclination", data, out doubleValue))
                 {
                     eph.ArgumentOfPerigee = doubleValue;
                 }
 
-                if (TryGetDoubleValue("Time", data, out doubleValue))
+                if (TryGetDoubleValue("WEEK", data, out doubleValue))
                 {
                     var week = (int)doubleValue;
                     while (week < gnssTime.GalileoNavicWeek - 155)
@@ -348,7 +348,7 @@ internal sealed class NavicAlmanac : Almanac
     private static bool TryGetDoubleValue(string key, Dictionary<string, string> dictionary, out double value)
     {
         var parsedValue = 0d;
-        var found = dictionary.Any(x => x.Key.StartsWith(key)
+        var found = dictionary.Any(x => x.Key.StartsWith(key, StringComparison.OrdinalIgnoreCase)
             && double.TryParse(x.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue));
         value = parsedValue;
         return found;
