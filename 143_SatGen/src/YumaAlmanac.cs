@@ -283,7 +283,7 @@ internal sealed class YumaAlmanac : Almanac {
 
 	private static bool TryGetAlmanacItem(string prefix, Dictionary<string, string> items, out double value) {
 		double parsed = 0;
-		bool found = items.Any(p => p.Key.StartsWith(prefix) && double.TryParse(p.Value, (NumberStyles)IntConstants.ewj(173), CultureInfo.InvariantCulture, out parsed));
+		bool found = items.Any(p => p.Key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && double.TryParse(p.Value, (NumberStyles)IntConstants.ewj(173), CultureInfo.InvariantCulture, out parsed));
 		value = parsed;
 		return found;
 	}
