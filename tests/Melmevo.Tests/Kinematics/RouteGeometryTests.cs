@@ -39,6 +39,16 @@ namespace Melmevo.Tests.Kinematics
         }
 
         [Fact]
+        public void SmoothingKeepsTheCornersOfALoopThatEndsWhereItStarts()
+        {
+            var points = new[] { At(0, 0), At(100, 0), At(100, 100), At(0, 100), At(0, 0) };
+
+            var smoothed = RouteSmoothingAlgorithm.Execute(points, GravitationalModel.None);
+
+            Assert.Equal(points, smoothed);
+        }
+
+        [Fact]
         public void CurveDetectionKeepsEveryPointOfATrackTooShortForAWindow()
         {
             var points = new[] { At(0, 0), At(100, 0), At(200, 0) };

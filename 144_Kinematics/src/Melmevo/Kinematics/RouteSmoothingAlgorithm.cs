@@ -125,7 +125,10 @@ namespace Melmevo.Kinematics
                                         + vector3[Y] * vector3[Y]
                                         + vector3[Z] * vector3[Z]);
 
-            return tempRadius / lengthOfBC;
+            // With both ends at one place there is no line: the distance is then to that place.
+            return lengthOfBC == 0
+                ? Math.Sqrt(vector1[X] * vector1[X] + vector1[Y] * vector1[Y] + vector1[Z] * vector1[Z])
+                : tempRadius / lengthOfBC;
 
         }
     }
