@@ -357,17 +357,17 @@ internal class AtmosphereSettingsViewModel : ScenarioEditorViewModel
         this.leapSeconds.Clear();
         this.leapSeconds.AddRange(Melmevo.Geodetics.LeapSeconds.Default.List.Select(a => new LeapSecondViewModel(a, false)));
         
-        // Custom entries continue the count from the highest built-in total, one per entry
-        // whatever their value. If the built-in maximum is 18, customs in date order get 19, 20,
-        // 21. Max throws if the default list is empty.
-        int total = this.leapSeconds.Max(a => a.Total) + 1;
+        // Custom entries continue the count from the highest built-in total, each adding its own
+        // value. If the built-in maximum is 18, customs in date order of +1, +1 and -1 get 19, 20,
+        // 19. Max throws if the default list is empty.
+        int total = this.leapSeconds.Max(a => a.Total);
         foreach (LeapSecondViewModel viewModel in this.customLeapSeconds.OrderBy(a => a.Date))
         {
             // Overwrites whatever Total the entry was created with, including the one passed when
             // adding.
+            total += viewModel.Value;
             viewModel.Total = total;
             this.leapSeconds.Add(viewModel);
-            total++;
         }
     }
 
