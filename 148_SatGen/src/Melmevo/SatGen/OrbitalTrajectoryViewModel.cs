@@ -92,7 +92,9 @@ public class OrbitalTrajectoryViewModel : BaseViewModel
         }
         inclinationIsDegrees = ViewModelLocator.Settings.OrbitalTrajectoryInclinationIsDegrees;
         inclination = _parameters.Inclination;
-        longitudeOfAscendingNodeIsDegrees = ViewModelLocator.Settings.OrbitalTrajectoryLongitudeOfAscendingNodeIsDegrees;
+        // The stored node longitudes are in degrees: they are read as such, and the unit from
+        // settings is taken after them.
+        longitudeOfAscendingNodeIsDegrees = true;
         switch (longitudeOfAscendingNodeMode)
         {
             case OrbitalTrajectoryLongitudeOfAscendingNodeMode.Epoch:
@@ -102,6 +104,7 @@ public class OrbitalTrajectoryViewModel : BaseViewModel
                 updateLongitudeOfAscendingNodeModes(longitudeOfAscendingNodeJ2000: _parameters.LongitudeOfAscendingNodeJ2000, onPropertyChanged: false);
                 break;
         }
+        longitudeOfAscendingNodeIsDegrees = ViewModelLocator.Settings.OrbitalTrajectoryLongitudeOfAscendingNodeIsDegrees;
         argumentOfPerigeeIsDegrees = ViewModelLocator.Settings.OrbitalTrajectoryArgumentOfPerigeeIsDegrees;
         argumentOfPerigee = _parameters.ArgumentOfPerigee;
         meanAnomalyIsDegrees = ViewModelLocator.Settings.OrbitalTrajectoryMeanAnomalyIsDegrees;
