@@ -145,8 +145,12 @@ namespace Melmevo.DataSource
                     displayValue = string.Format(provider, "{0}{1}", sign, absoluteValue.ToString(format, provider));
                     break;
 
+                case LatLongUnit.DegreesDp5:
+                    displayValue = (absoluteValue / 60.0).ToString("0.00000", provider);
+                    break;
+
                 default:
-                    // Any LatLongUnit other than these two throws instead of falling back to a
+                    // Any LatLongUnit other than these three throws instead of falling back to a
                     // default.
                     throw new ArgumentOutOfRangeException("units", string.Format(provider, "{0}{1}{2}", "Longitude.ToString()", Environment.NewLine, "value passed in for longitude units is not recognised - " + units.ToString()));
             }

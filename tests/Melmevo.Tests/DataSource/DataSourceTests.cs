@@ -59,6 +59,14 @@ namespace Melmevo.Tests.DataSource
         }
 
         [Fact]
+        public void LongitudeMinutes_Degrees_WestOfGreenwich()
+        {
+            LongitudeMinutes longitude = -7385.5;
+
+            Assert.Equal("-123.09167", longitude.ToString(CultureInfo.InvariantCulture, LatLongUnit.Degrees, ToStringOptions.None, "0.00"));
+        }
+
+        [Fact]
         public void TimeSeconds_UnknownUnit_Throws()
         {
             TimeSeconds time = 1.0;
