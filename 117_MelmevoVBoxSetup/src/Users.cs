@@ -273,9 +273,10 @@ namespace Melmevo.VBox.Setup
                                 {
                                     UserDefinition definition = new UserDefinition();
                                     // Element names cannot contain spaces, so WriteXml stores them
-                                    // as underscores and they are turned back here; a name that
-                                    // already held an underscore comes back with a space.
-                                    definition.Name = reader.LocalName.Replace('_', ' ');
+                                    // as underscores and escapes what else a name cannot hold; both
+                                    // are turned back here; a name that already held an underscore
+                                    // comes back with a space.
+                                    definition.Name = XmlConvert.DecodeName(reader.LocalName).Replace('_', ' ');
                                     this.Defined.Add(definition);
                                 }
                             }
@@ -310,8 +311,9 @@ namespace Melmevo.VBox.Setup
             // Entries with a null or empty Name, including the empty entry at position 0, are not written.
             foreach (UserDefinition d in this.Defined.Where(it => it != null && !string.IsNullOrEmpty(it.Name)))
             {
-                // Spaces become underscores because element names cannot contain spaces.
-                writer.WriteStartElement(d.Name.Replace(' ', '_'));
+                // Spaces become underscores because element names cannot contain spaces, and other
+                // characters a name cannot hold (a leading digit, an apostrophe) are escaped.
+                writer.WriteStartElement(XmlConvert.EncodeLocalName(d.Name.Replace(' ', '_')));
                 writer.WriteEndElement();
             }
 
