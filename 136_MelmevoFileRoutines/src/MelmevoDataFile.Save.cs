@@ -450,11 +450,9 @@ public partial class MelmevoDataFile
         {
             if (file.Data.VerticalVelocityKilometresPerHour.Count == file.Details.LineCount)
             {
-                // Vertical velocity is written through SpeedUnit.MilesPerHour, while speed quality
-                // below uses KilometresPerHour; the unit row takes both from
-                // FormatOptions.Instance.Speed, so a change to either needs the header checked
-                // too.
-                AppendString(dataList, file.Data.VerticalVelocityKilometresPerHour[index].ToString(SpeedUnit.MilesPerHour), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
+                // Vertical velocity and speed quality below are written in
+                // FormatOptions.Instance.Speed's unit, the unit the unit row gives them.
+                AppendString(dataList, file.Data.VerticalVelocityKilometresPerHour[index].ToString(FormatOptions.Instance.Speed.Units), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             }
             else
             {
@@ -481,7 +479,7 @@ public partial class MelmevoDataFile
         {
             if (file.Data.SpeedQualityKilometresPerHour.Count == file.Details.LineCount)
             {
-                AppendString(dataList, file.Data.SpeedQualityKilometresPerHour[index].ToString(SpeedUnit.KilometresPerHour), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
+                AppendString(dataList, file.Data.SpeedQualityKilometresPerHour[index].ToString(FormatOptions.Instance.Speed.Units), Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator);
             }
             else
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Melmevo.FileRoutines;
@@ -89,6 +90,24 @@ namespace Melmevo.Tests.FileRoutines
             Assert.Equal(2, data.Details.LineCount);
             Assert.Equal(40.0, (double)data.Data.SpeedKilometresPerHour[0], 6);
             Assert.Equal(2, data.Data.Can[0].Data.Count);
+        }
+
+        [Fact]
+        public void CsvExportWritesVerticalVelocityInTheUnitOfItsUnitRow()
+        {
+            string path = Path.Combine(folder, "climb.vbo");
+            System.IO.File.WriteAllText(path,
+                "File created on 13/12/2026 @ 10:15:00\r\n\r\n[header]\r\nsatellites\r\ntime\r\nlatitude\r\nlongitude\r\nvelocity kmh\r\nvertical velocity kmh\r\n\r\n" +
+                "[column names]\r\nsats time lat long velocity vert-vel\r\n\r\n[data]\r\n008 101530.00 +03119.09973 +00058.49637 036.000 +016.093\r\n");
+            string csv = Path.Combine(folder, "climb.csv");
+
+            MelmevoDataFile.SaveToCsv(new List<ParsedData> { LoadNow(path, out _) }, csv);
+
+            // The unit row gives the user's speed unit, km/h by default: 16.093 km/h, not 10 mph.
+            string[] lines = System.IO.File.ReadAllLines(csv);
+            string separator = Thread.CurrentThread.CurrentUICulture.TextInfo.ListSeparator;
+            int column = Array.IndexOf(lines[Array.IndexOf(lines, "[Column name]") + 1].Split(new[] { separator }, StringSplitOptions.None), "Vertical_velocity");
+            Assert.Equal(16.093, double.Parse(lines[lines.Length - 1].Split(new[] { separator }, StringSplitOptions.None)[column]), 3);
         }
     }
 }
