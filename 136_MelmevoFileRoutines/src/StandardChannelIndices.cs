@@ -90,7 +90,7 @@ namespace Melmevo.FileRoutines
                                 utcTime = utcTime == -1 ? idx : utcTime;
                                 details.AvailableChannels |= VBoxChannel.Time;
                                 break;
-                            case "imu   `   ````````````````````````````````````````````````````````` kalman filter status":
+                            case "imu kalman filter status":
                                 ImuKalmanFilterStatus = ImuKalmanFilterStatus == -1 ? idx : ImuKalmanFilterStatus;
                                 break;
                             case "gnss_latitude":
