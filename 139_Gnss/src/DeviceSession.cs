@@ -404,11 +404,13 @@ internal sealed class DeviceSession : IDisposable
             action();
             if (CheckSend())
             {
-                break;
+                return;
             }
 
             i += 1;
         }
+
+        throw new TimeoutException("The device did not acknowledge the bus command.");
     }
 
     private bool CheckSend()
