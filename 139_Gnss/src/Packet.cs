@@ -63,6 +63,10 @@ internal class Packet {
                 buffer.Slice(GetIntElement(12), _payload.Length).CopyTo(_payload);
                 break;
             case MessageType.Event:
+                if(length <= GetIntElement(25)){
+                    _packageType = (MessageType)GetIntElement(14);
+                    break;
+                }
                 statuscode = BitConverter.ToInt32(buffer[GetIntElement(12)..]);
                 _gpstime = BitConverter.ToInt32(buffer[GetIntElement(24)..]);
                 var flag = buffer[GetIntElement(25)];
