@@ -50,8 +50,7 @@ internal class PolarPoint
     {
         if (A.Length > 2 || B.Length > 2)
         {
-            Console.WriteLine("This segment is 3D please use appropriate segment constructor.");
-            return;
+            throw new ArgumentException("This segment is 3D please use appropriate segment constructor.");
         }
         double distanceSquared = Math.Pow((A[X] - B[X]), 2) + Math.Pow((A[Y] - B[Y]), 2);
         Distance = Math.Sqrt(distanceSquared);
