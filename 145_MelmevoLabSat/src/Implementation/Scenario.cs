@@ -44,6 +44,10 @@ namespace Melmevo.LabSat.Implementation
         protected Queue<byte[]> _writeBuffer = new Queue<byte[]>(_writeQueueInitialCapacity);
         private long streamposition;
         /// <summary>
+        /// The error of a queued write that failed, reported by the next WriteBytes.
+        /// </summary>
+        private Exception _writeError;
+        /// <summary>
         /// The handle pinning the shorts last returned by pointer.
         /// </summary>
         private GCHandle _pinnedShorts;
@@ -226,6 +230,11 @@ namespace Melmevo.LabSat.Implementation
         {
             lock (_writeBuffer)
             {
+                if (_writeError != null)
+                {
+                    throw new IOException("Writing the scenario file failed", _writeError);
+                }
+
                 // More than 4096 pending packets throws instead of letting memory grow without
                 // limit.
                 if (_writeBuffer.Count > 4096)
@@ -422,7 +431,8 @@ namespace Melmevo.LabSat.Implementation
 
         /// <summary>
         /// Async write callback. Ends the finished write and starts the next queued packet, or
-        /// clears the busy flag when the queue is empty. Errors after EndWrite are only logged.
+        /// clears the busy flag when the queue is empty. A failed write drops the queue and clears
+        /// the busy flag, and the next WriteBytes reports it.
         /// </summary>
         public virtual void WriteNextPacket(IAsyncResult asyncResult)
         {
@@ -457,6 +467,9 @@ namespace Melmevo.LabSat.Implementation
                 catch (Exception ex)
                 {
                     Logger.Debug(ex);
+                    _writeError = ex;
+                    _writeBuffer.Clear();
+                    _alreadyWriting = false;
                 }
             }
         }

@@ -57,6 +57,34 @@ namespace Melmevo.Tests.LabSat
             scenario.Close();
         }
 
+        private class FullDiskStream : MemoryStream
+        {
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                throw new IOException("Disk full");
+            }
+        }
+
+        private class FullDiskScenario : Scenario
+        {
+            public FullDiskScenario(string path) : base(null, path)
+            {
+                _stream = new FullDiskStream();
+            }
+        }
+
+        [Fact]
+        public void Scenario_FailedWriteIsReportedAndCloseReturns()
+        {
+            var scenario = new FullDiskScenario(Path.Combine(folder, "full.bin"));
+            scenario.WriteShorts(new short[] { 1, 2 });
+
+            var close = new Thread(scenario.Close) { IsBackground = true };
+            close.Start();
+            Assert.True(close.Join(5000));
+            Assert.Throws<IOException>(() => scenario.WriteShorts(new short[] { 3, 4 }));
+        }
+
         [Fact]
         public void UnitIdentification_ReadsVersionsAndSerial()
         {
