@@ -128,8 +128,8 @@ internal sealed class AlmanacConstellation : Constellation
 
         if (waitForOtherThread)
         {
-            ReadOnlyMemory<byte>? ready = null;
-            while ((ready?.Length ?? 0) == 0)
+            ReadOnlyMemory<byte>? ready = ReadOnlyMemory<byte>.Empty;
+            while (ready?.Length == 0)
             {
                 Thread.Yield();
                 using (myCacheLock.Lock())
@@ -138,13 +138,21 @@ internal sealed class AlmanacConstellation : Constellation
                 }
             }
 
-            return ready.Value;
+            return ready ?? throw new InvalidOperationException("The navigation data of this satellite and range was not built.");
         }
 
-        ReadOnlyMemory<byte> data = new CodeBuilder(satellite, almanac, in range, parameters).Build();
-        using (myCacheLock.Lock())
+        ReadOnlyMemory<byte> data = ReadOnlyMemory<byte>.Empty;
+        try
         {
-            cachedData[index] = data;
+            data = new CodeBuilder(satellite, almanac, in range, parameters).Build();
+        }
+        finally
+        {
+            // A build that throws or gives no data frees the slot, so that no request waits on it.
+            using (myCacheLock.Lock())
+            {
+                cachedData[index] = data.Length > 0 ? data : null;
+            }
         }
 
         return data;

@@ -205,7 +205,7 @@ internal sealed class GpsConstellation : Constellation
 
         if (waitForAnother)
         {
-            while ((chunk?.Length ?? 0) == 0)
+            while (chunk?.Length == 0)
             {
                 Thread.Yield();
                 using (navDataLock.Lock())
@@ -214,13 +214,21 @@ internal sealed class GpsConstellation : Constellation
                 }
             }
 
-            return chunk!.Value;
+            return chunk ?? throw new InvalidOperationException("The navigation data of this satellite and range was not built.");
         }
 
-        var chunk_ = new NavFrameWriter(satellite, almanac, in msRange, simulationParams).GetPayloadMemory();
-        using (navDataLock.Lock())
+        ReadOnlyMemory<byte> chunk_ = ReadOnlyMemory<byte>.Empty;
+        try
         {
-            chunks[satelliteIndex] = chunk_;
+            chunk_ = new NavFrameWriter(satellite, almanac, in msRange, simulationParams).GetPayloadMemory();
+        }
+        finally
+        {
+            // A build that throws or gives no data frees the slot, so that no request waits on it.
+            using (navDataLock.Lock())
+            {
+                chunks[satelliteIndex] = chunk_.Length > 0 ? chunk_ : null;
+            }
         }
 
         return chunk_;

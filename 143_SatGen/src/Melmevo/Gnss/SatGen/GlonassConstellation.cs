@@ -100,16 +100,26 @@ namespace Melmevo.Gnss.SatGen
       }
       if (waitForOtherThread)
       {
-        while (codes[index].Length == 0)
+        sbyte[] ready = Array.Empty<sbyte>();
+        while (ready?.Length == 0)
         {
           Thread.Yield();
+          ready = codes[index];
         }
-        return codes[index];
+        return ready ?? throw new InvalidOperationException("The code of this satellite and range was not built.");
       }
-      ReadOnlyMemory<byte>? navigationData = new NavMessageBuilder(satellite, almanac, in secondsBenchmark, simulationParams).BuildNavigationMessage();
-      double seconds = secondsBenchmark.Width.Seconds;
-      sbyte[] code = new CodeSignal(constellationData, signal, in navigationData, in satIndex, CodeL1OF.Code, CodeL1OF.NegatedCode, in seconds, in start).Generate();
-      codes[index] = code;
+      sbyte[] code = Array.Empty<sbyte>();
+      try
+      {
+        ReadOnlyMemory<byte>? navigationData = new NavMessageBuilder(satellite, almanac, in secondsBenchmark, simulationParams).BuildNavigationMessage();
+        double seconds = secondsBenchmark.Width.Seconds;
+        code = new CodeSignal(constellationData, signal, in navigationData, in satIndex, CodeL1OF.Code, CodeL1OF.NegatedCode, in seconds, in start).Generate();
+      }
+      finally
+      {
+        // A build that throws or gives no code frees the slot, so that no request waits on it.
+        codes[index] = code.Length > 0 ? code : null;
+      }
       return code;
     }
 
