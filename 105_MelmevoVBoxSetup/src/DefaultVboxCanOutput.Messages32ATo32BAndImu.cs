@@ -63,7 +63,7 @@ namespace Melmevo.VBox.Setup
                         Offset = 0,
                         Maximum = 0,
                         Minimum = 0,
-                        StartBit = 40,
+                        StartBit = 32,
                         Length = 8
                     },
                     new CanFullSignal()

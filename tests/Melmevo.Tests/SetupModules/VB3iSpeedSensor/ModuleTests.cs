@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Melmevo.Core;
+using Melmevo.DataSource;
+using Melmevo.FileRoutines;
 using Melmevo.Tests.VBoxSetup;
 using Xunit;
 using Module = Vb3iSpeedSensor::Melmevo.VBox.Setup.SpeedSensorWithKalmanFilter;
@@ -43,6 +45,18 @@ namespace Melmevo.Tests.SetupModules.VB3iSpeedSensor
 
                 Assert.Equal(BigEndian(2.25f), setup.Unit.Memory.Skip(Separation).Take(4).ToArray());
             }
+        }
+
+        private static CanFullSignal Signal0x32A(string name) =>
+            ((Melmevo.VBox.Setup.VBoxCanChannel)typeof(Module).Assembly.GetType("Melmevo.VBox.Setup.DefaultVboxCanOutput", true).GetProperty("Default0x32A", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Signals.Single(s => s.Signal.Name == name).Signal;
+
+        [Fact]
+        public void A0x32AFrame_GivesThePositionQualityFromItsOwnByte()
+        {
+            // Byte 4 holds the position quality (100) and byte 5 the solution type (4).
+            var frame = new byte[] { 0, 0, 0, 0, 100, 4, 0, 0 };
+
+            Assert.Equal(1.0, AscFile2.ExtractCanSignalFromRawData(Signal0x32A("Position_Quality_Elririx"), frame, 0).Value, 6);
         }
 
         [Fact]
