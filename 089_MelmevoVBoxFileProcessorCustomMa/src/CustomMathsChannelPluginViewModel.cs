@@ -346,7 +346,7 @@ namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
                     if (requiresStandard)
                     {
                         var currentTime = sample.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time);
-                        var previousTime = previousData?.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time);
+                        var previousTime = previousData?.StandardChannels?.Channels.FirstOrDefault(c => c.StandardChannel == VBoxChannel.Time);
                         diffTime = currentTime == null || previousTime == null ? 0 : currentTime.Value - previousTime.Value;
                     }
 
@@ -377,7 +377,7 @@ namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
                                 // make Add throw on a duplicate key.
                                 if (element.InsertText == previousChannelName)
                                 {
-                                    previousChannel = previousData?.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == stdChannel.StandardChannel);
+                                    previousChannel = previousData?.StandardChannels?.Channels.FirstOrDefault(c => c.StandardChannel == stdChannel.StandardChannel);
                                     previousValueHolder = previousChannel?.Value ?? 0;
                                     input.Add(previousChannelName, previousValueHolder);
                                 }
@@ -391,7 +391,7 @@ namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
                                     // element asked for the prev_ form.
                                     if (previousChannel == null)
                                     {
-                                        previousChannel = previousData?.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == stdChannel.StandardChannel);
+                                        previousChannel = previousData?.StandardChannels?.Channels.FirstOrDefault(c => c.StandardChannel == stdChannel.StandardChannel);
                                         previousValueHolder = previousChannel?.Value ?? 0;
                                     }
 
@@ -409,7 +409,7 @@ namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
                                 {
                                     if (previousChannel == null)
                                     {
-                                        previousChannel = previousData?.StandardChannels.Channels.FirstOrDefault(c => c.StandardChannel == stdChannel.StandardChannel);
+                                        previousChannel = previousData?.StandardChannels?.Channels.FirstOrDefault(c => c.StandardChannel == stdChannel.StandardChannel);
                                         previousValueHolder = previousChannel?.Value ?? 0;
                                     }
                                     // Trapezoid rule for one step: the average of the current and
@@ -585,7 +585,7 @@ namespace Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin
                 }
 
                 // previousData is kept even for samples without standard channels. The next sample
-                // then reads its StandardChannels while looking up previous values.
+                // then finds no previous standard values in it, as on the first sample.
                 previousData = sample;
                 yield return sample;
             }

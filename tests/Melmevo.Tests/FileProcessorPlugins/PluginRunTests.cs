@@ -223,6 +223,27 @@ namespace Melmevo.Tests.FileProcessorPlugins
         }
 
         [Fact]
+        public void CustomMathsChannel_Integrating_GoesOnPastASampleWithoutStandardChannels()
+        {
+            var plugin = new Melmevo.VBoxFileProcessor.CustomMathsChannelPlugin.CustomMathsChannelPluginViewModel();
+            var input = this.Vbo("gap", new string[0],
+                "008 101530.00 +03119.09973 +00058.49637 036.000 090.00",
+                "008 101530.10 +03119.10027 +00058.49637 036.000 090.00",
+                "008 101530.20 +03119.10081 +00058.49637 036.000 090.00");
+            plugin.CheckIncomingData(input.Details, false);
+            plugin.ElementsUsed = new System.Collections.ObjectModel.ReadOnlyCollection<Melmevo.WPF.Controls.ExpressionElement>(new Melmevo.WPF.Controls.ExpressionElement[0]);
+            plugin.Expression = "2";
+            plugin.Integrate = true;
+            var samples = input.Samples.ToList();
+            samples[0].StandardChannels = null;
+
+            var output = plugin.DoWork(input.Details, samples, new AdditionalFileInformations()).ToList();
+
+            // The second sample has no previous time, so it adds nothing; the third adds 2 * 0.1 s.
+            Assert.Equal(new[] { 0, 0, 0.2 }, output.Select(s => Math.Round(Channel(s, plugin.OutputChannel.Name), 6)));
+        }
+
+        [Fact]
         public void PluginFolder_NewerBasePlugin_IsFoundByTheProgramsCatalogue()
         {
             const string Plugin = "Melmevo.VBoxFileProcessor.SaeStandardPlugin.dll";
