@@ -75,7 +75,7 @@ namespace Melmevo.VBox.Setup
                         IsExtended = false,
                         DataFormat = DataFormat.Signed,
                         ByteOrder = ByteOrder.Intel,
-                        Scale = 1.0E-7,
+                        Scale = 1,
                         Offset = 0,
                         Maximum = 0,
                         Minimum = 0,

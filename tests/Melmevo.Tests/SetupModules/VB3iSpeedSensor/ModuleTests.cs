@@ -51,12 +51,13 @@ namespace Melmevo.Tests.SetupModules.VB3iSpeedSensor
             ((Melmevo.VBox.Setup.VBoxCanChannel)typeof(Module).Assembly.GetType("Melmevo.VBox.Setup.DefaultVboxCanOutput", true).GetProperty("Default0x32A", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Signals.Single(s => s.Signal.Name == name).Signal;
 
         [Fact]
-        public void A0x32AFrame_GivesThePositionQualityFromItsOwnByte()
+        public void A0x32AFrame_GivesThePositionQualityAndTheSolutionTypeFromTheirOwnBytes()
         {
             // Byte 4 holds the position quality (100) and byte 5 the solution type (4).
             var frame = new byte[] { 0, 0, 0, 0, 100, 4, 0, 0 };
 
             Assert.Equal(1.0, AscFile2.ExtractCanSignalFromRawData(Signal0x32A("Position_Quality_Elririx"), frame, 0).Value, 6);
+            Assert.Equal(4.0, AscFile2.ExtractCanSignalFromRawData(Signal0x32A("Solution_Type_Elririx"), frame, 0).Value, 6);
         }
 
         [Fact]
