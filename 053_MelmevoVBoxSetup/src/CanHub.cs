@@ -249,8 +249,8 @@ namespace Melmevo.VBox.Setup
 
         if (serialNumber != null)
         {
-          // Only these two unit types are checked. Any other type with a hub attached shows a
-          // message box and sets HasError every time this getter is read.
+          // Only these two unit types are checked. Any other type with a hub attached is reported
+          // as an error, which the callers show.
           if (VBox.UnitType == 0x3C || VBox.UnitType == 0x6b)
           {
             if (VBox.Version.CompareTo(MinimumSupportedVersion) == -1)
@@ -265,7 +265,7 @@ namespace Melmevo.VBox.Setup
           }
           else
           {
-            DisplayMessage(nameof(CanHub) + ".cs -> FirmwareCompatibilityError -> Unhandled unit type");
+            canHubFirmwareCompatibilityError = nameof(CanHub) + ".cs -> FirmwareCompatibilityError -> Unhandled unit type";
           }
         }
         return canHubFirmwareCompatibilityError;
