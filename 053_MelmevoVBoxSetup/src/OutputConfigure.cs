@@ -612,7 +612,7 @@ namespace Melmevo.VBox.Setup
       frequencySetup.NewFrequencyConstant1 = this.FrequencySettings[0].Constant1;
       frequencySetup.NewFrequencyConstant2 = this.FrequencySettings[0].Constant2;
       ushort speed = this.SpeedInKnots ?
-        (ushort)(this.FrequencySettings[0].MinimumValue * SpeedConstants.KilometresPerHourToKnots * 100 / 1.852) :
+        (ushort)(this.FrequencySettings[0].MinimumValue * SpeedConstants.KilometresPerHourToKnots * 100) :
         (ushort)(this.FrequencySettings[0].MinimumValue * 100);
       frequencySetup.NewFrequencyMinSpeed = speed < 15 ? (ushort)15 : speed;
       frequencySetup.NewFrequencyMaxSpeed = this.SpeedInKnots ?

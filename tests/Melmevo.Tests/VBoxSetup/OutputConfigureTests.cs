@@ -44,5 +44,27 @@ namespace Melmevo.Tests.VBoxSetup
 
             Assert.False(settings.IsModified);
         }
+
+        [Fact]
+        public void FrequencyMinimumSpeed_IsSentToAUnitInKnotsOnce()
+        {
+            var units = FormatOptions.Instance.Speed.Units;
+            try
+            {
+                FormatOptions.Instance.Speed.Units = SpeedUnit.KilometresPerHour;
+                var vbox = (MelmevoGpsModule)FormatterServices.GetUninitializedObject(typeof(Module));
+                var configure = new OutputConfigure(() => true, vbox, new OutputConfigureFrequencyDefinition(), new OutputConfigureFrequencyDefinition(), false);
+
+                configure.FrequencySettings[0].PulsesPerMeter = 1;
+
+                // 1.58 km/h is 0.85 knots, sent in hundredths.
+                Assert.Equal(1.58, configure.FrequencySettings[0].MinimumValue);
+                Assert.Equal(85, configure.UpdateFrequencySetup(new OutputConfigureFrequencyDefinition()).NewFrequencyMinSpeed);
+            }
+            finally
+            {
+                FormatOptions.Instance.Speed.Units = units;
+            }
+        }
     }
 }
