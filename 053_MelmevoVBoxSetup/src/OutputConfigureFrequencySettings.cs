@@ -396,10 +396,10 @@ namespace Melmevo.VBox.Setup
                 frequencyKHz = frequencyKHz / 1000;
                 this.MaximumFrequencyKHz = frequencyKHz / 1000;
             }
-            else
+            else if (this.MaximumSpeedKilometresPerHour != 0)
             {
-                // This divides by the maximum speed. A maximum of 0 gives infinity or NaN, and
-                // Convert.ToInt32 then throws.
+                // This divides by the maximum speed, so a maximum of 0 leaves pulses per metre as
+                // it is.
                 var frequencyHz = this.MaximumFrequencyKHz * 1000 / this.MaximumSpeedKilometresPerHour;
                 frequencyHz = frequencyHz * 3.6;
                 this.PulsesPerMeter = System.Convert.ToInt32(frequencyHz);

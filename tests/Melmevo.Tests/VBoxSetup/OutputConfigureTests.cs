@@ -66,5 +66,18 @@ namespace Melmevo.Tests.VBoxSetup
                 FormatOptions.Instance.Speed.Units = units;
             }
         }
+
+        [Fact]
+        public void MaximumOfZeroOnANonSpeedChannel_KeepsThePulsesPerMetre()
+        {
+            var vbox = (MelmevoGpsModule)FormatterServices.GetUninitializedObject(typeof(Module));
+            var digital = new OutputConfigureDigitalOutputDefinition { Constant1 = 4283891712, Constant2 = 269, MaximumSpeed = 2, ChannelNumber = ExternalOutputChannel.GpsLateralAcceleration };
+            var settings = new OutputConfigureFrequencySettings(vbox, 40000000, digital);
+            var pulses = settings.PulsesPerMeter;
+
+            settings.MaximumSpeedKilometresPerHour = 0;
+
+            Assert.Equal(pulses, settings.PulsesPerMeter);
+        }
     }
 }
