@@ -203,14 +203,14 @@ public static partial class Extensions
     public static AngleDegrees? GetHeadingAtStartOfTest(this IResultRegion testresult) => GetHeading(testresult.TestConditionResult.StartOfTest, testresult.Session, (PluginViewModelBase)testresult.Plugin);
 
     /// <summary>
-    /// Adds a second velocity channel to the caller's list, which is changed in place, whenever
-    /// velocity is already requested. The result keeps only GNSS group records.
+    /// Adds velocity to a copy of the caller's list when it is not already requested, so GNSS
+    /// records come back. The result keeps only GNSS group records.
     /// </summary>
     public static List<GNSSGroupChannelsRecord> GetGNSSRecordsInTestRange(this IResultRegion testresult, List<MelmevoChannel> requiredChannels)
     {
-        if (requiredChannels.Any(c => c.StandardChannel == VBoxChannel.Speed))
+        if (!requiredChannels.Any(c => c.StandardChannel == VBoxChannel.Speed))
         {
-            requiredChannels.Add(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed));
+            requiredChannels = requiredChannels.Append(new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed)).ToList();
         }
 
         return testresult.GetRecordsInTestRange(requiredChannels).Where(c => c is GNSSGroupChannelsRecord).Cast<GNSSGroupChannelsRecord>().ToList();

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Melmevo.DataSource;
 using Melmevo.SessionManager;
 using Melmevo.TestConditions;
+using Melmevo.VBOXTestSuite.ParkAssistTest;
 using Melmevo.VBOXTestSuite.PluginBase;
 using Melmevo.VBOXTestSuite.PluginBase.MultipleRunsTest;
 using Xunit;
@@ -30,8 +32,8 @@ namespace Melmevo.Tests.TestSuitePlugins.PluginBaseResults
             public SessionBase Session { get; set; }
             public TimeSeconds StartTime { get; set; }
             public TimeSeconds EndTime { get; set; }
-            public MultipleRunsTestViewModel Plugin => null;
-            public ITestResult TestConditionResult => null;
+            public MultipleRunsTestViewModel Plugin { get; set; }
+            public ITestResult TestConditionResult { get; set; }
             public ChannelInfoOnLine GetStartOfTestChannelInfo(MelmevoChannel chnl) => throw new NotSupportedException();
             public ChannelInfoOnLine GetEndOfTestChannelInfo(MelmevoChannel chnl) => throw new NotSupportedException();
             public SpeedKilometresPerHour GetStartSpeed() => throw new NotSupportedException();
@@ -60,6 +62,20 @@ namespace Melmevo.Tests.TestSuitePlugins.PluginBaseResults
 
             Assert.Equal(24.5, range?.max);
             Assert.Equal(19.5, range?.min);
+        }
+
+        [Fact]
+        public async Task GnssRecordsOfARunLeaveTheCallersChannelListAsItWas()
+        {
+            string path = Path.Combine(folder, "run.vbo");
+            VboRun.WriteVbo(path, new[] { 36.0, 36.0, 36.0, 36.0 });
+            var session = await VboRun.OpenAsync(path);
+            var line = new LineResult(36000.3, null, 0, 0, null, 36, null, null);
+            var run = new Run { Session = session, StartTime = (TimeSeconds)36000.0, EndTime = (TimeSeconds)36001.0, Plugin = new ParkAssistTestViewModel(), TestConditionResult = new TestResult(line, line, new List<LineResult>(), TestStatus.None) };
+            var channels = new List<MelmevoChannel> { new MelmevoChannel(string.Empty, 0, VBoxChannel.Speed) };
+
+            Assert.Equal(4, run.GetGNSSRecordsInTestRange(channels).Count);
+            Assert.Single(channels);
         }
     }
 }
