@@ -270,8 +270,8 @@ namespace Melmevo.VBOXTestSuite.PluginBase
         /// </summary>
         internal SampleInfo Clone()
         {
-            return new SampleInfo(type, unitType, engineType, firmWareVersion, logRate, availableStandardChannels, availableAdditionalChannels.ToList(),
-                    sessionName, sessionData.ToList(), isFile, null, commentsSection, startTime, endTime, unitInfo, aviFileBase, aviFileExtension, downSampled)
+            return new SampleInfo(type, unitType, engineType, firmWareVersion, logRate, availableStandardChannels, availableAdditionalChannels?.ToList(),
+                    sessionName, sessionData?.ToList(), isFile, null, commentsSection, startTime, endTime, unitInfo, aviFileBase, aviFileExtension, downSampled)
             {
                 creationDateTime = this.creationDateTime,
                 onlineSessionTitle = this.onlineSessionTitle,

@@ -77,5 +77,13 @@ namespace Melmevo.Tests.TestSuitePlugins.PluginBaseResults
             Assert.Equal(4, run.GetGNSSRecordsInTestRange(channels).Count);
             Assert.Single(channels);
         }
+
+        [Fact]
+        public void ASessionsInformationWithNoChannelListsIsCloned()
+        {
+            var info = new SampleInfo("session", true);
+
+            Assert.Equal("session", info.Clone().SessionName);
+        }
     }
 }
