@@ -18,10 +18,9 @@ namespace Melmevo.VBOXTestSuite.PluginBase.Settings
         protected List<Lane> lanes;
         protected List<DrawingBoardPolyline> lanePolylines;
         /// <summary>
-        /// Static, so the capture state is shared by every survey settings instance rather than
-        /// held per instance.
+        /// Held per instance, so each survey settings object reports its own capture state.
         /// </summary>
-        private static bool acquiringSamples;
+        private bool acquiringSamples;
         private string surveyName;
         private Brush rtkStatusColour;
         private string rtkStatusName;

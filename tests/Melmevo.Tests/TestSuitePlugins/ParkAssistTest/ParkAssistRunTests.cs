@@ -70,5 +70,17 @@ namespace Melmevo.Tests.TestSuitePlugins.ParkAssistTest
                 Assert.Equal(3.778, (double)run.Distance.Value, 2);
             }
         }
+
+        [Fact]
+        public void CaptureStartedInOneTestLeavesAnotherTestNotCapturing()
+        {
+            var first = VboRun.NewTest(new ParkAssistTestViewModel());
+            var second = VboRun.NewTest(new ParkAssistTestViewModel());
+
+            first.StartCaptureCommand.Execute(first.MySetting);
+
+            Assert.True(VboRun.Settings<ParkAssistSettiings>(first).AcquiringSamples);
+            Assert.False(VboRun.Settings<ParkAssistSettiings>(second).AcquiringSamples);
+        }
     }
 }
