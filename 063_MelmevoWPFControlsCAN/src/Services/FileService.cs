@@ -48,7 +48,8 @@ namespace Melmevo.WPF.Controls.CAN.Services
                     var canSignals = e.CanSignals;
                     var theFile = e.TheFile;
                     fileInfo = theFile;
-                    signals = canSignals;
+                    // A failed load reports null signals, which count as none.
+                    signals = canSignals ?? new List<CanFullSignal>();
                     manualResetEvent.Set();
                 }
 

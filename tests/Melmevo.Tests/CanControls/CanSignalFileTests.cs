@@ -55,6 +55,18 @@ namespace Melmevo.Tests.CanControls
         }
 
         [Fact]
+        public void RefFileThatFailsToLoadIsNotLoaded()
+        {
+            string path = WriteFile("car.ref", "Not a CAN data file\r\n");
+
+            var (success, signals, fileInfo) = new FileService().LoadFile(path);
+
+            Assert.False(success);
+            Assert.Empty(signals);
+            Assert.Equal(path, fileInfo.FullName);
+        }
+
+        [Fact]
         public void MotorolaStartBitWrapsToThePreviousByte()
         {
             var signal = new Melmevo.DataSource.CanFd.CanFdFullSignal { ByteOrder = ByteOrder.Motorola, StartBit = 12, Length = 12 };
