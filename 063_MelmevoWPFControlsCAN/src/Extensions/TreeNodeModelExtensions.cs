@@ -236,10 +236,10 @@ namespace Melmevo.WPF.Controls.CAN.Extensions
                         s.Signal.Identifier == id))).OrderByDescending(s => s.Item2);
                     messageModel.Identifier = ids.FirstOrDefault().id;
 
-                    // Ascending order, so the name comes from the group with the fewest signals,
+                    // Like the identifier, the name comes from the group with the most signals,
                     // compared case-insensitively. With no signals, the name becomes null.
                     var groups = signals.Select(s => s.Signal.Group).Distinct().Select(group => (group, signals.Count(s =>
-                        string.Equals(s.Signal.Group, group, StringComparison.InvariantCultureIgnoreCase)))).OrderBy(s => s.Item2);
+                        string.Equals(s.Signal.Group, group, StringComparison.InvariantCultureIgnoreCase)))).OrderByDescending(s => s.Item2);
                     if (!messageModel.IsRef) messageModel.Name = groups.FirstOrDefault().Item1;
                     // This counts every checked child, not only SignalModel children.
                     messageModel.SelectedCount = messageModel.Children.Count(c => c.IsChecked);

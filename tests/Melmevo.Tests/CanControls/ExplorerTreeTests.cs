@@ -55,8 +55,8 @@ namespace Melmevo.Tests.CanControls
 
             Assert.Equal(0x100u, message.Identifier);
             Assert.Equal(1, message.SelectedCount);
-            // The name comes from the group with the fewest signals.
-            Assert.Equal("Gearbox", message.Name);
+            // The name comes from the group with the most signals, as the identifier does.
+            Assert.Equal("Engine", message.Name);
         }
 
         [Fact]
