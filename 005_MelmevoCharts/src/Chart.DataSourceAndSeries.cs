@@ -91,8 +91,7 @@ namespace Melmevo.Charts
             DataSeriesCollection.Clear();
 
             // A null or unrecognised source leaves the chart with no series. The point-list
-            // branches cast to IList<DataPoint>, so a source that is only an enumerable of points
-            // throws InvalidCastException.
+            // branches copy the points into a list of DataPoint.
             if (newDataSource is IDataSeries)
             {
                 DataSeriesCollection.Add(newDataSource as IDataSeries);
@@ -106,7 +105,7 @@ namespace Melmevo.Charts
             }
             else if (newDataSource is IEnumerable<IDataPoint>)
             {
-                this.DataSeriesCollection.Add(new DataSeries<DataPoint>((IList<DataPoint>)newDataSource, true));
+                this.DataSeriesCollection.Add(new DataSeries<DataPoint>(((IEnumerable<IDataPoint>)newDataSource).Select(p => new DataPoint(p)).ToList(), true));
             }
             else if (newDataSource is IList<KeyValuePair<double, double>>)
             {
@@ -116,7 +115,7 @@ namespace Melmevo.Charts
             {
                 foreach (IEnumerable<IDataPoint> dataSeries in (IEnumerable<IEnumerable<IDataPoint>>)newDataSource)
                 {
-                    this.DataSeriesCollection.Add(new DataSeries<DataPoint>((IList<DataPoint>)dataSeries, true));
+                    this.DataSeriesCollection.Add(new DataSeries<DataPoint>(dataSeries.Select(p => new DataPoint(p)).ToList(), true));
                 }
             }
             else if (newDataSource is IEnumerable<IList<KeyValuePair<double, double>>>)
@@ -266,11 +265,11 @@ namespace Melmevo.Charts
                         {
                             if (DataSeriesCollection.Any() && newDataStartIndex < DataSeriesCollection.Count)
                             {
-                                DataSeriesCollection.Insert(newDataStartIndex++, new DataSeries<DataPoint>((IList<DataPoint>)newDataSeries, true));
+                                DataSeriesCollection.Insert(newDataStartIndex++, new DataSeries<DataPoint>(newDataSeries.Select(p => new DataPoint(p)).ToList(), true));
                             }
                             else
                             {
-                                DataSeriesCollection.Add(new DataSeries<DataPoint>((IList<DataPoint>)newDataSeries, true));
+                                DataSeriesCollection.Add(new DataSeries<DataPoint>(newDataSeries.Select(p => new DataPoint(p)).ToList(), true));
                             }
                         }
                     }
@@ -317,7 +316,7 @@ namespace Melmevo.Charts
                     {
                         foreach (IEnumerable<IDataPoint> newDataSeries in e.NewItems)
                         {
-                            DataSeriesCollection[replaceDataStartIndex++] = new DataSeries<DataPoint>((IList<DataPoint>)newDataSeries, true);
+                            DataSeriesCollection[replaceDataStartIndex++] = new DataSeries<DataPoint>(newDataSeries.Select(p => new DataPoint(p)).ToList(), true);
                         }
                     }
                     else if (sender is IEnumerable<IList<KeyValuePair<double, double>>>)
@@ -379,7 +378,7 @@ namespace Melmevo.Charts
                     {
                         foreach (IEnumerable<IDataPoint> newDataSeries in (IEnumerable<IEnumerable<IDataPoint>>)sender)
                         {
-                            this.DataSeriesCollection.Add(new DataSeries<DataPoint>((IList<DataPoint>)newDataSeries, true));
+                            this.DataSeriesCollection.Add(new DataSeries<DataPoint>(newDataSeries.Select(p => new DataPoint(p)).ToList(), true));
                         }
                     }
                     else if (sender is IEnumerable<IList<KeyValuePair<double, double>>>)

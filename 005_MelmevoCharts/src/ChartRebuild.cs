@@ -48,9 +48,9 @@ namespace Melmevo.Charts
             }
             else if (newDataSource is IEnumerable<IDataPoint>)
             {
-                // The "true" flag marks the wrapper as Local, which makes it disposed on the next
-                // replace, remove or reset.
-                DataSeriesCollection.Add(new DataSeries<DataPoint>(newDataSource as IList<DataPoint>, true));
+                // The points are copied into a list of DataPoint. The "true" flag marks the wrapper
+                // as Local, which makes it disposed on the next replace, remove or reset.
+                DataSeriesCollection.Add(new DataSeries<DataPoint>((newDataSource as IEnumerable<IDataPoint>).Select(p => new DataPoint(p)).ToList(), true));
             }
             else if (newDataSource is IList<KeyValuePair<double, double>>)
             {
@@ -58,10 +58,10 @@ namespace Melmevo.Charts
             }
             else if (newDataSource is IEnumerable<IEnumerable<IDataPoint>>)
             {
-                // This requires each series to be an IList<DataPoint>.
+                // Each series is copied into a list of DataPoint.
                 foreach (var series in newDataSource as IEnumerable<IEnumerable<IDataPoint>>)
                 {
-                    DataSeriesCollection.Add(new DataSeries<DataPoint>(series as IList<DataPoint>, true));
+                    DataSeriesCollection.Add(new DataSeries<DataPoint>(series.Select(p => new DataPoint(p)).ToList(), true));
                 }
             }
             else if (newDataSource is IEnumerable<IList<KeyValuePair<double, double>>>)
@@ -201,11 +201,11 @@ namespace Melmevo.Charts
                     {
                         if (DataSeriesCollection.Any() && index < DataSeriesCollection.Count)
                         {
-                            DataSeriesCollection.Insert(index++, new DataSeries<DataPoint>(series as IList<DataPoint>, true));
+                            DataSeriesCollection.Insert(index++, new DataSeries<DataPoint>(series.Select(p => new DataPoint(p)).ToList(), true));
                         }
                         else
                         {
-                            DataSeriesCollection.Add(new DataSeries<DataPoint>(series as IList<DataPoint>, true));
+                            DataSeriesCollection.Add(new DataSeries<DataPoint>(series.Select(p => new DataPoint(p)).ToList(), true));
                         }
                     }
                 }
@@ -249,7 +249,7 @@ namespace Melmevo.Charts
                 {
                     foreach (IEnumerable<IDataPoint> series in e.NewItems)
                     {
-                        DataSeriesCollection[index++] = new DataSeries<DataPoint>(series as IList<DataPoint>, true);
+                        DataSeriesCollection[index++] = new DataSeries<DataPoint>(series.Select(p => new DataPoint(p)).ToList(), true);
                     }
                 }
                 else if (sender is IEnumerable<IList<KeyValuePair<double, double>>>)
@@ -312,7 +312,7 @@ namespace Melmevo.Charts
                 {
                     foreach (var series in sender as IEnumerable<IEnumerable<IDataPoint>>)
                     {
-                        DataSeriesCollection.Add(new DataSeries<DataPoint>(series as IList<DataPoint>, true));
+                        DataSeriesCollection.Add(new DataSeries<DataPoint>(series.Select(p => new DataPoint(p)).ToList(), true));
                     }
                 }
                 else if (sender is IEnumerable<IList<KeyValuePair<double, double>>>)
