@@ -40,5 +40,17 @@ namespace Melmevo.Tests.DataTypes
             Assert.Equal("0.00", value.ToString(DistanceFormat.Metres, AllowNegativeValue.no, FormatOptions.Display));
             Assert.Equal("-12.50", value.ToString(DistanceFormat.Metres, AllowNegativeValue.yes, FormatOptions.Display));
         }
+
+        [Fact]
+        public void CanSignalCodeNotifiesItsOwnPropertyName()
+        {
+            var signal = new Melmevo.DataTypes.CAN.FullCAN();
+            string changed = null;
+            signal.PropertyChanged += (s, e) => changed = e.PropertyName;
+
+            signal.OBDOrColour = "0C";
+
+            Assert.Equal(nameof(Melmevo.DataTypes.CAN.FullCAN.OBDOrColour), changed);
+        }
     }
 }

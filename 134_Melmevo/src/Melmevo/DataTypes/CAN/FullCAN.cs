@@ -259,10 +259,6 @@ namespace Melmevo.DataTypes.CAN
             }
         }
 
-        /// <summary>
-        /// The property is spelled OBDOrColour but notifies "OBDOrColor", so bindings that listen
-        /// for the property name by string must use the notified spelling.
-        /// </summary>
         private string obdOrColor = string.Empty;
         /// <summary>
         /// Retrieves and sets the Code for the OBD signal.
@@ -275,7 +271,7 @@ namespace Melmevo.DataTypes.CAN
                 if (obdOrColor != value)
                 {
                     obdOrColor = value;
-                    OnNotify("OBDOrColor");
+                    OnNotify("OBDOrColour");
                 }
             }
         }
