@@ -248,7 +248,7 @@ namespace Melmevo.WPF.Controls.CAN.Controls
             (var success, List<CanFdFullSignal> signals, FileInfo fileInfo) = service.LoadFile(dialog.FileName);
 
             // prevent same dbc being loaded twice
-            if (SignalsCollection.GetFileModels().Any(f => string.Equals(f.Path, fileInfo.FullName, StringComparison.InvariantCultureIgnoreCase)))
+            if (SignalsCollection.GetFileModels().Any(f => string.Equals(f.Path, fileInfo?.FullName, StringComparison.InvariantCultureIgnoreCase)))
             {
                 return;
             }
